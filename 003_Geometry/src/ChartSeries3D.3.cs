@@ -1,0 +1,337 @@
+using TORVITRO;
+using PririTra;
+using PririTra.Script;
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+    public partial class ChartSeries3D : Shape3D
+    {
+        /// <summary>
+        /// Builds cut contours for every mesher in bars: steps the tool along a generated path,
+        /// probes edges near each step, joins hits into contours, then offsets, clamps and scans
+        /// them for the lowest depth.
+        /// </summary>
+        private void BuildToolpath()
+        {
+            int lastTick = Win32Api.Gdi.GetTickCount(675, 703);
+            int progressInterval = 100;
+            // Stays true for the whole build and is reset only after every mesher is done; the
+            // early return on a zero diameter leaves it set.
+            this.cancelRequested = true;
+            this.seriesStyle.SetDiameter(this.seriesStyle.GetDiameter(), 1.0);
+            // A zero diameter would make the tool reach no cells and produce no cut, so the build
+            // stops before any mesher is touched.
+            if (this.seriesStyle.GetDiameter() == 0.0)
+            {
+                ArcShape.ShowMessage(StringDecoder.DecodeString5(1434660597), 530, 638);
+                return;
+            }
+            // Starts at double.MaxValue so that the first edge endpoint read in the depth scan
+            // always replaces it.
+            this.depth = double.MaxValue;
+            double toolDiameter = this.seriesStyle.GetDiameter();
+            foreach (GridMesher mesher in this.bars)
+            {
+                this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecryptString(1890623515), this.name, StringDecoder.DecodeString2(1906432756), Localizer.Creator.Translate((object)StringDecoder.DecodeString2(1906432759)), 105, 55));
+                UiHelper.Sleep(250);
+                mesher.ClearPatches();
+                // Seeds the cut height from lastRatio; ComputeCutHeight below gets it as a
+                // starting value and returns the one the path uses.
+                double cutHeight = this.lastRatio;
+                mesher.Tolerance(this.lineWidth);
+                mesher.Tolerance(PrintSettings.GetPointZ(ref this.origin, 330, 377));
+                mesher.Solids().Clear();
+                mesher.Regions().Clear();
+                mesher.Regions().AddRange((IEnumerable<DrawingItem>)this.features);
+                cutHeight = mesher.ComputeCutHeight(toolDiameter, cutHeight, this.endStyle);
+                Rect bounds = mesher.TotalBounds2D();
+                // Inflated is a separate copy of the bounds; cell indices below are measured from
+                // the uninflated bounds.
+                Rect inflated = mesher.TotalBounds2D();
+                RectOps.Inflate(ref inflated, Interpolator.Combine(toolDiameter, DrillToolpath2.Scale(this.margin, 849, 844), 733, 659), Interpolator.Combine(toolDiameter, DrillToolpath2.Scale(this.margin, 1015, 1002), 414, 464), 627, 527);
+                Rect3D bounds3D = mesher.TotalBounds3D();
+                this.opacity = mesher.CellSize();
+                this.columnCount = mesher.ColumnCount();
+                this.rowCount = mesher.RowCount();
+                this.edgeBuckets = mesher.CellLists();
+                this.faceLayers = mesher.SegmentGroups();
+                mesher.FillColor(this.fillColor);
+                mesher.ClearPatches();
+                this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecodeString(540082151), this.name, StringDecoder.DecodeString6(224054109), Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054108)), 776, 854));
+                Contour contour = null;
+                // Starts the rapid point at a bounds corner, one unit above the top of the 3D
+                // bounds, so the first real move comes down from clear height.
+                Point3D lastPoint = new Point3D(SerialController.SelectRectEdge(ref bounds, 878, 776), StringSplitter.GetRectY(ref bounds, 577, 518), BinaryHelpers.GetRect3DZ(ref bounds3D, 470, 411) + Win32Api.Gdi.GetSizeZ(ref bounds3D, 227, 143) + 1.0);
+                Movable3D probe = new Movable3D();
+                double x = 0.0;
+                double y = 0.0;
+                Interpolator.Combine(this.endAngle / 2.0, this.depth2 / 2.0, 625, 575);
+                // The path step follows the drawing unit, 0.001 in millimetres and 0.0001
+                // otherwise.
+                double step = this.canvas.GetSettings().GetUnit() == TORVITRO.GraphicsUnit.Millimeter ? 0.001 : 0.0001;
+                List<double[]> path = Tolerances.GeneratePath(this.lastDepth, this.endAngle / 2.0 + this.margin, step, cutHeight, false);
+                Point3D start = new Point3D(0.0, 0.0, 0.0);
+                if (this.cornerRadius > 0.0)
+                {
+                    // With a positive cornerRadius, leading path points closer than that radius to
+                    // the origin are dropped, so the cut starts outside that circle.
+                    while (path.Count > 0 && VectorMath.Distance(start, new Point3D(path[0][0], path[0][1], 0.0)) < this.cornerRadius)
+                    {
+                        path.RemoveAt(0);
+                    }
+                }
+                double done = 0.0;
+                double total = path.Count;
+                Document2 document = this.canvas.GetDocument();
+                string[] parts = new string[5];
+                parts[0] = StringDecoder.DecodeString(540082151);
+                parts[1] = this.name;
+                parts[2] = StringDecoder.DecodeString3(1540053431);
+                parts[3] = Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998911));
+                parts[4] = StringDecoder.DecodeString2(1906432525);
+                document.NotifyNamedChange(MillToolpath.Concat(parts, 649, 678));
+                // The group is made before the first contour is appended, so contours appended
+                // during the walk belong to it.
+                List<List<Contour>> groups = mesher.AddSegmentGroup();
+                contour = mesher.AppendSegment(contour);
+                foreach (double[] pathPoint in path)
+                {
+                    // Counted before the abort check, so the progress ratio includes the step on
+                    // which the walk stops.
+                    done++;
+                    if (Shape3D.Aborted)
+                    {
+                        break;
+                    }
+                    x = pathPoint[0] + CurvePath.ExtractX(ref this.origin, 152, 253) + this.endAngle / 2.0;
+                    y = pathPoint[1] + ImageLibrary.GetY(ref this.origin, 290, 373) + this.depth2 / 2.0;
+                    bool hit = false;
+                    probe = new Movable3D(x, y, PrintSettings.GetPointZ(ref this.origin, 35, 16));
+                    // Turns the tool's reach, x plus or minus the radius, into cell indices,
+                    // widened by one cell on each side and kept inside 0..count. For example, x=5,
+                    // radius 1, left edge 0, cell 1 gives columns 3 to 7.
+                    int firstColumn = SphereMeshBuilder.Larger(0, (int)((x - this.seriesStyle.GetRadius() - SerialController.SelectRectEdge(ref bounds, 741, 643)) / this.opacity) - 1, 225, 224);
+                    int firstRow = SphereMeshBuilder.Larger(0, (int)((y - this.seriesStyle.GetRadius() - ItemComparer.GetRectTop(ref bounds, 289, 293)) / this.opacity) - 1, 59, 58);
+                    int lastColumn = SegmentList.SmallerOf(this.columnCount, (int)((x + this.seriesStyle.GetRadius() - SerialController.SelectRectEdge(ref bounds, 914, 1012)) / this.opacity) + 1, 643, 744);
+                    int lastRow = SegmentList.SmallerOf(this.rowCount, (int)((y + this.seriesStyle.GetRadius() - ItemComparer.GetRectTop(ref bounds, 981, 977)) / this.opacity) + 1, 430, 453);
+                    // A start index equal to the count would be past the last cell, so it is moved
+                    // back one.
+                    if (firstColumn == this.columnCount)
+                    {
+                        firstColumn--;
+                    }
+                    if (firstRow == this.rowCount)
+                    {
+                        firstRow--;
+                    }
+                    // Makes sure at least one column and one row are scanned when the range has
+                    // collapsed.
+                    if (lastColumn <= firstColumn)
+                    {
+                        lastColumn++;
+                    }
+                    if (lastRow <= firstRow)
+                    {
+                        lastRow++;
+                    }
+                    // The flat shortcut holds only while every scanned cell is filled; one empty
+                    // cell turns it off for this step.
+                    bool flat = this.seriesStyle.GetMillType() == TORVITRO.Cam.MillType.Flat;
+                    for (int column = firstColumn; column < lastColumn; column++)
+                    {
+                        for (int row = firstRow; row < lastRow; row++)
+                        {
+                            // Clears the visited flags over the whole window first, since one edge
+                            // can sit in several cells and must be tested only once per step.
+                            if (!mesher.CellFilled()[column][row])
+                            {
+                                flat = false;
+                            }
+                            if (this.edgeBuckets[column] != null && this.edgeBuckets[column][row] != null)
+                            {
+                                foreach (Edge2 edge in this.edgeBuckets[column][row])
+                                {
+                                    edge.SetVisited(false);
+                                }
+                            }
+                        }
+                    }
+                    for (int column = firstColumn; column < lastColumn; column++)
+                    {
+                        for (int row = firstRow; row < lastRow; row++)
+                        {
+                            if (this.edgeBuckets[column] != null && this.edgeBuckets[column][row] != null)
+                            {
+                                foreach (Edge2 edge in this.edgeBuckets[column][row])
+                                {
+                                    if (edge.IsVisited())
+                                    {
+                                        continue;
+                                    }
+                                    if (this.seriesStyle.GetCutter().Touches(ref probe, edge))
+                                    {
+                                        hit = true;
+                                        // With a flat tool on filled cells the first touch is
+                                        // taken as final, and the loops stop at once.
+                                        if (flat)
+                                        {
+                                            Point3D edgePoint = edge.GetPoint();
+                                            probe.X = PrintSettings.GetPointZ(ref edgePoint, 254, 205);
+                                            break;
+                                        }
+                                    }
+                                    edge.SetVisited(true);
+                                }
+                            }
+                            // Progress is sent at most once per progressInterval ticks, and never
+                            // when the path is empty, so the percentage never divides by zero.
+                            if (Win32Api.Gdi.GetTickCount(298, 310) - lastTick > progressInterval && total > 0.0)
+                            {
+                                object[] progress = new object[7];
+                                progress[0] = StringDecoder.DecodeString2(1906432738);
+                                progress[1] = this.name;
+                                progress[2] = StringDecoder.DecryptString(1890623512);
+                                progress[3] = Localizer.Creator.Translate((object)StringDecoder.DecodeString(540082049));
+                                progress[4] = StringDecoder.DecryptString2(687115605);
+                                progress[5] = (int)(done / total * 100.0);
+                                progress[6] = StringDecoder.DecodeString5(1434660358);
+                                this.canvas.GetDocument().NotifyNamedChange(PririTra.Script.Dot.Concat(progress, 637, 582));
+                                // Pumps UI messages so the progress text is drawn and an abort can
+                                // be set during a long walk.
+                                Diagnostics2.DoEvents();
+                                lastTick = Win32Api.Gdi.GetTickCount(362, 374);
+                            }
+                            if (hit && flat)
+                            {
+                                break;
+                            }
+                        }
+                        if (hit && flat)
+                        {
+                            break;
+                        }
+                    }
+                    Point3D position = VectorMath.ToPoint(probe.Vector);
+                    // When hidden, a step that touches nothing still counts as a hit at the
+                    // origin's height, so the contour stays unbroken.
+                    if (!hit && this.isHidden)
+                    {
+                        position = new Point3D(x, y, PrintSettings.GetPointZ(ref this.origin, 70, 117));
+                        hit = true;
+                    }
+                    if (hit)
+                    {
+                        // The first edge of a contour has zero length, at the hit point; later
+                        // edges join from the previous hit.
+                        if (contour.Count == 0)
+                        {
+                            contour.Add(new ArcEdge(position, position, null));
+                        }
+                        else
+                        {
+                            contour.Add(new ArcEdge(lastPoint, position, null));
+                        }
+                        lastPoint = position;
+                    }
+                    else if (contour.Count > 0)
+                    {
+                        contour = mesher.AppendSegment(contour);
+                    }
+                }
+                // Shifts start, end and, for arcs, centre values by cachedDepth; straight edges
+                // have no centre.
+                if (this.cachedDepth > 0.0)
+                {
+                    foreach (List<Contour> group in groups)
+                    {
+                        foreach (Contour item in group)
+                        {
+                            foreach (ArcEdge edge in item)
+                            {
+                                Point3D startPoint = edge.StartPoint();
+                                edge.SetStartX(PrintSettings.GetPointZ(ref startPoint, 745, 730) + this.cachedDepth);
+                                Point3D endPoint = edge.EndPoint();
+                                edge.SetEndX(PrintSettings.GetPointZ(ref endPoint, 1020, 975) + this.cachedDepth);
+                                if (!edge.IsLine())
+                                {
+                                    Point3D center = edge.Center();
+                                    edge.SetCenterX(PrintSettings.GetPointZ(ref center, 534, 549) + this.cachedDepth);
+                                }
+                            }
+                        }
+                    }
+                }
+                foreach (List<Contour> group in groups)
+                {
+                    foreach (Contour item in group)
+                    {
+                        // Short segments are merged before clamping, so clamping uses the merged
+                        // endpoints.
+                        item.MergeShortSegments();
+                        foreach (ArcEdge edge in item)
+                        {
+                            Point3D point = edge.StartPoint();
+                            // Endpoints below the origin's height are lifted to it, so no edge
+                            // goes deeper than that floor.
+                            if (PrintSettings.GetPointZ(ref point, 817, 770) < PrintSettings.GetPointZ(ref this.origin, 978, 993))
+                            {
+                                edge.SetStartX(PrintSettings.GetPointZ(ref this.origin, 786, 801));
+                            }
+                            point = edge.EndPoint();
+                            if (PrintSettings.GetPointZ(ref point, 252, 207) < PrintSettings.GetPointZ(ref this.origin, 340, 359))
+                            {
+                                edge.SetEndX(PrintSettings.GetPointZ(ref this.origin, 447, 396));
+                            }
+                        }
+                    }
+                }
+                // Runs after the offset and clamp, so depth records the lowest height actually cut
+                // over all meshers.
+                foreach (List<Contour> group in groups)
+                {
+                    foreach (Contour item in group)
+                    {
+                        foreach (ArcEdge edge in item)
+                        {
+                            this.depth = Math.Min(this.depth, edge.StartPoint().Z);
+                            this.depth = Math.Min(this.depth, edge.EndPoint().Z);
+                        }
+                    }
+                }
+                mesher.AddSegmentGroups(groups);
+                // The last contour is added only if it holds edges, so an empty one is never
+                // appended.
+                if (contour.Count > 0)
+                {
+                    mesher.AppendSegment(contour);
+                }
+                foreach (List<List<Contour>> layer in this.faceLayers)
+                {
+                    for (int layerIndex = 0; layerIndex < layer.Count; layerIndex++)
+                    {
+                        List<Contour> contours = layer[layerIndex];
+                        for (int index = 0; index < contours.Count; index++)
+                        {
+                            if (contours[index].Count == 0)
+                            {
+                                // Decrements index after removal so the item that moves into that
+                                // slot is still checked.
+                                contours.RemoveAt(index--);
+                            }
+                        }
+                    }
+                }
+                // Cells are released only after every use of the buckets and layers taken from
+                // this mesher.
+                mesher.ReleaseCells();
+            }
+            this.cancelRequested = false;
+            this.isDirty = false;
+            this.canvas.GetDocument().NotifyChange();
+        }
+    }
+}

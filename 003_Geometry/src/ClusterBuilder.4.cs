@@ -1,0 +1,275 @@
+using System.Collections.Generic;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+    public partial class ClusterBuilder : ModelBase
+    {
+        /// <summary>
+        /// Rounds the joint between two connected segments with a tangent arc of the given radius
+        /// and returns prev, fillet, next in path order. Returns an empty list without changing
+        /// either segment when two lines are collinear or a line meets an arc at about 90 degrees.
+        /// </summary>
+        public List<DrawingItem> SliceContour(DrawingItem first, DrawingItem second, double radius)
+        {
+            this.ႨႥ();
+            Point3D center = default(Point3D), prevTangent = default(Point3D), nextTangent = default(Point3D);
+
+            // When the segments are already linked, Anchor on first pointing at second means first
+            // precedes it; otherwise second is taken as the leading segment.
+            DrawingItem prev = first.Anchor == second ? first : second;
+            DrawingItem next = prev == first ? second : first;
+
+            // Unlinked segments are ordered by matching endpoints. A shared max or min corner
+            // means one segment runs backwards, so it is flipped before the end-to-start test.
+            if (first.Anchor != second && first.Parent != second)
+            {
+                if (VectorMath.Ⴅ(first.MaxCorner, second.MaxCorner) < Tolerances.Epsilon)
+                    second.Flip();
+                else if (VectorMath.Ⴅ(first.MinCorner, second.MinCorner) < Tolerances.Epsilon)
+                    first.Flip();
+
+                if (VectorMath.Ⴅ(first.MaxCorner, second.MinCorner) < Tolerances.Epsilon)
+                {
+                    prev = first;
+                    next = second;
+                }
+                else if (VectorMath.Ⴅ(first.MinCorner, second.MaxCorner) < Tolerances.Epsilon)
+                {
+                    prev = second;
+                    next = first;
+                }
+            }
+
+            // start is the far end of prev, corner the shared point and end the far end of next;
+            // every later nearest-hit choice is measured against corner.
+            Point3D start = prev.Points.Ⴄ();
+            Point3D corner = prev.Points.Ⴈ();
+            Point3D end = next.Points.Ⴈ();
+            // Both links are cleared here, so every exit after this point returns with the two
+            // segments no longer chained to each other.
+            prev.Anchor = null;
+            next.Parent = null;
+
+            if (prev.Transform == ElementKind.Line && next.Transform == ElementKind.Line)
+            {
+                // The direction comparison uses exact equality, so only exactly collinear lines
+                // count as no corner; nearly straight lines still get a fillet.
+                if (VectorMath.Ⴓ(start, corner) == VectorMath.Ⴓ(corner, end))
+                {
+                    this.ႨႳ();
+                    return new List<DrawingItem>();
+                }
+                Line2 prevLine = new Line2(start, corner);
+                Line2 nextLine = new Line2(corner, end);
+                double midAngle = GeometryUtils.ArcMidAngle(start, corner, end);
+                double angleDelta = GeometryUtils.ArcAngleDelta(start, corner, end);
+                // The center sits on the bisector at radius / sin(half the turn angle). For a 90
+                // degree corner with radius 5 this is 5 / sin 45 ≈ 7.07 from the corner.
+                double centerDistance = DrillToolpath2.ႤႠ(radius / Sine.Ⴗ(Tolerances.Ⴅ(angleDelta) / 2d, 130, 227), 921, 900);
+                center = VectorMath.Ⴃ(corner, midAngle, centerDistance);
+                // A foot of the perpendicular from the center to each line is a tangent point, and
+                // each line is trimmed back to it.
+                prevTangent = prevLine.IntersectWith(prevLine.PerpendicularThrough(center));
+                nextTangent = nextLine.IntersectWith(nextLine.PerpendicularThrough(center));
+                prev.MovePoint(1, prevTangent);
+                next.MovePoint(0, nextTangent);
+            }
+            else if (prev.Transform == ElementKind.Arc && next.Transform == ElementKind.Arc)
+            {
+                ArcShape3 prevArc = (ArcShape3)prev;
+                ArcShape3 nextArc = (ArcShape3)next;
+                // A center at radius from both arcs lies on circles enlarged by radius around each
+                // arc's center. Of two candidates, the one closer to the corner is kept.
+                double prevOffset = prevArc.Angle + radius;
+                double nextOffset = nextArc.Angle + radius;
+                Point3D[] hits = GeometryUtils.CircleCircleIntersection(prevArc.Center, prevOffset, nextArc.Center, nextOffset);
+                if (hits.Length == 1)
+                    center = hits[0];
+                else if (hits.Length == 2)
+                    center = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                hits = GeometryUtils.CircleCircleIntersection(prevArc.Center, prevArc.Angle, center, radius);
+                // When no intersection exists, the tangent point falls back to the point at radius
+                // from the center along the direction returned for (center, arc center).
+                if (hits.Length == 0)
+                    prevTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, prevArc.Center), radius);
+                else if (hits.Length == 1)
+                    prevTangent = hits[0];
+                else if (hits.Length == 2)
+                    prevTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                hits = GeometryUtils.CircleCircleIntersection(nextArc.Center, nextArc.Angle, center, radius);
+                if (hits.Length == 0)
+                    nextTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, nextArc.Center), radius);
+                else if (hits.Length == 1)
+                    nextTangent = hits[0];
+                else if (hits.Length == 2)
+                    nextTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                // Locked is set around MovePoint and Reset2 and cleared after, so the trimmed
+                // endpoint and the recomputed arc are applied as one update.
+                prevArc.Locked = true;
+                nextArc.Locked = true;
+                prev.MovePoint(2, prevTangent);
+                next.MovePoint(0, nextTangent);
+                prev.Reset2();
+                next.Reset2();
+                prevArc.Locked = false;
+                nextArc.Locked = false;
+            }
+            else if (prev.Transform == ElementKind.Line && next.Transform == ElementKind.Arc)
+            {
+                ArcShape3 arc = (ArcShape3)next;
+                // The angle between the arc radius at the joint and the line is rounded to whole
+                // degrees. A value strictly between 89 and 91 means the line already meets the
+                // curve at a right angle, so no fillet is added.
+                double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴄ(), prev.Points.Ⴄ()), 50, 12), 98, 127);
+                if (turn < 91d && turn > 89d)
+                {
+                    this.ႨႳ();
+                    return new List<DrawingItem>();
+                }
+                double offsetRadius = arc.Angle + radius;
+                Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.Ⴄ(), arc.Points.Ⴈ(), arc.Mirrored);
+                double offsetAngle = VectorMath.Ⴓ(prev.Points.Ⴄ(), prev.Points.Ⴈ());
+                // The line is offset by radius toward whichever side lies nearer the arc midpoint,
+                // which keeps the fillet on the inside of the corner.
+                if (VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle - 90d, radius), arcMid))
+                    offsetAngle += 90d;
+                else
+                    offsetAngle -= 90d;
+
+                Line2 offsetLine = new Line2(VectorMath.Ⴃ(start, offsetAngle, radius), VectorMath.Ⴃ(corner, offsetAngle, radius));
+                Point3D[] hits = offsetLine.IntersectCircle(arc.Center, offsetRadius);
+                // With no hit, center is still its default value here, so the result comes from
+                // that default point and not from the geometry.
+                if (hits.Length == 0)
+                    center = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                else if (hits.Length == 1)
+                    center = hits[0];
+                else if (hits.Length == 2)
+                    center = VectorMath.Ⴅ(hits[0], arcMid) + VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], arcMid) + VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                Line2 prevLine = new Line2(prev.Points.Ⴄ(), prev.Points.Ⴈ());
+                hits = prevLine.IntersectCircle(center, radius);
+                if (hits.Length == 1)
+                    prevTangent = hits[0];
+                else if (hits.Length == 2)
+                    prevTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                hits = GeometryUtils.CircleCircleIntersection(arc.Center, arc.Angle, center, radius);
+                if (hits.Length == 0)
+                    nextTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                else if (hits.Length == 1)
+                    nextTangent = hits[0];
+                else if (hits.Length == 2)
+                    nextTangent = VectorMath.Ⴅ(hits[0], arcMid) < VectorMath.Ⴅ(hits[1], arcMid) ? hits[0] : hits[1];
+
+                arc.Locked = true;
+                // Index 0 is the arc's start point. Index 2 is used for the arc's end in the arc
+                // cases, while lines use indices 0 and 1.
+                arc.MovePoint(0, nextTangent);
+                arc.Reset2();
+                arc.Locked = false;
+                prev.MovePoint(1, prevTangent);
+            }
+            else if (prev.Transform == ElementKind.Arc && next.Transform == ElementKind.Line)
+            {
+                ArcShape3 arc = (ArcShape3)prev;
+                double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
+                if (turn < 91d && turn > 89d)
+                {
+                    this.ႨႳ();
+                    return new List<DrawingItem>();
+                }
+                double offsetRadius = arc.Angle + radius;
+                Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.Ⴄ(), arc.Points.Ⴈ(), arc.Mirrored);
+                double offsetAngle = VectorMath.Ⴓ(next.Points.Ⴄ(), next.Points.Ⴈ());
+                if (VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle - 90d, radius), arcMid))
+                    offsetAngle += 90d;
+                else
+                    offsetAngle -= 90d;
+
+                Line2 offsetLine = new Line2(VectorMath.Ⴃ(corner, offsetAngle, radius), VectorMath.Ⴃ(end, offsetAngle, radius));
+                Point3D[] hits = offsetLine.IntersectCircle(arc.Center, offsetRadius);
+                if (hits.Length == 0)
+                    center = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                else if (hits.Length == 1)
+                    center = hits[0];
+                else if (hits.Length == 2)
+                    center = VectorMath.Ⴅ(hits[0], arcMid) + VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], arcMid) + VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                Line2 nextLine = new Line2(next.Points.Ⴄ(), next.Points.Ⴈ());
+                hits = nextLine.IntersectCircle(center, radius);
+                if (hits.Length == 1)
+                    nextTangent = hits[0];
+                else if (hits.Length == 2)
+                    nextTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+
+                hits = GeometryUtils.CircleCircleIntersection(arc.Center, arc.Angle, center, radius);
+                if (hits.Length == 0)
+                    prevTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                else if (hits.Length == 1)
+                    prevTangent = hits[0];
+                else if (hits.Length == 2)
+                    prevTangent = VectorMath.Ⴅ(hits[0], arcMid) < VectorMath.Ⴅ(hits[1], arcMid) ? hits[0] : hits[1];
+
+                arc.Locked = true;
+                arc.MovePoint(2, prevTangent);
+                arc.Reset2();
+                arc.Locked = false;
+                next.MovePoint(0, nextTangent);
+            }
+
+            ArcShape3 fillet = new ArcShape3(StringDecoder.DecryptString(1890623625), iv, true);
+            fillet.AddPoint(prevTangent);
+            fillet.AddPoint(center);
+            fillet.AddPoint(nextTangent);
+            fillet.Color = first.Color;
+            // The fillet turns the opposite way to a neighbouring arc. Between two lines, its
+            // direction comes from comparing the angles from the corner to the tangents and the
+            // center.
+            if (prev is ArcShape3)
+            {
+                fillet.Mirrored = !(prev as ArcShape3).Mirrored;
+            }
+            else if (next is ArcShape3)
+            {
+                fillet.Mirrored = !(next as ArcShape3).Mirrored;
+            }
+            else
+            {
+                double angleToPrev = VectorMath.Ⴓ(corner, prevTangent);
+                double angleToNext = VectorMath.Ⴓ(corner, nextTangent);
+                double angleToCenter = VectorMath.Ⴓ(corner, center);
+                if ((angleToPrev > angleToNext && angleToPrev > angleToCenter && angleToNext < angleToCenter)
+                    || (angleToPrev < angleToNext && angleToPrev > angleToCenter && angleToNext > angleToCenter)
+                    || (angleToPrev > angleToNext && angleToPrev > angleToCenter && angleToNext < angleToCenter)
+                    || (angleToPrev < angleToNext && angleToPrev < angleToCenter && angleToNext < angleToCenter))
+                    fillet.Mirrored = true;
+                else
+                    fillet.Mirrored = false;
+            }
+
+            fillet.Finish();
+            fillet.Layer = first.Layer;
+            List<DrawingItem> toCluster = new List<DrawingItem>();
+            toCluster.Add(prev);
+            toCluster.Add(next);
+            toCluster.Add(fillet);
+            // The trimmed segments and the fillet are passed together so they can be clustered at
+            // the current scale.
+            this.ClusterByThreshold(toCluster, this.GetScale(), true);
+            this.ႣႨ();
+            // The result is in path order, prev then fillet then next, whatever order the
+            // arguments were given in.
+            List<DrawingItem> result = new List<DrawingItem>();
+            result.Add(prev);
+            result.Add(fillet);
+            result.Add(next);
+            this.ႨႳ();
+            return result;
+        }
+    }
+}

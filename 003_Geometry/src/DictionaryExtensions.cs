@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Geometry
+{
+    public static class DictionaryExtensions
+    {
+        public static Object GetLastValue(this Dictionary<Object, Object> dictionary)
+        {
+            if (dictionary.Count > 0)
+            {
+                // Looks up the value stored under the boxed integer key Count - 1. With three
+                // entries that is key 2, and a missing key throws KeyNotFoundException.
+                return dictionary[(Object)(dictionary.Count - 1)];
+            }
+            else throw new IndexOutOfRangeException(StringDecoder.DecryptString(428063371));
+        }
+        public static Object GetLastEnumeratedValue(this Dictionary<System.String, Object> dictionary)
+        {
+            Object t = null;
+            // Returns the last boxed KeyValuePair in enumeration order, not only its value, and
+            // returns null for an empty dictionary.
+            foreach (KeyValuePair<System.String, Object> p in dictionary)
+            {
+                Object t2 = p;
+                t = t2;
+            }
+            return t;
+        }
+        public static Object GetValueOrNull(this Dictionary<String, Object> dictionary, System.String key)
+        {
+            if (dictionary.ContainsKey(key))
+            {
+                return dictionary[key];
+            }
+            else return null;
+        }
+        /// <summary>
+        /// Returns def only when the key is absent. A stored null is returned as null.
+        /// </summary>
+        public static Object GetValueOrDefault(this Dictionary<String, Object> dictionary,String key, Object def)
+        {
+            if (dictionary.ContainsKey(key))
+            {
+                return dictionary[key];
+            }
+            else return def;
+        }
+        internal static String[] GetSubdirectories(System.String path, int key1, int key2)
+        {
+            return Directory.GetDirectories(path);
+        }
+    }
+}

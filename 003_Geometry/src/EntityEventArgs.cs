@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+
+namespace Geometry
+{
+    /// <summary>
+    /// Event data for a drawing tool, carrying either one target shape with its group or a list of
+    /// created entities.
+    /// </summary>
+    public class EntityEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Defaults to false; only the group/target constructor sets it.
+        /// </summary>
+        public bool IsFinal = false;
+        Shape2 mTarget = null;
+        ElementGroup mPlacement = null;
+        List<Shape2> mEntities;
+        public Shape2 Target
+        {
+            get { return mTarget; }
+            set { mTarget = value; }
+        }
+        public ElementGroup Placement
+        {
+            get { return mPlacement; }
+            set { mPlacement = value; }
+        }
+        public List<Shape2> Entities
+        {
+            get { return mEntities; }
+            set { mEntities = value; }
+        }
+        public EntityEventArgs(ElementGroup placement, Shape2 target, bool isFinal = false)
+        {
+            this.Target = target;
+            this.Placement = placement;
+            this.IsFinal = isFinal;
+        }
+        /// <summary>
+        /// Leaves Target and Placement null, so handlers must check which constructor was used.
+        /// </summary>
+        public EntityEventArgs(List<Shape2> entities)
+        {
+            this.Entities = entities;
+        }
+    }
+}

@@ -1,0 +1,1244 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+using SlimDX;
+
+namespace Geometry
+{
+	public class ExtrudedSolid : Shape3D
+	{
+		List<DrawingItem> items;
+
+		bool clockwise;
+
+		List<List<DrawingItem>> groups;
+
+		List<ShapeGroup2> layers;
+
+		List<PointList> outlines;
+
+		List<PointList> contours;
+
+		List<ResourceHandle> outlineMeshes;
+
+		List<CachedArcs> markers;
+
+		double depth;
+
+		double angle;
+
+		bool roundProfile;
+
+		bool inside;
+
+		bool rounded;
+
+		bool showFill;
+
+		double stepDown;
+
+		List<Contour> paths;
+
+		public bool IsInitialized()
+		{
+			return items.Count == 0;
+		}
+
+		List<BufferBase> indexBuffers;
+
+		BufferManager bufferManager;
+
+		List<int[]> indexLists;
+
+		List<int[]> primitiveLists;
+
+		int vertexCount;
+
+		double[] extraVertices;
+
+		ResourceHandle fillMesh;
+
+		bool enabled;
+
+		public override bool IsEnabled()
+		{
+			return enabled;
+		}
+
+		public override void SetEnabled(bool value)
+		{
+			enabled = value;
+		}
+
+		double surfaceZ;
+
+		static Dictionary<string, int> propertyKeys;
+
+		public override List<DrawingItem> GetSegments()
+		{
+			return items;
+		}
+
+		public ExtrudedSolid(VertexBufferManager scene)
+			: base(scene)
+		{
+			model = OperationKind.Extrude;
+			clockwise = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString4(1467998801), true);
+			groups = new List<List<DrawingItem>>();
+			layers = new List<ShapeGroup2>();
+			contours = new List<PointList>();
+			outlineMeshes = new List<ResourceHandle>();
+			markers = new List<CachedArcs>();
+			indexBuffers = new List<BufferBase>();
+			roundProfile = false;
+			showFill = true;
+			angle = 45;
+			stepDown = 0.1;
+			rounded = true;
+			inside = false;
+			indexLists = new List<int[]>();
+			primitiveLists = new List<int[]>();
+			bufferManager = scene.Context().CreateBufferManager();
+			paths = new List<Contour>();
+			isEditable = true;
+			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecryptString(1890623722)), StringDecoder.DecryptString(1890623723), Document2.NextInstanceId().ToString(), 260, 383);
+			items = new List<DrawingItem>();
+			enabled = true;
+		}
+
+		public override void Dispose()
+		{
+			// Layer handlers are detached first, so no change events arrive while resources are
+			// being torn down.
+			UnsubscribeGroups();
+			base.Dispose();
+			if (contours != null)
+			{
+				foreach (PointList contour in contours)
+				{
+					contour.Clear();
+				}
+				contours = null;
+			}
+			if (outlineMeshes != null)
+			{
+				foreach (ResourceHandle mesh in outlineMeshes)
+				{
+					scene.RemoveMesh(mesh);
+				}
+				outlineMeshes = null;
+			}
+			if (markers != null)
+			{
+				foreach (CachedArcs marker in markers)
+				{
+					marker.Dispose();
+				}
+				markers = null;
+			}
+			ReleaseFillBuffers();
+			bufferManager.DisposeAll();
+		}
+
+		void ReleaseFillBuffers()
+		{
+			extraVertices = new double[0];
+			primitiveLists.Clear();
+			indexLists.Clear();
+			scene.RemoveMesh(fillMesh);
+			foreach (BufferBase buffer in indexBuffers)
+			{
+				bufferManager.ReleaseBuffer(buffer);
+			}
+			indexBuffers.Clear();
+		}
+
+		protected override Shape3D Clone()
+		{
+			return new ExtrudedSolid(scene);
+		}
+
+		public override void SetChildren(List<DrawingItem> segments)
+		{
+			foreach (DrawingItem segment in segments)
+			{
+				AddSegment(segment);
+			}
+			useDefaultColor = true;
+			RebuildGroups();
+			if (groups.Count > 0)
+			{
+				contours = base.AddContours(groups);
+				StopAnimation();
+			}
+		}
+
+		public override void ResetState()
+		{
+			UnsubscribeGroups();
+			items.Clear();
+		}
+
+		public void AddSegment(DrawingItem segment)
+		{
+			// Adding the same segment twice has no effect, so loading a duplicate id adds nothing.
+			if (!items.Contains(segment))
+				items.Add(segment);
+		}
+
+		void SubscribeGroups()
+		{
+			foreach (List<DrawingItem> item in groups)
+			{
+				foreach (DrawingItem item2 in item)
+				{
+					SubscribeGroup(item2);
+				}
+			}
+		}
+
+		void UnsubscribeGroups()
+		{
+			foreach (ShapeGroup2 item in layers)
+			{
+				item.RemoveItemRemovingHandler(new ChangeHandler(OnItemRemoving));
+				item.RemoveItemReplacedHandler(new ChangeHandler(OnItemReplaced));
+				item.RemoveItemSortedHandler(new ChangeHandler(OnItemSorted));
+			}
+			layers.Clear();
+		}
+
+		void SubscribeGroup(DrawingItem segment)
+		{
+			// Each layer is subscribed to only once, however many segments share it.
+			if (segment != null && segment.Layer != null && !layers.Contains(segment.Layer))
+			{
+				ShapeGroup2 layer = segment.Layer;
+				layers.Add(layer);
+				layer.AddItemRemovingHandler(new ChangeHandler(OnItemRemoving));
+				layer.AddItemReplacedHandler(new ChangeHandler(OnItemReplaced));
+				layer.AddItemSortedHandler(new ChangeHandler(OnItemSorted));
+			}
+		}
+
+		void OnItemRemoving(object sender, ArcEventArgs e)
+		{
+			foreach (List<DrawingItem> item in groups)
+			{
+				for (int i = 0; i < item.Count; i++)
+				{
+					DrawingItem current = item[i];
+					// Segments are matched by ZOrder, not by reference. This is the same value
+					// WriteTo stores and ReadFrom looks up by id.
+					if (current.ZOrder == e.GetElement().ZOrder)
+					{
+						item.Remove(current);
+						if (items.Contains(e.GetElement()))
+						{
+							items.Remove(e.GetElement());
+							// After a removed segment, the first remaining segment of its chain
+							// goes into items, so the chain stays referenced.
+							if (item.Count > 0)
+							{
+								items.Add(item[0]);
+							}
+						}
+						isOutdated = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString(540082064), true);
+						if (canvas != null)
+						{
+							canvas.NotifyChanged(this);
+						}
+						break;
+					}
+				}
+			}
+			// Once no segments remain, the outdated flag is cleared and the operation removes
+			// itself from the canvas.
+			if (items.Count == 0)
+			{
+				isOutdated = false;
+				base.GetCanvas().RemoveShape(this);
+			}
+		}
+
+		void OnItemReplaced(object sender, ArcEventArgs e)
+		{
+			// If the operation is already marked outdated, further replacements are ignored.
+			if (isOutdated)
+			{
+				return;
+			}
+			foreach (List<DrawingItem> item in groups)
+			{
+				foreach (DrawingItem item2 in item)
+				{
+					if (item2.ZOrder == e.GetElement().ZOrder)
+					{
+						isOutdated = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString2(1906432746), true);
+						if (canvas != null)
+						{
+							canvas.NotifyChanged(this);
+						}
+						break;
+					}
+				}
+			}
+		}
+
+		void OnItemSorted(object sender, ArcEventArgs e)
+		{
+			foreach (List<DrawingItem> item in groups)
+			{
+				foreach (DrawingItem item2 in e.GetElements())
+				{
+					DrawingItem match = FindMatching(item2, item);
+					if (match != null)
+					{
+						item.Remove(match);
+						if (items.Contains(item2))
+						{
+							items.Remove(item2);
+						}
+						isOutdated = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecryptString(1890623720), true);
+						if (canvas != null)
+						{
+							canvas.NotifyChanged(this);
+						}
+					}
+				}
+			}
+			if (items.Count == 0)
+			{
+				isOutdated = false;
+				base.GetCanvas().RemoveShape(this);
+			}
+		}
+
+		protected override void ApplyUnitSettings()
+		{
+			UpdateLayout();
+			base.ApplyUnitSettings();
+		}
+
+		public override void Update()
+		{
+			// The layout is rebuilt only when the canvas surface height has changed since the last
+			// reload.
+			if (surfaceZ != canvas.GetSurfaceZ())
+			{
+				UpdateLayout();
+			}
+			base.Update();
+		}
+
+		public override void PositionLayers()
+		{
+			if (!isVisible)
+			{
+				return;
+			}
+			isRendering = true;
+			foreach (ResourceHandle item in outlineMeshes)
+			{
+				scene.SetIndexRange(item, scene.Context().LineStripType());
+			}
+			if (showFill && !fillMesh.IsEmpty())
+			{
+				foreach (BufferBase item2 in indexBuffers)
+				{
+					scene.ApplyIndexSource(fillMesh, item2);
+				}
+			}
+			isRendering = false;
+		}
+
+		public override void Apply()
+		{
+			if (!isVisible)
+			{
+				return;
+			}
+			isRendering = true;
+			if (isActive)
+			{
+				foreach (CachedArcs item in markers)
+				{
+					item.Draw();
+				}
+			}
+			isRendering = false;
+		}
+
+		protected override void ReloadModel()
+		{
+			Logger2.Log(new object[] { SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), name, StringDecoder.DecodeString(540082148), 952, 963) });
+			if (!isLoading)
+			{
+				canvas.GetOwner().NotifyNamedChange(name);
+			}
+			// Recording the surface Z here lets Update rebuild only when the surface height
+			// actually changes.
+			surfaceZ = canvas.GetSurfaceZ();
+			// Groups must be rebuilt before contours are derived from them. Doing this also
+			// re-subscribes to the layers of the current segments.
+			RebuildGroups();
+			if (isActive)
+			{
+				// While loading, outlines, contours and paths come from the file and are not
+				// recomputed. Only meshes and fill are rebuilt.
+				if (!isLoading)
+				{
+					outlines = base.AddContours(groups);
+					contours.Clear();
+					contours.AddRange(outlines);
+					// Offset contours are only added for a positive depth. Without them, the fill
+					// has just the outline and is skipped.
+					if (depth > 0.0)
+					{
+						contours.AddRange(CreateOffsetContours(groups));
+					}
+				}
+				StopAnimation();
+				// Old fill buffers are released before a new fill is built, so index buffers don't
+				// pile up across reloads.
+				ReleaseFillBuffers();
+				if (showFill)
+				{
+					TessellateFill();
+				}
+				if (!isLoading)
+				{
+					BuildLayers();
+				}
+			}
+			if (!isLoading)
+			{
+				canvas.GetOwner().NotifyChange();
+			}
+			Logger2.Log(new object[] { StringDecoder.DecodeString5(1434660369) });
+		}
+
+		void RebuildGroups()
+		{
+			UnsubscribeGroups();
+			groups.Clear();
+			if (items.Count > 0)
+			{
+				groups = DrawingItem.GroupChains(items, enabled);
+			}
+			SubscribeGroups();
+		}
+
+		protected override void StopAnimation()
+		{
+			foreach (ResourceHandle item in outlineMeshes)
+			{
+				scene.RemoveMesh(item);
+			}
+			outlineMeshes.Clear();
+			foreach (CachedArcs item2 in markers)
+			{
+				item2.Dispose();
+			}
+			markers.Clear();
+			CreateVertexBuffer();
+			foreach (PointList item3 in contours)
+			{
+				// Orientation is applied to the contour in place before its mesh and direction
+				// marker are built, so both follow the chosen cutting direction.
+				if (clockwise)
+				{
+					PathMath.OrientClockwise(item3);
+				}
+				else
+				{
+					PathMath.OrientCounterClockwise(item3);
+				}
+				outlineMeshes.Add(scene.CreateColoredMesh(item3, useDefaultColor ? Shape3D.defaultColor : color));
+				AddDirectionMarker(item3);
+			}
+		}
+
+		protected override void StartAnimation()
+		{
+			foreach (ResourceHandle item in outlineMeshes)
+			{
+				scene.FillColor(item, displayColor);
+			}
+			foreach (CachedArcs item2 in markers)
+			{
+				item2.SetColor(displayColor);
+			}
+			if (fillMesh.Remaining > 0)
+			{
+				Color fill = WindowLayoutSettings.MakeColor(128, ColorChannelReader.GetRed(ref displayColor, 472, 452), ConcaveSurface.GetGreen(ref displayColor, 123, 10), PririTra.Script.Polygon3D.GetBlue(ref displayColor, 217, 208), 773, 790);
+				scene.FillColor(fillMesh, fill);
+			}
+			base.StartAnimation();
+		}
+
+		void AddDirectionMarker(PointList points)
+		{
+			if (points.Count <= 1)
+			{
+				return;
+			}
+			// This places the direction marker on the middle segment of the outline. With 2
+			// points, i is 0 and j is 1. With 5 points, i is 1 and j is 2.
+			int i = points.Count / 2 - 1;
+			int j = i + 1;
+			markers.Add(new CachedArcs(VectorMath.Direction(points[i], points[j]), points[j], (useDefaultColor ? Shape3D.defaultColor : color), scene));
+		}
+
+		List<PointList> CreateOffsetContours(List<List<DrawingItem>> source)
+		{
+			List<PointList> list = new List<PointList>();
+			foreach (List<DrawingItem> group in source)
+			{
+				list.AddRange(OffsetGroup(group));
+			}
+			return list;
+		}
+
+		List<PointList> OffsetGroup(List<DrawingItem> group)
+		{
+			List<PointList> list = new List<PointList>();
+			List<Contour> list2 = ToContours(group);
+			foreach (Contour item in list2)
+			{
+				BoundsMerger merger = new BoundsMerger();
+				merger.ProcessSegment(item, depth);
+				foreach (Contour item2 in merger.Kept())
+				{
+					list.Add(item2.ToPoints());
+				}
+			}
+			return list;
+		}
+
+		List<Contour> OffsetContours(List<Contour> source, double offset)
+		{
+			double distance = DrillToolpath2.Absolute(offset, 923, 902);
+			List<Contour> list = new List<Contour>();
+			foreach (Contour item in source)
+			{
+				BoundsMerger merger = new BoundsMerger();
+				if (offset < 0.0)
+				{
+					merger.ProcessSegmentReverse(item, distance);
+					list.AddRange(merger.Discarded());
+				}
+				else
+				{
+					merger.ProcessSegment(item, distance);
+					list.AddRange(merger.Kept());
+				}
+			}
+			return list;
+		}
+
+		void TessellateFill()
+		{
+			// A fill needs at least two contours, the outline plus at least one offset. With
+			// fewer, no fill is built and the fill buffers stay released.
+			if (contours.Count < 2)
+			{
+				return;
+			}
+			List<double> list = new List<double>();
+			vertexCount = 0;
+			foreach (PointList item in contours)
+			{
+				vertexCount += item.Count;
+			}
+			Tessellator.Instance.SetVertexTotal(vertexCount);
+			List<PointList> list2 = new List<PointList>(contours);
+			// This splits the contours into polygons by containment. The contour that contains the
+			// others is moved to the front of its group as the outer ring, and the contours inside
+			// it become holes.
+			while (list2.Count > 0)
+			{
+				List<PointList> list3 = new List<PointList>();
+				PointList outer = list2[0];
+				for (int i = 1; i < list2.Count; i++)
+				{
+					if (PathMath.Contains(outer, list2[i]))
+					{
+						list3.Add(list2[i]);
+						list2.RemoveAt(i);
+						i--;
+					}
+					else if (PathMath.Contains(list2[i], outer))
+					{
+						list3.Add(outer);
+						list2.Remove(outer);
+						i--;
+						outer = list2[i];
+						list2.Remove(outer);
+						list2.Insert(0, outer);
+						i = 0;
+					}
+				}
+				list3.Insert(0, outer);
+				list2.Remove(outer);
+				int[] array = new int[list3.Count];
+				for (int i = 0; i < list3.Count; i++)
+				{
+					array[i] = contours.IndexOf(list3[i]);
+				}
+				Tessellator.Instance.StartPolygon();
+				for (int i = 0; i < list3.Count; i++)
+				{
+					// The vertex index base is the total point count of all contours that come
+					// earlier in the contours list. This matches the order in which
+					// CreateVertexBuffer writes contour vertices, so indices point into the shared
+					// fill mesh.
+					int j = 0;
+					for (int k = 0; k < array[i]; k++)
+					{
+						j += contours[k].Count;
+					}
+					Tessellator.Instance.StartContour();
+					// The last point of each contour is skipped because it repeats the first point
+					// of the closed ring.
+					for (int num = 0; num < list3[i].Count - 1; num++)
+					{
+						Point3D point3D = list3[i][num];
+						Tessellator.Instance.AddVertexData(new double[3]
+						{
+							CurvePath.ExtractX(ref point3D, 559, 586),
+							ImageLibrary.GetY(ref point3D, 905, 990),
+							0.0
+						}, j++);
+					}
+					Tessellator.Instance.FinishContour();
+				}
+				Tessellator.Instance.FinishPolygon();
+				Tessellator.Instance.Tessellate();
+				// Vertices that the tessellator creates at crossings are gathered here. They are
+				// appended after all contour vertices in the fill mesh.
+				if (Tessellator.Instance.CombinedVertices().Length > 0)
+				{
+					list.AddRange(Tessellator.Instance.CombinedVertices());
+				}
+				int[] item = Tessellator.Instance.Indices();
+				int[] item2 = Tessellator.Instance.Indexes();
+				primitiveLists.Add(item2);
+				indexLists.Add(item);
+			}
+			if (list.Count > 0)
+			{
+				extraVertices = list.ToArray();
+			}
+			CreateVertexBuffer();
+			CreateIndexBuffers();
+		}
+
+		void CreateIndexBuffers()
+		{
+			int num = 0;
+			for (int i = 0; i < primitiveLists.Count; i++)
+			{
+				int[] array = primitiveLists[i];
+				int[] array2 = indexLists[i];
+				num += array.Length;
+				// Each primitive is a pair: a vertex count, then a type code, where 0 is a list, 1
+				// is a strip and 2 is a fan. num3 is the start of the primitive within this
+				// polygon's index array.
+				for (int j = 0; j < array.Length; j += 2)
+				{
+					int num2 = 0;
+					if (array[j + 1] == 0)
+					{
+						num2 = scene.Context().TriangleListType();
+					}
+					else if (array[j + 1] == 1)
+					{
+						num2 = scene.Context().TriangleStripType();
+					}
+					else if (array[j + 1] == 2)
+					{
+						num2 = scene.Context().TriangleFanType();
+					}
+					int num3 = 0;
+					for (int k = 0; k < j; k += 2)
+					{
+						num3 += array[k];
+					}
+					// Once the running index total reaches 32767, buffers use 32-bit indices.
+					// Below that, they use 16-bit shorts. The total grows across polygons, so
+					// earlier polygons may still get short buffers.
+					if (num >= 32767)
+					{
+						BufferBase buffer2 = bufferManager.CreateBuffer(array[j], num2, false);
+						int[] array4 = new int[array[j]];
+						for (int m = 0; m < array4.Length; m++)
+						{
+							array4[m] = array2[num3 + m];
+						}
+						buffer2.SetData(array4);
+						indexBuffers.Add(buffer2);
+					}
+					else
+					{
+						BufferBase buffer = bufferManager.CreateBuffer(array[j], num2, true);
+						short[] array3 = new short[array[j]];
+						for (int k = 0; k < array3.Length; k++)
+						{
+							array3[k] = (short)array2[num3 + k];
+						}
+						buffer.SetData(array3);
+						indexBuffers.Add(buffer);
+					}
+				}
+			}
+		}
+
+		void CreateVertexBuffer()
+		{
+			int num = vertexCount;
+			scene.RemoveMesh(fillMesh);
+			// The mesh size is the number of contour points plus the length of extraVertices.
+			// Contour points are written first and the extra data after them, which is the layout
+			// TessellateFill indexes into.
+			if (extraVertices != null)
+			{
+				num += extraVertices.Length;
+			}
+			if (num > 0)
+			{
+				fillMesh = scene.CreatePointMesh(num, scene.Context().ColoredVertexFormat(), true);
+				foreach (PointList item in contours)
+				{
+					scene.SetVertexData(fillMesh, ToColoredVertices(item));
+				}
+				if (extraVertices != null && extraVertices.Length > 0)
+				{
+					scene.SetVertexData(fillMesh, ToColoredVertices(extraVertices));
+				}
+			}
+		}
+
+		ColoredVertex[] ToColoredVertices(PointList points)
+		{
+			Color fill = WindowLayoutSettings.MakeColor(128, ColorChannelReader.GetRed(ref color, 733, 705), ConcaveSurface.GetGreen(ref color, 243, 130), PririTra.Script.Polygon3D.GetBlue(ref color, 87, 94), 185, 170);
+			ColoredVertex[] array = new ColoredVertex[points.Count];
+			for (int i = 0; i < array.Length; i++)
+			{
+				Point3D x = points[i];
+				Point3D y = points[i];
+				array[i] = new ColoredVertex(new Vector3((float)CurvePath.ExtractX(ref x, 309, 336), (float)ImageLibrary.GetY(ref y, 935, 1008), 0f), fill);
+			}
+			return array;
+		}
+
+		ColoredVertex[] ToColoredVertices(double[] values)
+		{
+			Color fill = WindowLayoutSettings.MakeColor(128, ColorChannelReader.GetRed(ref color, 469, 457), ConcaveSurface.GetGreen(ref color, 802, 851), PririTra.Script.Polygon3D.GetBlue(ref color, 151, 158), 405, 390);
+			// The values are read as x, y, z triples. Any trailing values that do not make a full
+			// triple are ignored.
+			ColoredVertex[] array = new ColoredVertex[values.Length / 3];
+			for (int i = 0; i < array.Length; i++)
+			{
+				array[i] = new ColoredVertex(new Vector3((float)values[i * 3], (float)values[i * 3 + 1], (float)values[i * 3 + 2]), fill);
+			}
+			return array;
+		}
+
+		void BuildLayers()
+		{
+			paths.Clear();
+			if (!(depth > 0.0))
+			{
+				return;
+			}
+			if (canvas == null)
+			{
+				return;
+			}
+			if (!ItemCollection2.Instance.HasItems())
+			{
+				return;
+			}
+
+			List<double> list = new List<double>();
+			if (!roundProfile)
+			{
+				// The total sideways run of the taper is tan(angle) times depth, and each layer's
+				// drop is that run scaled by stepDown/depth. For example, angle 45, depth 1 and
+				// stepDown 0.1 give a run of 1 and a drop of 0.1 per layer, so the list holds
+				// -0.1, -0.2 and so on down to -1.
+				double num = D3dLineRenderer.Tangent(Tolerances.ToRadians(angle), 662, 709) * depth;
+				double num2 = stepDown / depth * num;
+				double num3 = -num2;
+				double num4 = 0.0;
+				// The loop adds stepDown in floating point, so whether the last layer at exactly
+				// depth is included depends on rounding.
+				while (num4 <= depth)
+				{
+					list.Add(num3);
+					num3 -= num2;
+					num4 += stepDown;
+				}
+				// This drops any trailing layer below the full taper run, so the taper never goes
+				// deeper than tan(angle) times depth.
+				while (list.Count > 0 && list[list.Count - 1] < -num)
+				{
+					list.RemoveAt(list.Count - 1);
+				}
+				// The taper branch ends ordered from the top layer down, and inside cuts reverse
+				// that so the list runs bottom-up. The round branch is sorted bottom-up and
+				// reversed for outside cuts, so both profiles give the same order for the same
+				// side.
+				if (inside)
+				{
+					list.Reverse();
+				}
+			}
+			else
+			{
+				double num6 = -stepDown;
+				double num7 = 0.0;
+				while (num7 <= depth)
+				{
+					// The ratio falls from (depth - stepDown)/depth toward 0 and then grows again
+					// once the loop runs past depth. It is taken as an absolute value so it never
+					// goes negative.
+					double num8 = DrillToolpath2.Absolute((depth + num6) / depth, 158, 128);
+					double num9 = depth * Sine.Evaluate(num8, 943, 974);
+					if (rounded)
+					{
+						// With rounded set, the layer height is measured from the bottom, giving a
+						// convex edge. Without it, the height is measured from the top, giving a
+						// concave edge.
+						list.Add(-(depth - num9));
+					}
+					else
+					{
+						list.Add(-num9);
+					}
+					num6 -= stepDown;
+					num7 += stepDown;
+				}
+				// This sorts ascending, so the deepest layer comes first, and then clamps every
+				// value to no lower than -depth.
+				list.Sort();
+				for (int i = 0; i < list.Count; i++)
+				{
+					if (list[i] < -depth)
+					{
+						list[i] = -depth;
+					}
+				}
+				if (!inside)
+				{
+					list.Reverse();
+				}
+			}
+			List<Contour> list2 = null;
+			List<Contour> list3 = null;
+			// The first ring sits half the tool tolerance away from the outline: toward the inside
+			// for inside cuts, toward the outside otherwise. Each later ring steps a further
+			// stepDown from the ring before it.
+			if (inside)
+			{
+				list2 = OffsetContours(ToContourList(groups), -((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
+			}
+			else
+			{
+				list2 = OffsetContours(ToContourList(groups), ((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
+			}
+			list3 = MeshExtensions.ToAlternateList(list2);
+			// Layer values are relative until here. After this, they are absolute Z values on the
+			// current surface.
+			for (int i = 0; i < list.Count; i++)
+			{
+				list[i] += canvas.GetSurfaceZ();
+			}
+			foreach (Contour item in list3)
+			{
+				item.OffsetAll(list[0]);
+			}
+			paths.AddRange(list3);
+			int num10 = 1;
+			// The loop stops at whichever comes first, depth or the end of the layer list. An
+			// offset that collapses to nothing simply adds no paths for that layer.
+			for (double num11 = stepDown; num11 <= depth && num10 < list.Count; num11 += stepDown)
+			{
+				double num12 = list[num10++];
+				list3 = OffsetContours(list2, stepDown);
+				list2 = MeshExtensions.ToAlternateList(list3);
+				foreach (Contour item2 in list3)
+				{
+					item2.OffsetAll(num12);
+				}
+				paths.AddRange(list3);
+			}
+			// For outside cuts, the paths are reversed so that the last layer built is cut first.
+			if (!inside)
+			{
+				paths.Reverse();
+			}
+		}
+
+		public override object GetItem(int index)
+		{
+			switch (index)
+			{
+				case 0:
+					return new string[3]
+					{
+						roundProfile ? Localizer.Creator.Translate(StringDecoder.DecryptString2(687115608)) : Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432741)),
+						Localizer.Creator.Translate(StringDecoder.Decrypt(957506130)),
+						Localizer.Creator.Translate(StringDecoder.DecodeString(540082079))
+					};
+				case 1:
+					return clockwise;
+				case 2:
+					return showFill;
+				case 3:
+					return inside;
+				case 4:
+					return stepDown;
+				case 5:
+					return depth;
+				case 6:
+					if (roundProfile)
+					{
+						return rounded;
+					}
+					return angle;
+				default:
+					return base.GetItem(index);
+			}
+		}
+
+		public override string GetLabel(int index)
+		{
+			switch (index)
+			{
+				case 0:
+					return StringDecoder.DecodeString4(1467998800);
+				case 1:
+					return StringDecoder.DecodeString3(1540053409);
+				case 2:
+					return StringDecoder.ResolveString(1017064670);
+				case 3:
+					return StringDecoder.DecodeString6(224054193);
+				case 4:
+					return StringDecoder.DecodeString2(1906432740);
+				case 5:
+					if (roundProfile)
+					{
+						return StringDecoder.DecodeString6(224054192);
+					}
+					return StringDecoder.DecodeString2(1906432743);
+				case 6:
+					if (roundProfile)
+					{
+						return StringDecoder.DecodeString6(224054191);
+					}
+					return StringDecoder.DecodeString2(1906432742);
+				default:
+					return base.GetLabel(index);
+			}
+		}
+
+		public override int GetPropertyCount()
+		{
+			return 7 + base.GetPropertyCount();
+		}
+
+		public override bool SetPropertyValue(int index, object value)
+		{
+			switch (index)
+			{
+				case 0:
+					{
+						string text = (string)SplashWindow.GetElement((Array)value, 0, 880, 834);
+						bool flag = ArcSegment.StringsEqual(text, Localizer.Creator.Translate(StringDecoder.DecryptString2(687115608)), 651, 761);
+						if (flag != roundProfile)
+						{
+							roundProfile = flag;
+							BuildLayers();
+							scene.Context().Invalidate();
+						}
+						return false;
+					}
+				case 1:
+					clockwise = (bool)value;
+					StopAnimation();
+					return true;
+				case 2:
+					showFill = (bool)value;
+					StopAnimation();
+					return true;
+				case 3:
+					inside = (bool)value;
+					BuildLayers();
+					return true;
+				case 4:
+					{
+						// The absolute value is taken, so a negative step becomes positive. Zero
+						// is rejected and the old step is kept.
+						double num = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, stepDown), 390, 411);
+						if (num != stepDown)
+						{
+							if (!(num > 0.0))
+							{
+								return false;
+							}
+							stepDown = num;
+							BuildLayers();
+						}
+						return true;
+					}
+				case 5:
+					{
+						double num = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, depth), 847, 850);
+						if (num == depth)
+						{
+							return true;
+						}
+						if (roundProfile && !(num >= 0.0 && num <= 360.0))
+						{
+							return false;
+						}
+						depth = num;
+						UpdateLayout();
+						return true;
+					}
+				case 6:
+					if (roundProfile)
+					{
+						rounded = (bool)value;
+						BuildLayers();
+						return true;
+					}
+					else
+					{
+						// The angle is stored as an absolute value, and the layers are rebuilt
+						// only when it actually changes.
+						double num = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, angle), 230, 251);
+						if (num != angle)
+						{
+							angle = num;
+							BuildLayers();
+						}
+						return true;
+					}
+			}
+			return base.SetPropertyValue(index, value);
+		}
+
+		protected override void ReadFrom(BinaryReader reader, string key, DrawingDocument document)
+		{
+			string text;
+			if ((text = key) == null)
+			{
+				return;
+			}
+			if (propertyKeys == null)
+				propertyKeys = new Dictionary<string, int>(14)
+				{
+					{ StringDecoder.DecryptString(1890623721), 0 },
+					{ StringDecoder.DecodeString5(1434660370), 1 },
+					{ StringDecoder.DecodeString(540082078), 2 },
+					{ StringDecoder.Decrypt(957506125), 3 },
+					{ StringDecoder.DecryptString2(687115596), 4 },
+					{ StringDecoder.DecryptString(1890623718), 5 },
+					{ StringDecoder.DecodeString5(1434660371), 6 },
+					{ StringDecoder.DecodeString(540082113), 7 },
+					{ StringDecoder.Decrypt(957506124), 8 },
+					{ StringDecoder.DecryptString2(687115611), 9 },
+					{ StringDecoder.DecodeString2(1906432737), 10 },
+					{ StringDecoder.DecodeString(540082077), 11 },
+					{ StringDecoder.DecodeString4(1467998799), 12 },
+					{ StringDecoder.DecryptString(1890623719), 13 }
+				};
+			if (propertyKeys.TryGetValue(text, out int value))
+			{
+				switch (value)
+				{
+					case 0:
+						depth = BinaryHelpers.ReadBinaryDouble(reader, 680, 724);
+						break;
+					case 1:
+						angle = BinaryHelpers.ReadBinaryDouble(reader, 33, 93);
+						break;
+					case 2:
+						stepDown = BinaryHelpers.ReadBinaryDouble(reader, 686, 722);
+						break;
+					case 3:
+						inside = ElementList.ReadFlag(reader, 969, 993);
+						break;
+					case 4:
+						rounded = ElementList.ReadFlag(reader, 352, 328);
+						break;
+					case 5:
+						roundProfile = ElementList.ReadFlag(reader, 3, 43);
+						break;
+					case 6:
+						showFill = ElementList.ReadFlag(reader, 764, 724);
+						break;
+					case 7:
+						clockwise = ElementList.ReadFlag(reader, 297, 257);
+						break;
+					case 8:
+						surfaceZ = BinaryHelpers.ReadBinaryDouble(reader, 6, 122);
+						break;
+					case 9:
+						outlines = new List<PointList>();
+						PolylineComparer.ReadLists(outlines, reader);
+						break;
+					case 10:
+						contours = new List<PointList>();
+						PolylineComparer.ReadLists(contours, reader);
+						break;
+					case 11:
+						paths = new List<Contour>();
+						MeshExtensions.ReadElements(paths, reader);
+						break;
+					case 12:
+						{
+							int id = Polyline3D.ReadInteger(reader, 207, 219);
+							AddSegment(canvas.GetOwner().GetDocument().GetItems()
+								.FindById(id));
+							break;
+						}
+					// This reads a count followed by that many segment ids. Key 12 holds a single
+					// id.
+					case 13:
+						{
+							int num = reader.ReadInt32();
+							for (int i = 0; i < num; i++)
+							{
+								AddSegment(canvas.GetOwner().GetDocument().GetItems()
+									.FindById(reader.ReadInt32()));
+							}
+							break;
+						}
+				}
+			}
+		}
+
+		protected override void WriteTo(BinaryWriter writer)
+		{
+			BinaryHelper.WriteDouble(writer, StringDecoder.DecodeString(540082076), depth);
+			BinaryHelper.WriteDouble(writer, StringDecoder.DecodeString2(1906432736), angle);
+			BinaryHelper.WriteDouble(writer, StringDecoder.DecryptString2(687115610), stepDown);
+			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString6(224054190), inside);
+			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString5(1434660368), rounded);
+			BinaryHelper.WriteBool(writer, StringDecoder.ResolveString(1017064641), roundProfile);
+			BinaryHelper.WriteBool(writer, StringDecoder.Decrypt(957506127), showFill);
+			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString3(1540053410), clockwise);
+			BinaryHelper.WriteDouble(writer, StringDecoder.DecryptString(1890623716), surfaceZ);
+			// Lists that are null are not written at all, so a load leaves the corresponding
+			// fields at their constructed values.
+			if (outlines != null)
+			{
+				PolylineComparer.WriteLists(writer, StringDecoder.DecodeString6(224054189), outlines);
+			}
+			if (contours != null)
+			{
+				PolylineComparer.WriteLists(writer, StringDecoder.DecryptString(1890623717), contours);
+			}
+			if (paths != null)
+			{
+				MeshExtensions.WriteNamedElements(writer, StringDecoder.DecodeString6(224054188), paths);
+			}
+			// This writes the segment count followed by each segment's ZOrder, which ReadFrom
+			// resolves back to segments by id.
+			BinaryHelper.WriteInt(writer, StringDecoder.DecodeString5(1434660364), items.Count);
+			foreach (DrawingItem item in items)
+			{
+				PrioritizedPlacement.WriteInt(writer, item.ZOrder, 416, 495);
+			}
+		}
+
+		public override List<Contour> Tessellate(double top, double bottom, double unusedA, double unusedB)
+		{
+			List<Contour> list = new List<Contour>();
+			foreach (Contour item in paths)
+			{
+				if (item.Count > 0)
+				{
+					list.Add(item.Clone());
+				}
+			}
+			// Clones are reoriented, so the stored paths keep the orientation they were built
+			// with.
+			foreach (Contour item2 in list)
+			{
+				item2.EnsureOrientation(clockwise);
+			}
+			// Contours that start at or above top are dropped. Contours that start below bottom
+			// are flattened onto bottom. Contours that start in between are kept as they are.
+			bool flag = false;
+			for (int i = 0; i < list.Count; i++)
+			{
+				Contour contour = list[i];
+				Point3D start = contour[0].StartPoint();
+				if (PrintSettings.GetPointZ(ref start, 126, 77) >= top)
+				{
+					list.RemoveAt(i--);
+					continue;
+				}
+				Point3D start2 = contour[0].StartPoint();
+				if (PrintSettings.GetPointZ(ref start2, 766, 717) >= bottom)
+				{
+					continue;
+				}
+				flag = true;
+				foreach (ArcEdge item3 in contour)
+				{
+					item3.SetElevation(bottom);
+				}
+			}
+			// When any contour was flattened, a single-point contour at top is appended above the
+			// start of the first contour. The list can't be empty here, because the flag is only
+			// set by a contour that was kept.
+			if (flag)
+			{
+				Contour contour2 = new Contour();
+				Point3D first = list[0].GetFirst().StartPoint();
+				double x = CurvePath.ExtractX(ref first, 46, 75);
+				Point3D first2 = list[0].GetFirst().StartPoint();
+				Point3D point3D = new Point3D(x, ImageLibrary.GetY(ref first2, 152, 207), top);
+				contour2.Add(new ArcEdge(point3D, point3D, null));
+				list.Add(contour2);
+			}
+			return list;
+		}
+
+		public List<List<DrawingItem>> GetSegmentGroups()
+		{
+			return groups;
+		}
+
+		internal static void InvokePropertyChanged(PropertyChangedEventHandler handler, object sender, PropertyChangedEventArgs args, int key1, int key2)
+		{
+			handler(sender, args);
+		}
+
+		internal static ServicePoint GetServicePoint(HttpWebRequest request, int key1, int key2)
+		{
+			return request.ServicePoint;
+		}
+
+		internal static void SetFontWeight(System.Windows.Controls.Control control, System.Windows.FontWeight weight, int key1, int key2)
+		{
+			control.FontWeight = weight;
+		}
+
+		internal static System.Drawing.Printing.PrinterSettings GetPrinterSettings(System.Windows.Forms.PrintDialog dialog, int key1, int key2)
+		{
+			return dialog.PrinterSettings;
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media.Media3D;
+
+namespace Geometry {
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public class OptionsDialog : Window, IComponentConnector {
+        internal Label HeaderLabel;
+        internal RadioButton FirstRadio;
+        internal RadioButton SecondRadio;
+        internal CheckBox FirstCheck;
+        internal CheckBox SecondCheck;
+        internal Label StatusLabel;
+        internal TextBox InputBox;
+        internal Button OkButton;
+        internal Button CancelButton;
+
+        public OptionsDialog() {
+            this.InitializeComponent();
+
+            if (ConfigCheck.AreEqual(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.GetInstance(), 59, 10), StringDecoder.DecodeString5(1122166706), 176, 200)) {
+                WindowStyle = System.Windows.WindowStyle.ToolWindow;
+            }
+
+            this.Localize();
+        }
+
+        private void Localize() {
+			PageSelectionWindow.SetContent(this.OkButton, Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166607)), 1006, 967);
+			PageSelectionWindow.SetContent(this.HeaderLabel, Localizer.ResourceLookup.Translate(StringDecoder.ResolveString3(1195819696)), 311, 286);
+			PageSelectionWindow.SetContent(this.FirstRadio, Localizer.ResourceLookup.Translate(StringDecoder.DecodeString2(673209428)), 85, 124);
+			PageSelectionWindow.SetContent(this.SecondRadio, Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877433963)), 257, 296);
+			PageSelectionWindow.SetContent(this.FirstCheck, Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166668)), 885, 860);
+			this.SecondCheck.Content = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167376));
+			this.StatusLabel.Content = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString3(1195819699));
+			PageSelectionWindow.SetContent(this.CancelButton, Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167384)), 71, 110);
+        }
+
+        private void OkButton_Click(object sender, System.Windows.RoutedEventArgs e) {
+            this.DialogResult = true;
+			SplineCurve2.CloseWindow(this, 882, 822);
+        }
+
+        private void CancelButton_Click(object sender, System.Windows.RoutedEventArgs e) {
+            this.DialogResult = false;
+			SplineCurve2.CloseWindow(this, 317, 377);
+        }
+
+        private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e) {
+            if (ConfigCheck.AreEqual(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.GetInstance(), 851, 866), StringDecoder.ResolveString3(1195819628), 196, 188)) {
+                this.Height -= 20;
+            }
+        }
+
+        private bool _contentLoaded;
+        public void InitializeComponent() {
+            if (this._contentLoaded) {
+                return;
+            }
+            this._contentLoaded = true;
+			Uri resourceLocator = new Uri(StringDecoder.ResolveString2(2082973911), UriKind.Relative);
+			ElementEntry.LoadXaml(this, resourceLocator, 182, 186);
+        }
+
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId) {
+                case 1:
+                ActionPanel.AddLoadedHandler((OptionsDialog)target, new System.Windows.RoutedEventHandler(this.Window_Loaded), 701, 727);
+                return;
+                case 2:
+                this.HeaderLabel = ((System.Windows.Controls.Label)(target)); return;
+                case 3:
+                this.FirstRadio = ((System.Windows.Controls.RadioButton)(target)); return;
+                case 4:
+                this.SecondRadio = ((System.Windows.Controls.RadioButton)(target)); return;
+                case 5:
+                this.FirstCheck = ((System.Windows.Controls.CheckBox)(target)); return;
+                case 6:
+                this.SecondCheck = ((System.Windows.Controls.CheckBox)(target)); return;
+                case 7:
+                this.StatusLabel = ((System.Windows.Controls.Label)(target)); return;
+                case 8:
+                this.InputBox = ((System.Windows.Controls.TextBox)(target)); return;
+                case 9:
+                this.OkButton = ((System.Windows.Controls.Button)(target));
+				ClickBinder2.AddClickHandler(this.OkButton, new System.Windows.RoutedEventHandler(this.OkButton_Click), 764, 683);
+                return;
+                case 10:
+                this.CancelButton = ((System.Windows.Controls.Button)(target));
+                this.CancelButton.Click += new System.Windows.RoutedEventHandler(this.CancelButton_Click);
+                return;
+            }
+            this._contentLoaded = true;
+        }
+
+        [System.Security.SecuritySafeCritical]
+        static OptionsDialog() {
+            Bootstrap.Initialize();
+        }
+
+        internal static double SelectMatrixValue(ref Matrix3D matrix, int first, int second) {
+            switch (second ^ first) {
+                case 13:
+                    return matrix.M44;
+                case 14:
+                    return matrix.M32;
+                case 15:
+                    return matrix.OffsetY;
+                default:
+                    throw new ArgumentOutOfRangeException("second");
+            }
+        }
+
+        internal static void SetMinHeight(FrameworkElement element, double value, int first, int second) {
+            if ((second ^ first) != 107) {
+                throw new ArgumentOutOfRangeException("second");
+            }
+            element.MinHeight = value;
+        }
+
+        internal static void SetMinWidth(FrameworkElement element, double value, int first, int second) {
+            if ((second ^ first) != 2) {
+                throw new ArgumentOutOfRangeException("second");
+            }
+            element.MinWidth = value;
+        }
+    }
+}

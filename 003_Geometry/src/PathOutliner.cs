@@ -1,0 +1,1346 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+
+namespace Geometry
+{
+	/// <summary>
+	/// Builds offset outlines of one closed path of lines and arcs; BuildOutline fills the right
+	/// and left contour lists from the segments list.
+	/// </summary>
+	public class PathOutliner
+	{
+		[global::System.Runtime.CompilerServices.SpecialName]
+		public List<Edge> Segments()
+		{
+			return this.segments;
+		}
+
+		[global::System.Runtime.CompilerServices.SpecialName]
+		public List<List<Edge>> LeftContours()
+		{
+			return this.leftContours;
+		}
+
+		[global::System.Runtime.CompilerServices.SpecialName]
+		public List<List<Edge>> RightContours()
+		{
+			return this.rightContours;
+		}
+
+		[global::System.Runtime.CompilerServices.SpecialName]
+		public double Width()
+		{
+			return PathOutliner.currentWidth;
+		}
+
+		public PathOutliner()
+		{
+			this.segments = new List<Edge>();
+			this.leftContours = new List<List<Edge>>();
+			this.rightContours = new List<List<Edge>>();
+		}
+
+		public void Finish()
+		{
+			this.ScaleEachRun(this.rightContours);
+			this.ScaleEachRun(this.leftContours);
+			this.ScaleRun(this.segments);
+		}
+
+		public void ScaleEachRun(List<List<Edge>> runs)
+		{
+			foreach (List<Edge> list in runs)
+			{
+				this.ScaleRun(list);
+			}
+		}
+
+		public void ScaleRun(List<Edge> run)
+		{
+			int i = 0;
+			while (i < run.Count)
+			{
+				run[i].Scale(PathOutliner.SampleScale);
+				i++;
+			}
+		}
+
+		public void UnscaleAll()
+		{
+			this.UnscaleRun(this.segments);
+			this.UnscaleEachRun(this.rightContours);
+			this.UnscaleEachRun(this.leftContours);
+		}
+
+		public void UnscaleEachRun(List<List<Edge>> runs)
+		{
+			foreach (List<Edge> list in runs)
+			{
+				this.UnscaleRun(list);
+			}
+		}
+
+		public void UnscaleRun(List<Edge> run)
+		{
+			int i = 0;
+			while (i < run.Count)
+			{
+				run[i].Scale(1.0 / PathOutliner.SampleScale);
+				i++;
+			}
+		}
+
+		private bool PrepareSegments(double offset)
+		{
+			this.segments = this.CleanSegments(this.segments, offset);
+			this.bounds = this.ComputeBounds(this.segments);
+			this.clockwise = this.IsClockwise(this.segments);
+			// Returns false when the path is narrower than 2 * offset on either axis. In that case
+			// the right-side offset would collapse.
+			if (this.bounds.Width < 2.0 * offset || this.bounds.Height < 2.0 * offset)
+			{
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// A width of zero returns unmodified clones of the input on both sides. Results from any
+		/// earlier call are cleared first.
+		/// </summary>
+		public void BuildOutline(double width)
+		{
+			DateTime now = DateTime.Now;
+			this.rightContours.Clear();
+			this.leftContours.Clear();
+			PathOutliner.currentWidth = width;
+			if (width == 0.0)
+			{
+				this.rightContours.Add(this.CloneSegments(this.segments));
+				this.leftContours.Add(this.CloneSegments(this.segments));
+				return;
+			}
+			double num = width;
+			bool flag = false;
+			// When autoScale is set and the width is below LimitFactor, everything is scaled up by
+			// SampleScale, worked on, and scaled back. With width 0.5, the offset becomes 50 and
+			// the inputs grow a hundredfold.
+			if (this.autoScale)
+			{
+				if (num < PathOutliner.LimitFactor)
+				{
+					// Finish scales the segments and any contours in place, so the caller's
+					// segments stay scaled by SampleScale after this call returns.
+					this.Finish();
+					num = width * PathOutliner.SampleScale;
+					flag = true;
+				}
+			}
+			List<Edge> right = null;
+			List<Edge> left = null;
+			// PrepareSegments must run before the offsets because it rewrites the segments and
+			// sets clockwise and bounds, which the offset and join steps read.
+			bool flag2 = this.PrepareSegments(num);
+			// The offset sign follows the winding, so the right side keeps the same meaning for
+			// clockwise and counter-clockwise input.
+			if (this.clockwise)
+			{
+				right = this.OffsetSegments(this.segments, num, true);
+				left = this.OffsetSegments(this.segments, -num, false);
+			}
+			else
+			{
+				right = this.OffsetSegments(this.segments, -num, true);
+				left = this.OffsetSegments(this.segments, num, false);
+			}
+			// The right contour is only built when the bounds are at least twice the offset in
+			// both directions; a narrower shape gets only the left contour.
+			if (flag2)
+			{
+				this.rightContours.AddRange(this.FilterLoops(this.JoinOffsetSegments(right, true, num), num, true));
+			}
+			this.leftContours.AddRange(this.FilterLoops(this.JoinOffsetSegments(left, false, num), num, false));
+			if (flag)
+			{
+				// Unscaling comes before CloseLoops, so closing edges are added at the caller's
+				// scale.
+				this.UnscaleAll();
+			}
+			this.CloseLoops(this.rightContours);
+			this.CloseLoops(this.leftContours);
+			string message = StringDecoder.Decrypt(957505586);
+			TimeSpan timeSpan = DateTime.Now - now;
+			Logger2.Log(message + timeSpan.ToString());
+		}
+
+		/// <summary>
+		/// Returns Rect.Empty for an empty run. The first element is unioned twice, which leaves
+		/// the result unchanged.
+		/// </summary>
+		public Rect ComputeBounds(List<Edge> run)
+		{
+			Rect result = default(Rect);
+			if (run.Count <= 0)
+			{
+				return Rect.Empty;
+			}
+			result = run[0].GetBounds();
+			for (int i = 0; i < run.Count; i++)
+			{
+				result.Union(run[i].GetBounds());
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Offsets each edge on its own by the signed offset and does not join neighbours. Index
+		/// numbers count produced pieces, including ones later dropped, so an Index can point past
+		/// a source edge once a piece has been skipped.
+		/// </summary>
+		private List<Edge> OffsetSegments(List<Edge> source, double offset, bool right)
+		{
+			DateTime now = DateTime.Now;
+			List<Edge> list = new List<Edge>();
+			ThreadHelper.CheckCancel();
+			if (source.Count == 0)
+			{
+				return list;
+			}
+			int num = 0;
+			foreach (Edge edge in source)
+			{
+				if (edge.IsArc())
+				{
+					// A full circle is offset by the magnitude of the offset, inward for the right
+					// side and outward for the left, whatever the sign.
+					if (edge.Angle() == 360.0)
+					{
+						Point point2;
+						if (right)
+						{
+							point2 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() - Tolerances.Abs(offset));
+						}
+						else
+						{
+							point2 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() + Tolerances.Abs(offset));
+						}
+						list.Add(new ArcSegment(point2, point2, edge.Center(), edge.IsClockwise(), num++));
+					}
+					else if (edge.IsClockwise())
+					{
+						Point point4 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() - offset);
+						Point point5 = PointMath.PointOnRadius(edge.Center(), edge.End(), edge.Radius() - offset);
+						ArcSegment arc2 = new ArcSegment(point4, point5, edge.Center(), edge.IsClockwise(), num++);
+						// An arc whose radius shrinks to zero or below is dropped. This happens
+						// when the offset is at least the radius.
+						if (arc2.Radius() > 0.0)
+						{
+							list.Add(arc2);
+						}
+					}
+					else
+					{
+						Point point = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() + offset);
+						Point point3 = PointMath.PointOnRadius(edge.Center(), edge.End(), edge.Radius() + offset);
+						ArcSegment arc = new ArcSegment(point, point3, edge.Center(), edge.IsClockwise(), num++);
+						if (arc.Radius() > 0.0)
+						{
+							list.Add(arc);
+						}
+					}
+				}
+				else
+				{
+					// Lines are shifted perpendicular to their direction. When the direction angle
+					// is NaN, the axis-aligned cases are resolved by comparing coordinates rounded
+					// to PassCount decimals.
+					double num2 = edge.DirectionAngle(90.0);
+					if (double.IsNaN(num2))
+					{
+						Logger2.Log(StringDecoder.DecryptString2(687115463));
+						if (Math.Round(edge.Start().X, PathOutliner.PassCount) == Math.Round(edge.End().X, PathOutliner.PassCount) && edge.Start().Y < edge.End().Y)
+						{
+							num2 = 0.0;
+						}
+						if (Math.Round(edge.Start().X, PathOutliner.PassCount) == Math.Round(edge.End().X, PathOutliner.PassCount) && edge.Start().Y > edge.End().Y)
+						{
+							num2 = 180.0;
+						}
+						if (Math.Round(edge.Start().Y, PathOutliner.PassCount) == Math.Round(edge.End().Y, PathOutliner.PassCount) && edge.Start().X < edge.End().X)
+						{
+							num2 = 90.0;
+						}
+						if (Math.Round(edge.Start().Y, PathOutliner.PassCount) == Math.Round(edge.End().Y, PathOutliner.PassCount) && edge.Start().X > edge.End().X)
+						{
+							num2 = 270.0;
+						}
+					}
+					Point point6 = PointMath.Polar(edge.Start(), num2, offset);
+					Point point7 = PointMath.Polar(edge.End(), num2, offset);
+					Edge line = new Edge(point6, point7, num++);
+					// Lines shorter than Epsilon after the offset are dropped.
+					if (line.Length() > PathOutliner.Epsilon)
+					{
+						list.Add(line);
+					}
+				}
+			}
+			string message = StringDecoder.DecryptString2(687115462);
+			TimeSpan timeSpan = DateTime.Now - now;
+			Logger2.Log(message + timeSpan.ToString());
+			return list;
+		}
+
+		/// <summary>
+		/// Joins consecutive offset edges, treating the list as cyclic, by trimming them to their
+		/// intersections or inserting corner arcs around the original vertex. It may remove items
+		/// from source while it runs.
+		/// </summary>
+		private List<Edge> JoinOffsetSegments(List<Edge> source, bool right, double width)
+		{
+			DateTime now = DateTime.Now;
+			List<Edge> list = new List<Edge>();
+			Point[] array = null;
+			Point point = default(Point);
+			bool flag = this.clockwise;
+			if (right)
+			{
+				flag = !this.clockwise;
+			}
+			// A corner arc is only used when the intersection lies farther from the original
+			// vertex than the diagonal of a width-sized square plus 0.01. For width 1, that is
+			// about 1.424.
+			double num = Math.Sqrt(2.0 * width * width) + 0.01;
+			// A single offset edge is kept only when the first original segment is a full circle;
+			// otherwise the result is empty.
+			if (source.Count == 1)
+			{
+				if (this.segments[0].IsFullCircle())
+				{
+					list.Add(source[0]);
+				}
+				return list;
+			}
+			ThreadHelper.CheckCancel();
+			for (int j = 0; j < source.Count && source.Count > 1; j++)
+			{
+				Edge edge = source[j];
+				Edge next = null;
+				if (j != source.Count - 1)
+				{
+					next = source[j + 1];
+				}
+				else
+				{
+					next = source[0];
+				}
+				if (edge.End() == next.Start())
+				{
+					list.Add(edge.Clone());
+					continue;
+				}
+				point = default(Point);
+				bool noIntersection = true;
+				array = edge.IntersectWith(next);
+				if (array.Length > 0)
+				{
+					point = array[0];
+					noIntersection = false;
+				}
+				if (array.Length == 2)
+				{
+					if (PointMath.Distance(edge.End(), point) > PointMath.Distance(edge.End(), array[1]))
+					{
+						point = array[1];
+						noIntersection = false;
+					}
+				}
+				if (!edge.IsArc() && !next.IsArc())
+				{
+					if (edge.OverlapsSegment(next))
+					{
+						list.Add(new Edge(edge.Start(), next.Start()));
+					}
+					else if (noIntersection)
+					{
+						// Parallel lines that do not meet are merged by dropping the next edge and
+						// extending this one. The j-- retries the same edge against its new
+						// neighbour.
+						if (source.Count > j + 1)
+						{
+							source.RemoveAt(j + 1);
+						}
+						edge.SetEnd(next.End());
+						j--;
+					}
+					else
+					{
+						bool flag2 = edge.ContainsPoint(point);
+						bool flag3 = next.ContainsPoint(point);
+						if (flag2 && flag3)
+						{
+							list.Add(new Edge(edge.Start(), point));
+						}
+						else if (flag2 || flag3)
+						{
+							list.Add(edge.Clone());
+							list.Add(new Edge(edge.End(), next.Start()));
+						}
+						else if (edge.IsStartPoint(point))
+						{
+							// this.segments[edge.Index()] assumes offset indices still line up
+							// with the cleaned source segments.
+							if (PointMath.Distance(point, this.segments[edge.Index()].End()) > num)
+							{
+								list.Add(edge.Clone());
+								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), this.CornerDirection(edge, next, this.segments[edge.Index()].End(), flag), width, right));
+							}
+							else
+							{
+								list.Add(new Edge(edge.Start(), point));
+							}
+						}
+						else
+						{
+							list.Add(edge.Clone());
+							if (PointMath.Distance(point, this.segments[edge.Index()].End()) > num)
+							{
+								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), this.CornerDirection(edge, next, this.segments[edge.Index()].End(), flag), width, right));
+							}
+							else
+							{
+								list.Add(new Edge(edge.End(), next.Start()));
+							}
+						}
+					}
+				}
+				else if (!edge.IsArc() && next.IsArc())
+				{
+					if (noIntersection)
+					{
+						list.Add(edge.Clone());
+						if (PointMath.Distance(edge.End(), next.Start()) < PathOutliner.Epsilon)
+						{
+							list.Add(new Edge(edge.End(), next.Start()));
+						}
+						else
+						{
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+						}
+					}
+					else
+					{
+						bool flag2 = edge.ContainsPoint(point);
+						bool flag3 = next.ContainsPoint(point);
+						if (flag2)
+						{
+							list.Add(new Edge(edge.Start(), point));
+						}
+						else if (flag3)
+						{
+							if (edge.IsStartPoint(point))
+							{
+								list.Add(new Edge(edge.Start(), point));
+							}
+							else
+							{
+								list.Add(edge.Clone());
+								list.Add(new Edge(edge.End(), next.Start()));
+							}
+						}
+						else
+						{
+							list.Add(edge.Clone());
+							if (PointMath.Distance(edge.End(), next.Start()) < PathOutliner.Epsilon)
+							{
+								list.Add(new Edge(edge.End(), next.Start()));
+							}
+							else
+							{
+								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+							}
+						}
+					}
+				}
+				else if (edge.IsArc() && !next.IsArc())
+				{
+					if (noIntersection)
+					{
+						list.Add(edge.Clone());
+						// The tangent angle at the arc end is compared with the next line's angle.
+						// Within 1 degree, the pieces are treated as tangent and no corner is
+						// added.
+						double angle = PointMath.Angle(edge.Center(), edge.End()) + 90.0;
+						if (angle > 360.0)
+						{
+							angle -= 360.0;
+						}
+						if (Tolerances.Abs(angle - next.Angle()) > 1.0)
+						{
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+						}
+					}
+					else
+					{
+						bool flag2 = edge.ContainsPoint(point);
+						bool flag3 = next.ContainsPoint(point);
+						if (flag2 && flag3)
+						{
+							list.AddRange(this.CreateCorner(edge.Start(), point, edge.Center(), edge.IsClockwise(), width, right));
+						}
+						else if (flag2)
+						{
+							list.Add(edge.Clone());
+							if (next.IsStartPoint(point))
+							{
+								list.Add(new Edge(edge.End(), next.Start()));
+							}
+							else
+							{
+								list.Add(new Edge(edge.End(), point));
+							}
+						}
+						else if (flag3)
+						{
+							list.Add(edge.Clone());
+							list.Add(new Edge(edge.End(), point));
+						}
+						else
+						{
+							list.Add(edge.Clone());
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+						}
+					}
+				}
+				else
+				{
+					if (noIntersection)
+					{
+						list.Add(edge.Clone());
+						list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+					}
+					else
+					{
+						bool flag2 = edge.ContainsPoint(point);
+						bool flag3 = next.ContainsPoint(point);
+						if (flag2 == flag3)
+						{
+							list.AddRange(this.CreateCorner(edge.Start(), point, edge.Center(), edge.IsClockwise(), width, right));
+						}
+						else
+						{
+							list.Add(edge.Clone());
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+						}
+					}
+				}
+			}
+			// Every start is then forced onto the previous end, with the first start taken from
+			// the last end, so the loop is continuous even where the join left gaps.
+			ThreadHelper.CheckCancel();
+			if (list.Count > 1)
+			{
+				list[0].SetStart(list[list.Count - 1].End());
+			}
+			for (int r = 1; r < list.Count; r++)
+			{
+				list[r].SetStart(list[r - 1].End());
+			}
+			string message = StringDecoder.DecodeString3(1540053013);
+			TimeSpan timeSpan = DateTime.Now - now;
+			Logger2.Log(message + timeSpan.ToString());
+			return list;
+		}
+
+		/// <summary>
+		/// Builds the corner joining start to end around center. Sweeps under 1 degree or over 359
+		/// degrees become a straight edge. When tessellate is set (the right side), small or flat
+		/// arcs are turned into line pieces.
+		/// </summary>
+		private List<Edge> CreateCorner(Point start, Point end, Point center, bool clockwise, double width, bool tessellate)
+		{
+			List<Edge> list = new List<Edge>();
+			ArcSegment arc = new ArcSegment(start, end, center, clockwise);
+			if (arc.Angle() < 1.0 || arc.Angle() > 359.0)
+			{
+				list.Add(new Edge(start, end));
+				return list;
+			}
+			if (!tessellate)
+			{
+				list.Add(arc);
+				return list;
+			}
+			if (arc.Radius() < width || arc.Length() < width || PointMath.Distance(arc.MidPoint(), PointMath.MidPoint(start, end)) < PathOutliner.Epsilon)
+			{
+				list.AddRange(this.TessellateArc(arc));
+				return list;
+			}
+			list.Add(arc);
+			return list;
+		}
+
+		/// <summary>
+		/// Splits an arc into chords of angular step currentWidth / 5 / radius, converted to
+		/// degrees, or /2 when coarseArcs is set. With width 1 and radius 10, the step is about
+		/// 1.15 degrees. Sweeps that cross 0/360 are walked in two parts.
+		/// </summary>
+		private List<Edge> TessellateArc(ArcSegment arc)
+		{
+			List<Edge> list = new List<Edge>();
+			double num = PointMath.Angle(arc.Center(), ((Edge)arc).Start());
+			double num2 = PointMath.Angle(arc.Center(), arc.End());
+			double radius = arc.Radius();
+			double num3 = Tolerances.ToDegrees(PathOutliner.currentWidth / (double)(this.coarseArcs ? 2 : 5) / radius);
+			if (arc.IsClockwise())
+			{
+				if (num < num2)
+				{
+					double from = num;
+					double to = num + num3;
+					while (to < num2)
+					{
+						list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
+						from = to;
+						to += num3;
+					}
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+				}
+				else
+				{
+					double from = num;
+					double to = num + num3;
+					while (to < 360.0)
+					{
+						list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
+						from = to;
+						to += num3;
+					}
+					to = 0.0;
+					while (to < num2)
+					{
+						list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
+						from = to;
+						to += num3;
+					}
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+				}
+			}
+			else if (num > num2)
+			{
+				double from = num;
+				double to = num - num3;
+				while (to > num2)
+				{
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
+					from = to;
+					to -= num3;
+				}
+				list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+			}
+			else
+			{
+				double from = num;
+				double to = num - num3;
+				while (to > 0.0)
+				{
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
+					from = to;
+					to -= num3;
+				}
+				to = 360.0;
+				while (to > num2)
+				{
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
+					from = to;
+					to -= num3;
+				}
+				list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+			}
+			for (int i = 0; i < list.Count; i++)
+			{
+				// The points are built around the origin, so they are moved to the center with Y
+				// negated, matching the angle convention of the polar points. The outer endpoints
+				// are then snapped to the exact arc ends.
+				list[i].SetStart(new Point(arc.Center().X + list[i].Start().X, list[i].Start().Y));
+				list[i].SetStart(new Point(list[i].Start().X, arc.Center().Y - list[i].Start().Y));
+				list[i].SetEnd(new Point(arc.Center().X + list[i].End().X, list[i].End().Y));
+				list[i].SetEnd(new Point(list[i].End().X, arc.Center().Y - list[i].End().Y));
+			}
+			if (list.Count > 0)
+			{
+				list[0].SetStart(((Edge)arc).Start());
+				list[list.Count - 1].SetEnd(arc.End());
+			}
+			return list;
+		}
+
+		private Point PolarPoint(double radius, double angle)
+		{
+			return new Point(radius * Tolerances.CosDegrees(angle), radius * Tolerances.SinDegrees(angle));
+		}
+
+		/// <summary>
+		/// Picks the corner arc direction by testing whether a point 10 units from center, toward
+		/// the intersection, lies on a clockwise arc. Without exactly one intersection, it returns
+		/// fallback.
+		/// </summary>
+		private bool CornerDirection(Edge first, Edge second, Point center, bool fallback)
+		{
+			Point[] array = first.IntersectWith(second);
+			if (array.Length == 1)
+			{
+				Point p = PointMath.Polar(center, PointMath.Angle(center, array[0]), 10.0);
+				ArcSegment arc = new ArcSegment(first.End(), second.Start(), center, true);
+				return arc.ContainsPoint(p);
+			}
+			return fallback;
+		}
+
+		private bool NearlyEqual(double a, double b)
+		{
+			return Tolerances.Abs(a - b) < PathOutliner.Epsilon;
+		}
+
+		/// <summary>
+		/// Normalises a loop in place: each end is snapped to the next start, near-axis reversed
+		/// edges are squared up, short arcs are split or tessellated, concentric arcs and collinear
+		/// lines are merged, and edges shorter than min(width/2, 0.05) are removed. Every removal
+		/// steps i back, so the merged edge is checked again.
+		/// </summary>
+		private List<Edge> CleanSegments(List<Edge> run, double width)
+		{
+			double num = Math.Min(width / 2.0, 0.05);
+			for (int i = 0; i < run.Count; i++)
+			{
+				int num2 = i + 1;
+				if (i == run.Count - 1)
+				{
+					num2 = 0;
+				}
+				run[i].SetEnd(run[num2].Start());
+				if (run[i].IsReversed())
+				{
+					if (Tolerances.Abs(run[i].End().Y - run[i].Start().Y) < 0.01)
+					{
+						run[i].SetEnd(new Point(run[i].End().X, run[i].Start().Y));
+						run[num2].SetStart(new Point(run[num2].Start().X, run[i].Start().Y));
+					}
+					else if (Tolerances.Abs(run[i].End().X - run[i].Start().X) < 0.01)
+					{
+						run[i].SetEnd(new Point(run[i].Start().X, run[i].End().Y));
+						run[num2].SetStart(new Point(run[i].Start().X, run[num2].Start().Y));
+					}
+				}
+				if (run[i].IsArc())
+				{
+					if (run[i].Angle() != 360.0)
+					{
+						// An arc shorter than width becomes two lines through its midpoint. An arc
+						// with a short chord is tessellated, and i-- revisits the first new piece.
+						if (run[i].Length() < width)
+						{
+							Edge edge = new Edge(run[i].MidPoint(), run[i].End());
+							run[i] = new Edge(run[i].Start(), run[i].MidPoint());
+							run.Insert(i + 1, edge);
+						}
+						else if (run[i].ChordLength() < width)
+						{
+							List<Edge> collection = this.TessellateArc(run[i] as ArcSegment);
+							run.RemoveAt(i);
+							run.InsertRange(i, collection);
+							i--;
+							if (i == run.Count - 1)
+							{
+								num2 = 0;
+							}
+							else
+							{
+								num2 = i + 1;
+							}
+						}
+					}
+				}
+				if (i > -1 && i < run.Count)
+				{
+					if (!run[i].IsFullCircle() && !run[num2].IsFullCircle() && run[i].IsArc() && run[num2].IsArc())
+					{
+						if (PointMath.Distance(run[i].Center(), run[num2].Center()) < Tolerances.Epsilon)
+						{
+							run[num2].SetStart(run[i].Start());
+							run.RemoveAt(i);
+							i--;
+						}
+					}
+				}
+				if (i > -1 && i < run.Count && num2 < run.Count)
+				{
+					if (!run[i].IsArc() && !run[num2].IsArc())
+					{
+						bool merge = false;
+						if (this.NearlyEqual(run[i].Start().X, run[i].End().X) && this.NearlyEqual(run[i].Start().X, run[num2].End().X))
+						{
+							merge = true;
+						}
+						else if (this.NearlyEqual(run[i].Start().Y, run[i].End().Y) && this.NearlyEqual(run[i].Start().Y, run[num2].End().Y))
+						{
+							merge = true;
+						}
+						else
+						{
+							double num3 = run[i].Angle();
+							double num4 = run[num2].Angle();
+							double num5 = Tolerances.Abs(num3 - num4);
+							// Lines whose angles differ by under 1 degree, or are within 1 degree
+							// of opposite, count as collinear. An exact difference of 0 is caught
+							// only by the axis checks above.
+							if ((num5 > 0.0 && num5 < 1.0) || (num5 > 359.0 && num5 < 360.0) || (num5 > 179.0 && num5 < 181.0))
+							{
+								merge = true;
+							}
+						}
+						if (merge)
+						{
+							run[num2].SetStart(run[i].Start());
+							run.RemoveAt(i);
+							i--;
+						}
+					}
+				}
+				if (i > -1 && i < run.Count && run[i].Length() < num)
+				{
+					run[num2].SetStart(run[i].Start());
+					run.RemoveAt(i);
+					i--;
+				}
+			}
+			return run;
+		}
+
+		private List<Edge> CloneSegments(List<Edge> run)
+		{
+			List<Edge> list = new List<Edge>();
+			foreach (Edge edge in run)
+			{
+				list.Add(edge.Clone());
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// Splits self-crossing loops at intersection points. Each crossing cuts a loop into the
+		/// part between the two split points and the rest, and both parts are queued again. Loops
+		/// with no crossing are returned.
+		/// </summary>
+		private List<List<Edge>> SplitLoops(List<Edge> run)
+		{
+			DateTime now = DateTime.Now;
+			List<List<Edge>> list = new List<List<Edge>>();
+			bool flag = false;
+			int num = -1;
+			int num2 = -1;
+			List<List<Edge>> list2 = new List<List<Edge>>();
+			List<Edge> list3 = new List<Edge>(run);
+			list2.Add(list3);
+			for (int i = 0; i < list3.Count; i++)
+			{
+				list3[i].SetIndex(i);
+			}
+			// array marks source edges already checked against every other edge, so later passes
+			// skip them. It is indexed by the position set just above, which assumes pieces made
+			// by SplitAtPoint keep a valid index.
+			bool[] array = new bool[list3.Count];
+			while (list2.Count > 0)
+			{
+				ThreadHelper.CheckCancel();
+				flag = false;
+				num = (num2 = -1);
+				List<Edge> list5 = list2[0];
+				list2.RemoveAt(0);
+				for (int i = 0; i < list5.Count - 1 && !flag; i++)
+				{
+					Edge edge = list5[i];
+					for (int j = 0; j < list5.Count && !flag; j++)
+					{
+						bool flag2 = false;
+						if (edge.HasIndex())
+						{
+							flag2 = array[edge.Index()];
+						}
+						if (i != j && !flag2)
+						{
+							Edge edge2 = list5[j];
+							if (edge.GetBounds().IntersectsWith(edge2.GetBounds()))
+							{
+								// Neighbouring edges touch at a shared end, so only arc crossings
+								// away from that end count. Between two lines, neighbours are
+								// never split.
+								if (i == j - 1 || i == j + 1 || (i == 0 && j == list5.Count - 1))
+								{
+									if (edge.IsArc() || edge2.IsArc())
+									{
+										Point[] points = edge.IntersectWith(edge2);
+										foreach (Point point in points)
+										{
+											if (!edge.ContainsPoint(point) || !edge2.ContainsPoint(point))
+											{
+												continue;
+											}
+											bool atEnd = edge.IsEndPoint(point);
+											bool atEnd2 = edge2.IsEndPoint(point);
+											if (atEnd && atEnd2)
+											{
+												continue;
+											}
+											if (atEnd)
+											{
+												num = i;
+												Edge[] parts = edge2.SplitAtPoint(point);
+												list5.RemoveAt(j);
+												list5.InsertRange(j, parts);
+												num2 = j;
+											}
+											else if (atEnd2)
+											{
+												num = i + 1;
+												Edge[] parts = edge.SplitAtPoint(point);
+												list5.RemoveAt(i);
+												list5.InsertRange(i, parts);
+												num2 = j + 1;
+											}
+											else
+											{
+												Edge[] parts = edge.SplitAtPoint(point);
+												list5.RemoveAt(i);
+												list5.InsertRange(i, parts);
+												num = i + 1;
+												parts = edge2.SplitAtPoint(point);
+												list5.RemoveAt(j + 1);
+												list5.InsertRange(j + 1, parts);
+												num2 = j + 1;
+											}
+											flag = true;
+											break;
+										}
+									}
+								}
+								else
+								{
+									Point[] points = edge.IntersectWith(edge2);
+									foreach (Point point in points)
+									{
+										if (edge.ContainsPoint(point) && edge2.ContainsPoint(point))
+										{
+											flag = true;
+											int k = j;
+											Edge[] parts = edge.SplitAtPoint(point);
+											list5.RemoveAt(i);
+											list5.InsertRange(i, parts);
+											num = i + 1;
+											k++;
+											parts = edge2.SplitAtPoint(point);
+											list5.RemoveAt(k);
+											list5.InsertRange(k, parts);
+											num2 = k;
+											break;
+										}
+									}
+								}
+							}
+						}
+						if (j == list5.Count - 1 && !flag)
+						{
+							array[edge.Index()] = true;
+						}
+					}
+				}
+				if (num == -1)
+				{
+					list.Add(list5);
+				}
+				else
+				{
+					if (num2 < num)
+					{
+						int swap = num;
+						num = num2;
+						num2 = swap;
+					}
+					List<Edge> list6 = new List<Edge>();
+					list6.AddRange(list5.GetRange(num, num2 - num + 1));
+					list2.Add(list6);
+					list6 = new List<Edge>();
+					if (num2 < list5.Count - 1)
+					{
+						list6.AddRange(list5.GetRange(num2 + 1, list5.Count - num2 - 1));
+					}
+					if (num > 0)
+					{
+						list6.AddRange(list5.GetRange(0, num));
+					}
+					list2.Add(list6);
+				}
+			}
+			string message = StringDecoder.DecodeString2(1906432858);
+			TimeSpan timeSpan = DateTime.Now - now;
+			Logger2.Log(message + timeSpan.ToString());
+			return list;
+		}
+
+		/// <summary>
+		/// Drops loops whose bounding box area is below half a circle of radius width (pi * w^2 /
+		/// 2, about 1.57 for w = 1). On the right side, it also drops empty loops and loops wound
+		/// against the source. When more than one loop is left, it drops loops closer to the source
+		/// than width.
+		/// </summary>
+		private List<List<Edge>> FilterLoops(List<Edge> run, double width, bool right)
+		{
+			List<List<Edge>> list = this.SplitLoops(run);
+			DateTime now = DateTime.Now;
+			// A lone full circle skips all filtering.
+			if (list.Count == 1 && run.Count == 1 && run[0].IsFullCircle())
+			{
+				return list;
+			}
+			double num = width * width * 3.141592653589793 / 2.0;
+			for (int i = 0; i < list.Count; i++)
+			{
+				Rect rect = this.ComputeBounds(list[i]);
+				if (rect.Width * rect.Height < num)
+				{
+					list.RemoveAt(i);
+					i--;
+				}
+			}
+			if (right)
+			{
+				for (int i = 0; i < list.Count; i++)
+				{
+					if (list[i].Count == 0)
+					{
+						list.RemoveAt(i);
+						i--;
+					}
+					else if (this.IsClockwise(list[i]) != this.clockwise)
+					{
+						list.RemoveAt(i);
+						i--;
+					}
+				}
+			}
+			if (list.Count > 1)
+			{
+				for (int i = 0; i < list.Count; i++)
+				{
+					bool flag = list[i].Count == 2 && list[i][0].IsArc() && list[i][1].IsArc();
+					if (this.IsTooClose(list[i], this.segments, width, flag))
+					{
+						list.RemoveAt(i);
+						i--;
+					}
+				}
+			}
+			for (int i = 0; i < list.Count; i++)
+			{
+				list[i] = this.CleanSegments(list[i], width);
+			}
+			string message = StringDecoder.ResolveString(1017064802);
+			TimeSpan timeSpan = DateTime.Now - now;
+			Logger2.Log(message + timeSpan.ToString());
+			return list;
+		}
+
+		private bool IsTooClose(List<Edge> run, List<Edge> others, double distance, bool checkArcs)
+		{
+			// The allowance is 5% of the current width, so a loop counts as too close only below
+			// width minus that margin.
+			return this.IsTooCloseWithin(run, others, distance, checkArcs, 0.05 * PathOutliner.currentWidth);
+		}
+
+		private bool IsTooCloseWithin(List<Edge> run, List<Edge> others, double distance, bool checkArcs, double tolerance)
+		{
+			ThreadHelper.CheckCancel();
+			Rect a = this.ComputeBounds(run);
+			if (!this.bounds.IntersectsWith(a) && !a.IntersectsWith(this.bounds))
+			{
+				return false;
+			}
+			for (int i = 0; i < run.Count; i++)
+			{
+				if (this.SegmentTooClose(run[i], others, distance, checkArcs, tolerance))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Estimates closeness from endpoints and midpoints only, not true edge-to-edge distance,
+		/// except for the line-to-line case and the checkArcs test between the facing sides of two
+		/// arcs.
+		/// </summary>
+		private bool SegmentTooClose(Edge segment, List<Edge> others, double distance, bool checkArcs, double tolerance)
+		{
+			List<Point> list = new List<Point>();
+			double num = tolerance;
+			ThreadHelper.CheckCancel();
+			foreach (Edge edge in others)
+			{
+				list.Clear();
+				if (!segment.IsArc() && !edge.IsArc())
+				{
+					double num2 = edge.DistanceTo(segment.Start());
+					double num3 = edge.DistanceTo(segment.End());
+					double num4 = segment.DistanceTo(edge.Start());
+					double num5 = segment.DistanceTo(edge.End());
+					double num6 = Math.Min(Math.Min(Math.Min(num2, num3), num4), num5);
+					if (num6 < distance - num)
+					{
+						return true;
+					}
+				}
+				else if (segment is ArcSegment && !(edge is ArcSegment))
+				{
+					if (PointMath.Distance(segment.Start(), edge.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.Start(), edge.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.End(), edge.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.End(), edge.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.MidPoint(), edge.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.MidPoint(), edge.End()) < distance - num)
+					{
+						return true;
+					}
+					double num7 = edge.DistanceTo(segment.Start());
+					double num8 = edge.DistanceTo(segment.End());
+					double num9 = edge.DistanceTo(segment.MidPoint());
+					double num10 = Math.Min(num7, Math.Min(num8, num9));
+					if (num10 < distance - num)
+					{
+						return true;
+					}
+				}
+				else if (!(segment is ArcSegment) && edge is ArcSegment)
+				{
+					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.Start(), segment.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.End(), segment.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.End(), segment.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.MidPoint(), segment.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.MidPoint(), segment.End()) < distance - num)
+					{
+						return true;
+					}
+					double num11 = segment.DistanceTo(edge.Start());
+					double num12 = segment.DistanceTo(edge.End());
+					double num13 = segment.DistanceTo(edge.MidPoint());
+					double num14 = Math.Min(num11, Math.Min(num12, num13));
+					if (num14 < distance - num)
+					{
+						return true;
+					}
+				}
+				else if (segment is ArcSegment && edge is ArcSegment)
+				{
+					if (checkArcs)
+					{
+						if (segment.Center() != edge.Center() && segment.IsClockwise() == edge.IsClockwise())
+						{
+							// gap is the distance between the circles outside each other. A hit
+							// also needs the line between the centers to cross both arcs.
+							double gap = PointMath.Distance(segment.Center(), edge.Center()) - (segment.Radius() + edge.Radius());
+							if (gap >= 0.0 && gap < distance - num)
+							{
+								Edge link = new Edge(segment.Center(), edge.Center());
+								Point[] array = link.IntersectWith(segment);
+								foreach (Point point in array)
+								{
+									if (segment.ContainsPoint(point))
+									{
+										Point[] array2 = link.IntersectWith(edge);
+										foreach (Point point2 in array2)
+										{
+											if (edge.ContainsPoint(point2))
+											{
+												return true;
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.Start(), segment.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.End(), segment.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.End(), segment.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.MidPoint(), segment.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(edge.MidPoint(), segment.End()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.MidPoint(), edge.Start()) < distance - num)
+					{
+						return true;
+					}
+					if (PointMath.Distance(segment.MidPoint(), edge.End()) < distance - num)
+					{
+						return true;
+					}
+					// Two arcs that cross count as too close whatever their distance.
+					Point[] array3 = segment.IntersectWith(edge);
+					for (int i = 0; i < array3.Length; i++)
+					{
+						Point point = array3[i];
+						if (segment.ContainsPoint(point) && edge.ContainsPoint(point))
+						{
+							return true;
+						}
+					}
+				}
+			}
+			return false;
+		}
+
+		private bool IsClockwise(List<Edge> run)
+		{
+			if (run.Count == 1)
+			{
+				if (run[0].IsArc())
+				{
+					return run[0].IsClockwise();
+				}
+			}
+			// Shoelace sum over the edge endpoints only; arc bulges are ignored. Negative means
+			// clockwise in this convention.
+			return this.SignedArea(run) < 0.0;
+		}
+
+		private double SignedArea(List<Edge> run)
+		{
+			double num = 0.0;
+			int i = 0;
+			while (i < run.Count)
+			{
+				num += run[i].Start().X * run[i].End().Y;
+				num -= run[i].End().X * run[i].Start().Y;
+				i++;
+			}
+			return num / 2.0;
+		}
+
+		/// <summary>
+		/// Besides the test, this closes a gap under 10 * Epsilon by appending a short edge.
+		/// </summary>
+		private bool IsClosed(List<Edge> run)
+		{
+			if (run.Count == 1)
+			{
+				if (run[0].IsFullCircle())
+				{
+					return true;
+				}
+			}
+			if (run.Count > 0 && run[0].Start() == run[run.Count - 1].End())
+			{
+				return true;
+			}
+			if (run.Count > 0 && PointMath.Distance(run[0].Start(), run[run.Count - 1].End()) < PathOutliner.Epsilon * 10.0)
+			{
+				run.Add(new Edge(run[run.Count - 1].End(), run[0].Start()));
+				return true;
+			}
+			return false;
+		}
+
+		private void CloseLoops(List<List<Edge>> runs)
+		{
+			foreach (List<Edge> run in runs)
+			{
+				this.CloseLoop(run);
+			}
+		}
+
+		private void CloseLoop(List<Edge> run)
+		{
+			if (run.Count > 0 && !this.IsClosed(run))
+			{
+				run.Add(new Edge(run[run.Count - 1].End(), run[0].Start()));
+			}
+		}
+
+		public static int PassCount = 4;
+
+		public static double Epsilon = 1E-06;
+
+		public static double SampleScale = 100.0;
+
+		public static double LimitFactor = 2.0;
+
+		private List<Edge> segments;
+
+		private List<List<Edge>> leftContours;
+
+		private List<List<Edge>> rightContours;
+
+		private bool clockwise;
+
+		private Rect bounds;
+
+		private bool autoScale;
+
+		/// <summary>
+		/// Static, so concurrent outliners share the last width, which TessellateArc and IsTooClose
+		/// read.
+		/// </summary>
+		private static double currentWidth;
+
+		private bool coarseArcs = false;
+	}
+}

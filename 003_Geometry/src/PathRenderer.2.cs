@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+	public class PathRenderer : IDisposable
+	{
+		public bool IsActive
+		{
+			set
+			{
+				this.isActive = value;
+			}
+		}
+
+		public PathRenderer(GeometryManager manager)
+		{
+			this.points = new List<Point3D>();
+			this.manager = manager;
+			this.scale = 1.0;
+			this.color = PlotSeries.PickColor(393, 415);
+			this.RebuildSegment();
+		}
+
+		public void Dispose()
+		{
+			this.manager.ReleaseSegment(this.segment);
+		}
+
+		public void SetPoints(List<Point3D> points, bool active = false)
+		{
+			// The list is stored, not copied, so later changes the caller makes to it appear on
+			// the next Redraw.
+			this.points = points;
+			this.isActive = active;
+		}
+
+		public void Redraw()
+		{
+			if (this.isActive)
+			{
+				// The vertices are sized from the device scale, so they are rebuilt whenever that
+				// value changes and the markers keep a constant size on screen.
+				if (this.scale != this.manager.Device().ႤႰႤ().ႨႠႨ())
+				{
+					this.RebuildSegment();
+				}
+				foreach (Point3D point in this.points)
+				{
+					this.manager.Device().ႤႰႠ();
+					this.manager.Device().ႤႷႠ();
+					this.manager.Device().ႼႠ(point);
+					this.manager.Device().ႼႠ(this.manager.Device().ႤႰႤ().ႨႠႤ());
+					this.manager.Device().ႨႣ(this.scale, this.scale, 0.0);
+					this.manager.Device().ႤႨႨ();
+					this.manager.SetTopology(this.segment, this.manager.Device().ႤႤႷ());
+					this.manager.Device().ႤႭႨ();
+				}
+			}
+		}
+
+		private void RebuildSegment()
+		{
+			// Releases the previous buffer before a new one is created, so rebuilding after a zoom
+			// change does not leak it. In the constructor this also runs once before any segment
+			// exists.
+			this.Dispose();
+			ColoredVertex[] vertices = this.BuildVertices();
+			this.segment = this.manager.CreateVertexSegment(vertices.Length, this.manager.Device().ႤႤႣ(), false);
+			this.manager.UploadData<ColoredVertex>(this.segment, vertices);
+		}
+
+		private ColoredVertex[] BuildVertices()
+		{
+			this.scale = this.manager.Device().ႤႰႤ().ႨႠႨ();
+			// The radius shrinks as the scale grows. For example, a scale of 2.0 gives a radius of
+			// 5.0 and a scale of 0.5 gives 20.0.
+			double num = 10.0 / this.scale;
+			List<double[]> outline = CurveMath.Ⴄ(0.0, 0.0, num, 0.5);
+			ColoredVertex[] array = new ColoredVertex[outline.Count];
+			for (int i = 0; i < outline.Count; i++)
+			{
+				array[i] = new ColoredVertex(new Point3D(outline[i][0], outline[i][1], 0.0), this.color);
+			}
+			return array;
+		}
+
+		private List<Point3D> points;
+
+		private GeometryManager manager;
+
+		private BufferSlot segment;
+
+		private double scale;
+
+		private Color color;
+
+		private bool isActive;
+	}
+}

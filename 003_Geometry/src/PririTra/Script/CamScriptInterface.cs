@@ -1,0 +1,29 @@
+using Geometry;
+namespace PririTra.Script
+{
+    /**
+     * Use this class to control the program.
+     */
+	public class CamScriptInterface
+    {
+        private ToolpathGenerator cam2d;
+
+        public CamScriptInterface(ToolpathGenerator cam)
+        {
+            this.cam2d = cam;
+        }
+
+        /// <summary>
+        /// Each argument is written as its own entry. A null argument is written as the text "null"
+        /// instead of throwing.
+        /// </summary>
+        public void log(params object[] data)
+        {
+            foreach (object d in data)
+                if (d != null)
+                    FileLogger.Write(new object[] { d.ToString() });
+                else
+                    FileLogger.Write(new object[] { "null" });
+        }
+    }
+}

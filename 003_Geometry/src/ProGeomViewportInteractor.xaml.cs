@@ -1,0 +1,269 @@
+using Geometry;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+using Point = System.Windows.Point;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+    public partial class SelectionCanvas : StyledTextControl, IEditable
+    {
+
+        public void OnDetach(object sender, EventArgs e)
+        {
+            // Nothing is redrawn while NeedsRefresh is set.
+            if (NeedsRefresh)
+                return;
+
+            // Default bounds are taken from the view before Reset, which would otherwise change
+            // them.
+            DrawingItem.DefaultBounds = BackgroundBrush.ViewBounds;
+            BackgroundBrush.Reset();
+
+            if (ColorScheme != null)
+                ColorScheme.ႷႰ();
+
+            if (IsPinned)
+            {
+                foreach (PrintSettings settings in ActiveTool.GetRootGroup())
+                {
+                    settings.Canvas = SceneCanvas;
+                    if (CurrentViewMode == (ViewState)23)
+                        settings.Translate(MotionDevice.ႤႷ(ref box, 704, 676), Utilities.GetY(ref box, 749, 685));
+                    else
+                        settings.ClearDrawing();
+                }
+            }
+
+            if (SidePanel != null)
+                SidePanel.ႨႤ();
+
+            HudOverlay.ႨႤ();
+
+            // Markers are refreshed only while a path trigger exists or the pointer hovers, and
+            // never in view mode 1.
+            if ((ArmTrigger != null || IsHovering) && CurrentViewMode != (ViewState)1)
+            {
+                LeftMarker.ႨႤ();
+                RightMarker.ႨႤ();
+            }
+
+            if (ActiveTool.ႤႼ())
+            {
+                bool allowOverlap;
+                // A single tool element always allows overlap; several allow it only when Control
+                // is held and the control is loaded.
+                if (ActiveTool.ႤႣ().Count == 1)
+                    allowOverlap = true;
+                else if (ActiveTool.ႤႣ().Count > 1 && (ZigzagPattern.ReadModifierKeys(192, 194) & ModifierKeys.Control) == ModifierKeys.Control)
+                    allowOverlap = IsLoaded;
+                else
+                    allowOverlap = false;
+
+                DrawingItem.AllowOverlap = allowOverlap;
+                ActiveTool.ႤႨ().ႤႠႨ();
+                // The second call runs only after AllowOverlap has been set above, so it sees this
+                // pass's value.
+                if (DrawingItem.AllowOverlap)
+                    ActiveTool.ႤႨ().ႤႠႣ();
+            }
+
+            if (RootItem != null)
+                RootItem.Refresh2();
+
+            foreach (DrawingItem item in ItemList)
+                item.Refresh2();
+
+            DataSource.ႰႰ();
+
+            if (Selection != null)
+                Selection.Render();
+
+            XAxis.ႨႤ();
+            YAxis.ႨႤ();
+            StartHandle.ႨႤ();
+            EndHandle.ႨႤ();
+
+            if ((IsEnabledState || IsLocked) && !IsAnimating)
+                ActiveOverlay.ႨႤ();
+
+            if (ArmTrigger != null)
+                ArmTrigger.PaintPoint(CameraTarget, ActiveTool.ႤႳ().ႤႠႨ(), RootNode);
+
+            // ForegroundBrush is cast to ClusterBuilder unchecked; a different type throws
+            // InvalidCastException here.
+            ClusterBuilder builder = (ClusterBuilder)(object)ForegroundBrush;
+            if (builder.GetActiveChild() != null && builder.GetActiveChild().ႭႣ() == (ElementKind)13)
+                builder.GetActiveChild().ႨႠ();
+
+            if (builder.GetActiveChild() != null && builder.GetActiveChild().ႭႣ() == (ElementKind)18)
+                builder.GetActiveChild().ႨႠ();
+
+            WireframeLayer.Draw();
+            Hint.DrawStrokes();
+        }
+
+        /// <summary>
+        /// Disposes the previous root item before replacing it; passing null only disposes.
+        /// </summary>
+        private void SetFocusedNode(DrawingItem node)
+        {
+            if (RootItem != null)
+                RootItem.Dispose();
+            RootItem = node;
+        }
+
+        public void OnMouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        {   
+            // Leaving the canvas ends both left-drag and right-button state, so a release outside
+            // the control cannot leave them stuck on.
+            BackgroundBrush.IsCapturing = (IsDragging = false);
+            BackgroundBrush.IsEnabled = (IsDirty = false);
+        }
+
+        public void OnMouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+        }
+
+        public void OnLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // Mouse input is handled only while isBusy is true.
+            if (!isBusy)
+                return;
+
+            if (ForegroundBrush.Ⴜ())
+                return;
+
+            // Both flags come from the live button states in the event, so a press of either
+            // button updates each.
+            BackgroundBrush.IsCapturing = (IsDragging = (Gauge.GetLeftButtonState(e, 474, 471) == MouseButtonState.Pressed));
+            BackgroundBrush.IsEnabled = (IsDirty = (ActivationWindow.GetRightButtonState(e, 276, 313) == MouseButtonState.Pressed));
+        }
+
+        public void OnLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (!isBusy)
+                return;
+
+            if (ForegroundBrush.Ⴜ())
+                return;
+
+            BackgroundBrush.IsCapturing = (IsDragging = (Gauge.GetLeftButtonState(e, 128, 141) == MouseButtonState.Pressed));
+            BackgroundBrush.IsEnabled = (IsDirty = (ActivationWindow.GetRightButtonState(e, 782, 803) == MouseButtonState.Pressed));
+
+        }
+
+        public void OnRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!isBusy)
+                return;
+
+            if (ForegroundBrush.Ⴜ())
+                return;
+
+            BackgroundBrush.IsEnabled = (IsDirty = true);
+            Surface.ႨႭႨ();
+            // Press position is kept to measure the release distance in OnRightButtonUp.
+            LastPoint = MousePositionHelper.Ⴗ(e, sender as Control, 255, 128);
+        }
+
+
+        public void OnRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (!isBusy)
+                return;
+
+            if (ForegroundBrush.Ⴜ())
+                return;
+
+            BackgroundBrush.IsEnabled = (IsDirty = false);
+            IsEnabledState = false;
+
+            // Right-button release within 10 units of where the right button went down counts as a
+            // click, not a drag, and clears pending state; farther releases keep state so a
+            // right-drag view move is not undone.
+            double distance = PointMath.Ⴈ(MousePositionHelper.Ⴗ(e, sender as Control, 594, 557), LastPoint);
+            if (distance < 10d)
+                ClearState();
+        }
+
+        public void Reset()
+        {
+            ClearState();
+            ClearState();
+        }
+
+
+        private void ClearState()
+        {
+            RequestClear();
+
+            if (ArmTrigger != null)
+            {
+                // CurrentStep of -1 with at least two points marks a finished path: its last
+                // segment becomes SecondaryNode and the trigger is reset but kept for reuse.
+                if (ArmTrigger.CurrentStep == -1 && ArmTrigger.Points.Count > 1)
+                {
+                    ActiveTool.ႨႰ();
+                    List<DrawingItem> segments = ArmTrigger.QuerySegments(ActiveTool.ႤႳ());
+                    SecondaryNode = segments.Last();
+                    ArmTrigger.Reset();
+                }
+                else if (ArmTrigger.IsAborted && ArmTrigger.Points.Count > 0)
+                {
+                    ArmTrigger.Reset();
+                }
+                else
+                {
+                    ArmTrigger.Reset();
+                    ArmTrigger = null;
+                }
+            }
+            else
+                NodeList.Clear();
+
+            LeftMarker.SetEndpoints(new Point3D(0, 0, 0), new Point3D(0, 0, 0));
+            RightMarker.SetEndpoints(new Point3D(0, 0, 0), new Point3D(0, 0, 0));
+
+            SetFocusedNode(null);
+            ItemList.Clear();
+            CurrentViewMode = (ViewState)0;
+            Selection = null;
+
+            // Background-changed is raised only once no path trigger remains, so a kept trigger
+            // does not fire it.
+            if (ArmTrigger == null)
+                OnBackgroundChanged(EventArgs.Empty);
+
+            ActiveTool.ClearActiveEditor();
+            DataSource.NextInstanceId();
+            TickerLabel.ႭႤ();
+
+            ShowTitle = false;
+            ShowTicks = false;
+
+            WireframeLayer.SetIsActive(false);
+
+            Surface.ႨႭႨ();
+        }
+
+        public void OnMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            if (!isBusy)
+                return;
+
+            if (ActiveTool.Ⴜ())
+                return;
+
+            // Wheel delta is applied to the unit scale, then the surface is redrawn.
+            BackgroundBrush.RecalculateUnitScale(RecordCollection.GetWheelDelta(e, 517, 575), true);
+            Surface.ႨႭႨ();
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using CadInterface;
+using System.Windows.Media;
+
+using System.Security;
+using System.Windows;
+using System.Collections.Generic;
+using System.Windows.Media.Media3D;
+using PririTra.Script;
+
+using SlimDX.Direct3D9;
+using SlimDX;
+
+
+namespace Geometry
+{
+	/// <summary>
+	/// Builds a scaled sphere-like surface from latitude bands, with one list of positions and one
+	/// of unit normals.
+	/// </summary>
+	public class RibbonMeshBuilder : MeshBuilder
+	{
+		private double scale;
+		private double segmentCount;
+		private double stepCount;
+
+		public void SetSegmentCount(int count)
+		{
+			this.segmentCount = count;
+		}
+		public void SetStepCount(int count)
+		{
+			this.stepCount = count;
+		}
+		public RibbonMeshBuilder(GeometryManager manager) : base(manager)
+		{
+			// Both counts default to 36.
+			this.segmentCount = (this.stepCount = 36.0);
+		}
+		public override void Initialize()
+		{
+			List<SlimDX.Vector3> vertexList = default(List<SlimDX.Vector3>);
+			List<SlimDX.Vector3> normalList = default(List<SlimDX.Vector3>);
+			int ring = default(int);
+			double latitude0 = default(double);
+			double latitude1 = default(double);
+			double cos0 = default(double);
+			double cos1 = default(double);
+			double sin0 = default(double);
+			double sin1 = default(double);
+			bool first = default(bool);
+			int step = default(int);
+			double longitude = default(double);
+			double x0 = default(double);
+			double z0 = default(double);
+			double x1 = default(double);
+			double z1 = default(double);
+			GeometryBuffer2 face = default(GeometryBuffer2);
+			faces.Clear();
+			positions.Clear();
+			normals.Clear();
+			vertexList = new List<SlimDX.Vector3>();
+			normalList = new List<SlimDX.Vector3>();
+			ring = 0;
+			while (ring < this.segmentCount)
+			{
+				// Latitudes run from -π/2 to π/2 in segmentCount bands; with 36 bands each one
+				// spans 5 degrees.
+				latitude0 = -1.5707963267948966 + (double)ring * Math.PI / this.segmentCount;
+				latitude1 = latitude0 + Math.PI / this.segmentCount;
+				cos0 = Math.Cos(latitude0);
+				cos1 = Math.Cos(latitude1);
+				sin0 = Math.Sin(latitude0);
+				sin1 = Math.Sin(latitude1);
+				first = true;
+				// Steps start at half of stepCount and go up to stepCount inclusive, so each band
+				// covers longitudes from π to 2π. With 36 steps that is 19 samples, or 38 vertices
+				// per band.
+				step = (int)this.stepCount / 2;
+				while (step <= this.stepCount)
+				{
+					longitude = (double)step * 2 * Math.PI / this.stepCount;
+					x0 = cos0 * Math.Cos(longitude);
+					z0 = cos0 * Math.Sin(longitude);
+					x1 = cos1 * Math.Cos(longitude);
+					z1 = cos1 * Math.Sin(longitude);
+					// Alternates the lower and upper vertex order on each step; the face loop
+					// below depends on this order.
+					if (first)
+					{
+						normalList.Add(new SlimDX.Vector3((float)x0, (float)sin0, (float)z0));
+						vertexList.Add(new SlimDX.Vector3((float)(this.scale * x0), (float)(this.scale * sin0), (float)(this.scale * z0)));
+						normalList.Add(new SlimDX.Vector3((float)x1, (float)sin1, (float)z1));
+						vertexList.Add(new SlimDX.Vector3((float)(this.scale * x1), (float)(this.scale * sin1), (float)(this.scale * z1)));
+					}
+					else
+					{
+						normalList.Add(new SlimDX.Vector3((float)x1, (float)sin1, (float)z1));
+						vertexList.Add(new SlimDX.Vector3((float)(this.scale * x1), (float)(this.scale * sin1), (float)(this.scale * z1)));
+						normalList.Add(new SlimDX.Vector3((float)x0, (float)sin0, (float)z0));
+						vertexList.Add(new SlimDX.Vector3((float)(this.scale * x0), (float)(this.scale * sin0), (float)(this.scale * z0)));
+					}
+					first = !first;
+					step++;
+				}
+				ring++;
+			}
+			ring = 0;
+			// Triangles are taken from the whole vertex list without breaking at band edges, so
+			// consecutive bands are joined. The last four vertices start no pair of faces.
+			while (ring < vertexList.Count - 4)
+			{
+				face = new GeometryBuffer2();
+				faces.Add(face);
+				face.Corner1 = vertexList[ring];
+				face.Corner4 = normalList[ring];
+				face.Corner2 = vertexList[ring + 1];
+				face.Corner5 = normalList[ring + 1];
+				face.Corner3 = vertexList[ring + 2];
+				face.Corner6 = normalList[ring + 2];
+				face = new GeometryBuffer2();
+				faces.Add(face);
+				face.Corner1 = vertexList[ring + 2];
+				face.Corner4 = normalList[ring + 2];
+				face.Corner2 = vertexList[ring + 3];
+				face.Corner5 = normalList[ring + 3];
+				face.Corner3 = vertexList[ring];
+				face.Corner6 = normalList[ring];
+				ring += 2;
+			}
+			base.Initialize();
+		}
+		public void SetScale(double scale)
+		{
+			this.scale = scale;
+		}
+	}
+}

@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+    public class RouteConnector : DecoderBase
+    {
+        BufferSlot arrowSegment;
+        BufferSlot labelSegment;
+        TextRenderer textRenderer;
+        string labelText;
+        Rect labelBounds;
+        double viewScale;
+        Shape2 targetShape;
+        string formatText;
+
+        LayoutState style;
+        public LayoutState GetStyle()
+        {
+            return style;
+        }
+        public void SetStyle(LayoutState value)
+        {
+            style = value;
+        }
+
+        public RouteConnector(GeometryManager manager) : base(manager)
+        {
+            rb = manager.CreateVertexSegment(2, manager.Device().ႤႤႣ(), false);
+            manager.UploadData(rb, new ColoredVertex[]{
+                new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(26, 72)),
+                new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(336, 258)),
+           });
+            re = false;
+            rc = -1;
+            textRenderer = manager.Device().ႨႤႥ(new System.Drawing.Font("Arial", 3.5f, System.Drawing.GraphicsUnit.Millimeter));
+        }
+        /// <summary>
+        /// Releases every segment this step created, as well as the text renderer.
+        /// </summary>
+        public override void Dispose()
+        {
+            ra.ReleaseSegment(rb);
+            ra.ReleaseSegment(arrowSegment);
+            ra.ReleaseSegment(labelSegment);
+            textRenderer.Dispose();
+        }
+        public override ColorChangedArgs CreateOptions()
+        {
+            ColorChangedArgs options;
+            options = new ColorChangedArgs();
+            options.Text = Localizer.ResourceLookup.Ⴈ("Synchronize to filled area");
+            options.IsRefresh = true;
+            return options;
+        }
+        protected override void Rebuild()
+        {
+            // Clears the picked shape and the placed points and resets the leader to a two-vertex
+            // placeholder, so the next placement starts over.
+            targetShape = null;
+            qz.Clear();
+            ra.ReleaseSegment(rb);
+            ra.ReleaseSegment(labelSegment);
+            rb = ra.CreateVertexSegment(2, ra.Device().ႤႤႣ(), false);
+            ra.UploadData(rb, new ColoredVertex[]{
+                new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(597, 519)),
+                new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(179, 225)),
+            });
+        }
+        public override void PlaceLabel(Point3D point, Shape2 shape)
+        {
+            // Snapping and label text are fixed only by the first placement; later points extend
+            // the leader and keep the text chosen here.
+            if (qz.Count == 0)
+            {
+                if (shape != null)
+                {
+                    targetShape = shape;
+                    Point3D[] hits;
+                    if (shape.Layout() == ShapeKind.Circle)
+                    {
+                        RoundHandle circle = (RoundHandle)shape;
+                        formatText = "Filled.";
+                        this.labelText = (circle.Radius * 2).ToString(formatText);
+                        hits = new Line2(circle.Center, point).IntersectCircle(circle.Center, circle.Radius);
+                        // Of the two points where the line from the center through the pick point
+                        // crosses the circle, the nearer one is kept, so the leader starts on the
+                        // rim on the side the user picked.
+                        if (PointMath.Ⴅ(point, hits[0]) < PointMath.Ⴅ(point, hits[1]))
+                            point = hits[0];
+                        else
+                            point = hits[1];
+                    }
+                    else if (shape.Layout() == ShapeKind.Arc)
+                    {
+                        ArcShape3 arc = (ArcShape3)shape;
+                        formatText = "Vertical line.";
+                        this.labelText = arc.Radius.ToString(formatText);
+                        // Same snapping as for circles, measured from the arc's pivot; the label
+                        // text is the radius, not the diameter.
+                        hits = new Line2(arc.Pivot, point).IntersectCircle(arc.Pivot, arc.Radius);
+                        if (PointMath.Ⴅ(point, hits[0]) < PointMath.Ⴅ(point, hits[1]))
+                            point = hits[0];
+                        else
+                            point = hits[1];
+                    }
+                    else if (shape.Layout() == ShapeKind.Line)
+                    {
+                        formatText = "Line.";
+                        this.labelText = ((AngledLine)shape).Rotation().ToString(formatText);
+                        // A line has no rim to snap to, so the pick point is projected onto the
+                        // line through its first two points.
+                        point = new Line2(shape.Points2()[0], shape.Points2()[1]).ProjectPoint(point);
+                    }
+                    else
+                    {
+                        labelText = "Extending towards an edge.";
+                    }
+                }
+                else
+                {
+                    labelText = "Cut.";
+                }
+            }
+            // Gives the label a name even when no shape-specific branch ran, since
+            // BuildRenderItems always passes formatText to the label.
+            if (formatText == null)
+                formatText = "Snap to intersection.";
+            base.PlaceLabel(point, shape);
+        }
+        ColoredVertex[] BuildArrow(Point3D tip, Point3D tail, Color color)
+        {
+            ColoredVertex[] vertices;
+            double angle;
+            Point3D basePoint;
+            double length;
+            vertices = new ColoredVertex[3];
+            length = 3.0 * CurveMath.ic;
+            angle = PointMath.Ⴐ(tip, tail);
+            // The arrow base lies 3 units back from the tip toward the tail, and the two side
+            // corners sit 1.5 units to each side of it, so the head is 3 long and 3 wide.
+            basePoint = PointMath.Ⴐ(tip, tail, length);
+            vertices[0] = new ColoredVertex(tip, color);
+            vertices[1] = new ColoredVertex(PointMath.Ⴃ(basePoint, angle + 90, 1.5 * CurveMath.ic), color);
+            vertices[2] = new ColoredVertex(PointMath.Ⴃ(basePoint, angle - 90, 1.5 * CurveMath.ic), color);
+            return vertices;
+        }
+        void UpdateBuffers(Point3D point, Color color)
+        {
+            ColoredVertex[] vertices;
+            ra.ReleaseSegment(rb);
+            // Holds every placed point plus the live cursor point as the last vertex, so the
+            // leader follows the mouse before the next click.
+            rb = ra.CreateVertexSegment(qz.Count + 1, ra.Device().ႤႤႣ(), false);
+            vertices = new ColoredVertex[qz.Count + 1];
+            for (int i = 0; i < qz.Count; i++)
+                vertices[i] = new ColoredVertex(qz[i], color);
+            vertices[vertices.Length - 1] = new ColoredVertex(point, color);
+            ra.UploadData(rb, vertices);
+            ra.ReleaseSegment(labelSegment);
+            labelSegment = ra.CreateVertexSegment(2, ra.Device().ႤႤႣ(), false);
+            ra.UploadData(labelSegment, BuildLabelBox(point, color));
+
+            // With two or more placed points the arrowhead points from the first point toward the
+            // second; with one point Draw builds it toward the cursor instead.
+            if (qz.Count > 1)
+            {
+                ra.ReleaseSegment(arrowSegment);
+                arrowSegment = ra.CreateVertexSegment(6, ra.Device().ႤႤႣ(), false);
+                ra.UploadData(arrowSegment, BuildArrow(qz[0], qz[1], color));
+            }
+        }
+        ColoredVertex[] BuildLabelBox(Point3D point, Color color)
+        {
+            Point3D anchor;
+            Matrix transform;
+            Point3D topLeft, bottomRight;
+            ColoredVertex[] vertices;
+            anchor = new Point3D(point.X, point.Y + CurveMath.ic, 0);
+            transform = Matrix.Identity;
+            labelBounds = textRenderer.MeasureText(labelText);
+            // Measured text size comes back scaled by the view factor; dividing by it brings the
+            // box into drawing units so it stays around the text at any zoom.
+            labelBounds.Scale(1.0 / ra.Device().ႤႰႤ().ႨႠႨ(), 1.0 / ra.Device().ႤႰႤ().ႨႠႨ());
+            // Centers the box horizontally on the anchor and puts its bottom edge at the anchor,
+            // matching the offsets used when the text is drawn in Draw.
+            transform.Translate(-labelBounds.Width / 2, -labelBounds.Height);
+            transform.Translate(anchor.X, anchor.Y);
+            labelBounds.Transform(transform);
+            topLeft = PointMath2.Ⴃ(labelBounds.TopLeft);
+            bottomRight = PointMath2.Ⴃ(labelBounds.BottomRight);
+            // Widens the frame to reach the leader end point and shifts it down by one unit, the
+            // same unit the anchor was raised by.
+            topLeft = new Point3D(Math.Min(topLeft.X, point.X), topLeft.Y - CurveMath.ic, 0);
+            bottomRight = new Point3D(Math.Max(bottomRight.X, point.X), bottomRight.Y - CurveMath.ic, 0);
+            vertices = new ColoredVertex[]
+            {
+                new ColoredVertex(topLeft, color),
+                new ColoredVertex(bottomRight, color),
+            };
+            return vertices;
+        }
+        public override void Draw(Point3D point, Color color, Shape2 shape)
+        {
+            // Nothing is drawn before the first point is placed.
+            if (qz.Count == 0)
+                return;
+            // The font is rebuilt only when the view scale changes, so text size follows the zoom
+            // without making a new renderer every frame.
+            if (viewScale != ra.Device().ႤႰႤ().ႨႠႨ())
+            {
+                viewScale = ra.Device().ႤႰႤ().ႨႠႨ();
+                textRenderer.Dispose();
+                textRenderer = ra.Device().ႨႤႥ(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
+            }
+
+            textRenderer.SetIsEnabled(false);
+            this.UpdateBuffers(point, color);
+            ra.SetTopology(rb, ra.Device().ႤႤႷ());
+            if (qz.Count == 1)
+            {
+                ra.ReleaseSegment(arrowSegment);
+                arrowSegment = ra.CreateVertexSegment(6, ra.Device().ႤႤႣ(), false);
+                ra.UploadData(arrowSegment, BuildArrow(qz[0], point, color));
+            }
+            ra.SetOffsetRange(arrowSegment, ra.Device().ႤႤႨ(), 0, 1);
+            ra.SetOffsetRange(labelSegment, ra.Device().ႤႨႼ(), 0, 1);
+
+            Point3D anchor;
+            SlimDX.Vector2 screenPoint;
+            Matrix3D textTransform;
+            anchor = new Point3D(point.X, point.Y + CurveMath.ic, 0);
+            screenPoint = ra.Device().ႤႰႤ().ႰႥ(anchor.X, anchor.Y);
+            textTransform = Matrix3D.Identity;
+            textTransform.Translate(new Vector3D(screenPoint.X, screenPoint.Y, 0));
+            labelBounds = textRenderer.MeasureText(labelText);
+            textRenderer.SetWorldMatrix(textTransform);
+            textRenderer.DrawTextAt(labelText, color, -labelBounds.Width / 2, -labelBounds.Height);
+        }
+        public override List<Shape2> BuildRenderItems(ElementGroup group)
+        {
+            TextLabel label;
+            List<Shape2> items;
+            items = new List<Shape2>();
+            label = new TextLabel("Fill", ra, true);
+            label.SetSource(targetShape);
+            label.Name(formatText);
+            label.ႥႠ(labelText);
+            // The label is marked as tied to a shape only when a shape was picked at the first
+            // placement.
+            label.ႥႳ(targetShape != null);
+            label.Points2().AddRange(qz);
+            label.Color(group.GetColor());
+            label.Commit();
+            label.Renderer(group);
+            items.Add(label);
+            return items;
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Text;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+    /// <summary>
+    /// Settings record holding three scale values exposed to the settings panel as fields keyed 0,
+    /// 1 and 2.
+    /// </summary>
+    public class ScaledTransform : BaseRecordSource
+    {
+        double ff;
+        double ss;
+        double sd;
+        public double ReadScaleX() { return ff; }
+        public void WriteScaleX(double value) { ff = value; }
+        public double ReadScaleY() { return ss; }
+        public void WriteScaleY(double value) { ss = value; }
+        public double ReadScaleZ() { return sd; }
+        public void WriteScaleZ(double value) { sd = value; }
+        
+        public ScaledTransform()
+        {
+
+        }
+
+        public virtual int[] GetIndices()
+        {
+            return new int[]
+            {
+               
+            };
+        }
+
+        public virtual int[] GetOffsets()
+        {
+            return new int[]
+            {
+              
+            };
+        }
+
+        //change set values e.g. strings, percent, int.. here too
+        public bool TryApplyValue(int key, Object value)
+        {
+            switch (key)
+            {
+                case 0:
+                    // A value the converter cannot read keeps the current scale, since the
+                    // existing value is passed as the fallback.
+                    WriteScaleX(ValueConverter.ToDouble(value, ReadScaleX()));
+                    break;
+                case 1:
+                    WriteScaleY(ValueConverter.ToDouble(value, ReadScaleY()));
+                    break;
+                case 2:
+                    WriteScaleZ(ValueConverter.ToDouble(value, ReadScaleZ()));
+                    break;
+            }
+
+
+            // Returns false on every path, including keys 0 to 2 that did write a value, so
+            // callers cannot use the result to tell success.
+            return false;
+        }
+
+        //change get values e.g. strings, percent, int.. here too
+        public Object GetScaleValue(int key)
+        {
+
+            switch (key)
+            {
+                case 0:
+                    return ReadScaleX();
+                case 1:
+                    return ReadScaleY();
+                case 2:
+                    return ReadScaleZ();
+            }
+            // Keys outside 0 to 2 give null rather than a number, so callers must check before
+            // unboxing.
+            return null;
+
+        }
+
+        //change names here show up in the cad gui
+
+
+        public String BuildLabel(int key)
+        {
+
+
+            switch (key)
+            {
+                case 0:
+                    // Each label is looked up in the catalog and then has one token replaced, so
+                    // the catalog entry must contain that token for the replacement to apply.
+                    return DocumentManager.Catalog.GetString((object)StringDecoder.DecodeString3(1596659605))
+                        .Replace(StringDecoder.DecodeString3(1596659404), StringDecoder.DecodeString(1390533604));
+                case 1:
+                    return DocumentManager.Catalog.GetString((object)StringDecoder.DecryptString(428062983))
+                        .Replace(StringDecoder.DecryptString(428062822), StringDecoder.DecodeString4(978986531));
+                case 2:
+                    return DocumentManager.Catalog.GetString((object)StringDecoder.DecryptString4(1188681415))
+                        .Replace(StringDecoder.DecryptString4(1188681630), StringDecoder.DecryptString2(920046604));
+                default:
+                    return StringDecoder.DecodeString2(417595552);
+            }
+
+        }
+
+        // this number should -at least- be the amount of fields you can configure in the gui
+        public int GetDimensionCount()
+        {
+            // Matches the three keys handled by the read, write and label switches; a new field
+            // needs a case in each.
+            return 3;
+        }
+
+        //false if you dont want live updates of the settings catcherer in cad
+        public bool IsSupported()
+        {
+            // False means the panel is not refreshed live.
+            return false;
+        }
+
+        //font for value field
+        public System.Windows.Media.FontFamily CreateFontFamily(int key)
+        {
+            return new System.Windows.Media.FontFamily();
+              
+        }
+
+
+
+    };    }

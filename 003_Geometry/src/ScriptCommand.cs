@@ -1,0 +1,275 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Controls;
+using PririTra.Script;
+using TORVITRO.Script;
+
+namespace Geometry
+{
+    public class ScriptCommand
+    {
+        private string _name;
+        private string _value;
+        private Script _script;
+        private string _expression;
+        private string[] _paraArray;
+        private object[] _docarray;
+
+        public string Name
+        {
+            get
+            {
+                return this._name;
+            }
+            set
+            {
+                this._name = value;
+            }
+        }
+
+        public string Expression
+        {
+            get
+            {
+                return this._value;
+            }
+            set
+            {
+                this._value = value;
+                this.isExpression();
+            }
+        }
+
+        public string Output
+        {
+            get
+            {
+                if (this._name.StartsWith("="))
+                    return Localizer.ResourceLookup.ExpressionCalc(this._name);
+                return this._name;
+            }
+        }
+
+        public Script Script
+        {
+            set
+            {
+                this._script = value;
+            }
+        }
+
+        public string[] Arguments
+        {
+            get
+            {
+                return this._paraArray;
+            }
+        }
+
+        public object[] Values
+        {
+            set
+            {
+                this._docarray = value;
+            }
+        }
+
+        public ScriptCommand()
+        {
+            this._value = "0.0";
+            this._name = "input";
+            this._paraArray = new string[0];
+            this._docarray = new object[0];
+        }
+
+        public ScriptCommand Clone()
+        {
+            ScriptCommand inputData = new ScriptCommand();
+            inputData._name = this._name;
+            inputData._value = this._value;
+            inputData._paraArray = (string[])this._paraArray.Clone();
+            inputData._docarray = (object[])this._docarray.Clone();
+            return inputData;
+        }
+
+        public void CopyFrom(ScriptCommand Name)
+        {
+            this._name = Name._name;
+            this._value = Name._value;
+            this._paraArray = (string[])Name._paraArray.Clone();
+            this._docarray = (object[])Name._docarray.Clone();
+        }
+
+        private void isExpression()
+        {
+            if (!this._value.StartsWith("="))
+            {
+                return;
+            }
+            int num = this._value.IndexOf('(') + 1;
+            int num1 = this._value.IndexOf(')') - 1;
+            if (num > 0 && num < this._value.Length && num1 > 0 && num1 < this._value.Length && num < num1)
+            {
+                string str = this._value.Substring(num, num1 - num + 1);
+                string[] strArrays1 = str.Split(new char[] { ',' });
+                this._paraArray = strArrays1;
+                this._docarray = new object[this._paraArray.Length];
+                int num2 = 0;
+                while (num2 < this._paraArray.Length)
+                {
+                    this._docarray[num2] = "macro";
+                    num2++;
+                }
+            }
+        }
+
+        public string BuildExpression(double[] doubleArray)
+        {
+            if (this._value.StartsWith("="))
+            {
+                if (this.checkValue())
+                {
+                    return this.getResultString();
+                }
+                return "error";
+            }
+            double[] num = doubleArray;
+            string valueString = string.Concat(this._value, num[0].ToString(), ",", num[1].ToString(), ",", num[2].ToString(), ")");
+            return valueString;
+        }
+
+        private bool checkValue()
+        {
+            try
+            {
+                int num = this._value.IndexOf("(");
+                this._expression = this._value.Substring(num + 4);
+                this._expression = this._expression.Substring(0, this._expression.IndexOf(")")).Trim();
+                string str1 = string.Concat(this._value, "\n", this._expression, "(");
+                if (this._docarray != null && this._docarray.Length > 0)
+                {
+                    AppPaths.BeginArguments(false);
+                    int num1 = 0;
+                    while (num1 < this._docarray.Length)
+                    {
+                        if (num1 > 0)
+                        {
+                            str1 = str1 + ',';
+                        }
+                        if (!Normalizer.IsNumber(Convert.ToString(this._docarray[num1])))
+                        {
+                            str1 = str1 + '\'';
+                        }
+                        str1 = str1 + Convert.ToString(this._docarray[num1]);
+                        if (!Normalizer.IsNumber(Convert.ToString(this._docarray[num1])))
+                        {
+                            str1 = str1 + '\'';
+                        }
+                        num1++;
+                    }
+                    AppPaths.EndArguments(false);
+                }
+                str1 = str1 + ")";
+                this._script.Execute(str1);
+                if (this._script.Exception != null)
+                {
+                    object[] stateInfo = new object[1];
+                    stateInfo[0] = string.Concat(new object[] { "CheckValue ", this.Output, " - ", this._script.Exception.Line, " - ", this._script.Exception.Column, " - ", this._script.Exception.Message });
+                    Logger.RunLog(stateInfo);
+                    return false;
+                }
+                return true;
+            }
+            catch (Exception exception)
+            {
+                Logger.RunLog(exception.Message);
+                object[] stateInfo = new object[1];
+                stateInfo[0] = exception.Message;
+                Logger.RunLog(stateInfo);
+                return false;
+            }
+        }
+
+        private string getResultString()
+        {
+            object obj;
+            string value;
+            try
+            {
+                obj = this._script.Evaluate(this._expression);
+                if (obj == null)
+                {
+                    value = "null";
+                }
+                else
+                {
+                    value = Convert.ToString(obj);
+                }
+            }
+            catch (Exception exception)
+            {
+                this.ErrorLog(exception);
+                value = "error";
+            }
+            return value;
+        }
+
+        private void ErrorLog(Exception exception)
+        {
+            string str;
+            if (exception is Microsoft.Scripting.SyntaxErrorException)
+            {
+                str = string.Concat("表达式语法有误:", this._expression, "\n位置:", ((Microsoft.Scripting.SyntaxErrorException)exception).Line.ToString(), " 列:", ((Microsoft.Scripting.SyntaxErrorException)exception).Column.ToString(), "\n描述：", exception.Message);
+            }
+            else
+            {
+                str = string.Concat("表达式运算出错", this._expression, "\n描述：", exception.Message);
+            }
+            Logger.RunLog(str);
+            object[] objArray = new object[1];
+            objArray[0] = str;
+            Logger.RunLog(objArray);
+        }
+
+        public void Read(System.IO.BinaryReader br)
+        {
+            string version;
+            if (DrillDocument.VersionNumber > 2006u)
+            {
+                version = br.ReadString();
+                while (version != "null")
+                {
+                    if (version == "0")
+                    {
+                        this._name = br.ReadString();
+                    }
+                    else if (version == "1")
+                    {
+                        this._value = br.ReadString();
+                    }
+                    version = br.ReadString();
+                }
+            }
+            else
+            {
+                this._name = br.ReadString();
+                this._value = br.ReadString();
+            }
+            isExpression();
+        }
+
+        public void Write(System.IO.BinaryWriter bw)
+        {
+            if (DrillDocument.VersionNumber <= 2006u)
+            {
+                bw.Write(this._name);
+                bw.Write(this._value);
+                return;
+            }
+            StreamWriterHelper.WriteEntry(bw, "0", this._name);
+            StreamWriterHelper.WriteEntry(bw, "1", this._value);
+            bw.Write("null");
+        }
+    }
+}

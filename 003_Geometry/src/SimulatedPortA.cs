@@ -1,0 +1,93 @@
+using System;
+using System.Windows.Media;
+
+namespace Geometry
+{
+    /// <summary>
+    /// Holds ten colour settings, numbered 1 to 10, copied from the shared PropertyBag2 instance
+    /// when constructed.
+    /// </summary>
+    public class SimulatedPortA : PropertyBag2, BaseRecordSource, IOptionDescriber
+    {
+        public SimulatedPortA()
+        {
+            PropertyBag2 c = PropertyBag2.Instance;
+            // Keys use 1-based suffixes, so slot index 0 maps to suffix "1" and index 9 maps to
+            // "10".
+            for (int i = 0; i < 10; i++)
+            {
+                this.SetValue(StringDecoder.DecryptString3(871140006) + (i + 1).ToString(), c.GetColor(StringDecoder.DecodeString(1390533484) + (i + 1).ToString()));
+            }
+        }
+
+        public void Populate()
+        {
+            // Writes the ten local values back to the shared instance. Edits reach the shared
+            // settings only when this runs.
+            for(int i = 0; i < 10; i++)
+            {
+                PropertyBag2.Instance.SetValue(StringDecoder.DecryptString4(1188681300) + (i + 1).ToString(), this.GetValue(StringDecoder.ResolveCachedString(1265196672) + (i + 1).ToString()));
+            }
+        }
+
+
+        public virtual int[] GetSlots()
+        {
+            return new int[] { };
+        }
+
+        public virtual int[] GetSlotOffsets()
+        {
+            return new int[] { };
+        }
+
+        public bool IsActive(int index)
+        {
+            return false;
+        }
+
+        public bool IsBusy(int index)
+        {
+            return false;
+        }
+
+        public virtual bool SetSlot(int index, object value)
+        {
+            // The value is converted with ObjectConverter.ToColor before it is stored. The result
+            // is always true.
+            this.SetValue(StringDecoder.DecryptString3(871140006) + (index + 1).ToString(), ObjectConverter.ToColor(value));
+            return true;
+        }
+
+        public virtual object GetSlotValue(int index)
+        {
+            return this.GetColor(StringDecoder.DecodeString3(1596659279) + (index + 1).ToString());
+        }
+
+        public virtual string GetSlotName(int index)
+        {
+            return ShapeBody.JoinThree(DocumentManager.Instance.GetText(StringDecoder.DecodeString(1390533136)), StringDecoder.DecodeString(1390533239), (index + 1).ToString(), 58, 66);
+        }
+
+        public virtual int GetSlotCount()
+        {
+            return 10;
+        }
+
+        public virtual bool IsSlotReadOnly()
+        {
+            return false;
+        }
+
+        public virtual FontFamily GetSlotFont(int index)
+        {
+            return null;
+        }
+
+        internal static short ToShortValue(int value, int key1, int key2)
+        {
+            // Convert.ToInt16 throws OverflowException for values outside -32768 to 32767.
+            return Convert.ToInt16(value);
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+	public class SwatchList : List<StrokeRenderer>
+	{
+		private int savedCount;
+
+		public bool HasChanged()
+		{
+			StrokeRenderer renderer = default(StrokeRenderer);
+			int num = 0;
+			using (List<StrokeRenderer>.Enumerator enumerator = GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					renderer = enumerator.Current;
+					if (renderer.IsChild)
+					{
+						continue;
+					}
+					num++;
+				}
+			}
+			// Only non-child renderers are counted here, but SaveCount stores the full Count, so
+			// any child renderer in the list makes this report a change.
+			return !((this.savedCount == num));
+		}
+
+		public void SaveCount()
+		{
+			this.savedCount = this.Count;
+		}
+
+		/// <summary>
+		/// Returns the first renderer with matching vertex count and colour. Otherwise it appends a
+		/// recoloured copy of the first renderer with that vertex count, or returns null if none
+		/// has it.
+		/// </summary>
+		public StrokeRenderer FindOrAdd(int vertexCount, Color color)
+		{
+			StrokeRenderer current = default(StrokeRenderer);
+			StrokeRenderer created = default(StrokeRenderer);
+			StrokeRenderer template = null;
+			using (List<StrokeRenderer>.Enumerator enumerator = this.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					current = enumerator.Current;
+					if ((current.VertexCount != vertexCount))
+					{
+						continue;
+					}
+					// Only the first renderer with the requested vertex count becomes the
+					// template, even if later ones also match.
+					if (template == null)
+					{
+						template = current;
+					}
+					if ((!((current.Color == color))))
+					{
+						continue;
+					}
+					return current;
+				}
+			}
+			if ((((template == null))))
+			{
+				return null;
+			}
+			created = new StrokeRenderer(template, color);
+			this.Add(created);
+			return created;
+		}
+	}
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+
+namespace Geometry
+{
+    public class TorusMeshBuilder : MeshBuilder
+    {
+        #region PrivateValues
+
+        private double Rad;
+        private double lines;
+        private double columns;
+        #endregion
+
+        #region public interface
+
+        public void SetRingCount(int count)
+        {
+            lines = count;
+        }
+
+        public void SetSegmentCount(int count)
+        {
+            columns = count;
+        }
+
+        public TorusMeshBuilder(BufferManager ohwnd)
+            : base(ohwnd)
+        {
+            lines = columns = 36;
+        }
+
+        #endregion
+
+        #region public methods
+
+        public override void Initialize()
+        {
+            triangles.Clear();
+            positions.Clear();
+            normals.Clear();
+
+            var points = new List<SlimDX.Vector3>();
+            var pointNormals = new List<SlimDX.Vector3>();
+            for (int i = 0; i < lines; i++)
+            {
+                // Latitude runs from -π/2 up to +π/2 in lines equal bands; with 36 lines each band
+                // spans 5°.
+                double Lat0 = -Math.PI / 2 + i * Math.PI / lines;
+                double Lat1 = Lat0 + Math.PI / lines;
+                double Zr0 = Math.Cos(Lat0);
+                double Zr1 = Math.Cos(Lat1);
+                double Z0 = Math.Sin(Lat0);
+                double Z1 = Math.Sin(Lat1);
+                bool forward = true;
+                // Starting at columns / 2 covers only longitudes π to 2π, which builds half of the
+                // sphere; 36 columns gives 19 columns at 10° steps.
+                for (int j = (int)columns / 2; j <= columns; j++)
+                {
+                    double Lng = j * 2 * Math.PI / columns;
+                    double x0 = Zr0 * Math.Cos(Lng);
+                    double y0 = Zr0 * Math.Sin(Lng);
+                    double x1 = Zr1 * Math.Cos(Lng);
+                    double y1 = Zr1 * Math.Sin(Lng);
+                    // Each column pushes a pair of lower and upper points, swapping their order
+                    // every other column so the strip pattern used below alternates.
+                    if (forward)
+                    {
+                        // Y and Z are swapped here so the poles lie on the Y axis; the unit-sphere
+                        // point itself is used as the normal.
+                        pointNormals.Add(new SlimDX.Vector3((float)x0, (float)Z0, (float)y0));
+                        points.Add(new SlimDX.Vector3((float)(Rad * x0), (float)(Rad * Z0), (float)(Rad * y0)));
+                        pointNormals.Add(new SlimDX.Vector3((float)x1, (float)Z1, (float)y1));
+                        points.Add(new SlimDX.Vector3((float)(Rad * x1), (float)(Rad * Z1), (float)(Rad * y1)));
+                    }
+                    else
+                    {
+                        pointNormals.Add(new SlimDX.Vector3((float)x1, (float)Z1, (float)y1));
+                        points.Add(new SlimDX.Vector3((float)(Rad * x1), (float)(Rad * Z1), (float)(Rad * y1)));
+                        pointNormals.Add(new SlimDX.Vector3((float)x0, (float)Z0, (float)y0));
+                        points.Add(new SlimDX.Vector3((float)(Rad * x0), (float)(Rad * Z0), (float)(Rad * y0)));
+                    }
+                    forward = !forward;
+                }
+            }
+
+            // Each step consumes one point pair and builds two triangles from it and the next
+            // pair; stopping at Count - 4 leaves the last pairs unused, and consecutive bands are
+            // joined across their boundary.
+            for (int u = 0; u < points.Count - 4; u += 2)
+            {
+                var t = new GeometryBuffer();
+                triangles.Add(t);
+                t.Corner1 = points[u];
+                t.Corner4 = pointNormals[u];
+                t.Corner2 = points[u + 1];
+                t.Corner5 = pointNormals[u + 1];
+                t.Corner3 = points[u + 2];
+                t.Corner6 = pointNormals[u + 2];
+
+                t = new GeometryBuffer();
+                triangles.Add(t);
+                t.Corner1 = points[u + 2];
+                t.Corner4 = pointNormals[u + 2];
+                t.Corner2 = points[u + 3];
+                t.Corner5 = pointNormals[u + 3];
+                t.Corner3 = points[u];
+                t.Corner6 = pointNormals[u];
+            }
+
+            base.Initialize();
+        }
+
+        /// <summary>
+        /// Rad multiplies the unit-sphere positions; it is read only in Initialize, so call this
+        /// first.
+        /// </summary>
+        public void SetScale(double scale)
+        {
+            Rad = scale;
+        }
+        #endregion
+    }
+}

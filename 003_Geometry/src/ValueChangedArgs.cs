@@ -1,0 +1,38 @@
+using System;
+
+namespace Geometry
+{
+	public class ValueChangedArgs : EventArgs
+	{
+		public int Index;
+
+		public object Payload;
+
+		public object Tag;
+
+		public object Source;
+
+		public bool Handled;
+
+		/// <summary>
+		/// Handled always starts false; only the four-argument form sets Tag, the other leaves it
+		/// null.
+		/// </summary>
+		public ValueChangedArgs(int index, object payload, object source, object tag)
+		{
+			this.Index = index;
+			this.Payload = payload;
+			this.Source = source;
+			this.Handled = false;
+			Tag = tag;
+		}
+
+		public ValueChangedArgs(int index, object payload, object source)
+		{
+			this.Index = index;
+			this.Payload = payload;
+			this.Source = source;
+			Handled = false;
+		}
+	}
+}

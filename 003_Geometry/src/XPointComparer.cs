@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Geometry
+{
+	public class XPointComparer : IComparer<Polygon2>
+	{
+		/// <summary>
+		/// Only element zero of each polygon is used, so an empty polygon cannot be compared and
+		/// later corners never break ties.
+		/// </summary>
+		public int Compare(Polygon2 triangle1, Polygon2 triangle2)
+		{
+			var position1 = triangle1[0].ႤႨႰ();
+			var position2 = triangle2[0].ႤႨႰ();
+
+			if (position1.X < position2.X)
+			{
+				return -1;
+			}
+
+			var position3 = triangle1[0].ႤႨႰ();
+			var position4 = triangle2[0].ႤႨႰ();
+
+			if (position3.X > position4.X)
+			{
+				return 1;
+			}
+
+			return 0;
+		}
+	}
+}
