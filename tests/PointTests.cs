@@ -1,0 +1,21 @@
+using PririTra.Script;
+using Xunit;
+
+namespace Geometry.Tests
+{
+    public class PointTests
+    {
+        // Point.angle: degrees in [0, 360) with y pointing down, quadrants restored from the signs.
+        [Theory]
+        [InlineData(1, -1, 45)]
+        [InlineData(1, 1, 315)]
+        [InlineData(-1, -1, 135)]
+        [InlineData(-1, 1, 225)]
+        [InlineData(0, 1, 270)]
+        [InlineData(-1, 0, 180)]
+        public void AngleFollowsTheStatedQuadrants(double x, double y, double expected)
+        {
+            Assert.Equal(expected, new Point(0, 0).angle(new Point(x, y)), 9);
+        }
+    }
+}
