@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using WinForms = System.Windows.Forms;
 using Microsoft.Win32;
-using Microsoft.Scripting.Utils;
 using SlimDX;
 using AvalonDock;
 using ICSharpCode.AvalonEdit;

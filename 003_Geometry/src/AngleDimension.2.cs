@@ -1253,14 +1253,14 @@ namespace Geometry
 				}
 				else
 				{
-					XFontStyle xfontStyle = XFontStyle.Regular;
+					XFontStyleEx xfontStyle = XFontStyleEx.Regular;
 					if (this.bold)
 					{
-						xfontStyle |= XFontStyle.Bold;
+						xfontStyle |= XFontStyleEx.Bold;
 					}
 					if (this.italic)
 					{
-						xfontStyle |= XFontStyle.Italic;
+						xfontStyle |= XFontStyleEx.Italic;
 					}
 					// fontSize goes through the same FromMillimeter / ToPointValue pair as the
 					// 0.35 pen width.

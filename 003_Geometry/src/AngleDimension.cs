@@ -591,11 +591,11 @@ namespace Geometry
             if (useDefaultFont) {
                 font = CreateFont(Zoom);
             } else {
-                XFontStyle style = XFontStyle.Regular;
+                XFontStyleEx style = XFontStyleEx.Regular;
                 if (bold)
-                    style |= XFontStyle.Bold;
+                    style |= XFontStyleEx.Bold;
                 if (italic)
-                    style |= XFontStyle.Italic;
+                    style |= XFontStyleEx.Italic;
                 font = new XFont(fontName, (double)XUnit.FromMillimeter(textHeight), style);
             }
             XSize size = graphics.MeasureString(text, font);

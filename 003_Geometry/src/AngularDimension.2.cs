@@ -709,11 +709,11 @@ namespace Geometry
                     font = CreateFont(ScaleFactor);
                 else
                 {
-                    XFontStyle style = XFontStyle.Regular;
+                    XFontStyleEx style = XFontStyleEx.Regular;
                     if (bold)
-                        style |= XFontStyle.Bold;
+                        style |= XFontStyleEx.Bold;
                     if (italic)
-                        style |= XFontStyle.Italic;
+                        style |= XFontStyleEx.Italic;
                     font = new XFont(fontName,
                         XUnit.FromMillimeter(textHeight),
                         style);

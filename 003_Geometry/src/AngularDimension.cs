@@ -917,14 +917,14 @@ namespace Geometry
 			}
 			else
 			{
-				XFontStyle style = XFontStyle.Regular;
+				XFontStyleEx style = XFontStyleEx.Regular;
 				if (bold)
 				{
-					style |= XFontStyle.Bold;
+					style |= XFontStyleEx.Bold;
 				}
 				if (italic)
 				{
-					style |= XFontStyle.Italic;
+					style |= XFontStyleEx.Italic;
 				}
 				font = new XFont(fontName, XUnit.FromMillimeter(textHeight).Point, style);
 			}

@@ -7,8 +7,6 @@ using System.Windows.Media;
 using SlimDX;
 using System.Windows.Forms;
 using System.Drawing;
-using CadInterface;
-using CncInterface;
 using System.Windows.Controls;
 
 namespace Geometry

@@ -1,9 +1,6 @@
 using Geometry;
 using TORVITRO;
 using PririTra.Script;
-using PririTra.WPF;
-using CncInterface;
-using CncInterface.Cnc;
 using PdfSharp.Drawing;
 using System;
 using System.Collections.Generic;

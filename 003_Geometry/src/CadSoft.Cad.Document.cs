@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Media.Media3D;
-using GG.Script;
 using SlimDX.Direct3D9;
 
 namespace Geometry

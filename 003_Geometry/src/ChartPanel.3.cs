@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Drawing.Drawing2D;
-using CadLib;
 using SlimDX;
 using PririTra;
 using System.Windows;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Media3D;
 using System.Windows;
-using CncInterface;
 using System.Windows.Media;
-using CadInterface;
 
 namespace Geometry
 {

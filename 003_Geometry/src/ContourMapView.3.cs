@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using SlimDX.Direct3D9;
-using CadInterface;
 using MediaColor = System.Windows.Media.Color;
 
 namespace Geometry

@@ -1,4 +1,3 @@
-using Geometry.Controller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1039,7 +1039,7 @@ namespace Geometry
                 regions = BoundsMerger.WrapItems(figures);
                 this.TileImage(bitmap, tile);
             }
-            XImage xImage = XImage.FromGdiPlusImage(bitmap);
+            XImage xImage = XImageGdi.FromGdiPlusImage(bitmap);
             graphics.DrawImage(xImage, origin.X, origin.Y, width, height);
         }
 

@@ -351,14 +351,14 @@ namespace Geometry
             double size = SettingsStore2.FieldAccessor.GetDouble(StringDecoder.DecodeString4(1467998720), 2.5);
             bool bold = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString5(1434660418), false);
             bool italic = SettingsStore2.FieldAccessor.GetBool(StringDecoder.ResolveString(1017064607), false);
-            XFontStyle xFontStyle = XFontStyle.Regular;
+            XFontStyleEx xFontStyle = XFontStyleEx.Regular;
             if (bold)
             {
-                xFontStyle |= XFontStyle.Bold;
+                xFontStyle |= XFontStyleEx.Bold;
             }
             if (italic)
             {
-                xFontStyle |= XFontStyle.Italic;
+                xFontStyle |= XFontStyleEx.Italic;
             }
             return new XFont(fontName, Vector3Extensions.ToDouble(SceneRenderer.MillimeterToXUnit(size, 307, 357), 752, 696), xFontStyle);
         }

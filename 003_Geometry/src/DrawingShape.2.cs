@@ -4,9 +4,7 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.Animation;
 using TORVITRO;
-using TORVITRO.Paths;
 using TORVITRO.Cam;
-using CadInterface;
 
 namespace Geometry
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
-using CadInterface;
 
 #endregion
 

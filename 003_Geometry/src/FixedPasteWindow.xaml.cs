@@ -1,4 +1,3 @@
-using CadInterface;
 using Script;
 using System;
 using System.Collections.Generic;

@@ -1163,14 +1163,14 @@ namespace Geometry
 				}
 				else
 				{
-					XFontStyle fontStyle = XFontStyle.Regular;
+					XFontStyleEx fontStyle = XFontStyleEx.Regular;
 					if (bold)
 					{
-						fontStyle |= XFontStyle.Bold;
+						fontStyle |= XFontStyleEx.Bold;
 					}
 					if (italic)
 					{
-						fontStyle |= XFontStyle.Italic;
+						fontStyle |= XFontStyleEx.Italic;
 					}
 					// The PDF font size is textSize in millimetres, independent of screen zoom.
 					font = new XFont(fontName, XUnit.FromMillimeter(textSize), fontStyle);

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using System.Windows;
-using CadInterface;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Media;

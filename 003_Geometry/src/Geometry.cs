@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Microsoft.Scripting.Utils;
 using System.IO;
 using System.ComponentModel;
 using System.Windows.Forms;

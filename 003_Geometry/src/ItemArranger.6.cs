@@ -25,7 +25,6 @@ using System.IO.Ports;
 using System.IO.Compression;
 using System.CodeDom.Compiler;
 using IronRuby;
-using IronRuby.Builtins;
 using Microsoft;
 using Microsoft.Scripting.Hosting;
 using System.Dynamic;

@@ -8,8 +8,6 @@ using System.Threading;
 using System.IO;
 using System.Reflection;
 
-using CadInterface;
-using CncInterface;
 
 using SlimDX;
 using SlimDX.Direct3D;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Media.Media3D;
 using SlimDX;
-using CadInterface;
 
 namespace Geometry
 {

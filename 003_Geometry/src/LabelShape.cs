@@ -880,14 +880,14 @@ namespace Geometry
             }
             else
             {
-                XFontStyle fontStyle = new XFontStyle();
+                XFontStyleEx fontStyle = new XFontStyleEx();
                 if (isFontBold)
                 {
-                    fontStyle |= XFontStyle.Bold;
+                    fontStyle |= XFontStyleEx.Bold;
                 }
                 if (isFontItalic)
                 {
-                    fontStyle |= XFontStyle.Italic;
+                    fontStyle |= XFontStyleEx.Italic;
                 }
                 // The font size is stored in millimetres and converted to points for PDF.
                 font = new XFont(fontName, XUnit.FromMillimeter(fontSize).Point, fontStyle);

@@ -1178,14 +1178,14 @@ namespace Geometry
 			}
 			else
 			{
-				XFontStyle xfontStyle = XFontStyle.Regular;
+				XFontStyleEx xfontStyle = XFontStyleEx.Regular;
 				if (bold)
 				{
-					xfontStyle |= XFontStyle.Bold;
+					xfontStyle |= XFontStyleEx.Bold;
 				}
 				if (italic)
 				{
-					xfontStyle |= XFontStyle.Italic;
+					xfontStyle |= XFontStyleEx.Italic;
 				}
 				// fontSize is in millimetres on the page, independent of zoom.
 				xfont = new XFont(fontName, PdfSharp.Drawing.XUnit.FromMillimeter(fontSize), xfontStyle);

@@ -30,7 +30,7 @@ namespace Geometry {
                 width = (double)XUnit.FromMillimeter(settings.PaperWidth * settings.Scale);
                 height = (double)XUnit.FromMillimeter(settings.PaperHeight * settings.Scale);
             }
-            var gfx = XGraphics.FromGraphics(graphics, new XSize(width, height));
+            var gfx = XGraphicsGdi.FromGraphics(graphics, new XSize(width, height));
             // HardMarginX/Y are in hundredths of an inch, so 25 becomes 0.25 in, or 18 pt;
             // dividing by Scale keeps the margin a fixed printer distance once ScaleTransform
             // multiplies it back.

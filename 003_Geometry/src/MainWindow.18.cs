@@ -2,18 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Win32;
-using CadApplication;
-using CadDataTypes;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using WinForms = System.Windows.Forms;
 
 using System.IO.Compression;
-using Ionic.Zip;
 using Microsoft.Scripting.Hosting;
 using IronPython.Hosting;
 using IronRuby;
-using Microsoft.Scripting.Utils;
 using System.Windows.Threading;
 
 namespace Geometry

@@ -15,15 +15,10 @@ using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using TORVITRO;
 using PririTra;
 using TORVITRO.Cam;
-using GG.Cnc;
 
-using CadInterface;
-using CncInterface;
 
 using PririTra.Script;
-using GG.Math3d;
 
-using Ionic.Zip;
 
 #pragma warning disable 108 // Suppress "Foo;() hides inherited member Foo();. Use the new keyword if hiding was intended."
 namespace Geometry {

@@ -100,7 +100,7 @@ namespace Geometry
                 height = (double)XUnit.FromMillimeter(pageInfo.GetPaperLongSide() * pageInfo.GetScale());
             }
 
-            XGraphics gfx = XGraphics.FromGraphics(graphics, new XSize(width, height));
+            XGraphics gfx = XGraphicsGdi.FromGraphics(graphics, new XSize(width, height));
             // HardMarginX and HardMarginY are in hundredths of an inch, so dividing by 100 gives
             // inches. Dividing by the scale lets the later multiply by the scale bring the margin
             // back to its true size. For example, a margin of 25 gives 0.25 in, which is 18 pt.

@@ -1,4 +1,3 @@
-using CadInterface;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -10,7 +10,6 @@ using Microsoft.Win32;
 using Geometry;
 
 namespace Geometry {
-    using GG.Script;
 	
 	public partial class MainWindow4 : Window {
 		

@@ -1239,16 +1239,16 @@ namespace Geometry
 			}
 			else
 			{
-				XFontStyle style = XFontStyle.Regular;
+				XFontStyleEx style = XFontStyleEx.Regular;
 
 				if (bold)
 				{
-					style |= XFontStyle.Bold;
+					style |= XFontStyleEx.Bold;
 				}
 
 				if (italic)
 				{
-					style |= XFontStyle.Italic;
+					style |= XFontStyleEx.Italic;
 				}
 
 				// A custom font size is treated as millimetres and converted to points. The

@@ -6,6 +6,7 @@ namespace Geometry
 	using System.Windows.Media;
 	using System.Windows.Media.Media3D;
 	using Assimp.ManagedAssimp;
+	using Material = Assimp.ManagedAssimp.Material;
 
 	public partial class PanelBuilder : CadObject
 	{
@@ -32,7 +33,7 @@ namespace Geometry
 						Point3D point1 = this.TransformPoint(transform, new Point3D(vertex1.x, vertex1.y, vertex1.z));
 						aiVector3D vertex2 = mesh.mVertices[(int)indices[2]];
 						Point3D point2 = this.TransformPoint(transform, new Point3D(vertex2.x, vertex2.y, vertex2.z));
-						if (mesh.HasNormals)
+						if (mesh.HasNormals())
 						{
 							aiVector3D normal0 = mesh.mNormals[(int)indices[0]];
 							aiVector3D normal1 = mesh.mNormals[(int)indices[1]];

@@ -324,14 +324,14 @@ namespace Geometry
 			double emSize = PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecryptString2(920046874), 2.5);
 			bool bold = PropertyBag2.Instance.GetBoolOrDefault(StringDecoder.DecryptString4(1188681578), false);
 			bool italics = PropertyBag2.Instance.GetBoolOrDefault(StringDecoder.DecryptString3(871140303), false);
-			XFontStyle style = XFontStyle.Regular;
+			XFontStyleEx style = XFontStyleEx.Regular;
 			if (bold)
 			{
-				style |= XFontStyle.Bold;
+				style |= XFontStyleEx.Bold;
 			}
 			if (italics)
 			{
-				style |= XFontStyle.Italic;
+				style |= XFontStyleEx.Italic;
 			}
 			// The size setting is read as millimetres and converted to points; the default 2.5 mm
 			// is about 7.09 pt.

@@ -7,10 +7,7 @@ using System.Windows.Media.Media3D;
 using PdfSharp.Drawing;
 using PririTra.Script;
 using TORVITRO;
-using PririTra.Control;
-using PririTra.Data;
 using System.Windows.Controls;
-using PririTra.Data.Entity;
 
 namespace Geometry {
     public partial class PathNode : IDisposable, ICloneable, BaseRecordSource {

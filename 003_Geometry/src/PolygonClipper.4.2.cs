@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using CadInterface;
 
 namespace Geometry {
 	public partial class PolygonClipper {

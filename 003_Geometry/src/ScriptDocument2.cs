@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using GG.Script;
 using System.Collections;
 using Win32Api;
 using System.IO;

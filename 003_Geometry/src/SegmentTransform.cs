@@ -1,5 +1,4 @@
 using System;
-using CadInterface;
 using System.Windows.Media;
 
 using System.Security;

@@ -267,11 +267,11 @@ namespace Geometry
             double fontSize = FontFactory.Api.GetDouble(StringDecoder.ResolveString3(1195819644), 2.5);
             bool bold = FontFactory.Api.GetBool(StringDecoder.DecryptString(65597286), false);
             bool italic = FontFactory.Api.GetBool(StringDecoder.DecodeString4(877434006), false);
-            XFontStyle style = XFontStyle.Regular;
+            XFontStyleEx style = XFontStyleEx.Regular;
             if (bold)
-                style |= XFontStyle.Bold;
+                style |= XFontStyleEx.Bold;
             if (italic)
-                style |= XFontStyle.Italic;
+                style |= XFontStyleEx.Italic;
             // The PDF font size goes through rounding and em-size conversion, while the screen
             // font multiplies the raw size by the scale.
             return new XFont(fontName, DirectoryHelper.ToEmSize(GridColumnHelper.RoundValue(fontSize)), style);

@@ -4,9 +4,7 @@ using System.Windows.Media.Media3D;
 using System.Collections.Generic;
 using System.Windows.Media;
 using Geometry;
-using dxf;
 using System.Windows;
-using CadInterface;
 using System.Drawing.Design;
 
 namespace Geometry

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
-using GG.GL;
 using TORVITRO;
 using System.Windows.Forms;
 using SD = System.Drawing;

@@ -931,7 +931,7 @@ namespace Geometry
                 this.fillRegions = PolygonClipper.WrapAll(paths);
                 this.CopyTiledPixels(bitmap, tile);
             }
-            XImage xImage = XImage.FromGdiPlusImage(bitmap);
+            XImage xImage = XImageGdi.FromGdiPlusImage(bitmap);
             gfx.DrawImage(xImage, origin.X, origin.Y, width, height);
         }
 

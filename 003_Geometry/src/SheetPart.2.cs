@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using PdfSharp.Drawing;
 using Color = System.Drawing.Color;
-using GraphicsUnit = GG.GraphicsUnit;
+using GraphicsUnit = TORVITRO.GraphicsUnit;
 
 namespace Geometry
 {

@@ -1141,7 +1141,7 @@ namespace Geometry
                 this.CopyTiledPixels(bitmap, tile);
             }
 
-            XImage picture = XImage.FromGdiPlusImage(bitmap);
+            XImage picture = XImageGdi.FromGdiPlusImage(bitmap);
             gfx.DrawImage(picture, origin.X, origin.Y, width, height);
         }
 

@@ -115,7 +115,7 @@ namespace Geometry
 
         internal static XGraphics CreateXGraphics(Graphics graphics, XSize size, int c, int d)
         {
-            return XGraphics.FromGraphics(graphics, size);
+            return XGraphicsGdi.FromGraphics(graphics, size);
         }
     }
 }

@@ -1245,7 +1245,7 @@ namespace Geometry
             XBrush brush;
             XPoint position;
             XFont font;
-            XFontStyle fontStyle;
+            XFontStyleEx fontStyle;
             XSize size;
 
             string[] lines;
@@ -1283,16 +1283,16 @@ namespace Geometry
             }
             else
             {
-                fontStyle = XFontStyle.Regular;
+                fontStyle = XFontStyleEx.Regular;
 
                 if (bold)
                 {
-                    fontStyle |= XFontStyle.Bold;
+                    fontStyle |= XFontStyleEx.Bold;
                 }
 
                 if (italic)
                 {
-                    fontStyle |= XFontStyle.Italic;
+                    fontStyle |= XFontStyleEx.Italic;
                 }
 
                 // The font size is held in millimetres and converted to PDF units here, while the

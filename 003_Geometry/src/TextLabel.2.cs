@@ -1143,14 +1143,14 @@ namespace Geometry
 			}
 			else
 			{
-				XFontStyle style = XFontStyle.Regular;
+				XFontStyleEx style = XFontStyleEx.Regular;
 				if (this.bold)
 				{
-					style |= XFontStyle.Bold;
+					style |= XFontStyleEx.Bold;
 				}
 				if (this.italic)
 				{
-					style |= XFontStyle.Italic;
+					style |= XFontStyleEx.Italic;
 				}
 				// Custom font sizes are in millimeters on the page.
 				font = new XFont(this.fontFamily, (double)XUnit.FromMillimeter(this.fontSize), style);

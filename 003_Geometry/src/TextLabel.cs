@@ -1076,12 +1076,12 @@ namespace Geometry {
                 font = this.CreateFont(this.Zoom);
             }
             else {
-                XFontStyle style = XFontStyle.Regular;
+                XFontStyleEx style = XFontStyleEx.Regular;
                 if (this.bold) {
-                    style |= XFontStyle.Bold;
+                    style |= XFontStyleEx.Bold;
                 }
                 if (this.italic) {
-                    style |= XFontStyle.Italic;
+                    style |= XFontStyleEx.Italic;
                 }
                 font = new XFont(this.fontName, XUnit.FromMillimeter(this.fontSize).Point, style);
             }

@@ -858,11 +858,11 @@ namespace Geometry
         xf = this.CreateFont(ScaleFactor);
       else
       {
-        XFontStyle fontStyle = XFontStyle.Regular;
+        XFontStyleEx fontStyle = XFontStyleEx.Regular;
         if (fetted)
-          fontStyle |= XFontStyle.Bold;
+          fontStyle |= XFontStyleEx.Bold;
         if (italic)
-          fontStyle |= XFontStyle.Italic;
+          fontStyle |= XFontStyleEx.Italic;
         // The font size is converted through unit helpers before reaching XFont, so fontSize is
         // not passed to PDFsharp directly.
         xf = new XFont(fontName, (double)DirectoryHelper.ToPoints(GridColumnHelper.ToUnit(fontSize, 671, 727), 996, 934), fontStyle);

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TORVITRO.Machine;
 using PririTra;
 using System.Windows.Media.Media3D;
 using System.Windows.Media;
 using TORVITRO.Cam;
 using System.IO;
-using TORVITRO.Gcode;
 namespace Geometry
 {
     public partial class ToolpathBuilder : SketchElement

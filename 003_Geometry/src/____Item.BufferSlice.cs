@@ -3,7 +3,6 @@ namespace Geometry {
     using System.Windows;
     using System.Windows.Media;
     using System.Windows.Markup;
-    using CadInterface;
     using System.Windows.Media.Media3D;
     using System.Windows.Controls;
     using System.Runtime.CompilerServices;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO.Ports;
 using Microsoft.Win32;
-using CncInterface;
 using System.IO;
 using System;
 using System.Text;

@@ -1,4 +1,3 @@
-using Ionic.Zip;
 using SlimDX;
 using SlimDX.Direct3D9;
 using System.Xml.Serialization;
