@@ -2,7 +2,6 @@ using System.Timers;
 using System.Reflection;
 using System.Xml.Serialization;
 using SlimDX;
-using SlimDX.DirectInput;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Collections.Concurrent;
 using System.IO;
 using TORVITRO.Script;
-using SlimDX.DirectInput;
 using TORVITRO;
 using System.Drawing.Printing;
 using System.Security;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SlimDX.Direct3D10;
 using SlimDX;
-using SlimDX.DXGI;
-using Device = SlimDX.Direct3D10.Device;
 using System.Windows.Media.Media3D;
 using System.Windows.Media;
 

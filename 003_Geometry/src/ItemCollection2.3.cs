@@ -12,7 +12,6 @@ using CadInterface;
 using CncInterface;
 
 using SlimDX;
-using SlimDX.Direct3D;
 
 using PdfSharp;
 using PdfSharp.Pdf;
