@@ -10,7 +10,6 @@ using System.Reflection;
 
 
 using SlimDX;
-using SlimDX.Direct3D;
 
 using PdfSharp;
 using PdfSharp.Pdf;
