@@ -2,16 +2,11 @@
 
 namespace Geometry {
     using ICSharpCode.AvalonEdit;
-    using ICSharpCode.AvalonEdit.CodeCompletion;
     using ICSharpCode.AvalonEdit.Document;
     using ICSharpCode.AvalonEdit.Editing;
-    using ICSharpCode.AvalonEdit.Folding;
     using ICSharpCode.AvalonEdit.Highlighting;
     using ICSharpCode.AvalonEdit.Highlighting.Xshd;
-    using ICSharpCode.AvalonEdit.Indentation;
-    using ICSharpCode.AvalonEdit.Indentation.CSharp;
     using ICSharpCode.AvalonEdit.Rendering;
-    using ICSharpCode.AvalonEdit.Utils;
     using System;
     using System.Windows;
     using System.Windows.Automation;

@@ -8,7 +8,6 @@ using System.Windows.Media;
 
 using System.Xml;
 using Xml = System.Xml.Serialization;
-using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 

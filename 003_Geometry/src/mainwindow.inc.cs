@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 
