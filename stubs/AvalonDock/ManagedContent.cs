@@ -28,6 +28,9 @@ namespace AvalonDock
 			set { this.Header = value; }
 		}
 
+		/// <summary>The name that keys the content in a saved layout; held here, because FrameworkElement.Name takes identifiers only.</summary>
+		public new string Name { get; set; }
+
 		public bool IsCloseable { get; set; } = true;
 
 		public event EventHandler Closed;
