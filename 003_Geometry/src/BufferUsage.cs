@@ -1,0 +1,16 @@
+namespace Geometry
+{
+    /// <summary>
+    /// What a cached geometry buffer holds and how it is drawn.
+    /// </summary>
+    public enum BufferUsage
+    {
+        fill,
+        points,
+        lines,
+        solid,
+        textured,
+        PositionNormalColor,
+        PositionNormalTextureColor
+    }
+}

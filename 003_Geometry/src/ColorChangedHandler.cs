@@ -1,0 +1,7 @@
+namespace Geometry
+{
+    /// <summary>
+    /// Handles a colour change or refresh reported with ColorChangedArgs.
+    /// </summary>
+    public delegate void ColorChangedHandler(object sender, ColorChangedArgs e);
+}

@@ -1,0 +1,11 @@
+namespace Geometry
+{
+    /// <summary>
+    /// Projection of a view.
+    /// </summary>
+    public enum LayerState
+    {
+        Perspective,
+        Orthographic
+    }
+}

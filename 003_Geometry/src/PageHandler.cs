@@ -1,0 +1,7 @@
+namespace Geometry
+{
+    /// <summary>
+    /// Handles a page added to or removed from a page collection.
+    /// </summary>
+    public delegate void PageHandler(object sender, DrillOperationList page);
+}

@@ -1,0 +1,11 @@
+namespace Geometry
+{
+    /// <summary>
+    /// Flat or smooth shading of a shape.
+    /// </summary>
+    public enum ShadingKind
+    {
+        Flat,
+        Smooth
+    }
+}
