@@ -1,0 +1,16 @@
+using System.Net;
+
+namespace Geometry
+{
+    /// <summary>
+    /// Helper moved here by the obfuscator: the credentials of the logged-on user, for web
+    /// requests. The two ints of the call are ignored.
+    /// </summary>
+    public static class DpiYReader
+    {
+        internal static ICredentials Ⴓ(int key1, int key2)
+        {
+            return CredentialCache.DefaultCredentials;
+        }
+    }
+}
