@@ -5,6 +5,10 @@ namespace Geometry
     /// </summary>
     public enum BufferUsage
     {
+        Index,
+        Staging,
+        Texture,
+        Constant,
         fill,
         points,
         lines,
