@@ -65,6 +65,15 @@ namespace Geometry
             return false;
         }
 
+        /// <summary>Scales the segment's points about the origin by the factor.</summary>
+        public void Scale(double factor)
+        {
+            ceq = new Point(ceq.X * factor, ceq.Y * factor);
+            cer = new Point(cer.X * factor, cer.Y * factor);
+            ces = new Point(ces.X * factor, ces.Y * factor);
+            RecalculateArc();
+        }
+
         public bool IsCircle()
         {
             return IsArc() && IsFullCircle();
@@ -265,9 +274,9 @@ namespace Geometry
         /// <summary>Swaps start and end.</summary>
         public virtual void FlipDirection()
         {
-            Point start = ceq;
+            Point first = ceq;
             ceq = cer;
-            cer = start;
+            cer = first;
             cez = Rect.Empty;
         }
 

@@ -86,6 +86,25 @@ namespace Geometry
             return LineContains(point);
         }
 
+        /// <summary>
+        /// How far the middle of an arc lies from the middle of its chord; 0 for a straight
+        /// segment.
+        /// </summary>
+        public double ChordHeight()
+        {
+            return (midPoint - new Point((start.X + end.X) / 2, (start.Y + end.Y) / 2)).Length;
+        }
+
+        internal Point ႤႰႰ()
+        {
+            return start;
+        }
+
+        internal Point ႤႰႭ()
+        {
+            return end;
+        }
+
         /// <summary>Scales the segment's points about the origin by the factor.</summary>
         public void Scale(double factor)
         {
@@ -295,9 +314,9 @@ namespace Geometry
         /// <summary>Swaps start and end.</summary>
         public virtual void ReverseDirection()
         {
-            Point start = start;
+            Point first = start;
             start = end;
-            end = start;
+            end = first;
             bounds = Rect.Empty;
         }
 
