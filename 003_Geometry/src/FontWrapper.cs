@@ -1,12 +1,10 @@
 using System.Drawing;
-using System.Windows.Media;
 
 namespace Geometry
 {
     /// <summary>
     /// The glyph outlines and kerning pairs of a font, for the 3-D text of the font host. The
-    /// outlines are GlyphCache's; GetGlyphPath hands a glyph on as a BezierPath of flattened
-    /// figures.
+    /// outlines are GlyphCache's; GetGlyphPath hands a glyph on as a BezierPath.
     /// </summary>
     public class FontWrapper
     {
@@ -22,26 +20,19 @@ namespace Geometry
             return cache.KerningPairs();
         }
 
+        /// <summary>
+        /// The glyph's outline as a BezierPath: the same header values and the same contours, each
+        /// closed back to its first point.
+        /// </summary>
         public BezierPath GetGlyphPath(char character)
         {
-            BezierPath path = new BezierPath(System.IntPtr.Zero, character, 0, 0, new System.Windows.Point(), 0, 0);
-            PathGeometry outline = cache.GetGlyph(character).GetFlattenedPathGeometry();
-            foreach (PathFigure figure in outline.Figures)
+            PathGeometry glyph = cache.GetGlyph(character);
+            BezierPath path = new BezierPath(System.IntPtr.Zero, character, glyph.GetWidth(), glyph.GetHeight(), glyph.GetOrigin(), glyph.GetAngle(), glyph.GetLevel());
+            foreach (System.Collections.Generic.List<System.Windows.Point> contour in glyph.GetContours())
             {
                 path.BeginFigure();
-                path.AddPoint(figure.StartPoint);
-                foreach (System.Windows.Media.PathSegment segment in figure.Segments)
-                {
-                    LineSegment line = segment as LineSegment;
-                    if (line != null)
-                        path.AddPoint(line.Point);
-                    PolyLineSegment lines = segment as PolyLineSegment;
-                    if (lines != null)
-                    {
-                        foreach (System.Windows.Point point in lines.Points)
-                            path.AddPoint(point);
-                    }
-                }
+                foreach (System.Windows.Point point in contour)
+                    path.AddPoint(point);
                 path.CloseFigure();
             }
             return path;
