@@ -36,13 +36,13 @@ namespace Geometry
 
             // Edit-specific binding happens only when a drawing is open. Without one, only menus
             // change.
-            if (activeDocument2 != null)
+            if (changeTracker != null)
             {
-                activeDocument2.SetEditable(true);
+                changeTracker.SetEditable(true);
                 // The drawing is bound after it is made editable, and the draft is read only after
                 // binding.
                 BindActiveDrawing();
-                documentInfo.Draft = activeDocument2.GetDraft();
+                cadScriptInterface.Draft = changeTracker.GetDraft();
             }
 
             EventRegistry.SetHeader(clearLogMenuItem, StringDecoder.Decode(1825513790), 549, 520);
@@ -130,7 +130,7 @@ namespace Geometry
 
         /// <summary>
         /// Guarded by isAttached so the handlers are subscribed only once. The existing content is
-        /// replaced by a fresh empty grid.
+        /// replaced by a fresh grid: row 0 for the menu, row 1 for the docking area.
         /// </summary>
         public void InitializeComponent()
         {
@@ -145,6 +145,8 @@ namespace Geometry
             Loaded += OnLoadedStartTimer;
 
             contentGrid = new Grid();
+            contentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            contentGrid.RowDefinitions.Add(new RowDefinition());
             Content = contentGrid;
         }
 

@@ -9,9 +9,10 @@ namespace Geometry
     {
         private void OnLoaded(object sender, EventArgs args)
         {
-            this.refreshTimer.Start();
-            // When this property is true, the window closes right away without any setup. The
-            // refresh timer has already been started by then.
+            // The timer only defers this load until the window is up, so it is stopped at once and
+            // the load runs a single time.
+            this.refreshTimer.Stop();
+            // When this property is true, the window closes right away without any setup.
             if (this.ClipboardService)
             {
                 this.Close();

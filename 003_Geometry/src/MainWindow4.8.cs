@@ -87,9 +87,9 @@ namespace Geometry
 
 			// The save prompt comes after the timers stop, so no autosave or background load can
 			// change the document while the user answers.
-			if (activeDocument2 != null && activeDocument2.IsModified ())
+			if (changeTracker != null && changeTracker.IsModified ())
 			{
-				string Question=TextFormatter.Format (documentManager.Translate (StringDecoder.ResolveString2 (2082973960)),StringDecoder.ResolveString2 (2082973935),PathHelper.GetFileName (activeDocument2.GetFilePath ()),412,500);
+				string Question=TextFormatter.Format (documentManager.Translate (StringDecoder.ResolveString2 (2082973960)),StringDecoder.ResolveString2 (2082973935),PathHelper.GetFileName (changeTracker.GetFilePath ()),412,500);
 				if (MessageBox.Show (Question,Title,MessageBoxButton.YesNo,MessageBoxImage.Question) == MessageBoxResult.Yes)
 					OnSaveFileClick (runMenuItem,new RoutedEventArgs ());
 			}
