@@ -373,7 +373,7 @@ namespace Geometry
 			if (Math.Sign(num) != Math.Sign(num2))
 			{
 				points = new Point3D[2];
-				if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexB, ref points[0]) != ArcGeometry.IntersectionKind.Segment)
+				if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexB, ref points[0]) != ArcGeometry.LineIntersection.True)
 				{
 					return new Point3D[0];
 				}
@@ -392,7 +392,7 @@ namespace Geometry
 				else
 				{
 					points = new Point3D[2];
-					if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexC, ref points[0]) != ArcGeometry.IntersectionKind.Segment)
+					if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexC, ref points[0]) != ArcGeometry.LineIntersection.True)
 					{
 						return new Point3D[0];
 					}
@@ -401,7 +401,7 @@ namespace Geometry
 			}
 			if (Math.Sign(num3) != Math.Sign(num2))
 			{
-				if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexC, this.vertexB, ref points[1]) != ArcGeometry.IntersectionKind.Segment)
+				if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexC, this.vertexB, ref points[1]) != ArcGeometry.LineIntersection.True)
 				{
 					return new Point3D[0];
 				}

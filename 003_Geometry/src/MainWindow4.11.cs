@@ -144,7 +144,7 @@ namespace Geometry {
 			this.OutputLog = new ScriptEditorControl();
 			this.OutputLog.SetScript(this.pythonScript);
 			
-			this.rubyScript = new RubyScript();
+			this.rubyScript = new TORVITRO.Script.RubyScript();
 			this.rubyScript.SetVariable(StringDecoder.DecryptString(65597036), new Logger());
 			this.consolePane = new DockableContent();
 			this.consolePane.Name = StringDecoder.DecodeString5(1122166313);

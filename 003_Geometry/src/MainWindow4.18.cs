@@ -156,7 +156,7 @@ namespace Geometry {
 		}
 
 		private void RunWorkflow(bool showMessage = false) {
-			this.configPath = StringDecoder.DecodeString4(877434261) + CommandEventArgs.GetProcessId(CamPathBuilder.GetCurrentProcess(775, 891), 531, 558) + StringDecoder.DecodeString5(1122166277) + AppPaths.BuildTag + StringDecoder.DecodeString3(1419167519) + ResourceLookup.GetString(StringDecoder.ResolveString2(2082974040));
+			this.configPath = StringDecoder.DecodeString4(877434261) + CommandEventArgs.GetProcessId(CamPathBuilder.GetCurrentProcess(775, 891), 531, 558) + StringDecoder.DecodeString5(1122166277) + AppPaths.BuildTag + StringDecoder.DecodeString3(1419167519) + Localizer.ResourceLookup.GetString(StringDecoder.ResolveString2(2082974040));
 			if (this.appController.GetBool(StringDecoder.DecryptString(65596928), false)) {
 				this.configPath += StringDecoder.DecryptString(65597048) + this.appController.GetText(StringDecoder.ResolveString3(1195819829)) + StringDecoder.DecodeString3(1419167518) + this.appController.GetText(StringDecoder.ResolveString(1296867210)) + StringDecoder.Decode(1825513763) + this.appController.GetText(StringDecoder.DecodeString5(1122166278)) + StringDecoder.DecodeString4(877434260);
 			}

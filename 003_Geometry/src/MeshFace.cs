@@ -393,7 +393,7 @@ namespace Geometry
 			if (Math.Sign(num) != Math.Sign(num2))
 			{
 				array = new Point3D[2];
-				if (CurveGeometry.IntersectLines(origin, normal, _P1, _P2, ref array[0]) != CurveGeometry.IntersectionKind.Intersecting)
+				if (CurveGeometry.IntersectLines(origin, normal, _P1, _P2, ref array[0]) != CurveGeometry.IntersectionKind.Intersection)
 				{
 					return new Point3D[0];
 				}
@@ -410,7 +410,7 @@ namespace Geometry
 				else
 				{
 					array = new Point3D[2];
-					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[0]) != CurveGeometry.IntersectionKind.Intersecting)
+					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[0]) != CurveGeometry.IntersectionKind.Intersection)
 					{
 						return new Point3D[0];
 					}
@@ -419,7 +419,7 @@ namespace Geometry
 			}
 			if (Math.Sign(num3) != Math.Sign(num2))
 			{
-				if (CurveGeometry.IntersectLines(origin, normal, _P3, _P2, ref array[1]) != CurveGeometry.IntersectionKind.Intersecting)
+				if (CurveGeometry.IntersectLines(origin, normal, _P3, _P2, ref array[1]) != CurveGeometry.IntersectionKind.Intersection)
 				{
 					return new Point3D[0];
 				}

@@ -34,7 +34,7 @@ namespace Geometry
             dx = from.X - to.X;
             dy = from.Y - to.Y;
             dz = from.Z - to.Z;
-            return (float)Numeric.Ⴈ(dx * dx + dy * dy + dz * dz, 220, 173);
+            return (float)Numeric.Sqrt(dx * dx + dy * dy + dz * dz, 220, 173);
         }
 
         /// <summary>

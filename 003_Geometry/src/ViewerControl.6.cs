@@ -23,7 +23,7 @@ namespace Geometry
     
     internal System.Windows.Controls.ColumnDefinition mainColumn;
     
-    internal Geometry.MarqueeControl contentHost;
+    internal global::Geometry.MarqueeControl contentHost;
     
     public System.Windows.Controls.TextBlock headerText;
     

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using IronRuby;
 
-namespace App.Script
+namespace TORVITRO.Script
 {
     public class RubyScript : Script
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media.Media3D;
 using TORVITRO;
+using Geometry;
 
 namespace Editor
 {

@@ -1,0 +1,34 @@
+global using CutMode = Geometry.Alignment;
+
+namespace Geometry
+{
+	/// <summary>
+	/// Placement or offset side of a cut, text or view; the three obfuscated members are written as their callers name them.
+	/// </summary>
+	public enum Alignment
+	{
+		None,
+		Default,
+		Left,
+		Center,
+		Right,
+		Top,
+		Middle,
+		Bottom,
+		Front,
+		Side,
+		Horizontal,
+		Vertical,
+		Free,
+		Inside,
+		Outside,
+		OnLine,
+		Raised,
+		Climb,
+		Conventional,
+		Mixed,
+		ႨႷ,
+		Ⴜ,
+		ႼႨ
+	}
+}

@@ -1,0 +1,13 @@
+namespace Geometry
+{
+	/// <summary>
+	/// Milling direction.
+	/// </summary>
+	public enum CornerKind
+	{
+		None,
+		Default,
+		Climb,
+		Conventional
+	}
+}

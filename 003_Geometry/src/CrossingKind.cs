@@ -1,0 +1,12 @@
+namespace Geometry
+{
+	/// <summary>
+	/// Role of a crossing node while two polygons are clipped.
+	/// </summary>
+	public enum CrossingKind
+	{
+		Inside,
+		start,
+		finish
+	}
+}

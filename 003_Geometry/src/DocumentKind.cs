@@ -1,0 +1,10 @@
+namespace Geometry
+{
+	/// <summary>
+	/// Kind of a document.
+	/// </summary>
+	public enum DocumentKind
+	{
+		Standard
+	}
+}

@@ -1,0 +1,12 @@
+namespace Geometry
+{
+	/// <summary>
+	/// Input state of a shape tool.
+	/// </summary>
+	public enum EditorMode
+	{
+		Rectangular,
+		Round,
+		Adjusting
+	}
+}

@@ -1,0 +1,13 @@
+namespace Geometry
+{
+	/// <summary>
+	/// How a mesh is built.
+	/// </summary>
+	public enum MeshPart
+	{
+		Default,
+		Wireframe,
+		Shaded,
+		Flat
+	}
+}

@@ -1,0 +1,11 @@
+namespace Geometry
+{
+	/// <summary>
+	/// Pen of a vector font stroke.
+	/// </summary>
+	public enum PenStyle
+	{
+		Solid,
+		Dotted
+	}
+}
