@@ -1,0 +1,75 @@
+using System;
+using System.IO.Ports;
+using System.Text;
+
+namespace Geometry
+{
+	/// <summary>
+	/// Writes buffers to a serial port, each followed by the chosen line ending, and reports the
+	/// port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written.
+	/// </summary>
+	public class SerialPortCom
+	{
+		private readonly SerialPort port;
+
+		private LineEnding lineEnding;
+
+		public event EventHandler RxEvent;
+
+		public event EventHandler TxEvent;
+
+		public SerialPortCom(SerialPort port)
+		{
+			this.port = port;
+			this.lineEnding = LineEnding.CrLf;
+			this.port.DataReceived += new SerialDataReceivedEventHandler(this.OnDataReceived);
+		}
+
+		private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
+		{
+			if (RxEvent != null)
+			{
+				RxEvent(this, EventArgs.Empty);
+			}
+		}
+
+		/// <summary>
+		/// The number of bytes written but not yet sent; none while the port is closed.
+		/// </summary>
+		public int Retries()
+		{
+			return port.IsOpen ? port.BytesToWrite : 0;
+		}
+
+		/// <summary>
+		/// Chooses the line ending written after every following buffer.
+		/// </summary>
+		public void SetCncCommand(LineEnding ending)
+		{
+			lineEnding = ending;
+		}
+
+		public void WriteBuffer(byte[] data)
+		{
+			port.Write(data, 0, data.Length);
+			byte[] ending = Encoding.ASCII.GetBytes(lineEnding == LineEnding.Lf ? "\n" : lineEnding == LineEnding.Cr ? "\r" : "\r\n");
+			port.Write(ending, 0, ending.Length);
+			if (TxEvent != null)
+			{
+				TxEvent(this, EventArgs.Empty);
+			}
+		}
+
+		/// <summary>
+		/// Drops what is still waiting to be sent and closes the port.
+		/// </summary>
+		public void Stop()
+		{
+			if (port.IsOpen)
+			{
+				port.DiscardOutBuffer();
+				port.Close();
+			}
+		}
+	}
+}
