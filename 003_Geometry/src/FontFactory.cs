@@ -88,6 +88,16 @@ namespace Geometry
 			this.SetValue(name, value);
 		}
 
+		public void Set(string name, object value)
+		{
+			this.SetValue(name, value);
+		}
+
+		public void Write(string name, object value)
+		{
+			this.SetValue(name, value);
+		}
+
 		public void SetOption(string name, int value)
 		{
 			this.SetValue(name, value);
@@ -138,6 +148,16 @@ namespace Geometry
 			return this.GetString(name);
 		}
 
+		public string Format(string name, object defaultValue)
+		{
+			return this.GetStringOrDefault(name, defaultValue);
+		}
+
+		public string FormatTitle(string name, object defaultValue)
+		{
+			return this.GetStringOrDefault(name, defaultValue);
+		}
+
 		public string GetText(string name)
 		{
 			return this.GetString(name);
@@ -149,6 +169,11 @@ namespace Geometry
 		}
 
 		public double ReadDouble(string name, double defaultValue)
+		{
+			return this.GetDoubleOrDefault(name, defaultValue);
+		}
+
+		public double Read(string name, double defaultValue)
 		{
 			return this.GetDoubleOrDefault(name, defaultValue);
 		}
@@ -176,6 +201,16 @@ namespace Geometry
 			return this.GetBoolOrDefault(name, defaultValue);
 		}
 
+		public bool GetFlag(string name, bool defaultValue)
+		{
+			return this.GetBoolOrDefault(name, defaultValue);
+		}
+
+		public bool ReadFlag(string name, bool defaultValue)
+		{
+			return this.GetBoolOrDefault(name, defaultValue);
+		}
+
 		public bool Ⴍ(string name, bool defaultValue)
 		{
 			return this.GetBoolOrDefault(name, defaultValue);
@@ -187,6 +222,11 @@ namespace Geometry
 		}
 
 		public int ReadInt(string name, int defaultValue)
+		{
+			return this.GetIntOrDefault(name, defaultValue);
+		}
+
+		public int GetPreference(string name, int defaultValue)
 		{
 			return this.GetIntOrDefault(name, defaultValue);
 		}

@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+	/// <summary>
+	/// The base of the drawing tools: it collects the picked points until RequiredPoints are
+	/// there, shows a preview while the pointer moves, reports what the tool shows in the status
+	/// bar, and builds the shapes when the tool is complete.
+	/// </summary>
+	// The tools override the same step under names of their own (a preview is Paint, DrawPoint,
+	// RenderColored, DrawCurve, PaintNode or Render; the built shapes come from BuildItems,
+	// BuildRenderItems, BuildSegments, CreateChildren, BuildHandles, BuildNodes or BuildLayers,
+	// and so on). Each step is declared under all its names here, each name passing on to the
+	// next, so the step reaches whichever name a tool overrides.
+	public class DecoderBase : IDisposable
+	{
+		protected GeometryManager Manager;
+
+		protected PointList Points = new PointList();
+
+		protected int RequiredPoints;
+
+		protected bool completed;
+
+		protected bool IsRepeating;
+
+		public DecoderBase(GeometryManager manager)
+		{
+			this.Manager = manager;
+		}
+
+		protected GeometryManager manager
+		{
+			get { return this.Manager; }
+		}
+
+		protected PointList points
+		{
+			get { return this.Points; }
+		}
+
+		protected bool isRepeating
+		{
+			get { return this.IsRepeating; }
+			set { this.IsRepeating = value; }
+		}
+
+		protected bool isFinished
+		{
+			get { return this.completed; }
+			set { this.completed = value; }
+		}
+
+		internal static object GetArgument(DoWorkEventArgs e, int key1, int key2)
+		{
+			return e.Argument;
+		}
+
+		public bool IsComplete()
+		{
+			return this.completed;
+		}
+
+		public void SetCommitted(bool value)
+		{
+			this.completed = value;
+		}
+
+		public bool CanContinue()
+		{
+			return !this.completed;
+		}
+
+		public bool HasPreview()
+		{
+			return this.Points.Count > 0;
+		}
+
+		public int GetStep()
+		{
+			return this.Points.Count;
+		}
+
+		public PointList GetPlacedPoints()
+		{
+			return this.Points;
+		}
+
+		public PointList GetSnapPoints()
+		{
+			return this.Points;
+		}
+
+		/// <summary>
+		/// Adds a picked point; the tool is complete once RequiredPoints are placed.
+		/// </summary>
+		public virtual void AddPoint(Point3D point, Shape2 shape)
+		{
+			this.Points.Add(point);
+			this.AttachTo(point, shape);
+			if (this.RequiredPoints > 0 && this.Points.Count >= this.RequiredPoints)
+			{
+				this.completed = true;
+			}
+		}
+
+		public virtual void AttachTo(Point3D point, Shape2 shape)
+		{
+			this.BeginCurve(point, shape);
+		}
+
+		public virtual void BeginCurve(Point3D point, Shape2 shape)
+		{
+			this.Populate(point, shape);
+		}
+
+		public virtual void Populate(Point3D point, Shape2 shape)
+		{
+		}
+
+		/// <summary>
+		/// Follows the pointer with the preview.
+		/// </summary>
+		public virtual void Render(Point3D point, Shape2 shape)
+		{
+			this.Draw(point, shape);
+		}
+
+		public virtual void Draw(Point3D point, Shape2 shape)
+		{
+			this.PlaceLabel(point, shape);
+		}
+
+		public virtual void PlaceLabel(Point3D point, Shape2 shape)
+		{
+		}
+
+		/// <summary>
+		/// Follows the pointer with the preview in the given colour.
+		/// </summary>
+		public virtual void Draw(Point3D point, Color color, Shape2 shape)
+		{
+			this.Paint(point, color, shape);
+		}
+
+		public virtual void Paint(Point3D point, Color color, Shape2 shape)
+		{
+			this.DrawPoint(point, color, shape);
+		}
+
+		public virtual void DrawPoint(Point3D point, Color color, Shape2 shape)
+		{
+			this.RenderColored(point, color, shape);
+		}
+
+		public virtual void RenderColored(Point3D point, Color color, Shape2 shape)
+		{
+			this.DrawCurve(point, color, shape);
+		}
+
+		public virtual void DrawCurve(Point3D point, Color color, Shape2 shape)
+		{
+			this.PaintNode(point, color, shape);
+		}
+
+		public virtual void PaintNode(Point3D point, Color color, Shape2 shape)
+		{
+			this.Render(point, color, shape);
+		}
+
+		public virtual void Render(Point3D point, Color color, Shape2 shape)
+		{
+		}
+
+		/// <summary>
+		/// The status shown for the pointer at a point, and the status of the tool as it stands.
+		/// </summary>
+		public ColorChangedArgs UpdatePointer(Point3D point, Shape2 shape)
+		{
+			return this.GetInfoAt(point, shape);
+		}
+
+		public virtual ColorChangedArgs GetInfoAt(Point3D point, Shape2 shape)
+		{
+			return this.CreateHintAt(point, shape);
+		}
+
+		public virtual ColorChangedArgs CreateHintAt(Point3D point, Shape2 shape)
+		{
+			return null;
+		}
+
+		public ColorChangedArgs TakeStatus()
+		{
+			return this.GetInfo();
+		}
+
+		public virtual ColorChangedArgs GetInfo()
+		{
+			return this.CreateOptions();
+		}
+
+		public virtual ColorChangedArgs CreateOptions()
+		{
+			return this.CreateVisualSettings();
+		}
+
+		public virtual ColorChangedArgs CreateVisualSettings()
+		{
+			return this.CreateHint();
+		}
+
+		public virtual ColorChangedArgs CreateHint()
+		{
+			return this.CreateConfig();
+		}
+
+		public virtual ColorChangedArgs CreateConfig()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// The shapes the complete tool makes in the group.
+		/// </summary>
+		public List<Shape2> CreateShapes(ElementGroup group)
+		{
+			return this.BuildItems(group);
+		}
+
+		public virtual List<Shape2> BuildItems(ElementGroup group)
+		{
+			return this.BuildRenderItems(group);
+		}
+
+		public virtual List<Shape2> BuildRenderItems(ElementGroup group)
+		{
+			return this.BuildSegments(group);
+		}
+
+		public virtual List<Shape2> BuildSegments(ElementGroup group)
+		{
+			return this.CreateChildren(group);
+		}
+
+		public virtual List<Shape2> CreateChildren(ElementGroup group)
+		{
+			return this.BuildHandles(group);
+		}
+
+		public virtual List<Shape2> BuildHandles(ElementGroup group)
+		{
+			return this.BuildNodes(group);
+		}
+
+		public virtual List<Shape2> BuildNodes(ElementGroup group)
+		{
+			return this.BuildLayers(group);
+		}
+
+		public virtual List<Shape2> BuildLayers(ElementGroup group)
+		{
+			return new List<Shape2>();
+		}
+
+		public virtual List<Point3D> GetPoints()
+		{
+			return this.GetPathPoints();
+		}
+
+		public virtual List<Point3D> GetPathPoints()
+		{
+			return this.Points;
+		}
+
+		/// <summary>
+		/// Drops the picked points and the preview.
+		/// </summary>
+		public virtual void Reset()
+		{
+			this.Points.Clear();
+			this.completed = false;
+			this.ResetTrail();
+		}
+
+		public virtual void ResetTrail()
+		{
+			this.Rebuild();
+		}
+
+		public virtual void Rebuild()
+		{
+			this.RebuildGeometry();
+		}
+
+		public virtual void RebuildGeometry()
+		{
+			this.Math3D();
+		}
+
+		public virtual void Math3D()
+		{
+		}
+
+		public void ClearPreview()
+		{
+			this.Rebuild();
+		}
+
+		public virtual void Dispose()
+		{
+		}
+	}
+}
