@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using Geometry;
 using TORVITRO;
+using Geometry;
 
 namespace Editor
 {
