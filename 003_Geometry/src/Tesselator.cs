@@ -7,7 +7,7 @@ namespace Geometry
     /// Managed wrapper over a native tessellator that holds global state, so all instances share
     /// one native session.
     /// </summary>
-    public class Tesselator : IDisposable
+    public class Tessellator : IDisposable
     {
         [DllImport("tesselator.dll", EntryPoint = "initTesselator")]
         private static extern void InitTesselator();
@@ -31,7 +31,7 @@ namespace Geometry
         private static extern void SetVertexCount(int count);
 
         [DllImport("tesselator.dll", EntryPoint = "addVertex")]
-        private static extern void AddVertex(double[] coords, int count);
+        private static extern void AddVertex(double[] coords, int index);
 
         [DllImport("tesselator.dll", EntryPoint = "getIndices")]
         private static extern void GetIndices(out int pointer, out int count);
@@ -57,38 +57,29 @@ namespace Geometry
             }
         }
 
-        public int[] Indices
+        public int[] Indices()
         {
-            get
-            {
-                return this.indices;
-            }
+            return this.indices;
         }
 
-        public int[] Indexes
+        public int[] Indexes()
         {
-            get
-            {
-                return this.indexes;
-            }
+            return this.indexes;
         }
 
-        public double[] CombinedCoords
+        public double[] CombinedVertices()
         {
-            get
-            {
-                return this.combinedCoords;
-            }
+            return this.combinedCoords;
         }
 
-        public Tesselator()
+        public Tessellator()
         {
             // The static flag keeps the native init to once per process, even though each Dispose
             // releases it.
-            if (!Tesselator.Initialized)
+            if (!Tessellator.Initialized)
             {
                 InitTesselator();
-                Tesselator.Initialized = true;
+                Tessellator.Initialized = true;
             }
             // Every new instance resets the native winding rule to Odd, which also affects any
             // other live instance.
@@ -97,17 +88,17 @@ namespace Geometry
 
         public static void CreateInstance()
         {
-            Tesselator.Instance = new Tesselator();
+            Tessellator.Instance = new Tessellator();
         }
 
         public static void DisposeInstance()
         {
             // Clearing Instance after disposing keeps a second call from releasing the native side
             // again.
-            if (Tesselator.Instance != null)
+            if (Tessellator.Instance != null)
             {
-                ((IDisposable)Tesselator.Instance).Dispose();
-                Tesselator.Instance = null;
+                ((IDisposable)Tessellator.Instance).Dispose();
+                Tessellator.Instance = null;
             }
         }
 
@@ -177,14 +168,14 @@ namespace Geometry
         }
 
         /// <summary>
-        /// count tells the native side how many values of coords to read.
+        /// index is the vertex's number, the one the triangle indices refer to.
         /// </summary>
-        public void AddVertexCoords(double[] coords, int count)
+        public void AddVertexData(double[] coords, int index)
         {
-            AddVertex(coords, count);
+            AddVertex(coords, index);
         }
 
-        public void ReserveVertices(int count)
+        public void SetVertexTotal(int count)
         {
             SetVertexCount(count);
         }
@@ -201,6 +192,6 @@ namespace Geometry
 
         public static bool Initialized;
 
-        public static Tesselator Instance;
+        public static Tessellator Instance;
     }
 }
