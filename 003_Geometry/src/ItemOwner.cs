@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Geometry
 {
-    public class ItemOwner : List<PrintSettings>
+    public partial class ItemOwner : List<PrintSettings>
     {
         public static ItemOwner Instance;
 

@@ -8,7 +8,7 @@ namespace Geometry
     /// Ordered list of name/value entries; lookups scan front to back, so when a name occurs more
     /// than once the earliest entry wins.
     /// </summary>
-    public class KeyValueList : List<NamedValue>
+    public partial class KeyValueList : List<NamedValue>
     {
         public string GetValue(string key)
         {

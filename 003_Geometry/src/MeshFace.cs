@@ -7,7 +7,7 @@ using SlimDX;
 
 namespace Geometry
 {
-	public class MeshFace
+	public partial class MeshFace
 	{
 		private Point3D _P1;
 

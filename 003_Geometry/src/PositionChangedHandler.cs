@@ -1,3 +1,5 @@
+global using ႥႠႣ = Geometry.PositionChangedHandler;
+
 namespace Geometry
 {
     /// <summary>

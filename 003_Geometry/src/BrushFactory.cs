@@ -1,0 +1,32 @@
+namespace Geometry
+{
+    internal static class BrushFactory
+    {
+        /// <summary>
+        /// The value put into the format text. key1 and key2 are ignored, as in the other moved
+        /// helpers.
+        /// </summary>
+        internal static string FormatText(string format, object value, int key1, int key2)
+        {
+            return string.Format(format, value);
+        }
+
+        internal static string Concat(string text, char character, int key1, int key2)
+        {
+            return text + character;
+        }
+
+        internal static string Append(string text, char character, int key1, int key2)
+        {
+            return text + character;
+        }
+
+        /// <summary>
+        /// A name defined by the script, such as its class.
+        /// </summary>
+        internal static object GetGlobal(TORVITRO.Script.PythonScript script, string name, int key1, int key2)
+        {
+            return script.GetSymbol(name);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Geometry
+{
+    /// <summary>
+    /// A drawing node that may carry an expiry and refers to another node.
+    /// CreateYawPitchRoll is a helper moved here; its two trailing ints are ignored.
+    /// </summary>
+    public interface Expirable
+    {
+        object GetExpiry();
+
+        void SetReference(object reference);
+
+        internal static SlimDX.Matrix CreateYawPitchRoll(float yaw, float pitch, float roll, int key1, int key2)
+        {
+            return SlimDX.Matrix.RotationYawPitchRoll(yaw, pitch, roll);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Geometry
+{
+    internal static class TimeMath
+    {
+        /// <summary>
+        /// The time from start to now. key1 and key2 are ignored, as in the other moved helpers.
+        /// </summary>
+        internal static TimeSpan Ⴄ(DateTime now, DateTime start, int key1, int key2)
+        {
+            return now - start;
+        }
+
+        internal static TimeSpan Subtract(DateTime now, DateTime start, int key1, int key2)
+        {
+            return now - start;
+        }
+    }
+}
