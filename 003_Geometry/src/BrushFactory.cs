@@ -28,5 +28,25 @@ namespace Geometry
         {
             return script.GetSymbol(name);
         }
+
+        internal static string Ⴅ(string text, char character, int key1, int key2)
+        {
+            return text + character;
+        }
+
+        internal static System.Windows.Media.Color FromScRgb(float alpha, float red, float green, float blue, int key1, int key2)
+        {
+            return System.Windows.Media.Color.FromScRgb(alpha, red, green, blue);
+        }
+
+        internal static System.Windows.Media.Color Ⴃ(float alpha, float red, float green, float blue, int key1, int key2)
+        {
+            return System.Windows.Media.Color.FromScRgb(alpha, red, green, blue);
+        }
+
+        internal static string GetEncodingName(System.Text.Encoding encoding, int key1, int key2)
+        {
+            return encoding.WebName;
+        }
     }
 }

@@ -20,5 +20,15 @@ namespace Geometry
         {
             return date.ToString();
         }
+
+        internal static void RemoveItem(System.Windows.Controls.ItemCollection items, object item, int key1, int key2)
+        {
+            items.Remove(item);
+        }
+
+        internal static void SetCloseable(AvalonDock.ManagedContent content, bool closeable, int key1, int key2)
+        {
+            content.IsCloseable = closeable;
+        }
     }
 }

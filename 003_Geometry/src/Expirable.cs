@@ -1,14 +1,19 @@
 namespace Geometry
 {
     /// <summary>
-    /// A drawing node that may carry an expiry and refers to another node.
-    /// CreateYawPitchRoll is a helper moved here; its two trailing ints are ignored.
+    /// A drawing node that may carry an expiry and refers to another node. CreateYawPitchRoll is
+    /// a helper moved here; its two trailing ints are ignored.
     /// </summary>
-    public interface Expirable
+    public abstract class Expirable : PathNode
     {
-        object GetExpiry();
+        protected Expirable(string name, BufferManager style, bool assignId = true)
+            : base(name, style, assignId)
+        {
+        }
 
-        void SetReference(object reference);
+        public abstract object GetExpiry();
+
+        public abstract void SetReference(object reference);
 
         internal static SlimDX.Matrix CreateYawPitchRoll(float yaw, float pitch, float roll, int key1, int key2)
         {

@@ -15,5 +15,18 @@ namespace Geometry
         {
             return value.ToString(format);
         }
+
+        /// <summary>
+        /// The background a traced picture is drawn on.
+        /// </summary>
+        internal static System.Drawing.Color FillColor(int key1, int key2)
+        {
+            return System.Drawing.Color.White;
+        }
+
+        internal static ICSharpCode.AvalonEdit.Highlighting.IHighlightingDefinition GetHighlightingDefinition(ICSharpCode.AvalonEdit.Highlighting.HighlightingManager manager, string name, int key1, int key2)
+        {
+            return manager.GetDefinition(name);
+        }
     }
 }

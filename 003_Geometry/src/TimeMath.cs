@@ -16,5 +16,28 @@ namespace Geometry
         {
             return now - start;
         }
+
+        internal static TimeSpan Difference(DateTime now, DateTime start, int key1, int key2)
+        {
+            return now - start;
+        }
+
+        /// <summary>
+        /// The length of the span in milliseconds.
+        /// </summary>
+        internal static double Total(ref TimeSpan span, int key1, int key2)
+        {
+            return span.TotalMilliseconds;
+        }
+
+        internal static double GetTotal(ref TimeSpan span, int key1, int key2)
+        {
+            return span.TotalMilliseconds;
+        }
+
+        internal static double Ⴐ(ref TimeSpan span, int key1, int key2)
+        {
+            return span.TotalMilliseconds;
+        }
     }
 }

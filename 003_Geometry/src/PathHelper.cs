@@ -1,0 +1,162 @@
+using System;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Windows.Input;
+
+namespace Geometry
+{
+    /// <summary>
+    /// Path, text and time helpers moved here; the two trailing ints, where present, are ignored.
+    /// </summary>
+    internal static class PathHelper
+    {
+        internal static string GetFileName(string path)
+        {
+            return Path.GetFileName(path);
+        }
+
+        internal static string Ⴓ(string path)
+        {
+            return Path.GetFileName(path);
+        }
+
+        internal static string GetExtension(string path)
+        {
+            return Path.GetExtension(path);
+        }
+
+        internal static string Ⴍ(string path)
+        {
+            return Path.GetExtension(path);
+        }
+
+        /// <summary>
+        /// The path without its extension.
+        /// </summary>
+        internal static string GetBaseName(string path)
+        {
+            return Path.ChangeExtension(path, null);
+        }
+
+        internal static string GetFileTitle(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+
+        internal static string GetDisplayName(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+
+        /// <summary>
+        /// A name made usable as a folder name: characters a file name cannot hold become '_'.
+        /// </summary>
+        internal static string ToFolderName(string name)
+        {
+            foreach (char invalid in Path.GetInvalidFileNameChars())
+            {
+                name = name.Replace(invalid, '_');
+            }
+            return name;
+        }
+
+        /// <summary>
+        /// The text after the last separator (all of it when there is none).
+        /// </summary>
+        internal static string TrimBefore(string text, string separator)
+        {
+            int index = text.LastIndexOf(separator, StringComparison.Ordinal);
+            return index < 0 ? text : text.Substring(index + separator.Length);
+        }
+
+        /// <summary>
+        /// The text before the last separator (all of it when there is none).
+        /// </summary>
+        internal static string TrimAfter(string text, string separator)
+        {
+            int index = text.LastIndexOf(separator, StringComparison.Ordinal);
+            return index < 0 ? text : text.Substring(0, index);
+        }
+
+        /// <summary>
+        /// The text after the first marker (all of it when there is none).
+        /// </summary>
+        internal static string ExtractPart(string text, string marker)
+        {
+            int index = text.IndexOf(marker, StringComparison.Ordinal);
+            return index < 0 ? text : text.Substring(index + marker.Length);
+        }
+
+        /// <summary>
+        /// The text before the first marker (all of it when there is none).
+        /// </summary>
+        internal static string TrimPart(string text, string marker)
+        {
+            int index = text.IndexOf(marker, StringComparison.Ordinal);
+            return index < 0 ? text : text.Substring(0, index);
+        }
+
+        internal static string[] Ⴓ(string text, string separator)
+        {
+            return text.Split(new string[] { separator }, StringSplitOptions.None);
+        }
+
+        internal static string Capitalize(string text)
+        {
+            if (text.Length == 0)
+            {
+                return text;
+            }
+            return char.ToUpper(text[0]) + text.Substring(1);
+        }
+
+        /// <summary>
+        /// A colour's "#AARRGGBB" text without the leading '#', which the hex box adds back.
+        /// </summary>
+        internal static string FormatHex(string text)
+        {
+            return text.TrimStart('#');
+        }
+
+        internal static string Concat(string[] parts, int key1, int key2)
+        {
+            return string.Concat(parts);
+        }
+
+        internal static string ConcatAll(string[] parts, int key1, int key2)
+        {
+            return string.Concat(parts);
+        }
+
+        internal static string ႨႨ(string[] parts, int key1, int key2)
+        {
+            return string.Concat(parts);
+        }
+
+        internal static TimeSpan Subtract(DateTime now, DateTime start, int key1, int key2)
+        {
+            return now - start;
+        }
+
+        internal static TimeSpan Elapsed(DateTime now, DateTime start, int key1, int key2)
+        {
+            return now - start;
+        }
+
+        internal static TimeSpan Ⴈ(DateTime now, DateTime start, int key1, int key2)
+        {
+            return now - start;
+        }
+
+        internal static Cursor Ⴃ(int key1, int key2)
+        {
+            return Cursors.Arrow;
+        }
+
+        internal static Graphics GetGraphics(PrintPageEventArgs e, int key1, int key2)
+        {
+            return e.Graphics;
+        }
+    }
+}
