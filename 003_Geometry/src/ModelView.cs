@@ -7,7 +7,7 @@ using System.Threading;
 
 
 namespace Geometry {
-    public class ModelView : ViewBase {
+    public partial class ModelView : ViewBase, EngineOptions {
         #region fields
 
         private bool isLoading;
