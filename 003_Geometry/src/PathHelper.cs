@@ -158,5 +158,106 @@ namespace Geometry
         {
             return e.Graphics;
         }
+
+        /// <summary>
+        /// The python module name of a script file: its name without the extension.
+        /// </summary>
+        internal static string GetModuleName(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+
+        internal static string GetClassName(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+
+        internal static string GetFileStem(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+
+        internal static string GetTitle(string path)
+        {
+            return Path.GetFileName(path);
+        }
+
+        internal static string GetDirectoryName(string path)
+        {
+            return Path.GetDirectoryName(path);
+        }
+
+        internal static string ChangeSuffix(string path, string suffix)
+        {
+            return Path.ChangeExtension(path, suffix);
+        }
+
+        /// <summary>
+        /// The text before the last separator: the folder part of a path.
+        /// </summary>
+        internal static string GetFolder(string path, string separator)
+        {
+            return TrimAfter(path, separator);
+        }
+
+        /// <summary>
+        /// The text after the last separator.
+        /// </summary>
+        internal static string Ⴅ(string path, string separator)
+        {
+            return TrimBefore(path, separator);
+        }
+
+        /// <summary>
+        /// The text before the first marker, the rest of the line dropped.
+        /// </summary>
+        internal static string Ⴗ(string text, string marker)
+        {
+            return TrimPart(text, marker);
+        }
+
+        internal static string Strip(string text, string marker)
+        {
+            return TrimPart(text, marker);
+        }
+
+        internal static string TextBefore(string text, string separator)
+        {
+            return TrimPart(text, separator);
+        }
+
+        internal static string TextAfter(string text, string separator)
+        {
+            int index = text.IndexOf(separator, StringComparison.Ordinal);
+            return index < 0 ? string.Empty : text.Substring(index + separator.Length);
+        }
+
+        internal static string TrimChars(string text, string characters)
+        {
+            return text.Trim(characters.ToCharArray());
+        }
+
+        /// <summary>
+        /// The text without the opening quote, so the part up to the closing quote can be taken.
+        /// </summary>
+        internal static string Unquote(string text)
+        {
+            return text.StartsWith("\"") ? text.Substring(1) : text;
+        }
+
+        internal static string Combine(string first, string second)
+        {
+            return first + second;
+        }
+
+        internal static System.Collections.Generic.List<string> SplitLines(string text)
+        {
+            return new System.Collections.Generic.List<string>(text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None));
+        }
+
+        internal static string GetAttribute(System.Xml.XmlReader reader, string name, int key1, int key2)
+        {
+            return reader.GetAttribute(name);
+        }
     }
 }
