@@ -1,0 +1,11 @@
+namespace Geometry
+{
+    /// <summary>
+    /// Which polygons a split keeps.
+    /// </summary>
+    public enum ItemFilter
+    {
+        None = 0,
+        Closed = 1
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Geometry
+{
+    public static class RectEdgeReader
+    {
+        internal static Point Ⴅ(ref Rect rect, int key1, int key2)
+        {
+            return rect.TopRight;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Geometry
+{
+    public static class ႣႥ
+    {
+        /// <summary>
+        /// Creates an instance of the script class of that name.
+        /// </summary>
+        internal static object Ⴍ(TORVITRO.Script.Script script, string name, int key1, int key2)
+        {
+            return script.Instanciate(name);
+        }
+    }
+}
