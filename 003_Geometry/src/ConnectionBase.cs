@@ -1,0 +1,9 @@
+namespace Geometry
+{
+    /// <summary>
+    /// The base of the machine connections (SerialConnection).
+    /// </summary>
+    public abstract class ConnectionBase
+    {
+    }
+}

@@ -1,0 +1,295 @@
+using System;
+using System.Windows;
+using System.Windows.Media.Media3D;
+using SlimDX;
+
+namespace Geometry
+{
+    /// <summary>
+    /// The base of the stock simulations (TerrainRenderer, StrokeRenderer): a grid laid over the
+    /// stock's extent, and a cutter that is moved along the toolpath and cuts the stock at each
+    /// step. Subclasses build and draw the grid and apply the cuts.
+    /// </summary>
+    public abstract class ContentGrid : ViewBase, ActiveTool
+    {
+        protected D3DViewportBase viewport;
+
+        protected int columns;
+
+        protected int rows;
+
+        protected double cellSize;
+
+        protected double minX;
+
+        protected double minY;
+
+        protected double minZ;
+
+        protected double maxX;
+
+        protected double maxY;
+
+        protected double maxZ;
+
+        protected double depth;
+
+        protected float textureColumns;
+
+        protected float textureRows;
+
+        protected int effectIndex;
+
+        protected ToolShape tool;
+
+        protected Vector toolOffset;
+
+        protected bool wireframe;
+
+        protected bool cutThrough;
+
+        protected int lastTick;
+
+        private D3DFontHost source;
+
+        private ToolLibrary tools;
+
+        private bool metric;
+
+        private bool extendedItems;
+
+        private int detailLevel;
+
+        private Point3D toolPosition;
+
+        private bool hasToolPosition;
+
+        protected ContentGrid(D3DViewportBase viewport)
+            : base(null)
+        {
+            this.viewport = viewport;
+            this.tool = new ToolShape(1.0, false);
+            this.cellSize = 1.0;
+            this.textureColumns = 1f;
+            this.textureRows = 1f;
+        }
+
+        // The tool and the units
+
+        public void SetTools(ToolLibrary library)
+        {
+            tools = library;
+        }
+
+        public void SetMetric(bool isMetric)
+        {
+            metric = isMetric;
+        }
+
+        public void SetToolRadius(double radius)
+        {
+            tool = new ToolShape(radius, tool.IsBall);
+        }
+
+        public void ShowBasicItems()
+        {
+            extendedItems = false;
+        }
+
+        public void ShowExtendedItems()
+        {
+            extendedItems = true;
+        }
+
+        // ActiveTool
+
+        public void SetSource(D3DFontHost host)
+        {
+            source = host;
+        }
+
+        /// <summary>
+        /// True once a render source is set.
+        /// </summary>
+        public bool IsReady()
+        {
+            return source != null;
+        }
+
+        public void SetDetailLevel(int level)
+        {
+            detailLevel = level;
+        }
+
+        /// <summary>
+        /// Draws what the simulation has built up.
+        /// </summary>
+        public void Flush()
+        {
+            FlushSegments();
+            RenderContent();
+        }
+
+        public virtual void Dispose()
+        {
+            source = null;
+            hasToolPosition = false;
+        }
+
+        // The grid
+
+        /// <summary>
+        /// Lays the grid over the stock from (x, y) with the given width and height: the stock
+        /// top is at Z 0 and its bottom one tenth of its shorter side below. The cells get
+        /// smaller with each detail level; the last column and row end on the stock's edge.
+        /// </summary>
+        public virtual void Arrange(double x, double y, double width, double height)
+        {
+            minX = x;
+            minY = y;
+            maxX = x + width;
+            maxY = y + height;
+            maxZ = 0.0;
+            depth = Math.Min(width, height) / 10.0;
+            minZ = maxZ - depth;
+            cellSize = Math.Max(width, height) / (100.0 * (detailLevel + 1));
+            columns = (int)Math.Ceiling(width / cellSize) + 1;
+            rows = (int)Math.Ceiling(height / cellSize) + 1;
+            textureColumns = columns - 1;
+            textureRows = rows - 1;
+            hasToolPosition = false;
+            BuildGrid(x, y, width, height);
+        }
+
+        protected abstract void BuildGrid(double x, double y, double width, double height);
+
+        /// <summary>
+        /// Moves the tool to point. Unless moveOnly is set, the tool cuts along the way, at steps
+        /// of half a cell.
+        /// </summary>
+        protected virtual void ProcessPoint(Point3D point, bool moveOnly)
+        {
+            if (!moveOnly && hasToolPosition)
+            {
+                Vector3D path = point - toolPosition;
+                int steps = Math.Max(1, (int)Math.Ceiling(path.Length / (cellSize / 2.0)));
+                for (int i = 1; i <= steps; i++)
+                {
+                    Cut(toolPosition + path * ((double)i / steps), i == steps);
+                }
+            }
+            toolPosition = point;
+            hasToolPosition = true;
+        }
+
+        /// <summary>
+        /// One cut of the tool at position; the base records only when it happened.
+        /// </summary>
+        protected virtual void Cut(Point3D position, bool notify)
+        {
+            BeginCut();
+            if (notify)
+                InvalidateContent();
+        }
+
+        protected void BeginCut()
+        {
+            lastTick = Environment.TickCount;
+        }
+
+        /// <summary>
+        /// The unit normal of the triangle first, second, third.
+        /// </summary>
+        protected Vector3 ComputeNormal(Vector3 first, Vector3 second, Vector3 third)
+        {
+            Vector3 normal = Vector3.Cross(second - first, third - first);
+            normal.Normalize();
+            return normal;
+        }
+
+        // Drawing
+
+        /// <summary>
+        /// Extra geometry drawn before the grid; the base has none.
+        /// </summary>
+        protected virtual void FlushSegments()
+        {
+        }
+
+        /// <summary>
+        /// The grid itself; the base has none to draw.
+        /// </summary>
+        protected virtual void RenderContent()
+        {
+        }
+
+        /// <summary>
+        /// Asks the render source for a new frame.
+        /// </summary>
+        protected virtual void InvalidateContent()
+        {
+            if (source != null)
+                source.Refresh();
+        }
+
+        public virtual void LoadSettings()
+        {
+            ApplySettings();
+        }
+
+        public virtual void ApplySettings()
+        {
+            InvalidateContent();
+        }
+
+        /// <summary>
+        /// The cutter as the grid sees it: a flat or ball end of the given radius, its tip at the
+        /// tool position.
+        /// </summary>
+        protected class ToolShape
+        {
+            private double radius;
+
+            private bool ball;
+
+            public ToolShape(double radius, bool ball)
+            {
+                this.radius = radius;
+                this.ball = ball;
+            }
+
+            public bool IsBall
+            {
+                get { return ball; }
+            }
+
+            /// <summary>
+            /// The footprint around the tip.
+            /// </summary>
+            public Rect GetBounds()
+            {
+                return new Rect(-radius, -radius, 2.0 * radius, 2.0 * radius);
+            }
+
+            /// <summary>
+            /// Where the cutter, with its tip at tip, leaves the grid column whose bottom and
+            /// current top are given: { x, y, new top Z }, or null when it does not reach below
+            /// the top there.
+            /// </summary>
+            public float[] Intersect(Vector3 tip, Vector3 bottom, Vector3 top)
+            {
+                double dx = top.X - tip.X;
+                double dy = top.Y - tip.Y;
+                double distanceSquared = dx * dx + dy * dy;
+                if (distanceSquared > radius * radius)
+                    return null;
+                double z = tip.Z;
+                if (ball)
+                    z += radius - Math.Sqrt(radius * radius - distanceSquared);
+                if (z >= top.Z)
+                    return null;
+                return new float[] { top.X, top.Y, (float)z };
+            }
+        }
+    }
+}
