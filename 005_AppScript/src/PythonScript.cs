@@ -1,3 +1,5 @@
+global using PythonScript = TORVITRO.Script.PythonScript;
+
 using Microsoft.Scripting.Hosting;
 using System;
 using System.IO;
