@@ -8,77 +8,7 @@ using SlimDX.Direct3D9;
 
 namespace Geometry
 {
-	public class BufferBase : IDisposable
-	{
-		protected D3DFontHost device;
-		protected int BaseIndex;
-		protected int Count;
-		protected bool isDisposed;
-		protected bool is16Bit;
-		protected int indexSize;
-
-		public int GetBaseIndex()
-		{
-			return BaseIndex;
-		}
-		public int GetCount()
-		{
-			return Count;
-		}
-		public BufferBase(D3DFontHost device, int count, int baseIndex, bool is16Bit = false){ this.device = device; BaseIndex = baseIndex; Count = count; this.is16Bit = is16Bit;
-			if (is16Bit)indexSize = 2;else indexSize = 4;}
-		public virtual void Dispose(){ isDisposed = true; }
-		public virtual void SetData<T>(T[] data) where T : struct
-		{
-		}
-		public virtual void SetRange<T>(int offset, int count, T[] data
-			) where T : struct
-		{
-		}
-	}
-	public class D3DIndexBuffer : BufferBase
-	{
-		private IndexBuffer indexBuffer;
-		private D3DDevice d3dDevice;
-		public new IndexBuffer GetBaseIndex()
-		{
-			return indexBuffer;
-		}
-		public D3DIndexBuffer(D3DFontHost device, int count, int baseIndex, bool is16Bit) :  base(device, count, baseIndex, is16Bit){
-			d3dDevice = (D3DDevice)device;indexBuffer = null;}
-		public override void Dispose()
-		{
-			// A second Dispose returns early, so the manager and a caller may both release the
-			// same buffer.
-			if (isDisposed)return;
-			base.Dispose();
-			if (indexBuffer != null)indexBuffer.Dispose();
-			indexBuffer = null;
-		}
-		public override void SetData<T>(T[] data)
-		{
-			// The buffer is created on first write and sized for the full Count, so later partial
-			// writes fit without reallocation. Byte size is Count * indexSize, e.g. 300 indices of
-			// 16 bits take 600 bytes.
-			if (indexBuffer == null){indexBuffer = new IndexBuffer(d3dDevice.GetWidth(), Count * indexSize, Usage.WriteOnly, ((D3DDevice)device).GetRenderLoop(), is16Bit);}
-			// Locks only the bytes the array covers, starting at zero; an array longer than Count
-			// would exceed the buffer allocated above.
-			DataStream dataStream = indexBuffer.Lock(0, data.Length * indexSize, LockFlags.None);dataStream.WriteRange<T>(data);
-			indexBuffer.Unlock();
-		}
-		public override void SetRange<T>(int offset, int count, T[] data)
-		{
-			if (indexBuffer == null){indexBuffer = new IndexBuffer(d3dDevice.GetWidth(), Count * indexSize, Usage.WriteOnly, ((D3DDevice)device).GetRenderLoop(), is16Bit);}
-			// Offset and count are in indices and are scaled to bytes, e.g. offset 10 with 32-bit
-			// indices locks from byte 40.
-			DataStream dataStream = indexBuffer.Lock(offset * indexSize, count * indexSize, LockFlags.None);
-			// The same offset also selects where reading starts in the source array, so data must
-			// be indexed like the whole buffer, not just the range.
-			dataStream.WriteRange<T>(data, offset, count);
-			indexBuffer.Unlock();
-		}
-	}
-	public class BufferManager
+	public partial class BufferManager
 	{
 		private D3DFontHost device;
 		private List<BufferBase> buffers;

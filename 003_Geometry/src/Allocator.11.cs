@@ -813,5 +813,15 @@ namespace Geometry {
 				((System.IDisposable)enumerator).Dispose();
 			}
 		}
+
+		internal static void SetElementEnabled(System.Windows.UIElement element, bool isEnabled, int first, int second)
+		{
+			// The assignment runs only when second XOR first equals 37. Otherwise the call does
+			// nothing.
+			if (37 == (second ^ first))
+			{
+				element.IsEnabled = isEnabled;
+			}
+		}
 	}
 }

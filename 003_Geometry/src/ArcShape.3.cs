@@ -192,5 +192,10 @@ namespace Geometry
 		}
 
 		#endregion
+
+		internal static MessageBoxResult ShowMessage(string message, int key1, int key2)
+		{
+			return MessageBox.Show(message);
+		}
 	}
 }

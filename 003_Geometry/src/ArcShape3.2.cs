@@ -1103,6 +1103,11 @@ namespace Geometry
 		}
 
 		#endregion
+
+		internal static System.Windows.Media.SolidColorBrush GetBrush(int a, int b)
+		{
+			return System.Windows.Media.Brushes.Gray;
+		}
 	}
 
 }

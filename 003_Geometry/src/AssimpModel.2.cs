@@ -7,7 +7,7 @@ using Assimp.ManagedAssimp;
 
 namespace Geometry
 {
-    public partial class AssimpModel : ModelBase
+    public partial class AssimpModel : LayoutBase
     {
         private void ProcessNode(Scene scene, Node node, aiMatrix4x4 matrix)
         {

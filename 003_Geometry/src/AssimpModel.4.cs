@@ -5,7 +5,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class AssimpModel : ModelBase
+    public partial class AssimpModel : LayoutBase
     {
         public override List<Shape2> BuildItems(List<Shape2> items)
         {

@@ -3,7 +3,7 @@ namespace Geometry
 	using System.Collections.Generic;
 	using System.Windows.Media.Media3D;
 
-	public partial class AssimpModel : ModelBase
+	public partial class AssimpModel : LayoutBase
 	{
 		public List<Shape2> SliceContours(List<Shape2> shapes, double offset)
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 public partial class BoundsMerger
 {
-    private List<Contour> segments = null;
 
     public static List<Contour> Combine(List<Contour> contours)
     {

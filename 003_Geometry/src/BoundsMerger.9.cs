@@ -3,7 +3,6 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry {
     public partial class BoundsMerger {
-        List<Contour> segments;
 
         /// <summary>
         /// Returns null when the outlines have no proper crossing; otherwise returns every merged

@@ -8,7 +8,7 @@ using SlimDX.Direct3D9;
 using System.Windows.Media;
 namespace Geometry
 {
-	public class BufferManager : IDisposable
+	public partial class BufferManager : IDisposable
 	{
 		/// <summary>
 		/// Largest index count, which is the top of a 16-bit index range.

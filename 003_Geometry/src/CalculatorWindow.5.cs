@@ -219,19 +219,6 @@ namespace Geometry {
             this.controller.OnPanEnded(sender, e);
         }
 
-        /// <summary>
-        /// The isBusy flag makes loading run only once, so repeated calls do not load the resource
-        /// again.
-        /// </summary>
-        public void InitializeComponent() {
-            if (this.isBusy) {
-                return;
-            }
-            this.isBusy = true;
-            System.Uri resourceLocater = new System.Uri(StringDecoder.DecryptString2(920046789), System.UriKind.Relative);
-            BufferList.LoadResource(this, resourceLocater, 401, 395);
-        }
-
         internal System.Delegate CreateEventDelegate(System.Type delegateType, string handler) {
             return NativeMethods.CreateDelegateFor(delegateType, this, handler, 325, 321);
         }

@@ -418,5 +418,19 @@ namespace Geometry
         /// </summary>
         protected virtual string GetExtraParameterName(int index) { return "square"; }
         protected virtual int get_Corner() { return 0; }
+
+        internal static Assimp.ManagedAssimp.aiVector3D GetVertexPosition(Assimp.ManagedAssimp.Mesh mesh, int index, int first, int second)
+        {
+            return mesh.getPosition(index);
+        }
+
+        /// <summary>
+        /// The two int parameters are unused. Only the path and the post-process steps reach the
+        /// importer.
+        /// </summary>
+        internal static Assimp.ManagedAssimp.Scene ImportScene(string path, Assimp.ManagedAssimp.aiPostProcessSteps steps, int first, int second)
+        {
+            return Assimp.AssimpImporter.readFile(path, steps);
+        }
     }
 }

@@ -101,5 +101,21 @@ namespace Geometry
     {
       return vector.Length();
     }
+
+    internal static string LowerCaseText(string text, int key1, int key2)
+    {
+      while ((key2 ^ key1) != 90)
+      {
+      }
+      return text.ToLower();
+    }
+
+    internal static byte ParseByte(string text, System.Globalization.NumberStyles styles, int key1, int key2)
+    {
+      while ((key2 ^ key1) != 93)
+      {
+      }
+      return byte.Parse(text, styles);
+    }
   }
 }

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace Geometry
 {
-    public partial class CanvasController : ColorPickerBase, ViewState
+    public partial class CanvasController : ColorPickerBase, IViewportHost
     {
         #region Event handlers
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Geometry
 {
-	public partial class CanvasController: ColorPickerBase, ViewState
+	public partial class CanvasController: ColorPickerBase, IViewportHost
 	{
 		/// <summary>
 		/// Flattens a composite into collectedItems: sub-composites are walked rather than added,

@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class CanvasController : ColorPickerBase, ViewState
+    public partial class CanvasController : ColorPickerBase, IViewportHost
     {
         /// <summary>
         /// Applies one typed value to whichever setting the current mode edits; when the active

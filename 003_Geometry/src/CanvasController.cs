@@ -8,7 +8,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public partial class CanvasController : ColorPickerBase, ViewState
+	public partial class CanvasController : ColorPickerBase, IViewportHost
 	{
 		private bool isDragging;
 		private bool RectYHelper;

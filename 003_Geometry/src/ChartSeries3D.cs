@@ -365,5 +365,10 @@ namespace Geometry {
 				isClosed = false;
 			}
 		}
+
+		internal static void WriteValue(System.IO.TextWriter a, object b, int c, int d)
+		{
+			a.Write(b);
+		}
 	}
 }

@@ -7,7 +7,6 @@ namespace Geometry
 {
     public partial class ClusterBuilder : ModelBase
     {
-        private RimWriter entries;
 
         public void WriteTo(BinaryWriter bw)
         {

@@ -5,13 +5,6 @@ namespace Geometry
 {
     public partial class ColorPickerControl : ContentControl, IComponentConnector
     {
-        internal WrapPanel LayoutPanel;
-
-        [System.Security.SecuritySafeCritical()]
-        static ColorPickerControl()
-        {
-            StringDecoder.Initialize();
-        }
 
         internal static double GetSizeWidth(ref System.Windows.Size size, int key, int check)
         {

@@ -865,5 +865,10 @@ namespace Geometry
             writer.Write("---------------");
             ClickBinder2.Ⴃ((List<Point3D>)this.Points, writer);
         }
+
+        internal static object GetHeader(System.Windows.Controls.HeaderedContentControl control, int key1, int key2)
+        {
+            return control.Header;
+        }
     }
 }

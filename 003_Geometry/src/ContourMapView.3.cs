@@ -7,17 +7,8 @@ using MediaColor = System.Windows.Media.Color;
 
 namespace Geometry
 {
-    public class ContourMapView : SketchElement
+    public partial class ContourMapView : SketchElement
     {
-        private List<Shape2> Layers;
-        private List<RenderBatch> Shapes;
-        private List<VoxelGrid> Strokes;
-        private MediaColor FillColor3;
-        private Boolean isActive, isBusy;
-        private Boolean IsDirty3;
-        private double Depth5, Height;
-
-
         #region メソッド
 
         protected override void UpdateBounds()

@@ -6,7 +6,6 @@ namespace Geometry
 {
     public partial class CurvePathBuilder : CadObject
     {
-        private List<PathNode> activeNodes;
 
 		public void Cluster(double tolerance)
 		{

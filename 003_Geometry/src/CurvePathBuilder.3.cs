@@ -11,8 +11,6 @@ namespace Geometry
 	public partial class CurvePathBuilder : CadObject
 	{
 
-		List<PathNode> activeNodes;
-
 		public void ApplyTransform(List<PathNode> items, Point3D lineStart, Point3D lineEnd)
 		{
 			var lastYield = Environment.TickCount;

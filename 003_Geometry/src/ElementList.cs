@@ -12,7 +12,7 @@ using PdfSharp.Drawing;
 namespace Geometry
 {
 	[DefaultMember("Item")]
-	public class ElementList : List<Layer3>, IDisposable
+	public partial class ElementList : List<Layer3>, IDisposable
 	{
 		private CadObject owner;
 

@@ -82,5 +82,9 @@ namespace Geometry
                 line.DrawTransformed(vertices, xfm, color);
             }
         }
+
+        internal static System.String ReadText(System.IO.BinaryReader reader, int key1, int key2) {
+            return reader.ReadString();
+        }
     }
 }

@@ -6,10 +6,14 @@ using System.Windows;
 
 namespace Geometry
 {
-    public class ItemEventArgs : EventArgs
+    public partial class ItemEventArgs : EventArgs
     {
         FolderNode node;
         Document3 item;
+
+        // The other piece of this class (GcodeParser.cs) declares a constructor with arguments,
+        // so the parameterless one the tree's events use is declared here.
+        public ItemEventArgs() { }
 
         public FolderNode Node {
             get { return node; }

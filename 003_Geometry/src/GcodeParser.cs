@@ -310,7 +310,7 @@ namespace Geometry {
 			return result;
 		}
 	}
-	public class ItemEventArgs : EventArgs {
+	public partial class ItemEventArgs : EventArgs {
 		public ValueCell Owner;
 
 		public int LineNumber;

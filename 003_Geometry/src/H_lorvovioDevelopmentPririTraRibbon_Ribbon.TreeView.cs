@@ -377,6 +377,11 @@ namespace Geometry
         }
 
         private Boolean deselectOnEmptyClick;
+
+        internal static System.Windows.MessageBoxResult ShowMessage(string text, int key1, int key2)
+        {
+            return System.Windows.MessageBox.Show(text);
+        }
     }
 
 

@@ -296,5 +296,10 @@ namespace Geometry
 			foreach (ElementGroup i in this)
 				i.Draw (graphics, scale, area);
 		}
+
+		internal static XUnit MillimetersToXUnit(double pValue, int key1, int key2) {
+			// PDF units are points, 72 per inch, so 25.4 mm gives 72.
+			return XUnit.FromMillimeter(pValue);
+		}
 	}
 }

@@ -8,7 +8,6 @@ namespace Geometry
 {
     public partial class LayoutState : LayoutBase
     {
-        private Shape2 currentElement;
 
         public void EditNewPoint(Point3D point)
         {

@@ -6,18 +6,6 @@ namespace Geometry {
     public partial class MainWindow2 : System.Windows.Window {
 
         /// <summary>
-        /// Builds the window's content in code: a single Grid becomes the content, then the
-        /// shortcut-key preview handler and the Loaded handler that starts the startup timer are
-        /// attached.
-        /// </summary>
-        public void InitializeComponent() {
-            this.MainGrid = new System.Windows.Controls.Grid();
-            this.Content = this.MainGrid;
-            ElementSearch.SetPreviewKeyHandler(this, new System.Windows.Input.KeyEventHandler(this.OnShortcutKeyDown), 278, 372);
-            PathRendererBase.AttachLoaded(this, new System.Windows.RoutedEventHandler(this.OnStartupTimerTick), 27, 16);
-        }
-
-        /// <summary>
         /// These wrappers forward to one framework call each and ignore both integer arguments.
         /// </summary>
         internal static void DisposePen(global::System.Drawing.Pen pen, int key1, int key2) {

@@ -9,53 +9,6 @@ namespace Geometry
 {
 	public partial class MainWindow4 : Window
 	{
-		private void OpenDocument(string path)
-		{
-			ShowScriptTarget(null, false);
-			EditorSession = true;
-
-			if (commandRouter != null)
-				commandRouter.Stop();
-
-			documentLoader.SetEnabled(false);
-			ProjectTree.SetAutoRefresh(false);
-
-			if (documentPanel != null)
-				documentPanel.SetEditing(false);
-
-			// Runs when the session is not in draft mode or no drawing is active yet. It sets
-			// draft mode, binds a drawing and reloads the unit setting before the load, so the
-			// file is loaded into a prepared drawing.
-			if (!changeTracker.IsDraft() || activeDocument == null)
-			{
-				changeTracker.SetDraftMode(true);
-				BindActiveDrawing();
-				changeTracker.SetInitialized(true);
-				changeTracker.SetUnit((GraphicsUnit)appController.ReadSetting(StringDecoder.ResolveString3(1195819652), 1));
-			}
-
-			ProjectTree.Load(path);
-			// The first layer and first page are selected right after loading. An empty layer or
-			// page list throws here.
-			ProjectTree.SetActiveLayer(ProjectTree.GetLayers()[0]);
-			DocumentTab.SetSelectedPage(((PageManager)DocumentTab).GetPages()[0]);
-
-			// The freshly loaded file counts as unmodified. Auto refresh and the loader are
-			// switched back on only after the load and selection are done, so partial state is
-			// never refreshed.
-			changeTracker.SetModified(false);
-			ProjectTree.SetAutoRefresh(true);
-			documentLoader.SetEnabled(true);
-			ResetView2();
-			ListDialogWindow.ActivateContent(documentPane, 937, 975);
-			EditorSession = false;
-
-			// These run last because they read draft mode and unit, which the branch above may
-			// have changed. SetMillimeterMode gets true only when the unit is Millimeter.
-			cadScriptInterface.Draft = changeTracker.IsDraft();
-			LayoutExtensions.SetMillimeterMode(changeTracker.Unit() == GraphicsUnit.Millimeter);
-			UpdateEditorState();
-		}
 
 		/// <summary>
 		/// Unlike OpenDocument, this stops commandRouter without a null check and leaves the draft

@@ -311,5 +311,10 @@ namespace Geometry
         }
 
         #endregion
+
+        internal static SlimDX.Matrix MultiplyMatrix(SlimDX.Matrix left, SlimDX.Matrix right, int key1, int key2)
+        {
+            return left * right;
+        }
     }
 }

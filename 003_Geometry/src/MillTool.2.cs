@@ -1225,5 +1225,25 @@ namespace Geometry
 				}
 			}
 		}
+
+		internal static void CloseWindow(System.Windows.Window window, int key1, int key2)
+		{
+			window.Close();
+		}
+
+		internal static string GetFolderPathOf(Environment.SpecialFolder folder, int key1, int key2)
+		{
+			return Environment.GetFolderPath(folder);
+		}
+
+		internal static Type GetObjectType(object value, int key1, int key2)
+		{
+			return value.GetType();
+		}
+
+		internal static void InvokeEvent(EventHandler handler, object sender, EventArgs args, int key1, int key2)
+		{
+			handler.Invoke(sender, args);
+		}
 	}
 }

@@ -127,5 +127,21 @@ namespace Geometry {
             }
             element.MinWidth = value;
         }
+
+        /// <summary>
+        /// Applies value to exactly one property, chosen by check ^ key: 109 sets Top, 108 sets
+        /// Width, and any other result leaves the control unchanged.
+        /// </summary>
+        internal static void SetControlLayout(System.Windows.Forms.Control control, int value, int key, int check) {
+            switch (check ^ key)
+            {
+                case 109:
+                    control.Top = value;
+                    break;
+                case 108:
+                    control.Width = value;
+                    break;
+            }
+        }
     }
 }

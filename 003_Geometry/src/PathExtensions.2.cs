@@ -6,7 +6,7 @@ using System.IO;
 
 namespace Geometry
 {
-    public static class PathExtensions
+    public static partial class PathExtensions
     {
         public static bool IsPointInside(this List<PathSegment> poly, Point p)
         {

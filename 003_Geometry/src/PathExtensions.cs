@@ -12,7 +12,7 @@ namespace Geometry
     /// Hit-testing and binary read/write helpers for outlines stored as lists of straight and arc
     /// edges.
     /// </summary>
-    public static class PathExtensions
+    public static partial class PathExtensions
     {
         /// <summary>
         /// Arc edges are tested first against their disc and angular range; otherwise an even-odd

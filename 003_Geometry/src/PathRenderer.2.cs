@@ -98,5 +98,26 @@ namespace Geometry
 		private Color color;
 
 		private bool isActive;
+
+		internal static void ApplyRotation(PdfSharp.Drawing.XGraphics a,double b,int c,int d)
+		{
+			a.RotateTransform(b);
+		}
+
+		internal static short ConvertByteToShort(byte a,int c,int d)
+		{
+			return System.Convert.ToInt16(a);
+		}
+
+		internal static void SetMargin(System.Windows.FrameworkElement a,System.Windows.Thickness b,int c,int d)
+		{
+			a.Margin=b;
+		}
+
+		internal static void WriteText(System.IO.TextWriter a,string b,int c,int d)
+		{
+			a.Write(b);
+			return;
+		}
 	}
 }

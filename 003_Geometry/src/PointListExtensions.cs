@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public static class PointListExtensions
+    public static partial class PointListExtensions
     {
         /// <summary>
         /// Shoelace sum over consecutive pairs only, with no wrap from last to first, so the

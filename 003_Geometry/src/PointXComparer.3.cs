@@ -72,5 +72,12 @@ namespace Geometry
         {
             return text.Length;
         }
+
+        internal static string ConcatToString(object first, object second, int unused1, int unused2)
+        {
+            // Null arguments become empty text under string.Concat, so this returns a string even
+            // when both are null.
+            return string.Concat(first, second);
+        }
     }
 }

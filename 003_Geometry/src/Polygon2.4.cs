@@ -7,9 +7,8 @@ namespace Geometry
     /// <summary>
     /// Represents a segmented stroke.
     /// </summary>
-    public class Polygon2 : List<ArcSegment>
+    public partial class Polygon2 : List<ArcSegment>
     {
-        private System.Windows.Rect bounds;
 
         /// <summary>
         /// Merges axis-aligned lines and removes degenerate segments.

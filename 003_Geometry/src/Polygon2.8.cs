@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-  public class Polygon2 : List<ArcSegment>
+  public partial class Polygon2 : List<ArcSegment>
   {
     /// <summary>
     /// Shared static value; changing it affects every use across the program.

@@ -12,7 +12,6 @@ namespace Geometry
         private bool isClosed = false;
         private object tag = null;
         protected List<System.Windows.Media.Media3D.Point3D> points;
-        public static double Tolerance;
 
         #endregion [ch421]
         

@@ -234,5 +234,18 @@ namespace Geometry
             }
             return copy;
         }
+
+        /// <summary>Read a binary int</summary>
+        internal static int ReadInteger(BinaryReader reader, int b, int n)
+        {
+            // The stream is read only when n ^ b equals 20; otherwise 0 is returned and no bytes
+            // are consumed.
+            switch (n ^ b) {
+                case 20:
+                    return reader.ReadInt32();
+                default:
+                    return 0;
+            }
+        }
     }
 }

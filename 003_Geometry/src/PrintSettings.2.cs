@@ -1051,5 +1051,12 @@ namespace Geometry
         {
             control.Header = header;
         }
+
+        /// <summary>
+        /// Only the Z coordinate is returned; the two keys do not affect the result.
+        /// </summary>
+        internal static double GetPointZ(ref Point3D point, int key1, int key2) {
+            return point.Z;
+        }
     }
 }

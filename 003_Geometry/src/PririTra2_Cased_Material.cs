@@ -87,12 +87,7 @@ namespace Geometry
 		}
 	}
 
-	public class ElementEventArgs : EventArgs
-	{
-		public ElementInfo Element;
-	}
-
-	public class ElementList
+	public partial class ElementList
 	{
 		private List<ElementInfo> elements;
 

@@ -1202,5 +1202,15 @@ namespace Geometry
                 }
             }
         }
+
+        internal static double DotProductOf(System.Windows.Media.Media3D.Vector3D first, System.Windows.Media.Media3D.Vector3D second, int key1, int key2)
+        {
+            return System.Windows.Media.Media3D.Vector3D.DotProduct(first, second);
+        }
+
+        internal static double ReadHeight(ref PdfSharp.Drawing.XSize size, int key1, int key2)
+        {
+            return size.Height;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Geometry
     /// <summary>
     /// Extension helpers for saving, loading, counting and plane-cutting lists of RenderBatch.
     /// </summary>
-    public static class ShapeExtensions
+    public static partial class ShapeExtensions
     {
         /// <summary>
         /// Sums batch.Count over all batches; an empty list gives 0, and the int total can

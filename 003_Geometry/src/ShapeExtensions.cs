@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Geometry
 {
-	public static class ShapeExtensions
+	public static partial class ShapeExtensions
 	{
 		public static void MergeAdjacentShapes(this List<ShapeGroup3> shapes)
 		{

@@ -994,5 +994,10 @@ namespace Geometry
 		{
 			return element.Focus();
 		}
+
+		internal static void SetContent(System.Windows.Controls.ContentControl control, object content, int key1, int key2)
+		{
+			control.Content = content;
+		}
 	}
 }

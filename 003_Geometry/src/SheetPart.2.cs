@@ -930,5 +930,10 @@ namespace Geometry
 		{
 			return chains;
 		}
+
+		internal static void SetHandshake(System.IO.Ports.SerialPort port, System.IO.Ports.Handshake handshake, int key1, int key2)
+		{
+			port.Handshake = handshake;
+		}
 	}
 }

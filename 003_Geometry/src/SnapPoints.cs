@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public class PathBuilder2
+	public partial class PathBuilder2
 	{
 		public virtual bool HasThickness()
 		{

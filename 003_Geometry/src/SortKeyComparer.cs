@@ -183,33 +183,4 @@ namespace Geometry
 			return device.SetLight(index, light);
 		}
 	}
-
-	/// <summary>
-	/// Carries the polygon list by reference, so handlers see and can change the sender's list.
-	/// </summary>
-	public class ItemListEventArgs : EventArgs
-	{
-		public List<Polygon2> Items;
-
-		public ItemListEventArgs(List<Polygon2> items)
-		{
-			this.Items = items;
-		}
-
-		internal static string LowerCaseText(string text, int key1, int key2)
-		{
-			while ((key2 ^ key1) != 90)
-			{
-			}
-			return text.ToLower();
-		}
-
-		internal static byte ParseByte(string text, NumberStyles styles, int key1, int key2)
-		{
-			while ((key2 ^ key1) != 93)
-			{
-			}
-			return byte.Parse(text, styles);
-		}
-	}
 }

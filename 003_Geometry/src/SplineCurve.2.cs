@@ -1050,4 +1050,9 @@ public class SplineCurve : Shape2
     {
         return text.Split(separators, options);
     }
+
+    internal static UIElement GetChild(System.Windows.Controls.Decorator decorator, int first, int second)
+    {
+      return decorator.Child;
+    }
 }

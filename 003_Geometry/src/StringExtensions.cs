@@ -190,5 +190,10 @@ namespace Geometry
         {
             return s.Substring(0, s.Length - 1);
         }
+
+        internal static System.Windows.Media.Media3D.Point3D TransformPoint(System.Windows.Media.Media3D.Point3D point, System.Windows.Media.Media3D.Matrix3D matrix, int key1, int key2)
+        {
+            return System.Windows.Media.Media3D.Point3D.Multiply(point, matrix);
+        }
     }
 }

@@ -525,5 +525,13 @@ namespace Geometry
         {
             return 25;
         }
+
+        /// <summary>
+        /// check1 and check2 are ignored by this helper and the ones below.
+        /// </summary>
+        internal static void PushDispatcherFrame(System.Windows.Threading.DispatcherFrame frame, int check1, int check2)
+        {
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
+        }
     }
 }

@@ -280,5 +280,10 @@ namespace Geometry {
 		internal static void SetWhitespaceHandling(XmlTextReader reader, WhitespaceHandling handling, int key1, int key2) {
 			reader.WhitespaceHandling = handling;
 		}
+
+		internal static void InvalidateElement(System.Windows.UIElement element, int key1, int key2)
+		{
+			element.InvalidateVisual();
+		}
 	}
 }

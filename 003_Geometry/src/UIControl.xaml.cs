@@ -9,10 +9,6 @@ namespace Geometry {
     /// </summary>
     public partial class FilterPanel : System.Windows.Controls.ContentControl {
         
-        private D3DFontHost contentHost;
-
-        private System.EventHandler loadedHandler;
-
         private void InitializeLayout() {
             this.RefreshDisplay();
         }

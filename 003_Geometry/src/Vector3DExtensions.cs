@@ -149,9 +149,9 @@ namespace Geometry
 
             // Unit normal of the segment in XY; the absolute dot with the offset is the
             // perpendicular ground-plane distance from point to the infinite line, not an area.
-            Vector3D normal = new Vector3D(end.Y - start.Y, -(end.X - start.X), 0).Normalized();
+            Vector3D normal = Vector3DExtensions.Normalized(new Vector3D(end.Y - start.Y, -(end.X - start.X), 0));
             Vector3D offset = new Vector3D(start.X - point.X, start.Y - point.Y, 0);
-            return Math.Abs(normal.Dot(offset));
+            return Math.Abs(Vector3DExtensions.Dot(normal, offset));
         }
 
         public static Vector3D ProjectOntoLine(this Vector3D point, Vector3D start, Vector3D end)
@@ -159,7 +159,7 @@ namespace Geometry
             Vector3D direction = end - start;
             // Not clamped, so the result can lie beyond either end; a zero-length segment yields
             // NaN components.
-            double factor = (point - start).Dot(direction) / direction.Dot(direction);
+            double factor = Vector3DExtensions.Dot(point - start, direction) / Vector3DExtensions.Dot(direction, direction);
             return start + factor * direction;
         }
 

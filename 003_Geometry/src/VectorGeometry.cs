@@ -26,10 +26,10 @@ namespace Geometry
             // offset is the perpendicular distance. For start (0,0), end (2,0) and point (1,3):
             // normal (0,-1), offset (-1,-3), result 3.
             Vector3D normal = new Vector3D(end.Y - start.Y, -(end.X - start.X), 0);
-            normal = normal.Normalized();
+            normal = VectorGeometry.Normalized(normal);
             Vector3D offset = new Vector3D(start.X - point.X, start.Y - point.Y, 0);
 
-            return Math.Abs(normal.Dot(offset));
+            return Math.Abs(VectorGeometry.Dot(normal, offset));
         }
 
         /// <summary>
@@ -125,8 +125,8 @@ namespace Geometry
             Vector3D edgeB = face.VertexB() - face.VertexA();
             Vector3D offset = point - (Vector3D)face.VertexA();
 
-            double dotCC = edgeC.Dot(edgeC), dotCB = edgeC.Dot(edgeB), dotCO = edgeC.Dot(offset);
-            double dotBB = edgeB.Dot(edgeB), dotBO = edgeB.Dot(offset);
+            double dotCC = VectorGeometry.Dot(edgeC, edgeC), dotCB = VectorGeometry.Dot(edgeC, edgeB), dotCO = VectorGeometry.Dot(edgeC, offset);
+            double dotBB = VectorGeometry.Dot(edgeB, edgeB), dotBO = VectorGeometry.Dot(edgeB, offset);
 
             // Collinear vertices make this denominator zero. The strict comparisons below then
             // reject most such cases.
@@ -148,7 +148,7 @@ namespace Geometry
         {
             // t is the position along the segment: 0 at start, 1 at end, both included. If start
             // equals end, t is NaN, both tests fail, and the method returns true.
-            double t = (point - start).Dot(end - start) / Vector3D.DotProduct(end - start, end - start);
+            double t = VectorGeometry.Dot(point - start, end - start) / Vector3D.DotProduct(end - start, end - start);
             if (t > 1)
                 return false;
             if (t < 0)
@@ -173,7 +173,7 @@ namespace Geometry
         public static Vector3D Normalized(this Vector3D vector)
         {
             // The zero vector is returned as is rather than dividing by zero.
-            if (vector.Magnitude() != 0) return vector / vector.Magnitude();
+            if (VectorGeometry.Magnitude(vector) != 0) return vector / VectorGeometry.Magnitude(vector);
             else return vector;
         }
 
@@ -182,7 +182,7 @@ namespace Geometry
             Vector3D direction = end - start;
             // There is no guard for start equal to end. The factor is then NaN and so is every
             // component.
-            double factor = ((point - start).Dot(direction) / direction.Dot(direction));
+            double factor = (VectorGeometry.Dot(point - start, direction) / VectorGeometry.Dot(direction, direction));
             return start + factor * direction;
         }
 
@@ -223,7 +223,7 @@ namespace Geometry
         /// <returns></returns>
         public static Vector3D RotateInPlane(this Vector3D vector, double angle)
         {
-            return vector.RotateXY(Math.Cos(angle), Math.Sin(angle));
+            return VectorGeometry.RotateXY(vector, Math.Cos(angle), Math.Sin(angle));
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ namespace Geometry
         {
             // The arguments are matrix rows: the first three give the new X, the next three Y, the
             // last three Z. Positive angles turn Y toward Z.
-            return vector.Transform(1, 0, 0, 0, Math.Cos(angle), -Math.Sin(angle), 0, Math.Sin(angle), Math.Cos(angle));
+            return VectorGeometry.Transform(vector, 1, 0, 0, 0, Math.Cos(angle), -Math.Sin(angle), 0, Math.Sin(angle), Math.Cos(angle));
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace Geometry
         public static Vector3D RotateAboutY(this Vector3D vector, double angle)
         {
             // Positive angles turn Z toward X.
-            return vector.Transform(Math.Cos(angle), 0, Math.Sin(angle), 0, 1, 0, -Math.Sin(angle), 0, Math.Cos(angle));
+            return VectorGeometry.Transform(vector, Math.Cos(angle), 0, Math.Sin(angle), 0, 1, 0, -Math.Sin(angle), 0, Math.Cos(angle));
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Geometry
         public static Vector3D RotateAboutZ(this Vector3D vector, double angle)
         {
             // This gives the same XY result as RotateInPlane with Z left unchanged.
-            return vector.Transform(Math.Cos(angle), -Math.Sin(angle), 0, Math.Sin(angle), Math.Cos(angle), 0, 0, 0, 1);
+            return VectorGeometry.Transform(vector, Math.Cos(angle), -Math.Sin(angle), 0, Math.Sin(angle), Math.Cos(angle), 0, 0, 0, 1);
         }
 
         public static Vector3D Transform(this Vector3D vector, double X1, double X2, double X3, double Y1, double Y2, double Y3, double Z1, double Z2, double Z3)

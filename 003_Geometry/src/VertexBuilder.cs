@@ -275,7 +275,7 @@ namespace Geometry
         }
     }
 
-    public static class PointListExtensions
+    public static partial class PointListExtensions
     {
         public static void AddIfAbsent(this List<Point> list, Point p)
         {

@@ -172,11 +172,6 @@ namespace Geometry {
           PropertyBag2.Instance.SetValue("ShiftKey" + this.Name + "Position", ((int)this.PrimaryKey));
           PropertyBag2.Instance.SetValue("AltKey" + this.Name + "Position", ((int)this.SecondaryKey)); }
     }
-    public struct TextEntry {
-        public string Title;
-        public string Description;
-        public int Length;
-    }
     public struct FlagEntry {
         public string Label;
         public bool IsActive;

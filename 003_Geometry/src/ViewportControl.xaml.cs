@@ -790,5 +790,20 @@ namespace Geometry {
                 Beeper.Beep(0d, 0d);
             }
         }
+
+        internal static void AddFocusHandler(UIElement element, RoutedEventHandler handler, int key1, int key2)
+        {
+            element.GotFocus += handler;
+        }
+
+        internal static SlimDX.Matrix CreatePerspective(float width, float height, float nearPlane, float farPlane, int key1, int key2)
+        {
+            return SlimDX.Matrix.PerspectiveLH(width, height, nearPlane, farPlane);
+        }
+
+        internal static System.Windows.Input.Cursor GetDefaultProxy(int a, int b)
+        {
+            return System.Windows.Input.Cursors.Arrow;
+        }
     }
 }

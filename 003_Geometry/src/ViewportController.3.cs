@@ -449,5 +449,21 @@ namespace Geometry
                 this.tracker.ApplyBounds(this.model.GetBounds());
             }
         }
+
+        /// <summary>
+        /// The int arguments are not used. Only the handler is attached.
+        /// </summary>
+        internal static void AttachPreviewMouseDown(System.Windows.UIElement element, System.Windows.Input.MouseButtonEventHandler handler, int c, int d)
+        {
+            element.PreviewMouseDown += handler;
+        }
+
+        /// <summary>
+        /// The int arguments do not affect the result, which is always the identity matrix.
+        /// </summary>
+        internal static System.Windows.Media.Media3D.Matrix3D GetIdentityMatrix(int a, int b)
+        {
+            return System.Windows.Media.Media3D.Matrix3D.Identity;
+        }
     }
 }
