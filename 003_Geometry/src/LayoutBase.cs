@@ -1,0 +1,1303 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+using PdfSharp.Drawing;
+
+namespace Geometry
+{
+    /// <summary>
+    /// The base of the 2-D drawing documents (LayoutState) and model documents (AssimpModel):
+    /// the groups (layers) holding the shapes, the active group, the selection, change and
+    /// update brackets, status and progress, and the numbering shared by all shapes.
+    /// Subclasses build their content through the virtual stages.
+    /// </summary>
+    public abstract class LayoutBase
+    {
+        // Numbering shared by all documents
+
+        private static int lastId;
+
+        private static int lastNumber;
+
+        private static int lastIndex;
+
+        public static int NextZIndex { get; set; }
+
+        /// <summary>
+        /// The layout mode read from the last file.
+        /// </summary>
+        public static int Mode { get; set; }
+
+        public static int NextId()
+        {
+            return ++lastId;
+        }
+
+        /// <summary>
+        /// Keeps id from being handed out again, as when a shape with that id was loaded.
+        /// </summary>
+        public static void ReserveId(int id)
+        {
+            if (id > lastId)
+                lastId = id;
+        }
+
+        public static int NextNumber()
+        {
+            return ++lastNumber;
+        }
+
+        public static int Ⴓ()
+        {
+            return ++lastNumber;
+        }
+
+        public static int NextIndex()
+        {
+            return ++lastIndex;
+        }
+
+        /// <summary>
+        /// Starts the numbering again, as for a new drawing.
+        /// </summary>
+        public static void ResetShared()
+        {
+            lastId = 0;
+            lastNumber = 0;
+            lastIndex = 0;
+            NextZIndex = 0;
+        }
+
+        public static void ResetDefaults()
+        {
+            Mode = 0;
+            NextZIndex = 0;
+        }
+
+        /// <summary>
+        /// Called before a shape is copied: the copy takes the next number in the sequence.
+        /// </summary>
+        public static void Prepare()
+        {
+            if (lastNumber < lastId)
+                lastNumber = lastId;
+        }
+
+        public static DateTime CurrentTime()
+        {
+            return DateTime.Now;
+        }
+
+        public static long CurrentTicks()
+        {
+            return DateTime.Now.Ticks;
+        }
+
+        public static double ToDouble(object value, double defaultValue)
+        {
+            return ValueConverter.ToDouble(value, defaultValue);
+        }
+
+        public static double ParseDouble(object value, double defaultValue)
+        {
+            return ValueConverter.ToDouble(value, defaultValue);
+        }
+
+        public static double ParseLength(object value, double defaultValue)
+        {
+            return ValueConverter.ToDouble(value, defaultValue);
+        }
+
+        /// <summary>
+        /// The box around the shapes; empty for no shapes.
+        /// </summary>
+        public static Rect GetBounds(List<Shape2> shapes)
+        {
+            Rect bounds = Rect.Empty;
+            foreach (Shape2 shape in shapes)
+                bounds.Union(shape.Bounds2());
+            return bounds;
+        }
+
+        // State
+
+        protected GeometryManager il;
+
+        protected BufferPool context;
+
+        protected GroupList ik;
+
+        protected ElementGroup iq;
+
+        protected List<Shape2> io;
+
+        protected TORVITRO.GraphicsUnit unit;
+
+        private List<string> codeLines;
+
+        private List<Shape2> initialShapes;
+
+        private ViewportController view;
+
+        private List<PrintSettings> pages;
+
+        private bool modified;
+
+        private bool notifying;
+
+        private int updateDepth;
+
+        private int layoutDepth;
+
+        private int undoDepth;
+
+        private string statusText;
+
+        private bool progressVisible;
+
+        private ColorChangedArgs progress;
+
+        private EventHandler changed;
+
+        private EventHandler activated;
+
+        private EventHandler styleChanged;
+
+        private EventHandler selectionChanged;
+
+        private EventHandler itemActivated;
+
+        protected LayoutBase()
+        {
+            ik = new GroupList();
+            io = new List<Shape2>();
+            codeLines = new List<string>();
+            initialShapes = new List<Shape2>();
+            pages = new List<PrintSettings>();
+            notifying = true;
+            unit = TORVITRO.GraphicsUnit.Millimeter;
+        }
+
+        /// <summary>
+        /// The groups of the document, with the box around all of them.
+        /// </summary>
+        public class GroupList : List<ElementGroup>
+        {
+            public Rect ႨႳႠ()
+            {
+                if (Count <= 0)
+                    return Rect.Empty;
+                Rect bounds = this[0].GetBoundingRect();
+                for (int i = 1; i < Count; i++)
+                    bounds.Union(this[i].GetBoundingRect());
+                return bounds;
+            }
+
+            public Rect3D Bounds3D()
+            {
+                if (Count <= 0)
+                    return Rect3D.Empty;
+                Rect3D bounds = this[0].GetBounds3D();
+                for (int i = 1; i < Count; i++)
+                    bounds.Union(this[i].GetBounds3D());
+                return bounds;
+            }
+
+            public ElementGroup FindByName(string name)
+            {
+                foreach (ElementGroup group in this)
+                {
+                    if (group.GetName() == name)
+                        return group;
+                }
+                return null;
+            }
+        }
+
+        // The same state under the names the subclasses use
+
+        protected GeometryManager document { get { return il; } }
+
+        protected GeometryManager owner { get { return il; } }
+
+        protected GeometryManager activeLayer { get { return il; } }
+
+        protected GeometryManager DefaultStyle { get { return il; } }
+
+        protected GeometryManager CurrentSettings { get { return il; } }
+
+        protected GroupList groups { get { return ik; } }
+
+        protected GroupList layers { get { return ik; } }
+
+        protected GroupList Layers { get { return ik; } }
+
+        protected List<Shape2> selection { get { return io; } }
+
+        protected List<Shape2> Selection { get { return io; } }
+
+        protected List<Shape2> bok { get { return io; } }
+
+        protected TORVITRO.GraphicsUnit units { get { return unit; } }
+
+        protected ElementGroup CurrentGroup()
+        {
+            return iq;
+        }
+
+        protected ElementGroup ActiveLayer()
+        {
+            return iq;
+        }
+
+        // Managers
+
+        public GeometryManager GetGeometryManager()
+        {
+            return il;
+        }
+
+        public GeometryManager GetSettings()
+        {
+            return il;
+        }
+
+        public BufferPool GetContext()
+        {
+            return context;
+        }
+
+        public virtual BufferPool GetBufferPool()
+        {
+            return context;
+        }
+
+        public ViewportController GetView()
+        {
+            return view;
+        }
+
+        public ViewportController GetViewport()
+        {
+            return view;
+        }
+
+        public ViewportController GetLayout()
+        {
+            return view;
+        }
+
+        /// <summary>
+        /// The document's own state holder: it carries the modified flag.
+        /// </summary>
+        public LayoutBase GetState()
+        {
+            return this;
+        }
+
+        public LayoutBase GetOptions()
+        {
+            return this;
+        }
+
+        /// <summary>
+        /// Marks the document as changed by an import.
+        /// </summary>
+        public void SetFlag(bool value)
+        {
+            SetModified(value);
+        }
+
+        public void SetModified(bool value)
+        {
+            modified = value;
+        }
+
+        public TORVITRO.GraphicsUnit GetUnit()
+        {
+            return unit;
+        }
+
+        public void SetUnit(TORVITRO.GraphicsUnit value)
+        {
+            unit = value;
+            Redraw();
+        }
+
+        public void SetNotifying(bool value)
+        {
+            notifying = value;
+        }
+
+        public void SetAutoRefresh(bool value)
+        {
+            notifying = value;
+        }
+
+        public void SetAutoRedraw(bool value)
+        {
+            notifying = value;
+        }
+
+        public bool GetAutoRedraw()
+        {
+            return notifying;
+        }
+
+        /// <summary>
+        /// The print pages of the document.
+        /// </summary>
+        public List<PrintSettings> GetPages()
+        {
+            return pages;
+        }
+
+        public bool IsNotifying()
+        {
+            return notifying;
+        }
+
+        // Groups
+
+        public GroupList GetGroups()
+        {
+            return ik;
+        }
+
+        public GroupList Groups()
+        {
+            return ik;
+        }
+
+        public GroupList GetLayers()
+        {
+            return ik;
+        }
+
+        public GroupList GetItems()
+        {
+            return ik;
+        }
+
+        public GroupList ႨႨ()
+        {
+            return ik;
+        }
+
+        public ElementGroup GetActiveGroup()
+        {
+            return iq;
+        }
+
+        public ElementGroup ActiveGroup()
+        {
+            return iq;
+        }
+
+        public ElementGroup GetCurrentLayer()
+        {
+            return iq;
+        }
+
+        public ElementGroup GetActiveLayer()
+        {
+            return iq;
+        }
+
+        /// <summary>
+        /// The group new shapes are drawn into.
+        /// </summary>
+        public ElementGroup GetRenderer()
+        {
+            return iq;
+        }
+
+        /// <summary>
+        /// The active group, whose shapes the tree shows checked.
+        /// </summary>
+        public ElementGroup GetCheckedGroup()
+        {
+            return iq;
+        }
+
+        public void SetCurrentLayer(ElementGroup group)
+        {
+            iq = group;
+            Raise(itemActivated);
+        }
+
+        public void SetActiveGroup(ElementGroup group)
+        {
+            SetCurrentLayer(group);
+        }
+
+        public void SetActiveLayer(ElementGroup group)
+        {
+            SetCurrentLayer(group);
+        }
+
+        public ElementGroup GetCurrentGroup()
+        {
+            return iq;
+        }
+
+        public void SelectGroup(ElementGroup group)
+        {
+            SetCurrentLayer(group);
+        }
+
+        public void SelectLayer(string name)
+        {
+            ElementGroup group = ik.FindByName(name);
+            if (group != null)
+                SetCurrentLayer(group);
+        }
+
+        public ElementGroup AddGroup(ElementGroup group)
+        {
+            ik.Add(group);
+            if (iq == null)
+                iq = group;
+            OnChanged();
+            return group;
+        }
+
+        public ElementGroup CreateGroup(string name)
+        {
+            return AddGroup(new ElementGroup(this, name));
+        }
+
+        public ElementGroup AddLayer(string name)
+        {
+            return CreateGroup(name);
+        }
+
+        public ElementGroup AddLayer(ElementGroup group)
+        {
+            return AddGroup(group);
+        }
+
+        public void RemoveGroup(ElementGroup group)
+        {
+            foreach (Shape2 shape in group)
+                io.Remove(shape);
+            ik.Remove(group);
+            if (iq == group)
+                iq = ik.Count > 0 ? ik[0] : null;
+            OnChanged();
+        }
+
+        public void RemoveGroup(string name)
+        {
+            ElementGroup group = ik.FindByName(name);
+            if (group != null)
+                RemoveGroup(group);
+        }
+
+        public void DeleteGroup(string name)
+        {
+            RemoveGroup(name);
+        }
+
+        public void RemoveLayer(string name)
+        {
+            RemoveGroup(name);
+        }
+
+        public void ClearGroups()
+        {
+            io.Clear();
+            ik.Clear();
+            iq = null;
+            OnChanged();
+        }
+
+        /// <summary>
+        /// Drops the groups; the next group created becomes the active one.
+        /// </summary>
+        public void ResetLayers()
+        {
+            ClearGroups();
+        }
+
+        public void SetColor(Color color)
+        {
+            if (iq != null)
+                iq.SetColor(color);
+            Raise(styleChanged);
+        }
+
+        /// <summary>
+        /// Moves the group one place towards the start: { old index, new index }.
+        /// </summary>
+        public int[] MoveGroupUp(ElementGroup group)
+        {
+            int index = ik.IndexOf(group);
+            if (index > 0)
+            {
+                ik.RemoveAt(index);
+                ik.Insert(index - 1, group);
+                OnChanged();
+                return new int[] { index, index - 1 };
+            }
+            return new int[] { index, index };
+        }
+
+        public int[] MoveGroupDown(ElementGroup group)
+        {
+            int index = ik.IndexOf(group);
+            if (index >= 0 && index < ik.Count - 1)
+            {
+                ik.RemoveAt(index);
+                ik.Insert(index + 1, group);
+                OnChanged();
+                return new int[] { index, index + 1 };
+            }
+            return new int[] { index, index };
+        }
+
+        // Shapes
+
+        public List<Shape2> GetShapes()
+        {
+            List<Shape2> shapes = new List<Shape2>();
+            foreach (ElementGroup group in ik)
+                shapes.AddRange(group);
+            return shapes;
+        }
+
+        public List<Shape2> GetVisibleShapes()
+        {
+            List<Shape2> shapes = new List<Shape2>();
+            foreach (ElementGroup group in ik)
+            {
+                if (group.GetIsVisible())
+                    shapes.AddRange(group);
+            }
+            return shapes;
+        }
+
+        public int GetCount()
+        {
+            int count = 0;
+            foreach (ElementGroup group in ik)
+                count += group.Count;
+            return count;
+        }
+
+        /// <summary>
+        /// The shapes that may be edited: those in visible, unlocked groups.
+        /// </summary>
+        public List<Shape2> FilterShapes(List<Shape2> shapes)
+        {
+            List<Shape2> result = new List<Shape2>();
+            foreach (Shape2 shape in shapes)
+            {
+                foreach (ElementGroup group in ik)
+                {
+                    if (group.Contains(shape) && group.GetIsVisible() && !group.GetIsLocked())
+                    {
+                        result.Add(shape);
+                        break;
+                    }
+                }
+            }
+            return result;
+        }
+
+        public void AddShapes(List<Shape2> shapes)
+        {
+            if (iq == null)
+                return;
+            foreach (Shape2 shape in shapes)
+                iq.AddElement(shape);
+            OnChanged();
+        }
+
+        public void DeleteShapes(List<Shape2> shapes)
+        {
+            foreach (ElementGroup group in ik)
+                group.RemoveElements(shapes);
+            foreach (Shape2 shape in shapes)
+                io.Remove(shape);
+            OnChanged();
+        }
+
+        protected void RemoveShapes(List<Shape2> shapes)
+        {
+            DeleteShapes(shapes);
+        }
+
+        public void RemoveSelection()
+        {
+            DeleteShapes(new List<Shape2>(io));
+            OnSelectionChanged();
+        }
+
+        /// <summary>
+        /// Removes every shape but keeps the groups.
+        /// </summary>
+        public void ClearAll()
+        {
+            foreach (ElementGroup group in ik)
+                group.ClearElements();
+            io.Clear();
+            OnChanged();
+        }
+
+        /// <summary>
+        /// The shapes as they were when the document was opened.
+        /// </summary>
+        public List<Shape2> GetInitialShapes()
+        {
+            return initialShapes;
+        }
+
+        public void RestoreShapes(List<Shape2> shapes)
+        {
+            AddShapes(shapes);
+        }
+
+        /// <summary>
+        /// Moves each selected shape one place towards the end of its group, over the next one.
+        /// </summary>
+        public bool MoveShapeUp(Shape2 shape)
+        {
+            foreach (ElementGroup group in ik)
+            {
+                LinkedListNode<Shape2> node = group.Find(shape);
+                if (node != null)
+                {
+                    if (node.Next == null)
+                        return false;
+                    LinkedListNode<Shape2> next = node.Next;
+                    group.Remove(node);
+                    group.AddAfter(next, node);
+                    OnChanged();
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public bool MoveShapeDown(Shape2 shape)
+        {
+            foreach (ElementGroup group in ik)
+            {
+                LinkedListNode<Shape2> node = group.Find(shape);
+                if (node != null)
+                {
+                    if (node.Previous == null)
+                        return false;
+                    LinkedListNode<Shape2> previous = node.Previous;
+                    group.Remove(node);
+                    group.AddBefore(previous, node);
+                    OnChanged();
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void MoveForward()
+        {
+            foreach (Shape2 shape in new List<Shape2>(io))
+                MoveShapeUp(shape);
+        }
+
+        public void MoveBackward()
+        {
+            foreach (Shape2 shape in new List<Shape2>(io))
+                MoveShapeDown(shape);
+        }
+
+        /// <summary>
+        /// Puts the selected shapes last in their groups, so they are drawn on top.
+        /// </summary>
+        public void MoveToFront()
+        {
+            foreach (Shape2 shape in new List<Shape2>(io))
+            {
+                foreach (ElementGroup group in ik)
+                {
+                    if (group.Remove(shape))
+                    {
+                        group.AddLast(shape);
+                        break;
+                    }
+                }
+            }
+            OnChanged();
+        }
+
+        public void MoveToBack()
+        {
+            foreach (Shape2 shape in new List<Shape2>(io))
+            {
+                foreach (ElementGroup group in ik)
+                {
+                    if (group.Remove(shape))
+                    {
+                        group.AddFirst(shape);
+                        break;
+                    }
+                }
+            }
+            OnChanged();
+        }
+
+        // Selection
+
+        public List<Shape2> GetSelection()
+        {
+            return io;
+        }
+
+        public List<Shape2> GetSelectedShapes()
+        {
+            return io;
+        }
+
+        public List<Shape2> GetSelectedItems()
+        {
+            return io;
+        }
+
+        public List<Shape2> ႨႥ()
+        {
+            return io;
+        }
+
+        /// <summary>
+        /// The shapes under the cursor, which the canvas keeps as the selection.
+        /// </summary>
+        public List<Shape2> GetHits()
+        {
+            return io;
+        }
+
+        public void Select(Shape2 shape)
+        {
+            if (!io.Contains(shape))
+                io.Add(shape);
+            OnSelectionChanged();
+        }
+
+        public void SelectShape(Shape2 shape)
+        {
+            Select(shape);
+        }
+
+        public void Select(List<Shape2> shapes)
+        {
+            foreach (Shape2 shape in shapes)
+            {
+                if (!io.Contains(shape))
+                    io.Add(shape);
+            }
+            OnSelectionChanged();
+        }
+
+        public void SelectShapes(List<Shape2> shapes)
+        {
+            Select(shapes);
+        }
+
+        /// <summary>
+        /// Makes shapes the selection.
+        /// </summary>
+        public void ႣႰ(List<Shape2> shapes)
+        {
+            io.Clear();
+            io.AddRange(shapes);
+            OnSelectionChanged();
+        }
+
+        public void SelectAll()
+        {
+            io.Clear();
+            io.AddRange(GetVisibleShapes());
+            OnSelectionChanged();
+        }
+
+        public void ClearSelection()
+        {
+            io.Clear();
+            OnSelectionChanged();
+        }
+
+        public void ResetSelection()
+        {
+            ClearSelection();
+        }
+
+        protected void RefreshSelection()
+        {
+            io.RemoveAll(shape => !ContainsShape(shape));
+            OnSelectionChanged();
+        }
+
+        private bool ContainsShape(Shape2 shape)
+        {
+            foreach (ElementGroup group in ik)
+            {
+                if (group.Contains(shape))
+                    return true;
+            }
+            return false;
+        }
+
+        protected virtual void OnSelectionChanged()
+        {
+            if (notifying)
+                Raise(selectionChanged);
+        }
+
+        // Updates
+
+        public void BeginUpdate()
+        {
+            updateDepth++;
+        }
+
+        /// <summary>
+        /// Redraws once the outermost bracket closes.
+        /// </summary>
+        public void EndUpdate()
+        {
+            if (updateDepth > 0)
+                updateDepth--;
+            if (updateDepth == 0)
+                Redraw();
+        }
+
+        public void SuspendLayout()
+        {
+            layoutDepth++;
+        }
+
+        public void ResumeLayout()
+        {
+            if (layoutDepth > 0)
+                layoutDepth--;
+            if (layoutDepth == 0)
+                RefreshLayout();
+        }
+
+        protected void SuspendRedraw()
+        {
+            BeginUpdate();
+        }
+
+        protected void ResumeRedraw()
+        {
+            EndUpdate();
+        }
+
+        /// <summary>
+        /// Lays the groups out again and redraws.
+        /// </summary>
+        public void RefreshLayout()
+        {
+            UpdateBounds();
+            Redraw();
+        }
+
+        public void Redraw()
+        {
+            if (updateDepth > 0 || !notifying)
+                return;
+            foreach (ElementGroup group in ik)
+                group.RefreshAll();
+            Invalidate();
+        }
+
+        public void Refresh()
+        {
+            Redraw();
+        }
+
+        public void RefreshView()
+        {
+            Redraw();
+        }
+
+        /// <summary>
+        /// Tells the listeners to draw the document again.
+        /// </summary>
+        public void Invalidate()
+        {
+            if (notifying)
+                Raise(changed);
+        }
+
+        public void OnInvalidate()
+        {
+            Invalidate();
+        }
+
+        protected virtual void UpdateBounds()
+        {
+        }
+
+        public virtual Rect3D ComputeBounds()
+        {
+            return ik.Bounds3D();
+        }
+
+        public virtual Rect3D GetBounds()
+        {
+            return ik.Bounds3D();
+        }
+
+        // Undo
+
+        public void BeginUndoGroup()
+        {
+            undoDepth++;
+        }
+
+        public void EndUndoGroup()
+        {
+            if (undoDepth > 0)
+                undoDepth--;
+            if (undoDepth == 0)
+                SetModified(true);
+        }
+
+        public void BeginUndoCollection()
+        {
+            BeginUndoGroup();
+        }
+
+        public void EndCollection()
+        {
+            EndUndoGroup();
+        }
+
+        protected void BeginUndoStep()
+        {
+            BeginUndoGroup();
+        }
+
+        protected void EndUndoStep()
+        {
+            EndUndoGroup();
+        }
+
+        /// <summary>
+        /// Replaying an undo or redo step changes the document without a new step of its own.
+        /// </summary>
+        public void BeginUndo()
+        {
+            notifying = false;
+        }
+
+        public void BeginRedo()
+        {
+            notifying = false;
+        }
+
+        /// <summary>
+        /// Ends an edit: notifications go out again and the document is marked changed.
+        /// </summary>
+        public void Commit()
+        {
+            notifying = true;
+            SetModified(true);
+            OnChanged();
+        }
+
+        public void Complete()
+        {
+            Commit();
+            Redraw();
+        }
+
+        /// <summary>
+        /// Breaks off the running operation: brackets still open are closed.
+        /// </summary>
+        public void Stop()
+        {
+            updateDepth = 0;
+            layoutDepth = 0;
+            undoDepth = 0;
+            notifying = true;
+            progressVisible = false;
+            Redraw();
+        }
+
+        public void CancelOperation()
+        {
+            Stop();
+        }
+
+        public void BeginMove()
+        {
+            BeginUpdate();
+        }
+
+        public void EndMove()
+        {
+            EndUpdate();
+        }
+
+        // Code lines
+
+        /// <summary>
+        /// The lines of machine code the document was last written to.
+        /// </summary>
+        public List<string> GetCodeLines()
+        {
+            return codeLines;
+        }
+
+        public void WriteLine(string line)
+        {
+            codeLines.Add(line);
+        }
+
+        public IEnumerable<object> ToObjects(IEnumerable items)
+        {
+            List<object> result = new List<object>();
+            foreach (object item in items)
+                result.Add(item);
+            return result;
+        }
+
+        /// <summary>
+        /// Writes every line of code written so far to a file next to the program's data.
+        /// </summary>
+        public void Export()
+        {
+            System.IO.File.WriteAllLines(System.IO.Path.Combine(AppPaths.GetDataFolder(), AppPaths.ApplicationName() + ".nc"), codeLines.ToArray());
+        }
+
+        // Drawing
+
+        /// <summary>
+        /// Draws every visible shape on a PDF page at the given scale.
+        /// </summary>
+        public void Draw(XGraphics graphics, double scale, Rect area)
+        {
+            foreach (ElementGroup group in ik)
+            {
+                if (!group.GetIsVisible())
+                    continue;
+                foreach (Shape2 shape in group)
+                    shape.Draw(graphics, unit, scale, area);
+            }
+        }
+
+        // Status and progress
+
+        public void SetStatus(string text)
+        {
+            statusText = text;
+        }
+
+        public void ShowStatus(string text)
+        {
+            statusText = text;
+        }
+
+        public void ClearStatus()
+        {
+            statusText = null;
+        }
+
+        public void ShowProgress()
+        {
+            progressVisible = true;
+        }
+
+        public void HideProgress()
+        {
+            progressVisible = false;
+        }
+
+        public void ReportProgress(ColorChangedArgs args)
+        {
+            progress = args;
+            progressVisible = true;
+        }
+
+        // Events
+
+        public void AddChangedHandler(EventHandler handler) { changed += handler; }
+
+        public void RemoveChangedHandler(EventHandler handler) { changed -= handler; }
+
+        public void AddActivatedHandler(EventHandler handler) { activated += handler; }
+
+        public void RemoveActivatedHandler(EventHandler handler) { activated -= handler; }
+
+        public void AddStyleChangedHandler(EventHandler handler) { styleChanged += handler; }
+
+        public void RemoveStyleChangedHandler(EventHandler handler) { styleChanged -= handler; }
+
+        public void AddSelectionChanged(EventHandler handler) { selectionChanged += handler; }
+
+        public void RemoveSelectionChanged(EventHandler handler) { selectionChanged -= handler; }
+
+        public void AddItemActivated(EventHandler handler) { itemActivated += handler; }
+
+        public void RemoveItemActivated(EventHandler handler) { itemActivated -= handler; }
+
+        private void Raise(EventHandler handler)
+        {
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        protected void OnChanged()
+        {
+            SetModified(true);
+            if (notifying)
+                Raise(changed);
+        }
+
+        public void ႥႨ()
+        {
+            Raise(activated);
+        }
+
+        public void ႥႷ()
+        {
+            Redraw();
+        }
+
+        public void ႤႷ()
+        {
+            RefreshLayout();
+        }
+
+        // Notifications from the groups and shapes
+
+        protected virtual void OnChildAttached(object sender, EntityEventArgs e)
+        {
+            OnChanged();
+        }
+
+        protected virtual void OnChildDetached(object sender, EntityEventArgs e)
+        {
+            OnChanged();
+        }
+
+        protected virtual void OnChildChanged(object sender, EventArgs e)
+        {
+            OnChanged();
+        }
+
+        protected virtual void OnChildRemoved(object sender, EventArgs e)
+        {
+            OnChanged();
+        }
+
+        protected virtual void OnChildBoundsChanged(object sender, EventArgs e)
+        {
+            UpdateBounds();
+        }
+
+        protected virtual void OnCollectionChanged(object sender, EntityEventArgs e)
+        {
+            OnChanged();
+        }
+
+        protected virtual void OnItemsRemoved(object sender, EntityEventArgs e)
+        {
+            RefreshSelection();
+        }
+
+        protected virtual void OnNodeChanged(object sender, EventArgs e)
+        {
+            OnChanged();
+        }
+
+        // Content stages the subclasses fill in
+
+        /// <summary>
+        /// Opens a file into the document; the subclass that reads files does the reading.
+        /// </summary>
+        public virtual void Load(string fileName)
+        {
+            LoadFrom(fileName);
+        }
+
+        /// <summary>
+        /// Reads a file into the document. The base holds nothing to read: a document fresh from
+        /// a file starts unmodified.
+        /// </summary>
+        public virtual void LoadFrom(string fileName)
+        {
+            SetModified(false);
+        }
+
+        public virtual void Rebuild()
+        {
+            RefreshLayout();
+        }
+
+        public virtual void Recalculate()
+        {
+            UpdateBounds();
+        }
+
+        public virtual void Render()
+        {
+            Redraw();
+        }
+
+        public virtual void RenderMirrored()
+        {
+            Redraw();
+        }
+
+        /// <summary>
+        /// The stages below turn a list of shapes into the list drawn or written; the base passes
+        /// the list on unchanged.
+        /// </summary>
+        public virtual List<Shape2> BuildItems(List<Shape2> items)
+        {
+            return items;
+        }
+
+        public virtual List<Shape2> LayoutLayers(List<Shape2> shapes)
+        {
+            return shapes;
+        }
+
+        public virtual List<Shape2> LayoutTwoPass(List<Shape2> shapes)
+        {
+            return shapes;
+        }
+
+        public virtual List<Shape2> Subdivide(List<Shape2> items)
+        {
+            return items;
+        }
+
+        public virtual List<Shape2> SubdivideDeep(List<Shape2> items)
+        {
+            return items;
+        }
+
+        public virtual List<Shape2> SubdivideFlat(List<Shape2> items)
+        {
+            return items;
+        }
+
+        public virtual List<Shape2> Transform(List<Shape2> source)
+        {
+            return source;
+        }
+
+        public virtual List<Shape2> TransformMerged(List<Shape2> source)
+        {
+            return source;
+        }
+    }
+}
