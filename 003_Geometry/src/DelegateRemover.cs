@@ -29,7 +29,7 @@ namespace Geometry
                 return Color.FromArgb(gdi.A, gdi.R, gdi.G, gdi.B);
             }
             if (value is string)
-                return (Color)ColorConverter.ConvertFromString((string)value);
+                return (Color)System.Windows.Media.ColorConverter.ConvertFromString((string)value);
             return (Color)value;
         }
 
@@ -40,7 +40,7 @@ namespace Geometry
 
         public static Color ParseColor(string text)
         {
-            return (Color)ColorConverter.ConvertFromString(text);
+            return (Color)System.Windows.Media.ColorConverter.ConvertFromString(text);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Geometry
         {
             try
             {
-                return (Color)ColorConverter.ConvertFromString(text);
+                return (Color)System.Windows.Media.ColorConverter.ConvertFromString(text);
             }
             catch (FormatException)
             {

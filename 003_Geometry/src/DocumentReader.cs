@@ -43,13 +43,13 @@ namespace Geometry
                     case 0:
                     {
                         string text = this.rawValue;
-                        if (MeshBuilder.StringEquals(text, StringDecoder.ResolveString2(2082973889), 371, 344))
+                        if (text == StringDecoder.ResolveString2(2082973889))
                         {
                             LineRecord record = new LineRecord();
                             this.rawValue = record.ReadRecord(reader);
                             this.records.Add(record);
                         }
-                        else if (MeshBuilder.StringEquals(text, StringDecoder.ResolveString3(1195819706), 272, 315))
+                        else if (text == StringDecoder.ResolveString3(1195819706))
                         {
                             MeasureRecord measure = new MeasureRecord();
                             this.rawValue = measure.ReadRecord(reader);

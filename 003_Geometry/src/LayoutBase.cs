@@ -173,6 +173,7 @@ namespace Geometry
         protected LayoutBase()
         {
             ik = new GroupList();
+            ik.set_Host(this);
             io = new List<Shape2>();
             codeLines = new List<string>();
             initialShapes = new List<Shape2>();
@@ -182,38 +183,29 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The groups of the document, with the box around all of them.
+        /// The groups of the document: the ItemCollection2 of its layers, with the boxes around
+        /// all of them under the names the documents use.
         /// </summary>
-        public class GroupList : List<ElementGroup>
+        public class GroupList : ItemCollection2
         {
             public Rect ႨႳႠ()
             {
-                if (Count <= 0)
-                    return Rect.Empty;
-                Rect bounds = this[0].GetBoundingRect();
-                for (int i = 1; i < Count; i++)
-                    bounds.Union(this[i].GetBoundingRect());
-                return bounds;
+                return Bounds();
             }
 
-            public Rect3D Bounds3D()
+            public Rect3D GetBounds()
             {
-                if (Count <= 0)
-                    return Rect3D.Empty;
-                Rect3D bounds = this[0].GetBounds3D();
-                for (int i = 1; i < Count; i++)
-                    bounds.Union(this[i].GetBounds3D());
-                return bounds;
+                return Bounds3D();
             }
 
-            public ElementGroup FindByName(string name)
+            public Rect3D GetBounds3D()
             {
-                foreach (ElementGroup group in this)
-                {
-                    if (group.GetName() == name)
-                        return group;
-                }
-                return null;
+                return Bounds3D();
+            }
+
+            public Rect3D ComputeBounds()
+            {
+                return Bounds3D();
             }
         }
 

@@ -34,7 +34,6 @@ namespace Geometry
             this.ReadCurrentLine(reader);
             while (CurrentLine != null && CurrentLine != StringDecoder.DecodeString5(1122166128))
             {
-                Initializer.Run();
                 int code = GetEntityCode(CurrentLine);
                 if (code < 0)
                 {
