@@ -6,6 +6,18 @@ namespace Geometry
 {
     internal static class BinaryHelpers
     {
+        // The licence store's DES key and IV are not in the source and none is made here, so
+        // encrypting or reading a protected store fails and no licence is proven by it.
+        internal static byte[] BuildDataBlockA()
+        {
+            throw new System.Security.Cryptography.CryptographicException("No licence key material in this build.");
+        }
+
+        internal static byte[] BuildDataBlockB()
+        {
+            throw new System.Security.Cryptography.CryptographicException("No licence key material in this build.");
+        }
+
         /// <summary>
         /// key1 and key2 are ignored, as in the other moved helpers.
         /// </summary>

@@ -9,6 +9,18 @@ namespace Geometry
     /// </summary>
     public static class UiHelpers
     {
+        // The licence store's DES key and IV are not in the source and none is made here, so
+        // encrypting or reading a protected store fails and no licence is proven by it.
+        internal static byte[] BuildKeyBlockA()
+        {
+            throw new System.Security.Cryptography.CryptographicException("No licence key material in this build.");
+        }
+
+        internal static byte[] BuildKeyBlockB()
+        {
+            throw new System.Security.Cryptography.CryptographicException("No licence key material in this build.");
+        }
+
         /// <summary>
         /// Measures a single "W" so the result is a line height that doesn't depend on the label
         /// being drawn.
