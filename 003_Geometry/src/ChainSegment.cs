@@ -124,9 +124,9 @@ namespace Geometry
             get { return parentItem != null || pendingParentId != -1; }
         }
 
-        public override Rect ComputeBounds2
+        public override Rect ComputeBounds2()
         {
-            get { return Bounds; }
+            return Bounds;
         }
 
         public ChainSegment(string name, VertexBufferManager context, bool temporary = true) : base(name, context, temporary)

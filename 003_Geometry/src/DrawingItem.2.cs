@@ -161,7 +161,7 @@ namespace Geometry
       return next;
     }
 
-    public virtual Point3D Transform(Point3D point)
+    public virtual Point3D TransformPoint(Point3D point)
     {
       return point;
     }

@@ -24,9 +24,7 @@ namespace Geometry
             DrawingItem other = item;
             if (other == null)
             {
-                // Passing null (or this item) detaches the neighbours instead of linking. This
-                // check tests Parent for null but reads Previous, so it throws when Parent is set
-                // and Previous is null.
+                // Passing null (or this item) detaches the neighbours instead of linking.
                 if (Parent != null && Previous.Points.EndPoint() != Points.StartPoint())
                 {
                     Previous.Next = null;

@@ -122,9 +122,9 @@ namespace Geometry
                 }
             }
         }
-        public override Rect ComputeBounds2
+        public override Rect ComputeBounds2()
         {
-            get { return Bounds; }
+            return Bounds;
         }
         #endregion
 

@@ -346,7 +346,7 @@ namespace Geometry
                   offset = new Point3D(MotionDevice.GetX(ref anchor, 990, 954) - CurvePath.ExtractX(ref handle, 730, 703), Utilities.GetY(ref anchor, 734, 670) - ImageLibrary.GetY(ref handle, 905, 990), 0);
                   break;
                 }
-                Point3D projected = item.Transform(previous);
+                Point3D projected = item.TransformPoint(previous);
                 offset = new Point3D(MotionDevice.GetX(ref anchor, 1006, 906) - CurvePath.ExtractX(ref projected, 308, 337), Utilities.GetY(ref anchor, 333, 269) - ImageLibrary.GetY(ref projected, 455, 400), 0);
               }
 
@@ -423,7 +423,7 @@ namespace Geometry
               {
                 if (item.HitTest(previous))
                 {
-                  Point3D projected = item.Transform(previous);
+                  Point3D projected = item.TransformPoint(previous);
                   offset = new Point3D(anchor.X - projected.X, anchor.Y - projected.Y, 0);
                   break;
                 }
