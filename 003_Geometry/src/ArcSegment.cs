@@ -5,7 +5,7 @@ using System.Windows.Media;
 namespace Geometry
 {
     /// <summary>Arc.</summary>
-    public class ArcSegment : Edge
+    public class EdgeArc : Edge
     {
         #region Properties
 
@@ -41,7 +41,7 @@ namespace Geometry
         #region Contructors
 
         /// <summary>Creates an arc by start point, end point, center and direction.</summary>
-        public ArcSegment(Point start, Point end, Point center, Boolean clockwise)
+        public EdgeArc(Point start, Point end, Point center, Boolean clockwise)
             : base(start, end)
         {
             ces = new Point(center.X, center.Y);
@@ -50,7 +50,7 @@ namespace Geometry
         }
 
         /// <summary>Creates an arc by start point, end point, center and direction.</summary>
-        public ArcSegment(Point start, Point end, Point center, Boolean clockwise, int index)
+        public EdgeArc(Point start, Point end, Point center, Boolean clockwise, int index)
             : base(start, end, index)
         {
             ces = new Point(center.X, center.Y);
@@ -211,7 +211,7 @@ namespace Geometry
         /// <inheritdoc/>
         public override Edge Clone()
         {
-            return new ArcSegment(ceq, cer, ces, cet);
+            return new EdgeArc(ceq, cer, ces, cet);
         }
         #endregion
         #region Extents
@@ -274,14 +274,14 @@ namespace Geometry
             {
                 // A full circle has no natural end, so the point directly above the center
                 // (center.Y + radius) serves as the end of the kept part.
-                ArcSegment circlePart = new ArcSegment(point, new Point(ces.X, ces.Y + radius), ces, cet);
+                EdgeArc circlePart = new EdgeArc(point, new Point(ces.X, ces.Y + radius), ces, cet);
                 // The arc is kept only when ႨႭႼ does not exceed this sweep and the distance test
                 // against cfb * 2 passes. Otherwise a straight Edge joins the same two points.
                 if (circlePart.ႨႭႼ() <= ceu && PointMath.Ⴈ(circlePart.ႨႭႳ(), PointMath.Ⴓ(point, circlePart.ႨႭႥ())) >= cfb * 2)
                     return circlePart;
                 return new Edge(point, cer);
             }
-            ArcSegment arcPart = new ArcSegment(point, cer, ces, cet);
+            EdgeArc arcPart = new EdgeArc(point, cer, ces, cet);
             if (arcPart.ႨႭႼ() <= ceu && PointMath.Ⴈ(arcPart.ႨႭႳ(), PointMath.Ⴓ(point, cer)) >= cfb * 2)
                 return arcPart;
             return new Edge(point, cer);
@@ -294,12 +294,12 @@ namespace Geometry
             {
                 // The part after the cut starts at the point above the center, mirroring
                 // CutBeforePoint.
-                ArcSegment circlePart = new ArcSegment(new Point(ces.X, ces.Y + radius), point, ces, cet);
+                EdgeArc circlePart = new EdgeArc(new Point(ces.X, ces.Y + radius), point, ces, cet);
                 if (circlePart.ႨႭႼ() <= ceu && PointMath.Ⴈ(circlePart.ႨႭႳ(), PointMath.Ⴓ(point, circlePart.ႨႭႨ())) >= cfb * 2)
                     return circlePart;
                 return new Edge(ceq, point);
             }
-            ArcSegment arcPart = new ArcSegment(ceq, point, ces, cet);
+            EdgeArc arcPart = new EdgeArc(ceq, point, ces, cet);
             // The same acceptance test as CutBeforePoint, measured against the start point ceq.
             if (arcPart.ႨႭႼ() <= ceu && PointMath.Ⴈ(arcPart.ႨႭႳ(), PointMath.Ⴓ(point, ceq)) >= cfb * 2)
                 return arcPart;
@@ -311,7 +311,7 @@ namespace Geometry
         {
             // Clone keeps this arc unchanged. Points are transformed directly on the copy without
             // calling RecalculateArc.
-            ArcSegment arc = (ArcSegment)Clone();
+            EdgeArc arc = (EdgeArc)Clone();
             Matrix matrix = new Matrix();
             matrix.RotateAt(angle, center.X, center.Y);
             arc.ceq = matrix.Transform(arc.ceq);
@@ -324,7 +324,7 @@ namespace Geometry
         /// <inheritdoc/>
         public override Edge TransformBy(Matrix matrix)
         {
-            ArcSegment arc = (ArcSegment)Clone();
+            EdgeArc arc = (EdgeArc)Clone();
             arc.ceq = matrix.Transform(arc.ceq);
             arc.cer = matrix.Transform(arc.cer);
             arc.ces = matrix.Transform(arc.ces);
@@ -440,7 +440,7 @@ namespace Geometry
 
         private Edge CreateArcOrLine(Point start, Point end, Point center, Boolean clockwise)
         {
-            ArcSegment arc = new ArcSegment(start, end, center, clockwise);
+            EdgeArc arc = new EdgeArc(start, end, center, clockwise);
             // Pieces sweeping under 1 degree or over 359 degrees become straight edges between the
             // same points.
             if (arc.ႨႭႼ() < 1)

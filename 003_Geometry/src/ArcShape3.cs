@@ -338,7 +338,7 @@ namespace Geometry
             List<List<Edge>> groups = new List<List<Edge>>();
             List<Edge> edges = new List<Edge>();
             groups.Add(edges);
-            edges.Add(new ArcSegment(VectorMath.ToPoint(Points[0]), VectorMath.ToPoint(Points[2]), VectorMath.ToPoint(Points[1]), mirrored));
+            edges.Add(new EdgeArc(VectorMath.ToPoint(Points[0]), VectorMath.ToPoint(Points[2]), VectorMath.ToPoint(Points[1]), mirrored));
             return groups;
         }
 

@@ -150,9 +150,9 @@ namespace Geometry
 				points.Add(new Point3D(edges[0].StartPoint().X, edges[0].StartPoint().Y, 0));
 				foreach (object edge in edges)
 				{
-					if (edge is ArcSegment)
+					if (edge is EdgeArc)
 					{
-						ArcSegment arc = (ArcSegment)edge;
+						EdgeArc arc = (EdgeArc)edge;
 
 						// Arcs are split into points with a step value of 0.1, and Z is always 0.
 						List<double[]> arcPoints = Tolerances.ArcToPoints(
@@ -164,7 +164,7 @@ namespace Geometry
 							arc.EndPoint().X,
 							arc.EndPoint().Y,
 							0,
-							arc.Direction(),
+							arc.IsClockwise(),
 							0.1);
 						foreach (double[] coordinates in arcPoints)
 						{

@@ -225,13 +225,13 @@ namespace Geometry
 						{
 							point2 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() + Tolerances.Abs(offset));
 						}
-						list.Add(new ArcSegment(point2, point2, edge.Center(), edge.IsClockwise(), num++));
+						list.Add(new EdgeArc(point2, point2, edge.Center(), edge.IsClockwise(), num++));
 					}
 					else if (edge.IsClockwise())
 					{
 						Point point4 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() - offset);
 						Point point5 = PointMath.PointOnRadius(edge.Center(), edge.End(), edge.Radius() - offset);
-						ArcSegment arc2 = new ArcSegment(point4, point5, edge.Center(), edge.IsClockwise(), num++);
+						EdgeArc arc2 = new EdgeArc(point4, point5, edge.Center(), edge.IsClockwise(), num++);
 						// An arc whose radius shrinks to zero or below is dropped. This happens
 						// when the offset is at least the radius.
 						if (arc2.Radius() > 0.0)
@@ -243,7 +243,7 @@ namespace Geometry
 					{
 						Point point = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() + offset);
 						Point point3 = PointMath.PointOnRadius(edge.Center(), edge.End(), edge.Radius() + offset);
-						ArcSegment arc = new ArcSegment(point, point3, edge.Center(), edge.IsClockwise(), num++);
+						EdgeArc arc = new EdgeArc(point, point3, edge.Center(), edge.IsClockwise(), num++);
 						if (arc.Radius() > 0.0)
 						{
 							list.Add(arc);
@@ -276,8 +276,8 @@ namespace Geometry
 							num2 = 270.0;
 						}
 					}
-					Point point6 = PointMath.Polar(edge.Start(), num2, offset);
-					Point point7 = PointMath.Polar(edge.End(), num2, offset);
+					Point point6 = PointMath2.Polar(edge.Start(), num2, offset);
+					Point point7 = PointMath2.Polar(edge.End(), num2, offset);
 					Edge line = new Edge(point6, point7, num++);
 					// Lines shorter than Epsilon after the offset are dropped.
 					if (line.Length() > PathOutliner.Epsilon)
@@ -561,7 +561,7 @@ namespace Geometry
 		private List<Edge> CreateCorner(Point start, Point end, Point center, bool clockwise, double width, bool tessellate)
 		{
 			List<Edge> list = new List<Edge>();
-			ArcSegment arc = new ArcSegment(start, end, center, clockwise);
+			EdgeArc arc = new EdgeArc(start, end, center, clockwise);
 			if (arc.Angle() < 1.0 || arc.Angle() > 359.0)
 			{
 				list.Add(new Edge(start, end));
@@ -586,7 +586,7 @@ namespace Geometry
 		/// degrees, or /2 when coarseArcs is set. With width 1 and radius 10, the step is about
 		/// 1.15 degrees. Sweeps that cross 0/360 are walked in two parts.
 		/// </summary>
-		private List<Edge> TessellateArc(ArcSegment arc)
+		private List<Edge> TessellateArc(EdgeArc arc)
 		{
 			List<Edge> list = new List<Edge>();
 			double num = PointMath.Angle(arc.Center(), ((Edge)arc).Start());
@@ -691,8 +691,8 @@ namespace Geometry
 			Point[] array = first.IntersectWith(second);
 			if (array.Length == 1)
 			{
-				Point p = PointMath.Polar(center, PointMath.Angle(center, array[0]), 10.0);
-				ArcSegment arc = new ArcSegment(first.End(), second.Start(), center, true);
+				Point p = PointMath2.Polar(center, PointMath.Angle(center, array[0]), 10.0);
+				EdgeArc arc = new EdgeArc(first.End(), second.Start(), center, true);
 				return arc.ContainsPoint(p);
 			}
 			return fallback;
@@ -747,7 +747,7 @@ namespace Geometry
 						}
 						else if (run[i].ChordLength() < width)
 						{
-							List<Edge> collection = this.TessellateArc(run[i] as ArcSegment);
+							List<Edge> collection = this.TessellateArc(run[i] as EdgeArc);
 							run.RemoveAt(i);
 							run.InsertRange(i, collection);
 							i--;
@@ -1101,7 +1101,7 @@ namespace Geometry
 						return true;
 					}
 				}
-				else if (segment is ArcSegment && !(edge is ArcSegment))
+				else if (segment is EdgeArc && !(edge is EdgeArc))
 				{
 					if (PointMath.Distance(segment.Start(), edge.Start()) < distance - num)
 					{
@@ -1136,7 +1136,7 @@ namespace Geometry
 						return true;
 					}
 				}
-				else if (!(segment is ArcSegment) && edge is ArcSegment)
+				else if (!(segment is EdgeArc) && edge is EdgeArc)
 				{
 					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - num)
 					{
@@ -1171,7 +1171,7 @@ namespace Geometry
 						return true;
 					}
 				}
-				else if (segment is ArcSegment && edge is ArcSegment)
+				else if (segment is EdgeArc && edge is EdgeArc)
 				{
 					if (checkArcs)
 					{
