@@ -670,7 +670,7 @@ namespace Geometry {
 						BoundsMath.Pause();
 						this.Source = this.PeekSlot();
 						if (this.Source != null) {
-							this.PrepareUpdate();
+							this.InitializeSampling();
 							this.UpdateAll();
 						} else {
 							// With nothing queued, both energies read zero rather than keeping the

@@ -176,6 +176,70 @@ namespace Geometry
 			return false;
 		}
 
+		/// <summary>The translator the program uses (the last one created).</summary>
+		public static DocumentManager Catalog
+		{
+			get { return Instance; }
+		}
+
+		/// <summary>The translator the program uses (the last one created).</summary>
+		public static DocumentManager Converter
+		{
+			get { return Instance; }
+		}
+
+		public string Translate(object key)
+		{
+			return GetText(key);
+		}
+
+		public string GetString(object key)
+		{
+			return GetText(key);
+		}
+
+		public string GetLabel(object key)
+		{
+			return GetText(key);
+		}
+
+		public string GetResource(object key)
+		{
+			return GetText(key);
+		}
+
+		public string Lookup(object key)
+		{
+			return GetText(key);
+		}
+
+		public string Text(object key)
+		{
+			return GetText(key);
+		}
+
+		public string Of(object key)
+		{
+			return GetText(key);
+		}
+
+		public string Ⴄ(object key)
+		{
+			return GetText(key);
+		}
+
+		/// <summary>Called when another language page is selected.</summary>
+		public void AddLanguageChanged(EventHandler handler)
+		{
+			AddSaved(handler);
+		}
+
+		/// <summary>Called when another language page is selected.</summary>
+		public void AddCountryChanged(EventHandler handler)
+		{
+			AddSaved(handler);
+		}
+
 		private void OnSaved()
 		{
 			if (savedHandler != null)

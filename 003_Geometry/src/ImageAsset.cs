@@ -66,5 +66,38 @@ namespace Geometry
 			width = picture.Source.Width;
 			height = picture.Source.Height;
 		}
+
+		public string GetPath() { return Source(); }
+		public double GetWidth() { return Width(); }
+		public double GetHeight() { return Height(); }
+		public Image GetImage() { return Picture(); }
+
+		/// <summary>Loads the picture from the source path.</summary>
+		public void Initialize() { Load(); }
+
+		/// <summary>Binds the picture to the given sampler stage for drawing.</summary>
+		public void Bind(int stage) { Draw(stage); }
+
+		public void Unbind(int stage) { Erase(stage); }
+
+		internal static Matrix GetIdentityMatrix(int key1, int key2)
+		{
+			return Matrix.Identity;
+		}
+
+		internal static int GetMinutes(ref TimeSpan span, int key1, int key2)
+		{
+			return span.Minutes;
+		}
+
+		internal static string ObjectToString(object value, int key1, int key2)
+		{
+			return value.ToString();
+		}
+
+		internal static int SignOf(int value, int key1, int key2)
+		{
+			return Math.Sign(value);
+		}
 	}
 }

@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-   public static class ValueConverter
+   public static partial class ValueConverter
    {
       static public string FormatDouble(double value)
       {

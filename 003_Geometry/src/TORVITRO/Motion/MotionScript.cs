@@ -10,61 +10,61 @@ namespace TORVITRO.Motion
     /// </summary>
     public class MotionScript
     {
-        global::Geometry.MotionDevice motion;
+        global::Geometry.MotionDeviceBase motion;
         global::Geometry.Allocator engine;
-        public MotionScript(global::Geometry.MotionDevice m, global::Geometry.Allocator e)
+        public MotionScript(global::Geometry.MotionDeviceBase m, global::Geometry.Allocator e)
         {
             motion = m;
             engine = e;
             // Subscribes m_Error when constructed. Nothing here removes it, so the handler stays
             // attached for as long as the device keeps it.
-            m.AddCompleted(m_Error);
+            m.AddStatusChanged(m_Error);
         }
 
         void m_Error(object sender, EventArgs e)
         {
-            // Logs the device model name each time the completed callback fires.
-            global::Geometry.FileLogger.Write(new object[] { motion.GetModelName() });
+            // Logs the device's last message each time its status changes.
+            global::Geometry.FileLogger.Write(new object[] { motion.GetLastMessage() });
         }
 
         public void open()
         {
-            motion.Connect();
+            motion.OpenDevice();
         }
 
         public void close()
         {
-            motion.Disconnect();
+            motion.CloseDevice();
         }
 
         public string info()
         {
-            return motion.GetDeviceInfo();
+            return motion.ReadDeviceInfo();
         }
 
         public double read_port(int port_num)
         {
-            return motion.ReadInputPort(port_num);
+            return motion.ReadPortValue(port_num);
         }
 
         public void write_port(int port_num, double value)
         {
-            motion.WriteOutputPort(port_num, value);
+            motion.WritePortValue(port_num, value);
         }
 
         public int[] read_axes()
         {
-            return motion.ReadAxisPositions();
+            return motion.ReadAxes();
         }
 
         public int read_axe(int axe_num)
         {
-            return motion.ReadAxisPosition(axe_num);
+            return motion.ReadAxis(axe_num);
         }
 
         public void write_axe(int axe_num, int step)
         {
-            motion.WriteAxisPosition(axe_num, step);
+            motion.WriteAxis(axe_num, step);
         }
 
         public void move_axes(System.Collections.IList steps, int hz)
@@ -86,8 +86,8 @@ namespace TORVITRO.Motion
             write_port(0, 1);
             write_port(1, 1);
             write_port(2, 1);
-            engine.ResetWaypoints();
-            engine.Start();
+            engine.ResetAll();
+            engine.Commit();
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace TORVITRO.Motion
         /// </summary>
         public void disable()
         {
-            engine.Stop();
+            engine.Refresh();
             write_port(0, 0);
             write_port(1, 0);
             write_port(2, 0);
@@ -106,12 +106,12 @@ namespace TORVITRO.Motion
         public void code(string s)
         {
             // Queues the text with 0 and false as fixed arguments.
-            engine.ParseAndQueue(s, 0, false);
+            engine.EnqueueCommand(s, 0, false);
         }
 
         public void LoadFile(string path)
         {
-            engine.Tokenize(global::Geometry.CameraController.ReadTextFile(path, global::AppPaths.GetEncoding(), 301, 280));
+            engine.LoadRecords(global::Geometry.CameraController.ReadTextFile(path, global::Geometry.AppPaths.GetEncoding(), 301, 280));
         }
 
         public void StartMotion()
@@ -138,7 +138,7 @@ namespace TORVITRO.Motion
         {
             StartMotion();
             LoadDefaultFile();
-            while (engine.IsRunning())
+            while (engine.IsBusy)
             {
                 global::Geometry.ControlHelpers.Initialize();
             }
@@ -147,17 +147,17 @@ namespace TORVITRO.Motion
 
         public void SetAxisValues(int v)
         {
-            // GetColumnCount is read again on every pass, so the loop follows the current column
-            // count.
-            for (int i = 0; i < engine.GetColumnCount(); i++)
+            // ParticleCount (the axis entries) is read again on every pass, so the loop follows the
+            // current count.
+            for (int i = 0; i < engine.ParticleCount; i++)
             {
-                engine.GetColumn(i).Value = v;
+                engine.SetEntryValue(i, v);
             }
         }
 
         public void SetOutputEnabled(bool v)
         {
-            engine.SetOutputEnabled(v);
+            engine.IsReady = v;
         }
 
         public void SendCommands(string s)
@@ -172,15 +172,15 @@ namespace TORVITRO.Motion
 
         public void SetSpeed(double val)
         {
-            // The speed value is passed to SetTolerance unchanged.
-            motion.SetTolerance(val);
+            // The speed value is passed to SetSpeedFactor unchanged.
+            motion.SetSpeedFactor(val);
         }
 
         public string ReadAxesReport()
         {
             // Needs at least three axis positions. A shorter array throws
             // IndexOutOfRangeException.
-            int[] a = motion.ReadAxisPositions();
+            int[] a = motion.ReadAxes();
             return global::Geometry.YPointComparer.ConcatObjects(new object[] { 
                 global::Geometry.StringDecoder.DecryptString2(920046601), a[0],
                 global::Geometry.StringDecoder.DecodeString4(978986680), a[1],
@@ -211,6 +211,71 @@ namespace TORVITRO.Motion
         internal static double RoundValue(double value, int digits, int key1, int key2)
         {
             return Math.Round(value, digits);
+        }
+
+        internal static string UpperCase(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string ToUpperText(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string Format(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string FormatName(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string TransformText(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string NormalizeText(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string RepairFont(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string ProcessLine(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string Ⴈ(string text, int key1, int key2)
+        {
+            return text.ToUpper();
+        }
+
+        internal static string Ⴈ(object value, int key1, int key2)
+        {
+            return value.ToString();
+        }
+
+        internal static string GetValue(object value, int key1, int key2)
+        {
+            return value.ToString();
+        }
+
+        internal static string GetSetting(object value, int key1, int key2)
+        {
+            return value.ToString();
+        }
+
+        internal static string GetProperties(object value, int key1, int key2)
+        {
+            return value.ToString();
         }
     }
 }

@@ -1,0 +1,60 @@
+namespace Geometry
+{
+    using System;
+
+    public partial class Allocator
+    {
+        /// <summary>Loads a program text, one slot a line (see LoadRecords).</summary>
+        public void LoadText(string text)
+        {
+            this.LoadRecords(text);
+        }
+
+        /// <summary>Loads a program text, one slot a line (see LoadRecords).</summary>
+        public void Analyze(string text)
+        {
+            this.LoadRecords(text);
+        }
+
+        /// <summary>Loads a program text, one slot a line (see LoadRecords).</summary>
+        public void LoadLayout(string text)
+        {
+            this.LoadRecords(text);
+        }
+
+        /// <summary>The loaded program text: the slot lines joined as LoadRecords split them.</summary>
+        public string ToText()
+        {
+            string[] lines = new string[this.slots.Length];
+            for (int i = 0; i < this.slots.Length; i++)
+            {
+                lines[i] = this.slots[i].Label;
+            }
+            return string.Join(StringDecoder.DecodeString3(1419167418), lines);
+        }
+
+        /// <summary>Millimetre (G21) or inch (G20) units, as the program's G20/G21 set them.</summary>
+        public void SetMillimeterMode(bool value)
+        {
+            this.ApplyRunState(value);
+        }
+
+        /// <summary>Millimetre (G21) or inch (G20) units, as the program's G20/G21 set them.</summary>
+        public void SetMetric(bool value)
+        {
+            this.ApplyRunState(value);
+        }
+
+        /// <summary>Stores the devices and axis settings (see DumpDeviceState).</summary>
+        public void SaveLayout()
+        {
+            this.DumpDeviceState();
+        }
+
+        /// <summary>Stops a running machine and disposes the devices (see ClearPatches).</summary>
+        public void CloseAll()
+        {
+            this.ClearPatches();
+        }
+    }
+}
