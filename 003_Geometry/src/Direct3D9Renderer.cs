@@ -1002,6 +1002,10 @@ namespace Geometry
         {
             matrixStack.LoadMatrix(SlimDX.Matrix.LookAtRH(eye, target, up));
         }
+        public override void LoadIdentity()
+        {
+            matrixStack.LoadIdentity();
+        }
         public override void MultiplyMatrixLocal(SlimDX.Matrix matrix)
         {
             matrixStack.MultiplyMatrixLocal(matrix);
@@ -1029,7 +1033,7 @@ namespace Geometry
         /// Integer arguments are widened to float. The width and height are the view volume size,
         /// centered on the origin.
         /// </summary>
-        public override void SetOrthographic(int width, int height, int zNear, int zFar)
+        public override void SetViewport(int width, int height, int zNear, int zFar)
         {
             Device.SetTransform(TransformState.Projection, SlimDX.Matrix.OrthoRH(width, height, zNear, zFar));
         }
@@ -1076,7 +1080,7 @@ namespace Geometry
         {
             return new TextModel(this, font);
         }
-        public override TextRendererBase GetFontHandle(System.Drawing.Font font)
+        public override TextRendererBase CreateTextRenderer(System.Drawing.Font font)
         {
             return new FontOverlay(this, font);
         }

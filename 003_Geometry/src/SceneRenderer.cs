@@ -16,7 +16,7 @@ using Vector3 = SlimDX.Vector3;
 
 namespace Geometry
 {
-	public class SceneRenderer
+	public partial class SceneRenderer
 	{
 		protected D3DImage Surface;
 
@@ -54,7 +54,7 @@ namespace Geometry
 
 		protected static List<Font> SharedFonts = new List<Font>();
 
-		private RenderQuality quality;
+		private RenderStatus quality;
 
 		private bool isPaused;
 
@@ -85,24 +85,28 @@ namespace Geometry
 			Resources = new List<RenderPrimitive>();
 		}
 
-		public RenderQuality get_Quality()
+		public RenderStatus Quality
 		{
-			return quality;
+			get
+			{
+				return quality;
+			}
+			protected set
+			{
+				quality = value;
+			}
 		}
 
-		protected void set_Quality(RenderQuality value)
+		public bool IsPaused
 		{
-			quality = value;
-		}
-
-		public bool get_IsPaused()
-		{
-			return isPaused;
-		}
-
-		protected void set_IsPaused(bool value)
-		{
-			isPaused = value;
+			get
+			{
+				return isPaused;
+			}
+			protected set
+			{
+				isPaused = value;
+			}
 		}
 
 		public int get_Width()
@@ -151,7 +155,7 @@ namespace Geometry
 			PrepareSurface();
 			CreateOverlay();
 			// Rendering starts only when a non-default quality has been set.
-			if (get_Quality() != default(RenderQuality))
+			if (Quality != default(RenderStatus))
 			{
 				StartRendering();
 			}
@@ -408,7 +412,7 @@ namespace Geometry
 		{
 		}
 
-		public virtual void SetOrigin(double x, double y, double z)
+		public virtual void TranslateLocal(double x, double y, double z)
 		{
 		}
 
@@ -416,11 +420,11 @@ namespace Geometry
 		{
 		}
 
-		public virtual void SetScale(double x, double y, double z)
+		public virtual void Scale(double x, double y, double z)
 		{
 		}
 
-		public virtual void SetRotation(double x, double y, double z)
+		public virtual void RotateYawPitchRoll(double x, double y, double z)
 		{
 		}
 
@@ -436,7 +440,7 @@ namespace Geometry
 		{
 		}
 
-		public virtual void RotateAround(double x, double y, double z, double angle)
+		public virtual void RotateAxisLocal(double x, double y, double z, double angle)
 		{
 		}
 
@@ -450,19 +454,19 @@ namespace Geometry
 
 		public virtual void SetWorldTransform(Matrix3D matrix)
 		{
-			SetWorldTransform(ConvertMatrix(matrix));
+			MultiplyMatrix(ConvertMatrix(matrix));
 		}
 
 		public virtual void SetViewTransform(Matrix3D matrix)
 		{
-			SetViewTransform(ConvertMatrix(matrix));
+			MultiplyMatrixLocal(ConvertMatrix(matrix));
 		}
 
-		public virtual void SetWorldTransform(Matrix matrix)
+		public virtual void MultiplyMatrix(Matrix matrix)
 		{
 		}
 
-		public virtual void SetViewTransform(Matrix matrix)
+		public virtual void MultiplyMatrixLocal(Matrix matrix)
 		{
 		}
 
@@ -514,13 +518,16 @@ namespace Geometry
 			OnWorldUpdated();
 		}
 
-		public virtual void SetLookAt(Vector3 eye, Vector3 target, Vector3 up)
+		public virtual void LookAt(Vector3 eye, Vector3 target, Vector3 up)
 		{
 		}
 
-		public virtual Matrix get_WorldMatrix()
+		public virtual Matrix WorldMatrix
 		{
-			return Matrix.Identity;
+			get
+			{
+				return Matrix.Identity;
+			}
 		}
 
 		public virtual void SetViewport(int x, int y, int width, int height)
@@ -550,8 +557,8 @@ namespace Geometry
 		/// </summary>
 		public void ApplyCameraState()
 		{
-			SetPosition(Camera.get_Origin());
-			SetScale(Camera.get_ScaleX(), Camera.get_ScaleY(), Camera.get_ScaleZ());
+			SetPosition(Camera.Origin);
+			Scale(Camera.get_ScaleX(), Camera.get_ScaleY(), Camera.get_ScaleZ());
 			OnProjectionUpdated();
 		}
 
@@ -608,180 +615,234 @@ namespace Geometry
 			return Matrix.Identity;
 		}
 
-		public virtual int get_MinFilter()
+		public virtual int MinFilter
 		{
-			return 0;
+			get
+			{
+				return 0;
+			}
 		}
 
-		public virtual int get_MagFilter()
+		public virtual int MagFilter
 		{
-			return 1;
+			get
+			{
+				return 1;
+			}
 		}
 
-		public virtual int get_MipFilter()
+		public virtual int MipFilter
 		{
-			return 2;
+			get
+			{
+				return 2;
+			}
 		}
 
-		public virtual int get_AddressU()
+		public virtual int AddressU
 		{
-			return 3;
+			get
+			{
+				return 3;
+			}
 		}
 
-		public virtual int get_AddressV()
+		public virtual int AddressV
 		{
-			return 4;
+			get
+			{
+				return 4;
+			}
 		}
 
-		public virtual int get_AddressW()
+		public virtual int AddressW
 		{
-			return 5;
+			get
+			{
+				return 5;
+			}
 		}
 
-		public virtual int get_SourceBlend()
+		public virtual int SourceBlend
 		{
-			return 0;
+			get
+			{
+				return 0;
+			}
 		}
 
-		public virtual int get_DestBlend()
+		public virtual int DestBlend
 		{
-			return 1;
+			get
+			{
+				return 1;
+			}
 		}
 
-		public virtual bool get_ZEnable()
+		public virtual bool ZEnable
 		{
-			return false;
+			get
+			{
+				return false;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_ZEnable(bool value)
+		public virtual bool ZWrite
 		{
+			get
+			{
+				return false;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual bool get_ZWrite()
+		public virtual CullMode CullMode
 		{
-			return false;
+			get
+			{
+				return default(CullMode);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_ZWrite(bool value)
+		public virtual Color Color
 		{
+			get
+			{
+				return HighlightColor;
+			}
+			set
+			{
+				HighlightColor = value;
+			}
 		}
 
-		public virtual CullMode get_CullMode()
+		public virtual bool Lighting
 		{
-			return default(CullMode);
+			get
+			{
+				return false;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_CullMode(CullMode value)
+		public virtual bool Fog
 		{
+			get
+			{
+				return false;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual Color get_Color()
+		public virtual bool Specular
 		{
-			return HighlightColor;
+			get
+			{
+				return false;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_Color(Color value)
+		public virtual CullMode2 FillMode
 		{
-			HighlightColor = value;
+			get
+			{
+				return default(CullMode2);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual bool get_Lighting()
+		public virtual CullMode2 ShadeMode
 		{
-			return false;
+			get
+			{
+				return default(CullMode2);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_Lighting(bool value)
+		public virtual CullMode2 AlphaOp
 		{
+			get
+			{
+				return default(CullMode2);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual bool get_Fog()
+		public virtual CullMode2 ColorOp
 		{
-			return false;
+			get
+			{
+				return default(CullMode2);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_Fog(bool value)
+		public virtual MaterialColorSource Ambient
 		{
+			get
+			{
+				return default(MaterialColorSource);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual bool get_Specular()
+		public virtual FillStyle MaterialSource
 		{
-			return false;
+			get
+			{
+				return default(FillStyle);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_Specular(bool value)
+		public virtual SamplerStage Projection
 		{
+			get
+			{
+				return default(SamplerStage);
+			}
+			set
+			{
+			}
 		}
 
-		public virtual CullMode2 get_FillMode()
+		public virtual bool IsEnabled
 		{
-			return default(CullMode2);
-		}
-
-		public virtual void set_FillMode(CullMode2 value)
-		{
-		}
-
-		public virtual CullMode2 get_ShadeMode()
-		{
-			return default(CullMode2);
-		}
-
-		public virtual void set_ShadeMode(CullMode2 value)
-		{
-		}
-
-		public virtual CullMode2 get_AlphaOp()
-		{
-			return default(CullMode2);
-		}
-
-		public virtual void set_AlphaOp(CullMode2 value)
-		{
-		}
-
-		public virtual CullMode2 get_ColorOp()
-		{
-			return default(CullMode2);
-		}
-
-		public virtual void set_ColorOp(CullMode2 value)
-		{
-		}
-
-		public virtual AmbientMode get_Ambient()
-		{
-			return default(AmbientMode);
-		}
-
-		public virtual void set_Ambient(AmbientMode value)
-		{
-		}
-
-		public virtual MaterialColorSource get_MaterialSource()
-		{
-			return default(MaterialColorSource);
-		}
-
-		public virtual void set_MaterialSource(MaterialColorSource value)
-		{
-		}
-
-		public virtual SamplerStage get_Projection()
-		{
-			return default(SamplerStage);
-		}
-
-		public virtual void set_Projection(SamplerStage value)
-		{
-		}
-
-		public virtual bool get_IsEnabled()
-		{
-			return true;
-		}
-
-		public virtual void set_IsEnabled(bool value)
-		{
+			get
+			{
+				return true;
+			}
+			set
+			{
+			}
 		}
 
 		public virtual void SetStage(int stage)
@@ -804,31 +865,37 @@ namespace Geometry
 		{
 		}
 
-		public virtual ShadeMode2 get_Blend()
+		public virtual ShadeMode2 Blend
 		{
-			return ShadeMode2.Modulate;
+			get
+			{
+				return ShadeMode2.Modulate;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual void set_Blend(ShadeMode2 value)
+		public virtual ShadeMode2 SecondBlend
 		{
+			get
+			{
+				return ShadeMode2.Modulate;
+			}
+			set
+			{
+			}
 		}
 
-		public virtual ShadeMode2 get_SecondBlend()
+		public virtual ShadeMode2 ThirdBlend
 		{
-			return ShadeMode2.Modulate;
-		}
-
-		public virtual void set_SecondBlend(ShadeMode2 value)
-		{
-		}
-
-		public virtual ShadeMode2 get_ThirdBlend()
-		{
-			return ShadeMode2.Modulate;
-		}
-
-		public virtual void set_ThirdBlend(ShadeMode2 value)
-		{
+			get
+			{
+				return ShadeMode2.Modulate;
+			}
+			set
+			{
+			}
 		}
 
 		public virtual BufferManager CreateStateBlock()
@@ -962,11 +1029,11 @@ namespace Geometry
 					continue;
 				}
 				TextRendererBase value = item.Value;
-				value.set_Layer(value.get_Layer() + 1);
+				value.Layer = value.Layer + 1;
 				return item.Value;
 			}
 			TextRendererBase textRenderer = CreateTextRenderer(font);
-			textRenderer.set_Layer(textRenderer.get_Layer() + 1);
+			textRenderer.Layer = textRenderer.Layer + 1;
 			FontHandles[font] = textRenderer;
 			return textRenderer;
 		}
@@ -977,7 +1044,7 @@ namespace Geometry
 		/// </summary>
 		public void ReleaseFont(TextRendererBase renderer)
 		{
-			renderer.set_Layer(renderer.get_Layer() - 1);
+			renderer.Layer = renderer.Layer - 1;
 			Font font = null;
 			foreach (KeyValuePair<Font, TextRendererBase> item in FontHandles)
 			{
@@ -988,7 +1055,7 @@ namespace Geometry
 				}
 			}
 			// A renderer not found in FontHandles is only decremented and never disposed.
-			if (font != null && renderer.get_Layer() == 0)
+			if (font != null && renderer.Layer == 0)
 			{
 				FontHandles.Remove(font);
 				SharedFonts.Remove(font);

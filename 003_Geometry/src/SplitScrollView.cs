@@ -66,7 +66,7 @@ namespace Geometry
             string text = StringDecoder.DecodeString(1266591266);
             FormattedText formattedText = new FormattedText(text, ArcShape3.GetCulture(StringDecoder.DecodeString5(1122166719), 720, 765), FlowDirection.LeftToRight, new Typeface(StringDecoder.ResolveString(1296866822)), 13, new SolidColorBrush(Color.FromArgb(255, 180, 180, 180)));
             this.extentUnit = MainWindow.MeasureExtent(formattedText, 673, 747) / 36d;
-            this.lineHeight = MainWindow.MeasureExtent(formattedText, 284, 343);
+            this.lineHeight = formattedText.Height;
             this.ruler = new RulerElement();
             this.topCanvas.Children.Add(this.ruler);
             this.scrollModel = new ScrollModel();
