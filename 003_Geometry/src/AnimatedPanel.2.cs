@@ -112,7 +112,7 @@ namespace Geometry
 		{
 			if (this.isVisible)
 			{
-				if (this.aby)
+				if (this.isBuilt)
 				{
 					double num = 0.0;
 					foreach (GridMesher item in this.layers)
@@ -182,7 +182,7 @@ namespace Geometry
 			this.UpdateToolState();
 			// The elevation is reloaded when the stock is not pinned or has no elevation yet, with
 			// a default of 0.1 for millimetres and 0.004 otherwise.
-			if (!this.ach || this.elevation == 0.0)
+			if (!this.isLoading || this.elevation == 0.0)
 			{
 				if (this.canvas.ႼႥ().ႨႰႳ() == TORVITRO.GraphicsUnit.Millimeter)
 				{
@@ -234,7 +234,7 @@ namespace Geometry
 				// keeps an exception before entry from releasing a lock the panel does not hold.
 				DrawingGroup.EnterLock(this, ref flag, 441, 392);
 				this.SyncLayers();
-				if (this.aby && this.colorSources.Count > 0 && this.theme != null)
+				if (this.isBuilt && this.colorSources.Count > 0 && this.theme != null)
 				{
 					// Ball cutters and the default mill type get a toolpath; every other type gets
 					// contours.
@@ -285,9 +285,9 @@ namespace Geometry
 				{
 					DrillToolpath2.ႤႳ(ref this.bounds, this.colorSources[num].GetBounds3D(), 57, 36);
 				}
-				if (resetOrigin && !this.ach)
+				if (resetOrigin && !this.isLoading)
 				{
-					// Only when the caller asks and the stock is not pinned by ach does the origin
+					// Only when the caller asks and the stock is not pinned by isLoading does the origin
 					// snap to the bounds' min corner, and the sizes follow from the same union.
 					this.origin = new System.Windows.Media.Media3D.Point3D(SceneLayer2.GetRectX(ref this.bounds, 32, 36), Win32Api.Gdi.Ⴃ(ref this.bounds, 151, 252), BinaryHelpers.GetRect3DZ(ref this.bounds, 229, 168));
 					this.maximum = RouteGenerator.ReadSizeX(ref this.bounds, 122, 30);
@@ -307,7 +307,7 @@ namespace Geometry
 			{
 				return;
 			}
-			this.aby = true;
+			this.isBuilt = true;
 			foreach (GridMesher layer in this.layers)
 			{
 				layer.OriginX(CurvePath.ExtractX(ref this.origin, 686, 715));

@@ -27,9 +27,9 @@ namespace Geometry
 				}
 				foreach (GridMesher objectValue in layers)
 				{
-					if (objectValue.FillColor() != abv)
+					if (objectValue.FillColor() != displayColor)
 					{
-						objectValue.FillColor(abv);
+						objectValue.FillColor(displayColor);
 					}
 				}
 				if (isDirty)
@@ -60,9 +60,9 @@ namespace Geometry
 				while (enumerator.MoveNext())
 				{
 					GridMesher objectValue = enumerator.Current;
-					if (objectValue.FillColor() != abv)
+					if (objectValue.FillColor() != displayColor)
 					{
-						objectValue.FillColor(abv);
+						objectValue.FillColor(displayColor);
 					}
 				}
 			}

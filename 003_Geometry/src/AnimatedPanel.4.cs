@@ -88,7 +88,7 @@ namespace Geometry
 					foreach (double[] pos in ring)
 					{
 						++done;
-						if (Shape3D.cancelRequested)
+						if (Shape3D.IsSuspended)
 						{
 							break;
 						}

@@ -124,7 +124,7 @@ namespace Geometry
                     {
                         done++;
 
-                        if (Shape3D.AbortRequested)
+                        if (Shape3D.IsSuspended)
                         {
                             break;
                         }

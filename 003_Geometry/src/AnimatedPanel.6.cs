@@ -61,7 +61,7 @@ namespace Geometry
                 mesher = layers[0];
             }
             mesher.Tessellator(scene);
-            mesher.FillColor(abu);
+            mesher.FillColor(color);
             mesher.EdgeColor(canvas.ႤႤႨ());
             mesher.OriginX(CurvePath.ExtractX(ref origin, 970, 943));
             mesher.OriginY(ImageLibrary.GetY(ref origin, 173, 250));
@@ -351,7 +351,7 @@ namespace Geometry
                     Contour current = enumerator.Current;
                     Contour val = current.Clone();
                     val.EnsureOrientation(isClosed);
-                    list.Add(ႣႤ(val, level));
+                    list.Add(ClampToDepth(val, level));
                 }
             }
 
@@ -366,7 +366,7 @@ namespace Geometry
                     while (enumerator2.MoveNext())
                     {
                         Contour current2 = enumerator2.Current;
-                        list2.AddRange(Ⴐ(current2, step + Tolerances.il * 0.1, minimum * 1.5));
+                        list2.AddRange(SplitAboveLevel(current2, step + Tolerances.il * 0.1, minimum * 1.5));
                     }
                 }
             }

@@ -132,7 +132,7 @@ namespace Geometry
                 while (contourBuilder.IsEnabled())
                 {
                     Diagnostics2.DoEvents();
-                    if (Shape3D.AbortRequested)
+                    if (Shape3D.IsSuspended)
                         contourBuilder.Flush();
                 }
 
@@ -163,7 +163,7 @@ namespace Geometry
                 List<Point3D[]> hits = new List<Point3D[]>(1000);
                 foreach (List<Point3D> polyline in polylines)
                 {
-                    if (Shape3D.AbortRequested)
+                    if (Shape3D.IsSuspended)
                         break;
                     List<List<Contour>> segmentGroups = mesher.AddSegmentGroup();
                     path = mesher.AppendSegment(path);
@@ -171,7 +171,7 @@ namespace Geometry
                     foreach (Point3D polylinePoint in polyline)
                     {
                         donePoints++;
-                        if (Shape3D.AbortRequested)
+                        if (Shape3D.IsSuspended)
                             break;
                         Point3D current = polylinePoint;
                         x = CurvePath.ExtractX(ref current, 26, 127);

@@ -146,11 +146,11 @@ namespace Geometry
             MeshExtensions.ReverseAndSetFlag(outlines, enabled);
             contourBuilder.RunAsync(outlines, DrillToolpath2.ႤႠ(centerOffset, 864, 893), opacity, true);
             // This blocks the calling thread until the background contour builder stops.
-            // Diagnostics2.Ⴄ runs on every pass, and Shape3D.Ⴀ triggers a Flush of pending work.
+            // Diagnostics2.Ⴄ runs on every pass, and Shape3D.IsSuspended triggers a Flush of pending work.
             while (contourBuilder.IsEnabled())
             {
                 Diagnostics2.Ⴄ();
-                if (Shape3D.Ⴀ)
+                if (Shape3D.IsSuspended)
                 {
                     contourBuilder.Flush();
                 }
@@ -182,7 +182,7 @@ namespace Geometry
                 {
                     Contour copy = contour.Clone();
                     copy.OffsetAll(level);
-                    hatchLines.Add(scene.ႳႼ(copy.ToPoints(), abu));
+                    hatchLines.Add(scene.ႳႼ(copy.ToPoints(), base.color));
                     // An exact floating-point match with bottom is what marks the bottom as
                     // already drawn. Otherwise the extra pass after the loop adds it, so the
                     // bottom is never skipped and never drawn twice.
@@ -201,7 +201,7 @@ namespace Geometry
             {
                 Contour copy = contour.Clone();
                 copy.OffsetAll(bottom);
-                hatchLines.Add(scene.ႳႼ(copy.ToPoints(), abu));
+                hatchLines.Add(scene.ႳႼ(copy.ToPoints(), base.color));
             }
         }
 
@@ -292,7 +292,7 @@ namespace Geometry
                 mesher = segments[0];
             }
             mesher.Tessellator(scene);
-            mesher.FillColor(abu);
+            mesher.FillColor(base.color);
             mesher.EdgeColor(canvas.ႤႤႨ());
             mesher.OriginX(CurvePath.ExtractX(ref origin, 330, 303));
             mesher.OriginY(ImageLibrary.GetY(ref origin, 596, 515));

@@ -25,9 +25,9 @@ namespace Geometry
 					}
 					foreach (GridMesher bar in this.bars)
 					{
-						if (bar.FillColor() != this.abv)
+						if (bar.FillColor() != this.displayColor)
 						{
-							bar.FillColor(this.abv);
+							bar.FillColor(this.displayColor);
 						}
 					}
 					if (this.isDirty)
@@ -56,9 +56,9 @@ namespace Geometry
 			}
 			foreach (GridMesher bar in this.bars)
 			{
-				if (bar.FillColor() != this.abv)
+				if (bar.FillColor() != this.displayColor)
 				{
-					bar.FillColor(this.abv);
+					bar.FillColor(this.displayColor);
 				}
 			}
 			base.StartAnimation();

@@ -103,7 +103,7 @@ namespace Geometry
                     // Counted before the abort check, so the progress ratio includes the step on
                     // which the walk stops.
                     done++;
-                    if (Shape3D.Aborted)
+                    if (Shape3D.IsSuspended)
                     {
                         break;
                     }

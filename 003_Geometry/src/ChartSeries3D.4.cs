@@ -331,7 +331,7 @@ namespace Geometry
             {
                 temp = edge.Clone();
                 temp.EnsureOrientation(isClosed);
-                list.Add(FlattenIfNeeded(temp, precision));
+                list.Add(ClampToDepth(temp, precision));
             }
 
             List<Contour> paths = new List<Contour>();
@@ -342,7 +342,7 @@ namespace Geometry
                     // The offset is nudged by a tenth of Epsilon. With offset 2 it becomes 2 plus
                     // Epsilon times 0.1. The third argument is 1.5 times lastDepth; for lastDepth
                     // 4 it is 6.
-                    paths.AddRange(CreateOffsets(dat, offset + Tolerances.Epsilon * 0.1, lastDepth * 1.5));
+                    paths.AddRange(SplitAboveLevel(dat, offset + Tolerances.Epsilon * 0.1, lastDepth * 1.5));
                 }
             }
             else

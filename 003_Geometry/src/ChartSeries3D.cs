@@ -133,7 +133,7 @@ namespace Geometry {
 		}
 		
 		public override void PositionLayers() {
-			if (!isVisible || !aby) {
+			if (!isVisible || !isBuilt) {
 				return;
 			}
 			
@@ -160,7 +160,7 @@ namespace Geometry {
 				segments.Add(item);
 			}
 			
-			// Bounds are recomputed with the origin reset, unless ach is set.
+			// Bounds are recomputed with the origin reset, unless isLoading is set.
 			this.UpdateBounds(true);
 			isDirty = true;
 		}
@@ -202,9 +202,9 @@ namespace Geometry {
 		protected override void ApplyUnitSettings() {
 			this.UpdateToolState();
 			
-			// A unit-based default is chosen only when ach is off or no ratio exists yet. Each key
+			// A unit-based default is chosen only when isLoading is off or no ratio exists yet. Each key
 			// is read with a fallback value.
-			if (!ach || lastRatio == 0.0) {
+			if (!isLoading || lastRatio == 0.0) {
 				if (canvas.ႼႥ().ႨႰႳ() == TORVITRO.GraphicsUnit.Millimeter) {
 					lastRatio = SettingsStore2.FieldAccessor.Ⴃ("1e-2", 0.1);
 				} else {
@@ -249,7 +249,7 @@ namespace Geometry {
 			lock (this) {
 				this.RebuildContours();
 				
-				if (aby && segments.Count > 0 && seriesStyle != null) {
+				if (isBuilt && segments.Count > 0 && seriesStyle != null) {
 					// Ball and square cutters get a toolpath. Any other cutter type gets contours.
 					if (seriesStyle.GetShapeType() == MillType.Ball || seriesStyle.GetShapeType() == MillType.Square) {
 						this.BuildToolpath();
@@ -288,7 +288,7 @@ namespace Geometry {
 				bounds.Union(segments[index].GetBounds3D());
 			}
 			
-			if (resetOrigin && !ach) {
+			if (resetOrigin && !isLoading) {
 				origin = new Point3D(bounds.X, bounds.Y, bounds.Z);
 				endAngle = bounds.SizeX;
 				this.depth2 = bounds.SizeY;
@@ -306,7 +306,7 @@ namespace Geometry {
 				return;
 			}
 			
-			aby = true;
+			isBuilt = true;
 			
 			foreach (GridMesher bar in bars) {
 				bar.OriginX(origin.X);

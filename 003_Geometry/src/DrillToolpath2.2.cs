@@ -857,9 +857,9 @@ namespace Geometry
                 Point3D point = mirrored
                     ? new Point3D(origin.X - offsetPoint[0], origin.Y + offsetPoint[1], 0.0)
                     : new Point3D(origin.X + offsetPoint[0], origin.Y + offsetPoint[1], 0.0);
-                // Points closer than MinPointDistance to the last kept point are dropped, so the
+                // Points closer than the tolerance to the last kept point are dropped, so the
                 // path has no zero-length segments.
-                if (VectorMath.Distance(previous, point) > Shape3D.MinPointDistance)
+                if (VectorMath.Distance(previous, point) > Shape3D.Tolerance)
                 {
                     path.Add(point);
                     previous = point;

@@ -53,7 +53,7 @@ namespace Geometry
 				}
 				return names;
 			case 1:
-				return this.acc;
+				return this.canEdit;
 			case 2:
 				return this.orientContours;
 			default:
@@ -91,7 +91,7 @@ namespace Geometry
 				this.items = this.canvas.GetModel().GetDocument().GetLayers().FindByName((string)SplashWindow.GetElement((Array)value, 0, 565, 519));
 				return true;
 			case 1:
-				this.acc = (bool)value;
+				this.canEdit = (bool)value;
 				return true;
 			case 2:
 				this.orientContours = (bool)value;
@@ -111,7 +111,7 @@ namespace Geometry
 			}
 			if (ArcSegment.StringsEqual(key, StringDecoder.DecryptString2(687115645), 925, 1007))
 			{
-				this.acc = ElementList.ReadFlag(reader, 1002, 962);
+				this.canEdit = ElementList.ReadFlag(reader, 1002, 962);
 			}
 			else if (ArcSegment.StringsEqual(key, StringDecoder.DecodeString2(1906432543), 172, 222))
 			{
@@ -127,7 +127,7 @@ namespace Geometry
 
 		protected override void WriteTo(BinaryWriter writer)
 		{
-			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString(540082114), this.acc);
+			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString(540082114), this.canEdit);
 			BinaryHelper.WriteString(writer, StringDecoder.DecodeString2(1906432543), this.items.GetName());
 			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString3(1540053410), this.orientContours);
 		}
@@ -174,7 +174,7 @@ namespace Geometry
 					this.contours.Add(this.PlaceContour(contour, x, offset, y, z));
 				}
 			}
-			if (this.acc)
+			if (this.canEdit)
 			{
 				this.contours = this.ReduceContours(this.contours);
 			}

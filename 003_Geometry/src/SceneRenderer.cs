@@ -26,13 +26,13 @@ namespace Geometry
 
 		protected bool IsDirty;
 
-		protected int Width;
+		public int Width { get; protected set; }
 
-		protected int Height;
+		public int Height { get; protected set; }
 
-		protected Color BackgroundColor;
+		public Color BackgroundColor { get; set; }
 
-		protected ViewportBase Camera;
+		public ViewportBase Camera { get; set; }
 
 		protected Dictionary<Font, SwatchList> FontEntries;
 
@@ -42,7 +42,7 @@ namespace Geometry
 
 		protected List<Font> LoadedFonts;
 
-		protected AssetFolder Overlay;
+		public AssetFolder Overlay { get; protected set; }
 
 		protected Color HighlightColor;
 
@@ -107,41 +107,6 @@ namespace Geometry
 			{
 				isPaused = value;
 			}
-		}
-
-		public int get_Width()
-		{
-			return Width;
-		}
-
-		public int get_Height()
-		{
-			return Height;
-		}
-
-		public Color get_BackgroundColor()
-		{
-			return BackgroundColor;
-		}
-
-		public void set_BackgroundColor(Color value)
-		{
-			BackgroundColor = value;
-		}
-
-		public ViewportBase get_Camera()
-		{
-			return Camera;
-		}
-
-		public void set_Camera(ViewportBase value)
-		{
-			Camera = value;
-		}
-
-		public AssetFolder get_Overlay()
-		{
-			return Overlay;
 		}
 
 		/// <summary>

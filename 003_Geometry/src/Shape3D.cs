@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class Shape3D : IPathElement, IDisposable
+    public partial class Shape3D : IPathElement, IDisposable
     {
         public static bool IsSuspended;
         protected OperationKind model;
@@ -20,7 +20,7 @@ namespace Geometry
         protected bool isBuilt;
         protected bool isVisible;
         protected bool isBusy;
-        public static double UnitScale;
+        public static double Tolerance;
         protected bool canEdit;
         protected bool overLimit;
         protected bool isActive;
@@ -313,7 +313,7 @@ namespace Geometry
             }
         }
 
-        public void Rebuild()
+        public virtual void Rebuild()
         {
             if (canvas != null)
             {
@@ -1904,7 +1904,7 @@ namespace Geometry
         static Shape3D()
         {
             StringDecoder.Initialize();
-            Shape3D.UnitScale = 1.0;
+            Shape3D.Tolerance = 1.0;
             Shape3D.IsSuspended = false;
             Shape3D.defaultColor = BufferBase.ResolveNamedColor(905, 1003);
         }

@@ -153,7 +153,7 @@ namespace Geometry {
 				mesher = Strokes[0];
 			}
 			mesher.Tessellator(scene);
-			mesher.FillColor(abu);
+			mesher.FillColor(base.color);
 			mesher.EdgeColor(canvas.ႤႤႨ());
 			mesher.OriginX(origin.X);
 			mesher.OriginY(origin.Y);

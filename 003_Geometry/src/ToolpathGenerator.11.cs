@@ -64,7 +64,7 @@ namespace Geometry
 		/// untouched after the reset below. Each call handles a single key, so a full load calls
 		/// this once per stored field.
 		/// </summary>
-		protected override void ReadFields(BinaryReader reader, string name, DrawingDocument document)
+		protected override void ReadFrom(BinaryReader reader, string name, DrawingDocument document)
 		{
 			// These resets run on every call, before the key lookup, so each field read starts
 			// with the job ready, disabled and with an empty key id list.
@@ -214,11 +214,11 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Each field is written under its own key so ReadFields can look it up by name. Stroke
+		/// Each field is written under its own key so ReadFrom can look it up by name. Stroke
 		/// meshes take priority: contours are written only when there are no strokes and the
 		/// contour list is not null.
 		/// </summary>
-		protected override void WriteFields(BinaryWriter writer)
+		protected override void WriteTo(BinaryWriter writer)
 		{
 			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString(540082040), IsVisible);
 			BinaryHelper.WriteBool(writer, StringDecoder.DecodeString2(1906432522), IsLocked);
@@ -247,7 +247,7 @@ namespace Geometry
 			BinaryHelper.WriteDouble(writer, StringDecoder.DecodeString5(1434660581), Height);
 			BinaryHelper.WriteInt(writer, StringDecoder.ResolveString(1017064646), Layers.Count);
 			// Only the z-order of each layer is written, which is what the layer case in
-			// ReadFields looks up again.
+			// ReadFrom looks up again.
 			foreach (DrawingItem current3 in Layers)
 			{
 				PrioritizedPlacement.WriteInt(writer, current3.ZOrder, 73, 6);
@@ -327,7 +327,7 @@ namespace Geometry
 		/// Counts contours across all segment groups of the first stroke mesh, or zero if there are
 		/// no strokes. In Outline mode the stored contour count replaces that total.
 		/// </summary>
-		public override int CountCells()
+		public override int GetLayerCount()
 		{
 			int num = 0;
 			if (Strokes.Count > 0)
@@ -350,7 +350,7 @@ namespace Geometry
 			return num;
 		}
 
-		public override bool IsPlanar()
+		public override bool UsesTabs()
 		{
 			return true;
 		}

@@ -11,7 +11,7 @@ namespace Geometry
         /// and it may be split into sub-passes. A zero step on the last cell flips NeedsRebuild, so
         /// the next layer runs in the opposite order.
         /// </summary>
-        public override List<Contour> GenerateSegments(int index, double z, double offset, double step, double finish)
+        public override List<Contour> CreateLayersByCount(int index, double z, double offset, double step, double finish)
         {
             // While NeedsRebuild is set and the work is not mirrored, cells are taken from the
             // end, so index 0 of 5 reads cell 4.
@@ -64,7 +64,7 @@ namespace Geometry
             return result;
         }
 
-        public override List<Contour> CreateEmptySegments(double x, double y, double width, double height)
+        public override List<Contour> Tessellate(double x, double y, double width, double height)
         {
             List<Contour> segments = new List<Contour>();
             return segments;

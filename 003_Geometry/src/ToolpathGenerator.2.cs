@@ -11,7 +11,7 @@ namespace Geometry
     {
         /// <summary>
         /// Adds each face group once, keeping the first-seen order, then recomputes the bounds and
-        /// resets the origin and stock size from them unless ach is set.
+        /// resets the origin and stock size from them unless isLoading is set.
         /// </summary>
         public void SetSegments(List<FaceGroup> faces)
         {
@@ -56,10 +56,10 @@ namespace Geometry
         {
             UpdateToolState();
             base.ApplyUnitSettings();
-            // Tolerance is reset to the stored default when ach is off or the current value is
+            // Tolerance is reset to the stored default when isLoading is off or the current value is
             // zero, so a zero tolerance never survives a unit change. The default is 0.1 in
             // millimetre units and 0.004 otherwise, which is roughly the same length in inches.
-            if (!ach || tolerance == 0)
+            if (!isLoading || tolerance == 0)
             {
                 if (canvas.ႼႥ().ႨႰႳ() == GraphicsUnit.Millimeter)
                     tolerance = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString5(1434660354), 0.1);
@@ -109,7 +109,7 @@ namespace Geometry
             lock (this)
             {
                 ComputeOffsets();
-                if (aby)
+                if (isBuilt)
                 {
                     if (mode == EngraveMode.Contour)
                     {
@@ -180,9 +180,9 @@ namespace Geometry
             {
                 DrillToolpath2.ႤႳ(ref bounds, lights[i].GetBounds3D(), 670, 643);
             }
-            // The origin and sizes are taken from the faces only when asked and when ach is not
+            // The origin and sizes are taken from the faces only when asked and when isLoading is not
             // set, so a stock placed by hand is kept.
-            if (resetOrigin && !ach)
+            if (resetOrigin && !isLoading)
             {
                 origin = new System.Windows.Media.Media3D.Point3D(bounds.X, Win32Api.Gdi.Ⴃ(ref bounds, 15, 100), bounds.Z);
                 Margin = bounds.SizeX;
@@ -196,7 +196,7 @@ namespace Geometry
         {
             if (lights == null)
                 return;
-            aby = true;
+            isBuilt = true;
             // The Z size of the stock also serves as the cutting height.
             Height = Density;
             if (cutter != null)
@@ -302,9 +302,9 @@ namespace Geometry
                 }
                 foreach (GridMesher mesher in Strokes)
                 {
-                    if (mesher.FillColor() != abv)
+                    if (mesher.FillColor() != displayColor)
                     {
-                        mesher.FillColor(abv);
+                        mesher.FillColor(displayColor);
                     }
                 }
 
@@ -313,7 +313,7 @@ namespace Geometry
 
                 foreach (ResourceHandle fragment in Fragments)
                 {
-                    scene.ႭႨ(fragment, abv);
+                    scene.ႭႨ(fragment, displayColor);
                 }
 
                 isDirty = false;

@@ -9,7 +9,7 @@ namespace Geometry {
 		//
 		// 摘要:
 		//     繪製
-		protected override void Render() {
+		protected override void StartAnimation() {
 			// Colour comes from the first light only; with no lights the previous colour is kept.
 			if (lights != null && lights.Count > 0)
 				color = lights[0].Color;
@@ -26,7 +26,7 @@ namespace Geometry {
 			foreach (ResourceHandle fragment in this.Fragments) {
 				scene.Draw(fragment, drawColor);
 			}
-			base.Render();
+			base.StartAnimation();
 		}
 
 		//

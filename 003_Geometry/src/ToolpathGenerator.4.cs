@@ -106,16 +106,16 @@ namespace Geometry
                 canvas.GetDocument().NotifyNamedChange(string.Concat(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString5(1434660363), Localizer.Creator.Translate(StringDecoder.Decrypt(957506231)), StringDecoder.DecryptString(1890623491)));
 
                 py = startY;
-                // Shape3D.Gap is checked in both loops so a cancel stops the scan within one
+                // Shape3D.IsSuspended is checked in both loops so a cancel stops the scan within one
                 // sample.
-                while (py <= endY && !Shape3D.Gap)
+                while (py <= endY && !Shape3D.IsSuspended)
                 {
                     List<List<Contour>> groups = mesher.AddSegmentGroup();
                     current = mesher.AppendSegment(current);
                     progress += Pitch;
 
                     px = startX;
-                    while (px <= endX && !Shape3D.Gap)
+                    while (px <= endX && !Shape3D.IsSuspended)
                     {
                         bool inside = hitArea.Contains(new Point(px, py));
                         bool hasHit = false;

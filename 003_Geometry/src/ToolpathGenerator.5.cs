@@ -192,7 +192,7 @@ namespace Geometry
                     // Cancellation is checked both per path and per point. Either break still
                     // stores the partial groups of the current path, and the remaining paths are
                     // skipped.
-                    if (Shape3D.Cancelled)
+                    if (Shape3D.IsSuspended)
                     {
                         break;
                     }
@@ -205,7 +205,7 @@ namespace Geometry
                     {
                         Point3D point = item;
                         processed++;
-                        if (Shape3D.Cancelled)
+                        if (Shape3D.IsSuspended)
                         {
                             break;
                         }

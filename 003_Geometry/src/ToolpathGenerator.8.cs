@@ -110,14 +110,14 @@ namespace Geometry
                 double scanX = minX;
                 // Each pass of this loop is one column at scanX. Columns advance by Pitch and
                 // alternate direction through reverse, so the passes form a zigzag.
-                while (scanX <= maxX && !Shape3D.CancelRequested)
+                while (scanX <= maxX && !Shape3D.IsSuspended)
                 {
                     List<List<Contour>> groups = g.AddSegmentGroup();
                     path = g.AppendSegment(path);
                     progress += Pitch;
                     double scanY = minY;
 
-                    while (scanY <= maxY && !Shape3D.CancelRequested)
+                    while (scanY <= maxY && !Shape3D.IsSuspended)
                     {
                         Point3D probePoint = new Point3D(scanX, scanY, origin.Z);
                         bool hit = false;

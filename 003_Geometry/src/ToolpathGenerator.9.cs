@@ -196,7 +196,7 @@ namespace Geometry
                 Diagnostics2.Update();
                 foreach (List<Point3D> path in paths)
                 {
-                    if (Shape3D.Cancelled)
+                    if (Shape3D.IsSuspended)
                         break;
 
                     List<List<Contour>> segmentGroups = mesher.AddSegmentGroup();
@@ -210,7 +210,7 @@ namespace Geometry
                         donePoints++;
                         // Cancelling mid-path still lets the bias, merge and append steps below
                         // run for the partly built group.
-                        if (Shape3D.Cancelled)
+                        if (Shape3D.IsSuspended)
                             break;
 
                         BuildCutMoves(CurvePath.ExtractX(ref point, 107, 14), ImageLibrary.GetY(ref point, 40, 127), area, mesher, ref position, PrintSettings.GetPointZ(ref position, 556, 543), ref current, step, ref lastTick, donePoints, totalPoints, interval, true);

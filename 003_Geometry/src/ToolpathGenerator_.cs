@@ -76,7 +76,7 @@ namespace Geometry
             return Gap;
         }
 
-        public override bool IsEnabled2()
+        public override bool IsReversed()
         {
             return IsClosed;
         }
