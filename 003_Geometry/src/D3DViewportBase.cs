@@ -9,7 +9,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry 
 {
-	public class D3DViewportBase
+	public partial class D3DViewportBase
 	{
 		protected D3DImage Image;
 		protected bool IsLoaded;
@@ -47,7 +47,7 @@ namespace Geometry
 			return renderState;
 		}
 		[System.Runtime.CompilerServices.SpecialName]
-		protected void SetRenderState(ViewSettings state)
+		protected void SetStatus(ViewSettings state)
 		{
 			renderState = state;
 		}
@@ -59,7 +59,7 @@ namespace Geometry
 			return ready;
 		}
 		[System.Runtime.CompilerServices.SpecialName]
-		protected void SetReady(bool value)
+		protected void SetHardwareRendering(bool value)
 		{
 			ready = value;
 		}
@@ -134,7 +134,7 @@ namespace Geometry
 			Image = image; NeedsRedraw = false;
 			this.PreInitialize();
 			this.InitializeResources();
-			if (RenderState() != ViewSettings.Ok)
+			if (RenderState() != ViewSettings.Ready)
 				this.OnLoadedComplete();
 			this.LoadFontData();
 		}
@@ -429,8 +429,8 @@ namespace Geometry
     	/// </summary>
     	public void RenderScene()
     	{ 
-    		this.Translate(Viewpoint.get_Origin());
-    		this.ScaleLocal(Viewpoint.get_ZoomX(), Viewpoint.get_ZoomY(), Viewpoint.get_ZoomZ());
+    		this.Translate(Viewpoint.Origin);
+    		this.ScaleLocal(Viewpoint.ZoomX, Viewpoint.ZoomY, Viewpoint.ZoomZ);
     		this.StoreWorldTransform();
     	}
     	public void ResetWorldTransform()
@@ -449,7 +449,7 @@ namespace Geometry
 		/// double is narrowed to float, so large coordinates lose precision. For example,
 		/// 1234567.89 becomes 1234568.
 		/// </summary>
-		private SlimDX.Matrix ConvertMatrix(Matrix3D matrix)
+		public SlimDX.Matrix ConvertMatrix(Matrix3D matrix)
 		{
 			SlimDX.Matrix result = new SlimDX.Matrix();
 			result.M11 = (float) matrix.M11;
@@ -479,36 +479,38 @@ namespace Geometry
 		{ return SlimDX.Matrix.Identity; }
 				
 		/// <summary>
-		/// These indices are fixed at 0 to 5. Subclasses that override them must keep the values
-		/// distinct.
+		/// Primitive type codes passed to SetTopology and SetOffsetRange. The base class returns 0
+		/// to 5; the Direct3D renderer returns the D3D values. Subclasses that override them must
+		/// keep the values distinct.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int FrontView()
+		public virtual int PointListType()
 		{ return 0; }
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int BackView()
+		public virtual int LineListType()
 		{ return 1; }
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int LeftView()
+		public virtual int LineStripType()
 		{ return 2; }
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int RightView()
+		public virtual int TriangleListType()
 		{ return 3; }
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int TopView()
+		public virtual int TriangleStripType()
 		{ return 4; }
 		[System.Runtime.CompilerServices.SpecialName]
 		public virtual int DirectXCapsQuery()
 		{ return 5; }
 
 		/// <summary>
-		/// Light slot indices passed to PlaceLight, SetLight and EnableLight.
+		/// Buffer usage codes passed to the Create*Segment calls of the geometry manager: a
+		/// write-only buffer and a dynamic one.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int PrimaryLight()
+		public virtual int LightCount()
 		{ return 0; }
 		[System.Runtime.CompilerServices.SpecialName]
-		public virtual int SecondaryLight()
+		public virtual int TextureLimit()
 		{ return 1; }
 
 		[System.Runtime.CompilerServices.SpecialName]
@@ -611,6 +613,8 @@ namespace Geometry
 		public virtual void SetQuality(int quality)
 		{ }
 		public virtual void SetZoom(int zoom)
+		{ }
+		public virtual void SetClipPlane(int index, SlimDX.Vector3 point, SlimDX.Vector3 normal)
 		{ }
 		
 		public void PlaceLight(int index, Point3D position, Point3D direction)
@@ -732,10 +736,10 @@ namespace Geometry
 		{ return null; }
 		/// <summary>
 		/// Reference counted through the renderer's layer value. Every successful call adds one,
-		/// and ReleaseSharedFont takes one away. Callers must pair each call with exactly one
+		/// and ReleaseTextRenderer takes one away. Callers must pair each call with exactly one
 		/// release.
 		/// </summary>
-		public TextRenderer GetSharedFont(string name, double size, bool italic, bool bold)
+		public TextRenderer CreateTextRenderer(string name, double size, bool italic, bool bold)
 		{
 			System.Drawing.Font font = this.CreateFont(name, size, italic, bold);
 			foreach (KeyValuePair<System.Drawing.Font, TextRenderer> pair in FontRefs)
@@ -753,7 +757,7 @@ namespace Geometry
 		/// The count is lowered even when the renderer is not found in FontRefs. When it reaches
 		/// zero, the renderer and its font are removed from both caches and disposed.
 		/// </summary>
-		public void ReleaseSharedFont(TextRenderer renderer)
+		public void ReleaseTextRenderer(TextRenderer renderer)
 		{
 			renderer.SetLayer(renderer.GetLayer() - 1);
 			System.Drawing.Font font = null;

@@ -296,20 +296,20 @@ namespace Geometry
 		{
 			if (matrixStack != null)
 			{
-				PointList.DisposeObject(matrixStack, 525, 614);
+				Geometry.PointList.DisposeObject(matrixStack, 525, 614);
 				matrixStack = null;
 			}
 			// Only one of the two devices is expected to exist. Both are checked so that a switch
 			// between them cannot leave either one behind.
 			if (device != null && !Drill2.IsDisposed(device, 593, 549))
 			{
-				PointList.DisposeObject(device, 472, 435);
+				Geometry.PointList.DisposeObject(device, 472, 435);
 				device = null;
 				this.OnClosing(EventArgs.Empty);
 			}
 			if (deviceEx != null && !Drill2.IsDisposed(deviceEx, 468, 416))
 			{
-				PointList.DisposeObject(deviceEx, 789, 894);
+				Geometry.PointList.DisposeObject(deviceEx, 789, 894);
 				deviceEx = null;
 				this.OnClosing(EventArgs.Empty);
 			}
@@ -330,7 +330,7 @@ namespace Geometry
 		{
 			if (direct3D != null && !Drill2.IsDisposed(direct3D, 195, 183))
 			{
-				PointList.DisposeObject(direct3D, 1021, 918);
+				Geometry.PointList.DisposeObject(direct3D, 1021, 918);
 				direct3D = null;
 			}
 			if (direct3DEx != null && !Drill2.IsDisposed(direct3DEx, 889, 781))
@@ -345,7 +345,7 @@ namespace Geometry
 		{
 			if (backBuffer != null && !Drill2.IsDisposed(backBuffer, 1023, 907))
 			{
-				PointList.DisposeObject(backBuffer, 923, 1008);
+				Geometry.PointList.DisposeObject(backBuffer, 923, 1008);
 				backBuffer = null;
 				LineRenderer.LockImage(Image, 327, 303);
 				Image.SetBackBuffer(D3DResourceType.IDirect3DSurface9, IntPtr.Zero);
@@ -569,8 +569,7 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Returns the number of light slots that the viewport may address through SetLight and
-		/// EnableLight.
+		/// Buffer usage codes: Usage.WriteOnly and Usage.Dynamic.
 		/// </summary>
 		[SpecialName]
 		public override int LightCount()
