@@ -49,7 +49,7 @@ namespace Geometry
 		}
 	}
 
-	public class UndoManager
+	public partial class UndoManager
 	{
 		private Stack<UndoEntry> undoStack;
 

@@ -3,7 +3,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class BeveledShape : PathBuilder2
+    public partial class BeveledShape : PathBuilder2
     {
         public double CellWidth;
         public double CellHeight;

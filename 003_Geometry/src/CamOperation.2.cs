@@ -14,7 +14,7 @@ using Point=System.Drawing.Point;
 
 namespace Geometry
 {
-    public class CamOperation : ItemNode {
+    public partial class CamOperation : ItemNode {
 
         protected TORVITRO.Cam.ToolType Tool;
         protected string Name;

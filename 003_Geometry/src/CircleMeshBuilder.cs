@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class CircleMeshBuilder : MeshBuilder
+    public partial class CircleMeshBuilder : MeshBuilder
     {
         #region PrivateValues
 
@@ -147,7 +147,7 @@ namespace Geometry
 		#endregion
 	}
 
-    public class RotatableMeshNode : CircleMeshBuilder
+    public partial class RotatableMeshNode : CircleMeshBuilder
     {
         #region PrivateValues
         private Point3D p0;

@@ -8,7 +8,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class CompositeSegment : Quadric
+    public partial class CompositeSegment : Quadric
     {
         private ConicSegment cone;
         private Cylinder shank;

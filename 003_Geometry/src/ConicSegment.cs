@@ -7,7 +7,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class ConicSegment : Quadric
+    public partial class ConicSegment : Quadric
     {
         public ConicSegment (double radius, double angle, double length) : base(radius, length) 
         {

@@ -7,7 +7,7 @@ namespace Geometry
     /// <summary>
     /// Crosshair of two lines through the origin, long enough to span the whole view at any zoom.
     /// </summary>
-    public class CrossShape : ChartElement
+    public partial class CrossShape : ChartElement
     {
         private double scale = 1d;
 

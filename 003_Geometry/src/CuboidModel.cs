@@ -7,7 +7,7 @@ namespace Geometry
     /// Holds the render geometry of one box as a list of parts. Each part keeps its own vertex
     /// segment from the host and can hold a target in the pool. Dispose releases both.
     /// </summary>
-    public class CuboidModel : System.IDisposable
+    public partial class CuboidModel : System.IDisposable
     {
         
         protected D3DViewportBase Context;

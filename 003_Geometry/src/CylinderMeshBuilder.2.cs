@@ -5,7 +5,7 @@ using SlimDX;
 
 namespace Geometry {
 	// the lower ring lies at z = 0, the upper ring at the given height
-	public class CylinderMeshBuilder : MeshBuilder {
+	public partial class CylinderMeshBuilder : MeshBuilder {
 		double bottomRadius;
 		double topRadius;
 		double height;

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-    public class D3DIndexBufferFactory : BufferFactory
+    public partial class D3DIndexBufferFactory : BufferFactory
     {
         private Direct3D9Renderer renderer;
 

@@ -6,7 +6,7 @@ namespace Geometry {
     /// Either a segment node (not a leaf) holding its crossing leaves, or a leaf marking one
     /// crossing position on its parent's segment.
     /// </summary>
-    public class GraphNode {
+    public partial class GraphNode {
         public bool IsLeaf = false;
         public ArcSegment Payload;
         public System.Windows.Media.Media3D.Point3D Position;

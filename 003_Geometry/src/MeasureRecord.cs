@@ -8,7 +8,7 @@ namespace Geometry
     /// <summary>
     /// Holds one record whose code-49 values collect, in file order, into a list of samples.
     /// </summary>
-    public class MeasureRecord
+    public partial class MeasureRecord
     {
         protected int LineNumber;
         protected string line;

@@ -11,7 +11,7 @@ namespace Geometry
     /// <summary>
     /// Builds and draws a triangle mesh.
     /// </summary>
-    public class MeshBuilder : IDisposable
+    public partial class MeshBuilder : IDisposable
     {
         #region Protected member variables
         

@@ -2,7 +2,7 @@ namespace Geometry {
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows;
-    public class NodeComparer : System.Collections.Generic.IComparer<GraphNode> {
+    public partial class NodeComparer : System.Collections.Generic.IComparer<GraphNode> {
         /// <summary>
         /// Uses only x.Payload, so x and y must lie on the same segment; segments that are neither
         /// line nor arc compare equal.

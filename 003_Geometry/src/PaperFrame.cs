@@ -7,7 +7,7 @@ namespace Geometry
     /// <summary>
     /// Лист
     /// </summary>
-    public class PaperFrame : ChartElement
+    public partial class PaperFrame : ChartElement
     {
         private double width;
 

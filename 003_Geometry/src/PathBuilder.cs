@@ -5,7 +5,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class PathBuilder : ChartElement
+    public partial class PathBuilder : ChartElement
     {
         private bool myFromLeft;
         private bool mySquareInsideCorner;

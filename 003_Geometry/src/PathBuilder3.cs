@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace Geometry
 {
-    public class PathBuilder3 : PathGeometry
+    public partial class PathBuilder3 : PathGeometry
     {
         private int number;
         private string kind;

@@ -6,7 +6,7 @@ using System.Windows;
 
 namespace Geometry
 {
-    public class PathGeometry
+    public partial class PathGeometry
     {
  
         protected List<List<Point>> Contours;

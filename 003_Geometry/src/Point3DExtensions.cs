@@ -8,7 +8,7 @@ namespace Geometry
 	/// <summary>
 	/// Extensions for point3D class
 	/// </summary>
-	public static class Point3DExtensions
+	public static partial class Point3DExtensions
 	{
 		public static Point3D Add(this Point3D point, Point3D other)
 		{

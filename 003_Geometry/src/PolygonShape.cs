@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-    public class PolygonShape : ChartElement
+    public partial class PolygonShape : ChartElement
     {
         int dragIndex;
         double markerSize;

@@ -207,7 +207,7 @@ namespace Geometry
     /// <summary>
     /// Lomená čára složená z bodů v prostoru.
     /// </summary>
-    public class Polyline3D : List<Point3D>
+    public partial class Polyline3D : List<Point3D>
     {
 
         public Point3D First()

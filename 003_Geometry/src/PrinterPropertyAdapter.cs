@@ -4,7 +4,7 @@ namespace Geometry
     /// Index 0 is the device selector and every later index maps to the motion setting at index
     /// minus one.
     /// </summary>
-    public class PrinterPropertyAdapter : ItemNode
+    public partial class PrinterPropertyAdapter : ItemNode
     {
         private TORVITRO.Motion.IMotion motion;
         private Allocator allocator;

@@ -14,7 +14,7 @@ namespace Geometry
     /// Property grid control
     /// </summary>
     [DefaultMember("Item")]
-    public class PropertyGridControl : System.Windows.Forms.Control
+    public partial class PropertyGridControl : System.Windows.Forms.Control
     {
         private List<ValueCell> items;
         private List<ValueCell> secondaryItems;

@@ -17,7 +17,7 @@ namespace Geometry
 	/// Builds a scaled sphere-like surface from latitude bands, with one list of positions and one
 	/// of unit normals.
 	/// </summary>
-	public class RibbonMeshBuilder : MeshBuilder
+	public partial class RibbonMeshBuilder : MeshBuilder
 	{
 		private double scale;
 		private double segmentCount;

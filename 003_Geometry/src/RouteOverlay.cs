@@ -2,7 +2,7 @@ using System;
 
 namespace Geometry
 {
-	public class RouteOverlay : ChartElement
+	public partial class RouteOverlay : ChartElement
 	{
 		Polyline3D arrowPoints;
 		Polygon2 route;

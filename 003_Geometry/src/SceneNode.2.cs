@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Geometry
 {
-    public class SceneNode : ShapeChain
+    public partial class SceneNode : ShapeChain
     {
         public List<SceneNode> Children;
 

@@ -11,7 +11,7 @@ namespace Geometry
     /// <summary>
     /// Control for drawing machine program lines
     /// </summary>
-    public class ScrollModel : FrameworkElement
+    public partial class ScrollModel : FrameworkElement
     {
         /// <summary>
         /// Defines the Brush used for comments in brackets

@@ -17,7 +17,7 @@ namespace Geometry
 	/// Orients a mesh along the line from origin to the point held in axis, then moves it to
 	/// origin; the rotation angle is recomputed whenever either point changes.
 	/// </summary>
-	public class SegmentTransform : CylinderMeshBuilder
+	public partial class SegmentTransform : CylinderMeshBuilder
 	{
 		private Point3D origin;
 		private Vector3D axis;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Geometry
 {
-    public class SelectionTool : Tool
+    public partial class SelectionTool : Tool
     {
         private List<DrawingItem> items;
 

@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class Tool : IDisposable
+    public partial class Tool : IDisposable
     {
         protected ClusterBuilder scene;
         protected VertexBufferManager workspace;

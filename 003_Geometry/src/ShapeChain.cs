@@ -8,7 +8,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class ShapeChain : LinkedList<Arc2>
+    public partial class ShapeChain : LinkedList<Arc2>
     {
         Rect bounds;
         protected bool isClosed;

@@ -15,7 +15,7 @@ namespace Geometry
     /// <summary>
     /// モーター素材
     /// </summary>
-    public class ShapeItem : Tool, IPathElement
+    public partial class ShapeItem : Tool, IPathElement
     {
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Geometry
     /// <summary>
     /// 目標点（数値で設定）素材
     /// </summary>
-    public class SpatialItem : Tool
+    public partial class SpatialItem : Tool
     {
 
         /// <summary>

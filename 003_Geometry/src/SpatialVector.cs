@@ -4,7 +4,7 @@ namespace Geometry
     /// Wraps a WPF Vector3D. Because Vector3D is a struct, the constructors and GetVector hand out
     /// independent copies rather than shared references.
     /// </summary>
-    public class SpatialVector
+    public partial class SpatialVector
     {
         public SpatialVector()
         {

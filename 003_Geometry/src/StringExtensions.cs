@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace Geometry
 {
-    public static class StringExtensions
+    public static partial class StringExtensions
     {
         /// <summary>
         /// Only the first character is upper-cased and the rest is kept as is. An empty string is

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Geometry
 {
-    public class StyledShape : PathBuilder4
+    public partial class StyledShape : PathBuilder4
     {
         public double Width;
         public double Height;

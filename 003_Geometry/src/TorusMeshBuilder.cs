@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Geometry
 {
-    public class TorusMeshBuilder : MeshBuilder
+    public partial class TorusMeshBuilder : MeshBuilder
     {
         #region PrivateValues
 

@@ -4,7 +4,7 @@ using SlimDX;
 using PririTra.Script;
 namespace Geometry
 {
-    public static class Vector3Extensions
+    public static partial class Vector3Extensions
     {
         /// <summary>
         /// Uses only the upper 3x3 block, so any translation in the matrix is ignored. This gives

@@ -7,7 +7,7 @@ using System.Drawing;
 
 namespace Geometry
 {
-    public class VertexBufferManager2 : VertexBufferManager
+    public partial class VertexBufferManager2 : VertexBufferManager
     {
 
         /// <summary>

@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace Geometry
 {
-    public class BufferBase : IDisposable
+    public partial class BufferBase : IDisposable
     {
         protected D3DViewportBase Device;
         protected int Length;
@@ -52,7 +52,7 @@ namespace Geometry
         }
     }
 
-    public class D3DIndexBuffer : BufferBase
+    public partial class D3DIndexBuffer : BufferBase
     {
         private SlimDX.Direct3D9.IndexBuffer indexBuffer;
         private Direct3DRenderer renderer;

@@ -9,7 +9,7 @@ namespace PririTra.Script
     /// Tracks every reader and writer handed out to scripts so they can be closed on request or
     /// released together when the interface is disposed.
     /// </summary>
-    public class GGScriptInterface : IDisposable
+    public partial class GGScriptInterface : IDisposable
     {
         List<StreamReader> read_files;
         List<StreamWriter> write_files;

@@ -1,0 +1,15 @@
+namespace Geometry
+{
+  public partial class SceneNode
+    {
+        internal static SlimDX.Result ScaleMatrix(SlimDX.Direct3D9.MatrixStack stack, float x, float y, float z, int key1, int key2)
+        {
+            return stack.Scale(x, y, z);
+        }
+
+        internal static void ApplyBackBuffer(System.Windows.Interop.D3DImage image, System.Windows.Interop.D3DResourceType type, System.IntPtr backBuffer, int key1, int key2)
+        {
+            image.SetBackBuffer(type, backBuffer);
+        }
+    }
+}

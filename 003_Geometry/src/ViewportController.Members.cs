@@ -1,0 +1,40 @@
+namespace Geometry
+{
+  public partial class ViewportController
+    {
+        internal static int ႤႥ(string text, int key1, int key2)
+        {
+            return text.Length;
+        }
+
+        internal static bool FileExists(string path, int key1, int key2)
+        {
+            return System.IO.File.Exists(path);
+        }
+
+        internal static int GetLength(string text, int key1, int key2)
+        {
+            return text.Length;
+        }
+
+        internal static bool PathExists(string path, int key1, int key2)
+        {
+            return System.IO.File.Exists(path);
+        }
+
+        internal static int ႤႠ(System.Collections.ICollection list, int key1, int key2)
+        {
+            return list.Count;
+        }
+
+        internal static bool ႤႳ(string path, int key1, int key2)
+        {
+            return System.IO.File.Exists(path);
+        }
+
+        internal static int GetTextLength(string text, int key1, int key2)
+        {
+            return text.Length;
+        }
+    }
+}
