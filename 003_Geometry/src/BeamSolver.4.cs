@@ -83,7 +83,7 @@ namespace Geometry
                 int[] counters = device.ReadCounters();
                 // A counter array whose length differs from the device's axis count is skipped, so
                 // axes indexed by DisplayCount never read past its end or take a partial set.
-                if (counters.Length != device.AxisCount())
+                if (counters.Length != device.AxisCount)
                     continue;
                 for (int i = 0; i < axisCount; i++)
                 {

@@ -212,18 +212,18 @@ namespace Geometry
             {
                 // This selection falls back to the first loaded motion, so at least one plug-in
                 // must have been found or indexing fails.
-                this.AddDevice(new MotionDevice(CreateMotion(Motions()[0].GetType())));
+                this.AddDevice(new MotionDevice(CreateMotion(Motions[0].GetType())));
             }
             else
             {
-                for (int index = 0; index < Motions().Count; index++)
+                for (int index = 0; index < Motions.Count; index++)
                 {
                     // A stored selection matches a loaded motion when it equals its manufacturer
                     // and model joined by the same separator used in SaveSettings; if nothing
                     // matches, no device is added.
-                    if (selected == Motions()[index].GetManufacturer() + StringDecoder.DecodeString6(224054029) + Motions()[index].GetModel())
+                    if (selected == Motions[index].GetManufacturer() + StringDecoder.DecodeString6(224054029) + Motions[index].GetModel())
                     {
-                        this.AddDevice(new MotionDevice(CreateMotion(Motions()[index].GetType())));
+                        this.AddDevice(new MotionDevice(CreateMotion(Motions[index].GetType())));
                         break;
                     }
                 }

@@ -37,9 +37,9 @@ namespace Geometry
 		public bool Intersects(MeshFace face) {
 			// Z holds the current nearest-hit depth; a default-built box starts at 0.
 			double depth = vector.Z;
-			Rect3D start = face.Bounds3D();
+			Rect3D start = face.Bounds3D;
 			double low = MeshBuilder.GetDepth(ref start, 202, 188);
-			Rect3D extent = face.Bounds3D();
+			Rect3D extent = face.Bounds3D;
 			// Strict less-than, so a depth exactly equal to the summed limit counts as outside the
 			// face.
 			if (depth < low + StateChangedEventArgs.GetDepth(ref extent, 59, 41))

@@ -152,7 +152,7 @@ namespace Geometry {
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660801), label.get_Bounds());
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115411), label.get_Extent());
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString(540081730), label.get_Name());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053876), label.IsVisible());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053876), label.IsVisible);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString2(1906432793), ((DrawingItem)label).get_Width());
                 }
             }
@@ -171,20 +171,20 @@ namespace Geometry {
             dialog.SetModel(chain);
             dialog.ShowDialog();
             if (dialog.DialogResult == true) {
-                if (chain.PathSpec() != StringDecoder.DecodeString3(1540053451)) {
+                if (chain.PathSpec != StringDecoder.DecodeString3(1540053451)) {
                     SaveUndoState();
                     chain.Finish();
                     chain.set_Layer(GetCurrentLayer());
                     ClearSelection();
                     ResetTool();
                     AddItem(chain);
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString4(1467999107), chain.FontSize());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString3(1540053097), chain.Bold());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.ResolveString(1017064749), chain.Italic());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053875), chain.FontName());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString4(1467999107), chain.FontSize);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString3(1540053097), chain.Bold);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.ResolveString(1017064749), chain.Italic);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053875), chain.FontName);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.Decrypt(957506540), chain.get_Width());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660802), chain.ItemSpacing());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115410), chain.IsClosed3());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660802), chain.ItemSpacing);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115410), chain.IsClosed3);
                 }
             }
         }

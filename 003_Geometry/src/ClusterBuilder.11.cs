@@ -283,7 +283,7 @@ namespace Geometry
 
             foreach (ChainSegment item2 in renderables)
             {
-                if (item2.IsAttached()) item2.Reset2();
+                if (item2.IsAttached) item2.Reset2();
             }
 
             foreach (DrawingItem item3 in finishedContours)

@@ -86,11 +86,11 @@ namespace Geometry
             {
                 part = s;
 
-                Host.ReleaseSegment(part.Anchor());
+                Host.ReleaseSegment(part.Anchor);
 
-                if (part.Target() != null)
+                if (part.Target != null)
                 {
-                    Buffer.Release(part.Target());
+                    Buffer.Release(part.Target);
                 }
             }
 
@@ -145,7 +145,7 @@ namespace Geometry
                 // The anchor must be set before UploadData, which reads it back through Anchor().
                 // The segment is sized from the array length, 8.
                 part.SetAnchor(model.Host.CreateVertexSegment(vertices.Length, host.Device().VertexFormat(), true));
-                model.Host.UploadData(part.Anchor(), vertices);
+                model.Host.UploadData(part.Anchor, vertices);
 
                 // The array from the first strip is overwritten in place for the second strip, so
                 // its length stays 8.
@@ -165,7 +165,7 @@ namespace Geometry
                 vertices[7] = new ColoredVertex(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z), color);
 
                 part.SetAnchor(model.Host.CreateVertexSegment(vertices.Length, host.Device().VertexFormat(), true));
-                model.Host.UploadData(part.Anchor(), vertices);
+                model.Host.UploadData(part.Anchor, vertices);
             }
             else if (kind == RenderMode.Shaded)
             {
@@ -222,7 +222,7 @@ namespace Geometry
                 // This kind uses CreateTextureSegment where the other kinds use
                 // CreateVertexSegment. The count is 36.
                 part.SetAnchor(model.Host.CreateTextureSegment(vertices.Length, host.Device().VertexFormat(), true));
-                model.Host.UploadData(part.Anchor(), vertices);
+                model.Host.UploadData(part.Anchor, vertices);
             }
 
             // This is a separate if rather than an else-if. The kinds exclude each other, so at
@@ -282,7 +282,7 @@ namespace Geometry
 
 
                 part.SetAnchor(model.Host.CreateVertexSegment(vertices.Length, host.Device().VertexFormat(), true));
-                model.Host.UploadData(part.Anchor(), vertices);
+                model.Host.UploadData(part.Anchor, vertices);
             }
 
 

@@ -1287,7 +1287,7 @@ namespace Geometry
 						// path.
 						for (int k = 0; k < wrapper.GetKerningPairs().Length; k++)
 						{
-							if (wrapper.GetKerningPairs()[k].wSecond == (short)layer.ElementCount())
+							if (wrapper.GetKerningPairs()[k].wSecond == (short)layer.ElementCount)
 							{
 								path.SetScalar(wrapper.GetKerningPairs()[k].wFirst, wrapper.GetKerningPairs()[k].iKernAmount);
 							}
@@ -1333,7 +1333,7 @@ namespace Geometry
 			{
 				// Only fonts whose glyph count changed since load are written again. Untouched
 				// fonts keep their existing file.
-				if (!pair.Value.HasCountChanged())
+				if (!pair.Value.HasCountChanged)
 				{
 					continue;
 				}
@@ -1377,7 +1377,7 @@ namespace Geometry
 				{
 					// Child layers are skipped. The count written next is the filtered count,
 					// which keeps the count equal to the layers that follow.
-					if (!layer.IsChild())
+					if (!layer.IsChild)
 					{
 						toSave.Add(layer);
 					}

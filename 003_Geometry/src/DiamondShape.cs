@@ -40,7 +40,7 @@ namespace Geometry
         protected override void RaiseChanged()
         {
             base.RaiseChanged();
-            if (!VertexBuffer.IsEmpty())
+            if (!VertexBuffer.IsEmpty)
             {
                 return;
             }

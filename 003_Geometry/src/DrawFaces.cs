@@ -135,7 +135,7 @@ namespace Geometry
                         if (tmpData.Length <= 1)
                                 return;
 
-                        dataBuffer = shDiffuse.CreateFanMesh(tmpData.Length, shDiffuse.Context().GetVertexFormat(), true);
+                        dataBuffer = shDiffuse.CreateFanMesh(tmpData.Length, shDiffuse.Context.GetVertexFormat(), true);
                         shDiffuse.SetVertexData(dataBuffer, tmpData);
                 }
 
@@ -151,7 +151,7 @@ namespace Geometry
                         if (dataBuffer.Remaining <= 0)
                                 return;
 
-                        shDiffuse.SetIndexRange(dataBuffer, shDiffuse.Context().GetDrawMode());
+                        shDiffuse.SetIndexRange(dataBuffer, shDiffuse.Context.GetDrawMode());
                 }
 
                 public Rect3D GetBounds3D()

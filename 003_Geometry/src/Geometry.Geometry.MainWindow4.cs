@@ -91,8 +91,8 @@ namespace Geometry
 					if (runner != null)
 					{
 						this.scriptEditor.Tag = runner;
-						this.documentContent2.Title = this.documentManager.GetString(StringDecoder.Decode(1825513739)) + StringDecoder.Decode(1825513738) + runner.ModuleName();
-						this.bookmarks.FilePath(runner.Path());
+						this.documentContent2.Title = this.documentManager.GetString(StringDecoder.Decode(1825513739)) + StringDecoder.Decode(1825513738) + runner.ModuleName;
+						this.bookmarks.FilePath(runner.Path);
 					}
 				}
 				return;

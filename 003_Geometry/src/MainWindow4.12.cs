@@ -71,9 +71,9 @@ namespace Geometry {
 				}
 				if (CastHelper.GetTag(scriptEditor, 168, 132) is global::Geometry.ScriptRunner) {
 					runner = (global::Geometry.ScriptRunner)CastHelper.GetTag(scriptEditor, 415, 435);
-					if (Drill2.MatchesName(runner.Title(), EditorTextAccess.GetText(scriptEditor, 217, 138), 351, 376)) {
-						question = documentManager.Translate(StringDecoder.Decode(1825513774)).Replace(StringDecoder.Decode(1825513623), runner.ModuleName());
-						if (MessageBox.Show(this, question, runner.ModuleName(), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
+					if (Drill2.MatchesName(runner.Title, EditorTextAccess.GetText(scriptEditor, 217, 138), 351, 376)) {
+						question = documentManager.Translate(StringDecoder.Decode(1825513774)).Replace(StringDecoder.Decode(1825513623), runner.ModuleName);
+						if (MessageBox.Show(this, question, runner.ModuleName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
 							&& scriptEditor.Tag is DocumentPane2) {
 							target = (DocumentPane2)scriptEditor.Tag;
 							File.WriteAllText(target.Path(), scriptEditor.Text);
@@ -257,7 +257,7 @@ namespace Geometry {
 			for (int first = 0; first < documentStore.Count; first++) {
 				for (int second = 0; second < documentStore.Count; second++) {
 					if (first == second) continue;
-					if (MeshBuilder.StringEquals(documentStore[first].ModuleName(), documentStore[second].ModuleName(), 891, 848)) {
+					if (MeshBuilder.StringEquals(documentStore[first].ModuleName, documentStore[second].ModuleName, 891, 848)) {
 						documentStore.RemoveAt(second);
 						first = -1;
 						break;

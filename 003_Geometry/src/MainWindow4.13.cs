@@ -33,7 +33,7 @@ namespace Geometry
                 string category = script.UpdateTitle();
                 string name = script.UpdateLabel();
 
-                if (script.IsLoaded())
+                if (script.IsLoaded)
                 {
                     MenuItem scriptItems = new MenuItem();
                     // Collect the leading MenuItems up to the first non-MenuItem. These are the

@@ -14,7 +14,7 @@ namespace Geometry {
             // The add is wrapped in its own group so that one undo step reverses exactly this
             // change.
             documentLoader.BeginGroup();
-            documentLoader.Record(ChangeKind.Add, e.Target(), e.Placement(), e.Target().ZIndex());
+            documentLoader.Record(ChangeKind.Add, e.Target, e.Placement, e.Target.ZIndex());
             // The source is cleared after each record so the next change does not inherit this
             // one.
             documentLoader.SetSource(null);
@@ -26,11 +26,11 @@ namespace Geometry {
             Shape2 shape;
 
             documentLoader.BeginGroup();
-            n = e.Entities().Count - 1;
+            n = e.Entities.Count - 1;
             // Entities are recorded from last to first, so undoing the group restores them in
             // their original order.
             while (n >= 0) {
-                shape = e.Entities()[n];
+                shape = e.Entities[n];
                 documentLoader.Record(ChangeKind.Remove, shape, (ElementGroup)sender, shape.ZIndex());
                 documentLoader.SetSource(null);
                 n--;
@@ -162,8 +162,8 @@ namespace Geometry {
 
             // Width and height stay 0 for any unit other than millimetres.
             if (this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter) {
-                width = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.PaperWidth() * page.Zoom(), 68, 12), 288, 354);
-                height = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.PaperHeight() * page.Zoom(), 353, 297), 735, 669);
+                width = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.PaperWidth * page.Zoom, 68, 12), 288, 354);
+                height = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.PaperHeight * page.Zoom, 353, 297), 735, 669);
             }
             xgraphics = StrokeBuilder.CreateXGraphics(graphics, new PdfSharp.Drawing.XSize(width, height), 262, 272);
 
@@ -171,33 +171,33 @@ namespace Geometry {
             // Zoom here and multiplying by Zoom in the translation leaves the offset at its
             // unscaled size.
             left = (double)DirectoryHelper.ToPoints(
-                UnitConverter.FromInch(BufferBase.GetHardMarginX(MultiSelectTreeView.GetPageSettings(e, 469, 462), 418, 451) / 100f, 513, 570), 950, 1012) / page.Zoom();
+                UnitConverter.FromInch(BufferBase.GetHardMarginX(MultiSelectTreeView.GetPageSettings(e, 469, 462), 418, 451) / 100f, 513, 570), 950, 1012) / page.Zoom;
             top = (double)DirectoryHelper.ToPoints(
-                UnitConverter.FromInch(PointList.GetHardMarginY(MultiSelectTreeView.GetPageSettings(e, 102, 125), 321, 341) / 100f, 62, 5), 51, 113) / page.Zoom();
+                UnitConverter.FromInch(PointList.GetHardMarginY(MultiSelectTreeView.GetPageSettings(e, 102, 125), 321, 341) / 100f, 62, 5), 51, 113) / page.Zoom;
 
             if (this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter) {
-                left += (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Margin(), 691, 763), 65, 3);
-                top += (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Localizer(), 584, 512), 282, 344);
+                left += (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Margin, 691, 763), 65, 3);
+                top += (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Localizer, 584, 512), 282, 344);
             } else {
-                left += (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.Margin(), 423, 412), 855, 789);
-                top += (double)PdfSharp.Drawing.XUnit.FromInch(page.Localizer());
+                left += (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.Margin, 423, 412), 855, 789);
+                top += (double)PdfSharp.Drawing.XUnit.FromInch(page.Localizer);
             }
 
             // The origin is shifted by the printer's hard margin plus the page margin, so the
             // drawing area starts at the printable corner instead of the paper edge.
-            xgraphics.TranslateTransform(-left * page.Zoom(), -top * page.Zoom());
+            xgraphics.TranslateTransform(-left * page.Zoom, -top * page.Zoom);
             // Horizontal pages are rotated 90 degrees and moved back by the page height so the
             // rotated content lands on the sheet; this relies on height having been set in the
             // millimetre branch, otherwise it stays 0.
-            if (page.Orientation() == PririTra.PrintPageOrientation.Horizontal) {
+            if (page.Orientation == PririTra.PrintPageOrientation.Horizontal) {
                 xgraphics.RotateTransform(90);
-                xgraphics.TranslateTransform(-2 * left * page.Zoom(), -height);
+                xgraphics.TranslateTransform(-2 * left * page.Zoom, -height);
             }
             // Scaling comes after the translations, so the offsets above are in device points, not
             // drawing units.
-            xgraphics.ScaleTransform(page.Zoom(), page.Zoom());
+            xgraphics.ScaleTransform(page.Zoom, page.Zoom);
 
-            this.activeDocument.Draw(xgraphics, page.Zoom(), new Rect(page.Margin(), page.Localizer(), page.OrientedWidth(), page.OrientedHeight()));
+            this.activeDocument.Draw(xgraphics, page.Zoom, new Rect(page.Margin, page.Localizer, page.OrientedWidth, page.OrientedHeight));
 
             // Each PrintPage event prints one page; with 3 pages ScriptState goes 3→2→1→0, and
             // HasMorePages turns false once it reaches 0, so exactly Count pages are printed.
@@ -209,33 +209,33 @@ namespace Geometry {
             XamlGeneratedNamespace.GeneratedInternalTypeHelper.SetCreator(MultiSelectTreeView.GetDocumentInfo(document, 676, 676), AppPaths.GetProductName(), 181, 223);
             foreach (PrintSettings page in this.ProjectTree.GetPages()) {
                 PdfSharp.Pdf.PdfPage pdfPage = SegmentTransform.AddPageToDocument(document, 874, 784);
-                ScrollModel.SetOrientation(pdfPage, page.Orientation() == PririTra.PrintPageOrientation.Horizontal ? PdfSharp.PageOrientation.Landscape : PdfSharp.PageOrientation.Portrait, 327, 326);
+                ScrollModel.SetOrientation(pdfPage, page.Orientation == PririTra.PrintPageOrientation.Horizontal ? PdfSharp.PageOrientation.Landscape : PdfSharp.PageOrientation.Portrait, 327, 326);
 
                 // The margins are converted to points so they match the PDF coordinate space used
                 // by the translation.
                 double left, top; // in points
 
                 if (this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter) {
-                    left = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Margin(), 405, 477), 71, 5);
-                    top = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Localizer(), 1013, 957), 312, 378);
-                    SeriesStore.SetPageWidth(pdfPage, GridColumnHelper.FromMillimeter(page.OrientedWidth() * page.Zoom(), 186, 242), 926, 1019);
-                    Vertex2.SetPageHeight(pdfPage, GridColumnHelper.FromMillimeter(page.OrientedHeight() * page.Zoom(), 991, 919), 844, 774);
+                    left = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Margin, 405, 477), 71, 5);
+                    top = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.Localizer, 1013, 957), 312, 378);
+                    SeriesStore.SetPageWidth(pdfPage, GridColumnHelper.FromMillimeter(page.OrientedWidth * page.Zoom, 186, 242), 926, 1019);
+                    Vertex2.SetPageHeight(pdfPage, GridColumnHelper.FromMillimeter(page.OrientedHeight * page.Zoom, 991, 919), 844, 774);
                 } else {
-                    left = (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.Margin(), 621, 598), 1003, 937);
-                    top = (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.Localizer(), 46, 21), 128, 194);
-                    SeriesStore.SetPageWidth(pdfPage, UnitConverter.FromInch(page.OrientedWidth() * page.Zoom(), 50, 9), 70, 35);
-                    Vertex2.SetPageHeight(pdfPage, NavigatorPanel.ToXUnit((double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.OrientedHeight(), 418, 409), 65, 3) * page.Zoom(), 768, 853), 938, 992);
+                    left = (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.Margin, 621, 598), 1003, 937);
+                    top = (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.Localizer, 46, 21), 128, 194);
+                    SeriesStore.SetPageWidth(pdfPage, UnitConverter.FromInch(page.OrientedWidth * page.Zoom, 50, 9), 70, 35);
+                    Vertex2.SetPageHeight(pdfPage, NavigatorPanel.ToXUnit((double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.OrientedHeight, 418, 409), 65, 3) * page.Zoom, 768, 853), 938, 992);
                 }
 
                 PdfSharp.Drawing.XGraphics graphics = PdfSharp.Drawing.XGraphics.FromPdfPage(pdfPage);
                 // The content is translated by the scaled margins, so the top-left corner of the
                 // printable area sits at the page origin.
-                graphics.TranslateTransform(-left * page.Zoom(), -top * page.Zoom());
-                graphics.ScaleTransform(page.Zoom(), page.Zoom());
+                graphics.TranslateTransform(-left * page.Zoom, -top * page.Zoom);
+                graphics.ScaleTransform(page.Zoom, page.Zoom);
 
                 // Only the rectangle given by the margins and the oriented page size is drawn for
                 // each page.
-                this.changeTracker.GetDrawing().Draw(graphics, page.Zoom(), new Rect(page.Margin(), page.Localizer(), page.OrientedWidth(), page.OrientedHeight()));
+                this.changeTracker.GetDrawing().Draw(graphics, page.Zoom, new Rect(page.Margin, page.Localizer, page.OrientedWidth, page.OrientedHeight));
 
                 // Subscribers to renderEvent receive each page's graphics after the drawing is
                 // done.

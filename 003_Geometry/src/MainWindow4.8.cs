@@ -118,7 +118,7 @@ namespace Geometry
 			if (documentContent2.Visibility == Visibility.Visible)
 				PririTra.Script.Line.Detach (documentContent2,62,121);
 			Tesselator.ReleaseInstance ();
-			if (viewModel != null && viewModel.IsRunning ())
+			if (viewModel != null && viewModel.IsRunning)
 				viewModel.Stop ();
 
 			// The window is hidden first so the user does not see the panels being torn down one

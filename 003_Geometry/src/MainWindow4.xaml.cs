@@ -91,7 +91,7 @@ namespace Geometry
 				builder.SliceProgressChanged += OnWorkerCompleted;
 				builder.ScanProgressChanged -= OnWorkerProgress;
 				// The colour-inversion flag comes from the window's IsDpiLocked value.
-				builder.InvertColors = imageWindow.IsDpiLocked();
+				builder.InvertColors = imageWindow.IsDpiLocked;
 
 				if (builder.TryLoadImage(imageWindow.FilePath()))
 				{
@@ -106,7 +106,7 @@ namespace Geometry
 						// gets a message, the error is logged and the group is not added to the
 						// layer. Other exceptions leave the method before the controls are enabled
 						// again.
-						batch.AddRange(builder.BuildMesh(0d, imageWindow.Scale(), imageWindow.WidthMm(), imageWindow.HeightMm(), imageWindow.SizeCapMm(), imageWindow.Dpi()));
+						batch.AddRange(builder.BuildMesh(0d, imageWindow.Scale(), imageWindow.WidthMm, imageWindow.HeightMm, imageWindow.SizeCapMm, imageWindow.Dpi));
 						group.GetChildren().Add(batch);
 						group.Color(gridOptionsView.ActiveLayer().GetColor());
 						group.Commit();

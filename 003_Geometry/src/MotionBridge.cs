@@ -30,7 +30,7 @@ namespace Geometry
                     // entry 0 holds the chosen label.
                     portName = ((String[])value)[0];
 
-                    if (solver.ChannelCount() > 0)
+                    if (solver.ChannelCount > 0)
                     {
                         // Selecting the label of the device already installed changes nothing, so
                         // the active controller is not rebuilt.
@@ -42,22 +42,22 @@ namespace Geometry
                         solver.RemoveDevice(0);
                         // Only the first driver whose label matches is created, so duplicate
                         // labels always resolve to the earlier driver.
-                        for (i = 0; i < solver.Motions().Count; i++)
+                        for (i = 0; i < solver.Motions.Count; i++)
                         {
-                            if (ArcSegment.StringsEqual(portName, SplineShape.SelectString(solver.Motions()[i].GetManufacturer(), StringDecoder.DecodeString3(1540053405), solver.Motions()[i].GetModel(), 181, 206), 29, 111))
+                            if (ArcSegment.StringsEqual(portName, SplineShape.SelectString(solver.Motions[i].GetManufacturer(), StringDecoder.DecodeString3(1540053405), solver.Motions[i].GetModel(), 181, 206), 29, 111))
                             {
-                                solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions()[i], 92, 120))));
+                                solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions[i], 92, 120))));
                                 break;
                             }
                         }
                     }
                     else
                     {
-                        for (j = 0; j < solver.Motions().Count; j++)
+                        for (j = 0; j < solver.Motions.Count; j++)
                         {
-                            if (ArcSegment.StringsEqual(portName, SplineShape.SelectString(solver.Motions()[j].GetManufacturer(), StringDecoder.DecodeString(540082119), solver.Motions()[j].GetModel(), 910, 1013), 771, 881))
+                            if (ArcSegment.StringsEqual(portName, SplineShape.SelectString(solver.Motions[j].GetManufacturer(), StringDecoder.DecodeString(540082119), solver.Motions[j].GetModel(), 910, 1013), 771, 881))
                             {
-                                solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions()[j], 15, 43))));
+                                solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions[j], 15, 43))));
                                 break;
                             }
                         }
@@ -87,15 +87,15 @@ namespace Geometry
                 case 0:
                     // Slot 0 holds the current model and slots 1..Count hold every available
                     // driver; with 3 drivers the array has 4 entries.
-                    portNames = new String[solver.Motions().Count + 1];
+                    portNames = new String[solver.Motions.Count + 1];
 
                     // Reading this property has a side effect: when no device exists yet, the
                     // first driver is installed so the label shown in slot 0 matches a real
                     // device.
-                    if (solver.ChannelCount() == 0 && solver.Motions().Count > 0)
+                    if (solver.ChannelCount == 0 && solver.Motions.Count > 0)
                     {
-                        portNames[0] = SplineShape.SelectString(solver.Motions()[0].GetManufacturer(), StringDecoder.DecodeString(540082119), solver.Motions()[0].GetModel(), 259, 376);
-                        solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions()[0], 312, 284))));
+                        portNames[0] = SplineShape.SelectString(solver.Motions[0].GetManufacturer(), StringDecoder.DecodeString(540082119), solver.Motions[0].GetModel(), 259, 376);
+                        solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions[0], 312, 284))));
                     }
                     else
                     {
@@ -103,9 +103,9 @@ namespace Geometry
                     }
 
 
-                    for (i = 0; i < solver.Motions().Count; i++)
+                    for (i = 0; i < solver.Motions.Count; i++)
                     {
-                        portNames[i + 1] = SplineShape.SelectString(solver.Motions()[i].GetManufacturer(), StringDecoder.DecodeString6(224054029), solver.Motions()[i].GetModel(), 627, 520);
+                        portNames[i + 1] = SplineShape.SelectString(solver.Motions[i].GetManufacturer(), StringDecoder.DecodeString6(224054029), solver.Motions[i].GetModel(), 627, 520);
                     }
 
 

@@ -116,7 +116,7 @@ namespace Geometry {
         }
 
         private void RebuildLayerTree() {
-            ItemSection.ClearItems(this.clipboard.ListItems(), 949, 932);
+            ItemSection.ClearItems(this.clipboard.ListItems, 949, 932);
             ItemSection.ClearItems(this.errorPanel.TreeItems, 532, 517);
             ItemSection.ClearItems(this.treeHost.Items, 924, 909);
             foreach (ElementGroup group in this.activeDocument.GetGroups()) {

@@ -129,9 +129,9 @@ namespace Geometry
                     {
                         // Each face contributes three consecutive vertices in A, B, C order, all
                         // carrying the batch colour; for 4 faces the array holds 12 entries.
-                        vertices[index++] = new ColoredSegment(this[i].VertexA(), this[i].Anchor(), color);
-                        vertices[index++] = new ColoredSegment(this[i].VertexB(), this[i].Anchor(), color);
-                        vertices[index++] = new ColoredSegment(this[i].VertexC(), this[i].Anchor(), color);
+                        vertices[index++] = new ColoredSegment(this[i].VertexA, this[i].Anchor, color);
+                        vertices[index++] = new ColoredSegment(this[i].VertexB, this[i].Anchor, color);
+                        vertices[index++] = new ColoredSegment(this[i].VertexC, this[i].Anchor, color);
                     }
                     // With at least one face the array always holds three or more entries, so this
                     // check passes whenever Count is above zero.
@@ -147,9 +147,9 @@ namespace Geometry
 
                     for (int i = 0; i < Count; i++)
                     {
-                        vertices[index++] = new ColoredSegment(this[i].VertexA(), this[i].Anchor(), color);
-                        vertices[index++] = new ColoredSegment(this[i].VertexB(), this[i].Anchor(), color);
-                        vertices[index++] = new ColoredSegment(this[i].VertexC(), this[i].Anchor(), color);
+                        vertices[index++] = new ColoredSegment(this[i].VertexA, this[i].Anchor, color);
+                        vertices[index++] = new ColoredSegment(this[i].VertexB, this[i].Anchor, color);
+                        vertices[index++] = new ColoredSegment(this[i].VertexC, this[i].Anchor, color);
                     }
                     this.manager.UploadNonEmpty<ColoredSegment>(slot, vertices);
                 }
@@ -200,9 +200,9 @@ namespace Geometry
 
                 for (int i = 0; i < Count; i++)
                 {
-                    vertices[index++] = new ColoredSegment(this[i].VertexA(), this[i].Anchor(), color);
-                    vertices[index++] = new ColoredSegment(this[i].VertexB(), this[i].Anchor(), color);
-                    vertices[index++] = new ColoredSegment(this[i].VertexC(), this[i].Anchor(), color);
+                    vertices[index++] = new ColoredSegment(this[i].VertexA, this[i].Anchor, color);
+                    vertices[index++] = new ColoredSegment(this[i].VertexB, this[i].Anchor, color);
+                    vertices[index++] = new ColoredSegment(this[i].VertexC, this[i].Anchor, color);
                 }
                 this.manager.UploadNonEmpty<ColoredSegment>(slot, vertices);
             }

@@ -89,7 +89,7 @@ namespace Geometry
                     =
                     context.Device2().GetDefaultHeight();
 
-            if (!resources.IsEmpty())
+            if (!resources.IsEmpty)
             {
                 context.ReleaseMesh(resources);
                 resources.Clear();
@@ -97,7 +97,7 @@ namespace Geometry
 
             // A step of zero or less would never end the loops in BuildVertices, so no mesh is
             // built then.
-            if (resources.IsEmpty() && this.width > 0 && this.height > 0 && this.step > 0)
+            if (resources.IsEmpty && this.width > 0 && this.height > 0 && this.step > 0)
             {
                 ColoredVertex[] q = BuildVertices(step);
 

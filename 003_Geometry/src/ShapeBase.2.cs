@@ -109,7 +109,7 @@ namespace Geometry
             guide = new CurvePath(aGLViewport);
             guide.SetColor(MotionBridge.ResolveColor(467, 420));
 
-            label = aGLViewport.Context().CreateTextLayer(new System.Drawing.Font("微软雅黑", 8f));
+            label = aGLViewport.Context.CreateTextLayer(new System.Drawing.Font("微软雅黑", 8f));
         }
 
         public override void Dispose()

@@ -90,7 +90,7 @@ namespace Geometry
         protected override void RaiseChanged()
         {
             base.RaiseChanged();
-            if (buffer.IsEmpty())
+            if (buffer.IsEmpty)
             {
                 ColoredVertex[] vertices = BuildVertices();
                 buffer = context.AllocateMesh(vertices.Length, context.Device2().VertexFormat(), true);
@@ -145,7 +145,7 @@ namespace Geometry
 
         protected override void OnBoundsChanged()
         {
-            if (buffer.IsEmpty())
+            if (buffer.IsEmpty)
             {
                 // Reallocates the shared buffer if ReleaseBuffer emptied it since the last draw.
                 RaiseChanged();

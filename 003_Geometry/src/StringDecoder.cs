@@ -400,7 +400,7 @@ namespace Geometry
 				// The primary transform is drawn inside overlay pass 0; the secondary one is drawn
 				// after the renderer commits its buffers, so it lands on top.
 				device.Overlay[0].Begin(0);
-				if (!primaryTransform.IsEmpty())
+				if (!primaryTransform.IsEmpty)
 				{
 					secondaryBuffer.SetIndexData(primaryTransform, device.AddressU);
 				}
@@ -409,7 +409,7 @@ namespace Geometry
 				{
 					renderer.CommitBuffers();
 				}
-				if (!secondaryTransform.IsEmpty())
+				if (!secondaryTransform.IsEmpty)
 				{
 					secondaryBuffer.SetIndexData(secondaryTransform, device.MagFilter);
 				}

@@ -192,7 +192,7 @@ namespace Geometry
             {
                 if (size < count || exactSize)
                     size = count;
-                newVab = new DeviceVertexBuffer(Device, size, Vertex.SizeInBytes(), (Usage)usage, (VertexFormat.Position | VertexFormat.Normal), ver3);
+                newVab = new DeviceVertexBuffer(Device, size, Vertex.SizeInBytes, (Usage)usage, (VertexFormat.Position | VertexFormat.Normal), ver3);
                 FreeBuffers.Add(newVab);
             }
 
@@ -202,7 +202,7 @@ namespace Geometry
             handle.BaseOffset = size;
             handle.PoolIndex = newVab.GetPosition();
             handle.Kind = ResourceKind.TexturedColoured;
-            handle.Declaration = Vertex.SizeInBytes();
+            handle.Declaration = Vertex.SizeInBytes;
 
             Meshes.Add(handle);
 
