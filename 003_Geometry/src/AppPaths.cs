@@ -1,4 +1,5 @@
 global using AppEnvironment = Geometry.AppPaths;
+global using AppInfo = Geometry.AppPaths;
 
 using System;
 using System.Globalization;
@@ -14,6 +15,7 @@ namespace Geometry
 	/// The program's names and folders, its text encoding, and the process-wide flags and
 	/// Begin/End brackets the code sets around its work. The folders are built from the vendor and
 	/// application names set at start-up and have no trailing separator, except GetWorkDir.
+	/// The older main windows reach the same under the name AppInfo (and AppEnvironment).
 	/// </summary>
 	public static class AppPaths
 	{
@@ -46,6 +48,15 @@ namespace Geometry
 		private static bool canEdit;
 		private static bool canceled;
 		private static bool initialized;
+		private static bool cancelRequested;
+		private static bool aborted;
+		private static bool processing;
+		private static bool suspended;
+		private static bool layoutLoading;
+		private static bool stopRequested;
+		private static bool inputEnabled;
+		private static bool captureEnabled;
+		private static bool logging;
 
 		private static int updateDepth;
 		private static int stateDepth;
@@ -64,6 +75,9 @@ namespace Geometry
 		private static int checkDepth;
 		private static int runDepth;
 		private static int batchDepth;
+		private static int scriptDepth;
+		private static int formattingDepth;
+		private static int dialogDepth;
 		private static readonly object settingsLock = new object();
 
 		static AppPaths()
@@ -128,6 +142,16 @@ namespace Geometry
 			versionName = name;
 		}
 
+		public static void SetCompany(string name)
+		{
+			SetVendorName(name);
+		}
+
+		public static void SetProduct(string name)
+		{
+			SetApplicationName(name);
+		}
+
 		public static void SetExecutablePath(string path)
 		{
 			executablePath = path;
@@ -161,6 +185,28 @@ namespace Geometry
 		public static string GetProductName()
 		{
 			return productName ?? applicationName;
+		}
+
+		public static string GetName()
+		{
+			return GetProductName();
+		}
+
+		public static string GetExecutableName()
+		{
+			return Path.GetFileNameWithoutExtension(GetExecutablePath());
+		}
+
+		/// <summary>The command line the program was started with; windows test it for their options.</summary>
+		public static string GetEdition()
+		{
+			return Environment.CommandLine;
+		}
+
+		/// <summary>The name of this run's log: the user and the day it started.</summary>
+		public static string GetSessionName()
+		{
+			return Environment.UserName + "_" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 		}
 
 		public static string Title()
@@ -198,6 +244,11 @@ namespace Geometry
 			return string.IsNullOrEmpty(value) ? fallback : value;
 		}
 
+		public static string Coalesce(string value, string fallback)
+		{
+			return Resolve(value, fallback);
+		}
+
 		// Install folder: where the program and the files it ships with lie.
 
 		public static string GetInstallFolder() { return installFolder; }
@@ -216,6 +267,10 @@ namespace Geometry
 		public static string GetDirectory() { return installFolder; }
 		public static string GetRootPath() { return installFolder; }
 		public static string GetLanguageFolder() { return installFolder; }
+		public static string GetInstallPath() { return installFolder; }
+		public static string GetAppFolder() { return installFolder; }
+		public static string GetStartupPath() { return installFolder; }
+		public static string GetDefaultPath() { return installFolder; }
 
 		public static string GetLanguageFile()
 		{
@@ -246,6 +301,9 @@ namespace Geometry
 		public static string CacheFolder() { return dataFolder; }
 		public static string GetCacheFolder() { return dataFolder; }
 		public static string Ⴄ() { return dataFolder; }
+		public static string GetLibraryFolder() { return dataFolder; }
+		public static string ImageFolder() { return dataFolder; }
+		public static string GetImagesPath() { return dataFolder; }
 
 		public static void SetDataFolder(string folder)
 		{
@@ -278,6 +336,8 @@ namespace Geometry
 		public static string GetDocumentsFolder() { return userFolder; }
 		public static string GetAppDataPath() { return userFolder; }
 		public static string Ⴃ() { return userFolder; }
+		public static string GetUserPath() { return userFolder; }
+		public static string GetUserDirectory() { return userFolder; }
 
 		public static string GetWorkDir()
 		{
@@ -315,14 +375,43 @@ namespace Geometry
 			return Path.Combine(legacyFolder, applicationName + ".ini");
 		}
 
+		/// <summary>
+		/// Moves the settings folder to the given one (until the names change again).
+		/// </summary>
+		public static void SetSettingsPath(string path)
+		{
+			settingsFolder = path;
+		}
+
+		/// <summary>Creates the data folder when it does not exist yet.</summary>
+		public static void LoadPaths()
+		{
+			Directory.CreateDirectory(dataFolder);
+		}
+
 		// Other folders
 
 		public static string GetLegacyFolder() { return legacyFolder; }
 		public static string GetLegacyDirectory() { return legacyFolder; }
+		public static string GetLegacyDataFolder() { return legacyFolder; }
 		public static string GetRootFolder() { return rootFolder; }
 		public static string RootDirectory() { return rootFolder; }
 		public static string GetTempFolder() { return tempFolder; }
 		public static string GetTempDirectory() { return tempFolder; }
+		public static string GetTempPath() { return tempFolder; }
+
+		/// <summary>A new file name in the temporary folder.</summary>
+		public static string Ⴀ()
+		{
+			return Path.Combine(tempFolder, Guid.NewGuid().ToString());
+		}
+
+		/// <summary>Removes the temporary folder of this run.</summary>
+		public static void Cleanup()
+		{
+			if (Directory.Exists(tempFolder))
+				Directory.Delete(tempFolder, true);
+		}
 
 		// Text encoding and culture
 
@@ -333,10 +422,16 @@ namespace Geometry
 		public static Encoding FileEncoding() { return Encoding.Default; }
 		public static Encoding TextEncoding() { return Encoding.Default; }
 		public static Encoding ႨႠ() { return Encoding.Default; }
+		public static Encoding ႤႠ() { return Encoding.Default; }
 
 		public static CultureInfo GetCulture()
 		{
 			return CultureInfo.CurrentCulture;
+		}
+
+		public static string GetLanguage()
+		{
+			return CultureInfo.CurrentUICulture.Name;
 		}
 
 		// Shutdown state: the wait loops that ask these end once the application shuts down.
@@ -352,6 +447,12 @@ namespace Geometry
 		public static bool IsSimplified() { return ShutdownStarted(); }
 		public static bool ႤႭ() { return ShutdownStarted(); }
 		public static bool IsProcessing() { return !ShutdownStarted(); }
+		public static bool IsClosing() { return ShutdownStarted(); }
+
+		public static bool IsUiThread()
+		{
+			return Application.Current != null && Application.Current.Dispatcher.CheckAccess();
+		}
 
 		// Flags
 
@@ -371,6 +472,17 @@ namespace Geometry
 		public static void SetCanEdit(bool value) { canEdit = value; }
 		public static void SetCanceled(bool value) { canceled = value; }
 		public static void SetInitialized(bool value) { initialized = value; }
+		public static void SetCancelRequested(bool value) { cancelRequested = value; }
+		public static bool IsCancelRequested() { return cancelRequested; }
+		public static void SetAborted(bool value) { aborted = value; }
+		public static void SetProcessing(bool value) { processing = value; }
+		public static void SetSuspended(bool value) { suspended = value; }
+		public static void SetLayoutLoading(bool value) { layoutLoading = value; }
+		public static void SetStopRequested(bool value) { stopRequested = value; }
+		public static void SetInputEnabled(bool value) { inputEnabled = value; }
+		public static void SetCaptureEnabled(bool value) { captureEnabled = value; }
+		public static void EnableLogging(bool value) { logging = value; }
+		public static void EnableAutoSave(bool value) { autoSave = value; }
 
 		// Begin/End brackets: each pair counts how deep the calls are nested.
 
@@ -383,6 +495,7 @@ namespace Geometry
 		public static void EndUpdate(bool wait) { Leave(ref updateDepth); }
 		public static void Ⴃ(bool wait) { Enter(ref stateDepth); }
 		public static void Ⴐ(bool wait) { Leave(ref stateDepth); }
+		public static void Ⴓ(bool wait) { Leave(ref stateDepth); }
 		public static void BeginWait(bool wait) { Enter(ref waitDepth); }
 		public static void EndWait(bool wait) { Leave(ref waitDepth); }
 		public static void BeginEdit(bool wait) { Enter(ref editDepth); }
@@ -413,6 +526,14 @@ namespace Geometry
 		public static void EndRun(bool wait) { Leave(ref runDepth); }
 		public static void BeginBatch(bool wait) { Enter(ref batchDepth); }
 		public static void EndBatch(bool wait) { Leave(ref batchDepth); }
+		public static void SuspendUpdates(bool wait = false) { Enter(ref suspendDepth); }
+		public static void ResumeUpdates(bool wait = false) { Leave(ref suspendDepth); }
+		public static void EnterScript(bool wait = false) { Enter(ref scriptDepth); }
+		public static void LeaveScript(bool wait = false) { Leave(ref scriptDepth); }
+		public static void BeginFormatting(bool wait = false) { Enter(ref formattingDepth); }
+		public static void EndFormatting(bool wait = false) { Leave(ref formattingDepth); }
+		public static void BeginDialog(bool wait = false) { Enter(ref dialogDepth); }
+		public static void EndDialog(bool wait = false) { Leave(ref dialogDepth); }
 
 		/// <summary>
 		/// Guards the settings file while it is read or written.

@@ -111,7 +111,7 @@ namespace TORVITRO.Motion
 
         public void LoadFile(string path)
         {
-            engine.Tokenize(global::Geometry.CameraController.ReadTextFile(path, global::AppPaths.GetEncoding(), 301, 280));
+            engine.Tokenize(global::Geometry.CameraController.ReadTextFile(path, global::Geometry.AppPaths.GetEncoding(), 301, 280));
         }
 
         public void StartMotion()
