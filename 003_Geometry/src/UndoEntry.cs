@@ -1,8 +1,11 @@
+global using EditContext = Geometry.UndoEntry;
+
 namespace Geometry
 {
     /// <summary>
     /// One step on UndoManager's stacks: the action code, the state before and after, the
-    /// object the step belongs to and an index. Group markers have no state.
+    /// object the step belongs to and an index. Group markers have no state. The main window's
+    /// undo handlers take it under the name EditContext.
     /// </summary>
     public class UndoEntry
     {
