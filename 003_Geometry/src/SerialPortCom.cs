@@ -1,3 +1,5 @@
+global using PortEventHub = Geometry.SerialPortCom;
+
 using System;
 using System.IO.Ports;
 using System.Text;
@@ -7,6 +9,7 @@ namespace Geometry
 	/// <summary>
 	/// Writes buffers to a serial port, each followed by the chosen line ending, and reports the
 	/// port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written.
+	/// SerialController holds it as PortEventHub and calls its members by the short names below.
 	/// </summary>
 	public class SerialPortCom
 	{
@@ -70,6 +73,38 @@ namespace Geometry
 				port.DiscardOutBuffer();
 				port.Close();
 			}
+		}
+
+		public event EventHandler ft
+		{
+			add { RxEvent += value; }
+			remove { RxEvent -= value; }
+		}
+
+		public event EventHandler fs
+		{
+			add { TxEvent += value; }
+			remove { TxEvent -= value; }
+		}
+
+		public int Ⴄ()
+		{
+			return Retries();
+		}
+
+		public void Ⴄ(LineEnding ending)
+		{
+			SetCncCommand(ending);
+		}
+
+		public void Ⴈ(byte[] data)
+		{
+			WriteBuffer(data);
+		}
+
+		public void Ⴈ()
+		{
+			Stop();
 		}
 	}
 }
