@@ -1,5 +1,10 @@
+// The other version names this base MillToolpath (its main window sets the tools, units and
+// cutter size on it and hands it to its G-code generator the same way).
+global using MillToolpath = Geometry.ContentGrid;
+
 using System;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media.Media3D;
 using SlimDX;
 
@@ -72,6 +77,26 @@ namespace Geometry
             this.cellSize = 1.0;
             this.textureColumns = 1f;
             this.textureRows = 1f;
+        }
+
+        internal static void AttachMouseLeave(UIElement element, MouseEventHandler handler, int key1, int key2)
+        {
+            element.MouseLeave += handler;
+        }
+
+        internal static void AddDragOverHandler(UIElement element, DragEventHandler handler, int key1, int key2)
+        {
+            element.DragOver += handler;
+        }
+
+        internal static string Concat(string[] parts, int key1, int key2)
+        {
+            return string.Concat(parts);
+        }
+
+        internal static string ConcatStrings(string[] parts, int key1, int key2)
+        {
+            return string.Concat(parts);
         }
 
         // The tool and the units
@@ -161,7 +186,13 @@ namespace Geometry
             BuildGrid(x, y, width, height);
         }
 
-        protected abstract void BuildGrid(double x, double y, double width, double height);
+        /// <summary>
+        /// Builds the grid's geometry once it is laid out; a simulation that draws no grid of its
+        /// own (StrokeRenderer) lays none.
+        /// </summary>
+        protected virtual void BuildGrid(double x, double y, double width, double height)
+        {
+        }
 
         /// <summary>
         /// Moves the tool to point. Unless moveOnly is set, the tool cuts along the way, at steps
