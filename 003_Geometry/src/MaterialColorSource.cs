@@ -1,3 +1,6 @@
+// The renderers' ambient colour source takes the same values under the name AmbientMode.
+global using AmbientMode = Geometry.MaterialColorSource;
+
 namespace Geometry
 {
 	/// <summary>
