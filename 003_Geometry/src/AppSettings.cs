@@ -8,8 +8,8 @@ namespace Geometry
     /// The environment the program was started in. Windows test its text for the options they
     /// know (whether to show in the task bar, to run as a tool window, and so on); the text is the
     /// program's command line. Initialize keeps the caption, template path and document name
-    /// the program starts with. Ⴜ is a helper the obfuscator moved here; its two trailing ints are
-    /// ignored.
+    /// the program starts with. Version A's windows called the same members on ScriptHost2.
+    /// Ⴜ is a helper the obfuscator moved here; its two trailing ints are ignored.
     /// </summary>
     public static class AppSettings
     {
@@ -60,6 +60,21 @@ namespace Geometry
         }
 
         public static string GetEnvironmentName()
+        {
+            return Environment.CommandLine;
+        }
+
+        public static string GetInstance()
+        {
+            return Environment.CommandLine;
+        }
+
+        public static string GetControllerName()
+        {
+            return Environment.CommandLine;
+        }
+
+        public static string Ⴍ()
         {
             return Environment.CommandLine;
         }

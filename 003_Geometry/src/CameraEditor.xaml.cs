@@ -40,7 +40,7 @@ namespace Geometry {
 
         public Rect3DDialog(System.Windows.Media.Media3D.Rect3D bounds) {
             InitializeComponent();
-            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.Current(), 355, 338), StringDecoder.Decode(1825513643), 817, 841))
+            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(AppSettings.Current(), 355, 338), StringDecoder.Decode(1825513643), 817, 841))
                 this.WindowStyle = System.Windows.WindowStyle.ToolWindow;
 
             // Must be stored before setCtrlEnv, which reads rect to build the option labels.
@@ -121,7 +121,7 @@ namespace Geometry {
         private void OnMin(object sender, System.Windows.RoutedEventArgs e) {
             OnReady();
             BoundsMath.Refresh();
-            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.Current(), 575, 526), StringDecoder.ResolveString3(1195819628), 131, 251))
+            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(AppSettings.Current(), 575, 526), StringDecoder.ResolveString3(1195819628), 131, 251))
                 this.Height -= 15;
         }
 

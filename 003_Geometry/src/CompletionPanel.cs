@@ -92,7 +92,7 @@ namespace Geometry
             autoComplete.WindowStartupLocation = WindowStartupLocation.Manual;
             autoComplete.ShowInTaskbar = false;
             autoComplete.WindowStyle = WindowStyle.None;
-            if (ScriptHost2.GetCurrent().ToString() == StringDecoder.DecodeString4(877433982))
+            if (AppSettings.GetCurrent().ToString() == StringDecoder.DecodeString4(877433982))
                 autoComplete.WindowStyle = WindowStyle.ToolWindow;
             autoComplete.PreviewKeyDown += new KeyEventHandler(autoCompleteWindow_PreviewKeyDown);
             autoComplete.Content = autoCompletePanel;
@@ -137,7 +137,7 @@ namespace Geometry
                         // shrinks by the same 20 to keep the list area constant.
                         autoComplete.Height += 20;
                     }
-                    else if (ScriptHost2.GetCurrent().ToString() != StringDecoder.ResolveString3(1195819628))
+                    else if (AppSettings.GetCurrent().ToString() != StringDecoder.ResolveString3(1195819628))
                     {
                         autoComplete.WindowStyle = WindowStyle.None;
                         autoComplete.Height -= 20;
@@ -310,7 +310,7 @@ namespace Geometry
                 autoComplete.Height = tb.Height * listBox.Items.Count + 20
                     + autoComplete.Margin.Top + autoComplete.Margin.Top
                     + listBox.Margin.Top + listBox.Margin.Top;
-                if (ScriptHost2.GetCurrent().ToString() == StringDecoder.DecodeString3(1419167337))
+                if (AppSettings.GetCurrent().ToString() == StringDecoder.DecodeString3(1419167337))
                     autoComplete.Height = autoComplete.Height + 20;
             }
 

@@ -70,7 +70,7 @@ namespace Geometry
         {
             _pic = pic;
             InitializeComponent();
-            if (ConfigCheck.Matches(MotionScript.GetName(ScriptHost2.Current(), 423, 406), StringDecoder.DecodeString4(877433982), 185, 193))
+            if (ConfigCheck.Matches(MotionScript.GetName(AppSettings.Current(), 423, 406), StringDecoder.DecodeString4(877433982), 185, 193))
                 this.WindowStyle = WindowStyle.ToolWindow;
             UpdateButtons();
             Init();
@@ -89,7 +89,7 @@ namespace Geometry
                     WindowStyle = System.Windows.WindowStyle.ToolWindow;
                     this.Height += 20;
                 }
-                else if (!ConfigCheck.Matches(MotionScript.GetName(ScriptHost2.Current(), 252, 205), StringDecoder.Decode(1825513643), 1000, 912))
+                else if (!ConfigCheck.Matches(MotionScript.GetName(AppSettings.Current(), 252, 205), StringDecoder.Decode(1825513643), 1000, 912))
                 {
                     WindowStyle = System.Windows.WindowStyle.None;
                     this.Height -= 20;
@@ -189,7 +189,7 @@ namespace Geometry
         {
             FocusPathBox();
             BoundsMath.Update();
-            if (ConfigCheck.Matches(MotionScript.GetName(ScriptHost2.Current(), 898, 947), StringDecoder.DecodeString3(1419167337), 235, 147))
+            if (ConfigCheck.Matches(MotionScript.GetName(AppSettings.Current(), 898, 947), StringDecoder.DecodeString3(1419167337), 235, 147))
                 this.Height += 20;
         }
         /// <summary>

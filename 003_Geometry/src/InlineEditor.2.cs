@@ -86,7 +86,7 @@ namespace Geometry
             this.popup.ShowInTaskbar = false;
             this.popup.WindowStyle = WindowStyle.None;
             // The popup starts with a tool-window frame when this configuration check matches.
-            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.GetCurrent(), 896, 945), StringDecoder.ResolveString3(1195819628), 834, 826))
+            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(AppSettings.GetCurrent(), 896, 945), StringDecoder.ResolveString3(1195819628), 834, 826))
             {
                 this.popup.WindowStyle = WindowStyle.ToolWindow;
             }
@@ -130,7 +130,7 @@ namespace Geometry
                 this.popup.WindowStyle = WindowStyle.ToolWindow;
                 this.Height += 20.0;
             }
-            else if (!ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.GetCurrent(), 892, 845), StringDecoder.ResolveString(1296866828), 771, 891))
+            else if (!ConfigCheck.Matches(TORVITRO.Motion.MotionScript.GetValue(AppSettings.GetCurrent(), 892, 845), StringDecoder.ResolveString(1296866828), 771, 891))
             {
                 this.popup.WindowStyle = WindowStyle.None;
                 this.Height -= 20.0;

@@ -11,7 +11,7 @@ namespace Geometry {
         
         public InputDialog() {
             this.InitializeComponent();
-            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.Evaluate(ScriptHost2.Current(), 516, 565), StringDecoder.DecodeString5(1122166706), 390, 510)) {
+            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.Evaluate(AppSettings.Current(), 516, 565), StringDecoder.DecodeString5(1122166706), 390, 510)) {
                 this.WindowStyle = System.Windows.WindowStyle.ToolWindow;
             }
             this.LocalizeButtons();
@@ -28,7 +28,7 @@ namespace Geometry {
                     // the client area the same size.
                     this.Height = (this.Height + 20);
                 }
-                else if (!ConfigCheck.Matches(TORVITRO.Motion.MotionScript.Evaluate(ScriptHost2.Current(), 197, 244), StringDecoder.DecodeString2(673209447), 292, 348)) {
+                else if (!ConfigCheck.Matches(TORVITRO.Motion.MotionScript.Evaluate(AppSettings.Current(), 197, 244), StringDecoder.DecodeString2(673209447), 292, 348)) {
                     this.WindowStyle = System.Windows.WindowStyle.None;
                     this.Height = (this.Height - 20);
                 }
@@ -63,7 +63,7 @@ namespace Geometry {
         
         private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e) {
             BoundsMath.Update();
-            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.Evaluate(ScriptHost2.Current(), 936, 921), StringDecoder.ResolveString2(2082973905), 891, 771)) {
+            if (ConfigCheck.Matches(TORVITRO.Motion.MotionScript.Evaluate(AppSettings.Current(), 936, 921), StringDecoder.ResolveString2(2082973905), 891, 771)) {
                 // The extra 20 matches the height change applied when toggling styles.
                 this.Height = (this.Height + 20);
             }

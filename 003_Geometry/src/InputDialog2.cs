@@ -39,7 +39,7 @@ namespace Geometry
         public InputDialog2()
         {
             InitializeComponent();
-            if (ConfigCheck.IsMatch(MotionScript.GetSetting(ScriptHost2.GetCurrent(), 234, 219), StringDecoder.DecodeString(1266591593), 356, 284))
+            if (ConfigCheck.IsMatch(MotionScript.GetSetting(AppSettings.GetCurrent(), 234, 219), StringDecoder.DecodeString(1266591593), 356, 284))
             {
                 WindowStyle = WindowStyle.ToolWindow;
             }
@@ -55,7 +55,7 @@ namespace Geometry
                     WindowStyle = WindowStyle.ToolWindow;
                     Height += 20;
                 }
-                else if (!ConfigCheck.IsMatch(MotionScript.GetSetting(ScriptHost2.GetCurrent(), 678, 663), StringDecoder.ResolveString(1296866828), 870, 798))
+                else if (!ConfigCheck.IsMatch(MotionScript.GetSetting(AppSettings.GetCurrent(), 678, 663), StringDecoder.ResolveString(1296866828), 870, 798))
                 {
                     WindowStyle = WindowStyle.None;
                     Height -= 20;
@@ -117,7 +117,7 @@ namespace Geometry
         {
             SelectAllInputText();
             BoundsMath.Reset();
-            if (ConfigCheck.IsMatch(MotionScript.GetSetting(ScriptHost2.GetCurrent(), 377, 328), StringDecoder.DecodeString5(1122166706), 591, 567))
+            if (ConfigCheck.IsMatch(MotionScript.GetSetting(AppSettings.GetCurrent(), 377, 328), StringDecoder.DecodeString5(1122166706), 591, 567))
             {
                 Height += 20;
             }

@@ -20,7 +20,7 @@ namespace Geometry {
         public OptionsDialog() {
             this.InitializeComponent();
 
-            if (ConfigCheck.AreEqual(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.GetInstance(), 59, 10), StringDecoder.DecodeString5(1122166706), 176, 200)) {
+            if (ConfigCheck.AreEqual(TORVITRO.Motion.MotionScript.GetValue(AppSettings.GetInstance(), 59, 10), StringDecoder.DecodeString5(1122166706), 176, 200)) {
                 WindowStyle = System.Windows.WindowStyle.ToolWindow;
             }
 
@@ -49,7 +49,7 @@ namespace Geometry {
         }
 
         private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e) {
-            if (ConfigCheck.AreEqual(TORVITRO.Motion.MotionScript.GetValue(ScriptHost2.GetInstance(), 851, 866), StringDecoder.ResolveString3(1195819628), 196, 188)) {
+            if (ConfigCheck.AreEqual(TORVITRO.Motion.MotionScript.GetValue(AppSettings.GetInstance(), 851, 866), StringDecoder.ResolveString3(1195819628), 196, 188)) {
                 this.Height -= 20;
             }
         }

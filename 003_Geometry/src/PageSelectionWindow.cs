@@ -73,7 +73,7 @@ namespace Geometry
         public PageSelectionWindow(List<string> pages)
         {
             this.InitializeComponent();
-            if (ConfigCheck.Contains(TORVITRO.Motion.MotionScript.GetProperties(ScriptHost2.GetCurrent(), 972, 1021), "GGMapping", 605, 549))
+            if (ConfigCheck.Contains(TORVITRO.Motion.MotionScript.GetProperties(AppSettings.GetCurrent(), 972, 1021), "GGMapping", 605, 549))
             {
                 this.WindowStyle = WindowStyle.ToolWindow;
             }
@@ -151,7 +151,7 @@ namespace Geometry
                     }
                     else
                     {
-                        if (!ConfigCheck.Contains(TORVITRO.Motion.MotionScript.GetProperties(ScriptHost2.GetCurrent(), 789, 804), "GGMapping", 367, 279))
+                        if (!ConfigCheck.Contains(TORVITRO.Motion.MotionScript.GetProperties(AppSettings.GetCurrent(), 789, 804), "GGMapping", 367, 279))
                         {
                             WindowStyle = WindowStyle.None;
                             this.Height -= 20.0;
@@ -199,7 +199,7 @@ namespace Geometry
         {
             this.ResetLayout();
             BoundsMath.Reset();
-            if (ConfigCheck.Contains(TORVITRO.Motion.MotionScript.GetProperties(ScriptHost2.GetCurrent(), 647, 694), "GGMapping", 854, 814))
+            if (ConfigCheck.Contains(TORVITRO.Motion.MotionScript.GetProperties(AppSettings.GetCurrent(), 647, 694), "GGMapping", 854, 814))
             {
                 this.Height += 20.0;
             }

@@ -27,7 +27,7 @@ namespace Geometry
                 // failures in the later steps can be written to the log.
                 Logger.SetEnabled(true);
                 Logger.SetLogFile(SyntaxColorizer.JoinFour(AppPaths.GetUserFolder(), StringDecoder.ResolveString(1296867060), AppPaths.GetLogName(), StringDecoder.ResolveString(1296867067), 797, 873));
-                ScriptHost2.Initialize(applicationTitle, labelKeySix, labelKeyNine);
+                AppSettings.Initialize(applicationTitle, labelKeySix, labelKeyNine);
                 // Settings migration from the legacy folder. The file in the user folder is copied
                 // only when no copy exists there yet, so a file already in the user folder is
                 // never replaced by the legacy one.

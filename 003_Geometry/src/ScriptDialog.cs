@@ -13,7 +13,7 @@ namespace Geometry
         public ScriptDialog()
         {
             InitializeComponent();
-            if (ScriptHost2.GetControllerName().ToUpper().Contains("GRBL"))
+            if (AppSettings.GetControllerName().ToUpper().Contains("GRBL"))
             {
                 WindowStyle = WindowStyle.ToolWindow;
             }
@@ -31,7 +31,7 @@ namespace Geometry
                     WindowStyle = WindowStyle.ToolWindow;
                     Height += 20;
                 }
-                else if (!ScriptHost2.GetControllerName().ToUpper().Contains("GRBL"))
+                else if (!AppSettings.GetControllerName().ToUpper().Contains("GRBL"))
                 {
                     WindowStyle = WindowStyle.None;
                     Height -= 20;
@@ -78,7 +78,7 @@ namespace Geometry
                      + AppInfo.RowDefinitions[2].ActualHeight + AppInfo.RowDefinitions[3].ActualHeight + 15;
             // A GRBL controller keeps the tool-window style from the constructor, so its title bar
             // needs the same 20 that Ctrl+Space adds.
-            if (ScriptHost2.GetControllerName().ToUpper().Contains("GRBL"))
+            if (AppSettings.GetControllerName().ToUpper().Contains("GRBL"))
             {
                 Height += 20;
             }
