@@ -12,7 +12,7 @@ namespace Geometry
 			device.SetProfiles(this);
 			for (int i = 0; i < device.GetAxisCount(); i++)
 			{
-				ViewState state = new ViewState(device);
+				AxisSetup state = new AxisSetup(device);
 				// Slot is the global index across all devices, and Rank is the axis index within
 				// this device.
 				state.Slot = columns.Count;
@@ -27,13 +27,13 @@ namespace Geometry
 			savedValues = new double[activeCount];
 		}
 		//-------------------------------------------------------------------
-		public ViewState GetColumn(int index)
+		public AxisSetup GetColumn(int index)
 		{
 			return columns[index];
 		}
-		public ViewState FindColumn(string name)
+		public AxisSetup FindColumn(string name)
 		{
-			foreach (ViewState state in columns)
+			foreach (AxisSetup state in columns)
 			{
 				if (state.Name == name) return state;
 			}
@@ -49,7 +49,7 @@ namespace Geometry
 			int count = cells[index].GetAxisCount();
 			for (int i = 0; i < activeCount; i++)
 			{
-				ViewState state = GetColumn(i);
+				AxisSetup state = GetColumn(i);
 				if (state.Config == cells[index])
 				{
 					found = true;

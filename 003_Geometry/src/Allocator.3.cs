@@ -89,7 +89,7 @@ namespace Geometry
 						index = ParseInt(line, index, ref tCode);
 						break;
 					default:
-						ViewState column = FindColumn(letter.ToString());
+						AxisSetup column = FindColumn(letter.ToString());
 						if (column == null)
 						{
 							// An unknown letter stops parsing of the rest of the line, so nothing

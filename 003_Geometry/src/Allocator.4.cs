@@ -27,7 +27,7 @@ device.Connect();
 }
 this.OnRunStarted();
 {
-foreach (ViewState column in columns) {
+foreach (AxisSetup column in columns) {
 if (column.StartIndex!=-1) {
 column.Config.WriteOutputPort(column.StartIndex,column.Direction);
 // Each column's start output is set before its axis is written with its scaled Threshold.
@@ -45,7 +45,7 @@ isForward=false;
 isActive2=false;
 isIdle=false;
 {
-foreach (ViewState column in columns) {
+foreach (AxisSetup column in columns) {
 if (column.StartIndex!=-1) {
 if (column.Direction==0) {
 // Drive the start output to the opposite of its Direction; Direction 0 writes 1, any other value
@@ -181,7 +181,7 @@ currentToken=global::Geometry.StringDecoder.DecodeString2(417595552);
 isActive2=true;
 isIdle=false;
 {
-foreach (ViewState column in columns) {
+foreach (AxisSetup column in columns) {
 if (column.MinStep>-1) {
 if (column.Cursor<0) {
 // Bias is divided by 60 and UpperBound by 3600 after scaling; e.g. Bias 600 with Scale 2 gives 20.

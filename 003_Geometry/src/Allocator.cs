@@ -16,7 +16,7 @@ namespace Geometry {
 
 		private Thread worker;
 
-		private List<ViewState> columns;
+		private List<AxisSetup> columns;
 
 		private double baseValue;
 
@@ -490,7 +490,7 @@ namespace Geometry {
 			// Units are set through ApplyUnits so that tension matches the inch default.
 			ApplyUnits(true);
 			isClosed = true;
-			columns = new List<ViewState>();
+			columns = new List<AxisSetup>();
 			defaultRunning = false;
 			this.isRunning = defaultRunning;
 			plannerState = default(ႥႠႤ);

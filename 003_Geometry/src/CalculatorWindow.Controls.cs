@@ -83,7 +83,7 @@ namespace Geometry
                 bool anyStepVisible = false;
                 for (int index = 0; index < plot.DataSource().GetCount(); index++)
                 {
-                    global::Geometry.ViewState state = plot.DataSource().GetAt(index);
+                    global::Geometry.AxisSetup state = plot.DataSource().GetAt(index);
                     string name = state.Name;
                     // A MinStep of -1 or below hides the matching button, and anything higher
                     // shows it. Steps with a null name only affect the panel flag.

@@ -17,9 +17,9 @@ namespace Geometry
         private Allocator _allocator;
         private List<BaseRecordSource> _items;
         private BaseRecordSource _selected;
-        private ViewState _firstView;
-        private ViewState _secondView;
-        private ViewState _thirdView;
+        private AxisSetup _firstView;
+        private AxisSetup _secondView;
+        private AxisSetup _thirdView;
         private UserSettings _detail;
 
         public CountrySelectionWindow(Allocator allocator)

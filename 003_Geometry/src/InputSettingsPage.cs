@@ -10,11 +10,11 @@ namespace Geometry {
     public class InputSettingsPage : BaseRecordSource
     {
         //Variables
-        ViewState settings;
+        AxisSetup settings;
         Allocator preferences;
         MotionDevice egs;	//Shortcut to settings.Config
 
-        public InputSettingsPage(ViewState settings, Allocator preferences)
+        public InputSettingsPage(AxisSetup settings, Allocator preferences)
         {
             this.settings = settings;
             this.preferences = preferences;

@@ -6,7 +6,7 @@ namespace Geometry
     using System.Windows.Input;
     using System.Windows.Media.Media3D;
 
-    public class SceneViewport : ColorPickerBase, IViewportHost
+    public partial class SceneViewport : ColorPickerBase, IViewportHost
     {
         private bool closed;
         private bool deviceLost;

@@ -14,7 +14,7 @@ namespace Geometry
     /// EngineOptions, and feeds mouse and keyboard input to the orbit camera. Nothing works until
     /// HandleLoaded has run, because the viewport is only set there.
     /// </summary>
-    public class ViewportController : IViewportHost
+    public partial class ViewportController : IViewportHost
     {
         private D3DViewportBase viewport;
         private bool isDragging;
