@@ -11,6 +11,11 @@ namespace Geometry
 {
     public class RecordCollection : List<Toolpath>
     {
+        /// <summary>
+        /// The collection's added and removed handlers take the record itself.
+        /// </summary>
+        public delegate void ItemEventHandler(object sender, Toolpath record);
+
         private Document2 store;
         private DrawingDocument owner;
         private ItemEventHandler itemAdded;
