@@ -51,6 +51,13 @@ namespace Geometry
         }
 
         /// <summary>
+        /// For EntityEventArgs, version A's form, which carries its shapes in its own members.
+        /// </summary>
+        protected ArcEventArgs()
+        {
+        }
+
+        /// <summary>
         /// This overload leaves the element and context null and IsReady false. The other overload
         /// leaves the list null.
         /// </summary>

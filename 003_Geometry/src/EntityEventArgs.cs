@@ -5,9 +5,11 @@ namespace Geometry
 {
     /// <summary>
     /// Event data for a drawing tool, carrying either one target shape with its group or a list of
-    /// created entities.
+    /// created entities. It is version A's form of the other version's ArcEventArgs (group,
+    /// element, ready flag or a list of elements), so the other version's ChangeHandler methods,
+    /// which take ArcEventArgs, bind to ChangeHandler; they find no DrawingItem in it.
     /// </summary>
-    public class EntityEventArgs : EventArgs
+    public class EntityEventArgs : ArcEventArgs
     {
         /// <summary>
         /// Defaults to false; only the group/target constructor sets it.
