@@ -11,7 +11,10 @@ namespace Geometry
     /// virtual members for a circular arc. The fields keep the names ArcSegment reaches them by:
     /// ceq start, cer end, ces centre, cet clockwise, ceu sweep in degrees, cev and cfa length,
     /// cez cached bounds, cfb tolerance and Ⴅ the middle point. Angles are in degrees, from 0 to
-    /// 360, measured counterclockwise from the positive X axis.
+    /// 360, measured counterclockwise from the positive X axis. PathSegment is the same segment
+    /// in the copy CircularArc belongs to; the two stay apart because ArcSegment and CircularArc
+    /// override the same slots under other names (IsArc/IsCurved, FlipDirection/ReverseDirection,
+    /// CutBeforePoint/SplitBeforePoint ...), so one base would leave each of them half overridden.
     /// </summary>
     public class Edge
     {
@@ -142,6 +145,16 @@ namespace Geometry
             return Ⴅ;
         }
 
+        public Point GetStartPoint()
+        {
+            return ceq;
+        }
+
+        public Point GetEndPoint()
+        {
+            return cer;
+        }
+
         public void SetStart(Point point)
         {
             ceq = point;
@@ -217,6 +230,11 @@ namespace Geometry
         public double Length()
         {
             return cfa;
+        }
+
+        public double GetLength()
+        {
+            return Length();
         }
 
         /// <summary>The straight distance between the two end points.</summary>

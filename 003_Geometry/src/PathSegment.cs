@@ -31,8 +31,8 @@ namespace Geometry
 
         public PathSegment(Point start, Point end)
         {
-            start = start;
-            end = end;
+            this.start = start;
+            this.end = end;
             MeasureLine();
         }
 

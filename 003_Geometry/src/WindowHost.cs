@@ -21,7 +21,7 @@ namespace Geometry
             // Points[7] and throws. Each group of three points becomes one face.
             for (int i = 0; i < Points.Count; i += 3)
             {
-                Edge face = new Edge();
+                Edge2 face = new Edge2();
                 face.Point1 = Points[i];
                 face.Point2 = Points[i + 1];
                 face.Point3 = Points[i + 2];
