@@ -648,13 +648,13 @@ namespace Geometry
             // A new clipper is made for each run. Its Changed event streams partial results into
             // meshes while Arrange runs, and it is unhooked again once Arrange returns.
             this.clipper = new PolygonClipper();
-            this.clipper.add_Changed(new ChangeHandler(this.OnClipperChanged));
+            this.clipper.add_Changed(new BuildHandler(this.OnClipperChanged));
             List<Polygon2> polygons = this.ToPolygons(this.nodeGroups);
             MeshExtensions.ApplyFlagToAll(polygons, this.clockwise);
             // Arrange is given the diameter, which is radius × 2.
             this.offsetPaths.AddRange(this.clipper.Arrange(polygons, this.toolRadius * 2, firstStep, step, this.includeOutline));
             this.outlinePaths.AddRange(this.clipper.get_ScratchOutline());
-            this.clipper.remove_Changed(new ChangeHandler(this.OnClipperChanged));
+            this.clipper.remove_Changed(new BuildHandler(this.OnClipperChanged));
             this.leftOutlines = this.clipper.get_LeftOutline();
             this.rightOutlines = this.clipper.get_RightOutline();
             this.operation.GetWorkbook().Filter().Device2().Render();

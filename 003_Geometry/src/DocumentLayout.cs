@@ -656,7 +656,7 @@ namespace Geometry
 			this.router.LeftOutline.AddRange(this.ToPolygons(this.itemGroups));
 			// Passes are drawn as the router reports them. The handler is removed once BuildRoutes
 			// returns, so later routers don't feed this object.
-			this.router.Changed += new ChangeHandler(this.OnPassesAdded);
+			this.router.Changed += new BuildHandler(this.OnPassesAdded);
 			this.router.SetAvoidOverlap(this.avoidOverlap);
 			this.router.SetUseAlternate(this.useAlternate);
 			// A detour is allowed only when there is a positive allowance.
@@ -672,7 +672,7 @@ namespace Geometry
 			this.router.SetCompact(this.clockwise);
 			// The router takes the tool diameter, so the radius is doubled here.
 			this.router.BuildRoutes(this.workRadius * 2.0, this.workStep);
-			this.router.Changed -= new ChangeHandler(this.OnPassesAdded);
+			this.router.Changed -= new BuildHandler(this.OnPassesAdded);
 			this.primaryPasses = this.router.ScratchOutline;
 			this.innerPasses = this.router.IsEnabled;
 			this.outerPasses = this.router.RightOutline;
