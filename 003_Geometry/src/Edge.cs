@@ -330,6 +330,20 @@ namespace Geometry
             return new Edge[] { new Edge(ceq, point), new Edge(point, cer) };
         }
 
+        /// <summary>
+        /// Splits the segment where the given length, measured along it from its start, ends; on
+        /// an arc the start is turned about the centre by that much of the sweep.
+        /// </summary>
+        public Edge[] SplitByLength(double length)
+        {
+            if (!IsArc())
+                return SplitAtPoint(ceq + (cer - ceq) * (length / cfa));
+            double angle = length / Radius() * 180.0 / Math.PI;
+            Matrix matrix = new Matrix();
+            matrix.RotateAt(IsClockwise() ? -angle : angle, ces.X, ces.Y);
+            return SplitAtPoint(matrix.Transform(ceq));
+        }
+
         #endregion
 
         #region Tests
