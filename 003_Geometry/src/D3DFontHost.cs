@@ -9,7 +9,7 @@ using MediaColor = System.Windows.Media.Color;
 
 namespace Geometry
 {
-	public class D3DFontHost
+	public abstract partial class D3DFontHost
 	{
 		#region class members
 		protected D3DImage Surface;

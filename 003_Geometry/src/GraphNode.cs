@@ -12,9 +12,14 @@ namespace Geometry {
         public System.Windows.Media.Media3D.Point3D Position;
         public List<GraphNode> ChildNodes;
         public GraphNode Parent;
-        public CrossingKind Tag;
+        public NodeKind Tag;
         public System.Collections.Generic.LinkedListNode<GraphNode> ListNode;
         public bool IsMarked = false;
+        // The merger's nodes hold an ArcEdge; their crossings take it from the parent node too.
+        public ArcEdge Segment;
+        public bool IsChild { get { return this.IsLeaf; } set { this.IsLeaf = value; } }
+        public bool IsVisited { get { return this.IsMarked; } set { this.IsMarked = value; } }
+        public List<GraphNode> Children { get { return this.ChildNodes; } set { this.ChildNodes = value; } }
         /// <summary>
         /// Leaf constructor: takes the segment from the parent node in listNode and registers
         /// itself in that parent's children.
@@ -22,9 +27,15 @@ namespace Geometry {
         public GraphNode(System.Collections.Generic.LinkedListNode<GraphNode> listNode, System.Windows.Media.Media3D.Point3D position) {
             ListNode = listNode;
             this.Payload = listNode.Value.Payload;
+            this.Segment = listNode.Value.Segment;
             Position = position;
             this.IsLeaf = true;
             ListNode.Value.ChildNodes.Add(this);
+        }
+        public GraphNode(ArcEdge segment) {
+            this.Segment = segment;
+            ChildNodes = new List<GraphNode>();
+            this.IsLeaf = false;
         }
         public GraphNode(ArcSegment payload) {
             this.Payload = payload;
@@ -36,6 +47,10 @@ namespace Geometry {
         /// comparison to hold.
         /// </summary>
         public void SortChildren() {
+            if (this.Payload == null) {
+                ChildNodes.Sort(new PositionComparer2());
+                return;
+            }
             ChildNodes.Sort(new NodeComparer());
         }
         public override string ToString() {

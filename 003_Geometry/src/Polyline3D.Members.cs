@@ -11,5 +11,41 @@ namespace Geometry
         {
             System.Windows.Forms.Application.DoEvents();
         }
+
+        // The callers' names for the first, second and last point.
+        public System.Windows.Media.Media3D.Point3D GetFirst()
+        {
+            return this.First();
+        }
+
+        public System.Windows.Media.Media3D.Point3D StartPoint()
+        {
+            return this.First();
+        }
+
+        public System.Windows.Media.Media3D.Point3D FirstPoint()
+        {
+            return this.First();
+        }
+
+        public System.Windows.Media.Media3D.Point3D Ⴓ()
+        {
+            return this.First();
+        }
+
+        public System.Windows.Media.Media3D.Point3D GetSecond()
+        {
+            return base[1];
+        }
+
+        public System.Windows.Media.Media3D.Point3D EndPoint()
+        {
+            return this.Last();
+        }
+
+        public System.Windows.Media.Media3D.Point3D LastPoint()
+        {
+            return this.Last();
+        }
     }
 }
