@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class BeveledShape
+    public partial class BeveledShape
     {
         internal static System.Drawing.FontFamily[] GetFontFamilies(int key1, int key2)
         {

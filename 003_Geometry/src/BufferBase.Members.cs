@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class BufferBase
+    public partial class BufferBase
     {
         /// <summary>
         /// The colour depends on key1 ^ key2, as in the other colour pickers: 106 is green (the Y axis),

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class CamOperation
+    public partial class CamOperation
     {
         internal static System.Windows.Controls.RowDefinitionCollection GetRowDefinitions(System.Windows.Controls.Grid grid, int key1, int key2)
         {

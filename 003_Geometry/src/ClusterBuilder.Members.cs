@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class ClusterBuilder
+    public partial class ClusterBuilder
     {
         internal static void AttachPreviewMouseUp(System.Windows.UIElement element, System.Windows.Input.MouseButtonEventHandler handler, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class CompositeSegment
+    public partial class CompositeSegment
     {
         internal static System.Text.Encoding GetEncoding(int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class CrossShape
+    public partial class CrossShape
     {
         internal static bool IsDifferent(string first, string second, int key1, int key2)
         {

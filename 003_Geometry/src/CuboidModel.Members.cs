@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class CuboidModel
+    public partial class CuboidModel
     {
         internal static string Concat(string first, string second, int key1, int key2)
         {

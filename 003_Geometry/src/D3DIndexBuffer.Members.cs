@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class D3DIndexBuffer
+    public partial class D3DIndexBuffer
     {
         internal static int GetErrorLine(Microsoft.Scripting.SyntaxErrorException exception, int key1, int key2)
         {

@@ -27,7 +27,7 @@ namespace Geometry
     }
 
     //this class scans the project files from a given directory and buids a tree out of the structure
-    public class FileTree
+    public partial class FileTree
     {
         private string dataFolder;
         private FolderNode root;

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class GraphNode
+    public partial class GraphNode
     {
         internal static System.Windows.Controls.ColumnDefinitionCollection GetColumns(System.Windows.Controls.Grid grid, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class LogViewer
+    public partial class LogViewer
     {
         internal static byte GetRedChannel(ref System.Windows.Media.Color color, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class MeasureRecord
+    public partial class MeasureRecord
     {
         internal static void SwapKeyHandler(System.Windows.UIElement element, System.Windows.Input.KeyEventHandler handler, int key1, int key2)
         {

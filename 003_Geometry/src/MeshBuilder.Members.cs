@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class MeshBuilder
+    public partial class MeshBuilder
     {
         internal static bool StringEquals(string first, string second, int key1, int key2)
         {

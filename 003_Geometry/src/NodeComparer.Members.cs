@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class NodeComparer
+    public partial class NodeComparer
     {
         internal static double GetRectX(ref System.Windows.Rect rect, int key1, int key2)
         {

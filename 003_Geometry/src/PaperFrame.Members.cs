@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PaperFrame
+    public partial class PaperFrame
     {
         /// <summary>
         /// The brush depends on key1 ^ key2: 51 (the G words) is dark blue, as the G words are in the

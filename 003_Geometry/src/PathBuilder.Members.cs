@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PathBuilder
+    public partial class PathBuilder
     {
         internal static string Concat(string first, string second, string third, string fourth, int key1, int key2)
         {

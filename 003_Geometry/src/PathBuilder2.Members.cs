@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PathBuilder2
+    public partial class PathBuilder2
     {
         internal static bool PointsEqual(System.Windows.Media.Media3D.Point3D first, System.Windows.Media.Media3D.Point3D second, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PathBuilder3
+    public partial class PathBuilder3
     {
         internal static System.Text.Encoding ResolveEncoding(string name, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PathGeometry
+    public partial class PathGeometry
     {
         internal static double SquareRoot(double value, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PolygonShape
+    public partial class PolygonShape
     {
         internal static double RectValue(ref System.Windows.Rect rect, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class Polyline3D
+    public partial class Polyline3D
     {
         internal static double Min(double first, double second, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PrinterPropertyAdapter
+    public partial class PrinterPropertyAdapter
     {
         internal static PdfSharp.Drawing.XSize ComputePageSize(PdfSharp.Drawing.XGraphics graphics, int key1, int key2)
         {

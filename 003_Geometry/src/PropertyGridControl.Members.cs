@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class PropertyGridControl
+    public partial class PropertyGridControl
     {
         internal static bool ObjectsEqual(object first, object second, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class RotatableMeshNode
+    public partial class RotatableMeshNode
     {
         internal static double ParseDouble(string value, int key1, int key2)
         {

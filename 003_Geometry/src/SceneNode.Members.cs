@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class SceneNode
+    public partial class SceneNode
     {
         internal static SlimDX.Result ScaleMatrix(SlimDX.Direct3D9.MatrixStack stack, float x, float y, float z, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class SelectionDialog
+    public partial class SelectionDialog
     {
         internal static System.IO.Stream OpenRequestStream(System.Net.WebRequest request, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class ShapeChain
+    public partial class ShapeChain
     {
         internal static string JoinParts(object[] parts, int key1, int key2)
         {

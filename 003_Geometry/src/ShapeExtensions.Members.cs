@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public static partial class ShapeExtensions
+    public static partial class ShapeExtensions
     {
         /// <summary>
         /// The brush depends on key1 ^ key2: 95 (feed words) is fuchsia, as feed words are in the script

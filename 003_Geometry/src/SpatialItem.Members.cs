@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class SpatialItem
+    public partial class SpatialItem
     {
         internal static System.Windows.Media.Color GetDefaultColor(int key1, int key2)
         {

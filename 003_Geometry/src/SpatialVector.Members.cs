@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class SpatialVector
+    public partial class SpatialVector
     {
         internal static void ApplyDock(System.Windows.Forms.Control control, System.Windows.Forms.DockStyle dock, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class StyledShape
+    public partial class StyledShape
     {
         internal static System.Windows.Media.Color PickColor(int key1, int key2)
         {

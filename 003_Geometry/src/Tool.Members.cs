@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class Tool
+    public partial class Tool
     {
         internal static SlimDX.Matrix IdentityMatrix(int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class TorusMeshBuilder
+    public partial class TorusMeshBuilder
     {
         internal static string DecodeText(System.Text.Encoding encoding, byte[] bytes, int key1, int key2)
         {

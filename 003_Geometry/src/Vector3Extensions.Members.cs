@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public static partial class Vector3Extensions
+    public static partial class Vector3Extensions
     {
         internal static System.Windows.Threading.Dispatcher GetDispatcher(System.Windows.Threading.DispatcherObject element, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class VertexBufferManager2
+    public partial class VertexBufferManager2
     {
         internal static string ReadSource(string text, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-  public partial class ViewportController
+    public partial class ViewportController
     {
         internal static int ႤႥ(string text, int key1, int key2)
         {

@@ -1,6 +1,6 @@
 namespace PririTra.Script
 {
-  public partial class GGScriptInterface
+    public partial class GGScriptInterface
     {
         internal static double GetHeight(ref PdfSharp.Drawing.XSize size, int key1, int key2)
         {
