@@ -58,5 +58,15 @@ namespace Geometry
         {
             this.SetElements(elements);
         }
+
+        internal static System.Windows.Controls.ColumnDefinition GetColumn(System.Windows.Controls.ColumnDefinitionCollection columns, int index, int key1, int key2)
+        {
+            return columns[index];
+        }
+
+        internal static string SubstringFrom(string text, int start, int key1, int key2)
+        {
+            return text.Substring(start);
+        }
     }
 }

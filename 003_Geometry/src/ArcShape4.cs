@@ -805,5 +805,10 @@ namespace Geometry {
                 }
             }
         }
+
+        internal static double GetFontSize(System.Drawing.Font font, int key1, int key2)
+        {
+            return font.Size;
+        }
     }
 }

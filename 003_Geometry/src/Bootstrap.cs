@@ -43,5 +43,22 @@ namespace Geometry
     {
       return height < this.Radius ? Sqrt(this.Radius * this.Radius - (this.Radius - height) * (this.Radius - height)) : this.Radius;
     }
+
+    // Start-up hook of the obfuscated program, called from the static constructors. The string
+    // decoders here are stand-ins that need no table, so there is nothing to set up; the other two
+    // names pass on to it.
+    internal static void Initialize()
+    {
+    }
+
+    internal static void Init()
+    {
+      Initialize();
+    }
+
+    internal static void Ⴄ()
+    {
+      Initialize();
+    }
   }
 }

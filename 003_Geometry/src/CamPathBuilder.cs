@@ -637,5 +637,15 @@ namespace Geometry
 
             return p;
         }
+
+        internal static System.IntPtr GetComPointer(SlimDX.ComObject resource, int key1, int key2)
+        {
+            return resource.ComPointer;
+        }
+
+        internal static System.Diagnostics.Process GetCurrentProcess(int key1, int key2)
+        {
+            return System.Diagnostics.Process.GetCurrentProcess();
+        }
     }
 }

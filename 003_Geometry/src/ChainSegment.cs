@@ -1754,5 +1754,10 @@ namespace Geometry
             // The string decoder is initialised before any instance can use it.
             StringDecoder.Initialize();
         }
+
+        internal static void DrawOutline(XGraphics graphics, XPen pen, XPoint[] points, int key1, int key2)
+        {
+            graphics.DrawPolygon(pen, points);
+        }
     }
 }

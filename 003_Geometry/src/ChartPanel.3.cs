@@ -245,5 +245,26 @@ namespace Geometry
         {
             return text.Length;
         }
+
+        /// <summary>
+        /// The lower X, Y or Z of the box, chosen by the keys.
+        /// </summary>
+        internal static double SelectAxis(ref Rect3D bounds, int key1, int key2)
+        {
+            switch (key1 ^ key2)
+            {
+                case 60:
+                    return bounds.X;
+                case 61:
+                    return bounds.Y;
+                default:
+                    return bounds.Z;
+            }
+        }
+
+        internal static bool RectContains(ref Rect3D region, Point3D point, int key1, int key2)
+        {
+            return region.Contains(point);
+        }
     }
 }

@@ -7,6 +7,9 @@ namespace Geometry
 	{
 		CenterAndRim,
 		ThreePoints,
-		CenterOnly
+		CenterOnly,
+		Wall = CenterAndRim,
+		Door = ThreePoints,
+		Adjusting = CenterOnly
 	}
 }

@@ -15,13 +15,13 @@ namespace Geometry {
             var list = new List<DrawingItem>();
             using (List<DrawingItem>.Enumerator enumerator = items.GetEnumerator()) {
                 while (enumerator.MoveNext()) {
-                    if (enumerator.Current.get_Transform() == ElementKind.Line && enumerator.Current.get_Rotation() < Tolerances.Epsilon) {
+                    if (enumerator.Current.Transform == ElementKind.Line && enumerator.Current.Rotation < Tolerances.Epsilon) {
                         continue;
                     }
-                    if (enumerator.Current.get_Transform() == ElementKind.Arc && ((ArcShape3)enumerator.Current).get_Angle() < Tolerances.Epsilon) {
+                    if (enumerator.Current.Transform == ElementKind.Arc && ((ArcShape3)enumerator.Current).get_Angle() < Tolerances.Epsilon) {
                         continue;
                     }
-                    if (enumerator.Current.get_Transform() == ElementKind.Circle && ((CircleShape)enumerator.Current).GetRadius() < Tolerances.Epsilon) {
+                    if (enumerator.Current.Transform == ElementKind.Circle && ((CircleShape)enumerator.Current).GetRadius() < Tolerances.Epsilon) {
                         continue;
                     }
                     var duplicate = false;
@@ -33,13 +33,13 @@ namespace Geometry {
                             DrawingItem q = enumerator2.Current;
                             // Items with different point counts can never match, so the
                             // point-by-point comparison is skipped for them.
-                            if (enumerator.Current.get_Points().Count != q.get_Points().Count) {
+                            if (enumerator.Current.Points.Count != q.Points.Count) {
                                 continue;
                             }
                             var flag = true;
                             var i = 0;
-                            while (i < enumerator.Current.get_Points().Count) {
-                                if (VectorMath.Distance(enumerator.Current.get_Points()[i], q.get_Points()[i]) > Tolerances.Epsilon) {
+                            while (i < enumerator.Current.Points.Count) {
+                                if (VectorMath.Distance(enumerator.Current.Points[i], q.Points[i]) > Tolerances.Epsilon) {
                                     flag = false;
                                     break;
                                 }
@@ -50,8 +50,8 @@ namespace Geometry {
                             if (!flag) {
                                 flag = true;
                                 var j = 0;
-                                while (j < enumerator.Current.get_Points().Count) {
-                                    if (VectorMath.Distance(enumerator.Current.get_Points()[j], q.get_Points()[q.get_Points().Count - j - 1]) > Tolerances.Epsilon) {
+                                while (j < enumerator.Current.Points.Count) {
+                                    if (VectorMath.Distance(enumerator.Current.Points[j], q.Points[q.Points.Count - j - 1]) > Tolerances.Epsilon) {
                                         flag = false;
                                         break;
                                     }
@@ -63,7 +63,7 @@ namespace Geometry {
                             }
                             // Circles with matching points still need the same radius. This is an
                             // exact comparison, not one within Epsilon.
-                            if (enumerator.Current.get_Transform() == ElementKind.Circle && q.get_Transform() == ElementKind.Circle) {
+                            if (enumerator.Current.Transform == ElementKind.Circle && q.Transform == ElementKind.Circle) {
                                 duplicate = ((CircleShape)enumerator.Current).GetRadius() == ((CircleShape)q).GetRadius();
                                 break;
                             }
@@ -71,13 +71,13 @@ namespace Geometry {
                             // duplicates only when they run the same way. The start points must
                             // agree when both arcs have the same mirrored flag, and must differ
                             // when the flags differ. Arcs with unequal angles are kept.
-                            if (enumerator.Current.get_Transform() == ElementKind.Arc && q.get_Transform() == ElementKind.Arc) {
+                            if (enumerator.Current.Transform == ElementKind.Arc && q.Transform == ElementKind.Arc) {
                                 var arc = (ArcShape3)enumerator.Current;
                                 var other = (ArcShape3)q;
                                 if (arc.get_Angle() == other.get_Angle()) {
                                     // This compares the points exactly, not within Epsilon like
                                     // the checks above.
-                                    var sameStart = enumerator.Current.get_Points()[0] == q.get_Points()[0];
+                                    var sameStart = enumerator.Current.Points[0] == q.Points[0];
                                     duplicate = arc.get_Mirrored() == other.get_Mirrored() ? sameStart : !sameStart;
                                 }
                                 break;
@@ -114,7 +114,7 @@ namespace Geometry {
                 // Each rebuilt contour is finished and placed on the current layer before the
                 // items are rebuilt and the view is refreshed.
                 q.Finish();
-                q.set_Layer(GetCurrentLayer());
+                q.Layer = GetCurrentLayer();
                 Diagnostics2.Tick();
             }
             documentState.SetModified(true);
@@ -137,23 +137,23 @@ namespace Geometry {
             dialog.SetModel(label);
             dialog.ShowDialog();
             if (dialog.DialogResult == true) {
-                if (label.get_NeedsRedraw() != StringDecoder.DecodeString5(1434660460)) {
+                if (label.NeedsRedraw != StringDecoder.DecodeString5(1434660460)) {
                     // The undo state is saved before the label is added, so a single undo removes
                     // it.
                     SaveUndoState();
                     label.Finish();
-                    label.set_Layer(GetCurrentLayer());
+                    label.Layer = GetCurrentLayer();
                     ClearSelection();
                     ResetTool();
                     AddItem(label);
                     // The defaults are written only after the item has been added. A cancelled
                     // dialog leaves the stored defaults unchanged.
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.Decrypt(957506541), label.get_Tag());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660801), label.get_Bounds());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115411), label.get_Extent());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString(540081730), label.get_Name());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.Decrypt(957506541), label.StrokeWidth);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660801), label.IsBold);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115411), label.Extent);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString(540081730), label.Name);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053876), label.IsVisible());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString2(1906432793), ((DrawingItem)label).get_Width());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString2(1906432793), ((DrawingItem)label).Width);
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace Geometry {
                 if (chain.PathSpec() != StringDecoder.DecodeString3(1540053451)) {
                     SaveUndoState();
                     chain.Finish();
-                    chain.set_Layer(GetCurrentLayer());
+                    chain.Layer = GetCurrentLayer();
                     ClearSelection();
                     ResetTool();
                     AddItem(chain);
@@ -182,7 +182,7 @@ namespace Geometry {
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString3(1540053097), chain.Bold());
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.ResolveString(1017064749), chain.Italic());
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053875), chain.FontName());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.Decrypt(957506540), chain.get_Width());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.Decrypt(957506540), chain.Width);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660802), chain.ItemSpacing());
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115410), chain.IsClosed3());
                 }
@@ -216,7 +216,7 @@ namespace Geometry {
         /// </summary>
         public void OpenPrimaryDialog()
         {
-            if (activeChild == null || activeChild.get_Transform() != ElementKind.SheetPart)
+            if (activeChild == null || activeChild.Transform != ElementKind.SheetPart)
             {
                 activeChild = new SheetPart(StringDecoder.DecodeString4(1467998781), document, true);
                 var args = new EditRequestArgs();
@@ -239,7 +239,7 @@ namespace Geometry {
         /// </summary>
         public void OpenSecondaryDialog()
         {
-            if (activeChild == null || activeChild.get_Transform() != ElementKind.ShapeGroup)
+            if (activeChild == null || activeChild.Transform != ElementKind.ShapeGroup)
             {
                 activeChild = new ShapeGroup(StringDecoder.DecryptString2(687115555), document, true);
                 var args = new EditRequestArgs();
@@ -259,7 +259,7 @@ namespace Geometry {
         /// </summary>
         public void OpenTertiaryDialog()
         {
-            if (activeChild == null || activeChild.get_Transform() != ElementKind.DrawingGroup)
+            if (activeChild == null || activeChild.Transform != ElementKind.DrawingGroup)
             {
                 activeChild = new DrawingGroup(StringDecoder.ResolveString(1017064632), document, true);
                 var args = new EditRequestArgs();
@@ -292,17 +292,17 @@ namespace Geometry {
                 // The flag stays true unless the part reports that it needs a redraw.
                 var flag = true;
                 SaveUndoState();
-                if (activeChild.get_Transform() == ElementKind.SheetPart) {
+                if (activeChild.Transform == ElementKind.SheetPart) {
                     ((SheetPart)activeChild).SetMirrored(false);
                     flag = !((SheetPart)activeChild).get_NeedsRedraw();
                     list = CollectEndpoints(((SheetPart)activeChild).get_Anchor());
                 }
-                if (activeChild.get_Transform() == ElementKind.ShapeGroup) {
+                if (activeChild.Transform == ElementKind.ShapeGroup) {
                     ((ShapeGroup)activeChild).SetMirrored(false);
                     flag = !((ShapeGroup)activeChild).get_NeedsRedraw();
                     list = CollectEndpoints(((ShapeGroup)activeChild).get_Anchor());
                 }
-                if (activeChild.get_Transform() == ElementKind.DrawingGroup) {
+                if (activeChild.Transform == ElementKind.DrawingGroup) {
                     ((DrawingGroup)activeChild).SetClosed(false);
                     flag = !((DrawingGroup)activeChild).get_NeedsRedraw();
                     list = CollectEndpoints(((DrawingGroup)activeChild).get_Anchor());
@@ -311,8 +311,8 @@ namespace Geometry {
                 // redraw and no endpoints were collected. The returned list gives the caller the
                 // endpoints that blocked finishing.
                 if (flag && list.Count == 0) {
-                    activeChild.set_Layer(GetCurrentLayer());
-                    if (activeChild.get_Transform() == ElementKind.DrawingGroup) {
+                    activeChild.Layer = GetCurrentLayer();
+                    if (activeChild.Transform == ElementKind.DrawingGroup) {
                         (activeChild as DrawingGroup).get_Points();
                     }
                     activeChild.Finish();

@@ -79,5 +79,70 @@ namespace Geometry
       
     }
     
+
+    internal static bool AreSameType(Type first, Type second, int key1, int key2)
+    {
+      return first == second;
+    }
+
+    internal static double GetZ(ref Vector3D vector, int key1, int key2)
+    {
+      return vector.Z;
+    }
+
+    /// <summary>
+    /// Packs the colour as one ARGB value, alpha in the top byte.
+    /// </summary>
+    internal static int ToArgb(System.Windows.Media.Color color)
+    {
+      return (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
+    }
+
+    // The colour helpers below choose from one table by their keys. Yellow (105) is DXF colour 2,
+    // which DrawingImporter and CadScriptWriter read it as; the other two are not told by the
+    // code: 99 (marquee, adorner, guide and frame tint) is taken as blue and 100 (default layer
+    // and tool holder colour) as black.
+    private static System.Windows.Media.Color PickFromTable(int key1, int key2)
+    {
+      switch (key1 ^ key2)
+      {
+        case 105:
+          return System.Windows.Media.Colors.Yellow;
+        case 100:
+          return System.Windows.Media.Colors.Black;
+        default:
+          return System.Windows.Media.Colors.Blue;
+      }
+    }
+
+    internal static System.Windows.Media.Color GetColor(int key1, int key2)
+    {
+      return PickFromTable(key1, key2);
+    }
+
+    internal static System.Windows.Media.Color DefaultColor(int key1, int key2)
+    {
+      return PickFromTable(key1, key2);
+    }
+
+    internal static System.Windows.Media.Color PickColor(int key1, int key2)
+    {
+      return PickFromTable(key1, key2);
+    }
+
+    internal static System.Windows.Media.Color GetGuideColor(int key1, int key2)
+    {
+      return PickFromTable(key1, key2);
+    }
+
+    internal static System.Windows.Media.Color GetNamedColor(int key1, int key2)
+    {
+      return PickFromTable(key1, key2);
+    }
+
+    internal static System.Windows.Media.Color Ⴅ(int key1, int key2)
+    {
+      return PickFromTable(key1, key2);
+    }
   }
 }

@@ -29,5 +29,15 @@ namespace Geometry
             // to the console text; otherwise this default is written after every command.
             Terminator = "result";
 		}
+
+		internal static System.Version GetDriverVersion(SlimDX.Direct3D9.AdapterDetails details, int key1, int key2)
+		{
+			return details.DriverVersion;
+		}
+
+		internal static int GetProcessId(System.Diagnostics.Process process, int key1, int key2)
+		{
+			return process.Id;
+		}
 	};
 }

@@ -42,5 +42,10 @@ namespace Geometry
             return temp;
         }
         #endregion //Interface Implementation
+
+        internal static System.Windows.Input.Cursor GetCursorFor(int key1, int key2)
+        {
+            return System.Windows.Input.Cursors.Arrow;
+        }
     }
 }

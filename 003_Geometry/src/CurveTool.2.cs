@@ -38,7 +38,7 @@ namespace Geometry
 			textRenderer.Dispose();
 			base.Dispose();
 		}
-		protected override void Reset()
+		protected override void ResetTrail()
 		{
 			// Both vertices go back to the origin, so no stale preview line remains after cancel
 			// or completion.

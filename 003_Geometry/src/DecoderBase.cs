@@ -11,22 +11,32 @@ namespace Geometry
 	/// there, shows a preview while the pointer moves, reports what the tool shows in the status
 	/// bar, and builds the shapes when the tool is complete.
 	/// </summary>
-	// The tools override the same step under names of their own (a preview is Paint, DrawPoint,
-	// RenderColored, DrawCurve, PaintNode or Render; the built shapes come from BuildItems,
-	// BuildRenderItems, BuildSegments, CreateChildren, BuildHandles, BuildNodes or BuildLayers,
-	// and so on). Each step is declared under all its names here, each name passing on to the
-	// next, so the step reaches whichever name a tool overrides.
+	// The tools override the same step under names of their own (a picked point goes through
+	// AttachTo, BeginCurve, Populate, Render, Draw, PlaceLabel or Update; a preview is Paint,
+	// DrawPoint, RenderColored, DrawCurve, PaintNode or Render; the built shapes come from
+	// BuildItems, BuildRenderItems, BuildSegments, CreateChildren, BuildHandles, BuildNodes,
+	// BuildLayers or CreateSegments, and so on). Each step is declared under all its names here,
+	// each name passing on to the next, so the step reaches whichever name a tool overrides. The
+	// tools also name the fields their own way; those names are kept below as properties.
 	public class DecoderBase : IDisposable
 	{
 		protected GeometryManager Manager;
 
 		protected PointList Points = new PointList();
 
+		/// <summary>
+		/// The number of picked points that completes the tool; -1 when no fixed number does.
+		/// </summary>
 		protected int RequiredPoints;
 
 		protected bool completed;
 
 		protected bool IsRepeating;
+
+		/// <summary>
+		/// The vertex segment that shows the preview.
+		/// </summary>
+		protected BufferSlot PreviewSlot;
 
 		public DecoderBase(GeometryManager manager)
 		{
@@ -53,6 +63,130 @@ namespace Geometry
 		{
 			get { return this.completed; }
 			set { this.completed = value; }
+		}
+
+		protected GeometryManager ra
+		{
+			get { return this.Manager; }
+		}
+
+		protected PointList qz
+		{
+			get { return this.Points; }
+		}
+
+		protected int requiredPoints
+		{
+			get { return this.RequiredPoints; }
+			set { this.RequiredPoints = value; }
+		}
+
+		protected int PointCount
+		{
+			get { return this.RequiredPoints; }
+			set { this.RequiredPoints = value; }
+		}
+
+		protected int member
+		{
+			get { return this.RequiredPoints; }
+			set { this.RequiredPoints = value; }
+		}
+
+		protected int rc
+		{
+			get { return this.RequiredPoints; }
+			set { this.RequiredPoints = value; }
+		}
+
+		protected int ActiveIndex
+		{
+			get { return this.RequiredPoints; }
+			set { this.RequiredPoints = value; }
+		}
+
+		protected int activeIndex
+		{
+			get { return this.RequiredPoints; }
+			set { this.RequiredPoints = value; }
+		}
+
+		protected bool IsDone
+		{
+			get { return this.completed; }
+			set { this.completed = value; }
+		}
+
+		protected bool fittingText
+		{
+			get { return this.completed; }
+			set { this.completed = value; }
+		}
+
+		protected bool NeedsRedraw
+		{
+			get { return this.IsRepeating; }
+			set { this.IsRepeating = value; }
+		}
+
+		protected bool isText
+		{
+			get { return this.IsRepeating; }
+			set { this.IsRepeating = value; }
+		}
+
+		protected bool re
+		{
+			get { return this.IsRepeating; }
+			set { this.IsRepeating = value; }
+		}
+
+		protected bool Finished
+		{
+			get { return this.IsRepeating; }
+			set { this.IsRepeating = value; }
+		}
+
+		protected bool isActive
+		{
+			get { return this.IsRepeating; }
+			set { this.IsRepeating = value; }
+		}
+
+		protected BufferSlot buffer
+		{
+			get { return this.PreviewSlot; }
+			set { this.PreviewSlot = value; }
+		}
+
+		protected BufferSlot previewSlot
+		{
+			get { return this.PreviewSlot; }
+			set { this.PreviewSlot = value; }
+		}
+
+		protected BufferSlot Slot
+		{
+			get { return this.PreviewSlot; }
+			set { this.PreviewSlot = value; }
+		}
+
+		protected BufferSlot Segment
+		{
+			get { return this.PreviewSlot; }
+			set { this.PreviewSlot = value; }
+		}
+
+		protected BufferSlot segment
+		{
+			get { return this.PreviewSlot; }
+			set { this.PreviewSlot = value; }
+		}
+
+		protected BufferSlot rb
+		{
+			get { return this.PreviewSlot; }
+			set { this.PreviewSlot = value; }
 		}
 
 		internal static object GetArgument(DoWorkEventArgs e, int key1, int key2)
@@ -96,16 +230,11 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Adds a picked point; the tool is complete once RequiredPoints are placed.
+		/// Takes a picked point; the tool is complete once RequiredPoints are placed.
 		/// </summary>
 		public virtual void AddPoint(Point3D point, Shape2 shape)
 		{
-			this.Points.Add(point);
 			this.AttachTo(point, shape);
-			if (this.RequiredPoints > 0 && this.Points.Count >= this.RequiredPoints)
-			{
-				this.completed = true;
-			}
 		}
 
 		public virtual void AttachTo(Point3D point, Shape2 shape)
@@ -120,11 +249,9 @@ namespace Geometry
 
 		public virtual void Populate(Point3D point, Shape2 shape)
 		{
+			this.Render(point, shape);
 		}
 
-		/// <summary>
-		/// Follows the pointer with the preview.
-		/// </summary>
 		public virtual void Render(Point3D point, Shape2 shape)
 		{
 			this.Draw(point, shape);
@@ -137,6 +264,16 @@ namespace Geometry
 
 		public virtual void PlaceLabel(Point3D point, Shape2 shape)
 		{
+			this.Update(point, shape);
+		}
+
+		public virtual void Update(Point3D point, Shape2 shape)
+		{
+			this.Points.Add(point);
+			if (this.RequiredPoints > 0 && this.Points.Count >= this.RequiredPoints)
+			{
+				this.completed = true;
+			}
 		}
 
 		/// <summary>
@@ -191,6 +328,11 @@ namespace Geometry
 
 		public virtual ColorChangedArgs CreateHintAt(Point3D point, Shape2 shape)
 		{
+			return this.Measure(point, shape);
+		}
+
+		public virtual ColorChangedArgs Measure(Point3D point, Shape2 shape)
+		{
 			return null;
 		}
 
@@ -220,6 +362,11 @@ namespace Geometry
 		}
 
 		public virtual ColorChangedArgs CreateConfig()
+		{
+			return this.CreateLabelInfo();
+		}
+
+		public virtual ColorChangedArgs CreateLabelInfo()
 		{
 			return null;
 		}
@@ -264,6 +411,11 @@ namespace Geometry
 
 		public virtual List<Shape2> BuildLayers(ElementGroup group)
 		{
+			return this.CreateSegments(group);
+		}
+
+		public virtual List<Shape2> CreateSegments(ElementGroup group)
+		{
 			return new List<Shape2>();
 		}
 
@@ -287,22 +439,27 @@ namespace Geometry
 			this.ResetTrail();
 		}
 
-		public virtual void ResetTrail()
+		protected virtual void ResetTrail()
 		{
 			this.Rebuild();
 		}
 
-		public virtual void Rebuild()
+		protected virtual void Rebuild()
 		{
 			this.RebuildGeometry();
 		}
 
-		public virtual void RebuildGeometry()
+		protected virtual void RebuildGeometry()
 		{
 			this.Math3D();
 		}
 
-		public virtual void Math3D()
+		protected virtual void Math3D()
+		{
+			this.BuildLayout();
+		}
+
+		protected virtual void BuildLayout()
 		{
 		}
 

@@ -78,5 +78,10 @@ namespace Geometry{
             Logger2.Write(this.val);
             base.OnMouseMove(e);
         }
+
+        internal static void SetControlBrush(System.Windows.Controls.Control control, System.Windows.Media.Brush brush, int key1, int key2)
+        {
+            control.Background = brush;
+        }
     }
 }

@@ -204,31 +204,31 @@ namespace Geometry
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.None)
+            if (item.Transform == ElementKind.None)
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.Text)
+            if (item.Transform == ElementKind.Text)
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.Image)
+            if (item.Transform == ElementKind.Image)
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.Dimension)
+            if (item.Transform == ElementKind.Dimension)
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.Engraving)
+            if (item.Transform == ElementKind.Engraving)
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.Toolpath)
+            if (item.Transform == ElementKind.Toolpath)
             {
                 return;
             }
-            if (item.get_Transform() == ElementKind.Hatch)
+            if (item.Transform == ElementKind.Hatch)
             {
                 return;
             }
@@ -264,11 +264,11 @@ namespace Geometry
 
         private void AttachLayer(DrawingItem item)
         {
-            if (item == null || item.get_Layer() == null || layers.Contains(item.get_Layer()))
+            if (item == null || item.Layer == null || layers.Contains(item.Layer))
             {
                 return;
             }
-            ShapeGroup2 layer = item.get_Layer();
+            ShapeGroup2 layer = item.Layer;
             layers.Add(layer);
             layer.AddItemRemovingHandler(new ChangeHandler(this.OnItemRemoving));
             layer.AddItemReplacedHandler(new ChangeHandler(this.OnItemReplaced));
@@ -286,7 +286,7 @@ namespace Geometry
                 for (int i = 0; i < chain.Count; i++)
                 {
                     DrawingItem item = chain[i];
-                    if (item.get_ZOrder() != e.GetElement().get_ZOrder())
+                    if (item.ZOrder != e.GetElement().ZOrder)
                     {
                         continue;
                     }
@@ -305,11 +305,11 @@ namespace Geometry
             }
             // Once no children remain, the shape detaches its handlers and removes itself from its
             // layer. Dirty is cleared first so no rebuild follows.
-            if (children.Count == 0 && get_Layer() != null)
+            if (children.Count == 0 && Layer != null)
             {
                 this.dirty = false;
                 this.DetachLayers();
-                get_Layer().RemoveItem(this);
+                Layer.RemoveItem(this);
             }
         }
 
@@ -324,7 +324,7 @@ namespace Geometry
             {
                 foreach (DrawingItem item in chain)
                 {
-                    if (item.get_ZOrder() != e.GetElement().get_ZOrder())
+                    if (item.ZOrder != e.GetElement().ZOrder)
                     {
                         continue;
                     }
@@ -336,11 +336,11 @@ namespace Geometry
                     break;
                 }
             }
-            if (children.Count == 0 && get_Layer() != null)
+            if (children.Count == 0 && Layer != null)
             {
                 this.dirty = false;
                 this.DetachLayers();
-                get_Layer().RemoveItem(this);
+                Layer.RemoveItem(this);
             }
         }
 
@@ -353,7 +353,7 @@ namespace Geometry
                     for (int i = 0; i < chain.Count; i++)
                     {
                         DrawingItem item = chain[i];
-                        if (item.get_ZOrder() != element.get_ZOrder())
+                        if (item.ZOrder != element.ZOrder)
                         {
                             continue;
                         }
@@ -371,11 +371,11 @@ namespace Geometry
                     }
                 }
             }
-            if (children.Count == 0 && get_Layer() != null)
+            if (children.Count == 0 && Layer != null)
             {
                 this.dirty = false;
                 this.DetachLayers();
-                get_Layer().RemoveItem(this);
+                Layer.RemoveItem(this);
             }
         }
 
@@ -570,7 +570,7 @@ namespace Geometry
                 list = new List<DrawingItem>();
                 for (int i = 0; i < pendingIds.Length; i++)
                 {
-                    list.Add(this.get_Layer().FindItemById(pendingIds[i], true));
+                    list.Add(this.Layer.FindItemById(pendingIds[i], true));
                 }
                 this.AppendChildren(list);
                 pendingIds = null;
@@ -626,7 +626,7 @@ namespace Geometry
             this.RebuildOutlines();
             // Meshes are built only when the shape has a matrix, children, chains and a layer.
             // Otherwise the old bounds stay in place.
-            if (this.HasMatrix && children.Count > 0 && chains.Count > 0 && this.get_Layer() != null)
+            if (this.HasMatrix && children.Count > 0 && chains.Count > 0 && this.Layer != null)
             {
                 this.TessellateOutlines();
                 this.ComputeBounds();
@@ -1281,7 +1281,7 @@ namespace Geometry
             {
                 // This is a raw write with no property name; it relies on following the count
                 // written just above.
-                writer.Write(current.get_ZOrder());
+                writer.Write(current.ZOrder);
             }
             // Fresh bytes are read from disk only when the image path does not start with the
             // given prefix. Otherwise the bytes kept from loading are written again, so imageData

@@ -43,7 +43,7 @@ namespace Geometry
 			}
 			else if (start is SplineShape)
 			{
-				if (((SplineShape)start).get_IsClosed())
+				if (((SplineShape)start).IsClosed)
 				{
 					return result;
 				}
@@ -104,7 +104,7 @@ namespace Geometry
 				}
 				else if (item is SplineShape)
 				{
-					closed = ((SplineShape)item).get_IsClosed();
+					closed = ((SplineShape)item).IsClosed;
 				}
 				else if (item is ChainSegment)
 				{
@@ -158,10 +158,10 @@ namespace Geometry
 					continue;
 				}
 
-				Point3D itemStart = item.get_Points().StartPoint();
-				Point3D itemEnd = item.get_Points().EndPoint();
-				Point3D lastEnd = last.get_Points().EndPoint();
-				Point3D firstStart = first.get_Points().StartPoint();
+				Point3D itemStart = item.Points.StartPoint();
+				Point3D itemEnd = item.Points.EndPoint();
+				Point3D lastEnd = last.Points.EndPoint();
+				Point3D firstStart = first.Points.StartPoint();
 				// Arc end points are taken from its first stroke rather than its point list.
 				if (item is ArcShape4)
 				{

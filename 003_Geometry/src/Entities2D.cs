@@ -159,5 +159,10 @@ namespace Geometry
             list.Add(dbObject);
             return list;
         }
+
+        internal static string SaveXaml(object element, int key1, int key2)
+        {
+            return System.Windows.Markup.XamlWriter.Save(element);
+        }
     }
 }

@@ -736,5 +736,10 @@ namespace Geometry
             foreach (Contour contour in contours)
                 Segments.Add(contour.ToChain());
         }
+
+        internal static void AttachDoWork(System.ComponentModel.BackgroundWorker worker, System.ComponentModel.DoWorkEventHandler handler, int key1, int key2)
+        {
+            worker.DoWork += handler;
+        }
     }
 }

@@ -2389,5 +2389,27 @@ namespace Geometry
         {
             Append(Writer.GetAlias());
         }
+
+        internal static System.Windows.ResourceDictionary GetResources(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.Resources;
+        }
+
+        // The three below take no argument and give nothing back; like the other such helpers of the
+        // program (Initializer) they let the dispatcher run what is pending.
+        internal static void EndScriptCall(int key1, int key2)
+        {
+            Initializer.DoEvents();
+        }
+
+        internal static void Refresh(int key1, int key2)
+        {
+            Initializer.DoEvents();
+        }
+
+        internal static void Synchronize(int key1, int key2)
+        {
+            Initializer.DoEvents();
+        }
     }
 }

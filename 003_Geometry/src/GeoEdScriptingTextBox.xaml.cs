@@ -310,5 +310,25 @@ namespace Geometry
         public string output = StringDecoder.DecryptString2(920046895);
         public bool quit = false;
         public Microsoft.Scripting.SyntaxErrorException error;
+
+        internal static char ReadChar(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            return reader.ReadChar();
+        }
+
+        internal static void Write(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
+
+        internal static void WriteInt(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
+
+        internal static void Ⴅ(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
     }
 }

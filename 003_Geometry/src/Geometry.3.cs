@@ -188,6 +188,28 @@ namespace XamlGeneratedNamespace
             }
             return details.DriverVersion;
         }
+
+        /// <summary>
+        /// Whether the rectangle holds the other one, or crosses it, as the keys choose.
+        /// </summary>
+        internal static bool CompareRects(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
+        {
+            if ((key1 ^ key2) == 41)
+            {
+                return rect.Contains(other);
+            }
+            return rect.IntersectsWith(other);
+        }
+
+        internal static bool RectsIntersect(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
+        {
+            return rect.IntersectsWith(other);
+        }
+
+        internal static void SetCreator(PdfSharp.Pdf.PdfDocumentInformation info, string creator, int key1, int key2)
+        {
+            info.Creator = creator;
+        }
     }
 }
 
@@ -282,7 +304,8 @@ namespace TORVITRO
     public enum GraphicsUnit
     {
         Inch,
-        Millimeter
+        Millimeter,
+        Meter
     }
 }
 

@@ -95,7 +95,7 @@ namespace Geometry
       // The circle is finished as soon as the picked point count reaches the count required by the
       // current mode, for example 3 in ThreePoints mode.
       if (this.RequiredPoints == this.Points.Count)
-        this.IsComplete = true;
+        this.isFinished = true;
       }
 
     /// <summary>

@@ -248,5 +248,15 @@ namespace Geometry
             }
             return (int) (sum / ((double) count));
         }
+
+        internal static int AddItem(System.Windows.Controls.ItemCollection items, object item, int key1, int key2)
+        {
+            return items.Add(item);
+        }
+
+        internal static string RemoveFrom(string text, int index, int key1, int key2)
+        {
+            return text.Remove(index);
+        }
     }
 }

@@ -183,5 +183,10 @@ namespace Geometry
         {
             return int.Parse(text, styles);
         }
+
+        internal static System.Windows.Media.Brush GetAccentBrush(int key1, int key2)
+        {
+            return System.Windows.Media.Brushes.LightPink;
+        }
     }
 }

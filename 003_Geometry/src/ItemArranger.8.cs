@@ -255,7 +255,7 @@ namespace Geometry
                 foreach (DrawingItem item in items)
                 {
                     // Only the first matching surface is used; later surfaces are ignored.
-                    if (item.get_Transform() == ElementKind.Surface)
+                    if (item.Transform == ElementKind.Surface)
                     {
                         surface = item as SurfaceModel;
                         break;
@@ -264,9 +264,9 @@ namespace Geometry
                 System.Windows.Media.Media3D.Matrix3D matrix = new System.Windows.Media.Media3D.Matrix3D();
 
                 // A surface with no contours falls through to the bounding-box branch.
-                if (surface != null && surface.get_Points().Count > 0)
+                if (surface != null && surface.Points.Count > 0)
                 {
-                    Contour contour = surface.get_Points()[0];
+                    Contour contour = surface.Points[0];
 
                     double area = 0,
                            centerX = 0,

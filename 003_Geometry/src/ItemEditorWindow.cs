@@ -169,5 +169,15 @@ namespace Geometry
 			moveItemDownButton.IsEnabled = enabled;
 			removeItemButton.IsEnabled = enabled;
 		}
+
+		internal static bool PointsDiffer(System.Windows.Media.Media3D.Point3D first, System.Windows.Media.Media3D.Point3D second, int key1, int key2)
+		{
+			return first != second;
+		}
+
+		internal static bool PointsDiffer(System.Windows.Point first, System.Windows.Point second, int key1, int key2)
+		{
+			return first != second;
+		}
 	}
 }

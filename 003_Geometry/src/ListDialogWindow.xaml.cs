@@ -93,5 +93,10 @@ namespace Geometry
             // result.
             DialogResult = this.result;
         }
+
+        internal static void ActivateContent(AvalonDock.ManagedContent content, int key1, int key2)
+        {
+            content.Activate();
+        }
     }
 }

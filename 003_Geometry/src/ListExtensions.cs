@@ -27,5 +27,15 @@ namespace Geometry
 
             throw new IndexOutOfRangeException(StringDecoder.DecryptString2(687116077));
         }
+
+        internal static Assimp.ManagedAssimp.Node GetRootNode(Assimp.ManagedAssimp.Scene scene, int key1, int key2)
+        {
+            return scene.getRootNode();
+        }
+
+        internal static int ReadChar(System.IO.StringReader reader, int key1, int key2)
+        {
+            return reader.Read();
+        }
     }
 }

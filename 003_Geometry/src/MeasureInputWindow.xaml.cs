@@ -171,5 +171,10 @@ namespace Geometry
             // reports false unless Ok ran first.
             DialogResult = okPressed;
         }
+
+        internal static void WriteFlag(System.IO.BinaryWriter writer, bool value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
     }
 }

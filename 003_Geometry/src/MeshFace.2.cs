@@ -28,6 +28,26 @@ namespace Geometry
         public GeometryBuffer2()
         {
         }
+
+        internal static char[] GetInvalidChars(int key1, int key2)
+        {
+            return System.IO.Path.GetInvalidFileNameChars();
+        }
+
+        internal static object GetSelectedItem(System.Windows.Controls.Primitives.Selector list, int key1, int key2)
+        {
+            return list.SelectedItem;
+        }
+
+        internal static System.Windows.Point GetTopLeft(ref System.Windows.Rect rect, int key1, int key2)
+        {
+            return rect.TopLeft;
+        }
+
+        internal static void UnionRect(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
+        {
+            rect.Union(other);
+        }
     }
     
     [StructLayout(LayoutKind.Sequential)]

@@ -41,6 +41,11 @@ namespace Geometry
             //Call this recursively
             foreach (var node in span) MergeOverlappingNodes(node.Children);
         }
+
+        internal static SlimDX.Result ClearDevice(SlimDX.Direct3D9.Device device, SlimDX.Direct3D9.ClearFlags flags, SlimDX.Color4 color, float depth, int stencil, int key1, int key2)
+        {
+            return device.Clear(flags, color, depth, stencil);
+        }
     }
 
     public class Vertex2
@@ -121,6 +126,11 @@ namespace Geometry
             }
             // Segments that are neither straight nor curved treat all points as equal.
             return 0;
+        }
+
+        internal static bool IsScriptProcessed(TORVITRO.Script.Script script, int key1, int key2)
+        {
+            return script.Processed;
         }
     }
 

@@ -146,5 +146,10 @@ namespace Geometry
 
             return output;
         }
+
+        internal static int SmallerOf(int first, int second, int key1, int key2)
+        {
+            return System.Math.Min(first, second);
+        }
     }
 }

@@ -187,5 +187,10 @@ namespace Geometry
 
         // Знак масштабного коэфициента
         protected int Zoom;
+
+        internal static string GetNodeName(System.Xml.XmlReader reader, int key1, int key2)
+        {
+            return reader.Name;
+        }
     }
 }

@@ -44,5 +44,10 @@ namespace Geometry {
                 this.StateEllipse.Fill = (System.Windows.Media.Brush)this.Resources[StringDecoder.DecodeString2(1906432601)];
             }
         }
+
+        internal static int ParseInt(string text, int key1, int key2)
+        {
+            return int.Parse(text);
+        }
     }
 }

@@ -315,5 +315,10 @@ namespace Geometry
             this.AcceptEdit(a.Code);
         }
         #endregion
+
+        internal static void ForceCollect(int key1, int key2)
+        {
+            System.GC.Collect();
+        }
     }
 }

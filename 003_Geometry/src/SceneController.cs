@@ -142,5 +142,10 @@ namespace Geometry
 			list.Add(copy);
 			return list;
 		}
+
+		internal static int GetWheelDelta(System.Windows.Input.MouseWheelEventArgs e, int key1, int key2)
+		{
+			return e.Delta;
+		}
 	}
 }

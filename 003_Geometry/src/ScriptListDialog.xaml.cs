@@ -439,5 +439,10 @@ namespace Geometry
 		    DialogResult = false;
 			this.Close();
         }
+
+		internal static bool DirectoryExists(string path, int key1, int key2)
+		{
+			return System.IO.Directory.Exists(path);
+		}
 	}
 }

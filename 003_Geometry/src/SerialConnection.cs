@@ -585,5 +585,10 @@ namespace Geometry {
                 writer.Close();
             }
         }
+
+        internal static bool IsElementLoaded(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.IsLoaded;
+        }
     }
 }

@@ -100,5 +100,10 @@ namespace Geometry
                 FirstActionRequested(this, EventArgs.Empty);
         }
         #endregion
+
+        internal static System.Globalization.CultureInfo GetCurrentCulture(System.Threading.Thread thread, int key1, int key2)
+        {
+            return thread.CurrentCulture;
+        }
     }
 }

@@ -318,5 +318,10 @@ namespace Geometry
 
 			MessageBox.Show(Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973929)), Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877433857)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 		}
+
+		internal static void SubscribeLostFocus(System.Windows.UIElement element, System.Windows.RoutedEventHandler handler, int key1, int key2)
+		{
+			element.LostFocus += handler;
+		}
 	}
 }

@@ -249,5 +249,10 @@ namespace Geometry {
 			var line = new SlopeLine(start, end);
 			return line.IntersectCircle(center, radius);
 		}
+
+		internal static double Cosine(double angle, int key1, int key2)
+		{
+			return System.Math.Cos(angle);
+		}
 	}
 }

@@ -50,5 +50,15 @@ namespace Geometry {
 		public override double ComputeRadius(double distance) {
 			return this.Radius;
 		}
+
+		internal static void AttachWorkHandler(System.ComponentModel.BackgroundWorker worker, System.ComponentModel.DoWorkEventHandler handler, int key1, int key2)
+		{
+			worker.DoWork += handler;
+		}
+
+		internal static void SetContentType(System.Net.HttpWebRequest request, string value, int key1, int key2)
+		{
+			request.ContentType = value;
+		}
 	}
 }

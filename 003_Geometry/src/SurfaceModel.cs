@@ -220,5 +220,15 @@ namespace Geometry
       writer.Write(StringDecoder.DecodeString2(1906432674));
       MeshExtensions.WriteElements(contours, writer);
     }
+
+    internal static byte GetGreen(ref System.Windows.Media.Color color, int key1, int key2)
+    {
+      return color.G;
+    }
+
+    internal static System.Windows.Media.Visual GetHitVisual(System.Windows.Media.HitTestResult result, int key1, int key2)
+    {
+      return (System.Windows.Media.Visual)result.VisualHit;
+    }
   }
 }

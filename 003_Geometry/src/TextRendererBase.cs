@@ -83,5 +83,22 @@ namespace Geometry
         public virtual void DrawText(string text, System.Windows.Media.Color color, double x, double y)
         {
         }
+
+        /// <summary>
+        /// A component of the matrix chosen by the keys: M23 or M31.
+        /// </summary>
+        internal static double GetMatrixComponent(ref System.Windows.Media.Media3D.Matrix3D matrix, int key1, int key2)
+        {
+            if ((key1 ^ key2) == 9)
+            {
+                return matrix.M23;
+            }
+            return matrix.M31;
+        }
+
+        internal static string ReplaceText(string text, string oldValue, string newValue, int key1, int key2)
+        {
+            return text.Replace(oldValue, newValue);
+        }
     }
 }

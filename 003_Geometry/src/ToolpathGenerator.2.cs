@@ -233,7 +233,7 @@ namespace Geometry
                 mesher.IsClosed(true);
                 foreach (DrawingItem item in Layers)
                 {
-                    if (item.get_Transform() == ShapeKind.OpenPath)
+                    if (item.Transform == ShapeKind.OpenPath)
                     {
                         mesher.IsClosed(false);
                         break;

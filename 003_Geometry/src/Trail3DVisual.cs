@@ -33,7 +33,7 @@ namespace Geometry
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(815, 893))
 			});
 			Finished = false;
-			// -1 marks that no point is active yet.
+			// -1: no fixed number of points completes the trail.
 			ActiveIndex = -1;
 		}
 

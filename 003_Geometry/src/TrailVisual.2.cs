@@ -72,5 +72,22 @@ namespace Geometry
       shapes.Add(shape);
       return shapes;
     }
+
+    /// <summary>
+    /// The element's rendered width or height, chosen by the keys.
+    /// </summary>
+    internal static double GetElementSize(System.Windows.FrameworkElement element, int key1, int key2)
+    {
+      if ((key1 ^ key2) == 100)
+      {
+        return element.ActualWidth;
+      }
+      return element.ActualHeight;
+    }
+
+    internal static Point3D TransformPoint(Point3D point, Matrix3D transform, int key1, int key2)
+    {
+      return transform.Transform(point);
+    }
   }
 }

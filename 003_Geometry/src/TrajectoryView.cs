@@ -326,5 +326,10 @@ namespace Geometry
                 this.BuildOutline();
             }
         }
+
+        internal static char DecodeChar(string text, int index, int key1, int key2)
+        {
+            return text[index];
+        }
     }
 }

@@ -12,5 +12,10 @@ namespace Geometry{
         /// </summary>
         [DllImport("truetype.dll", EntryPoint = "GetT2Outline")]
         public static extern IntPtr GetT2Outline(IntPtr hdc, IntPtr lpTTOutlineBuffer, uint dwBufferSize, out uint lpdwGlyphCoords);
+
+        internal static void UnionInto(ref System.Windows.Media.Media3D.Rect3D bounds, System.Windows.Media.Media3D.Rect3D other, int key1, int key2)
+        {
+            bounds.Union(other);
+        }
     }
 }

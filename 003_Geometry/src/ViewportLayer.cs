@@ -31,13 +31,13 @@ namespace Geometry
             base.Dispose();
         }
 
-        protected override void Reset()
+        protected override void ResetTrail()
         {
             // The old dimension is disposed before it is replaced, so each reset releases what it
             // held.
             this.dimension.Dispose();
             this.dimension = new AngleDimension(StringDecoder.DecodeString4(0x344c94b2), this.manager, true);
-            base.Reset();
+            base.ResetTrail();
         }
 
         public override void Render(Point3D point, Shape2 shape)

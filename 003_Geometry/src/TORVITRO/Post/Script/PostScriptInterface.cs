@@ -546,5 +546,10 @@ namespace TORVITRO.Post.Script
 	    public void program_pause() {
 		    post.EmitRetract();
 	    }
+
+        internal static System.Windows.GridLength GetScrollBarRowHeight(int key1, int key2)
+        {
+            return new System.Windows.GridLength(System.Windows.SystemParameters.HorizontalScrollBarHeight);
+        }
     }
 }
