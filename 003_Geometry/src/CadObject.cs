@@ -1117,5 +1117,36 @@ namespace Geometry
 		    }
 		  isHighlighted = false;
 		}
+
+		public List<PathNode> GetSelected() { return selected; }
+
+		public List<PathNode> ႤႷ() { return selected; }
+
+		public List<PathNode> GetQueuedItems() { return PendingItems; }
+
+		public Layer3 ႤႣ() { return ActiveChild; }
+
+		public void ႷႳ() { ClearSelection(); }
+
+		public void ႷႷ(PathNode node) { SelectItem(node); }
+
+		public void ႷႰ(PathNode node) { DeselectItem(node); }
+
+		public void ႳႨ() { BeginDeferred(); }
+
+		public void ႳႰ() { EndDeferred(); }
+
+		/// <summary>
+		/// Busy while children are still being worked on in the background.
+		/// </summary>
+		public bool IsSuspended() { return PendingCount > 0; }
+
+		public bool Ⴜ() { return PendingCount > 0; }
+
+		public void Update() { RequestRender(); }
+
+		public List<PathNode> GetSelectedNodes() { return selected; }
+
+		public List<Layer3> GetLayers() { return parts; }
 	}
 }

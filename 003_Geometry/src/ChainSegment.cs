@@ -1759,5 +1759,10 @@ namespace Geometry
         {
             graphics.DrawPolygon(pen, points);
         }
+
+        public void SetParent(DrawingItem item)
+        {
+            AttachParent(item);
+        }
     }
 }

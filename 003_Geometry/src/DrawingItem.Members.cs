@@ -181,6 +181,14 @@ namespace Geometry
 		public double Width
 		{
 			get { return this.Weight; }
+			set
+			{
+				if (this.Weight != value)
+				{
+					this.Weight = value;
+					this.OnChanged(EventArgs.Empty);
+				}
+			}
 		}
 
 		/// <summary>

@@ -72,5 +72,20 @@ namespace Geometry
                 settings.WriteTo(writer);
             }
         }
+
+        public PrintSettings getInstanceNamed(string name)
+        {
+            return this[name];
+        }
+
+        public void Read(BinaryReader reader)
+        {
+            this.ReadFrom(reader);
+        }
+
+        public void Write(BinaryWriter writer)
+        {
+            this.WriteTo(writer);
+        }
     }
 }

@@ -122,6 +122,21 @@ namespace Geometry
                 }
             }
         }
+        public string Text
+        {
+            get { return NeedsRedraw; }
+            set { NeedsRedraw = value; }
+        }
+        public bool IsItalic
+        {
+            get { return Extent; }
+            set { Extent = value; }
+        }
+        public bool IsWrapped
+        {
+            get { return IsVisible; }
+            set { IsVisible = value; }
+        }
         public override Rect ComputeBounds2()
         {
             return Bounds;
@@ -770,16 +785,16 @@ namespace Geometry
         /// </summary>
         protected override void OnSave(BinaryWriter bw)
         {
-            bw.Write(StringDecoder.DecodeString2(1906432733), Points.GetFirst());
-            bw.Write(StringDecoder.DecodeString3(1540053377), fontName);
-            bw.Write(StringDecoder.DecryptString(1890623708), fontSize);
-            bw.Write(StringDecoder.DecodeString4(1467998768), isFontItalic);
-            bw.Write(StringDecoder.DecodeString(540082145), isFontBold);
-            bw.Write(StringDecoder.DecodeString2(1906432732), text);
-            bw.Write(StringDecoder.DecryptString2(687115527), Weight);
-            bw.Write(StringDecoder.DecodeString6(224054155), useDefaultFont);
-            bw.Write(StringDecoder.DecodeString5(1434660388), (int)(vertAlign));
-            bw.Write(StringDecoder.ResolveString(1017064672), (int)(horizAlign));
+            BinaryHelper.WritePoint(bw, StringDecoder.DecodeString2(1906432733), Points.GetFirst());
+            BinaryHelper.WriteString(bw, StringDecoder.DecodeString3(1540053377), fontName);
+            BinaryHelper.WriteDouble(bw, StringDecoder.DecryptString(1890623708), fontSize);
+            BinaryHelper.WriteBool(bw, StringDecoder.DecodeString4(1467998768), isFontItalic);
+            BinaryHelper.WriteBool(bw, StringDecoder.DecodeString(540082145), isFontBold);
+            BinaryHelper.WriteString(bw, StringDecoder.DecodeString2(1906432732), text);
+            BinaryHelper.WriteDouble(bw, StringDecoder.DecryptString2(687115527), Weight);
+            BinaryHelper.WriteBool(bw, StringDecoder.DecodeString6(224054155), useDefaultFont);
+            BinaryHelper.WriteInt(bw, StringDecoder.DecodeString5(1434660388), (int)(vertAlign));
+            BinaryHelper.WriteInt(bw, StringDecoder.ResolveString(1017064672), (int)(horizAlign));
         }
 
         /// <summary>

@@ -1233,5 +1233,15 @@ namespace Geometry
 		public void BeginEdit() { }
 
 		public void EndEdit() { }
+
+		public void AddScript(string text)
+		{
+			this.Text = text;
+		}
+
+		public void SetIsCircleDimension(bool value)
+		{
+			this.UseMeasuredValue = value;
+		}
 	}
 }

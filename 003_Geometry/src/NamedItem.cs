@@ -55,5 +55,10 @@ namespace Geometry
             this.value = value;
         }
         
+
+        public string GetText()
+        {
+            return this.Value;
+        }
     }
 }

@@ -864,5 +864,34 @@ public class PageManager
         return saaj_c_FCs;
     }
 
+
+    public ItemCollection3 GetItems() { return Pages; }
+
+    public ItemCollection3 GetDrillOperations() { return Pages; }
+
+    public DrillOperationList GetCurrentItem() { return GetSelectedPage(); }
+
+    public void SetCurrentItem(DrillOperationList value) { SetSelectedPage(value); }
+
+    public SketchElement ႭႼ() { return SelectedElement; }
+
+    public void Release() { Dispose(); }
+
+    public void UpdateUnit(TORVITRO.GraphicsUnit value) { SetUnit(value); }
+
+    /// <summary>
+    /// Drops every page with its elements and starts again with one empty page, as a new document
+    /// has.
+    /// </summary>
+    public void Reset()
+    {
+        this.Dispose();
+        this.Pages.Clear();
+        this.SelectedElement = null;
+        this.SelectedPage = null;
+        this.dirty = true;
+        this.EnsureSelectedPage();
+        this.OnLoaded(EventArgs.Empty);
+    }
 }
 }

@@ -77,5 +77,12 @@ namespace Geometry {
 
         public void Refresh() {
         }
+
+        /// <summary>
+        /// Orders the profiles by name.
+        /// </summary>
+        public void SortProfiles() {
+            this.Sort((first, second) => string.Compare(first.Name, second.Name, System.StringComparison.Ordinal));
+        }
     }
 }

@@ -49,5 +49,24 @@ namespace Geometry {
         {
             return int.Parse(text);
         }
+
+        public bool GetChecked() {
+            return this.GetIsActive();
+        }
+
+        public void SetChecked(bool value) {
+            this.SetIsActive(value);
+        }
+
+        /// <summary>
+        /// The caption label itself, for callers that set its content.
+        /// </summary>
+        public Label Header {
+            get { return this.StatusLabel; }
+        }
+
+        public Label LabelHost {
+            get { return this.StatusLabel; }
+        }
     }
 }

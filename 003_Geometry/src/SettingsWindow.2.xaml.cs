@@ -105,5 +105,25 @@ namespace Geometry
         {
             return thread.CurrentCulture;
         }
+
+        public ItemCollection GetItems() { return ListItems; }
+
+        public IList GetSelectedItems() { return SelectedItemList; }
+
+        public int GetSelectedIndex() { return SelectedItemIndex; }
+
+        public void SetSelectedIndex(int value) { SelectedItemIndex = value; }
+
+        public void AddSelectionChanged(SelectionChangedEventHandler value) { SelectionChanged += value; }
+
+        public void RemoveSelectionChanged(SelectionChangedEventHandler value) { SelectionChanged -= value; }
+
+        public void AddFirstActionRequested(EventHandler value) { FirstActionRequested += value; }
+
+        public void RemoveFirstActionRequested(EventHandler value) { FirstActionRequested -= value; }
+
+        public void AddSecondActionRequested(EventHandler value) { SecondActionRequested += value; }
+
+        public void RemoveSecondActionRequested(EventHandler value) { SecondActionRequested -= value; }
     }
 }

@@ -269,5 +269,10 @@ namespace Geometry
         {
             Bootstrap.Initialize();
         }
+
+        public void Save()
+        {
+            this.SaveTools();
+        }
     }
 }
