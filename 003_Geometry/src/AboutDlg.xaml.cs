@@ -155,5 +155,9 @@ namespace Geometry {
                 internal static PdfSharp.Drawing.XUnit ToXUnit(double value, int first, int second) {
                         return value;
                 }
+
+            public void ႨႤႤ(double zoom) {
+                SetZoom(zoom);
+            }
         }
 }

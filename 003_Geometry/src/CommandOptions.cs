@@ -558,5 +558,36 @@ namespace Geometry
 		{
 			return Keyboard.Modifiers;
 		}
+
+		// The property editor reads the rows through IFontProvider; the slots pass on to this class's
+		// own members. No row is hidden or preselected.
+		bool IFontProvider.SetValue(int index, object value)
+		{
+			return this.TryParseArgument(index, value);
+		}
+		object IFontProvider.GetValue(int index)
+		{
+			return this.BuildArguments(index);
+		}
+		string IFontProvider.GetLabel(int index)
+		{
+			return this.GetArgumentName(index);
+		}
+		int IFontProvider.GetCount()
+		{
+			return this.GetPriority();
+		}
+		bool IFontProvider.IsModified()
+		{
+			return this.IsReadOnly();
+		}
+		int[] IFontProvider.GetIndexList()
+		{
+			return new int[0];
+		}
+		int[] IFontProvider.FormatHelper()
+		{
+			return new int[0];
+		}
 	}
 }

@@ -111,5 +111,20 @@ namespace Geometry
 				return default(SlimDX.Result);
 			}
 		}
+
+		public bool IsVisible
+		{
+			get { return this.isActive; }
+		}
+
+		public double Offset
+		{
+			get { return this.offset; }
+		}
+
+		public UIElement Visual
+		{
+			get { return this.element; }
+		}
 	}
 }

@@ -40,7 +40,7 @@ namespace Geometry
 			this.dxFont = new SlimDX.Direct3D9.Font(d3dRenderer.get_Width(), font);
 			sprite = new Sprite(d3dRenderer.get_Width());
 			// This handler is removed again in Dispose.
-			d3dRenderer.add_FrameStarted(OnFrameStarted);
+			d3dRenderer.FrameStarted += OnFrameStarted;
 			mutex = new Mutex(false, StringDecoder.DecryptString4(1188681374) + PathShape.GetRandomSeed(468, 451).ToString());
 
 		}
@@ -57,7 +57,7 @@ namespace Geometry
 			// A null dxFont marks the overlay as disposed, so later calls to Dispose do nothing.
 			if (dxFont != null)
 			{
-				d3dRenderer.remove_FrameStarted(OnFrameStarted);
+				d3dRenderer.FrameStarted -= OnFrameStarted;
 				dxFont.Dispose();
 				sprite.Dispose();
 				dxFont = null;
@@ -145,7 +145,7 @@ namespace Geometry
 
 					// Alpha blending is used only while enabled. Otherwise the sprite draws
 					// without blending.
-					if (get_IsEnabled())
+					if (IsEnabled)
 					{
 						sprite.Begin(SpriteFlags.AlphaBlend);
 					}

@@ -1525,7 +1525,7 @@ namespace Geometry
             // segment.
             WaitWhilePaused();
             Point3D end = segment.GetEndPoint();
-            if (segment.IsArc)
+            if (segment.IsArc())
             {
                 Point3D center = segment.GetCenterPoint();
                 if (segment.Clockwise)
@@ -2410,6 +2410,11 @@ namespace Geometry
         internal static void Synchronize(int key1, int key2)
         {
             Initializer.DoEvents();
+        }
+
+        public double PlungeRate
+        {
+            get { return PlungeFeed; }
         }
     }
 }

@@ -330,5 +330,35 @@ namespace Geometry
         {
             writer.Write(value);
         }
+
+        public string Code
+        {
+            get { return this.mytext; }
+            set { this.mytext = value; }
+        }
+
+        public string Output
+        {
+            get { return this.output; }
+            set { this.output = value; }
+        }
+
+        public Microsoft.Scripting.SyntaxErrorException SyntaxError
+        {
+            get { return this.error; }
+            set { this.error = value; }
+        }
+
+        public bool Processed
+        {
+            get { return this.handled; }
+            set { this.handled = value; }
+        }
+
+        public bool Error
+        {
+            get { return this.quit; }
+            set { this.quit = value; }
+        }
     }
 }

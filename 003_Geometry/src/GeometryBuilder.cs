@@ -40,7 +40,7 @@ namespace Geometry
             entite.GetPointSet().AddRange(points);
             // The fill colour is copied from the layer before Finish, so the finished shape
             // carries the layer's colour.
-            entite.SetFillColor(layer.get_FillColor());
+            entite.SetFillColor(layer.FillColor);
             entite.Finish();
             entite.ApplyHostCanvas(layer);
             list.Add(entite);

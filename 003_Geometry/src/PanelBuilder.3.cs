@@ -162,10 +162,10 @@ namespace Geometry
 					item.TransformSegments(z);
 					ContourSet assembly = new ContourSet(StringDecoder.DecodeString4(978986909), Style, true);
 					assembly.GetViewBounds().Add(item);
-					assembly.SetFillColor(get_ActiveChild().get_FillColor());
+					assembly.SetFillColor(ActiveChild.FillColor);
 					assembly.GetAnchor();
 					assembly.SetLoaded(true);
-					assembly.ApplyHostCanvas(get_ActiveChild());
+					assembly.ApplyHostCanvas(ActiveChild);
 					list2.Add(assembly);
 				}
 			}
@@ -212,10 +212,10 @@ namespace Geometry
 					item.TransformSegments(z);
 					ContourSet assembly = new ContourSet(StringDecoder.DecryptString2(920046895), Style, true);
 					assembly.GetViewBounds().Add(item);
-					assembly.SetFillColor(get_ActiveChild().get_FillColor());
+					assembly.SetFillColor(ActiveChild.FillColor);
 					assembly.GetAnchor();
 					assembly.SetLoaded(true);
-					assembly.ApplyHostCanvas(get_ActiveChild());
+					assembly.ApplyHostCanvas(ActiveChild);
 					list2.Add(assembly);
 				}
 			}
@@ -257,10 +257,10 @@ namespace Geometry
 					item.TransformSegments(z);
 					ContourSet assembly = new ContourSet(StringDecoder.DecodeString2(417595552), Style, true);
 					assembly.GetViewBounds().Add(item);
-					assembly.SetFillColor(get_ActiveChild().get_FillColor());
+					assembly.SetFillColor(ActiveChild.FillColor);
 					assembly.GetAnchor();
 					assembly.SetLoaded(true);
-					assembly.ApplyHostCanvas(get_ActiveChild());
+					assembly.ApplyHostCanvas(ActiveChild);
 					list2.Add(assembly);
 				}
 			}

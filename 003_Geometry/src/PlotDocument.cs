@@ -142,6 +142,7 @@ namespace Geometry
         public TORVITRO.GraphicsUnit Unit
         {
             get { return unit; }
+            set { unit = value; }
         }
 
         // -------------------------------

@@ -510,5 +510,42 @@ namespace Geometry
                     return;
             }
         }
+
+        // The property editor reads the entries through IFontProvider; the slots pass on to this
+        // class's own members. No entry is hidden or preselected.
+        bool IFontProvider.SetValue(int index, object value)
+        {
+            return this.ApplyArgument(index, value);
+        }
+
+        object IFontProvider.GetValue(int index)
+        {
+            return this.ToSettingsArray(index);
+        }
+
+        string IFontProvider.GetLabel(int index)
+        {
+            return this.DescribeSetting(index);
+        }
+
+        int IFontProvider.GetCount()
+        {
+            return this.GetFontSize();
+        }
+
+        bool IFontProvider.IsModified()
+        {
+            return this.UsesCustomChrome();
+        }
+
+        int[] IFontProvider.GetIndexList()
+        {
+            return new int[0];
+        }
+
+        int[] IFontProvider.FormatHelper()
+        {
+            return new int[0];
+        }
     }
 }
