@@ -647,5 +647,20 @@ namespace Geometry
         {
             return System.Diagnostics.Process.GetCurrentProcess();
         }
+
+        public void AddActiveNodeChangedHandler(EventHandler value)
+        {
+            AddModified(value);
+        }
+
+        public void UpdatePaths()
+        {
+            OnLayoutChanged();
+        }
+
+        public void Refresh()
+        {
+            RequestFullRefresh();
+        }
     }
 }

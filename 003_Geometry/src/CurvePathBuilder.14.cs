@@ -254,5 +254,15 @@ namespace Geometry
 		{
 			rangeBase.LargeChange = largeChange;
 		}
+
+		private ArcShape ႤႠ(Point3D start, Point3D end, Point3D center, bool clockwise)
+		{
+			return CreateElement(start, end, center, clockwise);
+		}
+
+		private SweepShape ႣႠ(Point3D start, Point3D end)
+		{
+			return CreateElement(start, end);
+		}
 	}
 }

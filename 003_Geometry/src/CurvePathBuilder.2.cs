@@ -310,5 +310,10 @@ namespace Geometry
             RequestMeasure();
             return copies;
         }
+
+        private void PrepareNodes(List<PathNode> nodes)
+        {
+            UnlinkNodes(nodes);
+        }
     }
 }

@@ -1347,5 +1347,22 @@ namespace Geometry
         {
             eventInfo.AddEventHandler(target, handler);
         }
+
+        // The property editor asks IFileBacked which rows open a file (IsLinkItem, also named
+        // IsEnabled) and which are group rows (IsGroupItem, also named IsVisible).
+        bool IFileBacked.IsLinkItem(int index)
+        {
+            return this.IsEnabled(index);
+        }
+
+        bool IFileBacked.IsGroupItem(int index)
+        {
+            return this.CanEdit(index);
+        }
+
+        bool IFileBacked.IsVisible(int index)
+        {
+            return this.CanEdit(index);
+        }
     }
 }

@@ -61,6 +61,12 @@ namespace Geometry
         public virtual Hit FinishSegment() { return null; }
 
         public virtual Hit BeginSegment(Point3D point, PathNode node) { return null; }
+
+        public Hit HitTest(Point3D point, PathNode node) { return BeginSegment(point, node); }
+
+        public List<Point3D> GetCandidatePoints() { return GetPath(); }
+
+        public Polyline3D GetVertices() { return GetPoints(); }
     }
 
     public class PathRenderer2 : PathRendererBase

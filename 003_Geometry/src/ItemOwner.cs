@@ -87,5 +87,10 @@ namespace Geometry
         {
             this.WriteTo(writer);
         }
+
+        public ItemOwner Copy()
+        {
+            return this.Clone();
+        }
     }
 }

@@ -49,9 +49,9 @@ namespace Geometry
 
 		private int pendingSourceId;
 
-		private ResourceHandle underlineMesh = null;
+		private ResourceHandle underlineMesh = default(ResourceHandle);
 
-		private ResourceHandle arrowMesh = null;
+		private ResourceHandle arrowMesh = default(ResourceHandle);
 
 		private Point3D underlineStart = default(Point3D);
 
@@ -1242,6 +1242,16 @@ namespace Geometry
 		public void SetIsCircleDimension(bool value)
 		{
 			this.UseMeasuredValue = value;
+		}
+
+		void IEntityContainer.BeginBatch()
+		{
+			this.BeginEdit();
+		}
+
+		void IEntityContainer.EndBatch()
+		{
+			this.EndEdit();
 		}
 	}
 }

@@ -60,5 +60,10 @@ namespace Geometry
         {
             return this.Value;
         }
+
+        public string ႤႠႠ()
+        {
+            return this.Value;
+        }
     }
 }

@@ -162,7 +162,7 @@ namespace Geometry {
                         string[] values = ShapeState.SplitText(parts[1], new char[] { ' ' }, 240, 150);
                         this._Transform.SetValues(new double[values.Length]);
                         for (int i = 0; i < values.Length; i++) {
-                            this._Transform.Values[i] = ValueConverter2.Ⴗ(values[i], 1d);
+                            this._Transform.Values()[i] = ValueConverter2.Ⴗ(values[i], 1d);
                         }
                     }
                 }
@@ -212,6 +212,27 @@ namespace Geometry {
         internal static System.Windows.Media.SolidColorBrush PickAlertBrush(int key1, int key2) {
             // Transparent when key1 XOR key2 equals 121, otherwise red.
             return (key1 ^ key2) == 121 ? System.Windows.Media.Brushes.Transparent : System.Windows.Media.Brushes.Red;
+        }
+
+        // The hatch page reads the entry as dash pattern, line width, distance, angle and spacing.
+        public Section2 GetDash() {
+            return this._Transform;
+        }
+
+        public double GetWidth() {
+            return this._Zoom;
+        }
+
+        public double GetDistance() {
+            return this._OffsetX;
+        }
+
+        public double GetAngle() {
+            return this._Rotation;
+        }
+
+        public double GetSpacing() {
+            return this._OffsetY;
         }
     }
 
