@@ -61,6 +61,12 @@ namespace Geometry
         public virtual Hit FinishSegment() { return null; }
 
         public virtual Hit BeginSegment(Point3D point, PathNode node) { return null; }
+
+        public Hit HitTest(Point3D point, PathNode node) { return BeginSegment(point, node); }
+
+        public List<Point3D> GetCandidatePoints() { return GetPath(); }
+
+        public Polyline3D GetVertices() { return GetPoints(); }
     }
 
     public class PathRenderer2 : PathRendererBase
@@ -158,6 +164,11 @@ namespace Geometry
             ResetPointCount();
             list.Add(dbObject);
             return list;
+        }
+
+        internal static string SaveXaml(object element, int key1, int key2)
+        {
+            return System.Windows.Markup.XamlWriter.Save(element);
         }
     }
 }

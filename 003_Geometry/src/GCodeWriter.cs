@@ -1525,7 +1525,7 @@ namespace Geometry
             // segment.
             WaitWhilePaused();
             Point3D end = segment.GetEndPoint();
-            if (segment.IsArc)
+            if (segment.IsArc())
             {
                 Point3D center = segment.GetCenterPoint();
                 if (segment.Clockwise)
@@ -2388,6 +2388,33 @@ namespace Geometry
         public void EmitRetract()
         {
             Append(Writer.GetAlias());
+        }
+
+        internal static System.Windows.ResourceDictionary GetResources(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.Resources;
+        }
+
+        // The three below take no argument and give nothing back; like the other such helpers of the
+        // program (Initializer) they let the dispatcher run what is pending.
+        internal static void EndScriptCall(int key1, int key2)
+        {
+            Initializer.DoEvents();
+        }
+
+        internal static void Refresh(int key1, int key2)
+        {
+            Initializer.DoEvents();
+        }
+
+        internal static void Synchronize(int key1, int key2)
+        {
+            Initializer.DoEvents();
+        }
+
+        public double PlungeRate
+        {
+            get { return PlungeFeed; }
         }
     }
 }

@@ -310,5 +310,55 @@ namespace Geometry
         public string output = StringDecoder.DecryptString2(920046895);
         public bool quit = false;
         public Microsoft.Scripting.SyntaxErrorException error;
+
+        internal static char ReadChar(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            return reader.ReadChar();
+        }
+
+        internal static void Write(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
+
+        internal static void WriteInt(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
+
+        internal static void Ⴅ(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
+
+        public string Code
+        {
+            get { return this.mytext; }
+            set { this.mytext = value; }
+        }
+
+        public string Output
+        {
+            get { return this.output; }
+            set { this.output = value; }
+        }
+
+        public Microsoft.Scripting.SyntaxErrorException SyntaxError
+        {
+            get { return this.error; }
+            set { this.error = value; }
+        }
+
+        public bool Processed
+        {
+            get { return this.handled; }
+            set { this.handled = value; }
+        }
+
+        public bool Error
+        {
+            get { return this.quit; }
+            set { this.quit = value; }
+        }
     }
 }

@@ -55,5 +55,15 @@ namespace Geometry
             this.value = value;
         }
         
+
+        public string GetText()
+        {
+            return this.Value;
+        }
+
+        public string ႤႠႠ()
+        {
+            return this.Value;
+        }
     }
 }

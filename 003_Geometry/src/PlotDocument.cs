@@ -142,6 +142,7 @@ namespace Geometry
         public TORVITRO.GraphicsUnit Unit
         {
             get { return unit; }
+            set { unit = value; }
         }
 
         // -------------------------------
@@ -187,5 +188,10 @@ namespace Geometry
 
         // Знак масштабного коэфициента
         protected int Zoom;
+
+        internal static string GetNodeName(System.Xml.XmlReader reader, int key1, int key2)
+        {
+            return reader.Name;
+        }
     }
 }

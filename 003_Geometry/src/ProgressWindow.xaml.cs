@@ -44,5 +44,29 @@ namespace Geometry {
                 this.StateEllipse.Fill = (System.Windows.Media.Brush)this.Resources[StringDecoder.DecodeString2(1906432601)];
             }
         }
+
+        internal static int ParseInt(string text, int key1, int key2)
+        {
+            return int.Parse(text);
+        }
+
+        public bool GetChecked() {
+            return this.GetIsActive();
+        }
+
+        public void SetChecked(bool value) {
+            this.SetIsActive(value);
+        }
+
+        /// <summary>
+        /// The caption label itself, for callers that set its content.
+        /// </summary>
+        public Label Header {
+            get { return this.StatusLabel; }
+        }
+
+        public Label LabelHost {
+            get { return this.StatusLabel; }
+        }
     }
 }
