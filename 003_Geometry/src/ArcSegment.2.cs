@@ -300,8 +300,13 @@ namespace Geometry
             return text.Contains(value);
         }
 
+        /// <summary>The key pair selects the function: sine when key1 XOR key2 is 85, absolute value otherwise.</summary>
         internal static double ApplyTrig(double value, int key1, int key2)
         {
+            if ((key2 ^ key1) == 85)
+            {
+                return Math.Sin(value);
+            }
             return Math.Abs(value);
         }
 

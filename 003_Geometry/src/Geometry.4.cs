@@ -71,5 +71,13 @@ namespace Geometry {
                 Logger2.LogError("Failed to open directory:" + folder);
             }
         }
+
+        internal static double GetY(ref Point point, int key1, int key2) {
+            return point.Y;
+        }
+
+        internal static double GetY(ref System.Windows.Media.Media3D.Point3D point, int key1, int key2) {
+            return point.Y;
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace Geometry
 		private bool IsDirty;
 		private bool IsDragging;
 		private bool IsHovering;
-		private System.Windows.Point cursorPosition;
+		private System.Windows.Point box;
 		private VertexBufferManager SceneCanvas;
 		private int SelectedIndex;
 		private DrawingItem RootNode;
@@ -108,7 +108,7 @@ namespace Geometry
 		}
 		public System.Windows.Point GetCursorPosition()
 		{
-			return this.cursorPosition;
+			return this.box;
 		}
 		public bool GetIsBusy()
 		{

@@ -41,6 +41,106 @@ namespace Win32Api
 
         [DllImport("gdi32.dll", CharSet = CharSet.Ansi, ExactSpelling = true)]
         public static extern bool DeleteObject(IntPtr objectHandle);
+
+        internal static int GetTickCount(int key1, int key2)
+        {
+            return Environment.TickCount;
+        }
+
+        internal static int TickCount(int key1, int key2)
+        {
+            return Environment.TickCount;
+        }
+
+        internal static int Ⴄ(int key1, int key2)
+        {
+            return Environment.TickCount;
+        }
+
+        internal static int GetTime(int key1, int key2)
+        {
+            return Environment.TickCount;
+        }
+
+        internal static int GetInstanceId(int key1, int key2)
+        {
+            return Environment.TickCount;
+        }
+
+        internal static bool IsLowerCase(char c, int key1, int key2)
+        {
+            return char.IsLower(c);
+        }
+
+        internal static void WriteStream(System.IO.Stream stream, byte[] buffer, int offset, int count, int key1, int key2)
+        {
+            stream.Write(buffer, offset, count);
+        }
+
+        internal static void Ⴓ(SlimDX.Direct3D9.Line line, int key1, int key2)
+        {
+            line.Dispose();
+        }
+
+        internal static double GetY(ref System.Windows.Media.Media3D.Vector3D vector, int key1, int key2)
+        {
+            return vector.Y;
+        }
+
+        internal static double GetRectY(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            return rect.Y;
+        }
+
+        internal static double GetSizeZ(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            return rect.SizeZ;
+        }
+
+        internal static double GetRect3DSizeZ(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            return rect.SizeZ;
+        }
+
+        /// <summary>The key pair selects the value: Y when key1 XOR key2 is 107, SizeZ otherwise.</summary>
+        internal static double GetRectComponent(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 107)
+            {
+                return rect.Y;
+            }
+            return rect.SizeZ;
+        }
+
+        /// <summary>The key pair selects the value: Y when key1 XOR key2 is 107, SizeZ otherwise.</summary>
+        internal static double GetRectSize(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 107)
+            {
+                return rect.Y;
+            }
+            return rect.SizeZ;
+        }
+
+        /// <summary>The key pair selects the value: Y when key1 XOR key2 is 107, SizeZ otherwise.</summary>
+        internal static double GetRectValue(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 107)
+            {
+                return rect.Y;
+            }
+            return rect.SizeZ;
+        }
+
+        /// <summary>The key pair selects the value: Y when key1 XOR key2 is 107, SizeZ otherwise.</summary>
+        internal static double Ⴃ(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 107)
+            {
+                return rect.Y;
+            }
+            return rect.SizeZ;
+        }
     }
     /// <summary>
     /// Matches the native kerning record: two 16-bit character codes, then a signed adjustment in
