@@ -28,6 +28,16 @@ namespace Geometry
         }
 
         #endregion
+
+        internal static double GetVectorX(ref System.Windows.Media.Media3D.Vector3D vector, int key1, int key2)
+        {
+            return vector.X;
+        }
+
+        internal static void NormalizeVector(ref System.Windows.Media.Media3D.Vector3D vector, int key1, int key2)
+        {
+            vector.Normalize();
+        }
     }
     #endregion
 }

@@ -34,5 +34,16 @@ namespace Geometry
 			this.Source = source;
 			Handled = false;
 		}
+
+		internal static double ReadDoubleValue(System.IO.BinaryReader reader, int key1, int key2)
+		{
+			return reader.ReadDouble();
+		}
+
+		/// <summary>The brush comments are coloured with in the G-code views.</summary>
+		internal static System.Windows.Media.SolidColorBrush GetStatusBrush(int key1, int key2)
+		{
+			return System.Windows.Media.Brushes.Green;
+		}
 	}
 }

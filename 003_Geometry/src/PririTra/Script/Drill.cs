@@ -32,5 +32,25 @@ namespace PririTra.Script
             // Throws if the element is not a DrillToolpath.
             drill = (DrillToolpath)c;
         }
+
+        internal static bool ReadBool(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            return reader.ReadBoolean();
+        }
+
+        internal static bool ReadBoolean(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            return reader.ReadBoolean();
+        }
+
+        internal static bool ReadFlag(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            return reader.ReadBoolean();
+        }
+
+        internal static bool Ⴗ(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            return reader.ReadBoolean();
+        }
     }
 }
