@@ -437,5 +437,10 @@ namespace Geometry
 			}
 			return arc;
 		}
+
+		internal static char CharAt(string text, int index, int key1, int key2)
+		{
+			return text[index];
+		}
 	}
 }

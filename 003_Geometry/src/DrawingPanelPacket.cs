@@ -358,6 +358,23 @@ namespace Geometry
             }
             return null;
         }
+
+        /// <summary>The sheet's tables (see CreateCopy).</summary>
+        public List<ShapeEntry> GetTables()
+        {
+            return CreateCopy();
+        }
+
+        /// <summary>The layer record of that name (see FindVertex).</summary>
+        public ConfigRecord FindLayer(string name)
+        {
+            return FindVertex(name);
+        }
+
+        internal static bool IsElementFocused(System.Windows.UIElement element, int key1, int key2)
+        {
+            return element.IsFocused;
+        }
     }
 
     public class ShapeEntry : DrawingEntry

@@ -24,6 +24,32 @@ namespace Geometry
             get { return item; }
             set { item = value; }
         }
+
+        internal static object GetTag(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.Tag;
+        }
+
+        /// <summary>Sets the shortcut text shown beside the menu item.</summary>
+        internal static void SetShortcutText(System.Windows.Controls.MenuItem item, string text, int key1, int key2)
+        {
+            item.InputGestureText = text;
+        }
+
+        internal static System.Windows.Media.Media3D.Matrix3D ResolveMatrix(int key1, int key2)
+        {
+            return System.Windows.Media.Media3D.Matrix3D.Identity;
+        }
+
+        internal static PdfSharp.Drawing.XSize MeasureText(PdfSharp.Drawing.XGraphics graphics, string text, PdfSharp.Drawing.XFont font, int key1, int key2)
+        {
+            return graphics.MeasureString(text, font);
+        }
+
+        internal static void SetHighlighting(ICSharpCode.AvalonEdit.TextEditor editor, ICSharpCode.AvalonEdit.Highlighting.IHighlightingDefinition definition, int key1, int key2)
+        {
+            editor.SyntaxHighlighting = definition;
+        }
     }
 
     //this class scans the project files from a given directory and buids a tree out of the structure

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -206,6 +207,72 @@ namespace Geometry
             public Rect3D ComputeBounds()
             {
                 return Bounds3D();
+            }
+
+            public void AddItemAdded(ChangeCallback handler)
+            {
+                add_ItemAdded(handler);
+            }
+
+            public void AddItemAddedHandler(ChangeCallback handler)
+            {
+                add_ItemAdded(handler);
+            }
+
+            public void RemoveItemAdded(ChangeCallback handler)
+            {
+                remove_ItemAdded(handler);
+            }
+
+            public void RemoveItemAddedHandler(ChangeCallback handler)
+            {
+                remove_ItemAdded(handler);
+            }
+
+            public void AddItemRemoved(ChangeCallback handler)
+            {
+                add_ItemRemoved(handler);
+            }
+
+            public void AddItemRemovedHandler(ChangeCallback handler)
+            {
+                add_ItemRemoved(handler);
+            }
+
+            public void RemoveItemRemoved(ChangeCallback handler)
+            {
+                remove_ItemRemoved(handler);
+            }
+
+            public void RemoveItemRemovedHandler(ChangeCallback handler)
+            {
+                remove_ItemRemoved(handler);
+            }
+
+            public bool ContainsName(string name)
+            {
+                return Contains(name);
+            }
+
+            public bool HasName(string name)
+            {
+                return Contains(name);
+            }
+
+            public void ReadFrom(BinaryReader reader, DrillDocument document)
+            {
+                Load(reader, document);
+            }
+
+            public void WriteTo(BinaryWriter writer)
+            {
+                Save(writer);
+            }
+
+            /// <summary>Refreshes each group, so their bounds are current (see ResetLayout).</summary>
+            public void UpdateBounds()
+            {
+                ResetLayout();
             }
         }
 

@@ -354,6 +354,31 @@ namespace Geometry
             DialogResult = false;
             Close();
         }
+
+        internal static bool FileExists(string path, int key1, int key2)
+        {
+            return System.IO.File.Exists(path);
+        }
+
+        internal static System.Text.Encoding GetUtf8Encoding(int key1, int key2)
+        {
+            return System.Text.Encoding.UTF8;
+        }
+
+        internal static void SetHeight(FrameworkElement element, double height, int key1, int key2)
+        {
+            element.Height = height;
+        }
+
+        internal static void RotateLocal(SlimDX.Direct3D9.MatrixStack stack, float yaw, float pitch, float roll, int key1, int key2)
+        {
+            stack.RotateYawPitchRollLocal(yaw, pitch, roll);
+        }
+
+        internal static SlimDX.Direct3D9.Capabilities GetDeviceCapabilities(SlimDX.Direct3D9.Direct3D direct3D, int adapter, SlimDX.Direct3D9.DeviceType deviceType, int key1, int key2)
+        {
+            return direct3D.GetDeviceCaps(adapter, deviceType);
+        }
     }
 }
 

@@ -157,5 +157,25 @@ namespace Geometry
         public int[] Indices { get { return indices; } }
         public int[] ContourIndexes { get { return indexes; } }
         public double[] CombinedCoords { get { return combined; } }
+        public int[] Indexes { get { return ContourIndexes; } }
+
+        /// <summary>The shared tessellator CreateInstance made.</summary>
+        public static Tesselator Instance { get { return instance; } }
+
+        public static void DisposeInstance()
+        {
+            ReleaseInstance();
+        }
+
+        /// <summary>Reads the results of the polygon just finished (see ReadResults).</summary>
+        public void Tessellate()
+        {
+            ReadResults();
+        }
+
+        public void AddVertexCoords(double[] v, int i)
+        {
+            AppendVertex(v, i);
+        }
     }
 }
