@@ -19,6 +19,11 @@ namespace Geometry
 
             return slice;
         }
+
+        internal static System.Windows.Media.HitTestResult HitTestVisual(System.Windows.Media.Visual reference, System.Windows.Point point, int key1, int key2)
+        {
+            return System.Windows.Media.VisualTreeHelper.HitTest(reference, point);
+        }
     }
 
     public class ChangeNotifyingCollection : CollectionBase

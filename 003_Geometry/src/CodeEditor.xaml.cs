@@ -195,5 +195,16 @@ namespace Geometry
 		{
 		    GeometrySerializer.StartSearch(this.AvalonTextEditor, "Search");
 		}
+
+		/// <summary>The edited text as a value of the property's type.</summary>
+		internal static object ConvertValue(string text, System.Type type, int key1, int key2)
+		{
+			return System.Convert.ChangeType(text, type);
+		}
+
+		internal static float ReadRed(ref System.Windows.Media.Color color, int key1, int key2)
+		{
+			return color.ScR;
+		}
 	}
 }

@@ -249,5 +249,37 @@ namespace Geometry {
 			
 			this.hexEdited = false;
 		}
+
+        internal static bool AreTypesEqual(System.Type first, System.Type second, int key1, int key2)
+        {
+            return first == second;
+        }
+
+        /// <summary>The brush plain text is drawn with in the code views.</summary>
+        internal static System.Windows.Media.Brush GetDefaultBrush(int key1, int key2)
+        {
+            return System.Windows.Media.Brushes.Black;
+        }
+
+        internal static double GetHeight(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.ActualHeight;
+        }
+
+        internal static void SetPrinterSettings(System.Windows.Forms.PrintDialog dialog, System.Drawing.Printing.PrinterSettings settings, int key1, int key2)
+        {
+            dialog.PrinterSettings = settings;
+        }
+
+        /// <summary>The key pair selects the action: Start when key1 XOR key2 is 64, Stop otherwise.</summary>
+        internal static void SetTimerState(System.Windows.Threading.DispatcherTimer timer, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 64)
+            {
+                timer.Start();
+                return;
+            }
+            timer.Stop();
+        }
     }
 }

@@ -292,5 +292,15 @@ namespace Geometry
             vector3D = Vector3DExtensions.Normalized(vector3D);
             return vector3D;
         }
+
+        internal static System.Windows.Media.Media3D.Point3D ConvertToPoint3D(System.Windows.Point point, int key1, int key2)
+        {
+            return new System.Windows.Media.Media3D.Point3D(point.X, point.Y, 0);
+        }
+
+        internal static string[] GetEnumNames(System.Type type, int key1, int key2)
+        {
+            return System.Enum.GetNames(type);
+        }
     }
 }

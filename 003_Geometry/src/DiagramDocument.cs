@@ -281,6 +281,11 @@ namespace Geometry
             // stream.
             writer.Write(StringDecoder.DecodeString3(1596659411));
         }
+
+        internal static void SetRenderTransform(System.Windows.UIElement element, System.Windows.Media.Transform transform, int key1, int key2)
+        {
+            element.RenderTransform = transform;
+        }
     }
 
 }

@@ -190,5 +190,14 @@ namespace Geometry
             return this.glyphs[character];
         }
 
+        internal static double GetRangeValue(System.Windows.Controls.Primitives.RangeBase range, int key1, int key2)
+        {
+            return range.Value;
+        }
+
+        internal static bool Rect3DContains(ref System.Windows.Media.Media3D.Rect3D rect, System.Windows.Media.Media3D.Point3D point, int key1, int key2)
+        {
+            return rect.Contains(point);
+        }
     }
 }

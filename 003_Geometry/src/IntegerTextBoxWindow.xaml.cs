@@ -123,5 +123,30 @@ namespace Geometry
 			// the flag on every close path.
 			DialogResult = this.userClicked;
 		}
+
+		internal static System.Windows.Media.Color CreateColor(float alpha, float red, float green, float blue, int key1, int key2)
+		{
+			return System.Windows.Media.Color.FromScRgb(alpha, red, green, blue);
+		}
+
+		internal static string GetEncodingName(System.Text.Encoding encoding, int key1, int key2)
+		{
+			return encoding.WebName;
+		}
+
+		internal static double GetRectBottom(ref System.Windows.Rect rect, int key1, int key2)
+		{
+			return rect.Bottom;
+		}
+
+		internal static System.IO.FileStream OpenFile(string path, System.IO.FileMode mode, int key1, int key2)
+		{
+			return System.IO.File.Open(path, mode);
+		}
+
+		internal static void ScaleRect(ref System.Windows.Rect rect, double scaleX, double scaleY, int key1, int key2)
+		{
+			rect.Scale(scaleX, scaleY);
+		}
 	}
 }

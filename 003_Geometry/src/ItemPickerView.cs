@@ -233,5 +233,10 @@ namespace Geometry
                 this.confirmClicked(this, EventArgs.Empty);
             }
         }
+
+        internal static int MaxOf(int first, int second, int key1, int key2)
+        {
+            return System.Math.Max(first, second);
+        }
     }
 }

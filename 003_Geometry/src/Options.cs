@@ -161,5 +161,15 @@ namespace Geometry
 		{
 			_consoleText.ShowBanner();
 		}
+
+		internal static void SetWriteTimeout(System.IO.Ports.SerialPort port, int timeout, int key1, int key2)
+		{
+			port.WriteTimeout = timeout;
+		}
+
+		internal static Assimp.ManagedAssimp.Mesh GetMesh(Assimp.ManagedAssimp.Scene scene, int index, int key1, int key2)
+		{
+			return scene.getMesh(index);
+		}
 	}
 }

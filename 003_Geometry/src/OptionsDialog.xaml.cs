@@ -145,5 +145,15 @@ namespace Geometry
             // title bar leaves accepted false and reports a cancel.
             DialogResult = new bool?(accepted);
         }
+
+        /// <summary>The key pair selects the value: ActualWidth when key1 XOR key2 is 48, ActualHeight otherwise.</summary>
+        internal static double GetElementDimension(FrameworkElement element, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 48)
+            {
+                return element.ActualWidth;
+            }
+            return element.ActualHeight;
+        }
     }
 }

@@ -186,5 +186,11 @@ namespace Geometry
         {
             panel.Orientation = orientation;
         }
+
+        /// <summary>The weight every tree node gets before the current one is made bold.</summary>
+        internal static System.Windows.FontWeight ResolveFontWeight(int key1, int key2)
+        {
+            return System.Windows.FontWeights.Normal;
+        }
     }
 }

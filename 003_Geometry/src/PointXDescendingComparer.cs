@@ -21,5 +21,10 @@ namespace Geometry
             }
             return 1;
         }
+
+        internal static double GetY(ref PdfSharp.Drawing.XPoint point, int key1, int key2)
+        {
+            return point.Y;
+        }
     }
 }

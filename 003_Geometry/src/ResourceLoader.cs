@@ -33,5 +33,10 @@ namespace Geometry
                 }
             }
         }
+
+        internal static double GetActualHeight(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.ActualHeight;
+        }
     }
 }

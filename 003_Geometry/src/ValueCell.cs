@@ -156,5 +156,10 @@ protected virtual void OnValueChanged()
 				if (ValueChanged != null)
 								ValueChanged(this, new global::System.EventArgs());
 }
+
+	internal static double ReadM22(ref System.Windows.Media.Matrix matrix, int key1, int key2)
+	{
+		return matrix.M22;
+	}
 }
 }

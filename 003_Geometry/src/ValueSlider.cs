@@ -97,5 +97,10 @@ namespace Geometry
 			FileLogger.Acknowledge(value);
 			base.OnMouseMove(e);
 		}
+
+		internal static void SetPointY(ref Point point, double y, int key1, int key2)
+		{
+			point.Y = y;
+		}
 	}
 }

@@ -29,6 +29,11 @@ namespace Geometry
     public class EntryEventArgs : EventArgs
     {
         public RulerEntry Entry;
+
+        internal static void SetFocusable(System.Windows.UIElement element, bool focusable, int key1, int key2)
+        {
+            element.Focusable = focusable;
+        }
     }
 
     public class EntryList

@@ -199,6 +199,16 @@ namespace Geometry
         {
             return new D3DIndexBuffer(this.renderer, elementCount, length, is16Bit);
         }
+
+        internal static int FindLastIndex(string text, char value, int key1, int key2)
+        {
+            return text.LastIndexOf(value);
+        }
+
+        internal static void ResetMatrix(SlimDX.Direct3D9.MatrixStack stack, int key1, int key2)
+        {
+            stack.LoadIdentity();
+        }
     }
 
     public class TextRenderer : IDisposable

@@ -17,5 +17,10 @@ namespace PririTra.Script
         public Cam(ShapeElement c)
         {
         }
+
+        internal static double GetVectorX(ref System.Windows.Vector vector, int key1, int key2)
+        {
+            return vector.X;
+        }
     }
 }

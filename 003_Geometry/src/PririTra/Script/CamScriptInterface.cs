@@ -25,5 +25,25 @@ namespace PririTra.Script
                 else
                     FileLogger.Write(new object[] { "null" });
         }
+
+        internal static System.Type[] GetInterfaces(System.Type type, int key1, int key2)
+        {
+            return type.GetInterfaces();
+        }
+
+        internal static void WriteDocumentStart(System.Xml.XmlTextWriter writer, int key1, int key2)
+        {
+            writer.WriteStartDocument();
+        }
+
+        internal static string Ⴅ(ref byte value, string format, int key1, int key2)
+        {
+            return value.ToString(format);
+        }
+
+        internal static void Ⴗ(PdfSharp.Drawing.XGraphicsPath path, PdfSharp.Drawing.XPoint[] points, int key1, int key2)
+        {
+            path.AddPolygon(points);
+        }
     }
 }
