@@ -160,11 +160,11 @@ namespace Geometry {
             if (Drill2.MatchesName(address, StringDecoder.DecodeString3(1419167300), 13, 42))
             {
                 // When no plugin matches the saved name, no device is added in this branch.
-                for (int i = 0; i < get_Motions().Count; i++)
+                for (int i = 0; i < Motions.Count; i++)
                 {
-                    if (MeshBuilder.StringEquals(address, SyntaxColorizer.JoinThree(get_Motions()[i].GetManufacturer(), StringDecoder.DecodeString5(1122166699), get_Motions()[i].GetModel(), 795, 775), 729, 754))
+                    if (MeshBuilder.StringEquals(address, SyntaxColorizer.JoinThree(Motions[i].GetManufacturer(), StringDecoder.DecodeString5(1122166699), Motions[i].GetModel(), 795, 775), 729, 754))
                     {
-                        AddCommand(new MotionDeviceBase(CreateMotion(HatchEntity.GetObjectType(get_Motions()[i], 938, 928))));
+                        AddCommand(new MotionDeviceBase(CreateMotion(HatchEntity.GetObjectType(Motions[i], 938, 928))));
                         break;
                     }
                 }
@@ -173,7 +173,7 @@ namespace Geometry {
             {
                 // With no matching saved name, the first loaded plugin is used, which needs at
                 // least one plugin in motions.
-                AddCommand(new MotionDeviceBase(CreateMotion(HatchEntity.GetObjectType(get_Motions()[0], 321, 331))));
+                AddCommand(new MotionDeviceBase(CreateMotion(HatchEntity.GetObjectType(Motions[0], 321, 331))));
             }
             // m counts devices in Commands order, and that number is part of each property key, so
             // DumpDeviceState must walk Commands in the same order for the keys to line up.

@@ -80,7 +80,7 @@ namespace Geometry
 
         public void RefreshValues()
         {
-            this.CurrentCommand = -1;
+            this.commandIndex = -1;
             // Margins are saved before the stored slot labels are replayed through EnqueueCommand
             // and put back afterwards, so the replay leaves them as they were.
             this.savedValues = new double[this.ValueCount];

@@ -64,10 +64,10 @@ namespace Geometry
                             case 83:
                             case 84:
                             case 85:
-                                // Motion and drilling modes are remembered in CurrentCommand
+                                // Motion and drilling modes are remembered in commandIndex
                                 // across lines. Other G codes only flip flags and leave the active
                                 // mode alone.
-                                this.CurrentCommand = gCode;
+                                this.commandIndex = gCode;
                                 break;
 
                             default:
@@ -128,7 +128,7 @@ namespace Geometry
                         hasMotion = true;
                         // An axis word with no active motion mode, for example after a dwell or an
                         // M word, falls back to the last motion mode recorded in revision.
-                        switch (this.CurrentCommand)
+                        switch (this.commandIndex)
                         {
                             case 0:
                             case 1:
@@ -142,7 +142,7 @@ namespace Geometry
                                 break;
 
                             default:
-                                this.CurrentCommand = this.revision;
+                                this.commandIndex = this.revision;
                                 break;
                         }
 
@@ -156,7 +156,7 @@ namespace Geometry
             {
                 // An M word cancels the active mode, so the motion switch below matches no case
                 // for this line.
-                this.CurrentCommand = -1;
+                this.commandIndex = -1;
                 switch (mCode)
                 {
                     case 2:
@@ -190,24 +190,24 @@ namespace Geometry
 
             if (hasMotion)
             {
-                switch (this.CurrentCommand)
+                switch (this.commandIndex)
                 {
                     case 0:
                         // Records the last real motion mode so that later bare axis words repeat
                         // it.
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.SnapToNearest(axes, lineIndex);
                         break;
                     case 1:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.ApplyLinear(axes, lineIndex);
                         break;
                     case 2:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.ApplyOffsetPath(axes, centre, lineIndex);
                         break;
                     case 3:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.ApplyPath(axes, centre, lineIndex);
                         break;
                     case 4:
@@ -222,23 +222,23 @@ namespace Geometry
                         this.ApplyRunState(true);
                         break;
                     case 81:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.ProjectOntoPath(axes, rValue, lineIndex);
                         break;
                     case 82:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.RunAscending(axes, rValue, pValue, lineIndex);
                         break;
                     case 83:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.RunWithRestart(axes, rValue, qValue, lineIndex);
                         break;
                     case 84:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.RunBounded(axes, rValue, lineIndex);
                         break;
                     case 85:
-                        this.revision = this.CurrentCommand;
+                        this.revision = this.commandIndex;
                         this.RunAdaptive(axes, rValue, pValue, lineIndex);
                         break;
                     case 90:

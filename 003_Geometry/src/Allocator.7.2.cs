@@ -257,10 +257,10 @@ namespace Geometry {
         }
         void UpdateAll() {
             // Reverse pass from the newest stage back to the oldest queued one, then a forward
-            // pass, then recalculation of stages marked IsRunning.
+            // pass, then recalculation of the profiles of stages marked IsRunning.
             ShiftStages();
-            ForwardPass();
             RecalculateStages();
+            RecalculateProfiles();
         }
         void ShiftStages() {
             int index = currentFrame;

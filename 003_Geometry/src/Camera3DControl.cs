@@ -40,16 +40,16 @@ namespace Geometry
       element.Visibility = visibility;
     }
 
-      internal static bool Matches(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
-      {
-          return rect.Equals(other);
-      }
+    internal static bool Matches(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
+    {
+      return rect.Equals(other);
+    }
 
-      /// <summary>The colour as one 32-bit ARGB value (see LayerRegistry.ToArgb).</summary>
-      internal static int ToArgb(System.Windows.Media.Color color)
-      {
-          return LayerRegistry.ToArgb(color);
-      }
+    /// <summary>The colour as one 32-bit ARGB value (see LayerRegistry.ToArgb).</summary>
+    internal static int ToArgb(System.Windows.Media.Color color)
+    {
+      return LayerRegistry.ToArgb(color);
+    }
   }
   public class Segment3D : Arc2
   {

@@ -710,5 +710,33 @@ namespace Geometry
 		{
 			return SlimDX.Matrix.LookAtLH(a, b, c);
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.Dispatch(index, value); }
+
+		object IFontProvider.GetValue(int index) { return this.ReadStringArray(index); }
+
+		string IFontProvider.GetLabel(int index) { return this.FormatItem(index); }
+
+		int IFontProvider.GetCount() { return this.ReadCount(); }
+
+		bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+
+		int[] IFontProvider.GetIndexList() { return this.ReadIntArray(); }
+
+		int[] IFontProvider.FormatHelper() { return this.ReadIntArrayFallback(); }
+
+		bool IFileBacked.IsLinkItem(int index) { return this.EvaluateBool(index); }
+
+		bool IFileBacked.IsGroupItem(int index) { return this.EvaluateFlag(index); }
+
+		bool IFileBacked.IsEnabled(int index) { return this.EvaluateBool(index); }
+
+		bool IFileBacked.IsVisible(int index) { return this.EvaluateFlag(index); }
+
+		string IScriptObject.GetStatusMessage() { return this.ReadText(); }
+
+		string IEditable2.Source() { return this.Path; }
+
+		string IEditable2.GetFilePath() { return this.Path; }
 	}
 }

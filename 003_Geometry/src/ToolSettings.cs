@@ -494,5 +494,20 @@ namespace Geometry {
 			if (other.tag != tag) return false;
 			return true;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.SetValueAt(index, value); }
+
+		object IFontProvider.GetValue(int index) { return this.GetValueAt(index); }
+
+		string IFontProvider.GetLabel(int index) { return this.GetFieldName(index); }
+
+		int IFontProvider.GetCount() { return this.GetFieldCount(); }
+
+		bool IFontProvider.IsModified() { return this.HasChanges(); }
+
+		/// <summary>No rows are hidden: the tool settings have no index lists.</summary>
+		int[] IFontProvider.GetIndexList() { return new int[] { }; }
+
+		int[] IFontProvider.FormatHelper() { return new int[] { }; }
 	}
 }
