@@ -107,5 +107,16 @@ namespace Geometry
             }
             return rows.Count;
         }
+
+        public void SetAnchor(BufferSlot value)
+        {
+            this.Anchor = value;
+        }
+
+        /// <summary>The primitive type Propagate passes on as the topology.</summary>
+        public void SetPrimitive(int value)
+        {
+            this.Length = value;
+        }
     }
 }

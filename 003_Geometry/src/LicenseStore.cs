@@ -429,7 +429,7 @@ namespace Geometry
         /// structure
         /// 
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+        [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct HardwareInfo
         {
             public int Version;
@@ -440,6 +440,29 @@ namespace Geometry
             public int CpuId;
 
             public int MemorySize;
+        }
+
+        /// <summary>
+        /// Looks for the licence: takes the licence file's path when the file is there. The dongle
+        /// itself is not read, because its vendor code and password are not in the source and none is
+        /// made here, so no result codes are found.
+        /// </summary>
+        public void Detect()
+        {
+            this.resultCodes.Clear();
+            if (this.HasLicenseFile())
+            {
+                this.licensePath = string.Concat(AppPaths.GetDataFolder(), StringDecoder.DecodeString2(673209778));
+            }
+        }
+
+        /// <summary>
+        /// Whether the dongle proves the licence. Its vendor code and password are not in the source
+        /// and none is made here, so no device is proven and the check fails closed.
+        /// </summary>
+        public bool IsValid()
+        {
+            return false;
         }
     }
 }

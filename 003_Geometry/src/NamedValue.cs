@@ -85,5 +85,10 @@ namespace Geometry
         {
             return stack.Scale(x, y, z);
         }
+
+        public string GetValue()
+        {
+            return this.Value;
+        }
     }
 }

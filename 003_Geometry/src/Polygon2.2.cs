@@ -174,8 +174,8 @@ namespace Geometry
         public Outline2 ToChain()
         {
             Outline2 outline = new Outline2();
-            outline.IsClosed(this.IsClosed());
-            outline.Tag(tag);
+            outline.IsClosed = this.IsClosed();
+            outline.Tag = tag;
             foreach (ArcSegment item in this)
             {
                 outline.AddLast(item);

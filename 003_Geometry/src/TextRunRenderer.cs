@@ -132,7 +132,7 @@ namespace Geometry
                 glyph.UpdateIndices();
                 // The cursor advances by the glyph's scaled width plus the fixed spacing. For
                 // example, a width of 600 with Scale 0.04 and spacing 2 moves the cursor by 26.
-                x += glyph.PositionX() * Scale + spacing;
+                x += glyph.PositionX * Scale + spacing;
             }
 
             // ReleaseAll runs once after the whole run, not once per glyph.
@@ -181,7 +181,7 @@ namespace Geometry
                 host.MultiplyTransform(matrix);
                 host.DrawGlyphs();
                 glyph.RegisterBuffers();
-                x += glyph.PositionX() * Scale + spacing;
+                x += glyph.PositionX * Scale + spacing;
             }
 
             host.ReleaseAll();
@@ -252,7 +252,7 @@ namespace Geometry
                     glyph.UpdateIndices();
                 }
 
-                cursorX += glyph.PositionX() * Scale + advanceSpacing;
+                cursorX += glyph.PositionX * Scale + advanceSpacing;
             }
 
             host.ReleaseAll();
@@ -287,7 +287,7 @@ namespace Geometry
                     width += glyph.GetSourceValue(PropertyEditorWindow.GetCharAt(text, i - 1, 227, 129)) * Scale;
                 }
 
-                width += glyph.PositionX() * Scale + spacing;
+                width += glyph.PositionX * Scale + spacing;
             }
 
             bounds = new System.Windows.Rect(0.0, 0.0, width, (double)font.Size);
@@ -312,7 +312,7 @@ namespace Geometry
                 return 0.0;
             }
 
-            return glyph.PositionX() * Scale;
+            return glyph.PositionX * Scale;
         }
     }
 }

@@ -209,5 +209,10 @@ namespace Geometry {
             }
             File.WriteAllText(path, text);
         }
+
+        /// <summary>The trial days left, as LoadDaysRemaining stored them.</summary>
+        public static int RemainingDays {
+            get { return DaysRemaining; }
+        }
     }
 }

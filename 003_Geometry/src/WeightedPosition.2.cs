@@ -7,7 +7,7 @@ namespace Geometry
     /// Sequential layout keeps the position first and the weight after it when the struct is
     /// marshalled.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
+    [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
     public struct WeightedPosition
     {
         public Vector3D Position;
