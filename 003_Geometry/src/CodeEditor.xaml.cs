@@ -60,7 +60,7 @@ namespace Geometry
             InitializeComponent();
             // Tooltips are set only by this handler, so buttons have none until the language event
             // is raised.
-            Localizer.ResourceLookup.LanguageChanged(new EventHandler(OnLanguageChanged));
+            Localizer.ResourceLookup.AddLanguageChanged(new EventHandler(OnLanguageChanged));
 
             this.localEncoding = AppPaths.GetDefaultEncoding();
 

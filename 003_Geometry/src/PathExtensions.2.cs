@@ -14,17 +14,17 @@ namespace Geometry
             // curved segments.
             foreach (var edge in poly)
             {
-                if (edge.IsFullCircle && PointMath2.Distance(edge.Center, p) <= edge.Radius)
+                if (edge.IsFullCircle() && PointMath2.Distance(edge.Center(), p) <= edge.Radius())
                     return true;
 
                 // An arc contains p if p is within the radius and its angle lies in the arc's
                 // sweep; the two branches per direction handle sweeps that wrap across the angle
                 // origin.
-                if (edge.IsCurved && PointMath2.Distance(edge.Center, p) <= edge.Radius)
+                if (edge.IsCurved() && PointMath2.Distance(edge.Center(), p) <= edge.Radius())
                 {
-                    double t = PointMath2.Angle(edge.Center, p), left = PointMath2.Angle(edge.Center, edge.Start), right = PointMath2.Angle(edge.Center, edge.End);
+                    double t = PointMath2.Angle(edge.Center(), p), left = PointMath2.Angle(edge.Center(), edge.Start()), right = PointMath2.Angle(edge.Center(), edge.End());
 
-                    if (edge.Clockwise)
+                    if (edge.IsClockwise())
                     {
                         if (left < right && t > left && t < right)
                             return true;
@@ -45,11 +45,11 @@ namespace Geometry
             // Closes the outline with a straight edge from the last end back to the first start so
             // the crossing test sees a closed polygon; it is removed again before returning, so
             // the caller's list is temporarily modified and must not be shared across threads.
-            poly.Add(new PathSegment(poly[poly.Count - 1].End, poly[0].Start));
+            poly.Add(new PathSegment(poly[poly.Count - 1].End(), poly[0].Start()));
             int j = poly.Count - 1;
             for (int i = 0; i < poly.Count; j = i++)
             {
-                Point a = poly[i].Start, b = poly[j].Start;
+                Point a = poly[i].Start(), b = poly[j].Start();
                 // Ray cast to +X: an edge counts only when it straddles p.Y, which also keeps b.Y
                 // - a.Y nonzero in the division. Each crossing toggles the result, so an odd count
                 // means inside.
@@ -121,15 +121,15 @@ namespace Geometry
 
         public static void WriteSegment(this BinaryWriter writer, PathSegment contour)
         {
-            writer.Write(contour.IsCurved);
-            PointSerializer.WritePoint(writer, contour.Start);
-            PointSerializer.WritePoint(writer, contour.End);
+            writer.Write(contour.IsCurved());
+            PointSerializer.WritePoint(writer, contour.Start());
+            PointSerializer.WritePoint(writer, contour.End());
             // Center and direction are written only for curved segments, so readers must branch on
             // the same flag.
-            if (contour.IsCurved)
+            if (contour.IsCurved())
             {
-                PointSerializer.WritePoint(writer, contour.Center);
-                writer.Write(contour.Clockwise);
+                PointSerializer.WritePoint(writer, contour.Center());
+                writer.Write(contour.IsClockwise());
             }
         }
     }

@@ -525,5 +525,34 @@ namespace Geometry
       this.viewModel.SetSelectable(true);
       this.PositionPanels();
     }
+
+    /// <summary>Holds the viewer while the drawing is edited (see BeginEdit).</summary>
+    public void Freeze()
+    {
+      this.BeginEdit();
+    }
+
+    /// <summary>Gives the viewer back after editing (see EndEdit).</summary>
+    public void Unfreeze()
+    {
+      this.EndEdit();
+    }
+
+    /// <summary>Holds the viewer while the drawing is edited (see BeginEdit).</summary>
+    public void EnterEditMode()
+    {
+      this.BeginEdit();
+    }
+
+    /// <summary>Gives the viewer back after editing (see EndEdit).</summary>
+    public void EnterViewMode()
+    {
+      this.EndEdit();
+    }
+
+    internal static void SetTreeItemExpanded(System.Windows.Controls.TreeViewItem item, bool expanded, int key1, int key2)
+    {
+      item.IsExpanded = expanded;
+    }
   }
 }
