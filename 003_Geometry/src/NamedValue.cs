@@ -85,10 +85,5 @@ namespace Geometry
         {
             return stack.Scale(x, y, z);
         }
-
-        public string GetValue()
-        {
-            return this.Value;
-        }
     }
 }

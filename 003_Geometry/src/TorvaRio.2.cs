@@ -285,5 +285,10 @@ namespace Geometry {
 		{
 			element.InvalidateVisual();
 		}
+
+		public string GetValue()
+		{
+			return this.Value;
+		}
 	}
 }
