@@ -206,5 +206,17 @@ namespace Geometry
 		{
 			return color.ScR;
 		}
+
+		/// <summary>The file the editor saves to (see FilePath).</summary>
+		public void SetSourcePath(string path)
+		{
+			this.FilePath = path;
+		}
+
+		/// <summary>The file the editor saves to (see FilePath).</summary>
+		public void SetSource(string path)
+		{
+			this.FilePath = path;
+		}
 	}
 }

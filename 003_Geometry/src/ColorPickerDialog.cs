@@ -281,5 +281,10 @@ namespace Geometry {
             }
             timer.Stop();
         }
+
+        public System.Windows.Media.Color SelectedColor {
+            get { return this.GetSelectedColor(); }
+            set { this.SetSelectedColor(value); }
+        }
     }
 }
