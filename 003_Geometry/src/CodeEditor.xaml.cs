@@ -60,7 +60,7 @@ namespace Geometry
             InitializeComponent();
             // Tooltips are set only by this handler, so buttons have none until the language event
             // is raised.
-            Localizer.ResourceLookup.LanguageChanged(new EventHandler(OnLanguageChanged));
+            Localizer.ResourceLookup.AddLanguageChanged(new EventHandler(OnLanguageChanged));
 
             this.localEncoding = AppPaths.GetDefaultEncoding();
 
@@ -194,6 +194,29 @@ namespace Geometry
 		private void buttonSearch_Click(object sender, RoutedEventArgs e)
 		{
 		    GeometrySerializer.StartSearch(this.AvalonTextEditor, "Search");
+		}
+
+		/// <summary>The edited text as a value of the property's type.</summary>
+		internal static object ConvertValue(string text, System.Type type, int key1, int key2)
+		{
+			return System.Convert.ChangeType(text, type);
+		}
+
+		internal static float ReadRed(ref System.Windows.Media.Color color, int key1, int key2)
+		{
+			return color.ScR;
+		}
+
+		/// <summary>The file the editor saves to (see FilePath).</summary>
+		public void SetSourcePath(string path)
+		{
+			this.FilePath = path;
+		}
+
+		/// <summary>The file the editor saves to (see FilePath).</summary>
+		public void SetSource(string path)
+		{
+			this.FilePath = path;
 		}
 	}
 }
