@@ -16,7 +16,7 @@ namespace Geometry
         private static extern int Read(int handle, int block, byte[] buffer);
         [DllImport("lc1.dll", EntryPoint = "LC_get_hardware_info")]
         private static extern int GetHardwareInfo(int handle, ref HardwareLicense.HardwareInfo info);
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+        [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct HardwareInfo
         {
             public int Kind;

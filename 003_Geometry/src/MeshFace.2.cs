@@ -50,7 +50,7 @@ namespace Geometry
         }
     }
     
-    [StructLayout(LayoutKind.Sequential)]
+    [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
     public struct Vertex : IEquatable<Vertex>
     {
         public Vertex(Vector3 pos)

@@ -4,7 +4,7 @@ using SlimDX;
 
 namespace Geometry
 {
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct Triangle2 : IEquatable<Triangle2> 
     {
         public Vector3 PositionA;

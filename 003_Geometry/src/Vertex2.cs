@@ -4,7 +4,7 @@ using SlimDX;
 
 namespace Geometry
 {
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    [StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct Vertex2 : IEquatable<Vertex2>
     {
         Vector3 position;
