@@ -39,4 +39,8 @@ namespace Geometry
 		}
 	}
 
+	/// <summary>
+	/// Handler for a toolpath's item events, which carry the toolpath and the operation.
+	/// </summary>
+	public delegate void CacheEntryEventHandler(object sender, CacheEntryEventArgs e);
 }

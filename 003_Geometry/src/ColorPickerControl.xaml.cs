@@ -101,10 +101,10 @@ namespace Geometry
                     // MouseEnter and MouseLeave are direct events, raised only on this button
                     // itself. A hover effect therefore stays consistent only while each button has
                     // both handlers attached.
-                    this.openButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
+                    this.openButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
                     // MouseLeave is wired to the handler named OnPointerMoved. It runs once when
                     // the pointer leaves the element, not on each move.
-                    this.openButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.openButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 12:
@@ -112,64 +112,64 @@ namespace Geometry
                     // handler reads the new state.
                     this.PlayToggle2 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.PlayToggle2.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.PlayToggle2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.PlayToggle2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.PlayToggle2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.PlayToggle2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 13:
                     this.saveButton = ((System.Windows.Controls.Button)(target));
                     this.saveButton.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.saveButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.saveButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.saveButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.saveButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 14:
                     this.StopButton = ((System.Windows.Controls.Button)(target));
                     this.StopButton.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.StopButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.StopButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.StopButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.StopButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 15:
                     this.MuteToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.MuteToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.MuteToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.MuteToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.MuteToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.MuteToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 16:
                     this.LoopToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.LoopToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.LoopToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.LoopToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.LoopToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.LoopToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 17:
                     this.FirstToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.FirstToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.FirstToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.FirstToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.FirstToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.FirstToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 18:
                     this.PlayToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.PlayToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.PlayToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.PlayToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.PlayToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.PlayToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 19:
                     this.NextButton = ((System.Windows.Controls.Button)(target));
                     this.NextButton.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.NextButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.NextButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.NextButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.NextButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 20:
                     this.AutoPlayToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.AutoPlayToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.AutoPlayToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.AutoPlayToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.AutoPlayToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.AutoPlayToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 21:
@@ -183,50 +183,50 @@ namespace Geometry
                 case 23:
                     this.buttonEight = ((System.Windows.Controls.Button)(target));
                     this.buttonEight.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.buttonEight.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.buttonEight.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.buttonEight.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.buttonEight.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 24:
                     this.zoomOutButton = ((System.Windows.Controls.Button)(target));
                     this.zoomOutButton.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.zoomOutButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.zoomOutButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.zoomOutButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.zoomOutButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 25:
                     this.buttonNine = ((System.Windows.Controls.Button)(target));
                     this.buttonNine.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.buttonNine.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.buttonNine.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.buttonNine.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.buttonNine.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 26:
                     this.panToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.panToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.panToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.panToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.panToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.panToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 27:
                     this.rotateToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.rotateToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.rotateToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.rotateToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.rotateToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.rotateToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 28:
                     this.selectToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.selectToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.selectToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.selectToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.selectToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.selectToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 29:
                     this.moveToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.moveToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.moveToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.moveToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.moveToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.moveToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 30:
@@ -246,22 +246,22 @@ namespace Geometry
                     // name, decides its type, and the same applies to DetailsBorder below.
                     this.DetailsPanel = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.DetailsPanel.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.DetailsPanel.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.DetailsPanel.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.DetailsPanel.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.DetailsPanel.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 34:
                     this.DetailsBorder = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.DetailsBorder.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.DetailsBorder.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.DetailsBorder.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.DetailsBorder.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.DetailsBorder.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 35:
                     this.PrevButton = ((System.Windows.Controls.Button)(target));
                     this.PrevButton.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.PrevButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.PrevButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.PrevButton.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.PrevButton.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 36:
@@ -269,15 +269,15 @@ namespace Geometry
                     // can use them only as Buttons.
                     this.SettingsPanel = ((System.Windows.Controls.Button)(target));
                     this.SettingsPanel.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.SettingsPanel.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.SettingsPanel.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.SettingsPanel.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.SettingsPanel.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 37:
                     this.SettingsBorder = ((System.Windows.Controls.Button)(target));
                     this.SettingsBorder.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.SettingsBorder.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.SettingsBorder.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.SettingsBorder.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.SettingsBorder.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 38:
@@ -303,10 +303,10 @@ namespace Geometry
                     // A TextBox handles some keys itself and marks them handled, so KeyDown does
                     // not see every key. KeyUp fires for those keys after the TextBox has already
                     // changed its text.
-                    this.UserNameBox.KeyDown += new System.Windows.Input.KeyEventHandler(this.OnUserNameKeyDown);
+                    this.UserNameBox.KeyDown += new System.Windows.Input.KeyEventHandler(this.OnValueKeyDown);
                     // KeyUp on this box runs after KeyDown for the same key. Work done on KeyUp
                     // sees the text already updated by the keystroke.
-                    this.UserNameBox.KeyUp += new System.Windows.Input.KeyEventHandler(this.OnUserNameKeyUp);
+                    this.UserNameBox.KeyUp += new System.Windows.Input.KeyEventHandler(this.OnValueKeyUp);
                     break;
                 
                 case 43:
@@ -387,8 +387,8 @@ namespace Geometry
                 case 55:
                     this.FullscreenToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.FullscreenToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.FullscreenToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.FullscreenToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.FullscreenToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.FullscreenToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 56:
@@ -398,85 +398,85 @@ namespace Geometry
                 case 57:
                     this.alphaToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.alphaToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.alphaToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.alphaToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.alphaToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.alphaToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 58:
                     this.FullscreenToggle2 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.FullscreenToggle2.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.FullscreenToggle2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.FullscreenToggle2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.FullscreenToggle2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.FullscreenToggle2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 59:
                     this.legendFifthToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.legendFifthToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.legendFifthToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.legendFifthToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.legendFifthToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.legendFifthToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 60:
                     this.CaptionToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.CaptionToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.CaptionToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.CaptionToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.CaptionToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.CaptionToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 61:
                     this.QualityToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.QualityToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.QualityToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.QualityToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.QualityToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.QualityToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 62:
                     this.group1Toggle3 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.group1Toggle3.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.group1Toggle3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.group1Toggle3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.group1Toggle3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.group1Toggle3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 63:
                     this.LoopToggle2 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.LoopToggle2.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.LoopToggle2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.LoopToggle2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.LoopToggle2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.LoopToggle2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 64:
                     this.group1Toggle5 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.group1Toggle5.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.group1Toggle5.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.group1Toggle5.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.group1Toggle5.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.group1Toggle5.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 65:
                     this.group1Toggle6 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.group1Toggle6.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.group1Toggle6.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.group1Toggle6.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.group1Toggle6.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.group1Toggle6.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 66:
                     this.group1Toggle7 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.group1Toggle7.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.group1Toggle7.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.group1Toggle7.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.group1Toggle7.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.group1Toggle7.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 67:
                     this.group1Toggle8 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.group1Toggle8.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.group1Toggle8.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.group1Toggle8.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.group1Toggle8.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.group1Toggle8.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 68:
                     this.group1Toggle9 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.group1Toggle9.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.group1Toggle9.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.group1Toggle9.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.group1Toggle9.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.group1Toggle9.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 69:
@@ -505,57 +505,57 @@ namespace Geometry
                 case 74:
                     this.SpeedToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.SpeedToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.SpeedToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.SpeedToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.SpeedToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.SpeedToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 75:
                     this.SubtitleToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.SubtitleToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.SubtitleToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.SubtitleToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.SubtitleToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.SubtitleToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 76:
                     this.overlayToggleA3 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleA3.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleA3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleA3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleA3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleA3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 77:
                     this.overlayToggleA4 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleA4.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleA4.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleA4.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleA4.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleA4.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 78:
                     this.overlayToggleA5 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleA5.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleA5.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleA5.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleA5.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleA5.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 79:
                     this.AudioToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.AudioToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.AudioToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.AudioToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.AudioToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.AudioToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 80:
                     this.overlayToggleA7 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleA7.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleA7.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleA7.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleA7.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleA7.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 81:
                     this.overlayToggleA8 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleA8.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleA8.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleA8.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleA8.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleA8.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 82:
@@ -583,29 +583,29 @@ namespace Geometry
                 case 87:
                     this.overlayToggleB1 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleB1.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleB1.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleB1.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleB1.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleB1.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 88:
                     this.overlayToggleB2 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleB2.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleB2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleB2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleB2.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleB2.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 89:
                     this.overlayToggleB3 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleB3.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleB3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleB3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleB3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleB3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 90:
                     this.ThirdToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.ThirdToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.ThirdToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.ThirdToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.ThirdToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.ThirdToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 91:
@@ -638,64 +638,64 @@ namespace Geometry
                 case 97:
                     this.overlayToggleC1 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleC1.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleC1.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleC1.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleC1.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleC1.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 98:
                     this.hueToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.hueToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.hueToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.hueToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.hueToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.hueToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 99:
                     this.overlayToggleC3 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleC3.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleC3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleC3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleC3.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleC3.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 100:
                     this.overlayToggleC4 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleC4.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleC4.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleC4.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleC4.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleC4.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 101:
                     this.overlayToggleC5 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleC5.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleC5.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleC5.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleC5.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleC5.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 102:
                     this.hsvToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.hsvToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.hsvToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.hsvToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.hsvToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.hsvToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 103:
                     this.overlayToggleC7 = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.overlayToggleC7.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.overlayToggleC7.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.overlayToggleC7.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.overlayToggleC7.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.overlayToggleC7.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 104:
                     this.hslToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.hslToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.hslToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.hslToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.hslToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.hslToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 105:
                     this.hexToggle = ((System.Windows.Controls.Primitives.ToggleButton)(target));
                     this.hexToggle.Click += new System.Windows.RoutedEventHandler(this.OnToggleGroupClick);
-                    this.hexToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnButtonMouseEnter);
-                    this.hexToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.OnPointerMoved);
+                    this.hexToggle.MouseEnter += new System.Windows.Input.MouseEventHandler(this.OnControlMouseEnter);
+                    this.hexToggle.MouseLeave += new System.Windows.Input.MouseEventHandler(this.ClearStatusText);
                     break;
                 
                 case 106:

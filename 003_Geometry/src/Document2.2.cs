@@ -429,8 +429,8 @@ public class Document2 {
 		if (page != null)
 			return page;
 		page = new Toolpath(this, name);
-		page.ItemAdded += new NodeEventHandler(this.IncrementPageCount);
-		page.ItemRemoved += new NodeEventHandler(this.DecrementPageCount);
+		page.ItemAdded += new CacheEntryEventHandler(this.IncrementPageCount);
+		page.ItemRemoved += new CacheEntryEventHandler(this.DecrementPageCount);
 		// Only the first ten pages get a configured colour, keyed by page number; from the
 		// eleventh page on every page is black.
 		if (sheets.Count >= 10) {
@@ -449,8 +449,8 @@ public class Document2 {
 	}
 
 	public Toolpath AddPage(Toolpath page) {
-		page.ItemAdded += new NodeEventHandler(this.IncrementPageCount);
-		page.ItemRemoved += new NodeEventHandler(this.DecrementPageCount);
+		page.ItemAdded += new CacheEntryEventHandler(this.IncrementPageCount);
+		page.ItemRemoved += new CacheEntryEventHandler(this.DecrementPageCount);
 		// Items take the page's colour when the page joins the document.
 		foreach (Shape3D item in page) {
 			item.SetColor(page.Color);
@@ -542,8 +542,8 @@ public class Document2 {
 				RemoveItem(page[0]);
 			// Unsubscribing with a new delegate works because delegate equality compares the
 			// target and method, not the instance.
-			page.ItemAdded -= new NodeEventHandler(this.IncrementPageCount);
-			page.ItemRemoved -= new NodeEventHandler(this.DecrementPageCount);
+			page.ItemAdded -= new CacheEntryEventHandler(this.IncrementPageCount);
+			page.ItemRemoved -= new CacheEntryEventHandler(this.DecrementPageCount);
 			sheets.RemoveRecord(page);
 			isDirty = true;
 			OnRefreshed(EventArgs.Empty);

@@ -2,7 +2,7 @@ using System.Collections;
 
 namespace Geometry
 {
-	public class PageEnumerator : IEnumerator
+	public partial class PageEnumerator : IEnumerator
 	{
 		private int index;
 

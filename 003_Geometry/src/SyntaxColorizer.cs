@@ -6,7 +6,7 @@ using ICSharpCode.AvalonEdit.Rendering;
 
 namespace Geometry
 {
-    public class SyntaxColorizer : ICSharpCode.AvalonEdit.Rendering.DocumentColorizingTransformer
+    public partial class SyntaxColorizer : ICSharpCode.AvalonEdit.Rendering.DocumentColorizingTransformer
     {
         SolidColorBrush bListStatnar = SettingsPage.GetStatusBrush(987, 988);
         SolidColorBrush bBeginStart = ControlEnabler2.GetBrush(385, 421);

@@ -9,7 +9,7 @@ using TORVITRO.Cam;
 namespace Geometry
 {
     [DefaultMember("Item")]
-    public class Toolpath : List<Shape3D>, IPathElement, IDisposable
+    public partial class Toolpath : List<Shape3D>, IPathElement, IDisposable
     {
         private static Dictionary<string, int> readKeys;
 
@@ -45,11 +45,11 @@ namespace Geometry
 
         public event EventHandler Changed;
 
-        public event NodeEventHandler ItemAdded;
+        public event CacheEntryEventHandler ItemAdded;
 
-        public event NodeEventHandler ItemRemoved;
+        public event CacheEntryEventHandler ItemRemoved;
 
-        public event NodeEventHandler ItemChanged;
+        public event CacheEntryEventHandler ItemChanged;
 
         public DrawingDocument Machine
         {

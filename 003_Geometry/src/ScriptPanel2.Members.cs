@@ -1,0 +1,13 @@
+using System.Windows.Media.Media3D;
+
+namespace Geometry {
+    /// <summary>
+    /// Helpers the obfuscator moved into this class; the two trailing ints of each call are
+    /// ignored.
+    /// </summary>
+    public partial class ScriptPanel2 {
+        internal static double ReadPointX(ref Point3D point, int key1, int key2) {
+            return point.X;
+        }
+    }
+}
