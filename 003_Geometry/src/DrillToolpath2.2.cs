@@ -19,6 +19,7 @@ namespace Geometry
         private List<CachedArcs> arrows;
         private ShapePiece marker;
         private bool clockwise;
+        private bool isSpiral;
         private List<Contour> contours;
         private int firstLayer;
         private int layerStart;
@@ -275,7 +276,7 @@ namespace Geometry
         private void OnItemChanged(object sender, ArcEventArgs e)
         {
             // Relayout on edit is skipped for locked operations and when the setting turns it off.
-            if (e.GetElement() == geometry && !isLocked && SettingsStore2.FieldAccessor.GetBool(StringDecoder.ResolveString(1017064660), true))
+            if (e.GetElement() == geometry && !isLoading && SettingsStore2.FieldAccessor.GetBool(StringDecoder.ResolveString(1017064660), true))
             {
                 UpdateLayout();
                 if (canvas != null)
@@ -290,7 +291,7 @@ namespace Geometry
         {
             if (!isVisible)
                 return;
-            isUpdating = true;
+            isBusy = true;
             if (marker != null)
             {
                 marker.CheckBounds();
@@ -300,7 +301,7 @@ namespace Geometry
                 foreach (ResourceHandle mesh in meshes)
                     scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
             }
-            isUpdating = false;
+            isBusy = false;
             foreach (ArcShape shape in arcShapes)
                 shape.CheckBounds();
             foreach (PolygonShape polygon in polygons)
@@ -313,19 +314,19 @@ namespace Geometry
         {
             if (!isVisible)
                 return;
-            isUpdating = true;
-            if (showDirection)
+            isBusy = true;
+            if (isActive)
             {
                 foreach (CachedArcs arrow in arrows)
                     arrow.CheckBounds();
             }
-            isUpdating = false;
+            isBusy = false;
         }
 
         protected override void ApplyUnitSettings()
         {
             UpdateToolState();
-            if (!isLocked)
+            if (!isLoading)
             {
                 // The default resolution depends on units: 0.1 for millimetres, 0.004 for other
                 // units.
@@ -343,7 +344,7 @@ namespace Geometry
         {
             // The rebuild happens only when the canvas allowance actually differs, and then only
             // if the setting allows it.
-            if (!isLocked && allowance != canvas.GetAllowance())
+            if (!isLoading && allowance != canvas.GetAllowance())
             {
                 allowance = canvas.GetAllowance();
                 secondaryAllowance = canvas.GetSecondaryAllowance();
@@ -389,7 +390,7 @@ namespace Geometry
                         stepDown = toolDiameter / 2.0;
                 }
                 // A locked operation keeps the Z level it was saved with.
-                if (!isLocked)
+                if (!isLoading)
                     zLevel = canvas.GetSurfaceZ() + Tolerances.SafeOffset;
             }
             base.UpdateToolState();
@@ -465,7 +466,7 @@ namespace Geometry
                 return;
             }
             Logger2.Log(new object[] { SplineShape.SelectString(StringDecoder.DecodeString2(1906432723), name, StringDecoder.DecodeString5(1434660373), 731, 672) });
-            if (!isLocked)
+            if (!isLoading)
                 canvas.GetActiveDocument().NotifyNamedChange(name);
             foreach (ResourceHandle mesh in meshes)
                 scene.RemoveMesh(mesh);
@@ -476,7 +477,7 @@ namespace Geometry
             UpdateToolState();
             // A locked operation rebuilds only its point marker. Stored paths and contours for
             // other kinds are kept as they are.
-            if (isLocked)
+            if (isLoading)
             {
                 if (IsPointOperation(operation))
                 {
@@ -521,7 +522,7 @@ namespace Geometry
                 }
             }
             StopAnimation();
-            if (!isLocked)
+            if (!isLoading)
             {
                 // Only contour and offset kinds use arc, trace and polygon overlays, so only they
                 // rebuild them here.
@@ -578,17 +579,17 @@ namespace Geometry
         protected override void StartAnimation()
         {
             foreach (ResourceHandle mesh in meshes)
-                scene.FillColor(mesh, highlightColor);
+                scene.FillColor(mesh, displayColor);
             foreach (CachedArcs arrow in arrows)
-                arrow.Color(highlightColor);
+                arrow.Color(displayColor);
             foreach (ArcShape shape in arcShapes)
-                shape.Color(highlightColor);
+                shape.Color(displayColor);
             foreach (PolygonShape polygon in polygons)
-                polygon.Color(highlightColor);
+                polygon.Color(displayColor);
             foreach (PathTrace trace in traces)
-                trace.Color(highlightColor);
+                trace.Color(displayColor);
             if (marker != null)
-                marker.Color(highlightColor);
+                marker.Color(displayColor);
             base.StartAnimation();
         }
 
@@ -921,7 +922,7 @@ namespace Geometry
                 && (operation == TORVITRO.Cam.DrillOperation.Outside || operation == TORVITRO.Cam.DrillOperation.Inside
                     || operation == TORVITRO.Cam.DrillOperation.OffsetOutside || operation == TORVITRO.Cam.DrillOperation.OffsetInside))
             {
-                traces = CreateTraces(traces, contours);
+                traces = UpdateTraces(traces, contours);
                 return;
             }
             GetDataArray();
@@ -931,7 +932,7 @@ namespace Geometry
         {
             if (clearance > 0.0)
             {
-                arcShapes = CreateArcShapes(arcShapes, contours, clearance, stepOver, operation != TORVITRO.Cam.DrillOperation.Outside, hasCoolant);
+                arcShapes = BuildArcShapes(arcShapes, contours, clearance, stepOver, operation != TORVITRO.Cam.DrillOperation.Outside, hasCoolant);
                 return;
             }
             GetNameKey();
@@ -941,7 +942,7 @@ namespace Geometry
         {
             if (polygonCount > 0)
             {
-                polygons = CreatePolygons(polygons, contours, polygonCount, polygonSize, toolDiameter);
+                polygons = DistributePolygons(polygons, contours, polygonCount, polygonSize, toolDiameter);
                 return;
             }
             GetNameKey2();
@@ -1503,7 +1504,7 @@ namespace Geometry
                     for (int i = layerStart; i < layerEnd; i++)
                     {
                         contours[i].OffsetAll(level);
-                        result.Add(CreateLayer(contours[i], start, level, feed, plunge));
+                        result.Add(AddRamp(contours[i], start, level, feed, plunge));
                     }
                     return result;
                 default:
@@ -1513,7 +1514,7 @@ namespace Geometry
             if (arcShapes.Count != 0)
             {
                 if (cachedLayers == null)
-                    cachedLayers = CollectArcContours(arcShapes, contours);
+                    cachedLayers = MergeArcShapes(arcShapes, contours);
             }
             else
             {
@@ -1564,7 +1565,7 @@ namespace Geometry
                         }
                         if (shapes.Count > 0)
                         {
-                            result.AddRange(SplitByPolygons(shapes, layer, level, top));
+                            result.AddRange(SplitAtPolygons(shapes, layer, level, top));
                             foreach (PolygonShape shape in shapes)
                                 shape.Dispose();
                         }
@@ -1581,12 +1582,12 @@ namespace Geometry
                     {
                         if (first)
                         {
-                            layers.Add(CreateLayer(contour, start, level, feed, plunge));
+                            layers.Add(AddRamp(contour, start, level, feed, plunge));
                             first = false;
                         }
                         else
                         {
-                            layers.Add(CreateLayer(contour, top, level, feed, plunge));
+                            layers.Add(AddRamp(contour, top, level, feed, plunge));
                         }
                     }
                     return layers;
@@ -1596,7 +1597,7 @@ namespace Geometry
             foreach (Contour layer in cachedLayers)
             {
                 layer.OffsetAll(level);
-                result.Add(CreateLayer(layer, start, level, feed, plunge));
+                result.Add(AddRamp(layer, start, level, feed, plunge));
             }
             return result;
         }
