@@ -64,5 +64,14 @@ namespace Geometry
         {
             checkBox.IsEnabled = !isLocked;
         }
+    
+        /// <summary>
+        /// A helper the obfuscator moved into this class; the keys are unused and the call goes to
+        /// the script's Method.
+        /// </summary>
+        internal static object InvokeScript(TORVITRO.Script.Script script, object target, string methodName, int key1, int key2)
+        {
+            return script.Method(target, methodName);
+        }
     }
 }

@@ -239,5 +239,13 @@ namespace Geometry {
 					 	CopyDirectory(subdirectory.FullName, destination+"\\"+subdirectory.Name, true );
 					 }}}
 		}
+	
+		internal static char GetCharAt(string text, int index, int key1, int key2) {
+			return text[index];
+		}
+
+		internal static void SetToolTip(System.Windows.FrameworkElement element, object toolTip, int key1, int key2) {
+			element.ToolTip = toolTip;
+		}
 	}
 }
