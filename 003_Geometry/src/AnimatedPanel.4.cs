@@ -46,7 +46,7 @@ namespace Geometry
 				endIndex = cuts.RowCount();
 				segmentLinks = cuts.CellLists();
 				gridCells = cuts.SegmentGroups();
-				cuts.FillColor(fillColor);
+				cuts.FillColor(color);
 				cuts.ClearPatches();
 				canvas.GetDocument().NotifyNamedChange(StringDecoder.DecodeString3(1540053436) + name + StringDecoder.DecodeString(540082051) + Localizer.Creator.Translate(StringDecoder.DecodeString(540082049)));
 

@@ -9,6 +9,10 @@ namespace Geometry
 {
 	public partial class AnimatedPanel : Shape3D
 	{
+		private List<long> all;
+		private bool canRebuild;
+		private bool needsRebuild;
+
 		private List<DrawingItem> attachedNodes;
 		private List<ShapeGroup2> markers;
 		private List<FaceGroup> colorSources;

@@ -133,7 +133,7 @@ namespace Geometry
 
         public override void PositionLayers()
         {
-            if (!isVisible || !isLoaded)
+            if (!isVisible || !isBuilt)
                 return;
             // Segments are stacked along Z: each starts where the previous one ended, e.g. sizes 2
             // and 3 give offsets 0 and 2.
@@ -195,7 +195,7 @@ namespace Geometry
             // Thickness is reset from settings when the position is not locked, or when it is
             // still zero even though locked; the defaults are 0.1 for millimetres and 0.004
             // otherwise.
-            if (!isPositionLocked || thickness == 0d)
+            if (!isLoading || thickness == 0d)
             {
                 if (canvas.GetSettings().GetUnits() == TORVITRO.GraphicsUnit.Millimeter)
                     thickness = SettingsStore2.FieldAccessor.GetDouble(StringDecoder.DecodeString(540082068), 0.1);
@@ -244,7 +244,7 @@ namespace Geometry
             lock (this)
             {
                 UpdateCenterOffset();
-                if (isLoaded)
+                if (isBuilt)
                 {
                     if (mode == FillStyle.Hatch)
                     {
@@ -292,7 +292,7 @@ namespace Geometry
                 DrillToolpath2.UnionRect(ref bounds, contours[i].GetBounds3D(), 961, 988);
             // A locked position keeps the user's origin and sizes; only the merged bounds are
             // refreshed.
-            if (updateOrigin && !isPositionLocked)
+            if (updateOrigin && !isLoading)
             {
                 origin = new Point3D(SceneLayer2.GetRectX(ref bounds, 238, 234), Win32Api.Gdi.GetRectComponent(ref bounds, 466, 441), BinaryHelpers.GetRect3DZ(ref bounds, 829, 880));
                 scale = RouteGenerator.ReadSizeX(ref bounds, 849, 821);

@@ -55,7 +55,7 @@ namespace Geometry
                 rowCount = mesher.RowCount();
                 grid = mesher.CellLists();
                 chunkGroups = mesher.SegmentGroups();
-                mesher.FillColor(fillColor);
+                mesher.FillColor(base.color);
                 mesher.ClearPatches();
                 canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecodeString2(1906432738), name, StringDecoder.DecodeString5(1434660363), Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660356)), 490, 436));
 

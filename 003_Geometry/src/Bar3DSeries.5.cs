@@ -143,7 +143,7 @@ namespace Geometry
                 while (contourBuilder.IsEnabled())
                 {
                     Diagnostics2.ProcessEvents();
-                    if (CancelRequested)
+                    if (Shape3D.IsSuspended)
                     {
                         contourBuilder.Flush();
                     }
@@ -178,7 +178,7 @@ namespace Geometry
 
                 foreach (List<Point3D> pass in passes)
                 {
-                    if (CancelRequested)
+                    if (Shape3D.IsSuspended)
                     {
                         break;
                     }
@@ -190,7 +190,7 @@ namespace Geometry
                     foreach (Point3D sample in pass)
                     {
                         donePoints++;
-                        if (CancelRequested)
+                        if (Shape3D.IsSuspended)
                         {
                             break;
                         }

@@ -7,6 +7,10 @@ namespace Geometry
 {
     public partial class Bar3DSeries : Shape3D
     {
+        private bool needsRedraw;
+        private bool layoutChanged;
+        private double spacing;
+
         private List<DrawingItem> children;
 
         private List<ShapeGroup2> surfaces;
@@ -106,7 +110,7 @@ namespace Geometry
             context = scene;
             enabled = true;
             isInitialized = true;
-            visible = true;
+            isVisible = true;
             model = OperationKind.Bar3D;
             boundsChanged = true;
             elementIds = null;

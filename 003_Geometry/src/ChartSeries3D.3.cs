@@ -59,7 +59,7 @@ namespace Geometry
                 this.rowCount = mesher.RowCount();
                 this.edgeBuckets = mesher.CellLists();
                 this.faceLayers = mesher.SegmentGroups();
-                mesher.FillColor(this.fillColor);
+                mesher.FillColor(this.color);
                 mesher.ClearPatches();
                 this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecodeString(540082151), this.name, StringDecoder.DecodeString6(224054109), Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054108)), 776, 854));
                 Contour contour = null;

@@ -34,8 +34,6 @@ namespace Geometry
 
 		private Color baseColor;
 
-		private Color fillColor;
-
 		private Alignment2 alignment;
 
 		private Alignment endStyle;

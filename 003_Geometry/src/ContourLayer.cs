@@ -10,6 +10,8 @@ namespace Geometry
 {
 	public partial class ContourLayer : Shape3D
 	{
+		private bool isModified;
+
 		private static Dictionary<string, int> propertyKeys;
 
 		private List<DrawingItem> items;
@@ -243,7 +245,7 @@ namespace Geometry
 					AddContour(child);
 				}
 			}
-			isPreview = true;
+			isSelected = true;
 			RegroupChains();
 			if (chains.Count > 0)
 			{
@@ -477,7 +479,7 @@ namespace Geometry
 			{
 				return;
 			}
-			isRefreshing = true;
+			isBusy = true;
 			foreach (ResourceHandle mesh in meshes)
 			{
 				scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
@@ -503,7 +505,7 @@ namespace Geometry
 					enumerator3.Current.CheckBounds();
 				}
 			}
-			isRefreshing = false;
+			isBusy = false;
 		}
 
 		public override void Apply()
@@ -512,8 +514,8 @@ namespace Geometry
 			{
 				return;
 			}
-			isRefreshing = true;
-			if (showArrows)
+			isBusy = true;
+			if (isActive)
 			{
 				using (List<CachedArcs>.Enumerator enumerator = arrows.GetEnumerator())
 				{
@@ -523,7 +525,7 @@ namespace Geometry
 					}
 				}
 			}
-			isRefreshing = false;
+			isBusy = false;
 		}
 
 		/// <summary>
@@ -550,13 +552,13 @@ namespace Geometry
 			RegroupChains();
 			if (chains.Count > 0)
 			{
-				if (!isLoaded)
+				if (!isBuilt)
 				{
 					contours = BuildContours(chains);
 					pointLists = AddContours(chains);
 				}
 				StopAnimation();
-				if (!isLoaded)
+				if (!isBuilt)
 				{
 					IsInitialized();
 					GetModel();
@@ -628,7 +630,7 @@ namespace Geometry
 					if (current2.Count > 1)
 					{
 						// A single point cannot form a line mesh, so it gets none.
-						meshes.Add(scene.CreateColoredMesh(current2, isPreview ? Shape3D.defaultColor : color));
+						meshes.Add(scene.CreateColoredMesh(current2, isSelected ? Shape3D.defaultColor : color));
 					}
 					AddDirectionArrow(current2);
 				}
@@ -664,35 +666,35 @@ namespace Geometry
 				while (enumerator.MoveNext())
 				{
 					ResourceHandle current = enumerator.Current;
-					scene.FillColor(current, highlightColor);
+					scene.FillColor(current, displayColor);
 				}
 			}
 			using (List<CachedArcs>.Enumerator enumerator2 = arrows.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
 				{
-					enumerator2.Current.Color(highlightColor);
+					enumerator2.Current.Color(displayColor);
 				}
 			}
 			using (List<ArcShape>.Enumerator enumerator3 = leads.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
-					enumerator3.Current.Color(highlightColor);
+					enumerator3.Current.Color(displayColor);
 				}
 			}
 			using (List<PolygonShape>.Enumerator enumerator4 = tabs.GetEnumerator())
 			{
 				while (enumerator4.MoveNext())
 				{
-					enumerator4.Current.Color(highlightColor);
+					enumerator4.Current.Color(displayColor);
 				}
 			}
 			using (List<PathTrace>.Enumerator enumerator5 = traces.GetEnumerator())
 			{
 				while (enumerator5.MoveNext())
 				{
-					enumerator5.Current.Color(highlightColor);
+					enumerator5.Current.Color(displayColor);
 				}
 			}
 			base.StartAnimation();
@@ -720,7 +722,7 @@ namespace Geometry
 				first--;
 			}
 			second = first + 1;
-			arrows.Add(new CachedArcs(VectorMath.Direction(points[first], points[second]), points[second], isPreview ? Shape3D.defaultColor : color, scene));
+			arrows.Add(new CachedArcs(VectorMath.Direction(points[first], points[second]), points[second], isSelected ? Shape3D.defaultColor : color, scene));
 		}
 
 		private void OrientContours()
@@ -748,14 +750,14 @@ namespace Geometry
 				GetName();
 				return;
 			}
-			traces = BuildTraces(traces, contours);
+			traces = UpdateTraces(traces, contours);
 		}
 
 		private void UpdateLeads()
 		{
 			if (leadLength > 0.0)
 			{
-				leads = BuildLeads(leads, contours, leadLength, leadRadius, leadReversed, clockwise, leadEnabled);
+				leads = BuildArcShapes(leads, contours, leadLength, leadRadius, leadReversed, clockwise, leadEnabled);
 			}
 			else
 			{
@@ -767,7 +769,7 @@ namespace Geometry
 		{
 			if (tabCount > 0)
 			{
-				tabs = BuildTabs(tabs, contours, tabCount, tabWidth, toolRadius);
+				tabs = DistributePolygons(tabs, contours, tabCount, tabWidth, toolRadius);
 			}
 			else
 			{
@@ -1223,7 +1225,7 @@ namespace Geometry
 						Contour source = enumerator.Current;
 						source.EnsureOrientation(clockwise);
 						source.OffsetAll(depth);
-						Contour pass = CreatePass(source, retractHeight, depth, feedRate, plungeRate);
+						Contour pass = AddRamp(source, retractHeight, depth, feedRate, plungeRate);
 						pass.Tag = source;
 						list.Add(pass);
 					}
@@ -1305,7 +1307,7 @@ namespace Geometry
 						}
 						if (list3.Count > 0)
 						{
-							list.AddRange(CutAroundTabs(list3, contour, depth, num));
+							list.AddRange(SplitAtPolygons(list3, contour, depth, num));
 							foreach (PolygonShape item2 in list3)
 							{
 								item2.Dispose();
@@ -1325,12 +1327,12 @@ namespace Geometry
 					{
 						if (flag)
 						{
-							list4.Add(CreatePass(item3, retractHeight, depth, feedRate, plungeRate));
+							list4.Add(AddRamp(item3, retractHeight, depth, feedRate, plungeRate));
 							flag = false;
 						}
 						else
 						{
-							list4.Add(CreatePass(item3, num, depth, feedRate, plungeRate));
+							list4.Add(AddRamp(item3, num, depth, feedRate, plungeRate));
 						}
 					}
 					return list4;
@@ -1340,7 +1342,7 @@ namespace Geometry
 			{
 				// With leads present, the passes come from the lead arcs joined to their contours.
 				// These replace the traces, which are not used on this path.
-				passCache = CollectArcContours(leads, contours);
+				passCache = MergeArcShapes(leads, contours);
 			}
 			using (List<Contour>.Enumerator enumerator5 = passCache.GetEnumerator())
 			{
@@ -1348,7 +1350,7 @@ namespace Geometry
 				{
 					Contour cached = enumerator5.Current;
 					cached.OffsetAll(depth);
-					list.Add(CreatePass(cached, retractHeight, depth, feedRate, plungeRate));
+					list.Add(AddRamp(cached, retractHeight, depth, feedRate, plungeRate));
 				}
 			}
 			return list;

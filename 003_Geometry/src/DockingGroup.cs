@@ -9,6 +9,9 @@ namespace Geometry
 	/// </summary>
 	public class DockingGroup : Shape3D, IEntityContainer
 	{
+		private bool autoUpdate;
+		private bool isSuspended;
+
 		private List<DrawingItem> children;
 		private List<List<DrawingItem>> chains;
 		private List<PointList> boundaries;
@@ -138,7 +141,7 @@ namespace Geometry
 			{
 				this.AddChild(item);
 			}
-			useDefaultColor = true;
+			isSelected = true;
 			this.RebuildChains();
 			// With no chains, boundaries and meshes keep their previous contents.
 			if (chains.Count > 0)
@@ -351,7 +354,7 @@ namespace Geometry
 		{
 			// Relayout happens only when the canvas mark height differs from the cached one, and
 			// never during a drag.
-			if (!isDragging && markHeight != canvas.GetMarkHeight())
+			if (!isLoading && markHeight != canvas.GetMarkHeight())
 			{
 				bool changed = markHeight != canvas.GetMarkHeight();
 				markHeight = canvas.GetMarkHeight();
@@ -366,22 +369,22 @@ namespace Geometry
 
 		public override void PositionLayers()
 		{
-			if (isVisible && !isDragging)
+			if (isVisible && !isLoading)
 			{
-				isUpdating = true;
+				isBusy = true;
 				foreach (ResourceHandle mesh in meshes)
 				{
 					scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
 				}
-				isUpdating = false;
+				isBusy = false;
 			}
 		}
 
 		public override void Apply()
 		{
-			if (isVisible & !isDragging)
+			if (isVisible & !isLoading)
 			{
-				isUpdating = true;
+				isBusy = true;
 				if (isActive)
 				{
 					foreach (CachedArcs marker in markers)
@@ -389,7 +392,7 @@ namespace Geometry
 						marker.Refresh();
 					}
 				}
-				isUpdating = false;
+				isBusy = false;
 			}
 		}
 
@@ -401,11 +404,11 @@ namespace Geometry
 			}
 			Logger2.Log(new object[] { SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), name, StringDecoder.DecodeString(540082148), 101, 30) });
 			DateTime start = CrossMarker.Now(1011, 951);
-			if (!isDragging)
+			if (!isLoading)
 			{
 				canvas.GetDocument().NotifyNamedChange(name);
 			}
-			useDefaultColor = false;
+			isSelected = false;
 			this.DetachLayers();
 			chains.Clear();
 			// RebuildChains does nothing while inactive, so chains stay empty and no boundaries
@@ -415,7 +418,7 @@ namespace Geometry
 			{
 				// During a drag the meshes are dropped instead of recomputed, which keeps
 				// interaction cheap.
-				if (!isDragging)
+				if (!isLoading)
 				{
 					boundaries = this.ComputeBoundaries();
 				}
@@ -441,7 +444,7 @@ namespace Geometry
 					elapsed.Milliseconds
 				})
 			});
-			if (!isDragging)
+			if (!isLoading)
 			{
 				canvas.GetDocument().NotifyChange();
 			}
@@ -470,7 +473,7 @@ namespace Geometry
 		{
 			// Every mesh and marker is rebuilt from boundaries. The winding is forced to the
 			// clockwise setting first, so that marker direction agrees with it.
-			if (isDragging || meshes != null)
+			if (isLoading || meshes != null)
 			{
 				foreach (ResourceHandle mesh in meshes)
 				{
@@ -496,7 +499,7 @@ namespace Geometry
 					// well.
 					if (boundary.Count > 1)
 					{
-						meshes.Add(scene.CreateColoredMesh(boundary, useDefaultColor ? Shape3D.defaultColor : lineColor));
+						meshes.Add(scene.CreateColoredMesh(boundary, isSelected ? Shape3D.defaultColor : color));
 					}
 					this.AddMarker(boundary);
 				}
@@ -508,11 +511,11 @@ namespace Geometry
 		{
 			foreach (ResourceHandle mesh in meshes)
 			{
-				scene.FillColor(mesh, highlightColor);
+				scene.FillColor(mesh, displayColor);
 			}
 			foreach (CachedArcs marker in markers)
 			{
-				marker.SetColor(highlightColor);
+				marker.SetColor(displayColor);
 			}
 			base.StartAnimation();
 		}
@@ -536,7 +539,7 @@ namespace Geometry
 					i--;
 				}
 				next = i + 1;
-				markers.Add(new CachedArcs(VectorMath.Direction(points[i], points[next]), points[next], useDefaultColor ? Shape3D.defaultColor : lineColor, scene));
+				markers.Add(new CachedArcs(VectorMath.Direction(points[i], points[next]), points[next], isSelected ? Shape3D.defaultColor : color, scene));
 			}
 		}
 
@@ -653,7 +656,7 @@ namespace Geometry
 				{
 					meshes = new List<ResourceHandle>();
 				}
-				meshes.Add(scene.CreateColoredMesh(points, useDefaultColor ? Shape3D.defaultColor : lineColor));
+				meshes.Add(scene.CreateColoredMesh(points, isSelected ? Shape3D.defaultColor : color));
 				this.AddMarker(points);
 			}
 			ThreadHelper.DoEvents();
@@ -667,13 +670,13 @@ namespace Geometry
 			// follows the clockwise setting.
 			if (!clockwise)
 			{
-				this.OrientContours(this.pendingContours, false);
-				this.OrientContours(discardedContours, true);
+				this.SetOrientation(this.pendingContours, false);
+				this.SetOrientation(discardedContours, true);
 			}
 			else
 			{
-				this.OrientContours(this.pendingContours, true);
-				this.OrientContours(discardedContours, false);
+				this.SetOrientation(this.pendingContours, true);
+				this.SetOrientation(discardedContours, false);
 			}
 			// Queued contours form the outer set. The expanded pending and discarded contours form
 			// the inner set.
@@ -1079,14 +1082,14 @@ namespace Geometry
 			foreach (Contour contour in this.outerContours)
 			{
 				contour.OffsetAll(depth);
-				result.Add(this.CreateLayer(contour, offset, depth, step, limit));
+				result.Add(this.AddRamp(contour, offset, depth, step, limit));
 			}
 			if (markHeight == 0 && innerContours != null)
 			{
 				foreach (Contour contour in this.innerContours)
 				{
 					contour.OffsetAll(depth);
-					result.Add(this.CreateLayer(contour, offset, depth, step, limit));
+					result.Add(this.AddRamp(contour, offset, depth, step, limit));
 				}
 			}
 			return result;
@@ -1101,7 +1104,7 @@ namespace Geometry
 			foreach (Contour contour in this.innerContours)
 			{
 				contour.OffsetAll(depth);
-				result.Add(this.CreateLayer(contour, offset, depth, step, limit));
+				result.Add(this.AddRamp(contour, offset, depth, step, limit));
 			}
 			return result;
 		}

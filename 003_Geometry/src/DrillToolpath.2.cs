@@ -9,6 +9,9 @@ namespace Geometry
 {
 	public partial class DrillToolpath : Shape3D
 	{
+		private bool followChanges;
+		private bool autoRebuild;
+
 		private TORVITRO.Cam.DrillOperation drillOperation;
 
 		private double startDepth;
@@ -133,7 +136,7 @@ namespace Geometry
 			{
 				AddFeature(item);
 			}
-			useDefaultColor = true;
+			isSelected = true;
 			RebuildChains();
 			// Colors are only reset when chaining produced at least one chain.
 			if (chains.Count > 0)
@@ -315,12 +318,12 @@ namespace Geometry
 		{
 			if (isVisible)
 			{
-				isPositioning = true;
+				isBusy = true;
 				foreach (ShapePiece item in pieces)
 				{
 					item.CheckBounds();
 				}
-				isPositioning = false;
+				isBusy = false;
 			}
 		}
 
@@ -362,7 +365,7 @@ namespace Geometry
 		protected override void ReloadModel()
 		{
 			Logger2.Log(new object[] { SplineShape.SelectString(StringDecoder.DecodeString(540082030), name, StringDecoder.DecodeString6(224054087), 467, 424) });
-			if (!isLinked)
+			if (!isLoading)
 			{
 				canvas.GetDocument().NotifyNamedChange(name);
 			}
@@ -371,7 +374,7 @@ namespace Geometry
 			// with 5 × the active cutter's tolerance when a valid tool is selected. In that case
 			// the row tolerance becomes 1.5 × that tolerance, so a tolerance of 2 gives spacing 10
 			// and row tolerance 3. A value read from a file is kept.
-			if (!isLinked && spacing == -1.0)
+			if (!isLoading && spacing == -1.0)
 			{
 				spacing = 10.0;
 				if (canvas != null && ItemCollection2.Instance.HasItems() && canvas.GetToolIndex() >= 0 && canvas.GetToolIndex() < ItemCollection2.Instance.Count)
@@ -383,7 +386,7 @@ namespace Geometry
 			}
 			GeneratePoints();
 			StopAnimation();
-			if (!isLinked)
+			if (!isLoading)
 			{
 				canvas.GetDocument().NotifyChange();
 			}
@@ -394,7 +397,7 @@ namespace Geometry
 		{
 			foreach (ShapePiece item in pieces)
 			{
-				item.Color = useDefaultColor ? Shape3D.defaultColor : color;
+				item.Color = isSelected ? Shape3D.defaultColor : color;
 			}
 		}
 
@@ -402,7 +405,7 @@ namespace Geometry
 		{
 			foreach (ShapePiece item in pieces)
 			{
-				item.Color = highlightColor;
+				item.Color = displayColor;
 			}
 			base.StartAnimation();
 		}
@@ -505,7 +508,7 @@ namespace Geometry
 			SetDrillOperation(drillOperation);
 			foreach (ShapePiece item7 in pieces)
 			{
-				item7.Color = useDefaultColor ? Shape3D.defaultColor : color;
+				item7.Color = isSelected ? Shape3D.defaultColor : color;
 			}
 		}
 

@@ -12,6 +12,8 @@ namespace Geometry
 {
 	public class ExtrudedSolid : Shape3D
 	{
+		private bool isOutdated;
+
 		List<DrawingItem> items;
 
 		bool clockwise;
@@ -105,7 +107,7 @@ namespace Geometry
 			primitiveLists = new List<int[]>();
 			bufferManager = scene.Context().CreateBufferManager();
 			paths = new List<Contour>();
-			isEditable = true;
+			canEdit = true;
 			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecryptString(1890623722)), StringDecoder.DecryptString(1890623723), Document2.NextInstanceId().ToString(), 260, 383);
 			items = new List<DrawingItem>();
 			enabled = true;
@@ -169,7 +171,7 @@ namespace Geometry
 			{
 				AddSegment(segment);
 			}
-			useDefaultColor = true;
+			isSelected = true;
 			RebuildGroups();
 			if (groups.Count > 0)
 			{
@@ -296,7 +298,7 @@ namespace Geometry
 			{
 				foreach (DrawingItem item2 in e.GetElements())
 				{
-					DrawingItem match = FindMatching(item2, item);
+					DrawingItem match = FindMatchingItem(item2, item);
 					if (match != null)
 					{
 						item.Remove(match);
@@ -342,7 +344,7 @@ namespace Geometry
 			{
 				return;
 			}
-			isRendering = true;
+			isBusy = true;
 			foreach (ResourceHandle item in outlineMeshes)
 			{
 				scene.SetIndexRange(item, scene.Context().LineStripType());
@@ -354,7 +356,7 @@ namespace Geometry
 					scene.ApplyIndexSource(fillMesh, item2);
 				}
 			}
-			isRendering = false;
+			isBusy = false;
 		}
 
 		public override void Apply()
@@ -363,7 +365,7 @@ namespace Geometry
 			{
 				return;
 			}
-			isRendering = true;
+			isBusy = true;
 			if (isActive)
 			{
 				foreach (CachedArcs item in markers)
@@ -371,7 +373,7 @@ namespace Geometry
 					item.Draw();
 				}
 			}
-			isRendering = false;
+			isBusy = false;
 		}
 
 		protected override void ReloadModel()
@@ -459,7 +461,7 @@ namespace Geometry
 				{
 					PathMath.OrientCounterClockwise(item3);
 				}
-				outlineMeshes.Add(scene.CreateColoredMesh(item3, useDefaultColor ? Shape3D.defaultColor : color));
+				outlineMeshes.Add(scene.CreateColoredMesh(item3, isSelected ? Shape3D.defaultColor : color));
 				AddDirectionMarker(item3);
 			}
 		}
@@ -492,7 +494,7 @@ namespace Geometry
 			// points, i is 0 and j is 1. With 5 points, i is 1 and j is 2.
 			int i = points.Count / 2 - 1;
 			int j = i + 1;
-			markers.Add(new CachedArcs(VectorMath.Direction(points[i], points[j]), points[j], (useDefaultColor ? Shape3D.defaultColor : color), scene));
+			markers.Add(new CachedArcs(VectorMath.Direction(points[i], points[j]), points[j], (isSelected ? Shape3D.defaultColor : color), scene));
 		}
 
 		List<PointList> CreateOffsetContours(List<List<DrawingItem>> source)
@@ -847,11 +849,11 @@ namespace Geometry
 			// stepDown from the ring before it.
 			if (inside)
 			{
-				list2 = OffsetContours(ToContourList(groups), -((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
+				list2 = OffsetContours(ToContours(groups), -((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
 			}
 			else
 			{
-				list2 = OffsetContours(ToContourList(groups), ((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
+				list2 = OffsetContours(ToContours(groups), ((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
 			}
 			list3 = MeshExtensions.ToAlternateList(list2);
 			// Layer values are relative until here. After this, they are absolute Z values on the

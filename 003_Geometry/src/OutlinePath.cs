@@ -8,6 +8,8 @@ namespace Geometry {
  using AvalonDock;
 
  public partial class OutlinePath : Shape3D {
+  private bool needsRebuild;
+
   private static Dictionary<string, int> readKeys;
   private List<DrawingItem> items;
   private bool climbMilling;
@@ -186,7 +188,7 @@ namespace Geometry {
     }
    }
    // Shapes built from children are drawn as a preview in the default color until reloaded.
-   this.isPreview = true;
+   this.isSelected = true;
    this.ChainItems();
    if (this.chains.Count > 0) {
     this.pointLists = this.AddContours(this.chains);
@@ -335,7 +337,7 @@ namespace Geometry {
     return;
    }
    this.outside = value;
-   if (this.isShown) {
+   if (this.isActive) {
     this.UpdateLayout();
    }
   }
@@ -373,14 +375,14 @@ namespace Geometry {
    if (!this.isVisible) {
     return;
    }
-   this.isRendering = true;
+   this.isBusy = true;
    using (List<ResourceHandle>.Enumerator enumerator = this.meshes.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ResourceHandle mesh = enumerator.Current;
      this.scene.SetIndexRange(mesh, this.scene.Context().GetIndexCount());
     }
    }
-   this.isRendering = false;
+   this.isBusy = false;
    using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement tab = enumerator.Current;
@@ -404,8 +406,8 @@ namespace Geometry {
    if (!this.isVisible) {
     return;
    }
-   this.isRendering = true;
-   if (this.isShown) {
+   this.isBusy = true;
+   if (this.isActive) {
     using (List<CachedArcs>.Enumerator enumerator = this.arrows.GetEnumerator()) {
      while (enumerator.MoveNext()) {
       CachedArcs arrow = enumerator.Current;
@@ -413,7 +415,7 @@ namespace Geometry {
      }
     }
    }
-   this.isRendering = false;
+   this.isBusy = false;
   }
   protected override void ReloadModel() {
    Logger2.Log(new object[] {
@@ -426,7 +428,7 @@ namespace Geometry {
    this.ChainItems();
    // Contours and point lists are rebuilt only when not loading. While loading, the stored point
    // lists are rendered as they were read.
-   if (this.chains.Count > 0 && this.isShown) {
+   if (this.chains.Count > 0 && this.isActive) {
     if (!this.isLoading) {
      this.BuildContours();
      this.pointLists = this.BuildPointLists();
@@ -480,7 +482,7 @@ namespace Geometry {
    using (List<PointList>.Enumerator enumerator = this.pointLists.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      PointList points = enumerator.Current;
-     this.meshes.Add(this.scene.CreateColoredMesh(points, this.isPreview ? Shape3D.defaultColor : this.color));
+     this.meshes.Add(this.scene.CreateColoredMesh(points, this.isSelected ? Shape3D.defaultColor : this.color));
      this.AddArrow(points);
     }
    }
@@ -508,31 +510,31 @@ namespace Geometry {
    using (List<ResourceHandle>.Enumerator enumerator = this.meshes.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ResourceHandle mesh = enumerator.Current;
-     this.scene.FillColor(mesh, this.highlightColor);
+     this.scene.FillColor(mesh, this.displayColor);
     }
    }
    using (List<CachedArcs>.Enumerator enumerator = this.arrows.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      CachedArcs arrow = enumerator.Current;
-     arrow.Color(this.highlightColor);
+     arrow.Color(this.displayColor);
     }
    }
    using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement tab = enumerator.Current;
-     tab.Color(this.highlightColor);
+     tab.Color(this.displayColor);
     }
    }
    using (List<PolygonShape>.Enumerator enumerator = this.bridges.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement bridge = enumerator.Current;
-     bridge.Color(this.highlightColor);
+     bridge.Color(this.displayColor);
     }
    }
    using (List<PathTrace>.Enumerator enumerator = this.traces.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement trace = enumerator.Current;
-     trace.Color(this.highlightColor);
+     trace.Color(this.displayColor);
     }
    }
    base.StartAnimation();
@@ -554,7 +556,7 @@ namespace Geometry {
     first--;
    }
    second = first + 1;
-   this.arrows.Add(new CachedArcs(VectorMath.Direction(points[first], points[second]), points[second], this.isPreview ? Shape3D.defaultColor : this.color, this.scene));
+   this.arrows.Add(new CachedArcs(VectorMath.Direction(points[first], points[second]), points[second], this.isSelected ? Shape3D.defaultColor : this.color, this.scene));
   }
   private void BuildContours() {
    double distance = this.offset;
@@ -680,18 +682,18 @@ namespace Geometry {
     this.IsLocked();
     return;
    }
-   this.traces = this.CreateTraces(this.traces, this.contours);
+   this.traces = this.UpdateTraces(this.traces, this.contours);
   }
   private void UpdateTabs() {
    if (this.tabHeight > 0.0) {
-    this.tabs = this.CreateTabs(this.tabs, this.contours, this.tabHeight, this.tabWidth, this.outside, this.tabOption);
+    this.tabs = this.BuildArcShapes(this.tabs, this.contours, this.tabHeight, this.tabWidth, this.outside, this.tabOption);
     return;
    }
    this.GetName();
   }
   private void UpdateBridges() {
    if (this.bridgeCount > 0) {
-    this.bridges = this.CreateBridges(this.bridges, this.contours, this.bridgeCount, this.bridgeSpacing, this.toolDiameter);
+    this.bridges = this.DistributePolygons(this.bridges, this.contours, this.bridgeCount, this.bridgeSpacing, this.toolDiameter);
    } else {
     this.GetCanvas();
    }
@@ -1122,7 +1124,7 @@ namespace Geometry {
        }
       }
       if (clipped.Count > 0) {
-       result.AddRange(this.ApplyBridges(clipped, contour, level, bridgeTop));
+       result.AddRange(this.SplitAtPolygons(clipped, contour, level, bridgeTop));
        using (List<PolygonShape>.Enumerator enumerator = clipped.GetEnumerator()) {
         while (enumerator.MoveNext()) {
          PolygonShape copy = enumerator.Current;
@@ -1139,10 +1141,10 @@ namespace Geometry {
      bool isFirst = true;
      foreach (Contour pass in result) {
       if (isFirst) {
-       passes.Add(this.BuildPass(pass, start, level, step, end));
+       passes.Add(this.AddRamp(pass, start, level, step, end));
        isFirst = false;
       } else {
-       passes.Add(this.BuildPass(pass, bridgeTop, level, step, end));
+       passes.Add(this.AddRamp(pass, bridgeTop, level, step, end));
       }
      }
      return passes;
@@ -1150,13 +1152,13 @@ namespace Geometry {
    } else if (this.tabPaths == null) {
     // Tab paths are computed once and cached until FlattenFacets clears them. Paths that OffsetAll
     // has shifted are reused on the next call unless the cache is cleared first.
-    this.tabPaths = this.ApplyTabs(this.tabs, this.contours);
+    this.tabPaths = this.MergeArcShapes(this.tabs, this.contours);
    }
    foreach (Contour path in this.tabPaths) {
     // OffsetAll is applied to the cached path itself, so repeated calls with different levels work
     // on already shifted geometry.
     path.OffsetAll(level);
-    result.Add(this.BuildPass(path, start, level, step, end));
+    result.Add(this.AddRamp(path, start, level, step, end));
    }
    return result;
   }

@@ -37,5 +37,44 @@ namespace Geometry
         {
             Refresh();
         }
+
+        /// <summary>
+        /// The chain entry that is the given item, or null when the chain does not hold it.
+        /// </summary>
+        protected DrawingItem FindMatchingItem(DrawingItem item, List<DrawingItem> chain)
+        {
+            return chain.Contains(item) ? item : null;
+        }
+
+        // The property-source slots, under the names this class gives them.
+        bool IFontProvider.SetValue(int index, object value)
+        {
+            return SetPropertyValue(index, value);
+        }
+
+        object IFontProvider.GetValue(int index)
+        {
+            return GetItem(index);
+        }
+
+        int IFontProvider.GetCount()
+        {
+            return GetPropertyCount();
+        }
+
+        bool IFontProvider.IsModified()
+        {
+            return IsCustomizable();
+        }
+
+        int[] IFontProvider.GetIndexList()
+        {
+            return GetIndices();
+        }
+
+        int[] IFontProvider.FormatHelper()
+        {
+            return GetExtendedOrder();
+        }
     }
 }

@@ -7,6 +7,8 @@ namespace Geometry
 {
 	public class TimelineTrackGroup : Shape3D, IEntityContainer
 	{
+		private bool needsRegeneration;
+
 		private static Dictionary<string, int> propertyKeys;
 
 		private List<DrawingItem> items;
@@ -156,7 +158,7 @@ namespace Geometry
 			{
 				AddItem(child);
 			}
-			useDefaultColor = true;
+			isSelected = true;
 			RebuildGroups();
 			if (groups.Count > 0)
 			{
@@ -370,7 +372,7 @@ namespace Geometry
 		{
 			// Only a change of the canvas finish stepover triggers a refresh, and the finish depth
 			// is reread with it.
-			if (!isLocked && finishStepover != canvas.GetFinishStepover())
+			if (!isLoading && finishStepover != canvas.GetFinishStepover())
 			{
 				finishStepover = canvas.GetFinishStepover();
 				finishDepth = canvas.GetFinishDepth();
@@ -392,33 +394,33 @@ namespace Geometry
 		
 		public override void PositionLayers()
 		{
-			if (!isVisible || isLocked)
+			if (!isVisible || isLoading)
 			{
 				return;
 			}
-			isUpdating = true;
+			isBusy = true;
 			foreach (ResourceHandle item in meshes)
 			{
 				scene.SetIndexRange(item, scene.Context().GetIndexCount());
 			}
-			isUpdating = false;
+			isBusy = false;
 		}
 		
 		public override void Apply()
 		{
-			if (!isVisible || isLocked)
+			if (!isVisible || isLoading)
 			{
 				return;
 			}
-			isUpdating = true;
-			if (showMarkers)
+			isBusy = true;
+			if (isActive)
 			{
 				foreach (CachedArcs item in markers)
 				{
 					item.UpdateMarker();
 				}
 			}
-			isUpdating = false;
+			isBusy = false;
 		}
 		
 		protected override void ReloadModel()
@@ -429,11 +431,11 @@ namespace Geometry
 			}
 			Logger2.Log(new object[] { SplineShape.SelectString(StringDecoder.DecodeString6(224054101), name, StringDecoder.Decrypt(957506099), 253, 134) });
 			DateTime start = CrossMarker.GetNow(89, 29);
-			if (!isLocked)
+			if (!isLoading)
 			{
 				canvas.GetHost().ShowProgress(name);
 			}
-			useDefaultColor = false;
+			isSelected = false;
 			UnsubscribeLayers();
 			groups.Clear();
 			RebuildGroups();
@@ -442,7 +444,7 @@ namespace Geometry
 				// Set during generation so StopAnimation keeps the meshes created incrementally
 				// instead of rebuilding them from pointLists.
 				suppressRebuild = true;
-				if (isLocked)
+				if (isLoading)
 				{
 					ClearMeshes();
 				}
@@ -450,7 +452,7 @@ namespace Geometry
 				{
 					GenerateToolpaths();
 				}
-				if (!isLocked)
+				if (!isLoading)
 				{
 					canvas.GetHost().ShowProgress(name);
 				}
@@ -472,7 +474,7 @@ namespace Geometry
 				StringDecoder.DecryptString2(687115586),
 				elapsed.Milliseconds
 			}) });
-			if (!isLocked)
+			if (!isLoading)
 			{
 				canvas.GetHost().HideProgress();
 			}
@@ -497,7 +499,7 @@ namespace Geometry
 		{
 			// Meshes are rebuilt when locked, or when not inside a generation run, since
 			// GenerateToolpaths already added meshes batch by batch through OnPathsGenerated.
-			if (isLocked || (meshes != null && !suppressRebuild))
+			if (isLoading || (meshes != null && !suppressRebuild))
 			{
 				foreach (ResourceHandle item in meshes)
 				{
@@ -515,7 +517,7 @@ namespace Geometry
 					// points are drawn.
 					if (item3.Count > 1)
 					{
-						meshes.Add(scene.CreateColoredMesh(item3, useDefaultColor ? Shape3D.defaultColor : lineColor));
+						meshes.Add(scene.CreateColoredMesh(item3, isSelected ? Shape3D.defaultColor : color));
 					}
 					AddDirectionMarkers(item3);
 				}
@@ -527,11 +529,11 @@ namespace Geometry
 		{
 			foreach (ResourceHandle item in meshes)
 			{
-				scene.FillColor(item, drawColor);
+				scene.FillColor(item, displayColor);
 			}
 			foreach (CachedArcs item2 in markers)
 			{
-				item2.SetColor(drawColor);
+				item2.SetColor(displayColor);
 			}
 			base.StartAnimation();
 		}
@@ -546,7 +548,7 @@ namespace Geometry
 			// index 2 and next 3; 2 points give index 0 and next 1.
 			int index = points.Count / 2 - 1;
 			int next = index + 1;
-			markers.Add(new CachedArcs(VectorMath.Direction(points[index], points[next]), points[next], useDefaultColor ? Shape3D.defaultColor : lineColor, scene));
+			markers.Add(new CachedArcs(VectorMath.Direction(points[index], points[next]), points[next], isSelected ? Shape3D.defaultColor : color, scene));
 		}
 
 		private void GenerateToolpaths()
@@ -668,7 +670,7 @@ namespace Geometry
 				{
 					continue;
 				}
-				meshes.Add(scene.CreateColoredMesh(item, useDefaultColor ? Shape3D.defaultColor : lineColor));
+				meshes.Add(scene.CreateColoredMesh(item, isSelected ? Shape3D.defaultColor : color));
 				AddDirectionMarkers(item);
 			}
 			canvas.GetHost().GetViewport().Context().Flush();
@@ -1116,7 +1118,7 @@ namespace Geometry
 			{
 				// OffsetAll changes the contours in place before they are tessellated.
 				item.OffsetAll(offset);
-				list.Add(TessellateContour(item, start, offset, end, step));
+				list.Add(AddRamp(item, start, offset, end, step));
 			}
 			return list;
 		}
@@ -1132,7 +1134,7 @@ namespace Geometry
 			foreach (Contour item in list2)
 			{
 				item.OffsetAll(offset);
-				list.Add(TessellateContour(item, start, offset, end, step));
+				list.Add(AddRamp(item, start, offset, end, step));
 			}
 			return list;
 		}

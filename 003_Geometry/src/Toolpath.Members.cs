@@ -76,5 +76,12 @@ namespace Geometry
         public void Regenerate(Shape3D item) { NotifyItemChanged(item); }
 
         public void Invalidate() { Refresh(); }
+
+        // The property-source slots, under the names this class gives them.
+        bool IFontProvider.SetValue(int index, object value) { return TrySetValue(index, value); }
+        int IFontProvider.GetCount() { return ParameterCount(); }
+        bool IFontProvider.IsModified() { return CanMerge(); }
+        int[] IFontProvider.GetIndexList() { return GetParameterIds(); }
+        int[] IFontProvider.FormatHelper() { return GetValueIndexes(); }
     }
 }

@@ -17,14 +17,14 @@ namespace Geometry {
 			foreach (GridMesher mesher in this.Strokes) {
 				// Strokes whose fill colour already matches are skipped, so only differing strokes
 				// get recoloured.
-				if (!ColorPickerControl2.ColorsDiffer(mesher.FillColor(), drawColor, 547, 582))
+				if (!ColorPickerControl2.ColorsDiffer(mesher.FillColor(), displayColor, 547, 582))
 					continue;
 
-				mesher.FillColor(drawColor);
+				mesher.FillColor(displayColor);
 			}
 
 			foreach (ResourceHandle fragment in this.Fragments) {
-				scene.Draw(fragment, drawColor);
+				scene.Draw(fragment, displayColor);
 			}
 			base.StartAnimation();
 		}

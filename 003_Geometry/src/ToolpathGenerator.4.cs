@@ -68,7 +68,7 @@ namespace Geometry
                 currentPass = mesher.RowCount();
                 gridCells = mesher.CellLists();
                 StrokeGroups = mesher.SegmentGroups();
-                mesher.FillColor(fillColor);
+                mesher.FillColor(base.color);
                 mesher.ClearPatches();
 
                 double left = origin.X - Thickness2;

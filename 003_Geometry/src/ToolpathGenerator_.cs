@@ -144,7 +144,7 @@ namespace Geometry
             IsMirrored = false;
             closedPaths = true;
             KeyIds = null;
-            isEditable = true;
+            canEdit = true;
             context = manager;
             // The id comes from Document2.NextInstanceId, so every constructed instance, clones
             // included, takes a new number.
