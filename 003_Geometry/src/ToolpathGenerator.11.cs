@@ -193,7 +193,7 @@ namespace Geometry
 					// One fragment is created per restored contour, in stored order.
 					foreach (Contour current in Cells)
 					{
-						Fragments.Add(scene.CreateFragment(current.ToPoints(), style));
+						Fragments.Add(scene.CreateFragment(current.ToPoints(), base.color));
 					}
 					break;
 				case 28:

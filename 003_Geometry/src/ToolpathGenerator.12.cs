@@ -24,7 +24,7 @@ namespace Geometry
                 {
                     contour = source.Clone();
                     contour.OffsetAll(offset);
-                    contour = ProcessContour(contour, z, offset, step, finish);
+                    contour = AddRamp(contour, z, offset, step, finish);
                 }
             }
             else contour = SimplifyPath(source.Clone(), offset);
@@ -54,7 +54,7 @@ namespace Geometry
             {
                 // The small raise of z and the 1.5 × Pitch spacing come from the caller's
                 // settings, not from this cell.
-                result = SplitIntoPasses(contour, z + Tolerances.Epsilon * 0.1, Pitch * 1.5);
+                result = SplitAboveLevel(contour, z + Tolerances.Epsilon * 0.1, Pitch * 1.5);
             }
             else
             {

@@ -25,7 +25,7 @@ namespace Geometry
 					// tracked layers before the layout refresh; other modes only refresh.
 					if (this.mode == FillStyle.Layers)
 					{
-						this.ClearItems();
+						this.ClearSections();
 						this.RebuildLayers();
 					}
 					this.UpdateLayout();
@@ -342,7 +342,7 @@ namespace Geometry
 			{
 				this.mode = FillStyle.Surface;
 			}
-			this.needsUpdate = true;
+			this.closedPaths = true;
 		}
 
 		/// <summary>
@@ -467,7 +467,7 @@ namespace Geometry
 		{
 			if (this.isVisible)
 			{
-				if (!this.isInitialized)
+				if (!this.isBuilt)
 				{
 					return;
 				}

@@ -7,9 +7,9 @@ namespace Geometry
     {
         private void BuildEngravingPaths()
         {
-            this.aje = true;
-            this.aiz.ApplyScale(this.ajw, 1.0);
-            if (this.aiz.GetTolerance() == 0.0)
+            this.invertAxis = true;
+            this.cutter.ApplyScale(this.Repeat, 1.0);
+            if (this.cutter.GetTolerance() == 0.0)
             {
                 ArcShape.ShowMessage(StringDecoder.DecodeString2(1906432767), 747, 647);
                 return;
@@ -17,7 +17,7 @@ namespace Geometry
 
             var routeGenerator = new RouteGenerator();
             var contours = new List<Contour>();
-            foreach (var item in this.aij)
+            foreach (var item in this.Layers)
             {
                 if (item.Transform == ElementKind.COLLECTION)
                 {
@@ -34,7 +34,7 @@ namespace Geometry
             // Same sign, opposite handling: a positive value runs outlines through
             // ProcessSegmentReverse and keeps Discarded, but runs holes through ProcessSegment and
             // keeps Kept. Negative swaps this. The distance passed is always positive.
-            if (this.Ⴜ != 0.0)
+            if (this.Thickness2 != 0.0)
             {
                 var groups = BoundsMerger.WrapItems(contours);
                 var holes = new List<Contour>();
@@ -50,29 +50,29 @@ namespace Geometry
 
                 foreach (var outline in outlines)
                 {
-                    if (this.Ⴜ < 0.0)
+                    if (this.Thickness2 < 0.0)
                     {
-                        this.ajz.ProcessSegment(outline, -this.Ⴜ);
-                        routeGenerator.Kept().AddRange(this.ajz.Kept());
+                        this.planner.ProcessSegment(outline, -this.Thickness2);
+                        routeGenerator.Kept().AddRange(this.planner.Kept());
                     }
                     else
                     {
-                        this.ajz.ProcessSegmentReverse(outline, this.Ⴜ);
-                        routeGenerator.Kept().AddRange(this.ajz.Discarded());
+                        this.planner.ProcessSegmentReverse(outline, this.Thickness2);
+                        routeGenerator.Kept().AddRange(this.planner.Discarded());
                     }
                 }
 
                 foreach (var hole in holes)
                 {
-                    if (this.Ⴜ > 0.0)
+                    if (this.Thickness2 > 0.0)
                     {
-                        this.ajz.ProcessSegment(hole, this.Ⴜ);
-                        routeGenerator.Kept().AddRange(this.ajz.Kept());
+                        this.planner.ProcessSegment(hole, this.Thickness2);
+                        routeGenerator.Kept().AddRange(this.planner.Kept());
                     }
                     else
                     {
-                        this.ajz.ProcessSegmentReverse(hole, -this.Ⴜ);
-                        routeGenerator.Kept().AddRange(this.ajz.Discarded());
+                        this.planner.ProcessSegmentReverse(hole, -this.Thickness2);
+                        routeGenerator.Kept().AddRange(this.planner.Discarded());
                     }
                 }
             }
@@ -81,33 +81,33 @@ namespace Geometry
                 routeGenerator.Kept().AddRange(contours);
             }
 
-            var isVertical = this.aip == Engrave3DMethod.Vertical;
+            var isVertical = this.engraveMethod == Engrave3DMethod.Vertical;
             routeGenerator.SetAllowShift(true);
             routeGenerator.SetMirrorLayout(isVertical);
-            routeGenerator.SetKeepLanes(this.ajr);
-            routeGenerator.SetUseSmoothing(this.ajs);
-            routeGenerator.SetSpreadPercent(this.ajt);
-            routeGenerator.SetCompactLayout(this.ajb);
-            routeGenerator.SetRouteLoops(this.ႤႤ);
-            routeGenerator.SetAlignCenter(this.aiy);
-            routeGenerator.BuildRoutesWithSpacing(0.0, this.aiz.GetTolerance(), this.aiu);
-            this.aio = new List<Contour>();
-            this.aio.AddRange(routeGenerator.Queued());
+            routeGenerator.SetKeepLanes(this.IsVisible);
+            routeGenerator.SetUseSmoothing(this.IsSolid);
+            routeGenerator.SetSpreadPercent(this.Weight);
+            routeGenerator.SetCompactLayout(this.IsMirrored);
+            routeGenerator.SetRouteLoops(this.IsLocked);
+            routeGenerator.SetAlignCenter(this.IsInverted);
+            routeGenerator.BuildRoutesWithSpacing(0.0, this.cutter.GetTolerance(), this.Pitch);
+            this.Cells = new List<Contour>();
+            this.Cells.AddRange(routeGenerator.Queued());
             // With route loops on, pending and discarded routes are cut too, not only queued ones.
-            if (this.ႤႤ)
+            if (this.IsLocked)
             {
-                this.aio.AddRange(routeGenerator.Pending());
-                this.aio.AddRange(routeGenerator.Discarded());
+                this.Cells.AddRange(routeGenerator.Pending());
+                this.Cells.AddRange(routeGenerator.Discarded());
             }
 
             this.BuildDepthPasses();
-            this.aje = false;
+            this.invertAxis = false;
         }
 
         private void BuildDepthPasses()
         {
             // Clears earlier passes so a rebuild does not stack duplicates.
-            this.ClearItems();
+            this.ClearSections();
             var top = this.canvas.GetStartDepth();
             var bottom = this.canvas.GetEndDepth();
             var step = this.canvas.GetStepDown();
@@ -118,11 +118,11 @@ namespace Geometry
             var reachedBottom = false;
             while (depth >= bottom)
             {
-                foreach (var contour in this.aio)
+                foreach (var contour in this.Cells)
                 {
                     var pass = contour.Clone();
                     pass.OffsetAll(depth);
-                    this.aju.Add(this.scene.AddPolyline(pass.ToPoints(), this.drawLayer));
+                    this.Fragments.Add(this.scene.AddPolyline(pass.ToPoints(), base.color));
                     if (depth == bottom)
                     {
                         reachedBottom = true;
@@ -134,13 +134,13 @@ namespace Geometry
 
             // Adds the bottom pass when the stepping skipped it. With step 0.5 the loop hits -1
             // exactly, so no extra pass is added.
-            if (!reachedBottom && this.aio != null)
+            if (!reachedBottom && this.Cells != null)
             {
-                foreach (var contour in this.aio)
+                foreach (var contour in this.Cells)
                 {
                     var pass = contour.Clone();
                     pass.OffsetAll(bottom);
-                    this.aju.Add(this.scene.AddPolyline(pass.ToPoints(), this.drawLayer));
+                    this.Fragments.Add(this.scene.AddPolyline(pass.ToPoints(), base.color));
                 }
             }
         }
