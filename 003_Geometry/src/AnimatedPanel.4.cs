@@ -27,7 +27,7 @@ namespace Geometry
 			{
 				canvas.GetDocument().NotifyNamedChange("Tool path calculation is active for : " + name + StringDecoder.DecodeString3(1540053431) + Localizer.Creator.Translate(StringDecoder.DecodeString3(1540053400)));
 
-				Delay.Wait(250);
+				DelayHelper.Wait(250);
 				cuts.ClearPatches();
 				double maxZ = elevation;
 				cuts.Tolerance(baseLevel);

@@ -211,7 +211,7 @@ namespace Geometry
             // Pocket mode bypasses the grouping, ordering and orientation steps entirely.
             if (clipSettings.GetExtraSize() == ToolType2.Pocket)
             {
-                result = this.ႳႰ(source);
+                result = this.SortByNearestStart(source);
                 return result;
             }
             // The reverse flag starts from the cut direction relative to enabled. It is then

@@ -104,7 +104,7 @@ namespace Geometry
                         while (enumerator.MoveNext())
                         {
                             Contour current = enumerator.Current;
-                            this.hatchLines.Add(this.scene.CreatePolyline(current.ToPoints(), this.renderStyle));
+                            this.hatchLines.Add(this.scene.CreatePolyline(current.ToPoints(), base.color));
                         }
                     }
                     return;
@@ -267,7 +267,7 @@ namespace Geometry
                         {
                             Contour contour = current.Clone();
                             contour.OffsetAll(offset);
-                            contour = this.ProjectContour(contour, zLevel, offset, sizeX, sizeY);
+                            contour = this.AddRamp(contour, zLevel, offset, sizeX, sizeY);
                             list.Add(contour);
                         }
                     }
@@ -303,7 +303,7 @@ namespace Geometry
                             // The clone is oriented to match the enabled flag before it is offset,
                             // so the offset goes to the side that flag selects.
                             contour2.EnsureOrientation(this.enabled);
-                            list.Add(this.OffsetContour(contour2, offset));
+                            list.Add(this.ClampToDepth(contour2, offset));
                         }
                     }
                 }
