@@ -10,7 +10,7 @@ namespace Geometry
     /// <summary>
     /// Draws a scene 
     /// </summary>
-    public class Layer2 : List<Facet>
+    public partial class Layer2 : List<Facet>
     {
         private BufferManager  mCad;
         private BufferFactory  mGraphicsData;

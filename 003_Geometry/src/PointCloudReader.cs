@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class PointCloudReader
+    public partial class PointCloudReader
     {
         public List<MeshFace> LoadPoints(string path)
         {

@@ -7,7 +7,7 @@ namespace Geometry
     /// A list of script hosts loaded from one folder, all sharing a single Python engine; a name
     /// lookup returns the first match.
     /// </summary>
-    public class ScriptCollection : List<ScriptHost>
+    public partial class ScriptCollection : List<ScriptHost>
     {
         #region Fields
         TORVITRO.Script.PythonScript engine;

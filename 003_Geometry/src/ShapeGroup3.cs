@@ -48,5 +48,30 @@ namespace Geometry
 			if (!parentFirst) list.Add(contour);
 			return list;
 		}
+	
+		// The group's own outline as a contour, under the names the hatch and pocket code use.
+		public Contour GetContour()
+		{
+			return ToContour();
+		}
+
+		public Contour GetOutline()
+		{
+			return ToContour();
+		}
+
+		public Contour ႤႠႤ()
+		{
+			return ToContour();
+		}
+
+		/// <summary>
+		/// A helper the obfuscator moved into this class; the keys are unused and the call goes to
+		/// the script's Method.
+		/// </summary>
+		internal static object InvokeScript(TORVITRO.Script.Script script, object target, string methodName, object[] arguments, int key1, int key2)
+		{
+			return script.Method(target, methodName, arguments);
+		}
 	}
 }

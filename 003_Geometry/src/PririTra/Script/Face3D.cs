@@ -12,7 +12,7 @@ namespace PririTra.Script
     /// <summary>
     /// Wraps a CompositeShape2 whose parts hold triangle facets.
     /// </summary>
-    public class Face3D : Shape
+    public partial class Face3D : Shape
     {
         private CompositeShape2 faces;
 

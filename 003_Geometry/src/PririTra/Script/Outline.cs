@@ -6,7 +6,7 @@ namespace PririTra.Script
 	/// <summary>
 	/// Represents an Outline CadObject
 	/// </summary>
-	public class Outline : Shape
+	public partial class Outline : Shape
 	{
 		/// <summary>
 		/// The wrapped outline, set only in the constructor. Every property reads and writes
