@@ -33,7 +33,7 @@ namespace Geometry
 	/// Orders nodes by Position.X only, so nodes at the same X compare equal whatever their other
 	/// coordinates.
 	/// </summary>
-	internal sealed class DepthComparer : IComparer<ViewportNode>
+	internal sealed partial class DepthComparer : IComparer<ViewportNode>
 	{
 		public int Compare(ViewportNode x, ViewportNode y)
 		{

@@ -7,7 +7,7 @@ namespace Geometry
 {
     //-----------------------------------------------------------
     // Draws a shaded background behind the scene
-    public class GridRenderer : IDisposable
+    public partial class GridRenderer : IDisposable
     {
         private System.Windows.Media.Color backgroundColor;
         private System.Windows.Media.Color gridColor;

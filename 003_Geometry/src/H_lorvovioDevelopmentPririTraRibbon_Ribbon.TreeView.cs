@@ -9,7 +9,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-    public class MultiSelectTreeView : TreeView
+    public partial class MultiSelectTreeView : TreeView
     {
         private List<TreeViewItem> selectedItems;
         private PropertyInfo selectionProperty;

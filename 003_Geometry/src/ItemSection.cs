@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Geometry
 {
-    public class ItemSection : Section
+    public partial class ItemSection : Section
     {
         public override void Read(string[] lines)
         {

@@ -6,7 +6,7 @@ namespace Geometry
     /// Orders markers left to right by X; equal X counts as a tie, so a stable sort keeps their
     /// input order.
     /// </summary>
-    internal sealed class MarkerComparer : IComparer<Marker>
+    internal sealed partial class MarkerComparer : IComparer<Marker>
     {
         public int Compare(Marker first, Marker second)
         {

@@ -10,7 +10,7 @@ namespace Geometry
     /// Angles in this class are degrees in [0, 360). They assume screen coordinates with Y growing
     /// downward, so 90 points up on screen.
     /// </summary>
-    public static class PointExtensions
+    public static partial class PointExtensions
     {
         public static Point Add(this Point point, Point other)
         {

@@ -8,7 +8,7 @@ namespace Geometry
     /// Owns the five vertex declarations and hands out vertex-buffer slices, each kind tracked in
     /// its own buffer list.
     /// </summary>
-    public class SpriteRenderer : GeometryManager
+    public partial class SpriteRenderer : GeometryManager
     {
         private VertexDeclaration colorDeclaration;
 

@@ -4,7 +4,7 @@ namespace Geometry
     using System.Runtime.CompilerServices;
     using System.Windows.Media.Media3D;
 
-    public class StrokeGeometry
+    public partial class StrokeGeometry
     {
         private double scale;
         private bool scaleWidth;

@@ -6,7 +6,7 @@ namespace Geometry
     /// A point on the unit circle, given by a piecewise-linear parameter. X and Y are recomputed
     /// only when Parameter is set.
     /// </summary>
-    public class TracePoint
+    public partial class TracePoint
     {
         public double X;
         public double Y;

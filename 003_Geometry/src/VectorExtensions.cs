@@ -5,7 +5,7 @@ using System.Drawing;
 
 namespace Geometry
 {
-    public static class VectorExtensions
+    public static partial class VectorExtensions
     {
         /// <summary>
         /// Each result component is the dot product of the vector with one matrix row (M11..M13 and
@@ -85,7 +85,7 @@ namespace Geometry
             }
             else
             {
-                distance = from.DistanceTo(to);
+                distance = DistanceTo(from, to);
                 dy = Math.Abs(to.Y - from.Y);
                 // The asin of |dy|/distance is the angle to the X axis in [0, 90]. The branches
                 // below map it into its quadrant. The case of X increasing and Y decreasing keeps

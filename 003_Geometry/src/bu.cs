@@ -201,7 +201,7 @@ namespace Geometry
         }
     }
 
-    public class TextRenderer : IDisposable
+    public partial class TextRenderer : IDisposable
     {
         private bool isEnabled;
         protected Font Font;

@@ -11,7 +11,7 @@ namespace PririTra.Script
     /// <summary>
     /// Wraps a ContourSet; each contour is a list of segments joined end to start.
     /// </summary>
-    public class Polygon3D : Shape
+    public partial class Polygon3D : Shape
     {
         private ContourSet polygon;
 

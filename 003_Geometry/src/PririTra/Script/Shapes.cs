@@ -6,7 +6,7 @@ using Geometry;
 
 namespace PririTra.Script
 {
-    public class Shape
+    public partial class Shape
     {
         private int _handle;
         public virtual int handle
@@ -304,7 +304,7 @@ namespace PririTra.Script
         }
     }
 
-    public class Dot : Shape
+    public partial class Dot : Shape
     {
         private ConnectorShape _point;
 
@@ -360,7 +360,7 @@ namespace PririTra.Script
         }
     }
 
-    public class Circle : Shape
+    public partial class Circle : Shape
     {
         private BallNode circle;
 
@@ -465,7 +465,7 @@ namespace PririTra.Script
         }
     }
 
-    public class Arc : Shape
+    public partial class Arc : Shape
     {
 
         private ArcShape arc;

@@ -6,7 +6,7 @@ namespace PririTra.Script
 	/// <summary>
 	/// Represents a Spline cad object
 	/// </summary>
-	public class Spline : Shape
+	public partial class Spline : Shape
 	{
 		/// <summary>
 		/// The wrapped spline, assigned only in the constructor. All members go straight through to

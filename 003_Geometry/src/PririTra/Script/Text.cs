@@ -5,7 +5,7 @@ namespace PririTra.Script
 	/// <summary>
 	/// Represents a Text cad object
 	/// </summary>
-	public class Text : Shape
+	public partial class Text : Shape
 	{
 		/// <summary>
 		/// The wrapped text element, set only in the constructor. Name, angle and the point set are
