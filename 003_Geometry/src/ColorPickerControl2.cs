@@ -130,7 +130,7 @@ namespace Geometry
             Color[] colors = ValueConverter.KnownColors();
             for (int i = 0; i < colors.Length; i++)
             {
-                if (colors[i] == (Color)currentValue)
+                if (colors[i] == (Color)propertyTagValue)
                 {
                     colorText.Text = ValueConverter.KnownColorNames()[i];
                     return;
@@ -140,11 +140,11 @@ namespace Geometry
 
         protected override void RefreshDisplay()
         {
-            color = currentValue.ToString();
+            color = propertyTagValue.ToString();
             colorText.Text = color;
             // Each refresh makes the displayed value the one Escape returns to.
-            oldValue = currentValue;
-            colorSample.Background = new SolidColorBrush((Color)currentValue);
+            oldValue = propertyTagValue;
+            colorSample.Background = new SolidColorBrush((Color)propertyTagValue);
             // When the value matches a known color, its name replaces the ToString text. Otherwise
             // the text stays as set above.
             UpdateColorName();
@@ -186,23 +186,23 @@ namespace Geometry
             if (e.Key != Key.Return)
                 return;
             // Pressing Enter on unchanged text raises no ValueChanged.
-            if (currentValue.ToString() == colorText.Text)
+            if (propertyTagValue.ToString() == colorText.Text)
                 return;
             color = colorText.Text;
             // ParseColor gets the current color as its fallback, so text it cannot parse keeps the
             // old value rather than failing.
-            currentValue = ValueConverter.ParseColor(color, (Color)currentValue);
-            colorSample.Background = new SolidColorBrush((Color)currentValue);
+            propertyTagValue = ValueConverter.ParseColor(color, (Color)propertyTagValue);
+            colorSample.Background = new SolidColorBrush((Color)propertyTagValue);
             OnValueChanged(EventArgs.Empty);
             // oldValue is updated only after listeners are notified, so Escape then restores the
             // newly applied color.
-            oldValue = currentValue;
+            oldValue = propertyTagValue;
         }
 
         void comboButton_Click(object sender, RoutedEventArgs e)
         {
             ColorPickerDialog cd = new ColorPickerDialog();
-            cd.SetSelectedColor((Color)currentValue);
+            cd.SetSelectedColor((Color)propertyTagValue);
             Point scrnPos = containerBorder.PointToScreen(new Point(0, 0));
             double left = scrnPos.X;
             double top = scrnPos.Y;
@@ -224,13 +224,13 @@ namespace Geometry
             // a null result leaves the value untouched.
             if (!result.GetValueOrDefault() || !result.HasValue)
                 return;
-            currentValue = cd.GetSelectedColor();
-            color = currentValue.ToString();
+            propertyTagValue = cd.GetSelectedColor();
+            color = propertyTagValue.ToString();
             colorText.Text = color;
             comboButton.Visibility = Visibility.Hidden;
-            colorSample.Background = new SolidColorBrush((Color)currentValue);
+            colorSample.Background = new SolidColorBrush((Color)propertyTagValue);
             OnValueChanged(EventArgs.Empty);
-            oldValue = currentValue;
+            oldValue = propertyTagValue;
         }
 
         internal static int GetControlHeight(System.Windows.Forms.Control control, int key1, int key2)

@@ -170,10 +170,10 @@ namespace Geometry
 				// The change is committed only when the text differs, so focus changes alone raise
 				// no change events. oldValue is updated after the event, so it becomes the new
 				// Escape target.
-				if((string)currentValue != this.inputBox.Text)
+				if((string)propertyTagValue != this.inputBox.Text)
 				{					
 					this.currentText = this.inputBox.Text;
-					currentValue = this.currentText;
+					propertyTagValue = this.currentText;
 					this.OnValueChanged(EventArgs.Empty);
 					
 					oldValue = this.currentText;
@@ -203,7 +203,7 @@ namespace Geometry
 		protected override void RefreshDisplay()
 		{
 			// The display reloads from the stored value and resets the Escape target to it.
-			this.currentText = (string)currentValue;
+			this.currentText = (string)propertyTagValue;
 			this.inputBox.Text = this.currentText;
 			oldValue = this.currentText;
 		}
@@ -225,17 +225,17 @@ namespace Geometry
 			{
 				// Escape restores the last committed value without raising a change event.
 				this.currentText = this.inputBox.Text = (string)oldValue;
-				currentValue = this.currentText;
+				propertyTagValue = this.currentText;
 				return;
 			}			
 			
 			if(e.Key != Key.Return)
 				return;
 						
-			if((string)currentValue != this.inputBox.Text)
+			if((string)propertyTagValue != this.inputBox.Text)
 			{
 				this.currentText = this.inputBox.Text;
-				currentValue = this.currentText;
+				propertyTagValue = this.currentText;
 				this.OnValueChanged(EventArgs.Empty);
 				oldValue = this.currentText;
 			}
@@ -289,7 +289,7 @@ namespace Geometry
 					// It leaves oldValue untouched, so Escape in the inline box still brings back
 					// the value from before the popup opened.
 					this.currentText = this.inputBox.Text = this.popupInput.Text;
-					currentValue = this.currentText;
+					propertyTagValue = this.currentText;
 					this.ClosePopupWindow();
 					this.inputBox.Focus();
 				}

@@ -273,7 +273,7 @@ namespace Geometry
         {
             while (this.isPaused)
             {
-                Delay.Wait();
+                DelayHelper.Wait();
             }
         }
 

@@ -7,7 +7,7 @@ namespace Geometry
     /// <summary>
     /// Orders paths by the X of the last point of each path's first segment, smaller X first.
     /// </summary>
-    public class PointXComparer : System.Collections.Generic.IComparer<SegmentPath>
+    public partial class PointXComparer : System.Collections.Generic.IComparer<SegmentPath>
     {
         public int Compare(SegmentPath x, SegmentPath y)
         {

@@ -173,5 +173,18 @@ namespace Geometry
         protected virtual void UpdateEnabledState()
         {
         }
+    
+        /// <summary>
+        /// Helpers the obfuscator moved into this class; the two trailing ints are ignored.
+        /// </summary>
+        internal static int ReadInt32(byte[] bytes, int index, int key1, int key2)
+        {
+            return BitConverter.ToInt32(bytes, index);
+        }
+
+        internal static void WriteElementStart(System.Xml.XmlWriter writer, string name, int key1, int key2)
+        {
+            writer.WriteStartElement(name);
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace Geometry
     /// <summary>
     /// Extension / Helper methods for the Vector3D class.
     /// </summary>
-    public static class VectorGeometry
+    public static partial class VectorGeometry
     {
         /// <summary>
         /// Finds the distance in the XY plane from the point to the line through start and end.

@@ -75,4 +75,25 @@ namespace PririTra.Script
             return script.Call(functionName);
         }
     }
+
+    public partial class Block
+    {
+        /// <summary>
+        /// A loaded type matches when it is the asked-for type or derives from it.
+        /// </summary>
+        internal static bool Ⴗ(System.Type candidate, System.Type type, int key1, int key2)
+        {
+            return type.IsAssignableFrom(candidate);
+        }
+
+        internal static Assimp.ManagedAssimp.Scene LoadScene(string path, Assimp.ManagedAssimp.aiPostProcessSteps steps, int key1, int key2)
+        {
+            return Assimp.AssimpImporter.readFile(path, steps);
+        }
+
+        internal static void SetRow(System.Windows.UIElement element, int row, int key1, int key2)
+        {
+            System.Windows.Controls.Grid.SetRow(element, row);
+        }
+    }
 }

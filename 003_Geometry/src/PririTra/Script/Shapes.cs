@@ -125,7 +125,7 @@ namespace PririTra.Script
         }
     }
 
-    public class Block : Shape
+    public partial class Block : Shape
     {
         private CompositeShape group_s;
 
