@@ -11,7 +11,7 @@ namespace Geometry
     /// Extension helpers over outline lists: conversion, cloning, scaling, splitting, merging,
     /// binary reading and writing, and triangulation into 3D triangles.
     /// </summary>
-    public static class MeshExtensions
+    public static partial class MeshExtensions
     {
         #region Conversions
         public static List<Polyline3D> ConvertToKeys(this List<Polygon2> polygons)
