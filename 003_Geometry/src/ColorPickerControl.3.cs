@@ -35,6 +35,8 @@ namespace Geometry {
             this.PlayToggle.Visibility = System.Windows.Visibility.Visible;
         }
 
+        private bool contentLoaded;
+
         /// <summary>
         /// InitializeComponent
         /// </summary>

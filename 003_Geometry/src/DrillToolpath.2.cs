@@ -471,7 +471,7 @@ namespace Geometry
 				{
 					RouteGenerator routeGenerator = new RouteGenerator();
 					routeGenerator.SetAllowShift(true);
-					routeGenerator.Kept().AddRange(CreateClosedContours(list));
+					routeGenerator.Kept().AddRange(ToContours(list));
 					routeGenerator.SetKeepLanes(keepLanes);
 					routeGenerator.SetUseSmoothing(false);
 					routeGenerator.SetCompactLayout(true);
@@ -487,7 +487,7 @@ namespace Geometry
 				}
 				else
 				{
-					foreach (Contour item4 in CreateClosedContours(list))
+					foreach (Contour item4 in ToContours(list))
 					{
 						AddDrillPoints(item4);
 					}
@@ -495,7 +495,7 @@ namespace Geometry
 			}
 			foreach (List<DrawingItem> item5 in list2)
 			{
-				List<Contour> list5 = CreateOpenContours(item5);
+				List<Contour> list5 = BuildContours(item5);
 				foreach (Contour item6 in list5)
 				{
 					AddDrillPoints(item6);

@@ -32,6 +32,11 @@ namespace Geometry
             return Math.Abs(value);
         }
 
+        internal static double Normalize(double value, int key1, int key2)
+        {
+            return Math.Abs(value);
+        }
+
         internal static double CheckValue(double value, int key1, int key2)
         {
             return Math.Abs(value);
