@@ -7,7 +7,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-	public class GeometryManager : IDisposable
+	public partial class GeometryManager : IDisposable
 	{
 		protected D3DViewportBase Context;
 

@@ -211,8 +211,8 @@ namespace Geometry
         public ThemeVariant(VertexBufferManager manager)
             : base(manager)
         {
-            this.kind = OperationKind.Variant;
-            this.label = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString(540082070)), StringDecoder.DecodeString(540082069), Document2.NextInstanceId().ToString(), 663, 748);
+            this.model = OperationKind.Variant;
+            this.name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString(540082070)), StringDecoder.DecodeString(540082069), Document2.NextInstanceId().ToString(), 663, 748);
         }
 
         protected override Shape3D Clone()
@@ -227,11 +227,11 @@ namespace Geometry
         public override int[] GetIndices()
         {
             int number = 1;
-            if (this.sections != null)
+            if (this.primaryValues != null)
             {
-                if (this.sections.Length > 0)
+                if (this.primaryValues.Length > 0)
                 {
-                    number += this.sections.Length;
+                    number += this.primaryValues.Length;
                 }
             }
             return new int[] { number };
