@@ -37,8 +37,8 @@ namespace Geometry
 			: base(renderer, font)
 		{
 			d3dRenderer = renderer as Direct3D9Renderer;
-			this.dxFont = new SlimDX.Direct3D9.Font(d3dRenderer.get_Width(), font);
-			sprite = new Sprite(d3dRenderer.get_Width());
+			this.dxFont = new SlimDX.Direct3D9.Font(d3dRenderer.Device, font);
+			sprite = new Sprite(d3dRenderer.Device);
 			// This handler is removed again in Dispose.
 			d3dRenderer.add_FrameStarted(OnFrameStarted);
 			mutex = new Mutex(false, StringDecoder.DecryptString4(1188681374) + PathShape.GetRandomSeed(468, 451).ToString());

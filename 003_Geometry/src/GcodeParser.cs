@@ -271,7 +271,7 @@ namespace Geometry {
 			return true;
 		}
 	}
-	public class Entry {
+	public partial class Entry {
 		public string Key;
 
 		public string Value;

@@ -19,7 +19,7 @@ namespace Geometry
     /// Draws and measures text on a Direct3D view through one sprite and one font, both created on
     /// the owner's device and released when the owner is disposed.
     /// </summary>
-    public class TextOverlay : TextRenderer
+    public partial class TextOverlay : TextRenderer
     {
         Font font;
         Direct3DRenderer renderer;

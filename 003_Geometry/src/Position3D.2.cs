@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public class Position3D
+	public partial class Position3D
 	{
 		/// <summary>
 		/// Vector3D is a struct, so GetVector hands out a copy and callers cannot alter this

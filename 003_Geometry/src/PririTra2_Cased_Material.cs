@@ -65,7 +65,7 @@ namespace Geometry
 		}
 	}
 
-	public class ElementInfo
+	public partial class ElementInfo
 	{
 		private bool isVisible;
 		private UIElement visual;

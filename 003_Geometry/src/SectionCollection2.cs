@@ -6,7 +6,7 @@ namespace Geometry
 	/// Children or attributes of one owner node. Every node added here gets that owner as its
 	/// parent.
 	/// </summary>
-	public class SectionCollection2 : CollectionBase
+	public partial class SectionCollection2 : CollectionBase
 	{
 		private MarkupNode owner;
 

@@ -49,7 +49,7 @@ namespace Geometry
 				// The source is stored before the texture loads, so after a load failure Source
 				// already returns the new path.
 				base.SetSource(path);
-				texture = Texture.FromFile(d3dRenderer.get_Width(), path, Usage.None, ((Direct3D9Renderer)engine).get_Quality());
+				texture = Texture.FromFile(d3dRenderer.Device, path, Usage.None, ((Direct3D9Renderer)engine).Quality);
 				return true;
 			} catch(Exception ex) {
 				FileLogger.Write(ex.Message);
@@ -58,10 +58,10 @@ namespace Geometry
 		}
 		public override void Draw(int stage = 0) {
 			// Binds the texture to the given sampler stage. Erase binds null to the same stage.
-			d3dRenderer.get_Width().SetTexture(stage, texture);
+			d3dRenderer.Device.SetTexture(stage, texture);
 		}
 		public override void Erase(int stage = 0) {
-			d3dRenderer.get_Width().SetTexture(stage, null);
+			d3dRenderer.Device.SetTexture(stage, null);
 		}
 	}
 }

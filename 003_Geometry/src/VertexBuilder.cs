@@ -10,7 +10,7 @@ namespace Geometry
     /// the next group's start. The parameterless constructor leaves strokes null, so only the full
     /// constructor yields a usable builder.
     /// </summary>
-    public class StrokeBuilder
+    public partial class StrokeBuilder
     {
 
         /// <summary>

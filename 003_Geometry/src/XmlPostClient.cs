@@ -6,7 +6,7 @@ using System.Xml;
 
 namespace Geometry
 {
-    public class XmlPostClient
+    public partial class XmlPostClient
     {
         string errorMessage, productId, serverVersion;
         bool endReached;

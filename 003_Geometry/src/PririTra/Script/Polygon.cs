@@ -6,7 +6,7 @@ namespace PririTra.Script
 	/// <summary>
 	/// Represents a Ploygon
 	/// </summary>
-	public class Polygon : Shape
+	public partial class Polygon : Shape
 	{
 		/// <summary>
 		/// The wrapped path shape, assigned only in the constructor. Every member reads or writes

@@ -170,7 +170,7 @@ namespace PririTra.Script
         }
     }
 
-    public class Line : Shape
+    public partial class Line : Shape
     {
         private SweepShape line;
 
