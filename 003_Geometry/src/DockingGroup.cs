@@ -1144,5 +1144,16 @@ namespace Geometry
 		{
 			args.Handled = handled;
 		}
+	
+		// The batch slots of IEntityContainer are the edit bracket of Shape3D.
+		void IEntityContainer.BeginBatch()
+		{
+			BeginEdit();
+		}
+
+		void IEntityContainer.EndBatch()
+		{
+			EndEdit();
+		}
 	}
 }

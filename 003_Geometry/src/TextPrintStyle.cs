@@ -88,5 +88,14 @@ namespace Geometry {
 		internal static void AttachPrintPageHandler(PrintDocument document, PrintPageEventHandler value, int first, int second) {
 			document.PrintPage += value;
 		}
+	
+		// The property-source slots, under the names this class gives them.
+		bool IFontProvider.SetValue(int index, object value) { return TryApplyProperty(index, value); }
+		string IFontProvider.GetLabel(int index) { return GetFontDescription(index); }
+		int IFontProvider.GetCount() { return GetMaxLines(); }
+		bool IFontProvider.IsModified() { return IsEnabled(); }
+		FontFamily IFontProvider.GetFontFamily(int index) { return CreateFontFamily(index); }
+		int[] IFontProvider.GetIndexList() { return GetBreakIndices(); }
+		int[] IFontProvider.FormatHelper() { return GetLineIndices(); }
 	}
 }

@@ -1143,5 +1143,16 @@ namespace Geometry
 		{
 			return groups;
 		}
+	
+		// The batch slots of IEntityContainer are the edit bracket of Shape3D.
+		void IEntityContainer.BeginBatch()
+		{
+			BeginEdit();
+		}
+
+		void IEntityContainer.EndBatch()
+		{
+			EndEdit();
+		}
 	}
 }
