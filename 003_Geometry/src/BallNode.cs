@@ -107,7 +107,7 @@ namespace Geometry
 			{
 				return;
 			}
-			sampleStep = Style.Device2().Camera().PixelSize() / 5.0;
+			sampleStep = Style.Device2().Camera.PixelSize() / 5.0;
 			Point3D center = GetCenter();
 			List<double[]> samples = CurveMath.CirclePoints(center.X, center.Y, GetRadius(), sampleStep * 5.0);
 			outline.Clear();
@@ -146,7 +146,7 @@ namespace Geometry
 		{
 			// As for ArcShape, the outline is resampled once zooming in makes the stored step
 			// coarser than a pixel.
-			if (sampleStep > Style.Device2().Camera().PixelSize())
+			if (sampleStep > Style.Device2().Camera.PixelSize())
 			{
 				RefreshGeometry();
 			}

@@ -237,7 +237,7 @@ namespace Geometry
 				this.Style.UploadData(this.Key, this.BuildVertices());
 				global::Geometry.ConnectorShape.sharedBuffers.Add(this.Key);
 				global::Geometry.ConnectorShape.bufferColors.Add(this.ActiveColor);
-				global::Geometry.ConnectorShape.bufferScales.Add(this.Style.Device2().Camera().Zoom());
+				global::Geometry.ConnectorShape.bufferScales.Add(this.Style.Device2().Camera.Zoom());
 			}
 		}
 
@@ -263,7 +263,7 @@ namespace Geometry
 			// Cross half-length in model units; dividing by zoom keeps it OffsetScale units long
 			// on screen after Render scales by zoom. With OffsetScale 5 and zoom 2 the arms reach
 			// ±2.5, drawn as ±5.
-			double num = this.OffsetScale / this.Style.Device2().Camera().Zoom();
+			double num = this.OffsetScale / this.Style.Device2().Camera.Zoom();
 			return new ColoredVertex[4]
 			{
 				new ColoredVertex(new Point3D(0.0 - num, 0.0, 0.0), this.ActiveColor),
@@ -288,7 +288,7 @@ namespace Geometry
 		{
 			int num = global::Geometry.ConnectorShape.bufferColors.IndexOf(this.ActiveColor);
 			this.Key = global::Geometry.ConnectorShape.sharedBuffers[num];
-			global::Geometry.ConnectorShape.bufferScales[num] = this.Style.Device2().Camera().Zoom();
+			global::Geometry.ConnectorShape.bufferScales[num] = this.Style.Device2().Camera.Zoom();
 			this.Style.UploadIndexData(this.Key, this.BuildVertices());
 		}
 
@@ -304,7 +304,7 @@ namespace Geometry
 			}
 			// The cached buffer was built at another zoom, so its cross size is stale and must be
 			// rebuilt before drawing.
-			if (global::Geometry.ConnectorShape.bufferScales[num] != this.Style.Device2().Camera().Zoom())
+			if (global::Geometry.ConnectorShape.bufferScales[num] != this.Style.Device2().Camera.Zoom())
 			{
 				this.UpdateVertexBuffer();
 			}
@@ -315,8 +315,8 @@ namespace Geometry
 			// The point translation is applied before the camera offset and the zoom scale, so the
 			// buffer stays in local units around the point.
 			this.Style.Device2().Translate(point3D);
-			this.Style.Device2().Translate(this.Style.Device2().Camera().Offset());
-			this.Style.Device2().Scale(this.Style.Device2().Camera().Zoom(), this.Style.Device2().Camera().Zoom(), 0.0);
+			this.Style.Device2().Translate(this.Style.Device2().Camera.Offset());
+			this.Style.Device2().Scale(this.Style.Device2().Camera.Zoom(), this.Style.Device2().Camera.Zoom(), 0.0);
 			this.Style.Device2().ApplyTransform();
 			// The primitive type must agree with the vertex layout chosen in RefreshGeometry.
 			if (global::Geometry.ConnectorShape.GetIsActive())

@@ -33,8 +33,8 @@ namespace Geometry
             resources = context.AllocateMesh(4, context.Device2().VertexFormat(), true);
             // Device width and height times 10000, divided by zoom, so the lines reach well beyond
             // the visible area.
-            double halfWidth = context.Device2().Width() * 10000 / scale;
-            double halfHeight = context.Device2().Height() * 10000 / scale;
+            double halfWidth = context.Device2().Width * 10000 / scale;
+            double halfHeight = context.Device2().Height * 10000 / scale;
             context.UploadData<ColoredVertex>(resources, BuildVertices(halfWidth, halfHeight));
         }
 
@@ -52,8 +52,8 @@ namespace Geometry
         {
             // Stores the zoom first so the next draw's comparison stops triggering rebuilds.
             scale = context.Device2().View().Zoom();
-            double halfWidth = context.Device2().Width() * 10000 / scale;
-            double halfHeight = context.Device2().Height() * 10000 / scale;
+            double halfWidth = context.Device2().Width * 10000 / scale;
+            double halfHeight = context.Device2().Height * 10000 / scale;
             context.UploadIndexData<ColoredVertex>(resources, BuildVertices(halfWidth, halfHeight));
         }
 

@@ -193,7 +193,7 @@ namespace Geometry
             labelBounds = textRenderer.MeasureText(labelText);
             // The text is measured in screen pixels, so dividing by zoom gives world units. At
             // zoom 2, a label 40 pixels wide spans 20 units.
-            labelBounds.Scale(1.0 / (double)context.Device2().Camera().Zoom(), 1.0 / (double)context.Device2().Camera().Zoom());
+            labelBounds.Scale(1.0 / (double)context.Device2().Camera.Zoom(), 1.0 / (double)context.Device2().Camera.Zoom());
             // This centres the label horizontally on the anchor with its bottom edge at the
             // anchor. The anchor sits one UnitScale above the point.
             matrix.Translate(0.0 - labelBounds.Width / 2.0, 0.0 - labelBounds.Height);
@@ -223,9 +223,9 @@ namespace Geometry
             }
             // The text renderer is rebuilt only when the zoom changes. Its font size follows zoom
             // as 3.5 × zoom in world units, so text keeps a steady size relative to the drawing.
-            if (lastZoom != (double)context.Device2().Camera().Zoom())
+            if (lastZoom != (double)context.Device2().Camera.Zoom())
             {
-                lastZoom = context.Device2().Camera().Zoom();
+                lastZoom = context.Device2().Camera.Zoom();
                 textRenderer.Dispose();
                 textRenderer = context.Device2().CreateTextRenderer(new System.Drawing.Font(StringDecoder.DecodeString(1390533218), (float)(lastZoom * 3.5), System.Drawing.GraphicsUnit.World));
             }
@@ -245,7 +245,7 @@ namespace Geometry
             // This uses the same one-unit lift as BuildLabel, so the drawn text lines up with its
             // underline.
             System.Windows.Media.Media3D.Point3D anchor = new System.Windows.Media.Media3D.Point3D(point.X, point.Y + CurveGeometry.UnitScale, 0.0);
-            SlimDX.Vector2 vector = context.Device2().Camera().WorldToScreen(anchor.X, anchor.Y);
+            SlimDX.Vector2 vector = context.Device2().Camera.WorldToScreen(anchor.X, anchor.Y);
             System.Windows.Media.Media3D.Matrix3D transform = System.Windows.Media.Media3D.Matrix3D.Identity;
             transform.Translate(new System.Windows.Media.Media3D.Vector3D(vector.X, vector.Y, 0.0));
             labelBounds = textRenderer.MeasureText(labelText);

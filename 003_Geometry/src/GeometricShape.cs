@@ -107,7 +107,7 @@ namespace Geometry
 			// Half-extent in world units: the glyph is 5 units per side at zoom 1, plus 2 of
 			// margin, divided by zoom so it stays the same size on screen. At zoom 2 this is 3.5,
 			// and the rect below is 9 units wide (2 × 3.5 + 2) around the point.
-			double num = (Sides() + 2) / context.Device2().Camera().Zoom();
+			double num = (Sides() + 2) / context.Device2().Camera.Zoom();
 			this.bounds = new global::System.Windows.Rect(ScriptPanel2.ReadPointX(ref position, 445, 408) - num - 1.0, PropertyEditorWindow.ReadPointY(ref position, 446, 398) - num - 1.0, 2.0 * num + 2.0, 2.0 * num + 2.0);
 			// The vertex buffer is cached per colour inside the palette of the current state, so
 			// every marker with the same state and colour shares one buffer. It is built only the
@@ -119,7 +119,7 @@ namespace Geometry
 				context.UploadData<global::Geometry.ColoredVertex>(buffer_ptr, array);
 				// The zoom is stored next to the buffer so OnBoundsChanged can tell when the
 				// cached vertices were built for another zoom and must be rebuilt.
-				this.palette.Add(this.color, context.Device2().Camera().Zoom(), buffer_ptr);
+				this.palette.Add(this.color, context.Device2().Camera.Zoom(), buffer_ptr);
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace Geometry
 		{
 			base.Refresh();
 			global::System.Windows.Media.Media3D.Point3D position = points.GetFirst();
-			double num = (Sides() + 2) / context.Device2().Camera().Zoom();
+			double num = (Sides() + 2) / context.Device2().Camera.Zoom();
 			// Unlike RaiseChanged, this rect has no 1-unit margin. At zoom 2 it is 7 units wide (2
 			// × 3.5) instead of 9.
 			this.bounds = new global::System.Windows.Rect(ScriptPanel2.ReadPointX(ref position, 616, 589) - num, PropertyEditorWindow.ReadPointY(ref position, 873, 857) - num, 2.0 * num, 2.0 * num);
@@ -146,7 +146,7 @@ namespace Geometry
 		{
 			int num = this.palette.IndexOf(this.color);
 			global::Geometry.BufferSlice buffer_ptr = this.palette.GetItem(num);
-			this.palette.SetValue(num, context.Device2().Camera().Zoom());
+			this.palette.SetValue(num, context.Device2().Camera.Zoom());
 			context.UploadIndexData<global::Geometry.ColoredVertex>(buffer_ptr, this.BuildVertices());
 		}
 
@@ -154,7 +154,7 @@ namespace Geometry
 		{
 			// Half-size of the outline in world units, for example 5 / 2 = 2.5 at zoom 2. The
 			// stored value is also read by the vertex tables below.
-			this.size = Sides() / context.Device2().Camera().Zoom();
+			this.size = Sides() / context.Device2().Camera.Zoom();
 			global::Geometry.ColoredVertex[] result;
 			// Each table is a list of vertex pairs. Every segment repeats its start vertex, so the
 			// order inside a pair matters. Every state except Cross ends with the four arms of a
@@ -281,7 +281,7 @@ namespace Geometry
 			}
 			// The vertices are sized by 1 / zoom, so a buffer built at an older zoom would draw
 			// the glyph at the wrong screen size. It is refilled in place, not allocated again.
-			if (this.palette.GetValue(num) != context.Device2().Camera().Zoom())
+			if (this.palette.GetValue(num) != context.Device2().Camera.Zoom())
 			{
 				this.UpdateVertices();
 			}
@@ -292,10 +292,10 @@ namespace Geometry
 			context.Device2().PushMatrix();
 			context.Device2().LoadIdentity();
 			context.Device2().Translate(position);
-			context.Device2().Translate(context.Device2().Camera().Center());
+			context.Device2().Translate(context.Device2().Camera.Center());
 			// Z is scaled by 0, which flattens the glyph into the view plane whatever the depth of
 			// the point.
-			context.Device2().Scale(context.Device2().Camera().Zoom(), context.Device2().Camera().Zoom(), 0.0);
+			context.Device2().Scale(context.Device2().Camera.Zoom(), context.Device2().Camera.Zoom(), 0.0);
 			context.Device2().ApplyTransform();
 			context.SetIndexData(buffer_ptr, context.Device2().DrawMode());
 			context.Device2().PopMatrix();

@@ -59,7 +59,7 @@ namespace Geometry
 		{
 			// Spacing is a fixed screen distance converted to world units, so it shrinks as zoom
 			// grows; at zoom 2 the step is 8 / 2 = 4 units.
-			MinDist = GetColor() / context.Device2().Camera().Zoom();
+			MinDist = GetColor() / context.Device2().Camera.Zoom();
 			Point begin = points.First();
 			plist.Clear();
 			double length = Point3DExtensions.Distance3D(begin, points.Last());
@@ -104,7 +104,7 @@ namespace Geometry
 				return;
 			// A zoom change alters the spacing, so the points are rebuilt before the index data is
 			// set.
-			if (Angle != context.Device2().Camera().Zoom())
+			if (Angle != context.Device2().Camera.Zoom())
 				RaiseChanged();
 			context.SetIndexData(resources, context.Device2().PrimitiveCount());
 		}
