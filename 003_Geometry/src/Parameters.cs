@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Geometry
 {
     [DefaultMember("Item")]
-    public class ItemList : List<ScriptCommand>
+    public partial class ItemList : List<ScriptCommand>
     {
         public static ItemList Instance;
         private string dataFile;

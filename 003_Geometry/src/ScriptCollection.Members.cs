@@ -9,5 +9,13 @@ namespace Geometry
         {
             return System.IO.Directory.Exists(path);
         }
+
+        /// <summary>
+        /// The name the main window calls LoadScripts by after a script was saved.
+        /// </summary>
+        public void Reload()
+        {
+            LoadScripts();
+        }
     }
 }
