@@ -606,7 +606,7 @@ namespace Geometry
 			{
 				router.SetAllowShift(true);
 			}
-			router.Kept().AddRange(this.CollectContours(chains));
+			router.Kept().AddRange(this.ToContours(chains));
 			// The handler is attached only for the duration of BuildRoutes. While it is attached,
 			// partial results are drawn as they arrive.
 			router.Changed += new TrackChangedHandler(this.OnRoutesChanged);

@@ -369,7 +369,7 @@ namespace Geometry
             {
                 canvas.Project.NotifySilentChange();
             }
-            RenderFrame();
+            UpdateLayout();
             if (canvas != null)
             {
                 canvas.Project.NotifyChange();
