@@ -179,9 +179,9 @@ namespace Geometry
 				string call = string.Concat(this.source, StringDecoder.DecryptString2(920046918), this.functionName, StringDecoder.DecodeString2(417595595));
 				if (this.argumentValues != null && this.argumentValues.Length > 0)
 				{
-					// The ScriptState.Begin and End calls bracket the numeric checks. An exception
+					// The BeginArguments and EndArguments calls bracket the numeric checks. An exception
 					// between them skips End.
-					ScriptState.Begin(false);
+					AppPaths.BeginArguments(false);
 					for (int i = 0; i < this.argumentValues.Length; i++)
 					{
 						if (i > 0)
@@ -202,7 +202,7 @@ namespace Geometry
 							call += "'";
 						}
 					}
-					ScriptState.End(false);
+					AppPaths.EndArguments(false);
 				}
 				call += StringDecoder.DecryptString4(1188681528);
 				SvgImporter.ExecuteScript(this.engine, call, 189, 163);
