@@ -211,7 +211,7 @@ namespace Geometry
         }
     }
 
-    public class TextRenderer : IDisposable
+    public partial class TextRenderer : IDisposable
     {
         private bool isEnabled;
         protected Font Font;
