@@ -242,6 +242,14 @@ namespace Geometry
             return items;
         }
 
+        /// <summary>
+        /// The items selected in the view.
+        /// </summary>
+        public List<DrawingItem> ႤႣ()
+        {
+            return selectedItems;
+        }
+
         // Brackets
 
         public void BeginOperation()
@@ -258,6 +266,14 @@ namespace Geometry
             if (operationDepth > 0)
                 operationDepth--;
             EndUndoGroup();
+        }
+
+        /// <summary>
+        /// True while an operation runs; the view then leaves the mouse alone.
+        /// </summary>
+        public bool Ⴜ()
+        {
+            return operationDepth > 0;
         }
 
         public void BeginChange()
@@ -287,6 +303,26 @@ namespace Geometry
         {
             BeginUndoGroup();
             EndUndoGroup();
+        }
+
+        public void BeginTransaction()
+        {
+            BeginUndoGroup();
+        }
+
+        public void CommitTransaction()
+        {
+            EndUndoGroup();
+        }
+
+        public void SuspendUpdates()
+        {
+            BeginUpdate();
+        }
+
+        public void ResumeUpdates()
+        {
+            EndUpdate();
         }
 
         public void BeginReload()
