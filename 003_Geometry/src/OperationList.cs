@@ -6,12 +6,12 @@ using System.Windows.Media;
 namespace Geometry
 {
     /// <summary>
-    /// A sheet of machining operations in the workbook version of the document. Only the helpers
-    /// moved into it are written here (their two trailing ints are ignored); the sheet itself is
-    /// DrillOperationList of the drill-document version and is not copied. The colour helpers
-    /// all give the red of the X axis, which is what their axis callers draw with.
+    /// A sheet of machining operations in the workbook version of the document. This piece holds
+    /// the helpers moved into it (their two trailing ints are ignored); the sheet itself is in
+    /// OperationList.Sheet.cs. The colour helpers all give the red of the X axis, which is what
+    /// their axis callers draw with.
     /// </summary>
-    public class OperationList : System.Collections.Generic.List<ShapeElement>
+    public partial class OperationList : System.Collections.Generic.List<ShapeElement>
     {
         internal static string ReadString(BinaryReader reader, int key1, int key2)
         {
