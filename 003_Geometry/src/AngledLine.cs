@@ -665,5 +665,10 @@ namespace Geometry
 				graphics.DrawLine(pen, this.ToPoints(this.Points.GetFirst().X, unit), graphics.PageSize.Height / scale - this.ToPoints(this.Points.GetFirst().Y, unit), this.ToPoints(this.Points.GetLast().X, unit), graphics.PageSize.Height / scale - this.ToPoints(this.Points.GetLast().Y, unit));
 			}
 		}
+
+		internal static void SetPageUnit(System.Drawing.Graphics graphics, System.Drawing.GraphicsUnit unit, int key1, int key2)
+		{
+			graphics.PageUnit = unit;
+		}
 	}
 }

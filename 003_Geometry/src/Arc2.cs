@@ -1467,5 +1467,10 @@ namespace Geometry
             bounds = Rect.Empty;
         }
         #endregion
+
+        internal static MessageBoxResult ShowMessage(string text, int key1, int key2)
+        {
+            return MessageBox.Show(text);
+        }
     }
 }

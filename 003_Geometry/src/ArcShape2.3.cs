@@ -1031,5 +1031,10 @@ namespace Geometry
   {
     return textBox.Text;
   }
+
+     internal static int IndexOfText(string text, string value, int startIndex, int key1, int key2)
+     {
+         return text.IndexOf(value, startIndex);
+     }
  }
 }

@@ -1108,6 +1108,26 @@ namespace Geometry
 		{
 			return System.Windows.Media.Brushes.Gray;
 		}
+
+		internal static double ExtractZ(ref Point3D point, int key1, int key2)
+		{
+			return point.Z;
+		}
+
+		internal static double ExtractZ(ref Vector3D vector, int key1, int key2)
+		{
+			return vector.Z;
+		}
+
+		internal static Matrix3D GetIdentityMatrix(int key1, int key2)
+		{
+			return Matrix3D.Identity;
+		}
+
+		internal static System.Globalization.CultureInfo GetCulture(string name, int key1, int key2)
+		{
+			return System.Globalization.CultureInfo.GetCultureInfo(name);
+		}
 	}
 
 }

@@ -350,6 +350,26 @@ namespace Geometry
 			}
 		}
 
+		/// <summary>
+		/// key1 XOR key2 of 89 sets the element's Tag; any other (90) its tool tip.
+		/// </summary>
+		internal static void ApplyElementMetadata(System.Windows.FrameworkElement element, object value, int key1, int key2)
+		{
+			switch (key2 ^ key1)
+			{
+				case 89:
+					element.Tag = value;
+					break;
+				default:
+					element.ToolTip = value;
+					break;
+			}
+		}
+
+		internal static int ParseIntValue(string text, int key1, int key2)
+		{
+			return int.Parse(text);
+		}
 	}
 
 

@@ -133,5 +133,10 @@ namespace Geometry
 			return System.String.Format(format, values);
 		}
 		#endregion
+
+		internal static int GetPixelHeight(System.Windows.Interop.D3DImage image, int key1, int key2)
+		{
+			return image.PixelHeight;
+		}
 	}
 }

@@ -1129,5 +1129,10 @@ namespace Geometry
 					return Colors.Black;
 			}
 		}
+
+		internal static void EndXmlElement(System.Xml.XmlWriter writer, int key1, int key2)
+		{
+			writer.WriteEndElement();
+		}
 	}
 }

@@ -591,7 +591,7 @@ namespace Geometry
 
                 if (drill.Page() == DrillOperation.Target ||
                     drill.Page() == DrillOperation.Manual ||
-                    drill.Page() == DrillOperation.Milled ||
+                    drill.Page() == DrillOperation.Drilling ||
                     drill.Page() == DrillOperation.PeckDrilling ||
                     drill.Page() == DrillOperation.Tapping ||
                     drill.Page() == DrillOperation.Boring)

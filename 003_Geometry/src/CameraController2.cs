@@ -445,7 +445,7 @@ namespace Geometry
             float currentDistance = this.distance;
             // The half extent is tan(fov/2) * distance. With fov 45 and distance 9, that is 0.4142
             // * 9, about 3.73.
-            float halfExtent = (float)CurveGeometry.TanDegrees(CurveGeometry.ToRadians((double)(this.fieldOfView / 2f))) * currentDistance;
+            float halfExtent = (float)CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) * currentDistance;
             // The longer screen side gets the wider extent. For an 800x400 host, left and right
             // are -/+7.46 and bottom and top are -/+3.73.
             if (this.Host.Width > this.Host.Height)

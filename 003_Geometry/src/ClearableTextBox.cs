@@ -157,5 +157,10 @@ namespace Geometry
 			// Returning focus keeps the button visible.
 			textBox.Focus();
 		}
+
+		internal static int GetHours(ref TimeSpan span, int key1, int key2)
+		{
+			return span.Hours;
+		}
 	}
 }

@@ -31,5 +31,25 @@ public class ColorPopup : DropDownForm
 												EditValue = newValue;
 								}
 				}
+
+	/// <summary>
+	/// The brushes of the G-code view: key1 XOR key2 of 107 gives the feed brush (red), 108 the
+	/// brush of plain text (black).
+	/// </summary>
+	internal static System.Windows.Media.SolidColorBrush GetStateBrush(int key1, int key2)
+	{
+		switch (key2 ^ key1)
+		{
+			case 107:
+				return System.Windows.Media.Brushes.Red;
+			default:
+				return System.Windows.Media.Brushes.Black;
+		}
+	}
+
+	internal static double ReadZ(ref System.Windows.Media.Media3D.Vector3D vector, int key1, int key2)
+	{
+		return vector.Z;
+	}
 }
 }

@@ -261,5 +261,24 @@ namespace Geometry
                 this.previousValue = this.currentValue;
             }
         }
+
+        internal static Type ResolveType(RuntimeTypeHandle handle, int key1, int key2)
+        {
+            return Type.GetTypeFromHandle(handle);
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 89 removes count characters at start; any other (88) takes them.
+        /// </summary>
+        internal static string SubstringOrRemove(string text, int start, int count, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 89:
+                    return text.Remove(start, count);
+                default:
+                    return text.Substring(start, count);
+            }
+        }
     }
 }

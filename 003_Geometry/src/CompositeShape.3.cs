@@ -870,5 +870,15 @@ namespace Geometry
         {
             return control.Header;
         }
+
+        internal static Point3D TransformPoint(ref Matrix3D matrix, Point3D point, int key1, int key2)
+        {
+            return matrix.Transform(point);
+        }
+
+        internal static void WriteLong(BinaryWriter writer, long value, int key1, int key2)
+        {
+            writer.Write(value);
+        }
     }
 }

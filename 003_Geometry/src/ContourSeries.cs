@@ -699,5 +699,13 @@ namespace Geometry
             return result;
         }
         #endregion
+
+        /// <summary>
+        /// The brush of the values in the G-code view.
+        /// </summary>
+        internal static System.Windows.Media.SolidColorBrush GetLineBrush(int key1, int key2)
+        {
+            return System.Windows.Media.Brushes.Blue;
+        }
     }
 }

@@ -95,5 +95,9 @@ namespace Geometry
 
 		protected D3DFontHost Primitives;
 
+		internal static SlimDX.Matrix CreateOrthoMatrix(float width, float height, float nearPlane, float farPlane, int key1, int key2)
+		{
+			return SlimDX.Matrix.OrthoLH(width, height, nearPlane, farPlane);
+		}
 	}
 }

@@ -1789,5 +1789,25 @@ namespace Geometry
                 graphics.DrawPolygon(brush, points, XFillMode.Winding);
             }
         }
+
+        internal static bool IsDisposed(SlimDX.ComObject instance, int key1, int key2)
+        {
+            return instance.Disposed;
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 40 tells whether the text ends with the value; any other (39) whether the
+        /// two are equal.
+        /// </summary>
+        internal static bool MatchesName(string text, string value, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 40:
+                    return text.EndsWith(value);
+                default:
+                    return text == value;
+            }
+        }
     }
 }

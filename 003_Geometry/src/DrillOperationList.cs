@@ -507,7 +507,7 @@ namespace Geometry
                     DrillPath drill = element as DrillPath;
                     // The first listed drill cycle found returns early, before the printable check
                     // and the trailing 10 are added.
-                    if ((drill.Page() == DrillOperation.Boring) || (drill.Page() == DrillOperation.Tapping) || (drill.Page() == DrillOperation.Manual) || (drill.Page() == DrillOperation.PStandard) || (drill.Page() == DrillOperation.PeckDrilling))
+                    if ((drill.Page() == DrillOperation.Boring) || (drill.Page() == DrillOperation.Tapping) || (drill.Page() == DrillOperation.Manual) || (drill.Page() == DrillOperation.Drilling) || (drill.Page() == DrillOperation.PeckDrilling))
                     {
                         return list.ToArray();
                     }
@@ -1268,7 +1268,7 @@ namespace Geometry
             if (!this.isLoaded && (element.Page() == OperationKind.Drill))
             {
                 DrillPath drill = element as DrillPath;
-                if ((drill.Page() == DrillOperation.Boring) || (drill.Page() == DrillOperation.Tapping) || (drill.Page() == DrillOperation.Manual) || (drill.Page() == DrillOperation.PStandard))
+                if ((drill.Page() == DrillOperation.Boring) || (drill.Page() == DrillOperation.Tapping) || (drill.Page() == DrillOperation.Manual) || (drill.Page() == DrillOperation.Drilling))
                 {
                     this.tolerance = CurveMath.Epsilon * 2.0;
                 }
@@ -1723,7 +1723,7 @@ namespace Geometry
                     if (element.Page() == OperationKind.Drill)
                     {
                         DrillPath drill = element as DrillPath;
-                        if ((drill.Page() == DrillOperation.Target) || (drill.Page() == DrillOperation.Manual) || (drill.Page() == DrillOperation.PStandard) || (drill.Page() == DrillOperation.PeckDrilling) || (drill.Page() == DrillOperation.Tapping) || (drill.Page() == DrillOperation.Boring))
+                        if ((drill.Page() == DrillOperation.Target) || (drill.Page() == DrillOperation.Manual) || (drill.Page() == DrillOperation.Drilling) || (drill.Page() == DrillOperation.PeckDrilling) || (drill.Page() == DrillOperation.Tapping) || (drill.Page() == DrillOperation.Boring))
                         {
                             usesCenters = true;
                         }

@@ -279,5 +279,24 @@ namespace Geometry
             // This returns the value of the settings key "ИмяФайла" as stored in ScopeLookup.
             return BasicFiles.GetValue("ИмяФайла");
         }
+
+        /// <summary>
+        /// key1 XOR key2 of 66 reads Left; any other (67) Top.
+        /// </summary>
+        internal static double ReadRectEdge(ref System.Windows.Rect rect, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 66:
+                    return rect.Left;
+                default:
+                    return rect.Top;
+            }
+        }
+
+        internal static string TrimEndChars(string text, char[] chars, int key1, int key2)
+        {
+            return text.TrimEnd(chars);
+        }
     }
 }

@@ -347,5 +347,25 @@ namespace Geometry
             }
             _updating2 = false;
         }
+
+        internal static string GetText(TextBox textBox, int key1, int key2)
+        {
+            return textBox.Text;
+        }
+
+        internal static SlimDX.Matrix GetTopMatrix(SlimDX.Direct3D9.MatrixStack stack, int key1, int key2)
+        {
+            return stack.Top;
+        }
+
+        internal static void SetMaterial(SlimDX.Direct3D9.Device device, SlimDX.Direct3D9.Material material, int key1, int key2)
+        {
+            device.Material = material;
+        }
+
+        internal static void ShowWindow(Window window, int key1, int key2)
+        {
+            window.Show();
+        }
     }
 }

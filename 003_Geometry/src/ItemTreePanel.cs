@@ -354,6 +354,11 @@ namespace Geometry {
             }
             ((Geometry.ItemTreePanel)(target)).GotFocus += new System.Windows.RoutedEventHandler(this.OnPanelGotFocus);
         }
+
+        internal static float ReadScaledBlue(ref System.Windows.Media.Color color, int key1, int key2)
+        {
+            return color.ScB;
+        }
     }
 }
 

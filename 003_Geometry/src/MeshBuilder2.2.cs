@@ -276,5 +276,10 @@ namespace Geometry
 			}
 			return builder;
 		}
+
+		internal static System.Windows.Media.Media3D.Rect3D EmptyBounds(int key1, int key2)
+		{
+			return System.Windows.Media.Media3D.Rect3D.Empty;
+		}
 	}
 }

@@ -155,6 +155,10 @@ namespace Geometry
             }
         }
 
+        public static int GetSizeInBytes()
+        {
+            return SizeInBytes;
+        }
     }
     
 }

@@ -698,5 +698,15 @@ namespace Geometry
 		{
 			return string.Format("84ECD110", _P1, _P2, _P3);
 		}
+
+		internal static bool CheckDeviceSupport(SlimDX.Direct3D9.Direct3D direct3D, int adapter, SlimDX.Direct3D9.DeviceType deviceType, SlimDX.Direct3D9.Format adapterFormat, SlimDX.Direct3D9.Format backBufferFormat, bool windowed, ref SlimDX.Result result, int key1, int key2)
+		{
+			return direct3D.CheckDeviceType(adapter, deviceType, adapterFormat, backBufferFormat, windowed, out result);
+		}
+
+		internal static void SetPageLandscape(System.Drawing.Printing.PageSettings settings, bool landscape, int key1, int key2)
+		{
+			settings.Landscape = landscape;
+		}
 	}
 }

@@ -472,5 +472,10 @@ namespace Geometry {
 			// Only the front batches are saved; back faces are derived from them.
 			ShapeExtensions.WriteNamedPolygons(writer, StringDecoder.ResolveString3(1195819543), batches);
 		}
+
+		internal static double GetActualHeight(FrameworkElement element, int key1, int key2)
+		{
+			return element.ActualHeight;
+		}
 	}
 }

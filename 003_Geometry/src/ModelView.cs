@@ -590,6 +590,26 @@ namespace Geometry {
             }
         }
         #endregion
+
+        internal static Type[] GetAssemblyTypes(System.Reflection.Assembly assembly, int key1, int key2)
+        {
+            return assembly.GetTypes();
+        }
+
+        internal static double GetOffsetZ(ref Matrix3D matrix, int key1, int key2)
+        {
+            return matrix.OffsetZ;
+        }
+
+        internal static double GetWidth(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.Width;
+        }
+
+        internal static void SetTitle(AvalonDock.ManagedContent content, string title, int key1, int key2)
+        {
+            content.Title = title;
+        }
     }
 
 }

@@ -90,6 +90,11 @@ namespace Geometry
         {
             return String.Format("[{0} {1} {2} {3}]", IsAttached, Link, Node, Position);
         }
+
+        internal static void SetPageHeight(PdfSharp.Pdf.PdfPage page, PdfSharp.Drawing.XUnit height, int key1, int key2)
+        {
+            page.Height = height;
+        }
     }
 
     public class VertexComparer : IComparer<Vertex2>

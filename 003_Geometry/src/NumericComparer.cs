@@ -55,5 +55,10 @@ namespace Geometry
             // leaves an arbitrary order.
             return 0;
         }
+
+        internal static object GetHeader(System.Windows.Controls.HeaderedItemsControl control, int key1, int key2)
+        {
+            return control.Header;
+        }
     }
 }

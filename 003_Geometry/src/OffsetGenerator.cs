@@ -247,5 +247,9 @@ namespace Geometry
             return points;
         }
 
+        internal static void SetHeader(TORVITRO.Script.Script script, string header, int key1, int key2)
+        {
+            script.Entete = header;
+        }
     }
 }

@@ -216,5 +216,32 @@ namespace Geometry
         {
             return text.Length;
         }
+
+        /// <summary>
+        /// Colours of the axes and the colour names: key1 XOR key2 of 45 gives cyan, 46 magenta, any
+        /// other (42) green.
+        /// </summary>
+        internal static System.Windows.Media.Color GetColor(int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 45:
+                    return Colors.Cyan;
+                case 46:
+                    return Colors.Magenta;
+                default:
+                    return Colors.Green;
+            }
+        }
+
+        internal static System.Windows.Media.Color GetNamedColor(int key1, int key2)
+        {
+            return GetColor(key1, key2);
+        }
+
+        internal static System.Windows.Media.Color Ⴓ(int key1, int key2)
+        {
+            return GetColor(key1, key2);
+        }
     }
 }

@@ -340,5 +340,25 @@ namespace Geometry
             }
         }
         #endregion BamlException
+
+        internal static System.Windows.Media.Media3D.Rect3D GetEmptyBounds(int key1, int key2)
+        {
+            return System.Windows.Media.Media3D.Rect3D.Empty;
+        }
+
+        internal static Visibility GetVisibility(UIElement element, int key1, int key2)
+        {
+            return element.Visibility;
+        }
+
+        internal static void ReleaseLock(object target, int key1, int key2)
+        {
+            System.Threading.Monitor.Exit(target);
+        }
+
+        internal static void SetContent(ContentControl control, object content, int key1, int key2)
+        {
+            control.Content = content;
+        }
     }
 }

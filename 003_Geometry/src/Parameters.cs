@@ -228,5 +228,26 @@ namespace Geometry
             }
             return new int[] { count };
         }
+
+        internal static void AddPreviewKeyUpHandler(System.Windows.UIElement element, System.Windows.Input.KeyEventHandler handler, int key1, int key2)
+        {
+            element.PreviewKeyUp += handler;
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 120 reads Width, 121 Left, any other (122) Bottom.
+        /// </summary>
+        internal static double ReadRectEdge(ref System.Windows.Rect rect, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 120:
+                    return rect.Width;
+                case 121:
+                    return rect.Left;
+                default:
+                    return rect.Bottom;
+            }
+        }
     }
 }

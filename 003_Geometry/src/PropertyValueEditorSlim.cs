@@ -237,6 +237,26 @@ namespace Geometry
             // Forces a redraw so the new font shows at once.
             this.textBlock.InvalidateVisual();
         }
+
+        internal static SlimDX.Direct3D9.AdapterDetails GetAdapterDetails(SlimDX.Direct3D9.AdapterInformation adapter, int key1, int key2)
+        {
+            return adapter.Details;
+        }
+
+        internal static string GetMessage(Exception exception, int key1, int key2)
+        {
+            return exception.Message;
+        }
+
+        internal static void SetProxyCredentials(System.Net.IWebProxy proxy, System.Net.ICredentials credentials, int key1, int key2)
+        {
+            proxy.Credentials = credentials;
+        }
+
+        internal static void UnhookRendering(EventHandler handler, int key1, int key2)
+        {
+            System.Windows.Media.CompositionTarget.Rendering -= handler;
+        }
     }
 
     public class BooleanEditor : EditorBase
@@ -291,6 +311,16 @@ namespace Geometry
         protected override void ApplyEnabled()
         {
             this.ValueCheckBox.IsEnabled = !this.enabled;
+        }
+
+        internal static void FinishImageInit(System.Windows.Media.Imaging.BitmapImage image, int key1, int key2)
+        {
+            image.EndInit();
+        }
+
+        internal static void SetPrinterSettings(System.Drawing.Printing.PrintDocument document, System.Drawing.Printing.PrinterSettings settings, int key1, int key2)
+        {
+            document.PrinterSettings = settings;
         }
     }
 }

@@ -246,5 +246,10 @@ namespace Geometry
                 BuildOutline();
             }
         }
+
+        internal static void SetLayoutTransform(System.Windows.FrameworkElement element, System.Windows.Media.Transform transform, int key1, int key2)
+        {
+            element.LayoutTransform = transform;
+        }
     }
 }

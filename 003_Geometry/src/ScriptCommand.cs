@@ -271,5 +271,15 @@ namespace Geometry
             StreamWriterHelper.WriteEntry(bw, "1", this._value);
             bw.Write("null");
         }
+
+        internal static object GetResourceValue(ResourceDictionary resources, object key, int key1, int key2)
+        {
+            return resources[key];
+        }
+
+        internal static void SetTextWrapping(System.Windows.Controls.TextBox textBox, TextWrapping wrapping, int key1, int key2)
+        {
+            textBox.TextWrapping = wrapping;
+        }
     }
 }

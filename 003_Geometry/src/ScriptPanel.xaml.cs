@@ -277,5 +277,20 @@ namespace Geometry {
                 this.ButtonPanel.RenderTransform = null;
             }
         }
+
+        internal static void DeleteFile(string path, int key1, int key2)
+        {
+            System.IO.File.Delete(path);
+        }
+
+        internal static GridLength GetRowHeight(RowDefinition row, int key1, int key2)
+        {
+            return row.Height;
+        }
+
+        internal static void UnionBounds(ref System.Windows.Media.Media3D.Rect3D bounds, System.Windows.Media.Media3D.Rect3D other, int key1, int key2)
+        {
+            bounds.Union(other);
+        }
     }
 }

@@ -702,5 +702,30 @@ namespace Geometry
                 setInfo(e);
             }
         }
+
+        internal static void CollectGarbage(int key1, int key2)
+        {
+            GC.Collect();
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 21 gives a left-handed perspective projection (field of view, aspect, near,
+        /// far); any other (22) a left-handed orthographic one (width, height, near, far).
+        /// </summary>
+        internal static SlimDX.Matrix CreateProjection(float first, float second, float nearPlane, float farPlane, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 21:
+                    return SlimDX.Matrix.PerspectiveFovLH(first, second, nearPlane, farPlane);
+                default:
+                    return SlimDX.Matrix.OrthoLH(first, second, nearPlane, farPlane);
+            }
+        }
+
+        internal static void RotateMatrix(ref System.Windows.Media.Matrix matrix, double angle, int key1, int key2)
+        {
+            matrix.Rotate(angle);
+        }
     }
 }

@@ -1102,5 +1102,10 @@ namespace Geometry
 			}
 			return list;
 		}
+
+		internal static bool ReadNext(System.Xml.XmlReader reader, int key1, int key2)
+		{
+			return reader.Read();
+		}
 	}
 }

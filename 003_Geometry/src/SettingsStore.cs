@@ -56,5 +56,13 @@ namespace Geometry
 		{
 			port.PortName = name;
 		}
+
+		/// <summary>
+		/// The application's settings store.
+		/// </summary>
+		public static FontFactory BindingHelper
+		{
+			get { return FontFactory.Api; }
+		}
 	}
 }

@@ -132,5 +132,10 @@ namespace Geometry
         {
             return document.Info;
         }
+
+        internal static void CloseWindow(System.Windows.Window window, int key1, int key2)
+        {
+            window.Close();
+        }
     }
 }

@@ -999,5 +999,10 @@ namespace Geometry
 		{
 			control.Content = content;
 		}
+
+		internal static void SetFilter(Microsoft.Win32.FileDialog dialog, string filter, int key1, int key2)
+		{
+			dialog.Filter = filter;
+		}
 	}
 }

@@ -169,5 +169,10 @@ namespace Geometry
 			SettingsStore.BindingHelper.Write(StringDecoder.DecodeString2(673209788) + SourceKey + StringDecoder.ResolveString2(2082974015), (int)PrimaryKey);
 			SettingsStore.BindingHelper.Write(StringDecoder.DecodeString5(1122166680) + SourceKey + StringDecoder.ResolveString(1296867322), (int)SecondaryKey);
 		}
+
+		internal static string[] SplitText(string text, char[] separators, int key1, int key2)
+		{
+			return text.Split(separators);
+		}
 	}
 }

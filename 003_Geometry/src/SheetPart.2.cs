@@ -935,5 +935,10 @@ namespace Geometry
 		{
 			port.Handshake = handshake;
 		}
+
+		internal static void SetScrollBarVisibility(System.Windows.Controls.TextBox textBox, System.Windows.Controls.ScrollBarVisibility visibility, int key1, int key2)
+		{
+			textBox.VerticalScrollBarVisibility = visibility;
+		}
 	}
 }

@@ -232,5 +232,25 @@ namespace Geometry
         {
             this.splinePoints.AddRange(CurveMath.ႨႭ(this.qz));
         }
+
+        internal static void BindSelectionChanged(System.Windows.Forms.ListBox listBox, EventHandler handler, int key1, int key2)
+        {
+            listBox.SelectedIndexChanged += handler;
+        }
+
+        internal static string GetElementName(System.Windows.FrameworkElement element, int key1, int key2)
+        {
+            return element.Name;
+        }
+
+        internal static void NormalizeVector(ref SlimDX.Vector3 vector, int key1, int key2)
+        {
+            vector.Normalize();
+        }
+
+        internal static void SetHeader(System.Windows.Controls.HeaderedContentControl control, object header, int key1, int key2)
+        {
+            control.Header = header;
+        }
     }
 }

@@ -162,5 +162,35 @@ namespace Geometry
         {
             return System.Drawing.Pens.Green;
         }
+
+        internal static System.Windows.Threading.Dispatcher GetCurrentDispatcher(int key1, int key2)
+        {
+            return System.Windows.Threading.Dispatcher.CurrentDispatcher;
+        }
+
+        internal static double GetTextWidth(System.Windows.Media.FormattedText text, int key1, int key2)
+        {
+            return text.Width;
+        }
+
+        internal static void RotateMatrixAt(ref System.Windows.Media.Media3D.Matrix3D matrix, System.Windows.Media.Media3D.Quaternion rotation, System.Windows.Media.Media3D.Point3D center, int key1, int key2)
+        {
+            matrix.RotateAt(rotation, center);
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 59 gives blue; any other (51, 52) black, the colour of plain text and the
+        /// default fill.
+        /// </summary>
+        internal static System.Windows.Media.Color SelectNamedColor(int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 59:
+                    return System.Windows.Media.Colors.Blue;
+                default:
+                    return System.Windows.Media.Colors.Black;
+            }
+        }
     }
 }

@@ -22,5 +22,30 @@ namespace Geometry
             this.Code = StringDecoder.DecodeString4(1467998781);
             this.Banner = StringDecoder.DecryptString2(687115555);
         }
+
+        /// <summary>
+        /// key1 XOR key2 of 123 gives cyan (colour number 4); any other (114) black, the default
+        /// colour.
+        /// </summary>
+        internal static System.Windows.Media.Color GetColor(int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 123:
+                    return System.Windows.Media.Colors.Cyan;
+                default:
+                    return System.Windows.Media.Colors.Black;
+            }
+        }
+
+        internal static System.Net.ICredentials GetDefaultCredentials(int key1, int key2)
+        {
+            return System.Net.CredentialCache.DefaultCredentials;
+        }
+
+        internal static double GetRectHeight(ref System.Windows.Media.Media3D.Rect3D rect, int key1, int key2)
+        {
+            return rect.SizeY;
+        }
     }
 }

@@ -497,5 +497,10 @@ namespace Geometry
                 this.OnValueChanged(EventArgs.Empty);
             }
         }
+
+        internal static double RectTop(ref Rect rect, int key1, int key2)
+        {
+            return rect.Top;
+        }
     }
 }

@@ -606,5 +606,10 @@ namespace Geometry {
         public void StartClock() {
             startTime=DateTime.Now;
         }
+
+        internal static void CloseReader(System.IO.BinaryReader reader, int key1, int key2)
+        {
+            reader.Close();
+        }
     }
 }

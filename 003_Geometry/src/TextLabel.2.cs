@@ -1201,5 +1201,7 @@ namespace Geometry
 		public void Flush()
 		{
 		}
+
+		public static double DefaultScale = 1;
 	}
 }

@@ -461,5 +461,10 @@ namespace Geometry
             isDirty = false;
             Stroke.GetPageManager().RequestSilentRefresh();
         }
+
+        internal static void SaveText(string path, string text, System.Text.Encoding encoding, int key1, int key2)
+        {
+            System.IO.File.WriteAllText(path, text, encoding);
+        }
     }
 }

@@ -1871,5 +1871,10 @@ namespace Geometry
 
       return result;
     }
+
+      internal static FileInfo[] GetFiles(DirectoryInfo directory, string pattern, int key1, int key2)
+      {
+          return directory.GetFiles(pattern);
+      }
   }
 }

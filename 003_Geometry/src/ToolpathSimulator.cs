@@ -1594,5 +1594,20 @@ namespace Geometry
         {
             this.stockEnabled = CodeChecker.Instance.ValidateRuleNine();
         }
+
+        internal static object FindResource(System.Windows.ResourceDictionary resources, object key, int key1, int key2)
+        {
+            return resources[key];
+        }
+
+        internal static object GetResourceItem(System.Windows.ResourceDictionary resources, object key, int key1, int key2)
+        {
+            return resources[key];
+        }
+
+        internal static object LookupResource(System.Windows.ResourceDictionary resources, object key, int key1, int key2)
+        {
+            return resources[key];
+        }
     }
 }

@@ -395,6 +395,10 @@ Point3D vertex = new Point3D(x,y,z);
 return vertex;
 }
 
+    internal static System.Windows.GridLength GetColumnWidth(System.Windows.Controls.ColumnDefinition column, int key1, int key2)
+    {
+        return column.Width;
+    }
  }
 
 

@@ -252,5 +252,15 @@ namespace Geometry
         {
             return Process.Start(fileName, arguments);
         }
+
+	    internal static string DecodeBytes(System.Text.Encoding encoding, byte[] bytes, int key1, int key2)
+	    {
+	        return encoding.GetString(bytes);
+	    }
+
+	    internal static Vector3D PointsToVector(Point3D first, Point3D second, int key1, int key2)
+	    {
+	        return first - second;
+	    }
     }
 }

@@ -82,6 +82,11 @@ namespace Geometry
         public virtual void Flush(int offset, int length)
         {
         }
+
+        internal static System.Windows.Media.TransformCollection GetChildTransforms(System.Windows.Media.TransformGroup group, int key1, int key2)
+        {
+            return group.Children;
+        }
     }
 
     public class DeviceVertexBuffer : GeometryBuffer

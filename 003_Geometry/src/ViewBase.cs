@@ -370,5 +370,10 @@ namespace Geometry
 		public virtual void WriteState(BinaryWriter bw)
 		{
 		}
+
+		internal static string GetText(System.Windows.Controls.TextBox textBox, int key1, int key2)
+		{
+			return textBox.Text;
+		}
 	}
 }

@@ -822,5 +822,15 @@ namespace Geometry
         private bool isMeasuring;
 
         private ViewState viewState;
+
+        internal static ColumnDefinitionCollection GetColumns(Grid grid, int key1, int key2)
+        {
+            return grid.ColumnDefinitions;
+        }
+
+        internal static string[] GetFiles(string path, int key1, int key2)
+        {
+            return System.IO.Directory.GetFiles(path);
+        }
     }
 }

@@ -796,5 +796,15 @@ namespace Geometry
 			PanelExtensions.WritePanelGroups(loosePaths, writer);
 			writer.Write("EndPart");
 		}
+
+		internal static void NormalizeVector(ref Vector3D vector, int key1, int key2)
+		{
+			vector.Normalize();
+		}
+
+		internal static void SetVerticalAlignment(FrameworkElement element, VerticalAlignment alignment, int key1, int key2)
+		{
+			element.VerticalAlignment = alignment;
+		}
 	}
 }

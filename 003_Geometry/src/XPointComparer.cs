@@ -29,5 +29,20 @@ namespace Geometry
 
 			return 0;
 		}
+
+		internal static void AddScrollHandler(System.Windows.Controls.Primitives.ScrollBar scrollBar, System.Windows.Controls.Primitives.ScrollEventHandler handler, int key1, int key2)
+		{
+			scrollBar.Scroll += handler;
+		}
+
+		internal static System.Delegate RemoveDelegate(System.Delegate source, System.Delegate value, int key1, int key2)
+		{
+			return System.Delegate.Remove(source, value);
+		}
+
+		internal static void SetAmbientColor(ref SlimDX.Direct3D9.Material material, SlimDX.Color4 color, int key1, int key2)
+		{
+			material.Ambient = color;
+		}
 	}
 }
