@@ -439,7 +439,7 @@ namespace Geometry
 		/// </summary>
 		private void OnTargetsResized(object sender, EntityEventArgs e)
 		{
-			using (List<Shape2>.Enumerator enumerator = e.Entities().GetEnumerator())
+			using (List<Shape2>.Enumerator enumerator = e.Entities.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -461,7 +461,7 @@ namespace Geometry
 		/// </summary>
 		private void OnTargetModified(object sender, EntityEventArgs e)
 		{
-			if (e.Target() == this.firstShape || e.Target() == this.secondShape)
+			if (e.Target == this.firstShape || e.Target == this.secondShape)
 			{
 				this.UnsubscribeAll();
 				if (base.Renderer() != null)
@@ -475,7 +475,7 @@ namespace Geometry
 		{
 			// Handlers are registered per group, so moves of other shapes in the same group arrive
 			// here and are ignored.
-			if (e.Target() != this.firstShape && e.Target() != this.secondShape)
+			if (e.Target != this.firstShape && e.Target != this.secondShape)
 			{
 				return;
 			}
@@ -501,7 +501,7 @@ namespace Geometry
 					}
 					else
 					{
-						Point3D[] array = new Line2(this.lineStart, this.lineEnd).IntersectCircle(this.firstShape.Points2()[0], ((RoundHandle)this.firstShape).get_Radius());
+						Point3D[] array = new Line2(this.lineStart, this.lineEnd).IntersectCircle(this.firstShape.Points2()[0], ((RoundHandle)this.firstShape).Radius);
 						// With no intersection the line is left unchanged.
 						if (array.Length > 0)
 						{
@@ -705,8 +705,8 @@ namespace Geometry
 			if (recompute)
 			{
 				// The diameter runs through the centre at angle, from +radius to -radius.
-				this.lineStart = PointMath.Polar(handle.get_Center(), this.angle, handle.get_Radius());
-				this.lineEnd = PointMath.Polar(handle.get_Center(), this.angle, -handle.get_Radius());
+				this.lineStart = PointMath.Polar(handle.Center, this.angle, handle.Radius);
+				this.lineEnd = PointMath.Polar(handle.Center, this.angle, -handle.Radius);
 			}
 			// Ten vertices in this order: dimension line (0-1), first arrow (2-4), second arrow
 			// (5-7), leader (8-9). UpdateLayout draws one line at 0, two triangles at 2 and one
@@ -723,13 +723,13 @@ namespace Geometry
 			// replaces prefix and text regardless of autoText and puts the label at the centre.
 			if (this.autoText)
 			{
-				double diameter = handle.get_Radius() * 2.0;
+				double diameter = handle.Radius * 2.0;
 				this.text = RectangleShape.FormatDouble(ref diameter, this.prefix, 651, 719);
 			}
 			if (recompute)
 			{
 				this.prefix = StringDecoder.DecryptString(65597288);
-				double diameter2 = handle.get_Radius() * 2.0;
+				double diameter2 = handle.Radius * 2.0;
 				this.text = RectangleShape.FormatDouble(ref diameter2, this.prefix, 193, 133);
 				this.textPosition = PointMath.Midpoint(this.lineStart, this.lineEnd);
 			}
@@ -1475,9 +1475,9 @@ namespace Geometry
 						// The diameter turns to point at the pointer, and the label is
 						// re-projected onto the new line.
 						RoundHandle handle = (RoundHandle)this.firstShape;
-						this.angle = PointMath.Angle(point, handle.get_Center());
-						this.lineStart = PointMath.Polar(handle.get_Center(), this.angle, handle.get_Radius());
-						this.lineEnd = PointMath.Polar(handle.get_Center(), this.angle, -handle.get_Radius());
+						this.angle = PointMath.Angle(point, handle.Center);
+						this.lineStart = PointMath.Polar(handle.Center, this.angle, handle.Radius);
+						this.lineEnd = PointMath.Polar(handle.Center, this.angle, -handle.Radius);
 						this.textPosition = new Line2(this.lineStart, this.lineEnd).ProjectPoint(this.textPosition);
 					}
 				}
@@ -1756,9 +1756,9 @@ namespace Geometry
 				else if (this.firstShape.Layout() == ShapeKind.LINE_TG)
 				{
 					RoundHandle handle = (RoundHandle)this.firstShape;
-					this.angle = PointMath.Angle(point, handle.get_Center());
-					this.lineStart = PointMath.Polar(handle.get_Center(), this.angle, handle.get_Radius());
-					this.lineEnd = PointMath.Polar(handle.get_Center(), this.angle, -handle.get_Radius());
+					this.angle = PointMath.Angle(point, handle.Center);
+					this.lineStart = PointMath.Polar(handle.Center, this.angle, handle.Radius);
+					this.lineEnd = PointMath.Polar(handle.Center, this.angle, -handle.Radius);
 				}
 				else if (this.firstShape.Layout() == ShapeKind.LINE_PG)
 				{

@@ -106,7 +106,7 @@ namespace Geometry
 		{
 			get
 			{
-				return base.Settings;
+				return base.Settings();
 			}
 			set
 			{
@@ -117,7 +117,7 @@ namespace Geometry
 				pathBuffer = default(BufferSlot);
 				arrowBuffer = default(BufferSlot);
 				IsInitialized = true;
-				base.Settings = value;
+				base.Settings(value);
 				RefreshIfNeeded();
 			}
 		}

@@ -185,9 +185,9 @@ namespace Geometry
             foreach (var group in groups)
             {
                 // Each slab group takes a colour from the renderer before it is committed.
-                group.Color = GetRenderer().GetColor();
+                group.Color(GetRenderer().GetColor());
                 group.Commit();
-                group.Renderer = GetRenderer();
+                group.Renderer(GetRenderer());
             }
             OnInvalidate();
             return groups;

@@ -38,7 +38,7 @@ public partial class AssimpModel : LayoutBase
             Point3D[] array = face.Subdivide(point, vector3d, PointMath.Length(vector3d), true);
             // A face contributes a segment only when it has sub-faces. The segment runs between
             // the first two points returned by Subdivide.
-            if (face.SubFacesA() != null && face.SubFacesA().Length > 0)
+            if (face.SubFacesA != null && face.SubFacesA.Length > 0)
             {
                 path.Add(new Arc2(array[0], array[1], null));
             }

@@ -946,7 +946,7 @@ namespace Geometry
 			// Items whose colour differs from the layer tint are marked not ready.
 			if (currentColor != group.GetTint())
 			{
-				item.IsReady = false;
+				item.IsReady(false);
 			}
 			// Single-point items are kept only for the four types listed. Other one-point shapes
 			// are discarded.

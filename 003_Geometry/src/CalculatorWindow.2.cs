@@ -156,7 +156,7 @@ namespace Geometry
                 // convert falls back to 0.
                 double value = ValueConverter.ToDouble(TextRendererBase.ReplaceText(SimulatedPortB.GetTextBoxText(this.RateInput, 514, 609), StringDecoder.DecodeString2(417595511), StringDecoder.DecodeText(1401822872), 954, 969), 0d);
                 // The cast gives null if the active renderer is not a SurfacePlot.
-                SurfacePlot plot = this.controller.get_Renderer() as SurfacePlot;
+                SurfacePlot plot = this.controller.Renderer as SurfacePlot;
                 // Slot 0 of the plot's data source holds the rate. Slots 1 and 2 are set by the
                 // start and end boxes.
                 plot.DataSource().SetComponent(0, value);
@@ -183,7 +183,7 @@ namespace Geometry
             try
             {
                 double value = ValueConverter.ToDouble(TextRendererBase.ReplaceText(SimulatedPortB.GetTextBoxText(this.StartInput, 786, 881), StringDecoder.DecodeString3(1596659436), StringDecoder.DecodeString(1390533478), 846, 829), 0d);
-                SurfacePlot plot = this.controller.get_Renderer() as SurfacePlot;
+                SurfacePlot plot = this.controller.Renderer as SurfacePlot;
                 // Slot 1 is the start value.
                 plot.DataSource().SetComponent(1, value);
             }
@@ -206,7 +206,7 @@ namespace Geometry
             try
             {
                 double value = ValueConverter.ToDouble(TextRendererBase.ReplaceText(SimulatedPortB.GetTextBoxText(this.EndInput, 775, 868), StringDecoder.DecryptString4(1188681648), StringDecoder.DecryptString2(920046649), 720, 675), 0d);
-                SurfacePlot plot = this.controller.get_Renderer() as SurfacePlot;
+                SurfacePlot plot = this.controller.Renderer as SurfacePlot;
                 // Slot 2 is the end value.
                 plot.DataSource().SetComponent(2, value);
             }

@@ -70,15 +70,15 @@ namespace Geometry
                 axisLineX.ValidateBounds();
                 axisLineY.ValidateBounds();
             }
-            if (selection.get_IsEnabled())
+            if (selection.IsEnabled)
             {
                 // Merging is always allowed for a single selection. With several items it depends
                 // on isDirty2, and only while Control is held. In every other case merging is off.
-                if (selection.get_Selected().Count == 1)
+                if (selection.Selected.Count == 1)
                 {
                     PathNode.AllowMerge = true;
                 }
-                else if (selection.get_Selected().Count > 1 && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
+                else if (selection.Selected.Count > 1 && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
                     PathNode.AllowMerge = this.isDirty2;
                 }
@@ -86,11 +86,11 @@ namespace Geometry
                 {
                     PathNode.AllowMerge = false;
                 }
-                selection.get_Parts().Update();
+                selection.Parts.Update();
                 // Parts are updated before any merge, so a merge works on the current part state.
                 if (PathNode.AllowMerge)
                 {
-                    selection.get_Parts().Merge();
+                    selection.Parts.Merge();
                 }
             }
             if (hoveredSeries != null)
@@ -117,7 +117,7 @@ namespace Geometry
             }
             if (activeTool2 != null)
             {
-                activeTool2.AddColoredPoint(cameraPosition, selection.get_ActiveChild().GetColor(), activeNode);
+                activeTool2.AddColoredPoint(cameraPosition, selection.ActiveChild.GetColor(), activeNode);
             }
             // The Polyline and Curve checks each fetch the active tool again, so the second check
             // sees the tool as it stands after any Complete call in the first.
@@ -235,7 +235,7 @@ namespace Geometry
             else if (activeTool2.GetPointCount() == -1 && activeTool2.GetPoints().Count > 1)
             {
                 selection.SuspendUpdates();
-                List<PathNode> list = activeTool2.SplitStroke(selection.get_ActiveChild());
+                List<PathNode> list = activeTool2.SplitStroke(selection.ActiveChild);
                 activeItem2 = list.Last<PathNode>();
                 activeTool2.Reset();
             }
@@ -264,14 +264,14 @@ namespace Geometry
             previousSegment.Reset();
             isMultiSelect = false;
             isPanning = false;
-            historyLog.set_Active(false);
+            historyLog.Active = false;
             Clock2.Restart();
         }
         public void OnMouseWheelZoom(object sender, MouseWheelEventArgs e)
         {
             // Unlike the button handlers, the wheel handler checks whether the selection is
             // highlighted, not the document.
-            if ((!this.Notify) || selection.get_IsHighlighted())
+            if ((!this.Notify) || selection.IsHighlighted)
             {
                 return;
             }

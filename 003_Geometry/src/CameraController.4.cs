@@ -8,7 +8,7 @@ namespace Geometry
         /// </summary>
         private void CollectNodes(CompositeShape shape)
         {
-            foreach (PathNode pathNode in shape.IsInitialized())
+            foreach (PathNode pathNode in shape.IsInitialized)
             {
                 if (pathNode.GetAnchor() == ShapeKind.INSERT)
                 {

@@ -402,7 +402,7 @@ namespace Geometry
 					// index keeps its old value.
 					for(int i=0;i<ToolLibrary.Instance.Count;i++)
 					{
-						if(ToolLibrary.Instance[i].get_Offset()==key)
+						if(ToolLibrary.Instance[i].Offset==key)
 						{
 							index=i;
 							break;
@@ -418,11 +418,11 @@ namespace Geometry
 							if(ToolLibrary.Instance[index] is MillTool)
 							{
 								MillTool tool=(MillTool)ToolLibrary.Instance[index];
-								panAngle=((CamOperation)tool).get_Overlap();
+								panAngle=((CamOperation)tool).Overlap;
 								zoomLevel=tool.get_Width();
-								this.offsetX=((CamOperation)tool).get_Diameter();
-								duration=((CamOperation)tool).get_Clearance();
-								enabled=((CamOperation)tool).get_Thickness();
+								this.offsetX=((CamOperation)tool).Diameter;
+								duration=((CamOperation)tool).Clearance;
+								enabled=((CamOperation)tool).Thickness;
 							}
 						}
 					}
@@ -528,7 +528,7 @@ namespace Geometry
 						names[0]=this.key;
 						
 						for(int i=0;i<ToolLibrary.Instance.Count;i++)
-							names[i+1]=ToolLibrary.Instance[i].get_Offset();
+							names[i+1]=ToolLibrary.Instance[i].Offset;
 						
 						return names;
 					}
@@ -757,7 +757,7 @@ namespace Geometry
 						
 						// A tool whose name already exists in the library is not added, so the
 						// library's existing entry wins over the file's copy.
-						if(ToolLibrary.Instance.FindByName(((CamOperation)tool).get_Offset())==null)
+						if(ToolLibrary.Instance.FindByName(((CamOperation)tool).Offset)==null)
 							ToolLibrary.Instance.Add(tool);
 					}
 				}
@@ -802,7 +802,7 @@ namespace Geometry
 			if(ToolLibrary.Instance.FindByName(key)!=null)
 			{
 				writer.Write(StringDecoder.ResolveString2(2082973842));
-				writer.Write((int)ToolLibrary.Instance.FindByName(key).get_Tolerance());
+				writer.Write((int)ToolLibrary.Instance.FindByName(key).Tolerance);
 				ToolLibrary.Instance.FindByName(key).Write(writer);
 			}
 
@@ -862,17 +862,17 @@ namespace Geometry
 			
 			tool.Load(path);
 			
-			if(((CamOperation)tool).get_Offset()!=null)
+			if(((CamOperation)tool).Offset!=null)
 			{
-				if(((CamOperation)tool).get_Offset()!=StringDecoder.DecryptString(65597238))
+				if(((CamOperation)tool).Offset!=StringDecoder.DecryptString(65597238))
 				{
 					// An existing library tool with the same name is kept, but the key and index
 					// are still taken from the file's tool.
-					if(ToolLibrary.Instance.FindByName(((CamOperation)tool).get_Offset())==null)
+					if(ToolLibrary.Instance.FindByName(((CamOperation)tool).Offset)==null)
 						ToolLibrary.Instance.Add(tool);
 					
-					key = ((CamOperation)tool).get_Offset();
-					index = ((CamOperation)tool).get_Width();
+					key = ((CamOperation)tool).Offset;
+					index = ((CamOperation)tool).Width;
 				}
 			}
 		}

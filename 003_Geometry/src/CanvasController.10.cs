@@ -45,10 +45,10 @@ namespace Geometry
                     {
                         // The canvas settings are applied to the source shape before it is cloned,
                         // so the copy carries them too.
-                        shape.Settings = canvasModel.GetSettings();
+                        shape.Settings(canvasModel.GetSettings());
                         Shape2 copy = (Shape2)shape.Clone();
                         copy.Reset(cursorPosition3D, true);
-                        copy.Renderer = targetGroup;
+                        copy.Renderer(targetGroup);
                         copy.Commit();
                         pastedShapes.Add(copy);
                     }
@@ -63,7 +63,7 @@ namespace Geometry
                 {
                     foreach (Shape2 shape in group)
                     {
-                        shape.Settings = canvasModel.GetSettings();
+                        shape.Settings(canvasModel.GetSettings());
                         Shape2 copy = (Shape2)shape.Clone();
                         copy.Reset(cursorPosition3D, true);
                         composite.NeedsRedraw().Add(copy);
@@ -74,7 +74,7 @@ namespace Geometry
                 // The composite is committed before it is moved to the cursor, and it is rendered
                 // in the current group rather than any source group.
                 composite.SetPosition(cursorPosition3D);
-                composite.Renderer = canvasModel.GetCurrentGroup();
+                composite.Renderer(canvasModel.GetCurrentGroup());
                 pastedShapes.Add(composite);
             }
 

@@ -164,7 +164,7 @@ namespace Geometry
 		{
 			// The base setter runs first, then the layout is subscribed. The value must be a
 			// LayoutState, or the cast throws.
-			base.set_Target(value);
+			base.Target = value;
 			this.SubscribePageModel((LayoutState)value);
 		}
 
@@ -273,12 +273,12 @@ namespace Geometry
 			// Integer settings are read with GetInt, and doubles with GetDouble. The same keys are
 			// written back from the matching fields in PublishState.
 			this.lastGridStep = FontFactory.Api.GetInt("WidthFindMeLaserPointer", 4);
-			this.reportSource.set_ZIndex(FontFactory.Api.GetInt("MarkerColorPointer", 2));
-			this.reportSource.set_Column(FontFactory.Api.GetInt("TextColorPointer", 2));
-			this.reportSource.set_Width(FontFactory.Api.GetDouble("InformationFontSize", 10.0));
-			this.reportSource.set_Height(FontFactory.Api.GetDouble("ToolpathFontSize", 10.0));
-			this.ColorHolder.set_BaseColor(FontFactory.Api.GetColor("Shell_text_line_color", DrawingImporter.MakeColor(170, 170, 170, 405, 481)));
-			this.ColorHolder.set_HighlightColor(FontFactory.Api.GetColor("Shell_background_color_2", Color.FromRgb(200, 200, 200)));
+			this.reportSource.ZIndex = FontFactory.Api.GetInt("MarkerColorPointer", 2);
+			this.reportSource.Column = FontFactory.Api.GetInt("TextColorPointer", 2);
+			this.reportSource.Width = FontFactory.Api.GetDouble("InformationFontSize", 10.0);
+			this.reportSource.Height = FontFactory.Api.GetDouble("ToolpathFontSize", 10.0);
+			this.ColorHolder.BaseColor = FontFactory.Api.GetColor("Shell_text_line_color", DrawingImporter.MakeColor(170, 170, 170, 405, 481));
+			this.ColorHolder.HighlightColor = FontFactory.Api.GetColor("Shell_background_color_2", Color.FromRgb(200, 200, 200));
 			this.isInitialized = FontFactory.Api.GetBool("ShowFindMePointer", true);
 			this.isHovering = FontFactory.Api.GetBool("ShowJogPointer", true);
 		}
@@ -302,10 +302,10 @@ namespace Geometry
 			FontFactory.Api.SetValue("WidthFindMeLaserPointer", this.lastGridStep);
 			FontFactory.Api.SetValue("MarkerColorPointer", this.reportSource.IsReady());
 			FontFactory.Api.SetValue("TextColorPointer", this.reportSource.IsFrozen());
-			FontFactory.Api.SetValue("InformationFontSize", this.reportSource.get_Width());
-			FontFactory.Api.SetValue("ToolpathFontSize", this.reportSource.get_Height());
-			FontFactory.Api.SetValue("Shell_text_line_color", this.ColorHolder.get_BaseColor());
-			FontFactory.Api.SetValue("Shell_background_color_2", this.ColorHolder.get_HighlightColor());
+			FontFactory.Api.SetValue("InformationFontSize", this.reportSource.Width);
+			FontFactory.Api.SetValue("ToolpathFontSize", this.reportSource.Height);
+			FontFactory.Api.SetValue("Shell_text_line_color", this.ColorHolder.BaseColor);
+			FontFactory.Api.SetValue("Shell_background_color_2", this.ColorHolder.HighlightColor);
 			FontFactory.Api.SetValue("ShowFindMePointer", this.isInitialized);
 			FontFactory.Api.SetValue("ShowJogPointer", this.isHovering);
 		}
@@ -328,13 +328,13 @@ namespace Geometry
 			this.ConfigureAxes();
 			this.Display.AddClosed(new EventHandler(this.OnHostTick));
 			this.Display.SetCamera(this.Model = new PlotView(this.Display));
-			this.Display.Camera().add_Scrolled(new EventHandler(this.UpdateActionBar));
-			this.Display.Camera().add_Zoomed(new EventHandler(this.HandleActionBarChanged));
-			this.Model.set_Origin(this.viewportBounds);
-			this.Model.set_Zoom(this.viewportScale);
+			this.Display.Camera().Scrolled += new EventHandler(this.UpdateActionBar);
+			this.Display.Camera().Zoomed += new EventHandler(this.HandleActionBarChanged);
+			this.Model.Origin = this.viewportBounds;
+			this.Model.Zoom = this.viewportScale;
 			this.ColorHolder = new GridRenderer(this.Display);
-			this.ColorHolder.set_BaseColor(DrawingImporter.MakeColor(170, 170, 170, 479, 427));
-			this.ColorHolder.set_HighlightColor(DrawingImporter.MakeColor(200, 200, 200, 40, 92));
+			this.ColorHolder.BaseColor = DrawingImporter.MakeColor(170, 170, 170, 479, 427);
+			this.ColorHolder.HighlightColor = DrawingImporter.MakeColor(200, 200, 200, 40, 92);
 			this.ColorHolder.BuildVertices();
 			// PointerStart feeds every editing tool below, and PointerEnd is handed to the
 			// palette. Each is capped at 512 vertices.
@@ -434,12 +434,12 @@ namespace Geometry
 				// The camera origin and zoom are saved before teardown so that the next
 				// BuildVisuals restores them through set_Origin and set_Zoom. On the first build
 				// they are the constructor's defaults: zero origin and zoom 1.0.
-				this.viewportBounds = this.Display.Camera().get_Origin();
-				this.viewportScale = this.Display.Camera().get_Zoom();
+				this.viewportBounds = this.Display.Camera().Origin;
+				this.viewportScale = this.Display.Camera().Zoom;
 				// A new delegate built from the same instance and method is equal to the one added
 				// in BuildVisuals, so this removal detaches the original handler.
-				this.Display.Camera().remove_Scrolled(new EventHandler(this.UpdateActionBar));
-				this.Display.Camera().remove_Zoomed(new EventHandler(this.HandleActionBarChanged));
+				this.Display.Camera().Scrolled -= new EventHandler(this.UpdateActionBar);
+				this.Display.Camera().Zoomed -= new EventHandler(this.HandleActionBarChanged);
 				ResizeAdorner.ClearSharedGroup();
 				LineAdorner.ClearCache();
 				ShapeVisual.ResetAll();
@@ -556,7 +556,7 @@ namespace Geometry
 				ShapeVisual.ResetAll();
 				foreach (PrintSettings current in this.canvasModel.GetStyles())
 				{
-					current.Source(this.anchor);
+					current.Source = this.anchor;
 				}
 				this.RaiseQuietly();
 			}

@@ -166,7 +166,7 @@ public partial class ColorSchemeUpdater : SketchElement {
 
                                     foreach (MeshFace face in edgeGrid[column][row]) {
                                         System.Windows.Rect faceBounds;
-                                        faceBounds = face.Bounds2D();
+                                        faceBounds = face.Bounds2D;
                                         // Faces whose 2D bounds have an edge exactly on the
                                         // contact's X or Y are skipped. Only faces that strictly
                                         // enclose the point can supply a height.
@@ -187,7 +187,7 @@ public partial class ColorSchemeUpdater : SketchElement {
                                         } // if
 
                                         System.Windows.Rect testBounds;
-                                        testBounds = face.Bounds2D();
+                                        testBounds = face.Bounds2D;
                                         if (!SelectionWindow.RectContains(ref testBounds, CoordinateReader.ReadX(ref contact, 61, 90), MainWindow.ReadPointY(ref contact, 892, 850), 112, 88)) {
                                             continue;
                                         } // if

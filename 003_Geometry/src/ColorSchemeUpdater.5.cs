@@ -164,7 +164,7 @@ namespace Geometry
 
                                 foreach (MeshFace face in edgeGrid[column][row])
                                 {
-                                    face.IsVisible(false);
+                                    face.IsVisible = false;
                                 }
                             }
                         }
@@ -177,7 +177,7 @@ namespace Geometry
                                 {
                                     foreach (MeshFace face in edgeGrid[column][row])
                                     {
-                                        if (face.IsVisible())
+                                        if (face.IsVisible)
                                             continue;
 
                                         // Intersects takes the probe by ref and may raise it. For
@@ -190,12 +190,12 @@ namespace Geometry
 
                                             if (flat)
                                             {
-                                                probe.WriteX(face.VertexA().Z);
+                                                probe.WriteX(face.VertexA.Z);
                                                 break;
                                             }
                                         }
 
-                                        face.IsVisible(true);
+                                        face.IsVisible = true;
                                     }
                                 }
 

@@ -49,48 +49,48 @@ namespace Geometry
 
         public override double Zoom
         {
-            get { return base.Zoom; }
+            get { return base.Zoom(); }
             // Members are updated before the group, so they already hold the new value when the
             // base setter runs.
             set
             {
                 foreach (Shape2 child in this.children)
-                    child.Zoom = value;
-                base.Zoom = value;
+                    child.Zoom(value);
+                base.Zoom(value);
             }
         }
 
         public override Section2 Interpolation
         {
-            get { return base.Interpolation; }
+            get { return base.Interpolation(); }
             set
             {
                 foreach (Shape2 child in this.children)
-                    child.Interpolation = value;
-                base.Interpolation = value;
+                    child.Interpolation(value);
+                base.Interpolation(value);
             }
         }
 
         public override GeometryManager Settings
         {
-            get { return base.Settings; }
+            get { return base.Settings(); }
             set
             {
                 foreach (Shape2 child in this.children)
-                    child.Settings = value;
-                base.Settings = value;
+                    child.Settings(value);
+                base.Settings(value);
             }
         }
 
         public override bool IsVisible
         {
-            get { return base.IsVisible; }
+            get { return base.IsVisible(); }
             // Here the group is updated before its members, the reverse of the other setters.
             set
             {
-                base.IsVisible = value;
+                base.IsVisible(value);
                 foreach (Shape2 child in this.children)
-                    child.IsVisible = value;
+                    child.IsVisible(value);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Geometry
                     this.IsSelected = (bool)value;
                     // Selection may change the fill colour, which the renderer supplies.
                     if (this.Renderer != null)
-                        this.FillColor2 = this.Renderer.GetColor();
+                        this.FillColor2 = this.Renderer().GetColor();
                     if (this.Enabled)
                     {
                         this.OnChanged(EventArgs.Empty);
@@ -184,7 +184,7 @@ namespace Geometry
                         this.FillColor2 = DelegateRemover.Ⴄ(value);
                         foreach (Shape2 child in this.children)
                         {
-                            child.Color = this.FillColor2;
+                            child.Color(this.FillColor2);
                         }
                         if (this.Enabled)
                         {
@@ -541,7 +541,7 @@ namespace Geometry
             {
                 foreach (Shape2 child in this.children)
                 {
-                    child.Color = this.FillColor;
+                    child.Color(this.FillColor);
                 }
             }
         }
@@ -773,7 +773,7 @@ namespace Geometry
                 Rect bounds = new Rect();
                 if (this.children.Count > 0)
                 {
-                    bounds = this.children[0].ComputeBounds2;
+                    bounds = this.children[0].ComputeBounds2();
                     for (int i = 1; i < this.children.Count; i++)
                         bounds = Rect.Union(bounds, this.children[i].ComputeBounds2);
                 }

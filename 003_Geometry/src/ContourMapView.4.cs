@@ -112,7 +112,7 @@ namespace Geometry
                             // be listed in several cells.
                             if (!g.GetCellMask()[dx][dy]) flat = false;
                             if (edgeGrid[dx] == null || edgeGrid[dx][dy] == null) continue;
-                            foreach (var face in edgeGrid[dx][dy]) face.IsVisible(false);
+                            foreach (var face in edgeGrid[dx][dy]) face.IsVisible = false;
                         }
 
                     for (var gx = minX; gx < maxX; gx++)
@@ -122,7 +122,7 @@ namespace Geometry
                             if (edgeGrid[gx] != null && edgeGrid[gx][gy] != null)
                                 foreach (var face in edgeGrid[gx][gy])
                                 {
-                                    if (face.IsVisible()) continue;
+                                    if (face.IsVisible) continue;
                                     // A collision moves the cutter box. For a flat cutter over
                                     // fully masked cells the first hit settles the depth from the
                                     // face's first vertex and ends the search.
@@ -131,14 +131,14 @@ namespace Geometry
                                         hit = true;
                                         if (flat)
                                         {
-                                            var vertex = face.VertexA();
+                                            var vertex = face.VertexA;
                                             s.WriteX(ArcShape3.ExtractZ(ref vertex, 548, 581));
                                             break;
                                         }
                                     }
                                     // Faces tested without an early exit are marked so that
                                     // neighbouring cells skip them.
-                                    face.IsVisible(true);
+                                    face.IsVisible = true;
                                 }
 
                             // Progress is reported and pending events are pumped at most about

@@ -79,7 +79,7 @@ namespace Geometry
             {
                 foreach (var item2 in item)
                 {
-                    item2.IsSplit(false);
+                    item2.IsSplit = false;
                 }
             }
 

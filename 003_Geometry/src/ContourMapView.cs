@@ -128,13 +128,13 @@ namespace Geometry
         {
             get
             {
-                return base.Material2;
+                return base.Material2();
             }
             // The new scene is passed on to every voxel grid that exists, so grids built before
             // the assignment follow the change.
             set
             {
-                base.Material2 = value;
+                base.Material2(value);
                 foreach (VoxelGrid grid in this.Strokes)
                 {
                     grid.SetScene(value);

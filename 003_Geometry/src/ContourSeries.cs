@@ -90,7 +90,7 @@ namespace Geometry
         }
         public override GeometryManager Material2
         {
-            get { return base.Material2; }
+            get { return base.Material2(); }
             set { base.Material2 = value; }
         }
         protected override SketchElement CreateInstance()
@@ -383,7 +383,7 @@ namespace Geometry
                 {
                     // The layer height is recovered from the first point of the first contour, so
                     // every stored contour layer must be non-empty.
-                    Point3D start = contours[0][0].StartPoint();
+                    Point3D start = contours[0][0].StartPoint;
                     double layerZ = ArcShape3.ExtractZ(ref start, 264, 361);
                     PanelExtensions.ScaleAll(contours, 0);
                     DockLayout layout = new DockLayout();
@@ -588,7 +588,7 @@ namespace Geometry
             {
                 // Normalizes every line to run left to right before rows are formed, so that a row
                 // reversal below yields a consistent right-to-left pass.
-                if (path[0].StartPoint().X > path[path.Count - 1].EndPoint().X)
+                if (path[0].StartPoint.X > path[path.Count - 1].EndPoint.X)
                 {
                     path.ReverseSegments(true);
                 }
@@ -616,7 +616,7 @@ namespace Geometry
                     // Rows are found by grouping consecutive lines whose start Y lies within
                     // CurveMath.Tolerance of the row's first line. This relies on the Y sort
                     // above: the scan stops at the first line outside the tolerance.
-                    if (Math.Abs(remaining[index][0].StartPoint().Y - firstPath[0].StartPoint().Y) < CurveMath.Tolerance)
+                    if (Math.Abs(remaining[index][0].StartPoint.Y - firstPath[0].StartPoint.Y) < CurveMath.Tolerance)
                     {
                         row.Add(remaining[index]);
                         // Decrement then increment leaves the index unchanged, so the next line is
@@ -650,7 +650,7 @@ namespace Geometry
             List<SegmentPath> remaining = new List<SegmentPath>(paths);
             foreach (SegmentPath path in remaining)
             {
-                if (path[0].StartPoint().Y > path[path.Count - 1].EndPoint().Y)
+                if (path[0].StartPoint.Y > path[path.Count - 1].EndPoint.Y)
                 {
                     path.ReverseSegments(true);
                 }
@@ -675,7 +675,7 @@ namespace Geometry
                         break;
                     // Columns group consecutive lines whose start X lies within
                     // CurveMath.Tolerance of the column's first line.
-                    if (Math.Abs(remaining[index][0].StartPoint().X - firstPath[0].StartPoint().X) < CurveMath.Tolerance)
+                    if (Math.Abs(remaining[index][0].StartPoint.X - firstPath[0].StartPoint.X) < CurveMath.Tolerance)
                     {
                         column.Add(remaining[index]);
                         remaining.RemoveAt(index--);

@@ -231,7 +231,7 @@ namespace Geometry
 										bool found = false;
 										foreach (MeshFace face in pendingSegments[column][row])
 											{
-											Rect faceBounds = face.Bounds2D();
+											Rect faceBounds = face.Bounds2D;
 											// Probes lying exactly on a face's bounding edge are
 											// skipped so a shared boundary is not counted twice.
 											if (CoordinateReader.ReadX(ref probe, 535, 624) == FolderNode.ReadRectEdge(ref faceBounds, 169, 235))
@@ -250,7 +250,7 @@ namespace Geometry
 												{
 												continue;
 												}
-											Rect containBounds = face.Bounds2D();
+											Rect containBounds = face.Bounds2D;
 											if (!SelectionWindow.RectContains(ref containBounds, CoordinateReader.ReadX(ref probe, 732, 699), MainWindow.ReadPointY(ref probe, 629, 603), 635, 595))
 												{
 												continue;
@@ -263,14 +263,14 @@ namespace Geometry
 											// Hits on any triangle edge are discarded, which
 											// leaves edge hits to a neighbouring face's interior.
 											bool onEdge = false;
-											Arc2 edge = new Arc2(face.VertexA(), face.VertexB(), null);
+											Arc2 edge = new Arc2(face.VertexA, face.VertexB, null);
 											if (edge.ContainsPoint(hitPoint))
 												{
 												onEdge = true;
 												}
 											if (!onEdge)
 												{
-												edge = new Arc2(face.VertexB(), face.VertexC(), null);
+												edge = new Arc2(face.VertexB, face.VertexC, null);
 												if (edge.ContainsPoint(hitPoint))
 													{
 													onEdge = true;
@@ -278,7 +278,7 @@ namespace Geometry
 												}
 											if (!onEdge)
 												{
-												edge = new Arc2(face.VertexA(), face.VertexC(), null);
+												edge = new Arc2(face.VertexA, face.VertexC, null);
 												if (edge.ContainsPoint(hitPoint))
 													{
 													onEdge = true;

@@ -214,7 +214,7 @@ namespace Geometry {
                                 // face only once per sample, however many cells share it.
                                 if (pendingSegments[column] != null && pendingSegments[column][row] != null) {
                                     foreach (var face in pendingSegments[column][row]) {
-                                        face.IsVisible(false);
+                                        face.IsVisible = false;
                                     }
                                 }
                             }
@@ -224,7 +224,7 @@ namespace Geometry {
                             for (int row = minRow; row < maxRow; row++) {
                                 if (pendingSegments[column] != null && pendingSegments[column][row] != null) {
                                     foreach (var face in pendingSegments[column][row]) {
-                                        if (face.IsVisible()) {
+                                        if (face.IsVisible) {
                                             continue;
                                         }
 
@@ -232,16 +232,16 @@ namespace Geometry {
                                         // from its first vertex and ends the search for this
                                         // sample. Otherwise every face is tested, so the probe can
                                         // settle against all of them.
-                                        if (Options.Tool().Touches(ref probe, face)) {
+                                        if (Options.Tool.Touches(ref probe, face)) {
                                             hit = true;
                                             if (flatCut) {
-                                                point = face.VertexA();
+                                                point = face.VertexA;
                                                 probe.WriteX(ArcShape3.ExtractZ(ref point, 176, 209));
                                                 break;
                                             }
                                         }
 
-                                        face.IsVisible(true);
+                                        face.IsVisible = true;
                                     }
                                 }
 

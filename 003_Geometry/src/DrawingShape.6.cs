@@ -328,7 +328,7 @@ namespace Geometry
 			foreach(RenderBatch batch in grid.GetBlocks())
 			{
 				foreach (MeshFace face in batch)
-					face.IsSplit(false);
+					face.IsSplit = false;
 			}
 			
 			grid.RebuildSurfaces(true);

@@ -211,13 +211,13 @@ namespace Geometry
                 bool largeThanCutoff = false;
                 foreach (Arc2 segment in suppliedObj)
                 {
-                    Point3D start = segment.get_StartPoint();
+                    Point3D start = segment.StartPoint;
                     if (ArcShape3.ExtractZ(ref start, 450, 419) <= totalDrillDepth)
                         largeThanCutoff = true;
                 }
                 // The loop checks only start points, so the final end point is tested separately.
                 // This also requires the path to hold at least one segment.
-                Point3D end = suppliedObj[suppliedObj.Count - 1].get_EndPoint();
+                Point3D end = suppliedObj[suppliedObj.Count - 1].EndPoint;
                 if (ArcShape3.ExtractZ(ref end, 1011, 914) <= totalDrillDepth)
                     largeThanCutoff = true;
 

@@ -243,7 +243,7 @@ namespace Geometry
         {
             get
             {
-                return base.Settings;
+                return base.Settings();
             }
             // Changing the manager discards the renderer, so the next rebuild creates a new one
             // from the new context's device.
@@ -254,7 +254,7 @@ namespace Geometry
                     this.textRenderer.Dispose();
                 }
                 this.textRenderer = null;
-                base.Settings = value;
+                base.Settings(value);
             }
         }
 
@@ -294,7 +294,7 @@ namespace Geometry
         {
             if (this.pathId != -1)
             {
-                Shape2 shape = this.Renderer.FindElementById(this.pathId, true);
+                Shape2 shape = this.Renderer().FindElementById(this.pathId, true);
                 if (shape != null)
                 {
                     this.SetPath(shape);
@@ -904,7 +904,7 @@ namespace Geometry
                     this.IsSelected = (bool)value;
                     if (this.Renderer != null)
                     {
-                        this.FillColor2 = this.Renderer.GetColor();
+                        this.FillColor2 = this.Renderer().GetColor();
                     }
                     if (this.Enabled)
                     {
@@ -1109,16 +1109,16 @@ namespace Geometry
             {
                 if (this.path != null)
                 {
-                    this.path.Renderer.RemoveAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
-                    this.path.Renderer.RemoveMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
-                    this.path.Renderer.RemoveModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
+                    this.path.Renderer().RemoveAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
+                    this.path.Renderer().RemoveMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
+                    this.path.Renderer().RemoveModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
                 }
                 this.path = shape;
                 if (this.path != null)
                 {
-                    this.path.Renderer.AddAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
-                    this.path.Renderer.AddMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
-                    this.path.Renderer.AddModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
+                    this.path.Renderer().AddAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
+                    this.path.Renderer().AddMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
+                    this.path.Renderer().AddModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
                 }
             }
             Logger.Write(StringDecoder.DecodeString4(877434170));
@@ -1251,13 +1251,13 @@ namespace Geometry
                 Shape2 first = shape;
                 while (first.Parent != null && first.Parent != shape)
                 {
-                    first = first.Parent;
+                    first = first.Parent();
                 }
                 Shape2 current = first;
                 do
                 {
                     shapes.Add(current);
-                    current = current.Sibling;
+                    current = current.Sibling();
                 }
                 while (current != null && current != first);
             }
@@ -1707,11 +1707,11 @@ namespace Geometry
             }
             if (lines.Count > 0)
             {
-                ElementGroup group = this.Renderer;
+                ElementGroup group = this.Renderer();
                 group.RemoveElement(this);
                 foreach (Shape2 line in lines)
                 {
-                    line.Renderer = group;
+                    line.Renderer(group);
                     line.Commit();
                 }
             }

@@ -325,7 +325,7 @@ namespace Geometry
     /// </summary>
     private void OnEntitiesRemoved(object sender, EntityEventArgs args)
     {
-      foreach (Shape2 shape in args.Entities())
+      foreach (Shape2 shape in args.Entities)
       {
         if (shape == this.target)
         {
@@ -338,7 +338,7 @@ namespace Geometry
 
     private void OnShapeDeleted(object sender, EntityEventArgs args)
     {
-      if (args.Target() == this.target)
+      if (args.Target == this.target)
       {
         this.AttachShape(null);
 
@@ -352,7 +352,7 @@ namespace Geometry
     /// </summary>
     private void OnShapeChanged(object sender, EntityEventArgs args)
     {
-      if (args.Target() == this.target)
+      if (args.Target == this.target)
       {
         if (!this.IsLoading)
         {

@@ -60,7 +60,7 @@ namespace Geometry {
         /// </summary>
         public ScriptSession Find(string key) {
             foreach (ScriptSession op in this)
-                if (op.Value() == key) return op;
+                if (op.Value == key) return op;
             return null;
         }
 
@@ -69,7 +69,7 @@ namespace Geometry {
         /// </summary>
         public ScriptSession FindByValue(string key) {
             foreach (ScriptSession op in this) 
-                if (op.Name() == key) return op;
+                if (op.Name == key) return op;
             return null;
         }
 		

@@ -14,7 +14,7 @@ namespace Geometry
             LayoutBase.ResetShared();
             IsDirty = false;
             if (DrillDocument.VersionNumber == 2002)
-                Groups.Read(reader, document);
+                Groups().Read(reader, document);
             IsDirty = WasDirty;
             ShapeCount = 0;
             foreach (PrintSettings page in Pages)
@@ -30,7 +30,7 @@ namespace Geometry
                         LayoutBase.Mode = SmoothingFilter.ReadInt(reader, 819, 849);
                     else if (MeshBuilder.StringEquals(section, StringDecoder.DecodeString5(1122166581), 521, 546))
                     {
-                        Groups.Read(reader, document);
+                        Groups().Read(reader, document);
                         // A layout that carries a groups section without an explicit mode section
                         // ends up in mode 1.
                         LayoutBase.Mode = 1;
@@ -62,7 +62,7 @@ namespace Geometry
                 }
             // Bounds are recomputed from the loaded groups rather than read, so they always match
             // the shapes that were actually loaded.
-            Bounds = Groups.GetBounds();
+            Bounds = Groups().GetBounds();
         }
         /// <summary>
         /// Recounts shapes, commits plain shapes and finds the highest z-index so new shapes can be
@@ -124,7 +124,7 @@ namespace Geometry
                 if (pending.Layout() == ShapeKind.Image)
                     pending.Commit();
             }
-            Bounds = Groups.GetBounds();
+            Bounds = Groups().GetBounds();
         }
         /// <summary>
         /// Sections are written in the order view, groups, pages, mode, followed by a closing name.
@@ -134,7 +134,7 @@ namespace Geometry
             PageSettings2.WriteString(writer, StringDecoder.Decode(1825513982), 205, 129);
             ViewHost.GetView().SaveState(writer);
             PageSettings2.WriteString(writer, StringDecoder.DecodeString(1266591580), 584, 516);
-            Groups.Write(writer);
+            Groups().Write(writer);
             PageSettings2.WriteString(writer, StringDecoder.DecodeString3(1419167710), 100, 40);
             Pages.Write(writer);
             PointSerializer.WriteValue(writer, StringDecoder.ResolveString2(2082974110), LayoutBase.Mode);

@@ -109,7 +109,7 @@ namespace Geometry
             line.AddCoordinate(x1, y1, 0d);
             line.Commit();
 
-            line.Renderer = this.ႨႣ();
+            line.Renderer(this.ႨႣ());
             return line;
         }
         /// <summary>
@@ -148,7 +148,7 @@ namespace Geometry
             handle.Radius = radius;
             handle.Commit();
 
-            handle.Renderer = this.ႨႣ();
+            handle.Renderer(this.ႨႣ());
             return handle;
         }
         /// <summary>
@@ -170,7 +170,7 @@ namespace Geometry
             arc.IsFlipped = flipped;
             arc.Commit();
 
-            arc.Renderer = this.ႨႣ();
+            arc.Renderer(this.ႨႣ());
             return arc;
         }
         /// <summary>
@@ -183,15 +183,15 @@ namespace Geometry
             // A shape with exactly two points is swapped for a new AngledLine holding copies of
             // those points. Callers must use the returned shape, because the argument itself is
             // then neither committed nor given a renderer.
-            if (shape.Points2.Count == 2)
+            if (shape.Points2().Count == 2)
             {
                 AngledLine line = new AngledLine(StringDecoder.Decode(1825513560), this.il, true);
-                line.Points2.AddRange(shape.Points2);
+                line.Points2().AddRange(shape.Points2);
                 shape = line;
             }
 
             shape.Commit();
-            shape.Renderer = this.ႨႣ();
+            shape.Renderer(this.ႨႣ());
             return shape;
         }
 
@@ -210,7 +210,7 @@ namespace Geometry
 
             // Drawable kinds go to PendingItems and text goes to Items. Any other kind is added to
             // neither list but is still added to ip and subscribed.
-            ShapeKind kind = e.Target.Layout;
+            ShapeKind kind = e.Target.Layout();
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
@@ -229,7 +229,7 @@ namespace Geometry
             }
             else
             {
-                Bounds = e.Target.Bounds2;
+                Bounds = e.Target.Bounds2();
             }
 
             ip.Add(e.Target);
@@ -251,7 +251,7 @@ namespace Geometry
             // A node without its own renderer is reported to the renderer returned by ႨႣ, the same
             // one new shapes receive.
             if (node.Renderer != null)
-                node.Renderer.OnElementRemoved(node);
+                node.Renderer().OnElementRemoved(node);
             else
                 this.ႨႣ().OnElementRemoved(node);
         }
@@ -263,7 +263,7 @@ namespace Geometry
         protected override void OnChildDetached(object sender, EntityEventArgs e)
         {
             base.OnChildDetached(sender, e);
-            ShapeKind kind = e.Target.Layout;
+            ShapeKind kind = e.Target.Layout();
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
@@ -297,7 +297,7 @@ namespace Geometry
             if (im)
             {
                 Shape2 node = (Shape2)sender;
-                if (node.NeedsRedraw)
+                if (node.NeedsRedraw())
                 {
                     Bounds = ik.ႨႳႠ();
                     this.ReleaseNode(node);
@@ -305,7 +305,7 @@ namespace Geometry
 
                 this.ႥႤ(EventArgs.Empty);
 
-                node.Renderer.OnElementMoved(node);
+                node.Renderer().OnElementMoved(node);
             }
         }
         /// <summary>
@@ -424,15 +424,15 @@ namespace Geometry
             // Parent.Sibling and Sibling.Parent would still point at the detached node.
             if (node.Parent != null)
             {
-                node.Parent.Sibling = null;
+                node.Parent().Sibling = null;
             }
             if (node.Sibling != null)
             {
-                node.Sibling.Parent = null;
+                node.Sibling().Parent = null;
             }
 
-            node.Parent = null;
-            node.Sibling = null;
+            node.Parent(null);
+            node.Sibling(null);
         }
         /// <summary>
         /// Unlink nodes from their neighbours
@@ -446,15 +446,15 @@ namespace Geometry
             {
                 if (node.Parent != null)
                 {
-                    node.Parent.Sibling = null;
+                    node.Parent().Sibling = null;
                 }
                 if (node.Sibling != null)
                 {
-                    node.Sibling.Parent = null;
+                    node.Sibling().Parent = null;
                 }
 
-                node.Parent = null;
-                node.Sibling = null;
+                node.Parent(null);
+                node.Sibling(null);
             }
         }
         /// <summary>

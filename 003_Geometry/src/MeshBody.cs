@@ -74,7 +74,7 @@ namespace Geometry
 		{
 			get
 			{
-				return base.Settings;
+				return base.Settings();
 			}
 			set
 			{
@@ -83,7 +83,7 @@ namespace Geometry
 				{
 					return;
 				}
-				base.Settings = value;
+				base.Settings(value);
 				// A new renderer is created from the new manager's device; the old one is not
 				// released here.
 				this.renderer = this.Context.Device().CreateRenderer();

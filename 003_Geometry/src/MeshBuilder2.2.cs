@@ -47,7 +47,7 @@ namespace Geometry
 		/// </summary>
 		public MeshBuilder2(VertexBufferManager manager, MeshPart shape)
 		{
-			this.Context = manager.Context();
+			this.Context = manager.Context;
 			Shape = shape;
 			Target = manager;
 			Batch = this.Context.CreateDeviceTexture();
@@ -121,7 +121,7 @@ namespace Geometry
 				{
 					ItemPresenter item = new ItemPresenter(manager);
 					builder.GetParts().Add(item);
-					item.Index = manager.Context().LineShaderIndex();
+					item.Index = manager.Context.LineShaderIndex();
 					// The first strip runs around the four corners at Y and closes back at the
 					// start. It then runs up to Y+SizeY and back down at Z+SizeZ. That is 8
 					// points, whose consecutive pairs give 7 edges.
@@ -138,13 +138,13 @@ namespace Geometry
 					};
 					// The vertex count always equals array.Length (8), so the mesh and its data
 					// stay the same size.
-					item.Model = builder.Target.CreatePointMesh(array.Length, manager.Context().VertexFormat(), true);
+					item.Model = builder.Target.CreatePointMesh(array.Length, manager.Context.VertexFormat(), true);
 					builder.Target.SetVertexData<ColoredVertex>(item.Model, array);
 				}
 				{
 					ItemPresenter item4 = new ItemPresenter(manager);
 					builder.GetParts().Add(item4);
-					item4.Index = manager.Context().LineShaderIndex();
+					item4.Index = manager.Context.LineShaderIndex();
 					// The second strip covers the X+SizeX face and the remaining top edges.
 					// Together with the first strip, all 12 edges of the box are drawn. A single
 					// strip cannot trace every edge of a box once, so two parts are used.
@@ -159,7 +159,7 @@ namespace Geometry
 						new ColoredVertex(new Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), color),
 						new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z), color)
 					};
-					item4.Model = builder.Target.CreatePointMesh(array4.Length, manager.Context().VertexFormat(), true);
+					item4.Model = builder.Target.CreatePointMesh(array4.Length, manager.Context.VertexFormat(), true);
 					builder.Target.SetVertexData<ColoredVertex>(item4.Model, array4);
 				}
 				return builder;
@@ -171,7 +171,7 @@ namespace Geometry
 			{
 				ItemPresenter item2 = new ItemPresenter(manager);
 				builder.GetParts().Add(item2);
-				item2.Index = manager.Context().SolidShaderIndex();
+				item2.Index = manager.Context.SolidShaderIndex();
 				// There are 36 vertices: 6 faces with 2 triangles of 3 vertices each. The six
 				// vertices of one face share one axis-aligned normal, so faces are lit flat rather
 				// than smoothed across edges. Each face repeats its third corner and its first
@@ -218,7 +218,7 @@ namespace Geometry
 				};
 				// The mesh is sized from array2.Length (36), matching the data written on the next
 				// line.
-				item2.Model = builder.Target.CreateFanMesh(array2.Length, manager.Context().VertexFormat(), true);
+				item2.Model = builder.Target.CreateFanMesh(array2.Length, manager.Context.VertexFormat(), true);
 				builder.Target.SetVertexData<ColoredLine>(item2.Model, array2);
 			}
 			bool flag3 = shape == MeshPart.Flat;
@@ -226,7 +226,7 @@ namespace Geometry
 			{
 				ItemPresenter item3 = new ItemPresenter(manager);
 				builder.GetParts().Add(item3);
-				item3.Index = manager.Context().SolidShaderIndex();
+				item3.Index = manager.Context.SolidShaderIndex();
 				// The corners are the same as in the Shaded array and in the same order, but
 				// without normals. If the corner order changes in one array, it should change in
 				// both.
@@ -271,7 +271,7 @@ namespace Geometry
 				};
 				// The mesh is sized from array3.Length (36). Changing the array length changes the
 				// buffer size with it.
-				item3.Model = builder.Target.CreatePointMesh(array3.Length, manager.Context().VertexFormat(), true);
+				item3.Model = builder.Target.CreatePointMesh(array3.Length, manager.Context.VertexFormat(), true);
 				builder.Target.SetVertexData<ColoredVertex>(item3.Model, array3);
 			}
 			return builder;

@@ -115,7 +115,7 @@ namespace Geometry {
 					if (backFaces.Count == 0) {
 						foreach (RenderBatch batch in batches) {
 							RenderBatch reversed = new RenderBatch();
-							reversed.Color = batch.Color;
+							reversed.Color(batch.Color);
 							foreach (MeshFace face in batch) {
 								reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 							}
@@ -144,7 +144,7 @@ namespace Geometry {
 				if (backFaces.Count == 0) {
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
-						reversed.Color = batch.Color;
+						reversed.Color(batch.Color);
 						foreach (MeshFace face in batch) {
 							reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 						}
@@ -159,7 +159,7 @@ namespace Geometry {
 		}
 		public override bool Commit() {
 			foreach (RenderBatch batch in batches) {
-				batch.Color = FillColor2;
+				batch.Color(FillColor2);
 				batch.ReleaseItems();
 				batch.Initialize(Context, StyleContext);
 				batch.RebuildBuffers();
@@ -170,7 +170,7 @@ namespace Geometry {
 				{
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
-						reversed.Color = batch.Color;
+						reversed.Color(batch.Color);
 						foreach (MeshFace face in batch) {
 							reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 						}
@@ -194,12 +194,12 @@ namespace Geometry {
 					// colour and skip the rebuild.
 					if (!Validator.ColorsDiffer(batches[0].Color, FillColor2, 820, 811) == false || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
-							batch.Color = FillColor2;
+							batch.Color(FillColor2);
 							batch.RebuildBuffers();
 						}
 						{
 							foreach (RenderBatch batch in backFaces) {
-								batch.Color = FillColor2;
+								batch.Color(FillColor2);
 								batch.RebuildBuffers();
 							}
 						}
@@ -209,11 +209,11 @@ namespace Geometry {
 				if (batches.Count > 0) {
 					if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 567, 552) || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
-							batch.Color = FillColor2;
+							batch.Color(FillColor2);
 						}
 						{
 							foreach (RenderBatch batch in backFaces) {
-								batch.Color = FillColor2;
+								batch.Color(FillColor2);
 							}
 						}
 					}
@@ -226,10 +226,10 @@ namespace Geometry {
 				// the fill colour.
 				if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 486, 505)) {
 					foreach (RenderBatch batch in batches) {
-						batch.Color = FillColor2;
+						batch.Color(FillColor2);
 					}
 					foreach (RenderBatch batch in backFaces) {
-						batch.Color = FillColor2;
+						batch.Color(FillColor2);
 					}
 				}
 			}
@@ -256,33 +256,33 @@ namespace Geometry {
 				if (clip) {
 					planeIndex = (int)((object[])Tag)[0];
 					planePoint = (Point3D)((object[])Tag)[1];
-					Context.Device.SetClipPlane(planeIndex, planePoint, new Point3D(0,0,1));
-					Context.Device.EnableClipPlane(0);
+					Context.Device().SetClipPlane(planeIndex, planePoint, new Point3D(0,0,1));
+					Context.Device().EnableClipPlane(0);
 				}
 				// The display mode is saved and restored around drawing, so turning it off for
 				// double-sided models does not leak into shapes drawn afterwards.
-				DisplayMode mode = Context.Device.GetDisplayMode();
-				if (doubleSided) {Context.Device.SetDisplayMode(DisplayMode.None);}
+				DisplayMode mode = Context.Device().GetDisplayMode();
+				if (doubleSided) {Context.Device().SetDisplayMode(DisplayMode.None);}
 				foreach (RenderBatch batch in batches) {
 					batch.UpdateBuffer();
 				}
 				foreach (RenderBatch batch in backFaces) {
 					batch.UpdateBuffer();
 				}
-				if (doubleSided) {Context.Device.SetDisplayMode(mode);}
+				if (doubleSided) {Context.Device().SetDisplayMode(mode);}
 				if (NeedsLayout) {
 					if (boundsModel != null) {
 						// The bounds cuboid is drawn unlit and the earlier lighting state is put
 						// back afterwards.
-						bool lighting = Context.Device.IsLightingEnabled();
-						Context.Device.SetLightingEnabled(false);
+						bool lighting = Context.Device().IsLightingEnabled();
+						Context.Device().SetLightingEnabled(false);
 						boundsModel.Refresh();
-						Context.Device.SetLightingEnabled(lighting);
+						Context.Device().SetLightingEnabled(lighting);
 					}
 				}
 				// The clip plane is switched off before the lock is released so it does not affect
 				// other shapes.
-				if (clip) {Context.Device.DisableClipPlane(0);}
+				if (clip) {Context.Device().DisableClipPlane(0);}
 			}
 		}
 		public override void Initialize() {
@@ -425,7 +425,7 @@ namespace Geometry {
 						IsSelected = (bool)value;
 						// A change of selection resets the fill colour to the renderer's default
 						// when a renderer is present.
-						if (this.Renderer != null) {FillColor2 = this.Renderer.GetDefaultColor();}
+						if (this.Renderer != null) {FillColor2 = this.Renderer().GetDefaultColor();}
 						if (Enabled) {
 							OnChanged(EventArgs.Empty);
 							RefreshIfNeeded();

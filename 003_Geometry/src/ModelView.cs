@@ -353,8 +353,8 @@ namespace Geometry {
                 }
                 // The path, cursor and axes are drawn with lighting off, and the earlier setting
                 // is put back afterwards.
-                lighting = session.LightingEnabled;
-                session.LightingEnabled = false;
+                lighting = session.LightingEnabled();
+                session.LightingEnabled(false);
 
                 if (pathSlot.Slot > 1) {
                     try {
@@ -383,7 +383,7 @@ namespace Geometry {
 
                 geometry.SetTopology(this.axesSlot, session.LineListTopology);
 
-                session.LightingEnabled = lighting;
+                session.LightingEnabled(lighting);
             } finally {
                 mutex.ReleaseMutex();
             }
@@ -455,7 +455,7 @@ namespace Geometry {
             if (geometry == null) {
                 return;
             }
-            pathSlot = geometry.CreateVertexSegment(vertices.Length, geometry.Device.VertexFormat, true);
+            pathSlot = geometry.CreateVertexSegment(vertices.Length, geometry.Device().VertexFormat, true);
             geometry.UploadData<ColoredVertex>(pathSlot, vertices);
         }
 

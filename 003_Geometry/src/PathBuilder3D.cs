@@ -86,8 +86,8 @@ public class PathBuilder3D : MillToolpath {
             }
             else {
                 line = (OrientedPoint)this.segments[this.segments.Count - 1];
-                if (line.Position() != point) {
-                    double num = VectorMath.GetAngle(line.Position(), VectorMath.ToPoint(line.Direction()));
+                if (line.Position != point) {
+                    double num = VectorMath.GetAngle(line.Position, VectorMath.ToPoint(line.Direction));
                     // An angle of 360 is folded to 0 so that both ends of the full turn count as
                     // the same direction.
                     if (num == 360.0) {
@@ -96,7 +96,7 @@ public class PathBuilder3D : MillToolpath {
                     else {
                         a = num;
                     }
-                    double num2 = VectorMath.GetAngle(line.Position(), point);
+                    double num2 = VectorMath.GetAngle(line.Position, point);
                     if (num2 == 360.0) {
                         b = 0.0;
                     }
@@ -106,12 +106,12 @@ public class PathBuilder3D : MillToolpath {
                     // The last segment is only stretched when the heading is unchanged and the
                     // height matches the previous hit; a change in Z always starts a new segment.
                     if (a == b && this.lastPoint.Z == point.Z) {
-                        line.Direction(VectorMath.ToVector(point));
-                        direction = line.Direction();
+                        line.Direction = VectorMath.ToVector(point);
+                        direction = line.Direction;
                         direction.Normalize();
                         // The length is measured from the segment start to the new point, so
                         // repeated hits in one direction keep one segment growing.
-                        line.Configure(1, 1, VectorMath.GetDistance(line.Position(), point), false);
+                        line.Configure(1, 1, VectorMath.GetDistance(line.Position, point), false);
                         line.MarkDirty();
                         bool lockTaken = false;
                         try {
@@ -140,9 +140,9 @@ public class PathBuilder3D : MillToolpath {
     private void AddSegment(Point3D start, Point3D end) {
         OrientedPoint segment;
         segment = new OrientedPoint(this.vertexBuffers);
-        segment.Position(start);
-        segment.Direction(VectorMath.ToVector(end));
-        Vector3D direction = segment.Direction();
+        segment.Position = start;
+        segment.Direction = VectorMath.ToVector(end);
+        Vector3D direction = segment.Direction;
         direction.Normalize();
         ((MeshBuilder3)(segment)).SetColor(MotionBridge.ResolveColor(239, 150));
         ((CylinderMeshBuilder)(segment)).SideCount = 1;

@@ -408,7 +408,7 @@ namespace Geometry
             // An item whose colour differs from the layer tint is marked not ready.
             if (ColorPickerControl2.ColorsDiffer(this.color, layer.GetTint(), 861, 824))
             {
-                item.IsReady = false;
+                item.IsReady(false);
             }
             item.Color = this.color;
             item.Relink(this.previous);

@@ -261,17 +261,17 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				if (!item.Contains(e.Target()))
+				if (!item.Contains(e.Target))
 				{
 					continue;
 				}
 				// The changed shape leaves its chain. If it was a selected handle, the first
 				// remaining shape of that chain takes its place, so the chain is still found on
 				// the next rebuild.
-				item.Remove(e.Target());
-				if (shapes.Contains(e.Target()))
+				item.Remove(e.Target);
+				if (shapes.Contains(e.Target))
 				{
-					shapes.Remove(e.Target());
+					shapes.Remove(e.Target);
 					if (item.Count > 0)
 					{
 						shapes.Add(item[0]);
@@ -305,7 +305,7 @@ namespace Geometry
 				foreach (Shape2 item2 in item)
 				{
 					// Shapes are matched by ZIndex, not by reference.
-					if (item2.ZIndex() != e.Target().ZIndex())
+					if (item2.ZIndex() != e.Target.ZIndex())
 					{
 						continue;
 					}
@@ -323,7 +323,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				foreach (Shape2 item2 in e.Entities())
+				foreach (Shape2 item2 in e.Entities)
 				{
 					Shape2 match = FindMatch(item2, item);
 					if (match == null)

@@ -23,9 +23,9 @@ namespace Geometry
             for (int i = 0; i + 2 < Points.Count; i = i + 3)
             {
                 face = new MeshFace();
-                face.VertexA(Points[i]);
-                face.VertexB(Points[i + 1]);
-                face.VertexC(Points[i + 2]);
+                face.VertexA = Points[i];
+                face.VertexB = Points[i + 1];
+                face.VertexC = Points[i + 2];
                 // The normal is updated after all three vertices are set, since it depends on
                 // every one of them.
                 face.UpdateNormal();

@@ -249,14 +249,14 @@ namespace Geometry
                 for (int i = 0; i < list.Count; i++)
                 {
                     Shape2 shape = list[i];
-                    if (shape.ZIndex() != args.Target().ZIndex())
+                    if (shape.ZIndex() != args.Target.ZIndex())
                     {
                         continue;
                     }
                     list.Remove(shape);
-                    if (this.shapes.Contains(args.Target()))
+                    if (this.shapes.Contains(args.Target))
                     {
-                        this.shapes.Remove(args.Target());
+                        this.shapes.Remove(args.Target);
                         if (list.Count > 0)
                         {
                             this.shapes.Add(list[0]);
@@ -287,7 +287,7 @@ namespace Geometry
             {
                 foreach (Shape2 shape in list)
                 {
-                    if (shape.ZIndex() != args.Target().ZIndex())
+                    if (shape.ZIndex() != args.Target.ZIndex())
                     {
                         continue;
                     }
@@ -311,7 +311,7 @@ namespace Geometry
         {
             foreach (List<Shape2> list in this.shapeGroups)
             {
-                foreach (Shape2 removed in args.Entities())
+                foreach (Shape2 removed in args.Entities)
                 {
                     int index = 0;
                     // A manual index is used because the list is modified inside the loop; break
@@ -698,12 +698,12 @@ namespace Geometry
                 Tesselator.instance.ReadResults();
                 // Vertices created at intersections are appended after the outline vertices in the
                 // same buffer, matching the indices the tessellator returns for them.
-                if (Tesselator.instance.get_CombinedCoords().Length > 0)
+                if (Tesselator.instance.CombinedCoords.Length > 0)
                 {
-                    combined.AddRange(Tesselator.instance.get_CombinedCoords());
+                    combined.AddRange(Tesselator.instance.CombinedCoords);
                 }
-                int[] indices = Tesselator.instance.get_Indices();
-                int[] contours = Tesselator.instance.get_ContourIndexes();
+                int[] indices = Tesselator.instance.Indices;
+                int[] contours = Tesselator.instance.ContourIndexes;
                 this.contourInfos.Add(contours);
                 this.triangleIndices.Add(indices);
             }
@@ -864,7 +864,7 @@ namespace Geometry
                 {
                     for (int y = 0; y < bitmap.Height; y++)
                     {
-                        bitmap.SetPixel(x, y, Color.Transparent);
+                        bitmap.SetPixel(x, y, Color().Transparent);
                     }
                 }
                 source = new Bitmap(source, (int) width, (int) height);
@@ -873,17 +873,17 @@ namespace Geometry
                 {
                     foreach (Arc2 arc in path)
                     {
-                        XPoint start = this.ToPagePoint(arc.get_StartPoint().X, arc.get_StartPoint().Y, unit, scale);
+                        XPoint start = this.ToPagePoint(arc.StartPoint.X, arc.StartPoint.Y, unit, scale);
                         arc.SetStartPoint(new Point3D(start.X - origin.X, start.Y - origin.Y, 0d));
-                        XPoint end = this.ToPagePoint(arc.get_EndPoint().X, arc.get_EndPoint().Y, unit, scale);
+                        XPoint end = this.ToPagePoint(arc.EndPoint.X, arc.EndPoint.Y, unit, scale);
                         arc.SetEndPoint(new Point3D(end.X - origin.X, end.Y - origin.Y, 0d));
-                        XPoint center = this.ToPagePoint(arc.get_CenterPoint().X, arc.get_CenterPoint().Y, unit, scale);
+                        XPoint center = this.ToPagePoint(arc.CenterPoint.X, arc.CenterPoint.Y, unit, scale);
                         arc.SetCenterPoint(new Point3D(center.X - origin.X, center.Y - origin.Y, 0d));
                         // Curved and closed arcs need their radius recomputed, since scaling moved
                         // the centre and start apart.
                         if (arc.IsCurved || arc.IsClosed)
                         {
-                            arc.Radius = PointMath.Distance(arc.get_CenterPoint(), arc.get_StartPoint());
+                            arc.Radius = PointMath.Distance(arc.CenterPoint, arc.StartPoint);
                         }
                     }
                 }
@@ -916,15 +916,15 @@ namespace Geometry
                     {
                         // Arc points are mapped linearly from bounds space to bitmap pixels, x' =
                         // (x - Left) * bitmapWidth / boundsWidth.
-                        arc.SetStartPoint(new Point3D((arc.get_StartPoint().X - Bounds.Left) * bitmap.Width / Bounds.Width,
-                            (arc.get_StartPoint().Y - Bounds.Top) * bitmap.Height / Bounds.Height, 0d));
-                        arc.SetEndPoint(new Point3D((arc.get_EndPoint().X - Bounds.Left) * bitmap.Width / Bounds.Width,
-                            (arc.get_EndPoint().Y - Bounds.Top) * bitmap.Height / Bounds.Height, 0d));
+                        arc.SetStartPoint(new Point3D((arc.StartPoint.X - Bounds.Left) * bitmap.Width / Bounds.Width,
+                            (arc.StartPoint.Y - Bounds.Top) * bitmap.Height / Bounds.Height, 0d));
+                        arc.SetEndPoint(new Point3D((arc.EndPoint.X - Bounds.Left) * bitmap.Width / Bounds.Width,
+                            (arc.EndPoint.Y - Bounds.Top) * bitmap.Height / Bounds.Height, 0d));
                         if (arc.IsCurved || arc.IsClosed)
                         {
-                            arc.SetCenterPoint(new Point3D((arc.get_CenterPoint().X - Bounds.Left) * bitmap.Width / Bounds.Width,
-                                (arc.get_CenterPoint().Y - Bounds.Top) * bitmap.Height / Bounds.Height, 0d));
-                            arc.Radius = PointMath.Distance(arc.get_CenterPoint(), arc.get_StartPoint());
+                            arc.SetCenterPoint(new Point3D((arc.CenterPoint.X - Bounds.Left) * bitmap.Width / Bounds.Width,
+                                (arc.CenterPoint.Y - Bounds.Top) * bitmap.Height / Bounds.Height, 0d));
+                            arc.Radius = PointMath.Distance(arc.CenterPoint, arc.StartPoint);
                         }
                     }
                 }

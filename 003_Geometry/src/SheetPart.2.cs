@@ -201,14 +201,14 @@ namespace Geometry
 				for (int i = 0; i < chain.Count; i++)
 				{
 					Shape2 shape = chain[i];
-					if (shape.ZIndex() != e.Target().ZIndex())
+					if (shape.ZIndex() != e.Target.ZIndex())
 					{
 						continue;
 					}
 					chain.Remove(shape);
-					if (elements.Contains(e.Target()))
+					if (elements.Contains(e.Target))
 					{
-						elements.Remove(e.Target());
+						elements.Remove(e.Target);
 						if (chain.Count > 0)
 						{
 							elements.Add(chain[0]);
@@ -240,7 +240,7 @@ namespace Geometry
 			{
 				foreach (Shape2 shape in chain)
 				{
-					if (shape.ZIndex() == e.Target().ZIndex())
+					if (shape.ZIndex() == e.Target.ZIndex())
 					{
 						refreshPending = true;
 						break;
@@ -263,7 +263,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> chain in chains)
 			{
-				foreach (Shape2 removed in e.Entities())
+				foreach (Shape2 removed in e.Entities)
 				{
 					for (int i = 0; i < chain.Count; i++)
 					{
@@ -370,15 +370,15 @@ namespace Geometry
 					string[] names = new string[PageList.Instance.Count + 1];
 					for (int i = 1; i < names.Length; i++)
 					{
-						names[i] = PageList.Instance[i - 1].Title();
+						names[i] = PageList.Instance[i - 1].Title;
 					}
 					if (page != null)
 					{
-						names[0] = page.Title();
+						names[0] = page.Title;
 					}
 					else
 					{
-						names[0] = PageList.Instance.FindPage(StringDecoder.DecodeString3(1419167246)).Title();
+						names[0] = PageList.Instance.FindPage(StringDecoder.DecodeString3(1419167246)).Title;
 					}
 					return names;
 				case 1:
@@ -854,9 +854,9 @@ namespace Geometry
 					loaded.Load(reader);
 					// A loaded page whose title already exists reuses the listed page; otherwise
 					// the loaded page is added to the list so later lookups by title find it.
-					if (PageList.Instance.FindPage(loaded.Title()) != null)
+					if (PageList.Instance.FindPage(loaded.Title) != null)
 					{
-						SetPage(PageList.Instance.FindPage(loaded.Title()));
+						SetPage(PageList.Instance.FindPage(loaded.Title));
 					}
 					else
 					{

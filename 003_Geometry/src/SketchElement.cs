@@ -1579,7 +1579,7 @@ namespace Geometry
             string[] names = new string[ItemList.Instance.Count + 2];
             for (int i = 0; i < names.Length - 2; i++)
             {
-                names[i + 2] = ItemList.Instance[i].Output();
+                names[i + 2] = ItemList.Instance[i].Output;
             }
             names[1] = StringDecoder.DecodeString2(673209530);
 
@@ -1596,7 +1596,7 @@ namespace Geometry
                 // the first time they are read.
                 if (ScriptValues == null)
                 {
-                    ScriptValues = new object[ItemList.Instance.FindByName(ScriptName).Arguments().Length];
+                    ScriptValues = new object[ItemList.Instance.FindByName(ScriptName).Arguments.Length];
                     for (int i = 0; i < ScriptValues.Length; i++)
                     {
                         ScriptValues[i] = StringDecoder.ResolveString2(2082973737);
@@ -1613,7 +1613,7 @@ namespace Geometry
             {
                 if (ParamDefaults == null)
                 {
-                    ParamDefaults = new object[ItemList.Instance.FindByName(ScriptKind).Arguments().Length];
+                    ParamDefaults = new object[ItemList.Instance.FindByName(ScriptKind).Arguments.Length];
                     for (int i = 0; i < ParamDefaults.Length; i++)
                     {
                         ParamDefaults[i] = StringDecoder.DecodeString4(877434034);
@@ -1635,17 +1635,17 @@ namespace Geometry
             names[position++] = StringDecoder.DecodeString3(1419167261);
             if (ItemList.Instance.FindByName(ScriptName) != null)
             {
-                for (int i = 0; i < ItemList.Instance.FindByName(ScriptName).Arguments().Length; i++)
+                for (int i = 0; i < ItemList.Instance.FindByName(ScriptName).Arguments.Length; i++)
                 {
-                    names[position++] = ItemList.Instance.FindByName(ScriptName).Arguments()[i];
+                    names[position++] = ItemList.Instance.FindByName(ScriptName).Arguments[i];
                 }
             }
             names[position++] = StringDecoder.DecodeString5(1122166588);
             if (ItemList.Instance.FindByName(ScriptKind) != null)
             {
-                for (int i = 0; i < ItemList.Instance.FindByName(ScriptKind).Arguments().Length; i++)
+                for (int i = 0; i < ItemList.Instance.FindByName(ScriptKind).Arguments.Length; i++)
                 {
-                    names[position++] = ItemList.Instance.FindByName(ScriptKind).Arguments()[i];
+                    names[position++] = ItemList.Instance.FindByName(ScriptKind).Arguments[i];
                 }
             }
             return names[index];
@@ -1659,11 +1659,11 @@ namespace Geometry
             int count = 2;
             if (ItemList.Instance.FindByName(ScriptName) != null)
             {
-                count += ItemList.Instance.FindByName(ScriptName).Arguments().Length;
+                count += ItemList.Instance.FindByName(ScriptName).Arguments.Length;
             }
             if (ItemList.Instance.FindByName(ScriptKind) != null)
             {
-                count += ItemList.Instance.FindByName(ScriptKind).Arguments().Length;
+                count += ItemList.Instance.FindByName(ScriptKind).Arguments.Length;
             }
             return count;
         }
@@ -1693,7 +1693,7 @@ namespace Geometry
                 ScriptName = (string)((Array)value).GetValue(0);
                 if (ItemList.Instance.FindByName(ScriptName) != null)
                 {
-                    ScriptValues = new object[ItemList.Instance.FindByName(ScriptName).Arguments().Length];
+                    ScriptValues = new object[ItemList.Instance.FindByName(ScriptName).Arguments.Length];
                     for (int i = 0; i < ScriptValues.Length; i++)
                     {
                         ScriptValues[i] = StringDecoder.DecodeString(1266591437);
@@ -1711,7 +1711,7 @@ namespace Geometry
                 ScriptKind = (string)((Array)value).GetValue(0);
                 if (ItemList.Instance.FindByName(ScriptKind) != null)
                 {
-                    ParamDefaults = new object[ItemList.Instance.FindByName(ScriptKind).Arguments().Length];
+                    ParamDefaults = new object[ItemList.Instance.FindByName(ScriptKind).Arguments.Length];
                     for (int i = 0; i < ParamDefaults.Length; i++)
                     {
                         ParamDefaults[i] = StringDecoder.Decode(1825513560);
@@ -1910,7 +1910,7 @@ namespace Geometry
                                     command.Read(reader);
                                     // A script stored in the file is registered only when no item
                                     // with that path exists already.
-                                    if (ItemList.Instance.FindByPath(command.Name()) == null)
+                                    if (ItemList.Instance.FindByPath(command.Name) == null)
                                     {
                                         ItemList.Instance.Add(command);
                                     }

@@ -92,7 +92,7 @@ namespace Geometry
         }
         public bool IsAnimating()
         {
-            return dataSource.IsAnimating();
+            return dataSource.IsAnimating;
         }
         public System.Windows.Media.Media3D.Point3D Origin()
         {

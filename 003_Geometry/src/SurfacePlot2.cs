@@ -47,7 +47,7 @@ namespace Geometry {
         }
 
         public bool IsReady() {
-            return solver.IsDisabled();
+            return solver.IsDisabled;
         }
 
         public bool IsRunning() {
@@ -63,11 +63,11 @@ namespace Geometry {
         }
 
         public double Progress() {
-            return solver.LastError();
+            return solver.LastError;
         }
 
         public bool IsComplete() {
-            return solver.HasTarget();
+            return solver.HasTarget;
         }
 
         /// <summary>
@@ -77,19 +77,19 @@ namespace Geometry {
         public bool IsStopped() {
             bool result=true;
 
-            if (!solver.Stopping()) {
-                result = solver.Homing();
+            if (!solver.Stopping) {
+                result = solver.Homing;
             }
 
             return result;
         }
 
         public bool HasData() {
-            return solver.IsActive();
+            return solver.IsActive;
         }
 
         public Point3D Center() {
-            return solver.Position();
+            return solver.Position;
         }
 
         public bool IsInitialized() {
@@ -97,7 +97,7 @@ namespace Geometry {
         }
 
         public CamOperation Series() {
-            return solver.Controller();
+            return solver.Controller;
         }
 
         public bool IsSelected() {
@@ -162,35 +162,35 @@ namespace Geometry {
         }
 
         public int ItemCount() {
-            return solver.ActiveSlot();
+            return solver.ActiveSlot;
         }
 
         public string Title() {
-            return solver.CurrentLabel();
+            return solver.CurrentLabel;
         }
 
         public bool IsAnimated() {
-            return solver.Enabled();
+            return solver.Enabled;
         }
 
         public bool IsSorted() {
-            return solver.HasCursor();
+            return solver.HasCursor;
         }
 
         public bool IsGrouped() {
-            return solver.HasEndIndex();
+            return solver.HasEndIndex;
         }
 
         public bool IsLocked() {
-            return solver.HasCommandIndex();
+            return solver.HasCommandIndex;
         }
 
         public double Zoom() {
-            return solver.Bias();
+            return solver.Bias;
         }
 
         public int SampleCount() {
-            return solver.SampleCount();
+            return solver.SampleCount;
         }
 
         public void AddStopped(EventHandler handler) {
@@ -426,7 +426,7 @@ namespace Geometry {
                     ResetState();
                 }
 
-                slot = solver.ActiveSlot();
+                slot = solver.ActiveSlot;
                 // Running the simulation raises StateChanged, which calls AddSample and fills the
                 // samples and extents used in the next lines.
                 solver.RunSimulation();
@@ -438,7 +438,7 @@ namespace Geometry {
                 BuildPathMesh();
                 // Restores the slot saved before the simulation, so running it does not change
                 // which slot is active.
-                solver.SelectSlot(slot);
+                solver.SelectSlot = slot;
             } finally {
                 renderLock.ReleaseMutex();
             }
@@ -477,7 +477,7 @@ namespace Geometry {
                 // The vertices are built even when there is no buffer manager, but they are
                 // uploaded only when one exists.
                 if (buffers != null) {
-                    pathMesh=buffers.CreatePointMesh(vertices.Length, buffers.Context().VertexFormat(), true);
+                    pathMesh=buffers.CreatePointMesh(vertices.Length, buffers.Context.VertexFormat(), true);
                     buffers.SetVertexData(pathMesh, vertices);
                 }
             }
@@ -571,8 +571,8 @@ namespace Geometry {
 			// the tool position.
 			double len=10d*Tolerances.Millimeter;
 
-			if (solver.Controller() is MillCutter) {
-				len = ((MillCutter)solver.Controller()).GetTolerance() / 2d;
+			if (solver.Controller is MillCutter) {
+				len = ((MillCutter)solver.Controller).GetTolerance() / 2d;
 			}
 
 			// The marker is drawn as two line pairs, one along X and one along Y, both in the

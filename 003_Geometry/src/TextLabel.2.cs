@@ -187,7 +187,7 @@ namespace Geometry
 		{
 			get
 			{
-				return base.Settings;
+				return base.Settings();
 			}
 			set
 			{
@@ -195,7 +195,7 @@ namespace Geometry
 				// rather than through the device's own pass.
 				this.renderer = value.Device().CreateTextRenderer(this.fontFamily, this.fontSize * this.ScaleFactor, this.italic, this.bold);
 				this.renderer.SetIsEnabled(false);
-				base.Settings = value;
+				base.Settings(value);
 			}
 		}
 

@@ -118,7 +118,7 @@ namespace Geometry {
 										// Faces are first marked unseen so that a face shared by
 										// several cells in the footprint is probed only once in
 										// the loop below.
-										face.IsVisible(false);
+										face.IsVisible = false;
 									}
 								}
 							}
@@ -129,7 +129,7 @@ namespace Geometry {
 								if (cellSegments[column] != null && cellSegments[column][row] != null) {
 									foreach (MeshFace face in cellSegments[column][row]) {
 										// A face already probed from another cell is skipped.
-										if (face.IsVisible()) continue;
+										if (face.IsVisible) continue;
 
 										if (currentTool.GetCutter().TryProbe(ref probe, face)) {
 											hit = true;
@@ -137,13 +137,13 @@ namespace Geometry {
 											// the probe is set from one vertex of the face and the
 											// scan stops.
 											if (flat) {
-												Point3D vertex = face.VertexA();
+												Point3D vertex = face.VertexA;
 												probe.WriteX(ArcShape3.ExtractZ(ref vertex, 44, 77));
 												break;
 											}
 										}
 
-										face.IsVisible(true);
+										face.IsVisible = true;
 									}
 								}
 

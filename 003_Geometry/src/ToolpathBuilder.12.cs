@@ -67,7 +67,7 @@ public partial class ToolpathBuilder : SketchElement
                     {
                         foreach (MeshFace face in cellSegments[column][row])
                         {
-                            face.IsVisible(false);
+                            face.IsVisible = false;
                         }
                     }
                 }
@@ -85,7 +85,7 @@ public partial class ToolpathBuilder : SketchElement
                         foreach (MeshFace face in cellSegments[column][row])
                         {
                             // Already tested through another cell that shares this face.
-                            if (face.IsVisible())
+                            if (face.IsVisible)
                             {
                                 continue;
                             }
@@ -97,12 +97,12 @@ public partial class ToolpathBuilder : SketchElement
                                 // vertex sets the box value and the search stops.
                                 if (isFlat)
                                 {
-                                    Point3D vertex = face.VertexA();
+                                    Point3D vertex = face.VertexA;
                                     box.WriteX(ArcShape3.ExtractZ(ref vertex, 629, 532));
                                     break;
                                 }
                             }
-                            face.IsVisible(true);
+                            face.IsVisible = true;
                         }
                     }
                 }

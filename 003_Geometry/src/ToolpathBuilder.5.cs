@@ -192,7 +192,7 @@ namespace Geometry
                                             bool hit = false;
                                             foreach (MeshFace face in cellSegments[cellColumn][cellRow])
                                             {
-                                                Rect faceBounds = face.Bounds2D();
+                                                Rect faceBounds = face.Bounds2D;
                                                 // A contact lying exactly on a face's bounding edge
                                                 // is skipped, so faces that share an edge are not
                                                 // counted twice.
@@ -201,7 +201,7 @@ namespace Geometry
                                                 if (MainWindow.ReadPointY(ref contact, 365, 323) == ScriptHost2.ReadEdge(ref faceBounds, 89, 110)) continue;
                                                 if (MainWindow.ReadPointY(ref contact, 884, 858) == ViewItem.ReadRectEdge(ref faceBounds, 816, 842)) continue;
 
-                                                Rect testBounds = face.Bounds2D();
+                                                Rect testBounds = face.Bounds2D;
                                                 if (!SelectionWindow.RectContains(ref testBounds, CoordinateReader.ReadX(ref contact, 972, 939), MainWindow.ReadPointY(ref contact, 683, 645), 255, 215)) continue;
                                                 if (!face.IntersectRay(rayStart, rayEnd, ref hitPoint)) continue;
 

@@ -153,13 +153,13 @@ namespace Geometry
                                             Point3D top = new Point3D();
                                             foreach (MeshFace face in cellSegments[col][row])
                                             {
-                                                Rect faceBounds = face.Bounds2D();
+                                                Rect faceBounds = face.Bounds2D;
                                                 // A contact that lies exactly on a face's bounding
                                                 // edge skips that face, so a face shared by two
                                                 // cells is not tested on its border.
                                                 if (contact.X == faceBounds.Left || contact.X == faceBounds.Right || contact.Y == faceBounds.Top || contact.Y == faceBounds.Bottom)
                                                     continue;
-                                                if (!face.Bounds2D().Contains(contact.X, contact.Y))
+                                                if (!face.Bounds2D.Contains(contact.X, contact.Y))
                                                     continue;
                                                 if (!face.IntersectRay(rayStart, rayEnd, ref hit))
                                                     continue;

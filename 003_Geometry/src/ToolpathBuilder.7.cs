@@ -69,7 +69,7 @@ namespace Geometry
 
                                 foreach (MeshFace face in cellSegments[col][row])
                                 {
-                                    Rect faceBounds = face.Bounds2D();
+                                    Rect faceBounds = face.Bounds2D;
 
                                     //skip points lying on the edges of the face
                                     if (point.X == FolderNode.ReadRectEdge(ref faceBounds, 801, 867))

@@ -149,7 +149,7 @@ namespace Geometry
                                     // because one face can be listed in several cells.
                                     foreach (MeshFace face in cellSegments[column][row])
                                     {
-                                        face.IsVisible(false);
+                                        face.IsVisible = false;
                                     }
                                 }
                             }
@@ -165,7 +165,7 @@ namespace Geometry
                                     {
                                         // A face already tested through another cell is skipped,
                                         // so each face is dropped against once per position.
-                                        if (face.IsVisible())
+                                        if (face.IsVisible)
                                         {
                                             continue;
                                         }
@@ -176,14 +176,14 @@ namespace Geometry
                                             // hit decides the height, so scanning stops at once.
                                             if (flat)
                                             {
-                                                Point3D vertex = face.VertexA();
+                                                Point3D vertex = face.VertexA;
                                                 probe.WriteX(ArcShape3.ExtractZ(ref vertex, 486, 391));
                                                 break;
                                             }
                                         }
                                         // Only faces that did not end the scan early are marked as
                                         // visited.
-                                        face.IsVisible(true);
+                                        face.IsVisible = true;
                                     }
                                 }
 

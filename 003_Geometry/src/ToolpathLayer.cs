@@ -144,11 +144,11 @@ namespace Geometry
     {
       get
       {
-        return base.Material2;
+        return base.Material2();
       }
       set
       {
-        base.Material2 = value;
+        base.Material2(value);
       }
     }
 
@@ -592,7 +592,7 @@ namespace Geometry
         return;
       }
 
-      ElementGroup group = shape.Renderer;
+      ElementGroup group = shape.Renderer();
       groups.Add(group);
       group.AddModifiedHandler(new ChangeHandler(OnGroupModified));
       group.AddMovedHandler(new ChangeHandler(OnGroupMoved));
@@ -612,7 +612,7 @@ namespace Geometry
 
       if (shapes.Count == 0)
       {
-        Stroke2.RemoveElement(this);
+        Stroke2().RemoveElement(this);
       }
     }
 
@@ -620,7 +620,7 @@ namespace Geometry
     {
       if (shapes.Count == 0)
       {
-        Stroke2.RemoveElement(this);
+        Stroke2().RemoveElement(this);
       }
     }
 
@@ -636,7 +636,7 @@ namespace Geometry
 
       if (shapes.Count == 0)
       {
-        Stroke2.RemoveElement(this);
+        Stroke2().RemoveElement(this);
       }
     }
 

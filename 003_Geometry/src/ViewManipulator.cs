@@ -1091,7 +1091,7 @@ namespace Geometry
 		}
 		public override void RecalculateUnitScale(int delta, bool flag = false)
 		{
-			if (base.get_IsDragging())
+			if (base.IsDragging)
 			{
 				// This is scaled by the current zoom, so one wheel notch moves a proportional
 				// amount at any scale.

@@ -228,7 +228,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			return mainBlock[0].IsSplit();
+			return mainBlock[0].IsSplit;
 		}
 
 		public void ApplyVisibility(bool value)
@@ -237,7 +237,7 @@ namespace Geometry
 			{
 				while (enumerator.MoveNext())
 				{
-					enumerator.Current.IsSplit(value);
+					enumerator.Current.IsSplit = value;
 				}
 			}
 		}
@@ -471,14 +471,14 @@ namespace Geometry
 				while (enumerator.MoveNext())
 				{
 					MeshFace current = enumerator.Current;
-					Point3D anchor = current.Anchor();
+					Point3D anchor = current.Anchor;
 					// Only faces whose anchor lies above zero and with at least one vertex at or
 					// above the tolerance are indexed; the rest never reach any cell.
 					if (!(anchor.Z > 0.0))
 					{
 						continue;
 					}
-					if (!(current.VertexA().Z >= tolerance) && !(current.VertexB().Z >= tolerance) && !(current.VertexC().Z >= tolerance))
+					if (!(current.VertexA.Z >= tolerance) && !(current.VertexB.Z >= tolerance) && !(current.VertexC.Z >= tolerance))
 					{
 						continue;
 					}
@@ -550,18 +550,18 @@ namespace Geometry
 				return true;
 			}
 			LinkedListNode<MeshFace> linkedListNode = cell.First;
-			double num = linkedListNode.Value.VertexA().Z;
+			double num = linkedListNode.Value.VertexA.Z;
 			while (true)
 			{
-				if (linkedListNode.Value.VertexA().Z != num)
+				if (linkedListNode.Value.VertexA.Z != num)
 				{
 					return false;
 				}
-				if (linkedListNode.Value.VertexB().Z != num)
+				if (linkedListNode.Value.VertexB.Z != num)
 				{
 					return false;
 				}
-				if (linkedListNode.Value.VertexC().Z == num)
+				if (linkedListNode.Value.VertexC.Z == num)
 				{
 					linkedListNode = linkedListNode.Next;
 					if (linkedListNode == null)

@@ -138,13 +138,13 @@ namespace Editor
                                     bool hasHit = false;
                                     foreach (MeshFace face in edgeGrid[column][row])
                                     {
-                                        Rect faceBounds = face.Bounds2D();
+                                        Rect faceBounds = face.Bounds2D;
                                         // Probes lying exactly on a face's bounding edge are
                                         // skipped, so a shared edge is not counted twice by
                                         // neighbouring faces.
                                         if (probe.X == faceBounds.X || probe.X == faceBounds.Right || probe.Y == faceBounds.Bottom || probe.Y == faceBounds.Y)
                                             continue;
-                                        if (!face.Bounds2D().Contains(probe.X, probe.Y))
+                                        if (!face.Bounds2D.Contains(probe.X, probe.Y))
                                             continue;
                                         if (!face.IntersectRay(top, bottom, ref hit))
                                             continue;
