@@ -74,9 +74,9 @@ namespace Geometry
 						// A continuing tool with more than one point restarts from the last point,
 						// so consecutive segments share a vertex; with exactly one point it just
 						// resets.
-						if(activeTool != null && activeTool.CanContinue() && activeTool.Points.Count != 1)
+						if(activeTool != null && activeTool.CanContinue() && activeTool.GetPlacedPoints().Count != 1)
 						{
-							Point3D last = activeTool.Points.LastPoint();
+							Point3D last = activeTool.GetPlacedPoints().LastPoint();
 							activeTool.Reset();
 							StartPoint = new Point(last.X, last.Y);
 							activeTool.AddPoint(new Point3D(last.X, last.Y, last.Z), dragNode);

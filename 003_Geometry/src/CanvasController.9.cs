@@ -134,7 +134,7 @@ namespace Geometry
                 double distance = MeshBuilder.AbsoluteValue(ValueConverter2.ParseDouble(value, 0.0), 442, 416);
                 // Places the new point at the typed distance from the first point, heading toward
                 // the 3D cursor. This requires the tool to already hold at least one point.
-                Point3D target = PointMath.MoveAlong(this.activeTool.Points[0], PointMath.Direction(this.activeTool.Points[0], this.cursorPosition3D), distance);
+                Point3D target = PointMath.MoveAlong(this.activeTool.GetPlacedPoints()[0], PointMath.Direction(this.activeTool.GetPlacedPoints()[0], this.cursorPosition3D), distance);
                 this.activeTool.AddPoint(target, this.dragNode);
             }
             if (this.activeTool == this.projectionTool && apply)
@@ -146,10 +146,10 @@ namespace Geometry
                 HandleMode previousHandleMode = this.projectionTool.State;
                 this.projectionTool.State = HandleMode.Symmetric;
                 this.projectionTool.Length = thickness / 2.0;
-                Point3D point3D = this.activeTool.Points[0];
+                Point3D point3D = this.activeTool.GetPlacedPoints()[0];
                 // Re-adds only the first point, so the tool rebuilds its geometry with the new
                 // length.
-                this.activeTool.Points.Clear();
+                this.activeTool.GetPlacedPoints().Clear();
                 this.activeTool.AddPoint(point3D, this.dragNode);
                 this.projectionTool.State = previousHandleMode;
             }
@@ -185,9 +185,9 @@ namespace Geometry
             this.focusNode = shapes.Last<Shape2>();
             // For a tool with a preview and more than one point, the last point becomes the start
             // of the next segment, so drawing can continue. Otherwise the preview is just cleared.
-            if (this.activeTool != null && this.activeTool.HasPreview() && this.activeTool.Points.Count != 1)
+            if (this.activeTool != null && this.activeTool.HasPreview() && this.activeTool.GetPlacedPoints().Count != 1)
             {
-                Point3D lastPoint = this.activeTool.Points.LastPoint();
+                Point3D lastPoint = this.activeTool.GetPlacedPoints().LastPoint();
                 this.activeTool.ClearPreview();
                 this.StartPoint = new Point(lastPoint.X, lastPoint.Y);
                 this.activeTool.AddPoint(new Point3D(lastPoint.X, lastPoint.Y, lastPoint.Z), this.dragNode);
@@ -240,9 +240,9 @@ namespace Geometry
             this.canvasModel.PrepareSnapshot();
             List<Shape2> list = this.activeTool.CreateShapes(this.canvasModel.GetActiveGroup());
             this.focusNode = list.Last<Shape2>();
-            if (this.activeTool != null && this.activeTool.HasPreview() && this.activeTool.Points.Count != 1)
+            if (this.activeTool != null && this.activeTool.HasPreview() && this.activeTool.GetPlacedPoints().Count != 1)
             {
-                Point3D point3D = this.activeTool.Points.LastPoint();
+                Point3D point3D = this.activeTool.GetPlacedPoints().LastPoint();
                 this.activeTool.ClearPreview();
                 this.StartPoint = new Point(point3D.X, point3D.Y);
                 this.activeTool.AddPoint(new Point3D(point3D.X, point3D.Y, point3D.Z), this.dragNode);

@@ -651,7 +651,7 @@ namespace Geometry
 			{
 				while (enumerator6.MoveNext())
 				{
-					enumerator6.Current.Color(color);
+					enumerator6.Current.SetColor(color);
 				}
 			}
 			OrientContours();

@@ -572,7 +572,7 @@ namespace Geometry
             foreach (PolygonShape polygon in polygons)
                 polygon.Color(color);
             foreach (PathTrace trace in traces)
-                trace.Color(color);
+                trace.SetColor(color);
         }
 
         protected override void StartAnimation()

@@ -115,7 +115,7 @@ namespace Geometry {
 					if (backFaces.Count == 0) {
 						foreach (RenderBatch batch in batches) {
 							RenderBatch reversed = new RenderBatch();
-							reversed.Color(batch.Color);
+							reversed.SetColor(batch.Color());
 							foreach (MeshFace face in batch) {
 								reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 							}
@@ -144,7 +144,7 @@ namespace Geometry {
 				if (backFaces.Count == 0) {
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
-						reversed.Color(batch.Color);
+						reversed.SetColor(batch.Color());
 						foreach (MeshFace face in batch) {
 							reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 						}
@@ -159,7 +159,7 @@ namespace Geometry {
 		}
 		public override bool Commit() {
 			foreach (RenderBatch batch in batches) {
-				batch.Color(FillColor2);
+				batch.SetColor(FillColor2);
 				batch.ReleaseItems();
 				batch.Initialize(Context, StyleContext);
 				batch.RebuildBuffers();
@@ -170,7 +170,7 @@ namespace Geometry {
 				{
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
-						reversed.Color(batch.Color);
+						reversed.SetColor(batch.Color());
 						foreach (MeshFace face in batch) {
 							reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 						}
@@ -194,12 +194,12 @@ namespace Geometry {
 					// colour and skip the rebuild.
 					if (!Validator.ColorsDiffer(batches[0].Color, FillColor2, 820, 811) == false || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
-							batch.Color(FillColor2);
+							batch.SetColor(FillColor2);
 							batch.RebuildBuffers();
 						}
 						{
 							foreach (RenderBatch batch in backFaces) {
-								batch.Color(FillColor2);
+								batch.SetColor(FillColor2);
 								batch.RebuildBuffers();
 							}
 						}
@@ -209,11 +209,11 @@ namespace Geometry {
 				if (batches.Count > 0) {
 					if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 567, 552) || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
-							batch.Color(FillColor2);
+							batch.SetColor(FillColor2);
 						}
 						{
 							foreach (RenderBatch batch in backFaces) {
-								batch.Color(FillColor2);
+								batch.SetColor(FillColor2);
 							}
 						}
 					}
@@ -226,10 +226,10 @@ namespace Geometry {
 				// the fill colour.
 				if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 486, 505)) {
 					foreach (RenderBatch batch in batches) {
-						batch.Color(FillColor2);
+						batch.SetColor(FillColor2);
 					}
 					foreach (RenderBatch batch in backFaces) {
-						batch.Color(FillColor2);
+						batch.SetColor(FillColor2);
 					}
 				}
 			}

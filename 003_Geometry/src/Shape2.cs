@@ -27,7 +27,7 @@ namespace Geometry
 		protected bool LoadedFlag;
 		protected List<ResizeAdorner> Annotations;
 		protected double OpacityValue;
-		protected bool IsInitialized;
+		public bool IsInitialized;
 		protected int GroupId;
 		protected bool HoveredFlag;
 		protected double RotationAngle;

@@ -463,7 +463,7 @@ namespace Geometry
                 {
                     PathTrace trace = new PathTrace(scene);
                     traces.Add(trace);
-                    trace.Color(color);
+                    trace.SetColor(color);
                     trace.Tag(this);
                     trace.Tracks(contour);
                     canvas.Points.Add(trace);
