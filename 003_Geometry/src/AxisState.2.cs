@@ -41,7 +41,67 @@ namespace Geometry
 		public System.Double Scale;
 		public System.Double Offset;
 		public System.Double Tolerance;
+
+		// The planned block the motion planner fills in for each queued move, dwell, output or
+		// spindle command.
+		public AxisSettings Kind;
+		public System.Int32 LineNumber;
+		public System.Int32[] StepCounts;
+		public System.Int32[] TargetSteps;
+		public System.Double[] StartPositions;
+		public System.Double[] EndPositions;
+		public System.Double[] UnitVector;
+		public System.Int32 MaxSteps;
+		public System.Double Length;
+		public System.Double InverseLength;
+		public System.Double Feed;
+		public System.Int32 TickCount;
+		public System.Double Acceleration;
+		public System.Int32 AccelerationSteps;
+		public System.Double EntrySpeed;
+		public System.Double MaxEntrySpeed;
+		public System.Boolean NominalReachable;
+		public System.Boolean Recalculate;
+		public System.Int32 InitialRate;
+		public System.Int32 FinalRate;
+		public System.Int32 AccelSteps;
+		public System.Int32 DecelStart;
+		public System.Double DwellTime;
+		public System.Int32 Channel;
+		public System.Int32 Code;
+		public System.Int32 Value;
+		public System.Double RangeStart;
+		public System.Double RangeEnd;
+		public System.Int32 Level;
+		public System.Int32 Slot;
+		public System.Double Resolution;
+		public System.Double X;
+		public System.Double Y;
+		public System.Double Z;
 		#endregion
+
+		// The same block fields under the names the planner's other pieces use.
+		public System.Int32[] Distances { get { return this.StepCounts; } }
+		public System.Int32 TotalSteps { get { return this.MaxSteps; } }
+		public System.Int32 bev { get { return this.MaxSteps; } }
+		public System.Double bex { get { return this.EntrySpeed; } }
+		public System.Double bew { get { return this.Feed; } }
+		public System.Boolean bfa { get { return this.Recalculate; } set { this.Recalculate = value; } }
+		public System.Int32 Ⴍ { get { return this.TickCount; } }
+		public System.Int32 MaxFeed { get { return this.TickCount; } }
+		public System.Int32 bfc { get { return this.InitialRate; } set { this.InitialRate = value; } }
+		public System.Int32 PlungeFeed { get { return this.InitialRate; } }
+		public System.Int32 bfd { get { return this.FinalRate; } set { this.FinalRate = value; } }
+		public System.Int32 RapidFeed { get { return this.FinalRate; } }
+		public System.Int32 bfe { get { return this.AccelerationSteps; } }
+		public System.Int32 RampFeed { get { return this.AccelerationSteps; } }
+		public System.Int32 Ⴃ { get { return this.AccelSteps; } set { this.AccelSteps = value; } }
+		public System.Int32 Ⴓ { get { return this.DecelStart; } set { this.DecelStart = value; } }
+		public AxisSettings bfg { get { return this.Kind; } }
+		public AxisSettings Command { get { return this.Kind; } }
+		public System.Double[] beu { get { return this.EndPositions; } }
+		public System.Int32[] Ⴈ { get { return this.TargetSteps; } }
+		public System.Int32 DeviceIndex { get { return this.Channel; } }
 
 		/// <summary>
 		/// Every per-axis array gets count entries, but Limits always has exactly three, whatever
@@ -56,6 +116,11 @@ namespace Geometry
 			this.Velocities = new System.Double[count];
 			this.Accelerations = new System.Double[count];
 			this.Directions = new System.Int32[count];
+			this.StepCounts = new System.Int32[count];
+			this.TargetSteps = new System.Int32[count];
+			this.StartPositions = new System.Double[count];
+			this.EndPositions = new System.Double[count];
+			this.UnitVector = new System.Double[count];
 			// ResetState needs the arrays allocated first, so it must stay after them.
 			this.ResetState();
 			return;
@@ -98,6 +163,14 @@ namespace Geometry
 			}
 			return ;
 		}
+		/// <summary>
+		/// Clears the block before it is filled again.
+		/// </summary>
+		public void Reset()
+		{
+			this.ResetState();
+		}
+
 		public override System.String ToString()
 		{
 			// Reading index 0 throws on a zero-axis state, so ToString needs at least one axis.

@@ -279,7 +279,7 @@ namespace Geometry
                         // pointer, so a handle picked there is the one under the press.
                         if (!this.isCanvasFocused)
                         {
-                            hitPoint = new Point3D(Line2.GetPointX(ref StartPoint, 848, 851), CoordinateReader.GetY(ref StartPoint, 772, 881), 0);
+                            hitPoint = new Point3D(Line2.GetPointX(ref startPoint, 848, 851), CoordinateReader.GetY(ref startPoint, 772, 881), 0);
                         }
                         this.isCanvasFocused = true;
 

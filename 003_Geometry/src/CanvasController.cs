@@ -155,28 +155,32 @@ namespace Geometry
 			this.idleSeconds = value;
 		}
 
-		public override LayoutBase get_Target()
+		public override LayoutBase Target
 		{
-			return this.canvasModel;
+			get
+			{
+				return this.canvasModel;
+			}
+			set
+			{
+				// The base setter runs first, then the layout is subscribed. The value must be a
+				// LayoutState, or the cast throws.
+				base.Target = value;
+				this.SubscribePageModel((LayoutState)value);
+			}
 		}
 
-		public override void set_Target(LayoutBase value)
+		public override PageManager Palette
 		{
-			// The base setter runs first, then the layout is subscribed. The value must be a
-			// LayoutState, or the cast throws.
-			base.Target = value;
-			this.SubscribePageModel((LayoutState)value);
-		}
-
-		public override PageManager get_Palette()
-		{
-			return this.commander;
-		}
-
-		public override void set_Palette(PageManager value)
-		{
-			// The value must be a CamPathBuilder, or the cast throws.
-			this.SubscribeListSource((CamPathBuilder)value);
+			get
+			{
+				return this.commander;
+			}
+			set
+			{
+				// The value must be a CamPathBuilder, or the cast throws.
+				this.SubscribeListSource((CamPathBuilder)value);
+			}
 		}
 
 		public bool GetShowGrid()
@@ -198,18 +202,21 @@ namespace Geometry
 		/// The canvas reports itself enabled only when no edit mode is active, and no tool or
 		/// connector target is in use.
 		/// </summary>
-		public override bool get_IsEnabled()
+		public override bool IsEnabled
 		{
-			bool result;
-			if (this.currentMode == CanvasController.EditMode.None)
+			get
 			{
-				result = (this.activeTool == null && this.connectorTarget == null);
+				bool result;
+				if (this.currentMode == CanvasController.EditMode.None)
+				{
+					result = (this.activeTool == null && this.connectorTarget == null);
+				}
+				else
+				{
+					result = false;
+				}
+				return result;
 			}
-			else
-			{
-				result = false;
-			}
-			return result;
 		}
 
 		public bool GetIsAnimating()
@@ -570,6 +577,57 @@ namespace Geometry
 		{
 			this.isLocked = false;
 			this.ConfigureAxes();
+		}
+
+		public ViewportBase GetView()
+		{
+			return this.Model;
+		}
+
+		public bool HasSelection()
+		{
+			return this.canvasModel != null && this.canvasModel.HasSelection();
+		}
+
+		public LayoutBase GetDocument()
+		{
+			return this.Target;
+		}
+
+		/// <summary>
+		/// The drawing is edited: the action bar shows.
+		/// </summary>
+		public void EnterEditMode()
+		{
+			this.SetHighlighted(true);
+		}
+
+		public void EnterViewMode()
+		{
+			this.SetHighlighted(false);
+		}
+
+		public void Attach()
+		{
+			this.EnterEditMode();
+		}
+
+		public void Detach()
+		{
+			this.EnterViewMode();
+		}
+
+		/// <summary>
+		/// Breaks off the running tool.
+		/// </summary>
+		public void Stop()
+		{
+			this.ResetTool();
+		}
+
+		public void Redraw(bool force)
+		{
+			this.RefreshDisplay(force);
 		}
 	}
 }

@@ -36,12 +36,14 @@ namespace Geometry
 
         public bool IsInitialized
         {
+            get { return this.isInitialized; }
             set { this.isInitialized = value; }
         }
 
         public ViewportBase Model
         {
             get { return this.model; }
+            set { this.model = value; }
         }
 
         public virtual LayoutBase Target
@@ -81,11 +83,13 @@ namespace Geometry
         public Point StartPoint
         {
             get { return this.startPoint; }
+            set { this.startPoint = value; }
         }
 
         public Point EndPoint
         {
             get { return this.endPoint; }
+            set { this.endPoint = value; }
         }
 
         public virtual bool IsEnabled

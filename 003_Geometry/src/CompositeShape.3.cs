@@ -24,9 +24,9 @@ namespace Geometry
         /// Get geometry's list.
         /// </summary>
         /// <returns></returns>
-        public List<Shape2> NeedsRedraw
+        public new List<Shape2> NeedsRedraw()
         {
-            get { return children; }
+            return children;
         }
 
         private Point3D rotationPoint;            // location of rotation point
@@ -121,7 +121,7 @@ namespace Geometry
             foreach (Shape2 child in children)
             {
                 // Members are deep-cloned so the copy does not share shapes with the source.
-                myclone.NeedsRedraw.Add((Shape2)child.Clone());
+                myclone.NeedsRedraw().Add((Shape2)child.Clone());
             }
             myclone.rotationPoint = this.rotationPoint;
             return myclone;
@@ -135,10 +135,10 @@ namespace Geometry
             CompositeShape myg = (CompositeShape)source;
             // Existing members are dropped and replaced with clones of the source's members. A
             // source that is not a group leaves this shape unchanged.
-            this.NeedsRedraw.Clear();
+            this.NeedsRedraw().Clear();
             foreach (Shape2 child in myg.children)
             {
-                this.NeedsRedraw.Add((Shape2)child.Clone());
+                this.NeedsRedraw().Add((Shape2)child.Clone());
             }
             this.rotationPoint = myg.rotationPoint;
         }

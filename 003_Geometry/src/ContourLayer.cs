@@ -651,7 +651,7 @@ namespace Geometry
 			{
 				while (enumerator6.MoveNext())
 				{
-					enumerator6.Current.SetColor(color);
+					enumerator6.Current.Color(color);
 				}
 			}
 			OrientContours();

@@ -1797,7 +1797,7 @@ namespace Geometry
 
         /// <summary>
         /// key1 XOR key2 of 40 tells whether the text ends with the value; any other (39) whether the
-        /// two are equal.
+        /// two differ.
         /// </summary>
         internal static bool MatchesName(string text, string value, int key1, int key2)
         {
@@ -1806,7 +1806,7 @@ namespace Geometry
                 case 40:
                     return text.EndsWith(value);
                 default:
-                    return text == value;
+                    return text != value;
             }
         }
     }

@@ -572,7 +572,7 @@ namespace Geometry
             foreach (PolygonShape polygon in polygons)
                 polygon.Color(color);
             foreach (PathTrace trace in traces)
-                trace.SetColor(color);
+                trace.Color(color);
         }
 
         protected override void StartAnimation()

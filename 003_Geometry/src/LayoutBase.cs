@@ -140,7 +140,7 @@ namespace Geometry
 
         private List<Shape2> initialShapes;
 
-        private ViewportController view;
+        protected ViewportController view;
 
         private List<PrintSettings> pages;
 
@@ -1290,6 +1290,182 @@ namespace Geometry
         public virtual List<Shape2> TransformMerged(List<Shape2> source)
         {
             return source;
+        }
+
+        // The same state under the names the documents' other pieces use
+
+        /// <summary>
+        /// The shapes attached to the document, in the order they came.
+        /// </summary>
+        protected List<Shape2> ip = new List<Shape2>();
+
+        protected List<Shape2> children { get { return ip; } }
+
+        /// <summary>
+        /// The number of shapes in the document's groups.
+        /// </summary>
+        protected int ir { get { return GetCount(); } }
+
+        protected int childCount { get { return GetCount(); } }
+
+        /// <summary>
+        /// True while change notifications go out.
+        /// </summary>
+        protected bool im { get { return notifying; } }
+
+        protected bool isLoaded { get { return notifying; } }
+
+        /// <summary>
+        /// The default colour of new shapes.
+        /// </summary>
+        protected Color ix;
+
+        protected GeometryManager geometry
+        {
+            get { return il; }
+            set { il = value; }
+        }
+
+        protected GeometryManager GraphicsContext { get { return il; } }
+
+        // The selected shapes, which edits and transforms apply to
+
+        protected List<Shape2> shapes { get { return io; } }
+
+        protected List<Shape2> drawables { get { return io; } }
+
+        protected List<Shape2> Shapes { get { return io; } }
+
+        protected List<Shape2> items { get { return io; } }
+
+        protected List<Shape2> meshShapes { get { return io; } }
+
+        // The current group, which new shapes go to
+
+        public ElementGroup ႨႣ()
+        {
+            return iq;
+        }
+
+        protected ElementGroup CurrentLayer()
+        {
+            return iq;
+        }
+
+        protected ElementGroup GetGroup()
+        {
+            return iq;
+        }
+
+        protected ElementGroup OwnerGroup()
+        {
+            return iq;
+        }
+
+        public ElementGroup DefaultGroup()
+        {
+            return iq;
+        }
+
+        protected ElementGroup CurrentRenderer { get { return iq; } }
+
+        protected ElementGroup defaultRenderer { get { return iq; } }
+
+        public ElementGroup AddGroup(string name)
+        {
+            return AddLayer(name);
+        }
+
+        // Notifications under the names the documents' other pieces use
+
+        protected void OnChanged(EventArgs e)
+        {
+            OnChanged();
+        }
+
+        public void ႥႤ(EventArgs e)
+        {
+            OnChanged();
+        }
+
+        public void NotifyChanged()
+        {
+            OnChanged();
+        }
+
+        protected void RaiseChanged()
+        {
+            OnChanged();
+        }
+
+        public void ႥႨ(EventArgs e)
+        {
+            ႥႨ();
+        }
+
+        protected void OnSelectionChanged(EventArgs e)
+        {
+            OnSelectionChanged();
+        }
+
+        protected void OnSelectedChanged()
+        {
+            OnSelectionChanged();
+        }
+
+        /// <summary>
+        /// The box around the shapes changed: the listeners draw the document again.
+        /// </summary>
+        protected void OnBoundsChanged(EventArgs e)
+        {
+            Invalidate();
+        }
+
+        // Progress under the names the documents' other pieces use
+
+        protected void StartProgress()
+        {
+            ShowProgress();
+        }
+
+        public void EndProgress()
+        {
+            HideProgress();
+        }
+
+        public void ReportProgress(string text)
+        {
+            ColorChangedArgs args = new ColorChangedArgs();
+            args.Text = text;
+            ReportProgress(args);
+        }
+
+        // Subscriptions under the names the controller uses: the selection (updated), the content
+        // (changed) and the document being loaded again (activated).
+
+        public void ႨႳ(EventHandler handler) { RemoveSelectionChanged(handler); }
+
+        public void ႨႭ(EventHandler handler) { AddSelectionChanged(handler); }
+
+        public void ႨႼ(EventHandler handler) { RemoveChangedHandler(handler); }
+
+        public void ႨႠ(EventHandler handler) { AddChangedHandler(handler); }
+
+        public void ႤႨ(EventHandler handler) { RemoveActivatedHandler(handler); }
+
+        public void ႤႷ(EventHandler handler) { AddActivatedHandler(handler); }
+
+        /// <summary>
+        /// The geometry manager new shapes are made with.
+        /// </summary>
+        public void Ⴜ(GeometryManager manager)
+        {
+            il = manager;
+        }
+
+        public void SetStatus(string text, bool refresh)
+        {
+            SetStatus(text);
         }
     }
 }

@@ -463,7 +463,7 @@ namespace Geometry
                 {
                     PathTrace trace = new PathTrace(scene);
                     traces.Add(trace);
-                    trace.SetColor(color);
+                    trace.Color(color);
                     trace.Tag(this);
                     trace.Tracks(contour);
                     canvas.Points.Add(trace);
