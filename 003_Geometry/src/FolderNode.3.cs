@@ -298,5 +298,62 @@ namespace Geometry
         {
             return text.TrimEnd(chars);
         }
+
+        // The folder's members under the names the file manager and the trees use
+
+        public ScopeLookup GetProperties()
+        {
+            return Settings;
+        }
+
+        public List<object> GetChildren()
+        {
+            return Children;
+        }
+
+        public string GetPath()
+        {
+            return Path;
+        }
+
+        public void SetPath(string path)
+        {
+            Path = path;
+        }
+
+        public FolderNode GetChildAt(int index)
+        {
+            return this[index];
+        }
+
+        public FolderNode GetChild(int index)
+        {
+            return this[index];
+        }
+
+        public void ResolvePaths()
+        {
+            RebasePaths();
+        }
+
+        public void ScanDirectory(string directory)
+        {
+            LoadFromDirectory(directory);
+        }
+
+        public void WriteManifest()
+        {
+            SaveTree();
+        }
+
+        public void LoadFromFile(string fileName)
+        {
+            Load(fileName);
+        }
+
+        public void SaveToFile(string fileName)
+        {
+            Save(fileName);
+        }
     }
 }

@@ -12,6 +12,14 @@ namespace Geometry {
 
 		private List<Entry> currentGroup;
 
+		/// <summary>
+		/// A store that is read from no file; the folders of the library derive from it.
+		/// </summary>
+		protected EntryStore() {
+			groups = new Dictionary<string, List<Entry>>();
+			headerLines = new List<string>();
+		}
+
 		public EntryStore(string path) {
 			filePath = path;
 			groups = new Dictionary<string, List<Entry>>();

@@ -6,7 +6,7 @@ using Geometry;
 using TORVITRO;
 using Geometry;
 
-namespace Editor
+namespace Geometry
 {
     public partial class ContourMapView : SketchElement
     {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using Geometry;
 
-namespace Editor
+namespace Geometry
 {
     public partial class ToolpathBuilder : SketchElement
     {
