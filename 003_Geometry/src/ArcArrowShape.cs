@@ -102,24 +102,22 @@ namespace Geometry
 			base.Dispose();
 		}
 
-		public override GeometryManager Settings
+		public override GeometryManager Settings()
 		{
-			get
-			{
-				return base.Settings();
-			}
-			set
-			{
-				Context.ReleaseSegment(pathBuffer);
-				Context.ReleaseSegment(arrowBuffer);
-				// Reset to empty so that BuildArrows creates a new arrow buffer for the new
-				// settings instead of uploading into the released one.
-				pathBuffer = default(BufferSlot);
-				arrowBuffer = default(BufferSlot);
-				IsInitialized = true;
-				base.Settings(value);
-				RefreshIfNeeded();
-			}
+			return base.Settings();
+		}
+
+		public override void Settings(GeometryManager value)
+		{
+			Context.ReleaseSegment(pathBuffer);
+			Context.ReleaseSegment(arrowBuffer);
+			// Reset to empty so that BuildArrows creates a new arrow buffer for the new
+			// settings instead of uploading into the released one.
+			pathBuffer = default(BufferSlot);
+			arrowBuffer = default(BufferSlot);
+			IsInitialized = true;
+			base.Settings(value);
+			RefreshIfNeeded();
 		}
 
 		protected override Shape2 CreateSnapshot()

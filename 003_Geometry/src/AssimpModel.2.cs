@@ -202,7 +202,7 @@ namespace Geometry
                 }
                 else if (name == StringDecoder.DecodeString2(673209580))
                 {
-                    Header.Camera().ReadFrom(reader);
+                    Header.Camera().LoadState(reader);
                 }
                 name = reader.ReadString();
             }
@@ -229,7 +229,7 @@ namespace Geometry
         public void WriteData(BinaryWriter writer)
         {
             writer.Write(StringDecoder.ResolveString3(1195819541));
-            viewport.Camera().WriteTo(writer);
+            viewport.Camera().SaveState(writer);
             writer.Write(StringDecoder.DecodeString5(1122166581));
 
             groups.WriteTo(writer);

@@ -96,11 +96,11 @@ namespace Geometry
             }
 
             LayoutState layout = (LayoutState)(object)Target;
-            if (layout.GetSelected() != null && layout.GetSelected().Layout == ShapeKind.Label)
+            if (layout.GetSelected() != null && layout.GetSelected().Layout() == ShapeKind.Label)
             {
                 layout.GetSelected().UpdateLayout();
             }
-            if (layout.GetSelected() != null && layout.GetSelected().Layout == ShapeKind.Dimension)
+            if (layout.GetSelected() != null && layout.GetSelected().Layout() == ShapeKind.Dimension)
             {
                 layout.GetSelected().UpdateLayout();
             }

@@ -146,11 +146,11 @@ namespace Geometry
                 case System.Windows.Input.Key.Add:
                     // A zoom of 120 matches one standard mouse wheel notch; the minus key uses the
                     // negative value.
-                    Model.Zoom(120, false);
+                    Model.Rescale(120, false);
                     e.Handled = true;
                     break;
                 case System.Windows.Input.Key.Subtract:
-                    Model.Zoom(-120, false);
+                    Model.Rescale(-120, false);
                     e.Handled = true;
                     break;
                 case System.Windows.Input.Key.Space:

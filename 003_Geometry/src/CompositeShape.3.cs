@@ -47,51 +47,55 @@ namespace Geometry
             rotationPoint = position;
         }
 
-        public override double Zoom
+        public override double Zoom()
         {
-            get { return base.Zoom(); }
-            // Members are updated before the group, so they already hold the new value when the
-            // base setter runs.
-            set
-            {
-                foreach (Shape2 child in this.children)
-                    child.Zoom(value);
-                base.Zoom(value);
-            }
+            return base.Zoom();
         }
 
-        public override Section2 Interpolation
+        // Members are updated before the group, so they already hold the new value when the
+        // base setter runs.
+        public override void Zoom(double value)
         {
-            get { return base.Interpolation(); }
-            set
-            {
-                foreach (Shape2 child in this.children)
-                    child.Interpolation(value);
-                base.Interpolation(value);
-            }
+            foreach (Shape2 child in this.children)
+                child.Zoom(value);
+            base.Zoom(value);
         }
 
-        public override GeometryManager Settings
+        public override Section2 Interpolation()
         {
-            get { return base.Settings(); }
-            set
-            {
-                foreach (Shape2 child in this.children)
-                    child.Settings(value);
-                base.Settings(value);
-            }
+            return base.Interpolation();
         }
 
-        public override bool IsVisible
+        public override void Interpolation(Section2 value)
         {
-            get { return base.IsVisible(); }
-            // Here the group is updated before its members, the reverse of the other setters.
-            set
-            {
-                base.IsVisible(value);
-                foreach (Shape2 child in this.children)
-                    child.IsVisible(value);
-            }
+            foreach (Shape2 child in this.children)
+                child.Interpolation(value);
+            base.Interpolation(value);
+        }
+
+        public override GeometryManager Settings()
+        {
+            return base.Settings();
+        }
+
+        public override void Settings(GeometryManager value)
+        {
+            foreach (Shape2 child in this.children)
+                child.Settings(value);
+            base.Settings(value);
+        }
+
+        public override bool IsVisible()
+        {
+            return base.IsVisible();
+        }
+
+        // Here the group is updated before its members, the reverse of the other setters.
+        public override void IsVisible(bool value)
+        {
+            base.IsVisible(value);
+            foreach (Shape2 child in this.children)
+                child.IsVisible(value);
         }
 
 
@@ -165,7 +169,7 @@ namespace Geometry
                         this.OnRendered();
                     this.IsSelected = (bool)value;
                     // Selection may change the fill colour, which the renderer supplies.
-                    if (this.Renderer != null)
+                    if (this.Renderer() != null)
                         this.FillColor2 = this.Renderer().GetColor();
                     if (this.Enabled)
                     {
@@ -537,7 +541,7 @@ namespace Geometry
             base.UpdateColor();
             // Only the first member is checked: when it already has the group colour, the others
             // are assumed to match and are not updated.
-            if (this.children.Count > 0 && this.children[0].Color != this.FillColor)
+            if (this.children.Count > 0 && this.children[0].Color() != this.FillColor)
             {
                 foreach (Shape2 child in this.children)
                 {
@@ -585,8 +589,8 @@ namespace Geometry
             if (this.rotationPoint.X == 0 && this.rotationPoint.Y == 0)
             {
                 this.rotationPoint = new Point3D(
-                    this.ComputeBounds2.Left + this.ComputeBounds2.Width / 2,
-                    this.ComputeBounds2.Top + this.ComputeBounds2.Height / 2, 0);
+                    this.ComputeBounds2().Left + this.ComputeBounds2().Width / 2,
+                    this.ComputeBounds2().Top + this.ComputeBounds2().Height / 2, 0);
             }
         }
 
@@ -678,8 +682,8 @@ namespace Geometry
                 return;
 
             Point3D center = new Point3D(
-                this.ComputeBounds2.Left + this.ComputeBounds2.Width / 2.0,
-                this.ComputeBounds2.Top + this.ComputeBounds2.Height / 2.0, 0);
+                this.ComputeBounds2().Left + this.ComputeBounds2().Width / 2.0,
+                this.ComputeBounds2().Top + this.ComputeBounds2().Height / 2.0, 0);
             // Members move by the distance from the bounds centre to the dropped point, so the
             // group ends up centred there. For example, with a centre at (5,5) and a drop at
             // (8,9), every member moves by (3,4).
@@ -764,21 +768,18 @@ namespace Geometry
         /// Returns size of bounding box for geometry
         /// </summary>
         /// <returns></returns>
-        public override Rect ComputeBounds2
+        public override Rect ComputeBounds2()
         {
-            get
+            // An empty group returns a zero-size rectangle at the origin, not Rect.Empty,
+            // unlike ComputeBounds.
+            Rect bounds = new Rect();
+            if (this.children.Count > 0)
             {
-                // An empty group returns a zero-size rectangle at the origin, not Rect.Empty,
-                // unlike ComputeBounds.
-                Rect bounds = new Rect();
-                if (this.children.Count > 0)
-                {
-                    bounds = this.children[0].ComputeBounds2();
-                    for (int i = 1; i < this.children.Count; i++)
-                        bounds = Rect.Union(bounds, this.children[i].ComputeBounds2);
-                }
-                return bounds;
+                bounds = this.children[0].ComputeBounds2();
+                for (int i = 1; i < this.children.Count; i++)
+                    bounds = Rect.Union(bounds, this.children[i].ComputeBounds2());
             }
+            return bounds;
         }
 
 

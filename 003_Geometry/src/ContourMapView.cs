@@ -52,23 +52,17 @@ namespace Geometry
             this.cutter = tool;
         }
 
-        public override bool IsPrintable
+        public override bool IsPrintable()
         {
-            get
-            {
-                return true;
-            }
+            return true;
         }
 
         /// <summary>
         /// The weight reported to the base class is Depth5, not the weight field.
         /// </summary>
-        public override double Weight
+        public override double Weight()
         {
-            get
-            {
-                return this.Depth5;
-            }
+            return this.Depth5;
         }
 
         /// <summary>
@@ -124,21 +118,19 @@ namespace Geometry
             base.OnCreated();
         }
 
-        public override GeometryManager Material2
+        public override GeometryManager Material2()
         {
-            get
+            return base.Material2();
+        }
+
+        // The new scene is passed on to every voxel grid that exists, so grids built before
+        // the assignment follow the change.
+        public override void Material2(GeometryManager value)
+        {
+            base.Material2(value);
+            foreach (VoxelGrid grid in this.Strokes)
             {
-                return base.Material2();
-            }
-            // The new scene is passed on to every voxel grid that exists, so grids built before
-            // the assignment follow the change.
-            set
-            {
-                base.Material2(value);
-                foreach (VoxelGrid grid in this.Strokes)
-                {
-                    grid.SetScene(value);
-                }
+                grid.SetScene(value);
             }
         }
 

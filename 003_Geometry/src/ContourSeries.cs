@@ -28,8 +28,8 @@ namespace Geometry
         private bool isUpdating;
         private bool needsRegenerate;
         private bool needsFillUpdate;
-        public override bool IsPrintable => true;
-        public override bool IsHidden => true;
+        public override bool IsPrintable() { return true; }
+        public override bool IsHidden() { return true; }
         public ContourSeries(GeometryManager manager)
             : base(manager)
         {
@@ -88,10 +88,14 @@ namespace Geometry
             this.contourBuffers.Clear();
             this.contourLayers.Clear();
         }
-        public override GeometryManager Material2
+        public override GeometryManager Material2()
         {
-            get { return base.Material2(); }
-            set { base.Material2 = value; }
+            return base.Material2();
+        }
+
+        public override void Material2(GeometryManager value)
+        {
+            base.Material2(value);
         }
         protected override SketchElement CreateInstance()
         {

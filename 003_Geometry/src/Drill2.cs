@@ -239,23 +239,21 @@ namespace Geometry
             return new Drill2(StringDecoder.DecodeString3(1419167300), this.Context, true);
         }
 
-        public override GeometryManager Settings
+        public override GeometryManager Settings()
         {
-            get
+            return base.Settings();
+        }
+
+        // Changing the manager discards the renderer, so the next rebuild creates a new one
+        // from the new context's device.
+        public override void Settings(GeometryManager value)
+        {
+            if (this.textRenderer != null)
             {
-                return base.Settings();
+                this.textRenderer.Dispose();
             }
-            // Changing the manager discards the renderer, so the next rebuild creates a new one
-            // from the new context's device.
-            set
-            {
-                if (this.textRenderer != null)
-                {
-                    this.textRenderer.Dispose();
-                }
-                this.textRenderer = null;
-                base.Settings(value);
-            }
+            this.textRenderer = null;
+            base.Settings(value);
         }
 
         /// <summary>

@@ -170,6 +170,24 @@ namespace Geometry
 
         private EventHandler itemActivated;
 
+        private EventHandler updated;
+
+        private ColorChangedHandler stateChanged;
+
+        /// <summary>
+        /// Raised when shapes are deleted from the document.
+        /// </summary>
+        public event EventHandler Deleted;
+
+        /// <summary>
+        /// Raised when the document is loaded again, as the activated handlers are.
+        /// </summary>
+        public event EventHandler Closed
+        {
+            add { activated += value; }
+            remove { activated -= value; }
+        }
+
         protected LayoutBase()
         {
             ik = new GroupList();
@@ -448,9 +466,13 @@ namespace Geometry
                 SetCurrentLayer(group);
         }
 
+        /// <summary>
+        /// Adds the group unless the document holds it already, as a group made by CreateGroup.
+        /// </summary>
         public ElementGroup AddGroup(ElementGroup group)
         {
-            ik.Add(group);
+            if (!ik.Contains(group))
+                ik.Add(group);
             if (iq == null)
                 iq = group;
             OnChanged();
@@ -616,6 +638,8 @@ namespace Geometry
             foreach (Shape2 shape in shapes)
                 io.Remove(shape);
             OnChanged();
+            if (Deleted != null)
+                Deleted(this, EventArgs.Empty);
         }
 
         protected void RemoveShapes(List<Shape2> shapes)
@@ -1115,6 +1139,8 @@ namespace Geometry
         {
             progress = args;
             progressVisible = true;
+            if (stateChanged != null)
+                stateChanged(this, args);
         }
 
         // Events
@@ -1149,7 +1175,10 @@ namespace Geometry
         {
             SetModified(true);
             if (notifying)
+            {
                 Raise(changed);
+                Raise(updated);
+            }
         }
 
         public void ႥႨ()
@@ -1467,5 +1496,27 @@ namespace Geometry
         {
             SetStatus(text);
         }
+
+        // Subscriptions under the names the views and the main window use
+
+        public void AddUpdatedHandler(EventHandler handler) { updated += handler; }
+
+        public void RemoveUpdatedHandler(EventHandler handler) { updated -= handler; }
+
+        public void AddChanged(EventHandler handler) { AddChangedHandler(handler); }
+
+        public void RemoveChanged(EventHandler handler) { RemoveChangedHandler(handler); }
+
+        public void AddInvalidated(EventHandler handler) { AddSelectionChanged(handler); }
+
+        public void RemoveInvalidated(EventHandler handler) { RemoveSelectionChanged(handler); }
+
+        public void AddReloaded(EventHandler handler) { AddActivatedHandler(handler); }
+
+        public void RemoveReloaded(EventHandler handler) { RemoveActivatedHandler(handler); }
+
+        public void AddStateChanged(ColorChangedHandler handler) { stateChanged += handler; }
+
+        public void RemoveStateChanged(ColorChangedHandler handler) { stateChanged -= handler; }
     }
 }

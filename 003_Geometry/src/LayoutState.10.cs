@@ -54,7 +54,7 @@ namespace Geometry
             }
             // Links between shapes are resolved only after every section is read, so a shape can
             // refer to one that appears later in the stream.
-            foreach (ElementGroup group in Groups)
+            foreach (ElementGroup group in Groups())
                 foreach (Shape2 shape in group)
                 {
                     shape.ResolveLinks();
@@ -62,7 +62,7 @@ namespace Geometry
                 }
             // Bounds are recomputed from the loaded groups rather than read, so they always match
             // the shapes that were actually loaded.
-            Bounds = Groups().GetBounds();
+            Bounds = Groups().ႨႳႠ();
         }
         /// <summary>
         /// Recounts shapes, commits plain shapes and finds the highest z-index so new shapes can be
@@ -73,7 +73,7 @@ namespace Geometry
             ShapeCount = 0;
             // NextZIndex never starts below 256, even for an empty layout.
             LayoutBase.NextZIndex = 256;
-            foreach (ElementGroup group in Groups)
+            foreach (ElementGroup group in Groups())
             {
                 foreach (Shape2 shape in group)
                 {
@@ -124,7 +124,7 @@ namespace Geometry
                 if (pending.Layout() == ShapeKind.Image)
                     pending.Commit();
             }
-            Bounds = Groups().GetBounds();
+            Bounds = Groups().ႨႳႠ();
         }
         /// <summary>
         /// Sections are written in the order view, groups, pages, mode, followed by a closing name.

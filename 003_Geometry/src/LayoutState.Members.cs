@@ -194,5 +194,41 @@ namespace Geometry
 		{
 			ViewHost = host;
 		}
+
+		public CanvasController GetController()
+		{
+			return ViewHost;
+		}
+
+		public void RotateShapes(List<Shape2> shapes, System.Windows.Media.Media3D.Point3D center, double angle)
+		{
+			RotateItems(shapes, center, angle);
+		}
+
+		/// <summary>
+		/// The selected shapes become one composite.
+		/// </summary>
+		public void Group()
+		{
+			GetRootElement();
+		}
+
+		/// <summary>
+		/// The selected composites are broken up into their shapes.
+		/// </summary>
+		public void Ungroup()
+		{
+			GetElements();
+		}
+
+		public ElementGroup CreateLayer(string name)
+		{
+			return CreateGroup(name);
+		}
+
+		public void ActivateLayer(ElementGroup group)
+		{
+			SetActiveLayer(group);
+		}
 	}
 }

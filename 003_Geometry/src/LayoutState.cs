@@ -186,7 +186,7 @@ namespace Geometry
             if (shape.Points2().Count == 2)
             {
                 AngledLine line = new AngledLine(StringDecoder.Decode(1825513560), this.il, true);
-                line.Points2().AddRange(shape.Points2);
+                line.Points2().AddRange(shape.Points2());
                 shape = line;
             }
 
@@ -250,7 +250,7 @@ namespace Geometry
             Shape2 node = (Shape2)sender;
             // A node without its own renderer is reported to the renderer returned by ႨႣ, the same
             // one new shapes receive.
-            if (node.Renderer != null)
+            if (node.Renderer() != null)
                 node.Renderer().OnElementRemoved(node);
             else
                 this.ႨႣ().OnElementRemoved(node);
@@ -422,13 +422,13 @@ namespace Geometry
         {
             // Links run both ways, so the neighbours' back references are cleared first. Otherwise
             // Parent.Sibling and Sibling.Parent would still point at the detached node.
-            if (node.Parent != null)
+            if (node.Parent() != null)
             {
-                node.Parent().Sibling = null;
+                node.Parent().Sibling(null);
             }
-            if (node.Sibling != null)
+            if (node.Sibling() != null)
             {
-                node.Sibling().Parent = null;
+                node.Sibling().Parent(null);
             }
 
             node.Parent(null);
@@ -444,13 +444,13 @@ namespace Geometry
             // already cleared by an earlier node are simply skipped by the null checks.
             foreach (Shape2 node in nodes)
             {
-                if (node.Parent != null)
+                if (node.Parent() != null)
                 {
-                    node.Parent().Sibling = null;
+                    node.Parent().Sibling(null);
                 }
-                if (node.Sibling != null)
+                if (node.Sibling() != null)
                 {
-                    node.Sibling().Parent = null;
+                    node.Sibling().Parent(null);
                 }
 
                 node.Parent(null);

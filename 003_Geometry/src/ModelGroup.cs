@@ -18,9 +18,14 @@ namespace Geometry {
 		public List<RenderBatch> GetChildren() {return batches;}
 		public void SetEnabled(bool value) {doubleSided = value;}
 
-		public override BufferPool Context2 {
-			get {return StyleContext;}
-			set {StyleContext = value;}
+		public override BufferPool Context2()
+		{
+			return StyleContext;
+		}
+
+		public override void Context2(BufferPool value)
+		{
+			StyleContext = value;
 		}
 		public ModelGroup(string name, GeometryManager manager, BufferPool pool, bool attach = true)
 			: base(name, manager, pool, attach) {

@@ -183,20 +183,18 @@ namespace Geometry
 			base.Dispose();
 		}
 
-		public override GeometryManager Settings
+		public override GeometryManager Settings()
 		{
-			get
-			{
-				return base.Settings();
-			}
-			set
-			{
-				// The renderer is created disabled; drawing happens explicitly in UpdateLayout
-				// rather than through the device's own pass.
-				this.renderer = value.Device().CreateTextRenderer(this.fontFamily, this.fontSize * this.ScaleFactor, this.italic, this.bold);
-				this.renderer.SetIsEnabled(false);
-				base.Settings(value);
-			}
+			return base.Settings();
+		}
+
+		public override void Settings(GeometryManager value)
+		{
+			// The renderer is created disabled; drawing happens explicitly in UpdateLayout
+			// rather than through the device's own pass.
+			this.renderer = value.Device().CreateTextRenderer(this.fontFamily, this.fontSize * this.ScaleFactor, this.italic, this.bold);
+			this.renderer.SetIsEnabled(false);
+			base.Settings(value);
 		}
 
 		public override void Initialize(GeometryManager manager, BufferPool pool)

@@ -51,43 +51,31 @@ namespace Geometry
       tool = value;
     }
 
-    public override bool IsPrintable
+    public override bool IsPrintable()
     {
-      get
-      {
-        return mode != EngraveMode.Contour;
+    return mode != EngraveMode.Contour;
       }
-    }
 
     /// <summary>
     /// This is the depth below the lowest path point. UpdateLowestZ leaves lowestZ at
     /// double.MaxValue when there are no path points, so the value is very large for an empty
     /// layer.
     /// </summary>
-    public override double Weight
+    public override double Weight()
     {
-      get
-      {
-        UpdateLowestZ();
-        return lowestZ - depth;
+    UpdateLowestZ();
+    return lowestZ - depth;
       }
-    }
 
-    public override bool CanDelete2
+    public override bool CanDelete2()
     {
-      get
-      {
-        return mode != EngraveMode.Contour;
+    return mode != EngraveMode.Contour;
       }
-    }
 
-    public override bool IsReadOnly
+    public override bool IsReadOnly()
     {
-      get
-      {
-        return mode != EngraveMode.Contour;
+    return mode != EngraveMode.Contour;
       }
-    }
 
     /// <summary>
     /// New layers start clockwise, centred, in Outline mode at zero depth, with no shapes still
@@ -140,17 +128,15 @@ namespace Geometry
       base.OnCreated();
     }
 
-    public override GeometryManager Material2
+    public override GeometryManager Material2()
     {
-      get
-      {
-        return base.Material2();
+    return base.Material2();
       }
-      set
-      {
-        base.Material2(value);
+
+    public override void Material2(GeometryManager value)
+    {
+    base.Material2(value);
       }
-    }
 
     protected override SketchElement CreateInstance()
     {

@@ -1609,5 +1609,65 @@ namespace Geometry
         {
             return resources[key];
         }
+
+        // The slots the 3-D view and the tool page drive a simulation through, filled by the
+        // simulator's own members: the page's switches show the path, the tool, the origin and the
+        // stock, its speed slider sets the feed percentage and, at its end, skips the delays.
+
+        SceneRenderer FilterOptions.Scene() { return this.GetMachine(); }
+
+        Rect3D FilterOptions.Bounds() { return this.GetCutBounds(); }
+
+        Point3D FilterOptions.Origin() { return this.LastPoint(); }
+
+        ToolOperation FilterOptions.Axis() { return this.GetActiveCutter(); }
+
+        TimeSpan FilterOptions.Elapsed() { return this.GetElapsedTime(); }
+
+        double FilterOptions.DataScale() { return this.GetFeedRate(); }
+
+        bool FilterOptions.HasData() { return this.IsSimulating(); }
+
+        bool FilterOptions.HasLabel() { return this.GetHighlight(); }
+
+        bool FilterOptions.IsReady() { return !this.IsRunning(); }
+
+        bool FilterOptions.IsLocked() { return this.IsWaiting(); }
+
+        bool FilterOptions.IsVisible() { return this.GetShowTool(); }
+
+        bool FilterOptions.IsAnimating() { return this.IsRunning(); }
+
+        void FilterOptions.IsActive(bool value) { this.SetShowPath(value); }
+
+        void FilterOptions.IsPaused(bool value) { this.SetShowTool(value); }
+
+        void FilterOptions.IsEnabled(bool value) { this.SetSkipDelay(value); }
+
+        void FilterOptions.IsInteractive(bool value) { this.SetShowOrigin(value); }
+
+        void FilterOptions.ShowGrid(bool value) { this.SetShowStock(value); }
+
+        void FilterOptions.Priority(int value) { this.SetToolIndex(value); }
+
+        void FilterOptions.ScaleFactor(double value) { this.SetFeedPercent(value); }
+
+        void FilterOptions.SetNeedsRebuild(bool value)
+        {
+            if (value)
+            {
+                this.MarkAllDirty();
+            }
+        }
+
+        void FilterOptions.AddInvalidated(EventHandler value) { this.AddCuttingStarted(value); }
+
+        void FilterOptions.AddRendered(EventHandler value) { this.AddCuttingStopped(value); }
+
+        void FilterOptions.LoadColors() { this.RefreshColors(); }
+
+        void FilterOptions.OnUpdate() { this.UploadVertices(); }
+
+        void FilterOptions.CommitBuffers() { this.UploadPendingChanges(); }
     }
 }
