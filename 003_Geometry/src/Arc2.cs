@@ -1472,5 +1472,48 @@ namespace Geometry
         {
             return MessageBox.Show(text);
         }
+
+        // The ends and the direction under the names the path builders use
+
+        public Point3D GetStart()
+        {
+            return this.StartPoint;
+        }
+
+        public Point3D GetEnd()
+        {
+            return this.EndPoint;
+        }
+
+        public Point3D GetStartPoint()
+        {
+            return this.StartPoint;
+        }
+
+        public Point3D GetEndPoint()
+        {
+            return this.EndPoint;
+        }
+
+        /// <summary>
+        /// The point the segment starts at.
+        /// </summary>
+        public Point3D GetPoint()
+        {
+            return this.StartPoint;
+        }
+
+        public bool GetClockwise()
+        {
+            return this.IsClockwise;
+        }
+
+        /// <summary>
+        /// The segment takes the direction of the segment before it.
+        /// </summary>
+        public void SetPreviousClockwise(bool clockwise)
+        {
+            this.IsClockwise = clockwise;
+        }
     }
 }

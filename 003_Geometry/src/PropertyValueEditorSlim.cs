@@ -196,6 +196,15 @@ namespace Geometry
         protected virtual void ApplyEnabled()
         {
         }
+
+        /// <summary>
+        /// The edited value under the name the editors' other pieces use.
+        /// </summary>
+        protected object bss
+        {
+            get { return currentValue; }
+            set { currentValue = value; }
+        }
     }
 
     public class TextEditor2 : EditorBase

@@ -747,5 +747,13 @@ namespace Geometry
                 }
             }
         }
+
+        /// <summary>
+        /// The camera of the 3-D view.
+        /// </summary>
+        public ViewportBase GetActiveViewport()
+        {
+            return this.Model;
+        }
     }
 }

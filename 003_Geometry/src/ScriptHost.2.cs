@@ -1212,5 +1212,31 @@ namespace Geometry
         {
             return size.Height;
         }
+
+        // The property-source slots and the document slots, filled by the script host's own members:
+        // the script's indexed settings are its properties.
+
+        bool IFontProvider.SetValue(int index, object value) { return this.CallFunction(index, value); }
+
+        string IFontProvider.GetLabel(int index) { return this.GetText(index); }
+
+        int IFontProvider.GetCount() { return this.GetIndent(); }
+
+        bool IFontProvider.IsModified() { return this.CanSave(); }
+
+        System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFont(index); }
+
+        int[] IFontProvider.GetIndexList() { return this.GetLineOffsets(); }
+
+        int[] IFontProvider.FormatHelper() { return this.GetColumnOffsets(); }
+
+        string DocumentPane2.Path() { return this.SourcePath(); }
+
+        string DocumentPane2.GetFilePath() { return this.SourcePath(); }
+
+        public string GetExtension()
+        {
+            return this.Extension();
+        }
     }
 }

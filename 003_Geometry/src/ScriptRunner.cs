@@ -727,5 +727,30 @@ namespace Geometry
         {
             matrix.Rotate(angle);
         }
+
+        // The property-source, value-check, script-target and document slots, filled by the
+        // runner's own calls into the script.
+
+        object IFontProvider.GetValue(int index) { return this.GetCollection(index); }
+
+        string IFontProvider.GetLabel(int index) { return this.FormatValue(index); }
+
+        int IFontProvider.GetCount() { return this.GetNumber(); }
+
+        bool IFontProvider.IsModified() { return this.IsEnabled(); }
+
+        int[] IFontProvider.GetIndexList() { return this.GetIntArray(); }
+
+        int[] IFontProvider.FormatHelper() { return this.CreateEmptyIntArray(); }
+
+        bool IValueProvider.IsHidden(int index) { return this.EvaluateFlag(index); }
+
+        bool IValueProvider.IsReadOnly(int index) { return this.EvaluateCondition(index); }
+
+        string IScriptTarget.ႨႳႥ() { return this.GetDisplayText(); }
+
+        string DocumentPane2.Path() { return this.Path; }
+
+        string DocumentPane2.GetFilePath() { return this.Path; }
     }
 }

@@ -129,7 +129,7 @@ namespace Geometry
 			// An empty segment list gives an empty point list.
 			if (segments.Count > 0)
 			{
-				Point start = segments[0].GetStartPoint();
+				System.Windows.Point start = segments[0].GetStartPoint();
 				// Only the path's first start point is added; after that each segment adds only
 				// its end point or arc points, so shared points are not repeated.
 				points.Add(new Point3D(Line2.GetPointX(ref start, 15, 12), CoordinateReader.GetPointY(ref start, 649, 764), 0));
@@ -139,9 +139,9 @@ namespace Geometry
 					if (segment is CircularArc)
 					{
 						CircularArc arc = (CircularArc)segment;
-						Point arcStart = segment.GetStartPoint();
-						Point arcCenter = arc.GetCenter();
-						Point arcEnd = arc.GetEndPoint();
+						System.Windows.Point arcStart = segment.GetStartPoint();
+						System.Windows.Point arcCenter = arc.GetCenter();
+						System.Windows.Point arcEnd = arc.GetEndPoint();
 						// The arc becomes points with the 0.1 value passed as the last argument;
 						// its start and end have z fixed at 0.
 						List<double[]> vertices = CurveMath.ArcToPoints(
@@ -159,7 +159,7 @@ namespace Geometry
 					}
 					else
 					{
-						Point end = segment.GetEndPoint();
+						System.Windows.Point end = segment.GetEndPoint();
 						points.Add(new Point3D(end.X, end.Y, 0));
 					}
 				}

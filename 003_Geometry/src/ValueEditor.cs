@@ -211,5 +211,14 @@ namespace Geometry
         {
             return treeView.SelectedItem;
         }
+
+        /// <summary>
+        /// The edited value under the name the editors use.
+        /// </summary>
+        protected object currentValue
+        {
+            get { return this.value; }
+            set { this.value = value; }
+        }
     }
 }

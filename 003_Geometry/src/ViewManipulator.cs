@@ -42,30 +42,42 @@ namespace Geometry
 			this.InitializeView();
 			this.animateTransitions = false;
 		}
-		public override Point3D get_Target3D()
+		public override Point3D Target3D
 		{
-			return new Point3D((double)this.eyePosition.X, (double)this.eyePosition.Y, (double)this.eyePosition.Z);
+			get
+			{
+				return new Point3D((double)this.eyePosition.X, (double)this.eyePosition.Y, (double)this.eyePosition.Z);
+			}
+			set
+			{
+				this.SetPosition((float)CurvePath.ExtractX(ref value, 896, 997), (float)ImageLibrary.GetY(ref value, 844, 795), (float)value.Z);
+			}
 		}
-		public override void set_Target3D(Point3D point)
+
+		public override Point3D Origin3D
 		{
-			this.SetPosition((float)CurvePath.ExtractX(ref point, 896, 997), (float)ImageLibrary.GetY(ref point, 844, 795), (float)point.Z);
+			get
+			{
+				return new Point3D((double)this.targetPosition.X, (double)this.targetPosition.Y, (double)this.targetPosition.Z);
+			}
+			set
+			{
+				this.SetPosition((float)CurvePath.ExtractX(ref value, 25, 124), (float)ImageLibrary.GetY(ref value, 109, 58), (float)value.Z);
+			}
 		}
-		public override Point3D get_Origin3D()
+
+		public override Point3D Anchor3D
 		{
-			return new Point3D((double)this.targetPosition.X, (double)this.targetPosition.Y, (double)this.targetPosition.Z);
+			get
+			{
+				return new Point3D((double)this.upVector.X, (double)this.upVector.Y, (double)this.upVector.Z);
+			}
+			set
+			{
+				this.SetPosition((float)CurvePath.ExtractX(ref value, 653, 744), (float)ImageLibrary.GetY(ref value, 623, 568), (float)value.Z);
+			}
 		}
-		public override void set_Origin3D(Point3D point)
-		{
-			this.SetPosition((float)CurvePath.ExtractX(ref point, 25, 124), (float)ImageLibrary.GetY(ref point, 109, 58), (float)point.Z);
-		}
-		public override Point3D get_Anchor3D()
-		{
-			return new Point3D((double)this.upVector.X, (double)this.upVector.Y, (double)this.upVector.Z);
-		}
-		public override void set_Anchor3D(Point3D point)
-		{
-			this.SetPosition((float)CurvePath.ExtractX(ref point, 653, 744), (float)ImageLibrary.GetY(ref point, 623, 568), (float)point.Z);
-		}
+
 		public bool get_MinZoom()
 		{
 			return this.isPerspective;
@@ -316,11 +328,14 @@ namespace Geometry
 			this.Reset();
 			this.host.Refresh();
 		}
-		public override Vector3D get_UpVector3D()
+		public override Vector3D UpVector3D
 		{
-			Vector3 direction = ConfigLoader.Subtract(this.eyePosition, this.targetPosition, 795, 827);
-			ScriptDocument2.NormalizeVector(ref direction, 824, 857);
-			return new Vector3D((double)direction.X, (double)direction.Y, (double)direction.Z);
+			get
+			{
+				Vector3 direction = ConfigLoader.Subtract(this.eyePosition, this.targetPosition, 795, 827);
+				ScriptDocument2.NormalizeVector(ref direction, 824, 857);
+				return new Vector3D((double)direction.X, (double)direction.Y, (double)direction.Z);
+			}
 		}
 		public override void Reset()
 		{
@@ -1288,11 +1303,11 @@ namespace Geometry
 		{
 			// The target is written under the Origin3D accessor and the eye under Target3D. The
 			// reader must map the keys back the same way.
-			BinaryHelper.WritePoint3D(writer, StringDecoder.DecodeString6(224053858), this.get_Origin3D());
-			BinaryHelper.WritePoint3D(writer, StringDecoder.DecodeString5(1434660771), this.get_Target3D());
+			BinaryHelper.WritePoint3D(writer, StringDecoder.DecodeString6(224053858), this.Origin3D);
+			BinaryHelper.WritePoint3D(writer, StringDecoder.DecodeString5(1434660771), this.Target3D);
 			BinaryHelper.WriteFloat(writer, StringDecoder.ResolveString(1017064709), this.distance);
 			BinaryHelper.WritePoint3D(writer, StringDecoder.Decrypt(957506516), VectorMath.ToPoint3D(this.GetAnglesFromTarget()));
-			BinaryHelper.WritePoint3D(writer, StringDecoder.DecryptString2(687115519), this.get_Anchor3D());
+			BinaryHelper.WritePoint3D(writer, StringDecoder.DecryptString2(687115519), this.Anchor3D);
 			BinaryHelper.WriteFloat(writer, StringDecoder.DecodeString6(224053856), this.minZoom);
 			BinaryHelper.WriteFloat(writer, StringDecoder.DecodeString5(1434660764), this.maxZoom);
 			BinaryHelper.WriteFloat(writer, StringDecoder.ResolveString(1017064708), this.elevation);
