@@ -159,6 +159,19 @@ namespace Geometry
         {
             return manager.ActiveDocument;
         }
+
+        // The property-source slots, filled by the list's own members: the hidden rows and the rows
+        // to select.
+
+        bool IFontProvider.SetValue(int index, object value) { return this.SetValueAt(index, value); }
+
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+
+        bool IFontProvider.IsModified() { return this.IsExpanded(); }
+
+        int[] IFontProvider.GetIndexList() { return this.GetHiddenIndices(); }
+
+        int[] IFontProvider.FormatHelper() { return this.GetIndices(); }
     }
 
     public class DefaultItemSet : FontFactory, ItemNode, IValueProvider

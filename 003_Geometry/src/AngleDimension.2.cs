@@ -2330,5 +2330,11 @@ namespace Geometry
 		public void FinalizeLayout()
 		{
 		}
+
+		// The tree node's batch slots: updates held, then a refresh once the batch ends.
+
+		void ContainerNode.BeginBatch() { this.InitializeLayout(); }
+
+		void ContainerNode.RefreshSelection() { this.FinalizeLayout(); }
 	}
 }

@@ -1654,5 +1654,11 @@ namespace Geometry
         public void OnUnloaded()
         {
         }
+
+        // The tree node's batch slots: updates held, then a refresh once the batch ends.
+
+        void ContainerNode.BeginBatch() { this.OnLoaded(); }
+
+        void ContainerNode.RefreshSelection() { this.OnUnloaded(); }
     }
 }

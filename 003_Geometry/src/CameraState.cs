@@ -1012,5 +1012,21 @@ namespace Geometry
 			ThemeFactory.ChangeTheme(theme);
 		}
 		
+
+		// The property-source slots, filled by the state's own field members.
+
+		bool IFontProvider.SetValue(int index, object value) { return this.TrySetField(index, value); }
+
+		object IFontProvider.GetValue(int index) { return this.GetField(index); }
+
+		string IFontProvider.GetLabel(int index) { return this.GetFieldName(index); }
+
+		int IFontProvider.GetCount() { return this.GetFieldCount(); }
+
+		bool IFontProvider.IsModified() { return this.IsLocked(); }
+
+		int[] IFontProvider.GetIndexList() { return this.GetSelectedIds(); }
+
+		int[] IFontProvider.FormatHelper() { return this.GetActiveIds(); }
 	}
 }

@@ -1077,5 +1077,7 @@ namespace Geometry
 			{
 			}
 		}
+
+		void ContainerNode.RefreshSelection() { this.EndBatch(); }
 	}
 }

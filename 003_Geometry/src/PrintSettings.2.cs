@@ -1058,5 +1058,21 @@ namespace Geometry
         internal static double GetPointZ(ref Point3D point, int key1, int key2) {
             return point.Z;
         }
+
+        // The property-source slots, filled by the page settings' own members.
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TrySetValue(index, value); }
+
+        object IFontProvider.GetValue(int index) { return this.GetPropertyValue(index); }
+
+        string IFontProvider.GetLabel(int index) { return this.GetPropertyName(index); }
+
+        int IFontProvider.GetCount() { return this.GetFieldCount(); }
+
+        bool IFontProvider.IsModified() { return this.IsLocked(); }
+
+        int[] IFontProvider.GetIndexList() { return this.GetSkippedIndices(); }
+
+        int[] IFontProvider.FormatHelper() { return this.GetDefaultIndices(); }
     }
 }

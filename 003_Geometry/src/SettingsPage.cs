@@ -328,5 +328,22 @@ namespace Geometry
         {
             return element.Visibility;
         }
+
+        // The property-source slots, filled by the page's own members: fifteen rows of options, none
+        // of them hidden or preselected.
+
+        bool IFontProvider.SetValue(int index, object value) { return this.SetOptionValue(index, value); }
+
+        object IFontProvider.GetValue(int index) { return this.GetOptionValues(index); }
+
+        string IFontProvider.GetLabel(int index) { return this.GetTitle(index); }
+
+        int IFontProvider.GetCount() { return this.GetRowHeight(); }
+
+        bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+
+        int[] IFontProvider.GetIndexList() { return new int[0]; }
+
+        int[] IFontProvider.FormatHelper() { return new int[0]; }
     }
 }

@@ -1004,5 +1004,11 @@ namespace Geometry
 		{
 			dialog.Filter = filter;
 		}
+
+		// The tree node's batch slots: updates held, then a refresh once the batch ends.
+
+		void ContainerNode.BeginBatch() { this.PauseUpdates(); }
+
+		void ContainerNode.RefreshSelection() { this.ResumeUpdates(); }
 	}
 }

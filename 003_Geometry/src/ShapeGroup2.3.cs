@@ -1312,5 +1312,15 @@ namespace Geometry
         {
             Bootstrap.Initialize();
         }
+
+        // The tree node's batch slots: updates held, then a refresh once the batch ends.
+
+        void ContainerNode.BeginBatch() { this.RequestRebuild(); }
+
+        void ContainerNode.RefreshSelection() { this.Finish(); }
+
+        bool IValueProvider.IsHidden(int index) { return this.IsSupported(index); }
+
+        bool IValueProvider.IsReadOnly(int index) { return this.CanConvert(index); }
     }
 }

@@ -940,5 +940,11 @@ namespace Geometry
 		{
 			textBox.VerticalScrollBarVisibility = visibility;
 		}
+
+		// The tree node's batch slots: updates held, then a refresh once the batch ends.
+
+		void ContainerNode.BeginBatch() { this.Suspend(); }
+
+		void ContainerNode.RefreshSelection() { this.Resume(); }
 	}
 }

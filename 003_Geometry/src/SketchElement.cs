@@ -2007,5 +2007,19 @@ namespace Geometry
         protected virtual void OnWriteExtra(BinaryWriter writer)
         {
         }
+
+        // The property-source slots, filled by the element's own parameter members.
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TrySetParam(index, value); }
+
+        object IFontProvider.GetValue(int index) { return this.GetParam(index); }
+
+        string IFontProvider.GetLabel(int index) { return this.GetParamName(index); }
+
+        bool IFontProvider.IsModified() { return this.IsInteractive(); }
+
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+
+        int[] IFontProvider.FormatHelper() { return this.GetFlatIndices(); }
     }
 }

@@ -641,5 +641,9 @@ namespace Geometry
         {
             return textBox.SelectionStart;
         }
+
+        void FilterOptions.Initialize(SceneRenderer renderer) { this.SetScene(renderer); }
+
+        void FilterOptions.SetNeedsRebuild(bool value) { this.NeedsRebuild(value); }
     }
 }

@@ -611,5 +611,7 @@ namespace Geometry {
         {
             reader.Close();
         }
+
+        void ActiveTool.SetDetailLevel(int level) { this.SetRevision(level); }
     }
 }

@@ -1201,5 +1201,11 @@ namespace Geometry
 		}
 
 		public static double DefaultScale = 1;
+
+		// The tree node's batch slots: updates held, then a refresh once the batch ends.
+
+		void ContainerNode.BeginBatch() { this.Touch(); }
+
+		void ContainerNode.RefreshSelection() { this.Flush(); }
 	}
 }

@@ -1084,5 +1084,7 @@ namespace Geometry
 		private double allowance;
 
 		private double secondaryAllowance;
+
+		void ContainerNode.RefreshSelection() { this.EndBatch(); }
 	}
 }
