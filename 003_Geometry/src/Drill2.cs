@@ -900,7 +900,7 @@ namespace Geometry
                         this.OnRendered();
                     }
                     this.IsSelected = (bool)value;
-                    if (this.Renderer != null)
+                    if (this.Renderer() != null)
                     {
                         this.FillColor2 = this.Renderer().GetColor();
                     }
@@ -1240,14 +1240,14 @@ namespace Geometry
                 || (shape is PolylineShape && ((PolylineShape)shape).IsClosed())
                 || (shape is SplineCurve && ((SplineCurve)shape).GetIsClosed())
                 || shape is TextShape
-                || (shape.Parent == null && shape.Sibling == null))
+                || (shape.Parent() == null && shape.Sibling() == null))
             {
                 shapes.Add(shape);
             }
             else
             {
                 Shape2 first = shape;
-                while (first.Parent != null && first.Parent != shape)
+                while (first.Parent() != null && first.Parent() != shape)
                 {
                     first = first.Parent();
                 }

@@ -2238,5 +2238,18 @@ namespace Geometry
     {
       rows.RemoveAt(index);
     }
+
+      public void SetOperation(DrillOperation value)
+      {
+          this.Page(value);
+      }
+
+      /// <summary>
+      /// The shape the hole is made at.
+      /// </summary>
+      public void SetShape(Shape2 shape)
+      {
+          this.SetTarget(shape);
+      }
   }
 }

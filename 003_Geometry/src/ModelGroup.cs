@@ -197,7 +197,7 @@ namespace Geometry {
 				if (batches.Count > 0) {
 					// Enabled shapes recolour and rebuild buffers; disabled shapes only update
 					// colour and skip the rebuild.
-					if (!Validator.ColorsDiffer(batches[0].Color, FillColor2, 820, 811) == false || IsInitialized) {
+					if (!Validator.ColorsDiffer(batches[0].Color(), FillColor2, 820, 811) == false || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
 							batch.SetColor(FillColor2);
 							batch.RebuildBuffers();
@@ -212,7 +212,7 @@ namespace Geometry {
 				}
 			} else {
 				if (batches.Count > 0) {
-					if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 567, 552) || IsInitialized) {
+					if (Validator.ColorsDiffer(batches[0].Color(), FillColor2, 567, 552) || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
 							batch.SetColor(FillColor2);
 						}
@@ -229,7 +229,7 @@ namespace Geometry {
 			if (batches.Count > 0) {
 				// Back faces are recoloured only when the first front batch's colour differs from
 				// the fill colour.
-				if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 486, 505)) {
+				if (Validator.ColorsDiffer(batches[0].Color(), FillColor2, 486, 505)) {
 					foreach (RenderBatch batch in batches) {
 						batch.SetColor(FillColor2);
 					}
@@ -253,14 +253,14 @@ namespace Geometry {
 				// A Tag holding an object array turns on clipping: element 0 is the plane index
 				// (int) and element 1 a point on the plane (Point3D). The plane normal is always
 				// +Z.
-				if (Tag != null) {
-					if (Tag is object[]) {
+				if (Tag() != null) {
+					if (Tag() is object[]) {
 						clip = true;
 					}
 				}
 				if (clip) {
-					planeIndex = (int)((object[])Tag)[0];
-					planePoint = (Point3D)((object[])Tag)[1];
+					planeIndex = (int)((object[])Tag())[0];
+					planePoint = (Point3D)((object[])Tag())[1];
 					Context.Device().SetClipPlane(planeIndex, planePoint, new Point3D(0,0,1));
 					Context.Device().EnableClipPlane(0);
 				}
@@ -430,7 +430,7 @@ namespace Geometry {
 						IsSelected = (bool)value;
 						// A change of selection resets the fill colour to the renderer's default
 						// when a renderer is present.
-						if (this.Renderer != null) {FillColor2 = this.Renderer().GetDefaultColor();}
+						if (this.Renderer() != null) {FillColor2 = this.Renderer().GetDefaultColor();}
 						if (Enabled) {
 							OnChanged(EventArgs.Empty);
 							RefreshIfNeeded();

@@ -71,7 +71,7 @@ namespace Geometry
 			: base(manager)
 		{
 			Kind = OperationKind.Profile;
-			clockwise = FontFactory.Api.ReadSetting(StringDecoder.ResolveString(1296866930), true);
+			clockwise = FontFactory.Api.ReadBool(StringDecoder.ResolveString(1296866930), true);
 			shapes = new List<Shape2>();
 			chains = new List<List<Shape2>>();
 			watchedGroups = new List<ElementGroup>();
@@ -277,7 +277,7 @@ namespace Geometry
 						shapes.Add(item[0]);
 					}
 				}
-				NeedsRefresh = FontFactory.Api.ReadSetting(StringDecoder.DecryptString(65597364), true);
+				NeedsRefresh = FontFactory.Api.ReadBool(StringDecoder.DecryptString(65597364), true);
 				if (Stroke != null)
 				{
 					Stroke.RequestRefresh(this);
@@ -309,7 +309,7 @@ namespace Geometry
 					{
 						continue;
 					}
-					NeedsRefresh = FontFactory.Api.ReadSetting(StringDecoder.ResolveString2(2082973779), true);
+					NeedsRefresh = FontFactory.Api.ReadBool(StringDecoder.ResolveString2(2082973779), true);
 					if (Stroke != null)
 					{
 						Stroke.RequestRefresh(this);
@@ -335,7 +335,7 @@ namespace Geometry
 					{
 						shapes.Remove(item2);
 					}
-					NeedsRefresh = FontFactory.Api.ReadSetting(StringDecoder.DecodeString2(673209391), true);
+					NeedsRefresh = FontFactory.Api.ReadBool(StringDecoder.DecodeString2(673209391), true);
 					if (Stroke != null)
 					{
 						Stroke.RequestRefresh(this);

@@ -64,5 +64,10 @@ namespace Geometry
 		{
 			get { return FontFactory.Api; }
 		}
+
+		public Dictionary<string, object> GetValues()
+		{
+			return values;
+		}
 	}
 }

@@ -568,12 +568,12 @@ namespace Geometry
 
       shape.AddChanged(new EventHandler(OnShapeChanged));
 
-      if (shape.Renderer == null)
+      if (shape.Renderer() == null)
       {
         return;
       }
 
-      if (groups.Contains(shape.Renderer))
+      if (groups.Contains(shape.Renderer()))
       {
         return;
       }
@@ -866,9 +866,9 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        if (shape.Layout == ShapeKind.Body)
+        if (shape.Layout() == ShapeKind.Body)
         {
-          outlines.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2));
+          outlines.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
         }
       }
 
@@ -998,9 +998,9 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        if (shape.Layout == ShapeKind.Body)
+        if (shape.Layout() == ShapeKind.Body)
         {
-          paths.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2));
+          paths.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
         }
       }
 
@@ -1076,9 +1076,9 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        if (shape.Layout == ShapeKind.Body)
+        if (shape.Layout() == ShapeKind.Body)
         {
-          sources.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2));
+          sources.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
         }
       }
 
@@ -1764,7 +1764,7 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        writer.Write(shape.ZIndex);
+        writer.Write(shape.ZIndex());
       }
     }
 
