@@ -1515,5 +1515,13 @@ namespace Geometry
         {
             this.IsClockwise = clockwise;
         }
+
+        /// <summary>
+        /// The point the segment ends at.
+        /// </summary>
+        public Point3D GetLast()
+        {
+            return this.EndPoint;
+        }
     }
 }

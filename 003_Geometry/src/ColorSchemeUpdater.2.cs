@@ -221,11 +221,11 @@ namespace Geometry
                 if (base.Stroke.GetSettings().GetUnit() == TORVITRO.GraphicsUnit.Millimeter)
                 {
                     // The defaults depend on the unit: 0.1 for millimetres, 0.004 otherwise.
-                    this.angle = FontFactory.Api.ReadSetting(StringDecoder.DecodeString(1266591297), 0.1);
+                    this.angle = FontFactory.Api.ReadDouble(StringDecoder.DecodeString(1266591297), 0.1);
                 }
                 else
                 {
-                    this.angle = FontFactory.Api.ReadSetting(StringDecoder.Decode(1825513666), 0.004);
+                    this.angle = FontFactory.Api.ReadDouble(StringDecoder.Decode(1825513666), 0.004);
                 }
                 this.drawMode = AlignMode.Center;
             }

@@ -310,7 +310,7 @@ namespace Geometry
             PointSerializer.WriteInt(writer, StringDecoder.DecodeString(1266591303), this.segments2.Count);
             foreach (Shape2 current in this.segments2)
             {
-                ItemListView.WriteValue(writer, current.ZIndex, 813, 860);
+                ItemListView.WriteValue(writer, current.ZIndex(), 813, 860);
             }
             // The grid count precedes the grid states, matching the loop in case 19 of
             // OnReadExtra.

@@ -281,5 +281,13 @@ namespace Geometry
         {
             textBox.TextWrapping = wrapping;
         }
+
+        /// <summary>
+        /// The command's name, its key in the command list.
+        /// </summary>
+        public string GetKey()
+        {
+            return this.Name;
+        }
     }
 }

@@ -1010,5 +1010,10 @@ namespace Geometry
 		void ContainerNode.BeginBatch() { this.PauseUpdates(); }
 
 		void ContainerNode.RefreshSelection() { this.ResumeUpdates(); }
+
+		public void AddChildren(List<Shape2> items)
+		{
+			this.AddShapes(items);
+		}
 	}
 }

@@ -337,13 +337,13 @@ namespace Geometry
 					}
 					return false;
 				case 2:
-					if ((Color)value != FillColor2)
+					if ((System.Windows.Media.Color)value != FillColor2)
 					{
 						if (Enabled)
 						{
 							OnRendered();
 						}
-						FillColor2 = (Color)value;
+						FillColor2 = (System.Windows.Media.Color)value;
 						if (Enabled)
 						{
 							OnChanged(EventArgs.Empty);
