@@ -239,23 +239,21 @@ namespace Geometry
             return new Drill2(StringDecoder.DecodeString3(1419167300), this.Context, true);
         }
 
-        public override GeometryManager Settings
+        public override GeometryManager Settings()
         {
-            get
+            return base.Settings();
+        }
+
+        // Changing the manager discards the renderer, so the next rebuild creates a new one
+        // from the new context's device.
+        public override void Settings(GeometryManager value)
+        {
+            if (this.textRenderer != null)
             {
-                return base.Settings;
+                this.textRenderer.Dispose();
             }
-            // Changing the manager discards the renderer, so the next rebuild creates a new one
-            // from the new context's device.
-            set
-            {
-                if (this.textRenderer != null)
-                {
-                    this.textRenderer.Dispose();
-                }
-                this.textRenderer = null;
-                base.Settings = value;
-            }
+            this.textRenderer = null;
+            base.Settings(value);
         }
 
         /// <summary>
@@ -294,7 +292,7 @@ namespace Geometry
         {
             if (this.pathId != -1)
             {
-                Shape2 shape = this.Renderer.FindElementById(this.pathId, true);
+                Shape2 shape = this.Renderer().FindElementById(this.pathId, true);
                 if (shape != null)
                 {
                     this.SetPath(shape);
@@ -902,9 +900,9 @@ namespace Geometry
                         this.OnRendered();
                     }
                     this.IsSelected = (bool)value;
-                    if (this.Renderer != null)
+                    if (this.Renderer() != null)
                     {
-                        this.FillColor2 = this.Renderer.GetColor();
+                        this.FillColor2 = this.Renderer().GetColor();
                     }
                     if (this.Enabled)
                     {
@@ -1109,16 +1107,16 @@ namespace Geometry
             {
                 if (this.path != null)
                 {
-                    this.path.Renderer.RemoveAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
-                    this.path.Renderer.RemoveMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
-                    this.path.Renderer.RemoveModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
+                    this.path.Renderer().RemoveAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
+                    this.path.Renderer().RemoveMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
+                    this.path.Renderer().RemoveModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
                 }
                 this.path = shape;
                 if (this.path != null)
                 {
-                    this.path.Renderer.AddAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
-                    this.path.Renderer.AddMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
-                    this.path.Renderer.AddModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
+                    this.path.Renderer().AddAddedHandler(new ChangeHandler(this.OnPathShapeAdded));
+                    this.path.Renderer().AddMovedHandler(new ChangeHandler(this.OnPathShapeMoved));
+                    this.path.Renderer().AddModifiedHandler(new ChangeHandler(this.OnPathShapeModified));
                 }
             }
             Logger.Write(StringDecoder.DecodeString4(877434170));
@@ -1242,22 +1240,22 @@ namespace Geometry
                 || (shape is PolylineShape && ((PolylineShape)shape).IsClosed())
                 || (shape is SplineCurve && ((SplineCurve)shape).GetIsClosed())
                 || shape is TextShape
-                || (shape.Parent == null && shape.Sibling == null))
+                || (shape.Parent() == null && shape.Sibling() == null))
             {
                 shapes.Add(shape);
             }
             else
             {
                 Shape2 first = shape;
-                while (first.Parent != null && first.Parent != shape)
+                while (first.Parent() != null && first.Parent() != shape)
                 {
-                    first = first.Parent;
+                    first = first.Parent();
                 }
                 Shape2 current = first;
                 do
                 {
                     shapes.Add(current);
-                    current = current.Sibling;
+                    current = current.Sibling();
                 }
                 while (current != null && current != first);
             }
@@ -1707,11 +1705,11 @@ namespace Geometry
             }
             if (lines.Count > 0)
             {
-                ElementGroup group = this.Renderer;
+                ElementGroup group = this.Renderer();
                 group.RemoveElement(this);
                 foreach (Shape2 line in lines)
                 {
-                    line.Renderer = group;
+                    line.Renderer(group);
                     line.Commit();
                 }
             }
@@ -1787,6 +1785,26 @@ namespace Geometry
                     points[count++] = this.ToPagePoint(point.X, point.Y, unit, scale);
                 }
                 graphics.DrawPolygon(brush, points, XFillMode.Winding);
+            }
+        }
+
+        internal static bool IsDisposed(SlimDX.ComObject instance, int key1, int key2)
+        {
+            return instance.Disposed;
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 40 tells whether the text ends with the value; any other (39) whether the
+        /// two differ.
+        /// </summary>
+        internal static bool MatchesName(string text, string value, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 40:
+                    return text.EndsWith(value);
+                default:
+                    return text != value;
             }
         }
     }

@@ -279,5 +279,81 @@ namespace Geometry
             // This returns the value of the settings key "ИмяФайла" as stored in ScopeLookup.
             return BasicFiles.GetValue("ИмяФайла");
         }
+
+        /// <summary>
+        /// key1 XOR key2 of 66 reads Left; any other (67) Top.
+        /// </summary>
+        internal static double ReadRectEdge(ref System.Windows.Rect rect, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 66:
+                    return rect.Left;
+                default:
+                    return rect.Top;
+            }
+        }
+
+        internal static string TrimEndChars(string text, char[] chars, int key1, int key2)
+        {
+            return text.TrimEnd(chars);
+        }
+
+        // The folder's members under the names the file manager and the trees use
+
+        public ScopeLookup GetProperties()
+        {
+            return Settings;
+        }
+
+        public List<object> GetChildren()
+        {
+            return Children;
+        }
+
+        public string GetPath()
+        {
+            return Path;
+        }
+
+        public void SetPath(string path)
+        {
+            Path = path;
+        }
+
+        public FolderNode GetChildAt(int index)
+        {
+            return this[index];
+        }
+
+        public FolderNode GetChild(int index)
+        {
+            return this[index];
+        }
+
+        public void ResolvePaths()
+        {
+            RebasePaths();
+        }
+
+        public void ScanDirectory(string directory)
+        {
+            LoadFromDirectory(directory);
+        }
+
+        public void WriteManifest()
+        {
+            SaveTree();
+        }
+
+        public void LoadFromFile(string fileName)
+        {
+            Load(fileName);
+        }
+
+        public void SaveToFile(string fileName)
+        {
+            Save(fileName);
+        }
     }
 }

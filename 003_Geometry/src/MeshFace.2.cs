@@ -175,6 +175,10 @@ namespace Geometry
             }
         }
 
+        public static int GetSizeInBytes()
+        {
+            return SizeInBytes;
+        }
     }
     
 }

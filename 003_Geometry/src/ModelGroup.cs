@@ -18,9 +18,14 @@ namespace Geometry {
 		public List<RenderBatch> GetChildren() {return batches;}
 		public void SetEnabled(bool value) {doubleSided = value;}
 
-		public override BufferPool Context2 {
-			get {return StyleContext;}
-			set {StyleContext = value;}
+		public override BufferPool Context2()
+		{
+			return StyleContext;
+		}
+
+		public override void Context2(BufferPool value)
+		{
+			StyleContext = value;
 		}
 		public ModelGroup(string name, GeometryManager manager, BufferPool pool, bool attach = true)
 			: base(name, manager, pool, attach) {
@@ -115,7 +120,7 @@ namespace Geometry {
 					if (backFaces.Count == 0) {
 						foreach (RenderBatch batch in batches) {
 							RenderBatch reversed = new RenderBatch();
-							reversed.Color = batch.Color;
+							reversed.SetColor(batch.Color());
 							foreach (MeshFace face in batch) {
 								reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 							}
@@ -144,7 +149,7 @@ namespace Geometry {
 				if (backFaces.Count == 0) {
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
-						reversed.Color = batch.Color;
+						reversed.SetColor(batch.Color());
 						foreach (MeshFace face in batch) {
 							reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 						}
@@ -159,7 +164,7 @@ namespace Geometry {
 		}
 		public override bool Commit() {
 			foreach (RenderBatch batch in batches) {
-				batch.Color = FillColor2;
+				batch.SetColor(FillColor2);
 				batch.ReleaseItems();
 				batch.Initialize(Context, StyleContext);
 				batch.RebuildBuffers();
@@ -170,7 +175,7 @@ namespace Geometry {
 				{
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
-						reversed.Color = batch.Color;
+						reversed.SetColor(batch.Color());
 						foreach (MeshFace face in batch) {
 							reversed.Add(new MeshFace(face.VertexC, face.VertexB, face.VertexA));
 						}
@@ -192,14 +197,14 @@ namespace Geometry {
 				if (batches.Count > 0) {
 					// Enabled shapes recolour and rebuild buffers; disabled shapes only update
 					// colour and skip the rebuild.
-					if (!Validator.ColorsDiffer(batches[0].Color, FillColor2, 820, 811) == false || IsInitialized) {
+					if (!Validator.ColorsDiffer(batches[0].Color(), FillColor2, 820, 811) == false || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
-							batch.Color = FillColor2;
+							batch.SetColor(FillColor2);
 							batch.RebuildBuffers();
 						}
 						{
 							foreach (RenderBatch batch in backFaces) {
-								batch.Color = FillColor2;
+								batch.SetColor(FillColor2);
 								batch.RebuildBuffers();
 							}
 						}
@@ -207,13 +212,13 @@ namespace Geometry {
 				}
 			} else {
 				if (batches.Count > 0) {
-					if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 567, 552) || IsInitialized) {
+					if (Validator.ColorsDiffer(batches[0].Color(), FillColor2, 567, 552) || IsInitialized) {
 						foreach (RenderBatch batch in batches) {
-							batch.Color = FillColor2;
+							batch.SetColor(FillColor2);
 						}
 						{
 							foreach (RenderBatch batch in backFaces) {
-								batch.Color = FillColor2;
+								batch.SetColor(FillColor2);
 							}
 						}
 					}
@@ -224,12 +229,12 @@ namespace Geometry {
 			if (batches.Count > 0) {
 				// Back faces are recoloured only when the first front batch's colour differs from
 				// the fill colour.
-				if (Validator.ColorsDiffer(batches[0].Color, FillColor2, 486, 505)) {
+				if (Validator.ColorsDiffer(batches[0].Color(), FillColor2, 486, 505)) {
 					foreach (RenderBatch batch in batches) {
-						batch.Color = FillColor2;
+						batch.SetColor(FillColor2);
 					}
 					foreach (RenderBatch batch in backFaces) {
-						batch.Color = FillColor2;
+						batch.SetColor(FillColor2);
 					}
 				}
 			}
@@ -248,41 +253,41 @@ namespace Geometry {
 				// A Tag holding an object array turns on clipping: element 0 is the plane index
 				// (int) and element 1 a point on the plane (Point3D). The plane normal is always
 				// +Z.
-				if (Tag != null) {
-					if (Tag is object[]) {
+				if (Tag() != null) {
+					if (Tag() is object[]) {
 						clip = true;
 					}
 				}
 				if (clip) {
-					planeIndex = (int)((object[])Tag)[0];
-					planePoint = (Point3D)((object[])Tag)[1];
-					Context.Device.SetClipPlane(planeIndex, planePoint, new Point3D(0,0,1));
-					Context.Device.EnableClipPlane(0);
+					planeIndex = (int)((object[])Tag())[0];
+					planePoint = (Point3D)((object[])Tag())[1];
+					Context.Device().SetClipPlane(planeIndex, planePoint, new Point3D(0,0,1));
+					Context.Device().EnableClipPlane(0);
 				}
 				// The display mode is saved and restored around drawing, so turning it off for
 				// double-sided models does not leak into shapes drawn afterwards.
-				DisplayMode mode = Context.Device.GetDisplayMode();
-				if (doubleSided) {Context.Device.SetDisplayMode(DisplayMode.None);}
+				DisplayMode mode = Context.Device().GetDisplayMode();
+				if (doubleSided) {Context.Device().SetDisplayMode(DisplayMode.None);}
 				foreach (RenderBatch batch in batches) {
 					batch.UpdateBuffer();
 				}
 				foreach (RenderBatch batch in backFaces) {
 					batch.UpdateBuffer();
 				}
-				if (doubleSided) {Context.Device.SetDisplayMode(mode);}
+				if (doubleSided) {Context.Device().SetDisplayMode(mode);}
 				if (NeedsLayout) {
 					if (boundsModel != null) {
 						// The bounds cuboid is drawn unlit and the earlier lighting state is put
 						// back afterwards.
-						bool lighting = Context.Device.IsLightingEnabled();
-						Context.Device.SetLightingEnabled(false);
+						bool lighting = Context.Device().IsLightingEnabled();
+						Context.Device().SetLightingEnabled(false);
 						boundsModel.Refresh();
-						Context.Device.SetLightingEnabled(lighting);
+						Context.Device().SetLightingEnabled(lighting);
 					}
 				}
 				// The clip plane is switched off before the lock is released so it does not affect
 				// other shapes.
-				if (clip) {Context.Device.DisableClipPlane(0);}
+				if (clip) {Context.Device().DisableClipPlane(0);}
 			}
 		}
 		public override void Initialize() {
@@ -425,7 +430,7 @@ namespace Geometry {
 						IsSelected = (bool)value;
 						// A change of selection resets the fill colour to the renderer's default
 						// when a renderer is present.
-						if (this.Renderer != null) {FillColor2 = this.Renderer.GetDefaultColor();}
+						if (this.Renderer() != null) {FillColor2 = this.Renderer().GetDefaultColor();}
 						if (Enabled) {
 							OnChanged(EventArgs.Empty);
 							RefreshIfNeeded();
@@ -471,6 +476,11 @@ namespace Geometry {
 		protected override void OnSave(System.IO.BinaryWriter writer) {
 			// Only the front batches are saved; back faces are derived from them.
 			ShapeExtensions.WriteNamedPolygons(writer, StringDecoder.ResolveString3(1195819543), batches);
+		}
+
+		internal static double GetActualHeight(FrameworkElement element, int key1, int key2)
+		{
+			return element.ActualHeight;
 		}
 	}
 }

@@ -702,5 +702,55 @@ namespace Geometry
                 setInfo(e);
             }
         }
+
+        internal static void CollectGarbage(int key1, int key2)
+        {
+            GC.Collect();
+        }
+
+        /// <summary>
+        /// key1 XOR key2 of 21 gives a left-handed perspective projection (field of view, aspect, near,
+        /// far); any other (22) a left-handed orthographic one (width, height, near, far).
+        /// </summary>
+        internal static SlimDX.Matrix CreateProjection(float first, float second, float nearPlane, float farPlane, int key1, int key2)
+        {
+            switch (key2 ^ key1)
+            {
+                case 21:
+                    return SlimDX.Matrix.PerspectiveFovLH(first, second, nearPlane, farPlane);
+                default:
+                    return SlimDX.Matrix.OrthoLH(first, second, nearPlane, farPlane);
+            }
+        }
+
+        internal static void RotateMatrix(ref System.Windows.Media.Matrix matrix, double angle, int key1, int key2)
+        {
+            matrix.Rotate(angle);
+        }
+
+        // The property-source, value-check, script-target and document slots, filled by the
+        // runner's own calls into the script.
+
+        object IFontProvider.GetValue(int index) { return this.GetCollection(index); }
+
+        string IFontProvider.GetLabel(int index) { return this.FormatValue(index); }
+
+        int IFontProvider.GetCount() { return this.GetNumber(); }
+
+        bool IFontProvider.IsModified() { return this.IsEnabled(); }
+
+        int[] IFontProvider.GetIndexList() { return this.GetIntArray(); }
+
+        int[] IFontProvider.FormatHelper() { return this.CreateEmptyIntArray(); }
+
+        bool IValueProvider.IsHidden(int index) { return this.EvaluateFlag(index); }
+
+        bool IValueProvider.IsReadOnly(int index) { return this.EvaluateCondition(index); }
+
+        string IScriptTarget.ႨႳႥ() { return this.GetDisplayText(); }
+
+        string DocumentPane2.Path() { return this.Path; }
+
+        string DocumentPane2.GetFilePath() { return this.Path; }
     }
 }

@@ -71,7 +71,7 @@ namespace Geometry
 			: base(manager)
 		{
 			Kind = OperationKind.Profile;
-			clockwise = FontFactory.Api.ReadSetting(StringDecoder.ResolveString(1296866930), true);
+			clockwise = FontFactory.Api.ReadBool(StringDecoder.ResolveString(1296866930), true);
 			shapes = new List<Shape2>();
 			chains = new List<List<Shape2>>();
 			watchedGroups = new List<ElementGroup>();
@@ -261,23 +261,23 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				if (!item.Contains(e.Target()))
+				if (!item.Contains(e.Target))
 				{
 					continue;
 				}
 				// The changed shape leaves its chain. If it was a selected handle, the first
 				// remaining shape of that chain takes its place, so the chain is still found on
 				// the next rebuild.
-				item.Remove(e.Target());
-				if (shapes.Contains(e.Target()))
+				item.Remove(e.Target);
+				if (shapes.Contains(e.Target))
 				{
-					shapes.Remove(e.Target());
+					shapes.Remove(e.Target);
 					if (item.Count > 0)
 					{
 						shapes.Add(item[0]);
 					}
 				}
-				NeedsRefresh = FontFactory.Api.ReadSetting(StringDecoder.DecryptString(65597364), true);
+				NeedsRefresh = FontFactory.Api.ReadBool(StringDecoder.DecryptString(65597364), true);
 				if (Stroke != null)
 				{
 					Stroke.RequestRefresh(this);
@@ -305,11 +305,11 @@ namespace Geometry
 				foreach (Shape2 item2 in item)
 				{
 					// Shapes are matched by ZIndex, not by reference.
-					if (item2.ZIndex() != e.Target().ZIndex())
+					if (item2.ZIndex() != e.Target.ZIndex())
 					{
 						continue;
 					}
-					NeedsRefresh = FontFactory.Api.ReadSetting(StringDecoder.ResolveString2(2082973779), true);
+					NeedsRefresh = FontFactory.Api.ReadBool(StringDecoder.ResolveString2(2082973779), true);
 					if (Stroke != null)
 					{
 						Stroke.RequestRefresh(this);
@@ -323,7 +323,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				foreach (Shape2 item2 in e.Entities())
+				foreach (Shape2 item2 in e.Entities)
 				{
 					Shape2 match = FindMatch(item2, item);
 					if (match == null)
@@ -335,7 +335,7 @@ namespace Geometry
 					{
 						shapes.Remove(item2);
 					}
-					NeedsRefresh = FontFactory.Api.ReadSetting(StringDecoder.DecodeString2(673209391), true);
+					NeedsRefresh = FontFactory.Api.ReadBool(StringDecoder.DecodeString2(673209391), true);
 					if (Stroke != null)
 					{
 						Stroke.RequestRefresh(this);
@@ -1101,6 +1101,11 @@ namespace Geometry
 				list.Add(Trim(item7, clearance, depth, feed, plunge));
 			}
 			return list;
+		}
+
+		internal static bool ReadNext(System.Xml.XmlReader reader, int key1, int key2)
+		{
+			return reader.Read();
 		}
 	}
 }

@@ -92,7 +92,7 @@ namespace Geometry
         }
         public bool IsAnimating()
         {
-            return dataSource.IsAnimating();
+            return dataSource.IsAnimating;
         }
         public System.Windows.Media.Media3D.Point3D Origin()
         {
@@ -641,5 +641,9 @@ namespace Geometry
         {
             return textBox.SelectionStart;
         }
+
+        void FilterOptions.Initialize(SceneRenderer renderer) { this.SetScene(renderer); }
+
+        void FilterOptions.SetNeedsRebuild(bool value) { this.NeedsRebuild(value); }
     }
 }

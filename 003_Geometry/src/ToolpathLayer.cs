@@ -51,43 +51,31 @@ namespace Geometry
       tool = value;
     }
 
-    public override bool IsPrintable
+    public override bool IsPrintable()
     {
-      get
-      {
-        return mode != EngraveMode.Contour;
+    return mode != EngraveMode.Contour;
       }
-    }
 
     /// <summary>
     /// This is the depth below the lowest path point. UpdateLowestZ leaves lowestZ at
     /// double.MaxValue when there are no path points, so the value is very large for an empty
     /// layer.
     /// </summary>
-    public override double Weight
+    public override double Weight()
     {
-      get
-      {
-        UpdateLowestZ();
-        return lowestZ - depth;
+    UpdateLowestZ();
+    return lowestZ - depth;
       }
-    }
 
-    public override bool CanDelete2
+    public override bool CanDelete2()
     {
-      get
-      {
-        return mode != EngraveMode.Contour;
+    return mode != EngraveMode.Contour;
       }
-    }
 
-    public override bool IsReadOnly
+    public override bool IsReadOnly()
     {
-      get
-      {
-        return mode != EngraveMode.Contour;
+    return mode != EngraveMode.Contour;
       }
-    }
 
     /// <summary>
     /// New layers start clockwise, centred, in Outline mode at zero depth, with no shapes still
@@ -140,17 +128,15 @@ namespace Geometry
       base.OnCreated();
     }
 
-    public override GeometryManager Material2
+    public override GeometryManager Material2()
     {
-      get
-      {
-        return base.Material2;
+    return base.Material2();
       }
-      set
-      {
-        base.Material2 = value;
+
+    public override void Material2(GeometryManager value)
+    {
+    base.Material2(value);
       }
-    }
 
     protected override SketchElement CreateInstance()
     {
@@ -582,17 +568,17 @@ namespace Geometry
 
       shape.AddChanged(new EventHandler(OnShapeChanged));
 
-      if (shape.Renderer == null)
+      if (shape.Renderer() == null)
       {
         return;
       }
 
-      if (groups.Contains(shape.Renderer))
+      if (groups.Contains(shape.Renderer()))
       {
         return;
       }
 
-      ElementGroup group = shape.Renderer;
+      ElementGroup group = shape.Renderer();
       groups.Add(group);
       group.AddModifiedHandler(new ChangeHandler(OnGroupModified));
       group.AddMovedHandler(new ChangeHandler(OnGroupMoved));
@@ -612,7 +598,7 @@ namespace Geometry
 
       if (shapes.Count == 0)
       {
-        Stroke2.RemoveElement(this);
+        Stroke2().RemoveElement(this);
       }
     }
 
@@ -620,7 +606,7 @@ namespace Geometry
     {
       if (shapes.Count == 0)
       {
-        Stroke2.RemoveElement(this);
+        Stroke2().RemoveElement(this);
       }
     }
 
@@ -636,7 +622,7 @@ namespace Geometry
 
       if (shapes.Count == 0)
       {
-        Stroke2.RemoveElement(this);
+        Stroke2().RemoveElement(this);
       }
     }
 
@@ -880,9 +866,9 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        if (shape.Layout == ShapeKind.Body)
+        if (shape.Layout() == ShapeKind.Body)
         {
-          outlines.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2));
+          outlines.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
         }
       }
 
@@ -1012,9 +998,9 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        if (shape.Layout == ShapeKind.Body)
+        if (shape.Layout() == ShapeKind.Body)
         {
-          paths.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2));
+          paths.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
         }
       }
 
@@ -1090,9 +1076,9 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        if (shape.Layout == ShapeKind.Body)
+        if (shape.Layout() == ShapeKind.Body)
         {
-          sources.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2));
+          sources.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
         }
       }
 
@@ -1778,7 +1764,7 @@ namespace Geometry
 
       foreach (Shape2 shape in shapes)
       {
-        writer.Write(shape.ZIndex);
+        writer.Write(shape.ZIndex());
       }
     }
 
@@ -1871,5 +1857,10 @@ namespace Geometry
 
       return result;
     }
+
+      internal static FileInfo[] GetFiles(DirectoryInfo directory, string pattern, int key1, int key2)
+      {
+          return directory.GetFiles(pattern);
+      }
   }
 }
