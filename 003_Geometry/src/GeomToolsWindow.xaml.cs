@@ -36,7 +36,7 @@ AppPaths.EndUpdate(false);
 		void OnResetToleranceClick(object sender, RoutedEventArgs e) {
 ProjectTree.ResetItems(ProjectTree.GetSelection());
 		}
-		void OnUndoClick(object sender, RoutedEventArgs e) {
+		void OnEditorEventsClick(object sender, RoutedEventArgs e) {
 commandRouter.Undo();
 		}
 		void OnRedoClick(object sender, RoutedEventArgs e) {
