@@ -15,7 +15,7 @@ namespace Geometry
     /// stock's extent, and a cutter that is moved along the toolpath and cuts the stock at each
     /// step. Subclasses build and draw the grid and apply the cuts.
     /// </summary>
-    public abstract class ContentGrid : ViewBase, ActiveTool
+    public abstract partial class ContentGrid : ViewBase, ActiveTool
     {
         protected D3DViewportBase viewport;
 

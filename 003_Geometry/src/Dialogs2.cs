@@ -7,7 +7,7 @@ namespace Geometry
     /// </summary>
     public static class Dialogs2
     {
-        internal static void SetFilter(OpenFileDialog dialog, string filter, int key1, int key2)
+        internal static void SetFilter(FileDialog dialog, string filter, int key1, int key2)
         {
             dialog.Filter = filter;
         }

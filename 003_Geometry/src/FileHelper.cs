@@ -113,6 +113,11 @@ namespace Geometry
             File.Copy(source, destination, true);
         }
 
+        public static void CopyFile(string source, string destination, bool overwrite)
+        {
+            File.Copy(source, destination, overwrite);
+        }
+
         public static void Copy(string source, string destination)
         {
             File.Copy(source, destination, true);

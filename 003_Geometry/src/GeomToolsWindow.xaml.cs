@@ -224,7 +224,7 @@ OverlayWindow overlay = new OverlayWindow();
 overlay.SetSuppressUpdates(true);
 overlay.LoadSource(query);
 if (overlay.ShowDialog()??false) 
-gridOptionsView.CreateCylinder(ValueConverter2.ToPoint3D(query.GetValues()[0]),ValueConverter2.ToPoint3D(query.GetValues()[1]),ValueConverter2.ToDouble(query.GetValues()[2],0));
+gridOptionsView.CreateCylinder(ValueConverter2.ToPoint3D(query.GetValues()[0], new Point3D()),ValueConverter2.ToPoint3D(query.GetValues()[1], new Point3D()),ValueConverter2.ToDouble(query.GetValues()[2],0));
 		}
 		void OnCreateBoxClick(object sender, RoutedEventArgs e) {
 PresentParameterQuery query = new PresentParameterQuery();

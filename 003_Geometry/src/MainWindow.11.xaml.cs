@@ -127,12 +127,12 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Does nothing unless a document is open. On success it stores the new path, clears the
-        /// modified flag and adds the path to the recent files.
+        /// Does nothing unless the licence state is active. On success it stores the new path,
+        /// clears the modified flag and adds the path to the recent files.
         /// </summary>
         private void ApplyFileName(string outputFile)
         {
-            if (DocumentController.HasDocument())
+            if (DocumentController.IsActive())
             {
                 changeTracker.SetPath(outputFile);
                 changeTracker.SetModified(false);

@@ -25,7 +25,7 @@ namespace Geometry {
             {
                 // The dialog starts from the bounds of the shapes. It returns a count, a height, a
                 // width and a depth, which are passed on to CreateArray.
-                Rect3D bounds = this.gridOptionsView.GetBounds(shapes);
+                Rect3D bounds = this.gridOptionsView.ComputeBounds(shapes);
                 Rect3DDialog dialog = new Rect3DDialog(bounds);
                 dialog.Title = Convert.ToString(this.aboutMenuItem.Header);
                 if (dialog.ShowDialog() == true)
@@ -257,7 +257,7 @@ namespace Geometry {
             }
 
             SketchElement element = this.breadcrumbs.GetSelectedElement();
-            Rect3D bounds = this.gridOptionsView.GetBounds(this.gridOptionsView.GetSelectedShapes());
+            Rect3D bounds = this.gridOptionsView.ComputeBounds(this.gridOptionsView.GetSelectedShapes());
             element.OnBoundsChanged(bounds);
         }
 

@@ -63,7 +63,7 @@ namespace Geometry
         private void RebuildTree(List<Shape2> shapes)
         {
             this.activeDocument.ClearGroups();
-            this.activeDocument.AddGroup(Localizer.ResourceLookup.GetString((object)StringDecoder.Decode(1825513693)));
+            this.activeDocument.CreateGroup(Localizer.ResourceLookup.GetString((object)StringDecoder.Decode(1825513693)));
 
             List<List<Shape2>> related = new List<List<Shape2>>();
             // Each pass takes the first shape and lets SplitPath gather the shapes related to it
@@ -110,7 +110,7 @@ namespace Geometry
             }
 
             SketchLayer layer = new SketchLayer(this.activeNode.GetTemplate());
-            layer.ApplyHandles(node.GetTag() as List<Shape2>);
+            layer.ApplyHandles(node.Tag as List<Shape2>);
             layer.SetLocked(isLocked);
             this.activeNode.GetSelectedPage().InsertOperation(layer, true);
             layer.Recalculate();

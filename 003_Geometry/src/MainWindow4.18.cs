@@ -82,7 +82,7 @@ namespace Geometry {
 		private void OnOptionUnchecked(object sender, System.Windows.RoutedEventArgs e) {
 			OrbitCamera camera = (OrbitCamera)ResolveTarget();
 			if (camera != null) {
-				camera.get_MinScale();
+				_ = camera.MinScale;
 				camera.OnRender();
 				camera.get_UnitWidth();
 			}
@@ -95,7 +95,7 @@ namespace Geometry {
 		private void OnOptionChecked(object sender, System.Windows.RoutedEventArgs e) {
 			OrbitCamera camera = (OrbitCamera)ResolveTarget();
 			if (camera != null) {
-				camera.get_MinScale();
+				_ = camera.MinScale;
 				camera.get_ZoomZ();
 				camera.get_UnitWidth();
 			}
@@ -128,7 +128,7 @@ namespace Geometry {
 			SplineCurve2.SetText(dialog.DetailText, CuboidModel.Concat(StringDecoder.DecryptString(65597050), labelKeyNine, 938, 961), 276, 268);
 			if (isDirty) {
 				SplineCurve2.SetText(dialog.StatusText, appController.GetString(StringDecoder.DecodeString2(673209831), StringDecoder.DecodeString(1266591437)), 277, 269);
-			} else if (autoSaveEnabled && DocumentController.IsValid()) {
+			} else if (autoSaveEnabled && DocumentController.IsActive()) {
 				SplineCurve2.SetText(dialog.StatusText, StringDecoder.DecryptString(65597051), 825, 801);
 			} else {
 				dialog.StatusText.Text = StringDecoder.Decode(1825513764);

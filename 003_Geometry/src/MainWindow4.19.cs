@@ -298,7 +298,7 @@ namespace Geometry {
             }
             // This title and path override applies in both modes whenever the feature or the busy
             // flag is set.
-            if (this.DocumentController.IsFeatureEnabled(16) || this.isBusy) {
+            if (this.DocumentController.ContainsIndex(16) || this.isBusy) {
                 this.applicationTitle = StringDecoder.DecodeString(1266591648);
                 this.currentPath2 = StringDecoder.DecodeString4(877434249);
             }

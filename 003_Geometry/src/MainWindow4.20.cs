@@ -151,6 +151,15 @@ namespace Geometry
         }
 
         /// <summary>
+        /// The window has no markup, so no element is ever connected; a call only marks the
+        /// content as attached, as InitializeComponent does.
+        /// </summary>
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
+            isAttached = true;
+        }
+
+        /// <summary>
         /// key1 and key2 are ignored, as in the two helpers that follow.
         /// </summary>
         internal static Vector3D SubtractPoints(Point3D first, Point3D second, int key1, int key2)

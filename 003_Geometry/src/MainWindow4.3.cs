@@ -185,7 +185,7 @@ namespace Geometry {
                             CamOperation tool=ToolLibrary.Instance.FindByName(this.activeNode.GetSelectedPage().ToolName());
                             if(tool!=null) {
                                 if(tool is MillTool) {
-                                    if(((MillTool)tool).Style==TORVITRO.Cam.MillType.Plasma) {
+                                    if(((MillTool)tool).get_Style()==TORVITRO.Cam.MillType.Plasma) {
                                         this.cameraService.ShowHiddenPanels();
                                         return;
                                     }

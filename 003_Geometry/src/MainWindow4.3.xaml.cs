@@ -243,7 +243,7 @@ namespace Geometry {
         }
         
         private void OnUpdateTick(object sender, EventArgs e) {
-            this.documentLoader.Update();
+            this.documentLoader.EndBatch();
             this.ElementLookup.IsEnabled = this.documentLoader.CanUndo();
             this.snapMenuItem.IsEnabled = this.documentLoader.CanRedo();
         }
@@ -253,7 +253,7 @@ namespace Geometry {
             if (!this.Title.EndsWith("*")) {
                 this.Title = string.Concat(this.Title, "*");
             }
-            this.documentLoader.RecordChange();
+            this.documentLoader.BeginBatch();
         }
         
         private void OnSaveClick2(object sender, RoutedEventArgs e) {

@@ -155,7 +155,7 @@ namespace Geometry
 
             // A WPF element can have only one parent, so the resource icon is cloned rather than
             // moved out of its button.
-            UIElement lockIcon = ElementFinder.Clone((Canvas)((Button)this.treeHost.Resources[StringDecoder.DecodeString3(1419167581)]).Content);
+            UIElement lockIcon = ElementFinder.CloneElement((Canvas)((Button)this.treeHost.Resources[StringDecoder.DecodeString3(1419167581)]).Content);
             TransformGroup transform = new TransformGroup();
             // The transforms apply in order, so the 5-unit shift is not scaled by 0.6.
             transform.Children.Add(new ScaleTransform(0.6, 0.6));
@@ -230,7 +230,7 @@ namespace Geometry
             panel.Orientation = Orientation.Horizontal;
 
             // Each row gets its own copy, so one icon can serve many rows.
-            UIElement iconCopy = ElementFinder.Clone(icon);
+            UIElement iconCopy = ElementFinder.CloneElement(icon);
             TransformGroup transform = new TransformGroup();
             transform.Children.Add(new ScaleTransform(0.6, 0.6));
             transform.Children.Add(new TranslateTransform(offsetX, offsetY));

@@ -236,7 +236,7 @@ namespace Geometry
             ModelView.SetTitle(this.documentContent, this.documentManager.GetString(StringDecoder.DecodeString5(1122166397)), 150, 171);
             // A running generator is never replaced; only a message is logged and the preview
             // stays as it was, although the coolant flag below is still updated.
-            if (this.viewModel != null && this.viewModel.get_IsRunning())
+            if (this.viewModel != null && this.viewModel.IsRunning)
             {
                 Logger.Write(new object[]
                 {
@@ -251,7 +251,7 @@ namespace Geometry
                 MillTool tool = (MillTool)this.arvRegistry.FindByName(this.activeNode.GetPages()[0].ToolName());
                 if (tool == null)
                 {
-                    this.activeNode.GetPages()[0].SetToolName(this.arvRegistry[0].get_Offset());
+                    this.activeNode.GetPages()[0].SetToolName(this.arvRegistry[0].Offset);
                     tool = (MillTool)this.arvRegistry[0];
                 }
                 // Each page's missing tool name falls back to the first registry entry, and the
@@ -261,7 +261,7 @@ namespace Geometry
                 {
                     if (this.arvRegistry.FindByName(current.ToolName()) == null)
                     {
-                        current.SetToolName(this.arvRegistry[0].get_Offset());
+                        current.SetToolName(this.arvRegistry[0].Offset);
                     }
                     if (((MillTool)this.arvRegistry.FindByName(current.ToolName())).get_Diameter() < tool.get_Diameter())
                     {
@@ -297,7 +297,7 @@ namespace Geometry
                         radius /= 10.0;
                     }
                 }
-                ViewBase renderer = this.canvas.get_Model();
+                ViewBase renderer = this.canvas.Model;
                 if (hasContours)
                 {
                     if (!(renderer is StrokeRenderer))
@@ -311,9 +311,9 @@ namespace Geometry
                 }
                 // The model is only replaced when a new renderer was made, so an existing renderer
                 // of the right kind is reused rather than swapped out.
-                if (renderer != this.canvas.get_Model())
+                if (renderer != this.canvas.Model)
                 {
-                    this.canvas.set_Model(renderer);
+                    this.canvas.Model = renderer;
                 }
                 ((ContentGrid)renderer).SetTools(this.arvRegistry);
                 ((ContentGrid)renderer).SetMetric(this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter);
@@ -350,7 +350,7 @@ namespace Geometry
             ScriptHost definition = this.GetSelectedDefinition();
             if (definition != null)
             {
-                this.viewModel.set_IsCoolantOn(definition.Header() == StringDecoder.ResolveString(1296867287));
+                this.viewModel.IsCoolantOn = definition.Header() == StringDecoder.ResolveString(1296867287);
             }
         }
 

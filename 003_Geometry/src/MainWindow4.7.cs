@@ -229,7 +229,7 @@ namespace Geometry
                         }
                         else
                         {
-                            this.ImportFile(path);
+                            this.LoadFile(path);
                         }
                         opened = true;
                     }

@@ -82,7 +82,7 @@ namespace Geometry
 			LayoutExtensions.SaveLayout ();
 			LayoutExtensions.CloseAll ();
 			RestoreWorkspace ();
-			documentLoader.Stop ();
+			documentLoader.SetEnabled (false);
 			autoSaveTimer.Stop ();
 
 			// The save prompt comes after the timers stop, so no autosave or background load can
@@ -129,7 +129,7 @@ namespace Geometry
 			commandLibrary.Shutdown ();
 			layerService.Close ();
 			ExternalTools.Close ();
-			pageFilter.Clear ();
+			pageFilter.FlushAll ();
 			cameraService.Stop ();
 			if (documentProvider != null)
 				documentProvider.Dispose ();

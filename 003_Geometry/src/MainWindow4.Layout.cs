@@ -87,7 +87,7 @@ namespace Geometry
             codeEditor.Options.EnableHyperlinks = false;
 
             leftPane.Content = new ScriptListView();
-            scriptPanel = new TreeEditorView(commandRouter);
+            scriptPanel = new TreeEditorView();
             DockableDrawer.Content = scriptPanel;
         }
 

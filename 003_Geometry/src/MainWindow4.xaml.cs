@@ -82,7 +82,7 @@ namespace Geometry
 
 				gridOptionsView.SetActiveLayer(gridOptionsView.GetLayers()[0]);
 				breadcrumbs.SetSelectedPage(breadcrumbs.GetPages()[0]);
-				gridOptionsView.ActiveLayer().SetColor(ColorConverter.DefaultColor(921, 1021));
+				gridOptionsView.GetActiveLayer().SetColor(ColorConverter.DefaultColor(921, 1021));
 
 				HeightMapBuilder builder = new HeightMapBuilder();
 				// Each builder event is wired to a status handler by its own name.
@@ -108,9 +108,9 @@ namespace Geometry
 						// again.
 						batch.AddRange(builder.BuildMesh(0d, imageWindow.Scale(), imageWindow.WidthMm, imageWindow.HeightMm, imageWindow.SizeCapMm, imageWindow.Dpi));
 						group.GetChildren().Add(batch);
-						group.Color(gridOptionsView.ActiveLayer().GetColor());
+						group.Color(gridOptionsView.GetActiveLayer().GetColor());
 						group.Commit();
-						gridOptionsView.ActiveLayer().Add(group);
+						gridOptionsView.GetActiveLayer().Add(group);
 						((LayoutBase)gridOptionsView).SelectShape(group);
 						gridOptionsView.Refresh();
 					}
@@ -302,13 +302,13 @@ namespace Geometry
 
 		private void OnRefreshClick(object sender, RoutedEventArgs e)
 		{
-			DocumentTab.ShowLayer(ProjectTree.ActiveLayer());
+			DocumentTab.ShowLayer(ProjectTree.GetActiveLayer());
 		}
 
 		private void OnPrintAllClick(object sender, RoutedEventArgs e)
 		{
 			ScriptEditorWindow3 editorWindow = new ScriptEditorWindow3(arvRegistry);
-			PageCache.SetWindowTitle(editorWindow, ValueConverter.ConvertToString(SpriteRenderer.GetHeaderContent(editEntriesMenuItem, 305, 279), 15, 83), 691, 743);
+			PageCache.SetWindowTitle(editorWindow, ValueConverter.ConvertToString(SpriteRenderer.GetHeaderContent(fullScreenMenuItem, 305, 279), 15, 83), 691, 743);
 
 			// The current item is saved before the dialog. Clearing and then re-showing it reloads
 			// its view with any edited settings.

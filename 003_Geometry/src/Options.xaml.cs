@@ -130,9 +130,9 @@ namespace Geometry
                 if (rootItem.Tag is Shape2)
                 {
                     Shape2 shape = (Shape2)rootItem.Tag;
-                    if (shape.Name != txtBox.Text)
+                    if (shape.Name() != txtBox.Text)
                     {
-                        shape.Name = txtBox.Text;
+                        shape.Name(txtBox.Text);
                         txtBlock.Text = txtBox.Text;
                     }
                 }

@@ -27,13 +27,13 @@ namespace Geometry
 
             foreach (TreeViewItem item in selection)
             {
-                if (item is SketchElement)
+                if (item.Tag is SketchElement)
                 {
-                    elements.Add(item as SketchElement);
+                    elements.Add(item.Tag as SketchElement);
                 }
-                else if (item is DrillOperationList)
+                else if (item.Tag is DrillOperationList)
                 {
-                    lists.Add(item as DrillOperationList);
+                    lists.Add(item.Tag as DrillOperationList);
                 }
             }
 
@@ -116,9 +116,9 @@ namespace Geometry
 
             foreach (TreeViewItem item in selection)
             {
-                if (item is SketchElement)
+                if (item.Tag is SketchElement)
                 {
-                    element = (SketchElement)item;
+                    element = (SketchElement)item.Tag;
                     if (element != null)
                     {
                         if (element.IsPrintable())
@@ -131,9 +131,9 @@ namespace Geometry
                         }
                     }
                 }
-                else if (item is DrillOperationList)
+                else if (item.Tag is DrillOperationList)
                 {
-                    foreach (SketchElement child in ((DrillOperationList)item))
+                    foreach (SketchElement child in ((DrillOperationList)item.Tag))
                     {
                         if (child == null) continue;
                         if (child.IsPrintable())
@@ -197,9 +197,9 @@ namespace Geometry
 
             foreach (TreeViewItem item in selection)
             {
-                if (item is DrillOperationList)
+                if (item.Tag is DrillOperationList)
                 {
-                    lists.Add(item as DrillOperationList);
+                    lists.Add(item.Tag as DrillOperationList);
                 }
             }
 
@@ -214,7 +214,7 @@ namespace Geometry
                 list.SortOperations();
                 foreach (TreeViewItem item in this.errorPanel.GetAllItems())
                 {
-                    if (item != list) continue;
+                    if (item.Tag != list) continue;
                     ItemSection.ClearItems(MainWindow.GetItems(item, 511, 433), 969, 984);
                     // Re-adding in list order makes the tree match the sorted order.
                     foreach (SketchElement operation in list) this.OnOperationChanged(list, new ElementEventArgs2(list, operation));

@@ -36,5 +36,19 @@ namespace Geometry
         {
             return text.Length;
         }
+
+        /// <summary>
+        /// The camera the controller moves over the model (an OrbitCamera once the viewport has
+        /// started); the main window reads it under both names.
+        /// </summary>
+        public ViewportBase GetViewport()
+        {
+            return this.tracker;
+        }
+
+        public ViewportBase GetView()
+        {
+            return this.tracker;
+        }
     }
 }

@@ -243,7 +243,7 @@ namespace Geometry {
       this.exportMenuItem.Items.Add(this.feedbackItem = new MenuItem());
       this.exportMenuItem.Items.Add(this.helpReleaseNotesMenuItem = new MenuItem());
       item = new MenuItem();
-      item.Visibility = this.DocumentController.IsFeatureAvailable() ? Visibility.Visible : Visibility.Collapsed;
+      item.Visibility = this.DocumentController.IsReady() ? Visibility.Visible : Visibility.Collapsed;
       this.exportMenuItem.Items.Add(this.helpFeedbackMenuItem = item);
       this.exportMenuItem.Items.Add(new Separator());
       this.exportMenuItem.Items.Add(this.clearMenu = new MenuItem());

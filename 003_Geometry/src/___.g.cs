@@ -188,7 +188,7 @@ namespace Geometry {
 					
 					case 3:
 						this.activeDocument.AddGroup((ElementGroup)entry.GetData());
-						this.layerHost.LayerList.Reload();
+						this.treeHost.LayerList.Reload();
 						break;
 					
 					case 4:
@@ -253,7 +253,7 @@ namespace Geometry {
 					
 					case 1:
 						this.activeDocument.AddGroup((ElementGroup)entry.GetData());
-						this.layerHost.LayerList.Reload();
+						this.treeHost.LayerList.Reload();
 						break;
 					
 					case 2:
