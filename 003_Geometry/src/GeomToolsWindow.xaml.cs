@@ -26,10 +26,10 @@ tolerance = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(dialog.GetInputTe
 // The value is saved before it is applied, so the next opening of this dialog shows it even when
 // nothing is selected.
 FontFactory.Api.SetValue(StringDecoder.DecryptString(65597045),(object)tolerance);
-// With a selection only the selected items get the tolerance; with none it becomes the default
-// instead, so the two paths never both run.
-if (ProjectTree.GetSelection().Count>0) ProjectTree.ApplyTolerance(ProjectTree.GetSelection(),tolerance,false);
-else ProjectTree.ApplyDefaultTolerance(tolerance);
+// With a selection only the selected items are sorted within the tolerance; with none every
+// group is, so the two paths never both run.
+if (ProjectTree.GetSelection().Count>0) ProjectTree.SortWithinTolerance(ProjectTree.GetSelection(),tolerance,false);
+else ProjectTree.Relayout(tolerance);
 }
 AppPaths.EndUpdate(false);
 		}
@@ -37,10 +37,10 @@ AppPaths.EndUpdate(false);
 ProjectTree.ResetItems(ProjectTree.GetSelection());
 		}
 		void OnEditorEventsClick(object sender, RoutedEventArgs e) {
-commandRouter.Undo();
+commandRouter.EnableHistory();
 		}
-		void OnRedoClick(object sender, RoutedEventArgs e) {
-commandRouter.Redo();
+		void OnTileClick(object sender, RoutedEventArgs e) {
+commandRouter.DisableHistory();
 		}
 		void OnShowAllClick(object sender, RoutedEventArgs e) {
 ProjectTree.ShowAll(false);

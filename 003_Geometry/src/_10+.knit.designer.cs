@@ -312,7 +312,7 @@ namespace Geometry {
       this.recentFilesMenuItem.Click += OnMoveForwardClick;
       this.aboutMenuItem2.Click += OnSelectNextClick;
       this.closeAllMenuItem.Click += OnSelectPreviousClick;
-      this.tileMenuItem.Click += OnRedoClick;
+      this.tileMenuItem.Click += OnTileClick;
       this.EditorEvents.Click += this.OnEditorEventsClick;
       this.alignMenuItem.Click += OnHideAllClick;
       this.distributeMenuItem.Click += OnShowAllClick;
