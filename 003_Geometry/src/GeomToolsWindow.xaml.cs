@@ -26,21 +26,21 @@ tolerance = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(dialog.GetInputTe
 // The value is saved before it is applied, so the next opening of this dialog shows it even when
 // nothing is selected.
 FontFactory.Api.SetValue(StringDecoder.DecryptString(65597045),(object)tolerance);
-// With a selection only the selected items get the tolerance; with none it becomes the default
-// instead, so the two paths never both run.
-if (ProjectTree.GetSelection().Count>0) ProjectTree.ApplyTolerance(ProjectTree.GetSelection(),tolerance,false);
-else ProjectTree.ApplyDefaultTolerance(tolerance);
+// With a selection only the selected items are sorted within the tolerance; with none every
+// group is, so the two paths never both run.
+if (ProjectTree.GetSelection().Count>0) ProjectTree.SortWithinTolerance(ProjectTree.GetSelection(),tolerance,false);
+else ProjectTree.Relayout(tolerance);
 }
 AppPaths.EndUpdate(false);
 		}
 		void OnResetToleranceClick(object sender, RoutedEventArgs e) {
 ProjectTree.ResetItems(ProjectTree.GetSelection());
 		}
-		void OnUndoClick(object sender, RoutedEventArgs e) {
-commandRouter.Undo();
+		void OnEditorEventsClick(object sender, RoutedEventArgs e) {
+commandRouter.EnableHistory();
 		}
-		void OnRedoClick(object sender, RoutedEventArgs e) {
-commandRouter.Redo();
+		void OnTileClick(object sender, RoutedEventArgs e) {
+commandRouter.DisableHistory();
 		}
 		void OnShowAllClick(object sender, RoutedEventArgs e) {
 ProjectTree.ShowAll(false);
@@ -224,7 +224,7 @@ OverlayWindow overlay = new OverlayWindow();
 overlay.SetSuppressUpdates(true);
 overlay.LoadSource(query);
 if (overlay.ShowDialog()??false) 
-gridOptionsView.CreateCylinder(ValueConverter2.ToPoint3D(query.GetValues()[0]),ValueConverter2.ToPoint3D(query.GetValues()[1]),ValueConverter2.ToDouble(query.GetValues()[2],0));
+gridOptionsView.CreateCylinder(ValueConverter2.ToPoint3D(query.GetValues()[0], new Point3D()),ValueConverter2.ToPoint3D(query.GetValues()[1], new Point3D()),ValueConverter2.ToDouble(query.GetValues()[2],0));
 		}
 		void OnCreateBoxClick(object sender, RoutedEventArgs e) {
 PresentParameterQuery query = new PresentParameterQuery();
