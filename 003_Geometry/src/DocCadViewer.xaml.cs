@@ -6,7 +6,7 @@ using SlimDX;
 
 namespace Geometry
 {
-    public class OrbitCamera : ViewportBase
+    public partial class OrbitCamera : ViewportBase
     {
         private bool _dirty;
         private bool _perspective;
@@ -323,11 +323,14 @@ namespace Geometry
             Host.Lock();
         }
 
-        public override Vector3D get_UpVector()
+        public override Vector3D UpVector
         {
-            Vector3 direction = this._lookat - this._position;
-            direction.Normalize();
-            return new Vector3D(direction.X, direction.Y, direction.Z);
+            get
+            {
+                Vector3 direction = this._lookat - this._position;
+                direction.Normalize();
+                return new Vector3D(direction.X, direction.Y, direction.Z);
+            }
         }
 
         public override void Validate()
@@ -1151,15 +1154,15 @@ namespace Geometry
 
         public override void Rescale(int delta, bool notify = false)
         {
-            if (!base.get_IsEnabled())
+            if (!base.IsEnabled)
             {
                 // With the base not enabled, the wheel zooms by distance or scale, and the step is
                 // divided by the current distance. Otherwise it dollies by a fixed step.
-                ZoomByScale(-delta / this._distance * btn * 0.025, -delta / this._distance * btn * 0.025);
+                ZoomByScale(-delta / this._distance * Depth * 0.025, -delta / this._distance * Depth * 0.025);
             }
             else
             {
-                ZoomByStep(-delta * btn * 0.001);
+                ZoomByStep(-delta * Depth * 0.001);
             }
             Host.Lock();
             base.Rescale(delta, false);

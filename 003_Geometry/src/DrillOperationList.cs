@@ -14,7 +14,7 @@ namespace Geometry
     /// order that SortOperations rewrites.
     /// </summary>
     [DefaultMember("Item")]
-    public class DrillOperationList : List<SketchElement>, ItemNode, IDisposable
+    public partial class DrillOperationList : List<SketchElement>, ItemNode, IDisposable
     {
         private CameraState owner;
         private string name;

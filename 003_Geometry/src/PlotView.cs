@@ -27,17 +27,15 @@ namespace Geometry
         /// </summary>
         private Vector2 origin;
 
-        public override Double Zoom
+        public override Double Zoom()
         {
-            get
-            {
-                return this.zoom;
-            }
-            set
-            {
-                this.zoom = value;
-                this.OnScrolled(EventArgs.Empty);
-            }
+            return this.zoom;
+        }
+
+        public override void Zoom(Double value)
+        {
+            this.zoom = value;
+            this.OnScrolled(EventArgs.Empty);
         }
         
         public override Rect ViewRect
@@ -82,24 +80,21 @@ namespace Geometry
             }
         }
 
-        public override Point3D Center
+        public override Point3D Center()
         {
-            get
-            {
-                Vector2 topLeft =
-                    this.ToScreen(
-                        0,
-                        0);
-                Vector2 bottomRight =
-                    this.ToScreen(
-                        Host.Width(),
-                        Host.Height());
-                return
-                    new Point3D(
-                        topLeft.X,
-                        topLeft.Y,
-                        0);
-            }
+            Vector2 topLeft =
+                this.ToScreen(
+                    0,
+                    0);
+            Vector2 bottomRight =
+                this.ToScreen(
+                    Host.Width(),
+                    Host.Height());
+            return
+                new Point3D(
+                    topLeft.X,
+                    topLeft.Y,
+                    0);
         }
 
         public override Point3D Pivot
@@ -323,8 +318,8 @@ namespace Geometry
             {
                 if (name == "Zoom")
                 {
-                    this.Zoom =
-                        reader.ReadDouble();
+                    this.Zoom(
+                        reader.ReadDouble());
                 }
                 else if (name == "Offset")
                 {
@@ -359,7 +354,7 @@ namespace Geometry
             writer.Write((Double)point.Y);
             writer.Write((Double)point.Z);
             writer.Write("Zoom");
-            writer.Write(this.Zoom);
+            writer.Write(this.Zoom());
             // End marker that LoadState waits for; without it loading would read past this record.
             writer.Write(StringDecoder.ResolveString(1296867161));
         }

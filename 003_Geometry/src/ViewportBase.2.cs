@@ -11,7 +11,7 @@ namespace Geometry
 	/// Defaults here use an identity screen-to-model mapping, a zoom of 1 on every axis and zero
 	/// camera points; derived views override what they need.
 	/// </summary>
-	public class ViewportBase
+	public partial class ViewportBase
 	{
 		public event EventHandler Scrolled;
 		public event EventHandler Zoomed;
@@ -67,6 +67,10 @@ namespace Geometry
 			{
 				return this.minScale;
 			}
+			set
+			{
+				this.minScale = value;
+			}
 		}
 
 		public float MaxScale
@@ -75,24 +79,28 @@ namespace Geometry
 			{
 				return this.maxScale;
 			}
-		}
-
-		public virtual double Zoom
-		{
-			get
-			{
-				return 1.0;
-			}
 			set
 			{
+				this.maxScale = value;
 			}
+		}
+
+		[System.Runtime.CompilerServices.SpecialName]
+		public virtual double Zoom()
+		{
+			return 1.0;
+		}
+
+		[System.Runtime.CompilerServices.SpecialName]
+		public virtual void Zoom(double value)
+		{
 		}
 
 		public virtual double ZoomX
 		{
 			get
 			{
-				return this.Zoom;
+				return this.Zoom();
 			}
 		}
 
@@ -100,7 +108,7 @@ namespace Geometry
 		{
 			get
 			{
-				return this.Zoom;
+				return this.Zoom();
 			}
 		}
 
@@ -108,7 +116,7 @@ namespace Geometry
 		{
 			get
 			{
-				return this.Zoom;
+				return this.Zoom();
 			}
 		}
 
@@ -160,14 +168,16 @@ namespace Geometry
 			{
 				return this.unitWidth;
 			}
+			set
+			{
+				this.unitWidth = value;
+			}
 		}
 
-		public virtual Point3D Center
+		[System.Runtime.CompilerServices.SpecialName]
+		public virtual Point3D Center()
 		{
-			get
-			{
-				return default(Point3D);
-			}
+			return default(Point3D);
 		}
 
 		public virtual Point3D Pivot
@@ -211,6 +221,10 @@ namespace Geometry
 
 		public bool IsDragging
 		{
+			get
+			{
+				return this.isDragging;
+			}
 			// Every assignment calls a hook, even one that repeats the current value, so derived
 			// views may get two starts or two ends in a row.
 			set
@@ -229,6 +243,10 @@ namespace Geometry
 
 		public bool IsTracking
 		{
+			get
+			{
+				return this.isTracking;
+			}
 			set
 			{
 				this.isTracking = value;

@@ -1,0 +1,271 @@
+using System;
+using SlimDX;
+using System.IO;
+using System.Windows;
+using System.Windows.Media.Media3D;
+
+namespace Geometry
+{
+	/// <summary>
+	/// The names the shapes, tools and windows call the view by, each handed on to the member of
+	/// ViewportBase that does the work. ToScreen maps a screen point into the drawing and ToWorld
+	/// maps a drawing point onto the screen; UnitWidth is the drawing length of one pixel.
+	/// </summary>
+	public partial class ViewportBase
+	{
+		// Scale
+		public double GetZoom()
+		{
+			return this.Zoom();
+		}
+
+		public double get_Zoom()
+		{
+			return this.Zoom();
+		}
+
+		public void set_Zoom(double value)
+		{
+			this.Zoom(value);
+		}
+
+		public double Scale()
+		{
+			return this.Zoom();
+		}
+
+		public double GetScale()
+		{
+			return this.Zoom();
+		}
+
+		public double GetScaleFactor()
+		{
+			return this.Zoom();
+		}
+
+		public double GetUnitScale()
+		{
+			return this.Zoom();
+		}
+
+		public double ႨႠႨ()
+		{
+			return this.Zoom();
+		}
+
+		public double get_ScaleX()
+		{
+			return this.ZoomX;
+		}
+
+		public double get_ScaleY()
+		{
+			return this.ZoomY;
+		}
+
+		public double get_ScaleZ()
+		{
+			return this.ZoomZ;
+		}
+
+		// Drawing length of one pixel
+		public double PixelSize()
+		{
+			return this.UnitWidth;
+		}
+
+		public double PickTolerance()
+		{
+			return this.UnitWidth;
+		}
+
+		public double Tolerance()
+		{
+			return this.UnitWidth;
+		}
+
+		public double GetSnapTolerance()
+		{
+			return this.UnitWidth;
+		}
+
+		public double GetOffsetTolerance()
+		{
+			return this.UnitWidth;
+		}
+
+		// View points
+		public Point3D Pan()
+		{
+			return this.Center();
+		}
+
+		public Point3D GetOffset()
+		{
+			return this.Center();
+		}
+
+		public Point3D ႨႠႤ()
+		{
+			return this.Center();
+		}
+
+		public Point3D ႨႠႭ()
+		{
+			return this.Center();
+		}
+
+		public Point3D ႨႠႳ()
+		{
+			return this.Pivot;
+		}
+
+		public Rect get_Bounds()
+		{
+			return this.ViewRect;
+		}
+
+		// Mapping between screen and drawing
+		public Vector2 ScreenToWorld(double x, double y)
+		{
+			return this.ToScreen(x, y);
+		}
+
+		public Vector2 WorldToScreen(double x, double y)
+		{
+			return this.ToWorld(x, y);
+		}
+
+		public Vector2 ToDevice(double x, double y)
+		{
+			return this.ToWorld(x, y);
+		}
+
+		public Vector2 Project(double x, double y)
+		{
+			return this.ToWorld(x, y);
+		}
+
+		public Vector2 ႰႥ(double x, double y)
+		{
+			return this.ToWorld(x, y);
+		}
+
+		// Mouse tracking: Running is the drag, Enabled the pan, Highlighted the enabled flag.
+		public bool Running
+		{
+			set
+			{
+				this.IsDragging = value;
+			}
+		}
+
+		public void set_Running(bool value)
+		{
+			this.IsDragging = value;
+		}
+
+		public bool Enabled
+		{
+			set
+			{
+				this.IsTracking = value;
+			}
+		}
+
+		public void set_Enabled(bool value)
+		{
+			this.IsTracking = value;
+		}
+
+		public bool Highlighted
+		{
+			get
+			{
+				return this.IsEnabled;
+			}
+			set
+			{
+				this.IsEnabled = value;
+			}
+		}
+
+		public void MoveToXY(double x, double y)
+		{
+			this.MoveTo(x, y);
+		}
+
+		public void SetPointerPosition(double x, double y)
+		{
+			this.MoveTo(x, y);
+		}
+
+		public void Recalculate(int delta, bool immediate = false)
+		{
+			this.Rescale(delta, immediate);
+		}
+
+		// View set-up
+		public void Apply()
+		{
+			this.Validate();
+		}
+
+		public void Reset()
+		{
+			this.Validate();
+		}
+
+		public void ApplyView(ViewportBase other)
+		{
+			this.Attach(other);
+		}
+
+		public void ApplyViewport(Rect rect)
+		{
+			this.ApplyViewRect(rect);
+		}
+
+		public void FrameBounds(Rect3D bounds)
+		{
+			this.ApplyBounds(bounds);
+		}
+
+		public void SetCameraPosition(Vector3D min, Vector3D max)
+		{
+			this.MoveCamera(min, max);
+		}
+
+		public void AddSizeChanged(EventHandler handler)
+		{
+			this.Resetting += handler;
+		}
+
+		protected void OnStopped()
+		{
+			this.OnDragEnded();
+		}
+
+		protected void OnDisabled()
+		{
+			this.OnTrackEnded();
+		}
+
+		// Saved views
+		public void Load(BinaryReader reader)
+		{
+			this.LoadState(reader);
+		}
+
+		public void ReadFrom(BinaryReader reader)
+		{
+			this.LoadState(reader);
+		}
+
+		internal static void SetLineNumbers(ICSharpCode.AvalonEdit.TextEditor editor, bool value, int key1, int key2)
+		{
+			editor.ShowLineNumbers = value;
+		}
+	}
+}
