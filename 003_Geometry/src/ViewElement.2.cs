@@ -9,7 +9,7 @@ namespace Geometry
     /// Base for the editing tools. A tool is frozen once the selection it works on is fixed, and
     /// ready once it has a result to commit. Both flags start false.
     /// </summary>
-    public class ViewElement : IDisposable
+    public partial class ViewElement : IDisposable
     {
         protected LayoutState scene;
         protected GeometryManager context;
@@ -37,6 +37,7 @@ namespace Geometry
 
         public virtual void Dispose()
         {
+            renderer.Reset();
         }
         public virtual bool HitTest(Point3D point)
         {
