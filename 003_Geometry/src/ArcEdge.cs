@@ -55,121 +55,109 @@ namespace Geometry
         /// <summary>
         /// 图层
         /// </summary>
-        public object Tag
+        public object Tag()
         {
-            get { return tag; }
+            return tag;
         }
 
         /// <summary>
         /// 计算长度
         /// </summary>
-        public double Length
+        public double Length()
         {
-            get
+            if (!IsArc && !IsLargeArc)// 如果是直线, 返回直线长.
             {
-                if (!IsArc && !IsLargeArc)// 如果是直线, 返回直线长.
-                {
-                    return VectorMath.Distance(StartPoint, EndPoint);
-                }
-                if (IsLargeArc)
-                {
-                    return 2 * Radius * Math.PI;
-                }
-                return Radius * SweepAngle * Math.PI / 180;
+                return VectorMath.Distance(StartPoint(), EndPoint());
             }
+            if (IsLargeArc)
+            {
+                return 2 * Radius * Math.PI;
+            }
+            return Radius * SweepAngle * Math.PI / 180;
         }
 
-        public double ArcLength
+        public double ArcLength()
         {
-            get
+            if (!IsArc && !IsLargeArc)
             {
-                if (!IsArc && !IsLargeArc)
-                {
-                    return VectorMath.SegmentArea(StartPoint, EndPoint);
-                }
-                if (IsLargeArc)
-                {
-                    return 2 * Radius * Math.PI;
-                }
-                return Radius * SweepAngle * Math.PI / 180;
+                return VectorMath.SegmentArea(StartPoint(), EndPoint());
             }
+            if (IsLargeArc)
+            {
+                return 2 * Radius * Math.PI;
+            }
+            return Radius * SweepAngle * Math.PI / 180;
         }
 
         /// <summary>
         /// 计算中点
         /// </summary>
-        public Point3D Bounds2
+        public Point3D Bounds2()
         {
-            get
+            double a, b, c, d;
+
+            // A full circle has no distinct midpoint, so the start point stands in for it.
+            if (IsLargeArc) return StartPoint();
+            if (!IsArc) return VectorMath.Midpoint(StartPoint(), EndPoint());
+
+            // Angles of the two endpoints around the center give the angular midpoint; start
+            // 350 and end 10 clockwise gives d = 20 and c = 360, the point at angle 0.
+            a = VectorMath.Angle(Center(), StartPoint());
+            b = VectorMath.Angle(Center(), EndPoint());
+            c = 0;
+
+            if (IsClockwise) // 如果是顺时针方向.
             {
-                double a, b, c, d;
-
-                // A full circle has no distinct midpoint, so the start point stands in for it.
-                if (IsLargeArc) return StartPoint;
-                if (!IsArc) return VectorMath.Midpoint(StartPoint, EndPoint);
-
-                // Angles of the two endpoints around the center give the angular midpoint; start
-                // 350 and end 10 clockwise gives d = 20 and c = 360, the point at angle 0.
-                a = VectorMath.Angle(Center, StartPoint);
-                b = VectorMath.Angle(Center, EndPoint);
-                c = 0;
-
-                if (IsClockwise) // 如果是顺时针方向.
+                if (a < b)
                 {
-                    if (a < b)
+                    c = a + (b - a) / 2;
+                }
+                else if (a > b)
+                {
+                    // Clockwise span crossing 0 degrees is measured as 360 − a + b before
+                    // halving.
+                    d = 360 - a + b;
+                    c = a + d / 2;
+                    if (c > 360)
                     {
-                        c = a + (b - a) / 2;
-                    }
-                    else if (a > b)
-                    {
-                        // Clockwise span crossing 0 degrees is measured as 360 − a + b before
-                        // halving.
-                        d = 360 - a + b;
-                        c = a + d / 2;
-                        if (c > 360)
-                        {
-                            c = c - 360;
-                        }
+                        c = c - 360;
                     }
                 }
-                else
-                {
-                    if (a > b)
-                    {
-                        c = b + (a - b) / 2;
-                    }
-                    else if (a < b)
-                    {
-                        // Counter-clockwise span crossing 0 degrees is measured as 360 − b + a,
-                        // halved from b.
-                        d = 360 - b + a;
-                        c = b + d / 2;
-                        if (c > 360)
-                        {
-                            c = c - 360;
-                        }
-                    }
-                }
-
-                return VectorMath.PolarPoint(Center, c, Radius);
             }
+            else
+            {
+                if (a > b)
+                {
+                    c = b + (a - b) / 2;
+                }
+                else if (a < b)
+                {
+                    // Counter-clockwise span crossing 0 degrees is measured as 360 − b + a,
+                    // halved from b.
+                    d = 360 - b + a;
+                    c = b + d / 2;
+                    if (c > 360)
+                    {
+                        c = c - 360;
+                    }
+                }
+            }
+
+            return VectorMath.PolarPoint(Center(), c, Radius);
         }
 
         /// <summary>
         /// 获取边框，为空时重新计算
         /// </summary>
-        public Rect Bounds
+        public Rect Bounds()
         {
-            get
+            // Bounds are cached; mutators that change points must reset them or call
+            // ResetBounds, otherwise stale bounds are returned.
+            if (bounds.IsEmpty)
             {
-                // Bounds are cached; mutators that change points must reset them or call
-                // ResetBounds, otherwise stale bounds are returned.
-                if (bounds.IsEmpty)
-                {
-                    UpdateBounds();
-                }
-                return bounds;
+                UpdateBounds();
             }
+            return bounds;
         }
 
         public void ResetBounds()
@@ -181,37 +169,43 @@ namespace Geometry
         /// <summary>
         /// 是否是直线
         /// </summary>
-        public bool IsLine
+        public bool IsLine()
         {
-            get { return !IsArc; }
+            return !IsArc;
         }
 
-        public Point3D StartPoint
+        public Point3D StartPoint()
         {
-            get { return start; }
-            set
-            {
-                start = value;
-                // Assigning through the property rebuilds the center for arcs; use AssignStart to
-                // move the point without that side effect.
-                RecomputeCenter();
-            }
+            return start;
         }
 
-        public Point3D EndPoint
+        public void StartPoint(Point3D value)
         {
-            get { return end; }
-            set
-            {
-                end = value;
-                RecomputeCenter();
-            }
+            start = value;
+            // Assigning through this setter rebuilds the center for arcs; use AssignStart to
+            // move the point without that side effect.
+            RecomputeCenter();
         }
 
-        public Point3D Center
+        public Point3D EndPoint()
         {
-            get { return center; }
-            set { center = value; }
+            return end;
+        }
+
+        public void EndPoint(Point3D value)
+        {
+            end = value;
+            RecomputeCenter();
+        }
+
+        public Point3D Center()
+        {
+            return center;
+        }
+
+        public void Center(Point3D value)
+        {
+            center = value;
         }
 
         public void AssignStart(Point3D point)
@@ -420,7 +414,7 @@ namespace Geometry
             {
                 // A point is on the segment when the two distances to the endpoints add up to the
                 // length within Epsilon.
-                return Math.Abs(Length - (VectorMath.Distance(point, start) + VectorMath.Distance(point, end))) < Tolerances.Epsilon;
+                return Math.Abs(Length() - (VectorMath.Distance(point, start) + VectorMath.Distance(point, end))) < Tolerances.Epsilon;
             }
             if (!(Math.Abs(VectorMath.Distance(center, point) - Radius) < Tolerances.Epsilon))
             {
@@ -548,7 +542,7 @@ namespace Geometry
         public Contour SplitAtPoint(Point3D point)
         {
             Contour d = new Contour();
-            if (IsLine)
+            if (IsLine())
             {
                 d.Add(new ArcEdge(start, point, null));
                 d.Add(new ArcEdge(point, end, null));
@@ -589,7 +583,7 @@ namespace Geometry
 
             // The split angle is proportional to length; a 90 degree arc of length 10 split at 5
             // gives 45 degrees.
-            double a = SweepAngle * (length / Length);
+            double a = SweepAngle * (length / Length());
             if (IsClockwise)
             {
                 a = VectorMath.Angle(center, start) + a;
@@ -634,12 +628,12 @@ namespace Geometry
         public bool IsEqualTo(ArcEdge other)
         {
             // Despite the name this returns true when the edges differ and false when they match.
-            if (other.IsLine != IsLine)// 不是同类型
+            if (other.IsLine() != IsLine())// 不是同类型
             {
                 return true;
             }
 
-            if (IsLine)//直线
+            if (IsLine())//直线
             {
                 if (other.start != start)
                 {
@@ -784,10 +778,10 @@ namespace Geometry
             a.RoundPoints(6);
             b.RoundPoints(6);
 
-            if (a.IsLine && b.IsLine)
+            if (a.IsLine() && b.IsLine())
             {
-                Vector3D c = VectorMath.ToVector(a.StartPoint) - VectorMath.ToVector(a.EndPoint);
-                Vector3D d = VectorMath.ToVector(b.StartPoint) - VectorMath.ToVector(b.EndPoint);
+                Vector3D c = VectorMath.ToVector(a.StartPoint()) - VectorMath.ToVector(a.EndPoint());
+                Vector3D d = VectorMath.ToVector(b.StartPoint()) - VectorMath.ToVector(b.EndPoint());
                 c.Normalize();
                 d.Normalize();
                 double e = Math.Abs(c.X * d.X + c.Y * d.Y + c.Z * d.Z);
@@ -870,21 +864,21 @@ namespace Geometry
         {
             if (IsLargeArc)
             {//圆形信息
-                return string.Format(StringDecoder.DecryptString(1890623770), Center, IsClockwise, Radius);
+                return string.Format(StringDecoder.DecryptString(1890623770), Center(), IsClockwise, Radius);
             }
             if (IsArc)
             {//弧线信息
                 string a = StringDecoder.DecodeString5(1434660611);
                 object[] p = new object[6];
-                p[0] = StartPoint;
-                p[1] = EndPoint;
-                p[2] = Center;
+                p[0] = StartPoint();
+                p[1] = EndPoint();
+                p[2] = Center();
                 p[3] = IsClockwise;
                 p[4] = Radius;
                 p[5] = SweepAngle;
                 return string.Format(a, p);
             }
-            return string.Format(StringDecoder.DecodeString6(224053948), StartPoint, EndPoint);//线条信息
+            return string.Format(StringDecoder.DecodeString6(224053948), StartPoint(), EndPoint());//线条信息
         }
 
         /// <summary>
@@ -895,13 +889,13 @@ namespace Geometry
             PointList point = new PointList();
             if (!IsArc)
             {//将线项添加到集合中
-                point.Add(StartPoint);
-                point.Add(EndPoint);
+                point.Add(StartPoint());
+                point.Add(EndPoint());
                 return point;
             }
 
-            List<double[]> list = Tolerances.ArcToPoints(StartPoint.X, StartPoint.Y, StartPoint.Z, Center.X, Center.Y,
-                                                         EndPoint.X, EndPoint.Y, EndPoint.Z, IsClockwise, Contour.DefaultScale);
+            List<double[]> list = Tolerances.ArcToPoints(StartPoint().X, StartPoint().Y, StartPoint().Z, Center().X, Center().Y,
+                                                         EndPoint().X, EndPoint().Y, EndPoint().Z, IsClockwise, Contour.DefaultScale);
             foreach (double[] pointData in list)
             {
                 point.Add(new Point3D(pointData[0], pointData[1], pointData[2]));
@@ -916,23 +910,23 @@ namespace Geometry
         {
             if (IsLargeArc)
             {//整圆
-                return new Rect(Center.X - Radius, Center.Y - Radius, 2 * Radius, 2 * Radius);
+                return new Rect(Center().X - Radius, Center().Y - Radius, 2 * Radius, 2 * Radius);
             }
 
             if (!IsArc)
             {//直线
-                double left = Math.Min(StartPoint.X, EndPoint.X);
-                double top = Math.Min(StartPoint.Y, EndPoint.Y);
-                double w = Math.Abs(Math.Max(StartPoint.X, EndPoint.X) - left);
-                double h = Math.Abs(Math.Max(StartPoint.Y, EndPoint.Y) - top);
+                double left = Math.Min(StartPoint().X, EndPoint().X);
+                double top = Math.Min(StartPoint().Y, EndPoint().Y);
+                double w = Math.Abs(Math.Max(StartPoint().X, EndPoint().X) - left);
+                double h = Math.Abs(Math.Max(StartPoint().Y, EndPoint().Y) - top);
                 return new Rect(left, top, w, h);
             }
 
             // 圆弧：判断四个极值点是否在圆弧上
-            Point3D upper = new Point3D(Center.X, Center.Y + Radius, 0);
-            Point3D leftmost = new Point3D(Center.X - Radius, Center.Y, 0);
-            Point3D lower = new Point3D(Center.X, Center.Y - Radius, 0);
-            Point3D rightmost = new Point3D(Center.X + Radius, Center.Y, 0);
+            Point3D upper = new Point3D(Center().X, Center().Y + Radius, 0);
+            Point3D leftmost = new Point3D(Center().X - Radius, Center().Y, 0);
+            Point3D lower = new Point3D(Center().X, Center().Y - Radius, 0);
+            Point3D rightmost = new Point3D(Center().X + Radius, Center().Y, 0);
             // Each axis extreme of the circle found on the arc widens the box to that extreme; the
             // Z of these probe points is 0.
             bool hasRight = IsOnArcSpan(rightmost);
@@ -940,10 +934,10 @@ namespace Geometry
             bool hasLeft = IsOnArcSpan(leftmost);
             bool hasLower = IsOnArcSpan(lower);
 
-            double minX = Math.Min(StartPoint.X, EndPoint.X);
-            double maxY = Math.Max(StartPoint.Y, EndPoint.Y);
-            double maxX = Math.Max(StartPoint.X, EndPoint.X);
-            double minY = Math.Min(StartPoint.Y, EndPoint.Y);
+            double minX = Math.Min(StartPoint().X, EndPoint().X);
+            double maxY = Math.Max(StartPoint().Y, EndPoint().Y);
+            double maxX = Math.Max(StartPoint().X, EndPoint().X);
+            double minY = Math.Min(StartPoint().Y, EndPoint().Y);
 
             // Without the leftmost point, an arc through the top or bottom still reaches at least
             // to the center's X.
@@ -953,7 +947,7 @@ namespace Geometry
             }
             else if (hasUpper || hasLower)
             {
-                minX = Math.Min(minX, Center.X);
+                minX = Math.Min(minX, Center().X);
             }
 
             if (hasLower)
@@ -962,7 +956,7 @@ namespace Geometry
             }
             else if (hasRight || hasLeft)
             {
-                minY = Math.Min(minY, Center.Y);
+                minY = Math.Min(minY, Center().Y);
             }
 
             if (hasRight)
@@ -971,7 +965,7 @@ namespace Geometry
             }
             else if (hasUpper || hasLower)
             {
-                maxX = Math.Max(maxX, Center.X);
+                maxX = Math.Max(maxX, Center().X);
             }
 
             if (hasUpper)
@@ -980,7 +974,7 @@ namespace Geometry
             }
             else if (hasRight || hasLeft)
             {
-                maxY = Math.Max(maxY, Center.Y);
+                maxY = Math.Max(maxY, Center().Y);
             }
 
             // Min and Abs keep the rectangle valid even if the extremes were set out of order.
@@ -1012,7 +1006,7 @@ namespace Geometry
         /// <param name="point">要判断的点</param>
         private bool IsOnArcSpan(Point3D point)
         {
-            if (point == StartPoint || point == EndPoint)
+            if (point == StartPoint() || point == EndPoint())
             {
                 return true;
             }
@@ -1020,7 +1014,7 @@ namespace Geometry
             // circle.
             if (SweepAngle == 360)
             {
-                double distance = VectorMath.Distance(point, Center);
+                double distance = VectorMath.Distance(point, Center());
                 if (distance >= Radius + Tolerances.Epsilon)
                 {
                     return true;
@@ -1041,7 +1035,7 @@ namespace Geometry
             }
             // Radius is taken from the current center to the new start, so moving an endpoint
             // keeps the old center as the reference for the radius.
-            Radius = VectorMath.Distance(Center, StartPoint);
+            Radius = VectorMath.Distance(Center(), StartPoint());
             ComputeSweepAngle();
             // A full circle has no chord to rebuild from, so the center stays as it is.
             if (SweepAngle == 360)
@@ -1051,8 +1045,8 @@ namespace Geometry
 
             // The new center sits on the perpendicular bisector of the chord, offset sqrt(R² − h²)
             // from the chord midpoint; for R = 5 and half-chord 3 the offset is 4.
-            Point3D mid = VectorMath.Midpoint(StartPoint, EndPoint);
-            double angle = VectorMath.Angle(mid, EndPoint);
+            Point3D mid = VectorMath.Midpoint(StartPoint(), EndPoint());
+            double angle = VectorMath.Angle(mid, EndPoint());
             if (IsClockwise)
             {
                 angle += 90;
@@ -1061,7 +1055,7 @@ namespace Geometry
             {
                 angle -= 90;
             }
-            double half = VectorMath.Distance(StartPoint, mid);
+            double half = VectorMath.Distance(StartPoint(), mid);
             if (angle >= 360)
             {
                 angle -= 360;
@@ -1077,11 +1071,11 @@ namespace Geometry
             // the other, using a negative offset.
             if (SweepAngle < 180)
             {
-                Center = VectorMath.PolarPoint(mid, angle, offset);
+                Center(VectorMath.PolarPoint(mid, angle, offset));
             }
             else
             {
-                Center = VectorMath.PolarPoint(mid, angle, -offset);
+                Center(VectorMath.PolarPoint(mid, angle, -offset));
             }
         }
 
@@ -1097,17 +1091,17 @@ namespace Geometry
             // StartPoint and EndPoint are assigned through the setters, so for arcs the center
             // recompute runs with the center from before loading; Center is then overwritten from
             // the stream.
-            StartPoint = BinaryHelper.ReadPoint(reader);
-            EndPoint = BinaryHelper.ReadPoint(reader);
+            StartPoint(BinaryHelper.ReadPoint(reader));
+            EndPoint(BinaryHelper.ReadPoint(reader));
             if (!IsArc)
             {
                 return;
             }
-            Center = BinaryHelper.ReadPoint(reader);
+            Center(BinaryHelper.ReadPoint(reader));
             IsClockwise = reader.ReadBoolean();
             // Full circle state and radius are derived from the loaded points rather than stored.
-            IsLargeArc = StartPoint == EndPoint;
-            Radius = VectorMath.Distance(Center, StartPoint);
+            IsLargeArc = StartPoint() == EndPoint();
+            Radius = VectorMath.Distance(Center(), StartPoint());
             ComputeSweepAngle();
         }
 
@@ -1118,13 +1112,13 @@ namespace Geometry
         public void WriteTo(BinaryWriter writer)
         {
             writer.Write(IsArc);
-            BinaryHelper.WritePoint(writer, StartPoint);
-            BinaryHelper.WritePoint(writer, EndPoint);
+            BinaryHelper.WritePoint(writer, StartPoint());
+            BinaryHelper.WritePoint(writer, EndPoint());
             if (!IsArc)
             {
                 return;
             }
-            BinaryHelper.WritePoint(writer, Center);
+            BinaryHelper.WritePoint(writer, Center());
             writer.Write(IsClockwise);
         }
 
@@ -1159,14 +1153,14 @@ namespace Geometry
         {
             if (!IsArc && !other.IsArc)
             {// 两条直线，用叉积求交点
-                double x1 = StartPoint.X;
-                double y1 = StartPoint.Y;
-                double x2 = EndPoint.X;
-                double y2 = EndPoint.Y;
-                double x3 = other.StartPoint.X;
-                double y3 = other.StartPoint.Y;
-                double x4 = other.EndPoint.X;
-                double y4 = other.EndPoint.Y;
+                double x1 = StartPoint().X;
+                double y1 = StartPoint().Y;
+                double x2 = EndPoint().X;
+                double y2 = EndPoint().Y;
+                double x3 = other.StartPoint().X;
+                double y3 = other.StartPoint().Y;
+                double x4 = other.EndPoint().X;
+                double y4 = other.EndPoint().Y;
                 double c1 = GeometryUtils.Cross2D(x1, y1, x2, y2);
                 double c2 = GeometryUtils.Cross2D(x3, y3, x4, y4);
                 // A zero denominator means the lines are parallel or collinear, and no point is
@@ -1190,10 +1184,10 @@ namespace Geometry
             if (!IsArc)
             {//直线与圆相交，可能为0,1,2个交点
                 Point3D[] result = new Point3D[0];
-                double sx = StartPoint.X - other.Center.X;
-                double sy = StartPoint.Y - other.Center.Y;
-                double ex = EndPoint.X - other.Center.X;
-                double ey = EndPoint.Y - other.Center.Y;
+                double sx = StartPoint().X - other.Center().X;
+                double sy = StartPoint().Y - other.Center().Y;
+                double ex = EndPoint().X - other.Center().X;
+                double ey = EndPoint().Y - other.Center().Y;
                 double dx = ex - sx;
                 double dy = ey - sy;
                 double dr = Math.Sqrt(dx * dx + dy * dy);
@@ -1216,14 +1210,14 @@ namespace Geometry
                 if (discriminant == 0)
                 {
                     result = new Point3D[1];
-                    result[0] = new Point3D(px1 + other.Center.X, py1 + other.Center.Y, 0);
+                    result[0] = new Point3D(px1 + other.Center().X, py1 + other.Center().Y, 0);
                     return result;
                 }
                 double px2 = (det * dy - GeometryUtils.Sign(dy) * dx * root) / drSquared;
                 double py2 = (-det * dx - Math.Abs(dy) * root) / drSquared;
                 result = new Point3D[2];
-                result[0] = new Point3D(px1 + other.Center.X, py1 + other.Center.Y, 0);
-                result[1] = new Point3D(px2 + other.Center.X, py2 + other.Center.Y, 0);
+                result[0] = new Point3D(px1 + other.Center().X, py1 + other.Center().Y, 0);
+                result[1] = new Point3D(px2 + other.Center().X, py2 + other.Center().Y, 0);
                 return result;
             }
 
@@ -1235,7 +1229,7 @@ namespace Geometry
             }
 
             //两个圆相交
-            double distance = VectorMath.Distance(Center, other.Center);
+            double distance = VectorMath.Distance(Center(), other.Center());
             double r0 = Radius;
             double r1 = other.Radius;
             if (distance > r0 + r1)// 相离，不可能有交点
@@ -1249,8 +1243,8 @@ namespace Geometry
                 return new Point3D[0];
             }
 
-            double offsetX = other.Center.X - Center.X;
-            double offsetY = other.Center.Y - Center.Y;
+            double offsetX = other.Center().X - Center().X;
+            double offsetY = other.Center().Y - Center().Y;
             double d = Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
             if (d == 0)
             {
@@ -1259,12 +1253,12 @@ namespace Geometry
             // k is the product form of Heron's area term; for two unit circles with centers 1
             // apart, k = sqrt((4 - 1) * (1 - 0)) = sqrt(3).
             double k = Math.Sqrt(((r0 + r1) * (r0 + r1) - d * d) * (d * d - (r1 - r0) * (r1 - r0)));
-            double baseX = (other.Center.X + Center.X) / 2 + (other.Center.X - Center.X) * (r0 * r0 - r1 * r1) / (2 * d * d);
-            double baseY = (other.Center.Y + Center.Y) / 2 + (other.Center.Y - Center.Y) * (r0 * r0 - r1 * r1) / (2 * d * d);
-            double xa = baseX + (other.Center.Y - Center.Y) / (2 * d * d) * k;
-            double xb = baseX - (other.Center.Y - Center.Y) / (2 * d * d) * k;
-            double ya = baseY - (other.Center.X - Center.X) / (2 * d * d) * k;
-            double yb = baseY + (other.Center.X - Center.X) / (2 * d * d) * k;
+            double baseX = (other.Center().X + Center().X) / 2 + (other.Center().X - Center().X) * (r0 * r0 - r1 * r1) / (2 * d * d);
+            double baseY = (other.Center().Y + Center().Y) / 2 + (other.Center().Y - Center().Y) * (r0 * r0 - r1 * r1) / (2 * d * d);
+            double xa = baseX + (other.Center().Y - Center().Y) / (2 * d * d) * k;
+            double xb = baseX - (other.Center().Y - Center().Y) / (2 * d * d) * k;
+            double ya = baseY - (other.Center().X - Center().X) / (2 * d * d) * k;
+            double yb = baseY + (other.Center().X - Center().X) / (2 * d * d) * k;
 
             // Exact equality only holds when k is zero, i.e. the circles touch; near-tangent
             // circles still return two almost equal points.
@@ -1287,8 +1281,8 @@ namespace Geometry
         public bool IsAlongDirection(Point3D point)
         {
             double ang1, ang2;
-            ang1 = VectorMath.Angle(StartPoint, EndPoint);
-            ang2 = VectorMath.Angle(StartPoint, point);
+            ang1 = VectorMath.Angle(StartPoint(), EndPoint());
+            ang2 = VectorMath.Angle(StartPoint(), point);
             // Directions within 10 degrees count as the same; the 350 check covers the wrap around
             // 0 degrees.
             if (Math.Abs(ang1 - ang2) < 10)
@@ -1315,102 +1309,102 @@ namespace Geometry
             }
 
             // 端点和中点之间的距离
-            if (VectorMath.Distance(StartPoint, other.StartPoint) < tolerance)
+            if (VectorMath.Distance(StartPoint(), other.StartPoint()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(StartPoint, other.EndPoint) < tolerance)
+            if (VectorMath.Distance(StartPoint(), other.EndPoint()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(StartPoint, other.Bounds2) < tolerance)
+            if (VectorMath.Distance(StartPoint(), other.Bounds2()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(EndPoint, other.StartPoint) < tolerance)
+            if (VectorMath.Distance(EndPoint(), other.StartPoint()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(EndPoint, other.EndPoint) < tolerance)
+            if (VectorMath.Distance(EndPoint(), other.EndPoint()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(EndPoint, other.Bounds2) < tolerance)
+            if (VectorMath.Distance(EndPoint(), other.Bounds2()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(Bounds2, other.StartPoint) < tolerance)
+            if (VectorMath.Distance(Bounds2(), other.StartPoint()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(Bounds2, other.EndPoint) < tolerance)
+            if (VectorMath.Distance(Bounds2(), other.EndPoint()) < tolerance)
             {
                 return true;
             }
-            if (VectorMath.Distance(Bounds2, other.Bounds2) < tolerance)
+            if (VectorMath.Distance(Bounds2(), other.Bounds2()) < tolerance)
             {
                 return true;
             }
 
-            if (IsLine)
+            if (IsLine())
             {
                 if (other.IsArc)
                 {// 直线到圆弧的最近点
-                    Line2 line = new Line2(StartPoint, EndPoint);
-                    Point3D foot = line.ProjectPoint(other.Center);
+                    Line2 line = new Line2(StartPoint(), EndPoint());
+                    Point3D foot = line.ProjectPoint(other.Center());
                     // The closest point of a circle to a line lies toward the foot of the
                     // perpendicular from its center.
-                    Point3D nearest = VectorMath.PointToward(other.Center, foot, other.Radius);
+                    Point3D nearest = VectorMath.PointToward(other.Center(), foot, other.Radius);
                     if (ContainsPoint(foot) && other.ContainsPoint(nearest) && VectorMath.Distance(nearest, foot) < tolerance)
                     {
                         return true;
                     }
                 }
 
-                Line2 thisLine = new Line2(StartPoint, EndPoint);
-                Point3D projected = thisLine.ProjectPoint(other.StartPoint);
-                if (ContainsPoint(projected) && VectorMath.Distance(other.StartPoint, projected) < tolerance)
+                Line2 thisLine = new Line2(StartPoint(), EndPoint());
+                Point3D projected = thisLine.ProjectPoint(other.StartPoint());
+                if (ContainsPoint(projected) && VectorMath.Distance(other.StartPoint(), projected) < tolerance)
                 {
                     return true;
                 }
-                projected = thisLine.ProjectPoint(other.EndPoint);
-                if (ContainsPoint(projected) && VectorMath.Distance(other.EndPoint, projected) < tolerance)
+                projected = thisLine.ProjectPoint(other.EndPoint());
+                if (ContainsPoint(projected) && VectorMath.Distance(other.EndPoint(), projected) < tolerance)
                 {
                     return true;
                 }
-                projected = thisLine.ProjectPoint(other.Bounds2);
-                if (ContainsPoint(projected) && VectorMath.Distance(other.Bounds2, projected) < tolerance)
+                projected = thisLine.ProjectPoint(other.Bounds2());
+                if (ContainsPoint(projected) && VectorMath.Distance(other.Bounds2(), projected) < tolerance)
                 {
                     return true;
                 }
             }
 
-            if (other.IsLine)
+            if (other.IsLine())
             {
                 if (IsArc)
                 {// 圆弧到直线的最近点
-                    Line2 line = new Line2(other.StartPoint, other.EndPoint);
-                    Point3D foot = line.ProjectPoint(Center);
-                    Point3D nearest = VectorMath.PointToward(Center, foot, Radius);
+                    Line2 line = new Line2(other.StartPoint(), other.EndPoint());
+                    Point3D foot = line.ProjectPoint(Center());
+                    Point3D nearest = VectorMath.PointToward(Center(), foot, Radius);
                     if (other.ContainsPoint(foot) && ContainsPoint(nearest) && VectorMath.Distance(nearest, foot) < tolerance)
                     {
                         return true;
                     }
                 }
 
-                Line2 otherLine = new Line2(other.StartPoint, other.EndPoint);
-                Point3D projected = otherLine.ProjectPoint(StartPoint);
-                if (other.ContainsPoint(projected) && VectorMath.Distance(StartPoint, projected) < tolerance)
+                Line2 otherLine = new Line2(other.StartPoint(), other.EndPoint());
+                Point3D projected = otherLine.ProjectPoint(StartPoint());
+                if (other.ContainsPoint(projected) && VectorMath.Distance(StartPoint(), projected) < tolerance)
                 {
                     return true;
                 }
-                projected = otherLine.ProjectPoint(EndPoint);
-                if (other.ContainsPoint(projected) && VectorMath.Distance(EndPoint, projected) < tolerance)
+                projected = otherLine.ProjectPoint(EndPoint());
+                if (other.ContainsPoint(projected) && VectorMath.Distance(EndPoint(), projected) < tolerance)
                 {
                     return true;
                 }
-                projected = otherLine.ProjectPoint(Bounds2);
-                if (other.ContainsPoint(projected) && VectorMath.Distance(Bounds2, projected) < tolerance)
+                projected = otherLine.ProjectPoint(Bounds2());
+                if (other.ContainsPoint(projected) && VectorMath.Distance(Bounds2(), projected) < tolerance)
                 {
                     return true;
                 }
@@ -1422,9 +1416,9 @@ namespace Geometry
             }
 
             // 两条均为圆弧，取圆心连线与两圆的交点
-            Line2 centerLine = new Line2(Center, other.Center);
-            Point3D[] ownPoints = centerLine.IntersectCircle(Center, Radius);
-            Point3D[] otherPoints = centerLine.IntersectCircle(other.Center, other.Radius);
+            Line2 centerLine = new Line2(Center(), other.Center());
+            Point3D[] ownPoints = centerLine.IntersectCircle(Center(), Radius);
+            Point3D[] otherPoints = centerLine.IntersectCircle(other.Center(), other.Radius);
 
             foreach (Point3D ownPoint in ownPoints)
             {

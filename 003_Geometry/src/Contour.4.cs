@@ -24,15 +24,15 @@ namespace Geometry
                 if (!current.IsLine || !next.IsLine)
                     continue;
                 // Only flat pieces at one Z height are joined.
-                if (current.StartPoint.Z != current.EndPoint.Z || current.EndPoint.Z != next.EndPoint.Z)
+                if (current.StartPoint().Z != current.EndPoint().Z || current.EndPoint().Z != next.EndPoint().Z)
                     continue;
 
                 // For example, with accuracy 0.01, a line from X 5.000 to 5.004 followed by one
                 // ending at 5.008 counts as the same X.
-                bool sameX = Math.Abs(current.StartPoint.X - current.EndPoint.X) < accuracy
-                    && Math.Abs(current.EndPoint.X - next.EndPoint.X) < accuracy;
-                bool sameY = Math.Abs(current.StartPoint.Y - current.EndPoint.Y) < accuracy
-                    && Math.Abs(current.EndPoint.Y - next.EndPoint.Y) < accuracy;
+                bool sameX = Math.Abs(current.StartPoint().X - current.EndPoint().X) < accuracy
+                    && Math.Abs(current.EndPoint().X - next.EndPoint().X) < accuracy;
+                bool sameY = Math.Abs(current.StartPoint().Y - current.EndPoint().Y) < accuracy
+                    && Math.Abs(current.EndPoint().Y - next.EndPoint().Y) < accuracy;
                 if (sameX || sameY)
                 {
                     next.StartPoint = current.StartPoint;
@@ -46,7 +46,7 @@ namespace Geometry
             {
                 ArcEdge current = this[index];
                 ArcEdge next = this[index + 1];
-                if (current.StartPoint.Z != current.EndPoint.Z || next.EndPoint.Z != current.StartPoint.Z)
+                if (current.StartPoint().Z != current.EndPoint().Z || next.EndPoint().Z != current.StartPoint().Z)
                     continue;
 
                 if (current.IsLine && current.ArcLength < accuracy)
@@ -65,7 +65,7 @@ namespace Geometry
             }
 
             // Drops a closing segment of zero length that stays at one height.
-            if (Count > 0 && this[Count - 1].ArcLength == 0d && this[Count - 1].StartPoint.Z == this[Count - 1].EndPoint.Z)
+            if (Count > 0 && this[Count - 1].ArcLength == 0d && this[Count - 1].StartPoint().Z == this[Count - 1].EndPoint().Z)
                 RemoveAt(Count - 1);
         }
 
@@ -123,9 +123,9 @@ namespace Geometry
             {
                 ArcEdge current = this[index];
                 ArcEdge next = this[index + 1];
-                bool sameX = current.StartPoint.X == current.EndPoint.X && current.EndPoint.X == next.EndPoint.X;
-                bool sameY = current.StartPoint.Y == current.EndPoint.Y && current.EndPoint.Y == next.EndPoint.Y;
-                bool sameZ = current.StartPoint.Z == current.EndPoint.Z && current.EndPoint.Z == next.EndPoint.Z;
+                bool sameX = current.StartPoint().X == current.EndPoint().X && current.EndPoint().X == next.EndPoint().X;
+                bool sameY = current.StartPoint().Y == current.EndPoint().Y && current.EndPoint().Y == next.EndPoint().Y;
+                bool sameZ = current.StartPoint().Z == current.EndPoint().Z && current.EndPoint().Z == next.EndPoint().Z;
                 if (sameX && sameY || sameX && sameZ || sameY && sameZ)
                 {
                     // This keeps the current start and takes over the end of next. Index stays the

@@ -297,21 +297,21 @@ namespace Geometry
                     {
                         started = true;
                     }
-                    if (edge.StartPoint.Z > maxZ)
+                    if (edge.StartPoint().Z > maxZ)
                     {
-                        maxZ = edge.StartPoint.Z;
+                        maxZ = edge.StartPoint().Z;
                     }
-                    if (edge.EndPoint.Z > maxZ)
+                    if (edge.EndPoint().Z > maxZ)
                     {
-                        maxZ = edge.EndPoint.Z;
+                        maxZ = edge.EndPoint().Z;
                     }
-                    if (edge.StartPoint.Z < minZ)
+                    if (edge.StartPoint().Z < minZ)
                     {
-                        minZ = edge.StartPoint.Z;
+                        minZ = edge.StartPoint().Z;
                     }
-                    if (edge.EndPoint.Z < minZ)
+                    if (edge.EndPoint().Z < minZ)
                     {
-                        minZ = edge.EndPoint.Z;
+                        minZ = edge.EndPoint().Z;
                     }
                 }
             }
@@ -319,21 +319,21 @@ namespace Geometry
             {
                 foreach (ArcEdge edge in this)
                 {
-                    if (edge.StartPoint.Z > maxZ)
+                    if (edge.StartPoint().Z > maxZ)
                     {
-                        maxZ = edge.StartPoint.Z;
+                        maxZ = edge.StartPoint().Z;
                     }
-                    if (edge.EndPoint.Z > maxZ)
+                    if (edge.EndPoint().Z > maxZ)
                     {
-                        maxZ = edge.EndPoint.Z;
+                        maxZ = edge.EndPoint().Z;
                     }
-                    if (edge.StartPoint.Z < minZ)
+                    if (edge.StartPoint().Z < minZ)
                     {
-                        minZ = edge.StartPoint.Z;
+                        minZ = edge.StartPoint().Z;
                     }
-                    if (edge.EndPoint.Z < minZ)
+                    if (edge.EndPoint().Z < minZ)
                     {
-                        minZ = edge.EndPoint.Z;
+                        minZ = edge.EndPoint().Z;
                     }
                 }
             }

@@ -169,8 +169,8 @@ namespace Geometry
                 ArcEdge item = node.Value;
                 if (item.IsLine)
                 {
-                    area += item.StartPoint.X * item.EndPoint.Y;
-                    area -= item.EndPoint.X * item.StartPoint.Y;
+                    area += item.StartPoint().X * item.EndPoint().Y;
+                    area -= item.EndPoint().X * item.StartPoint().Y;
                 }
                 else
                 {
@@ -178,10 +178,10 @@ namespace Geometry
                     // is approximate. For a line from (0,0) to (2,0) then (2,0) to (2,2), the
                     // terms give 0 and 4.
                     Point3D mid = item.Bounds2;
-                    area += item.StartPoint.X * mid.Y;
-                    area -= mid.X * item.StartPoint.Y;
-                    area += mid.X * item.EndPoint.Y;
-                    area -= item.EndPoint.X * mid.Y;
+                    area += item.StartPoint().X * mid.Y;
+                    area -= mid.X * item.StartPoint().Y;
+                    area += mid.X * item.EndPoint().Y;
+                    area -= item.EndPoint().X * mid.Y;
                 }
             }
             // The shoelace sum is twice the signed area, so it is halved.
