@@ -89,7 +89,7 @@ namespace Geometry
                         while (radius >= toolWidth / 2d)
                         {
                             Contour ring = new Contour();
-                            Point3D center = edge.Center;
+                            Point3D center = edge.Center();
                             edge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, edge.Tag);
                             ring.Add(edge);
                             if (outerPass && separateOuter)
@@ -112,7 +112,7 @@ namespace Geometry
                     }
                     // Treated as a ring only when both circles share a center; otherwise the
                     // general offsetting below handles it.
-                    if (first.IsLargeArc && group.Children.Count == 1 && group.Children[0].First.Value.IsLargeArc && first.Center == group.Children[0].First.Value.Center)
+                    if (first.IsLargeArc && group.Children.Count == 1 && group.Children[0].First.Value.IsLargeArc && first.Center() == group.Children[0].First.Value.Center())
                     {//Ring between two concentric circles.
                         ArcEdge outerEdge = first;
                         ArcEdge innerEdge = group.Children[0].First.Value;
@@ -130,7 +130,7 @@ namespace Geometry
                         while (radius >= minRadius)
                         {
                             Contour ring = new Contour();
-                            Point3D center = outerEdge.Center;
+                            Point3D center = outerEdge.Center();
                             outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag);
                             ring.Add(outerEdge);
                             if (outerPass && separateOuter)
@@ -152,7 +152,7 @@ namespace Geometry
                         {
                             radius = minRadius;
                             Contour ring = new Contour();
-                            Point3D center = outerEdge.Center;
+                            Point3D center = outerEdge.Center();
                             outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag);
                             ring.Add(outerEdge);
                             result.Add(ring.Clone());
@@ -164,7 +164,7 @@ namespace Geometry
                         {
                             radius = innerEdge.Radius + toolWidth / 2d;
                             Contour ring = new Contour();
-                            Point3D center = outerEdge.Center;
+                            Point3D center = outerEdge.Center();
                             outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag);
                             ring.Add(outerEdge);
                             result.Add(ring.Clone());
@@ -236,8 +236,8 @@ namespace Geometry
                     {
                         // Offsetting can leave an outline open; a straight closing edge makes each
                         // result a closed contour.
-                        if (outline.Count > 0 && outline.Last.Value.EndPoint != outline.First.Value.StartPoint)
-                            outline.AddLast(new ArcEdge(outline.Last.Value.EndPoint, outline.First.Value.StartPoint, null));
+                        if (outline.Count > 0 && outline.Last.Value.EndPoint() != outline.First.Value.StartPoint())
+                            outline.AddLast(new ArcEdge(outline.Last.Value.EndPoint(), outline.First.Value.StartPoint(), null));
                         nextLevel.Add(outline.ToContour());
                         discarded.Add(outline.ToContour().Clone());
                         if (outerPass && separateOuter)
@@ -245,8 +245,8 @@ namespace Geometry
                     }
                     foreach (Outline hole in holes)
                     {
-                        if (hole.Count > 0 && hole.Last.Value.EndPoint != hole.First.Value.StartPoint)
-                            hole.AddLast(new ArcEdge(hole.Last.Value.EndPoint, hole.First.Value.StartPoint, null));
+                        if (hole.Count > 0 && hole.Last.Value.EndPoint() != hole.First.Value.StartPoint())
+                            hole.AddLast(new ArcEdge(hole.Last.Value.EndPoint(), hole.First.Value.StartPoint(), null));
                         nextLevel.Add(hole.ToContour());
                         horizontalSegments.Add(hole.ToContour().Clone());
                         if (outerPass && separateOuter)

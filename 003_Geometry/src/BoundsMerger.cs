@@ -230,19 +230,19 @@ namespace Geometry
             for (int i = 0; i < segment.Count - 1; i++)
             {
                 ArcEdge edge = segment[i];
-                if (edge.IsLine && edge.Length < tolerance)
+                if (edge.IsLine() && edge.Length() < tolerance)
                 {
                     // Moving the next edge's start back to this edge's start keeps the contour
                     // connected after the short line is dropped. Decrementing i revisits the same
                     // index, which now holds the next edge.
-                    segment[i + 1].StartPoint = edge.StartPoint;
+                    segment[i + 1].StartPoint(edge.StartPoint());
                     segment.RemoveAt(i--);
                 }
                 else if (edge.IsArc && edge.SweepAngle > 359.0)
                 {
                     // A near-full-circle arc is replaced by a straight edge between its endpoints.
                     // Stepping back re-tests that edge, so a resulting short line is also removed.
-                    segment[i] = new ArcEdge(edge.StartPoint, edge.EndPoint, (object)null);
+                    segment[i] = new ArcEdge(edge.StartPoint(), edge.EndPoint(), (object)null);
                     i--;
                 }
             }
@@ -252,18 +252,18 @@ namespace Geometry
             if (segment.Count > 1)
             {
                 ArcEdge last = segment[segment.Count - 1];
-                if (last.IsLine && last.Length < tolerance)
+                if (last.IsLine() && last.Length() < tolerance)
                 {
-                    segment[0].StartPoint = last.StartPoint;
+                    segment[0].StartPoint(last.StartPoint());
                     segment.RemoveAt(segment.Count - 1);
                 }
                 else if (last.IsArc && last.SweepAngle > 359.0)
                 {
-                    segment[segment.Count - 1] = new ArcEdge(last.StartPoint, last.EndPoint, (object)null);
+                    segment[segment.Count - 1] = new ArcEdge(last.StartPoint(), last.EndPoint(), (object)null);
                 }
             }
 
-            if (segment.Count > 0 && segment[segment.Count - 1].Length == 0.0)
+            if (segment.Count > 0 && segment[segment.Count - 1].Length() == 0.0)
                 segment.RemoveAt(segment.Count - 1);
         }
 
@@ -286,7 +286,7 @@ namespace Geometry
                     // replaced instead.
                     if (path.Count == 1)
                     {
-                        ArcEdge replacement = new PrioritizedPlacement(edge.StartPoint, edge.EndPoint);
+                        ArcEdge replacement = new PrioritizedPlacement(edge.StartPoint(), edge.EndPoint());
                         node.Value = replacement;
                     }
                     else
@@ -305,14 +305,14 @@ namespace Geometry
                     // This flattens a short arc whose sagitta point lies within 5% of its chord
                     // length of the chord midpoint, so it is nearly straight.
                     if (edge.IsArc
-                        && VectorMath.Distance(edge.Bounds2, VectorMath.Midpoint(edge.StartPoint, edge.EndPoint)) < edge.Length * 0.05
-                        && edge.Length < Tolerances.LengthTolerance)
+                        && VectorMath.Distance(edge.Bounds2(), VectorMath.Midpoint(edge.StartPoint(), edge.EndPoint())) < edge.Length() * 0.05
+                        && edge.Length() < Tolerances.LengthTolerance)
                     {
-                        edge = new ArcEdge(edge.StartPoint, edge.EndPoint, (object)null);
+                        edge = new ArcEdge(edge.StartPoint(), edge.EndPoint(), (object)null);
                         node.Value = edge;
                     }
 
-                    if (edge.Length < tolerance)
+                    if (edge.Length() < tolerance)
                     {
                         LinkedListNode<ArcEdge> following = node.Next;
                         if (following == null)
@@ -320,16 +320,16 @@ namespace Geometry
 
                         // A short edge is only absorbed into a following line, or into a following
                         // arc with the same centre. Otherwise it is kept.
-                        if (following != null && following.Value.IsLine)
+                        if (following != null && following.Value.IsLine())
                         {
-                            following.Value.StartPoint = edge.StartPoint;
+                            following.Value.StartPoint(edge.StartPoint());
                             path.Remove(node);
                             node = following;
                         }
                         else if (node.Value.IsArc && following.Value.IsArc
-                            && VectorMath.Distance(node.Value.Center, following.Value.Center) < Tolerances.Epsilon)
+                            && VectorMath.Distance(node.Value.Center(), following.Value.Center()) < Tolerances.Epsilon)
                         {
-                            following.Value.StartPoint = edge.StartPoint;
+                            following.Value.StartPoint(edge.StartPoint());
                             path.Remove(node);
                             node = following;
                         }
@@ -343,13 +343,13 @@ namespace Geometry
 
                 // This restores continuity after any removal or replacement by snapping the
                 // previous end to the current start.
-                if (node != null && node.Previous != null && node.Previous.Value.EndPoint != node.Value.StartPoint)
-                    node.Previous.Value.EndPoint = node.Value.StartPoint;
+                if (node != null && node.Previous != null && node.Previous.Value.EndPoint() != node.Value.StartPoint())
+                    node.Previous.Value.EndPoint(node.Value.StartPoint());
             }
 
             // Closes the outline so that the last edge ends exactly where the first begins.
             if (path.Count > 1)
-                path.Last.Value.EndPoint = path.First.Value.StartPoint;
+                path.Last.Value.EndPoint(path.First.Value.StartPoint());
         }
 
     }

@@ -21,7 +21,7 @@ namespace Geometry
             {
                 ArcEdge current = this[index];
                 ArcEdge next = this[index + 1];
-                if (!current.IsLine || !next.IsLine)
+                if (!current.IsLine() || !next.IsLine())
                     continue;
                 // Only flat pieces at one Z height are joined.
                 if (current.StartPoint().Z != current.EndPoint().Z || current.EndPoint().Z != next.EndPoint().Z)
@@ -35,7 +35,7 @@ namespace Geometry
                     && Math.Abs(current.EndPoint().Y - next.EndPoint().Y) < accuracy;
                 if (sameX || sameY)
                 {
-                    next.StartPoint = current.StartPoint;
+                    next.StartPoint(current.StartPoint());
                     // Dropping current and stepping back makes the merged next sit at this index
                     // again, so it is compared with the following segment too.
                     RemoveAt(index--);
@@ -49,9 +49,9 @@ namespace Geometry
                 if (current.StartPoint().Z != current.EndPoint().Z || next.EndPoint().Z != current.StartPoint().Z)
                     continue;
 
-                if (current.IsLine && current.ArcLength < accuracy)
+                if (current.IsLine() && current.ArcLength() < accuracy)
                 {
-                    next.StartPoint = current.StartPoint;
+                    next.StartPoint(current.StartPoint());
                     RemoveAt(index--);
                 }
                 else if (current.IsArc && current.SweepAngle > 359d)
@@ -59,13 +59,13 @@ namespace Geometry
                     // Replace an arc of more than 359 degrees by a straight line between its ends,
                     // then step back so the new line is checked again and can be dropped if it is
                     // short.
-                    this[index] = new ArcEdge(current.StartPoint, current.EndPoint, null);
+                    this[index] = new ArcEdge(current.StartPoint(), current.EndPoint(), null);
                     index--;
                 }
             }
 
             // Drops a closing segment of zero length that stays at one height.
-            if (Count > 0 && this[Count - 1].ArcLength == 0d && this[Count - 1].StartPoint().Z == this[Count - 1].EndPoint().Z)
+            if (Count > 0 && this[Count - 1].ArcLength() == 0d && this[Count - 1].StartPoint().Z == this[Count - 1].EndPoint().Z)
                 RemoveAt(Count - 1);
         }
 
@@ -81,25 +81,25 @@ namespace Geometry
 
             // The direction of the first segment with nonzero length is the reference. The loop
             // always leaves at least one segment.
-            Vector3D direction = this[0].StartPoint - this[0].EndPoint;
-            while (Count > 1 && this[0].Length == 0d)
+            Vector3D direction = this[0].StartPoint() - this[0].EndPoint();
+            while (Count > 1 && this[0].Length() == 0d)
             {
                 RemoveAt(0);
-                direction = this[0].StartPoint - this[0].EndPoint;
+                direction = this[0].StartPoint() - this[0].EndPoint();
             }
 
             for (int index = 0; index < Count - 1; index++)
             {
                 ArcEdge current = this[index];
                 ArcEdge next = this[index + 1];
-                if (next.Length == 0d)
+                if (next.Length() == 0d)
                 {
                     RemoveAt(index + 1);
                     index--;
                     continue;
                 }
 
-                Vector3D nextDirection = next.StartPoint - next.EndPoint;
+                Vector3D nextDirection = next.StartPoint() - next.EndPoint();
                 bool sameX = Math.Abs(direction.X - nextDirection.X) < accuracy;
                 bool sameY = Math.Abs(direction.Y - nextDirection.Y) < accuracy;
                 bool sameZ = Math.Abs(direction.Z - nextDirection.Z) < accuracy;
@@ -107,11 +107,11 @@ namespace Geometry
                 // direction.
                 if (sameX && sameY || sameX && sameZ || sameY && sameZ)
                 {
-                    next.StartPoint = current.StartPoint;
+                    next.StartPoint(current.StartPoint());
                     RemoveAt(index--);
                     // The next direction is taken from the joined segment, so later steps compare
                     // against the whole merged run.
-                    direction = next.StartPoint - next.EndPoint;
+                    direction = next.StartPoint() - next.EndPoint();
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace Geometry
                 {
                     // This keeps the current start and takes over the end of next. Index stays the
                     // same after the step back, so runs of three or more collapse into one.
-                    current.EndPoint = next.EndPoint;
+                    current.EndPoint(next.EndPoint());
                     RemoveAt(index + 1);
                     index--;
                 }
@@ -146,11 +146,11 @@ namespace Geometry
             if (Count < 2)
                 return;
 
-            Vector3D direction = this[0].StartPoint - this[0].EndPoint;
-            while (Count > 1 && this[0].Length == 0d)
+            Vector3D direction = this[0].StartPoint() - this[0].EndPoint();
+            while (Count > 1 && this[0].Length() == 0d)
             {
                 RemoveAt(0);
-                direction = this[0].StartPoint - this[0].EndPoint;
+                direction = this[0].StartPoint() - this[0].EndPoint();
             }
             // Both directions are unit vectors, so a dot product of exactly 1 means the same
             // heading: (2,0,0) and (5,0,0) both become (1,0,0).
@@ -160,20 +160,20 @@ namespace Geometry
             {
                 ArcEdge current = this[index];
                 ArcEdge next = this[index + 1];
-                if (next.Length == 0d)
+                if (next.Length() == 0d)
                 {
                     RemoveAt(index + 1);
                     index--;
                 }
                 else
                 {
-                    Vector3D nextDirection = next.StartPoint - next.EndPoint;
+                    Vector3D nextDirection = next.StartPoint() - next.EndPoint();
                     nextDirection.Normalize();
                     // Only lines are joined, and only on an exact match, so rounding noise keeps
                     // segments apart.
-                    if (current.IsLine && next.IsLine && Vector3D.DotProduct(direction, nextDirection) == 1d)
+                    if (current.IsLine() && next.IsLine() && Vector3D.DotProduct(direction, nextDirection) == 1d)
                     {
-                        next.StartPoint = current.StartPoint;
+                        next.StartPoint(current.StartPoint());
                         RemoveAt(index--);
                     }
                     direction = nextDirection;

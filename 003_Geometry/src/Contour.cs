@@ -123,10 +123,10 @@ namespace Geometry
         {
             Contour result = new Contour();
             ArcEdge edge = base[index].Clone();
-            edge.StartPoint = point;
+            edge.StartPoint(point);
             // A zero-length tail is dropped unless the edge is a large arc, because a large arc
             // whose endpoints meet still has length.
-            if (base[index].IsLargeArc || (edge.StartPoint != edge.EndPoint))
+            if (base[index].IsLargeArc || (edge.StartPoint() != edge.EndPoint()))
             {
                 result.Add(edge);
             }
@@ -143,9 +143,9 @@ namespace Geometry
                 previous++;
             }
             edge = base[index].Clone();
-            edge.EndPoint = point;
+            edge.EndPoint(point);
             // The head piece is dropped when the split point sits on the edge's start.
-            if (edge.StartPoint != edge.EndPoint)
+            if (edge.StartPoint() != edge.EndPoint())
             {
                 result.Add(edge);
             }
@@ -194,16 +194,16 @@ namespace Geometry
             }
             double num = 0.0;
             List<System.Windows.Media.Media3D.Point3D> list = new List<System.Windows.Media.Media3D.Point3D>();
-            list.Add(base[0].StartPoint);
+            list.Add(base[0].StartPoint());
             foreach (ArcEdge edge in this)
             {
                 if (edge.IsArc)
                 {
                     // For arcs, Bounds2 is added as an extra vertex between the start and end
                     // points.
-                    list.Add(edge.Bounds2);
+                    list.Add(edge.Bounds2());
                 }
-                list.Add(edge.EndPoint);
+                list.Add(edge.EndPoint());
             }
             int index = 0;
             while (index < (list.Count - 1))
@@ -221,7 +221,7 @@ namespace Geometry
             {
                 // The first start point is added once. Each polyline then skips its index 0, so
                 // shared vertices between edges are not repeated.
-                points.Add(base[0].StartPoint);
+                points.Add(base[0].StartPoint());
                 foreach (ArcEdge edge in this)
                 {
                     PointList polyline = edge.ToPolyline();
@@ -239,7 +239,7 @@ namespace Geometry
             double length = 0.0;
             foreach (ArcEdge edge in this)
             {
-                length += edge.Length;
+                length += edge.Length();
             }
             return length;
         }
@@ -250,7 +250,7 @@ namespace Geometry
             {
                 // The chain counts as closed when its start and end points are within
                 // Tolerances.Epsilon. This check is separate from the IsClosed flag.
-                return VectorMath.Distance(base[0].StartPoint, base[base.Count - 1].EndPoint) < Tolerances.Epsilon;
+                return VectorMath.Distance(base[0].StartPoint(), base[base.Count - 1].EndPoint()) < Tolerances.Epsilon;
             }
             return false;
         }
@@ -265,10 +265,10 @@ namespace Geometry
             }
             if (base.Count > 0)
             {
-                this.bounds = base[0].Bounds;
+                this.bounds = base[0].Bounds();
                 foreach (ArcEdge edge in this)
                 {
-                    this.bounds.Union(edge.Bounds);
+                    this.bounds.Union(edge.Bounds());
                 }
             }
             return this.bounds;
@@ -283,7 +283,7 @@ namespace Geometry
             {
                 if (base.Count > 0)
                 {
-                    this.bounds = base[0].Bounds;
+                    this.bounds = base[0].Bounds();
                 }
                 bool started = false;
                 foreach (ArcEdge edge in this)
@@ -291,7 +291,7 @@ namespace Geometry
                     // The first edge seeded bounds above, so union starts with the second edge.
                     if (started)
                     {
-                        this.bounds.Union(edge.Bounds);
+                        this.bounds.Union(edge.Bounds());
                     }
                     else
                     {

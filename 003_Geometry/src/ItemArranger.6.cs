@@ -243,14 +243,14 @@ namespace Geometry
 					{
 						continue;
 					}
-					if (VectorMath.Distance(list[j].GetLast().EndPoint, list[k].GetFirst().StartPoint) < Tolerances.Epsilon)
+					if (VectorMath.Distance(list[j].GetLast().EndPoint(), list[k].GetFirst().StartPoint()) < Tolerances.Epsilon)
 					{
 						list[j].AddRange(list[k]);
 						list.RemoveAt(k);
 						j = -1;
 						break;
 					}
-					if (VectorMath.Distance(list[j].GetLast().EndPoint, list[k].GetLast().EndPoint) < Tolerances.Epsilon)
+					if (VectorMath.Distance(list[j].GetLast().EndPoint(), list[k].GetLast().EndPoint()) < Tolerances.Epsilon)
 					{
 						// A match end-to-end means k runs the other way, so it is reversed before
 						// being appended to j.
@@ -260,7 +260,7 @@ namespace Geometry
 						j = -1;
 						break;
 					}
-					if (VectorMath.Distance(list[j].GetFirst().StartPoint, list[k].GetLast().EndPoint) < Tolerances.Epsilon)
+					if (VectorMath.Distance(list[j].GetFirst().StartPoint(), list[k].GetLast().EndPoint()) < Tolerances.Epsilon)
 					{
 						// Here k is kept and j removed, because j's start follows k's end.
 						list[k].AddRange(list[j]);
@@ -268,7 +268,7 @@ namespace Geometry
 						j = -1;
 						break;
 					}
-					if (VectorMath.Distance(list[j].GetFirst().StartPoint, list[k].GetFirst().StartPoint) < Tolerances.Epsilon)
+					if (VectorMath.Distance(list[j].GetFirst().StartPoint(), list[k].GetFirst().StartPoint()) < Tolerances.Epsilon)
 					{
 						// Both contours begin at the same point, so j is reversed to end there
 						// before k is appended.
@@ -292,9 +292,9 @@ namespace Geometry
 				{
 					for (int l = 0; l < contour.Count - 1; l++)
 					{
-						contour[l + 1].StartPoint = contour[l].EndPoint;
+						contour[l + 1].StartPoint(contour[l].EndPoint());
 					}
-					contour[0].StartPoint = contour.GetLast().EndPoint;
+					contour[0].StartPoint(contour.GetLast().EndPoint());
 				}
 				SurfaceModel model = new SurfaceModel(StringDecoder.DecodeString5(1434660460), document, true);
 				model.Points.Add(contour);

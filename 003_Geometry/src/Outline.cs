@@ -81,10 +81,10 @@ namespace Geometry
             {
                 // Seeding from the first segment instead of unioning into Rect.Empty keeps the
                 // loop to Count - 1 unions.
-                coverLine = this.First.Value.Bounds;
+                coverLine = this.First.Value.Bounds();
                 for (LinkedListNode<ArcEdge> node = this.First.Next; node != null; node = node.Next)
                 {
-                    coverLine.Union(node.Value.Bounds);
+                    coverLine.Union(node.Value.Bounds());
                 }
             }
             return coverLine;
@@ -167,7 +167,7 @@ namespace Geometry
             for (LinkedListNode<ArcEdge> node = this.First; node != null; node = node.Next)
             {
                 ArcEdge item = node.Value;
-                if (item.IsLine)
+                if (item.IsLine())
                 {
                     area += item.StartPoint().X * item.EndPoint().Y;
                     area -= item.EndPoint().X * item.StartPoint().Y;
@@ -177,7 +177,7 @@ namespace Geometry
                     // An arc contributes as two chords through the point from Bounds2, so the area
                     // is approximate. For a line from (0,0) to (2,0) then (2,0) to (2,2), the
                     // terms give 0 and 4.
-                    Point3D mid = item.Bounds2;
+                    Point3D mid = item.Bounds2();
                     area += item.StartPoint().X * mid.Y;
                     area -= mid.X * item.StartPoint().Y;
                     area += mid.X * item.EndPoint().Y;
@@ -221,18 +221,18 @@ namespace Geometry
             {
                 // A full-circle arc counts any point within its radius, including its boundary, as
                 // inside.
-                if (item.IsLargeArc && VectorMath.Distance(item.Center, point) <= item.Radius)
+                if (item.IsLargeArc && VectorMath.Distance(item.Center(), point) <= item.Radius)
                     return true;
 
                 // For a partial arc, a point inside the sector between its start and end angles
                 // counts as inside. The angle tests depend on the direction, and the wrap-around
                 // case covers a sweep through angle zero.
-                if (item.IsArc && VectorMath.Distance(item.Center, point) <= item.Radius
-                    && VectorMath.Contains(item.Bounds, point))
+                if (item.IsArc && VectorMath.Distance(item.Center(), point) <= item.Radius
+                    && VectorMath.Contains(item.Bounds(), point))
                 {
-                    double angle = VectorMath.Angle(item.Center, point);
-                    double angleStart = VectorMath.Angle(item.Center, item.StartPoint);
-                    double angleEnd = VectorMath.Angle(item.Center, item.EndPoint);
+                    double angle = VectorMath.Angle(item.Center(), point);
+                    double angleStart = VectorMath.Angle(item.Center(), item.StartPoint());
+                    double angleEnd = VectorMath.Angle(item.Center(), item.EndPoint());
                     if (item.IsClockwise)
                     {
                         if (angleStart < angleEnd && angle > angleStart && angle < angleEnd)
@@ -255,13 +255,13 @@ namespace Geometry
             // A temporary closing segment makes the ray test also see the edge from the last end
             // point back to the first start point. It is removed before returning, so the list is
             // changed for the duration of the call, and the call needs at least one segment.
-            AddLast(new ArcEdge(Last.Value.EndPoint, First.Value.StartPoint, null));
+            AddLast(new ArcEdge(Last.Value.EndPoint(), First.Value.StartPoint(), null));
             LinkedListNode<ArcEdge> current = First;
             LinkedListNode<ArcEdge> previous = Last;
             while (current != null)
             {
-                Point3D pc = current.Value.StartPoint;
-                Point3D pp = previous.Value.StartPoint;
+                Point3D pc = current.Value.StartPoint();
+                Point3D pp = previous.Value.StartPoint();
                 // Ray test over the start points only, so arc bulges are ignored here. Edges with
                 // exactly one end above the point's Y are counted, which keeps pp.Y - pc.Y nonzero
                 // in the division.
@@ -291,7 +291,7 @@ namespace Geometry
                 return false;
             // Only the first start point of the other outline is tested, so an outline that
             // crosses this one can still be reported as inside.
-            return this.SplitAt(other.First.Value.StartPoint);
+            return this.SplitAt(other.First.Value.StartPoint());
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Geometry
                 return points;
             // The first point is added once here, and each segment's polyline then skips its own
             // first point, which repeats the previous segment's end.
-            points.Add(First.Value.StartPoint);
+            points.Add(First.Value.StartPoint());
             foreach (ArcEdge item in this)
             {
                 PointList polyline = item.ToPolyline();

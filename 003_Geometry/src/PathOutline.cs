@@ -41,7 +41,7 @@ namespace Geometry
         {
             this.outline = new PointList();
             IsLocked = true;
-            lastZoom = context.Device().ႤႰႤ().Zoom;
+            lastZoom = context.Device().ႤႰႤ().Zoom();
         }
         public void Begin(Point3D point)
         {
@@ -87,7 +87,7 @@ namespace Geometry
         {
             ColoredVertex[] array = default(ColoredVertex[]);
             base.OnStateChanged();
-            lastZoom = Context.Device().ႤႰႤ().Zoom;
+            lastZoom = Context.Device().ႤႰႤ().Zoom();
             Context.ReleaseSegment(Resources);
             Context.ReleaseSegment(shadeSlot);
             Context.ReleaseSegment(handleSlot);
@@ -207,7 +207,7 @@ namespace Geometry
         protected override void OnUpdated()
         {
             // A zoom change alters arrowSize, so the geometry has to be rebuilt before drawing.
-            if (lastZoom != Context.Device().ႤႰႤ().Zoom)
+            if (lastZoom != Context.Device().ႤႰႤ().Zoom())
             {
                 this.OnStateChanged();
             }

@@ -288,9 +288,9 @@ namespace Geometry
         Annotations.Add(new ResizeAdorner(Points.FirstPoint(), Context));
         return;
       }
-      if (ScaleFactor != Context.Device().Viewport().Zoom)
+      if (ScaleFactor != Context.Device().Viewport().Zoom())
       {
-        ScaleFactor = Context.Device().Viewport().Zoom;
+        ScaleFactor = Context.Device().Viewport().Zoom();
         Annotations[0].Refresh();
       }
     }
@@ -301,9 +301,9 @@ namespace Geometry
     /// </summary>
     public override void UpdateLayout()
     {
-      if (ScaleFactor != Context.Device().Viewport().Zoom || must_calc || renderer == null)
+      if (ScaleFactor != Context.Device().Viewport().Zoom() || must_calc || renderer == null)
       {
-        ScaleFactor = Context.Device().Viewport().Zoom;
+        ScaleFactor = Context.Device().Viewport().Zoom();
         if (renderer != null)
           Context.Device().ReleaseTextRenderer(renderer);
         if (defaultFont)
