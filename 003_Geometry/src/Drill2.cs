@@ -1185,7 +1185,7 @@ namespace Geometry
         /// </summary>
         private void OnPathShapeAdded(object sender, EntityEventArgs e)
         {
-            Shape2 target = e.Target;
+            Shape2 target = e.Target();
             if (target.IsHovered() && (target.Points2().FirstPoint() == this.pathShapes[0].Points2().FirstPoint()
                 || target.Points2().LastPoint() == this.pathShapes[0].Points2().FirstPoint()
                 || target.Points2().FirstPoint() == this.pathShapes[this.pathShapes.Count - 1].Points2().LastPoint()

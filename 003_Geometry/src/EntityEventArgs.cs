@@ -7,7 +7,7 @@ namespace Geometry
     /// Event data for a drawing tool, carrying either one target shape with its group or a list of
     /// created entities.
     /// </summary>
-    public class EntityEventArgs : EventArgs
+    public partial class EntityEventArgs : EventArgs
     {
         /// <summary>
         /// Defaults to false; only the group/target constructor sets it.
@@ -16,25 +16,34 @@ namespace Geometry
         Shape2 mTarget = null;
         ElementGroup mPlacement = null;
         List<Shape2> mEntities;
-        public Shape2 Target
+        public Shape2 Target()
         {
-            get { return mTarget; }
-            set { mTarget = value; }
+            return mTarget;
         }
-        public ElementGroup Placement
+        public void Target(Shape2 value)
         {
-            get { return mPlacement; }
-            set { mPlacement = value; }
+            mTarget = value;
         }
-        public List<Shape2> Entities
+        public ElementGroup Placement()
         {
-            get { return mEntities; }
-            set { mEntities = value; }
+            return mPlacement;
+        }
+        public void Placement(ElementGroup value)
+        {
+            mPlacement = value;
+        }
+        public List<Shape2> Entities()
+        {
+            return mEntities;
+        }
+        public void Entities(List<Shape2> value)
+        {
+            mEntities = value;
         }
         public EntityEventArgs(ElementGroup placement, Shape2 target, bool isFinal = false)
         {
-            this.Target = target;
-            this.Placement = placement;
+            this.Target(target);
+            this.Placement(placement);
             this.IsFinal = isFinal;
         }
         /// <summary>
@@ -42,7 +51,7 @@ namespace Geometry
         /// </summary>
         public EntityEventArgs(List<Shape2> entities)
         {
-            this.Entities = entities;
+            this.Entities(entities);
         }
     }
 }

@@ -210,7 +210,7 @@ namespace Geometry
 
             // Drawable kinds go to PendingItems and text goes to Items. Any other kind is added to
             // neither list but is still added to ip and subscribed.
-            ShapeKind kind = e.Target.Layout;
+            ShapeKind kind = e.Target().Layout;
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
@@ -225,16 +225,16 @@ namespace Geometry
             // replaced outright, so a stale or empty box is never unioned with the first shape.
             if (ir > 1)
             {
-                GeometryBuffer2.UnionRect(ref Bounds, e.Target.Bounds2, 376, 345);
+                GeometryBuffer2.UnionRect(ref Bounds, e.Target().Bounds2, 376, 345);
             }
             else
             {
-                Bounds = e.Target.Bounds2;
+                Bounds = e.Target().Bounds2;
             }
 
             ip.Add(e.Target);
-            e.Target.AddChanged(new EventHandler(this.OnNodeChanged));
-            e.Target.AddRendered(new EventHandler(this.OnChildChanged));
+            e.Target().AddChanged(new EventHandler(this.OnNodeChanged));
+            e.Target().AddRendered(new EventHandler(this.OnChildChanged));
 
             this.ReleaseNode(e.Target);
             this.ႥႤ(EventArgs.Empty);
@@ -263,7 +263,7 @@ namespace Geometry
         protected override void OnChildDetached(object sender, EntityEventArgs e)
         {
             base.OnChildDetached(sender, e);
-            ShapeKind kind = e.Target.Layout;
+            ShapeKind kind = e.Target().Layout;
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
@@ -278,8 +278,8 @@ namespace Geometry
 
             // A new EventHandler for the same instance and method compares equal to the one added
             // on attach, so these removals match the earlier subscriptions.
-            e.Target.RemoveChanged(new EventHandler(this.OnNodeChanged));
-            e.Target.RemoveRendered(new EventHandler(this.OnChildChanged));
+            e.Target().RemoveChanged(new EventHandler(this.OnNodeChanged));
+            e.Target().RemoveRendered(new EventHandler(this.OnChildChanged));
 
             this.ႥႤ(EventArgs.Empty);
         }

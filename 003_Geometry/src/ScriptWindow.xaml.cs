@@ -187,7 +187,7 @@ namespace Geometry
             double iconHeight = 10.5;
             // Shapes not listed below use the default 10 by 10.5 icon size. Line, arc and circle
             // icons shrink to 5 by 7.5, and the operation kinds grow to 11.5 high.
-            switch (args.Target.GetKind())
+            switch (args.Target().GetKind())
             {
                 case ShapeKind.Line:
                     iconKey = StringDecoder.DecodeString5(1122166386);
@@ -256,7 +256,7 @@ namespace Geometry
             if (parentItem.Items.Count < busyDepth)
             {
                 Button icon = (Button)treeHost.Resources[iconKey];
-                item.Header = BuildLabelRow(args.Target.GetName(), icon, iconWidth, iconHeight);
+                item.Header = BuildLabelRow(args.Target().GetName(), icon, iconWidth, iconHeight);
                 parentItem.Items.Add(item);
             }
             // Outside an editor session, a newly added shape becomes the only selected item.

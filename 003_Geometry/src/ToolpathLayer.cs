@@ -606,7 +606,7 @@ namespace Geometry
     {
       if (shapes.Contains(e.Target))
       {
-        e.Target.RemoveChanged(new EventHandler(OnShapeChanged));
+        e.Target().RemoveChanged(new EventHandler(OnShapeChanged));
         shapes.Remove(e.Target);
       }
 
