@@ -535,26 +535,26 @@ namespace Geometry {
         public override void OnPointChanged(int index, Point3D offset) {
             base.OnPointChanged(index, offset);
             RingMarker handle = Handles[index];
-            if ((int)handle.Tag == 4) {
+            if ((int)handle.Tag() == 4) {
                 this.Translate3(offset, true);
                 return;
             }
-            if ((int)handle.Tag < 4) {
+            if ((int)handle.Tag() < 4) {
                 Point3D target = VectorMath.Add(Handles[index].GetPosition(), offset);
                 double angle = VectorMath.Angle(Points.First(), target);
                 double distance = VectorMath.Distance(Points.First(), target);
-                if ((int)handle.Tag == 0) {
+                if ((int)handle.Tag() == 0) {
                     // Tags 1 to 3 subtract 90, 180 and 270 degrees so the rotation always refers
                     // to the handle 0 axis.
                     Weight = -angle;
                     height = 2d * distance;
-                } else if ((int)handle.Tag == 1) {
+                } else if ((int)handle.Tag() == 1) {
                     Weight = -angle + 90d;
                     width = 2d * distance;
-                } else if ((int)handle.Tag == 2) {
+                } else if ((int)handle.Tag() == 2) {
                     Weight = -angle + 180d;
                     height = 2d * distance;
-                } else if ((int)handle.Tag == 3) {
+                } else if ((int)handle.Tag() == 3) {
                     Weight = -angle + 270d;
                     width = 2d * distance;
                 }

@@ -46,14 +46,14 @@ namespace Geometry
 
         //---------------------------------------------------------------------------
 
-        public List<Contour> Kept
+        public List<Contour> Kept()
         {
-            get { return horizontalSegments; }
+            return horizontalSegments;
         }
 
-        public List<Contour> Discarded
+        public List<Contour> Discarded()
         {
-            get { return discarded; }
+            return discarded;
         }
 
         public List<Outline> Pending
@@ -66,14 +66,14 @@ namespace Geometry
             get { return queuedNodes; }
         }
 
-        public bool IsEnabled
+        public bool IsEnabled()
         {
-            get { return !disabled; }
+            return !disabled;
         }
 
-        public List<Contour> Extras
+        public List<Contour> Extras()
         {
-            get { return extras; }
+            return extras;
         }
 
         //---------------------------------------------------------------------------

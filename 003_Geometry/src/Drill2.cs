@@ -1136,7 +1136,7 @@ namespace Geometry
         /// </summary>
         private void OnPathShapeModified(object sender, EntityEventArgs e)
         {
-            if (e.Target == this.path)
+            if (e.Target() == this.path)
             {
                 this.pathShapes.Remove(this.path);
                 if (this.pathShapes.Count <= 0)
@@ -1148,7 +1148,7 @@ namespace Geometry
                     this.SetPath(this.pathShapes[0]);
                 }
             }
-            else if (this.pathShapes.Contains(e.Target))
+            else if (this.pathShapes.Contains(e.Target()))
             {
                 this.UpdatePath();
                 this.RefreshIfNeeded();
@@ -1162,7 +1162,7 @@ namespace Geometry
         /// </summary>
         private void OnPathShapeMoved(object sender, EntityEventArgs e)
         {
-            if (!this.pathShapes.Contains(e.Target))
+            if (!this.pathShapes.Contains(e.Target()))
             {
                 return;
             }

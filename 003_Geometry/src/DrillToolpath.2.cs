@@ -118,7 +118,7 @@ namespace Geometry
 			foreach (ShapePiece item in pieces)
 			{
 				// Existing markers move to the new scene together with the toolpath.
-				item.Owner = value;
+				item.Owner(value);
 			}
 		}
 
@@ -394,7 +394,7 @@ namespace Geometry
 		{
 			foreach (ShapePiece item in pieces)
 			{
-				item.Color = useDefaultColor ? Shape3D.defaultColor : color;
+				item.Color(useDefaultColor ? Shape3D.defaultColor : color);
 			}
 		}
 
@@ -402,7 +402,7 @@ namespace Geometry
 		{
 			foreach (ShapePiece item in pieces)
 			{
-				item.Color = highlightColor;
+				item.Color(highlightColor);
 			}
 			base.StartAnimation();
 		}
@@ -505,7 +505,7 @@ namespace Geometry
 			SetDrillOperation(drillOperation);
 			foreach (ShapePiece item7 in pieces)
 			{
-				item7.Color = useDefaultColor ? Shape3D.defaultColor : color;
+				item7.Color(useDefaultColor ? Shape3D.defaultColor : color);
 			}
 		}
 

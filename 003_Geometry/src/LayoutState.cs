@@ -214,11 +214,11 @@ namespace Geometry
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
-                PendingItems.Add(e.Target);
+                PendingItems.Add(e.Target());
             }
             if (kind == ShapeKind.Text)
             {
-                Items.Add(e.Target);
+                Items.Add(e.Target());
             }
 
             // When ir is above 1, the new shape's box is merged into Bounds. Otherwise Bounds is
@@ -236,7 +236,7 @@ namespace Geometry
             e.Target().AddChanged(new EventHandler(this.OnNodeChanged));
             e.Target().AddRendered(new EventHandler(this.OnChildChanged));
 
-            this.ReleaseNode(e.Target);
+            this.ReleaseNode(e.Target());
             this.ႥႤ(EventArgs.Empty);
         }
         /// <summary>
@@ -267,13 +267,13 @@ namespace Geometry
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
-                if (PendingItems.Contains(e.Target))
-                    PendingItems.Remove(e.Target);
+                if (PendingItems.Contains(e.Target()))
+                    PendingItems.Remove(e.Target());
             }
             if (kind == ShapeKind.Text)
             {
-                if (Items.Contains(e.Target))
-                    Items.Remove(e.Target);
+                if (Items.Contains(e.Target()))
+                    Items.Remove(e.Target());
             }
 
             // A new EventHandler for the same instance and method compares equal to the one added

@@ -21,43 +21,36 @@ namespace Geometry
 
 		private object[] values;
 
-		public string Name
+		public string Name()
 		{
-			get
-			{
-				return this.name;
-			}
-			set
-			{
-				this.name = value;
-			}
+		    return this.name;
 		}
 
-		public string Signature
+		public void Name(string value)
 		{
-			get
-			{
-				return this.signature;
-			}
-			set
-			{
-				this.signature = value;
-				// Setting the signature re-derives the argument list; arguments and values only
-				// change when the new signature has a well-formed parenthesised list.
-				this.ParseArguments();
-			}
+		    this.name = value;
 		}
 
-		public string DisplayName
+		public string Signature()
 		{
-			get
-			{
-				if (Position3D.TextStartsWith(this.name, StringDecoder.DecodeString3(1540053399), 463, 398))
-				{
-					return Localizer.Creator.Translate((object)this.name);
-				}
-				return this.name;
-			}
+		    return this.signature;
+		}
+
+		public void Signature(string value)
+		{
+		    this.signature = value;
+		    // Setting the signature re-derives the argument list; arguments and values only
+		    // change when the new signature has a well-formed parenthesised list.
+		    this.ParseArguments();
+		}
+
+		public string DisplayName()
+		{
+		    if (Position3D.TextStartsWith(this.name, StringDecoder.DecodeString3(1540053399), 463, 398))
+		    {
+		    	return Localizer.Creator.Translate((object)this.name);
+		    }
+		    return this.name;
 		}
 
 		public TORVITRO.Script.Script Script
@@ -68,12 +61,9 @@ namespace Geometry
 			}
 		}
 
-		public string[] Arguments
+		public string[] Arguments()
 		{
-			get
-			{
-				return this.arguments;
-			}
+		    return this.arguments;
 		}
 
 		public object[] Values

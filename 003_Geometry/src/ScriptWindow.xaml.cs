@@ -181,7 +181,7 @@ namespace Geometry
         private void CreateTreeItem(object sender, EntityEventArgs args)
         {
             TreeViewItem item = new TreeViewItem();
-            item.Tag = args.Target;
+            item.Tag = args.Target();
             string iconKey;
             double iconWidth = 10d;
             double iconHeight = 10.5;
@@ -250,7 +250,7 @@ namespace Geometry
             }
             // The tree's top-level rows are assumed to be in the same order as the document's
             // groups, so the group index doubles as the row index.
-            TreeViewItem parentItem = (TreeViewItem)treeHost.Tree.Items[activeDocument.GetGroups().IndexOf(args.Placement)];
+            TreeViewItem parentItem = (TreeViewItem)treeHost.Tree.Items[activeDocument.GetGroups().IndexOf(args.Placement())];
             // A row is only added while the parent holds fewer than busyDepth children. The shape
             // is still selected below even when no row is added.
             if (parentItem.Items.Count < busyDepth)
@@ -263,13 +263,13 @@ namespace Geometry
             if (!EditorSession)
             {
                 activeDocument.ClearSelection();
-                activeDocument.Select(args.Target);
+                activeDocument.Select(args.Target());
             }
         }
 
         private void RemoveNode(object sender, EntityEventArgs args)
         {
-            int groupIndex = activeDocument.GetGroups().IndexOf(args.Placement);
+            int groupIndex = activeDocument.GetGroups().IndexOf(args.Placement());
             // This stops when the group is unknown (index -1) or has no row yet, so the tree is
             // never indexed out of range.
             if (groupIndex < 0 || groupIndex >= treeHost.Tree.Items.Count)
@@ -280,7 +280,7 @@ namespace Geometry
             int found = -1;
             for (int i = 0; i < parentItem.Items.Count; i++)
             {
-                if (((TreeViewItem)parentItem.Items[i]).Tag == (object)args.Target)
+                if (((TreeViewItem)parentItem.Items[i]).Tag == (object)args.Target())
                 {
                     found = i;
                     break;

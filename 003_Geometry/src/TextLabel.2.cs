@@ -287,7 +287,7 @@ namespace Geometry
 		/// </summary>
 		private void OnSourcesRemoved(object sender, EntityEventArgs e)
 		{
-			foreach (Shape2 shape in e.Entities)
+			foreach (Shape2 shape in e.Entities())
 			{
 				if (shape != this.source)
 				{
@@ -303,7 +303,7 @@ namespace Geometry
 
 		private void OnSourceRemoved(object sender, EntityEventArgs e)
 		{
-			if (e.Target != this.source)
+			if (e.Target() != this.source)
 			{
 				return;
 			}
@@ -316,7 +316,7 @@ namespace Geometry
 
 		private void OnSourceMoved(object sender, EntityEventArgs e)
 		{
-			if (e.Target != this.source)
+			if (e.Target() != this.source)
 			{
 				return;
 			}

@@ -573,7 +573,7 @@ namespace Geometry
                         string[] array6 = new string[ThemeList.Instance.Count + 2];
                         for (int i = 0; i < array6.Length - 2; i++)
                         {
-                            array6[i + 2] = ThemeList.Instance[i].DisplayName;
+                            array6[i + 2] = ThemeList.Instance[i].DisplayName();
                         }
 
                         array6[1] = StringDecoder.DecodeString3(1540053451);
@@ -593,7 +593,7 @@ namespace Geometry
                             // function.
                             if (primaryValues == null)
                             {
-                                primaryValues = new object[ThemeList.Instance.FindByName(primaryKey).Arguments.Length];
+                                primaryValues = new object[ThemeList.Instance.FindByName(primaryKey).Arguments().Length];
                                 for (int j = 0; j < primaryValues.Length; j++)
                                 {
                                     primaryValues[j] = StringDecoder.DecodeString3(1540053451);
@@ -612,7 +612,7 @@ namespace Geometry
                         {
                             if (secondaryValues == null)
                             {
-                                secondaryValues = new object[ThemeList.Instance.FindByName(secondaryKey).Arguments.Length];
+                                secondaryValues = new object[ThemeList.Instance.FindByName(secondaryKey).Arguments().Length];
                                 for (int j = 0; j < secondaryValues.Length; j++)
                                 {
                                     secondaryValues[j] = StringDecoder.DecodeString(540082149);
@@ -683,18 +683,18 @@ namespace Geometry
                         array[num++] = StringDecoder.DecodeString5(1434660583);
                         if (ThemeList.Instance.FindByName(primaryKey) != null)
                         {
-                            for (int j = 0; j < ThemeList.Instance.FindByName(primaryKey).Arguments.Length; j++)
+                            for (int j = 0; j < ThemeList.Instance.FindByName(primaryKey).Arguments().Length; j++)
                             {
-                                array[num++] = ThemeList.Instance.FindByName(primaryKey).Arguments[j];
+                                array[num++] = ThemeList.Instance.FindByName(primaryKey).Arguments()[j];
                             }
                         }
 
                         array[num++] = StringDecoder.Decrypt(957506213);
                         if (ThemeList.Instance.FindByName(secondaryKey) != null)
                         {
-                            for (int j = 0; j < ThemeList.Instance.FindByName(secondaryKey).Arguments.Length; j++)
+                            for (int j = 0; j < ThemeList.Instance.FindByName(secondaryKey).Arguments().Length; j++)
                             {
-                                array[num++] = ThemeList.Instance.FindByName(secondaryKey).Arguments[j];
+                                array[num++] = ThemeList.Instance.FindByName(secondaryKey).Arguments()[j];
                             }
                         }
 
@@ -726,12 +726,12 @@ namespace Geometry
             int num = 2;
             if (ThemeList.Instance.FindByName(primaryKey) != null)
             {
-                num += ThemeList.Instance.FindByName(primaryKey).Arguments.Length;
+                num += ThemeList.Instance.FindByName(primaryKey).Arguments().Length;
             }
 
             if (ThemeList.Instance.FindByName(secondaryKey) != null)
             {
-                num += ThemeList.Instance.FindByName(secondaryKey).Arguments.Length;
+                num += ThemeList.Instance.FindByName(secondaryKey).Arguments().Length;
             }
 
             return num;
@@ -968,7 +968,7 @@ namespace Geometry
                             primaryKey = (string)SplashWindow.GetElement((Array)value, 0, 168, 154);
                             if (ThemeList.Instance.FindByName(primaryKey) != null)
                             {
-                                primaryValues = new object[ThemeList.Instance.FindByName(primaryKey).Arguments.Length];
+                                primaryValues = new object[ThemeList.Instance.FindByName(primaryKey).Arguments().Length];
                                 for (int j = 0; j < primaryValues.Length; j++)
                                 {
                                     primaryValues[j] = "";
@@ -987,7 +987,7 @@ namespace Geometry
                             secondaryKey = (string)SplashWindow.GetElement((Array)value, 0, 945, 899);
                             if (ThemeList.Instance.FindByName(secondaryKey) != null)
                             {
-                                secondaryValues = new object[ThemeList.Instance.FindByName(secondaryKey).Arguments.Length];
+                                secondaryValues = new object[ThemeList.Instance.FindByName(secondaryKey).Arguments().Length];
                                 for (int j = 0; j < secondaryValues.Length; j++)
                                 {
                                     secondaryValues[j] = "";
@@ -1433,7 +1433,7 @@ namespace Geometry
                                     // Definitions go into the global ThemeList. When one is
                                     // already found for the name, the stored copy is read and
                                     // dropped, so the first definition loaded wins.
-                                    if (ThemeList.Instance.FindByValue(function.Name) == null)
+                                    if (ThemeList.Instance.FindByValue(function.Name()) == null)
                                     {
                                         ThemeList.Instance.Add(function);
                                     }
@@ -1444,7 +1444,7 @@ namespace Geometry
                                 {
                                     ScriptFunction function2 = new ScriptFunction();
                                     function2.Read(reader);
-                                    if (ThemeList.Instance.FindByValue(function2.Name) == null)
+                                    if (ThemeList.Instance.FindByValue(function2.Name()) == null)
                                     {
                                         ThemeList.Instance.Add(function2);
                                     }

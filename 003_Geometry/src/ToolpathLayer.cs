@@ -604,10 +604,10 @@ namespace Geometry
     /// </summary>
     private void OnGroupModified(object sender, EntityEventArgs e)
     {
-      if (shapes.Contains(e.Target))
+      if (shapes.Contains(e.Target()))
       {
         e.Target().RemoveChanged(new EventHandler(OnShapeChanged));
-        shapes.Remove(e.Target);
+        shapes.Remove(e.Target());
       }
 
       if (shapes.Count == 0)
@@ -626,7 +626,7 @@ namespace Geometry
 
     private void OnGroupResized(object sender, EntityEventArgs e)
     {
-      foreach (Shape2 shape in e.Entities)
+      foreach (Shape2 shape in e.Entities())
       {
         if (shapes.Contains(shape))
         {

@@ -29,10 +29,14 @@ namespace Geometry
         private int showHeader;
         private double scale;
 
-        public int PageIndex
+        public int PageIndex()
         {
-            get { return this.pageIndex; }
-            set { this.pageIndex = value; }
+            return this.pageIndex;
+        }
+
+        public void PageIndex(int value)
+        {
+            this.pageIndex = value;
         }
 
         public double Scale
@@ -41,79 +45,123 @@ namespace Geometry
             set { this.scale = value; }
         }
 
-        public int RowIndex
+        public int RowIndex()
         {
-            get { return this.rowIndex; }
-            set { this.rowIndex = value; }
+            return this.rowIndex;
         }
 
-        public int WrapMode
+        public void RowIndex(int value)
         {
-            get { return this.wrapMode; }
-            set { this.wrapMode = value; }
+            this.rowIndex = value;
         }
 
-        public int ShowGrid
+        public int WrapMode()
         {
-            get { return this.showGrid; }
-            set { this.showGrid = value; }
+            return this.wrapMode;
         }
 
-        public double Width
+        public void WrapMode(int value)
         {
-            get { return this.width; }
-            set { this.width = value; }
+            this.wrapMode = value;
         }
 
-        public double Height
+        public int ShowGrid()
         {
-            get { return this.height; }
-            set { this.height = value; }
+            return this.showGrid;
         }
 
-        public double Spacing
+        public void ShowGrid(int value)
         {
-            get { return this.spacing; }
-            set { this.spacing = value; }
+            this.showGrid = value;
         }
 
-        public double Padding
+        public double Width()
         {
-            get { return this.padding; }
-            set { this.padding = value; }
+            return this.width;
         }
 
-        public int ColumnIndex
+        public void Width(double value)
         {
-            get { return this.columnIndex; }
-            set { this.columnIndex = value; }
+            this.width = value;
         }
 
-        public int LineIndex
+        public double Height()
         {
-            get { return this.lineIndex; }
-            set { this.lineIndex = value; }
+            return this.height;
         }
 
-        public int ShowBorder
+        public void Height(double value)
         {
-            get { return this.showBorder; }
-            set { this.showBorder = value; }
+            this.height = value;
         }
 
-        public int ShowHeader
+        public double Spacing()
         {
-            get { return this.showHeader; }
-            set { this.showHeader = value; }
+            return this.spacing;
+        }
+
+        public void Spacing(double value)
+        {
+            this.spacing = value;
+        }
+
+        public double Padding()
+        {
+            return this.padding;
+        }
+
+        public void Padding(double value)
+        {
+            this.padding = value;
+        }
+
+        public int ColumnIndex()
+        {
+            return this.columnIndex;
+        }
+
+        public void ColumnIndex(int value)
+        {
+            this.columnIndex = value;
+        }
+
+        public int LineIndex()
+        {
+            return this.lineIndex;
+        }
+
+        public void LineIndex(int value)
+        {
+            this.lineIndex = value;
+        }
+
+        public int ShowBorder()
+        {
+            return this.showBorder;
+        }
+
+        public void ShowBorder(int value)
+        {
+            this.showBorder = value;
+        }
+
+        public int ShowHeader()
+        {
+            return this.showHeader;
+        }
+
+        public void ShowHeader(int value)
+        {
+            this.showHeader = value;
         }
 
         /// <summary>
         /// This has no setter, so it changes only through TryLoadSetting index 3. The constructor
         /// does not set it, so it starts at 0.
         /// </summary>
-        public int FocusIndex
+        public int FocusIndex()
         {
-            get { return this.focusIndex; }
+            return this.focusIndex;
         }
 
         /// <summary>

@@ -9,17 +9,18 @@ namespace Geometry {
         protected VertexBufferManager owner;
         protected System.Windows.Media.Color color;
 
-        public System.Windows.Media.Color Color {
-            get {
-                return color;
-            }
-            set {
-                // Re-renders only when the colour actually changes, so setting the same colour
-                // costs nothing.
-                if (color != value) {
-                    color = value;
-                    this.Render();
-                }
+        public System.Windows.Media.Color Color()
+        {
+            return color;
+        }
+
+        public void Color(System.Windows.Media.Color value)
+        {
+            // Re-renders only when the colour actually changes, so setting the same colour
+            // costs nothing.
+            if (color != value) {
+                color = value;
+                this.Render();
             }
         }
 
@@ -42,44 +43,44 @@ namespace Geometry {
             }
         }
 
-        public bool Highlighted {
-            set {
-                highlighted = value;
-            }
+        public void Highlighted(bool value)
+        {
+            highlighted = value;
         }
 
         /// <summary>
         /// Setting a new owner invalidates the element so it refreshes against that owner.
         /// </summary>
-        public VertexBufferManager Owner {
-            set {
-                owner = value;
-                this.Invalidate();
-            }
+        public void Owner(VertexBufferManager value)
+        {
+            owner = value;
+            this.Invalidate();
         }
 
         protected System.Windows.Rect bounds;
         protected bool visible;
 
-        public bool Visible {
-            get {
-                return visible;
-            }
-            set {
-                visible = value;
-            }
+        public bool Visible()
+        {
+            return visible;
+        }
+
+        public void Visible(bool value)
+        {
+            visible = value;
         }
 
         protected bool dirty;
         protected object tag;
 
-        public object Tag {
-            get {
-                return tag;
-            }
-            set {
-                tag = value;
-            }
+        public object Tag()
+        {
+            return tag;
+        }
+
+        public void Tag(object value)
+        {
+            tag = value;
         }
 
         public static double DefaultScale = 1d;
