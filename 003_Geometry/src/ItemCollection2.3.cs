@@ -19,7 +19,7 @@ using System.Linq;
 namespace Geometry
 {
 	[DefaultMember ("Item")]
-	public class ItemCollection2: List <ElementGroup>, IDisposable
+	public partial class ItemCollection2: List <ElementGroup>, IDisposable
 	{
 		LayoutBase host;
 		public LayoutBase Owner () { return this .host; }

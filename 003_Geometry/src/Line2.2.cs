@@ -8,7 +8,7 @@ namespace Geometry
     /// A line is stored as y = Slope * x + Intercept. When IsVertical is true, Intercept holds the
     /// constant x instead and Slope is not used for that line.
     /// </summary>
-    public class Line2
+    public partial class Line2
     {
         private double slope;
         public double Slope

@@ -171,7 +171,7 @@ namespace Geometry
 			timer.Interval = interval;
 		}
 	}
-	public class MotionDevice : IDisposable, BaseRecordSource
+	public partial class MotionDevice : IDisposable, BaseRecordSource
 	{
 		protected TORVITRO.Motion.IMotion Motion;
 
