@@ -1,11 +1,13 @@
 namespace Geometry
 {
     /// <summary>
-    /// An object whose properties an editor lists. The classes that carry it name their
-    /// property members differently in each version of the program (GetPropertyName,
-    /// GetSlotName, GetSettingKey, GetLabel and so on), so the interface holds none of them.
+    /// An object whose properties an editor lists: the property source of IFontProvider under
+    /// the name the older windows give it. The classes that carry it name their property
+    /// members differently in each version of the program (GetPropertyName, GetSlotName,
+    /// GetSettingKey, GetLabel and so on); BaseRecordSource.Names.cs maps the editors' names
+    /// onto the eight IFontProvider members.
     /// </summary>
-    public interface BaseRecordSource
+    public interface BaseRecordSource : IFontProvider
     {
     }
 }
