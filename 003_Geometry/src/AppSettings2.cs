@@ -266,5 +266,12 @@ namespace Geometry
 			}
 			control.Header = header;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.TryApply(index, value); }
+		object IFontProvider.GetValue(int index) { return this.ResolveDefault(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+		int IFontProvider.GetCount() { return this.GetPriority(); }
+		bool IFontProvider.IsModified() { return this.IsReady(); }
+		int[] IFontProvider.GetIndexList() { return this.GetChannels(); }
 	}
 }

@@ -95,5 +95,14 @@ namespace Geometry
 		{
 			return null;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.TrySetValue(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetValueObject(index); }
+		int IFontProvider.GetCount() { return this.GetPriority(); }
+		bool IFontProvider.IsModified() { return this.IsDirty(); }
+		int[] IFontProvider.GetIndexList() { return this.GetExcludedIds(); }
+		int[] IFontProvider.FormatHelper() { return this.GetReadOnlyIds(); }
+		bool IOptionDescriber.IsActive(int index) { return this.IsHiddenItem(index); }
+		bool IOptionDescriber.IsBusy(int index) { return this.IsLockedItem(index); }
 	}
 }

@@ -828,5 +828,13 @@ namespace Geometry
     {
       File.WriteAllText(path, contents);
     }
+
+      bool IFontProvider.SetValue(int index, object value) { return this.ApplyProperty(index, value); }
+      object IFontProvider.GetValue(int index) { return this.GetPropertyValue(index); }
+      string IFontProvider.GetLabel(int index) { return this.GetPropertyName(index); }
+      int IFontProvider.GetCount() { return this.GetFormatVersion(); }
+      bool IFontProvider.IsModified() { return this.IsTemporary(); }
+      int[] IFontProvider.GetIndexList() { return this.GetLevelIndices(); }
+      int[] IFontProvider.FormatHelper() { return this.GetModeIndices(); }
   }
 }

@@ -146,5 +146,10 @@ namespace Geometry
         {
             return new int[] { };
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.SetField(index, value); }
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetOffsets(); }
     }
 }

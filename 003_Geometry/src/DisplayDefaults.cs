@@ -361,5 +361,12 @@ namespace Geometry
 			return HorizontalAlignment.Left;
 		}
 
+		bool IFontProvider.SetValue(int index, object value) { return this.TrySetValue(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetFontChoices(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetFontLabel(index); }
+		int IFontProvider.GetCount() { return this.GetDefaultFontSize(); }
+		bool IFontProvider.IsModified() { return this.UsesBoldFont(); }
+		int[] IFontProvider.GetIndexList() { return this.GetColumnWidths(); }
+		int[] IFontProvider.FormatHelper() { return this.GetRowHeights(); }
 	}
 }

@@ -1772,5 +1772,13 @@ namespace Geometry
             this.Clear();
             this.AddRange(sorted);
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TrySetProperty(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetFieldValue(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetFieldName(index); }
+        int IFontProvider.GetCount() { return this.ItemCount(); }
+        bool IFontProvider.IsModified() { return this.IsValid(); }
+        int[] IFontProvider.GetIndexList() { return this.ToIntArray(); }
+        int[] IFontProvider.FormatHelper() { return this.ToIntArrayFallback(); }
     }
 }

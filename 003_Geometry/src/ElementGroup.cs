@@ -884,5 +884,13 @@ namespace Geometry
 			anchor = section;
 		}
 		#endregion
+
+		bool IFontProvider.SetValue(int index, object value) { return this.SetProperty(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetPropertyValue(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetPropertyName(index); }
+		int IFontProvider.GetCount() { return this.GetElementType(); }
+		bool IFontProvider.IsModified() { return this.CanClip(); }
+		int[] IFontProvider.GetIndexList() { return this.GetHandleIndices(); }
+		int[] IFontProvider.FormatHelper() { return this.GetExcludedIndices(); }
 	}
 }

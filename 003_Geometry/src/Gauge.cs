@@ -360,5 +360,12 @@ namespace Geometry
 		{
 			return args.ProgressPercentage;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.ApplyValue(index, value); }
+		int IFontProvider.GetCount() { return this.GetMaxIndex(); }
+		bool IFontProvider.IsModified() { return this.IsReady(); }
+		System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFont(index); }
+		int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+		int[] IFontProvider.FormatHelper() { return this.GetOffsets(); }
 	}
 }

@@ -219,5 +219,15 @@ namespace Geometry
 		{
 			return null;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.TrySetValue(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetValueObject(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetDescription(index); }
+		int IFontProvider.GetCount() { return this.GetPriority(); }
+		bool IFontProvider.IsModified() { return this.IsDirty(); }
+		int[] IFontProvider.GetIndexList() { return this.GetExcludedIds(); }
+		int[] IFontProvider.FormatHelper() { return this.GetReadOnlyIds(); }
+		bool IOptionDescriber.IsActive(int index) { return this.CanToggle(index); }
+		bool IOptionDescriber.IsBusy(int index) { return this.CanReset(index); }
 	}
 }

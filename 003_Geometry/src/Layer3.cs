@@ -803,5 +803,13 @@ namespace Geometry
             }
             frame = newFrame;
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TrySetProperty(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetProperty(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetPropertyName(index); }
+        int IFontProvider.GetCount() { return this.GetPointCount(); }
+        bool IFontProvider.IsModified() { return this.CanGroup(); }
+        int[] IFontProvider.GetIndexList() { return this.GetLinkIds(); }
+        int[] IFontProvider.FormatHelper() { return this.GetDefaultIds(); }
     }
 }

@@ -228,5 +228,13 @@ namespace Geometry
         {
             return new FontFamily();
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.RunStep(index, value); }
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+        int IFontProvider.GetCount() { return this.GetAxisCount(); }
+        bool IFontProvider.IsModified() { return this.HasFeature(); }
+        System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetDisplayFont(index); }
+        int[] IFontProvider.GetIndexList() { return this.GetAxisCodes(); }
+        int[] IFontProvider.FormatHelper() { return this.GetHeightCodes(); }
     }
 }

@@ -161,5 +161,12 @@ namespace Geometry
         {
             return ((key2 ^ key1) == 63) ? (device.GetBackBuffer(swapChain, backBuffer)) : null;
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.ApplyValue(index, value); }
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+        int IFontProvider.GetCount() { return this.GetLayerKind(); }
+        bool IFontProvider.IsModified() { return this.CanMerge(); }
+        int[] IFontProvider.GetIndexList() { return this.GetSizes(); }
+        int[] IFontProvider.FormatHelper() { return this.GetOffsets(); }
     }
 }

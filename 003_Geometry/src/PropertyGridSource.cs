@@ -144,5 +144,14 @@ namespace Geometry
 		{
 			return new int[0];
 		}
+
+    	bool IFontProvider.SetValue(int index, object value) { return this.SetPropertyValue(index, value); }
+    	object IFontProvider.GetValue(int index) { return this.ReadValue(index); }
+    	string IFontProvider.GetLabel(int index) { return this.ReadLabel(index); }
+    	int IFontProvider.GetCount() { return this.CountProperties(); }
+    	bool IFontProvider.IsModified() { return this.CanExpand(); }
+    	System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFont(index); }
+    	int[] IFontProvider.GetIndexList() { return this.GetDisabledRows(); }
+    	int[] IFontProvider.FormatHelper() { return this.GetReadOnlyRows(); }
     }
 }

@@ -227,5 +227,18 @@ namespace Geometry
 		{
 			return image.PixelHeight;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.ApplyOption(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetOption(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetOptionName(index); }
+		int IFontProvider.GetCount() { return this.GetOrder(); }
+		bool IFontProvider.IsModified() { return this.IsAdvanced(); }
+		System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFallbackFont(index); }
+		int[] IFontProvider.GetIndexList() { return this.GetSupportedIds(); }
+		int[] IFontProvider.FormatHelper() { return this.GetRequiredIds(); }
+		bool IFileBacked.IsLinkItem(int index) { return this.IsDimmed(index); }
+		bool IFileBacked.IsGroupItem(int index) { return this.IsLocked(index); }
+		bool IFileBacked.IsEnabled(int index) { return this.IsDimmed(index); }
+		bool IFileBacked.IsVisible(int index) { return this.IsLocked(index); }
 	}
 }

@@ -141,5 +141,12 @@ namespace Geometry
 
             return Guid.NewGuid();
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TrySetProperty(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetDefaultValue(index); }
+        int IFontProvider.GetCount() { return this.GetDisplayOrder(); }
+        bool IFontProvider.IsModified() { return this.IsAutoSized(); }
+        int[] IFontProvider.GetIndexList() { return this.GetDependencies(); }
+        int[] IFontProvider.FormatHelper() { return this.GetExcludedIds(); }
     }
 }

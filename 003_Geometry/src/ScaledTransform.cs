@@ -135,4 +135,12 @@ namespace Geometry
 
 
 
+        bool IFontProvider.SetValue(int index, object value) { return this.TryApplyValue(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetScaleValue(index); }
+        string IFontProvider.GetLabel(int index) { return this.BuildLabel(index); }
+        int IFontProvider.GetCount() { return this.GetDimensionCount(); }
+        bool IFontProvider.IsModified() { return this.IsSupported(); }
+        System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.CreateFontFamily(index); }
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetOffsets(); }
     };    }

@@ -217,5 +217,13 @@ namespace Geometry
       private int index;
 
       #endregion
+
+       bool IFontProvider.SetValue(int index, object value) { return this.TrySetParam(index, value); }
+       string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+       int IFontProvider.GetCount() { return this.GetDepth(); }
+       System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFont(index); }
+       int[] IFontProvider.GetIndexList() { return this.GetKeys(); }
+       bool IValueProvider.IsHidden(int index) { return this.HasOption(index); }
+       bool IValueProvider.IsReadOnly(int index) { return this.CanRead(index); }
    }
 }

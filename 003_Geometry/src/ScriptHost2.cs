@@ -680,5 +680,14 @@ namespace Geometry
                 ReportError(e);
             }
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.EvaluatePair(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetStringList(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetStringItem(index); }
+        bool IFontProvider.IsModified() { return this.SupportsReload(); }
+        int[] IFontProvider.GetIndexList() { return this.ConvertToIntArray(); }
+        int[] IFontProvider.FormatHelper() { return this.EmptyIntArray(); }
+        bool IOptionDescriber.IsActive(int index) { return this.EvaluateFlag(index); }
+        bool IOptionDescriber.IsBusy(int index) { return this.EvaluateCondition(index); }
     }
 }

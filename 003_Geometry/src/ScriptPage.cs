@@ -1044,5 +1044,12 @@ namespace Geometry {
         internal static int GetFontCellDescent(System.Drawing.FontFamily family, System.Drawing.FontStyle style, int first, int second) {
             return family.GetCellDescent(style);
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TryInvoke(index, value); }
+        object IFontProvider.GetValue(int index) { return this.CallObject(index); }
+        string IFontProvider.GetLabel(int index) { return this.CallString(index); }
+        bool IFontProvider.IsModified() { return this.CanClose(); }
+        int[] IFontProvider.GetIndexList() { return this.GetTabStops(); }
+        int[] IFontProvider.FormatHelper() { return this.GetRowHeights(); }
     }
 }

@@ -89,5 +89,14 @@ namespace Geometry
             // Convert.ToInt16 throws OverflowException for values outside -32768 to 32767.
             return Convert.ToInt16(value);
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.SetSlot(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetSlotValue(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetSlotName(index); }
+        int IFontProvider.GetCount() { return this.GetSlotCount(); }
+        bool IFontProvider.IsModified() { return this.IsSlotReadOnly(); }
+        System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetSlotFont(index); }
+        int[] IFontProvider.GetIndexList() { return this.GetSlots(); }
+        int[] IFontProvider.FormatHelper() { return this.GetSlotOffsets(); }
     }
 }

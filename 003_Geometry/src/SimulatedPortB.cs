@@ -117,5 +117,14 @@ namespace Geometry
             // May be null when no document is active.
             return manager.ActiveDocument;
         }
+
+		bool IFontProvider.SetValue(int index, object value) { return this.SetSlot(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetSlotValue(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetSlotName(index); }
+		int IFontProvider.GetCount() { return this.GetSlotCount(); }
+		bool IFontProvider.IsModified() { return this.IsSlotReadOnly(); }
+		System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetSlotFont(index); }
+		int[] IFontProvider.GetIndexList() { return this.GetSlots(); }
+		int[] IFontProvider.FormatHelper() { return this.GetSlotOffsets(); }
     }
 }

@@ -122,5 +122,14 @@ namespace Geometry
 		{
 			return device.GetSamplerState(sampler, state);
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.ApplyValue(index, value); }
+		string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+		int IFontProvider.GetCount() { return this.GetLevel(); }
+		bool IFontProvider.IsModified() { return this.IsSupported(); }
+		int[] IFontProvider.GetIndexList() { return this.GetSupportedIds(); }
+		int[] IFontProvider.FormatHelper() { return this.GetRequiredIds(); }
+		bool IFileBacked.IsLinkItem(int index) { return this.IsCollapsed(index); }
+		bool IFileBacked.IsEnabled(int index) { return this.IsCollapsed(index); }
 	}
 }

@@ -820,5 +820,13 @@ namespace Geometry
 		{
 			window.Top = top;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.SetPropertyValue(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetPropertyObject(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetPropertyText(index); }
+		int IFontProvider.GetCount() { return this.GetPropertyCount(); }
+		bool IFontProvider.IsModified() { return this.IsPropertySupported(); }
+		int[] IFontProvider.GetIndexList() { return this.GetAxisOrder(); }
+		int[] IFontProvider.FormatHelper() { return this.GetPortMap(); }
 	}
 }

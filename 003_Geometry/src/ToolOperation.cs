@@ -549,5 +549,14 @@ namespace Geometry
 		{
 			return content.Hide();
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.TrySetProperty(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetPropertyValue(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetPropertyName(index); }
+		int IFontProvider.GetCount() { return this.GetTotalLength(); }
+		bool IFontProvider.IsModified() { return this.HasChildren(); }
+		System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFont(index); }
+		int[] IFontProvider.GetIndexList() { return this.BinaryValues(); }
+		int[] IFontProvider.FormatHelper() { return this.GetGroupIds(); }
 	}
 }

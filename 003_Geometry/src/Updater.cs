@@ -123,6 +123,11 @@ namespace Geometry
         }
 
         // --------------------------------------------------------------------
+
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+        bool IFontProvider.IsModified() { return this.HasChanges(); }
+        int[] IFontProvider.GetIndexList() { return this.GetHiddenIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetSelectedIndices(); }
     }
 
     // --------------------------------------------------------------------

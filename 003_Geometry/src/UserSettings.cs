@@ -573,5 +573,11 @@ namespace Geometry
             // GetCultureInfo throws CultureNotFoundException for an unknown name.
             return CultureInfo.GetCultureInfo(name);
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.TryLoadSetting(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetSettingValues(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetSettingName(index); }
+        int IFontProvider.GetCount() { return this.GetSettingCount(); }
+        bool IFontProvider.IsModified() { return this.CanReset(); }
     }
 }
