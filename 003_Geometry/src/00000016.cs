@@ -231,6 +231,14 @@ namespace Geometry
         {
             button.Checked -= handler;
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.SetValueAt(index, value); }
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+        bool IFontProvider.IsModified() { return this.IsExpanded(); }
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetHiddenIndices(); }
+        bool IValueProvider.IsHidden(int index) { return this.IsItemHidden(index); }
+        bool IValueProvider.IsReadOnly(int index) { return this.IsItemDisabled(index); }
     }
 
     public class AlternateItemSet : FontFactory, ItemNode, IValueProvider
@@ -321,5 +329,13 @@ namespace Geometry
         {
             return Process.GetProcessById(processId);
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.SetValueAt(index, value); }
+        string IFontProvider.GetLabel(int index) { return this.GetName(index); }
+        bool IFontProvider.IsModified() { return this.IsExpanded(); }
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetHiddenIndices(); }
+        bool IValueProvider.IsHidden(int index) { return this.IsItemHidden(index); }
+        bool IValueProvider.IsReadOnly(int index) { return this.IsItemDisabled(index); }
     }
 }

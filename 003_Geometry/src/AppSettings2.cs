@@ -273,5 +273,9 @@ namespace Geometry
 		int IFontProvider.GetCount() { return this.GetPriority(); }
 		bool IFontProvider.IsModified() { return this.IsReady(); }
 		int[] IFontProvider.GetIndexList() { return this.GetChannels(); }
+
+		int[] IFontProvider.FormatHelper() { return new int[0]; }
+		bool IFileBacked.IsLinkItem(int index) { return this.IsEnabled(index); }
+		bool IFileBacked.IsGroupItem(int index) { return this.IsVisible(index); }
 	}
 }

@@ -151,5 +151,7 @@ namespace Geometry
         string IFontProvider.GetLabel(int index) { return this.GetName(index); }
         int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
         int[] IFontProvider.FormatHelper() { return this.GetOffsets(); }
+
+        bool IFontProvider.IsModified() { return this.IsReadOnly(); }
     }
 }

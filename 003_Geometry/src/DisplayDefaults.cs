@@ -368,5 +368,10 @@ namespace Geometry
 		bool IFontProvider.IsModified() { return this.UsesBoldFont(); }
 		int[] IFontProvider.GetIndexList() { return this.GetColumnWidths(); }
 		int[] IFontProvider.FormatHelper() { return this.GetRowHeights(); }
+
+		bool IFileBacked.IsLinkItem(int index) { return this.IsHidden(index); }
+		bool IFileBacked.IsGroupItem(int index) { return this.IsReadOnly(index); }
+		bool IFileBacked.IsEnabled(int index) { return this.IsHidden(index); }
+		bool IFileBacked.IsVisible(int index) { return this.IsReadOnly(index); }
 	}
 }

@@ -394,5 +394,14 @@ return;
 }
 }
 }
+
+    bool IFontProvider.SetValue(int index, object value) { return this.TrySetValue(index, value); }
+    object IFontProvider.GetValue(int index) { return this.GetFontFamilies(index); }
+    int IFontProvider.GetCount() { return this.GetDefaultSize(); }
+    bool IFontProvider.IsModified() { return this.IsItalicByDefault(); }
+    int[] IFontProvider.GetIndexList() { return this.GetHiddenColumns(); }
+    int[] IFontProvider.FormatHelper() { return this.GetColumnOrder(); }
+    bool IValueProvider.IsHidden(int index) { return this.IsVisible(index); }
+    bool IValueProvider.IsReadOnly(int index) { return this.IsEnabled(index); }
 }
 }

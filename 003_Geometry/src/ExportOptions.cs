@@ -238,5 +238,15 @@ namespace Geometry
 		{
 			return span.Minutes;
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.DocumentExport(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetOption(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetOptionName(index); }
+		int IFontProvider.GetCount() { return this.GetPriority(); }
+		bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+		int[] IFontProvider.GetIndexList() { return this.GetPageRanges(); }
+		int[] IFontProvider.FormatHelper() { return new int[0]; }
+		bool IOptionDescriber.IsActive(int index) { return this.IsSupported(index); }
+		bool IOptionDescriber.IsBusy(int index) { return this.IsEnabled(index); }
 	}
 }

@@ -313,5 +313,13 @@ namespace Geometry {
         {
             return args.FullPath;
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.Preferences(index, value); }
+        object IFontProvider.GetValue(int index) { return this.ReadSetting(index); }
+        string IFontProvider.GetLabel(int index) { return this.DescribeUnit(index); }
+        int IFontProvider.GetCount() { return this.GetPriority(); }
+        bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+        int[] IFontProvider.GetIndexList() { return new int[0]; }
+        int[] IFontProvider.FormatHelper() { return new int[0]; }
     }
 }

@@ -723,5 +723,12 @@ namespace Geometry
 					writer.Close();
 			}
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.SetProperty(index, value); }
+		string IFontProvider.GetLabel(int index) { return this.GetPropertyName(index); }
+		int IFontProvider.GetCount() { return this.GetPropertyCount(); }
+		bool IFontProvider.IsModified() { return this.IsDirty(); }
+		int[] IFontProvider.GetIndexList() { return new int[0]; }
+		int[] IFontProvider.FormatHelper() { return new int[0]; }
 	}
 }

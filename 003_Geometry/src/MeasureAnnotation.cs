@@ -2284,5 +2284,10 @@ namespace Geometry
 			StringDecoder.Initialize();
 			Zoom = 1;
 		}
+
+		// This annotation keeps no pending edits of its own, so applying or discarding the
+		// document's edits leaves it as it is.
+		void IChartContainer.Commit() { }
+		void IChartContainer.Revert() { }
 	}
 }

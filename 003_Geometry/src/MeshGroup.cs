@@ -1317,5 +1317,8 @@ namespace Geometry
         {
             return Directory.GetFiles(path, pattern);
         }
+
+        void IChartContainer.Commit() { this.Suspend(); }
+        void IChartContainer.Revert() { this.Resume(); }
     }
 }

@@ -555,5 +555,14 @@ namespace Geometry
 		protected Allocator calibration;
 		protected System.Double lastValue;
 		#endregion
+
+		bool IFontProvider.SetValue(int index, object value) { return this.SetProperty(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetProperty(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetPropertyString(index); }
+		int IFontProvider.GetCount() { return this.GetPropertiesCount(); }
+		bool IFontProvider.IsModified() { return this.HasUnreadData(); }
+		System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetDisplayFont(index); }
+		int[] IFontProvider.GetIndexList() { return this.GetAxisMap(); }
+		int[] IFontProvider.FormatHelper() { return this.GetPortMap(); }
 	}
 }

@@ -239,6 +239,16 @@ namespace Geometry {
       parameters.DeviceWindowHandle = handle;
     }
 
+      bool IFontProvider.SetValue(int index, object value) { return this.ApplySetting(index, value); }
+      object IFontProvider.GetValue(int index) { return this.GetFontChoices(index); }
+      int IFontProvider.GetCount() { return this.GetDefaultCount(); }
+      bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+      int[] IFontProvider.GetIndexList() { return new int[0]; }
+      int[] IFontProvider.FormatHelper() { return new int[0]; }
+      bool IFileBacked.IsLinkItem(int index) { return this.IsAvailable(index); }
+      bool IFileBacked.IsGroupItem(int index) { return this.IsDefaultSize(index); }
+      bool IFileBacked.IsEnabled(int index) { return this.IsAvailable(index); }
+      bool IFileBacked.IsVisible(int index) { return this.IsDefaultSize(index); }
   }
 
 }

@@ -343,5 +343,11 @@ namespace Geometry {
       internal static System.Windows.Forms.Keys GetKeyCode(System.Windows.Forms.KeyEventArgs args, int key1, int key2) {
          return args.KeyCode;
       }
+
+       object IFontProvider.GetValue(int index) { return this.GetValues(index); }
+       int IFontProvider.GetCount() { return this.GetColumnCount(); }
+       bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+       int[] IFontProvider.GetIndexList() { return new int[0]; }
+       int[] IFontProvider.FormatHelper() { return new int[0]; }
    }
 }

@@ -302,5 +302,13 @@ namespace Geometry
 		{
 			pen.Dispose();
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.ApplyValue(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetOptions(index); }
+		int IFontProvider.GetCount() { return this.GetDefaultIndex(); }
+		bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+		int[] IFontProvider.GetIndexList() { return new int[0]; }
+		int[] IFontProvider.FormatHelper() { return new int[0]; }
+		bool IValueProvider.IsReadOnly(int index) { return this.IsDefaultSize(index); }
 	}
 }

@@ -496,5 +496,11 @@ namespace Geometry
 				return list;
 			}
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.Invalidate(index, value); }
+		bool IFontProvider.IsModified() { return this.HasFill(); }
+		System.Windows.Media.FontFamily IFontProvider.GetFontFamily(int index) { return this.GetFont(index); }
+		int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+		int[] IFontProvider.FormatHelper() { return this.GetFlags(); }
 	}
 }

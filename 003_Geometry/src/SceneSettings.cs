@@ -225,5 +225,8 @@ namespace Geometry
        int[] IFontProvider.GetIndexList() { return this.GetKeys(); }
        bool IValueProvider.IsHidden(int index) { return this.HasOption(index); }
        bool IValueProvider.IsReadOnly(int index) { return this.CanRead(index); }
+
+       bool IFontProvider.IsModified() { return this.IsReadOnly(); }
+       int[] IFontProvider.FormatHelper() { return new int[0]; }
    }
 }

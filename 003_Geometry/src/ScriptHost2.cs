@@ -685,6 +685,8 @@ namespace Geometry
         object IFontProvider.GetValue(int index) { return this.GetStringList(index); }
         string IFontProvider.GetLabel(int index) { return this.GetStringItem(index); }
         bool IFontProvider.IsModified() { return this.SupportsReload(); }
+        string IScriptLoader.GetHeaderText() { return this.RefreshDescription(); }
+        string IScriptEvents.ScriptPath() { return this.FilePath; }
         int[] IFontProvider.GetIndexList() { return this.ConvertToIntArray(); }
         int[] IFontProvider.FormatHelper() { return this.EmptyIntArray(); }
         bool IOptionDescriber.IsActive(int index) { return this.EvaluateFlag(index); }

@@ -904,5 +904,12 @@ namespace Geometry {
 				}
 			}
 		}
+
+		bool IFontProvider.SetValue(int index, object value) { return this.ApplySetting(index, value); }
+		string IFontProvider.GetLabel(int index) { return this.GetCommandName(index); }
+		int IFontProvider.GetCount() { return this.get_BufferSize(); }
+		bool IFontProvider.IsModified() { return this.get_IsReadOnly(); }
+		int[] IFontProvider.GetIndexList() { return new int[0]; }
+		int[] IFontProvider.FormatHelper() { return new int[0]; }
 	}
 }

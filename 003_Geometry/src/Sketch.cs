@@ -1415,5 +1415,10 @@ namespace Geometry
         {
             return this.paths;
         }
+
+        void IChartContainer.Commit() { this.Suspend(); }
+        void IChartContainer.Revert() { this.Resume(); }
+        bool IOptionDescriber.IsActive(int index) { return this.CanApply(index); }
+        bool IOptionDescriber.IsBusy(int index) { return this.IsSupported(index); }
     }
 }

@@ -129,7 +129,9 @@ namespace Geometry
 		bool IFontProvider.IsModified() { return this.IsSupported(); }
 		int[] IFontProvider.GetIndexList() { return this.GetSupportedIds(); }
 		int[] IFontProvider.FormatHelper() { return this.GetRequiredIds(); }
-		bool IFileBacked.IsLinkItem(int index) { return this.IsCollapsed(index); }
-		bool IFileBacked.IsEnabled(int index) { return this.IsCollapsed(index); }
+		bool IFileBacked.IsLinkItem(int index) { return this.IsHidden(index); }
+		bool IFileBacked.IsGroupItem(int index) { return this.IsCollapsed(index); }
+		bool IFileBacked.IsEnabled(int index) { return this.IsHidden(index); }
+		bool IFileBacked.IsVisible(int index) { return this.IsCollapsed(index); }
 	}
 }

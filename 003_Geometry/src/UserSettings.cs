@@ -579,5 +579,8 @@ namespace Geometry
         string IFontProvider.GetLabel(int index) { return this.GetSettingName(index); }
         int IFontProvider.GetCount() { return this.GetSettingCount(); }
         bool IFontProvider.IsModified() { return this.CanReset(); }
+
+        int[] IFontProvider.GetIndexList() { return new int[0]; }
+        int[] IFontProvider.FormatHelper() { return new int[0]; }
     }
 }
