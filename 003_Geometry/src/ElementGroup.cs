@@ -9,7 +9,7 @@ using System.Windows.Media.Media3D;
 namespace Geometry
 {
 	[DefaultMember("Item")]
-	public class ElementGroup : LinkedList<Shape2>, IDisposable, ItemNode, ICloneable
+	public partial class ElementGroup : LinkedList<Shape2>, IDisposable, ItemNode, ICloneable
 	{
 		#region Variablen
 		private string name;
