@@ -8,7 +8,7 @@ namespace Geometry
 	/// <summary>
 	/// A resizable page frame. Its default size is 297 by 210, the A4 size in millimetres.
 	/// </summary>
-	public class RectangleShape : ViewBase2
+	public partial class RectangleShape : ViewBase2
 	{
 		#region Object
 

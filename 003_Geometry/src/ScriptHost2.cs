@@ -4,7 +4,7 @@ using TORVITRO.Script;
 
 namespace Geometry
 {
-    public class ScriptHost2 : BaseRecordSource, IOptionDescriber, IScriptLoader, IScriptEvents
+    public partial class ScriptHost2 : BaseRecordSource, IOptionDescriber, IScriptLoader, IScriptEvents
     {
         string filePath;
         string moduleName;

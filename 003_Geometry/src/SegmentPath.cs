@@ -11,7 +11,7 @@ namespace Geometry
     /// ends. The bounds field is a lazy cache that only ResetBounds clears, so callers must reset
     /// it after editing segments.
     /// </summary>
-    public class SegmentPath : List<Arc2>
+    public partial class SegmentPath : List<Arc2>
     {
         Rect bounds;
 

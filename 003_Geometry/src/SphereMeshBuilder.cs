@@ -4,7 +4,7 @@ namespace Geometry
     using System.Collections.Generic;
     using SlimDX;
 
-    public class SphereMeshBuilder : MeshBuilder3
+    public partial class SphereMeshBuilder : MeshBuilder3
     {
         private double radius;
         private double slices;
