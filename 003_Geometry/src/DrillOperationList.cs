@@ -419,7 +419,7 @@ namespace Geometry
             this.label = StringDecoder.ResolveString2(2082973737);
             this.comment = StringDecoder.DecodeString5(1122166639);
             this.zOffset = 0.0;
-            this.toolName = ToolLibrary.Instance[0].get_Offset();
+            this.toolName = ToolLibrary.Instance[0].Offset;
             this.finalDepth = 0.0;
             this.startDepth = 0.0;
         }
@@ -615,16 +615,16 @@ namespace Geometry
                         // reading, falling back to tool 0.
                         if ((this.selectedIndex >= 0) && (this.selectedIndex < ToolLibrary.Instance.Count))
                         {
-                            tools[0] = ToolLibrary.Instance[this.selectedIndex].get_Offset();
+                            tools[0] = ToolLibrary.Instance[this.selectedIndex].Offset;
                         }
                         else
                         {
                             this.selectedIndex = 0;
-                            this.toolName = ToolLibrary.Instance[0].get_Offset();
+                            this.toolName = ToolLibrary.Instance[0].Offset;
                         }
                         for (int i = 0; i < ToolLibrary.Instance.Count; i++)
                         {
-                            tools[i + 1] = ToolLibrary.Instance[i].get_Offset();
+                            tools[i + 1] = ToolLibrary.Instance[i].Offset;
                         }
                     }
                     return tools;
@@ -884,7 +884,7 @@ namespace Geometry
                     string selected = (string) CurveGeometry.GetArrayValue((Array) value, 0, 484, 419);
                     for (int i = 0; i < ToolLibrary.Instance.Count; i++)
                     {
-                        if (MeshBuilder.StringEquals(ToolLibrary.Instance[i].get_Offset(), selected, 460, 487))
+                        if (MeshBuilder.StringEquals(ToolLibrary.Instance[i].Offset, selected, 460, 487))
                         {
                             this.SelectTool(i);
                             this.OnChanged(EventArgs.Empty);
@@ -1154,12 +1154,12 @@ namespace Geometry
             if ((this.selectedIndex >= 0) && (this.selectedIndex < ToolLibrary.Instance.Count) && (ToolLibrary.Instance[this.selectedIndex] is MillTool))
             {
                 MillTool tool = (MillTool) ToolLibrary.Instance[this.selectedIndex];
-                this.clearanceHeight = ((CamOperation) tool).get_Overlap();
+                this.clearanceHeight = ((CamOperation) tool).Overlap;
                 this.retractHeight = tool.get_Width();
-                this.dwellTime = ((CamOperation) tool).get_Diameter();
-                this.feedRate = ((CamOperation) tool).get_Clearance();
-                this.useCoolant = ((CamOperation) tool).get_Thickness();
-                this.toolName = ((CamOperation) tool).get_Offset();
+                this.dwellTime = ((CamOperation) tool).Diameter;
+                this.feedRate = ((CamOperation) tool).Clearance;
+                this.useCoolant = ((CamOperation) tool).Thickness;
+                this.toolName = ((CamOperation) tool).Offset;
                 this.startDepth = tool.get_Offset();
                 this.finalDepth = tool.get_Tolerance();
             }
@@ -1611,7 +1611,7 @@ namespace Geometry
             else
             {
                 this.selectedIndex = 0;
-                this.toolName = ToolLibrary.Instance[0].get_Offset();
+                this.toolName = ToolLibrary.Instance[0].Offset;
             }
             // Marks the end of loading, after which InsertOperation stops adjusting tolerance
             // automatically.

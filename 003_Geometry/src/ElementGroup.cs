@@ -261,7 +261,7 @@ namespace Geometry
 		public Shape2 FindElementById(long elementId, bool recursive = true)
 		{
 			foreach (Shape2 item in this) {
-				if (item.ZIndex == elementId)
+				if (item.ZIndex() == elementId)
 					return item;
 			}
 			if (recursive) {
@@ -384,11 +384,11 @@ namespace Geometry
 						// registered section, shifted by one.
 						string[] names = new string[SectionList.Instance.Count + 1];
 						for (int i = 1; i < names.Length; i++)
-							names[i] = SectionList.Instance[i - 1].Name;
+							names[i] = SectionList.Instance[i - 1].Name();
 						if (anchor != null)
-							names[0] = anchor.Name;
+							names[0] = anchor.Name();
 						else
-							names[0] = SectionList.Instance.BuildSections(StringDecoder.ResolveString3(1195819904)).Name;
+							names[0] = SectionList.Instance.BuildSections(StringDecoder.ResolveString3(1195819904)).Name();
 						return names;
 					}
 			}
@@ -537,10 +537,10 @@ namespace Geometry
 			// group settings.
 			if (figure.Layout == ShapeKind.ArcArrow) {
 				figure.SetScale(1d, 0.35);
-				figure.Interpolation = SectionList.Instance.BuildSections(StringDecoder.ResolveString(1296867155));
+				figure.Interpolation(SectionList.Instance.BuildSections(StringDecoder.ResolveString(1296867155)));
 			} else {
 				figure.SetScale(lineScale, lineWidth);
-				figure.Interpolation = anchor;
+				figure.Interpolation(anchor);
 			}
 			OnAdded(new EntityEventArgs(this, figure, false));
 		}
@@ -550,35 +550,35 @@ namespace Geometry
 			Remove(figure);
 			// The links are read before they are cleared so that the partners on both sides can be
 			// detached. Otherwise a neighbour would keep pointing at the removed element.
-			Shape2 connected = figure.Parent;
-			Shape2 connected2 = figure.Sibling;
-			figure.Parent = null;
-			figure.Sibling = null;
+			Shape2 connected = figure.Parent();
+			Shape2 connected2 = figure.Sibling();
+			figure.Parent(null);
+			figure.Sibling(null);
 			if (connected != null)
-				connected.Sibling = null;
+				connected.Sibling(null);
 			if (connected2 != null)
-				connected2.Parent = null;
+				connected2.Parent(null);
 			OnModified(new EntityEventArgs(this, figure, false));
-			figure.Renderer = null;
+			figure.Renderer(null);
 		}
 		public void RemoveElements(List<Shape2> figures)
 		{
 			layer.SetModified(true);
 			foreach (Shape2 figure in figures) {
 				Remove(figure);
-				Shape2 connected = figure.Parent;
-				Shape2 connected2 = figure.Sibling;
-				figure.Parent = null;
-				figure.Sibling = null;
+				Shape2 connected = figure.Parent();
+				Shape2 connected2 = figure.Sibling();
+				figure.Parent(null);
+				figure.Sibling(null);
 				// Modified events are muted only while Renderer is cleared, so callers get a
 				// single resized event with the whole list instead of one event per element.
 				notifyModified = false;
-				figure.Renderer = null;
+				figure.Renderer(null);
 				notifyModified = true;
 				if (connected != null)
-					connected.Sibling = null;
+					connected.Sibling(null);
 				if (connected2 != null)
-					connected2.Parent = null;
+					connected2.Parent(null);
 			}
 			OnResized(new EntityEventArgs(figures));
 		}
@@ -596,15 +596,15 @@ namespace Geometry
 			while (Count > 0) {
 				figure = First.Value;
 				Remove(figure);
-				connected = figure.Parent;
-				connected2 = figure.Sibling;
-				figure.Parent = null;
-				figure.Sibling = null;
-				figure.Renderer = null;
+				connected = figure.Parent();
+				connected2 = figure.Sibling();
+				figure.Parent(null);
+				figure.Sibling(null);
+				figure.Renderer(null);
 				if (connected != null)
-					connected.Sibling = null;
+					connected.Sibling(null);
 				if (connected2 != null)
-					connected2.Parent = null;
+					connected2.Parent(null);
 			}
 			layer.Redraw();
 			OnResized(new EntityEventArgs(figures));
@@ -645,7 +645,7 @@ namespace Geometry
 						Shape2 figure = CreateShape((ShapeKind)form);
 						if (figure != null) {
 							figure.ReadFrom(reader, defs);
-							figure.Renderer = this;
+							figure.Renderer(this);
 							OnInvalidated();
 						}
 						Initializer.Tick();
@@ -656,11 +656,11 @@ namespace Geometry
 					// A section whose name is already registered is replaced by the registered
 					// instance, so all groups share one object and the reference comparison in
 					// ApplySection holds.
-					if (SectionList.Instance.BuildSections(section.Name) == null) {
+					if (SectionList.Instance.BuildSections(section.Name()) == null) {
 						SectionList.Instance.Add(section);
 						ApplySection(section);
 					} else {
-						ApplySection(SectionList.Instance.BuildSections(section.Name));
+						ApplySection(SectionList.Instance.BuildSections(section.Name()));
 					}
 				}
 				typ = reader.ReadString();
@@ -701,10 +701,10 @@ namespace Geometry
 		{
 			foreach (Shape2 figure in this) {
 				if (figure.ParentZIndex >= 0) {
-					figure.Parent = FindElementById(figure.ParentZIndex, true);
+					figure.Parent(FindElementById(figure.ParentZIndex(), true));
 				}
 				if (figure.SiblingZIndex >= 0) {
-					figure.Sibling = FindElementById(figure.SiblingZIndex, true);
+					figure.Sibling(FindElementById(figure.SiblingZIndex(), true));
 				}
 			}
 			foreach (Shape2 figure in this) {
@@ -873,11 +873,11 @@ namespace Geometry
 			if ((object)section != anchor) {
 				if (section == null) {
 					foreach (Shape2 figure in this) {
-						figure.Interpolation = null;
+						figure.Interpolation(null);
 					}
 				} else {
 					foreach (Shape2 figure in this) {
-						figure.Interpolation = section;
+						figure.Interpolation(section);
 					}
 				}
 			}
