@@ -92,8 +92,8 @@ namespace Geometry
 						// the unit changes.
 						FontFactory.Instance.SetValue(StringDecoder.DecodeString5(1122166507), 297d * CurveMath.UnitScale);
 						FontFactory.Instance.SetValue(StringDecoder.Decode(1825513925), 210d * CurveMath.UnitScale);
-						NotifyChanged(StringDecoder.DecodeString3(1419167525));
-						NotifyChanged(StringDecoder.DecryptString(65597022));
+						Notify(StringDecoder.DecodeString3(1419167525));
+						Notify(StringDecoder.DecryptString(65597022));
 					}
 					return true;
 				}
@@ -160,7 +160,7 @@ namespace Geometry
 						{
 							SetValue(StringDecoder.ResolveString(1296867187), target);
 							FontFactory.Instance.SetValue(StringDecoder.DecodeString2(673209795), target);
-							NotifyChanged(StringDecoder.ResolveString(1296867187));
+							Notify(StringDecoder.ResolveString(1296867187));
 						}
 					}
 					return true;

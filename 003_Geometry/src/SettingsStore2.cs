@@ -97,6 +97,11 @@ namespace Geometry
             return this.GetBool(name);
         }
 
+        public bool GetFlag(string name)
+        {
+            return this.GetBool(name);
+        }
+
         public int GetInt(string name, int defaultValue)
         {
             return this.GetIntOrDefault(name, defaultValue);
@@ -143,6 +148,11 @@ namespace Geometry
         }
 
         public double GetDoubleValue(string name)
+        {
+            return this.GetDouble(name);
+        }
+
+        public double GetNumber(string name)
         {
             return this.GetDouble(name);
         }
