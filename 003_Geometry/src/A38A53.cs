@@ -5,7 +5,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	internal sealed class ViewportNode
+	internal sealed partial class ViewportNode
 	{
 		public Arc2 Anchor;
 

@@ -21,7 +21,7 @@ namespace Geometry
         }
     }
 
-    public class ChangeNotifyingCollection : CollectionBase
+    public partial class ChangeNotifyingCollection : CollectionBase
     {
         public ChangeNotifyingCollection()
         {
@@ -167,7 +167,7 @@ namespace Geometry
     }
 
     [System.Reflection.DefaultMember("Item")]
-    public class SortedCollection : ChangeNotifyingCollection
+    public partial class SortedCollection : ChangeNotifyingCollection
     {
         public SortedCollection()
         {

@@ -2,7 +2,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-  public class ColorSwatch : PathNode
+  public partial class ColorSwatch : PathNode
   {
     protected bool isEnabled;
     protected BufferSlice context;

@@ -7,7 +7,7 @@ using MediaColor = System.Windows.Media.Color;
 
 namespace Geometry
 {
-    public struct ColoredVertex : IEquatable<ColoredVertex>
+    public partial struct ColoredVertex : IEquatable<ColoredVertex>
     {
         private Vector3 position;
 

@@ -9,7 +9,7 @@ namespace Geometry
 	/// <summary>
 	/// Crosshair whose two lines reach far beyond the view, with a buffer owned by each instance.
 	/// </summary>
-	public class CrossMarker : ViewElement
+	public partial class CrossMarker : ViewElement
 	{
 		/// <summary>
 		/// Zoom this instance's vertices were built for.

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Geometry
 {
-    public class DocumentExporter : Document2, IDisposable
+    public partial class DocumentExporter : Document2, IDisposable
     {
         private ItemArranger arranger;
 

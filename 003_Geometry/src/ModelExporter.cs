@@ -12,7 +12,7 @@ namespace Geometry
     /// <summary>
     /// Code that can save a set of shapes and pathItems to a DXF file.
     /// </summary>
-    public class ModelExporter
+    public partial class ModelExporter
     {
         private Document2 document;
         private StringBuilder current;

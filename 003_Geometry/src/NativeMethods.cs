@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace Geometry
 {
-    public static class NativeMethods
+    public static partial class NativeMethods
     {
         /// <summary>
         /// Both calls go to a native helper: GetT2Outline turns a native outline buffer into

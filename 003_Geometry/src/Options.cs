@@ -7,7 +7,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-	public class ScriptFileList : List<ScriptPage>
+	public partial class ScriptFileList : List<ScriptPage>
 	{
 		private PythonScript _pythonScript;
 

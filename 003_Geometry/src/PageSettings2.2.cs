@@ -4,7 +4,7 @@ using System.Windows.Input;
 using TORVITRO;
 
 namespace Geometry {
-   public class PageSettings2 : ItemNode {
+   public partial class PageSettings2 : ItemNode {
 
       private ShapeState state;
       private Allocator allocator;

@@ -7,7 +7,7 @@ namespace Geometry
 	/// Exposes three doubles by index: 0 is gain, 1 is offset, 2 is scale. ApplySetting, ReadValue
 	/// and GetLabel must keep this same mapping.
 	/// </summary>
-	public class PanelSettings : ItemSource
+	public partial class PanelSettings : ItemSource
 	{
 		private double gain;
 

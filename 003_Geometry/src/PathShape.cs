@@ -13,7 +13,7 @@ namespace Geometry
     /// Editable polyline, open or closed. Closing is a flag: the first point is not stored again at
     /// the end, and the closing edge is added when segments, vertices or hit areas are built.
     /// </summary>
-    public class PathShape : PathNode
+    public partial class PathShape : PathNode
     {
         bool closed;
         bool showPoints;

@@ -10,7 +10,7 @@ namespace Geometry
   /// Marker on a contour: points[0] is the tracked position, tracks is the contour it lies on, and
   /// markerPoints holds the arrow outline rebuilt from both.
   /// </summary>
-  public class PathTrace : ViewElement
+  public partial class PathTrace : ViewElement
   {
     private PointList markerPoints;
     

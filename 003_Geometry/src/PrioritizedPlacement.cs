@@ -5,7 +5,7 @@ namespace Geometry
     /// <summary>
     /// Edge that carries an integer Priority alongside its line or arc geometry.
     /// </summary>
-    public class PrioritizedPlacement : ArcEdge
+    public partial class PrioritizedPlacement : ArcEdge
     {
         public int Priority;
 

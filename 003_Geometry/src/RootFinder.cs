@@ -3,7 +3,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class RootFinder
+    public partial class RootFinder
     {
         public Vector3D Origin;
 

@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public class RouteConnector2 : ViewBase2
+	public partial class RouteConnector2 : ViewBase2
 	{
 		private int anchorIndex;
 		private double handleSize;

@@ -161,22 +161,12 @@ namespace Geometry
 			}
 		}
 
-		public void set_Running(bool value)
-		{
-			this.IsDragging = value;
-		}
-
 		public bool Enabled
 		{
 			set
 			{
 				this.IsTracking = value;
 			}
-		}
-
-		public void set_Enabled(bool value)
-		{
-			this.IsTracking = value;
 		}
 
 		public bool Highlighted

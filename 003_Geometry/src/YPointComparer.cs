@@ -6,7 +6,7 @@ namespace Geometry
 	/// <summary>
 	/// Orders polygons by the Y of the point from their first element; equal Y compares as zero.
 	/// </summary>
-	public class YPointComparer : IComparer<Polygon2>
+	public partial class YPointComparer : IComparer<Polygon2>
 	{
 		public int Compare(Polygon2 faces1, Polygon2 faces2)
 		{

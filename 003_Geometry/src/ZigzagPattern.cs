@@ -9,7 +9,7 @@ namespace Geometry {
 	/// Guide lines across the whole visible area, spaced Scale apart and rebuilt from the view
 	/// corners on every Invalidate.
 	/// </summary>
-	public class ZigzagPattern : ViewElement {
+	public partial class ZigzagPattern : ViewElement {
 		double width;
 		double height;
 		double scale;

@@ -8,7 +8,7 @@ namespace PririTra.Script
 	/// Wraps one Geometry.Layer3 for scripts and keeps a Shape wrapper for each node the layer
 	/// reports as added, so scripts work with wrappers rather than nodes.
 	/// </summary>
-	public class Layer
+	public partial class Layer
 	{
 		#region member variables
 
