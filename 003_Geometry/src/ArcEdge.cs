@@ -9,7 +9,7 @@ namespace Geometry
     /// <summary>
     /// 线条类，可以是直线、圆、圆弧
     /// </summary>
-    public class ArcEdge
+    public partial class ArcEdge
     {
         /// <summary>
         /// 起点

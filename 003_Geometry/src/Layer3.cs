@@ -9,7 +9,7 @@ using PdfSharp.Drawing;
 namespace Geometry
 {
     [System.Reflection.DefaultMember("Item")]
-    public class Layer3 : LinkedList<PathNode>, IDisposable, BaseRecordSource, ICloneable
+    public partial class Layer3 : LinkedList<PathNode>, IDisposable, BaseRecordSource, ICloneable
     {
         private string name;
         private Color fillColor;
