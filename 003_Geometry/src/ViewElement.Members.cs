@@ -85,10 +85,9 @@ namespace Geometry {
 
         public static double DefaultScale = 1d;
 
-        public virtual System.Windows.Rect Bounds {
-            get {
-                return bounds;
-            }
+        public virtual System.Windows.Rect Bounds()
+        {
+            return bounds;
         }
 
         public ViewElement(VertexBufferManager owner) {
@@ -109,9 +108,9 @@ namespace Geometry {
 
             if (visible) {
                 if (dirty
-                    || XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectTest(ref defaultBounds, this.Bounds, 968,
+                    || XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectTest(ref defaultBounds, this.Bounds(), 968,
                         993)
-                    || XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectTest(ref defaultBounds, this.Bounds, 978, 1016)) {
+                    || XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectTest(ref defaultBounds, this.Bounds(), 978, 1016)) {
                     this.OnAttached();
                 }
             }
@@ -148,12 +147,11 @@ namespace Geometry {
         /// <summary>
         /// The base returns a new empty list on every call rather than the stored points.
         /// </summary>
-        public virtual PointList Geometry {
-            get {
-                var geometry = new PointList();
+        public virtual PointList Geometry()
+        {
+            var geometry = new PointList();
 
-                return geometry;
-            }
+            return geometry;
         }
 
         /// <summary>
