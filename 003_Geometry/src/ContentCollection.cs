@@ -3,7 +3,7 @@ using System;
 namespace Geometry
 {
     [global::System.Reflection.DefaultMember("Item")]
-    public class ContentCollection : ChangeNotifyingCollection
+    public partial class ContentCollection : ChangeNotifyingCollection
     {
         private EventHandler SelectedItemsInvalidatedEvent;
 

@@ -11,7 +11,7 @@ namespace Geometry
     /// <summary>
     /// Contains useful conversion and helper methods
     /// </summary>
-    public static class ConversionHelpers
+    public static partial class ConversionHelpers
     {
 
         /// <summary>

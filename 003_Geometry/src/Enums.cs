@@ -39,7 +39,7 @@ namespace Geometry
         }
     }
 
-    public class LineRenderer : RenderableBase
+    public partial class LineRenderer : RenderableBase
     {
         Direct3DRenderer renderer;
         SlimDX.Direct3D9.Line line;

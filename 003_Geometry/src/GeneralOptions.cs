@@ -5,7 +5,7 @@ namespace Geometry
 	/// for the options editor; every entry starts from the shared preference store or a fixed
 	/// default.
 	/// </summary>
-	public class GeneralOptions : PropertyBag2, BaseRecordSource, IOptionDescriber
+	public partial class GeneralOptions : PropertyBag2, BaseRecordSource, IOptionDescriber
 	{
 		public GeneralOptions()
 		{

@@ -3,7 +3,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-    public class MotionController : BaseRecordSource
+    public partial class MotionController : BaseRecordSource
     {
         /// <summary>
         /// size saved as reference for the scale

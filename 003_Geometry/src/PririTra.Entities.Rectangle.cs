@@ -12,7 +12,7 @@ namespace Geometry
     /// begins at endPoint, overlap/2 after it, so together they cover the overlap. Example: overlap
     /// 2 gives 1 on each side of the picked point.
     /// </summary>
-    public class ArcPattern : ViewBase2
+    public partial class ArcPattern : ViewBase2
     {
         bool clockwise;
         bool straight;

@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-    public class PropertyBag2
+    public partial class PropertyBag2
     {
         List<PropertyBag> entries;
         public static PropertyBag2 Instance;

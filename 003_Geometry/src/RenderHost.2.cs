@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-    sealed class RenderHost: FrameworkElement
+    sealed partial class RenderHost: FrameworkElement
     {
         RenderCallback renderCallback;
         

@@ -10,7 +10,7 @@ namespace Geometry
     /// <summary>
     /// Object that describes a block placed on a contour.
     /// </summary>
-    public class ResourceDisposer : PathNode
+    public partial class ResourceDisposer : PathNode
     {
         private const int PropertyFollowsContour = 0;
         private const int PropertyWidth = 1;

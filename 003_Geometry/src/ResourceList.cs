@@ -6,7 +6,7 @@ using System.Security;
 
 namespace Geometry
 {
-	public class ResourceList : List<DataBuffer>
+	public partial class ResourceList : List<DataBuffer>
 	{
 		/// <summary>
 		/// Throws ArgumentOutOfRangeException on an empty list; callers check Count first.

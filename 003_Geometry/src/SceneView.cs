@@ -4,7 +4,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Geometry
 {
-    public class SceneView : ColorSwatch
+    public partial class SceneView : ColorSwatch
     {
         Layer2 layer;
         public SceneView(string name, BufferManager bufferManager) : base(name, bufferManager)

@@ -11,7 +11,7 @@ namespace Geometry {
     /// A list of vertex buffers in which new buffers are appended, so the newest one is always
     /// last.
     /// </summary>
-    public class BufferList : System.Collections.Generic.List<GeometryBuffer2>
+    public partial class BufferList : System.Collections.Generic.List<GeometryBuffer2>
     {
 
         #region Class Interface
