@@ -53,6 +53,11 @@ namespace Geometry
 			this.RaiseChanged(name);
 		}
 
+		public object GetValue(string name, object defaultValue)
+		{
+			return this.GetValueOrDefault(name, defaultValue);
+		}
+
 		public void AddChangedHandler(EventHandler handler)
 		{
 			this.Changed += handler;
