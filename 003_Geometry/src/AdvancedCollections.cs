@@ -26,7 +26,7 @@ namespace Geometry
         }
     }
 
-    public class ChangeNotifyingCollection : CollectionBase
+    public partial class ChangeNotifyingCollection : CollectionBase
     {
         public ChangeNotifyingCollection()
         {
@@ -172,7 +172,7 @@ namespace Geometry
     }
 
     [System.Reflection.DefaultMember("Item")]
-    public class SortedCollection : ChangeNotifyingCollection
+    public partial class SortedCollection : ChangeNotifyingCollection
     {
         public SortedCollection()
         {

@@ -361,5 +361,17 @@ namespace Geometry
 			return HorizontalAlignment.Left;
 		}
 
+		bool IFontProvider.SetValue(int index, object value) { return this.TrySetValue(index, value); }
+		object IFontProvider.GetValue(int index) { return this.GetFontChoices(index); }
+		string IFontProvider.GetLabel(int index) { return this.GetFontLabel(index); }
+		int IFontProvider.GetCount() { return this.GetDefaultFontSize(); }
+		bool IFontProvider.IsModified() { return this.UsesBoldFont(); }
+		int[] IFontProvider.GetIndexList() { return this.GetColumnWidths(); }
+		int[] IFontProvider.FormatHelper() { return this.GetRowHeights(); }
+
+		bool IFileBacked.IsLinkItem(int index) { return this.IsHidden(index); }
+		bool IFileBacked.IsGroupItem(int index) { return this.IsReadOnly(index); }
+		bool IFileBacked.IsEnabled(int index) { return this.IsHidden(index); }
+		bool IFileBacked.IsVisible(int index) { return this.IsReadOnly(index); }
 	}
 }

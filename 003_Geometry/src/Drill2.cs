@@ -1134,7 +1134,7 @@ namespace Geometry
         /// </summary>
         private void OnPathShapeModified(object sender, EntityEventArgs e)
         {
-            if (e.Target == this.path)
+            if (e.Target() == this.path)
             {
                 this.pathShapes.Remove(this.path);
                 if (this.pathShapes.Count <= 0)
@@ -1146,7 +1146,7 @@ namespace Geometry
                     this.SetPath(this.pathShapes[0]);
                 }
             }
-            else if (this.pathShapes.Contains(e.Target))
+            else if (this.pathShapes.Contains(e.Target()))
             {
                 this.UpdatePath();
                 this.RefreshIfNeeded();
@@ -1160,7 +1160,7 @@ namespace Geometry
         /// </summary>
         private void OnPathShapeMoved(object sender, EntityEventArgs e)
         {
-            if (!this.pathShapes.Contains(e.Target))
+            if (!this.pathShapes.Contains(e.Target()))
             {
                 return;
             }
@@ -1183,7 +1183,7 @@ namespace Geometry
         /// </summary>
         private void OnPathShapeAdded(object sender, EntityEventArgs e)
         {
-            Shape2 target = e.Target;
+            Shape2 target = e.Target();
             if (target.IsHovered() && (target.Points2().FirstPoint() == this.pathShapes[0].Points2().FirstPoint()
                 || target.Points2().LastPoint() == this.pathShapes[0].Points2().FirstPoint()
                 || target.Points2().FirstPoint() == this.pathShapes[this.pathShapes.Count - 1].Points2().LastPoint()

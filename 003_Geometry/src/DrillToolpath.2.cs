@@ -121,7 +121,7 @@ namespace Geometry
 			foreach (ShapePiece item in pieces)
 			{
 				// Existing markers move to the new scene together with the toolpath.
-				item.Owner = value;
+				item.Owner(value);
 			}
 		}
 
@@ -397,7 +397,7 @@ namespace Geometry
 		{
 			foreach (ShapePiece item in pieces)
 			{
-				item.Color = isSelected ? Shape3D.defaultColor : color;
+				item.Color(isSelected ? Shape3D.defaultColor : color);
 			}
 		}
 
@@ -405,7 +405,7 @@ namespace Geometry
 		{
 			foreach (ShapePiece item in pieces)
 			{
-				item.Color = displayColor;
+				item.Color(displayColor);
 			}
 			base.StartAnimation();
 		}
@@ -508,7 +508,7 @@ namespace Geometry
 			SetDrillOperation(drillOperation);
 			foreach (ShapePiece item7 in pieces)
 			{
-				item7.Color = isSelected ? Shape3D.defaultColor : color;
+				item7.Color(isSelected ? Shape3D.defaultColor : color);
 			}
 		}
 

@@ -210,33 +210,33 @@ namespace Geometry
 
             // Drawable kinds go to PendingItems and text goes to Items. Any other kind is added to
             // neither list but is still added to ip and subscribed.
-            ShapeKind kind = e.Target.Layout();
+            ShapeKind kind = e.Target().Layout();
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
-                PendingItems.Add(e.Target);
+                PendingItems.Add(e.Target());
             }
             if (kind == ShapeKind.Text)
             {
-                Items.Add(e.Target);
+                Items.Add(e.Target());
             }
 
             // When ir is above 1, the new shape's box is merged into Bounds. Otherwise Bounds is
             // replaced outright, so a stale or empty box is never unioned with the first shape.
             if (ir > 1)
             {
-                GeometryBuffer2.UnionRect(ref Bounds, e.Target.Bounds2, 376, 345);
+                GeometryBuffer2.UnionRect(ref Bounds, e.Target().Bounds2, 376, 345);
             }
             else
             {
-                Bounds = e.Target.Bounds2();
+                Bounds = e.Target().Bounds2();
             }
 
             ip.Add(e.Target);
-            e.Target.AddChanged(new EventHandler(this.OnNodeChanged));
-            e.Target.AddRendered(new EventHandler(this.OnChildChanged));
+            e.Target().AddChanged(new EventHandler(this.OnNodeChanged));
+            e.Target().AddRendered(new EventHandler(this.OnChildChanged));
 
-            this.ReleaseNode(e.Target);
+            this.ReleaseNode(e.Target());
             this.ႥႤ(EventArgs.Empty);
         }
         /// <summary>
@@ -263,23 +263,23 @@ namespace Geometry
         protected override void OnChildDetached(object sender, EntityEventArgs e)
         {
             base.OnChildDetached(sender, e);
-            ShapeKind kind = e.Target.Layout();
+            ShapeKind kind = e.Target().Layout();
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
-                if (PendingItems.Contains(e.Target))
-                    PendingItems.Remove(e.Target);
+                if (PendingItems.Contains(e.Target()))
+                    PendingItems.Remove(e.Target());
             }
             if (kind == ShapeKind.Text)
             {
-                if (Items.Contains(e.Target))
-                    Items.Remove(e.Target);
+                if (Items.Contains(e.Target()))
+                    Items.Remove(e.Target());
             }
 
             // A new EventHandler for the same instance and method compares equal to the one added
             // on attach, so these removals match the earlier subscriptions.
-            e.Target.RemoveChanged(new EventHandler(this.OnNodeChanged));
-            e.Target.RemoveRendered(new EventHandler(this.OnChildChanged));
+            e.Target().RemoveChanged(new EventHandler(this.OnNodeChanged));
+            e.Target().RemoveRendered(new EventHandler(this.OnChildChanged));
 
             this.ႥႤ(EventArgs.Empty);
         }

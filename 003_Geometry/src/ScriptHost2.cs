@@ -4,7 +4,7 @@ using TORVITRO.Script;
 
 namespace Geometry
 {
-    public class ScriptHost2 : BaseRecordSource, IOptionDescriber, IScriptLoader, IScriptEvents
+    public partial class ScriptHost2 : BaseRecordSource, IOptionDescriber, IScriptLoader, IScriptEvents
     {
         string filePath;
         string moduleName;
@@ -680,5 +680,16 @@ namespace Geometry
                 ReportError(e);
             }
         }
+
+        bool IFontProvider.SetValue(int index, object value) { return this.EvaluatePair(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetStringList(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetStringItem(index); }
+        bool IFontProvider.IsModified() { return this.SupportsReload(); }
+        string IScriptLoader.GetHeaderText() { return this.RefreshDescription(); }
+        string IScriptEvents.ScriptPath() { return this.FilePath; }
+        int[] IFontProvider.GetIndexList() { return this.ConvertToIntArray(); }
+        int[] IFontProvider.FormatHelper() { return this.EmptyIntArray(); }
+        bool IOptionDescriber.IsActive(int index) { return this.EvaluateFlag(index); }
+        bool IOptionDescriber.IsBusy(int index) { return this.EvaluateCondition(index); }
     }
 }

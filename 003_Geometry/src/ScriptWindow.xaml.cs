@@ -181,13 +181,13 @@ namespace Geometry
         private void CreateTreeItem(object sender, EntityEventArgs args)
         {
             TreeViewItem item = new TreeViewItem();
-            item.Tag = args.Target;
+            item.Tag = args.Target();
             string iconKey;
             double iconWidth = 10d;
             double iconHeight = 10.5;
             // Shapes not listed below use the default 10 by 10.5 icon size. Line, arc and circle
             // icons shrink to 5 by 7.5, and the operation kinds grow to 11.5 high.
-            switch (args.Target.GetKind())
+            switch (args.Target().GetKind())
             {
                 case ShapeKind.Line:
                     iconKey = StringDecoder.DecodeString5(1122166386);
@@ -250,26 +250,26 @@ namespace Geometry
             }
             // The tree's top-level rows are assumed to be in the same order as the document's
             // groups, so the group index doubles as the row index.
-            TreeViewItem parentItem = (TreeViewItem)treeHost.Tree.Items[activeDocument.GetGroups().IndexOf(args.Placement)];
+            TreeViewItem parentItem = (TreeViewItem)treeHost.Tree.Items[activeDocument.GetGroups().IndexOf(args.Placement())];
             // A row is only added while the parent holds fewer than busyDepth children. The shape
             // is still selected below even when no row is added.
             if (parentItem.Items.Count < busyDepth)
             {
                 Button icon = (Button)treeHost.Resources[iconKey];
-                item.Header = BuildLabelRow(args.Target.GetName(), icon, iconWidth, iconHeight);
+                item.Header = BuildLabelRow(args.Target().GetName(), icon, iconWidth, iconHeight);
                 parentItem.Items.Add(item);
             }
             // Outside an editor session, a newly added shape becomes the only selected item.
             if (!EditorSession)
             {
                 activeDocument.ClearSelection();
-                activeDocument.Select(args.Target);
+                activeDocument.Select(args.Target());
             }
         }
 
         private void RemoveNode(object sender, EntityEventArgs args)
         {
-            int groupIndex = activeDocument.GetGroups().IndexOf(args.Placement);
+            int groupIndex = activeDocument.GetGroups().IndexOf(args.Placement());
             // This stops when the group is unknown (index -1) or has no row yet, so the tree is
             // never indexed out of range.
             if (groupIndex < 0 || groupIndex >= treeHost.Tree.Items.Count)
@@ -280,7 +280,7 @@ namespace Geometry
             int found = -1;
             for (int i = 0; i < parentItem.Items.Count; i++)
             {
-                if (((TreeViewItem)parentItem.Items[i]).Tag == (object)args.Target)
+                if (((TreeViewItem)parentItem.Items[i]).Tag == (object)args.Target())
                 {
                     found = i;
                     break;

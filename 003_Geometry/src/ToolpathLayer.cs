@@ -590,10 +590,10 @@ namespace Geometry
     /// </summary>
     private void OnGroupModified(object sender, EntityEventArgs e)
     {
-      if (shapes.Contains(e.Target))
+      if (shapes.Contains(e.Target()))
       {
-        e.Target.RemoveChanged(new EventHandler(OnShapeChanged));
-        shapes.Remove(e.Target);
+        e.Target().RemoveChanged(new EventHandler(OnShapeChanged));
+        shapes.Remove(e.Target());
       }
 
       if (shapes.Count == 0)
@@ -612,7 +612,7 @@ namespace Geometry
 
     private void OnGroupResized(object sender, EntityEventArgs e)
     {
-      foreach (Shape2 shape in e.Entities)
+      foreach (Shape2 shape in e.Entities())
       {
         if (shapes.Contains(shape))
         {
