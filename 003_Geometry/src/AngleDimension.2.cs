@@ -439,7 +439,7 @@ namespace Geometry
 		/// </summary>
 		private void OnTargetsResized(object sender, EntityEventArgs e)
 		{
-			using (List<Shape2>.Enumerator enumerator = e.Entities.GetEnumerator())
+			using (List<Shape2>.Enumerator enumerator = e.Entities().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -461,7 +461,7 @@ namespace Geometry
 		/// </summary>
 		private void OnTargetModified(object sender, EntityEventArgs e)
 		{
-			if (e.Target == this.firstShape || e.Target == this.secondShape)
+			if (e.Target() == this.firstShape || e.Target() == this.secondShape)
 			{
 				this.UnsubscribeAll();
 				if (base.Renderer() != null)
@@ -475,7 +475,7 @@ namespace Geometry
 		{
 			// Handlers are registered per group, so moves of other shapes in the same group arrive
 			// here and are ignored.
-			if (e.Target != this.firstShape && e.Target != this.secondShape)
+			if (e.Target() != this.firstShape && e.Target() != this.secondShape)
 			{
 				return;
 			}

@@ -279,7 +279,7 @@ namespace Geometry
 
         void OnSegmentResized(object sender, EntityEventArgs args)
         {
-            foreach (Shape2 entity in args.Entities)
+            foreach (Shape2 entity in args.Entities())
             {
                 // Resizing either tracked segment detaches all handlers and removes the dimension
                 // from its renderer. Other entities in the event are ignored.
@@ -295,8 +295,8 @@ namespace Geometry
         {
             // Any other modification of a tracked segment also detaches the handlers and removes
             // the dimension.
-            if (args.Target != startSegment &&
-                args.Target != endSegment) return;
+            if (args.Target() != startSegment &&
+                args.Target() != endSegment) return;
             Unsubscribe();
             if (Renderer() != null)
                 Renderer().RemoveElement(this);
@@ -304,8 +304,8 @@ namespace Geometry
 
         void OnSegmentMoved(object sender, EntityEventArgs args)
         {
-            if (args.Target != startSegment &&
-                args.Target != endSegment) return;
+            if (args.Target() != startSegment &&
+                args.Target() != endSegment) return;
 
             if (startSegment != null && endSegment != null)
             {
@@ -617,9 +617,9 @@ namespace Geometry
 
             // The text renderer is built for a pixel size of textHeight times ScaleFactor. It is
             // rebuilt whenever the zoom changes, a font setting has changed, or none exists yet.
-            if (ScaleFactor != Context.Device().Camera().Zoom || fontChanged || textRenderer == null)
+            if (ScaleFactor != Context.Device().Camera().Zoom() || fontChanged || textRenderer == null)
             {
-                ScaleFactor = Context.Device().Camera().Zoom;
+                ScaleFactor = Context.Device().Camera().Zoom();
                 if (textRenderer != null)
                     Context.Device().ReleaseTextRenderer(textRenderer);
                 if (useDefaultFont)

@@ -815,7 +815,7 @@ namespace Geometry
      points[index] = StringExtensions.TransformPoint(points[index], matrix, 740, 729);
      index++;
     }
-    start = PointMath.PolarPoint(Points.First());
+    start = Points.First();
     end = PointMath.PolarPoint(Points.First(), OpacityValue, sizeY / 2d);
     start = StringExtensions.TransformPoint(start, matrix, 966, 1019);
     end = StringExtensions.TransformPoint(end, matrix, 164, 153);

@@ -554,7 +554,7 @@ namespace Geometry
                 return;
             }
 
-            LineRenderer2 renderer = ((Catalog as LayoutState).GetView() as CanvasController).GetLabelLayer();
+            LineRenderer2 renderer = (Catalog as LayoutState).GetController().GetLabelLayer();
             renderer.ClearAll();
             renderer.IsEnabled = FontFactory.Api.GetBool(StringDecoder.Decode(1825513507), true);
 
@@ -658,7 +658,7 @@ namespace Geometry
             OnLayoutChanged();
         }
 
-        public void Refresh()
+        public new void Refresh()
         {
             RequestFullRefresh();
         }

@@ -77,7 +77,7 @@ namespace Geometry
                 visual.UpdateLayout();
             }
 
-            commander.Update();
+            commander.SelectNext();
 
             if (connectorTarget != null)
                 connectorTarget.Release();

@@ -67,14 +67,14 @@ namespace Geometry
         /// </summary>
         private void OnShapeRemoved(object sender, EntityEventArgs e)
         {
-            if (!this.segments2.Contains(e.Target))
+            if (!this.segments2.Contains(e.Target()))
             {
                 return;
             }
             // Unsubscribe before removing so a later change to the detached shape no longer
             // triggers Rebuild.
-            e.Target.RemoveChanged(new System.EventHandler(this.OnNodeChanged));
-            this.segments2.Remove(e.Target);
+            e.Target().RemoveChanged(new System.EventHandler(this.OnNodeChanged));
+            this.segments2.Remove(e.Target());
             // The extents are collected from scratch, so edges belonging only to the removed shape
             // do not keep the bounds enlarged.
             this.baseEdges.Clear();
@@ -91,9 +91,9 @@ namespace Geometry
 
         private void OnShapeUpdated(object sender, EntityEventArgs e)
         {
-            if (e.Target != null)
+            if (e.Target() != null)
             {
-                if (!this.segments2.Contains(e.Target))
+                if (!this.segments2.Contains(e.Target()))
                 {
                     return;
                 }
@@ -107,10 +107,10 @@ namespace Geometry
         /// </summary>
         private void OnShapesReset(object sender, EntityEventArgs e)
         {
-            if (e.Entities != null)
+            if (e.Entities() != null)
             {
                 bool flag = false;
-                foreach (Shape2 current in e.Entities)
+                foreach (Shape2 current in e.Entities())
                 {
                     if (this.segments2.Contains(current))
                     {

@@ -278,7 +278,7 @@ namespace Geometry
                         for (int i = 0; i < count; i++)
                         {
                             int id = reader.ReadInt32();
-                            this.AddUniqueItem(this.Stroke.GetViewport().GetScene().GetShapes().FindById(id));
+                            this.AddUniqueItem(this.Stroke.GetViewport().GetScene().GetGroups().FindElementByKey(id));
                         }
                         this.AttachNodes();
                         return;

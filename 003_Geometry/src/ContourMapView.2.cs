@@ -51,15 +51,15 @@ namespace Geometry {
         }
 
         private void HandleSegmentRemoved(object sender, EntityEventArgs e) {
-            if (!this.Layers.Contains(e.Target)) {
+            if (!this.Layers.Contains(e.Target())) {
                 return;
             }
 
-            e.Target.RemoveChanged(this.HandleRefresh);
+            e.Target().RemoveChanged(this.HandleRefresh);
 
             // After removal, Shapes is rebuilt from the remaining layers, because edges from the
             // removed one cannot be picked out of the merged list.
-            this.Layers.Remove(e.Target);
+            this.Layers.Remove(e.Target());
             this.Shapes.Clear();
             foreach (Shape2 segment in this.Layers) {
                 this.SetBoundedItems(segment.GetEdges());
@@ -74,20 +74,20 @@ namespace Geometry {
         }
 
         private void HandleSegmentChanged(object sender, EntityEventArgs e) {
-            if (e.Target != null) {
+            if (e.Target() != null) {
                 // A move of a tracked layer removes this element rather than rebuilding it.
-                if (this.Layers.Contains(e.Target)) {
+                if (this.Layers.Contains(e.Target())) {
                     base.Stroke2().RemoveElement(this);
                 }
             }
         }
 
         private void HandleItemsChanged(object sender, EntityEventArgs e) {
-            if (e.Entities != null) {
+            if (e.Entities() != null) {
                 var removed = false;
                 // Every matching entity is removed first, and the rebuild runs once afterwards,
                 // only if something was removed.
-                foreach (var entity in e.Entities) {
+                foreach (var entity in e.Entities()) {
                     if (this.Layers.Contains(entity)) {
                         this.Layers.Remove(entity);
                         removed = true;

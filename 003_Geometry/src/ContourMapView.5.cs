@@ -237,7 +237,7 @@ namespace Geometry
                     for (int k = 0; k < shapeCount; k++)
                     {
                         var shapeId = reader.ReadInt32();
-                        this.AddChild(Stroke.GetHost().GetDocument().GetShapes().FindById(shapeId));
+                        this.AddChild(Stroke.GetHost().GetDocument().GetGroups().FindElementByKey(shapeId));
                     }
 
                     // Segments are gathered only after every referenced shape has been added as a

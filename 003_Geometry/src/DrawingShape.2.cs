@@ -112,12 +112,12 @@ namespace Geometry
         private void OnGroupModified(object sender, EntityEventArgs e)
         {
             // Events for parts this shape does not hold are ignored.
-            if (!this.Sections.Contains(e.Target))
+            if (!this.Sections.Contains(e.Target()))
             {
                 return;
             }
-            e.Target.RemoveChanged(new EventHandler(OnPartChanged));
-            this.Sections.Remove(e.Target);
+            e.Target().RemoveChanged(new EventHandler(OnPartChanged));
+            this.Sections.Remove(e.Target());
             // The outline is rebuilt from the remaining sections, not edited, so batches of the
             // removed part vanish while shared batches survive.
             Outline2.Clear();
@@ -135,11 +135,11 @@ namespace Geometry
 
         private void OnGroupMoved(object sender, EntityEventArgs e)
         {
-            if (e.Target == null)
+            if (e.Target() == null)
             {
                 return;
             }
-            if (!this.Sections.Contains(e.Target))
+            if (!this.Sections.Contains(e.Target()))
             {
                 return;
             }
@@ -148,14 +148,14 @@ namespace Geometry
 
         private void OnGroupResized(object sender, EntityEventArgs e)
         {
-            if (e.Entities == null)
+            if (e.Entities() == null)
             {
                 return;
             }
             // Several entities can arrive in one event; the outline is rebuilt once after all
             // matching sections are removed, and not at all if none matched.
             bool removed = false;
-            foreach (Shape2 part in e.Entities)
+            foreach (Shape2 part in e.Entities())
             {
                 if (this.Sections.Contains(part))
                 {

@@ -92,10 +92,10 @@ namespace Geometry
                 int rows = br.ReadInt32();
                 for (int i = 0; i < rows; i++)
                 {
-                    this.IsVisible2(Stroke.ႼႥ().ႭႳ().ႨႨ().ႠႣ(br.ReadInt32()));
+                    this.AddPart(Stroke.ႼႥ().ႭႳ().ႨႨ().ႠႣ(br.ReadInt32()));
                 }
                 // Runs once, after every row has been applied.
-                this.Title();
+                this.AttachPartHandlers();
             }
         }
 

@@ -687,7 +687,7 @@ namespace Geometry
                     string[] names = new string[ItemList.Instance.Count + 2];
                     for (int i = 0; i < (names.Length - 2); i++)
                     {
-                        names[i + 2] = ItemList.Instance[i].Output();
+                        names[i + 2] = ItemList.Instance[i].Output;
                     }
                     names[1] = StringDecoder.DecodeString2(673209530);
                     // Starts at the label slot, the same position that TrySetProperty and
@@ -702,7 +702,7 @@ namespace Geometry
                     {
                         if (this.tags == null)
                         {
-                            this.tags = new object[ItemList.Instance.FindByName(this.label).Arguments().Length];
+                            this.tags = new object[ItemList.Instance.FindByName(this.label).Arguments.Length];
                             for (int i = 0; i < this.tags.Length; i++)
                             {
                                 this.tags[i] = StringDecoder.DecodeString2(673209530);
@@ -719,7 +719,7 @@ namespace Geometry
                     {
                         if (this.aliases == null)
                         {
-                            this.aliases = new object[ItemList.Instance.FindByName(this.comment).Arguments().Length];
+                            this.aliases = new object[ItemList.Instance.FindByName(this.comment).Arguments.Length];
                             for (int i = 0; i < this.aliases.Length; i++)
                             {
                                 this.aliases[i] = StringDecoder.ResolveString2(2082973737);
@@ -806,17 +806,17 @@ namespace Geometry
                     names[position++] = StringDecoder.DecryptString(65597374);
                     if (ItemList.Instance.FindByName(this.label) != null)
                     {
-                        for (int i = 0; i < ItemList.Instance.FindByName(this.label).Arguments().Length; i++)
+                        for (int i = 0; i < ItemList.Instance.FindByName(this.label).Arguments.Length; i++)
                         {
-                            names[position++] = ItemList.Instance.FindByName(this.label).Arguments()[i];
+                            names[position++] = ItemList.Instance.FindByName(this.label).Arguments[i];
                         }
                     }
                     names[position++] = StringDecoder.ResolveString(1296866934);
                     if (ItemList.Instance.FindByName(this.comment) != null)
                     {
-                        for (int i = 0; i < ItemList.Instance.FindByName(this.comment).Arguments().Length; i++)
+                        for (int i = 0; i < ItemList.Instance.FindByName(this.comment).Arguments.Length; i++)
                         {
-                            names[position++] = ItemList.Instance.FindByName(this.comment).Arguments()[i];
+                            names[position++] = ItemList.Instance.FindByName(this.comment).Arguments[i];
                         }
                     }
                     return names[index];
@@ -842,11 +842,11 @@ namespace Geometry
             int count = 2;
             if (ItemList.Instance.FindByName(this.label) != null)
             {
-                count += ItemList.Instance.FindByName(this.label).Arguments().Length;
+                count += ItemList.Instance.FindByName(this.label).Arguments.Length;
             }
             if (ItemList.Instance.FindByName(this.comment) != null)
             {
-                count += ItemList.Instance.FindByName(this.comment).Arguments().Length;
+                count += ItemList.Instance.FindByName(this.comment).Arguments.Length;
             }
             return count;
         }
@@ -1076,7 +1076,7 @@ namespace Geometry
                         this.label = (string) CurveGeometry.GetArrayValue((Array) value, 0, 764, 699);
                         if (ItemList.Instance.FindByName(this.label) != null)
                         {
-                            this.tags = new object[ItemList.Instance.FindByName(this.label).Arguments().Length];
+                            this.tags = new object[ItemList.Instance.FindByName(this.label).Arguments.Length];
                             for (int i = 0; i < this.tags.Length; i++)
                             {
                                 this.tags[i] = "";
@@ -1093,7 +1093,7 @@ namespace Geometry
                         this.comment = (string) CurveGeometry.GetArrayValue((Array) value, 0, 372, 307);
                         if (ItemList.Instance.FindByName(this.comment) != null)
                         {
-                            this.aliases = new object[ItemList.Instance.FindByName(this.comment).Arguments().Length];
+                            this.aliases = new object[ItemList.Instance.FindByName(this.comment).Arguments.Length];
                             for (int i = 0; i < this.aliases.Length; i++)
                             {
                                 this.aliases[i] = "";
@@ -1753,10 +1753,10 @@ namespace Geometry
                         // Other operations enter at the start of their first sliced path and exit
                         // at the end of their last one, so "next" can lie far from "nearest".
                         List<SegmentPath> paths = element.Slice(0.0, -1.0, 0.0, 0.0);
-                        if ((paths.Count > 0) && (paths[0].Count > 0) && (PointMath.Distance(current, paths[0].GetFirst().StartPoint()) < PointMath.Distance(current, nearest)))
+                        if ((paths.Count > 0) && (paths[0].Count > 0) && (PointMath.Distance(current, paths[0].GetFirst().StartPoint) < PointMath.Distance(current, nearest)))
                         {
-                            nearest = paths[0].GetFirst().StartPoint();
-                            next = paths[paths.Count - 1].GetLast().EndPoint();
+                            nearest = paths[0].GetFirst().StartPoint;
+                            next = paths[paths.Count - 1].GetLast().EndPoint;
                             nearestIndex = i;
                         }
                     }

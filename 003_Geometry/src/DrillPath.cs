@@ -325,7 +325,7 @@ namespace Geometry
     /// </summary>
     private void OnEntitiesRemoved(object sender, EntityEventArgs args)
     {
-      foreach (Shape2 shape in args.Entities)
+      foreach (Shape2 shape in args.Entities())
       {
         if (shape == this.target)
         {
@@ -338,7 +338,7 @@ namespace Geometry
 
     private void OnShapeDeleted(object sender, EntityEventArgs args)
     {
-      if (args.Target == this.target)
+      if (args.Target() == this.target)
       {
         this.AttachShape(null);
 
@@ -352,7 +352,7 @@ namespace Geometry
     /// </summary>
     private void OnShapeChanged(object sender, EntityEventArgs args)
     {
-      if (args.Target == this.target)
+      if (args.Target() == this.target)
       {
         if (!this.IsLoading)
         {
@@ -1887,7 +1887,7 @@ namespace Geometry
                 var shapeId = SmoothingFilter.ReadInt(reader, 262, 356);
                 // Binds to the shape by its saved id. The result depends on FindById when that id
                 // is not present.
-                this.AttachShape(this.Stroke.Manager().GetCatalog().GetShapes().FindById(shapeId));
+                this.AttachShape(this.Stroke.Manager().GetCatalog().GetGroups().FindElementByKey(shapeId));
                 break;
               }
             case 12:

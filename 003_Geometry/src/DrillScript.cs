@@ -186,14 +186,14 @@ namespace Geometry
 				while (i < current.Count)
 				{
 					Shape2 shape = current[i];
-					if (shape.ZIndex() == e.Target.ZIndex())
+					if (shape.ZIndex() == e.Target().ZIndex())
 					{
 						// The loop breaks right after removing, so the index is never used against
 						// the shortened list.
 						current.Remove(shape);
-						if (this.handles.Contains(e.Target))
+						if (this.handles.Contains(e.Target()))
 						{
-							this.handles.Remove(e.Target);
+							this.handles.Remove(e.Target());
 							if (current.Count > 0)
 							{
 								this.handles.Add(current[0]);
@@ -231,7 +231,7 @@ namespace Geometry
 			{
 				foreach (Shape2 current2 in current)
 				{
-					if (current2.ZIndex() == e.Target.ZIndex())
+					if (current2.ZIndex() == e.Target().ZIndex())
 					{
 						this.NeedsRefresh = FontFactory.Api.GetBool(StringDecoder.ResolveString2(2082973779), true);
 						if (this.Stroke != null)
@@ -257,7 +257,7 @@ namespace Geometry
 		{
 			foreach (System.Collections.Generic.List<Shape2> current in this.chains)
 			{
-				using (List<Shape2>.Enumerator enumerator2 = e.Entities.GetEnumerator())
+				using (List<Shape2>.Enumerator enumerator2 = e.Entities().GetEnumerator())
 				{
 					while (enumerator2.MoveNext())
 					{

@@ -162,10 +162,10 @@ namespace Geometry
 		public Rect3D GetBounds3D()
 		{
 			if (Count > 0) {
-				Rect3D bounds = First.Value.Bounds3D2;
+				Rect3D bounds = First.Value.Bounds3D2();
 				LinkedListNode<Shape2> node = First.Next;
 				while (node != null) {
-					bounds.Union(node.Value.Bounds3D2);
+					bounds.Union(node.Value.Bounds3D2());
 					node = node.Next;
 				}
 				return bounds;
@@ -248,7 +248,7 @@ namespace Geometry
 		{
 			// The device is invalidated before handlers run, so they observe a pending repaint.
 			if (GetOwnerTransform() != null)
-				GetOwnerTransform().Device.Invalidate();
+				GetOwnerTransform().Device().Invalidate();
 			if (geometryChanged != null)
 				geometryChanged(this, e);
 		}
@@ -475,8 +475,8 @@ namespace Geometry
 				// Batches the per-element color changes into one update before the single redraw.
 				layer.BeginUpdate();
 				foreach (Shape2 figure in this) {
-					if (figure.IsReady) {
-						figure.Color = value;
+					if (figure.IsReady()) {
+						figure.Color(value);
 					}
 				}
 				layer.EndUpdate();
@@ -513,10 +513,10 @@ namespace Geometry
 		public Rect GetBoundingRect()
 		{
 			if (Count > 0) {
-				Rect bounds = First.Value.Bounds2;
+				Rect bounds = First.Value.Bounds2();
 				LinkedListNode<Shape2> node = First.Next;
 				while (node != null) {
-					bounds.Union(node.Value.Bounds2);
+					bounds.Union(node.Value.Bounds2());
 					node = node.Next;
 				}
 				return bounds;
@@ -535,7 +535,7 @@ namespace Geometry
 			AddLast(figure);
 			// Arc arrows always get scale 1, width 0.35 and their own section, independent of the
 			// group settings.
-			if (figure.Layout == ShapeKind.ArcArrow) {
+			if (figure.Layout() == ShapeKind.ArcArrow) {
 				figure.SetScale(1d, 0.35);
 				figure.Interpolation(SectionList.Instance.BuildSections(StringDecoder.ResolveString(1296867155)));
 			} else {
@@ -700,10 +700,10 @@ namespace Geometry
 		public void RecalculateIndices()
 		{
 			foreach (Shape2 figure in this) {
-				if (figure.ParentZIndex >= 0) {
+				if (figure.ParentZIndex() >= 0) {
 					figure.Parent(FindElementById(figure.ParentZIndex(), true));
 				}
-				if (figure.SiblingZIndex >= 0) {
+				if (figure.SiblingZIndex() >= 0) {
 					figure.Sibling(FindElementById(figure.SiblingZIndex(), true));
 				}
 			}

@@ -25,6 +25,11 @@ namespace Geometry
 			return Context;
 		}
 
+		public D3DViewportBase Root ()
+		{
+			return Context;
+		}
+
 		public BufferSlot CreateSlot (List<Point3D> points, Color color)
 		{
 			return CreateColoredSegment (points, color);

@@ -189,11 +189,11 @@ namespace Geometry {
 				for (var i = 0; i < group.Count; i++)
 				{
 					shape = group[i];
-					if(shape.ZIndex() != e.Target.ZIndex()) continue;
+					if(shape.ZIndex() != e.Target().ZIndex()) continue;
 
 					group.Remove(shape);
-					if(this.edges.Contains(e.Target)) {
-						this.edges.Remove(e.Target);
+					if(this.edges.Contains(e.Target())) {
+						this.edges.Remove(e.Target());
 
 						if(group.Count > 0)
 							this.edges.Add(group[0]);
@@ -223,7 +223,7 @@ namespace Geometry {
 				for (var i = 0; i < group.Count; i++)
 				{
 					shape = group[i];
-					if(shape.ZIndex() != e.Target.ZIndex()) continue;
+					if(shape.ZIndex() != e.Target().ZIndex()) continue;
 					this.NeedsRefresh = FontFactory.Api.GetBool(StringDecoder.DecodeString3(1419167276), true);
 					if(this.Stroke != null) this.Stroke.MarkChanged(this);
 					break;
@@ -237,7 +237,7 @@ namespace Geometry {
 		private void OnShapesRemoved(object sender, EntityEventArgs e) {
 			foreach(var group in edgeGroups) {
 				Shape2 match = null;
-				foreach(Shape2 shape in e.Entities) {
+				foreach(Shape2 shape in e.Entities()) {
 					match = this.FindMatch(shape, group);
 					if(match == null) continue;
 

@@ -287,6 +287,22 @@ namespace Geometry
                 Save(writer);
             }
 
+            public void Read(BinaryReader reader, DrillDocument document)
+            {
+                Load(reader, document);
+            }
+
+            public void Write(BinaryWriter writer)
+            {
+                Save(writer);
+            }
+
+            /// <summary>The shape saved under this id (its ZIndex), or null.</summary>
+            public Shape2 ႠႣ(int id)
+            {
+                return FindElementByKey(id);
+            }
+
             /// <summary>Refreshes each group, so their bounds are current (see ResetLayout).</summary>
             public void UpdateBounds()
             {

@@ -302,7 +302,7 @@ namespace Geometry
 
 		private void OnRefreshClick(object sender, RoutedEventArgs e)
 		{
-			DocumentTab.ShowLayer(ProjectTree.GetActiveLayer());
+			DocumentTab.AddDrillHole(ProjectTree.GetActiveLayer());
 		}
 
 		private void OnPrintAllClick(object sender, RoutedEventArgs e)

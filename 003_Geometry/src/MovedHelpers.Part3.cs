@@ -38,6 +38,11 @@ namespace Geometry
 		{
 			return request.ServicePoint;
 		}
+
+		internal static new ICSharpCode.AvalonEdit.Highlighting.HighlightingManager GetNamedColor(int key1, int key2)
+		{
+			return ICSharpCode.AvalonEdit.Highlighting.HighlightingManager.Instance;
+		}
 	}
 
 	public partial class XmlPostClient

@@ -6,7 +6,7 @@ namespace Geometry
 /// <summary>
 /// 図面クラス
 /// </summary>
-public class PageManager
+public partial class PageManager
 {
 
     #region フィールド

@@ -55,7 +55,7 @@ namespace Geometry
         {
             foreach (ScriptCommand command in this)
             {
-                if (command.Output() == name)
+                if (command.Output == name)
                 {
                     return command;
                 }
@@ -70,7 +70,7 @@ namespace Geometry
         {
             foreach (ScriptCommand command in this)
             {
-                if (command.Name() == name)
+                if (command.Name == name)
                 {
                     return command;
                 }
@@ -81,53 +81,53 @@ namespace Geometry
         private void AddDefaults()
         {
             ScriptCommand first = new ScriptCommand();
-            first.Name(StringDecoder.ResolveString2(2082973796));
-            first.Expression(StringDecoder.DecodeString5(1122166591));
+            first.Name = StringDecoder.ResolveString2(2082973796);
+            first.Expression = StringDecoder.DecodeString5(1122166591);
             Add(first);
 
             ScriptCommand second = new ScriptCommand();
-            second.Name(StringDecoder.DecodeString4(877434090));
-            second.Expression(StringDecoder.Decode(1825513534));
+            second.Name = StringDecoder.DecodeString4(877434090);
+            second.Expression = StringDecoder.Decode(1825513534);
             Add(second);
 
             ScriptCommand third = new ScriptCommand();
-            third.Name(StringDecoder.ResolveString2(2082973787));
-            third.Expression(StringDecoder.DecodeString5(1122166584));
+            third.Name = StringDecoder.ResolveString2(2082973787);
+            third.Expression = StringDecoder.DecodeString5(1122166584);
             Add(third);
 
             ScriptCommand fourth = new ScriptCommand();
-            fourth.Name(StringDecoder.DecodeString4(877434089));
-            fourth.Expression(StringDecoder.Decode(1825513533));
+            fourth.Name = StringDecoder.DecodeString4(877434089);
+            fourth.Expression = StringDecoder.Decode(1825513533);
             Add(fourth);
 
             ScriptCommand fifth = new ScriptCommand();
-            fifth.Name(StringDecoder.ResolveString(1296866957));
-            fifth.Expression(StringDecoder.DecodeString(1266591414));
+            fifth.Name = StringDecoder.ResolveString(1296866957);
+            fifth.Expression = StringDecoder.DecodeString(1266591414);
             Add(fifth);
 
             ScriptCommand sixth = new ScriptCommand();
-            sixth.Name(StringDecoder.DecodeString5(1122166585));
-            sixth.Expression(StringDecoder.ResolveString3(1195819550));
+            sixth.Name = StringDecoder.DecodeString5(1122166585);
+            sixth.Expression = StringDecoder.ResolveString3(1195819550);
             Add(sixth);
 
             ScriptCommand seventh = new ScriptCommand();
-            seventh.Name(StringDecoder.ResolveString2(2082973786));
-            seventh.Expression(StringDecoder.ResolveString(1296866956));
+            seventh.Name = StringDecoder.ResolveString2(2082973786);
+            seventh.Expression = StringDecoder.ResolveString(1296866956);
             Add(seventh);
 
             ScriptCommand eighth = new ScriptCommand();
-            eighth.Name(StringDecoder.DecodeString2(673209567));
-            eighth.Expression(StringDecoder.DecodeString5(1122166586));
+            eighth.Name = StringDecoder.DecodeString2(673209567);
+            eighth.Expression = StringDecoder.DecodeString5(1122166586);
             Add(eighth);
 
             ScriptCommand ninth = new ScriptCommand();
-            ninth.Name(StringDecoder.DecryptString(65597256));
-            ninth.Expression(StringDecoder.ResolveString2(2082973785));
+            ninth.Name = StringDecoder.DecryptString(65597256);
+            ninth.Expression = StringDecoder.ResolveString2(2082973785);
             Add(ninth);
 
             ScriptCommand tenth = new ScriptCommand();
-            tenth.Name(StringDecoder.DecodeString3(1419167256));
-            tenth.Expression(StringDecoder.DecodeString2(673209566));
+            tenth.Name = StringDecoder.DecodeString3(1419167256);
+            tenth.Expression = StringDecoder.DecodeString2(673209566);
             Add(tenth);
         }
 

@@ -196,16 +196,16 @@ namespace Geometry
 		{
 			foreach (List<Shape2> chain in chains)
 			{
-				if (!chain.Contains(e.Target))
+				if (!chain.Contains(e.Target()))
 				{
 					continue;
 				}
-				chain.Remove(e.Target);
+				chain.Remove(e.Target());
 				// A removed handle is replaced by the first remaining shape of its chain, so the
 				// chain still has a handle and is rebuilt on the next chain split.
-				if (this.handles.Contains(e.Target))
+				if (this.handles.Contains(e.Target()))
 				{
-					this.handles.Remove(e.Target);
+					this.handles.Remove(e.Target());
 					if (chain.Count > 0)
 					{
 						this.handles.Add(chain[0]);
@@ -237,7 +237,7 @@ namespace Geometry
 				foreach (Shape2 shape in chain)
 				{
 					// Shapes are matched by ZIndex, not by reference.
-					if (shape.ZIndex() != e.Target.ZIndex())
+					if (shape.ZIndex() != e.Target().ZIndex())
 					{
 						continue;
 					}
@@ -256,7 +256,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> chain in chains)
 			{
-				foreach (Shape2 entity in e.Entities)
+				foreach (Shape2 entity in e.Entities())
 				{
 					Shape2 match = this.FindMatch(entity, chain);
 					if (match == null)
@@ -937,7 +937,7 @@ namespace Geometry
 				for (int i = 0; i < count; i++)
 				{
 					int id = reader.ReadInt32();
-					this.AddPoint(Stroke.GetManager().GetCatalog().GetShapes().FindById(id));
+					this.AddPoint(Stroke.GetManager().GetCatalog().GetGroups().FindElementByKey(id));
 				}
 			}
 			// Files older than 2006 always load as filled. This check runs after every record, so

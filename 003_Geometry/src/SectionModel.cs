@@ -261,17 +261,17 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				if (!item.Contains(e.Target))
+				if (!item.Contains(e.Target()))
 				{
 					continue;
 				}
 				// The changed shape leaves its chain. If it was a selected handle, the first
 				// remaining shape of that chain takes its place, so the chain is still found on
 				// the next rebuild.
-				item.Remove(e.Target);
-				if (shapes.Contains(e.Target))
+				item.Remove(e.Target());
+				if (shapes.Contains(e.Target()))
 				{
-					shapes.Remove(e.Target);
+					shapes.Remove(e.Target());
 					if (item.Count > 0)
 					{
 						shapes.Add(item[0]);
@@ -305,7 +305,7 @@ namespace Geometry
 				foreach (Shape2 item2 in item)
 				{
 					// Shapes are matched by ZIndex, not by reference.
-					if (item2.ZIndex() != e.Target.ZIndex())
+					if (item2.ZIndex() != e.Target().ZIndex())
 					{
 						continue;
 					}
@@ -323,7 +323,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				foreach (Shape2 item2 in e.Entities)
+				foreach (Shape2 item2 in e.Entities())
 				{
 					Shape2 match = FindMatch(item2, item);
 					if (match == null)
@@ -831,14 +831,14 @@ namespace Geometry
 			else if (name == StringDecoder.Decode(1825513687))
 			{
 				int id = SmoothingFilter.ReadInt(reader, 882, 784);
-				this.AddNode(Stroke.GetManager().GetCatalog().GetShapes().FindById(id));
+				this.AddNode(Stroke.GetManager().GetCatalog().GetGroups().FindElementByKey(id));
 			}
 			else if (name == StringDecoder.DecryptString(65597265))
 			{
 				int count = SmoothingFilter.ReadInt(reader, 678, 708);
 				for (int i = 0; i < count; i++)
 				{
-					this.AddNode(Stroke.GetManager().GetCatalog().GetShapes().FindById(SmoothingFilter.ReadInt(reader, 594, 560)));
+					this.AddNode(Stroke.GetManager().GetCatalog().GetGroups().FindElementByKey(SmoothingFilter.ReadInt(reader, 594, 560)));
 				}
 			}
 			else if (name == StringDecoder.ResolveString2(2082973874))

@@ -242,12 +242,12 @@ namespace Geometry
 						// Members are matched by ZIndex rather than by reference. When a removed
 						// item was a top-level shape and its chain still has members, the chain's
 						// first member takes its place so the chain stays represented.
-						if (item.ZIndex() == args.Target.ZIndex())
+						if (item.ZIndex() == args.Target().ZIndex())
 						{
 							chain.Remove(item);
-							if (shapes.Contains(args.Target))
+							if (shapes.Contains(args.Target()))
 							{
-								shapes.Remove(args.Target);
+								shapes.Remove(args.Target());
 								if (chain.Count > 0)
 								{
 									shapes.Add(chain[0]);
@@ -285,7 +285,7 @@ namespace Geometry
 					List<Shape2> chain = enumerator.Current;
 					foreach (Shape2 item in chain)
 					{
-						if (item.ZIndex() == args.Target.ZIndex())
+						if (item.ZIndex() == args.Target().ZIndex())
 						{
 							isDirty = true;
 							break;
@@ -308,7 +308,7 @@ namespace Geometry
 				while (enumerator.MoveNext())
 				{
 					List<Shape2> chain = enumerator.Current;
-					using (List<Shape2>.Enumerator enumerator2 = args.Entities.GetEnumerator())
+					using (List<Shape2>.Enumerator enumerator2 = args.Entities().GetEnumerator())
 					{
 						while (enumerator2.MoveNext())
 						{

@@ -249,14 +249,14 @@ namespace Geometry
                 for (int i = 0; i < list.Count; i++)
                 {
                     Shape2 shape = list[i];
-                    if (shape.ZIndex() != args.Target.ZIndex())
+                    if (shape.ZIndex() != args.Target().ZIndex())
                     {
                         continue;
                     }
                     list.Remove(shape);
-                    if (this.shapes.Contains(args.Target))
+                    if (this.shapes.Contains(args.Target()))
                     {
-                        this.shapes.Remove(args.Target);
+                        this.shapes.Remove(args.Target());
                         if (list.Count > 0)
                         {
                             this.shapes.Add(list[0]);
@@ -287,7 +287,7 @@ namespace Geometry
             {
                 foreach (Shape2 shape in list)
                 {
-                    if (shape.ZIndex() != args.Target.ZIndex())
+                    if (shape.ZIndex() != args.Target().ZIndex())
                     {
                         continue;
                     }
@@ -311,7 +311,7 @@ namespace Geometry
         {
             foreach (List<Shape2> list in this.shapeGroups)
             {
-                foreach (Shape2 removed in args.Entities)
+                foreach (Shape2 removed in args.Entities())
                 {
                     int index = 0;
                     // A manual index is used because the list is modified inside the loop; break

@@ -201,14 +201,14 @@ namespace Geometry
 				for (int i = 0; i < chain.Count; i++)
 				{
 					Shape2 shape = chain[i];
-					if (shape.ZIndex() != e.Target.ZIndex())
+					if (shape.ZIndex() != e.Target().ZIndex())
 					{
 						continue;
 					}
 					chain.Remove(shape);
-					if (elements.Contains(e.Target))
+					if (elements.Contains(e.Target()))
 					{
-						elements.Remove(e.Target);
+						elements.Remove(e.Target());
 						if (chain.Count > 0)
 						{
 							elements.Add(chain[0]);
@@ -240,7 +240,7 @@ namespace Geometry
 			{
 				foreach (Shape2 shape in chain)
 				{
-					if (shape.ZIndex() == e.Target.ZIndex())
+					if (shape.ZIndex() == e.Target().ZIndex())
 					{
 						refreshPending = true;
 						break;
@@ -263,7 +263,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> chain in chains)
 			{
-				foreach (Shape2 removed in e.Entities)
+				foreach (Shape2 removed in e.Entities())
 				{
 					for (int i = 0; i < chain.Count; i++)
 					{

@@ -290,14 +290,14 @@ namespace Geometry
 				for (int i = 0; i < group.Count; i++)
 				{
 					Shape2 shape = group[i];
-					if (shape.ZIndex() != e.Target.ZIndex())
+					if (shape.ZIndex() != e.Target().ZIndex())
 					{
 						continue;
 					}
 					group.Remove(shape);
-					if (shapes.Contains(e.Target))
+					if (shapes.Contains(e.Target()))
 					{
-						shapes.Remove(e.Target);
+						shapes.Remove(e.Target());
 						if (group.Count > 0)
 						{
 							shapes.Add(group[0]);
@@ -334,7 +334,7 @@ namespace Geometry
 			{
 				foreach (Shape2 shape in group)
 				{
-					if (shape.ZIndex() == e.Target.ZIndex())
+					if (shape.ZIndex() == e.Target().ZIndex())
 					{
 						NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591413), true);
 						if (Stroke != null)
@@ -355,7 +355,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> group in shapeGroups)
 			{
-				foreach (Shape2 entity in e.Entities)
+				foreach (Shape2 entity in e.Entities())
 				{
 					Shape2 match = FindMatch(entity, group);
 					if (match == null)

@@ -504,9 +504,9 @@ public class SplineCurve : Shape2
             return;
         }
 
-        if (ScaleFactor != Context.Device().Camera().Zoom)
+        if (ScaleFactor != Context.Device().Camera().Zoom())
         {
-            ScaleFactor = Context.Device().Camera().Zoom;
+            ScaleFactor = Context.Device().Camera().Zoom();
             foreach (ResizeAdorner item in Annotations)
             {
                 item.Refresh();

@@ -20,5 +20,10 @@ namespace Geometry
         {
             watcher.Created -= handler;
         }
+
+        internal static System.Windows.Media.Color GetNamedColor(int key1, int key2)
+        {
+            return System.Windows.Media.Colors.Magenta;
+        }
     }
 }

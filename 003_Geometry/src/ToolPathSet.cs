@@ -195,7 +195,7 @@ namespace Geometry
 						// Shapes are matched by ZIndex, not by reference, so a renderer that
 						// reports a different instance with the same index still counts as a
 						// member.
-						if (shape.ZIndex() == e.Target.ZIndex())
+						if (shape.ZIndex() == e.Target().ZIndex())
 						{
 							// The inner loop breaks right after removing, so the loop index never
 							// moves past a removed item.
@@ -203,9 +203,9 @@ namespace Geometry
 							// When the removed shape was one of the chosen shapes, the next
 							// remaining shape in the same group takes its place so the group still
 							// has a chosen shape.
-							if (this.shapes.Contains(e.Target))
+							if (this.shapes.Contains(e.Target()))
 							{
-								this.shapes.Remove(e.Target);
+								this.shapes.Remove(e.Target());
 								if (list.Count > 0)
 								{
 									this.shapes.Add(list[0]);
@@ -241,7 +241,7 @@ namespace Geometry
 			{
 				foreach (Shape2 shape in list)
 				{
-					if (shape.ZIndex() == e.Target.ZIndex())
+					if (shape.ZIndex() == e.Target().ZIndex())
 					{
 						this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString3(1419167276), true);
 						if (this.Stroke != null)
@@ -260,7 +260,7 @@ namespace Geometry
 			{
 				// Each entity reported by the resize is checked against every group, and a group
 				// can lose several shapes in one event.
-				foreach (Shape2 entity in e.Entities)
+				foreach (Shape2 entity in e.Entities())
 				{
 					for (int i = 0; i < list.Count; i++)
 					{

@@ -366,9 +366,9 @@ namespace Geometry
         /// </summary>
         void OnShapesRemoved(object sender, EntityEventArgs e)
         {
-            if (this.Layers.Contains(e.Target))
+            if (this.Layers.Contains(e.Target()))
             {
-                this.Layers.Remove(e.Target);
+                this.Layers.Remove(e.Target());
                 this.Cuts2.Clear();
                 foreach (var shape in this.Layers)
                 {
@@ -386,13 +386,13 @@ namespace Geometry
 
         void OnShapeAdded(object sender, EntityEventArgs e)
         {
-            if (e.Target == null)
+            if (e.Target() == null)
             {
                 return;
             }
             // When a linked shape raises the moved event, this element removes itself instead of
             // following the shape.
-            if (this.Layers.Contains(e.Target))
+            if (this.Layers.Contains(e.Target()))
             {
                 base.Stroke2().Remove(this);
             }
@@ -404,12 +404,12 @@ namespace Geometry
         /// </summary>
         void OnShapeChanged(object sender, EntityEventArgs e)
         {
-            if (e.Entities == null)
+            if (e.Entities() == null)
             {
                 return;
             }
             var removed = false;
-            foreach (var shape in e.Entities)
+            foreach (var shape in e.Entities())
             {
                 if (this.Layers.Contains(shape))
                 {
@@ -452,7 +452,7 @@ namespace Geometry
                 this.Material.GetView().SetAutoRefresh(false);
                 foreach (var slot in this.Annotations)
                 {
-                    this.Material.AddSlot(slot, this.Material.GetView().GetActiveLayer());
+                    this.Material.SetTopology(slot, this.Material.GetView().CurrentLayer());
                 }
                 this.Material.GetView().SetAutoRefresh(autoRefresh);
             }
