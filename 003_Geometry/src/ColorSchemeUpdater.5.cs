@@ -180,11 +180,11 @@ namespace Geometry
                                         if (face.IsVisible)
                                             continue;
 
-                                        // Intersects takes the probe by ref and may raise it. For
+                                        // StepCandidate takes the probe by ref and may raise it. For
                                         // a flat cutter, the first hit sets the probe to the
                                         // height of the face's first vertex and leaves all three
                                         // loops.
-                                        if (cutter.GetProfile().Intersects(ref probe, face))
+                                        if (cutter.get_Segment().StepCandidate(ref probe, face))
                                         {
                                             hit = true;
 

@@ -44,7 +44,7 @@ namespace Geometry
                 isBusy = false;
             }
             // The viewport refresh runs after the lock is released.
-            Host.GetViewport().Refresh();
+            Stroke.GetViewport().Refresh();
         }
 
         protected override void UpdateTransform()
@@ -67,7 +67,7 @@ namespace Geometry
         private void Restart()
         {
             ApplyLayoutSettings();
-            Host.GetViewport().Refresh();
+            Stroke.GetViewport().Refresh();
         }
 
         #endregion

@@ -1080,7 +1080,7 @@ namespace Geometry
             // Without pages or a layer key, the default colour stays.
             if (Pages == null || !entity.GetValues().ContainsKey(StringDecoder.ResolveString2(2082974268)))
                 return;
-            RecordParser layerRecord = Pages.FindRecord((string)entity.GetValues()[StringDecoder.DecodeString(1266591519)]);
+            RecordParser layerRecord = Pages.FindEntry((string)entity.GetValues()[StringDecoder.DecodeString(1266591519)]);
             if (layerRecord != null && layerRecord.Entries().ContainsKey(StringDecoder.DecodeString(1266591447)))
                 currentColor = ColorFromIndex((int)layerRecord.Entries()[StringDecoder.DecodeString(1266591447)]);
         }

@@ -361,9 +361,9 @@ namespace Geometry
                                 }
                                 else
                                 {
-                                    // Only Ball and Conical tools take the toolpath branch; every
+                                    // Only Ball and Triangle (conical) tools take the toolpath branch; every
                                     // other MillType falls through to GenerateContours.
-                                    if (Options.get_Style() == MillType.Ball || Options.get_Style() == MillType.Conical)
+                                    if (Options.get_Style() == MillType.Ball || Options.get_Style() == MillType.Triangle)
                                     {
                                         GenerateToolpaths();
                                     }

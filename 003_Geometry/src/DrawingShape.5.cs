@@ -232,7 +232,7 @@ namespace Geometry {
                                         // from its first vertex and ends the search for this
                                         // sample. Otherwise every face is tested, so the probe can
                                         // settle against all of them.
-                                        if (Options.Tool.Touches(ref probe, face)) {
+                                        if (Options.get_Segment().StepCandidate(ref probe, face)) {
                                             hit = true;
                                             if (flatCut) {
                                                 point = face.VertexA;

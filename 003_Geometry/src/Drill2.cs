@@ -325,7 +325,7 @@ namespace Geometry
                 return;
             }
             // A null font name, or the value compared against here, is replaced by a fixed family
-            // name so that CreateTextRenderer always receives a name.
+            // name so that CreateFontHandle always receives a name.
             if (this.fontName == null || this.fontName == StringDecoder.DecodeString5(1122166639))
             {
                 this.fontName = StringDecoder.DecodeString(1266591597);
@@ -339,7 +339,7 @@ namespace Geometry
                 {
                     this.textRenderer.Dispose();
                 }
-                this.textRenderer = this.Context.Device().CreateTextRenderer(this.fontName, this.textSize, this.isBold, this.isItalic);
+                this.textRenderer = this.Context.Device().CreateFontHandle(this.fontName, this.textSize, this.isBold, this.isItalic);
                 this.cachedFontName = this.fontName;
                 this.cachedBold = this.isBold;
                 this.cachedItalic = this.isItalic;

@@ -354,6 +354,16 @@ namespace Geometry
             return unit;
         }
 
+        public TORVITRO.GraphicsUnit GetUnits()
+        {
+            return unit;
+        }
+
+        public TORVITRO.GraphicsUnit ႤႭႠ()
+        {
+            return unit;
+        }
+
         public void SetUnit(TORVITRO.GraphicsUnit value)
         {
             unit = value;

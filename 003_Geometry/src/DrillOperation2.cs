@@ -44,9 +44,9 @@ namespace Geometry
             LayoutState = ShapeKind.Drill;
             faces = new List<MeshFace>();
             primaryMesh = new RenderBatch();
-            primaryMesh.ႥႭ(manager, pool);
+            primaryMesh.Attach(manager, pool);
             secondaryMesh = new RenderBatch();
-            secondaryMesh.ႥႭ(manager, pool);
+            secondaryMesh.Attach(manager, pool);
 
             if (Label == StringDecoder.DecodeString5(1122166639))
                 Label = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString2(673209582)) + StringDecoder.DecodeString2(673209475) + LayoutBase.Ⴓ().ToString();
@@ -454,7 +454,7 @@ namespace Geometry
                             secondaryMesh.ႣႷ(FillColor2);
                             // secondaryMesh is bound to the context again only here, in the
                             // untrimmed branch when not active.
-                            secondaryMesh.ႥႭ(Context, StyleContext);
+                            secondaryMesh.Attach(Context, StyleContext);
                             secondaryMesh.RebuildBuffers();
                         }
                     }

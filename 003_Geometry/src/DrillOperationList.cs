@@ -1037,7 +1037,7 @@ namespace Geometry
                         Color previous = this.highlightColor;
                         if (value is string)
                         {
-                            this.HighlightColor(DelegateRemover.ParseColor(value));
+                            this.HighlightColor(DelegateRemover.ParseColor((string)value));
                         }
                         else
                         {

@@ -483,20 +483,20 @@ namespace Geometry
           this.tool = (MillTool)found;
           // Assumes the library entry for this name is a MillTool. The cast throws for any other
           // operation type, and the dereference throws when no tool was found.
-          this.patternHeight = this.tool.Speed;
-          if (this.tool.Speed != 0d)
+          this.patternHeight = this.tool.get_Speed();
+          if (this.tool.get_Speed() != 0d)
           {
-            this.patternFlag = this.tool.UseCoolant;
-            this.patternWidth = this.tool.Plunge;
+            this.patternFlag = this.tool.get_UseCoolant();
+            this.patternWidth = this.tool.get_Plunge();
           }
           else
           {
             this.patternFlag = false;
-            this.patternWidth = this.tool.Diameter;
+            this.patternWidth = this.tool.get_Diameter();
           }
-          this.toolDiameter = this.tool.Diameter;
-          this.clearance = this.tool.Tolerance;
-          this.stepOver = this.tool.Feed;
+          this.toolDiameter = this.tool.get_Diameter();
+          this.clearance = this.tool.get_Tolerance();
+          this.stepOver = this.tool.get_Feed();
           this.connectorSpacing = this.toolDiameter * 2d;
           this.connectorHeight = this.toolDiameter;
           if (this.stepOver == 0d)
@@ -885,22 +885,22 @@ namespace Geometry
     /// </summary>
     private void BuildInside()
     {
-      if (this.tool.Corner == CornerKind.Climb)
+      if (this.tool.get_Corner() == JoinStyle.Round)
       {
         this.clockwise = true;
       }
-      if (this.tool.Corner == CornerKind.Conventional)
+      if (this.tool.get_Corner() == JoinStyle.Chamfer)
       {
         this.clockwise = false;
       }
-      this.toolDiameter = this.tool.Diameter;
+      this.toolDiameter = this.tool.get_Diameter();
       RoundHandle circle = (RoundHandle)this.target;
       this.paths.Clear();
       double radius = 0d;
       Point3D center;
       if (this.clearance > 0d)
       {
-        radius = circle.Radius - this.tool.Diameter / 2d - this.clearance;
+        radius = circle.Radius - this.tool.get_Diameter() / 2d - this.clearance;
         this.AddCircle(radius, true);
         SegmentPath finishPath = new SegmentPath();
         this.paths.Add(finishPath);
@@ -921,7 +921,7 @@ namespace Geometry
         // The first path is roughing and the second is the finishing pass.
         this.finishStart = 1;
       }
-      radius = circle.Radius - this.tool.Diameter / 2d;
+      radius = circle.Radius - this.tool.get_Diameter() / 2d;
       this.AddCircle(radius, true);
       SegmentPath path = new SegmentPath();
       this.paths.Add(path);
@@ -948,11 +948,11 @@ namespace Geometry
     /// </summary>
     private void BuildOutside()
     {
-      if (this.tool.Corner == CornerKind.Climb)
+      if (this.tool.get_Corner() == JoinStyle.Round)
       {
         this.clockwise = false;
       }
-      if (this.tool.Corner == CornerKind.Conventional)
+      if (this.tool.get_Corner() == JoinStyle.Chamfer)
       {
         this.clockwise = true;
       }
@@ -963,7 +963,7 @@ namespace Geometry
       Point3D center;
       if (this.clearance > 0d)
       {
-        radius = circle.Radius + this.tool.Diameter / 2d + this.clearance;
+        radius = circle.Radius + this.tool.get_Diameter() / 2d + this.clearance;
         this.AddCircle(radius, true);
         SegmentPath finishPath = new SegmentPath();
         this.paths.Add(finishPath);
@@ -983,7 +983,7 @@ namespace Geometry
         finishPath.SetIsClosed(false);
         this.finishStart = 1;
       }
-      radius = circle.Radius + this.tool.Diameter / 2d;
+      radius = circle.Radius + this.tool.get_Diameter() / 2d;
       this.AddCircle(radius, true);
       SegmentPath path = new SegmentPath();
       this.paths.Add(path);
@@ -1012,13 +1012,13 @@ namespace Geometry
     /// </summary>
     private void BuildOffset(bool inside = true)
     {
-      if (this.tool.Corner != CornerKind.Default)
+      if (this.tool.get_Corner() != JoinStyle.None)
       {
-        if (this.tool.Corner == CornerKind.Climb)
+        if (this.tool.get_Corner() == JoinStyle.Round)
         {
           this.clockwise = true;
         }
-        if (this.tool.Corner == CornerKind.Conventional)
+        if (this.tool.get_Corner() == JoinStyle.Chamfer)
         {
           this.clockwise = false;
         }
@@ -1032,17 +1032,17 @@ namespace Geometry
       this.paths.Clear();
       RoundHandle circle = (RoundHandle)this.target;
       double radius = circle.Radius;
-      double halfTool = this.tool.Diameter / 2d;
-      double step = this.tool.Feed;
+      double halfTool = this.tool.get_Diameter() / 2d;
+      double step = this.tool.get_Feed();
       double minimum = 0d;
-      this.toolDiameter = this.tool.Diameter;
+      this.toolDiameter = this.tool.get_Diameter();
       if (step == 0d)
       {
         step = halfTool;
       }
-      if (step > this.tool.Diameter)
+      if (step > this.tool.get_Diameter())
       {
-        step = this.tool.Diameter;
+        step = this.tool.get_Diameter();
       }
       PointList first = null;
       PointList last = null;
@@ -1201,13 +1201,13 @@ namespace Geometry
     /// </summary>
     private void BuildSpiral(bool inside = true)
     {
-      if (this.tool.Corner != CornerKind.Default)
+      if (this.tool.get_Corner() != JoinStyle.None)
       {
-        if (this.tool.Corner == CornerKind.Climb)
+        if (this.tool.get_Corner() == JoinStyle.Round)
         {
           this.clockwise = true;
         }
-        if (this.tool.Corner == CornerKind.Conventional)
+        if (this.tool.get_Corner() == JoinStyle.Chamfer)
         {
           this.clockwise = false;
         }
@@ -1220,14 +1220,14 @@ namespace Geometry
       RoundHandle circle = (RoundHandle)this.target;
       double radius = circle.Radius;
       double margin = this.stepOver;
-      double step = this.tool.Feed;
+      double step = this.tool.get_Feed();
       if (step == 0d)
       {
         step = margin;
       }
-      if (step > this.tool.Diameter)
+      if (step > this.tool.get_Diameter())
       {
-        step = this.tool.Diameter;
+        step = this.tool.get_Diameter();
       }
       List<double[]> spiral = CurveMath.SpiralPoints(step, circle.Radius - margin, this.resolution, false);
       PointList points = new PointList();
@@ -1662,9 +1662,9 @@ namespace Geometry
             {
               // When a pattern is switched on from zero with a tool Speed of zero, patternWidth is
               // reset to the tool diameter.
-              if (this.patternHeight == 0d && this.tool.Speed == 0d)
+              if (this.patternHeight == 0d && this.tool.get_Speed() == 0d)
               {
-                this.patternWidth = this.tool.Diameter;
+                this.patternWidth = this.tool.get_Diameter();
               }
               this.patternHeight = height;
               this.ScriptKind2();

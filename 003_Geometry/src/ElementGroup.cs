@@ -685,7 +685,7 @@ namespace Geometry
 			// int, which ReadFrom uses to choose the constructor.
 			PointSerializer.WriteInt(writer, StringDecoder.DecodeString3(1419167696), Count);
 			foreach (Shape2 figure in this) {
-				writer.Write((int)figure.Layout);
+				writer.Write((int)figure.Layout());
 				figure.Write(writer);
 				Initializer.Tick();
 			}

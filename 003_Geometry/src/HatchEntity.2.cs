@@ -941,12 +941,12 @@ namespace Geometry {
 				// either way.
 				case 12:
 					int id = SmoothingFilter.ReadInt(reader, 668, 766);
-					this.AddEdge(Stroke.Manager().GetCatalog().GetShapes().Find(id));
+					this.AddEdge(Stroke.Manager().GetCatalog().GetGroups().FindElementByKey(id));
 					break;
 				case 13:
 					int count = reader.ReadInt32();
 					for(int i = 0;i < count;i++)
-						this.AddEdge(Stroke.Manager().GetCatalog().GetShapes().Find(reader.ReadInt32()));
+						this.AddEdge(Stroke.Manager().GetCatalog().GetGroups().FindElementByKey(reader.ReadInt32()));
 					break;
 			}
 		}

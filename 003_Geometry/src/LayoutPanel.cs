@@ -31,7 +31,7 @@ namespace Geometry
 			// The operation is inserted into the selected page before its tool is set. The tool is
 			// picked by that page's selected index in ToolLibrary.Instance.
 			this.GetSelectedPage().InsertOperation(builder,false);
-			builder.SetOwner2(ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
+			builder.SetOwner2((MillTool)ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
 			builder.ApplyHandles(layout.GetShapes());
 			// Selection, links and registration follow the shape handles, and the page is notified
 			// last. BuildRow, BuildText, BuildButtons and BuildLabel keep this same order.
@@ -45,7 +45,7 @@ namespace Geometry
 		{
 			ColorSchemeUpdater updater=new ColorSchemeUpdater(this.Template);
 			this.GetSelectedPage().InsertOperation(updater,false);
-			updater.SetTransform(ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
+			updater.SetTransform((MillTool)ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
 			updater.ApplyHandles(layout.GetShapes());
 			this.SetSelectedElement(updater);
 			updater.UpdateLinks();
@@ -57,7 +57,7 @@ namespace Geometry
 		{
 			ToolpathLayer toolpathLayer=new ToolpathLayer(this.Template);
 			this.GetSelectedPage().InsertOperation(toolpathLayer,false);
-			toolpathLayer.SetScale(ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
+			toolpathLayer.SetScale((MillTool)ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
 			toolpathLayer.ApplyHandles(layout.GetShapes());
 			this.SetSelectedElement(toolpathLayer);
 			toolpathLayer.UpdateLinks();
@@ -74,7 +74,7 @@ namespace Geometry
 				if(shape.Layout()==ShapeKind.Drawing){
 					drawing=new DrawingShape(this.Template);
 					this.GetSelectedPage().InsertOperation(drawing,false);
-					drawing.SetCamera(ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
+					drawing.SetCamera((MillTool)ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
 					// All of the layout's shapes are passed here, not only the Drawing shape that
 					// was found.
 					drawing.ApplyHandles(layout.GetShapes());
@@ -91,7 +91,7 @@ namespace Geometry
 		{
 			ContourMapView contourMap=new ContourMapView(this.Template);
 			this.GetSelectedPage().InsertOperation(contourMap,false);
-			contourMap.SetTransform(ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
+			contourMap.SetTransform((MillTool)ToolLibrary.Instance[this.GetSelectedPage().SelectedIndex()]);
 			contourMap.ApplyHandles(layout.GetShapes());
 			this.SetSelectedElement(contourMap);
 			contourMap.UpdateLinks();

@@ -403,7 +403,7 @@ namespace Geometry
             DateTime start = RectangleShape.CurrentTime(140, 215);
             ႥႤႥ reader = new ႥႤႥ(this, il);
             sFilename = sFilename.Replace('/', '\\');
-            reader.ႠႷ(sFilename);
+            reader.Import(sFilename);
             TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(120, 35), start, 946, 906);
             Logger.Ⴍ(new object[] {
                 string.Concat(new object[] {

@@ -103,7 +103,7 @@ namespace Geometry
             }
 
             this.commandRouter2.SetItems(nodes);
-            if (this.commandRouter2.GetItemCount() > 0)
+            if (this.commandRouter2.GetCount() > 0)
             {
                 this.SelectNode(this.commandRouter2);
             }

@@ -128,7 +128,7 @@ namespace Geometry
 			consoleHostFactory.Shutdown ();
 			commandLibrary.Shutdown ();
 			layerService.Close ();
-			ExternalTools.Close ();
+			ExternalTools.Refresh ();
 			pageFilter.FlushAll ();
 			cameraService.Stop ();
 			if (documentProvider != null)
@@ -136,7 +136,7 @@ namespace Geometry
 			if (activeNode != null)
 				activeNode.Release ();
 			if (outlineProvider != null)
-				outlineProvider.Close ();
+				outlineProvider.RefreshChart ();
 			DocumentTab.Dispose ();
 			if (breadcrumbs != null)
 				breadcrumbs.Dispose ();

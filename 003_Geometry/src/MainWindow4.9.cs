@@ -213,7 +213,7 @@ namespace Geometry
             this.cameraService.ႤႣႼ().ႤႭႠ();
             if (this.outlineProvider != null)
             {
-                this.outlineProvider.ႨႳႼ().ႤႭႠ();
+                this.outlineProvider.getChartModel().SaveFontData();
             }
             Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819780) });
         }

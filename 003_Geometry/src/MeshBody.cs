@@ -46,7 +46,7 @@ namespace Geometry
 				this.Label = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString3(1195819544)) + StringDecoder.ResolveString3(1195819547) + LayoutBase.NextIndex().ToString();
 			}
 			this.ActiveFlag = true;
-			this.renderer = manager.Device().CreateRenderer();
+			this.renderer = manager.Device().CreateSurface();
 			// The value 3.0 is set both here and when the manager changes, so a new renderer
 			// matches the first one.
 			this.renderer.Opacity = 3.0;
@@ -70,25 +70,23 @@ namespace Geometry
 			this.Enabled = false;
 		}
 
-		public override GeometryManager Settings
+		public override GeometryManager Settings()
 		{
-			get
+			return base.Settings();
+		}
+
+		public override void Settings(GeometryManager value)
+		{
+			// Reassigning the same manager returns early and keeps the current renderer.
+			if ((object)this.Context == (object)value)
 			{
-				return base.Settings();
+				return;
 			}
-			set
-			{
-				// Reassigning the same manager returns early and keeps the current renderer.
-				if ((object)this.Context == (object)value)
-				{
-					return;
-				}
-				base.Settings(value);
-				// A new renderer is created from the new manager's device; the old one is not
-				// released here.
-				this.renderer = this.Context.Device().CreateRenderer();
-				this.renderer.Opacity = 3.0;
-			}
+			base.Settings(value);
+			// A new renderer is created from the new manager's device; the old one is not
+			// released here.
+			this.renderer = this.Context.Device().CreateSurface();
+			this.renderer.Opacity = 3.0;
 		}
 
 		/// <summary>

@@ -261,25 +261,25 @@ namespace Geometry {
 				if (clip) {
 					planeIndex = (int)((object[])Tag())[0];
 					planePoint = (Point3D)((object[])Tag())[1];
-					Context.Device().SetClipPlane(planeIndex, planePoint, new Point3D(0,0,1));
-					Context.Device().EnableClipPlane(0);
+					Context.Device().SetClipPlane(planeIndex, new SlimDX.Vector3((float)planePoint.X, (float)planePoint.Y, (float)planePoint.Z), new SlimDX.Vector3(0f, 0f, 1f));
+					Context.Device().SetQuality(0);
 				}
 				// The display mode is saved and restored around drawing, so turning it off for
 				// double-sided models does not leak into shapes drawn afterwards.
-				DisplayMode mode = Context.Device().GetDisplayMode();
-				if (doubleSided) {Context.Device().SetDisplayMode(DisplayMode.None);}
+				DisplayMode mode = Context.Device().GetCullMode();
+				if (doubleSided) {Context.Device().SetCullMode(DisplayMode.None);}
 				foreach (RenderBatch batch in batches) {
 					batch.UpdateBuffer();
 				}
 				foreach (RenderBatch batch in backFaces) {
 					batch.UpdateBuffer();
 				}
-				if (doubleSided) {Context.Device().SetDisplayMode(mode);}
+				if (doubleSided) {Context.Device().SetCullMode(mode);}
 				if (NeedsLayout) {
 					if (boundsModel != null) {
 						// The bounds cuboid is drawn unlit and the earlier lighting state is put
 						// back afterwards.
-						bool lighting = Context.Device().IsLightingEnabled();
+						bool lighting = Context.Device().GetLightingEnabled();
 						Context.Device().SetLightingEnabled(false);
 						boundsModel.Refresh();
 						Context.Device().SetLightingEnabled(lighting);
@@ -287,7 +287,7 @@ namespace Geometry {
 				}
 				// The clip plane is switched off before the lock is released so it does not affect
 				// other shapes.
-				if (clip) {Context.Device().DisableClipPlane(0);}
+				if (clip) {Context.Device().SetZoom(0);}
 			}
 		}
 		public override void Initialize() {
@@ -430,7 +430,7 @@ namespace Geometry {
 						IsSelected = (bool)value;
 						// A change of selection resets the fill colour to the renderer's default
 						// when a renderer is present.
-						if (this.Renderer() != null) {FillColor2 = this.Renderer().GetDefaultColor();}
+						if (this.Renderer() != null) {FillColor2 = this.Renderer().GetColor();}
 						if (Enabled) {
 							OnChanged(EventArgs.Empty);
 							RefreshIfNeeded();

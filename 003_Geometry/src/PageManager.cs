@@ -132,9 +132,9 @@ public partial class PageManager
         // SketchElement.Scale as it was, and the scale applies to every element, not just this
         // drawing's.
         if (Unit == TORVITRO.GraphicsUnit.Millimeter)
-            SketchElement.Scale = FontFactory.Api.GetValue("mm", 0.1);
+            SketchElement.Scale = FontFactory.Api.GetDouble("mm", 0.1);
         else if (Unit == TORVITRO.GraphicsUnit.Meter)
-            SketchElement.Scale = FontFactory.Api.GetValue("m", 0.004);
+            SketchElement.Scale = FontFactory.Api.GetDouble("m", 0.004);
     }
 
     public void AddModified(EventHandler value)

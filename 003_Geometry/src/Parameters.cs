@@ -219,12 +219,12 @@ namespace Geometry
 
         public override int[] GetIndices()
         {
-            // The single entry is one plus the point count. For example, three points give {4},
-            // and null or empty Points give {1}.
+            // The single entry is one plus the script value count. For example, three values give
+            // {4}, and null or empty ScriptValues give {1}.
             int count = 1;
-            if (Points != null && Points.Length > 0)
+            if (ScriptValues != null && ScriptValues.Length > 0)
             {
-                count += Points.Length;
+                count += ScriptValues.Length;
             }
             return new int[] { count };
         }

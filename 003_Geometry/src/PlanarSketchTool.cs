@@ -84,7 +84,7 @@ namespace Geometry
 			// The constructor leaves rc at 2 even though mode is centre-start-end; SetState sets
 			// it to 3 for that mode.
 			this.rc = 2;
-			this.textRenderer = manager.Device().ႨႤႥ(new System.Drawing.Font(FontFactory.Api.Ⴓ(StringDecoder.ResolveString3(1195820024), StringDecoder.DecryptString(65597057)), FontFactory.Api.Ⴅ(StringDecoder.ResolveString3(1195820027), 8f)));
+			this.textRenderer = manager.Device().ႨႤႥ(new System.Drawing.Font(FontFactory.Api.Ⴓ(StringDecoder.ResolveString3(1195820024), StringDecoder.DecryptString(65597057)), FontFactory.Api.GetFloat(StringDecoder.ResolveString3(1195820027), 8f)));
 		}
 
 		public override void Dispose()

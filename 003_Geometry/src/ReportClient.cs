@@ -119,7 +119,7 @@ namespace Geometry
 				// The body must be fully written and its stream closed before the response is
 				// requested.
 				this.WriteReportRequest(request);
-				WebResponse webResponse = Editor.Ⴄ(request, 578, 547);
+				WebResponse webResponse = request.GetResponse();
 				// The reader is closed before the stream is disposed; the response itself is left
 				// to the framework.
 				Stream responseStream = webResponse.GetResponseStream();
@@ -289,7 +289,7 @@ namespace Geometry
 			xmlTextReader.XmlResolver = null;
 			while (xmlTextReader.Read())
 			{
-				if (ႣႣ.Ⴄ(xmlTextReader, 536, 568) != XmlNodeType.Element)
+				if (xmlTextReader.NodeType != XmlNodeType.Element)
 				{
 					continue;
 				}

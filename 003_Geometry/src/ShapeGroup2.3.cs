@@ -864,7 +864,7 @@ namespace Geometry
                 {
                     for (int y = 0; y < bitmap.Height; y++)
                     {
-                        bitmap.SetPixel(x, y, Color().Transparent);
+                        bitmap.SetPixel(x, y, System.Drawing.Color.Transparent);
                     }
                 }
                 source = new Bitmap(source, (int) width, (int) height);

@@ -86,7 +86,7 @@ namespace Geometry
 
 		public SketchLayer(GeometryManager manager) : base(manager)
 		{
-			aba = OperationKind.Profile;
+			Kind = OperationKind.Profile;
 			climbCut = FontFactory.Api.Ⴍ(StringDecoder.Decode(1825513532), true);
 			shapes = new List<Shape2>();
 			shapeGroups = new List<List<Shape2>>();

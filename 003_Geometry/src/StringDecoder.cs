@@ -399,12 +399,12 @@ namespace Geometry
 				camera.Reset();
 				// The primary transform is drawn inside overlay pass 0; the secondary one is drawn
 				// after the renderer commits its buffers, so it lands on top.
-				device.Overlay[0].Begin(0);
+				device.Overlay[0].Bind(0);
 				if (!primaryTransform.IsEmpty)
 				{
 					secondaryBuffer.SetIndexData(primaryTransform, device.AddressU);
 				}
-				device.Overlay[0].End(0);
+				device.Overlay[0].Unbind(0);
 				if (renderer != null)
 				{
 					renderer.CommitBuffers();

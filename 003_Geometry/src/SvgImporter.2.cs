@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace Geometry
 {
-	public class SvgImporter
+	public class ႥႤႥ
 	{
 		private static readonly object[] NumberChars = new object[] { '-', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
 
@@ -68,9 +68,9 @@ namespace Geometry
 
 		private double minY;
 
-		public SvgImporter(LayoutState layout, GeometryManager geometryManager)
+		public ႥႤႥ(LayoutState layout, GeometryManager geometryManager)
 		{
-			this.items = layout.GetItemCollection();
+			this.items = layout.GetGroups();
 			this.geometryManager = geometryManager;
 			this.layout = layout;
 			this.currentColor = TerrainRenderer.PickNamedColor(502, 420);
@@ -99,7 +99,7 @@ namespace Geometry
 			// through the next '>'. Otherwise the whole file text is parsed.
 			if (start > 0)
 			{
-				int end = SyntaxColorizer.IndexOfChar(this.header, '>', start, 826, 848);
+				int end = this.header.IndexOf('>', start);
 				this.header = PathOutline.SliceText(this.header, start, end - start + 1, 423, 401);
 			}
 			StringReader stringReader = null;
@@ -108,7 +108,7 @@ namespace Geometry
 			{
 				stringReader = new StringReader(this.header);
 				xmlTextReader = new XmlTextReader(stringReader);
-				RibbonMeshBuilder.ApplyDtdProcessing(xmlTextReader, DtdProcessing.Ignore, 275, 323);
+				xmlTextReader.DtdProcessing = DtdProcessing.Ignore;
 				ErrorReporter.SetXmlResolver(xmlTextReader, null, 242, 254);
 				NamedValue.SetWhitespaceHandling(xmlTextReader, WhitespaceHandling.None, 969, 916);
 				while (SectionModel.ReadNext(xmlTextReader, 74, 116))
@@ -345,7 +345,7 @@ namespace Geometry
 				string name = Encoder.Normalize(ControlFocusHelper.GetName(reader, 731, 714), 922, 966);
 				if (ConfigCheck.Contains(name, StringDecoder.ResolveString(1296867004), 828, 836))
 				{
-					name = StringExtensions.TakeAfter(name, StringDecoder.DecodeString4(877434108));
+					name = StringExtensions.AfterFirst(name, StringDecoder.DecodeString4(877434108));
 				}
 				if (name == null)
 				{
@@ -442,11 +442,11 @@ namespace Geometry
 			text = PririTra.Script.CadScriptInterface.Ⴀ(text, 335, 266);
 			while (text.Length > 0)
 			{
-				string name = PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.TakeBefore(text, StringDecoder.ResolveString3(1195819549)), 91, 30);
-				text = StringExtensions.TakeAfterToken(text, StringDecoder.ResolveString2(2082974025));
-				string arguments = TextFormatter.Replace(PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.TakeBefore(text, StringDecoder.ResolveString3(1195819969)), 696, 765), StringDecoder.DecryptString(65597236), StringDecoder.ResolveString3(1195819684), 87, 63);
+				string name = PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.BeforeFirst(text, StringDecoder.ResolveString3(1195819549)), 91, 30);
+				text = StringExtensions.AfterSeparator(text, StringDecoder.ResolveString2(2082974025));
+				string arguments = TextFormatter.Replace(PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.BeforeFirst(text, StringDecoder.ResolveString3(1195819969)), 696, 765), StringDecoder.DecryptString(65597236), StringDecoder.ResolveString3(1195819684), 87, 63);
 				transforms.Add(name, arguments);
-				text = StringExtensions.TakeAfterToken(text, StringDecoder.ResolveString3(1195819969)).Trim();
+				text = StringExtensions.AfterSeparator(text, StringDecoder.ResolveString3(1195819969)).Trim();
 			}
 			return transforms;
 		}
@@ -490,8 +490,8 @@ namespace Geometry
 					{
 						if (ConfigCheck.Contains(arguments, StringDecoder.DecodeString(1266591279), 926, 998))
 						{
-							x = this.ParseLength(StringExtensions.TakeBefore(arguments, StringDecoder.DecodeString2(673209816)));
-							y = this.ParseLength(StringExtensions.TakeAfter(arguments, StringDecoder.DecryptString(65597234)));
+							x = this.ParseLength(StringExtensions.BeforeFirst(arguments, StringDecoder.DecodeString2(673209816)));
+							y = this.ParseLength(StringExtensions.AfterFirst(arguments, StringDecoder.DecryptString(65597234)));
 						}
 						else
 						{
@@ -504,8 +504,8 @@ namespace Geometry
 					{
 						if (ConfigCheck.Contains(arguments, StringDecoder.DecodeString2(673209816), 120, 0))
 						{
-							x = this.ParseLength(StringExtensions.TakeBefore(arguments, StringDecoder.DecodeString(1266591279)));
-							y = this.ParseLength(StringExtensions.TakeAfter(arguments, StringDecoder.ResolveString3(1195819684)));
+							x = this.ParseLength(StringExtensions.BeforeFirst(arguments, StringDecoder.DecodeString(1266591279)));
+							y = this.ParseLength(StringExtensions.AfterFirst(arguments, StringDecoder.ResolveString3(1195819684)));
 						}
 						else
 						{
@@ -515,8 +515,8 @@ namespace Geometry
 						}
 						matrix = ArcShape3.GetIdentityMatrix(223, 188);
 						GalleryWindow.SetMatrixElement(ref matrix, x, 985, 1010);
-						PririTra.Script.Outline.Ⴈ(ref matrix, y, 977, 997);
-						Bootstrap.SetM33(ref matrix, 1d, 750, 712);
+						matrix.M22 = y;
+						matrix.M33 = 1d;
 						shape.ApplyTransform(matrix);
 					}
 					else if (MeshBuilder.StringEquals(name, StringDecoder.DecodeString5(1122166292), 684, 647))
@@ -524,7 +524,7 @@ namespace Geometry
 						angle = this.ParseLength(arguments);
 						matrix = ArcShape3.GetIdentityMatrix(271, 364);
 						GalleryWindow.SetMatrixElement(ref matrix, ScriptPlotter.CosOrSqrt(Normalizer.ToRadians(angle), 587, 551), 734, 757);
-						TextEditor2.SetM12(ref matrix, (double)(-CurveMath.Sine(Normalizer.ToRadians(angle))), 268, 261);
+						matrix.M12 = (double)(-CurveMath.Sine(Normalizer.ToRadians(angle)));
 						GalleryWindow.SetMatrixElement(ref matrix, PririTra.Script.Layer.Ⴄ(Normalizer.ToRadians(angle), 479, 476), 218, 247);
 						matrix.M22 = Math.Cos(Normalizer.ToRadians(angle));
 						matrix.M33 = 1d;
@@ -619,7 +619,7 @@ namespace Geometry
 			// with one.
 			char first = CircularArc.CharAt(rest, 0, 526, 575);
 			tokens.Add(first.ToString());
-			rest = StringExtensions.TrimFirst(rest);
+			rest = StringExtensions.StripFirst(rest);
 			do
 			{
 				string number = StringDecoder.DecodeString3(1419167300);
@@ -652,7 +652,7 @@ namespace Geometry
 				{
 					char command = rest[0];
 					tokens.Add(command.ToString());
-					rest = StringExtensions.TrimFirst(rest);
+					rest = StringExtensions.StripFirst(rest);
 				}
 			}
 			while (rest.Length > 0);
@@ -1418,7 +1418,7 @@ namespace Geometry
 						string[] pairs = StringExtensions.SplitOn(GridRenderer.ReadXmlValue(reader, 676, 767), StringDecoder.ResolveString2(2082973810));
 						foreach (string pair in pairs)
 						{
-							points.Add(new Point3D(this.ParseLength(StringExtensions.TakeBefore(pair, StringDecoder.DecryptString(65597234))), this.ParseLength(StringExtensions.TakeAfter(pair, StringDecoder.DecodeString4(877433970))), 0d));
+							points.Add(new Point3D(this.ParseLength(StringExtensions.BeforeFirst(pair, StringDecoder.DecryptString(65597234))), this.ParseLength(StringExtensions.AfterFirst(pair, StringDecoder.DecodeString4(877433970))), 0d));
 						}
 					}
 					else if (MeshBuilder.StringEquals(name, StringDecoder.ResolveString2(2082974031), 337, 378))

@@ -67,7 +67,7 @@ namespace Geometry
             // the unit factors in GetUnitFactor.
             unit = (TORVITRO.GraphicsUnit)PropertyBag2.Instance.GetIntOrDefault(StringDecoder.DecryptString(428063196), 1);
             unitScale = 1d;
-            viewBox = Layer3.ComputeBounds(794, 810);
+            viewBox = Rect.Empty;
             importedShapes = new List<PathNode>();
         }
 

@@ -6,29 +6,24 @@ using System.Windows.Media.Media3D;
 namespace Geometry
 {
     /// <summary>
-    /// Base for the interactive drawing tools that collect picked points (like ToolPathBuilder in
-    /// the other copy of the tool code). A pick adds the point to qz; a tool is done (rd) once it
-    /// holds rc points, and rc of -1 means no fixed count. rb is the preview segment the tool
-    /// draws with on the geometry manager ra; re is the repeat flag. The m-names are the same
-    /// fields under the names RectangleAnnotation uses. The hooks do nothing and return no result
-    /// until a tool overrides them.
+    /// The drawing tools that name their steps their own way (RectangleAnnotation,
+    /// PlanarSketchTool, SplineTool) are DecoderBase tools, so the canvas drives them like the
+    /// others. Each of their step names is one more link in the DecoderBase chain of that step: a
+    /// picked point goes through ApplyPoint and OnMouseMove on its way to Render and the point
+    /// list; the preview through DrawLabels, ExtendOutline and OnPointPlaced; the rebuild through
+    /// GeometryHelpers, RebuildLayers and RefreshGeometry; the built shapes come from
+    /// CreateEntities, CreateRenderItems or GetElements; the status from CreateToolItem or
+    /// CreateDescriptor, and the pointer hint from CreateHoverItem. The m-names and rd are the
+    /// DecoderBase fields under the names these tools use.
     /// </summary>
-    public class ToolBase : IDisposable
+    public class ToolBase : DecoderBase
     {
-        protected PointList qz;
-        protected GeometryManager ra;
-        protected BufferSlot rb;
-        protected int rc;
-        protected bool rd;
-        protected bool re;
-
         public ToolBase(GeometryManager manager)
+            : base(manager)
         {
-            qz = new PointList();
-            ra = manager;
         }
 
-        public PointList Points
+        public new PointList Points
         {
             get { return qz; }
         }
@@ -36,13 +31,11 @@ namespace Geometry
         protected PointList mPoints
         {
             get { return qz; }
-            set { qz = value; }
         }
 
         protected GeometryManager mManager
         {
             get { return ra; }
-            set { ra = value; }
         }
 
         protected BufferSlot mPreview
@@ -59,8 +52,14 @@ namespace Geometry
 
         protected bool mDone
         {
-            get { return rd; }
-            set { rd = value; }
+            get { return IsDone; }
+            set { IsDone = value; }
+        }
+
+        protected bool rd
+        {
+            get { return IsDone; }
+            set { IsDone = value; }
         }
 
         protected bool mRepeat
@@ -70,64 +69,91 @@ namespace Geometry
         }
 
         /// <summary>Releases the preview segment.</summary>
-        public virtual void Dispose()
+        public override void Dispose()
         {
             ra.ReleaseSegment(rb);
         }
 
         #region A picked point
 
-        public virtual void ApplyPoint(Point3D point, Shape2 shape)
+        public override void Populate(Point3D point, Shape2 shape)
         {
-            qz.Add(point);
+            this.ApplyPoint(point, shape);
         }
 
-        public virtual void Render(Point3D point, Shape2 shape)
+        public virtual void ApplyPoint(Point3D point, Shape2 shape)
         {
-            qz.Add(point);
+            this.OnMouseMove(point, shape);
         }
 
         public virtual void OnMouseMove(Point3D point, Shape2 shape)
         {
-            qz.Add(point);
+            this.Render(point, shape);
         }
 
         #endregion
 
-        #region Hooks
+        #region The preview
+
+        public override void Render(Point3D point, Color color, Shape2 shape)
+        {
+            this.DrawLabels(point, color, shape);
+        }
 
         public virtual void DrawLabels(Point3D point, Color color, Shape2 shape)
         {
+            this.ExtendOutline(point, color, shape);
         }
 
         public virtual void ExtendOutline(Point3D point, Color color, Shape2 shape)
         {
+            this.OnPointPlaced(point, color, shape);
         }
 
         public virtual void OnPointPlaced(Point3D point, Color color, Shape2 shape)
         {
         }
 
+        #endregion
+
+        #region The rebuild
+
+        protected override void BuildLayout()
+        {
+            this.GeometryHelpers();
+        }
+
         protected virtual void GeometryHelpers()
         {
+            this.RebuildLayers();
         }
 
         protected virtual void RebuildLayers()
         {
+            this.RefreshGeometry();
         }
 
         protected virtual void RefreshGeometry()
         {
         }
 
+        #endregion
+
+        #region The built shapes, the status and the pointer hint
+
+        public override List<Shape2> CreateSegments(ElementGroup group)
+        {
+            return this.CreateEntities(group);
+        }
+
         public virtual List<Shape2> CreateEntities(ElementGroup group)
         {
-            return new List<Shape2>();
+            return this.CreateRenderItems(group);
         }
 
         public virtual List<Shape2> CreateRenderItems(ElementGroup group)
         {
-            return new List<Shape2>();
+            return this.GetElements(group);
         }
 
         public virtual List<Shape2> GetElements(ElementGroup group)
@@ -135,17 +161,27 @@ namespace Geometry
             return new List<Shape2>();
         }
 
-        public virtual ColorChangedArgs CreateHoverItem(Point3D point, Shape2 shape)
+        public override ColorChangedArgs CreateLabelInfo()
         {
-            return null;
+            return this.CreateToolItem();
         }
 
         public virtual ColorChangedArgs CreateToolItem()
         {
-            return null;
+            return this.CreateDescriptor();
         }
 
         public virtual ColorChangedArgs CreateDescriptor()
+        {
+            return null;
+        }
+
+        public override ColorChangedArgs Measure(Point3D point, Shape2 shape)
+        {
+            return this.CreateHoverItem(point, shape);
+        }
+
+        public virtual ColorChangedArgs CreateHoverItem(Point3D point, Shape2 shape)
         {
             return null;
         }

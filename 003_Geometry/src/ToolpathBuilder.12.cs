@@ -90,7 +90,7 @@ public partial class ToolpathBuilder : SketchElement
                                 continue;
                             }
 
-                            if (currentTool.Segment.Intersects(ref box, face))
+                            if (currentTool.get_Segment().StepCandidate(ref box, face))
                             {
                                 hit = true;
                                 // For a flat tool the first intersecting face is enough: its first

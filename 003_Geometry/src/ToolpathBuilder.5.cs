@@ -198,7 +198,7 @@ namespace Geometry
                                                 // counted twice.
                                                 if (CoordinateReader.ReadX(ref contact, 753, 662) == FolderNode.ReadRectEdge(ref faceBounds, 649, 715)) continue;
                                                 if (CoordinateReader.ReadX(ref contact, 1014, 913) == RenderBatch.GetRightEdge(ref faceBounds, 911, 960)) continue;
-                                                if (MainWindow.ReadPointY(ref contact, 365, 323) == ScriptHost2.ReadEdge(ref faceBounds, 89, 110)) continue;
+                                                if (MainWindow.ReadPointY(ref contact, 365, 323) == faceBounds.Top) continue;
                                                 if (MainWindow.ReadPointY(ref contact, 884, 858) == ViewItem.ReadRectEdge(ref faceBounds, 816, 842)) continue;
 
                                                 Rect testBounds = face.Bounds2D;

@@ -110,7 +110,7 @@ namespace Geometry
                             // DoEvents call keeps the UI responsive during long traces.
                             if (Environment.TickCount - lastTick > interval)
                             {
-                                PageManager pages = AppHost.GetPageManager();
+                                PageManager pages = Stroke.GetPageManager();
                                 pages.RequestNamedRefresh(string.Concat(new object[]
                                 {
                                     StringDecoder.DecryptString(65597359),

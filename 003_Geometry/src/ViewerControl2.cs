@@ -42,6 +42,20 @@ namespace Geometry
             }
         }
 
+        /// <summary>
+        /// The handler runs when the panel's action button raises Updated, as the button of a
+        /// running job does.
+        /// </summary>
+        public void AddFrameHandler(EventHandler handler)
+        {
+            this.Updated += handler;
+        }
+
+        public void RemoveFrameHandler(EventHandler handler)
+        {
+            this.Updated -= handler;
+        }
+
         public ViewState getViewState()
         {
             return this.viewState;
@@ -550,7 +564,7 @@ namespace Geometry
         {
             if (this.viewport != null && this.viewport.Palette != null && this.viewport.Palette.ႭႼ() != null)
             {
-                this.viewport.Palette.ႭႼ().ႨႷႨ();
+                this.viewport.Palette.ႭႼ().Initialize();
             }
             // Raises Updated once the palette action has run.
             this.OnClosed();

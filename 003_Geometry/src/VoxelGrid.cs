@@ -685,7 +685,7 @@ namespace Geometry
 			scene.Device().LightingEnabled(false);
 			foreach (BufferSlot item in fragments)
 			{
-				scene.SetTopology(item, scene.Device().FillMode());
+				scene.SetTopology(item, scene.Device().CurrentTopology());
 			}
 			scene.Device().LightingEnabled(flag2);
 			obj.LoadIdentity();
