@@ -1523,7 +1523,7 @@ namespace Geometry
                 {
                     ScriptCommand command = new ScriptCommand();
                     command.Read(reader);
-                    if (ItemList.Instance.FindByPath(command.Name()) == null)
+                    if (ItemList.Instance.FindByPath(command.Name) == null)
                     {
                         ItemList.Instance.Add(command);
                     }
