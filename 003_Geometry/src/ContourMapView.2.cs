@@ -229,7 +229,7 @@ namespace Geometry {
                 if (this.IsDirty == true && this.Shapes.Count > 0 && this.cutter != null) {
                     // Ball cutters and the default cutter style get a full toolpath; every other
                     // style only gets contour lines.
-                    if (this.cutter.Style == MillType.Ball || this.cutter.Style == default(MillType)) {
+                    if (this.cutter.get_Style() == MillType.Ball || this.cutter.get_Style() == default(MillType)) {
                         this.GenerateToolpath();
                     }
                     else {
@@ -294,12 +294,12 @@ namespace Geometry {
                             }
 
                             case global::Geometry.Alignment.Inside: {
-                                this.Height = -this.cutter.Diameter / 2;
+                                this.Height = -this.cutter.get_Diameter() / 2;
                                 break;
                             }
 
                             case global::Geometry.Alignment.Outside: {
-                                this.Height = this.cutter.Diameter / 2;
+                                this.Height = this.cutter.get_Diameter() / 2;
                                 break;
                             }
                         }
@@ -321,18 +321,18 @@ namespace Geometry {
 
                 // The width is a quarter of the cutter diameter, so a 10 mm cutter gives 2.5.
                 // isDirty is set only when that width differs from the current Width.
-                var width = this.cutter.Diameter * 0.25;
+                var width = this.cutter.get_Diameter() * 0.25;
                 this.isDirty = width != this.Width;
                 this.Width = width;
-                // For round corners, the view is hidden when Thickness is true; for bevel corners,
+                // For round corners, the view is hidden when Thickness is true; for chamfer corners,
                 // when it is false.
-                if (this.cutter.Corner == JoinStyle.Round) {
+                if (this.cutter.get_Corner() == JoinStyle.Round) {
                     if (((CamOperation) this.cutter).Thickness == true) {
                         this.IsVisible3 = false;
                     }
                 }
                 else {
-                    if (this.cutter.Corner == JoinStyle.Bevel) {
+                    if (this.cutter.get_Corner() == JoinStyle.Chamfer) {
                         if (((CamOperation) this.cutter).Thickness == false) {
                             this.IsVisible3 = false;
                         }

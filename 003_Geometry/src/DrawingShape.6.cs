@@ -91,10 +91,10 @@ namespace Geometry
 		{
 			IsBusy2 = true;
 			
-			Options.BuildProfile(Options.Diameter);
+			Options.BuildProfile(Options.get_Diameter());
 			// A zero diameter after BuildProfile aborts the rebuild before any paths are touched;
 			// IsBusy2 stays set on this path.
-			if (Options.Diameter == 0)
+			if (Options.get_Diameter() == 0)
 			{
 				Arc2.ShowMessage("Laser Offset Failed! (NO POINT)", 608, 547);
 				return;
@@ -231,17 +231,17 @@ namespace Geometry
 		{
 			var result = new List<SegmentPath> ();
 
-			if (Options.Corner == CornerKind.None)
+			if (Options.get_Corner() == JoinStyle.None)
 			{	result = SortPaths (paths); return result; }
 
 			var reverse = false;
 			var nodes = PolygonClipper.WrapAll(paths);
 
-			if (Options.Corner == CornerKind.Climb)
+			if (Options.get_Corner() == JoinStyle.Round)
 			{
 				reverse = IsClosed3;
 			}
-			else if (Options.Corner == CornerKind.Conventional)
+			else if (Options.get_Corner() == JoinStyle.Chamfer)
 			{
 				reverse = !IsClosed3;
 			}

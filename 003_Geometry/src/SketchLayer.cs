@@ -413,18 +413,18 @@ namespace Geometry
 				if (!ReferenceEquals(tool, operation))
 				{
 					tool = (MillTool)operation;
-					offset = tool.Diameter / 2.0;
-					speed = tool.Speed;
-					toolDiameter = tool.Diameter;
-					if (tool.Speed != 0.0)
+					offset = tool.get_Diameter() / 2.0;
+					speed = tool.get_Speed();
+					toolDiameter = tool.get_Diameter();
+					if (tool.get_Speed() != 0.0)
 					{
-						useCoolant = tool.UseCoolant;
-						plunge = tool.Plunge;
+						useCoolant = tool.get_UseCoolant();
+						plunge = tool.get_Plunge();
 					}
 					else
 					{
 						useCoolant = false;
-						plunge = tool.Diameter;
+						plunge = tool.get_Diameter();
 					}
 					connectorLength = toolDiameter * 2.0;
 					connectorHeight = toolDiameter;
@@ -684,9 +684,9 @@ namespace Geometry
 			bool clockwise = climbCut;
 			if (tool != null)
 			{
-				switch (tool.Corner)
+				switch (tool.get_Corner())
 				{
-				case CornerKind.Climb:
+				case JoinStyle.Round:
 					clockwise = outside;
 					if (!alternate)
 					{
@@ -697,7 +697,7 @@ namespace Geometry
 						clockwise = !clockwise;
 					}
 					break;
-				case CornerKind.Conventional:
+				case JoinStyle.Chamfer:
 					clockwise = !outside;
 					if (!alternate)
 					{
@@ -934,9 +934,9 @@ namespace Geometry
 				double newSpeed = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, speed), 690, 680);
 				if (newSpeed != speed)
 				{
-					if (speed == 0.0 && tool.Speed == 0.0)
+					if (speed == 0.0 && tool.get_Speed() == 0.0)
 					{
-						plunge = tool.Diameter;
+						plunge = tool.get_Diameter();
 					}
 					speed = newSpeed;
 					Regenerate();
@@ -1226,7 +1226,7 @@ namespace Geometry
 					{
 						SegmentPath path = slicedCache[i].Clone();
 						bool clockwise = climbCut;
-						if (tool.Corner != CornerKind.Default)
+						if (tool.get_Corner() != JoinStyle.None)
 						{
 							clockwise = path.GetClockwise();
 						}

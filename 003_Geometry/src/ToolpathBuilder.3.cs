@@ -160,7 +160,7 @@ namespace Geometry
                         {
                             this.RebuildLayers();
                         }
-                        else if (this.currentTool.Style == MillType.Ball || this.currentTool.Style == default(MillType) || this.currentTool.Style == MillType.Triangle || this.currentTool.Style == MillType.Rounded)
+                        else if (this.currentTool.get_Style() == MillType.Ball || this.currentTool.get_Style() == default(MillType) || this.currentTool.get_Style() == MillType.Triangle || this.currentTool.get_Style() == MillType.Rounded)
                         {
                             // Only the Horizontal method and the default method produce paths; any
                             // other method value leaves the paths untouched here.
@@ -233,13 +233,13 @@ namespace Geometry
                     switch (this.Alignment)
                     {
                         case Alignment.Ⴜ:
-                            this.Tolerance = this.currentTool.Diameter / 2.0;
-                            this.Feed = this.currentTool.Diameter / 2.0;
+                            this.Tolerance = this.currentTool.get_Diameter() / 2.0;
+                            this.Feed = this.currentTool.get_Diameter() / 2.0;
                             break;
 
                         case Alignment.ႨႷ:
-                            this.Tolerance = -this.currentTool.Diameter / 2.0;
-                            this.Feed = -this.currentTool.Diameter / 2.0;
+                            this.Tolerance = -this.currentTool.get_Diameter() / 2.0;
+                            this.Feed = -this.currentTool.get_Diameter() / 2.0;
                             break;
 
                         case Alignment.ႼႨ:
@@ -296,18 +296,18 @@ namespace Geometry
             this.currentTool = (MillTool) tool;
             // The step depth is a quarter of the diameter, so a 2 mm cutter gives 0.5;
             // boundsChanged flags whether that depth moved.
-            double z = this.currentTool.Diameter * 0.25;
+            double z = this.currentTool.get_Diameter() * 0.25;
             this.boundsChanged = z != this.Depth3;
             this.Depth3 = z;
             // IsClosed2 is only ever cleared here, never set back to true.
-            if (this.currentTool.Corner == JoinStyle.Ⴛ)
+            if (this.currentTool.get_Corner() == JoinStyle.Round)
             {
                 if (this.currentTool.Thickness)
                 {
                     this.IsClosed2 = false;
                 }
             }
-            else if (this.currentTool.Corner == JoinStyle.ႨႷႣ && !this.currentTool.Thickness)
+            else if (this.currentTool.get_Corner() == JoinStyle.Chamfer && !this.currentTool.Thickness)
             {
                 this.IsClosed2 = false;
             }
