@@ -71,7 +71,7 @@ namespace Geometry
 
                 // A plasma tool always gets an inside drill operation, and the manual flag is
                 // ignored.
-                if (tool is MillTool && (tool as MillTool).Style == MillType.Plasma)
+                if (tool is MillTool && (tool as MillTool).get_Style() == MillType.Plasma)
                 {
                     drill.UpdateOperation(false);
                     drill.SetOperation(DrillOperation.Inside);
@@ -554,7 +554,7 @@ namespace Geometry
                 return;
             }
 
-            LineRenderer2 renderer = ((Catalog as LayoutState).GetView() as CanvasController).GetLabelLayer();
+            LineRenderer2 renderer = (Catalog as LayoutState).GetController().GetLabelLayer();
             renderer.ClearAll();
             renderer.IsEnabled = FontFactory.Api.GetBool(StringDecoder.Decode(1825513507), true);
 
@@ -658,7 +658,7 @@ namespace Geometry
             OnLayoutChanged();
         }
 
-        public void Refresh()
+        public new void Refresh()
         {
             RequestFullRefresh();
         }

@@ -189,11 +189,11 @@ namespace Geometry {
 				for (var i = 0; i < group.Count; i++)
 				{
 					shape = group[i];
-					if(shape.ZIndex() != e.Target.ZIndex()) continue;
+					if(shape.ZIndex() != e.Target().ZIndex()) continue;
 
 					group.Remove(shape);
-					if(this.edges.Contains(e.Target)) {
-						this.edges.Remove(e.Target);
+					if(this.edges.Contains(e.Target())) {
+						this.edges.Remove(e.Target());
 
 						if(group.Count > 0)
 							this.edges.Add(group[0]);
@@ -223,7 +223,7 @@ namespace Geometry {
 				for (var i = 0; i < group.Count; i++)
 				{
 					shape = group[i];
-					if(shape.ZIndex() != e.Target.ZIndex()) continue;
+					if(shape.ZIndex() != e.Target().ZIndex()) continue;
 					this.NeedsRefresh = FontFactory.Api.GetBool(StringDecoder.DecodeString3(1419167276), true);
 					if(this.Stroke != null) this.Stroke.MarkChanged(this);
 					break;
@@ -237,7 +237,7 @@ namespace Geometry {
 		private void OnShapesRemoved(object sender, EntityEventArgs e) {
 			foreach(var group in edgeGroups) {
 				Shape2 match = null;
-				foreach(Shape2 shape in e.Entities) {
+				foreach(Shape2 shape in e.Entities()) {
 					match = this.FindMatch(shape, group);
 					if(match == null) continue;
 
@@ -699,9 +699,9 @@ namespace Geometry {
 			// Paths are offset by half the tool diameter, inward or outward depending on reversed.
 			// The sign picks between the clipper's two offset modes in OffsetPaths.
 			if(this.reversed)
-				source = this.OffsetPaths(this.BuildPaths(edgeGroups), -((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).Diameter / 2);
+				source = this.OffsetPaths(this.BuildPaths(edgeGroups), -((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).get_Diameter() / 2);
 			else
-				source = this.OffsetPaths(this.BuildPaths(edgeGroups), ((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).Diameter / 2);
+				source = this.OffsetPaths(this.BuildPaths(edgeGroups), ((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).get_Diameter() / 2);
 
 			var paths = PanelExtensions.CopyPanels(source);
 			// The stroke's offset shifts every depth. UpdateLinks stores that same offset in
@@ -941,12 +941,12 @@ namespace Geometry {
 				// either way.
 				case 12:
 					int id = SmoothingFilter.ReadInt(reader, 668, 766);
-					this.AddEdge(Stroke.Manager().GetCatalog().GetShapes().Find(id));
+					this.AddEdge(Stroke.Manager().GetCatalog().GetGroups().FindElementByKey(id));
 					break;
 				case 13:
 					int count = reader.ReadInt32();
 					for(int i = 0;i < count;i++)
-						this.AddEdge(Stroke.Manager().GetCatalog().GetShapes().Find(reader.ReadInt32()));
+						this.AddEdge(Stroke.Manager().GetCatalog().GetGroups().FindElementByKey(reader.ReadInt32()));
 					break;
 			}
 		}

@@ -196,16 +196,16 @@ namespace Geometry
 		{
 			foreach (List<Shape2> chain in chains)
 			{
-				if (!chain.Contains(e.Target))
+				if (!chain.Contains(e.Target()))
 				{
 					continue;
 				}
-				chain.Remove(e.Target);
+				chain.Remove(e.Target());
 				// A removed handle is replaced by the first remaining shape of its chain, so the
 				// chain still has a handle and is rebuilt on the next chain split.
-				if (this.handles.Contains(e.Target))
+				if (this.handles.Contains(e.Target()))
 				{
-					this.handles.Remove(e.Target);
+					this.handles.Remove(e.Target());
 					if (chain.Count > 0)
 					{
 						this.handles.Add(chain[0]);
@@ -237,7 +237,7 @@ namespace Geometry
 				foreach (Shape2 shape in chain)
 				{
 					// Shapes are matched by ZIndex, not by reference.
-					if (shape.ZIndex() != e.Target.ZIndex())
+					if (shape.ZIndex() != e.Target().ZIndex())
 					{
 						continue;
 					}
@@ -256,7 +256,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> chain in chains)
 			{
-				foreach (Shape2 entity in e.Entities)
+				foreach (Shape2 entity in e.Entities())
 				{
 					Shape2 match = this.FindMatch(entity, chain);
 					if (match == null)
@@ -308,15 +308,15 @@ namespace Geometry
 				if ((object)tool != (object)found)
 				{
 					tool = (MillTool)found;
-					toolRadius = tool.Diameter / 2.0;
-					toolStep = tool.Feed;
+					toolRadius = tool.get_Diameter() / 2.0;
+					toolStep = tool.get_Feed();
 					if (toolStep == 0.0)
 					{
 						toolStep = toolRadius * 0.75;
 					}
-					if (toolStep > tool.Diameter)
+					if (toolStep > tool.get_Diameter())
 					{
-						toolStep = tool.Diameter;
+						toolStep = tool.get_Diameter();
 					}
 					depth = Stroke.GetDepth();
 					clearance = Stroke.GetClearance();
@@ -552,15 +552,15 @@ namespace Geometry
 			if (useTool && Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
 				tool = (MillTool)ToolLibrary.Instance[Stroke.GetToolIndex()];
-				toolRadius = tool.Diameter / 2.0;
-				toolStep = tool.Feed;
+				toolRadius = tool.get_Diameter() / 2.0;
+				toolStep = tool.get_Feed();
 				if (toolStep == 0.0)
 				{
 					toolStep = toolRadius * 0.75;
 				}
-				if (toolStep > tool.Diameter)
+				if (toolStep > tool.get_Diameter())
 				{
-					toolStep = tool.Diameter;
+					toolStep = tool.get_Diameter();
 				}
 			}
 			// Fallbacks keep the step non-zero. With no step it takes the radius, and with neither
@@ -636,18 +636,18 @@ namespace Geometry
 
 		private void BuildRoughPaths()
 		{
-			// Rough paths start with reverse equal to climb. An Inside corner keeps that, an
-			// Outside corner inverts it, and a non-reversed stroke flips the result once more.
+			// Rough paths start with reverse equal to climb. A Round corner keeps that, a
+			// Chamfer corner inverts it, and a non-reversed stroke flips the result once more.
 			bool reverse = climb;
 			Stroke.GetManager().RequestNamedRefresh(Localizer.ResourceLookup.GetString(StringDecoder.ResolveString3(1195819744)));
 			// A short pause after the named refresh request and before sorting the paths.
 			DelayHelper.Wait(100);
 			List<SceneNode> nodes = PolygonClipper.WrapAll(PanelExtensions.CopyPanels(roughCurves));
-			if (tool.Corner == JoinStyle.Inside)
+			if (tool.get_Corner() == JoinStyle.Round)
 			{
 				reverse = climb;
 			}
-			if (tool.Corner == JoinStyle.Outside)
+			if (tool.get_Corner() == JoinStyle.Chamfer)
 			{
 				reverse = !climb;
 			}
@@ -681,11 +681,11 @@ namespace Geometry
 			Stroke.GetManager().RequestNamedRefresh(Localizer.ResourceLookup.GetString(StringDecoder.DecodeString3(1419167445)));
 			DelayHelper.Wait(100);
 			List<SceneNode> nodes = PolygonClipper.WrapAll(PanelExtensions.CopyPanels(finishCurves));
-			if (tool.Corner == JoinStyle.Inside)
+			if (tool.get_Corner() == JoinStyle.Round)
 			{
 				reverse = climb;
 			}
-			if (tool.Corner == JoinStyle.Outside)
+			if (tool.get_Corner() == JoinStyle.Chamfer)
 			{
 				reverse = !climb;
 			}
@@ -836,15 +836,15 @@ namespace Geometry
 			if (useTool && Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
 				tool = (MillTool)ToolLibrary.Instance[Stroke.GetToolIndex()];
-				newRadius = tool.Diameter / 2.0;
-				newStep = tool.Feed;
+				newRadius = tool.get_Diameter() / 2.0;
+				newStep = tool.get_Feed();
 				if (newStep == 0.0)
 				{
 					newStep = newRadius * 0.75;
 				}
-				if (newStep > tool.Diameter)
+				if (newStep > tool.get_Diameter())
 				{
-					newStep = tool.Diameter;
+					newStep = tool.get_Diameter();
 				}
 			}
 			// Here the fallback is half the radius. The result is only compared with the current
@@ -937,7 +937,7 @@ namespace Geometry
 				for (int i = 0; i < count; i++)
 				{
 					int id = reader.ReadInt32();
-					this.AddPoint(Stroke.GetManager().GetCatalog().GetShapes().FindById(id));
+					this.AddPoint(Stroke.GetManager().GetCatalog().GetGroups().FindElementByKey(id));
 				}
 			}
 			// Files older than 2006 always load as filled. This check runs after every record, so

@@ -261,17 +261,17 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				if (!item.Contains(e.Target))
+				if (!item.Contains(e.Target()))
 				{
 					continue;
 				}
 				// The changed shape leaves its chain. If it was a selected handle, the first
 				// remaining shape of that chain takes its place, so the chain is still found on
 				// the next rebuild.
-				item.Remove(e.Target);
-				if (shapes.Contains(e.Target))
+				item.Remove(e.Target());
+				if (shapes.Contains(e.Target()))
 				{
-					shapes.Remove(e.Target);
+					shapes.Remove(e.Target());
 					if (item.Count > 0)
 					{
 						shapes.Add(item[0]);
@@ -305,7 +305,7 @@ namespace Geometry
 				foreach (Shape2 item2 in item)
 				{
 					// Shapes are matched by ZIndex, not by reference.
-					if (item2.ZIndex() != e.Target.ZIndex())
+					if (item2.ZIndex() != e.Target().ZIndex())
 					{
 						continue;
 					}
@@ -323,7 +323,7 @@ namespace Geometry
 		{
 			foreach (List<Shape2> item in chains)
 			{
-				foreach (Shape2 item2 in e.Entities)
+				foreach (Shape2 item2 in e.Entities())
 				{
 					Shape2 match = FindMatch(item2, item);
 					if (match == null)
@@ -367,20 +367,20 @@ namespace Geometry
 				if (tool != operation)
 				{
 					tool = (MillTool)operation;
-					leadLength = tool.Speed;
-					toolDiameter = tool.Diameter;
+					leadLength = tool.get_Speed();
+					toolDiameter = tool.get_Diameter();
 					// With a tool Speed of zero, leads are straight, and the radius defaults to
 					// the tool diameter. Otherwise coolant use sets the arc flag and Plunge sets
 					// the radius.
-					if (tool.Speed == 0.0)
+					if (tool.get_Speed() == 0.0)
 					{
 						leadArc = false;
-						leadRadius = tool.Diameter;
+						leadRadius = tool.get_Diameter();
 					}
 					else
 					{
-						leadArc = tool.UseCoolant;
-						leadRadius = tool.Plunge;
+						leadArc = tool.get_UseCoolant();
+						leadRadius = tool.get_Plunge();
 					}
 					tabWidth = toolDiameter * 2.0;
 					tabHeight = toolDiameter;
@@ -441,7 +441,7 @@ namespace Geometry
 			if (Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
 				tool = (MillTool)ToolLibrary.Instance[Stroke.GetToolIndex()];
-				toolDiameter = tool.Diameter;
+				toolDiameter = tool.get_Diameter();
 			}
 			// Chains are rebuilt even while loading, but paths, segments and features are kept as
 			// read from the file. This keeps the stored leads and tabs bound to their stored
@@ -735,9 +735,9 @@ namespace Geometry
 				// When a lead is first switched on and the tool's Speed is zero, the radius falls
 				// back to the tool diameter. This is done before leadLength changes, because the
 				// check needs the old value of zero.
-				if (leadLength == 0.0 && tool.Speed == 0.0)
+				if (leadLength == 0.0 && tool.get_Speed() == 0.0)
 				{
-					leadRadius = tool.Diameter;
+					leadRadius = tool.get_Diameter();
 				}
 				leadLength = length;
 				Page();
@@ -831,14 +831,14 @@ namespace Geometry
 			else if (name == StringDecoder.Decode(1825513687))
 			{
 				int id = SmoothingFilter.ReadInt(reader, 882, 784);
-				this.AddNode(Stroke.GetManager().GetCatalog().GetShapes().FindById(id));
+				this.AddNode(Stroke.GetManager().GetCatalog().GetGroups().FindElementByKey(id));
 			}
 			else if (name == StringDecoder.DecryptString(65597265))
 			{
 				int count = SmoothingFilter.ReadInt(reader, 678, 708);
 				for (int i = 0; i < count; i++)
 				{
-					this.AddNode(Stroke.GetManager().GetCatalog().GetShapes().FindById(SmoothingFilter.ReadInt(reader, 594, 560)));
+					this.AddNode(Stroke.GetManager().GetCatalog().GetGroups().FindElementByKey(SmoothingFilter.ReadInt(reader, 594, 560)));
 				}
 			}
 			else if (name == StringDecoder.ResolveString2(2082973874))
@@ -996,7 +996,7 @@ namespace Geometry
 				// On tools whose Corner is zero, every second call reverses all segments. That
 				// makes consecutive depth passes run in alternating directions. OnBeforeSave
 				// resets the toggle, so the first pass after it is never reversed.
-				if (tool.Corner == 0 && alternatePass)
+				if (tool.get_Corner() == 0 && alternatePass)
 				{
 					foreach (SegmentPath item2 in list)
 					{

@@ -46,7 +46,7 @@ public partial class ToolpathBuilder : SketchElement
             lastRow++;
         }
 
-        bool isFlat = currentTool.Style == TORVITRO.Cam.MillType.Flat;
+        bool isFlat = currentTool.get_Style() == TORVITRO.Cam.MillType.Flat;
 
         // First pass clears the visited flag on every face in range, because one face can be
         // listed in several cells and must be tested only once below.
@@ -90,7 +90,7 @@ public partial class ToolpathBuilder : SketchElement
                                 continue;
                             }
 
-                            if (currentTool.Segment.Intersects(ref box, face))
+                            if (currentTool.get_Segment().StepCandidate(ref box, face))
                             {
                                 hit = true;
                                 // For a flat tool the first intersecting face is enough: its first
