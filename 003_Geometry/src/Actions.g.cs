@@ -9,6 +9,18 @@ namespace Geometry {
     public partial class SettingsPanel : global::System.Windows.Controls.ContentControl, global::System.Windows.Markup.IComponentConnector {
         
         
+        /// <summary>
+        /// Loads the panel's markup once; isAutoScroll is the loaded flag that Connect sets.
+        /// </summary>
+        public void InitializeComponent() {
+            if (this.isAutoScroll) {
+                return;
+            }
+            this.isAutoScroll = true;
+            global::System.Uri resourceLocater = new global::System.Uri("/Geometry;component/settingspanel.xaml", global::System.UriKind.Relative);
+            global::System.Windows.Application.LoadComponent(this, resourceLocater);
+        }
+        
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
         void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             switch (connectionId)

@@ -19,11 +19,11 @@ namespace Geometry
 			}
 			// Writes only on a change, so a checked-changed handler is not raised again for the
 			// same value.
-			if (this.ExpandToggle.IsChecked != state.HasFaces())
+			if (this.ExpandToggle.IsChecked != state.HasFaces)
 			{
-				this.ExpandToggle.IsChecked = new Boolean?(state.HasFaces());
+				this.ExpandToggle.IsChecked = new Boolean?(state.HasFaces);
 			}
-			if (state.IsFrozen())
+			if (state.IsFrozen)
 			{
 				if (this.ItemToggleTwo.Visibility == System.Windows.Visibility.Collapsed)
 				{
@@ -34,7 +34,7 @@ namespace Geometry
 			{
 				this.ItemToggleTwo.Visibility = System.Windows.Visibility.Collapsed;
 			}
-			if (state.IsOpaque())
+			if (state.IsOpaque)
 			{
 				if (this.ItemToggleThree.Visibility == System.Windows.Visibility.Collapsed)
 				{
@@ -46,7 +46,7 @@ namespace Geometry
 				this.ItemToggleThree.Visibility = System.Windows.Visibility.Collapsed;
 			}
 			// yEditor stays visible while either ItemToggleTwo or ItemToggleThree is shown.
-			if (state.IsFrozen() || state.IsOpaque())
+			if (state.IsFrozen || state.IsOpaque)
 			{
 				if (this.yEditor.Visibility == System.Windows.Visibility.Collapsed)
 				{
@@ -59,7 +59,7 @@ namespace Geometry
 			}
 			// xEditor moves together with ItemToggleOne, but only when ItemToggleOne actually
 			// changes, so any other change to xEditor's visibility persists.
-			if (state.IsLocked())
+			if (state.IsLocked)
 			{
 				if (this.ItemToggleOne.Visibility == System.Windows.Visibility.Collapsed)
 				{
@@ -72,7 +72,7 @@ namespace Geometry
 				this.ItemToggleOne.Visibility = System.Windows.Visibility.Collapsed;
 				this.xEditor.Visibility = System.Windows.Visibility.Collapsed;
 			}
-			if (state.Thickness() != 0d)
+			if (state.Thickness != 0d)
 			{
 				if (this.TitleText.Visibility == System.Windows.Visibility.Collapsed)
 				{
@@ -90,9 +90,9 @@ namespace Geometry
 			// Each item whose MinLevel is above -1 shows the effect button matching its SourceKey,
 			// and any other item hides it. When several items share a key, the last one in the
 			// list decides. Items with a null key or no matching key still count toward anyActive.
-			for (index = 0; index < state.Model().Count(); ++index)
+			for (index = 0; index < state.Model.Count(); ++index)
 			{
-				ShapeState item = state.Model().GetItem(index);
+				ShapeState item = state.Model.GetItem(index);
 				if (item.MinLevel > -1)
 				{
 					anyActive = true;
@@ -161,12 +161,12 @@ namespace Geometry
 			}
 			// These fields are updated before the early return below, so they hold the latest view
 			// even on that path.
-			this.isClosing = state.HasVertices();
-			this.isActive = state.IsTransparent();
+			this.isClosing = state.HasVertices;
+			this.isActive = state.IsTransparent;
 			// With no vertices and the frame counter on the last face (FaceCount minus one), the
 			// panel takes a fixed enabled set and returns early, so none of the per-flag enabling
 			// below runs. With FaceCount 0 this needs frameCount to be -1.
-			if (!state.HasVertices() && this.frameCount == state.FaceCount() - 1)
+			if (!state.HasVertices && this.frameCount == state.FaceCount - 1)
 			{
 				BorderHelper2.SetEnabled(this.ButtonOne, false, 510, 411);
 				BorderHelper2.SetEnabled(this.ExpandButtonOne, false, 26, 127);
@@ -180,7 +180,7 @@ namespace Geometry
 			}
 			// When vertices exist, ButtonOne is the only control here that gets enabled.
 			// ItemToggleOne, ButtonFour and ButtonFive keep whatever state they had.
-			if (state.HasVertices())
+			if (state.HasVertices)
 			{
 				this.ExpandButtonThree.IsEnabled = false;
 				this.ExpandButtonFour.IsEnabled = false;
@@ -197,19 +197,19 @@ namespace Geometry
 			{
 				this.ExpandButtonThree.IsEnabled = this.frameCount > 0;
 				this.ButtonOne.IsEnabled = false;
-				this.ExpandButtonFour.IsEnabled = state.HasFaces();
-				this.ActionButtonOne.IsEnabled = state.HasFaces();
-				this.ActionButtonTwo.IsEnabled = state.HasFaces();
-				this.effectButton1.IsEnabled = state.HasFaces();
-				this.effectButton2.IsEnabled = state.HasFaces();
-				this.effectButton3.IsEnabled = state.HasFaces();
-				this.ItemToggleOne.IsEnabled = state.HasFaces();
-				this.ButtonFour.IsEnabled = state.HasFaces();
-				this.ButtonFive.IsEnabled = state.HasFaces();
+				this.ExpandButtonFour.IsEnabled = state.HasFaces;
+				this.ActionButtonOne.IsEnabled = state.HasFaces;
+				this.ActionButtonTwo.IsEnabled = state.HasFaces;
+				this.effectButton1.IsEnabled = state.HasFaces;
+				this.effectButton2.IsEnabled = state.HasFaces;
+				this.effectButton3.IsEnabled = state.HasFaces;
+				this.ItemToggleOne.IsEnabled = state.HasFaces;
+				this.ButtonFour.IsEnabled = state.HasFaces;
+				this.ButtonFive.IsEnabled = state.HasFaces;
 				this.ButtonSeven.IsEnabled = true;
 				// ExpandButtonOne is only ever turned on here and is never cleared on this path,
 				// so it keeps a previous true.
-				if (state.HasFaces() && this.frameCount < state.FaceCount() - 1)
+				if (state.HasFaces && this.frameCount < state.FaceCount - 1)
 				{
 					this.ExpandButtonOne.IsEnabled = true;
 				}

@@ -68,7 +68,7 @@ namespace Geometry
 					{
 						this.RaiseQuietly();
 						canvasModel.EndUpdate();
-						List<Shape2> created = activeTool.CreateShapes(canvasModel.GetShapes());
+						List<Shape2> created = activeTool.CreateShapes(canvasModel.GetActiveLayer());
 						// Last() throws if CreateShapes returns an empty list.
 						focusNode = created.Last();
 						// A continuing tool with more than one point restarts from the last point,

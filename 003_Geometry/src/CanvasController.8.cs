@@ -148,7 +148,7 @@ namespace Geometry
             model.ႨႭ(new EventHandler(this.OnPageModelUpdated));
             model.ႨႠ(new EventHandler(this.OnPageModelChanged));
             model.ႤႷ(new EventHandler(this.OnPageModelClosed));
-            model.ႤႣ(new ActionHandler(this.OnStatusChanged));
+            model.ႤႣ(new ColorChangedHandler(this.OnStatusChanged));
             model.ႨႨ(this);
         }
         /// <summary>
@@ -185,7 +185,7 @@ namespace Geometry
                 {
                     source.RemoveLoaded(new EventHandler(this.OnPageModelUpdated));
                     source.AddInvalidated(new EventHandler(this.OnPageModelChanged));
-                    source.RemoveRefreshed(new ActionHandler(this.OnStatusChanged));
+                    source.RemoveRefreshed(new ColorChangedHandler(this.OnStatusChanged));
                     source.RemoveMoved(new EventHandler(this.OnIdle));
                 }
                 this.commander = source;
@@ -193,7 +193,7 @@ namespace Geometry
                 this.layers = ((PageManager)source).GetPages();
                 source.AddLoaded(new EventHandler(this.OnPageModelUpdated));
                 source.RemoveInvalidated(new EventHandler(this.OnPageModelChanged));
-                source.AddRefreshed(new ActionHandler(this.OnStatusChanged));
+                source.AddRefreshed(new ColorChangedHandler(this.OnStatusChanged));
                 source.AddMoved(new EventHandler(this.OnIdle));
             }
         }
@@ -467,7 +467,7 @@ namespace Geometry
                         this.connectorTarget.Freeze();
                         if (this.reportSource.ShowOptions())
                         {
-                            this.canvasModel.ArrangeGrid(this.reportSource.GetChildren(), this.reportSource.IsReady(), this.reportSource.Width, this.reportSource.IsFrozen(), this.reportSource.Height);
+                            this.canvasModel.ArrangeGrid(this.reportSource.GetChildren(), this.reportSource.ZIndex, this.reportSource.Width, this.reportSource.Column, this.reportSource.Height);
                         }
                         this.isBusy2 = false;
                         break;

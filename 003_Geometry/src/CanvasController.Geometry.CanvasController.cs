@@ -343,7 +343,7 @@ namespace Geometry
             activeTool = projectionTool;
             // The projection tool is shared by the perspective and orthographic commands; only its
             // state differs.
-            projectionTool.State = LayerState.Perspective;
+            projectionTool.State = HandleMode.CenterRadius;
             ResetState();
         }
         /// <summary>
@@ -352,7 +352,7 @@ namespace Geometry
         public void SetOrthographicProjection()
         {
             activeTool = projectionTool;
-            projectionTool.State = LayerState.Orthographic;
+            projectionTool.State = HandleMode.ThreePoints;
             ResetState();
         }
         /// <summary>

@@ -338,7 +338,7 @@ namespace Geometry
 			this.Display.Camera().Scrolled += new EventHandler(this.UpdateActionBar);
 			this.Display.Camera().Zoomed += new EventHandler(this.HandleActionBarChanged);
 			this.Model.Origin = this.viewportBounds;
-			this.Model.Zoom = this.viewportScale;
+			this.Model.Zoom(this.viewportScale);
 			this.ColorHolder = new GridRenderer(this.Display);
 			this.ColorHolder.BaseColor = DrawingImporter.MakeColor(170, 170, 170, 479, 427);
 			this.ColorHolder.HighlightColor = DrawingImporter.MakeColor(200, 200, 200, 40, 92);
@@ -442,7 +442,7 @@ namespace Geometry
 				// BuildVisuals restores them through set_Origin and set_Zoom. On the first build
 				// they are the constructor's defaults: zero origin and zoom 1.0.
 				this.viewportBounds = this.Display.Camera().Origin;
-				this.viewportScale = this.Display.Camera().Zoom;
+				this.viewportScale = this.Display.Camera().Zoom();
 				// A new delegate built from the same instance and method is equal to the one added
 				// in BuildVisuals, so this removal detaches the original handler.
 				this.Display.Camera().Scrolled -= new EventHandler(this.UpdateActionBar);
@@ -609,12 +609,12 @@ namespace Geometry
 
 		public void Attach()
 		{
-			this.EnterEditMode();
+			this.EnterViewMode();
 		}
 
 		public void Detach()
 		{
-			this.EnterViewMode();
+			this.EnterEditMode();
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace Geometry
             documentLoader.SetEnabled(false);
             EditorSession = true;
             ShowScriptTarget(null, false);
-            commandRouter.Reset();
+            commandRouter.ResetView();
             bool opened = true;
             // The extension comparison is lower-cased, so ".GGSLN" also counts as a solution. The
             // solution branch never sets opened to false, so it always takes the success path.
@@ -46,8 +46,8 @@ namespace Geometry
 
                 if (documentPanel != null)
                 {
-                    documentPanel.Reset();
-                    documentPanel.SetModified(false);
+                    documentPanel.RefreshView();
+                    documentPanel.SetPlaying(false);
                 }
 
                 changeTracker.SetModified(false);
@@ -116,13 +116,13 @@ namespace Geometry
 
         private void UpdateEditorState()
         {
-            commandRouter.SetVisible(true);
-            commandRouter.SetBusy(false);
+            commandRouter.IsInitialized = true;
+            commandRouter.SetLocked(false);
 
             if (GridOptions != null)
             {
-                GridOptions.SetVisible(true);
-                GridOptions.SetBusy(false);
+                GridOptions.IsInitialized = true;
+                GridOptions.IsActive(false);
             }
         }
 

@@ -144,7 +144,7 @@ namespace Geometry
 			// These panels may not exist yet, so each one is refreshed only when present.
 			if ( this.documentPanel != null )
 			{
-				this.documentPanel.Refresh(true);
+				this.documentPanel.SetPlaying(true);
 			}
 
 			this.DocumentTab.Refresh();

@@ -221,7 +221,7 @@ namespace Geometry {
 		private void OnOptionsDialogClick(object sender, RoutedEventArgs e) {
 			MainWindow2 dialog = new MainWindow2(LayoutExtensions);
 			dialog.ShowDialog();
-			if (documentPanel != null) documentPanel.Refresh();
+			if (documentPanel != null) documentPanel.RequestRefresh();
 		}
 		
 		private void OnSaveClick(object sender, RoutedEventArgs e) {

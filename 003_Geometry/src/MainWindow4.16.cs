@@ -132,9 +132,9 @@ namespace Geometry
                 {
                     string[] lines = ElementFinder.ReadAllLines(path, this.idleTimer.Encoding(), 119, 73);
                     if (this.activeDocument is LayoutState)
-                        this.cameraService.AddFrameHandler(new EventHandler(this.OnTimerTick));
+                        this.cameraService.Refreshed += new EventHandler(this.OnTimerTick);
                     else if (this.activeDocument is AssimpModel)
-                        this.outlineProvider.AddFrameHandler(new EventHandler(this.OnTimerTick));
+                        this.outlineProvider.Refreshed += new EventHandler(this.OnTimerTick);
                     this.entryCount = lines.Length;
                     foreach (string line in lines)
                     {
@@ -156,9 +156,9 @@ namespace Geometry
                 // The frame handler is removed in finally so it cannot stay attached after an
                 // exception or an early break.
                 if (this.activeDocument is LayoutState)
-                    this.cameraService.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
+                    this.cameraService.Refreshed -= new EventHandler(this.OnTimerTick);
                 else if (this.activeDocument is AssimpModel)
-                    this.outlineProvider.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
+                    this.outlineProvider.Refreshed -= new EventHandler(this.OnTimerTick);
                 // This unsubscribes the handler attached at 28 so that a later start does not
                 // count progress twice.
                 this.idleTimer.ConnectionChanged -= new EventHandler(this.OnProgressChanged);
@@ -206,9 +206,9 @@ namespace Geometry
         private void LogResult(byte[] data, int packetNumber)
         {
             if (this.activeDocument is LayoutState)
-                this.cameraService.AddFrameHandler(new EventHandler(this.OnTimerTick));
+                this.cameraService.Refreshed += new EventHandler(this.OnTimerTick);
             else if (this.activeDocument is AssimpModel)
-                this.outlineProvider.AddFrameHandler(new EventHandler(this.OnTimerTick));
+                this.outlineProvider.Refreshed += new EventHandler(this.OnTimerTick);
             // entryCount becomes the byte length here, whereas line mode sets it to the line
             // count, so the progress units depend on the mode.
             this.entryCount = data.Length;
@@ -248,9 +248,9 @@ namespace Geometry
         {
             this.idleTimer.Disconnect();
             if (this.activeDocument is LayoutState)
-                this.cameraService.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
+                this.cameraService.Refreshed -= new EventHandler(this.OnTimerTick);
             else if (this.activeDocument is AssimpModel)
-                this.outlineProvider.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
+                this.outlineProvider.Refreshed -= new EventHandler(this.OnTimerTick);
         }
 
         /// <summary>

@@ -24,8 +24,8 @@ namespace Geometry
                     this.documentPanel.SetPlaying(false);
                     // Scale defaults to 0.9 on both axes when no saved value exists.
                     this.documentPanel.clipBorder.LayoutTransform = new global::System.Windows.Media.ScaleTransform(this.appController.GetDouble("scaleTransform", 0.9D), this.appController.GetDouble("scaleTransform1", 0.9D));
-                    // Saved width is multiplied by 40, so the 0.9 default gives a 36-pixel column.
-                    this.documentPanel.headerRow.Width = new global::System.Windows.GridLength(this.appController.GetDouble("panelLeftColumn.Width", 0.9D) * 40D);
+                    // The saved value is multiplied by 40, so the 0.9 default gives a 36-pixel row.
+                    this.documentPanel.headerRow.Height = new global::System.Windows.GridLength(this.appController.GetDouble("panelLeftColumn.Width", 0.9D) * 40D);
                     this.documentContent.Content = this.documentPanel;
                     this.SubscribeEvents();
                     this.documentPanel.InitializeLabels();

@@ -262,7 +262,7 @@ namespace Geometry {
                 EventRaiser.SetEnabled(this.CollectionHelper, false, 331, 314);
                 EventRaiser.SetEnabled(this.openMenuItem, true, 180, 197);
                 if (this.documentPanel != null)
-                    this.documentPanel.BeginEdit();
+                    this.documentPanel.UpdateItemVisibility();
                 this.cameraService.Freeze();
                 ScriptItemsWindow.SetVisibility(undoMenuItem, System.Windows.Visibility.Visible, 316, 299);
                 ScriptItemsWindow.SetVisibility(firstSeparator, System.Windows.Visibility.Visible, 548, 563);
@@ -275,7 +275,7 @@ namespace Geometry {
                 EventRaiser.SetEnabled(this.CollectionHelper, true, 512, 625);
                 EventRaiser.SetEnabled(this.openMenuItem, false, 293, 340);
                 if (this.documentPanel != null)
-                    this.documentPanel.EndEdit();
+                    this.documentPanel.RefreshLayout();
                 this.cameraService.Unfreeze();
                 ScriptItemsWindow.SetVisibility(undoMenuItem, System.Windows.Visibility.Collapsed, 110, 121);
                 ScriptItemsWindow.SetVisibility(firstSeparator, System.Windows.Visibility.Collapsed, 668, 651);

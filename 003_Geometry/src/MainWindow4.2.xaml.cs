@@ -47,10 +47,10 @@ namespace Geometry {
                 // back its negation. The read and the write use different keys, so the flag is
                 // only a real toggle if both keys name the same setting.
                 this.appController.SetValue(StringDecoder.DecodeString3(1419167517), 
-                        !this.appController.GetValue(StringDecoder.DecryptString(65597053), true));
+                        !this.appController.GetBool(StringDecoder.DecryptString(65597053), true));
                 // The camera is refreshed after the setting is written so the view shows the new
                 // value.
-                this.cameraService.Refresh();
+                this.cameraService.GetController().Refresh();
                 e.Handled = true;
             }
             if ((e.Key == System.Windows.Input.Key.F5)) {
@@ -137,13 +137,13 @@ namespace Geometry {
                 }
                 // Delete needs no modifier. It acts only when the active document is the project
                 // tree and something is selected. The export handler runs first, and the selection
-                // is cleared and redrawn afterwards.
+                // is deleted and the drawing redrawn afterwards.
                 if ((e.Key == System.Windows.Input.Key.Delete)) {
                     if (object.ReferenceEquals(this.activeDocument, this.ProjectTree)) {
                         if (this.commandRouter.HasSelection()) {
                             this.OnExportClick(this.panelsMenuItem, null);
                             e.Handled = true;
-                            this.activeDocument.GetSelection().Clear(true);
+                            this.activeDocument.RemoveSelection();
                             this.activeDocument.Redraw();
                         }
                     }
@@ -236,7 +236,7 @@ namespace Geometry {
                             != System.Windows.Input.ModifierKeys.Control)) {
                     if ((this.pageIndex != 14)) {
                         if (object.ReferenceEquals(this.activeNode, this.DocumentTab)) {
-                            this.commandRouter.OnKeyA();
+                            this.commandRouter.ActivateArrowTool();
                         }
                     }
                 }
@@ -246,7 +246,7 @@ namespace Geometry {
                             != System.Windows.Input.ModifierKeys.Control)) {
                     if ((this.pageIndex != 14)) {
                         if (object.ReferenceEquals(this.activeNode, this.DocumentTab)) {
-                            this.commandRouter.OnKeyM();
+                            this.commandRouter.ActivateMoveTool();
                         }
                     }
                 }

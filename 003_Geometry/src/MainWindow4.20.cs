@@ -26,7 +26,7 @@ namespace Geometry
             // The document panel may not exist yet during startup, so it is guarded.
             if (documentPanel != null)
             {
-                documentPanel.EnterEditMode();
+                documentPanel.RefreshLayout();
             }
 
             cameraService.EnterEditMode();
@@ -78,7 +78,7 @@ namespace Geometry
 
             if (documentPanel != null)
             {
-                documentPanel.EnterViewMode();
+                documentPanel.UpdateItemVisibility();
             }
 
             cameraService.EnterViewMode();

@@ -130,7 +130,7 @@ namespace Geometry
 			layerService.Close ();
 			ExternalTools.Close ();
 			pageFilter.FlushAll ();
-			cameraService.Stop ();
+			cameraService.ReloadContent ();
 			if (documentProvider != null)
 				documentProvider.Dispose ();
 			if (activeNode != null)
@@ -213,11 +213,11 @@ namespace Geometry
 			Shape2.DefaultStroke=appController.GetColor (StringDecoder.DecodeString3 (1419167597),PlotSeries.PickColor (469,451));
 			SketchElement.DefaultColor=appController.GetColor (StringDecoder.ResolveString3 (1195819903),PlotSeries.PickColor (674,692));
 
-			cameraService.MainPanel.LayoutTransform=new ScaleTransform (appController.GetDouble (StringDecoder.ResolveString2 (2082973967),0.9),appController.GetDouble (StringDecoder.DecodeString4 (877434293),0.9));
-			cameraService.SecondaryPanel.LayoutTransform=new ScaleTransform (appController.GetDouble (StringDecoder.DecodeString5 (1122166349),0.9),appController.GetDouble (StringDecoder.Decode (1825513847),0.9));
+			cameraService.headerBorder.LayoutTransform=new ScaleTransform (appController.GetDouble (StringDecoder.ResolveString2 (2082973967),0.9),appController.GetDouble (StringDecoder.DecodeString4 (877434293),0.9));
+			cameraService.InputBorder.LayoutTransform=new ScaleTransform (appController.GetDouble (StringDecoder.DecodeString5 (1122166349),0.9),appController.GetDouble (StringDecoder.Decode (1825513847),0.9));
 			// The column width is stored as a fraction and scaled by 100, so the default of 0.9
 			// gives a width of 90.
-			cameraService.PanelColumn.Width=new GridLength (appController.GetDouble (StringDecoder.ResolveString (1296867236),0.9) * 100d);
+			cameraService.mainColumn.Width=new GridLength (appController.GetDouble (StringDecoder.ResolveString (1296867236),0.9) * 100d);
 
 			if (Connector2.ReadCaptureFlag () != appController.GetBool (StringDecoder.ResolveString (1296867243),true))
 				Connector2.SetCaptureFlag (appController.GetBool (StringDecoder.DecodeString5 (1122166350),true));
@@ -234,7 +234,7 @@ namespace Geometry
 					UpdateRecentFiles (FileName);
 			}
 
-			cameraService.MainPanel.HorizontalAlignment=(HorizontalAlignment)appController.GetInt (StringDecoder.DecodeString3 (1419167596),1);
+			cameraService.headerBorder.HorizontalAlignment=(HorizontalAlignment)appController.GetInt (StringDecoder.DecodeString3 (1419167596),1);
 			SetPreviewVisibility (appController.GetBool (StringDecoder.ResolveString2 (2082973966),true));
 			SyncPageContent ();
 			AppPaths.SetLoading (false);

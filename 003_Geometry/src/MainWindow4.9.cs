@@ -13,10 +13,10 @@ namespace Geometry
             int startIndex;
             AppPaths.Ⴃ(false);
             GridColumnHelper.Ⴅ(this);
-            this.cameraService.ႤႳႤ();
+            this.cameraService.InitializeComponent2();
             if (this.documentPanel != null)
             {
-                this.documentPanel.ႤႠႭ();
+                this.documentPanel.SaveFormValues();
             }
             startIndex = 0;
             // Recent files are stored under numbered keys starting at 0, in list order.
@@ -111,18 +111,18 @@ namespace Geometry
                 {
                     FontFactory.Api.Ⴗ(viewerSettings.ႨႨ(i), viewerSettings.ႨႰ(i));
                 }
-                this.commandRouter.ႠႰ(FontFactory.Api.Ⴓ(StringDecoder.ResolveString2(2082973952)));
-                this.commandRouter.ႨႨ(FontFactory.Api.ႨႷ(StringDecoder.Decode(1825513843)));
-                this.commandRouter.ႨႤ(FontFactory.Api.ႨႷ(StringDecoder.ResolveString(1296867242)));
+                this.commandRouter.SetShowGrid(FontFactory.Api.GetBool(StringDecoder.ResolveString2(2082973952)));
+                this.commandRouter.CurrentColor = FontFactory.Api.GetColor(StringDecoder.Decode(1825513843));
+                this.commandRouter.PreviousColor = FontFactory.Api.GetColor(StringDecoder.ResolveString(1296867242));
                 if (this.GridOptions != null)
                 {
-                    this.GridOptions.ႨႨ(FontFactory.Api.ႨႷ(StringDecoder.Decode(1825513842)));
-                    this.GridOptions.ႨႤ(FontFactory.Api.ႨႷ(StringDecoder.ResolveString(1296867241)));
+                    this.GridOptions.CurrentColor = FontFactory.Api.GetColor(StringDecoder.Decode(1825513842));
+                    this.GridOptions.PreviousColor = FontFactory.Api.GetColor(StringDecoder.ResolveString(1296867241));
                 }
                 if (this.documentPanel != null)
                 {
-                    this.canvas.ႨႣႷ(FontFactory.Api.ႨႷ(StringDecoder.Decode(1825513841)));
-                    this.canvas.ႨႣႨ(FontFactory.Api.ႨႷ(StringDecoder.ResolveString(1296867240)));
+                    this.canvas.SetFillColor(FontFactory.Api.GetColor(StringDecoder.Decode(1825513841)));
+                    this.canvas.SetStrokeColor(FontFactory.Api.GetColor(StringDecoder.ResolveString(1296867240)));
                 }
                 alternate.RegisterEntries();
                 defaults.RegisterEntries();
@@ -167,19 +167,19 @@ namespace Geometry
             Shape2.DefaultStroke = this.appController.Ⴀ(StringDecoder.DecodeString3(1419167597), PlotSeries.PickColor(844, 858));
             SketchElement.DefaultColor = this.appController.Ⴀ(StringDecoder.ResolveString3(1195819903), PlotSeries.PickColor(70, 80));
             // Both panel scales default to 0.9 on each axis when no value is stored.
-            this.cameraService.ႣႨ.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.ResolveString2(2082973967), 0.9), this.appController.Ⴃ(StringDecoder.DecodeString4(877434293), 0.9));
-            this.cameraService.ႠႤ.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.DecodeString5(1122166349), 0.9), this.appController.Ⴃ(StringDecoder.Decode(1825513847), 0.9));
+            this.cameraService.headerBorder.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.ResolveString2(2082973967), 0.9), this.appController.Ⴃ(StringDecoder.DecodeString4(877434293), 0.9));
+            this.cameraService.InputBorder.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.DecodeString5(1122166349), 0.9), this.appController.Ⴃ(StringDecoder.Decode(1825513847), 0.9));
             // The stored value is a fraction, so 0.9 becomes a column width of 90.
-            PointSerializer.ႨႷ(this.cameraService.ႥႠ, new GridLength(this.appController.Ⴃ(StringDecoder.ResolveString(1296867236), 0.9) * 100d), 1005, 952);
-            this.cameraService.ႣႤ.Opacity = this.appController.Ⴃ(StringDecoder.DecryptString(65596950), 0.7);
-            this.cameraService.ႠႥ.Opacity = this.appController.Ⴃ(StringDecoder.DecodeString2(673209739), 0.7);
+            PointSerializer.ႨႷ(this.cameraService.mainColumn, new GridLength(this.appController.Ⴃ(StringDecoder.ResolveString(1296867236), 0.9) * 100d), 1005, 952);
+            this.cameraService.toolbarPanelA.Opacity = this.appController.Ⴃ(StringDecoder.DecryptString(65596950), 0.7);
+            this.cameraService.panelE1.Opacity = this.appController.Ⴃ(StringDecoder.DecodeString2(673209739), 0.7);
             // The capture flag is set only when it differs from the stored setting, which avoids
             // rewriting an unchanged state.
             if (Connector2.ReadCaptureFlag() != this.appController.Ⴍ(StringDecoder.DecodeString(1266591737), true))
             {
                 Connector2.SetCaptureFlag(this.appController.Ⴍ(StringDecoder.ResolveString3(1195819781), true));
             }
-            this.cameraService.ႣႨ.HorizontalAlignment = (HorizontalAlignment)this.appController.Ⴄ(StringDecoder.Decode(1825513840), 1);
+            this.cameraService.headerBorder.HorizontalAlignment = (HorizontalAlignment)this.appController.Ⴄ(StringDecoder.Decode(1825513840), 1);
             if (this.pageIndex != 14)
             {
                 SetPreviewVisibility(this.appController.Ⴍ(StringDecoder.DecodeString2(673209738), true));
@@ -210,10 +210,10 @@ namespace Geometry
         private void OnFileSave(object sender, RoutedEventArgs e)
         {
             FileHelper.Ⴈ(AppPaths.Ⴃ() + StringDecoder.DecryptString(65596948));
-            this.cameraService.ႤႣႼ().ႤႭႠ();
+            this.cameraService.GetController().Refresh();
             if (this.outlineProvider != null)
             {
-                this.outlineProvider.ႨႳႼ().ႤႭႠ();
+                this.outlineProvider.getChartModel().Refresh();
             }
             Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819780) });
         }
@@ -235,11 +235,11 @@ namespace Geometry
                 this.toolboxPanel.Content = null;
                 // The contains check stops the tree from being added to the grid twice when this
                 // runs repeatedly.
-                if (!this.cameraService.ႥႳ.Children.Contains(this.treeHost))
+                if (!this.cameraService.rootGrid.Children.Contains(this.treeHost))
                 {
                     Text.Ⴗ(this.treeHost, this.FontSize - 2d, 513, 543);
                     this.treeHost.ႨႤႤ(0.8);
-                    ValueConverter2.Ⴀ(this.cameraService.ႥႳ.Children, this.treeHost, 663, 703);
+                    ValueConverter2.Ⴀ(this.cameraService.rootGrid.Children, this.treeHost, 663, 703);
                     Grid.SetColumn(this.treeHost, 0);
                     Grid.SetColumnSpan(this.treeHost, 2);
                     Block.Ⴄ(this.treeHost, 2, 102, 87);
@@ -252,9 +252,9 @@ namespace Geometry
             }
             // The tree is taken out of the grid before it becomes the toolbox content, for the
             // same single-parent reason.
-            if (this.cameraService.ႥႳ.Children.Contains(this.treeHost))
+            if (this.cameraService.rootGrid.Children.Contains(this.treeHost))
             {
-                this.cameraService.ႥႳ.Children.Remove(this.treeHost);
+                this.cameraService.rootGrid.Children.Remove(this.treeHost);
             }
             this.toolboxPanel.Content = this.treeHost;
             this.treeHost.FontSize = this.FontSize;

@@ -28,7 +28,7 @@ namespace Geometry
             documentLoader.SetEnabled(false);
             ProjectTree.SetAutoRefresh(false);
             if (documentPanel != null)
-                documentPanel.SetEditing(false);
+                documentPanel.SetPlaying(false);
             // The drawing and the stored unit are reset only when the tracker is not in draft
             // mode, or when there is no active document.
             if (!changeTracker.IsDraft() || activeDocument == null)

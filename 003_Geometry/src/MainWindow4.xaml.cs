@@ -27,7 +27,7 @@ namespace Geometry
 			if (openFileDialog.ShowDialog() == true)
 			{
 				if (documentPanel != null)
-					documentPanel.SetEditing(false);
+					documentPanel.SetPlaying(false);
 
 				// Leaving draft mode switches to the non-draft drawing before the file is loaded
 				// into gridOptionsView.
@@ -73,7 +73,7 @@ namespace Geometry
 			if (imageWindow.ShowDialog() == true)
 			{
 				if (documentPanel != null)
-					documentPanel.SetEditing(false);
+					documentPanel.SetPlaying(false);
 
 				changeTracker.SetDraftMode(false);
 				SwitchActiveDrawing();
@@ -208,7 +208,7 @@ namespace Geometry
 			if (openFileDialog.ShowDialog() == true)
 			{
 				if (documentPanel != null)
-					documentPanel.SetEditing(false);
+					documentPanel.SetPlaying(false);
 
 				if (changeTracker.IsDraft())
 				{

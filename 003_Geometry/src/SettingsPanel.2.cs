@@ -186,7 +186,7 @@ namespace Geometry
 				// Component 0 is set from this box; the other two dimension boxes set components 1
 				// and 2. Keep the index matched to its box.
 				double value = (double)ValueConverter2.Evaluate(this.inputA.Text.Replace(StringDecoder.DecodeString4(877433970), StringDecoder.ResolveString2(2082973917)), 0.0);
-				((ModelView)this.controller.Model).Model().SetComponent(0, value);
+				((ModelView)this.controller.Model).Model.SetComponent(0, value);
 			}
 			finally
 			{
@@ -214,7 +214,7 @@ namespace Geometry
 			try
 			{
 				double value = (double)ValueConverter2.Evaluate(this.heightBox.Text.Replace(StringDecoder.DecodeString3(1419167493), StringDecoder.ResolveString(1296867272)), 0.0);
-				((ModelView)this.controller.Model).Model().SetComponent(1, value);
+				((ModelView)this.controller.Model).Model.SetComponent(1, value);
 			}
 			finally
 			{
@@ -237,7 +237,7 @@ namespace Geometry
 			try
 			{
 				double value = (double)ValueConverter2.Evaluate(this.depthBox.Text.Replace(StringDecoder.DecodeString2(673209816), StringDecoder.DecodeString(1266591488)), 0.0);
-				((ModelView)this.controller.Model).Model().SetComponent(2, value);
+				((ModelView)this.controller.Model).Model.SetComponent(2, value);
 			}
 			finally
 			{

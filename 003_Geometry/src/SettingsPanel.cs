@@ -15,7 +15,7 @@ namespace Geometry
             // The resize and loading flags are set before the base layout runs, so the renderer
             // sees them when it handles the new host size.
             this.controller.SetResizing(true);
-            this.controller.GetView().IsLoading = true;
+            ((ViewBase)this.controller.Model).IsLoading = true;
             base.OnRenderSizeChanged(sizeInfo);
             this.renderer.OnHostSizeChanged(sizeInfo);
         }
@@ -43,38 +43,38 @@ namespace Geometry
 
         private void UpdateStatusText(object sender, EventArgs e)
         {
-            ViewBase captureView = this.controller.GetView();
+            ViewBase captureView = (ViewBase)this.controller.Model;
             bool? capture = this.ItemToggleFour.IsChecked;
             // For a bool?, GetValueOrDefault() && HasValue is true only when the value is exactly
             // true; null and false both give false. The same pattern is used for every toggle
             // below.
             captureView.IsCapturing = capture.GetValueOrDefault() && capture.HasValue;
-            ViewBase pauseView = this.controller.GetView();
+            ViewBase pauseView = (ViewBase)this.controller.Model;
             bool? pause = this.ItemToggleFive.IsChecked;
             pauseView.IsPaused = pause.GetValueOrDefault() && pause.HasValue;
             // Each call adds the handlers again, so repeated status updates make OnEngineChanged
             // and RefreshAsync run once per subscription when the event fires.
-            this.controller.GetView().DataChanged += this.OnEngineChanged;
-            this.controller.GetView().LayoutChanged += this.RefreshAsync;
+            ((ViewBase)this.controller.Model).DataChanged += this.OnEngineChanged;
+            ((ViewBase)this.controller.Model).LayoutChanged += this.RefreshAsync;
 
             string[] parts = new string[5];
             // ElapsedTime is read once for each field. If it changes between reads, the hours,
             // minutes and seconds can come from slightly different moments. Hours is only the
             // hours component of the span, so 26 hours shows as 2.
-            TimeSpan hoursTime = this.controller.GetView().ElapsedTime;
+            TimeSpan hoursTime = ((ViewBase)this.controller.Model).ElapsedTime;
             int hours = hoursTime.Hours;
             parts[0] = hours.ToString(StringDecoder.DecryptString(65597152));
             parts[1] = StringDecoder.DecodeString5(1122166645);
-            TimeSpan minutesTime = this.controller.GetView().ElapsedTime;
+            TimeSpan minutesTime = ((ViewBase)this.controller.Model).ElapsedTime;
             int minutes = minutesTime.Minutes;
             parts[2] = minutes.ToString(StringDecoder.DecryptString(65597152));
             parts[3] = StringDecoder.DecodeString5(1122166645);
-            TimeSpan secondsTime = this.controller.GetView().ElapsedTime;
+            TimeSpan secondsTime = ((ViewBase)this.controller.Model).ElapsedTime;
             int seconds = secondsTime.Seconds;
             parts[4] = seconds.ToString(StringDecoder.DecryptString(65597152));
             this.elapsedText.Text = string.Concat(parts);
 
-            double width = this.controller.GetView().ModelWidth;
+            double width = ((ViewBase)this.controller.Model).ModelWidth;
             this.remainingText.Text = width.ToString();
         }
 
@@ -113,7 +113,7 @@ namespace Geometry
             ToggleButton button = (ToggleButton)sender;
             if (!this.isBusy2)
             {
-                ModelView view = this.controller.GetView() as ModelView;
+                ModelView view = this.controller.Model as ModelView;
                 bool? isChecked = button.IsChecked;
                 if (isChecked.GetValueOrDefault() && isChecked.HasValue)
                 {
@@ -265,9 +265,9 @@ namespace Geometry
 
         private void OnAutoStartToggled(object sender, RoutedEventArgs e)
         {
-            if (this.controller.GetView() != null)
+            if (this.controller.Model != null)
             {
-                ViewBase view = this.controller.GetView();
+                ViewBase view = (ViewBase)this.controller.Model;
                 bool? isChecked = this.ItemToggleFour.IsChecked;
                 view.IsCapturing = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -278,9 +278,9 @@ namespace Geometry
 
         private void OnAutoUpdateToggled(object sender, RoutedEventArgs e)
         {
-            if (this.controller.GetView() != null)
+            if (this.controller.Model != null)
             {
-                ViewBase view = this.controller.GetView();
+                ViewBase view = (ViewBase)this.controller.Model;
                 bool? isChecked = this.ItemToggleFive.IsChecked;
                 view.IsPaused = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -291,9 +291,9 @@ namespace Geometry
 
         private void OnNotifyToggled(object sender, RoutedEventArgs e)
         {
-            if (this.controller.GetView() != null)
+            if (this.controller.Model != null)
             {
-                ViewBase view = this.controller.GetView();
+                ViewBase view = (ViewBase)this.controller.Model;
                 bool? isChecked = this.ItemToggleSix.IsChecked;
                 view.IsEnabled = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -304,9 +304,9 @@ namespace Geometry
 
         private void OnLogToggled(object sender, RoutedEventArgs e)
         {
-            if (this.controller.GetView() != null)
+            if (this.controller.Model != null)
             {
-                ViewBase view = this.controller.GetView();
+                ViewBase view = (ViewBase)this.controller.Model;
                 bool? isChecked = this.colorToggle4.IsChecked;
                 view.IsHitTestVisible = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -348,11 +348,11 @@ namespace Geometry
             // The selected index is saved even when there is no view. Priority is applied before
             // ApplyTheme and UpdateLayoutState so both of them use it.
             FontFactory.Api.SetValue(StringDecoder.ResolveString(1296867119), ((GalleryWindow)sender).SelectedIndex);
-            if (this.controller.GetView() != null)
+            if (this.controller.Model != null)
             {
-                this.controller.GetView().Priority = ((GalleryWindow)sender).SelectedIndex;
-                this.controller.GetView().ApplyTheme();
-                this.controller.GetView().UpdateLayoutState();
+                ((ViewBase)this.controller.Model).Priority = ((GalleryWindow)sender).SelectedIndex;
+                ((ViewBase)this.controller.Model).ApplyTheme();
+                ((ViewBase)this.controller.Model).UpdateLayoutState();
                 this.renderer.Invalidate();
             }
         }
@@ -375,24 +375,24 @@ namespace Geometry
 
         public void ApplySliderToEngine()
         {
-            if (this.controller.GetView() == null)
+            if (this.controller.Model == null)
             {
                 return;
             }
 
             // IsRefreshing is on only when the slider is at its maximum; exact equality is enough
             // because the value is set directly.
-            this.controller.GetView().IsRefreshing = this.ItemHost.Value == this.ItemHost.Maximum;
+            ((ViewBase)this.controller.Model).IsRefreshing = this.ItemHost.Value == this.ItemHost.Maximum;
             // Slider positions below 9 map to zoom = (v + 1) * 10, so 0 gives 10 and 8 gives 90.
             // Positions from 9 upward map to (v - 8) * 100, so 9 gives 100 and 12 gives 400. The
             // result is a percentage-like factor.
             if (this.ItemHost.Value < 9.0)
             {
-                this.controller.GetView().Zoom = (this.ItemHost.Value + 1.0) * 10.0;
+                ((ViewBase)this.controller.Model).Zoom = (this.ItemHost.Value + 1.0) * 10.0;
                 return;
             }
 
-            this.controller.GetView().Zoom = (this.ItemHost.Value - 10.0 + 2.0) * 100.0;
+            ((ViewBase)this.controller.Model).Zoom = (this.ItemHost.Value - 10.0 + 2.0) * 100.0;
         }
 
         private void OnProgressReported(object sender, ProgressArgs args)
@@ -448,7 +448,7 @@ namespace Geometry
         {
             // The cast is unchecked: a view that is not a ModelView gives null here and throws on
             // UpdateBounds, leaving isInitialized set.
-            ModelView view = this.controller.GetView() as ModelView;
+            ModelView view = this.controller.Model as ModelView;
             view.UpdateBounds();
             this.isInitialized = false;
         }

@@ -213,9 +213,9 @@ namespace Geometry {
 				// The footer is left untouched while isResizing is set, so its visibility does not
 				// change in the middle of a resize.
 				if (this.isResizing == false) {
-					if ((view.ModelName() != null)) {
-						if ((view.ModelName() != global::Geometry.StringDecoder.DecodeString5(1122166639))) {
-							this.hoverLabel.Content = view.ModelName();
+					if ((view.ModelName != null)) {
+						if ((view.ModelName != global::Geometry.StringDecoder.DecodeString5(1122166639))) {
+							this.hoverLabel.Content = view.ModelName;
 							this.footerGrid.Visibility = System.Windows.Visibility.Visible;
 						}
 						else {
@@ -226,7 +226,7 @@ namespace Geometry {
 						this.footerGrid.Visibility = System.Windows.Visibility.Hidden;
 					}
 				}
-				count = view.VertexCount();
+				count = view.VertexCount;
 				// OnExportRequested fires only when the vertex count changes, not on every tick.
 				if (count != this.frameCount) {
 					this.frameCount = count;
@@ -238,11 +238,11 @@ namespace Geometry {
 					this.ExpandButtonThree.IsEnabled = false;
 				}
 				else {
-					this.ExpandButtonThree.IsEnabled = !view.HasVertices();
+					this.ExpandButtonThree.IsEnabled = !view.HasVertices;
 				}
 				// Thickness is shown as a percentage offset from 100. For example, a thickness of
 				// 0.25 gives 125, and -0.1 gives 90.
-				this.TitleText.Text = (100 + (int)(view.Thickness() * 100)).ToString() + global::Geometry.StringDecoder.Decode(1825513983);
+				this.TitleText.Text = (100 + (int)(view.Thickness * 100)).ToString() + global::Geometry.StringDecoder.Decode(1825513983);
 				this.ApplyState(view);
 			}
 			this.controller.Model.Session().Lock();

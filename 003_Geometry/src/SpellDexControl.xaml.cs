@@ -169,7 +169,7 @@ namespace Geometry
             if (this.activeNode == this.DocumentTab)
             {
                 this.DocumentTab.SetDirty(false);
-                this.cameraService.Suspend();
+                this.cameraService.Freeze();
             }
         }
 
@@ -179,8 +179,8 @@ namespace Geometry
             {
                 this.DocumentTab.SetDirty(true);
                 this.DocumentTab.GetCatalog();
-                this.cameraService.Resume();
-                this.commandRouter.SetEnabled(true);
+                this.cameraService.Unfreeze();
+                this.commandRouter.IsInitialized = true;
 
                 this.activeDocument.Refresh();
             }

@@ -538,16 +538,16 @@ namespace Geometry
       this.EndEdit();
     }
 
-    /// <summary>Holds the viewer while the drawing is edited (see BeginEdit).</summary>
+    /// <summary>The main window's edit mode mirrors CancelEdit's side of SetEditMode2: the viewer is given back (see EndEdit).</summary>
     public void EnterEditMode()
     {
-      this.BeginEdit();
+      this.EndEdit();
     }
 
-    /// <summary>Gives the viewer back after editing (see EndEdit).</summary>
+    /// <summary>The main window's view mode mirrors SetEditMode2(true): the viewer is held (see BeginEdit).</summary>
     public void EnterViewMode()
     {
-      this.EndEdit();
+      this.BeginEdit();
     }
 
     internal static void SetTreeItemExpanded(System.Windows.Controls.TreeViewItem item, bool expanded, int key1, int key2)
