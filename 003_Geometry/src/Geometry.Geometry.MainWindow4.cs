@@ -92,7 +92,7 @@ namespace Geometry
 					{
 						this.scriptEditor.Tag = runner;
 						this.documentContent2.Title = this.documentManager.GetString(StringDecoder.Decode(1825513739)) + StringDecoder.Decode(1825513738) + runner.ModuleName;
-						this.bookmarks.FilePath(runner.Path);
+						this.bookmarks.FilePath = runner.Path;
 					}
 				}
 				return;

@@ -16,7 +16,7 @@ namespace Geometry {
 			isEditing = true;
 			script = GetSelectedDefinition();
 			if (script != null) {
-				bookmarks.Add(script.SourcePath());
+				bookmarks.SetSource(script.SourcePath());
 				// The handler is detached before the text is replaced so loading the script does
 				// not set isDirty2. It is attached again right after.
 				WindowHelper.RemoveTextChangedHandler(scriptEditor, new EventHandler(MarkDirty), 868, 852);
@@ -158,7 +158,7 @@ namespace Geometry {
 			// the reload prompt from firing during loading.
 			isClosing = true;
 			if (ScriptEditorWindow.FileExists(path, 359, 328)) {
-				consoleView.Add(path);
+				consoleView.SetSource(path);
 				// The handler is detached around SetText so loading the file does not set
 				// isDrawingLocked.
 				WindowHelper.RemoveTextChangedHandler(codeEditor, new EventHandler(OnFileChanged), 558, 542);

@@ -81,7 +81,7 @@ namespace Geometry {
             bool addLayer = false;
             foreach (SegmentPath path in paths)
             {
-                PolylineShape polyline = new PolylineShape(StringDecoder.DecryptString(65597238), this.activeDocument.GetContext(), false);
+                PolylineShape polyline = new PolylineShape(StringDecoder.DecryptString(65597238), this.activeDocument.GetGeometryManager(), false);
                 polyline.Points2().AddRange(path.GetPoints());
                 if (addLayer)
                 {
@@ -120,7 +120,7 @@ namespace Geometry {
                     foreach (Shape2 shape in group)
                     {
                         List<PointList> segments = shape.GetSegments();
-                        MeshBody mesh = new MeshBody(StringDecoder.DecodeString(1266591437), this.gridOptionsView.GetContext(), true);
+                        MeshBody mesh = new MeshBody(StringDecoder.DecodeString(1266591437), this.gridOptionsView.GetGeometryManager(), true);
                         foreach (PointList points in segments)
                         {
                             SegmentPath path = new SegmentPath();

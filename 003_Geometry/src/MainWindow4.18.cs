@@ -202,7 +202,7 @@ namespace Geometry {
 				for (int i = 0; i < shapes.Count; i++) {
 					if (shapes[i].Layout() == ShapeKind.Mesh && (object)activeDocument == (object)ProjectTree) {
 						foreach (SegmentPath contour in (shapes[i] as MeshBody).Points2()) {
-							PolylineShape polyline = new PolylineShape(StringDecoder.Decode(1825513560), activeDocument.GetContext(), true);
+							PolylineShape polyline = new PolylineShape(StringDecoder.Decode(1825513560), activeDocument.GetGeometryManager(), true);
 							polyline.Points2().AddRange(contour.ToPointList());
 							polyline.Commit();
 							shapes.Add(polyline);
@@ -214,7 +214,7 @@ namespace Geometry {
 						continue;
 					}
 					List<PointList> segments = shapes[i].GetSegments();
-					MeshBody mesh = new MeshBody(StringDecoder.DecodeString(1266591437), activeDocument.GetContext(), true);
+					MeshBody mesh = new MeshBody(StringDecoder.DecodeString(1266591437), activeDocument.GetGeometryManager(), true);
 					foreach (PointList segment in segments) {
 						if (segment.Count <= 1) {
 							continue;
@@ -253,7 +253,7 @@ namespace Geometry {
 
 				documentLoader.Resume();
 
-				activeDocument.UpdateBounds();
+				activeDocument.Recalculate();
 				ShapeGroup.FocusElement(cameraService, 418, 503);
 				activeDocument.GetView().SetModified(true);
 				activeDocument.Refresh();

@@ -14,7 +14,7 @@ namespace Geometry {
             // The add is wrapped in its own group so that one undo step reverses exactly this
             // change.
             documentLoader.BeginGroup();
-            documentLoader.Record(ChangeKind.Add, e.Target, e.Placement, e.Target.ZIndex());
+            documentLoader.Record(ChangeKind.Add, e.Target(), e.Placement(), e.Target().ZIndex());
             // The source is cleared after each record so the next change does not inherit this
             // one.
             documentLoader.SetSource(null);
@@ -26,11 +26,11 @@ namespace Geometry {
             Shape2 shape;
 
             documentLoader.BeginGroup();
-            n = e.Entities.Count - 1;
+            n = e.Entities().Count - 1;
             // Entities are recorded from last to first, so undoing the group restores them in
             // their original order.
             while (n >= 0) {
-                shape = e.Entities[n];
+                shape = e.Entities()[n];
                 documentLoader.Record(ChangeKind.Remove, shape, (ElementGroup)sender, shape.ZIndex());
                 documentLoader.SetSource(null);
                 n--;
@@ -46,7 +46,7 @@ namespace Geometry {
             ScriptListDialog dialog;
 
             if (changeTracker.HasDrawing()) {
-                dialog = new ScriptListDialog(ProjectTree.GetPages());
+                dialog = new ScriptListDialog(ProjectTree.GetStyles());
                 dialog.Title = ValueConverter.ToText(SpriteRenderer.GetHeaderContent(openMenuItem, 271, 297), 555, 631);
                 dialog.ShowDialog();
             }

@@ -14,7 +14,7 @@ namespace Geometry
         /// </summary>
         private void NavigateToSelected(object sender, EntityEventArgs e)
         {
-            foreach (Shape2 entity in e.Entities)
+            foreach (Shape2 entity in e.Entities())
             {
                 foreach (TreeViewItem groupItem in this.treeHost.Tree.Items)
                 {

@@ -27,7 +27,7 @@ namespace Geometry
 			ScriptDialog Dialog=new ScriptDialog ();
 			Dialog.statusLabel.Content=StringDecoder.ResolveString2 (2082973962);
 			Dialog.cancelButton.Visibility=Visibility.Collapsed;
-			object[] Items=documentManager.GetLanguages ().GetNames ();
+			object[] Items=documentManager.GetLanguages ().ToArray ();
 			for (int i=0;i < Items.Length;i++)
 			{
 				string LanguageName=(string)Items[i];
@@ -41,8 +41,8 @@ namespace Geometry
 				Dialog.itemComboBox.SelectedIndex=0;
 			Dialog.ShowDialog ();
 			// The language is read back by index, which relies on the combo box holding the names
-			// in the same order that GetNames returned them.
-			currentFilePath2=(string)documentManager.GetLanguages ().GetName (Dialog.itemComboBox.SelectedIndex);
+			// in the same order that GetLanguages returned them.
+			currentFilePath2=(string)documentManager.GetLanguages ()[Dialog.itemComboBox.SelectedIndex];
 			documentManager.SetLanguage (currentFilePath2);
 		}
 

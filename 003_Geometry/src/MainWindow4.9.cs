@@ -242,7 +242,7 @@ namespace Geometry
                     ValueConverter2.Ⴀ(this.cameraService.rootGrid.Children, this.treeHost, 663, 703);
                     Grid.SetColumn(this.treeHost, 0);
                     Grid.SetColumnSpan(this.treeHost, 2);
-                    Block.Ⴄ(this.treeHost, 2, 102, 87);
+                    Block.SetRow(this.treeHost, 2, 102, 87);
                 }
                 if (this.toolboxPanel != null)
                 {

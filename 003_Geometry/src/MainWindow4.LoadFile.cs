@@ -44,7 +44,7 @@ namespace Geometry
             // Assumes the loaded drawing has at least one layer and one page; an empty list
             // throws here.
             ProjectTree.SetActiveLayer(ProjectTree.GetLayers()[0]);
-            DocumentTab.SetSelectedPage(DocumentTab.GetPages()[0]);
+            DocumentTab.SetSelectedPage(((PageManager)DocumentTab).GetPages()[0]);
             // The drawing's unit takes precedence over the unit from settings or the tracker.
             if (ProjectTree.GetUnit() != changeTracker.Unit())
             {

@@ -256,7 +256,7 @@ namespace Geometry
 				{
 					activeNode.SetSelectedPage(this.activeNode.CreatePage(lan.GetInputText()));
 
-					if (FontFactory.Api.GetSetting(StringDecoder.DecodeString3(1419167553), true))
+					if (FontFactory.Api.GetBool(StringDecoder.DecodeString3(1419167553), true))
 					{
 						this.activeNode.GetSelectedPage().Owner(PageCollection.Instance.FindByName(StringDecoder.Decode(1825513684)));
 					}

@@ -93,7 +93,7 @@ namespace Geometry
 				// The colour-inversion flag comes from the window's IsDpiLocked value.
 				builder.InvertColors = imageWindow.IsDpiLocked;
 
-				if (builder.TryLoadImage(imageWindow.FilePath()))
+				if (builder.TryLoadImage(imageWindow.FilePath))
 				{
 					ModelGroup group = new ModelGroup(StringDecoder.DecryptString(65597238), activeDocument.GetGeometryManager(), gridOptionsView.GetScene(), true);
 					// The group stays disabled while its mesh is built and committed.
@@ -106,11 +106,11 @@ namespace Geometry
 						// gets a message, the error is logged and the group is not added to the
 						// layer. Other exceptions leave the method before the controls are enabled
 						// again.
-						batch.AddRange(builder.BuildMesh(0d, imageWindow.Scale(), imageWindow.WidthMm, imageWindow.HeightMm, imageWindow.SizeCapMm, imageWindow.Dpi));
+						batch.AddRange(builder.BuildMesh(0d, imageWindow.Scale, imageWindow.WidthMm, imageWindow.HeightMm, imageWindow.SizeCapMm, imageWindow.Dpi));
 						group.GetChildren().Add(batch);
 						group.Color(gridOptionsView.GetActiveLayer().GetColor());
 						group.Commit();
-						gridOptionsView.GetActiveLayer().Add(group);
+						gridOptionsView.GetActiveLayer().AddElement(group);
 						((LayoutBase)gridOptionsView).SelectShape(group);
 						gridOptionsView.Refresh();
 					}
@@ -327,7 +327,7 @@ namespace Geometry
 		private void OnPageSetupClick(object sender, RoutedEventArgs e)
 		{
 			ScriptEditorWindow editorWindow = new ScriptEditorWindow(consoleHostFactory);
-			PageCache.SetWindowTitle(editorWindow, ValueConverter.ConvertToString(SpriteRenderer.GetHeaderContent(DialogProvider, 676, 642), 787, 847), 422, 498);
+			PageCache.SetWindowTitle(editorWindow, ValueConverter.ConvertToString(SpriteRenderer.GetHeaderContent(orbitMenuItem, 676, 642), 787, 847), 422, 498);
 
 			ItemNode current = currentItem;
 			editorWindow.ShowDialog();

@@ -70,5 +70,21 @@ namespace PririTra.Script
 		{
 			return System.Net.WebRequest.DefaultWebProxy;
 		}
+
+		/// <summary>
+		/// Hides a docked pane (the main window's tree panel when the tree moves into the viewer).
+		/// </summary>
+		internal static void Ⴄ(AvalonDock.ManagedContent content, int key1, int key2)
+		{
+			content.Hide();
+		}
+
+		/// <summary>
+		/// Hides a pane that is still showing while the main window closes.
+		/// </summary>
+		internal static void Detach(AvalonDock.ManagedContent content, int key1, int key2)
+		{
+			content.Hide();
+		}
 	}
 }

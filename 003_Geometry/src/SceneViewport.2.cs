@@ -137,8 +137,8 @@ namespace Geometry
             // The flag is set before the section objects are created, so ReleaseScene disposes
             // them once the scene is flagged as initialized.
             this.initialized = true;
-            sectionPlane.Context = model.GetContext();
-            sectionBody = new MeshBody(StringDecoder.DecryptString(65597238), model.GetContext(), true);
+            sectionPlane.Context = model.GetGeometryManager();
+            sectionBody = new MeshBody(StringDecoder.DecryptString(65597238), model.GetGeometryManager(), true);
             this.RefreshDisplay(false);
         }
         private void InitializeMaterial()
@@ -367,7 +367,7 @@ namespace Geometry
                 // 0 and 1 in place and commit them.
                 if (this.pickRay == null)
                 {
-                    this.pickRay = new ParticleRenderNode(StringDecoder.Decode(1825513560), this.Target.GetContext());
+                    this.pickRay = new ParticleRenderNode(StringDecoder.Decode(1825513560), this.Target.GetGeometryManager());
                     this.pickRay.AddPoint(rayEnd);
                     this.pickRay.AddPoint(rayStart);
                     this.pickRay.Color(System.Windows.Media.Colors.Magenta);
@@ -377,7 +377,7 @@ namespace Geometry
                 this.pickRay.Commit();
                 if (this.axisLine == null)
                 {
-                    this.axisLine = new ParticleRenderNode(StringDecoder.ResolveString3(1195819591), this.Target.GetContext());
+                    this.axisLine = new ParticleRenderNode(StringDecoder.ResolveString3(1195819591), this.Target.GetGeometryManager());
                     this.axisLine.AddPoint(PointMath.ToPoint(target));
                     this.axisLine.AddPoint(PointMath.ToPoint(origin));
                     this.axisLine.Color(System.Windows.Media.Colors.Black);
@@ -600,7 +600,7 @@ namespace Geometry
             // The plane extends a twentieth of the selection's size past each side. For a 100 × 40
             // footprint it grows by 5 and 2 on every edge, so it spans 110 × 44.
             area.Inflate(bounds.SizeX / 20.0, bounds.SizeY / 20.0);
-            this.sectionPlane.Context = this.model.GetContext();
+            this.sectionPlane.Context = this.model.GetGeometryManager();
             this.sectionPlane.StartPoint = new System.Windows.Media.Media3D.Point3D(area.X, area.Y, depth);
             this.sectionPlane.EndPoint = new System.Windows.Media.Media3D.Point3D(area.X + area.Width, area.Y + area.Height, depth);
             // The plane is rebuilt from the two corner points at the same depth, so it is always
@@ -718,7 +718,7 @@ namespace Geometry
         {
             if (this.mode == ViewerMode.Section)
             {
-                MeshBody clone = new MeshBody(StringDecoder.ResolveString3(1195819591), this.model.GetContext(), true);
+                MeshBody clone = new MeshBody(StringDecoder.ResolveString3(1195819591), this.model.GetGeometryManager(), true);
                 // Points are copied into a new body, so later depth changes to the live section do
                 // not alter the saved one.
                 clone.Points2().AddRange(this.sectionBody.Points2());

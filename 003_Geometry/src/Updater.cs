@@ -10,7 +10,7 @@ namespace Geometry
 {
     // --------------------------------------------------------------------
 
-    public class ValueStore : IPathElement
+    public class ValueStore : IPathElement, ItemNode
     {
         private List<string> m_Names;
         private List<object> m_Values;

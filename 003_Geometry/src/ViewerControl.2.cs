@@ -124,13 +124,13 @@ namespace Geometry
         private void UpdateFillColor(object sender, EventArgs e)
         {
             Color previousColor = overlayColor;
-            if (ActionPanel.ColorsEqual(viewModel.GetBackgroundColor(), viewModel.GetDefaultBackgroundColor(), 122, 43))
+            if (ActionPanel.ColorsEqual(viewModel.CurrentColor, viewModel.PreviousColor, 122, 43))
             {
-                Color red = viewModel.GetBackgroundColor();
+                Color red = viewModel.CurrentColor;
                 byte r = (byte)(255 - LogViewer.GetRedChannel(ref red, 142, 128));
-                Color green = viewModel.GetBackgroundColor();
+                Color green = viewModel.CurrentColor;
                 byte g = (byte)(255 - EditorOptions.GetColorChannel(ref green, 910, 989));
-                Color blue = viewModel.GetBackgroundColor();
+                Color blue = viewModel.CurrentColor;
                 overlayColor = DrawingImporter.MakeColor(r, g, (byte)(255 - RootFinder.GetBlue(ref blue, 343, 318)), 540, 616);
             }
             else
@@ -202,7 +202,7 @@ namespace Geometry
         /// </summary>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
-            viewModel.SetNeedsRedraw(true);
+            viewModel.SetLocked(true);
             base.OnRenderSizeChanged(sizeInfo);
             controller.OnSizeChanged(sizeInfo);
             PositionPanels();

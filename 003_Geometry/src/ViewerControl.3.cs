@@ -158,7 +158,7 @@ namespace Geometry
         private void RefreshLayout2()
         {
             this.SyncToggleStates();
-            this.viewModel.UpdateView();
+            this.viewModel.RefreshDisplay();
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace Geometry
             {
                 // This is the only button whose mode depends on view model state. It picks one of
                 // two modes by IsAlternateMode at the moment of the press.
-                if (this.viewModel.IsAlternateMode())
+                if (this.viewModel.GetShowGrid())
                 {
                     this.SetEditorMode(StringDecoder.DecodeString(1266591493));
                 }
@@ -282,14 +282,14 @@ namespace Geometry
                 {
                     try
                     {
-                        // BeginEdit and EndEdit bracket the change. If ConvertValue or ApplyValue
+                        // BeginEdit and EndEdit bracket the change. If ConvertValue or UpdateRotation
                         // throws, the catch below swallows the exception and EndEdit is skipped
                         // for that keystroke.
                         AppPaths.BeginEdit(false);
                         // The target type comes from the selected item, so the same text can
                         // produce a different value type depending on the selection.
                         object value = ScriptEditorWindow2.ConvertValue(ImageMeasureWindow.GetText(this.InputTextBox, 277, 378), HatchEntity.GetObjectType(this.selectedItem, 468, 478), 857, 857);
-                        this.viewModel.ApplyValue(value, false);
+                        this.viewModel.UpdateRotation(value, false);
                         // Comparison is by reference. The text is rewritten only when conversion
                         // produced a new, non-null object, for example "2.50" shown back as the
                         // converted value's ToString() text.

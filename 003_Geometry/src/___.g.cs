@@ -346,7 +346,7 @@ namespace Geometry {
 		}
 		
 		private void OnNodeAdded(object sender, EntityEventArgs e) {
-			this.RegisterNodeCopy(e.Target);
+			this.RegisterNodeCopy(e.Target());
 		}
 		
 		private void RegisterNodeCopy(Shape2 node) {
@@ -359,7 +359,7 @@ namespace Geometry {
 		}
 		
 		private void OnNodeMoved(object sender, EntityEventArgs e) {
-			this.MoveNodeCopy(e.Target, e.Placement);
+			this.MoveNodeCopy(e.Target(), e.Placement());
 		}
 		
 		private void MoveNodeCopy(Shape2 node, ElementGroup group) {
@@ -378,7 +378,7 @@ namespace Geometry {
 		
 		private void OnNodeChanged(object sender, EntityEventArgs e) {
 			this.documentLoader.BeginGroup();
-			this.documentLoader.RecordShape(2, e.Target, e.Placement, e.Target.ZIndex());
+			this.documentLoader.RecordShape(2, e.Target(), e.Placement(), e.Target().ZIndex());
 			this.documentLoader.SetDescription(null);
 			this.documentLoader.EndGroup();
 			UpdateButtonStates();

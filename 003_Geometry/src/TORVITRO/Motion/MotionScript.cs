@@ -277,5 +277,18 @@ namespace TORVITRO.Motion
         {
             return value.ToString();
         }
+
+        internal static string GetName(object value, int key1, int key2)
+        {
+            return value.ToString();
+        }
+
+        /// <summary>
+        /// The main window trims the unique id it puts into a temporary file name.
+        /// </summary>
+        internal static string Sanitize(string text, int key1, int key2)
+        {
+            return text.Trim();
+        }
     }
 }
