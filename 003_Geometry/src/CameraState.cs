@@ -860,7 +860,7 @@ namespace Geometry
 			// placeholder leaves the key and index unchanged.
 			MillTool tool=new MillTool();
 			
-			tool.Load(path);
+			tool.LoadFromText(path);
 			
 			if(((CamOperation)tool).Offset!=null)
 			{
@@ -929,7 +929,7 @@ namespace Geometry
 				{
 					if(ToolLibrary.Instance.FindByName(key)!=null)
 					{
-						ToolLibrary.Instance.FindByName(key).Save(settings);
+						ToolLibrary.Instance.FindByName(key).WriteTo(settings);
 					}
 				}
 			}

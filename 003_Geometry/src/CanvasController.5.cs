@@ -240,10 +240,10 @@ namespace Geometry
                         }
                         break;
                     case EditMode.ConnectStart:
-                        connectorTarget.Attach(dragNode);
+                        connectorTarget.Populate(dragNode);
                         break;
                     case EditMode.ConnectDrag:
-                        connectorTarget.Stretch(new Point3D(Line2.GetPointX(ref anchorPoint, 615, 612), CoordinateReader.GetY(ref anchorPoint, 28, 105), 0), new Point3D(Line2.GetPointX(ref position, 893, 894), CoordinateReader.GetY(ref position, 665, 748), 0));
+                        connectorTarget.SelectBetween(new Point3D(Line2.GetPointX(ref anchorPoint, 615, 612), CoordinateReader.GetY(ref anchorPoint, 28, 105), 0), new Point3D(Line2.GetPointX(ref position, 893, 894), CoordinateReader.GetY(ref position, 665, 748), 0));
                         break;
                     case EditMode.Insert:
                     // Drawing and view tools do not move shapes here. They still get the pointer
@@ -520,7 +520,7 @@ namespace Geometry
 
             if (connectorTarget != null)
             {
-                ColorChangedArgs connectorArgs = connectorTarget.TrackPointer(cursorPosition3D, dragNode);
+                ColorChangedArgs connectorArgs = connectorTarget.CreateMarkerAt(cursorPosition3D, dragNode);
                 if (connectorArgs != null)
                 {
                     this.OnStateChanged(connectorArgs);

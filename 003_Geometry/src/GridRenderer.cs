@@ -87,22 +87,22 @@ namespace Geometry
             float xstart, xend, ystart, zstart;
             float ystep;
 
-            gridWidth = device.Width;
+            gridWidth = device.Width();
             // Two extra rows beyond the view height. With a height of 600, gridHeight is 602,
             // ystart is -300, and lines run from y = -300 to 301, so the view is covered to both
             // edges.
-            gridHeight = device.Height + 2;
+            gridHeight = device.Height() + 2;
 
             ClearBackgroundGrid();
             // ClearBackgroundGrid has just removed this handler, so each rebuild leaves exactly
             // one subscription and camera changes never trigger duplicate rebuilds.
-            device.Camera.ViewChanged += new EventHandler(ViewChanged);
+            device.Camera().ViewChanged += new EventHandler(ViewChanged);
 
             //construct a vertex segment for the lines
             geometry = device.CreateState();
             // Each horizontal line takes two vertices, so the segment holds 2 * gridHeight
             // vertices.
-            gridSlot = geometry.CreateVertexSegment(2 * gridHeight, device.VertexFormat, true);
+            gridSlot = geometry.CreateVertexSegment(2 * gridHeight, device.VertexFormat(), true);
             //--Center the grid vertically around the origin
             xstart = -gridWidth / 2 - 1;
             xend = gridWidth / 2 + 1;
@@ -120,7 +120,7 @@ namespace Geometry
             // and the top line comes close to BaseColor.
             ystep = 1.0f / gridHeight;
             // The lines sit at the far plane so the scene is drawn in front of them.
-            zstart = -device.Camera.FarPlane;
+            zstart = -device.Camera().FarPlane;
             float ygrid = 0.0f;
             for (int j = 0; j < gridHeight; j++)
             {
@@ -146,7 +146,7 @@ namespace Geometry
 
         private void ClearBackgroundGrid()
         {
-            device.Camera.ViewChanged -= new EventHandler(ViewChanged);
+            device.Camera().ViewChanged -= new EventHandler(ViewChanged);
             if (geometry != null)
             {
                 geometry.Dispose();
@@ -157,8 +157,8 @@ namespace Geometry
         public void Refresh()
         {
             //check to make sure we need to update grid
-            if (gridWidth != device.Width ||
-                gridHeight != device.Height + 2)
+            if (gridWidth != device.Width() ||
+                gridHeight != device.Height() + 2)
             {
                 BuildVertices();
             }
@@ -166,30 +166,30 @@ namespace Geometry
             //a single color needs no gradient, only the plain background
             if (backgroundColor == gridColor)
             {
-                if (device.BackgroundColorValue != backgroundColor)
+                if (device.BackgroundColorValue() != backgroundColor)
                 {
-                    device.BackgroundColorValue = backgroundColor;
+                    device.SetBackgroundColor(backgroundColor);
                 }
                 return;
             }
 
-            var oldLighting = device.LightingEnabled;
+            var oldLighting = device.LightingEnabled();
             // Lighting is turned off so vertex colours appear unchanged; the old setting is
             // restored at the end.
-            device.LightingEnabled = false;
+            device.LightingEnabled(false);
             device.SaveTransforms();
             device.LoadIdentity();
             device.PushMatrix();
             device.StoreWorldTransform();
             // Near and far planes are truncated to whole numbers here.
-            device.SetViewportTransform(device.Width, device.Height, (int)device.Camera.NearPlane, (int)device.Camera.FarPlane);
+            device.SetViewportTransform(device.Width(), device.Height(), (int)device.Camera().NearPlane, (int)device.Camera().FarPlane);
 
-            geometry.SetTopology(gridSlot, device.LineTopology);
+            geometry.SetTopology(gridSlot, device.LineTopology());
             device.FlushGeometry();
 
             //reset to old states
             device.PopMatrix();
-            device.LightingEnabled = oldLighting;
+            device.LightingEnabled(oldLighting);
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Geometry {
 				activeDocument.Complete();
 				if (PageSelectionWindow.GetVisibility(outputPanel, 833, 784) == Visibility.Visible
 					&& ScriptEditorWindow.FileExists(changeTracker.GetOutputPath(), 472, 503)) {
-					consoleView.Add(changeTracker.GetOutputPath());
+					consoleView.SetSource(changeTracker.GetOutputPath());
 					GeometrySerializer.SetText(codeEditor, LogViewer.ReadTextFile(changeTracker.GetOutputPath(), AppPaths.DefaultEncoding(), 518, 544), 551, 605);
 					isDrawingLocked = false;
 					ModelView.SetTitle(outputPanel, PathHelper.GetFileName(changeTracker.GetOutputPath()), 190, 131);

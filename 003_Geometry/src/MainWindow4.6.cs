@@ -297,7 +297,7 @@ namespace Geometry
                         radius /= 10.0;
                     }
                 }
-                ViewBase renderer = this.canvas.Model;
+                ViewBase renderer = (ViewBase)this.canvas.Model;
                 if (hasContours)
                 {
                     if (!(renderer is StrokeRenderer))
@@ -313,7 +313,7 @@ namespace Geometry
                 // of the right kind is reused rather than swapped out.
                 if (renderer != this.canvas.Model)
                 {
-                    this.canvas.Model = renderer;
+                    this.canvas.Model = (EngineOptions)renderer;
                 }
                 ((ContentGrid)renderer).SetTools(this.arvRegistry);
                 ((ContentGrid)renderer).SetMetric(this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter);

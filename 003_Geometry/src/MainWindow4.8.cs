@@ -127,8 +127,8 @@ namespace Geometry
 			arvRegistry.Save ();
 			consoleHostFactory.Shutdown ();
 			commandLibrary.Shutdown ();
-			layerService.Close ();
-			ExternalTools.Close ();
+			layerService.Refresh ();
+			ExternalTools.Refresh ();
 			pageFilter.FlushAll ();
 			cameraService.ReloadContent ();
 			if (documentProvider != null)

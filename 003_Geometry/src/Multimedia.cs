@@ -290,7 +290,7 @@ namespace Geometry
         }
         public ImageCollection(D3DViewportBase host)
         {
-            this.path = AppPaths.GetDataDirectory() + Configure.DirImages;
+            this.path = AppPaths.GetDataDirectory() + "Images";
             this.host = host;
         }
         public void Dispose()

@@ -56,7 +56,7 @@ namespace Geometry
         public List<Vertex2> Neighbors;
 
         public Vertex2 Parent;
-        public Segment Link;
+        public NodeKind Link;
         public LinkedListNode<Vertex2> ListNode;
 
         public bool IsMarked;

@@ -332,5 +332,13 @@ namespace Geometry
         {
             return new List<Outline>();
         }
+
+        /// <summary>
+        /// The slab cutter asks whether a corner lies in the slab box, faces included.
+        /// </summary>
+        internal static bool Ⴄ(ref Rect3D box, Point3D point, int key1, int key2)
+        {
+            return box.Contains(point);
+        }
     }
 }

@@ -52,19 +52,19 @@ namespace Geometry
                         x = reader.ReadSingle();
                         y = reader.ReadSingle();
                         z = reader.ReadSingle();
-                        face.Anchor(new Point3D(x, y, z));
+                        face.Anchor = new Point3D(x, y, z);
                         x = reader.ReadSingle();
                         y = reader.ReadSingle();
                         z = reader.ReadSingle();
-                        face.VertexA(new Point3D(x, y, z));
+                        face.VertexA = new Point3D(x, y, z);
                         x = reader.ReadSingle();
                         y = reader.ReadSingle();
                         z = reader.ReadSingle();
-                        face.VertexB(new Point3D(x, y, z));
+                        face.VertexB = new Point3D(x, y, z);
                         x = reader.ReadSingle();
                         y = reader.ReadSingle();
                         z = reader.ReadSingle();
-                        face.VertexC(new Point3D(x, y, z));
+                        face.VertexC = new Point3D(x, y, z);
                         // Each record is 12 floats (anchor plus three corners) followed by a
                         // 2-byte field that is read and discarded, 50 bytes per facet. Skipping
                         // this read would shift every later facet.
@@ -95,17 +95,17 @@ namespace Geometry
                     if (line.StartsWith(StringDecoder.Decode(1825513783)))
                     {
                         MeshFace face = new MeshFace();
-                        face.Anchor(ParsePoint(line.Replace(StringDecoder.ResolveString(1296867220), StringDecoder.DecodeString3(1419167300)).Replace(StringDecoder.DecodeString3(1419167534), StringDecoder.ResolveString(1296867048)).Trim()));
+                        face.Anchor = ParsePoint(line.Replace(StringDecoder.ResolveString(1296867220), StringDecoder.DecodeString3(1419167300)).Replace(StringDecoder.DecodeString3(1419167534), StringDecoder.ResolveString(1296867048)).Trim());
                         // One line between the facet line and the first corner is skipped unread.
                         // The next three lines must each hold one corner.
                         reader.ReadLine();
                         Point3D point = default(Point3D);
                         point = ParsePoint(reader.ReadLine().Replace(StringDecoder.DecodeString2(673209812), StringDecoder.DecodeString(1266591437)).Trim());
-                        face.VertexA(point);
+                        face.VertexA = point;
                         point = ParsePoint(reader.ReadLine().Replace(StringDecoder.ResolveString(1296867227), StringDecoder.DecodeString3(1419167300)).Trim());
-                        face.VertexB(point);
+                        face.VertexB = point;
                         point = ParsePoint(reader.ReadLine().Replace(StringDecoder.DecodeString4(877434362), StringDecoder.ResolveString2(2082973737)).Trim());
-                        face.VertexC(point);
+                        face.VertexC = point;
                         faces.Add(face);
                     }
                 }

@@ -121,7 +121,7 @@ namespace Geometry
         {
             List<SegmentPath> r = new List<SegmentPath>();
             foreach (SceneNode node in nodes)
-                r.AddRange(node.set_IsClosed(closed));
+                r.AddRange(node.CollectPaths(closed));
             return r;
         }
 

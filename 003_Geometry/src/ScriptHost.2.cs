@@ -163,7 +163,7 @@ namespace Geometry
                 ScopeLookup.Ⴗ(this.script, this.scriptObject, "comMap", 680, 701);
                 // The current resource value is passed to the script before title is read, so the
                 // title reflects it.
-                RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString2(673210041), new object[] { global::Geometry.Localizer.ResourceLookup.Ⴈ() }, 1011, 941);
+                RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString2(673210041), new object[] { global::Geometry.Localizer.ResourceLookup.GetLanguage() }, 1011, 941);
                 this.title = ValueConverter.Ⴗ(ScopeLookup.Ⴗ(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166784), 300, 313), 326, 282);
                 this.header = ValueConverter.Ⴗ(ScopeLookup.Ⴗ(this.script, this.scriptObject, "fileFilter", 752, 741), 458, 406);
                 // Falls back to 6 when the script does not provide the value.
@@ -270,7 +270,7 @@ namespace Geometry
         /// </summary>
         private void OnResourcesChanged(object sender, EventArgs e)
         {
-            object[] args = new object[] { global::Geometry.Localizer.ResourceLookup.Ⴈ() };
+            object[] args = new object[] { global::Geometry.Localizer.ResourceLookup.GetLanguage() };
             RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166786), args, 446, 480);
             this.title = ScopeLookup.Ⴗ(this.script, this.scriptObject, StringDecoder.ResolveString(1296866542), 496, 485).ToString();
         }
@@ -1130,7 +1130,7 @@ namespace Geometry
             {
                 // The key is built from name, "ScriptFileArray[" and the index. It must match the
                 // key built in SaveSettings exactly, or restored values will not be found.
-                object value = FontFactory.Api.Ⴈ(SyntaxColorizer.JoinThree(this.name, "ScriptFileArray[", index.ToString(), 253, 225), this.GetValue(index));
+                object value = FontFactory.Api.GetValue(SyntaxColorizer.JoinThree(this.name, "ScriptFileArray[", index.ToString(), 253, 225), this.GetValue(index));
                 this.CallFunction(index, value);
                 index++;
             }

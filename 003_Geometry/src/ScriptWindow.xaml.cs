@@ -256,7 +256,7 @@ namespace Geometry
             if (parentItem.Items.Count < busyDepth)
             {
                 Button icon = (Button)treeHost.Resources[iconKey];
-                item.Header = BuildLabelRow(args.Target().GetName(), icon, iconWidth, iconHeight);
+                item.Header = BuildLabelRow(args.Target().Name(), icon, iconWidth, iconHeight);
                 parentItem.Items.Add(item);
             }
             // Outside an editor session, a newly added shape becomes the only selected item.

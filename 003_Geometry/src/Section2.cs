@@ -36,6 +36,22 @@ namespace Geometry
       return this.name;
     }
 
+    /// <summary>
+    /// The dash pattern the sheet parts stroke with: the section's values.
+    /// </summary>
+    public double[] GetPattern()
+    {
+      return this.Values();
+    }
+
+    /// <summary>
+    /// The option flag, read and written beside locked; a solid section is stroked undashed.
+    /// </summary>
+    public bool IsSolid()
+    {
+      return this.option;
+    }
+
     [SpecialName]
     public bool IsLocked()
     {

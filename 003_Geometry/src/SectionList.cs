@@ -75,7 +75,16 @@ namespace Geometry
           this.Add(section);
       }
       AppPaths.EndLoad(false);
-      this.AddDefaultSections();
+      this.SortSections();
+    }
+
+    /// <summary>
+    /// Orders the sections by name once all files are in, so the order does not depend on file
+    /// enumeration.
+    /// </summary>
+    public void SortSections()
+    {
+      this.Sort((first, second) => string.Compare(first.Name(), second.Name(), System.StringComparison.Ordinal));
     }
 
     public void Refresh()

@@ -120,12 +120,12 @@ namespace Geometry
             // nothing selected.
             if (_tabs.Count > 0)
                 this.ScriptListBox.SelectedIndex = 0;
-            this.Left = FontFactory.Api.GetValue(StringDecoder.DecodeString2(673209450), this.Left);
-            this.Top = FontFactory.Api.GetValue(StringDecoder.Decode(1825513647), this.Top);
-            this.Width = FontFactory.Api.GetValue(StringDecoder.ResolveString3(1195819671), this.Width);
-            this.Height = FontFactory.Api.GetValue(StringDecoder.ResolveString2(2082973927), this.Height);
+            this.Left = FontFactory.Api.GetDouble(StringDecoder.DecodeString2(673209450), this.Left);
+            this.Top = FontFactory.Api.GetDouble(StringDecoder.Decode(1825513647), this.Top);
+            this.Width = FontFactory.Api.GetDouble(StringDecoder.ResolveString3(1195819671), this.Width);
+            this.Height = FontFactory.Api.GetDouble(StringDecoder.ResolveString2(2082973927), this.Height);
             // If no width was stored, the column's current actual width is kept as the default.
-            this.RootGrid.ColumnDefinitions[0].Width = new GridLength(FontFactory.Api.GetValue(StringDecoder.ResolveString3(1195819670), this.RootGrid.ColumnDefinitions[0].ActualWidth));
+            this.RootGrid.ColumnDefinitions[0].Width = new GridLength(FontFactory.Api.GetDouble(StringDecoder.ResolveString3(1195819670), this.RootGrid.ColumnDefinitions[0].ActualWidth));
             // A stored list width wider than the whole window would hide the editor, so it falls
             // back to 300, the width declared in the XAML.
             if (this.RootGrid.ColumnDefinitions[0].Width.Value > this.Width)

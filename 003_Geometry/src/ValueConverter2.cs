@@ -132,7 +132,7 @@ namespace Geometry
             return ValueConverter.FormatDouble(value);
         }
 
-        internal static object Ⴓ(TORVITRO.Script.Script script, int key1, int key2)
+        internal static Microsoft.Scripting.SyntaxErrorException Ⴓ(TORVITRO.Script.Script script, int key1, int key2)
         {
             return script.Exception;
         }
@@ -142,9 +142,9 @@ namespace Geometry
             return script.Exception;
         }
 
-        internal static object GetScriptError(TORVITRO.Script.PythonScript script, int key1, int key2)
+        internal static System.Exception GetScriptError(TORVITRO.Script.PythonScript script, int key1, int key2)
         {
-            return script.Error;
+            return script.Exception;
         }
 
         internal static Assimp.ManagedAssimp.aiVector3D GetNormal(Assimp.ManagedAssimp.Mesh mesh, int index, int key1, int key2)

@@ -188,7 +188,7 @@ namespace Geometry {
 					
 					case 3:
 						this.activeDocument.AddGroup((ElementGroup)entry.GetData());
-						this.treeHost.LayerList.Reload();
+						this.RebuildLayerTree();
 						break;
 					
 					case 4:
@@ -253,7 +253,7 @@ namespace Geometry {
 					
 					case 1:
 						this.activeDocument.AddGroup((ElementGroup)entry.GetData());
-						this.treeHost.LayerList.Reload();
+						this.RebuildLayerTree();
 						break;
 					
 					case 2:
