@@ -16,7 +16,7 @@ namespace Geometry {
 			isEditing = true;
 			script = GetSelectedDefinition();
 			if (script != null) {
-				bookmarks.Add(script.SourcePath());
+				bookmarks.SetSource(script.SourcePath());
 				// The handler is detached before the text is replaced so loading the script does
 				// not set isDirty2. It is attached again right after.
 				WindowHelper.RemoveTextChangedHandler(scriptEditor, new EventHandler(MarkDirty), 868, 852);
@@ -123,7 +123,7 @@ namespace Geometry {
 				activeDocument.Complete();
 				if (PageSelectionWindow.GetVisibility(outputPanel, 833, 784) == Visibility.Visible
 					&& ScriptEditorWindow.FileExists(changeTracker.GetOutputPath(), 472, 503)) {
-					consoleView.Add(changeTracker.GetOutputPath());
+					consoleView.SetSource(changeTracker.GetOutputPath());
 					GeometrySerializer.SetText(codeEditor, LogViewer.ReadTextFile(changeTracker.GetOutputPath(), AppPaths.DefaultEncoding(), 518, 544), 551, 605);
 					isDrawingLocked = false;
 					ModelView.SetTitle(outputPanel, PathHelper.GetFileName(changeTracker.GetOutputPath()), 190, 131);
@@ -158,7 +158,7 @@ namespace Geometry {
 			// the reload prompt from firing during loading.
 			isClosing = true;
 			if (ScriptEditorWindow.FileExists(path, 359, 328)) {
-				consoleView.Add(path);
+				consoleView.SetSource(path);
 				// The handler is detached around SetText so loading the file does not set
 				// isDrawingLocked.
 				WindowHelper.RemoveTextChangedHandler(codeEditor, new EventHandler(OnFileChanged), 558, 542);
@@ -221,7 +221,7 @@ namespace Geometry {
 		private void OnOptionsDialogClick(object sender, RoutedEventArgs e) {
 			MainWindow2 dialog = new MainWindow2(LayoutExtensions);
 			dialog.ShowDialog();
-			if (documentPanel != null) documentPanel.Refresh();
+			if (documentPanel != null) documentPanel.RequestRefresh();
 		}
 		
 		private void OnSaveClick(object sender, RoutedEventArgs e) {

@@ -28,7 +28,7 @@ namespace Geometry
             documentLoader.SetEnabled(false);
             ProjectTree.SetAutoRefresh(false);
             if (documentPanel != null)
-                documentPanel.SetEditing(false);
+                documentPanel.SetPlaying(false);
             // The drawing and the stored unit are reset only when the tracker is not in draft
             // mode, or when there is no active document.
             if (!changeTracker.IsDraft() || activeDocument == null)
@@ -44,7 +44,7 @@ namespace Geometry
             // Assumes the loaded drawing has at least one layer and one page; an empty list
             // throws here.
             ProjectTree.SetActiveLayer(ProjectTree.GetLayers()[0]);
-            DocumentTab.SetSelectedPage(DocumentTab.GetPages()[0]);
+            DocumentTab.SetSelectedPage(((PageManager)DocumentTab).GetPages()[0]);
             // The drawing's unit takes precedence over the unit from settings or the tracker.
             if (ProjectTree.GetUnit() != changeTracker.Unit())
             {
