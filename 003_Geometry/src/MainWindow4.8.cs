@@ -127,11 +127,7 @@ namespace Geometry
 			arvRegistry.Save ();
 			consoleHostFactory.Shutdown ();
 			commandLibrary.Shutdown ();
-<<<<<<< HEAD
-			layerService.Close ();
-=======
 			layerService.Refresh ();
->>>>>>> r4
 			ExternalTools.Refresh ();
 			pageFilter.FlushAll ();
 			cameraService.ReloadContent ();

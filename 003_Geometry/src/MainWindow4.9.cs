@@ -213,11 +213,7 @@ namespace Geometry
             this.cameraService.GetController().Refresh();
             if (this.outlineProvider != null)
             {
-<<<<<<< HEAD
-                this.outlineProvider.getChartModel().SaveFontData();
-=======
                 this.outlineProvider.getChartModel().Refresh();
->>>>>>> r4
             }
             Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819780) });
         }

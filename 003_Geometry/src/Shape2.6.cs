@@ -347,11 +347,7 @@ namespace Geometry
 					// A polyline whose first and last points match is drawn as a polygon;
 					// otherwise it stays open.
 					if (NaNHelper.PointsEqual(points[0], points[points.Length - 1], 949, 906))
-<<<<<<< HEAD
-						Geometry.LayoutState.PaintPolygon(graphics, pen, points, 572, 551);
-=======
 						global::Geometry.LayoutState.PaintPolygon(graphics, pen, points, 572, 551);
->>>>>>> r4
 					else
 						GraphLayer.DrawPolyline(graphics, pen, points, 756, 736);
 				}
