@@ -419,6 +419,14 @@ namespace Geometry
         protected virtual string GetExtraParameterName(int index) { return "square"; }
         protected virtual int get_Corner() { return 0; }
 
+        bool IFontProvider.SetValue(int index, object value) { return this.SetParameter(index, value); }
+        object IFontProvider.GetValue(int index) { return this.GetParameter(index); }
+        string IFontProvider.GetLabel(int index) { return this.GetParameterName(index); }
+        int IFontProvider.GetCount() { return this.GetVersion(); }
+        bool IFontProvider.IsModified() { return this.HasFill(); }
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetCodes(); }
+
         internal static Assimp.ManagedAssimp.aiVector3D GetVertexPosition(Assimp.ManagedAssimp.Mesh mesh, int index, int first, int second)
         {
             return mesh.getPosition(index);

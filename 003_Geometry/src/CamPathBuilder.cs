@@ -71,7 +71,7 @@ namespace Geometry
 
                 // A plasma tool always gets an inside drill operation, and the manual flag is
                 // ignored.
-                if (tool is MillTool && (tool as MillTool).Style == MillType.Plasma)
+                if (tool is MillTool && (tool as MillTool).get_Style() == MillType.Plasma)
                 {
                     drill.UpdateOperation(false);
                     drill.SetOperation(DrillOperation.Inside);

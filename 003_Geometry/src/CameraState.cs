@@ -419,7 +419,7 @@ namespace Geometry
 							{
 								MillTool tool=(MillTool)ToolLibrary.Instance[index];
 								panAngle=((CamOperation)tool).Overlap;
-								zoomLevel=tool.get_Width();
+								zoomLevel=tool.Width;
 								this.offsetX=((CamOperation)tool).Diameter;
 								duration=((CamOperation)tool).Clearance;
 								enabled=((CamOperation)tool).Thickness;
@@ -753,7 +753,7 @@ namespace Geometry
 					if(toolType==default(TORVITRO.Cam.ToolType))
 					{
 						MillTool tool=new MillTool();
-						tool.Read(reader);
+						tool.Load(reader);
 						
 						// A tool whose name already exists in the library is not added, so the
 						// library's existing entry wins over the file's copy.

@@ -277,7 +277,7 @@ namespace Geometry
                         {
                             // Ball tools and the enum's default value use Generate; every other
                             // style uses BuildRoutes.
-                            if (this.cutter.Style == TORVITRO.Cam.MillType.Ball || this.cutter.Style == default(TORVITRO.Cam.MillType))
+                            if (this.cutter.get_Style() == TORVITRO.Cam.MillType.Ball || this.cutter.get_Style() == default(TORVITRO.Cam.MillType))
                             {
                                 this.Generate();
                             }

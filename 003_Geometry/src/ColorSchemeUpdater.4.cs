@@ -7,9 +7,9 @@ public partial class ColorSchemeUpdater : SketchElement {
 
         interval = 100;
         this.isBusy = true;
-        cutter.Prepare(cutter.GetDiameter());
+        cutter.BuildProfile(cutter.Diameter);
         // A zero diameter gives no cutter footprint and no step limit, so the run stops here.
-        if (cutter.GetDiameter() == 0) {
+        if (cutter.Diameter == 0) {
             Arc2.ShowMessage(StringDecoder.DecodeString3(1419167293), 364, 303);
             return;
         }
@@ -17,7 +17,7 @@ public partial class ColorSchemeUpdater : SketchElement {
         // Reset before the sweep so that the minimum taken below covers only this run.
         cornerRadius = double.MaxValue;
         double diameter;
-        diameter = cutter.GetDiameter();
+        diameter = cutter.Diameter;
 
         double maxStep;
         maxStep = diameter * 2;
@@ -75,7 +75,7 @@ public partial class ColorSchemeUpdater : SketchElement {
             double offset;
             // The first ring is at least half the diameter out. Later rings are spaced depthScale
             // apart.
-            offset = Interpolator.Max(cutter.GetDiameter() / 2, this.markerSize + depthScale - this.gap, 274, 284);
+            offset = Interpolator.Max(cutter.Diameter / 2, this.markerSize + depthScale - this.gap, 274, 284);
             while (offset < limit) {
                 rings.Add(CurveMath.CreateCircle(0, 0, offset, layoutAngle));
                 offset += depthScale;
@@ -115,7 +115,7 @@ public partial class ColorSchemeUpdater : SketchElement {
                     found = false;
 
                     System.Collections.Generic.List<System.Windows.Media.Media3D.Point3D> contacts;
-                    contacts = cutter.GetContactPoints(new System.Windows.Media.Media3D.Point3D(px, py, 0));
+                    contacts = cutter.TransformPoints(new System.Windows.Media.Media3D.Point3D(px, py, 0));
                     System.Windows.Media.Media3D.Point3D target;
                     target = hit;
                     hits.Clear();

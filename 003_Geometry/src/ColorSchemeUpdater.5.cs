@@ -18,16 +18,16 @@ namespace Geometry
             int interval = 100;
 
             isBusy = true;
-            cutter.SetDiameter(cutter.GetDiameter());
+            cutter.BuildProfile(cutter.Diameter);
 
-            if (cutter.GetDiameter() == 0d)
+            if (cutter.Diameter == 0d)
             {
                 MessageBox.Show(StringDecoder.DecryptString(65597346));
                 return;
             }
 
             cornerRadius = double.MaxValue;
-            double diameter = cutter.GetDiameter();
+            double diameter = cutter.Diameter;
 
             foreach (VoxelGrid grid in segments)
             {
@@ -82,7 +82,7 @@ namespace Geometry
                 // gap, and step outward by depthScale while below extent. If depthScale is zero or
                 // negative this loop never ends. Example: diameter 6, markerSize 2, depthScale 1,
                 // gap 0.5 gives a first offset of 3, then 4, 5 and so on up to extent.
-                for (double offset = Math.Max(cutter.GetDiameter() / 2d, markerSize + depthScale - gap); offset < extent; offset += depthScale)
+                for (double offset = Math.Max(cutter.Diameter / 2d, markerSize + depthScale - gap); offset < extent; offset += depthScale)
                 {
                     rings.Add(CurveMath.CreateRing(0d, 0d, offset, layout));
                 }
@@ -129,10 +129,10 @@ namespace Geometry
                         // widened by one cell on each side and clamped to the grid. Example: px
                         // 10, radius 3, bounds.X 0 and cell size 2 give columns 2 through 7 before
                         // clamping.
-                        int firstColumn = Math.Max(0, (int)((px - cutter.GetRadius() - bounds.X) / minValue) - 1);
-                        int firstRow = Math.Max(0, (int)((py - cutter.GetRadius() - bounds.Y) / minValue) - 1);
-                        int lastColumn = Math.Min(startIndex, (int)((px + cutter.GetRadius() - bounds.X) / minValue) + 1);
-                        int lastRow = Math.Min(endIndex, (int)((py + cutter.GetRadius() - bounds.Y) / minValue) + 1);
+                        int firstColumn = Math.Max(0, (int)((px - cutter.Radius - bounds.X) / minValue) - 1);
+                        int firstRow = Math.Max(0, (int)((py - cutter.Radius - bounds.Y) / minValue) - 1);
+                        int lastColumn = Math.Min(startIndex, (int)((px + cutter.Radius - bounds.X) / minValue) + 1);
+                        int lastRow = Math.Min(endIndex, (int)((py + cutter.Radius - bounds.Y) / minValue) + 1);
 
                         // These adjustments keep the window at least one cell wide after clamping,
                         // so a probe at or past the grid edge still checks a cell.
@@ -147,7 +147,7 @@ namespace Geometry
 
                         // The flat shortcut holds only while every covered cell is masked in. A
                         // single unmasked cell makes the probe test every face.
-                        bool flat = cutter.GetMillType() == MillType.Flat;
+                        bool flat = cutter.get_Style() == MillType.Flat;
 
                         // First pass: clear the visible flag on every face in the window. The
                         // second pass uses this flag to test each face once, because the same face
@@ -184,7 +184,7 @@ namespace Geometry
                                         // a flat cutter, the first hit sets the probe to the
                                         // height of the face's first vertex and leaves all three
                                         // loops.
-                                        if (cutter.GetProfile().Intersects(ref probe, face))
+                                        if (cutter.get_Segment().StepCandidate(ref probe, face))
                                         {
                                             hit = true;
 

@@ -229,7 +229,7 @@ namespace Geometry {
                 if (this.IsDirty == true && this.Shapes.Count > 0 && this.cutter != null) {
                     // Ball cutters and the default cutter style get a full toolpath; every other
                     // style only gets contour lines.
-                    if (this.cutter.Style == MillType.Ball || this.cutter.Style == default(MillType)) {
+                    if (this.cutter.get_Style() == MillType.Ball || this.cutter.get_Style() == default(MillType)) {
                         this.GenerateToolpath();
                     }
                     else {

@@ -11,14 +11,14 @@ namespace Geometry
         {
             int a = TerrainRenderer.ReadTickCount(568, 618), b = 100;
             isActive = true;
-            cutter.Prepare(cutter.GetDiameter());
+            cutter.BuildProfile(cutter.Diameter);
 
             // A zero diameter would give a zero-width grid window and an empty raster, so
             // generation stops here with a message.
-            if (cutter.GetDiameter() == 0d) { Arc2.ShowMessage(StringDecoder.DecryptString(65597346), 529, 594); return; }
+            if (cutter.Diameter == 0d) { Arc2.ShowMessage(StringDecoder.DecryptString(65597346), 529, 594); return; }
 
             this.Depth5 = double.MaxValue;
-            var c = cutter.GetDiameter();
+            var c = cutter.Diameter;
 
             foreach (var g in Strokes)
             {
@@ -88,10 +88,10 @@ namespace Geometry
                     // Grid window covers the cutter's footprint plus one cell of slack on each
                     // side, clamped to the grid. With cell size 2, radius 3, left edge 0 and t=10,
                     // minX is (int)(7/2)-1 = 2.
-                    var minX = ElementEventArgs.Maximum(0, (int)((t - cutter.GetRadius() - ViewItem.ReadRectEdge(ref i, 441, 448)) / weight) - 1, 765, 707);
-                    var minY = ElementEventArgs.Maximum(0, (int)((v - cutter.GetRadius() - FolderNode.ReadRectEdge(ref i, 63, 124)) / weight) - 1, 855, 873);
-                    var maxX = RecordListParser.Smallest(rowIndex, (int)((t + cutter.GetRadius() - ViewItem.ReadRectEdge(ref i, 426, 467)) / weight) + 1, 553, 591);
-                    var maxY = RecordListParser.Smallest(columnIndex, (int)((v + cutter.GetRadius() - FolderNode.ReadRectEdge(ref i, 234, 169)) / weight) + 1, 67, 37);
+                    var minX = ElementEventArgs.Maximum(0, (int)((t - cutter.Radius - ViewItem.ReadRectEdge(ref i, 441, 448)) / weight) - 1, 765, 707);
+                    var minY = ElementEventArgs.Maximum(0, (int)((v - cutter.Radius - FolderNode.ReadRectEdge(ref i, 63, 124)) / weight) - 1, 855, 873);
+                    var maxX = RecordListParser.Smallest(rowIndex, (int)((t + cutter.Radius - ViewItem.ReadRectEdge(ref i, 426, 467)) / weight) + 1, 553, 591);
+                    var maxY = RecordListParser.Smallest(columnIndex, (int)((v + cutter.Radius - FolderNode.ReadRectEdge(ref i, 234, 169)) / weight) + 1, 67, 37);
                     // When the point lies past the grid's far edge the clamped minimum equals the
                     // count, so it is pulled back one cell to keep the window inside the arrays.
                     if (minX == rowIndex) minX--;
@@ -103,7 +103,7 @@ namespace Geometry
 
                     // The flat shortcut applies only to flat cutters, and it is dropped as soon as
                     // any cell under the footprint is unmasked.
-                    var flat = cutter.GetMillType() == TORVITRO.Cam.MillType.Flat;
+                    var flat = cutter.get_Style() == TORVITRO.Cam.MillType.Flat;
                     for (var dx = minX; dx < maxX; dx++)
                         for (var dy = minY; dy < maxY; dy++)
                         {
@@ -126,7 +126,7 @@ namespace Geometry
                                     // A collision moves the cutter box. For a flat cutter over
                                     // fully masked cells the first hit settles the depth from the
                                     // face's first vertex and ends the search.
-                                    if (cutter.GetCollider().Collides(ref s, face))
+                                    if (cutter.get_Segment().StepCandidate(ref s, face))
                                     {
                                         hit = true;
                                         if (flat)

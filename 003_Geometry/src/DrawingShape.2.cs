@@ -361,9 +361,9 @@ namespace Geometry
                                 }
                                 else
                                 {
-                                    // Only Ball and Conical tools take the toolpath branch; every
-                                    // other MillType falls through to GenerateContours.
-                                    if (Options.get_Style() == MillType.Ball || Options.get_Style() == MillType.Conical)
+                                    // Only Ball and default (Flat) tools take the toolpath branch;
+                                    // every other MillType falls through to GenerateContours.
+                                    if (Options.get_Style() == MillType.Ball || Options.get_Style() == default(MillType))
                                     {
                                         GenerateToolpaths();
                                     }

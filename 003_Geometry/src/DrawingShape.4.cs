@@ -18,16 +18,16 @@ namespace Geometry
 			int interval = 100;
 
 			IsBusy2 = true;
-			Options.SetToolSize(Options.GetToolSize());
+			Options.BuildProfile(Options.Diameter);
 			// A zero tool size would make maxStep zero and footprints empty, so generation stops
 			// with a message instead.
-			if (Options.GetToolSize() == 0d)
+			if (Options.Diameter == 0d)
 				{
 				Arc2.ShowMessage(StringDecoder.ResolveString3(1195819566), 351, 284);
 				return;
 				}
 
-			double toolSize = Options.GetToolSize();
+			double toolSize = Options.Diameter;
 			// Height changes larger than two tool sizes between samples are turned into vertical
 			// steps instead of sloped segments; with a tool size of 3, a jump of 7 is stepped, one
 			// of 5 is not.
@@ -186,7 +186,7 @@ namespace Geometry
 							}
 						double sampleX = CoordinateReader.ReadX(ref sample, 680, 719);
 						double sampleY = MainWindow.ReadPointY(ref sample, 974, 992);
-						List<Point3D> footprint = Options.GetFootprint(new Point3D(sampleX, sampleY, 0d));
+						List<Point3D> footprint = Options.TransformPoints(new Point3D(sampleX, sampleY, 0d));
 						hits.Clear();
 						// hitPoint keeps the previous Z as a default; IntersectRay overwrites it
 						// on a hit.

@@ -8,15 +8,15 @@ namespace Geometry {
             int lastTick = TerrainRenderer.ReadTickCount(232, 186);
             int reportInterval = 100;
             IsBusy2 = true;
-            Options.ApplyToolDiameter(Options.ToolDiameter());
+            Options.BuildProfile(Options.Diameter);
 
             // A zero tool diameter shows a message and returns before any grid is touched.
-            if (Options.ToolDiameter() == 0.0) {
+            if (Options.Diameter == 0.0) {
                 Arc2.ShowMessage(StringDecoder.DecodeString(1266591421), 518, 581);
                 return;
             }
 
-            double diameter = Options.ToolDiameter();
+            double diameter = Options.Diameter;
             Point3D point;
 
             foreach (var grid in Layers) {
@@ -177,10 +177,10 @@ namespace Geometry {
                         // edge and divided by the cell size, widened by one cell each way. For
                         // example, with x 12, radius 3, edge 0 and cell 2, minColumn is max(0, 4 -
                         // 1) = 3 and maxColumn is min(count, 7 + 1) = 8.
-                        int minColumn = ElementEventArgs.Maximum(0, (int)((x - Options.ToolRadius() - ViewItem.ReadRectEdge(ref bounds, 875, 786)) / opacity) - 1, 14, 48);
-                        int minRow = ElementEventArgs.Maximum(0, (int)((y - Options.ToolRadius() - FolderNode.ReadRectEdge(ref bounds, 575, 636)) / opacity) - 1, 474, 484);
-                        int maxColumn = RecordListParser.Smallest(hoverIndex, (int)((x + Options.ToolRadius() - ViewItem.ReadRectEdge(ref bounds, 753, 648)) / opacity) + 1, 712, 686);
-                        int maxRow = RecordListParser.Smallest(selectedIndex, (int)((y + Options.ToolRadius() - FolderNode.ReadRectEdge(ref bounds, 571, 632)) / opacity) + 1, 901, 995);
+                        int minColumn = ElementEventArgs.Maximum(0, (int)((x - Options.Radius - ViewItem.ReadRectEdge(ref bounds, 875, 786)) / opacity) - 1, 14, 48);
+                        int minRow = ElementEventArgs.Maximum(0, (int)((y - Options.Radius - FolderNode.ReadRectEdge(ref bounds, 575, 636)) / opacity) - 1, 474, 484);
+                        int maxColumn = RecordListParser.Smallest(hoverIndex, (int)((x + Options.Radius - ViewItem.ReadRectEdge(ref bounds, 753, 648)) / opacity) + 1, 712, 686);
+                        int maxRow = RecordListParser.Smallest(selectedIndex, (int)((y + Options.Radius - FolderNode.ReadRectEdge(ref bounds, 571, 632)) / opacity) + 1, 901, 995);
 
                         // A sample on or past the far edge would give an empty range. These steps
                         // pull the start back and push the end forward so at least one cell is
@@ -198,7 +198,7 @@ namespace Geometry {
                             maxRow++;
                         }
 
-                        bool flatCut = Options.ToolShape() == TORVITRO.Cam.MillType.Flat;
+                        bool flatCut = Options.get_Style() == TORVITRO.Cam.MillType.Flat;
 
                         for (int column = minColumn; column < maxColumn; column++) {
                             for (int row = minRow; row < maxRow; row++) {

@@ -231,17 +231,17 @@ namespace Geometry
 		{
 			var result = new List<SegmentPath> ();
 
-			if (Options.Corner == CornerKind.None)
+			if ((CornerKind)Options.Corner == CornerKind.None)
 			{	result = SortPaths (paths); return result; }
 
 			var reverse = false;
 			var nodes = PolygonClipper.WrapAll(paths);
 
-			if (Options.Corner == CornerKind.Climb)
+			if ((CornerKind)Options.Corner == CornerKind.Climb)
 			{
 				reverse = IsClosed3;
 			}
-			else if (Options.Corner == CornerKind.Conventional)
+			else if ((CornerKind)Options.Corner == CornerKind.Conventional)
 			{
 				reverse = !IsClosed3;
 			}

@@ -1155,7 +1155,7 @@ namespace Geometry
             {
                 MillTool tool = (MillTool) ToolLibrary.Instance[this.selectedIndex];
                 this.clearanceHeight = ((CamOperation) tool).Overlap;
-                this.retractHeight = tool.get_Width();
+                this.retractHeight = tool.Width;
                 this.dwellTime = ((CamOperation) tool).Diameter;
                 this.feedRate = ((CamOperation) tool).Clearance;
                 this.useCoolant = ((CamOperation) tool).Thickness;

@@ -885,11 +885,11 @@ namespace Geometry
     /// </summary>
     private void BuildInside()
     {
-      if (this.tool.Corner == CornerKind.Climb)
+      if ((CornerKind)this.tool.Corner == CornerKind.Climb)
       {
         this.clockwise = true;
       }
-      if (this.tool.Corner == CornerKind.Conventional)
+      if ((CornerKind)this.tool.Corner == CornerKind.Conventional)
       {
         this.clockwise = false;
       }
@@ -948,11 +948,11 @@ namespace Geometry
     /// </summary>
     private void BuildOutside()
     {
-      if (this.tool.Corner == CornerKind.Climb)
+      if ((CornerKind)this.tool.Corner == CornerKind.Climb)
       {
         this.clockwise = false;
       }
-      if (this.tool.Corner == CornerKind.Conventional)
+      if ((CornerKind)this.tool.Corner == CornerKind.Conventional)
       {
         this.clockwise = true;
       }
@@ -1012,13 +1012,13 @@ namespace Geometry
     /// </summary>
     private void BuildOffset(bool inside = true)
     {
-      if (this.tool.Corner != CornerKind.Default)
+      if ((CornerKind)this.tool.Corner != CornerKind.Default)
       {
-        if (this.tool.Corner == CornerKind.Climb)
+        if ((CornerKind)this.tool.Corner == CornerKind.Climb)
         {
           this.clockwise = true;
         }
-        if (this.tool.Corner == CornerKind.Conventional)
+        if ((CornerKind)this.tool.Corner == CornerKind.Conventional)
         {
           this.clockwise = false;
         }
@@ -1201,13 +1201,13 @@ namespace Geometry
     /// </summary>
     private void BuildSpiral(bool inside = true)
     {
-      if (this.tool.Corner != CornerKind.Default)
+      if ((CornerKind)this.tool.Corner != CornerKind.Default)
       {
-        if (this.tool.Corner == CornerKind.Climb)
+        if ((CornerKind)this.tool.Corner == CornerKind.Climb)
         {
           this.clockwise = true;
         }
-        if (this.tool.Corner == CornerKind.Conventional)
+        if ((CornerKind)this.tool.Corner == CornerKind.Conventional)
         {
           this.clockwise = false;
         }

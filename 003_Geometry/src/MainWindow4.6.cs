@@ -263,7 +263,7 @@ namespace Geometry
                     {
                         current.SetToolName(this.arvRegistry[0].Offset);
                     }
-                    if (((MillTool)this.arvRegistry.FindByName(current.ToolName())).get_Diameter() < tool.get_Diameter())
+                    if (((MillTool)this.arvRegistry.FindByName(current.ToolName())).Diameter < tool.Diameter)
                     {
                         tool = (MillTool)this.arvRegistry.FindByName(current.ToolName());
                     }
@@ -285,7 +285,7 @@ namespace Geometry
                 // Example: a 6.0 diameter gives a radius of 3.0. Triangle tools use half their
                 // depth if it is positive, otherwise a tenth of that radius, so 6.0 with no depth
                 // gives 0.3.
-                double radius = tool.get_Diameter() / 2.0;
+                double radius = tool.Diameter / 2.0;
                 if (tool.get_Style() == TORVITRO.Cam.MillType.Triangle)
                 {
                     if (tool.get_Depth() > 0.0)

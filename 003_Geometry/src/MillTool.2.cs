@@ -48,29 +48,27 @@ namespace Geometry
 		public double get_Offset() {
 			return Offset;
 		}
-		public double get_Width() {
-			return width;
+		// These hide the CamOperation properties of the same names; callers reach those through a
+		// cast to CamOperation.
+		public new double Width {
+			get { return width; }
+			set { this.width = value; }
 		}
-		public void set_Width(double value) {
-			this.width = value;
+		public new double Overlap {
+			get { return overlap; }
 		}
-		public double get_Overlap() {
-			return overlap;
+		public new double Clearance {
+			get { return clearance; }
 		}
-		public double get_Clearance() {
-			return clearance;
+		public new double Diameter {
+			get { return diameter; }
+			set { this.diameter = value; }
 		}
-		public double get_Diameter() {
-			return diameter;
+		public new double Thickness {
+			get { return thickness; }
 		}
-		public void set_Diameter(double value) {
-			this.diameter = value;
-		}
-		public double get_Thickness() {
-			return thickness;
-		}
-		public double get_Height() {
-			return height;
+		public new double Height {
+			get { return height; }
 		}
 		public double get_Feed() {
 			return feed;
@@ -83,17 +81,17 @@ namespace Geometry
 			isBall = style == MillType.Ball;
 			UpdateProfile();
 		}
-		public JoinStyle get_Corner() {
-			return corner;
+		public JoinStyle Corner {
+			get { return corner; }
 		}
-		public double get_Speed() {
-			return speed;
+		public double Speed {
+			get { return speed; }
 		}
-		public bool get_UseCoolant() {
-			return useCoolant;
+		public bool UseCoolant {
+			get { return useCoolant; }
 		}
-		public double get_Plunge() {
-			return plunge;
+		public double Plunge {
+			get { return plunge; }
 		}
 		public double get_Depth() {
 			return depth;
@@ -101,8 +99,8 @@ namespace Geometry
 		public ProfileBase get_Segment() {
 			return Segment;
 		}
-		public override double get_Radius() {
-			return radius;
+		public override double Radius {
+			get { return radius; }
 		}
 		public MillTool()
 		{
@@ -594,7 +592,7 @@ namespace Geometry
 			clearance = properties.GetDouble(StringDecoder.DecryptString(65597336), 0d);
 			depth = properties.GetDouble(StringDecoder.DecodeString(1266591354), 0d);
 			angle = properties.GetDouble(StringDecoder.ResolveString2(2082973828), 0d);
-			string styleName = MotionScript.Normalize(properties.GetString(StringDecoder.DecodeString4(877433886), StringDecoder.ResolveString2(2082973947)), 343, 358);
+			string styleName = MotionScript.NormalizeText(properties.GetString(StringDecoder.DecodeString4(877433886), StringDecoder.ResolveString2(2082973947)), 343, 358);
 			if (styleName == StringDecoder.ResolveString(1296866849))
 				style = MillType.Flat;
 			else if (styleName == StringDecoder.DecodeString4(877433885))
@@ -605,7 +603,7 @@ namespace Geometry
 				style = MillType.Rounded;
 			else if (styleName == StringDecoder.DecodeString(1266591353))
 				style = MillType.Triangle;
-			string cornerName = MotionScript.Normalize(properties.GetString(StringDecoder.ResolveString(1296866848), StringDecoder.DecodeString3(1419167483)), 133, 180);
+			string cornerName = MotionScript.NormalizeText(properties.GetString(StringDecoder.ResolveString(1296866848), StringDecoder.DecodeString3(1419167483)), 133, 180);
 			if (cornerName == StringDecoder.DecodeString2(673209357))
 				corner = JoinStyle.None;
 			else if (cornerName == StringDecoder.ResolveString(1296866855))
@@ -1126,7 +1124,7 @@ namespace Geometry
 			case 21:
 				return StringDecoder.DecodeString2(673209465);
 			default:
-				return GetDefaultParameterName(index);
+				return GetExtraParameterName(index);
 			}
 		}
 		public override int GetVersion() {

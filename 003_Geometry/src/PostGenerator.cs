@@ -521,7 +521,7 @@ namespace Geometry
                 currentFeed = double.MinValue;
             }
 
-            if ((currentOperation as MillTool).Style == MillType.Plasma)
+            if ((currentOperation as MillTool).get_Style() == MillType.Plasma)
                 stepDown = 1d;
 
             PreviousOperation = null;
@@ -880,8 +880,8 @@ namespace Geometry
         {
             MillTool tool = (MillTool)currentOperation;
             double approachRadius = tool.Diameter;
-            if (tool.Style == MillType.Triangle)
-                approachRadius = tool.Depth * 2d;
+            if (tool.get_Style() == MillType.Triangle)
+                approachRadius = tool.get_Depth() * 2d;
             approachRadius *= 1.5;
 
             Point3D start = path[0].StartPoint;
@@ -1073,7 +1073,7 @@ namespace Geometry
             result = result.Replace(StringDecoder.DecodeString5(1122166107), tool.Thickness.ToString());
             result = result.Replace(StringDecoder.DecryptString(65597146), tool.Height.ToString());
             result = result.Replace(StringDecoder.DecodeString4(877434222), tool.Width.ToString());
-            result = result.Replace(StringDecoder.ResolveString(1296866537), tool.Feed.ToString());
+            result = result.Replace(StringDecoder.ResolveString(1296866537), tool.get_Feed().ToString());
             result = result.Replace(StringDecoder.DecodeString2(673210045), currentOperation.Width.ToString());
             result = result.Replace(StringDecoder.Decode(1825513907), currentOperation.Offset.ToString());
             result = result.Replace(StringDecoder.DecodeString2(673210044), currentOperation.Clearance.ToString());

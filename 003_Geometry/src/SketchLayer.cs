@@ -684,7 +684,7 @@ namespace Geometry
 			bool clockwise = climbCut;
 			if (tool != null)
 			{
-				switch (tool.Corner)
+				switch ((CornerKind)tool.Corner)
 				{
 				case CornerKind.Climb:
 					clockwise = outside;
@@ -1226,7 +1226,7 @@ namespace Geometry
 					{
 						SegmentPath path = slicedCache[i].Clone();
 						bool clockwise = climbCut;
-						if (tool.Corner != CornerKind.Default)
+						if ((CornerKind)tool.Corner != CornerKind.Default)
 						{
 							clockwise = path.GetClockwise();
 						}

@@ -35,7 +35,7 @@ namespace Geometry
             {
                 // Each entry's Feed is added, so the copy holds whatever Feed returns rather than
                 // the original objects.
-                copy.Add(tool.Feed);
+                copy.Add(tool.get_Feed());
             }
             return copy;
         }
@@ -71,25 +71,25 @@ namespace Geometry
         private void AddDefaultTool()
         {
             MillTool tool = new MillTool();
-            tool.Name = StringDecoder.DecodeString5(1122166746);
-            tool.Style = TORVITRO.Cam.MillType.Flat;
+            ((CamOperation)tool).Offset = StringDecoder.DecodeString5(1122166746);
+            tool.set_Style(TORVITRO.Cam.MillType.Flat);
             // Any setting value other than 1 picks the inch defaults, for example a 0.25 diameter
             // and 0.125 step down, instead of the 6.0 and 3.0 metric ones.
             if (FontFactory.Api.GetInt(StringDecoder.ResolveString3(1195819652)) != 1)
             {
                 tool.Diameter = 0.25;
-                ((CamOperation)tool).FeedRate = 80.0;
+                ((CamOperation)tool).Diameter = 80.0;
                 tool.Width = 80.0;
-                ((CamOperation)tool).StepDown = 0.125;
+                ((CamOperation)tool).Overlap = 0.125;
             }
             else
             {
                 tool.Diameter = 6.0;
-                ((CamOperation)tool).FeedRate = 2000.0;
+                ((CamOperation)tool).Diameter = 2000.0;
                 tool.Width = 2000.0;
-                ((CamOperation)tool).StepDown = 3.0;
+                ((CamOperation)tool).Overlap = 3.0;
             }
-            ((CamOperation)tool).Number = 0;
+            ((CamOperation)tool).Width = 0;
             base.Add(tool);
         }
 
@@ -111,7 +111,7 @@ namespace Geometry
                             if (ScriptEditorWindow.FileExists(path, 20, 59) && this.IsToolFile(path, StringDecoder.DecryptString(65597409)))
                             {
                                 MillTool tool = new MillTool();
-                                tool.LoadFromFile(path);
+                                tool.LoadFromText(path);
                                 if (this.FindByName(((CamOperation)tool).Offset) != null)
                                 {
                                     // A tool whose name is already in the list overwrites the
@@ -137,7 +137,7 @@ namespace Geometry
                         if (this.IsToolFile(text2, StringDecoder.DecodeString(1266591237)))
                         {
                             MillTool tool2 = new MillTool();
-                            tool2.LoadFromFile(text2);
+                            tool2.LoadFromText(text2);
                             if (this.FindByName(((CamOperation)tool2).Offset) != null)
                             {
                                 this.FindByName(((CamOperation)tool2).Offset).AssignFrom(tool2);
@@ -191,7 +191,7 @@ namespace Geometry
                     continue;
                 }
                 MillTool tool = new MillTool();
-                tool.Read(reader);
+                tool.Load(reader);
                 if (this.FindByName(((CamOperation)tool).Offset) != null)
                 {
                     this.FindByName(((CamOperation)tool).Offset).AssignFrom(tool);
@@ -260,7 +260,7 @@ namespace Geometry
                 // Each record is prefixed with its type as an int, matching the tag ReadTools
                 // reads before deciding whether to load the record.
                 ItemListView.WriteValue(writer, (int)item.Tolerance, 968, 953);
-                item.Write(writer);
+                item.Save(writer);
             }
         }
 

@@ -307,7 +307,7 @@ namespace Geometry
 			if (ToolLibrary.Instance.HasTools())
 			{
 				this.tool = (MillTool)ToolLibrary.Instance[this.Stroke.ႼႳ()];
-				this.toolRadius = this.tool.get_Diameter() / 2.0;
+				this.toolRadius = this.tool.Diameter / 2.0;
 				this.allowance = this.Stroke.ႨႷႨ();
 				this.secondaryAllowance = this.Stroke.ႨႷႷ();
 			}
@@ -506,13 +506,13 @@ namespace Geometry
 			if (this.useToolSettings && this.Stroke != null && ToolLibrary.Instance.HasTools() && this.Stroke.ႼႳ() >= 0 && this.Stroke.ႼႳ() < ToolLibrary.Instance.Count)
 			{
 				this.tool = (MillTool)ToolLibrary.Instance[this.Stroke.ႼႳ()];
-				this.workingRadius = this.tool.get_Diameter() / 2.0;
+				this.workingRadius = this.tool.Diameter / 2.0;
 				this.workingStepOver = this.tool.get_Feed();
 				// The stepover is capped at the full diameter: a 3.0 mm tool with a feed of 5.0
 				// gets a stepover of 3.0.
-				if (this.workingStepOver > this.tool.get_Diameter())
+				if (this.workingStepOver > this.tool.Diameter)
 				{
-					this.workingStepOver = this.tool.get_Diameter();
+					this.workingStepOver = this.tool.Diameter;
 				}
 			}
 			// A zero stepover falls back to the radius, and to 6.0 when the radius is also zero,
@@ -570,12 +570,12 @@ namespace Geometry
 			this.layout.SetLocked(this.layoutLocked);
 			this.layout.SetFloating(this.layoutFloating);
 			this.layout.SetEnabled(this.allowance > 0.0);
-			if (this.tool.get_Diameter() > 0.0)
+			if (this.tool.Diameter > 0.0)
 			{
 				// Spacing is the allowance as a percentage of the tool radius: a 0.5 allowance
 				// with a 4.0 diameter tool gives 0.5 * 100 / 2.0 = 25. Skipped for a zero diameter
 				// to avoid dividing by zero.
-				this.layout.SetSpacing(this.allowance * 100.0 / (this.tool.get_Diameter() / 2.0));
+				this.layout.SetSpacing(this.allowance * 100.0 / (this.tool.Diameter / 2.0));
 			}
 			this.layout.SetVisible(this.layoutVisible);
 			this.layout.SetDirty(this.layoutDirty);

@@ -11,9 +11,9 @@ namespace Geometry {
 			int lastUpdate = TerrainRenderer.ReadTickCount(328, 282);
 			int updateInterval = 100;
 			isBusy = true;
-			currentTool.Prepare(Repeat);
+			currentTool.BuildProfile(Repeat);
 
-			if (currentTool.GetDiameter() == 0d) {
+			if (currentTool.Diameter == 0d) {
 				Arc2.ShowMessage(StringDecoder.DecodeString2(673209398), 111, 44);
 				return;
 			}
@@ -25,8 +25,8 @@ namespace Geometry {
 				}
 			}
 
-			double diameter = currentTool.GetDiameter();
-			double radius = currentTool.GetDiameter() / 2d;
+			double diameter = currentTool.Diameter;
+			double radius = currentTool.Diameter / 2d;
 
 			foreach (VoxelGrid grid in Layers2) {
 				Stroke.GetPageManager().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.Decode(1825513678), Label, StringDecoder.DecodeString3(1419167283), Localizer.ResourceLookup.Get(StringDecoder.DecodeString3(1419167282)), 593, 549));
@@ -104,7 +104,7 @@ namespace Geometry {
 						if (lastColumn <= firstColumn) lastColumn++;
 						if (lastRow <= firstRow) lastRow++;
 
-						bool flat = currentTool.GetMillType() == TORVITRO.Cam.MillType.Flat;
+						bool flat = currentTool.get_Style() == TORVITRO.Cam.MillType.Flat;
 
 						for (int column = firstColumn; column < lastColumn; column++) {
 							for (int row = firstRow; row < lastRow; row++) {
@@ -131,7 +131,7 @@ namespace Geometry {
 										// A face already probed from another cell is skipped.
 										if (face.IsVisible) continue;
 
-										if (currentTool.GetCutter().TryProbe(ref probe, face)) {
+										if (currentTool.get_Segment().StepCandidate(ref probe, face)) {
 											hit = true;
 											// With a flat cutter the first hit is taken as final:
 											// the probe is set from one vertex of the face and the

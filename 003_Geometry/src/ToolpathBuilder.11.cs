@@ -11,18 +11,18 @@ namespace Geometry
 			int lastTick = TerrainRenderer.ReadTickCount(620, 574);
 			int interval = 100;
 			isBusy = true;
-			currentTool.ႣႳ(Repeat);
+			currentTool.BuildProfile(Repeat);
 			
 			// A zero tool value makes the run stop before any layer is touched, and isBusy stays
 			// true on this early return.
-			if (currentTool.ႨႷႷ() == 0d)
+			if (currentTool.Diameter == 0d)
 			{
 				Arc2.ShowMessage(StringDecoder.ResolveString2(2082973882), 965, 902);
 				return;
 			}
 			Margin = double.MaxValue;
 			
-			double toolDepth = currentTool.ႨႷႷ();
+			double toolDepth = currentTool.Diameter;
 			
 			foreach (VoxelGrid grid in Layers2)
 			{
@@ -142,7 +142,7 @@ namespace Geometry
 				layout.SetMerged(IsClosed2);
 				// Sets up the layout with the current tool value; hatching adds the pending and
 				// alternate segments to the cut list below.
-				layout.BuildLayout(0d, currentTool.ႨႷႷ(), Depth3);
+				layout.BuildLayout(0d, currentTool.Diameter, Depth3);
 				
 				var segments = new List<SegmentPath>();
 				segments.AddRange(layout.GetOtherSegments());

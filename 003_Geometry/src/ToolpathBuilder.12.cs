@@ -46,7 +46,7 @@ public partial class ToolpathBuilder : SketchElement
             lastRow++;
         }
 
-        bool isFlat = currentTool.Style == TORVITRO.Cam.MillType.Flat;
+        bool isFlat = currentTool.get_Style() == TORVITRO.Cam.MillType.Flat;
 
         // First pass clears the visited flag on every face in range, because one face can be
         // listed in several cells and must be tested only once below.

@@ -160,7 +160,7 @@ namespace Geometry
                         {
                             this.RebuildLayers();
                         }
-                        else if (this.currentTool.Style == MillType.Ball || this.currentTool.Style == default(MillType) || this.currentTool.Style == MillType.Triangle || this.currentTool.Style == MillType.Rounded)
+                        else if (this.currentTool.get_Style() == MillType.Ball || this.currentTool.get_Style() == default(MillType) || this.currentTool.get_Style() == MillType.Triangle || this.currentTool.get_Style() == MillType.Rounded)
                         {
                             // Only the Horizontal method and the default method produce paths; any
                             // other method value leaves the paths untouched here.
@@ -302,12 +302,12 @@ namespace Geometry
             // IsClosed2 is only ever cleared here, never set back to true.
             if (this.currentTool.Corner == JoinStyle.Ⴛ)
             {
-                if (this.currentTool.Thickness)
+                if (((CamOperation)this.currentTool).Thickness)
                 {
                     this.IsClosed2 = false;
                 }
             }
-            else if (this.currentTool.Corner == JoinStyle.ႨႷႣ && !this.currentTool.Thickness)
+            else if (this.currentTool.Corner == JoinStyle.ႨႷႣ && !((CamOperation)this.currentTool).Thickness)
             {
                 this.IsClosed2 = false;
             }

@@ -17,10 +17,10 @@ namespace Geometry
             int tickInterval = 100;
 
             isBusy = true;
-            currentTool.SetResolution(50d);
+            currentTool.BuildProfile(50d);
             // A zero tool diameter would give a zero jump limit and zero probe margin, so the
             // build stops here with a message. isBusy stays true on this early return.
-            if (currentTool.GetDiameter() == 0d)
+            if (currentTool.Diameter == 0d)
             {
                 Arc2.ShowMessage(StringDecoder.ResolveString3(1195819566), 748, 687);
                 return;
@@ -37,7 +37,7 @@ namespace Geometry
                 }
             }
 
-            double diameter = currentTool.GetDiameter();
+            double diameter = currentTool.Diameter;
             // A height change between neighbouring points larger than twice the diameter counts as
             // a jump and sets off the fine re-probe below. For example, a 6 mm tool gives a 12 mm
             // limit.
@@ -145,7 +145,7 @@ namespace Geometry
 
                         if (inside)
                         {
-                            List<Point3D> contacts = currentTool.GetContactPoints(new Point3D(scanX, scanY, 0d));
+                            List<Point3D> contacts = currentTool.TransformPoints(new Point3D(scanX, scanY, 0d));
                             // hitPoint starts at the previous height. IntersectRay writes into it
                             // by ref, so after the loop it holds whatever the last intersection
                             // left there.

@@ -17,9 +17,9 @@ namespace Geometry
             int lastTick = Environment.TickCount;
             int tickInterval = 100;
             isBusy = true;
-            currentTool.Prepare(Repeat);
+            currentTool.BuildProfile(Repeat);
             // A zero diameter stops the build with a message; isBusy is left true on this return.
-            if (currentTool.GetDiameter() == 0.0)
+            if (currentTool.Diameter == 0.0)
             {
                 MessageBox.Show(StringDecoder.ResolveString(1296866927));
                 return;
@@ -36,7 +36,7 @@ namespace Geometry
                 }
             }
 
-            double diameter = currentTool.GetDiameter();
+            double diameter = currentTool.Diameter;
             // A height change larger than twice the diameter between two samples counts as a jump
             // that needs a finer step.
             double maxStepZ = diameter * 2.0;
@@ -116,7 +116,7 @@ namespace Geometry
                         hits.Clear();
                         if (inside)
                         {
-                            List<Point3D> contacts = currentTool.GetContactPoints(new Point3D(posX, posY, 0.0));
+                            List<Point3D> contacts = currentTool.TransformPoints(new Point3D(posX, posY, 0.0));
                             Point3D hit = new Point3D(posX, posY, last.Z);
                             foreach (Point3D contact in contacts)
                             {

@@ -11,10 +11,10 @@ namespace Geometry
             int lastTick = TerrainRenderer.ReadTickCount(231, 181);
             int progressInterval = 100;
             isBusy = true;
-            currentTool.Prepare(Repeat);
+            currentTool.BuildProfile(Repeat);
             // A zero diameter would give a zero footprint and zero cell range, so building stops
             // here.
-            if (currentTool.GetDiameter() == 0d)
+            if (currentTool.Diameter == 0d)
             {
                 Arc2.ShowMessage(StringDecoder.DecryptString(65597346), 629, 566);
                 return;
@@ -30,8 +30,8 @@ namespace Geometry
                 }
             }
 
-            double diameter = currentTool.GetDiameter();
-            double radius = currentTool.GetDiameter() / 2d;
+            double diameter = currentTool.Diameter;
+            double radius = currentTool.Diameter / 2d;
 
             foreach (VoxelGrid grid in Layers2)
             {
@@ -132,7 +132,7 @@ namespace Geometry
                             lastRow++;
                         }
 
-                        bool flat = currentTool.GetMillType() == TORVITRO.Cam.MillType.Flat;
+                        bool flat = currentTool.get_Style() == TORVITRO.Cam.MillType.Flat;
                         for (int column = firstColumn; column < lastColumn; column++)
                         {
                             for (int row = firstRow; row < lastRow; row++)
@@ -169,7 +169,7 @@ namespace Geometry
                                         {
                                             continue;
                                         }
-                                        if (currentTool.GetCutter().TryDrop(ref probe, face))
+                                        if (currentTool.get_Segment().StepCandidate(ref probe, face))
                                         {
                                             hit = true;
                                             // With a flat cutter over fully masked cells the first

@@ -794,14 +794,14 @@ namespace Geometry
 
       if (tool.Corner == JoinStyle.Round)
       {
-        if (tool.Thickness)
+        if (((CamOperation)tool).Thickness)
         {
           clockwise = false;
         }
       }
       else if (tool.Corner == JoinStyle.Sharp)
       {
-        if (!tool.Thickness)
+        if (!((CamOperation)tool).Thickness)
         {
           clockwise = false;
         }

@@ -16,9 +16,9 @@ namespace Geometry
             int interval = 100;
 
             isActive = true;
-            cutter.SetDiameter(cutter.GetDiameter());
+            cutter.BuildProfile(cutter.Diameter);
 
-            if (cutter.GetDiameter() == 0.0)
+            if (cutter.Diameter == 0.0)
             {
                 MessageBox.Show(StringDecoder.DecodeString3(1419167293));
                 return;
@@ -27,7 +27,7 @@ namespace Geometry
             // This is reset only once, before the grid loop, so it ends as the lowest Z across all
             // grids, not just the last one.
             this.Depth5 = double.MaxValue;
-            double diameter = cutter.GetDiameter();
+            double diameter = cutter.Diameter;
             // Height changes bigger than twice the cutter diameter become two separate moves
             // instead of one slanted move. For example, a diameter of 3 gives a limit of 6.
             double maxStep = diameter * 2.0;
@@ -95,7 +95,7 @@ namespace Geometry
                     y = point[1] + origin.Y + MarginLeft / 2.0;
 
                     bool found = false;
-                    List<Point3D> footprint = cutter.GetFootprint(new Point3D(x, y, 0));
+                    List<Point3D> footprint = cutter.TransformPoints(new Point3D(x, y, 0));
                     Point3D target = hit;
                     hits.Clear();
 

@@ -13,10 +13,10 @@ namespace Geometry
             int lastTick = Environment.TickCount;
             int refreshInterval = 100;
             isBusy = true;
-            currentTool.SetRepeat(Repeat);
+            currentTool.BuildProfile(Repeat);
             // A zero tool diameter stops the build before any grid is touched. isBusy stays as it
             // was set above.
-            if (currentTool.GetDiameter() == 0d)
+            if (currentTool.Diameter == 0d)
             {
                 MessageBox.Show(StringDecoder.ResolveString3(1195819566));
                 return;
@@ -24,7 +24,7 @@ namespace Geometry
 
             // Margin is reset on every build so that values from an earlier run cannot carry over.
             Margin = double.MaxValue;
-            double diameter = currentTool.GetDiameter();
+            double diameter = currentTool.Diameter;
             foreach (VoxelGrid grid in Layers2)
             {
                 Stroke.GetPageManager().RequestNamedRefresh(StringDecoder.DecodeString5(1122166550) + Label + StringDecoder.ResolveString(1296866975) + Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296866974)));
@@ -130,7 +130,7 @@ namespace Geometry
                 layout.SetVisible(IsFilled2);
                 layout.SetDirty(IsHatched);
                 layout.SetMerged(IsClosed2);
-                layout.BuildLayout(0d, currentTool.GetDiameter(), Depth3);
+                layout.BuildLayout(0d, currentTool.Diameter, Depth3);
 
                 List<SegmentPath> paths = new List<SegmentPath>();
                 paths.AddRange(layout.GetOtherSegments());
