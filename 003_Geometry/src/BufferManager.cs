@@ -108,7 +108,7 @@ namespace Geometry
 		{
 			foreach
 			(
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				in
 				VertexBuffers
@@ -129,7 +129,7 @@ namespace Geometry
 			Clear();
 			foreach
 			(
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				in
 				IndexBuffers
@@ -150,7 +150,7 @@ namespace Geometry
 			Clear();
 			foreach
 			(
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				in
 				TextureBuffers
@@ -171,7 +171,7 @@ namespace Geometry
 			Clear();
 			foreach
 			(
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				in
 				StagingBuffers
@@ -192,7 +192,7 @@ namespace Geometry
 			Clear();
 			foreach
 			(
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				in
 				ConstantBuffers
@@ -355,7 +355,7 @@ namespace Geometry
 			{
 				return;
 			}
-			GeometryBuffer2
+			SceneBuffer
 			buffer
 			=
 			GetBuffer(slice);
@@ -441,7 +441,7 @@ namespace Geometry
 		:
 		struct
 		{
-			GeometryBuffer2
+			SceneBuffer
 			buffer
 			=
 			GetBuffer(slice);
@@ -463,7 +463,7 @@ namespace Geometry
 		:
 		struct
 		{
-			GeometryBuffer2
+			SceneBuffer
 			buffer
 			=
 			GetBuffer(slice);
@@ -490,7 +490,7 @@ namespace Geometry
 			>
 			0)
 			{
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				=
 				GetBuffer(slice);
@@ -500,7 +500,7 @@ namespace Geometry
 				data);
 			}
 		}
-		GeometryBuffer2
+		SceneBuffer
 		GetBuffer(BufferSlice
 		slice)
 		{
@@ -521,7 +521,7 @@ namespace Geometry
 			>
 			0)
 			{
-				GeometryBuffer2
+				SceneBuffer
 				buffer
 				=
 				GetBuffer(slice);
@@ -563,7 +563,7 @@ namespace Geometry
 		int
 		primitiveType)
 		{
-			GeometryBuffer2
+			SceneBuffer
 			buffer
 			=
 			GetBuffer(slice);
@@ -748,7 +748,7 @@ namespace Geometry
 		int
 		count)
 		{
-			GeometryBuffer2
+			SceneBuffer
 			buffer
 			=
 			GetBuffer(slice);
@@ -773,7 +773,7 @@ namespace Geometry
 		BufferBase
 		descriptor)
 		{
-			GeometryBuffer2
+			SceneBuffer
 			buffer
 			=
 			GetBuffer(slice);

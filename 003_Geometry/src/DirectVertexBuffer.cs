@@ -5,7 +5,7 @@ namespace Geometry
     using SlimDX.Direct3D9;
     using System.IO;
 
-    public class DirectVertexBuffer : GeometryBuffer2
+    public class DirectVertexBuffer : SceneBuffer
     {
         private VertexBuffer vertexBuffer;
         private VertexDeclaration vertexDeclaration;

@@ -6,9 +6,10 @@ namespace Geometry
     /// <summary>
     /// Base for vertex buffers. Size is a vertex count and Offset is the append cursor, both in
     /// vertices; Stride is the byte size of one vertex. Every virtual here does nothing, so a
-    /// subclass must override each call it needs.
+    /// subclass must override each call it needs. It stood under the name of the face record
+    /// GeometryBuffer2 (MeshFace.2.cs); the SceneRenderer classes use it as SceneBuffer.
     /// </summary>
-    public class GeometryBuffer2 : IDisposable
+    public class SceneBuffer : IDisposable
     {
         protected int Size;
         protected int Offset;
@@ -23,7 +24,7 @@ namespace Geometry
         /// </summary>
         public int Remaining() { return (this.Size - this.Offset); }
 
-        public GeometryBuffer2(SceneRenderer source, int size, int stride)
+        public SceneBuffer(SceneRenderer source, int size, int stride)
         {
             this.Size = size;
             this.Stride = stride;

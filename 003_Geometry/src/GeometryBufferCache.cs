@@ -87,14 +87,14 @@ namespace Geometry {
         /// </summary>
         public override BufferSlice AllocateMesh(int count, int usage, bool dedicated = false)
         {
-            GeometryBuffer2 buffer = null;
+            SceneBuffer buffer = null;
             int capacity;
 
             capacity = MaxBatchSize;
 
             // A new buffer is made when one is asked for as dedicated, when there is none yet, or
             // when the last one lacks room.
-            if (dedicated || VertexBuffers.Count == 0 || VertexBuffers.LastBuffer.Remaining < count)
+            if (dedicated || VertexBuffers.Count == 0 || VertexBuffers.LastBuffer.Remaining() < count)
             {
                 // Oversized requests get a buffer exactly count long. Say MaxBatchSize is 1000 and
                 // count is 1500: capacity becomes 1500. A dedicated request is also sized to
@@ -118,7 +118,7 @@ namespace Geometry {
             // When the last buffer is reused, capacity still holds MaxBatchSize rather than that
             // buffer's own size.
             res.Base = capacity;
-            res.Size = buffer.Position;
+            res.Size = buffer.Position();
             res.Kind = BufferUsage.fill;
             res.Handle = ColoredVertex.SizeInBytes();
             // Every slice handed out is also recorded in Meshes.
@@ -132,12 +132,12 @@ namespace Geometry {
         /// </summary>
         public override BufferSlice AllocateDynamicMesh(int count, int usage, bool dedicated = false)
         {
-            GeometryBuffer2 buffer = null;
+            SceneBuffer buffer = null;
             int capacity;
 
             capacity = MaxBatchSize;
 
-            if (dedicated || IndexBuffers.Count == 0 || IndexBuffers.LastBuffer.Remaining < count)
+            if (dedicated || IndexBuffers.Count == 0 || IndexBuffers.LastBuffer.Remaining() < count)
             {
                 if (capacity < count || dedicated)
                     capacity = count;
@@ -152,7 +152,7 @@ namespace Geometry {
             res.Source = buffer;
             res.Start = count;
             res.Base = capacity;
-            res.Size = buffer.Position;
+            res.Size = buffer.Position();
             res.Kind = BufferUsage.points;
             res.Handle = Vertex2.MarshalSize();
             Meshes.Add(res);
@@ -165,12 +165,12 @@ namespace Geometry {
         /// </summary>
         public override BufferSlice AllocateSharedMesh(int count, int usage, bool dedicated = false)
         {
-            GeometryBuffer2 buffer = null;
+            SceneBuffer buffer = null;
             int capacity;
 
             capacity = MaxBatchSize;
 
-            if (dedicated || StagingBuffers.Count == 0 || StagingBuffers.LastBuffer.Remaining < count)
+            if (dedicated || StagingBuffers.Count == 0 || StagingBuffers.LastBuffer.Remaining() < count)
             {
                 // Only an oversized request changes capacity; the dedicated flag does not.
                 if (capacity < count)
@@ -186,7 +186,7 @@ namespace Geometry {
             res.Source = buffer;
             res.Start = count;
             res.Base = capacity;
-            res.Size = buffer.Position;
+            res.Size = buffer.Position();
             res.Kind = BufferUsage.lines;
             res.Handle = Face2.Size();
             Meshes.Add(res);
@@ -199,12 +199,12 @@ namespace Geometry {
         /// </summary>
         public override BufferSlice AllocateStaticMesh(int count, int usage, bool dedicated = false)
         {
-            GeometryBuffer2 buffer = null;
+            SceneBuffer buffer = null;
             int capacity;
 
             capacity = MaxBatchSize;
 
-            if (dedicated || TextureBuffers.Count == 0 || TextureBuffers.LastBuffer.Remaining < count)
+            if (dedicated || TextureBuffers.Count == 0 || TextureBuffers.LastBuffer.Remaining() < count)
             {
                 if (capacity < count || dedicated)
                     capacity = count;
@@ -219,7 +219,7 @@ namespace Geometry {
             res.Source = buffer;
             res.Start = count;
             res.Base = capacity;
-            res.Size = buffer.Position;
+            res.Size = buffer.Position();
             res.Kind = BufferUsage.solid;
             res.Handle = Triangle2.MarshalSize();
             Meshes.Add(res);
@@ -232,14 +232,14 @@ namespace Geometry {
         /// </summary>
         public override BufferSlice AllocateIndexedMesh(int count, int usage, bool dedicated = false)
         {
-            GeometryBuffer2 buffer = null;
+            SceneBuffer buffer = null;
             int capacity;
 
             capacity = MaxBatchSize;
 
             // An empty list is tested before LastBuffer is read, because LastBuffer throws on an
             // empty list.
-            if (dedicated || ConstantBuffers.Count == 0 || ConstantBuffers.LastBuffer.Remaining < count)
+            if (dedicated || ConstantBuffers.Count == 0 || ConstantBuffers.LastBuffer.Remaining() < count)
             {
                 if (capacity < count || dedicated)
                     capacity = count;
@@ -254,7 +254,7 @@ namespace Geometry {
             res.Source = buffer;
             res.Start = count;
             res.Base = capacity;
-            res.Size = buffer.Position;
+            res.Size = buffer.Position();
             res.Kind = BufferUsage.textured;
             res.Handle = Vertex.GetSizeInBytes();
             Meshes.Add(res);

@@ -11,7 +11,7 @@ namespace Geometry {
     /// A list of vertex buffers in which new buffers are appended, so the newest one is always
     /// last.
     /// </summary>
-    public partial class BufferList : System.Collections.Generic.List<GeometryBuffer2>
+    public partial class BufferList : System.Collections.Generic.List<SceneBuffer>
     {
 
         #region Class Interface
@@ -23,7 +23,7 @@ namespace Geometry {
         /// Throws ArgumentOutOfRangeException when the list is empty, since Count - 1 is then -1.
         /// Check Count first.
         /// </summary>
-        public GeometryBuffer2 LastBuffer
+        public SceneBuffer LastBuffer
         {
             get
             {

@@ -51,7 +51,7 @@ namespace Geometry {
         public int Start;
         public int Base;
         public int Handle;
-        public GeometryBuffer2 Source;
+        public SceneBuffer Source;
         public int Extra;
         #endregion
 
