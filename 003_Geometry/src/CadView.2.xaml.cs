@@ -250,13 +250,13 @@ namespace Geometry
 			// so they can run twice for a single click unless one of them marks the event handled.
 			this.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.OnFocusedPlayMouseDown);
 			this.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(this.OnFocusedStopMouseDown);
-			this.MouseWheel += new System.Windows.Input.MouseWheelEventHandler(this.controller.OnMouseWheel);
-			this.MouseEnter += new System.Windows.Input.MouseEventHandler(this.controller.OnMouseEnter);
-			this.MouseLeave += new System.Windows.Input.MouseEventHandler(this.controller.OnMouseLeave);
+			this.MouseWheel += new System.Windows.Input.MouseWheelEventHandler(this.controller.HandleMouseWheel);
+			this.MouseEnter += new System.Windows.Input.MouseEventHandler(this.controller.HandleMouseEnter);
+			this.MouseLeave += new System.Windows.Input.MouseEventHandler(this.controller.HandleMouseLeave);
 			this.MouseMove += new System.Windows.Input.MouseEventHandler(this.OnPreviewMouseMove);
 			this.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(this.OnPreviewKeyDown);
 			this.PreviewKeyUp += new System.Windows.Input.KeyEventHandler(this.OnPreviewKeyUp);
-			this.controller.AddStatusChanged(new EventHandler(this.UpdateStatusText));
+			this.controller.StateChanged += new EventHandler(this.UpdateStatusText);
 			// Loading stored values comes last so that the controller and the handlers are already
 			// connected.
 			this.LoadFormValues();

@@ -14,7 +14,7 @@ namespace Geometry
         {
             // The resize and loading flags are set before the base layout runs, so the renderer
             // sees them when it handles the new host size.
-            this.controller.SetResizing(true);
+            this.controller.IsDragging = true;
             this.controller.GetView().IsLoading = true;
             base.OnRenderSizeChanged(sizeInfo);
             this.renderer.OnHostSizeChanged(sizeInfo);
@@ -27,7 +27,7 @@ namespace Geometry
             if (this.isBusy)
             {
                 this.controller.GetViewport().Initialize();
-                this.controller.UpdateViewport();
+                this.controller.ApplyModelState();
             }
 
             this.isBusy = false;

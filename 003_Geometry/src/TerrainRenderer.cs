@@ -415,11 +415,11 @@ namespace Geometry
                             this.geometry.UploadNonEmpty(this.rightSlot, this.rightVertices);
                             this.rightDirty = false;
                         }
-                        // With flat shading, the effect pass must wrap the draw calls. Begin and
-                        // End must stay paired.
+                        // With flat shading, the picture at effectIndex is bound to texture stage 0
+                        // around the draw calls, and the stage is cleared after them.
                         if (this.flatShading)
                         {
-                            base.viewport.Sprite2()[this.effectIndex].Begin(0);
+                            base.viewport.Sprite2()[this.effectIndex].Draw(0);
                         }
                         // Both grids draw as indexed triangle lists using the shared index layout.
                         // The sides draw as strips built from their vertex pairs.
@@ -431,7 +431,7 @@ namespace Geometry
                         this.geometry.SetTopology(this.rightSlot, base.viewport.GetStripTopology());
                         if (this.flatShading)
                         {
-                            base.viewport.Sprite2()[this.effectIndex].End(0);
+                            base.viewport.Sprite2()[this.effectIndex].DrawWithoutTexture(0);
                         }
                     }
                     catch (Exception ex)

@@ -99,11 +99,11 @@ namespace Geometry
             // updated.
             if (ActionPanel.ColorsEqual(this.grid.BaseColor, this.grid.HighlightColor, 0x26a, 0x23b))
             {
-                this.viewport.BackgroundColor = this.grid.BaseColor;
+                this.viewport.SetBackgroundColor(this.grid.BaseColor);
             }
             else
             {
-                this.viewport.BackgroundColor = TerrainRenderer.PickNamedColor(210, 0x80);
+                this.viewport.SetBackgroundColor(TerrainRenderer.PickNamedColor(210, 0x80));
             }
             if (this.colorChanged != null)
             {
@@ -132,15 +132,15 @@ namespace Geometry
         {
             this.viewport.LightingEnabled(true);
             this.viewport.DepthEnabled(true);
-            this.viewport.CullMode(CullMode2.Always);
+            this.viewport.CullMode(DisplayMode.None);
             this.viewport.AlphaBlendEnabled(true);
             this.viewport.NormalizeNormals(true);
             this.viewport.SetProjection(LightSlot.SourceAlpha);
             this.viewport.MagFilter(LightSlot.SourceAlpha);
             this.viewport.AlphaTestEnabled(true);
-            this.viewport.SourceBlend(BlendMode.VertexBuffer);
-            this.viewport.SetDisplayMode(BlendMode.IndexBuffer);
-            this.viewport.ShadeMode(BlendType.Add);
+            this.viewport.SourceBlend(RenderState2.SourceAlpha);
+            this.viewport.SetDisplayMode(RenderState2.InverseSourceAlpha);
+            this.viewport.ShadeMode(ZBufferMode.Gouraud);
             this.InitializeMaterial();
             this.InitializeLights();
         }
@@ -155,23 +155,23 @@ namespace Geometry
             this.ApplyRenderStates();
             this.viewport.DeviceDisposing += new EventHandler(this.HandleDeviceDisposing);
             this.tracker = new OrbitCamera(this.viewport);
-            this.viewport.Camera = this.tracker;
+            this.viewport.SetCamera(this.tracker);
             // Each camera reset points the key light along the new view direction.
             this.tracker.Resetting += new EventHandler(this.UpdateLightDirection);
             this.grid = new GridRenderer(this.viewport);
-            this.grid.BaseColor = SettingsStore.BindingHelper.Load(StringDecoder.DecodeString5(1122166062), DrawingImporter.MakeColor(170, 170, 170, 371, 263));
-            this.grid.HighlightColor = SettingsStore.BindingHelper.Load(StringDecoder.DecodeString3(1419166811), DrawingImporter.MakeColor(200, 200, 200, 158, 234));
+            this.grid.BaseColor = SettingsStore.BindingHelper.GetColor(StringDecoder.DecodeString5(1122166062), DrawingImporter.MakeColor(170, 170, 170, 371, 263));
+            this.grid.HighlightColor = SettingsStore.BindingHelper.GetColor(StringDecoder.DecodeString3(1419166811), DrawingImporter.MakeColor(200, 200, 200, 158, 234));
             // A stored colour that matches the value compared here is replaced with the default
             // grey and saved back, so that value is never kept.
             if (ActionPanel.ColorsEqual(this.grid.BaseColor, ValueChangedEventArgs.MapColor(885, 791), 0x1f2, 0x1a3))
             {
                 this.grid.BaseColor = DrawingImporter.MakeColor(170, 170, 170, 848, 804);
-                SettingsStore.BindingHelper.Save(StringDecoder.DecodeString5(1122166062), this.grid.BaseColor);
+                SettingsStore.BindingHelper.SetValue(StringDecoder.DecodeString5(1122166062), this.grid.BaseColor);
             }
             if (ActionPanel.ColorsEqual(this.grid.HighlightColor, ValueChangedEventArgs.MapColor(206, 172), 0x26, 0x77))
             {
                 this.grid.HighlightColor = DrawingImporter.MakeColor(200, 200, 200, 222, 170);
-                SettingsStore.BindingHelper.Save(StringDecoder.Decode(1825514057), this.grid.HighlightColor);
+                SettingsStore.BindingHelper.SetValue(StringDecoder.Decode(1825514057), this.grid.HighlightColor);
             }
             // Vertices are built only after both grid colours have been settled.
             this.grid.BuildVertices();
@@ -299,8 +299,9 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Nothing is drawn while dragging. Draw order is grid, camera, background slot inside the
-        /// sprite Begin/End pair, model, then overlay slot, so overlays land on top of the model.
+        /// Nothing is drawn while dragging. Draw order is grid, camera, background slot with the
+        /// first picture bound to texture stage 0, model, then overlay slot, so overlays land on
+        /// top of the model.
         /// </summary>
         public void HandleRendering(object sender, EventArgs e)
         {
@@ -311,12 +312,12 @@ namespace Geometry
                     this.grid.Refresh();
                 }
                 this.tracker.Validate();
-                this.viewport.Sprite2()[0].Begin(0);
+                this.viewport.Sprite2()[0].Draw(0);
                 if (!this.backgroundSlot.IsEmpty())
                 {
                     this.overlayGeometry.SetTopology(this.backgroundSlot, this.viewport.BackgroundTopology());
                 }
-                this.viewport.Sprite2()[0].End(0);
+                this.viewport.Sprite2()[0].DrawWithoutTexture(0);
                 if (this.model != null)
                 {
                     this.model.Render();
