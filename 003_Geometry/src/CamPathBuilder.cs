@@ -471,7 +471,7 @@ namespace Geometry
                         }
                         else if (MeshBuilder.StringEquals(s, StringDecoder.ResolveString2(2082973793), 493, 454))
                         {
-                            Pages.Read(reader, document);
+                            Pages.Load(reader, document);
                         }
                     }
 
@@ -482,7 +482,7 @@ namespace Geometry
             }
             else
             {
-                Pages.Read(reader, document);
+                Pages.Load(reader, document);
             }
 
             // After a load the first page becomes the selected page; with no pages, the selection
@@ -501,7 +501,7 @@ namespace Geometry
             // The write order is begin tag, pages, tagged LastId, then end marker. ReadState
             // accepts the LastId and page tags in any order between these markers.
             PageSettings2.WriteString(writer, StringDecoder.Decode(1825513508), 701, 753);
-            Pages.Write(writer);
+            Pages.Save(writer);
             PointSerializer.WriteTagged(writer, StringDecoder.DecodeString2(673209572), PageManager.LastId);
             writer.Write(StringDecoder.DecodeString4(877434102));
         }

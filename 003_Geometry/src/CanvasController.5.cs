@@ -143,7 +143,7 @@ namespace Geometry
             // rebuilds the collection from empty.
             if (this.hasErrors || this.isBusy2)
             {
-                marquee.SetRect(new Rect(StartPoint, anchorPoint));
+                marquee.BuildOutline(new Rect(StartPoint, anchorPoint));
                 collectedItems.Clear();
             }
             else if (isDirtyX == false)

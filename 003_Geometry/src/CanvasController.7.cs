@@ -189,7 +189,7 @@ namespace Geometry
 				// replace candidates found above, but only when they are strictly closer.
 				if (activeHandle != null)
 				{
-					foreach (Point3D candidate in activeHandle.GetSnapPoints())
+					foreach (Point3D candidate in activeHandle.CreatePoints())
 					{
 						if (Math.Abs(candidate.X - anchorPoint.X) < tolerance && Math.Abs(candidate.Y - anchorPoint.Y) < bestDy)
 						{
@@ -335,7 +335,7 @@ namespace Geometry
 					if (foundX)
 					{
 						point = new Point(snapX, point.Y);
-						cameraLeft.SetLine(xSource, PointMath2.ToPoint3D(point));
+						cameraLeft.SetEndpoints(xSource, PointMath2.ToPoint3D(point));
 						cameraLeft.SetIsVisible(true);
 						leftMesh.SetOrigin(xSource);
 						leftMesh.SetIsVisible(true);
@@ -343,7 +343,7 @@ namespace Geometry
 					if (foundY)
 					{
 						point = new Point(point.X, snapY);
-						cameraRight.SetLine(ySource, PointMath2.ToPoint3D(point));
+						cameraRight.SetEndpoints(ySource, PointMath2.ToPoint3D(point));
 						cameraRight.SetIsVisible(true);
 						rightMesh.SetOrigin(ySource);
 						rightMesh.SetIsVisible(true);
@@ -351,7 +351,7 @@ namespace Geometry
 				}
 				if (foundX || foundY || hasMarker)
 				{
-					horizontalGuide.SetOrigin(PointMath2.ToPoint3D(point));
+					horizontalGuide.SetPosition(PointMath2.ToPoint3D(point));
 					horizontalGuide.SetIsVisible(true);
 				}
 			}

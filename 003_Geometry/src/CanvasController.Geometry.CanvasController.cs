@@ -271,7 +271,7 @@ namespace Geometry
                 // The action bar is shown only in edit mode and after the idle time passes a
                 // threshold that grows with the view scale. For example, at scale 2.0 it needs
                 // more than 10 idle seconds.
-                actionBar.SetVisible((this.isEditMode) && (idleSeconds > (5.0 * Display.GetView().GetScale())));
+                actionBar.SetIsVisible((this.isEditMode) && (idleSeconds > (5.0 * Display.GetView().GetScale())));
                 actionBar.Refresh();
             }
         }

@@ -47,5 +47,10 @@ namespace Geometry
         {
             return System.Windows.Input.Cursors.Arrow;
         }
+
+        internal static int GetItemCount(System.Windows.Controls.ItemCollection items, int key1, int key2)
+        {
+            return items.Count;
+        }
     }
 }

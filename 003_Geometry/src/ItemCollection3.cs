@@ -21,7 +21,7 @@ namespace Geometry
 		{
 			document = value;
 			foreach (DrillOperationList item in this)
-				item.Settings = value;
+				item.Settings(value);
 		}
 
 		public void SetStore(PageManager value)
@@ -36,7 +36,7 @@ namespace Geometry
 				DrillOperationList found = default(DrillOperationList);
 				foreach (DrillOperationList item in this)
 				{
-					if (MeshBuilder.StringEquals(item.Name, name, 672, 651))
+					if (MeshBuilder.StringEquals(item.Name(), name, 672, 651))
 					{
 						found = item;
 						// Returns the first match, so a duplicate name is never reached; no match
@@ -53,7 +53,7 @@ namespace Geometry
 			bool found = default(bool);
 			foreach (DrillOperationList item in this)
 			{
-				if (MeshBuilder.StringEquals(item.Name, name, 280, 307))
+				if (MeshBuilder.StringEquals(item.Name(), name, 280, 307))
 				{
 					found = true;
 					return found;
@@ -104,7 +104,7 @@ namespace Geometry
 		{
 			// Each registered list takes the current document, matching what SetContext applies to
 			// lists already held.
-			item.Settings = document;
+			item.Settings(document);
 			Add(item);
 			OnItemAdded(item);
 		}
@@ -124,7 +124,7 @@ namespace Geometry
 		{
 			string text = "";
 			foreach (DrillOperationList item in this)
-				text = text + item.Name + "] ";
+				text = text + item.Name() + "] ";
 			return text;
 		}
 
@@ -142,7 +142,7 @@ namespace Geometry
 			// Only the first list's page is removed before loading; any other lists already held
 			// stay in place.
 			if (Count > 0)
-				this.pageManager.RemovePageByName(this[0].Name);
+				this.pageManager.RemovePageByName(this[0].Name());
 			document = doc;
 			// The stream starts with an Int32 count written by Save, followed by that many lists
 			// in the same order; a negative count reads no lists.

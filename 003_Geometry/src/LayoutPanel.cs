@@ -104,7 +104,7 @@ namespace Geometry
 			this.SelectedElement=null;
 			// Clears the selection before the pages are replaced, so no element from the previous
 			// pages stays selected.
-			this.Pages.ReadFrom(reader,document);
+			this.Pages.Load(reader,document);
 			this.ChildCount=0;
 			// With no pages read, the selected page is left as it was.
 			if(this.Pages.Count>0){
@@ -113,7 +113,7 @@ namespace Geometry
 		}
 		public void WriteTo(BinaryWriter writer)
 		{
-			this.Pages.WriteTo(writer);
+			this.Pages.Save(writer);
 		}
 		internal static void SetBorderStyle(System.Windows.Forms.Form form, System.Windows.Forms.FormBorderStyle style, Int32 first, Int32 second)
 		{

@@ -132,7 +132,7 @@ namespace Geometry
             if (refresh)
             {
                 foreach (LineAdorner l in points)
-                    l.Show();
+                    l.Measure();
             }
         }
 

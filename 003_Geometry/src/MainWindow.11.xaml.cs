@@ -190,7 +190,7 @@ namespace Geometry
 
         private void OnHelpClick2(object sender, RoutedEventArgs e)
         {
-            Process.Start(exporter.GetHelpUrl());
+            Process.Start(exporter.GetDirectoryPath());
         }
 
         void BuildHighlightMenu()
@@ -300,7 +300,7 @@ namespace Geometry
         {
             // The lookup uses the "SelectedScript" key, not "Solution". When no entry is found, no
             // dialog opens.
-            var item = exporter.FindByName(appController.GetValue("SelectedScript"));
+            var item = exporter[appController.GetString("SelectedScript")];
             if (item != null)
             {
                 var config = new OverlayWindow();

@@ -340,7 +340,7 @@ namespace Geometry
                     this.documentPanel.RefreshLayout();
                 }
                 this.documentPanel.SetSliderValue(FontFactory.Api.GetDouble(StringDecoder.DecodeString4(877433926), 9.0));
-                renderer.SetDetailLevel(FontFactory.Api.GetInt(StringDecoder.Decode(1825513832), 0));
+                ((ContentGrid)renderer).SetDetailLevel(FontFactory.Api.GetInt(StringDecoder.Decode(1825513832), 0));
                 this.canvas.RefreshLighting();
                 this.viewModel = new PostGenerator(this.changeTracker, (ContentGrid)renderer, this.arvRegistry);
                 this.viewModel.SetHost(this.DocumentController);

@@ -543,7 +543,7 @@ public class PageManager
             name = Localizer.ResourceLookup.GetString("Group") + number.ToString();
         }
 
-        DrillOperationList saaj_c_grt = Pages.FindByName(name);
+        DrillOperationList saaj_c_grt = Pages[name];
         if (saaj_c_grt != null)
             return saaj_c_grt;
 
@@ -705,7 +705,7 @@ public class PageManager
     /// </summary>
     public void RemovePageByName(string name)
     {
-        DrillOperationList page = Pages.FindByName(name);
+        DrillOperationList page = Pages[name];
         if (page == null)
             return;
 

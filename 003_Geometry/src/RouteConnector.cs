@@ -248,10 +248,10 @@ namespace Geometry
             label = new TextLabel("Fill", ra, true);
             label.SetSource(targetShape);
             label.Name(formatText);
-            label.ႥႠ(labelText);
-            // The label is marked as tied to a shape only when a shape was picked at the first
+            label.SetText(labelText);
+            // The label takes its text from the shape only when a shape was picked at the first
             // placement.
-            label.ႥႳ(targetShape != null);
+            label.SetAutoText(targetShape != null);
             label.Points2().AddRange(qz);
             label.Color(group.GetColor());
             label.Commit();

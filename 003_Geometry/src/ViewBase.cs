@@ -19,6 +19,10 @@ namespace Geometry
 
 		protected bool isPanning;
 
+		protected bool isPaused;
+
+		protected bool isHitTestVisible;
+
 		protected float minZoom;
 
 		protected float maxZoom;
@@ -199,6 +203,18 @@ namespace Geometry
 					OnDisabled();
 				}
 			}
+		}
+
+		public bool IsPaused
+		{
+			get { return isPaused; }
+			set { isPaused = value; }
+		}
+
+		public bool IsHitTestVisible
+		{
+			get { return isHitTestVisible; }
+			set { isHitTestVisible = value; }
 		}
 
 		public void PanTo(double x, double y)
