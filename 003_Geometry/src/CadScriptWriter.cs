@@ -127,7 +127,7 @@ namespace Geometry
 			WriteText("$EXTMIN");
 			// Extents come from the bounds of all layers on the current page; Z is always written
 			// as 0.
-			Rect extent = document.GetCurrentPage().Layers().GetBounds();
+			Rect extent = document.GetCurrentPage().GetLayers().Bounds();
 			WriteCode(10);
 			WriteReal(RenderBatch.GetRightEdge(ref extent, 629, 570));
 			WriteCode(20);
@@ -166,7 +166,7 @@ namespace Geometry
 
 			List<Section2> lineTypes = new List<Section2>();
 
-			foreach (ElementGroup layer in document.GetCurrentPage().Layers())
+			foreach (ElementGroup layer in document.GetCurrentPage().GetLayers())
 			{
 				// Only line types with at least one pattern value go into the table, each kept
 				// once. The table count under group 70 is the number of distinct entries kept.
@@ -224,17 +224,17 @@ namespace Geometry
 			}
 
 			//table of TABLE type LAYER
-			if (document.GetCurrentPage().Layers().Count > 0)
+			if (document.GetCurrentPage().GetLayers().Count > 0)
 			{
 				WriteCode(0);
 				WriteText("TABLE");
 				WriteCode(2);
 				WriteText("LAYER");
 				WriteCode(70);
-				WriteText(document.GetCurrentPage().Layers().Count.ToString());
+				WriteText(document.GetCurrentPage().GetLayers().Count.ToString());
 
 				//table entry layer per loop
-				foreach (ElementGroup layer in document.GetCurrentPage().Layers())
+				foreach (ElementGroup layer in document.GetCurrentPage().GetLayers())
 				{
 					WriteCode(0);
 					WriteText("LAYER");
@@ -274,7 +274,7 @@ namespace Geometry
 			WriteCode(2);
 			WriteText("ENTITIES");
 
-			foreach (ElementGroup layer in document.GetCurrentPage().Layers())
+			foreach (ElementGroup layer in document.GetCurrentPage().GetLayers())
 			{
 				foreach (Shape2 shape in layer)
 					WriteShape(shape);

@@ -1137,7 +1137,7 @@ namespace Geometry
 			return CurrentValue;
 		}
 
-		internal static object RunScript(Script script, string code, int key1, int key2)
+		internal static object RunScript(TORVITRO.Script.Script script, string code, int key1, int key2)
 		{
 			return script.Execute(code);
 		}

@@ -283,7 +283,7 @@ namespace Geometry
     private void BuildArcPoints ()
       {
       Point3D start = PointMath.PolarPoint(this.center, 0.0, this.radius);
-      List<double[]> arcPoints = CurveMath.ArcPoints(CoordinateReader.ReadPointX(ref start, 304, 343), MainWindow.ReadPointY(ref start, 604, 626), ArcShape3.ExtractZ(ref start, 71, 38), CoordinateReader.ReadPointX(ref this.center, 377, 286), MainWindow.ReadPointY(ref this.center, 909, 931), Shape2.DefaultDepth());
+      List<double[]> arcPoints = CurveMath.TessellateCircle(CoordinateReader.ReadPointX(ref start, 304, 343), MainWindow.ReadPointY(ref start, 604, 626), ArcShape3.ExtractZ(ref start, 71, 38), CoordinateReader.ReadPointX(ref this.center, 377, 286), MainWindow.ReadPointY(ref this.center, 909, 931), Shape2.DefaultDepth());
       this.previewPoints.Clear();
       foreach (double[] arcPoint in arcPoints)
         this.previewPoints.Add(new Point3D(arcPoint[0], arcPoint[1], 0));

@@ -1062,8 +1062,8 @@ namespace Geometry
             if (command == null)
                 return name;
 
-            command.Script(Script);
-            command.Values(arguments);
+            command.Script = Script;
+            command.Values = arguments;
             string result = command.BuildExpression(new double[] { lastX, lastY, lastZ });
             result = result.Replace(StringDecoder.DecodeString4(877434223), safeZ.ToString());
 

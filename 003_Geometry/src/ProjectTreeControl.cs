@@ -474,7 +474,7 @@ namespace Geometry
 			return selector.SelectedIndex;
 		}
 
-		internal static void SetX(ref Point point, double x, int key1, int key2)
+		internal static void SetX(ref System.Windows.Point point, double x, int key1, int key2)
 		{
 			point.X = x;
 		}

@@ -312,7 +312,7 @@ namespace Geometry
                         // first read through GetValue and never assigned.
                         if (entry.Value != null)
                         {
-                            MarkupNode node = section.GetChildren().Add(StringDecoder.DecryptString2(920046888), SectionKind.Element);
+                            MarkupNode node = section.GetChildren().AddNamed(StringDecoder.DecryptString2(920046888), SectionKind.Element);
                             entry.SaveTo(node);
                         }
                     }

@@ -137,7 +137,7 @@ namespace Geometry
             return script.Exception;
         }
 
-        internal static object GetScriptValue(TORVITRO.Script.Script script, int key1, int key2)
+        internal static Microsoft.Scripting.SyntaxErrorException GetScriptValue(TORVITRO.Script.Script script, int key1, int key2)
         {
             return script.Exception;
         }
