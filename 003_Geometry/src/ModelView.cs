@@ -208,6 +208,7 @@ namespace Geometry {
         #endregion
 
         public ModelView(D3DViewportBase session, Allocator allocator)
+            : base(null)
         {
         
             this.allocator = allocator;
@@ -222,7 +223,7 @@ namespace Geometry {
              
 
             session.DeviceLost += new EventHandler(this.OnDeviceLost);
-            session.Redraw += new EventHandler(this.OnRedraw);
+            session.Initialized += new EventHandler(this.OnRedraw);
             session.DeviceReset += new EventHandler(this.OnDeviceReset);
 
             // The mutex is created unowned. Every path that takes it releases it in a finally
@@ -366,10 +367,10 @@ namespace Geometry {
                 // Every segment except the last is always drawn. The last one is drawn only when
                 // segmentCount is above zero.
                 for (var i = 0; i < segments.Count - 1; i++) {
-                    geometry.SetTopology(segments[i], session.LineStripTopology);
+                    geometry.SetTopology(segments[i], session.LineStripTopology());
                 }
                 if (segmentCount > 0) {
-                    geometry.SetTopology(segments[segments.Count - 1], session.LineStripTopology);
+                    geometry.SetTopology(segments[segments.Count - 1], session.LineStripTopology());
                 }
 
 
@@ -378,10 +379,10 @@ namespace Geometry {
                 this.UpdateCursor(this.currentPoint);
 
                 if (this.cursorSlot.Offset > 0) {
-                    geometry.SetTopology(this.cursorSlot, session.LineListTopology);
+                    geometry.SetTopology(this.cursorSlot, session.LineListTopology());
                 }
 
-                geometry.SetTopology(this.axesSlot, session.LineListTopology);
+                geometry.SetTopology(this.axesSlot, session.LineListTopology());
 
                 session.LightingEnabled(lighting);
             } finally {
@@ -455,7 +456,7 @@ namespace Geometry {
             if (geometry == null) {
                 return;
             }
-            pathSlot = geometry.CreateVertexSegment(vertices.Length, geometry.Device().VertexFormat, true);
+            pathSlot = geometry.CreateVertexSegment(vertices.Length, geometry.Device().VertexFormat(), true);
             geometry.UploadData<ColoredVertex>(pathSlot, vertices);
         }
 
@@ -523,7 +524,7 @@ namespace Geometry {
         /// X, Y or Z. This needs geometry, so it must run after CreateState.
         /// </summary>
         private void CreateAxes() {
-            axesSlot = geometry.CreateVertexSegment(6, session.VertexFormat, false);
+            axesSlot = geometry.CreateVertexSegment(6, session.VertexFormat(), false);
             ColoredVertex[] vertices;
 
             vertices = new ColoredVertex[6];
@@ -561,7 +562,7 @@ namespace Geometry {
             if (mutex.WaitOne(100)) {
                 try {
                     geometry.ReleaseSegment(cursorSlot);
-                    cursorSlot = geometry.CreateVertexSegment(vertices.Length, session.VertexFormat, false);
+                    cursorSlot = geometry.CreateVertexSegment(vertices.Length, session.VertexFormat(), false);
                     geometry.UploadData<ColoredVertex>(cursorSlot, vertices);
                 } finally {
                     mutex.ReleaseMutex();
