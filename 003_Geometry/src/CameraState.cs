@@ -803,7 +803,7 @@ namespace Geometry
 			{
 				writer.Write(StringDecoder.ResolveString2(2082973842));
 				writer.Write((int)ToolLibrary.Instance.FindByName(key).Tolerance);
-				ToolLibrary.Instance.FindByName(key).Write(writer);
+				ToolLibrary.Instance.FindByName(key).Save(writer);
 			}
 
 			// This terminator must come last, because Read keeps consuming names until it meets
