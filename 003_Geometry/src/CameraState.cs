@@ -419,7 +419,7 @@ namespace Geometry
 							{
 								MillTool tool=(MillTool)ToolLibrary.Instance[index];
 								panAngle=((CamOperation)tool).Overlap;
-								zoomLevel=tool.get_Width();
+								zoomLevel=tool.Width;
 								this.offsetX=((CamOperation)tool).Diameter;
 								duration=((CamOperation)tool).Clearance;
 								enabled=((CamOperation)tool).Thickness;

@@ -231,17 +231,17 @@ namespace Geometry
 		{
 			var result = new List<SegmentPath> ();
 
-			if (Options.get_Corner() == JoinStyle.None)
+			if ((CornerKind)Options.Corner == CornerKind.None)
 			{	result = SortPaths (paths); return result; }
 
 			var reverse = false;
 			var nodes = PolygonClipper.WrapAll(paths);
 
-			if (Options.get_Corner() == JoinStyle.Round)
+			if ((CornerKind)Options.Corner == CornerKind.Climb)
 			{
 				reverse = IsClosed3;
 			}
-			else if (Options.get_Corner() == JoinStyle.Chamfer)
+			else if ((CornerKind)Options.Corner == CornerKind.Conventional)
 			{
 				reverse = !IsClosed3;
 			}

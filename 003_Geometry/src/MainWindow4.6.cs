@@ -266,7 +266,7 @@ namespace Geometry
                     {
                         current.SetToolName(this.arvRegistry[0].Offset);
                     }
-                    if (((MillTool)this.arvRegistry.FindByName(current.ToolName())).get_Diameter() < tool.get_Diameter())
+                    if (((MillTool)this.arvRegistry.FindByName(current.ToolName())).Diameter < tool.Diameter)
                     {
                         tool = (MillTool)this.arvRegistry.FindByName(current.ToolName());
                     }
@@ -288,7 +288,7 @@ namespace Geometry
                 // Example: a 6.0 diameter gives a radius of 3.0. Triangle tools use half their
                 // depth if it is positive, otherwise a tenth of that radius, so 6.0 with no depth
                 // gives 0.3.
-                double radius = tool.get_Diameter() / 2.0;
+                double radius = tool.Diameter / 2.0;
                 if (tool.get_Style() == TORVITRO.Cam.MillType.Triangle)
                 {
                     if (tool.get_Depth() > 0.0)
@@ -343,7 +343,7 @@ namespace Geometry
                     this.documentPanel.RefreshLayout();
                 }
                 this.documentPanel.SetSliderValue(FontFactory.Api.GetDouble(StringDecoder.DecodeString4(877433926), 9.0));
-                renderer.SetDetailLevel(FontFactory.Api.GetInt(StringDecoder.Decode(1825513832), 0));
+                ((ContentGrid)renderer).SetDetailLevel(FontFactory.Api.GetInt(StringDecoder.Decode(1825513832), 0));
                 this.canvas.RefreshLighting();
                 this.viewModel = new PostGenerator(this.changeTracker, (ContentGrid)renderer, this.arvRegistry);
                 this.viewModel.SetHost(this.DocumentController);

@@ -249,7 +249,7 @@ namespace Geometry
             label.SetSource(targetShape);
             label.Name(formatText);
             label.SetText(labelText);
-            // The label is marked as tied to a shape only when a shape was picked at the first
+            // The label takes its text from the shape only when a shape was picked at the first
             // placement.
             label.SetAutoText(targetShape != null);
             label.Points2().AddRange(qz);

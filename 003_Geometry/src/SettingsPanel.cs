@@ -27,7 +27,7 @@ namespace Geometry
             if (this.isBusy)
             {
                 this.controller.GetViewport().Initialize();
-                this.controller.UpdateViewport();
+                this.controller.ApplyModelState();
             }
 
             this.isBusy = false;

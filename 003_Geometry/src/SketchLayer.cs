@@ -684,7 +684,7 @@ namespace Geometry
 			bool clockwise = climbCut;
 			if (tool != null)
 			{
-				switch (tool.get_Corner())
+				switch ((CornerKind)tool.Corner)
 				{
 				case JoinStyle.Round:
 					clockwise = outside;
@@ -1226,7 +1226,7 @@ namespace Geometry
 					{
 						SegmentPath path = slicedCache[i].Clone();
 						bool clockwise = climbCut;
-						if (tool.get_Corner() != JoinStyle.None)
+						if ((CornerKind)tool.Corner != CornerKind.Default)
 						{
 							clockwise = path.GetClockwise();
 						}

@@ -302,12 +302,12 @@ namespace Geometry
             // IsClosed2 is only ever cleared here, never set back to true.
             if (this.currentTool.get_Corner() == JoinStyle.Round)
             {
-                if (this.currentTool.Thickness)
+                if (((CamOperation)this.currentTool).Thickness)
                 {
                     this.IsClosed2 = false;
                 }
             }
-            else if (this.currentTool.get_Corner() == JoinStyle.Chamfer && !this.currentTool.Thickness)
+            else if (this.currentTool.Corner == JoinStyle.ႨႷႣ && !((CamOperation)this.currentTool).Thickness)
             {
                 this.IsClosed2 = false;
             }

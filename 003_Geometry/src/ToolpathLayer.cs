@@ -794,14 +794,14 @@ namespace Geometry
 
       if (tool.get_Corner() == JoinStyle.Round)
       {
-        if (tool.Thickness)
+        if (((CamOperation)tool).Thickness)
         {
           clockwise = false;
         }
       }
       else if (tool.get_Corner() == JoinStyle.Chamfer)
       {
-        if (!tool.Thickness)
+        if (!((CamOperation)tool).Thickness)
         {
           clockwise = false;
         }
