@@ -24,7 +24,7 @@ namespace Geometry
         {
             var groups = new List<Shape2>();
             var slicedShapes = new List<Shape2>();
-            Attach(Localizer.ResourceLookup.Get(StringDecoder.DecodeString2(673209583)));
+            ShowStatus(Localizer.ResourceLookup.Get(StringDecoder.DecodeString2(673209583)));
             var countdown = 1000;
             var interval = 1000;
             var bounds = ComputeBounds(shapes);

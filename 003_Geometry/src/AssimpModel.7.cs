@@ -191,7 +191,7 @@ namespace Geometry
 			ModelGroup group = new ModelGroup(StringDecoder.Decode(0x6ccf2058), this.GraphicsContext, this.Texture, true);
 			RenderBatch batch = new RenderBatch();
 			group.GetChildren().Add(batch);
-			foreach (GeometryBuffer2 buffer in transform.GetFaces())
+			foreach (GeometryBuffer2 buffer in ((MeshBuilder)transform).GetFaces())
 			{
 				MeshFace face = new MeshFace(buffer.Corner1, buffer.Corner2, buffer.Corner3, buffer.Corner4);
 				batch.Add(face);

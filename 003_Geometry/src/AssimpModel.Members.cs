@@ -83,14 +83,11 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Turns the view's camera onto the whole model.
+		/// Menu: aligns the bottom edges of the selected shapes with the first one.
 		/// </summary>
 		public void FitView()
 		{
-			if (Header != null)
-			{
-				Header.Camera().ApplyBounds(bounds);
-			}
+			ArrangePadded();
 		}
 
 		public void SetTitle(string value)
@@ -139,6 +136,142 @@ namespace Geometry
 		private D3DViewportBase viewport
 		{
 			get { return Header; }
+		}
+	
+		// The menu's calls
+
+		/// <summary>
+		/// Moves the model so the lower X and Y corner of its box is at the origin and its top at
+		/// Z = 0.
+		/// </summary>
+		public void ZoomOut()
+		{
+			SplitFront();
+		}
+
+		/// <summary>
+		/// Moves the model so the upper corner of its box is at the origin.
+		/// </summary>
+		public void ZoomIn()
+		{
+			SplitBack();
+		}
+
+		/// <summary>
+		/// Moves the model to the origin, centred on its first mesh outline.
+		/// </summary>
+		public void Pause()
+		{
+			ApplyOutlineTransform();
+		}
+
+		/// <summary>
+		/// Contours with several outlines are split into one contour each.
+		/// </summary>
+		public void Undo()
+		{
+			SplitFaces();
+		}
+
+		/// <summary>
+		/// The outlines of the contours are merged.
+		/// </summary>
+		public void RotateLeft()
+		{
+			MergeAll();
+		}
+
+		/// <summary>
+		/// Open contours whose ends meet are joined.
+		/// </summary>
+		public void RotateRight()
+		{
+			ResolveAll();
+		}
+
+		/// <summary>
+		/// Aligns the far Z faces of the selected shapes with the first one.
+		/// </summary>
+		public void MoveRight()
+		{
+			LayoutCentered(selection);
+		}
+
+		/// <summary>
+		/// Aligns the near Z faces of the selected shapes with the first one.
+		/// </summary>
+		public void MoveLeft()
+		{
+			ArrangeStacked();
+		}
+
+		/// <summary>
+		/// Aligns the left edges of the selected shapes with the first one.
+		/// </summary>
+		public void MoveDown()
+		{
+			ArrangeAligned();
+		}
+
+		/// <summary>
+		/// Aligns the right edges of the selected shapes with the first one.
+		/// </summary>
+		public void MoveUp()
+		{
+			ArrangeSpaced();
+		}
+
+		/// <summary>
+		/// Aligns the top edges of the selected shapes with the first one.
+		/// </summary>
+		public void ResetView()
+		{
+			ArrangeScaled();
+		}
+
+		/// <summary>
+		/// Aligns the X centres of the selected shapes with the first one.
+		/// </summary>
+		public void Play()
+		{
+			ArrangeInset();
+		}
+
+		/// <summary>
+		/// Aligns the Z centres of the selected shapes with the first one.
+		/// </summary>
+		public void Record()
+		{
+			ArrangeMirrored();
+		}
+
+		public void SetTransform(Matrix3D matrix)
+		{
+			TransformChildren(matrix);
+		}
+
+		/// <summary>
+		/// The contours are sliced at the given depth.
+		/// </summary>
+		public void ApplyValue(double depth)
+		{
+			ClipToDepth(depth);
+		}
+
+		/// <summary>
+		/// Drill operations along the slice outlines, as the array dialog sets them.
+		/// </summary>
+		public List<Shape2> CreateArray(double z, int count, double diameter, double depth, double radius)
+		{
+			return CreateSliceRibbons(z, count, diameter, depth, radius);
+		}
+
+		/// <summary>
+		/// The buffer pool of the view, which new model groups draw from.
+		/// </summary>
+		public BufferPool GetScene()
+		{
+			return GetBufferPool();
 		}
 	}
 }

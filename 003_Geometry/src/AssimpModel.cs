@@ -172,15 +172,15 @@ namespace Geometry
 			// box replaces the old value so a stale or empty box never gets merged in.
 			if (( childCount > 1))
 			{
-				TrueTypeInterop.UnionInto(ref this.bounds, e.Target.Bounds3D2(), 973, 902);
+				TrueTypeInterop.UnionInto(ref this.bounds, e.Target().Bounds3D2(), 973, 902);
 			}
 			else
 			{
-				this.bounds = e.Target.Bounds3D2();
+				this.bounds = e.Target().Bounds3D2();
 			}
-			this.children.Add(e.Target);
-			e.Target.AddChanged( new EventHandler(this.OnChildBoundsChanged));
-			e.Target.AddRendered( new EventHandler(this.OnChildRemoved));
+			this.children.Add(e.Target());
+			e.Target().AddChanged( new EventHandler(this.OnChildBoundsChanged));
+			e.Target().AddRendered( new EventHandler(this.OnChildRemoved));
 			OnBoundsChanged(EventArgs.Empty);
 
 		}
@@ -209,8 +209,8 @@ namespace Geometry
 		protected override void OnItemsRemoved(object sender, EntityEventArgs e)
 		{
 			base.OnItemsRemoved(sender, e);
-			e.Target.RemoveChanged( new EventHandler(this.OnChildBoundsChanged));
-			e.Target.RemoveRendered( new EventHandler(this.OnChildRemoved));
+			e.Target().RemoveChanged( new EventHandler(this.OnChildBoundsChanged));
+			e.Target().RemoveRendered( new EventHandler(this.OnChildRemoved));
 			OnBoundsChanged(EventArgs.Empty);
 		}
 		protected override void OnChildBoundsChanged(object sender, EventArgs e)

@@ -148,7 +148,7 @@ namespace Geometry
             model.ႨႭ(new EventHandler(this.OnPageModelUpdated));
             model.ႨႠ(new EventHandler(this.OnPageModelChanged));
             model.ႤႷ(new EventHandler(this.OnPageModelClosed));
-            model.ႤႣ(new ActionHandler(this.OnStatusChanged));
+            model.ႤႣ(new ColorChangedHandler(this.OnStatusChanged));
             model.ႨႨ(this);
         }
         /// <summary>

@@ -137,8 +137,6 @@ namespace Geometry
 
         protected TORVITRO.GraphicsUnit unit;
 
-        private List<string> codeLines;
-
         private List<Shape2> initialShapes;
 
         protected ViewportController view;
@@ -194,7 +192,6 @@ namespace Geometry
             ik = new GroupList();
             ik.set_Host(this);
             io = new List<Shape2>();
-            codeLines = new List<string>();
             initialShapes = new List<Shape2>();
             pages = new List<PrintSettings>();
             notifying = true;
@@ -292,6 +289,46 @@ namespace Geometry
             {
                 ResetLayout();
             }
+
+            public void Read(BinaryReader reader, DrillDocument document)
+            {
+                Load(reader, document);
+            }
+
+            public void Write(BinaryWriter writer)
+            {
+                Save(writer);
+            }
+
+            /// <summary>
+            /// Before a draw: every shape of the visible groups is invalidated.
+            /// </summary>
+            public void Update()
+            {
+                Refresh();
+            }
+
+            /// <summary>
+            /// Before a draw, when the handles of the selection are shown: the adorners of every
+            /// shape of the visible groups are measured.
+            /// </summary>
+            public void Expand()
+            {
+                Validate();
+            }
+
+            /// <summary>
+            /// The shape whose ZIndex is the saved id, or null.
+            /// </summary>
+            public Shape2 Find(int id)
+            {
+                return FindElementByKey(id);
+            }
+
+            public Shape2 FindShape(int id)
+            {
+                return FindElementByKey(id);
+            }
         }
 
         // The same state under the names the subclasses use
@@ -331,6 +368,35 @@ namespace Geometry
         }
 
         // Managers
+
+        /// <summary>
+        /// The groups, in which shapes are found by their saved ids.
+        /// </summary>
+        public GroupList Elements()
+        {
+            return ik;
+        }
+
+        public GroupList GetRoot()
+        {
+            return ik;
+        }
+
+        /// <summary>
+        /// The buffer pool the shapes of the document draw from.
+        /// </summary>
+        public void SetContext(BufferPool value)
+        {
+            context = value;
+        }
+
+        /// <summary>
+        /// The page becomes the active one: its listeners are told.
+        /// </summary>
+        public void Activate()
+        {
+            ႥႨ();
+        }
 
         public GeometryManager GetGeometryManager()
         {
@@ -1128,35 +1194,41 @@ namespace Geometry
             EndUpdate();
         }
 
-        // Code lines
+        // Copy, cut and delete of the selection
 
         /// <summary>
-        /// The lines of machine code the document was last written to.
+        /// The selected shapes, which the main window copies, cuts and deletes.
         /// </summary>
-        public List<string> GetCodeLines()
+        public List<Shape2> GetCodeLines()
         {
-            return codeLines;
+            return io;
         }
 
+        /// <summary>
+        /// A line the post processor reports while it runs, shown as the status.
+        /// </summary>
         public void WriteLine(string line)
         {
-            codeLines.Add(line);
+            SetStatus(line);
         }
 
+        /// <summary>
+        /// Copies of the shapes, so later edits do not change what was copied.
+        /// </summary>
         public IEnumerable<object> ToObjects(IEnumerable items)
         {
             List<object> result = new List<object>();
-            foreach (object item in items)
-                result.Add(item);
+            foreach (Shape2 item in items)
+                result.Add(item.Clone());
             return result;
         }
 
         /// <summary>
-        /// Writes every line of code written so far to a file next to the program's data.
+        /// Deletes the selected shapes.
         /// </summary>
         public void Export()
         {
-            System.IO.File.WriteAllLines(System.IO.Path.Combine(AppPaths.GetDataFolder(), AppPaths.ApplicationName() + ".nc"), codeLines.ToArray());
+            RemoveSelection();
         }
 
         // Drawing
@@ -1556,7 +1628,21 @@ namespace Geometry
         /// </summary>
         public void Ⴜ(GeometryManager manager)
         {
+            SetGeometry(manager);
+        }
+
+        /// <summary>
+        /// A new geometry manager (the view's device state, made again after a device reset) is
+        /// handed to every shape, which drops its adorners and builds its geometry again.
+        /// </summary>
+        public void SetGeometry(GeometryManager manager)
+        {
             il = manager;
+            foreach (ElementGroup group in ik)
+            {
+                foreach (Shape2 shape in group)
+                    shape.Settings(manager);
+            }
         }
 
         public void SetStatus(string text, bool refresh)

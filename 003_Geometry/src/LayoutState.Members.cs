@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
@@ -229,6 +230,247 @@ namespace Geometry
 		public void ActivateLayer(ElementGroup group)
 		{
 			SetActiveLayer(group);
+		}
+
+		// The canvas controller's calls
+
+		/// <summary>
+		/// The controller showing the layout, which is told to clear its state after a load.
+		/// </summary>
+		public CanvasController ႨႰ()
+		{
+			return GetController();
+		}
+
+		/// <summary>
+		/// The groups, updated before each draw; their handles are measured while the selection
+		/// shows them.
+		/// </summary>
+		public GroupList GetSelectionFrame()
+		{
+			return ik;
+		}
+
+		/// <summary>
+		/// A button release ends the pointer interaction: the cached offset preview is dropped,
+		/// so the next contour is built from the shapes as they are now.
+		/// </summary>
+		public void EndInteraction()
+		{
+			anchor = null;
+			currentLoop = null;
+		}
+
+		/// <summary>
+		/// No shape stays marked as under the pointer.
+		/// </summary>
+		public void ClearHover()
+		{
+			foreach (ElementGroup group in ik)
+			{
+				foreach (Shape2 shape in group)
+					shape.IsLoaded(false);
+			}
+		}
+
+		/// <summary>
+		/// Rounds the joint of the first two selected shapes with an arc of the given radius.
+		/// </summary>
+		public List<Shape2> JoinSelected(double radius)
+		{
+			return CreateCombined(radius);
+		}
+
+		/// <summary>
+		/// The contours just made become the selection, so the next preview offsets them.
+		/// </summary>
+		public void ApplyContours(List<Shape2> contours)
+		{
+			Select(contours);
+		}
+
+		/// <summary>
+		/// The extended copy of the shape shown while the pointer moves.
+		/// </summary>
+		public Shape2 FindSnapTarget(Shape2 shape, Point3D location, bool inPlace)
+		{
+			return InsertPoint(shape, location, inPlace);
+		}
+
+		/// <summary>
+		/// The offset contours shown while the pointer moves.
+		/// </summary>
+		public List<Shape2> CreateNodesAt(double distance, Point3D point, bool commit)
+		{
+			return ExtractContours(distance, point, commit);
+		}
+
+		/// <summary>
+		/// The selected chains are closed into polylines.
+		/// </summary>
+		public void ႨႠႷ()
+		{
+			ExtractShapes();
+		}
+
+		public void ႣႨ()
+		{
+			ClearSelection();
+		}
+
+		/// <summary>
+		/// Status messages of the layout go to the handler.
+		/// </summary>
+		public void ႤႣ(ColorChangedHandler handler)
+		{
+			AddStateChanged(handler);
+		}
+
+		/// <summary>
+		/// Scales the shapes by the two factors.
+		/// </summary>
+		public void ႨႤ(List<Shape2> items, double scaleX, double scaleY)
+		{
+			TranslateItems(items, scaleX, scaleY);
+		}
+
+		/// <summary>
+		/// Moves the shapes by the two offsets.
+		/// </summary>
+		public void ႨႥ(List<Shape2> items, double dx, double dy)
+		{
+			MoveItems(items, dx, dy);
+		}
+
+		/// <summary>
+		/// Copies of the selected shapes, in copies of the groups they stand in, for a library
+		/// entry.
+		/// </summary>
+		public List<ElementGroup> ႣႼ()
+		{
+			List<ElementGroup> result = new List<ElementGroup>();
+			foreach (Shape2 shape in io)
+			{
+				ElementGroup source = shape.Renderer();
+				ElementGroup target = null;
+				foreach (ElementGroup group in result)
+				{
+					if (group.GetName() == source.GetName())
+						target = group;
+				}
+				if (target == null)
+				{
+					target = (ElementGroup)source.Clone();
+					result.Add(target);
+				}
+				target.AddLast((Shape2)shape.Clone());
+			}
+			return result;
+		}
+
+		// The main window's calls
+
+		/// <summary>
+		/// The shapes that hang on other shapes (labels, dimensions, groups), which follow the
+		/// undo history.
+		/// </summary>
+		public List<ContainerNode> GetNodes()
+		{
+			List<ContainerNode> nodes = new List<ContainerNode>();
+			foreach (ElementGroup group in ik)
+			{
+				foreach (Shape2 shape in group)
+				{
+					if (shape is ContainerNode)
+						nodes.Add((ContainerNode)shape);
+				}
+			}
+			return nodes;
+		}
+
+		/// <summary>
+		/// Selects every chain connected to the given shapes.
+		/// </summary>
+		public void ResetItems(List<Shape2> shapes)
+		{
+			MergeConnected(shapes);
+		}
+
+		/// <summary>
+		/// Mirrors the selection about a horizontal line.
+		/// </summary>
+		public void ShowAll(bool quiet)
+		{
+			ArrangeRootAlternate(quiet);
+		}
+
+		/// <summary>
+		/// Mirrors the selection about a vertical line.
+		/// </summary>
+		public void HideAll(bool quiet)
+		{
+			ArrangeRoot(quiet);
+		}
+
+		/// <summary>
+		/// The selected chains are joined into merged outlines.
+		/// </summary>
+		public void SelectNext()
+		{
+			ConnectLoops();
+		}
+
+		/// <summary>
+		/// The selected chains are closed into polylines.
+		/// </summary>
+		public void SelectPrevious()
+		{
+			ExtractShapes();
+		}
+
+		/// <summary>
+		/// A solution file is opened like any drawing file.
+		/// </summary>
+		public void LoadSolution(string path)
+		{
+			Load(path);
+		}
+
+		/// <summary>
+		/// After a load: changes are announced again.
+		/// </summary>
+		public void Update(bool value)
+		{
+			SetAutoRefresh(value);
+		}
+
+		public void UpdateState(bool value)
+		{
+			SetAutoRefresh(value);
+		}
+
+		/// <summary>
+		/// After shapes were added: the groups are laid out and drawn again.
+		/// </summary>
+		public void RefreshTree()
+		{
+			RefreshLayout();
+		}
+
+		/// <summary>
+		/// Cut: the copied shapes are removed from the layout.
+		/// </summary>
+		public void LoadLines(List<Shape2> shapes)
+		{
+			DeleteShapes(new List<Shape2>(shapes));
+		}
+
+		/// <summary>
+		/// Scales the shapes by the two factors (plotter units to drawing units).
+		/// </summary>
+		public void Smooth(List<Shape2> items, double scaleX, double scaleY)
+		{
+			TranslateItems(items, scaleX, scaleY);
 		}
 	}
 }

@@ -225,14 +225,14 @@ namespace Geometry
             // replaced outright, so a stale or empty box is never unioned with the first shape.
             if (ir > 1)
             {
-                GeometryBuffer2.UnionRect(ref Bounds, e.Target().Bounds2, 376, 345);
+                GeometryBuffer2.UnionRect(ref Bounds, e.Target().Bounds2(), 376, 345);
             }
             else
             {
                 Bounds = e.Target().Bounds2();
             }
 
-            ip.Add(e.Target);
+            ip.Add(e.Target());
             e.Target().AddChanged(new EventHandler(this.OnNodeChanged));
             e.Target().AddRendered(new EventHandler(this.OnChildChanged));
 

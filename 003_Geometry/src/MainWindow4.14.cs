@@ -200,7 +200,7 @@ namespace Geometry {
         }
 
         private void OnStopClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.Stop();
+            this.gridOptionsView.ArrangeOffset();
         }
 
         private void OnPlayClicked(object sender, RoutedEventArgs e) {

@@ -275,7 +275,7 @@ namespace Geometry {
         }
         
         private void ResetItems(object sender, EventArgs e) {
-            foreach (Shape2 shape in this.ProjectTree.GetShapes()) {
+            foreach (Shape2 shape in this.ProjectTree.GetNodes()) {
                 ((ContainerNode)(object)(shape)).BeginBatch();
             }
             foreach (DrillOperationList items in ((PageManager)(this.DocumentTab)).GetPages()) {
