@@ -34,5 +34,31 @@ namespace Geometry
         {
             this.Offset = 0;
         }
+
+        /// <summary>
+        /// The vertex count of the slice.
+        /// </summary>
+        public int Count
+        {
+            get { return this.Offset; }
+        }
+
+        /// <summary>
+        /// An empty slice has to be built before it can be drawn.
+        /// </summary>
+        public bool IsInvalid()
+        {
+            return this.IsEmpty();
+        }
+
+        public bool ႤႣႳ()
+        {
+            return this.IsEmpty();
+        }
+
+        public void ႤႣႠ()
+        {
+            this.Reset();
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace Geometry
 
 		private Dictionary<string, object> values;
 
-		private List<PropertyBag> sections;
+		private List<SettingsStore> sections;
 
 		public string GetKind()
 		{
@@ -46,7 +46,7 @@ namespace Geometry
 			return values;
 		}
 
-		public List<PropertyBag> GetSections()
+		public List<SettingsStore> GetSections()
 		{
 			return sections;
 		}
@@ -60,7 +60,7 @@ namespace Geometry
 			values = new Dictionary<string, object>();
 			values[StringDecoder.Decode(1825513872)] = StringDecoder.DecodeString5(1122166679);
 			GetValues()[StringDecoder.DecodeString3(1419167655)] = StringDecoder.ResolveString(1296867048);
-			sections = new List<PropertyBag>();
+			sections = new List<SettingsStore>();
 		}
 
 		public Document2 Clone()
@@ -79,7 +79,7 @@ namespace Geometry
 			{
 				// Each section goes through its own Clone, so the two documents do not share the
 				// same bag instances.
-				foreach (PropertyBag section in sections)
+				foreach (SettingsStore section in sections)
 				{
 					copy.sections.Add(section.Clone());
 				}
@@ -702,7 +702,7 @@ namespace Geometry
 			while (CurrentCode == 0 && CurrentValue == StringDecoder.DecodeString5(1122166093))
 			{
 				ReadPair(reader);
-				PropertyBag section = new PropertyBag();
+				SettingsStore section = new SettingsStore();
 				// The section is seeded from the table when the header carried a code 5, and with
 				// a fixed string otherwise. A code 5 inside the section replaces either.
 				if (values.ContainsKey(StringDecoder.DecodeString5(1122166129)))
@@ -786,7 +786,7 @@ namespace Geometry
 			double x = 0.0;
 			double y = 0.0;
 			double z = 0.0;
-			PropertyBag point = null;
+			SettingsStore point = null;
 			// The first code 10 only records x. From the second one on, each code 10 first emits
 			// the vertex collected so far and then starts the next. Example: the codes 10,20,10,20
 			// emit one vertex here and the second after the loop.
@@ -799,7 +799,7 @@ namespace Geometry
 					pending--;
 					if (pending == 0)
 					{
-						point = new PropertyBag();
+						point = new SettingsStore();
 						point.Values()[StringDecoder.DecodeString5(1122166094)] = x;
 						point.Values()[StringDecoder.ResolveString3(1195819074)] = y;
 						point.Values()[StringDecoder.DecodeString4(877434116)] = z;
@@ -825,7 +825,7 @@ namespace Geometry
 			}
 			while (CurrentCode == 10 || CurrentCode == 20 || CurrentCode == 42);
 			// The last vertex has no following code 10 to emit it, so it is added here.
-			point = new PropertyBag();
+			point = new SettingsStore();
 			point.Values()[StringDecoder.Decode(1825513894)] = x;
 			point.Values()[StringDecoder.DecryptString(65597130)] = y;
 			point.Values()[StringDecoder.ResolveString2(2082974155)] = z;

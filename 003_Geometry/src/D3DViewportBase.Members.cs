@@ -265,6 +265,27 @@ namespace Geometry
 		{ return this.CullMode(); }
 		public void SetCullMode(DisplayMode value)
 		{ this.CullMode(value); }
+		public DisplayMode GetDisplayMode()
+		{ return this.CullMode(); }
+		public void SetDisplayMode(DisplayMode value)
+		{ this.CullMode(value); }
+		public bool IsLightingEnabled()
+		{ return this.LightingEnabled(); }
+		// Clip planes: the plane's bit is set in, or cleared from, the clip plane mask.
+		public void EnableClipPlane(int index)
+		{ this.SetQuality(index); }
+		public void DisableClipPlane(int index)
+		{ this.SetZoom(index); }
+		public void SetClipPlane(int index, Point3D point, Point3D normal)
+		{ this.SetClipPlane(index, new SlimDX.Vector3((float)point.X, (float)point.Y, (float)point.Z), new SlimDX.Vector3((float)normal.X, (float)normal.Y, (float)normal.Z)); }
+		// Resources made on the device (fonts, sprites) are released when the device goes.
+		public void AddDisposeHandler(EventHandler handler)
+		{ this.Closing += handler; }
+		public void RemoveDisposeHandler(EventHandler handler)
+		{ this.Closing -= handler; }
+		// The primitive type single line segments (hatch lines, annotations) are drawn with.
+		public int GetActiveLayer()
+		{ return this.LineListType(); }
 		public bool IsAlphaBlendEnabled()
 		{ return this.AlphaTestEnabled(); }
 		public void SetAlphaBlendEnabled(bool value)

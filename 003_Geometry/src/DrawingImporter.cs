@@ -779,8 +779,8 @@ namespace Geometry
                                 {
                                     Point3D point = new Point3D(
                                         Normalizer.ToDouble(entity.GetValues()[string.Concat(StringDecoder.DecodeString(1266591389), i.ToString(), StringDecoder.Decode(1825513889))], 0d),
-                                        Normalizer.ParseDouble(EventRegistry.GetValue(entity.GetValues(), string.Concat(StringDecoder.DecodeString5(1122166614), i.ToString(), StringDecoder.ResolveString3(1195819092)))),
-                                        Normalizer.ParseDouble(EventRegistry.GetValue(entity.GetValues(), string.Concat(StringDecoder.DecodeString2(673209681), i.ToString(), StringDecoder.DecodeString5(1122166111)))));
+                                        Normalizer.ParseDouble(System.Convert.ToString(EventRegistry.GetValue(entity.GetValues(), string.Concat(StringDecoder.DecodeString5(1122166614), i.ToString(), StringDecoder.ResolveString3(1195819092))), System.Globalization.CultureInfo.InvariantCulture)),
+                                        Normalizer.ParseDouble(System.Convert.ToString(EventRegistry.GetValue(entity.GetValues(), string.Concat(StringDecoder.DecodeString2(673209681), i.ToString(), StringDecoder.DecodeString5(1122166111))), System.Globalization.CultureInfo.InvariantCulture)));
                                     shape.AddPoint(point);
                                 }
                                 if ((flags & 1) == 1)
@@ -820,7 +820,7 @@ namespace Geometry
             // True while the current polyline has points that have not been added yet. After a
             // bulge it is false until a straight segment follows.
             bool pending = true;
-            Point3D start = new Point3D((double)entity.GetSections()[0].Entries()[StringDecoder.DecryptString(65597151)], (double)entity.GetSections()[0].Entries()[StringDecoder.ResolveString2(2082974270)], 0d);
+            Point3D start = new Point3D((double)entity.GetSections()[0].Values()[StringDecoder.DecryptString(65597151)], (double)entity.GetSections()[0].Values()[StringDecoder.ResolveString2(2082974270)], 0d);
             Point3D end = default(Point3D);
             polyline.AddPoint(start);
             int pointCount = 1;
@@ -828,10 +828,10 @@ namespace Geometry
 
             for (int i = 1; i < entity.GetSections().Count; i++)
             {
-                end = new Point3D((double)entity.GetSections()[i].Entries()[StringDecoder.Decode(1825513894)], (double)entity.GetSections()[i].Entries()[StringDecoder.DecodeString2(673209666)], 0d);
+                end = new Point3D((double)entity.GetSections()[i].Values()[StringDecoder.Decode(1825513894)], (double)entity.GetSections()[i].Values()[StringDecoder.DecodeString2(673209666)], 0d);
                 // The bulge belongs to the segment's starting vertex, so it is read from the
                 // previous vertex.
-                bulge = (double)entity.GetSections()[i - 1].Entries()[StringDecoder.DecryptString(65597148)];
+                bulge = (double)entity.GetSections()[i - 1].Values()[StringDecoder.DecryptString(65597148)];
                 if (bulge == 0d)
                 {
                     polyline.AddPoint(end);
@@ -856,7 +856,7 @@ namespace Geometry
                     {
                         polyline.Points2()[0] = end;
                     }
-                    ImportBulge(group, start, end, bulge, entity, (string)entity.GetSections()[0].Entries()[StringDecoder.DecryptString(65597178)]);
+                    ImportBulge(group, start, end, bulge, entity, (string)entity.GetSections()[0].Values()[StringDecoder.DecryptString(65597178)]);
                     pending = false;
                 }
 
@@ -871,8 +871,8 @@ namespace Geometry
             if (((int)entity.GetValues()[StringDecoder.ResolveString3(1195819075)] & 1) == 1)
             {
                 pending = true;
-                end = new Point3D((double)entity.GetSections()[0].Entries()[StringDecoder.DecodeString3(1419167679)], (double)entity.GetSections()[0].Entries()[StringDecoder.DecodeString2(673209666)], 0d);
-                bulge = (double)entity.GetSections()[entity.GetSections().Count - 1].Entries()[StringDecoder.DecodeString3(1419166791)];
+                end = new Point3D((double)entity.GetSections()[0].Values()[StringDecoder.DecodeString3(1419167679)], (double)entity.GetSections()[0].Values()[StringDecoder.DecodeString2(673209666)], 0d);
+                bulge = (double)entity.GetSections()[entity.GetSections().Count - 1].Values()[StringDecoder.DecodeString3(1419166791)];
                 if (bulge == 0d)
                 {
                     polyline.AddPoint(end);
@@ -895,7 +895,7 @@ namespace Geometry
                     {
                         polyline.AddPoint(end);
                     }
-                    ImportBulge(group, start, end, bulge, entity, (string)entity.GetSections()[0].Entries()[StringDecoder.DecodeString5(1122166129)]);
+                    ImportBulge(group, start, end, bulge, entity, (string)entity.GetSections()[0].Values()[StringDecoder.DecodeString5(1122166129)]);
                     pending = false;
                 }
             }

@@ -31,6 +31,57 @@ namespace Geometry
             DeselectAll();
         }
 
+        public List<TreeViewItem> GetSelectedItems()
+        {
+            return SelectedItems;
+        }
+
+        public void AddSelectionChanged(EventHandler handler)
+        {
+            SelectionChanged += handler;
+        }
+
+        public void ClearSelection()
+        {
+            DeselectAll();
+        }
+
+        public void SelectItem(TreeViewItem item)
+        {
+            SelectSingle(item);
+        }
+
+        public void Select(TreeViewItem item)
+        {
+            SelectSingle(item);
+        }
+
+        public void SelectItems(List<TreeViewItem> items)
+        {
+            SetSelectedItems(items);
+        }
+
+        /// <summary>
+        /// Takes the row out of the tree (or out of its parent row) and out of the selection.
+        /// </summary>
+        public void RemoveItem(TreeViewItem item)
+        {
+            selectedItems.Remove(item);
+            ItemsControl parent = item.Parent as ItemsControl;
+            if (parent != null)
+                parent.Items.Remove(item);
+            else
+                Items.Remove(item);
+        }
+
+        /// <summary>
+        /// The rows are drawn again from the items.
+        /// </summary>
+        public void Refresh()
+        {
+            Items.Refresh();
+        }
+
         internal static System.Drawing.Printing.PageSettings GetPageSettings(System.Drawing.Printing.PrintPageEventArgs e, int key1, int key2)
         {
             return e.PageSettings;

@@ -170,6 +170,13 @@ namespace Geometry{
 			}
 		}
 
+		/// <summary>
+		/// On closing, the collection is saved.
+		/// </summary>
+		public void Shutdown() {
+			ExportNames();
+		}
+
 		public void ExportNames() {
 			string name;
 

@@ -53,6 +53,11 @@ namespace Geometry
             newPoint.parameter = this.parameter;
             return newPoint;
         }
+
+        internal static System.Windows.Input.MouseButtonState GetLeftButtonState(System.Windows.Input.MouseEventArgs args, int key1, int key2)
+        {
+            return args.LeftButton;
+        }
     }
 
 }

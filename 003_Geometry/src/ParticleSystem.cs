@@ -178,8 +178,8 @@ namespace Geometry
             }
             // Culling is turned off so that both strips show from either side, and the previous
             // mode is restored afterwards.
-            CullMode2 cullMode = this.context.Device().GetCullMode();
-            this.context.Device().SetCullMode(CullMode2.None);
+            DisplayMode cullMode = this.context.Device().GetCullMode();
+            this.context.Device().SetCullMode(DisplayMode.None);
             // Each call draws two triangles, from offsets 0 and 4, which covers one four-vertex
             // face.
             this.context.SetOffsetRange(this.faceSlot, this.context.Device().TriangleStripTopology(), 0, 2);

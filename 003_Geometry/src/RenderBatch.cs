@@ -65,6 +65,16 @@ namespace Geometry
             this.manager = manager;
             this.pool = pool;
         }
+        public void Initialize(GeometryManager manager, BufferPool pool)
+        {
+            Attach(manager, pool);
+        }
+
+        public void ႣႷ(Color value)
+        {
+            SetColor(value);
+        }
+
         public void Reset()
         {
             if (manager != null)

@@ -18,6 +18,14 @@ namespace Geometry
 
 		public double Scale=1, ScaleSquared=1;
 
+		/// <summary>
+		/// Steps per unit: the same value as Scale.
+		/// </summary>
+		public double Resolution
+		{
+			get { return Scale; }
+		}
+
 		public double MaxSize=100, BaseZoom;
 		public double OffsetX=0, Rotation;
 		public double Opacity;

@@ -4,6 +4,19 @@ namespace Geometry
 	{
 		// The classes' static constructors call the decoder's start-up under these names; it is the
 		// resource resolver hook, InstallResourceResolver.
+		/// <summary>
+		/// Set once the resource resolver is hooked, so it is hooked only once.
+		/// </summary>
+		private static bool ႣႥ;
+
+		/// <summary>
+		/// A resource the runtime cannot find is looked up in the assembly that asked for it.
+		/// </summary>
+		private static System.Reflection.Assembly ႣႣ(object sender, System.ResolveEventArgs args)
+		{
+			return PlotSeries.ResolveRequestingAssembly(args, 35, 64);
+		}
+
 		internal static void Initialize()
 		{
 			InstallResourceResolver();

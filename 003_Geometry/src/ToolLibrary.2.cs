@@ -35,7 +35,7 @@ namespace Geometry
             {
                 // Each entry's Feed is added, so the copy holds whatever Feed returns rather than
                 // the original objects.
-                copy.Add(tool.Feed);
+                copy.Add(tool.get_Feed());
             }
             return copy;
         }
@@ -71,7 +71,7 @@ namespace Geometry
         private void AddDefaultTool()
         {
             MillTool tool = new MillTool();
-            tool.Name = StringDecoder.DecodeString5(1122166746);
+            tool.Offset = StringDecoder.DecodeString5(1122166746);
             tool.Style = TORVITRO.Cam.MillType.Flat;
             // Any setting value other than 1 picks the inch defaults, for example a 0.25 diameter
             // and 0.125 step down, instead of the 6.0 and 3.0 metric ones.
@@ -79,14 +79,14 @@ namespace Geometry
             {
                 tool.Diameter = 0.25;
                 ((CamOperation)tool).FeedRate = 80.0;
-                tool.Width = 80.0;
+                tool.set_Width(80.0);
                 ((CamOperation)tool).StepDown = 0.125;
             }
             else
             {
                 tool.Diameter = 6.0;
                 ((CamOperation)tool).FeedRate = 2000.0;
-                tool.Width = 2000.0;
+                tool.set_Width(2000.0);
                 ((CamOperation)tool).StepDown = 3.0;
             }
             ((CamOperation)tool).Number = 0;

@@ -42,6 +42,9 @@ namespace Geometry {
 				return items;
 			}
 		}
+		public List<ElementGroup> GetItems() {
+			return items;
+		}
 		public bool HasChanges {
 			set {
 				hasChanges = value;

@@ -202,7 +202,7 @@ namespace Geometry
 			this.Validate();
 		}
 
-		public void Reset()
+		public virtual void Reset()
 		{
 			this.Validate();
 		}
@@ -230,6 +230,48 @@ namespace Geometry
 		public void AddSizeChanged(EventHandler handler)
 		{
 			this.Resetting += handler;
+		}
+
+		protected void OnSizeChanged(EventArgs e)
+		{
+			this.OnResetting(e);
+		}
+
+		/// <summary>
+		/// Raised when the view scrolls, as the background gradient follows it.
+		/// </summary>
+		public event EventHandler Changed
+		{
+			add { this.Scrolled += value; }
+			remove { this.Scrolled -= value; }
+		}
+
+		/// <summary>
+		/// The view position on screen.
+		/// </summary>
+		public float OffsetX
+		{
+			get { return this.Position.X; }
+		}
+
+		public float OffsetY
+		{
+			get { return this.Position.Y; }
+		}
+
+		/// <summary>
+		/// The near and far limits of the camera.
+		/// </summary>
+		protected float ZoomMin
+		{
+			get { return this.minScale; }
+			set { this.minScale = value; }
+		}
+
+		protected float ZoomMax
+		{
+			get { return this.maxScale; }
+			set { this.maxScale = value; }
 		}
 
 		protected void OnStopped()
