@@ -383,11 +383,11 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The buffer pool the shapes of the document draw from.
+        /// A document made to read a file gets the geometry manager of the view it is shown in.
         /// </summary>
-        public void SetContext(BufferPool value)
+        public void SetContext(GeometryManager value)
         {
-            context = value;
+            il = value;
         }
 
         /// <summary>
@@ -408,9 +408,12 @@ namespace Geometry
             return il;
         }
 
-        public BufferPool GetContext()
+        /// <summary>
+        /// The geometry manager new shapes of the document are made with.
+        /// </summary>
+        public GeometryManager GetContext()
         {
-            return context;
+            return il;
         }
 
         public virtual BufferPool GetBufferPool()

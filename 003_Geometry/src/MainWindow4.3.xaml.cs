@@ -158,7 +158,7 @@ namespace Geometry {
                     for (out_num = 0; (out_num < i); out_num = (out_num + 1)) {
                         // An unknown kind gives null and is skipped. No data is consumed for it,
                         // so the next read starts inside that shape's data.
-                        shp = ElementGroup.CreateFromType(((ShapeKind)(file.ReadInt32())), this.activeDocument.GetSettings(), this.activeDocument.GetContext());
+                        shp = ElementGroup.CreateFromType(((ShapeKind)(file.ReadInt32())), this.activeDocument.GetSettings(), this.activeDocument.GetBufferPool());
                         if ((shp == null)) {
                             continue;
                         }
