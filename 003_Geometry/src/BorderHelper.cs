@@ -8,7 +8,7 @@ namespace Geometry
     /// </summary>
     public static class BorderHelper
     {
-        internal static void SetWidth(System.Windows.FrameworkElement panel, double width, int key1, int key2)
+        internal static void SetWidth(System.Windows.FrameworkElement element, double width, int key1, int key2)
         {
             element.Width = width;
         }

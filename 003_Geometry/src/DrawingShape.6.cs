@@ -91,10 +91,10 @@ namespace Geometry
 		{
 			IsBusy2 = true;
 			
-			Options.BuildProfile(Options.get_Diameter());
+			Options.BuildProfile(Options.Diameter);
 			// A zero diameter after BuildProfile aborts the rebuild before any paths are touched;
 			// IsBusy2 stays set on this path.
-			if (Options.get_Diameter() == 0)
+			if (Options.Diameter == 0)
 			{
 				Arc2.ShowMessage("Laser Offset Failed! (NO POINT)", 608, 547);
 				return;

@@ -483,18 +483,18 @@ namespace Geometry
           this.tool = (MillTool)found;
           // Assumes the library entry for this name is a MillTool. The cast throws for any other
           // operation type, and the dereference throws when no tool was found.
-          this.patternHeight = this.tool.get_Speed();
-          if (this.tool.get_Speed() != 0d)
+          this.patternHeight = this.tool.Speed;
+          if (this.tool.Speed != 0d)
           {
-            this.patternFlag = this.tool.get_UseCoolant();
-            this.patternWidth = this.tool.get_Plunge();
+            this.patternFlag = this.tool.UseCoolant;
+            this.patternWidth = this.tool.Plunge;
           }
           else
           {
             this.patternFlag = false;
-            this.patternWidth = this.tool.get_Diameter();
+            this.patternWidth = this.tool.Diameter;
           }
-          this.toolDiameter = this.tool.get_Diameter();
+          this.toolDiameter = this.tool.Diameter;
           this.clearance = this.tool.get_Tolerance();
           this.stepOver = this.tool.get_Feed();
           this.connectorSpacing = this.toolDiameter * 2d;
@@ -893,14 +893,14 @@ namespace Geometry
       {
         this.clockwise = false;
       }
-      this.toolDiameter = this.tool.get_Diameter();
+      this.toolDiameter = this.tool.Diameter;
       RoundHandle circle = (RoundHandle)this.target;
       this.paths.Clear();
       double radius = 0d;
       Point3D center;
       if (this.clearance > 0d)
       {
-        radius = circle.Radius - this.tool.get_Diameter() / 2d - this.clearance;
+        radius = circle.Radius - this.tool.Diameter / 2d - this.clearance;
         this.AddCircle(radius, true);
         SegmentPath finishPath = new SegmentPath();
         this.paths.Add(finishPath);
@@ -921,7 +921,7 @@ namespace Geometry
         // The first path is roughing and the second is the finishing pass.
         this.finishStart = 1;
       }
-      radius = circle.Radius - this.tool.get_Diameter() / 2d;
+      radius = circle.Radius - this.tool.Diameter / 2d;
       this.AddCircle(radius, true);
       SegmentPath path = new SegmentPath();
       this.paths.Add(path);
@@ -963,7 +963,7 @@ namespace Geometry
       Point3D center;
       if (this.clearance > 0d)
       {
-        radius = circle.Radius + this.tool.get_Diameter() / 2d + this.clearance;
+        radius = circle.Radius + this.tool.Diameter / 2d + this.clearance;
         this.AddCircle(radius, true);
         SegmentPath finishPath = new SegmentPath();
         this.paths.Add(finishPath);
@@ -983,7 +983,7 @@ namespace Geometry
         finishPath.SetIsClosed(false);
         this.finishStart = 1;
       }
-      radius = circle.Radius + this.tool.get_Diameter() / 2d;
+      radius = circle.Radius + this.tool.Diameter / 2d;
       this.AddCircle(radius, true);
       SegmentPath path = new SegmentPath();
       this.paths.Add(path);
@@ -1032,17 +1032,17 @@ namespace Geometry
       this.paths.Clear();
       RoundHandle circle = (RoundHandle)this.target;
       double radius = circle.Radius;
-      double halfTool = this.tool.get_Diameter() / 2d;
+      double halfTool = this.tool.Diameter / 2d;
       double step = this.tool.get_Feed();
       double minimum = 0d;
-      this.toolDiameter = this.tool.get_Diameter();
+      this.toolDiameter = this.tool.Diameter;
       if (step == 0d)
       {
         step = halfTool;
       }
-      if (step > this.tool.get_Diameter())
+      if (step > this.tool.Diameter)
       {
-        step = this.tool.get_Diameter();
+        step = this.tool.Diameter;
       }
       PointList first = null;
       PointList last = null;
@@ -1225,9 +1225,9 @@ namespace Geometry
       {
         step = margin;
       }
-      if (step > this.tool.get_Diameter())
+      if (step > this.tool.Diameter)
       {
-        step = this.tool.get_Diameter();
+        step = this.tool.Diameter;
       }
       List<double[]> spiral = CurveMath.SpiralPoints(step, circle.Radius - margin, this.resolution, false);
       PointList points = new PointList();
@@ -1662,9 +1662,9 @@ namespace Geometry
             {
               // When a pattern is switched on from zero with a tool Speed of zero, patternWidth is
               // reset to the tool diameter.
-              if (this.patternHeight == 0d && this.tool.get_Speed() == 0d)
+              if (this.patternHeight == 0d && this.tool.Speed == 0d)
               {
-                this.patternWidth = this.tool.get_Diameter();
+                this.patternWidth = this.tool.Diameter;
               }
               this.patternHeight = height;
               this.ScriptKind2();
