@@ -41,12 +41,12 @@ namespace Geometry
 
         public void AttachChangeHandlers()
         {
-            foreach (object s in sources) ((PropertyBag2)s).AddChangedHandler(itemValueChanged);
+            foreach (object s in sources) ((PropertyBag2)s).Changed += itemValueChanged;
         }
 
         public void AttachSelectionHandlers()
         {
-            foreach (object s in sources) ((PropertyBag2)s).RemoveChangedHandler(itemValueChanged);
+            foreach (object s in sources) ((PropertyBag2)s).Changed -= itemValueChanged;
         }
 
         private void itemValueChanged(object o, EventArgs e)

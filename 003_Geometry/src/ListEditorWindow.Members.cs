@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Input;
 
@@ -12,11 +11,6 @@ namespace Geometry
         internal static IInputElement GetFocusedElement(int unused1, int unused2)
         {
             return Keyboard.FocusedElement;
-        }
-
-        internal static float AbsoluteValue(float value, int unused1, int unused2)
-        {
-            return Math.Abs(value);
         }
     }
 }

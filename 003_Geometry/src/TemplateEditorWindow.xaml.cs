@@ -46,7 +46,7 @@ namespace Geometry {
         /// </summary>
         void OnResetClick(object sender, RoutedEventArgs e) {
             if (FileChecker.FileExists(Logger2.GetLogFilePath())) {
-                Logger.DeleteFile(Logger2.GetLogFilePath());
+                FileHelper.DeleteFile(Logger2.GetLogFilePath());
             }
 
             this.LogTextBox.Text = StringDecoder.Decrypt(957506102);
