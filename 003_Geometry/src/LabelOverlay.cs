@@ -34,11 +34,11 @@ namespace Geometry
         public LabelOverlay(VertexBufferManager doc)
             : base(doc)
         {
-            Options = doc.CreatePointMesh(2, doc.Context().GetDefaultFlags(), false);
+            Options = doc.CreatePointMesh(2, doc.Context.GetDefaultFlags(), false);
             doc.SetVertexData<ColoredVertex>(Options, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(327, 309)), new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(315, 329)) });
             Aborted = false;
             StepCounter = -1;
-            measureFont = doc.Context().CreateFont(new Font(StringDecoder.Decrypt(957506160), 3.5f, GraphicsUnit.Millimeter));
+            measureFont = doc.Context.CreateFont(new Font(StringDecoder.Decrypt(957506160), 3.5f, GraphicsUnit.Millimeter));
         }
         public override void Dispose()
         {
@@ -65,7 +65,7 @@ namespace Geometry
             Context.RemoveMesh(Options);
             Context.RemoveMesh(RadiusLines);
 
-            Options = Context.CreatePointMesh(2, Context.Context().GetDefaultFlags(), false);
+            Options = Context.CreatePointMesh(2, Context.Context.GetDefaultFlags(), false);
             Context.SetVertexData<ColoredVertex>(Options, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(19, 97)), new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(74, 56)) });
         }
         public override void AddPoint(Point3D point, DrawingItem obj)
@@ -179,7 +179,7 @@ namespace Geometry
         private void UpdateLines(Point3D Start, System.Windows.Media.Color color)
         {
             Context.RemoveMesh(Options);
-            Options = Context.CreatePointMesh(PointBuffer.Count + 1, Context.Context().GetDefaultFlags(), false);
+            Options = Context.CreatePointMesh(PointBuffer.Count + 1, Context.Context.GetDefaultFlags(), false);
 
             ColoredVertex[] lines = new ColoredVertex[PointBuffer.Count + 1];
 
@@ -193,7 +193,7 @@ namespace Geometry
             Context.SetVertexData<ColoredVertex>(Options, lines);
 
             Context.RemoveMesh(RadiusLines);
-            RadiusLines = Context.CreatePointMesh(2, Context.Context().GetDefaultFlags(), false);
+            RadiusLines = Context.CreatePointMesh(2, Context.Context.GetDefaultFlags(), false);
             Context.SetVertexData<ColoredVertex>(RadiusLines, GetLine(Start, color));
 
             // With two or more stored points the arrow is fixed between the first two; with one
@@ -201,7 +201,7 @@ namespace Geometry
             if (PointBuffer.Count > 1)
             {
                 Context.RemoveMesh(Lines);
-                Lines = Context.CreatePointMesh(6, Context.Context().GetDefaultFlags(), false);
+                Lines = Context.CreatePointMesh(6, Context.Context.GetDefaultFlags(), false);
                 Context.SetVertexData<ColoredVertex>(Lines, GetText(PointBuffer[0], PointBuffer[1], color));
             }
         }
@@ -218,7 +218,7 @@ namespace Geometry
             MeasureRect = measureFont.MeasureText(MeasureText);
             // MeasureText returns screen units; dividing by the em size gives world units that
             // match the geometry.
-            MeasureRect.Scale(1 / Context.Context().ActiveView().GetEmSize(), 1 / Context.Context().ActiveView().GetEmSize());
+            MeasureRect.Scale(1 / Context.Context.ActiveView().GetEmSize(), 1 / Context.Context.ActiveView().GetEmSize());
             textMatrix.Translate(-MeasureRect.Width / 2, -MeasureRect.Height);
             textMatrix.Translate(textPosition.X, textPosition.Y);
             MeasureRect.Transform(textMatrix);
@@ -252,34 +252,34 @@ namespace Geometry
             // The font is rebuilt only when the view's em size changes, sized in world units at
             // 3.5 times that scale so the label keeps its on-screen height while zooming; the old
             // font is disposed first to free it.
-            if (lastEmScale != Context.Context().ActiveView().GetEmSize())
+            if (lastEmScale != Context.Context.ActiveView().GetEmSize())
             {
-                lastEmScale = Context.Context().ActiveView().GetEmSize();
+                lastEmScale = Context.Context.ActiveView().GetEmSize();
                 measureFont.Dispose();
-                measureFont = Context.Context().CreateFont(new Font(StringDecoder.Decrypt(957506160), (float)(lastEmScale * 3.5), GraphicsUnit.World));
+                measureFont = Context.Context.CreateFont(new Font(StringDecoder.Decrypt(957506160), (float)(lastEmScale * 3.5), GraphicsUnit.World));
             }
 
             // The label is hidden before the meshes are rebuilt, then drawn again at the end with
             // the new position and text.
             measureFont.SetIsVisible(false);
             UpdateLines(point, color);
-            Context.SetIndexRange(Options, Context.Context().GetStripMode());
+            Context.SetIndexRange(Options, Context.Context.GetStripMode());
 
             if (PointBuffer.Count == 1)
             {
                 Context.RemoveMesh(Lines);
-                Lines = Context.CreatePointMesh(6, Context.Context().GetDefaultFlags(), false);
+                Lines = Context.CreatePointMesh(6, Context.Context.GetDefaultFlags(), false);
                 Context.SetVertexData<ColoredVertex>(Lines, GetText(PointBuffer[0], point, color));
             }
 
-            Context.WriteIndexPair(Lines, Context.Context().GetArrowMode(), 0, 1);
-            Context.WriteIndexPair(RadiusLines, Context.Context().GetUnderlineMode(), 0, 1);
+            Context.WriteIndexPair(Lines, Context.Context.GetArrowMode(), 0, 1);
+            Context.WriteIndexPair(RadiusLines, Context.Context.GetUnderlineMode(), 0, 1);
 
             // The label sits one Size above the cursor, projected to screen space because the font
             // draws in pixels; the offsets centre it horizontally and put its bottom on that
             // point.
             textMove = new Point3D(point.X, point.Y + Tolerances.Size, 0);
-            convertToScreen = Context.Context().ActiveView().Project(textMove.X, textMove.Y);
+            convertToScreen = Context.Context.ActiveView().Project(textMove.X, textMove.Y);
 
             moveMatrix = Matrix3D.Identity;
             moveMatrix.Translate(new Vector3D(convertToScreen.X, convertToScreen.Y, 0));

@@ -209,7 +209,7 @@ namespace Geometry
             get { return base.Document; }
             set
             {
-                textLayer = value.Context().CreateTextLayer(fontName, fontSize * Zoom, isFontItalic, isFontBold);
+                textLayer = value.Context.CreateTextLayer(fontName, fontSize * Zoom, isFontItalic, isFontBold);
                 textLayer.SetIsVisible(false);
                 base.Document = value;
             }
@@ -220,9 +220,9 @@ namespace Geometry
             base.Bind(document, buffer);
             if (textLayer != null)
             {
-                document.Context().ReleaseTextLayer(textLayer);
+                document.Context.ReleaseTextLayer(textLayer);
             }
-            textLayer = document.Context().CreateTextLayer(fontName, fontSize * Zoom, isFontItalic, isFontBold);
+            textLayer = document.Context.CreateTextLayer(fontName, fontSize * Zoom, isFontItalic, isFontBold);
             textLayer.SetIsVisible(false);
         }
 
@@ -283,7 +283,7 @@ namespace Geometry
             // scaled back to model units the same way as the rect.
             if (vertAlign == VerticalAlignment.Stretch)
             {
-                double baseline = Context.Context().GetBaseline(fontName, fontSize * Zoom, isFontItalic, isFontBold) / Zoom;
+                double baseline = Context.Context.GetBaseline(fontName, fontSize * Zoom, isFontItalic, isFontBold) / Zoom;
                 matrix.Translate(0d, baseline);
             }
 
@@ -304,9 +304,9 @@ namespace Geometry
                 Handles.Add(new RingMarker(Points.GetFirst(), Context));
                 return;
             }
-            if (Zoom != Context.Context().GetView().DefaultScale)
+            if (Zoom != Context.Context.GetView().DefaultScale)
             {
-                Zoom = Context.Context().GetView().DefaultScale;
+                Zoom = Context.Context.GetView().DefaultScale;
                 Handles[0].Update();
             }
         }
@@ -318,12 +318,12 @@ namespace Geometry
         /// </summary>
         public override void Refresh2()
         {
-            if (Zoom != Context.Context().GetView().DefaultScale || needSetStrings || textLayer == null)
+            if (Zoom != Context.Context.GetView().DefaultScale || needSetStrings || textLayer == null)
             {
-                Zoom = Context.Context().GetView().DefaultScale;
+                Zoom = Context.Context.GetView().DefaultScale;
                 if (textLayer != null)
                 {
-                    Context.Context().ReleaseTextLayer(textLayer);
+                    Context.Context.ReleaseTextLayer(textLayer);
                 }
                 if (useDefaultFont)
                 {
@@ -331,7 +331,7 @@ namespace Geometry
                 }
                 else
                 {
-                    textLayer = Context.Context().CreateTextLayer(fontName, fontSize * Zoom, isFontItalic, isFontBold);
+                    textLayer = Context.Context.CreateTextLayer(fontName, fontSize * Zoom, isFontItalic, isFontBold);
                 }
                 // Bounds must be recomputed after a new layer because the alignment offsets depend
                 // on the font size at the new zoom.
@@ -359,7 +359,7 @@ namespace Geometry
                 return;
             }
 
-            ViewBase view = Context.Context().GetView();
+            ViewBase view = Context.Context.GetView();
             SlimDX.Vector2 position = view.ConvertToScreen(Points[0].X, Points[0].Y);
             Matrix3D matrix = Matrix3D.Identity;
             matrix.Translate(new Vector3D(position.X, position.Y, 0d));
@@ -389,7 +389,7 @@ namespace Geometry
             // baseline on the anchor point.
             if (vertAlign == VerticalAlignment.Stretch)
             {
-                double descent = Context.Context().GetDescent(fontName, fontSize * Zoom, isFontItalic, isFontBold);
+                double descent = Context.Context.GetDescent(fontName, fontSize * Zoom, isFontItalic, isFontBold);
                 matrix.Translate(new Vector3D(0d, -rect.Height + descent, 0d));
             }
 

@@ -116,7 +116,7 @@ namespace Geometry
 
 		public LabeledDimension(string name, VertexBufferManager manager, bool initialize = true) : base(name, manager, initialize)
 		{
-			this.Index = manager.Context().NewItemIndex();
+			this.Index = manager.Context.NewItemIndex();
 			this.Style = ElementKind.Label;
 			this.IsClosed = true;
 			if (this.Label == "SymbolText")
@@ -206,7 +206,7 @@ namespace Geometry
 			set
 			{
 				// The text layer is created hidden; Refresh2 draws the text directly.
-				textLayer = value.Context().CreateTextLayer(fontName, fontSize * Zoom, italic, bold);
+				textLayer = value.Context.CreateTextLayer(fontName, fontSize * Zoom, italic, bold);
 				textLayer.SetIsVisible(false);
 				base.Document = value;
 			}
@@ -218,9 +218,9 @@ namespace Geometry
 			base.Bind(manager, buffers);
 			if (textLayer != null)
 			{
-				manager.Context().ReleaseTextLayer(textLayer);
+				manager.Context.ReleaseTextLayer(textLayer);
 			}
-			textLayer = manager.Context().CreateTextLayer(fontName, fontSize * Zoom, italic, bold);
+			textLayer = manager.Context.CreateTextLayer(fontName, fontSize * Zoom, italic, bold);
 			textLayer.SetIsVisible(false);
 		}
 
@@ -354,7 +354,7 @@ namespace Geometry
 					// The centre did not move, so only the radius changed: the arrow tip is put
 					// back on the circle at the intersection nearer to where it was. This indexes
 					// hits[0] and hits[1], so it expects two intersections.
-					Point3D[] hits = new Line2(source.Points[0], Points.FirstPoint()).IntersectCircle(source.Points[0], ((CircleShape)source).Radius());
+					Point3D[] hits = new Line2(source.Points[0], Points.FirstPoint()).IntersectCircle(source.Points[0], ((CircleShape)source).Radius);
 					Points[0] = VectorMath.Distance(Points[0], hits[0]) < VectorMath.Distance(Points[0], hits[1]) ? hits[0] : hits[1];
 				}
 				// Re-taking the snapshot after each replace keeps the next delta relative to this
@@ -518,7 +518,7 @@ namespace Geometry
 			this.UpdateLayout();
 			if (Context != null && HasMatrix)
 			{
-				Context.Context().Invalidate();
+				Context.Context.Invalidate();
 			}
 			return true;
 		}
@@ -576,9 +576,9 @@ namespace Geometry
 						// For a circle the measured value is the diameter, radius times 2,
 						// formatted with valueFormat; for example radius 5 with format "0.00"
 						// gives "10.00".
-						text = (((CircleShape)source).Radius() * 2.0).ToString(valueFormat);
+						text = (((CircleShape)source).Radius * 2.0).ToString(valueFormat);
 					}
-					Point3D[] array = new Line2(((CircleShape)source).Center(), Points.FirstPoint()).IntersectCircle(((CircleShape)source).Center(), ((CircleShape)source).Radius());
+					Point3D[] array = new Line2(((CircleShape)source).Center, Points.FirstPoint()).IntersectCircle(((CircleShape)source).Center, ((CircleShape)source).Radius);
 					// With two intersections the one nearer the current tip wins; with none the
 					// tip is left where it is.
 					if (array.Length == 2)
@@ -627,17 +627,17 @@ namespace Geometry
 			// Each mesh is removed before being recreated so the buffer manager never holds a
 			// stale copy.
 			Context.RemoveMesh(Layers);
-			Layers = Context.CreatePointMesh(Points.Count, Context.Context().NextMeshId(), false);
+			Layers = Context.CreatePointMesh(Points.Count, Context.Context.NextMeshId(), false);
 			Context.SetVertexData<ColoredVertex>(Layers, this.BuildPointVertices());
 			Context.RemoveMesh(underlineMesh);
-			underlineMesh = Context.CreatePointMesh(2, Context.Context().NextMeshId(), false);
+			underlineMesh = Context.CreatePointMesh(2, Context.Context.NextMeshId(), false);
 			Context.SetVertexData<ColoredVertex>(underlineMesh, this.BuildUnderline());
 			// The arrow needs a tip and a second point to aim at, so with a single point the old
 			// arrow mesh is kept.
 			if (Points.Count > 1)
 			{
 				Context.RemoveMesh(arrowMesh);
-				arrowMesh = Context.CreatePointMesh(6, Context.Context().NextMeshId(), false);
+				arrowMesh = Context.CreatePointMesh(6, Context.Context.NextMeshId(), false);
 				Context.SetVertexData<ColoredVertex>(arrowMesh, this.BuildArrow(Points[0], Points[1]));
 			}
 			this.ComputeBounds();
@@ -664,11 +664,11 @@ namespace Geometry
 			{
 				// Handles are only rebuilt when the zoom changed, because marker spacing depends
 				// on it.
-				if (Zoom == Context.Context().Viewport().Zoom())
+				if (Zoom == Context.Context.Viewport().Zoom())
 				{
 					return;
 				}
-				Zoom = Context.Context().Viewport().Zoom();
+				Zoom = Context.Context.Viewport().Zoom();
 				Handles.Clear();
 				this.OnChildrenChanged();
 				return;
@@ -740,7 +740,7 @@ namespace Geometry
 			var matrix = Matrix.Identity;
 			textBounds = this.textLayer.MeasureText(this.text);
 			// MeasureText returns screen units, so dividing by zoom gives drawing units.
-			textBounds.Scale(1.0 / Context.Context().Viewport().Zoom(), 1.0 / Context.Context().Viewport().Zoom());
+			textBounds.Scale(1.0 / Context.Context.Viewport().Zoom(), 1.0 / Context.Context.Viewport().Zoom());
 			matrix.Translate(-textBounds.Width / 2.0, -textBounds.Height);
 			matrix.Translate(anchor.X, anchor.Y);
 			textBounds.Transform(matrix);
@@ -801,7 +801,7 @@ namespace Geometry
 				// bounds unpickable, so it is widened by the pick tolerance.
 				if (Bounds.Width == 0.0 || Bounds.Height == 0.0)
 				{
-					Bounds.Inflate(Context.Context().Viewport().PickTolerance(), Context.Context().Viewport().PickTolerance());
+					Bounds.Inflate(Context.Context.Viewport().PickTolerance(), Context.Context.Viewport().PickTolerance());
 				}
 				Bounds.Union(textBounds);
 			}
@@ -827,14 +827,14 @@ namespace Geometry
 		{
 			// The text layer is recreated only when the zoom or the font changed, because the font
 			// is built at fontSize times zoom.
-			if (Zoom == Context.Context().Viewport().Zoom() && !fontChanged && textLayer != null)
+			if (Zoom == Context.Context.Viewport().Zoom() && !fontChanged && textLayer != null)
 			{
 				return;
 			}
-			Zoom = Context.Context().Viewport().Zoom();
+			Zoom = Context.Context.Viewport().Zoom();
 			if (textLayer != null)
 			{
-				Context.Context().ReleaseTextLayer(textLayer);
+				Context.Context.ReleaseTextLayer(textLayer);
 			}
 			if (useDefaultFont)
 			{
@@ -842,7 +842,7 @@ namespace Geometry
 			}
 			else
 			{
-				textLayer = Context.Context().CreateTextLayer(fontName, fontSize * Zoom, italic, bold);
+				textLayer = Context.Context.CreateTextLayer(fontName, fontSize * Zoom, italic, bold);
 			}
 			this.ComputeBounds();
 			fontChanged = false;
@@ -859,10 +859,10 @@ namespace Geometry
 			textLayer.SetIsVisible(false);
 			Context.SetIndexRange(Layers, Index);
 			// Both meshes are drawn with indices 0 and 1 only.
-			Context.WriteIndexPair(arrowMesh, Context.Context().TrianglePrimitive(), 0, 1);
-			Context.WriteIndexPair(underlineMesh, Context.Context().LinePrimitive(), 0, 1);
+			Context.WriteIndexPair(arrowMesh, Context.Context.TrianglePrimitive(), 0, 1);
+			Context.WriteIndexPair(underlineMesh, Context.Context.LinePrimitive(), 0, 1);
 			var anchor = new Point3D(textPosition.X, textPosition.Y + TextLabel.DefaultScale * Tolerances.MarkerSize, 0.0);
-			var point = Context.Context().Viewport().ToScreen(anchor.X, anchor.Y);
+			var point = Context.Context.Viewport().ToScreen(anchor.X, anchor.Y);
 			var matrix = Matrix3D.Identity;
 			matrix.Translate(new Vector3D(point.X, point.Y, 0.0));
 			// Text is centred horizontally and set with its baseline at the anchor, which sits

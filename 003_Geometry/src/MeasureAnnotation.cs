@@ -979,7 +979,7 @@ namespace Geometry
 			// recomputed on every call while Bounds is non-empty.
 			ClipBounds = Rect.Empty;
 
-			if (Scale != Style.Device2().GetViewport().Scale || ClipBounds.IsEmpty)
+			if (Scale != Style.Device2().GetViewport().Scale() || ClipBounds.IsEmpty)
 			{
 				if (!Bounds.IsEmpty)
 				{
@@ -1081,9 +1081,9 @@ namespace Geometry
 		/// </summary>
 		private void UpdateTextRenderer()
 		{
-			if (Scale != Style.Device2().GetViewport().Scale || fontChanged || textRenderer == null)
+			if (Scale != Style.Device2().GetViewport().Scale() || fontChanged || textRenderer == null)
 			{
-				Scale = Style.Device2().GetViewport().Scale;
+				Scale = Style.Device2().GetViewport().Scale();
 
 				if (textRenderer != null)
 				{

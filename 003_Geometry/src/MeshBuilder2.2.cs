@@ -138,7 +138,7 @@ namespace Geometry
 					};
 					// The vertex count always equals array.Length (8), so the mesh and its data
 					// stay the same size.
-					item.Model = builder.Target.CreatePointMesh(array.Length, manager.Context.VertexFormat(), true);
+					item.Model = builder.Target.CreatePointMesh(array.Length, manager.Context.VertexFormat, true);
 					builder.Target.SetVertexData<ColoredVertex>(item.Model, array);
 				}
 				{
@@ -159,7 +159,7 @@ namespace Geometry
 						new ColoredVertex(new Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), color),
 						new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z), color)
 					};
-					item4.Model = builder.Target.CreatePointMesh(array4.Length, manager.Context.VertexFormat(), true);
+					item4.Model = builder.Target.CreatePointMesh(array4.Length, manager.Context.VertexFormat, true);
 					builder.Target.SetVertexData<ColoredVertex>(item4.Model, array4);
 				}
 				return builder;
@@ -218,7 +218,7 @@ namespace Geometry
 				};
 				// The mesh is sized from array2.Length (36), matching the data written on the next
 				// line.
-				item2.Model = builder.Target.CreateFanMesh(array2.Length, manager.Context.VertexFormat(), true);
+				item2.Model = builder.Target.CreateFanMesh(array2.Length, manager.Context.VertexFormat, true);
 				builder.Target.SetVertexData<ColoredLine>(item2.Model, array2);
 			}
 			bool flag3 = shape == MeshPart.Flat;
@@ -271,7 +271,7 @@ namespace Geometry
 				};
 				// The mesh is sized from array3.Length (36). Changing the array length changes the
 				// buffer size with it.
-				item3.Model = builder.Target.CreatePointMesh(array3.Length, manager.Context.VertexFormat(), true);
+				item3.Model = builder.Target.CreatePointMesh(array3.Length, manager.Context.VertexFormat, true);
 				builder.Target.SetVertexData<ColoredVertex>(item3.Model, array3);
 			}
 			return builder;

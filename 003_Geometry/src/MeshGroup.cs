@@ -614,7 +614,7 @@ namespace Geometry
                     }
                     else
                     {
-                        names[0] = this.route.Name();
+                        names[0] = this.route.Name;
                     }
 
                     return names;
@@ -1213,14 +1213,14 @@ namespace Geometry
                     // is used and the loaded one is dropped.
                     Route loaded = new Route();
                     loaded.ReadItems(reader);
-                    if (ProfileCollection.Instance.FindByName(loaded.Name()) == null)
+                    if (ProfileCollection.Instance.FindByName(loaded.Name) == null)
                     {
                         ProfileCollection.Instance.Add(loaded);
                         this.SetRoute(loaded);
                     }
                     else
                     {
-                        this.SetRoute(ProfileCollection.Instance.FindByName(loaded.Name()));
+                        this.SetRoute(ProfileCollection.Instance.FindByName(loaded.Name));
                     }
                 }
                 else if (name == StringDecoder.ResolveCachedString(1265197021))

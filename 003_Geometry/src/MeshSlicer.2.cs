@@ -25,7 +25,7 @@ namespace Geometry
 
                 // Two straight lines meet only at their shared vertex, so only pairs involving an
                 // arc are tested for self-crossing.
-                if (!firstSeg.IsArc() && !secondSeg.IsArc())
+                if (!firstSeg.IsArc && !secondSeg.IsArc)
                     continue;
 
                 Point3D[] intersections = firstSeg.IntersectWith(secondSeg);
@@ -98,7 +98,7 @@ namespace Geometry
                         leftSeg.SetOrdinal(ordinal);
                         // Offset arcs below one percent of radius become straight chords with the
                         // same endpoints.
-                        if (leftSeg.Radius() < minRadius)
+                        if (leftSeg.Radius < minRadius)
                         {
                             leftSeg = new ArcSegment(leftSeg.GetStartPoint(), leftSeg.GetEndPoint(), null);
                             result.Add(leftSeg);
@@ -114,7 +114,7 @@ namespace Geometry
                     if (rightSeg != null)
                     {
                         rightSeg.SetOrdinal(ordinal);
-                        if (rightSeg.Radius() < minRadius)
+                        if (rightSeg.Radius < minRadius)
                         {
                             rightSeg = new ArcSegment(rightSeg.GetStartPoint(), rightSeg.GetEndPoint(), null);
                             rightSeg.SetOrdinal(ordinal);
@@ -166,7 +166,7 @@ namespace Geometry
         {
             // A negative or zero offset yields no cap unless the segment radius exceeds the field
             // radius; the positive side is always produced.
-            if (offset <= 0 && !(radius < segment.Radius()))
+            if (offset <= 0 && !(radius < segment.Radius))
             {
                 return null;
             }

@@ -116,7 +116,7 @@ namespace Geometry {
                         if (Point3DExtensions.DistanceSquared(segment.GetMidpoint(), point) < maxX) return true;
                     }
                 }
-                else if (segment.IsArc() && other.IsArc()) {
+                else if (segment.IsArc && other.IsArc) {
                     // For two arcs, both directions are tested. This arc's start, midpoint and end
                     // are probed against the other arc's range, then the other arc's points
                     // against this one. Dropping either half misses pairs where only one arc's

@@ -93,7 +93,7 @@ namespace Geometry
 			for (int i = 0; i < stroke.Count; i++)
 			{
 				ArcSegment arc = stroke[i];
-				if (!arc.IsArc() || arc.IsLargeArc)
+				if (!arc.IsArc || arc.IsLargeArc)
 				{
 					continue;
 				}
@@ -171,7 +171,7 @@ namespace Geometry
 			for (int i = 0; i < chain.Count; i++)
 			{
 				ArcSegment segment = chain[i];
-				if (segment.IsArc())
+				if (segment.IsArc)
 				{
 					if (!segment.IsLargeArc)
 					{

@@ -69,8 +69,8 @@ namespace Geometry {
         public Polygon2 ToSegmentList() {
 
             Polygon2 polygon = new Polygon2(Count);
-            polygon.IsClosed = this.IsClosed;
-            polygon.Tag = tag;
+            polygon.IsClosed(this.IsClosed);
+            polygon.Tag(tag);
 
             LinkedListNode<ArcSegment> current = First;
 

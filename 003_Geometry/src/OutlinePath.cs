@@ -379,7 +379,7 @@ namespace Geometry {
    using (List<ResourceHandle>.Enumerator enumerator = this.meshes.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ResourceHandle mesh = enumerator.Current;
-     this.scene.SetIndexRange(mesh, this.scene.Context().GetIndexCount());
+     this.scene.SetIndexRange(mesh, this.scene.Context.GetIndexCount());
     }
    }
    this.isBusy = false;
@@ -975,7 +975,7 @@ namespace Geometry {
       tab.SetContour(this.contours[tabIndex]);
       tab.Load(reader);
       this.tabs.Add(tab);
-      tab.Tag(this);
+      tab.SetTag(this);
       this.canvas.GetOverlays().Add(tab);
      }
      return;

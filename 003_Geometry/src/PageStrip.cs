@@ -81,7 +81,7 @@ namespace Geometry
 				return;
 			isActive = active;
 			foreach (ValueEditor item in allItems)
-				item.IsReadOnly = active;
+				item.IsReadOnly(active);
 		}
 
 		public int GetFirstVisibleIndex()
@@ -174,7 +174,7 @@ namespace Geometry
 			{
 				if (item.GetType() == allItems[beforeIndex].GetType())
 				{
-					allItems[beforeIndex].Value = item.Value;
+					allItems[beforeIndex].Value(item.Value());
 					return;
 				}
 				// Removal works with a fresh delegate because delegates with the same target and
@@ -199,22 +199,22 @@ namespace Geometry
 		public void AddTextItem(string caption, object value, int beforeIndex = -1)
 		{
 			TextValueEditor control = new TextValueEditor(this);
-			control.Caption = caption;
-			control.Value = value;
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddImageItem(string caption, object value, int beforeIndex = -1)
 		{
 			ColorTextBox control = new ColorTextBox(this);
-			control.Caption = caption;
-			control.Value = value;
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddShapeItem(string caption, object value, int beforeIndex = -1)
 		{
 			BoolValueEditor control = new BoolValueEditor(this);
-			control.Caption = caption;
-			control.Value = value;
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddLinkItem(string caption, object value, int beforeIndex = -1)
@@ -227,30 +227,30 @@ namespace Geometry
 		public void AddBoldItem(string caption, object value, int beforeIndex = -1)
 		{
 			SuggestionTextBox control = new SuggestionTextBox(this);
-			((ValueEditor)control).IsReadOnly = true;
-			control.Caption = caption;
-			control.Value = value;
+			((ValueEditor)control).IsReadOnly(true);
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddFrameItem(string caption, object value, int beforeIndex = -1)
 		{
 			FilePathEditor control = new FilePathEditor(this);
-			control.Caption = caption;
-			control.Value = value;
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddMarkerItem(string caption, object value, int beforeIndex = -1)
 		{
 			FolderPathEditor control = new FolderPathEditor(this);
-			control.Caption = caption;
-			control.Value = value;
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddGroupItem(string caption, object value, int beforeIndex = -1)
 		{
 			ClearableTextBox control = new ClearableTextBox(this);
-			control.Caption = caption;
-			control.Value = value;
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 
@@ -446,7 +446,7 @@ namespace Geometry
 				item.AttachToBorder(valueBorders[row]);
 				valueBorders[row].Background = item.Background;
 				StackPanel panel = (StackPanel)labelBorders[row].Child;
-				((TextBlock)panel.Children[1]).Text = item.Caption;
+				((TextBlock)panel.Children[1]).Text = item.Caption();
 				if (pinnedIndices.Count > 0)
 				{
 					// Looked up by reference in allItems, because pinnedIndices holds allItems
@@ -678,15 +678,15 @@ namespace Geometry
 					if (r.Contains(p))
 					{
 						ValueEditor cl = visibleItems[i];
-						string str = Shorten(cl.Caption, new Rect(r.Left + 2, r.Top, r.Width - 4, r.Height));
+						string str = Shorten(cl.Caption(), new Rect(r.Left + 2, r.Top, r.Width - 4, r.Height));
 						if (str.EndsWith("…"))
 						{
 							// The tooltip reopens only when the caption changes, so it stays open
 							// while the pointer moves within one row.
-							if (cl.Caption != (string)toolTipLabel.Content)
+							if (cl.Caption() != (string)toolTipLabel.Content)
 							{
 								toolTipLabel.IsOpen = false;
-								toolTipLabel.Content = cl.Caption;
+								toolTipLabel.Content = cl.Caption();
 								toolTipLabel.IsOpen = true;
 							}
 							toolTip = true;
@@ -729,7 +729,7 @@ namespace Geometry
 			ValueEditor current = (ValueEditor)sender;
 			foreach (ValueEditor item in visibleItems)
 			{
-				if (string.Equals(item.Caption, current.Caption))
+				if (string.Equals(item.Caption(), current.Caption()))
 					break;
 				index++;
 			}

@@ -32,7 +32,7 @@ namespace Geometry {
 			// With zero Scale the contours are routed unchanged, and no grouping or offset is
 			// done.
 			if ((this.Scale == 0D)) {
-				router.get_LeftOutline().AddRange(polygons);
+				router.LeftOutline.AddRange(polygons);
 			}
 			else {
 				System.Collections.Generic.List<Geometry.SceneNode> groups = Geometry.PolygonClipper.WrapGroups(polygons);
@@ -49,21 +49,21 @@ namespace Geometry {
 				foreach (Geometry.Polygon2 outer in outerContours) {
 					if ((this.Scale < 0D)) {
 						this.offsetBuilder.AppendLeftOutline(outer, (this.Scale * -1));
-						router.get_LeftOutline().AddRange(this.offsetBuilder.get_LeftOutline());
+						router.LeftOutline.AddRange(this.offsetBuilder.get_LeftOutline());
 					}
 					else {
 						this.offsetBuilder.AppendRightOutline(outer, this.Scale);
-						router.get_LeftOutline().AddRange(this.offsetBuilder.get_RightOutline());
+						router.LeftOutline.AddRange(this.offsetBuilder.get_RightOutline());
 					}
 				}
 				foreach (Geometry.Polygon2 inner in innerContours) {
 					if ((this.Scale > 0D)) {
 						this.offsetBuilder.AppendLeftOutline(inner, this.Scale);
-						router.get_LeftOutline().AddRange(this.offsetBuilder.get_LeftOutline());
+						router.LeftOutline.AddRange(this.offsetBuilder.get_LeftOutline());
 					}
 					else {
 						this.offsetBuilder.AppendRightOutline(inner, (this.Scale * -1));
-						router.get_LeftOutline().AddRange(this.offsetBuilder.get_RightOutline());
+						router.LeftOutline.AddRange(this.offsetBuilder.get_RightOutline());
 					}
 				}
 			}
@@ -77,10 +77,10 @@ namespace Geometry {
 			router.SetCompact(this.IsVisible);
 			router.LayoutRoutes(0D, this.Probe.GetSafeHeight(), this.Thickness);
 			this.Entries = new System.Collections.Generic.List<Geometry.Polygon2>();
-			this.Entries.AddRange(router.get_ScratchOutline());
+			this.Entries.AddRange(router.ScratchOutline);
 			if (this.IsEnabled2) {
-				this.Entries.AddRange(router.get_IsEnabled());
-				this.Entries.AddRange(router.get_RightOutline());
+				this.Entries.AddRange(router.IsEnabled);
+				this.Entries.AddRange(router.RightOutline);
 			}
 			this.AddLayerToolpaths();
 			this.IsHidden2 = false;

@@ -77,7 +77,7 @@ namespace Geometry
     {
       this.markerPoints = new PointList();
       this.dirty = true;
-      this.lastScale = manager.Context().View().DefaultScale;
+      this.lastScale = manager.Context.View().DefaultScale;
     }
     
     public void Complete(Point3D point)
@@ -129,7 +129,7 @@ namespace Geometry
       }
       // Recording the scale lets OnAttached spot a zoom change and rebuild, because the arrow size
       // follows UnitScale.
-      this.lastScale = this.owner.Context().View().DefaultScale;
+      this.lastScale = this.owner.Context.View().DefaultScale;
       this.owner.RemoveMesh(this.renderer);
       this.owner.RemoveMesh(this.outlineHandle);
       this.owner.RemoveMesh(this.boundsHandle);
@@ -138,13 +138,13 @@ namespace Geometry
       ColoredVertex[] vertices = this.BuildMarkerVertices();
       if (vertices.Length > 1)
       {
-        this.renderer = this.owner.CreatePointMesh(vertices.Length, this.owner.Context().MeshFormat(), false);
+        this.renderer = this.owner.CreatePointMesh(vertices.Length, this.owner.Context.MeshFormat(), false);
         this.owner.SetVertexData<ColoredVertex>(this.renderer, vertices);
       }
       vertices = this.BuildFadedVertices();
       if (vertices.Length > 1)
       {
-        this.outlineHandle = this.owner.CreatePointMesh(vertices.Length, this.owner.Context().MeshFormat(), false);
+        this.outlineHandle = this.owner.CreatePointMesh(vertices.Length, this.owner.Context.MeshFormat(), false);
         this.owner.SetVertexData<ColoredVertex>(this.outlineHandle, vertices);
       }
       // The frame is built from hitBounds, which OnRefresh derives from markerPoints, so the
@@ -153,7 +153,7 @@ namespace Geometry
       vertices = this.BuildBoundsVertices();
       if (vertices.Length > 1)
       {
-        this.boundsHandle = this.owner.CreatePointMesh(vertices.Length, this.owner.Context().MeshFormat(), false);
+        this.boundsHandle = this.owner.CreatePointMesh(vertices.Length, this.owner.Context.MeshFormat(), false);
         this.owner.SetVertexData<ColoredVertex>(this.boundsHandle, vertices);
       }
     }
@@ -258,7 +258,7 @@ namespace Geometry
       {
         return;
       }
-      if (this.lastScale != this.owner.Context().View().DefaultScale)
+      if (this.lastScale != this.owner.Context.View().DefaultScale)
       {
         this.Invalidate();
       }
@@ -266,15 +266,15 @@ namespace Geometry
       // them.
       if (this.markerPoints.Count > 1)
       {
-        this.owner.SetIndexRange(this.outlineHandle, this.owner.Context().PrimaryIndex());
-        this.owner.SetIndexRange(this.renderer, this.owner.Context().SecondaryIndex());
+        this.owner.SetIndexRange(this.outlineHandle, this.owner.Context.PrimaryIndex());
+        this.owner.SetIndexRange(this.renderer, this.owner.Context.SecondaryIndex());
       }
       if (this.selected || this.highlighted)
       {
-        this.owner.WriteIndexPair(this.boundsHandle, this.owner.Context().PrimaryIndex(), 0, 2);
-        this.owner.WriteIndexPair(this.boundsHandle, this.owner.Context().SecondaryIndex(), 4, 4);
+        this.owner.WriteIndexPair(this.boundsHandle, this.owner.Context.PrimaryIndex(), 0, 2);
+        this.owner.WriteIndexPair(this.boundsHandle, this.owner.Context.SecondaryIndex(), 4, 4);
       }
-      ViewBase view = this.owner.Context().View();
+      ViewBase view = this.owner.Context.View();
       System.Windows.Point corner = this.bounds.TopRight;
       view.ConvertToScreen(corner.X, corner.Y);
     }
@@ -302,7 +302,7 @@ namespace Geometry
       {
         // Segments not longer than ten view units are left out of the snap geometry; each kept
         // segment adds Bounds2 and its end point.
-        if (edge.Length() > this.owner.Context().View().UnitScale * 10.0)
+        if (edge.Length() > this.owner.Context.View().UnitScale * 10.0)
         {
           result.Add(edge.Bounds2());
           result.Add(edge.EndPoint());
@@ -356,7 +356,7 @@ namespace Geometry
       }
       // The arrow is ten view units long: tip one length ahead, two base corners half a length
       // either side of a point one length behind, and the tip repeated to close the outline.
-      this.markerSize = this.owner.Context().View().UnitScale * 10.0;
+      this.markerSize = this.owner.Context.View().UnitScale * 10.0;
       Point3D tail = VectorMath.PolarOffset(origin, angle, -this.markerSize);
       this.markerPoints.Add(VectorMath.PolarOffset(origin, angle, this.markerSize));
       this.markerPoints.Add(VectorMath.PolarOffset(tail, angle + 90.0, this.markerSize / 2.0));

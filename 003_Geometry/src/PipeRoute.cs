@@ -27,7 +27,7 @@ namespace Geometry
 		public PipeRoute(string name, VertexBufferManager manager, bool initialize = true)
 			: base(name, manager, initialize)
 		{
-			Index = manager.Context().NextItemIndex();
+			Index = manager.Context.NextItemIndex();
 			Style = ElementKind.Route;
 			if (Label == StringDecoder.DecodeString3(1540053451)) Label = SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString2(1906432708)), StringDecoder.DecodeString2(1906432659), ModelBase.NextNumber().ToString(), 990, 933);
 			IsClosed = false;
@@ -163,7 +163,7 @@ namespace Geometry
 			int count;
 
 			count = Points.Count;
-			Layers = Context.CreatePointMesh(count, Context.Context().GetVertexFormat(), false);
+			Layers = Context.CreatePointMesh(count, Context.Context.GetVertexFormat(), false);
 			Context.SetVertexData<ColoredVertex>(Layers, BuildVertices());
 			rotation = 0;
 			for (int i = 0; i < Points.Count - 1; i++)
@@ -211,7 +211,7 @@ namespace Geometry
 				}
 				BuildDimensionMarks();
 				BuildOutlineMesh();
-				Zoom = Context.Context().GetView().GetZoom();
+				Zoom = Context.Context.GetView().GetZoom();
 			}
 			base.UpdateLayout();
 		}
@@ -248,7 +248,7 @@ namespace Geometry
 			vertices = list.ToArray();
 			if (markMesh.IsEmpty())
 			{
-				markMesh = Context.CreatePointMesh(vertices.Length, Context.Context().GetVertexFormat(), false);
+				markMesh = Context.CreatePointMesh(vertices.Length, Context.Context.GetVertexFormat(), false);
 				Context.SetVertexData<ColoredVertex>(markMesh, vertices);
 			}
 			else
@@ -338,7 +338,7 @@ namespace Geometry
 				}
 			}
 			builder = new OffsetPathBuilder();
-			builder.SetOffset(Context.Context().GetView().GetPickRadius());
+			builder.SetOffset(Context.Context.GetView().GetPickRadius());
 			builder.SetClosed(true);
 			vertices = new List<ColoredVertex>();
 			foreach (Contour outline in outlines)
@@ -350,7 +350,7 @@ namespace Geometry
 			// The outline size varies with the point count, so the mesh is always recreated rather
 			// than updated in place.
 			Context.RemoveMesh(outlineMesh);
-			outlineMesh = Context.CreatePointMesh(array.Length, Context.Context().GetVertexFormat(), false);
+			outlineMesh = Context.CreatePointMesh(array.Length, Context.Context.GetVertexFormat(), false);
 			Context.SetVertexData<ColoredVertex>(outlineMesh, array);
 		}
 
@@ -378,9 +378,9 @@ namespace Geometry
 				}
 				return;
 			}
-			if (Zoom != Context.Context().GetView().GetZoom())
+			if (Zoom != Context.Context.GetView().GetZoom())
 			{
-				Zoom = Context.Context().GetView().GetZoom();
+				Zoom = Context.Context.GetView().GetZoom();
 				foreach (RingMarker handle in Handles)
 				{
 					handle.Update();
@@ -412,7 +412,7 @@ namespace Geometry
 			// be picked, so they are widened by the pick radius.
 			if (Bounds.Width == 0.0 || Bounds.Height == 0.0)
 			{
-				Bounds.Inflate(Context.Context().GetView().GetPickRadius(), Context.Context().GetView().GetPickRadius());
+				Bounds.Inflate(Context.Context.GetView().GetPickRadius(), Context.Context.GetView().GetPickRadius());
 			}
 			CachedBounds = Rect.Empty;
 			ComputeBounds3();
@@ -421,16 +421,16 @@ namespace Geometry
 		public override void Refresh2()
 		{
 			base.Refresh2();
-			if (Zoom != Context.Context().GetView().GetZoom())
+			if (Zoom != Context.Context.GetView().GetZoom())
 			{
 				UpdateLayout();
 			}
-			Context.SetIndexRange(outlineMesh, Context.Context().GetPrimaryStyle());
+			Context.SetIndexRange(outlineMesh, Context.Context.GetPrimaryStyle());
 			// Mark mesh order from BuildDimensionMarks: vertices 0 to 3 are the two mark-to-base
 			// lines, and 4 to 9 are the two arrowhead triangles. Keep this order in step with that
 			// method.
-			Context.WriteIndexPair(markMesh, Context.Context().GetSecondaryStyle(), 0, 2);
-			Context.WriteIndexPair(markMesh, Context.Context().GetPrimaryStyle(), 4, 2);
+			Context.WriteIndexPair(markMesh, Context.Context.GetSecondaryStyle(), 0, 2);
+			Context.WriteIndexPair(markMesh, Context.Context.GetPrimaryStyle(), 4, 2);
 		}
 
 		public override bool HitTest(Point3D point)

@@ -84,7 +84,7 @@ namespace Geometry
 			if (RingMarker.sharedBuffer.IsEmpty())
 			{
 				ColoredVertex[] vertices = this.BuildVertices();
-				RingMarker.sharedBuffer = this.owner.CreatePointMesh(vertices.Length, this.owner.Context().VertexFormat(), true);
+				RingMarker.sharedBuffer = this.owner.CreatePointMesh(vertices.Length, this.owner.Context.VertexFormat(), true);
 				this.owner.SetVertexData<ColoredVertex>(RingMarker.sharedBuffer, vertices);
 			}
 			this.OnRefresh();
@@ -110,7 +110,7 @@ namespace Geometry
 		private ColoredVertex[] BuildVertices()
 		{
 			// Storing the zoom here is what lets OnAttached detect a later zoom change.
-			RingMarker.zoom = this.owner.Context().Camera().Zoom();
+			RingMarker.zoom = this.owner.Context.Camera().Zoom();
 			double h = (double)(RingMarker.MarkerSize()) / RingMarker.zoom;
 			// Outline sits two screen units outside the filled square: at zoom 1, 3 inside and 5
 			// outside.
@@ -137,30 +137,30 @@ namespace Geometry
 				this.Invalidate();
 			}
 			// Exact comparison is enough because zoom is copied straight from the camera value.
-			if (RingMarker.zoom != this.owner.Context().Camera().Zoom())
+			if (RingMarker.zoom != this.owner.Context.Camera().Zoom())
 			{
 				this.RebuildVertices();
 			}
 			System.Windows.Media.Media3D.Point3D position = this.points.First();
-			this.owner.Context().PushMatrix();
-			this.owner.Context().LoadIdentity();
-			this.owner.Context().Translate(position);
-			this.owner.Context().Translate(this.owner.Context().Camera().Offset());
+			this.owner.Context.PushMatrix();
+			this.owner.Context.LoadIdentity();
+			this.owner.Context.Translate(position);
+			this.owner.Context.Translate(this.owner.Context.Camera().Offset());
 			// Vertices were divided by zoom, so scaling by zoom brings the marker back to a
 			// constant size on screen.
-			this.owner.Context().Scale(RingMarker.zoom, RingMarker.zoom, 0.0);
-			this.owner.Context().ApplyTransform();
+			this.owner.Context.Scale(RingMarker.zoom, RingMarker.zoom, 0.0);
+			this.owner.Context.ApplyTransform();
 			if (!this.selected && this.hideOutline)
 			{
-				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context().TriangleStrip(), 0, 2);
+				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.TriangleStrip(), 0, 2);
 			}
 			else
 			{
-				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context().TriangleStrip(), 0, 2);
+				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.TriangleStrip(), 0, 2);
 				// Outline drawn after the fill so it stays on top.
-				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context().LineStrip(), 4, 4);
+				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.LineStrip(), 4, 4);
 			}
-			this.owner.Context().PopMatrix();
+			this.owner.Context.PopMatrix();
 		}
 		public override bool HitTest(System.Windows.Media.Media3D.Point3D point)
 		{

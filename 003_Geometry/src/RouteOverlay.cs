@@ -60,7 +60,7 @@ namespace Geometry
 		{
 			this.arrowPoints = new Polyline3D();
 			isSuspended = true;
-			lastScale = manager.Device2().Viewport().Scale;
+			lastScale = manager.Device2().Viewport().Scale();
 		}
 		
 		public void CommitPoint(System.Windows.Media.Media3D.Point3D point)
@@ -112,7 +112,7 @@ namespace Geometry
 			{
 				return;
 			}
-			lastScale = context.Device2().Viewport().Scale;
+			lastScale = context.Device2().Viewport().Scale();
 			// Old meshes are released before new ones are allocated. A mesh is only reallocated
 			// when its builder returns more than one vertex.
 			context.ReleaseMesh(resources);
@@ -255,7 +255,7 @@ namespace Geometry
 		{
 			if (ValidateBounds())
 			{
-				if (lastScale != context.Device2().Viewport().Scale)
+				if (lastScale != context.Device2().Viewport().Scale())
 				{
 					RaiseChanged();
 				}

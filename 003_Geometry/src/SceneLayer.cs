@@ -433,15 +433,15 @@ namespace Geometry
 						int m = (int)((object[])Tag)[0];
 						System.Windows.Media.Media3D.Point3D p = (System.Windows.Media.Media3D.Point3D)((object[])Tag)[1];
 						
-						Context.Context().SetClipPlane(m, p, new System.Windows.Media.Media3D.Point3D(0, 0, 1));
-						Context.Context().EnableClipPlane(0);
+						Context.Context.SetClipPlane(m, p, new System.Windows.Media.Media3D.Point3D(0, 0, 1));
+						Context.Context.EnableClipPlane(0);
 					}
 				}
 				
 				// The blend mode is saved so it can be restored after the faces are drawn with
 				// blending off when extrude is set.
-				BlendMode eDrawOption = Context.Context().GetBlendMode();
-				if(extrude) Context.Context().SetBlendMode(BlendMode.None);
+				BlendMode eDrawOption = Context.Context.GetBlendMode();
+				if(extrude) Context.Context.SetBlendMode(BlendMode.None);
 				
 
 				foreach(FaceGroup f in faces)
@@ -450,7 +450,7 @@ namespace Geometry
 				foreach(FaceGroup f in extrudedFaces)
 					f.SyncWithOwner();
 				
-				if(extrude) Context.Context().SetBlendMode(eDrawOption);
+				if(extrude) Context.Context.SetBlendMode(eDrawOption);
 				
 				if(IsHighlighted)
 				{
@@ -458,8 +458,8 @@ namespace Geometry
 					{
 						// Highlight is drawn with depth testing off so it shows through other
 						// geometry; the previous depth test state is restored afterwards.
-						bool depthTest = Context.Context().GetDepthTest();
-						Context.Context().SetDepthTest(false);
+						bool depthTest = Context.Context.GetDepthTest();
+						Context.Context.SetDepthTest(false);
 						
 				        try
 						{
@@ -472,12 +472,12 @@ namespace Geometry
 				        	this.ComputeBounds();
 				        }
 
-						Context.Context().SetDepthTest(depthTest);
+						Context.Context.SetDepthTest(depthTest);
 					}
 				}
 				
 				if(mask)
-					Context.Context().DisableClipPlane(0);
+					Context.Context.DisableClipPlane(0);
 				
 				isRendering = false;
 			} finally

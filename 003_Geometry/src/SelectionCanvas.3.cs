@@ -212,7 +212,7 @@ namespace Geometry
                         DataSource.Refresh();
                         break;
                     case ViewState.Repeat:
-                        if (Selection.IsPending() == true)
+                        if (Selection.IsPending == true)
                         {
                             Pan.SetLevel(ColumnCount);
                             Selection.TryStart(CameraTarget);

@@ -76,12 +76,12 @@ namespace Geometry
                     {
                         // The angle is stored as 360 minus the entered value, which reverses its
                         // direction. An entry of 90 stores 270.
-                        this.Zoom.Angle(360.0 - DrillToolpath2.NormalizeValue(ValueConverter2.ToDouble(value, 0.0), 45, 48));
+                        this.Zoom.Angle = 360.0 - DrillToolpath2.NormalizeValue(ValueConverter2.ToDouble(value, 0.0), 45, 48);
                         // Brings the stored angle back to 360 or below by repeated subtraction. A
                         // stored 725 becomes 365 and then 5. Exactly 360 is kept.
                         while (this.Zoom.IsReady() > 360.0)
                         {
-                            this.Zoom.Angle(this.Zoom.IsReady() - 360.0);
+                            this.Zoom.Angle = this.Zoom.IsReady() - 360.0;
                         }
                         if (this.Selection.IsReady())
                         {

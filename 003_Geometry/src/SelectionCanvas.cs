@@ -321,9 +321,9 @@ namespace Geometry
 			this.ColorScheme.SetEndColor(ColorFactory.ႤႣ(200, 200, 200, 494, 489));
 			this.ColorScheme.Rebuild();
 			this.CaretPosition = this.Surface.CreateRenderTarget();
-			this.CaretPosition.BufferCapacity(512);
+			this.CaretPosition.BufferCapacity = 512;
 			this.SelectionRange = this.Surface.CreateRenderTarget();
-			this.SelectionRange.BufferCapacity(512);
+			this.SelectionRange.BufferCapacity = 512;
 			this.SceneCanvas = this.Surface.CreateRenderTarget();
 			this.XAxis = new DiamondMarker(new System.Windows.Media.Media3D.Point3D(0.0, 0.0, 0.0), this.SceneCanvas);
 			this.YAxis = new DiamondMarker(new System.Windows.Media.Media3D.Point3D(0.0, 0.0, 0.0), this.SceneCanvas);

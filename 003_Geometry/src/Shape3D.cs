@@ -509,7 +509,7 @@ namespace Geometry
                         ArcShape shape = new ArcShape(scene);
                         shapes.Add(shape);
                         shape.Color(color);
-                        shape.Tag(this);
+                        shape.SetTag(this);
                         shape.SetContour(contour);
                         canvas.Points.Add(shape);
                         list.Add(contour);
@@ -571,7 +571,7 @@ namespace Geometry
                     ArcShape shape = new ArcShape(scene);
                     shapes.Add(shape);
                     shape.Color(color);
-                    shape.Tag(this);
+                    shape.SetTag(this);
                     shape.SetContour(contour);
                     canvas.Points.Add(shape);
                     list.Add(contour);

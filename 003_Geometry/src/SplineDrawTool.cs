@@ -59,9 +59,9 @@ namespace Geometry
         {
             this.curveType = SplineType.NaturalCubic;
             this.curvePoints = new PointList();
-            base.Options = manager.CreatePointMesh(2, manager.Context().GetVertexFormat(), false);
+            base.Options = manager.CreatePointMesh(2, manager.Context.GetVertexFormat(), false);
             manager.SetVertexData(base.Options, new ColoredVertex[] { new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(50, 64)), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(802, 848)) });
-            this.controlMesh = manager.CreatePointMesh(2, manager.Context().GetVertexFormat(), true);
+            this.controlMesh = manager.CreatePointMesh(2, manager.Context.GetVertexFormat(), true);
             manager.SetVertexData(this.controlMesh, new ColoredVertex[] { new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(294, 340)), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(125, 15)) });
             base.Aborted = false;
             base.StepCounter = -1;
@@ -93,10 +93,10 @@ namespace Geometry
         protected override void ResetStepCounter()
         {
             base.Context.RemoveMesh(base.Options);
-            base.Options = base.Context.CreatePointMesh(2, base.Context.Context().GetVertexFormat(), false);
+            base.Options = base.Context.CreatePointMesh(2, base.Context.Context.GetVertexFormat(), false);
             base.Context.SetVertexData(base.Options, new ColoredVertex[] { new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(281, 363)), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(544, 594)) });
             base.Context.RemoveMesh(this.controlMesh);
-            this.controlMesh = base.Context.CreatePointMesh(2, base.Context.Context().GetVertexFormat(), true);
+            this.controlMesh = base.Context.CreatePointMesh(2, base.Context.Context.GetVertexFormat(), true);
             base.Context.SetVertexData(this.controlMesh, new ColoredVertex[] { new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(49, 67)), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Black) });
         }
 
@@ -148,7 +148,7 @@ namespace Geometry
             base.PointBuffer.RemoveAt(base.PointBuffer.Count - 1);
             // The new mesh is sized to the computed curve, so an empty result gives a zero-point
             // mesh.
-            base.Options = base.Context.CreatePointMesh(this.curvePoints.Count, base.Context.Context().GetVertexFormat(), false);
+            base.Options = base.Context.CreatePointMesh(this.curvePoints.Count, base.Context.Context.GetVertexFormat(), false);
             ColoredVertex[] vertices = new ColoredVertex[this.curvePoints.Count];
             for (int i = 0; i < this.curvePoints.Count; i++)
             {
@@ -167,7 +167,7 @@ namespace Geometry
             // points to the cursor, and the buffer is restored afterwards.
             base.PointBuffer.Add(point);
             base.Context.RemoveMesh(this.controlMesh);
-            this.controlMesh = base.Context.CreatePointMesh(base.PointBuffer.Count, base.Context.Context().GetVertexFormat(), true);
+            this.controlMesh = base.Context.CreatePointMesh(base.PointBuffer.Count, base.Context.Context.GetVertexFormat(), true);
             base.Context.SetVertexData(this.controlMesh, this.BuildControlVertices());
             base.PointBuffer.RemoveAt(base.PointBuffer.Count - 1);
         }
@@ -179,12 +179,12 @@ namespace Geometry
             if (base.PointBuffer.Count > 0)
             {
                 this.UpdateControlPolygon(point);
-                base.Context.SetIndexRange(this.controlMesh, base.Context.Context().GetIndexRange());
+                base.Context.SetIndexRange(this.controlMesh, base.Context.Context.GetIndexRange());
             }
             if (base.PointBuffer.Count > this.minPoints)
             {
                 this.UpdateCurve(point, color);
-                base.Context.SetIndexRange(base.Options, base.Context.Context().GetIndexRange());
+                base.Context.SetIndexRange(base.Options, base.Context.Context.GetIndexRange());
             }
         }
 

@@ -111,7 +111,7 @@ public class SplineShape : DrawingItem
 	public SplineShape(string name, VertexBufferManager context, bool attach = true)
 		: base(name, context, attach)
 	{
-		this.Index = context.Context().GetIndex();
+		this.Index = context.Context.GetIndex();
 		this.Style = ElementKind.Spline;
 		this.splineType = SplineType.Bezier;
 		this.curvePoints = new PointList();
@@ -354,7 +354,7 @@ public class SplineShape : DrawingItem
 		ColoredVertex[] array = this.BuildCurveVertices();
 		if (array.Length > 1)
 		{
-			this.Layers = this.Context.CreatePointMesh(array.Length, this.Context.Context().GetVertexFormat(), true);
+			this.Layers = this.Context.CreatePointMesh(array.Length, this.Context.Context.GetVertexFormat(), true);
 			this.Context.SetVertexData(this.Layers, array);
 			if (this.showControlPolygon)
 			{
@@ -365,7 +365,7 @@ public class SplineShape : DrawingItem
 				{
 					num++;
 				}
-				this.controlPolygonHandle = this.Context.CreatePointMesh(num, this.Context.Context().GetVertexFormat(), true);
+				this.controlPolygonHandle = this.Context.CreatePointMesh(num, this.Context.Context.GetVertexFormat(), true);
 				this.Context.SetVertexData(this.controlPolygonHandle, this.BuildControlVertices());
 			}
 		}
@@ -499,11 +499,11 @@ public class SplineShape : DrawingItem
 			}
 			return;
 		}
-		if (this.Zoom == this.Context.Context().GetCamera().GetZoom())
+		if (this.Zoom == this.Context.Context.GetCamera().GetZoom())
 		{
 			return;
 		}
-		this.Zoom = this.Context.Context().GetCamera().GetZoom();
+		this.Zoom = this.Context.Context.GetCamera().GetZoom();
 		foreach (RingMarker item in base.Handles)
 		{
 			item.Update();
@@ -528,7 +528,7 @@ public class SplineShape : DrawingItem
 		{
 			if (this.Layer != null)
 			{
-				this.Context.SetIndexRange(this.controlPolygonHandle, this.Context.Context().GetIndex());
+				this.Context.SetIndexRange(this.controlPolygonHandle, this.Context.Context.GetIndex());
 			}
 		}
 	}

@@ -22,14 +22,14 @@ namespace Geometry
       if (Label == StringDecoder.ResolveString(1017064632))
         Label = string.Concat(Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998817)), StringDecoder.DecodeString4(1467998816), ModelBase.NextId().ToString());
       isRendered = true;
-      renderer = manager.Context().CreateLineRenderer();
+      renderer = manager.Context.CreateLineRenderer();
       renderer.SetThickness((double)3);
       vertexLists = new List<Vector3[]>();
     }
     public override void Dispose()
     {
       ClearPrepared();
-      if (renderer != null) { Context.Context().ReleaseLineRenderer(renderer); renderer = null; }
+      if (renderer != null) { Context.Context.ReleaseLineRenderer(renderer); renderer = null; }
     }
     private void ClearPrepared()
     {
@@ -48,7 +48,7 @@ namespace Geometry
           base.Document = value;
           // A new renderer is created whenever the document changes, with the same thickness as in
           // the constructor.
-          renderer = Context.Context().CreateLineRenderer();
+          renderer = Context.Context.CreateLineRenderer();
           renderer.SetThickness((double)3);
         }
       }

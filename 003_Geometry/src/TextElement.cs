@@ -453,12 +453,12 @@ namespace Geometry
             }
 
             // The marker is refreshed only when the view scale has changed since the last reset.
-            if (Scale == Style.Device2().ႳႭႳ().Scale)
+            if (Scale == Style.Device2().ႳႭႳ().Scale())
             {
                 return;
             }
 
-            Scale = Style.Device2().ႳႭႳ().Scale;
+            Scale = Style.Device2().ႳႭႳ().Scale();
 
             Children[0].Refresh();
         }
@@ -478,9 +478,9 @@ namespace Geometry
             // The text renderer is rebuilt when the view scale changes, when a rebuild is
             // requested, or when none exists yet, and the old renderer is released back to the
             // device first.
-            if (Scale != Style.Device2().ႳႭႳ().Scale || needsRebuild || textRenderer == null)
+            if (Scale != Style.Device2().ႳႭႳ().Scale() || needsRebuild || textRenderer == null)
             {
-                Scale = Style.Device2().ႳႭႳ().Scale;
+                Scale = Style.Device2().ႳႭႳ().Scale();
 
                 if (textRenderer != null)
                 {

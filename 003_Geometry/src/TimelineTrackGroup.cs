@@ -401,7 +401,7 @@ namespace Geometry
 			isBusy = true;
 			foreach (ResourceHandle item in meshes)
 			{
-				scene.SetIndexRange(item, scene.Context().GetIndexCount());
+				scene.SetIndexRange(item, scene.Context.GetIndexCount());
 			}
 			isBusy = false;
 		}

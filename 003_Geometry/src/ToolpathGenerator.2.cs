@@ -297,7 +297,7 @@ namespace Geometry
                 {
                     if (lights.Count > 0)
                     {
-                        color = lights[0].get_Color();
+                        color = lights[0].Color;
                     }
                 }
                 foreach (GridMesher mesher in Strokes)

@@ -8,7 +8,7 @@ namespace Geometry
 	{
 		public TrailRenderer(VertexBufferManager option) : base(option)
 		{
-			this.Options = option.CreatePointMesh(2, option.Context().GetPointFormat(), false);
+			this.Options = option.CreatePointMesh(2, option.Context.GetPointFormat(), false);
 			option.SetVertexData<ColoredVertex>(this.Options, new ColoredVertex[2]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(67, 49)),
@@ -35,7 +35,7 @@ namespace Geometry
 		{
 			// Reset discards the trail mesh and puts back a two-vertex placeholder at the origin.
 			this.Context.RemoveMesh(this.Options);
-			this.Options = this.Context.CreatePointMesh(2, this.Context.Context().GetPointFormat(), false);
+			this.Options = this.Context.CreatePointMesh(2, this.Context.Context.GetPointFormat(), false);
 			this.Context.SetVertexData<ColoredVertex>(this.Options, new ColoredVertex[2]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(638, 524)),
@@ -50,7 +50,7 @@ namespace Geometry
 			this.Context.RemoveMesh(this.Options);
 			// The mesh is sized one past the buffer so the point being painted shows after every
 			// stored point. For example, 4 stored points give 5 vertices.
-			this.Options = this.Context.CreatePointMesh(this.PointBuffer.Count + 1, this.Context.Context().GetPointFormat(), false);
+			this.Options = this.Context.CreatePointMesh(this.PointBuffer.Count + 1, this.Context.Context.GetPointFormat(), false);
 			ColoredVertex[] array = new ColoredVertex[this.PointBuffer.Count + 1];
 			for (int i = 0; i < this.PointBuffer.Count; i++)
 			{
@@ -71,7 +71,7 @@ namespace Geometry
 				return;
 			}
 			this.UpdateTrail(point, color);
-			this.Context.SetIndexRange(this.Options, this.Context.Context().GetPointCount());
+			this.Context.SetIndexRange(this.Options, this.Context.Context.GetPointCount());
 		}
 
 		public override List<DrawingItem> QuerySegments(ShapeGroup2 group)

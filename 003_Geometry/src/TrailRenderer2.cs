@@ -49,22 +49,22 @@ namespace Geometry
 
             // The marker mesh is sized for one zoom, so it is rebuilt whenever the view's zoom
             // differs from the captured value.
-            if (zoom != manager.Context().View().Zoom())
+            if (zoom != manager.Context.View().Zoom())
                 Rebuild();
 
             foreach (Point3D point in points)
             {
-                manager.Context().PushMatrix();
-                manager.Context().LoadIdentity();
-                manager.Context().Translate(point);
+                manager.Context.PushMatrix();
+                manager.Context.LoadIdentity();
+                manager.Context.Translate(point);
 
-                manager.Context().Translate(manager.Context().View().Offset());
-                manager.Context().Scale(zoom, zoom, 0);
-                manager.Context().ApplyMatrix();
+                manager.Context.Translate(manager.Context.View().Offset());
+                manager.Context.Scale(zoom, zoom, 0);
+                manager.Context.ApplyMatrix();
 
-                manager.SetIndexRange(handle, manager.Context().CurrentMatrixIndex());
+                manager.SetIndexRange(handle, manager.Context.CurrentMatrixIndex());
 
-                manager.Context().PopMatrix();
+                manager.Context.PopMatrix();
             }
         }
 
@@ -76,7 +76,7 @@ namespace Geometry
 
             ColoredVertex[] vertices = BuildVertices();
 
-            handle = manager.CreatePointMesh(vertices.Length, manager.Context().PointStyle(), false);
+            handle = manager.CreatePointMesh(vertices.Length, manager.Context.PointStyle(), false);
             manager.SetVertexData<ColoredVertex>(handle, vertices);
         }
 
@@ -86,7 +86,7 @@ namespace Geometry
 
             // The zoom is captured here before sizing, which is what Draw compares against to
             // decide whether a rebuild is needed.
-            zoom = manager.Context().View().Zoom();
+            zoom = manager.Context.View().Zoom();
 
             // Marker size is 10 divided by zoom, so at zoom 2 the radius is 5 and at zoom 0.5 it
             // is 20; a zoom of zero would divide by zero here.

@@ -121,9 +121,9 @@ namespace Geometry
         /// </summary>
         public static bool IntersectsTriangle(this Vector3D point, MeshFace face)
         {
-            Vector3D edgeC = face.VertexC() - face.VertexA();
-            Vector3D edgeB = face.VertexB() - face.VertexA();
-            Vector3D offset = point - (Vector3D)face.VertexA();
+            Vector3D edgeC = face.VertexC - face.VertexA;
+            Vector3D edgeB = face.VertexB - face.VertexA;
+            Vector3D offset = point - (Vector3D)face.VertexA;
 
             double dotCC = VectorGeometry.Dot(edgeC, edgeC), dotCB = VectorGeometry.Dot(edgeC, edgeB), dotCO = VectorGeometry.Dot(edgeC, offset);
             double dotBB = VectorGeometry.Dot(edgeB, edgeB), dotBO = VectorGeometry.Dot(edgeB, offset);

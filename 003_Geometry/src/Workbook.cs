@@ -976,7 +976,7 @@ namespace Geometry
 								while (enumerator3.MoveNext())
 								{
 									Layer2 current3 = enumerator3.Current;
-									bool flag = timestamps.Contains(current3.Timestamp());
+									bool flag = timestamps.Contains(current3.Timestamp);
 									if (flag)
 									{
 										list.Add(current3);

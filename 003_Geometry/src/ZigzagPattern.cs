@@ -36,8 +36,8 @@ namespace Geometry {
 		protected override void Invalidate() {
 			base.Invalidate();
 			owner.RemoveMesh(renderer);
-			Point3D a = owner.Context().View().GetFirstCorner();
-			Point3D b = owner.Context().View().GetSecondCorner();
+			Point3D a = owner.Context.View().GetFirstCorner();
+			Point3D b = owner.Context.View().GetSecondCorner();
 
 			// Anchor at the view's left X and second-corner Y; width and height below are measured
 			// from the same two corners.
@@ -47,10 +47,10 @@ namespace Geometry {
 			// A view with no usable extent falls back to the context's default size, so no mesh is
 			// sized from NaN.
 			if (double.IsNaN(width) || double.IsInfinity(width))
-				width = owner.Context().DefaultWidth();
+				width = owner.Context.DefaultWidth();
 
 			if (double.IsNaN(height) || double.IsInfinity(height))
-				height = owner.Context().DefaultHeight();
+				height = owner.Context.DefaultHeight();
 
 			if (!renderer.IsEmpty()) {
 				owner.RemoveMesh(renderer);
@@ -62,15 +62,15 @@ namespace Geometry {
 			if (renderer.IsEmpty() && width > 0 && height > 0 && scale > 0) {
 				double size = scale;
 				ColoredVertex[] vertices = BuildLines(size);
-				renderer = owner.CreatePointMesh(vertices.Length, owner.Context().VertexFormat(), true);
+				renderer = owner.CreatePointMesh(vertices.Length, owner.Context.VertexFormat(), true);
 				owner.SetVertexData<ColoredVertex>(renderer, vertices);
 			}
 
 			built = true;
 		}
 		ColoredVertex[] BuildLines(double step) {
-			Point3D a = owner.Context().View().GetFirstCorner();
-			Point3D b = owner.Context().View().GetSecondCorner();
+			Point3D a = owner.Context.View().GetFirstCorner();
+			Point3D b = owner.Context.View().GetSecondCorner();
 
 			List<ColoredVertex> vertices = new List<ColoredVertex>();
 
@@ -130,7 +130,7 @@ namespace Geometry {
 			if (scaleChanged)
 				Invalidate();
 
-			owner.SetIndexRange(renderer, owner.Context().LineListType());
+			owner.SetIndexRange(renderer, owner.Context.LineListType());
 		}
 	}
 }
