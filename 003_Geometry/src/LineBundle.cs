@@ -13,7 +13,7 @@ namespace Geometry
         public LineBundle(VertexBufferManager context) : 
                 base(context)
         {
-            this.Options = context.CreatePointMesh(2, context.Context.VertexFormat(), false);
+            this.Options = context.CreatePointMesh(2, context.Context.VertexFormat, false);
             this.Aborted = false;
             this.StepCounter = 1;
         }

@@ -21,7 +21,7 @@ namespace Geometry
         [System.Security.SecuritySafeCritical]
         static NavigationPanel()
         {
-            StringDecoder.ႥႭ();
+            StringDecoder.InstallResourceResolver();
         }
 
         public void AddNavigated(EventHandler handler)

@@ -15,7 +15,7 @@ namespace Geometry
 		[SecuritySafeCritical]
 		static ObjectEventArgs()
 		{
-			StringDecoder.ႥႭ();
+			StringDecoder.InstallResourceResolver();
 		}
 
 		internal static System.Reflection.Assembly GetAssemblyOf(System.Type type, int key, int check)

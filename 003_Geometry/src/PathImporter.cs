@@ -21,7 +21,7 @@ namespace Geometry
         [System.Security.SecuritySafeCritical]
         static PathImporter()
         {
-            StringDecoder.ႥႭ();
+            StringDecoder.InstallResourceResolver();
         }
 
         /// <summary>

@@ -132,5 +132,11 @@ namespace Geometry
       }
       return result;
     }
+
+    void ISpatialIndex<T>.Place(T item, Rect bounds) { this.Insert(item, bounds); }
+
+    List<T> ISpatialIndex<T>.FindByRect(Rect area) { return this.Query(area); }
+
+    List<T> ISpatialIndex<T>.FindByPoint(Point3D point) { return this.Query(point); }
   }
 }
