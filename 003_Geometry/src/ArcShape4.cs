@@ -95,7 +95,7 @@ namespace Geometry {
         /// empty until ComputeOutline runs.
         /// </summary>
         public ArcShape4(string name, VertexBufferManager context, bool attach = true) : base(name, context, attach) {
-            Index = context.Context().NextIndex();
+            Index = context.Context.NextIndex();
             Style = ElementKind.Ellipse;
             outline = new PointList();
             width = 10d;
@@ -338,7 +338,7 @@ namespace Geometry {
             Context.RemoveMesh(Layers);
             ColoredVertex[] vertices = this.BuildVertices();
             if (vertices.Length > 1) {
-                Layers = Context.CreatePointMesh(vertices.Length, Context.Context().GetVertexFormat(), true);
+                Layers = Context.CreatePointMesh(vertices.Length, Context.Context.GetVertexFormat(), true);
                 Context.SetVertexData<ColoredVertex>(Layers, vertices);
                 // Despite its name this accumulates the polyline length of the outline, e.g. a
                 // square of four unit edges sums to 4.
@@ -474,8 +474,8 @@ namespace Geometry {
                 }
                 return;
             }
-            if (Zoom != Context.Context().Camera().GetZoom() || IsDirty) {
-                Zoom = Context.Context().Camera().GetZoom();
+            if (Zoom != Context.Context.Camera().GetZoom() || IsDirty) {
+                Zoom = Context.Context.Camera().GetZoom();
                 foreach (RingMarker handle in Handles) {
                     handle.Update();
                 }

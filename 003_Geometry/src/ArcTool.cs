@@ -23,14 +23,14 @@ namespace Geometry
         public ArcTool(VertexBufferManager manager)
             : base(manager)
         {
-            this.Options = manager.CreatePointMesh(2, manager.Context().LineFormat(), false);
+            this.Options = manager.CreatePointMesh(2, manager.Context.LineFormat(), false);
             manager.SetVertexData(Options, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(763, 649)), new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(109, 31)) });
             // The tool begins in the aborted state with two steps per arc. ResetStepCounter
             // restores the aborted flag.
             Aborted = true;
             StepCounter = 2;
 
-            this.textLayer = manager.Context().CreateTextLayer(new System.Drawing.Font(SettingsStore2.FieldAccessor.GetString(StringDecoder.ResolveString(1017064724), StringDecoder.DecodeString(540081716)), SettingsStore2.FieldAccessor.GetFloat(StringDecoder.ResolveString(1017064727), 8f)));
+            this.textLayer = manager.Context.CreateTextLayer(new System.Drawing.Font(SettingsStore2.FieldAccessor.GetString(StringDecoder.ResolveString(1017064724), StringDecoder.DecodeString(540081716)), SettingsStore2.FieldAccessor.GetFloat(StringDecoder.ResolveString(1017064727), 8f)));
         }
 
         public override void Dispose()
@@ -138,7 +138,7 @@ namespace Geometry
                     Context.SetIndexData(Options, new ColoredVertex[] { new ColoredVertex(PointBuffer.FirstPoint(), color), new ColoredVertex(point, color) });
                     // The label is placed in screen space, 5 pixels right of and below the
                     // projected cursor.
-                    Vector2 screen = this.Context.Context().Camera().Project(CurvePath.ExtractX(ref point, 41, 76), ImageLibrary.GetY(ref point, 113, 38));
+                    Vector2 screen = this.Context.Context.Camera().Project(CurvePath.ExtractX(ref point, 41, 76), ImageLibrary.GetY(ref point, 113, 38));
 
                     Point3D labelPosition = new Point3D(screen.X + 5, screen.Y + 5, 0);
 
@@ -162,7 +162,7 @@ namespace Geometry
 
             // The index range is refreshed after either preview branch so that the drawn span
             // matches the data that was just set.
-            Context.SetIndexRange(Options, Context.Context().IndexCount());
+            Context.SetIndexRange(Options, Context.Context.IndexCount());
         }
 
         private void UpdateTangent(Point3D point, DrawingItem item)

@@ -270,7 +270,7 @@ namespace Geometry
                             foreach (PathNode node in chain)
                                 node.ApplyHostCanvas((Layer3)null);
                             CompositeShape composite = new CompositeShape(StringDecoder.DecryptString2(920046895), bufferManager, true);
-                            composite.IsInitialized().AddRange(chain);
+                            composite.IsInitialized.AddRange(chain);
                             composite.ApplyHostCanvas(layer);
                         }
                         else
@@ -290,7 +290,7 @@ namespace Geometry
                             continue;
 
                         CompositeShape composite = new CompositeShape(StringDecoder.DecryptString2(920046895), bufferManager, true);
-                        composite.IsInitialized().AddRange(layer);
+                        composite.IsInitialized.AddRange(layer);
                         foreach (PathNode shape in new List<PathNode>(layer))
                             shape.ApplyHostCanvas((Layer3)null);
                         composite.ApplyHostCanvas(layer);
@@ -1080,7 +1080,7 @@ namespace Geometry
                     layerGroups[layer] = group;
                     group.ApplyHostCanvas(layer);
                 }
-                group.IsInitialized().Add(shape);
+                group.IsInitialized.Add(shape);
                 return;
             }
 

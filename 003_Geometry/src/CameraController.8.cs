@@ -81,7 +81,7 @@ namespace Geometry
 
                         var copy = (PathNode)node.Clone();
                         copy.Rebuild(cameraPosition, true);
-                        composite.IsInitialized().Add(copy);
+                        composite.IsInitialized.Add(copy);
                     }
                 }
 

@@ -297,7 +297,7 @@ namespace Geometry
                         // resources are not left behind.
                         if (renderer != null)
                             renderer.Dispose();
-                        renderer = Context.Context().CreateTextRenderer(fontName, fontSize, italic, bold);
+                        renderer = Context.Context.CreateTextRenderer(fontName, fontSize, italic, bold);
                         lastFontName = fontName;
                         lastItalic = italic;
                         lastBold = bold;
@@ -406,7 +406,7 @@ namespace Geometry
                     // The rotation turns about the anchor point, not the glyph origin, so the
                     // whole line turns as one piece.
                     glyphTransforms[c].RotateAt(new Quaternion(new Vector3D(0d, 0d, 1d), Weight), Points.StartPoint());
-                    x += glyph.PositionX() * scale + extraAdvance;
+                    x += glyph.PositionX * scale + extraAdvance;
                 }
                 return;
             }
@@ -453,7 +453,7 @@ namespace Geometry
                     bool placed = false;
                     // Each glyph is placed by its centre. For example, a position of 10, a glyph
                     // width of 4 and a scale of 1 give a centre of 12.
-                    double center = position + glyph.PositionX() / 2d * renderer.GetScale();
+                    double center = position + glyph.PositionX / 2d * renderer.GetScale();
                     if (s > 0)
                         center += glyph.GetSourceValue(text[s - 1]) * renderer.GetScale();
                     Point3D location = default(Point3D);
@@ -479,13 +479,13 @@ namespace Geometry
                             // The glyph is moved left by half its width so it is centred on the
                             // path point. When textBelow is set, it also drops by one font size to
                             // the other side of the path.
-                            glyphTransforms[s].Translate(new Vector3D(-(glyph.PositionX() / 2d) * renderer.GetScale(), textBelow ? -fontSize : 0d, 0d));
+                            glyphTransforms[s].Translate(new Vector3D(-(glyph.PositionX / 2d) * renderer.GetScale(), textBelow ? -fontSize : 0d, 0d));
                             // The path angle is negated because it is applied to glyph space,
                             // which is mirrored against it.
                             glyphTransforms[s].Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), -angle));
                             glyphTransforms[s].Translate(new Vector3D(location.X, location.Y, location.Z));
                             placed = true;
-                            position = center + glyph.PositionX() / 2d * renderer.GetScale() + renderer.GetDescent() + spacing;
+                            position = center + glyph.PositionX / 2d * renderer.GetScale() + renderer.GetDescent() + spacing;
                             lastAngle = angle;
                             lastPoint = location;
                         }
@@ -526,7 +526,7 @@ namespace Geometry
                 }
                 PointList path = chainPaths[0];
                 bool placed = false;
-                double center = position + glyph.PositionX() / 2d * renderer.GetScale();
+                double center = position + glyph.PositionX / 2d * renderer.GetScale();
                 // The neighbour used for kerning is the next character, since the order is
                 // reversed.
                 if (s < glyphs.Count - 1)
@@ -549,11 +549,11 @@ namespace Geometry
                         location = VectorMath.Polar(path[segment], angle, center - travelled);
                         // The textBelow offset is swapped here compared with forward mode, because
                         // the 180 degree turn below flips the glyph across the path.
-                        glyphTransforms[s].Translate(new Vector3D(-(glyph.PositionX() / 2d) * renderer.GetScale(), textBelow ? 0d : -fontSize, 0d));
+                        glyphTransforms[s].Translate(new Vector3D(-(glyph.PositionX / 2d) * renderer.GetScale(), textBelow ? 0d : -fontSize, 0d));
                         glyphTransforms[s].Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), 180d - angle));
                         glyphTransforms[s].Translate(new Vector3D(location.X, location.Y, location.Z));
                         placed = true;
-                        position = center + glyph.PositionX() / 2d * renderer.GetScale() + renderer.GetDescent() + spacing;
+                        position = center + glyph.PositionX / 2d * renderer.GetScale() + renderer.GetDescent() + spacing;
                         lastAngle = angle;
                         lastPoint = location;
                     }
@@ -607,7 +607,7 @@ namespace Geometry
                     glyphTransforms[g].Scale(new Vector3D(scale, scale, 0d));
                     glyphTransforms[g].Translate(new Vector3D(x, y, 0d));
                     glyphTransforms[g].RotateAt(new Quaternion(new Vector3D(0d, 0d, 1d), Weight), Points.StartPoint());
-                    StringDecoder glyphSource = (StringDecoder)(object)glyphs[g].Source();
+                    StringDecoder glyphSource = (StringDecoder)(object)glyphs[g].Source;
                     // A glyph with row index 10 starts a new line: x goes back to the anchor while
                     // y still moves by the glyph's origin.
                     if (glyphSource.GetRowIndex() == 10)
@@ -654,7 +654,7 @@ namespace Geometry
                         }
                         PointList path = chainPaths[0];
                         bool placed = false;
-                        double center = position + glyph.PositionX() / 2d * scale;
+                        double center = position + glyph.PositionX / 2d * scale;
                         if (r > 0)
                             center += ((BezierPath)font.GetPage(text[r - 1])).GetRowIndex() / 2d * scale;
                         Point3D location = default(Point3D);
@@ -673,11 +673,11 @@ namespace Geometry
                             {
                                 angle = VectorMath.Angle(path[segment], path[next]);
                                 location = VectorMath.Polar(path[segment], angle, center - travelled);
-                                glyphTransforms[r].Translate(new Vector3D(-(glyph.PositionX() / 2d) * scale, textBelow ? -fontSize : 0d, 0d));
+                                glyphTransforms[r].Translate(new Vector3D(-(glyph.PositionX / 2d) * scale, textBelow ? -fontSize : 0d, 0d));
                                 glyphTransforms[r].Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), -angle));
                                 glyphTransforms[r].Translate(new Vector3D(location.X, location.Y, location.Z));
                                 placed = true;
-                                position = center + glyph.PositionX() / 2d * scale + spacing;
+                                position = center + glyph.PositionX / 2d * scale + spacing;
                                 lastAngle = angle;
                                 lastPoint = location;
                             }
@@ -712,7 +712,7 @@ namespace Geometry
                         }
                         PointList path = chainPaths[0];
                         bool placed = false;
-                        double center = position + glyph.PositionX() / 2d * scale;
+                        double center = position + glyph.PositionX / 2d * scale;
                         if (r < glyphs.Count - 1)
                             center += ((BezierPath)font.GetPage(text[r + 1])).GetRowIndex() / 2d * scale;
                         Point3D location = default(Point3D);
@@ -731,11 +731,11 @@ namespace Geometry
                             {
                                 angle = VectorMath.Angle(path[segment], path[next]);
                                 location = VectorMath.Polar(path[segment], angle, center - travelled);
-                                glyphTransforms[r].Translate(new Vector3D(-(glyph.PositionX() / 2d) * scale, textBelow ? 0d : -fontSize, 0d));
+                                glyphTransforms[r].Translate(new Vector3D(-(glyph.PositionX / 2d) * scale, textBelow ? 0d : -fontSize, 0d));
                                 glyphTransforms[r].Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), 180d - angle));
                                 glyphTransforms[r].Translate(new Vector3D(location.X, location.Y, location.Z));
                                 placed = true;
-                                position = center + glyph.PositionX() / 2d * scale + spacing;
+                                position = center + glyph.PositionX / 2d * scale + spacing;
                                 lastAngle = angle;
                                 lastPoint = location;
                             }
@@ -783,7 +783,7 @@ namespace Geometry
                 GeometryLayer glyph = glyphs[a];
                 if (glyph == null)
                     continue;
-                foreach (List<Point> polyline in glyph.Polylines())
+                foreach (List<Point> polyline in glyph.Polylines)
                 {
                     PointList outline = new PointList();
                     outlines.Add(outline);
@@ -822,9 +822,9 @@ namespace Geometry
             }
             // The handle is redrawn only when the viewport zoom has changed, since its size
             // depends on the zoom.
-            if (Zoom != Context.Context().Viewport().GetZoom())
+            if (Zoom != Context.Context.Viewport().GetZoom())
             {
-                Zoom = Context.Context().Viewport().GetZoom();
+                Zoom = Context.Context.Viewport().GetZoom();
                 Handles[0].Update();
             }
         }
@@ -895,17 +895,17 @@ namespace Geometry
             if (fontName.StartsWith(StringDecoder.DecodeString5(1434660780)))
             {
                 foreach (ResourceHandle mesh in meshes)
-                    Context.SetIndexRange(mesh, Context.Context().GetPrimitiveMode());
+                    Context.SetIndexRange(mesh, Context.Context.GetPrimitiveMode());
                 return;
             }
-            Context.Context().BeginText();
+            Context.Context.BeginText();
             for (int b = 0; b < glyphs.Count; b++)
             {
                 // The transform is reset before each glyph so it is not combined with the previous
                 // glyph's transform.
-                Context.Context().ResetTransform();
-                Context.Context().SetTransform(glyphTransforms[b]);
-                Context.Context().ApplyTransform();
+                Context.Context.ResetTransform();
+                Context.Context.SetTransform(glyphTransforms[b]);
+                Context.Context.ApplyTransform();
                 GeometryLayer glyph = glyphs[b];
                 if (glyph == null)
                     continue;
@@ -916,7 +916,7 @@ namespace Geometry
                 else
                     glyph.UpdateIndices();
             }
-            Context.Context().EndText();
+            Context.Context.EndText();
         }
 
         protected override void ResetState()

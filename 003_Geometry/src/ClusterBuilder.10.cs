@@ -152,7 +152,7 @@ namespace Geometry {
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660801), label.IsBold);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115411), label.Extent);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString(540081730), label.Name);
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053876), label.IsVisible());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053876), label.IsVisible);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString2(1906432793), ((DrawingItem)label).Width);
                 }
             }
@@ -178,13 +178,13 @@ namespace Geometry {
                     ClearSelection();
                     ResetTool();
                     AddItem(chain);
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString4(1467999107), chain.FontSize());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString3(1540053097), chain.Bold());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.ResolveString(1017064749), chain.Italic());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053875), chain.FontName());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString4(1467999107), chain.FontSize);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString3(1540053097), chain.Bold);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.ResolveString(1017064749), chain.Italic);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053875), chain.FontName);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.Decrypt(957506540), chain.Width);
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660802), chain.ItemSpacing());
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115410), chain.IsClosed3());
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString5(1434660802), chain.ItemSpacing);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115410), chain.IsClosed3);
                 }
             }
         }

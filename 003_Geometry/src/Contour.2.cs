@@ -7,16 +7,16 @@ namespace Geometry{
     public partial class Contour : List<ArcEdge>{
         public bool ContainsPoint(Point3D point){
             foreach(var edge in this){
-                if(point==edge.StartPoint||point==edge.EndPoint)return true;
+                if(point==edge.StartPoint()||point==edge.EndPoint())return true;
                 // For a large arc, any point within the radius counts as contained, without
                 // checking the angle.
-                if(edge.IsLargeArc&&VectorMath.Distance(edge.Center,point)<=edge.Radius)return true;
+                if(edge.IsLargeArc&&VectorMath.Distance(edge.Center(),point)<=edge.Radius)return true;
                 if(!edge.IsArc)continue;
-                if(!(VectorMath.Distance(edge.Center,point)<=edge.Radius))continue;
+                if(!(VectorMath.Distance(edge.Center(),point)<=edge.Radius))continue;
 
-                double angle = VectorMath.Angle(edge.Center,point);
-                double startAngle = VectorMath.Angle(edge.Center,edge.StartPoint);
-                double endAngle = VectorMath.Angle(edge.Center,edge.EndPoint);
+                double angle = VectorMath.Angle(edge.Center(),point);
+                double startAngle = VectorMath.Angle(edge.Center(),edge.StartPoint());
+                double endAngle = VectorMath.Angle(edge.Center(),edge.EndPoint());
                 if(edge.IsClockwise){
                     if(startAngle<endAngle&&angle>startAngle&&angle<endAngle)return true;
                     if(startAngle>endAngle&&(angle<endAngle||angle>startAngle))return true;
@@ -25,9 +25,9 @@ namespace Geometry{
                     if(startAngle<endAngle&&(angle<startAngle||angle>endAngle))return true;
                 }
 
-                Vector3D toStart = new Vector3D(edge.StartPoint.X-edge.Center.X,edge.StartPoint.Y-edge.Center.Y,0);
-                Vector3D toEnd = new Vector3D(edge.EndPoint.X-edge.Center.X,edge.EndPoint.Y-edge.Center.Y,0);
-                Vector3D toPoint = new Vector3D(point.X-edge.Center.X,point.Y-edge.Center.Y,0);
+                Vector3D toStart = new Vector3D(edge.StartPoint().X-edge.Center().X,edge.StartPoint().Y-edge.Center().Y,0);
+                Vector3D toEnd = new Vector3D(edge.EndPoint().X-edge.Center().X,edge.EndPoint().Y-edge.Center().Y,0);
+                Vector3D toPoint = new Vector3D(point.X-edge.Center().X,point.Y-edge.Center().Y,0);
 
                 double startStart = Vector3D.DotProduct(toStart,toStart);
                 double startEnd = Vector3D.DotProduct(toStart,toEnd);
@@ -51,10 +51,10 @@ namespace Geometry{
             // Temporarily close the chain so the ray cast below sees a polygon. The added edge
             // runs from the last end point back to the first start point, and it is removed again
             // before returning.
-            Add(new ArcEdge(GetLast().EndPoint,GetFirst().StartPoint,(object)null));
+            Add(new ArcEdge(GetLast().EndPoint(),GetFirst().StartPoint(),(object)null));
             for(int i=0,j=Count-1;i<Count;j=i++){
-                Point3D current = base[i].StartPoint;
-                Point3D previous = base[j].StartPoint;
+                Point3D current = base[i].StartPoint();
+                Point3D previous = base[j].StartPoint();
                 // Even-odd ray cast over the edge start points. The Y test guarantees that
                 // previous.Y and current.Y differ, so the division cannot be by zero.
                 if((current.Y>point.Y)!=(previous.Y>point.Y)&&
@@ -77,12 +77,12 @@ namespace Geometry{
             for(int i=0;i<Count;i++){
                 // Uses strict >, so a distance equal to the total length returns -1. A distance
                 // landing exactly on an edge boundary reports the following edge.
-                if(covered+base[i].Length>distance){
+                if(covered+base[i].Length()>distance){
                     Contour parts = base[i].DivideByLength(distance-covered);
-                    point=parts[0].EndPoint;
+                    point=parts[0].EndPoint();
                     return i;
                 }
-                covered+=base[i].Length;
+                covered+=base[i].Length();
             }
             return -1;
         }
@@ -119,12 +119,12 @@ namespace Geometry{
         {
             BoundsMerger merger = new BoundsMerger();
             merger.ProcessSegment(this, length);
-            return merger.Kept;
+            return merger.Kept();
         }
         public List<Contour> SplitBack(double length) {
             BoundsMerger merger = new BoundsMerger();
             merger.ProcessSegmentReverse(this, length);
-            return merger.Discarded;
+            return merger.Discarded();
         }
         public Outline ToChain(){
             Outline outline = new Outline();
@@ -150,7 +150,7 @@ namespace Geometry{
         public Rect GetBounds(){
             // Throws on an empty contour. The first edge uses Bounds() and the others use
             // ComputeBounds().
-            Rect result = this[0].Bounds;
+            Rect result = this[0].Bounds();
             bool first = false;
             foreach(ArcEdge edge in this){
                 if(!first){ first = true; continue;}
@@ -170,7 +170,7 @@ namespace Geometry{
                 double covered=0;
                 for(;index<Count&&covered<length;index++){
                     edge = this[index];
-                    if(edge.Length>length-covered){
+                    if(edge.Length()>length-covered){
                         Contour parts = edge.DivideByLength(length-covered);
                         // parts[1] is the piece after the cut. When the cut yields one piece,
                         // nothing of this edge is kept.
@@ -180,7 +180,7 @@ namespace Geometry{
                         index++;
                         break;
                     }
-                    covered+=edge.Length;
+                    covered+=edge.Length();
                 }
                 for(;index<Count;index++){
                     result.Add(this[index]);
@@ -198,15 +198,15 @@ namespace Geometry{
                 double covered=0;
                 for(;index>=0&&covered<length;index--){
                     edge=this[index];
-                    if(edge.Length>length-covered){
+                    if(edge.Length()>length-covered){
                         // The split is measured from the edge start, so parts[0] is the front
                         // piece that survives when the tail is cut off.
-                        Contour parts = edge.DivideByLength(edge.Length-(length-covered));
+                        Contour parts = edge.DivideByLength(edge.Length()-(length-covered));
                         if(parts.Count>0)result.AddFirst(parts[0]);
                         index--;
                         break;
                     }
-                    covered+=edge.Length;
+                    covered+=edge.Length();
                 }
                 for(;index>=0;index--){
                     result.AddFirst(this[index]);

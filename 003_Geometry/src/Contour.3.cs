@@ -18,7 +18,7 @@ namespace Geometry {
 
             // The start point is not emitted when the first segment is a large arc.
             if( Count > 0 && !base[0].IsLargeArc )
-                trc.Add(base[0].StartPoint);
+                trc.Add(base[0].StartPoint());
 
             // If step is not smaller than the total length, or the comparison fails as with NaN,
             // only the start point (if any) is returned.
@@ -33,19 +33,19 @@ namespace Geometry {
             while( i < Count ) {
                 // The current segment reaches past the next sample point, so it is split at the
                 // distance still missing (step - len). The first piece ends exactly on the sample.
-                if( len < step && currSegm.Length > step - len ) {
+                if( len < step && currSegm.Length() > step - len ) {
                     Contour foo = currSegm.DivideByLength(step - len);
 
                     if(foo.Count > 0 && !foo[0].IsLargeArc) {
-                        trc.Add(foo[0].EndPoint);
-                        len += foo[0].Length;
+                        trc.Add(foo[0].EndPoint());
+                        len += foo[0].Length();
                     }
 
                     if(foo.Count > 1) {
                         // The remainder is shorter than one step. Its length is carried into len
                         // and sampling goes on with the next contour segment.
-                        if(foo[1].Length < step) {
-                            len = foo[1].Length;
+                        if(foo[1].Length() < step) {
+                            len = foo[1].Length();
                             if(++i < Count)
                                 currSegm = base[i];
                         }
@@ -62,11 +62,11 @@ namespace Geometry {
                 }
 
                 was = false;
-                len += currSegm.Length;
+                len += currSegm.Length();
                 // This is an exact comparison only. A sum that lands within rounding of step is
                 // caught after the loop.
                 if( len == step ) {
-                    trc.Add(currSegm.EndPoint);
+                    trc.Add(currSegm.EndPoint());
                     was = true;
                 }
                 if( ++i < Count )
@@ -76,7 +76,7 @@ namespace Geometry {
             // If the last sample fell within Epsilon of the contour end without matching it
             // exactly, the end point is added so the final sample is not lost.
             if( !was && DrillToolpath2.Abs(len - step, 347, 326) < Tolerances.Epsilon )
-                trc.Add(this.GetLast().EndPoint);
+                trc.Add(this.GetLast().EndPoint());
 
             return trc;
         }
@@ -84,11 +84,11 @@ namespace Geometry {
         public List<Point3D> TransformPoints(Line2 line) {
             List<Point3D> trc = new List<Point3D>();
             foreach( ArcEdge s in this ) {
-                if(s.IsLine) {
-                    Point3D pt = line.IntersectWith(new Line2(s.StartPoint, s.EndPoint));
+                if(s.IsLine()) {
+                    Point3D pt = line.IntersectWith(new Line2(s.StartPoint(), s.EndPoint()));
 
                     if(line.IsDegenerate) {
-                        Point3D from = s.StartPoint;
+                        Point3D from = s.StartPoint();
                         GradientSeries.SetPointZ(ref pt, PrintSettings.GetPointZ(ref from, 858, 873), 235, 149);
                         if(s.ContainsPoint(pt))
                             trc.Add(pt);
@@ -97,7 +97,7 @@ namespace Geometry {
                 }
 
                 if(s.IsArc) {
-                    Point3D[] tes = line.IntersectCircle(s.Center, s.Radius);
+                    Point3D[] tes = line.IntersectCircle(s.Center(), s.Radius);
 
                     foreach(Point3D te in tes)
                         if(s.ContainsPoint(te)) 
@@ -108,7 +108,7 @@ namespace Geometry {
 
                 // Segments that are neither lines nor arcs add every circle intersection without a
                 // containment test.
-                trc.AddRange(line.IntersectCircle(s.Center, s.Radius));
+                trc.AddRange(line.IntersectCircle(s.Center(), s.Radius));
 
             }
 
@@ -123,10 +123,10 @@ namespace Geometry {
             List<Point3D> trc = new List<Point3D>();
             int i = 0;
             foreach( ArcEdge s in this ) {
-                if(s.IsLine) {
-                    Point3D pt = line.IntersectWith(new Line2(s.StartPoint, s.EndPoint));
+                if(s.IsLine()) {
+                    Point3D pt = line.IntersectWith(new Line2(s.StartPoint(), s.EndPoint()));
 
-                    Point3D from = s.StartPoint;
+                    Point3D from = s.StartPoint();
                     double x = PrintSettings.GetPointZ(ref from, 734, 749);
 
                     GradientSeries.SetPointZ(ref pt, x, 771, 893);
@@ -137,7 +137,7 @@ namespace Geometry {
                     }
                 }
                 else if(s.IsArc) {
-                    Point3D[] tes = line.IntersectCircle(s.Center, s.Radius);
+                    Point3D[] tes = line.IntersectCircle(s.Center(), s.Radius);
 
                     foreach(Point3D te in tes) {
                         if(s.ContainsPoint(te)) {
@@ -147,7 +147,7 @@ namespace Geometry {
                     }
                 }
                 else {
-                    trc.AddRange(line.IntersectCircle(s.Center, s.Radius));
+                    trc.AddRange(line.IntersectCircle(s.Center(), s.Radius));
                     indices.Add(i);
 
                     indices.Add(i);
@@ -168,17 +168,17 @@ namespace Geometry {
                 return;
             for(int i = 0; i < Count - 1; i++) {
                 ArcEdge first = base[i], second = base[i + 1];
-                if(!first.IsLine)
+                if(!first.IsLine())
                     continue;
-                if(!second.IsLine)
+                if(!second.IsLine())
                     continue;
-                Point3D fs = first.StartPoint, fe = first.EndPoint, se = second.EndPoint;
+                Point3D fs = first.StartPoint(), fe = first.EndPoint(), se = second.EndPoint();
                 double fx = PrintSettings.GetPointZ(ref fs, 26, 41),
                     sy = PrintSettings.GetPointZ(ref fe, 530, 545);
                 if(fx == sy && PrintSettings.GetPointZ(ref fe, 432, 387) == PrintSettings.GetPointZ(ref se, 779, 824)) {
                     if(CurvePath.ExtractX(ref fs, 671, 762) == CurvePath.ExtractX(ref fe, 202, 175)
                         && CurvePath.ExtractX(ref fe, 689, 724) == CurvePath.ExtractX(ref se, 790, 883)) {
-                        second.StartPoint = first.StartPoint;
+                        second.StartPoint(first.StartPoint());
                         // The second line has been stretched back to the first one's start, so the
                         // first is removed. i is stepped back so the merged line is compared with
                         // its new successor.
@@ -187,7 +187,7 @@ namespace Geometry {
                     }
                     if(ImageLibrary.GetY(ref fs, 697, 750) == ImageLibrary.GetY(ref fe, 699, 748)
                         && ImageLibrary.GetY(ref fe, 690, 741) == ImageLibrary.GetY(ref se, 249, 174)) {
-                        second.StartPoint = first.StartPoint;
+                        second.StartPoint(first.StartPoint());
                         RemoveAt(i--);
                     }
                     continue;
@@ -197,13 +197,13 @@ namespace Geometry {
                     && CurvePath.ExtractX(ref fe, 171, 206) == CurvePath.ExtractX(ref se, 803, 838)) {
                     if(PrintSettings.GetPointZ(ref fs, 981, 998) == PrintSettings.GetPointZ(ref fe, 902, 949)
                         && PrintSettings.GetPointZ(ref fe, 353, 338) == PrintSettings.GetPointZ(ref se, 472, 491)) {
-                        second.StartPoint = first.StartPoint;
+                        second.StartPoint(first.StartPoint());
                         RemoveAt(i--);
                         continue;
                     }
                     if(ImageLibrary.GetY(ref fs, 840, 799) == ImageLibrary.GetY(ref fe, 733, 650)
                         && ImageLibrary.GetY(ref fe, 598, 513) == ImageLibrary.GetY(ref se, 322, 277)) {
-                        second.StartPoint = first.StartPoint;
+                        second.StartPoint(first.StartPoint());
                         RemoveAt(i--);
                     }
                     continue;
@@ -212,12 +212,12 @@ namespace Geometry {
                 if(ImageLibrary.GetY(ref fs, 491, 444) == ImageLibrary.GetY(ref fe, 343, 256)
                     && ImageLibrary.GetY(ref fe, 508, 427) == se.Y) {
                     if(fs.Z == fe.Z && fe.Z == se.Z) {
-                        second.StartPoint = first.StartPoint;
+                        second.StartPoint(first.StartPoint());
                         RemoveAt(i--);
                         continue;
                     }
                     if(fs.X == fe.X && fe.X == se.X) {
-                        second.StartPoint = first.StartPoint;
+                        second.StartPoint(first.StartPoint());
                         RemoveAt(i--);
                     }
                 }
@@ -232,11 +232,11 @@ namespace Geometry {
             for(int i = 0; i < Count - 1; i++) {
 
                 ArcEdge first = base[i], second = base[i + 1];
-                if(!first.IsLine)
+                if(!first.IsLine())
                     continue;
-                if(!second.IsLine)
+                if(!second.IsLine())
                     continue;
-                Point3D fs = first.StartPoint, fe = first.EndPoint, se = second.EndPoint;
+                Point3D fs = first.StartPoint(), fe = first.EndPoint(), se = second.EndPoint();
                 if(PrintSettings.GetPointZ(ref fs, 22, 37) != PrintSettings.GetPointZ(ref fe, 724, 743))
                     continue;
                 if(PrintSettings.GetPointZ(ref fe, 373, 326) != PrintSettings.GetPointZ(ref se, 151, 164))
@@ -246,7 +246,7 @@ namespace Geometry {
                         && CurvePath.ExtractX(ref fe, 866, 775) == CurvePath.ExtractX(ref se, 426, 463))
                     || (ImageLibrary.GetY(ref fs, 226, 181) == ImageLibrary.GetY(ref fe, 970, 925)
                         && ImageLibrary.GetY(ref fe, 767, 680) == ImageLibrary.GetY(ref se, 111, 56))) {
-                    second.StartPoint = first.StartPoint;
+                    second.StartPoint(first.StartPoint());
                     RemoveAt(i--);
                 }
             }
@@ -256,8 +256,8 @@ namespace Geometry {
             for(int i = 0; i < Count - 1; i++) {
                 ArcEdge first = base[i], second = base[i + 1];
 
-                if(first.IsLine && first.Length < length) {
-                    second.StartPoint = first.StartPoint;
+                if(first.IsLine() && first.Length() < length) {
+                    second.StartPoint(first.StartPoint());
                     RemoveAt(i--);
                     continue;
                 }
@@ -269,7 +269,7 @@ namespace Geometry {
                 // by an edge from its start to its end point.
                 if(!(first.SweepAngle > 359))
                     continue;
-                base[i] = new ArcEdge(first.StartPoint, first.EndPoint, null);
+                base[i] = new ArcEdge(first.StartPoint(), first.EndPoint(), null);
                 // The replacement edge is examined again, so a short result is removed on the next
                 // iteration.
                 i--;
@@ -277,7 +277,7 @@ namespace Geometry {
 
             // The loops never drop the final segment, so a zero-length last segment is removed
             // here.
-            if(Count > 0 && base[Count - 1].Length == 0d)
+            if(Count > 0 && base[Count - 1].Length() == 0d)
                 RemoveAt(Count - 1);
         }
     }

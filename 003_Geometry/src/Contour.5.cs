@@ -18,9 +18,9 @@ namespace Geometry
             {
                 ArcEdge first = this[i];
                 ArcEdge second = this[i + 1];
-                Point3D startPoint = first.StartPoint;
-                Point3D middlePoint = first.EndPoint;
-                Point3D endPoint = second.EndPoint;
+                Point3D startPoint = first.StartPoint();
+                Point3D middlePoint = first.EndPoint();
+                Point3D endPoint = second.EndPoint();
 
                 bool sameX = startPoint.X == middlePoint.X && middlePoint.X == endPoint.X;
                 bool sameY = startPoint.Y == middlePoint.Y && middlePoint.Y == endPoint.Y;
@@ -30,7 +30,7 @@ namespace Geometry
 
                 if (hasRemove)
                 {
-                    first.EndPoint = second.EndPoint;
+                    first.EndPoint(second.EndPoint());
                     RemoveAt(i + 1);
                     // Step back so the lengthened edge is compared with its new successor; a run
                     // of several aligned edges collapses into one.
@@ -43,14 +43,14 @@ namespace Geometry
         {
             int startTime = Environment.TickCount;
 
-            Vector3D direction = VectorMath.ToVector(this[0].StartPoint) - VectorMath.ToVector(this[0].EndPoint);
+            Vector3D direction = VectorMath.ToVector(this[0].StartPoint()) - VectorMath.ToVector(this[0].EndPoint());
 
             // Drops leading zero-length edges, since they give no direction, but always keeps at
             // least one edge.
-            while (this.Count > 1 && this[0].Length == 0)
+            while (this.Count > 1 && this[0].Length() == 0)
             {
                 RemoveAt(0);
-                direction = VectorMath.ToVector(this[0].StartPoint) - VectorMath.ToVector(this[0].EndPoint);
+                direction = VectorMath.ToVector(this[0].StartPoint()) - VectorMath.ToVector(this[0].EndPoint());
             }
 
             direction.Normalize();
@@ -60,14 +60,14 @@ namespace Geometry
                 ArcEdge current = this[i];
                 ArcEdge next = this[i + 1];
 
-                if (next.Length == 0)
+                if (next.Length() == 0)
                 {
                     RemoveAt(i + 1);
                     i--;
                 }
-                else if (current.IsLine && next.IsLine)
+                else if (current.IsLine() && next.IsLine())
                 {
-                    Vector3D nextDirection = VectorMath.ToVector(next.StartPoint) - VectorMath.ToVector(next.EndPoint);
+                    Vector3D nextDirection = VectorMath.ToVector(next.StartPoint()) - VectorMath.ToVector(next.EndPoint());
                     nextDirection.Normalize();
 
                     // Rounding lets nearly parallel lines count as continuing in the same
@@ -76,7 +76,7 @@ namespace Geometry
                     double dot = DrillToolpath2.Round(direction.X * nextDirection.X + direction.Y * nextDirection.Y + direction.Z * nextDirection.Z);
                     if (dot == 1)
                     {
-                        next.StartPoint = current.StartPoint;
+                        next.StartPoint(current.StartPoint());
                         // Removes the current edge after stretching the next one back over it; i--
                         // makes the stretched edge be tested again against its own successor.
                         RemoveAt(i--);
@@ -90,17 +90,17 @@ namespace Geometry
                 {
                     // Arcs merge only when they touch, share a center and turn the same way, so
                     // the merged arc follows the same circle.
-                    if (current.EndPoint == next.StartPoint
-                        && current.Center == next.Center
+                    if (current.EndPoint() == next.StartPoint()
+                        && current.Center() == next.Center()
                         && current.IsClockwise == next.IsClockwise)
                     {
-                        next.StartPoint = current.StartPoint;
+                        next.StartPoint(current.StartPoint());
                         RemoveAt(i--);
                     }
                 }
-                else if (next.IsLine)
+                else if (next.IsLine())
                 {
-                    direction = VectorMath.ToVector(next.StartPoint) - VectorMath.ToVector(next.EndPoint);
+                    direction = VectorMath.ToVector(next.StartPoint()) - VectorMath.ToVector(next.EndPoint());
                     direction.Normalize();
                 }
 
@@ -140,7 +140,7 @@ namespace Geometry
                     {
                         var two = remaining[i];
 
-                        if (VectorMath.Distance(two.StartPoint, PEnd.EndPoint) < Tolerances.Epsilon) //decide to insert into the end
+                        if (VectorMath.Distance(two.StartPoint(), PEnd.EndPoint()) < Tolerances.Epsilon) //decide to insert into the end
                         {
                             result2.Add(two);
                             PEnd = two;
@@ -150,7 +150,7 @@ namespace Geometry
                             // already passed over.
                             i = -1;
                         }
-                        else if (VectorMath.Distance(two.EndPoint, PEnd.EndPoint) < Tolerances.Epsilon) // reverse then insert to end
+                        else if (VectorMath.Distance(two.EndPoint(), PEnd.EndPoint()) < Tolerances.Epsilon) // reverse then insert to end
                         {
                             // Turned around so its start meets the chain's end; the edge is
                             // reversed in place, not copied.
@@ -161,7 +161,7 @@ namespace Geometry
                             remaining.RemoveAt(i);
                             i = -1;
                         }
-                        else if (VectorMath.Distance(two.StartPoint, PStart.StartPoint) < Tolerances.Epsilon) //reverse then insert to head
+                        else if (VectorMath.Distance(two.StartPoint(), PStart.StartPoint()) < Tolerances.Epsilon) //reverse then insert to head
                         {
                             // Turned around so its end meets the chain's start before it goes to
                             // the head.
@@ -172,7 +172,7 @@ namespace Geometry
                             remaining.RemoveAt(i);
                             i = -1;
                         }
-                        else if (VectorMath.Distance(two.EndPoint, PStart.StartPoint) < Tolerances.Epsilon) //decide to insert into the head
+                        else if (VectorMath.Distance(two.EndPoint(), PStart.StartPoint()) < Tolerances.Epsilon) //decide to insert into the head
                         {
                             result2.Insert(0, two);
                             PStart = two;
@@ -231,10 +231,10 @@ namespace Geometry
                 return new List<Contour>();
 
             // Both outlines must be closed: first start and last end within Tolerances.Epsilon.
-            if (VectorMath.Distance(other[0].StartPoint, other[other.Count - 1].EndPoint) > Tolerances.Epsilon)
+            if (VectorMath.Distance(other[0].StartPoint(), other[other.Count - 1].EndPoint()) > Tolerances.Epsilon)
                 return new List<Contour>();
 
-            if (VectorMath.Distance(this[0].StartPoint, this[Count - 1].EndPoint) > Tolerances.Epsilon)
+            if (VectorMath.Distance(this[0].StartPoint(), this[Count - 1].EndPoint()) > Tolerances.Epsilon)
                 return new List<Contour>();
 
             // Outlines are combined only when one's bounding box encloses the other's; otherwise

@@ -42,15 +42,15 @@ namespace Geometry
                 for (int e = 0; e < first.Count; e++)
                 {
                     //длина кривой
-                    if (first[e].Length < Tolerances.Epsilon)
+                    if (first[e].Length() < Tolerances.Epsilon)
                     {
                         // A segment shorter than Epsilon is dropped after its predecessor is
                         // stretched to its end point, so the outline stays connected. At index 0
                         // the predecessor is the last segment, because the contour is closed.
                         if (e > 0)
-                            first[e - 1].AssignEnd(first[e].EndPoint);
+                            first[e - 1].AssignEnd(first[e].EndPoint());
                         else
-                            first[first.Count - 1].AssignEnd(first[e].EndPoint);
+                            first[first.Count - 1].AssignEnd(first[e].EndPoint());
                         // The index is stepped back so the segment that slides into this slot is
                         // checked as well.
                         first.RemoveAt(e--);
@@ -60,12 +60,12 @@ namespace Geometry
                 for (int g = 0; g < second.Count; g++)
                 {
                     //длина кривой
-                    if (second[g].Length < Tolerances.Epsilon)
+                    if (second[g].Length() < Tolerances.Epsilon)
                     {
                         if (g > 0)
-                            second[g - 1].AssignEnd(second[g].EndPoint);
+                            second[g - 1].AssignEnd(second[g].EndPoint());
                         else
-                            second[second.Count - 1].AssignEnd(second[g].EndPoint);
+                            second[second.Count - 1].AssignEnd(second[g].EndPoint());
                         second.RemoveAt(g--);
                     }
                 }
@@ -78,10 +78,10 @@ namespace Geometry
                     // length 8 the pieces have length 2 each.
                     if (first[h].IsLargeArc)
                     {
-                        Contour pieces = first[h].DivideByLength(first[h].Length / 2d);
-                        pieces.InsertRange(1, pieces[0].DivideByLength(pieces[0].Length / 2d));
+                        Contour pieces = first[h].DivideByLength(first[h].Length() / 2d);
+                        pieces.InsertRange(1, pieces[0].DivideByLength(pieces[0].Length() / 2d));
                         pieces.RemoveAt(0);
-                        pieces.InsertRange(3, pieces[2].DivideByLength(pieces[2].Length / 2d));
+                        pieces.InsertRange(3, pieces[2].DivideByLength(pieces[2].Length() / 2d));
                         pieces.RemoveAt(2);
                         // The four pieces go in after the arc, the arc is removed, and the index
                         // skips ahead so the new pieces are not cut again.
@@ -94,10 +94,10 @@ namespace Geometry
                 {
                     if (second[j].IsLargeArc)
                     {
-                        Contour pieces = second[j].DivideByLength(second[j].Length / 2d);
-                        pieces.InsertRange(1, pieces[0].DivideByLength(pieces[0].Length / 2d));
+                        Contour pieces = second[j].DivideByLength(second[j].Length() / 2d);
+                        pieces.InsertRange(1, pieces[0].DivideByLength(pieces[0].Length() / 2d));
                         pieces.RemoveAt(0);
-                        pieces.InsertRange(3, pieces[2].DivideByLength(pieces[2].Length / 2d));
+                        pieces.InsertRange(3, pieces[2].DivideByLength(pieces[2].Length() / 2d));
                         pieces.RemoveAt(2);
                         second.InsertRange(j + 1, pieces);
                         second.RemoveAt(j++);
@@ -122,37 +122,37 @@ namespace Geometry
                             // neighbouring segment, wrapping around the closed contour, is moved
                             // with it so the second contour stays connected. Points that already
                             // match exactly are left alone.
-                            if (p.StartPoint != r.StartPoint && VectorMath.Distance(p.StartPoint, r.StartPoint) < Tolerances.Epsilon)
+                            if (p.StartPoint() != r.StartPoint() && VectorMath.Distance(p.StartPoint(), r.StartPoint()) < Tolerances.Epsilon)
                             {
-                                r.AssignStart(p.StartPoint);
+                                r.AssignStart(p.StartPoint());
                                 if (m > 0)
-                                    second[m - 1].AssignEnd(r.StartPoint);
+                                    second[m - 1].AssignEnd(r.StartPoint());
                                 else
-                                    second[second.Count - 1].AssignEnd(r.StartPoint);
+                                    second[second.Count - 1].AssignEnd(r.StartPoint());
                             }
-                            if (p.StartPoint != r.EndPoint && VectorMath.Distance(p.StartPoint, r.EndPoint) < Tolerances.Epsilon)
+                            if (p.StartPoint() != r.EndPoint() && VectorMath.Distance(p.StartPoint(), r.EndPoint()) < Tolerances.Epsilon)
                             {
-                                r.AssignEnd(p.StartPoint);
+                                r.AssignEnd(p.StartPoint());
                                 if (m < second.Count - 1)
-                                    second[m + 1].AssignStart(r.EndPoint);
+                                    second[m + 1].AssignStart(r.EndPoint());
                                 else
-                                    second[0].AssignStart(r.EndPoint);
+                                    second[0].AssignStart(r.EndPoint());
                             }
-                            if (p.EndPoint != r.EndPoint && VectorMath.Distance(p.EndPoint, r.EndPoint) < Tolerances.Epsilon)
+                            if (p.EndPoint() != r.EndPoint() && VectorMath.Distance(p.EndPoint(), r.EndPoint()) < Tolerances.Epsilon)
                             {
-                                r.AssignEnd(p.EndPoint);
+                                r.AssignEnd(p.EndPoint());
                                 if (m < second.Count - 1)
-                                    second[m + 1].AssignStart(r.EndPoint);
+                                    second[m + 1].AssignStart(r.EndPoint());
                                 else
-                                    second[0].AssignStart(r.EndPoint);
+                                    second[0].AssignStart(r.EndPoint());
                             }
-                            if (p.EndPoint != r.StartPoint && VectorMath.Distance(p.EndPoint, r.StartPoint) < Tolerances.Epsilon)
+                            if (p.EndPoint() != r.StartPoint() && VectorMath.Distance(p.EndPoint(), r.StartPoint()) < Tolerances.Epsilon)
                             {
-                                r.AssignStart(p.EndPoint);
+                                r.AssignStart(p.EndPoint());
                                 if (m > 0)
-                                    second[m - 1].AssignEnd(r.StartPoint);
+                                    second[m - 1].AssignEnd(r.StartPoint());
                                 else
-                                    second[second.Count - 1].AssignEnd(r.StartPoint);
+                                    second[second.Count - 1].AssignEnd(r.StartPoint());
                             }
                         }
                         catch (Exception ex)
@@ -176,30 +176,30 @@ namespace Geometry
                             // back, so each piece is checked again against the other end point.
                             for (int v = 0; v < splitFirst.Count; v++)
                             {
-                                if (splitFirst[v].ContainsPoint(r.StartPoint) && splitFirst[v].StartPoint != r.StartPoint && splitFirst[v].EndPoint != r.StartPoint)
+                                if (splitFirst[v].ContainsPoint(r.StartPoint()) && splitFirst[v].StartPoint() != r.StartPoint() && splitFirst[v].EndPoint() != r.StartPoint())
                                 {
-                                    splitFirst.AddRange(splitFirst[v].SplitAtPoint(r.StartPoint));
+                                    splitFirst.AddRange(splitFirst[v].SplitAtPoint(r.StartPoint()));
                                     splitFirst.RemoveAt(v);
                                     v--;
                                 }
-                                else if (splitFirst[v].ContainsPoint(r.EndPoint) && splitFirst[v].StartPoint != r.EndPoint && splitFirst[v].EndPoint != r.EndPoint)
+                                else if (splitFirst[v].ContainsPoint(r.EndPoint()) && splitFirst[v].StartPoint() != r.EndPoint() && splitFirst[v].EndPoint() != r.EndPoint())
                                 {
-                                    splitFirst.AddRange(splitFirst[v].SplitAtPoint(r.EndPoint));
+                                    splitFirst.AddRange(splitFirst[v].SplitAtPoint(r.EndPoint()));
                                     splitFirst.RemoveAt(v);
                                     v--;
                                 }
                             }
                             for (int w = 0; w < splitSecond.Count; w++)
                             {
-                                if (splitSecond[w].ContainsPoint(p.StartPoint) && splitSecond[w].StartPoint != p.StartPoint && splitSecond[w].EndPoint != p.StartPoint)
+                                if (splitSecond[w].ContainsPoint(p.StartPoint()) && splitSecond[w].StartPoint() != p.StartPoint() && splitSecond[w].EndPoint() != p.StartPoint())
                                 {
-                                    splitSecond.AddRange(splitSecond[w].SplitAtPoint(p.StartPoint));
+                                    splitSecond.AddRange(splitSecond[w].SplitAtPoint(p.StartPoint()));
                                     splitSecond.RemoveAt(w);
                                     w--;
                                 }
-                                else if (splitSecond[w].ContainsPoint(p.EndPoint) && splitSecond[w].StartPoint != p.EndPoint && splitSecond[w].EndPoint != p.EndPoint)
+                                else if (splitSecond[w].ContainsPoint(p.EndPoint()) && splitSecond[w].StartPoint() != p.EndPoint() && splitSecond[w].EndPoint() != p.EndPoint())
                                 {
-                                    splitSecond.AddRange(splitSecond[w].SplitAtPoint(p.EndPoint));
+                                    splitSecond.AddRange(splitSecond[w].SplitAtPoint(p.EndPoint()));
                                     splitSecond.RemoveAt(w);
                                     w--;
                                 }
@@ -248,8 +248,8 @@ namespace Geometry
                     {
                         ArcEdge edgeA = first[i];
                         ArcEdge edgeB = second[j];
-                        Rect boundsA = edgeA.Bounds;
-                        Rect boundsB = edgeB.Bounds;
+                        Rect boundsA = edgeA.Bounds();
+                        Rect boundsB = edgeB.Bounds();
                         // The bounding boxes are checked both ways round before the exact tests
                         // run.
                         if (boundsA.IntersectsWith(boundsB) || boundsB.IntersectsWith(boundsA))
@@ -259,8 +259,8 @@ namespace Geometry
                                 // A non-equal pair with overlapping bounds is only marked Locked
                                 // at the start point. It does not set intersected, so Locked
                                 // entries alone never produce a result.
-                                ContourInfo infoA = new ContourInfo { Locked = true, Segment = edgeA, Position = edgeA.StartPoint, Index = i, Parent = new ContourInfo() };
-                                ContourInfo infoB = new ContourInfo { Locked = true, Segment = edgeB, Position = edgeB.StartPoint, Index = j, Parent = infoA.Parent };
+                                ContourInfo infoA = new ContourInfo { Locked = true, Segment = edgeA, Position = edgeA.StartPoint(), Index = i, Parent = new ContourInfo() };
+                                ContourInfo infoB = new ContourInfo { Locked = true, Segment = edgeB, Position = edgeB.StartPoint(), Index = j, Parent = infoA.Parent };
                                 firstInfos.Add(infoA);
                                 secondInfos.Add(infoB);
                             }
@@ -269,8 +269,8 @@ namespace Geometry
                                 // A segment shared by both contours with matching end points is
                                 // marked Dirty. The walk jumps across such entries instead of
                                 // starting a loop on them.
-                                ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = edgeA.StartPoint, Parent = new ContourInfo(), Index = i, Dirty = true };
-                                ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = edgeB.StartPoint, Parent = infoA.Parent, Index = j, Dirty = true };
+                                ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = edgeA.StartPoint(), Parent = new ContourInfo(), Index = i, Dirty = true };
+                                ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = edgeB.StartPoint(), Parent = infoA.Parent, Index = j, Dirty = true };
                                 firstInfos.Add(infoA);
                                 secondInfos.Add(infoB);
                                 intersected = true;
@@ -293,24 +293,24 @@ namespace Geometry
                                         if (onA && onB && !endA && !endB)
                                         {
                                             //касание дуги и отрезка
-                                            if (edgeA.IsArc && edgeB.IsLine)
+                                            if (edgeA.IsArc && edgeB.IsLine())
                                             {
-                                                Point3D center = edgeA.Center;
-                                                Point3D start = edgeB.StartPoint;
+                                                Point3D center = edgeA.Center();
+                                                Point3D start = edgeB.StartPoint();
                                                 double dot = (center.X - point.X) * (start.X - point.X) + (center.Y - point.Y) * (start.Y - point.Y);
                                                 if (Math.Abs(dot) < Tolerances.Epsilon
-                                                    && VectorMath.Distance(edgeA.Center, edgeB.StartPoint) > edgeA.Radius
-                                                    && VectorMath.Distance(edgeA.Center, edgeB.EndPoint) > edgeA.Radius)
+                                                    && VectorMath.Distance(edgeA.Center(), edgeB.StartPoint()) > edgeA.Radius
+                                                    && VectorMath.Distance(edgeA.Center(), edgeB.EndPoint()) > edgeA.Radius)
                                                     onA = false;
                                             }
-                                            else if (edgeA.IsLine && edgeB.IsArc)
+                                            else if (edgeA.IsLine() && edgeB.IsArc)
                                             {
-                                                Point3D center = edgeB.Center;
-                                                Point3D start = edgeA.StartPoint;
+                                                Point3D center = edgeB.Center();
+                                                Point3D start = edgeA.StartPoint();
                                                 double dot = (center.X - point.X) * (start.X - point.X) + (center.Y - point.Y) * (start.Y - point.Y);
                                                 if (Math.Abs(dot) < Tolerances.Epsilon
-                                                    && VectorMath.Distance(edgeB.Center, edgeA.StartPoint) > edgeB.Radius
-                                                    && VectorMath.Distance(edgeB.Center, edgeA.EndPoint) > edgeB.Radius)
+                                                    && VectorMath.Distance(edgeB.Center(), edgeA.StartPoint()) > edgeB.Radius
+                                                    && VectorMath.Distance(edgeB.Center(), edgeA.EndPoint()) > edgeB.Radius)
                                                     onA = false;
                                             }
                                         }
@@ -320,8 +320,8 @@ namespace Geometry
                                         // to the later cases, so a shared vertex is not recorded
                                         // twice.
                                         if (onA && onB && ((!endA && !endB)
-                                            || (!endA && endB && VectorMath.Distance(point, edgeB.EndPoint) < Tolerances.Epsilon)
-                                            || (endA && !endB && VectorMath.Distance(point, edgeA.EndPoint) < Tolerances.Epsilon)))
+                                            || (!endA && endB && VectorMath.Distance(point, edgeB.EndPoint()) < Tolerances.Epsilon)
+                                            || (endA && !endB && VectorMath.Distance(point, edgeA.EndPoint()) < Tolerances.Epsilon)))
                                         {
                                             ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = point, Parent = new ContourInfo(), Index = i };
                                             ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = point, Parent = infoA.Parent, Index = j };
@@ -329,18 +329,18 @@ namespace Geometry
                                             secondInfos.Add(infoB);
                                             intersected = true;
                                         }
-                                        else if (onA && onB && VectorMath.Distance(edgeA.StartPoint, edgeB.EndPoint) < Tolerances.Epsilon)
+                                        else if (onA && onB && VectorMath.Distance(edgeA.StartPoint(), edgeB.EndPoint()) < Tolerances.Epsilon)
                                         {
-                                            ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = edgeA.StartPoint, Parent = new ContourInfo(), Index = i };
-                                            ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = edgeA.StartPoint, Parent = infoA.Parent, Index = j };
+                                            ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = edgeA.StartPoint(), Parent = new ContourInfo(), Index = i };
+                                            ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = edgeA.StartPoint(), Parent = infoA.Parent, Index = j };
                                             firstInfos.Add(infoA);
                                             secondInfos.Add(infoB);
                                             intersected = true;
                                         }
-                                        else if (onA && onB && VectorMath.Distance(edgeB.StartPoint, edgeA.EndPoint) < Tolerances.Epsilon)
+                                        else if (onA && onB && VectorMath.Distance(edgeB.StartPoint(), edgeA.EndPoint()) < Tolerances.Epsilon)
                                         {
-                                            ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = edgeB.StartPoint, Parent = new ContourInfo(), Index = i };
-                                            ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = edgeB.StartPoint, Parent = infoA.Parent, Index = j };
+                                            ContourInfo infoA = new ContourInfo { Segment = edgeA, Position = edgeB.StartPoint(), Parent = new ContourInfo(), Index = i };
+                                            ContourInfo infoB = new ContourInfo { Segment = edgeB, Position = edgeB.StartPoint(), Parent = infoA.Parent, Index = j };
                                             firstInfos.Add(infoA);
                                             secondInfos.Add(infoB);
                                             intersected = true;
@@ -352,16 +352,16 @@ namespace Geometry
                                     // With no crossing point found, a contact is still recorded
                                     // where A's start meets B's end, or A's end meets B's start,
                                     // within Epsilon.
-                                    Point3D joint = edgeA.StartPoint;
+                                    Point3D joint = edgeA.StartPoint();
                                     bool touching = false;
-                                    if (VectorMath.Distance(edgeA.StartPoint, edgeB.EndPoint) < Tolerances.Epsilon)
+                                    if (VectorMath.Distance(edgeA.StartPoint(), edgeB.EndPoint()) < Tolerances.Epsilon)
                                     {
                                         touching = true;
                                     }
-                                    else if (VectorMath.Distance(edgeA.EndPoint, edgeB.StartPoint) < Tolerances.Epsilon)
+                                    else if (VectorMath.Distance(edgeA.EndPoint(), edgeB.StartPoint()) < Tolerances.Epsilon)
                                     {
                                         touching = true;
-                                        joint = edgeA.EndPoint;
+                                        joint = edgeA.EndPoint();
                                     }
                                     if (touching)
                                     {
@@ -496,7 +496,7 @@ namespace Geometry
                             int next = index + 1;
                             if (next == current.Count)
                                 next = 0;
-                            if (current[next].Enabled || second.ContainsPoint(current[next].Segment.EndPoint))
+                            if (current[next].Enabled || second.ContainsPoint(current[next].Segment.EndPoint()))
                             {
                                 // Each time the walk changes side, first and second are swapped
                                 // too, so "second" always means the contour that is not being
@@ -545,10 +545,10 @@ namespace Geometry
                                 // When the partner's successor is a zero-length segment that lies
                                 // in the other contour, both it and the entry after it are marked
                                 // used. The walk then returns to the contour it came from.
-                                if (current[index].Segment.Length < Tolerances.Epsilon)
+                                if (current[index].Segment.Length() < Tolerances.Epsilon)
                                 {
                                     Contour owner = current == firstInfos ? second : first;
-                                    if (owner.ContainsPoint(current[index].Segment.Bounds2))
+                                    if (owner.ContainsPoint(current[index].Segment.Bounds2()))
                                     {
                                         skipped = true;
                                         current[index].Selected = true;

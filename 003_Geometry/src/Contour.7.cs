@@ -23,8 +23,8 @@ namespace Geometry
 						{
 							if (!infos[j].Locked)
 							{
-								if (PathBuilder2.PointsEqual(infos[j].Position, infos[i].Segment.StartPoint, 839, 827)
-									|| PathBuilder2.PointsEqual(infos[j].Position, infos[i].Segment.EndPoint, 872, 788))
+								if (PathBuilder2.PointsEqual(infos[j].Position, infos[i].Segment.StartPoint(), 839, 827)
+									|| PathBuilder2.PointsEqual(infos[j].Position, infos[i].Segment.EndPoint(), 872, 788))
 								{
 									// Removing j shifts later items left, so j steps back; if j
 									// was before i, i also shifts to keep pointing at the same
@@ -60,11 +60,11 @@ namespace Geometry
 					// their end points.
 					if (parts[0].IsLargeArc)
 					{
-						parts[0] = new ArcEdge(parts[0].StartPoint, parts[0].EndPoint, null);
+						parts[0] = new ArcEdge(parts[0].StartPoint(), parts[0].EndPoint(), null);
 					}
 					if (parts[1].IsLargeArc)
 					{
-						parts[1] = new ArcEdge(parts[1].StartPoint, parts[1].EndPoint, null);
+						parts[1] = new ArcEdge(parts[1].StartPoint(), parts[1].EndPoint(), null);
 					}
 					// A previous split on this same edge left its tail piece last; that piece is
 					// shortened to end here instead of adding a new head.
@@ -80,8 +80,8 @@ namespace Geometry
 					{
 						info = new Contour.ContourInfo();
 						info.Segment = parts[0];
-						info.Segment.AssignStart(infos[l].Segment.StartPoint);
-						info.Position = info.Segment.StartPoint;
+						info.Segment.AssignStart(infos[l].Segment.StartPoint());
+						info.Position = info.Segment.StartPoint();
 						info.Parent = infos[l].Parent;
 						list.Add(info);
 					}
@@ -89,7 +89,7 @@ namespace Geometry
 					info.Segment = parts[1];
 					info.Enabled = false;
 					info.Frozen = true;
-					info.Position = info.Segment.StartPoint;
+					info.Position = info.Segment.StartPoint();
 					list.Add(info);
 					flag2 = true;
 					flag = true;
@@ -112,7 +112,7 @@ namespace Geometry
 						Contour.ContourInfo r = new Contour.ContourInfo();
 						r.Segment = contour[p];
 						r.Enabled = false;
-						r.Position = r.Segment.StartPoint;
+						r.Position = r.Segment.StartPoint();
 						list.Add(r);
 					}
 				}
@@ -125,7 +125,7 @@ namespace Geometry
 						Contour.ContourInfo r = new Contour.ContourInfo();
 						r.Segment = contour[p];
 						r.Enabled = false;
-						r.Position = r.Segment.StartPoint;
+						r.Position = r.Segment.StartPoint();
 						list.Add(r);
 					}
 					int s = 0;
@@ -134,7 +134,7 @@ namespace Geometry
 						Contour.ContourInfo t = new Contour.ContourInfo();
 						t.Segment = contour[s];
 						t.Enabled = false;
-						t.Position = t.Segment.StartPoint;
+						t.Position = t.Segment.StartPoint();
 						list.Add(t);
 						s++;
 					}
@@ -143,7 +143,7 @@ namespace Geometry
 			int u = 0;
 			while (u < list.Count)
 			{
-				if (list[u].Segment.Length < Tolerances.Epsilon)
+				if (list[u].Segment.Length() < Tolerances.Epsilon)
 				{
 					if (!list[u].Enabled && !list[u].Locked)
 					{
@@ -156,7 +156,7 @@ namespace Geometry
 						{
 							// A near-zero piece absorbs its successor by taking its end point;
 							// when u is the last piece, the successor is the first one.
-							list[u].Segment.AssignEnd(list[v].Segment.EndPoint);
+							list[u].Segment.AssignEnd(list[v].Segment.EndPoint());
 							list.RemoveAt(v);
 						}
 					}

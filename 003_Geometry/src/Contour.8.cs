@@ -35,7 +35,7 @@ namespace Geometry
 			// Drop edges without length.
 			for (int i = 0; i < this.Count; i++)
 			{
-				if (this[i].Length == 0.0)
+				if (this[i].Length() == 0.0)
 				{
 					// Decrementing the index keeps the loop from skipping the edge that moves into
 					// the removed slot.
@@ -54,62 +54,62 @@ namespace Geometry
 					ArcEdge next = this[e];
 					try
 					{
-						if (PathTrace.PointsDiffer(previous.StartPoint, next.StartPoint, 133, 225)
-							&& VectorMath.Distance(previous.StartPoint, next.StartPoint) < Tolerances.Epsilon)
+						if (PathTrace.PointsDiffer(previous.StartPoint(), next.StartPoint(), 133, 225)
+							&& VectorMath.Distance(previous.StartPoint(), next.StartPoint()) < Tolerances.Epsilon)
 						{
 							// Moving an end of the later edge also moves the matching end of its
 							// neighbour, so the chain stays joined. The neighbour wraps to the
 							// last edge before index 0 and to the first edge after the last index.
-							next.AssignStart(previous.StartPoint);
+							next.AssignStart(previous.StartPoint());
 							if (e > 0)
 							{
-								this[e - 1].AssignEnd(next.StartPoint);
+								this[e - 1].AssignEnd(next.StartPoint());
 							}
 							else
 							{
-								this[this.Count - 1].AssignEnd(next.StartPoint);
+								this[this.Count - 1].AssignEnd(next.StartPoint());
 							}
 						}
 
-						if (PathTrace.PointsDiffer(previous.StartPoint, next.EndPoint, 82, 54)
-							&& VectorMath.Distance(previous.StartPoint, next.EndPoint) < Tolerances.Epsilon)
+						if (PathTrace.PointsDiffer(previous.StartPoint(), next.EndPoint(), 82, 54)
+							&& VectorMath.Distance(previous.StartPoint(), next.EndPoint()) < Tolerances.Epsilon)
 						{
-							next.AssignEnd(previous.StartPoint);
+							next.AssignEnd(previous.StartPoint());
 							if (e < this.Count - 1)
 							{
-								this[e + 1].AssignStart(next.EndPoint);
+								this[e + 1].AssignStart(next.EndPoint());
 							}
 							else
 							{
-								this[0].AssignStart(next.EndPoint);
+								this[0].AssignStart(next.EndPoint());
 							}
 						}
 
-						if (PathTrace.PointsDiffer(previous.EndPoint, next.EndPoint, 970, 942)
-							&& VectorMath.Distance(previous.EndPoint, next.EndPoint) < Tolerances.Epsilon)
+						if (PathTrace.PointsDiffer(previous.EndPoint(), next.EndPoint(), 970, 942)
+							&& VectorMath.Distance(previous.EndPoint(), next.EndPoint()) < Tolerances.Epsilon)
 						{
-							next.AssignEnd(previous.EndPoint);
+							next.AssignEnd(previous.EndPoint());
 							if (e < this.Count - 1)
 							{
-								this[e + 1].AssignStart(next.EndPoint);
+								this[e + 1].AssignStart(next.EndPoint());
 							}
 							else
 							{
-								this[0].AssignStart(next.EndPoint);
+								this[0].AssignStart(next.EndPoint());
 							}
 						}
 
-						if (PathTrace.PointsDiffer(previous.EndPoint, next.StartPoint, 906, 1006)
-							&& VectorMath.Distance(previous.EndPoint, next.StartPoint) < Tolerances.Epsilon)
+						if (PathTrace.PointsDiffer(previous.EndPoint(), next.StartPoint(), 906, 1006)
+							&& VectorMath.Distance(previous.EndPoint(), next.StartPoint()) < Tolerances.Epsilon)
 						{
-							next.AssignStart(previous.EndPoint);
+							next.AssignStart(previous.EndPoint());
 							if (e > 0)
 							{
-								this[e - 1].AssignEnd(next.StartPoint);
+								this[e - 1].AssignEnd(next.StartPoint());
 							}
 							else
 							{
-								this[this.Count - 1].AssignEnd(next.StartPoint);
+								this[this.Count - 1].AssignEnd(next.StartPoint());
 							}
 						}
 					}
@@ -131,40 +131,40 @@ namespace Geometry
 						secondParts.Add(next);
 						for (int l = 0; l < firstParts.Count; l++)
 						{
-							if (firstParts[l].ContainsPoint(next.StartPoint)
-								&& PathTrace.PointsDiffer(firstParts[l].StartPoint, next.StartPoint, 371, 279)
-								&& PathTrace.PointsDiffer(firstParts[l].EndPoint, next.StartPoint, 760, 668))
+							if (firstParts[l].ContainsPoint(next.StartPoint())
+								&& PathTrace.PointsDiffer(firstParts[l].StartPoint(), next.StartPoint(), 371, 279)
+								&& PathTrace.PointsDiffer(firstParts[l].EndPoint(), next.StartPoint(), 760, 668))
 							{
-								firstParts.AddRange(firstParts[l].SplitAtPoint(next.StartPoint));
+								firstParts.AddRange(firstParts[l].SplitAtPoint(next.StartPoint()));
 								// The pieces are appended before the original is removed, and the
 								// index steps back so the new last slot is still examined.
 								firstParts.RemoveAt(l);
 								l--;
 							}
-							else if (firstParts[l].ContainsPoint(next.EndPoint)
-								&& PathTrace.PointsDiffer(firstParts[l].StartPoint, next.EndPoint, 538, 638)
-								&& PathTrace.PointsDiffer(firstParts[l].EndPoint, next.EndPoint, 287, 379))
+							else if (firstParts[l].ContainsPoint(next.EndPoint())
+								&& PathTrace.PointsDiffer(firstParts[l].StartPoint(), next.EndPoint(), 538, 638)
+								&& PathTrace.PointsDiffer(firstParts[l].EndPoint(), next.EndPoint(), 287, 379))
 							{
-								firstParts.AddRange(firstParts[l].SplitAtPoint(next.EndPoint));
+								firstParts.AddRange(firstParts[l].SplitAtPoint(next.EndPoint()));
 								firstParts.RemoveAt(l);
 								l--;
 							}
 						}
 						for (int m = 0; m < secondParts.Count; m++)
 						{
-							if (secondParts[m].ContainsPoint(previous.StartPoint)
-								&& PathTrace.PointsDiffer(secondParts[m].StartPoint, previous.StartPoint, 820, 848)
-								&& PathTrace.PointsDiffer(secondParts[m].EndPoint, previous.StartPoint, 266, 366))
+							if (secondParts[m].ContainsPoint(previous.StartPoint())
+								&& PathTrace.PointsDiffer(secondParts[m].StartPoint(), previous.StartPoint(), 820, 848)
+								&& PathTrace.PointsDiffer(secondParts[m].EndPoint(), previous.StartPoint(), 266, 366))
 							{
-								secondParts.AddRange(secondParts[m].SplitAtPoint(previous.StartPoint));
+								secondParts.AddRange(secondParts[m].SplitAtPoint(previous.StartPoint()));
 								secondParts.RemoveAt(m);
 								m--;
 							}
-							else if (secondParts[m].ContainsPoint(previous.EndPoint)
-								&& PathTrace.PointsDiffer(secondParts[m].StartPoint, previous.EndPoint, 245, 145)
-								&& PathTrace.PointsDiffer(secondParts[m].EndPoint, previous.EndPoint, 190, 218))
+							else if (secondParts[m].ContainsPoint(previous.EndPoint())
+								&& PathTrace.PointsDiffer(secondParts[m].StartPoint(), previous.EndPoint(), 245, 145)
+								&& PathTrace.PointsDiffer(secondParts[m].EndPoint(), previous.EndPoint(), 190, 218))
 							{
-								secondParts.AddRange(secondParts[m].SplitAtPoint(previous.EndPoint));
+								secondParts.AddRange(secondParts[m].SplitAtPoint(previous.EndPoint()));
 								secondParts.RemoveAt(m);
 								m--;
 							}
@@ -212,20 +212,20 @@ namespace Geometry
 				{
 					ArcEdge first = this[s];
 					ArcEdge second = this[t];
-					Rect bounds = first.Bounds;
+					Rect bounds = first.Bounds();
 					// The overlap test is tried three times, the last with the boxes swapped. The
 					// rect is passed by reference and may be changed, so it is rebuilt from Bounds
 					// before each try.
-					bool overlap = XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectsIntersect(ref bounds, second.Bounds, 156, 182);
+					bool overlap = XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectsIntersect(ref bounds, second.Bounds(), 156, 182);
 					if (!overlap)
 					{
-						bounds = first.Bounds;
-						overlap = XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectsIntersect(ref bounds, second.Bounds, 511, 470);
+						bounds = first.Bounds();
+						overlap = XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectsIntersect(ref bounds, second.Bounds(), 511, 470);
 					}
 					if (!overlap)
 					{
-						bounds = second.Bounds;
-						overlap = XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectsIntersect(ref bounds, first.Bounds, 344, 369);
+						bounds = second.Bounds();
+						overlap = XamlGeneratedNamespace.GeneratedInternalTypeHelper.RectsIntersect(ref bounds, first.Bounds(), 344, 369);
 					}
 
 					if (overlap)
@@ -237,12 +237,12 @@ namespace Geometry
 							var firstInfo = new ContourInfo();
 							firstInfo.Locked = true;
 							firstInfo.Segment = first;
-							firstInfo.Position = first.StartPoint;
+							firstInfo.Position = first.StartPoint();
 							firstInfo.Index = s;
 							var secondInfo = new ContourInfo();
 							secondInfo.Locked = true;
 							secondInfo.Segment = second;
-							secondInfo.Position = second.StartPoint;
+							secondInfo.Position = second.StartPoint();
 							secondInfo.Index = t;
 							firstInfo.Parent = new ContourInfo();
 							secondInfo.Parent = firstInfo.Parent;
@@ -254,12 +254,12 @@ namespace Geometry
 							var firstInfo = new ContourInfo();
 							var secondInfo = new ContourInfo();
 							firstInfo.Segment = first;
-							firstInfo.Position = first.StartPoint;
+							firstInfo.Position = first.StartPoint();
 							firstInfo.Parent = new ContourInfo();
 							firstInfo.Index = s;
 							firstInfo.Dirty = true;
 							secondInfo.Segment = second;
-							secondInfo.Position = second.StartPoint;
+							secondInfo.Position = second.StartPoint();
 							secondInfo.Parent = firstInfo.Parent;
 							secondInfo.Index = t;
 							secondInfo.Dirty = true;
@@ -281,30 +281,30 @@ namespace Geometry
 								// A point where an arc only touches a line is no crossing.
 								if (onFirst && onSecond && !endOfFirst && !endOfSecond)
 								{
-									if (first.IsArc && second.IsLine)
+									if (first.IsArc && second.IsLine())
 									{
-										Point3D anchor = first.Center;
+										Point3D anchor = first.Center();
 										double centerX = CurvePath.ExtractX(ref anchor, 79, 42) - CurvePath.ExtractX(ref point, 12, 105);
-										anchor = first.Center;
+										anchor = first.Center();
 										double centerY = ImageLibrary.GetY(ref anchor, 17, 70) - ImageLibrary.GetY(ref point, 435, 484);
-										anchor = second.StartPoint;
+										anchor = second.StartPoint();
 										double startX = CurvePath.ExtractX(ref anchor, 77, 40) - CurvePath.ExtractX(ref point, 781, 872);
-										anchor = second.StartPoint;
+										anchor = second.StartPoint();
 										double startY = ImageLibrary.GetY(ref anchor, 285, 330) - ImageLibrary.GetY(ref point, 907, 988);
 										if (DrillToolpath2.Absolute(centerX * centerY + startX * startY, 143, 146) < Tolerances.Epsilon)
 										{
 											onFirst = false;
 										}
 									}
-									else if (first.IsLine && second.IsArc)
+									else if (first.IsLine() && second.IsArc)
 									{
-										Point3D anchor = second.Center;
+										Point3D anchor = second.Center();
 										double centerX = CurvePath.ExtractX(ref anchor, 549, 576) - CurvePath.ExtractX(ref point, 27, 126);
-										anchor = second.Center;
+										anchor = second.Center();
 										double centerY = ImageLibrary.GetY(ref anchor, 222, 137) - ImageLibrary.GetY(ref point, 932, 1011);
-										anchor = first.StartPoint;
+										anchor = first.StartPoint();
 										double startX = CurvePath.ExtractX(ref anchor, 463, 426) - CurvePath.ExtractX(ref point, 854, 819);
-										anchor = first.StartPoint;
+										anchor = first.StartPoint();
 										double startY = ImageLibrary.GetY(ref anchor, 540, 587) - ImageLibrary.GetY(ref point, 706, 661);
 										if (DrillToolpath2.Absolute(centerX * centerY + startX * startY, 866, 895) < Tolerances.Epsilon)
 										{
@@ -481,7 +481,7 @@ namespace Geometry
 					}
 					// The loop ends when it returns to its start record, meets a taken record, or
 					// its last end meets its first start.
-					if (VectorMath.Distance(loop[0].StartPoint, loop[loop.Count - 1].EndPoint) < Tolerances.Epsilon)
+					if (VectorMath.Distance(loop[0].StartPoint(), loop[loop.Count - 1].EndPoint()) < Tolerances.Epsilon)
 					{
 						break;
 					}

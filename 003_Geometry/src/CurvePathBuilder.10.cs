@@ -345,7 +345,7 @@ namespace Geometry
 
                 // Segments that are neither lines nor arcs are skipped and keep the current shape
                 // open.
-                if (!segment.IsArc())
+                if (!segment.IsArc)
                 {
                     continue;
                 }

@@ -167,7 +167,7 @@ namespace Geometry
                 {
                     var group = (ShapeGroup2)activeElement;
                     group.SetEnabled3(false);
-                    incomplete = !group.IsInitialized();
+                    incomplete = !group.IsInitialized;
                     points = ExtractEndpoints(group.GetParent());
                 }
                 if (activeElement.GetAnchor() == ShapeKind.Sketch)
@@ -216,7 +216,7 @@ namespace Geometry
                 {
                     var group = (ShapeGroup2)activeElement;
                     group.SetEnabled3(true);
-                    incomplete = !group.IsInitialized();
+                    incomplete = !group.IsInitialized;
                     points = ExtractEndpoints(group.GetParent());
                 }
                 if (activeElement.GetAnchor() == ShapeKind.Sketch)
@@ -311,7 +311,7 @@ namespace Geometry
             var group = new CompositeShape(StringDecoder.ResolveCachedString(1265196957), Style, true);
             // The children are added before they are removed from the drawing, so the composite
             // always holds every item that was taken out.
-            group.IsInitialized().AddRange(composition);
+            group.IsInitialized.AddRange(composition);
             RemoveItemsFrom(composition);
             group.ApplyHostCanvas(ActiveChild);
             group.Finish();
@@ -348,7 +348,7 @@ namespace Geometry
                     composites.Add(i);
 
             foreach (CompositeShape composite in composites)
-                foreach (var child in composite.IsInitialized())
+                foreach (var child in composite.IsInitialized)
                 {
                     // Each child gets its composite's canvas before the composite is removed, so
                     // it stays in place once it is on its own.

@@ -208,7 +208,7 @@ namespace Geometry
             foreach (Polygon2 outline in outlines)
             {
                 CompositeShape shape = new CompositeShape(StringDecoder.DecryptString3(871140242), Style, true);
-                shape.IsInitialized().AddRange((System.Collections.Generic.IEnumerable<PathNode>)this.BuildElements(outline));
+                shape.IsInitialized.AddRange((System.Collections.Generic.IEnumerable<PathNode>)this.BuildElements(outline));
                 result.Add((PathNode)shape);
             }
             // The new shapes are built before the source groups are removed, because the outlines

@@ -326,7 +326,7 @@ namespace Geometry
             {
                 // Matches are collected first and removed afterwards, so the group's list is never
                 // changed while it is being searched.
-                List<PathNode> lProfile = ExtractMatchingFigures(iStyle.IsInitialized());
+                List<PathNode> lProfile = ExtractMatchingFigures(iStyle.IsInitialized);
                 // num counts matches from groups and from loose items together, and is the number
                 // that gets logged.
                 num += lProfile.Count;
@@ -335,7 +335,7 @@ namespace Geometry
 
                 foreach (PathNode iTool in lProfile)
                 {
-                    iStyle.IsInitialized().Remove(iTool);
+                    iStyle.IsInitialized.Remove(iTool);
                 }
                 #endregion
             }

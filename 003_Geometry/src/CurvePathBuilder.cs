@@ -413,7 +413,7 @@ namespace Geometry
             foreach (Polygon2 polygon in parser.BuildSummaries())
             {
                 CompositeShape composite = new CompositeShape(StringDecoder.DecryptString(428062858), Style, true);
-                composite.IsInitialized().AddRange(BuildElements(polygon));
+                composite.IsInitialized.AddRange(BuildElements(polygon));
                 figures.Add(composite);
 
                 // Progress is reported at most about every 250 ms of tick count, so a long list of

@@ -85,7 +85,7 @@ namespace Geometry
         public DrawingGroup(string name, VertexBufferManager context, bool register = true)
             : base(name, context, register)
         {
-            Index = context.Context().NextIndex();
+            Index = context.Context.NextIndex();
             Style = ElementKind.TextureFill;
             IsClosed = false;
             if (Label == StringDecoder.DecodeString3(1540053451))
@@ -101,7 +101,7 @@ namespace Geometry
             indexBuffers = new List<BufferBase>();
             indexLists = new List<int[]>();
             primitiveLists = new List<int[]>();
-            bufferManager = context.Context().GetBufferManager();
+            bufferManager = context.Context.GetBufferManager();
             imagePath = StringDecoder.DecodeString5(1434660460);
             image = null;
             this.dirty = true;
@@ -469,7 +469,7 @@ namespace Geometry
             }
             if (Context != null && HasMatrix)
             {
-                Context.Context().Invalidate();
+                Context.Context.Invalidate();
             }
             return true;
         }
@@ -608,7 +608,7 @@ namespace Geometry
             if (image == null || image.GetPath() != imagePath)
             {
                 image = null;
-                foreach (ImageAsset asset in Context.Context().Images())
+                foreach (ImageAsset asset in Context.Context.Images())
                 {
                     if (asset.GetPath() == imagePath)
                     {
@@ -618,9 +618,9 @@ namespace Geometry
                 }
                 if (image == null)
                 {
-                    image = Context.Context().LoadImage(imagePath);
+                    image = Context.Context.LoadImage(imagePath);
                     image.Initialize();
-                    Context.Context().Images().Add(image);
+                    Context.Context.Images().Add(image);
                 }
             }
             this.RebuildOutlines();
@@ -775,15 +775,15 @@ namespace Geometry
                     int type = 0;
                     if (primitives[e + 1] == 0)
                     {
-                        type = Context.Context().TriangleListType();
+                        type = Context.Context.TriangleListType();
                     }
                     if (primitives[e + 1] == 1)
                     {
-                        type = Context.Context().TriangleStripType();
+                        type = Context.Context.TriangleStripType();
                     }
                     if (primitives[e + 1] == 2)
                     {
-                        type = Context.Context().TriangleFanType();
+                        type = Context.Context.TriangleFanType();
                     }
                     // The start is the sum of the counts of the earlier pairs in the same group.
                     // For example, pairs (3,0),(6,1) give the second pair a start of 3.
@@ -840,7 +840,7 @@ namespace Geometry
             {
                 return;
             }
-            Layers = Context.CreateLineMesh(num, Context.Context().TexturedVertexFormat(), true);
+            Layers = Context.CreateLineMesh(num, Context.Context.TexturedVertexFormat(), true);
             foreach (PointList outline in outlines)
             {
                 Context.SetVertexData<PositionTextureLayout>(Layers, this.BuildVertices(outline));
@@ -940,7 +940,7 @@ namespace Geometry
             {
                 foreach (ResourceHandle mesh in outlineMeshes)
                 {
-                    Context.SetIndexRange(mesh, Context.Context().OutlineStyle());
+                    Context.SetIndexRange(mesh, Context.Context.OutlineStyle());
                 }
             }
         }
@@ -1207,7 +1207,7 @@ namespace Geometry
                 string[] array = imagePath.Split('|');
                 if (array.Length == 2)
                 {
-                    foreach (ImageAsset current in Context.Context().Images())
+                    foreach (ImageAsset current in Context.Context.Images())
                     {
                         if (current.GetPath() == array[1]
                             || current.GetPath() == SplineShape.SelectString(AppInfo.ImageFolder(), StringDecoder.DecodeString4(1467998783), array[1], 911, 1012))
@@ -1227,9 +1227,9 @@ namespace Geometry
                             throw new InvalidDataException();
                         }
                         FileHelper.WriteAllBytes(text, imageData);
-                        image = Context.Context().LoadImage(text);
+                        image = Context.Context.LoadImage(text);
                         image.Initialize();
-                        Context.Context().Images().Add(image);
+                        Context.Context.Images().Add(image);
                         imagePath = text;
                     }
                 }

@@ -246,7 +246,7 @@ namespace Geometry
                 // 2 turns a 10×0 box into 14×4.
                 if (!Bounds.IsEmpty && (Bounds.Width == 0 || Bounds.Height == 0))
                 {
-                    Bounds.Inflate(Context.Context().Display().PickTolerance(), Context.Context().Display().PickTolerance());
+                    Bounds.Inflate(Context.Context.Display().PickTolerance(), Context.Context.Display().PickTolerance());
                 }
             }
             catch
@@ -288,7 +288,7 @@ namespace Geometry
                 Math.Abs(maxY - minY));
             if (Bounds.Width == 0 || Bounds.Height == 0)
             {
-                Bounds.Inflate(Context.Context().Display().PickTolerance(), Context.Context().Display().PickTolerance());
+                Bounds.Inflate(Context.Context.Display().PickTolerance(), Context.Context.Display().PickTolerance());
             }
             this.ComputeBounds3();
         }
@@ -342,7 +342,7 @@ namespace Geometry
             foreach (PointList stroke in this.GetStrokes())
             {
                 OffsetPathBuilder builder = new OffsetPathBuilder();
-                builder.SetOffset(Context.Context().Display().PickTolerance());
+                builder.SetOffset(Context.Context.Display().PickTolerance());
                 builder.SetClosed(true);
                 // With no hatch the stroke is drawn solid, because the dash pattern passed in is
                 // empty.
@@ -364,7 +364,7 @@ namespace Geometry
                     // paired by index.
                     if (vertices.Length > 1)
                     {
-                        ResourceHandle mesh = Context.CreatePointMesh(vertices.Length, Context.Context().LineFormat(), false);
+                        ResourceHandle mesh = Context.CreatePointMesh(vertices.Length, Context.Context.LineFormat(), false);
                         Context.SetVertexData<ColoredVertex>(mesh, vertices);
                         Annotations.Add(mesh);
                         Polylines.Add(outline);

@@ -188,7 +188,7 @@ namespace Geometry
             // A redraw is requested only once the item has been finished and has a context.
             if (this.Context != null && this.HasMatrix)
             {
-                this.Context.Context().RequestRedraw();
+                this.Context.Context.RequestRedraw();
             }
             return true;
         }
@@ -238,15 +238,15 @@ namespace Geometry
             }
             // A new zoom rebuilds the layout only when Scale is above 1; otherwise the stored zoom
             // is left as it is.
-            if (this.Zoom != this.Context.Context().GetCamera().GetZoom() && this.Scale > 1.0)
+            if (this.Zoom != this.Context.Context.GetCamera().GetZoom() && this.Scale > 1.0)
             {
-                this.Zoom = this.Context.Context().GetCamera().GetZoom();
+                this.Zoom = this.Context.Context.GetCamera().GetZoom();
                 this.UpdateLayout();
             }
-            int pass = this.Context.Context().GetNormalPass();
+            int pass = this.Context.Context.GetNormalPass();
             if (this.Scale > 1.0)
             {
-                pass = this.Context.Context().GetHighlightPass();
+                pass = this.Context.Context.GetHighlightPass();
             }
             foreach (ResourceHandle item in this.Annotations)
             {
@@ -304,7 +304,7 @@ namespace Geometry
         {
             // The cache is reused only while the zoom is unchanged and the cached rectangle is not
             // empty.
-            if (this.Zoom == this.Context.Context().GetCamera().GetZoom() && !ConfigSyncClient.IsRectEmpty(ref this.CachedBounds, 104, 83))
+            if (this.Zoom == this.Context.Context.GetCamera().GetZoom() && !ConfigSyncClient.IsRectEmpty(ref this.CachedBounds, 104, 83))
             {
                 return;
             }
@@ -338,7 +338,7 @@ namespace Geometry
             double size = SettingsStore2.FieldAccessor.GetDouble(StringDecoder.Decrypt(957506054), 2.5);
             bool bold = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString2(1906432696), false);
             bool italic = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecryptString2(687115627), false);
-            return this.Context.Context().CreateText(fontName, size * scale, italic, bold);
+            return this.Context.Context.CreateText(fontName, size * scale, italic, bold);
         }
 
         /// <summary>

@@ -299,7 +299,7 @@ namespace Geometry
             else
             {
                 foreach (ResourceHandle mesh in meshes)
-                    scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
+                    scene.SetIndexRange(mesh, scene.Context.GetIndexCount());
             }
             isBusy = false;
             foreach (ArcShape shape in arcShapes)
@@ -1350,7 +1350,7 @@ namespace Geometry
                                 shape.SetContour(contours[i]);
                                 shape.Load(reader);
                                 arcShapes.Add(shape);
-                                shape.Tag(this);
+                                shape.Tag = this;
                                 canvas.GetOverlays().Add(shape);
                             }
                         }

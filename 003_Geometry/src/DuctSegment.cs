@@ -219,7 +219,7 @@ namespace Geometry
             vertices.AddRange(this.CreateArrowhead(startTip, startTail));
             vertices.AddRange(this.CreateArrowhead(endTip, endTail));
             ColoredVertex[] data = vertices.ToArray();
-            if (markerBuffer.IsEmpty())
+            if (markerBuffer.IsEmpty)
             {
                 markerBuffer = Style.AllocateMesh(data.Length, Style.Device2().ႳႥႷ(), false);
                 Style.UploadData<ColoredVertex>(markerBuffer, data);

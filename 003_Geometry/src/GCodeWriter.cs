@@ -1525,7 +1525,7 @@ namespace Geometry
             // segment.
             WaitWhilePaused();
             Point3D end = segment.GetEndPoint();
-            if (segment.IsArc())
+            if (segment.IsArc)
             {
                 Point3D center = segment.GetCenterPoint();
                 if (segment.Clockwise)
@@ -1558,8 +1558,8 @@ namespace Geometry
                 return name;
             }
 
-            session.Engine(Script);
-            session.Values(arguments);
+            session.Engine = Script;
+            session.Values = arguments;
             // The script receives the current position. The tool values are substituted into its
             // output afterwards as plain text, so placeholders must appear literally in the script
             // result.
