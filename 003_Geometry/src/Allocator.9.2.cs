@@ -412,9 +412,9 @@ namespace Geometry
                 {
                     targets[axis] = delta[index] * state.Steps[axis];
                 }
-                // Load sums the squared step of every moving axis divided by its entry weight;
+                // Load sums the squared step of every moving axis divided by its entry's squared scale;
                 // UpdateEnergy reduces it before dividing by peak.
-                load += delta[index] * delta[index] / Entries[axis].Weight;
+                load += delta[index] * delta[index] / Entries[axis].ScaleSquared;
                 peak = ElementEventArgs.Maximum(peak, delta[index], 751, 721);
             }
             return targets;

@@ -127,7 +127,7 @@ namespace Geometry
         public static bool Merge(Outline first, Outline second)
         {
             BoundsMerger merger = new BoundsMerger();
-            return merger.IsOrderedBefore(first, second);
+            return merger.CanMerge(first, second);
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace Geometry
                             }
                             foreach (ShapeGroup3 child in group.Children)
                             {
-                                if (IsOrderedBefore(outers[index], child))
+                                if (CanMerge(outers[index], child))
                                 {
                                     outers.RemoveAt(index--);
                                     break;

@@ -16,8 +16,8 @@ namespace Geometry
             // by 2 and shrinks holes by 2.
             double delta = Offset / 2;
             List<Contour> dest = new List<Contour>();
-            bki = new List<Contour>();
-            bkj = new List<Contour>();
+            horizontalSegments = new List<Contour>();
+            discarded = new List<Contour>();
 
             List<ShapeGroup3> subjects = WrapItems(lines);
             // Without intersection cutting, anything nested inside a hole is discarded instead of
@@ -61,16 +61,16 @@ namespace Geometry
                 List<Contour> contours = new List<Contour>();
                 List<Outline> outer = new List<Outline>();
                 List<Outline> inner = new List<Outline>();
-                bko = new BoundsMerger();
-                bko.ProcessNode(polygon, delta);
-                outer.AddRange(bko.Pending());
+                leftSplitter = new BoundsMerger();
+                leftSplitter.ProcessNode(polygon, delta);
+                outer.AddRange(leftSplitter.Pending);
                 if (outer.Count > 0)
                 {
                     foreach (ShapeGroup3 hole in polygon.Children)
                     {
-                        bkp = new BoundsMerger();
-                        bkp.ProcessNodeReverse(hole, delta);
-                        inner.AddRange(bkp.Queued());
+                        next = new BoundsMerger();
+                        next.ProcessNodeReverse(hole, delta);
+                        inner.AddRange(next.Queued);
                         if (BypassChecks)
                         {
                             return dest;
@@ -98,7 +98,7 @@ namespace Geometry
                     }
                     foreach (ShapeGroup3 hole in polygon.Children)
                     {
-                        if (IsOrderedBefore(outer[i], hole))
+                        if (CanMerge(outer[i], hole))
                         {
                             outer.RemoveAt(i--);
                             break;
@@ -117,7 +117,7 @@ namespace Geometry
                     contours.Add(line.ToContour());
                     // A separate clone is kept, so changes to the returned contours do not reach
                     // this list.
-                    bkj.Add(line.ToContour().Clone());
+                    discarded.Add(line.ToContour().Clone());
                 }
 
                 foreach (Outline line in inner)
@@ -127,7 +127,7 @@ namespace Geometry
                         line.AddLast(new ArcEdge(line.Last.Value.EndPoint(), line.First.Value.StartPoint(), null));
                     }
                     contours.Add(line.ToContour());
-                    bki.Add(line.ToContour().Clone());
+                    horizontalSegments.Add(line.ToContour().Clone());
                 }
 
                 OnSegmentsChanged(contours);
@@ -143,7 +143,7 @@ namespace Geometry
         {
             // This is reset before starting and set only when the background work returns without
             // throwing.
-            bkn = false;
+            disabled = false;
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += bw_DoWork;
             bw.RunWorkerAsync(new object[] { lines, Offset, step, cutIntersections });
@@ -152,10 +152,10 @@ namespace Geometry
         void bw_DoWork(object sender, DoWorkEventArgs e)
         {
             object[] arg = (object[])e.Argument;
-            Ⴈ.Clear();
+            extras.Clear();
             // The step value is passed for both of these parameters.
-            Ⴈ.AddRange(BuildOutline((List<Contour>)arg[0], (double)arg[1], (double)arg[2], (double)arg[2], (bool)arg[3], true, false));
-            bkn = true;
+            extras.AddRange(BuildOutline((List<Contour>)arg[0], (double)arg[1], (double)arg[2], (double)arg[2], (bool)arg[3], true, false));
+            disabled = true;
         }
 
         public static List<Contour> MergeAll(List<Contour> line)

@@ -80,7 +80,7 @@ namespace Geometry {
         /// <summary>
         /// Projects a point onto the circle along the ray from the centre.
         /// </summary>
-        public override Point3D Transform(Point3D point) {
+        public override Point3D TransformPoint(Point3D point) {
             double angle = VectorMath.Angle(Points[0], point);
             return VectorMath.Polar(Points[0], angle, radius);
         }

@@ -5,7 +5,7 @@ namespace Geometry
         [global::System.Security.SecuritySafeCritical]
         static ColorPickerControl()
         {
-            global::Geometry.StringDecoder.ႥႭ();
+            global::Geometry.StringDecoder.Initialize();
         }
 
         internal static global::System.Drawing.SizeF ToSizeF( global::System.Drawing.Size size,  int keyA,  int keyB)

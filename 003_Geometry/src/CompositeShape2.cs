@@ -259,7 +259,7 @@ public override void Invalidate() {
 	// does not run while layers are being drawn; the closing check stops this loop from spinning
 	// forever during shutdown.
 	while (isDrawing) {
-		if (AppState.IsClosing()) {
+		if (AppPaths.IsClosing()) {
 			break;
 		}
 		ControlHelpers.Initialize();

@@ -70,7 +70,7 @@ public class DropDownForm : Form
 								object newValue = Editor.EditValue(DropDownHost, EditValue);
 								// A null result or a set host flag means nothing is reported; only
 								// then does OnEditValueChanged run and ValueChanged fire.
-								if (newValue != null && !DropDownHost.Value)
+								if (newValue != null && !DropDownHost.Value())
 								 {
 												OnEditValueChanged(newValue);
 												if (ValueChanged != null)

@@ -43,7 +43,7 @@ namespace Geometry
             {
                 //get an item by its name.
                 foreach (OperationList item in this)
-                    if (item.Name == name)
+                    if (item.Name() == name)
                         return item;
                 return null;
             }
@@ -52,7 +52,7 @@ namespace Geometry
         public bool ContainsName(string name)
 		{
 			foreach (OperationList item in this)
-				if (item.Name == name)
+				if (item.Name() == name)
 					return true;
 			return false;
 		}
@@ -100,7 +100,7 @@ namespace Geometry
             string result = StringDecoder.DecryptString4(1188681552);
             foreach (OperationList item in this)
             {
-                result = ShapeBody.JoinThree(result, item.Name, StringDecoder.DecryptString4(1188681675), 644, 764);
+                result = ShapeBody.JoinThree(result, item.Name(), StringDecoder.DecryptString4(1188681675), 644, 764);
             }
             return result;
         }
@@ -121,7 +121,7 @@ namespace Geometry
             // Only when the list already holds entries does the workbook reload its sheets, keyed
             // by the name of the first entry; an empty list skips this step.
             if (Count > 0)
-                this.source.ReloadSheets(this[0].Name);
+                this.source.ReloadSheets(this[0].Name());
             // The options are stored before the loop so the options field matches what each loaded
             // item was given.
             this.options = options;

@@ -30,9 +30,9 @@ namespace Geometry
 
             // Only x's segment decides the branch; both entries are taken to lie on the same kind
             // of segment.
-            if (x.Segment.IsLine)
+            if (x.Segment.IsLine())
             {
-                if (VectorMath.Ⴅ(x.Segment.StartPoint, x.Position) > VectorMath.Ⴅ(y.Segment.StartPoint, y.Position))
+                if (VectorMath.Ⴅ(x.Segment.StartPoint(), x.Position) > VectorMath.Ⴅ(y.Segment.StartPoint(), y.Position))
                 {
                     return 1;
                 }
@@ -41,8 +41,8 @@ namespace Geometry
 
             // Each point becomes a partial arc from the segment start, so the larger sweep angle
             // lies further along the arc.
-            ArcEdge firstArc = new ArcEdge(x.Segment.StartPoint, x.Segment.Center, x.Position, x.Segment.IsClockwise, null);
-            ArcEdge secondArc = new ArcEdge(y.Segment.StartPoint, y.Segment.Center, y.Position, y.Segment.IsClockwise, null);
+            ArcEdge firstArc = new ArcEdge(x.Segment.StartPoint(), x.Segment.Center(), x.Position, x.Segment.IsClockwise, null);
+            ArcEdge secondArc = new ArcEdge(y.Segment.StartPoint(), y.Segment.Center(), y.Position, y.Segment.IsClockwise, null);
             if (firstArc.SweepAngle > secondArc.SweepAngle)
             {
                 return 1;

@@ -1,4 +1,4 @@
-using Script;
+using PririTra.Script;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -246,7 +246,7 @@ namespace Geometry
         {
             ValueEditor editor = sender as ValueEditor;
             // The row index is looked up from the editor, so the editor must belong to this grid.
-            bool applied = this.source.SetSlot(this.propertyGrid.IndexOfItem(editor), editor.Value);
+            bool applied = this.source.SetSlot(this.propertyGrid.IndexOfItem(editor), editor.Value());
             if (applied)
             {
                 this.AddItem(this.propertyGrid.IndexOfItem(editor));

@@ -101,7 +101,7 @@ namespace Geometry
 					}
 					else
 					{
-						ArcEdge[] parts = contour[edgeIndex].DivideByLength(dashLength - length);
+						Contour parts = contour[edgeIndex].DivideByLength(dashLength - length);
 						length += parts[0].Length();
 						dash.Add(parts[0]);
 						patternIndex++;
