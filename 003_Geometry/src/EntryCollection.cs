@@ -49,6 +49,11 @@ namespace Geometry
             }
         }
 
+        public OperationList FindByName(string name)
+        {
+            return this[name];
+        }
+
         public bool ContainsName(string name)
 		{
 			foreach (OperationList item in this)
