@@ -240,7 +240,7 @@ namespace Geometry
                                         }
                                         else if (strTag == "DRAWID")
                                         {
-                                                drawID = fs.ReadInt32();
+                                                drawID = fs.ReadInt64();
                                         }
                                         else if (strTag == "VECSIZE")
                                         {
@@ -267,13 +267,13 @@ namespace Geometry
                 public void WriteTo(BinaryWriter fs)
                 {
                         // Write Face Color
-                        fs.Write("COLOR", col);
+                        fs.WriteNamedColor("COLOR", col);
 
                         // Write Draw ID
-                        fs.Write("DRAWID", drawID);
+                        fs.WriteNamedLong("DRAWID", drawID);
                         
                         // Write Vectors
-                        fs.Write("VECSIZE", Count);
+                        fs.WriteNamedInt("VECSIZE", Count);
 
                         foreach (Edge2 v in this)
                                 v.Write(fs);

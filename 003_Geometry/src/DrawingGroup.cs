@@ -678,7 +678,7 @@ namespace Geometry
             }
             // The total is every point of every outline. Vertex numbers given to the tessellator
             // are global offsets into the outlines list in its original order.
-            Tessellator.Instance.SetVertexTotal(vertexCount);
+            Tesselator.Instance.ReserveVertices(vertexCount);
             List<PointList> remaining = new List<PointList>(outlines);
             while (remaining.Count > 0)
             {
@@ -714,7 +714,7 @@ namespace Geometry
                 {
                     positions[i] = outlines.IndexOf(group[i]);
                 }
-                Tessellator.Instance.StartPolygon();
+                Tesselator.Instance.StartPolygon();
                 for (int j = 0; j < group.Count; j++)
                 {
                     // The vertex base is the sum of the counts of all earlier outlines. For
@@ -724,7 +724,7 @@ namespace Geometry
                     {
                         vertex += outlines[l].Count;
                     }
-                    Tessellator.Instance.StartContour();
+                    Tesselator.Instance.StartContour();
                     // The last point is skipped because each outline repeats its first point to
                     // close. The base still counts it, since vertexCount includes every point.
                     for (int m = 0; m < group[j].Count - 1; m++)
@@ -733,20 +733,20 @@ namespace Geometry
                         double[] coordinates = new double[3];
                         coordinates[0] = point.X;
                         coordinates[1] = point.Y;
-                        Tessellator.Instance.AddVertexData(coordinates, vertex++);
+                        Tesselator.Instance.AddVertexCoords(coordinates, vertex++);
                     }
-                    Tessellator.Instance.FinishContour();
+                    Tesselator.Instance.FinishContour();
                 }
-                Tessellator.Instance.FinishPolygon();
-                Tessellator.Instance.Tessellate();
+                Tesselator.Instance.FinishPolygon();
+                Tesselator.Instance.Tessellate();
                 // Combined vertices are new points the tessellator made at crossings. They are
                 // appended after all outline points, so their indices follow vertexCount.
-                if (Tessellator.Instance.CombinedVertices().Length > 0)
+                if (Tesselator.Instance.CombinedCoords.Length > 0)
                 {
-                    combined.AddRange(Tessellator.Instance.CombinedVertices());
+                    combined.AddRange(Tesselator.Instance.CombinedCoords);
                 }
-                int[] indices = Tessellator.Instance.Indices();
-                int[] primitives = Tessellator.Instance.Indexes();
+                int[] indices = Tesselator.Instance.Indices;
+                int[] primitives = Tesselator.Instance.Indexes;
                 primitiveLists.Add(primitives);
                 indexLists.Add(indices);
             }

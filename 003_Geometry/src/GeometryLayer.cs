@@ -365,7 +365,7 @@ namespace Geometry
                 this.vertexCount += LineSegment.Count;
             }
 
-            Tessellator.Instance.SetVertexTotal(vertexCount);
+            Tesselator.Instance.ReserveVertices(vertexCount);
             // Each pass takes the first remaining outline together with every outline it encloses
             // as holes. When a later outline encloses the current one instead, the current one
             // becomes a hole, the enclosing outline moves to the front and the scan restarts.
@@ -404,7 +404,7 @@ namespace Geometry
                     contourIndexes[index] = polylines.IndexOf(newListList[index]);
                 }
 
-                Tessellator.Instance.StartPolygon();
+                Tesselator.Instance.StartPolygon();
                 for (int LineSegment = 0; LineSegment < newListList.Count; LineSegment++)
                 {
                     int LineSegment2 = 0;
@@ -415,31 +415,31 @@ namespace Geometry
                     {
                         LineSegment2 += polylines[index].Count;
                     }
-                    Tessellator.Instance.StartContour();
+                    Tesselator.Instance.StartContour();
                     for (int index = 0; index < newListList[LineSegment].Count - 1; ++index)
                     {
                         Point point = newListList[LineSegment][index];
 
-                        Tessellator.Instance.AddVertexData(new double[]
+                        Tesselator.Instance.AddVertexCoords(new double[]
 						    {
 							    point.X,
 						        point.Y,
 						        0
 						    }, LineSegment2++);
                     }
-                    Tessellator.Instance.FinishContour();
+                    Tesselator.Instance.FinishContour();
                 }
-                Tessellator.Instance.FinishPolygon();
-                Tessellator.Instance.Tessellate();
+                Tesselator.Instance.FinishPolygon();
+                Tesselator.Instance.Tessellate();
                 // New vertices are appended after all outline vertices, so tessellator indices
                 // past the outline points refer into this block.
-                if (Tessellator.Instance.CombinedVertices.Length > 0)
+                if (Tesselator.Instance.CombinedCoords.Length > 0)
                 {
-                    coord.AddRange(Tessellator.Instance.CombinedVertices);
+                    coord.AddRange(Tesselator.Instance.CombinedCoords);
                 }
 
-                int[] LineSegment3 = Tessellator.Instance.Indices;
-                int[] LineSegment4 = Tessellator.Instance.Indexes;
+                int[] LineSegment3 = Tesselator.Instance.Indices;
+                int[] LineSegment4 = Tesselator.Instance.Indexes;
                 // Each indexRanges entry holds pairs of (index count, primitive kind) that
                 // describe consecutive slices of the matching indexData entry.
                 indexRanges.Add(LineSegment4);
