@@ -149,8 +149,8 @@ namespace Geometry
         }
         public void ResetMouseState(object sender, MouseEventArgs e)
         {
-            viewport.set_Running(hasPendingChange = false);
-            viewport.set_Enabled(this.isBusy = false);
+            viewport.Running = hasPendingChange = false;
+            viewport.Enabled = this.isBusy = false;
         }
 
         public void HandleMouseMove(object sender, MouseEventArgs e)
@@ -166,10 +166,10 @@ namespace Geometry
             }
             ViewportBase eqn = viewport;
             bool flag = (hasPendingChange = e.LeftButton == MouseButtonState.Pressed);
-            eqn.set_Running(flag);
+            eqn.Running = flag;
             ViewportBase eqn2 = viewport;
             flag = (this.isBusy = e.RightButton == MouseButtonState.Pressed);
-            eqn2.set_Enabled(flag);
+            eqn2.Enabled = flag;
         }
 
         public void UpdateButtonStatesOnUp(object sender, MouseButtonEventArgs e)
@@ -180,10 +180,10 @@ namespace Geometry
             }
             ViewportBase eqn = viewport;
             bool flag = (hasPendingChange = e.LeftButton == MouseButtonState.Pressed);
-            eqn.set_Running(flag);
+            eqn.Running = flag;
             ViewportBase eqn2 = viewport;
             flag = (this.isBusy = e.RightButton == MouseButtonState.Pressed);
-            eqn2.set_Enabled(flag);
+            eqn2.Enabled = flag;
         }
         public void StartDragSelection(object sender, MouseButtonEventArgs e)
         {
@@ -193,7 +193,7 @@ namespace Geometry
             }
             // The clock is restarted along with the press position, and the release handler
             // measures from that position.
-            viewport.set_Enabled(this.isBusy = true);
+            viewport.Enabled = this.isBusy = true;
             Clock2.Restart();
             dragStartPoint = e.GetPosition(sender as Control);
         }
@@ -207,7 +207,7 @@ namespace Geometry
             // The right-button flag and viewport state are cleared before the distance test, so
             // they end up cleared whether the release counts as a click or as a drag.
             bool flag = this.isBusy = false;
-            eqn.set_Enabled(flag);
+            eqn.Enabled = flag;
             this.isSnapping = false;
             // A release within 10 units of where StartDragSelection recorded the press counts as a
             // click: it resets the tool and selection. Releases 10 or more units away return here

@@ -195,15 +195,15 @@ namespace Geometry {
         /// parent.
         /// </summary>
         public void MergeFirstPair() {
-            if (selectedItems[0].get_Transform() != ElementKind.Chain) {
+            if (selectedItems[0].Transform != ElementKind.Chain) {
                 return;
             }
             var chain = (ChainSegment)selectedItems[0];
             var item = selectedItems[1];
-            if (item.get_Transform() == ElementKind.Chain) {
+            if (item.Transform == ElementKind.Chain) {
                 return;
             }
-            if (item.get_Transform() == ElementKind.None) {
+            if (item.Transform == ElementKind.None) {
                 return;
             }
             chain.SetParent(item);

@@ -24,8 +24,8 @@ namespace Geometry {
             // The cast to CameraController runs before the selection test, so a history object of
             // another type yields null and this line throws. Bounds are only computed when there
             // is at least one selected shape.
-            if (((object)builder.get_History() as CameraController).HasSelection() && builder.get_Selected().Count > 0) {
-                Rect bounds = CadObject.ComputeBounds(builder.get_Selected());
+            if (((object)builder.History as CameraController).HasSelection() && builder.Selected.Count > 0) {
+                Rect bounds = CadObject.ComputeBounds(builder.Selected);
                 edgeText = SortKeyComparer.GetRectEdge(ref bounds, 210, 196).ToString(CurveGeometry.DefaultLabel);
                 dimensionText = TimelineView.GetRectDimension(ref bounds, 461, 506).ToString(CurveGeometry.DefaultLabel);
             }
