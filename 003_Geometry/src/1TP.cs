@@ -39,20 +39,6 @@ namespace Geometry
 		/// </summary>
 		public void ReleaseBuffer(BufferBase buffer){buffer.Dispose();}
 	}
-	public class IndexBufferManager : BufferManager
-	{
-		private D3DDevice d3dDevice;
-		public IndexBufferManager(D3DFontHost device)
-			: base(device)
-		{
-			this.d3dDevice = (D3DDevice)device;
-		}
-		protected override BufferBase CreateBufferCore(int count1, int count2, bool inv)
-		{
-			// count2 becomes the base index and inv selects 16-bit indices.
-			return new D3DIndexBuffer(d3dDevice, count1, count2, inv);
-		}
-	}
 	public class TextLayer : IDisposable
 	{
 		protected System.Drawing.Font font;
