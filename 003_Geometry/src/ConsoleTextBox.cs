@@ -11,7 +11,7 @@ namespace Geometry
 	/////////////////////////////////////////////////////////////////////////
 	// ConsoleTextBox
 
-	public class ConsoleTextBox : TextBox, System.Windows.Markup.IComponentConnector
+	public partial class ConsoleTextBox : TextBox, System.Windows.Markup.IComponentConnector
 	{
 		/// <summary>
 		/// Create a new ConsoleTextBox
@@ -291,32 +291,6 @@ namespace Geometry
 
         private CommandEventHandler m_commandEntered;
 
-		private bool _contentLoaded;
-
-		#endregion
-
-		#region InitializeComponent
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("ReplPane.ReplEditBox.xaml", System.UriKind.Relative);
-		    System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-            [System.Diagnostics.DebuggerNonUserCode()]
-		    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-		    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-		    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		    {
-			    this._contentLoaded = true;
-		    }
 		#endregion
     }
 }

@@ -15,7 +15,7 @@ namespace Geometry
     using System.Xaml;
 
     [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public class PageSelectionWindow : Window, IComponentConnector
+    public partial class PageSelectionWindow : Window, IComponentConnector
     {
         #region def
 
@@ -29,16 +29,6 @@ namespace Geometry
         private bool keepAll = false;
         private bool keepSelection = false;
         private bool keepOrder = false;
-        internal Border ContentBorder;
-        internal Label HeaderLabel;
-        internal ListBox PageList;
-        internal Label FooterLabel;
-        internal ListBox SelectionList;
-        internal CheckBox KeepOrderCheck;
-        internal CheckBox KeepSelectionCheck;
-        internal CheckBox KeepAllCheck;
-        internal Button ConfirmButton;
-        private bool contentLoaded;
 
         #endregion def
 
@@ -257,89 +247,6 @@ namespace Geometry
         }
 
         #endregion Events
-
-        #region Startup
-
-        public void InitializeComponent()
-        {
-            if (!this.contentLoaded)
-            {
-                this.contentLoaded = true;
-                Uri resourceLocator = new Uri("/TorvaRio;component/form/chooseonlinelayerswindow.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        #endregion Startup
-
-        #region BamlException
-
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    {
-                        ((PageSelectionWindow)target).IsVisibleChanged += new DependencyPropertyChangedEventHandler(this.OnVisibleChanged);
-                        ((PageSelectionWindow)target).Loaded += new RoutedEventHandler(this.OnLoaded);
-                        ((PageSelectionWindow)target).Closing += new System.ComponentModel.CancelEventHandler(this.OnClosing);
-                        return;
-                    }
-                case 2:
-                    {
-                        this.ContentBorder = (Border)target;
-                        return;
-                    }
-                case 3:
-                    {
-                        this.HeaderLabel = (Label)target;
-                        return;
-                    }
-                case 4:
-                    {
-                        this.PageList = (ListBox)target;
-                        return;
-                    }
-                case 5:
-                    {
-                        this.FooterLabel = (Label)target;
-                        return;
-                    }
-                case 6:
-                    {
-                        this.SelectionList = (ListBox)target;
-                        return;
-                    }
-                case 7:
-                    {
-                        this.KeepOrderCheck = (CheckBox)target;
-                        return;
-                    }
-                case 8:
-                    {
-                        this.KeepSelectionCheck = (CheckBox)target;
-                        return;
-                    }
-                case 9:
-                    {
-                        this.KeepAllCheck = (CheckBox)target;
-                        return;
-                    }
-                case 10:
-                    {
-                        this.ConfirmButton = (Button)target;
-                        this.ConfirmButton.Click += this.OnConfirmClick;
-                        return;
-                    }
-                default:
-                    {
-                        this.contentLoaded = true;
-                        return;
-                    }
-            }
-        }
-        #endregion BamlException
 
         internal static System.Windows.Media.Media3D.Rect3D GetEmptyBounds(int key1, int key2)
         {

@@ -7,25 +7,11 @@ namespace Geometry {
     /// ParameterEditorWindow
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    public class ParameterEditorWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public partial class ParameterEditorWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
         
         private bool result;
         
         private global::Geometry.DocumentBase document;
-        
-        internal System.Windows.Controls.Grid layoutGrid;
-        
-        internal System.Windows.Controls.ListBox itemsList;
-        
-        internal System.Windows.Controls.Button addButton;
-        
-        internal System.Windows.Controls.Button removeButton;
-        
-        internal System.Windows.Controls.Button saveButton;
-        
-        internal System.Windows.Controls.Button cancelButton;
-        
-        private bool _contentLoaded;
         
         public ParameterEditorWindow(global::Geometry.DocumentBase document) {
             this.InitializeComponent();
@@ -189,64 +175,6 @@ namespace Geometry {
                     ((System.Windows.Controls.Label)(CanvasHelper.FindChild(item, "Label2"))).Visibility = System.Windows.Visibility.Visible;
                 }
             }
-        }
-        
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/PririTra;component/form/priritra%20ðxfòrmėáttributeéditorȯ.ⴀÑxàmlǫ.xaml" +
-                    ";v4663", System.UriKind.Relative);
-            
-            #line 1 "..\..\Form\PririTra¶ÐXFÒRMėAttritubeEΔitórΞ.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1043:UseIntegralOrStringArgumentForIndexers")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-                this.SizeChanged += new System.Windows.SizeChangedEventHandler(this.Window_SizeChanged);
-                this.Loaded += new System.Windows.RoutedEventHandler(this.Window_Loaded);
-                this.Closing += new System.ComponentModel.CancelEventHandler(this.Window_Closing);
-                return;
-            case 2:
-                this.layoutGrid = ((System.Windows.Controls.Grid)(target));
-                return;
-            case 3:
-                this.itemsList = ((System.Windows.Controls.ListBox)(target));
-                this.itemsList.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.ItemsList_SelectionChanged);
-                return;
-            case 4:
-                this.addButton = ((System.Windows.Controls.Button)(target));
-                this.addButton.Click += new System.Windows.RoutedEventHandler(this.AddButton_Click);
-                return;
-            case 5:
-                this.removeButton = ((System.Windows.Controls.Button)(target));
-                this.removeButton.Click += new System.Windows.RoutedEventHandler(this.RemoveButton_Click);
-                return;
-            case 6:
-                this.saveButton = ((System.Windows.Controls.Button)(target));
-                this.saveButton.Click += new System.Windows.RoutedEventHandler(this.SaveButton_Click);
-                return;
-            case 7:
-                this.cancelButton = ((System.Windows.Controls.Button)(target));
-                this.cancelButton.Click += new System.Windows.RoutedEventHandler(this.CancelButton_Click);
-                return;
-            }
-            this._contentLoaded = true;
         }
     }
 }
