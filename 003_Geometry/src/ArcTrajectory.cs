@@ -31,7 +31,7 @@ namespace Geometry
 			// no plane solve needed.
 			if (MeshBuilder.AbsoluteValue(ConvertHelper.GetX(ref normal, 510, 388), 586, 592) < CurveMath.Tolerance && MeshBuilder.AbsoluteValue(RecordListParser.ReadVectorY(ref normal, 882, 803), 567, 557) < CurveMath.Tolerance)
 			{
-				System.Windows.Media.Media3D.Point3D vertex = face.VertexA();
+				System.Windows.Media.Media3D.Point3D vertex = face.VertexA;
 				Position3D flat = new Position3D(box.ReadX(), box.ReadY(), ArcShape3.ExtractZ(ref vertex, 374, 279));
 				return box.Contains(flat.ReadZ(), flat, face);
 			}
@@ -39,7 +39,7 @@ namespace Geometry
 			double normalY = RecordListParser.ReadVectorY(ref normal, 656, 705);
 			double normalZ = ParticleSystem.GetZ(ref normal, 972, 954);
 			// Plane offset d such that n·p + d = 0 for every point p on the face.
-			double planeOffset = -VectorGeometry.Dot(normal, PointMath.ToVector(face.VertexA()));
+			double planeOffset = -VectorGeometry.Dot(normal, PointMath.ToVector(face.VertexA));
 			normal = VectorGeometry.Normalized2D(normal);
 			Position3D rim = new Position3D(FileHelper.Offset(box.GetVector(), ValueConverter.Scale(Radius, normal, 234, 164), 532, 637));
 			// Plane equation solved for height at the rim point's X and Y. This is only valid

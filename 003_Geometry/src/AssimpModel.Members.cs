@@ -123,16 +123,6 @@ namespace Geometry
 			Select(shapes);
 		}
 
-		/// <summary>
-		/// The view the model is shown in.
-		/// </summary>
-		private ColorPickerBase viewer;
-
-		public void SetViewer(ColorPickerBase value)
-		{
-			viewer = value;
-		}
-
 		private D3DViewportBase viewport
 		{
 			get { return Header; }

@@ -624,10 +624,5 @@ namespace Geometry
 		{
 			this.ResetTool();
 		}
-
-		public void Redraw(bool force)
-		{
-			this.RefreshDisplay(force);
-		}
 	}
 }

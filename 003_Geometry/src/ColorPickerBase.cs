@@ -242,6 +242,78 @@ namespace Geometry
             }
         }
 
+        // The calls a document makes on the view it is shown in (LayoutBase.GetView).
+
+        /// <summary>
+        /// The document the view shows.
+        /// </summary>
+        public LayoutBase GetScene()
+        {
+            return this.Target;
+        }
+
+        /// <summary>
+        /// The device the view draws on.
+        /// </summary>
+        public D3DViewportBase GetCanvas()
+        {
+            return this.Display;
+        }
+
+        /// <summary>
+        /// The camera over the page: its origin and the rectangle it shows.
+        /// </summary>
+        public ViewportBase GetPage()
+        {
+            return this.model;
+        }
+
+        public void Redraw(bool force)
+        {
+            this.RefreshDisplay(force);
+        }
+
+        public void Refresh(bool force)
+        {
+            this.RefreshDisplay(force);
+        }
+
+        public void UpdateDisplay(bool force)
+        {
+            this.RefreshDisplay(force);
+        }
+
+        public void UpdateSelection(bool force)
+        {
+            this.RefreshDisplay(force);
+        }
+
+        /// <summary>
+        /// While rendering is off, a change of the document draws nothing unless forced (see
+        /// RefreshDisplay).
+        /// </summary>
+        public void SetRenderingEnabled(bool value)
+        {
+            this.isInitialized = value;
+        }
+
+        /// <summary>
+        /// While the view is disabled it takes no pointer input (CanvasController.DragSelection
+        /// moves nothing).
+        /// </summary>
+        public void SetEnabled(bool value)
+        {
+            this.IsSuspended = value;
+        }
+
+        /// <summary>
+        /// The document the view shows is marked changed.
+        /// </summary>
+        public void SetModified(bool value)
+        {
+            this.target.SetModified(value);
+        }
+
         internal static Color CreateColor(byte a, byte r, byte g, byte b, int key1, int key2)
         {
             return Color.FromArgb(a, r, g, b);

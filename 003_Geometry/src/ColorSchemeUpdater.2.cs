@@ -365,10 +365,10 @@ namespace Geometry
                         switch (this.fillMode)
                         {
                             case Alignment.Inside:
-                                this.gap = -this.cutter.get_Diameter() / 2.0;
+                                this.gap = -this.cutter.Diameter / 2.0;
                                 break;
                             case Alignment.Outside:
-                                this.gap = this.cutter.get_Diameter() / 2.0;
+                                this.gap = this.cutter.Diameter / 2.0;
                                 break;
                             case Alignment.Center:
                                 this.gap = 0.0;
@@ -392,10 +392,10 @@ namespace Geometry
                     this.cutter = (MillTool)operation;
                     // depthScale is a quarter of the diameter, so 8 gives 2; the element is marked
                     // dirty only if that value changed.
-                    double num = this.cutter.get_Diameter() * 0.25;
+                    double num = this.cutter.Diameter * 0.25;
                     this.isDirty = (num != this.depthScale);
                     this.depthScale = num;
-                    if (this.cutter.get_Corner() == JoinStyle.Round)
+                    if (this.cutter.Corner == JoinStyle.Round)
                     {
                         if (((CamOperation)this.cutter).Thickness)
                         {
@@ -404,7 +404,7 @@ namespace Geometry
                     }
                     else
                     {
-                        if (this.cutter.get_Corner() == JoinStyle.Chamfer)
+                        if (this.cutter.Corner == JoinStyle.Chamfer)
                         {
                             if (!((CamOperation)this.cutter).Thickness)
                             {

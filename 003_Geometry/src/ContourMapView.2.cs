@@ -294,12 +294,12 @@ namespace Geometry {
                             }
 
                             case global::Geometry.Alignment.Inside: {
-                                this.Height = -this.cutter.get_Diameter() / 2;
+                                this.Height = -this.cutter.Diameter / 2;
                                 break;
                             }
 
                             case global::Geometry.Alignment.Outside: {
-                                this.Height = this.cutter.get_Diameter() / 2;
+                                this.Height = this.cutter.Diameter / 2;
                                 break;
                             }
                         }
@@ -321,18 +321,18 @@ namespace Geometry {
 
                 // The width is a quarter of the cutter diameter, so a 10 mm cutter gives 2.5.
                 // isDirty is set only when that width differs from the current Width.
-                var width = this.cutter.get_Diameter() * 0.25;
+                var width = this.cutter.Diameter * 0.25;
                 this.isDirty = width != this.Width;
                 this.Width = width;
                 // For round corners, the view is hidden when Thickness is true; for chamfer corners,
                 // when it is false.
-                if (this.cutter.get_Corner() == JoinStyle.Round) {
+                if (this.cutter.Corner == JoinStyle.Round) {
                     if (((CamOperation) this.cutter).Thickness == true) {
                         this.IsVisible3 = false;
                     }
                 }
                 else {
-                    if (this.cutter.get_Corner() == JoinStyle.Chamfer) {
+                    if (this.cutter.Corner == JoinStyle.Chamfer) {
                         if (((CamOperation) this.cutter).Thickness == false) {
                             this.IsVisible3 = false;
                         }

@@ -299,7 +299,7 @@ namespace Geometry
             tool = (MillTool)found;
             // The fill line spacing is a quarter of the tool diameter. For example, a 4 mm tool
             // gives 1 mm spacing.
-            lineSpacing = 0.25d * tool.get_Diameter();
+            lineSpacing = 0.25d * tool.Diameter;
         }
         /// <summary>
         /// Redraws the object.

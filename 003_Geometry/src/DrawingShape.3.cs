@@ -35,11 +35,11 @@ namespace Geometry
                     case Alignment.Inside:
                         // Inside shifts the stroke by minus half the tool diameter, so a 6.0 tool
                         // gives -3.0 and Outside gives +3.0.
-                        this.Stroke3 = -this.Options.get_Diameter() / 2.0;
+                        this.Stroke3 = -this.Options.Diameter / 2.0;
                         break;
 
                     case Alignment.Outside:
-                        this.Stroke3 = this.Options.get_Diameter() / 2.0;
+                        this.Stroke3 = this.Options.Diameter / 2.0;
                         break;
                 }
             }
@@ -69,14 +69,14 @@ namespace Geometry
                 return;
 
             this.Options = (MillTool)tool;
-            double depth = this.Options.get_Diameter() * 0.25;
+            double depth = this.Options.Diameter * 0.25;
             // Compare before overwriting Depth4 so that hasScaleChanged reflects the old depth.
             // For example, a 6.0 diameter gives a depth of 1.5, and the flag is true only if
             // Depth4 was not already 1.5.
             this.hasScaleChanged = depth != this.Depth4;
             this.Depth4 = depth;
 
-            if ((this.Options.get_Corner() == JoinStyle.Round || this.Options.get_Corner() == JoinStyle.Chamfer) &&
+            if ((this.Options.Corner == JoinStyle.Round || this.Options.Corner == JoinStyle.Chamfer) &&
                 ((CamOperation)this.Options).Thickness)
             {
                 this.IsClosed3 = false;

@@ -386,8 +386,8 @@ namespace Geometry
 								if (this.Stroke.ToolIndex() < ToolLibrary.Instance.Count)
 								{
 									MillTool tool = (MillTool)ToolLibrary.Instance[this.Stroke.ToolIndex()];
-									this.spacing = tool.get_Diameter() * 5.0;
-									this.rowTolerance = tool.get_Diameter() * 1.5;
+									this.spacing = tool.Diameter * 5.0;
+									this.rowTolerance = tool.Diameter * 1.5;
 								}
 							}
 						}

@@ -699,9 +699,9 @@ namespace Geometry {
 			// Paths are offset by half the tool diameter, inward or outward depending on reversed.
 			// The sign picks between the clipper's two offset modes in OffsetPaths.
 			if(this.reversed)
-				source = this.OffsetPaths(this.BuildPaths(edgeGroups), -((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).get_Diameter() / 2);
+				source = this.OffsetPaths(this.BuildPaths(edgeGroups), -((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).Diameter / 2);
 			else
-				source = this.OffsetPaths(this.BuildPaths(edgeGroups), ((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).get_Diameter() / 2);
+				source = this.OffsetPaths(this.BuildPaths(edgeGroups), ((MillTool)ToolLibrary.Instance[Stroke.GetToolKey()]).Diameter / 2);
 
 			var paths = PanelExtensions.CopyPanels(source);
 			// The stroke's offset shifts every depth. UpdateLinks stores that same offset in

@@ -139,7 +139,7 @@ namespace Geometry
 
         private List<Shape2> initialShapes;
 
-        protected ViewportController view;
+        protected ColorPickerBase view;
 
         private List<PrintSettings> pages;
 
@@ -306,16 +306,6 @@ namespace Geometry
                 ResetLayout();
             }
 
-            public void Read(BinaryReader reader, DrillDocument document)
-            {
-                Load(reader, document);
-            }
-
-            public void Write(BinaryWriter writer)
-            {
-                Save(writer);
-            }
-
             /// <summary>
             /// Before a draw: every shape of the visible groups is invalidated.
             /// </summary>
@@ -437,17 +427,26 @@ namespace Geometry
             return context;
         }
 
-        public ViewportController GetView()
+        /// <summary>
+        /// The view the document is shown in: the controller whose Target it is (CanvasController
+        /// for a drawing, SceneViewport for a model) hands itself over when it takes the document.
+        /// </summary>
+        public void SetViewer(ColorPickerBase value)
+        {
+            view = value;
+        }
+
+        public ColorPickerBase GetView()
         {
             return view;
         }
 
-        public ViewportController GetViewport()
+        public ColorPickerBase GetViewport()
         {
             return view;
         }
 
-        public ViewportController GetLayout()
+        public ColorPickerBase GetLayout()
         {
             return view;
         }

@@ -194,6 +194,7 @@ namespace Geometry
 		public void ႨႨ(CanvasController host)
 		{
 			ViewHost = host;
+			SetViewer(host);
 		}
 
 		public CanvasController GetController()

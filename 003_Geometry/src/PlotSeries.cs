@@ -308,15 +308,15 @@ namespace Geometry
 				if ((object)tool != (object)found)
 				{
 					tool = (MillTool)found;
-					toolRadius = tool.get_Diameter() / 2.0;
+					toolRadius = tool.Diameter / 2.0;
 					toolStep = tool.get_Feed();
 					if (toolStep == 0.0)
 					{
 						toolStep = toolRadius * 0.75;
 					}
-					if (toolStep > tool.get_Diameter())
+					if (toolStep > tool.Diameter)
 					{
-						toolStep = tool.get_Diameter();
+						toolStep = tool.Diameter;
 					}
 					depth = Stroke.GetDepth();
 					clearance = Stroke.GetClearance();
@@ -552,15 +552,15 @@ namespace Geometry
 			if (useTool && Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
 				tool = (MillTool)ToolLibrary.Instance[Stroke.GetToolIndex()];
-				toolRadius = tool.get_Diameter() / 2.0;
+				toolRadius = tool.Diameter / 2.0;
 				toolStep = tool.get_Feed();
 				if (toolStep == 0.0)
 				{
 					toolStep = toolRadius * 0.75;
 				}
-				if (toolStep > tool.get_Diameter())
+				if (toolStep > tool.Diameter)
 				{
-					toolStep = tool.get_Diameter();
+					toolStep = tool.Diameter;
 				}
 			}
 			// Fallbacks keep the step non-zero. With no step it takes the radius, and with neither
@@ -643,11 +643,11 @@ namespace Geometry
 			// A short pause after the named refresh request and before sorting the paths.
 			DelayHelper.Wait(100);
 			List<SceneNode> nodes = PolygonClipper.WrapAll(PanelExtensions.CopyPanels(roughCurves));
-			if (tool.get_Corner() == JoinStyle.Round)
+			if (tool.Corner == JoinStyle.Round)
 			{
 				reverse = climb;
 			}
-			if (tool.get_Corner() == JoinStyle.Chamfer)
+			if (tool.Corner == JoinStyle.Chamfer)
 			{
 				reverse = !climb;
 			}
@@ -681,11 +681,11 @@ namespace Geometry
 			Stroke.GetManager().RequestNamedRefresh(Localizer.ResourceLookup.GetString(StringDecoder.DecodeString3(1419167445)));
 			DelayHelper.Wait(100);
 			List<SceneNode> nodes = PolygonClipper.WrapAll(PanelExtensions.CopyPanels(finishCurves));
-			if (tool.get_Corner() == JoinStyle.Round)
+			if (tool.Corner == JoinStyle.Round)
 			{
 				reverse = climb;
 			}
-			if (tool.get_Corner() == JoinStyle.Chamfer)
+			if (tool.Corner == JoinStyle.Chamfer)
 			{
 				reverse = !climb;
 			}
@@ -836,15 +836,15 @@ namespace Geometry
 			if (useTool && Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
 				tool = (MillTool)ToolLibrary.Instance[Stroke.GetToolIndex()];
-				newRadius = tool.get_Diameter() / 2.0;
+				newRadius = tool.Diameter / 2.0;
 				newStep = tool.get_Feed();
 				if (newStep == 0.0)
 				{
 					newStep = newRadius * 0.75;
 				}
-				if (newStep > tool.get_Diameter())
+				if (newStep > tool.Diameter)
 				{
-					newStep = tool.get_Diameter();
+					newStep = tool.Diameter;
 				}
 			}
 			// Here the fallback is half the radius. The result is only compared with the current

@@ -40,8 +40,8 @@ namespace Geometry {
 			// Footprint square of side Diameter centred on the tool; radius 2 at (10, 5) spans (8,
 			// 3) to (12, 7).
 			Rect area = new Rect(box.ReadX() - Radius, box.ReadY() - Radius, Diameter, Diameter);
-			if (!area.Contains(face.Bounds2D()) && !area.IntersectsWith(face.Bounds2D())) {
-				Rect bounds = face.Bounds2D();
+			if (!area.Contains(face.Bounds2D) && !area.IntersectsWith(face.Bounds2D)) {
+				Rect bounds = face.Bounds2D;
 				if (!bounds.Contains(area)) {
 					return false;
 				}
@@ -99,13 +99,13 @@ namespace Geometry {
 			if (Math.Abs(normal.X) < CurveMath.hw && Math.Abs(normal.Y) < CurveMath.hw) {
 				double x = box.ReadX();
 				double y = box.ReadY();
-				Point3D anchor = face.VertexA();
+				Point3D anchor = face.VertexA;
 				Position3D flat = new Position3D(x, y, anchor.Z);
 				return box.Contains(flat.ReadZ(), flat, face);
 			}
 
 			// Chosen so that n·p + planeOffset = 0 for every point p on the face plane.
-			double planeOffset = -Vector3D.DotProduct(normal, (Vector3D)face.VertexA());
+			double planeOffset = -Vector3D.DotProduct(normal, (Vector3D)face.VertexA);
 			Vector3D direction = new Vector3D(normal.X, normal.Y, 0.0);
 			direction = VectorGeometry.Normalized2D(direction);
 			Vector3D toolOffset = Height * direction + OffsetX * normal;

@@ -367,20 +367,20 @@ namespace Geometry
 				if (tool != operation)
 				{
 					tool = (MillTool)operation;
-					leadLength = tool.get_Speed();
-					toolDiameter = tool.get_Diameter();
+					leadLength = tool.Speed;
+					toolDiameter = tool.Diameter;
 					// With a tool Speed of zero, leads are straight, and the radius defaults to
 					// the tool diameter. Otherwise coolant use sets the arc flag and Plunge sets
 					// the radius.
-					if (tool.get_Speed() == 0.0)
+					if (tool.Speed == 0.0)
 					{
 						leadArc = false;
-						leadRadius = tool.get_Diameter();
+						leadRadius = tool.Diameter;
 					}
 					else
 					{
-						leadArc = tool.get_UseCoolant();
-						leadRadius = tool.get_Plunge();
+						leadArc = tool.UseCoolant;
+						leadRadius = tool.Plunge;
 					}
 					tabWidth = toolDiameter * 2.0;
 					tabHeight = toolDiameter;
@@ -441,7 +441,7 @@ namespace Geometry
 			if (Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
 				tool = (MillTool)ToolLibrary.Instance[Stroke.GetToolIndex()];
-				toolDiameter = tool.get_Diameter();
+				toolDiameter = tool.Diameter;
 			}
 			// Chains are rebuilt even while loading, but paths, segments and features are kept as
 			// read from the file. This keeps the stored leads and tabs bound to their stored
@@ -735,9 +735,9 @@ namespace Geometry
 				// When a lead is first switched on and the tool's Speed is zero, the radius falls
 				// back to the tool diameter. This is done before leadLength changes, because the
 				// check needs the old value of zero.
-				if (leadLength == 0.0 && tool.get_Speed() == 0.0)
+				if (leadLength == 0.0 && tool.Speed == 0.0)
 				{
-					leadRadius = tool.get_Diameter();
+					leadRadius = tool.Diameter;
 				}
 				leadLength = length;
 				Page();
@@ -996,7 +996,7 @@ namespace Geometry
 				// On tools whose Corner is zero, every second call reverses all segments. That
 				// makes consecutive depth passes run in alternating directions. OnBeforeSave
 				// resets the toggle, so the first pass after it is never reversed.
-				if (tool.get_Corner() == 0 && alternatePass)
+				if (tool.Corner == 0 && alternatePass)
 				{
 					foreach (SegmentPath item2 in list)
 					{

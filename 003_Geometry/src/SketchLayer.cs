@@ -413,18 +413,18 @@ namespace Geometry
 				if (!ReferenceEquals(tool, operation))
 				{
 					tool = (MillTool)operation;
-					offset = tool.get_Diameter() / 2.0;
-					speed = tool.get_Speed();
-					toolDiameter = tool.get_Diameter();
-					if (tool.get_Speed() != 0.0)
+					offset = tool.Diameter / 2.0;
+					speed = tool.Speed;
+					toolDiameter = tool.Diameter;
+					if (tool.Speed != 0.0)
 					{
-						useCoolant = tool.get_UseCoolant();
-						plunge = tool.get_Plunge();
+						useCoolant = tool.UseCoolant;
+						plunge = tool.Plunge;
 					}
 					else
 					{
 						useCoolant = false;
-						plunge = tool.get_Diameter();
+						plunge = tool.Diameter;
 					}
 					connectorLength = toolDiameter * 2.0;
 					connectorHeight = toolDiameter;
@@ -684,7 +684,7 @@ namespace Geometry
 			bool clockwise = climbCut;
 			if (tool != null)
 			{
-				switch ((CornerKind)tool.Corner)
+				switch (tool.Corner)
 				{
 				case JoinStyle.Round:
 					clockwise = outside;
@@ -934,9 +934,9 @@ namespace Geometry
 				double newSpeed = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, speed), 690, 680);
 				if (newSpeed != speed)
 				{
-					if (speed == 0.0 && tool.get_Speed() == 0.0)
+					if (speed == 0.0 && tool.Speed == 0.0)
 					{
-						plunge = tool.get_Diameter();
+						plunge = tool.Diameter;
 					}
 					speed = newSpeed;
 					Regenerate();

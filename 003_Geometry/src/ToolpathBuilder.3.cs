@@ -233,13 +233,13 @@ namespace Geometry
                     switch (this.Alignment)
                     {
                         case Alignment.Ⴜ:
-                            this.Tolerance = this.currentTool.get_Diameter() / 2.0;
-                            this.Feed = this.currentTool.get_Diameter() / 2.0;
+                            this.Tolerance = this.currentTool.Diameter / 2.0;
+                            this.Feed = this.currentTool.Diameter / 2.0;
                             break;
 
                         case Alignment.ႨႷ:
-                            this.Tolerance = -this.currentTool.get_Diameter() / 2.0;
-                            this.Feed = -this.currentTool.get_Diameter() / 2.0;
+                            this.Tolerance = -this.currentTool.Diameter / 2.0;
+                            this.Feed = -this.currentTool.Diameter / 2.0;
                             break;
 
                         case Alignment.ႼႨ:
@@ -296,11 +296,11 @@ namespace Geometry
             this.currentTool = (MillTool) tool;
             // The step depth is a quarter of the diameter, so a 2 mm cutter gives 0.5;
             // boundsChanged flags whether that depth moved.
-            double z = this.currentTool.get_Diameter() * 0.25;
+            double z = this.currentTool.Diameter * 0.25;
             this.boundsChanged = z != this.Depth3;
             this.Depth3 = z;
             // IsClosed2 is only ever cleared here, never set back to true.
-            if (this.currentTool.get_Corner() == JoinStyle.Round)
+            if (this.currentTool.Corner == JoinStyle.Round)
             {
                 if (((CamOperation)this.currentTool).Thickness)
                 {

@@ -192,7 +192,7 @@ namespace Geometry
             // A Z jump larger than twice the tool diameter is resampled at a tenth of the
             // resolution. For example, a resolution of 1 gives steps of 0.1. Each step is traced
             // with recurse false, so the splitting happens only one level deep.
-            if (recurse && Math.Abs(position.Z - target.Z) > currentTool.get_Diameter() * 2)
+            if (recurse && Math.Abs(position.Z - target.Z) > currentTool.Diameter * 2)
             {
                 double[] from = new double[] { position.X, position.Y, 0 };
                 double[] to = new double[] { x, y, 0 };

@@ -8,7 +8,7 @@ namespace Geometry {
 		{
 			isBusy = true;
 			currentTool.BuildProfile(Repeat);
-			if (currentTool.get_Diameter() == 0)
+			if (currentTool.Diameter == 0)
 			{
 				Arc2.ShowMessage(StringDecoder.DecodeString3(1419167293), 660, 727);
 				return;
@@ -85,7 +85,7 @@ namespace Geometry {
 			layout.SetDirty(IsHatched);
 			layout.SetMerged(IsClosed2);
 
-			layout.BuildLayout(0, currentTool.get_Diameter(), Depth3);
+			layout.BuildLayout(0, currentTool.Diameter, Depth3);
 			PathPoints = new List<SegmentPath>();
 			PathPoints.AddRange(layout.GetOtherSegments());
 			// Pending and alt segments are only added when hatching is on.

@@ -690,12 +690,12 @@ namespace Geometry
           }
         case Alignment.Inside:
           {
-            toolOffset = -tool.get_Diameter() / 2.0;
+            toolOffset = -tool.Diameter / 2.0;
             break;
           }
         case Alignment.Outside:
           {
-            toolOffset = tool.get_Diameter() / 2.0;
+            toolOffset = tool.Diameter / 2.0;
             break;
           }
       }
@@ -792,14 +792,14 @@ namespace Geometry
 
       tool = (MillTool)found;
 
-      if (tool.get_Corner() == JoinStyle.Round)
+      if (tool.Corner == JoinStyle.Round)
       {
         if (((CamOperation)tool).Thickness)
         {
           clockwise = false;
         }
       }
-      else if (tool.get_Corner() == JoinStyle.Chamfer)
+      else if (tool.Corner == JoinStyle.Chamfer)
       {
         if (!((CamOperation)tool).Thickness)
         {
@@ -852,9 +852,9 @@ namespace Geometry
       isComputing = true;
       // A zero diameter makes the offset meaningless, so the build stops with a message and clears
       // the busy flag.
-      tool.BuildProfile(tool.get_Diameter());
+      tool.BuildProfile(tool.Diameter);
 
-      if (tool.get_Diameter() == 0.0)
+      if (tool.Diameter == 0.0)
       {
         Arc2.ShowMessage(StringDecoder.DecodeString4(877434069), 811, 872);
         isComputing = false;
@@ -1026,16 +1026,16 @@ namespace Geometry
       int lastTick = Environment.TickCount;
       int interval = 100;
       isComputing = true;
-      tool.BuildProfile(tool.get_Diameter());
+      tool.BuildProfile(tool.Diameter);
 
-      if (tool.get_Diameter() == 0.0)
+      if (tool.Diameter == 0.0)
       {
         Arc2.ShowMessage(StringDecoder.DecryptString(65597346), 269, 334);
         isComputing = false;
         return;
       }
 
-      double diameter = tool.get_Diameter();
+      double diameter = tool.Diameter;
       double maxStep = diameter * 2.0;
       Stroke.GetPageManager().RequestNamedRefresh(StringDecoder.DecodeString3(1419167264) + Label + StringDecoder.DecryptString(65597276) + Localizer.ResourceLookup.GetString(StringDecoder.DecryptString(65597274)));
       DelayHelper.Sleep(250);

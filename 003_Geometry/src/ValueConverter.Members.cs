@@ -85,5 +85,11 @@ namespace Geometry
       {
          worker.RunWorkerAsync();
       }
+
+      /// <summary>The vector scaled by the factor, as a point (ArcTrajectory's rim offset).</summary>
+      internal static Point3D Scale(double factor, Vector3D vector, int key1, int key2)
+      {
+         return (Point3D)(vector * factor);
+      }
    }
 }

@@ -13,6 +13,17 @@ namespace Geometry
 	/// </summary>
 	public partial class ViewportBase
 	{
+		// The page the view shows (ColorPickerBase.GetPage): its origin and its rectangle
+		public void SetOrigin(Point3D origin)
+		{
+			this.Origin = origin;
+		}
+
+		public void SetBounds(double x, double y, double width, double height)
+		{
+			this.SetViewport(x, y, width, height);
+		}
+
 		// Scale
 		public double GetZoom()
 		{
