@@ -268,6 +268,20 @@ namespace Geometry
             ApplySettings();
         }
 
+        /// <summary>
+        /// The colour scheme picked in the settings panel: the simulation reads its colours again
+        /// and then draws anew.
+        /// </summary>
+        public override void ApplyTheme()
+        {
+            LoadSettings();
+        }
+
+        public override void UpdateLayoutState()
+        {
+            InvalidateContent();
+        }
+
         public virtual void ApplySettings()
         {
             InvalidateContent();

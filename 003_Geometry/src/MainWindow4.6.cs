@@ -300,7 +300,7 @@ namespace Geometry
                         radius /= 10.0;
                     }
                 }
-                ViewBase renderer = (ViewBase)this.canvas.Model;
+                ViewBase renderer = this.canvas.Model;
                 if (hasContours)
                 {
                     if (!(renderer is StrokeRenderer))
@@ -316,7 +316,7 @@ namespace Geometry
                 // of the right kind is reused rather than swapped out.
                 if (renderer != this.canvas.Model)
                 {
-                    this.canvas.Model = (EngineOptions)renderer;
+                    this.canvas.Model = renderer;
                 }
                 ((ContentGrid)renderer).SetTools(this.arvRegistry);
                 ((ContentGrid)renderer).SetMetric(this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter);

@@ -53,7 +53,7 @@ namespace Geometry {
 
         #region properties
 
-        public bool IsLoading {
+        public override bool IsLoading {
             get { return isLoading; }
             set { isLoading = value; }
         }
@@ -114,18 +114,18 @@ namespace Geometry {
             get { return false; }
             set { }
         }
-        public int Priority {
+        public override int Priority {
             get { return 0; }
             set { }
         }
-        public double Zoom {
+        public override double Zoom {
             get { return zoom; }
             set {
                 zoom = value;
                 RefreshZoom();
             }
         }
-        public bool IsRefreshing {
+        public override bool IsRefreshing {
             get { return isRefreshing; }
             set { isRefreshing = value; }
         }
@@ -242,7 +242,7 @@ namespace Geometry {
         /// This sets the same theme colours that ResetState assigns. The background always follows
         /// the base colour.
         /// </summary>
-        public virtual void ApplyTheme() {
+        public override void ApplyTheme() {
             baseColor = FontFactory.Api.GetColor(StringDecoder.DecodeString2(673209782), PlotSeries.PickColor(442, 428));
             highlightColor = FontFactory.Api.GetColor(StringDecoder.DecodeString4(877433943), ConvertHelper.CreateColor(766, 692));
             lineColor = FontFactory.Api.GetColor(StringDecoder.DecodeString5(1122166368), PageCache.ColorFor(305, 274));
@@ -250,6 +250,13 @@ namespace Geometry {
             backgroundColor = baseColor;
         }
 
+
+        /// <summary>
+        /// The path is drawn again in the theme colours.
+        /// </summary>
+        public override void UpdateLayoutState() {
+            this.RebuildPath();
+        }
 
         public virtual void OnResizeViewport() {
         }

@@ -43,38 +43,38 @@ namespace Geometry
 
         private void UpdateStatusText(object sender, EventArgs e)
         {
-            ViewBase captureView = (ViewBase)this.controller.Model;
+            ModelView captureView = (ModelView)this.controller.Model;
             bool? capture = this.ItemToggleFour.IsChecked;
             // For a bool?, GetValueOrDefault() && HasValue is true only when the value is exactly
             // true; null and false both give false. The same pattern is used for every toggle
             // below.
             captureView.IsCapturing = capture.GetValueOrDefault() && capture.HasValue;
-            ViewBase pauseView = (ViewBase)this.controller.Model;
+            ModelView pauseView = (ModelView)this.controller.Model;
             bool? pause = this.ItemToggleFive.IsChecked;
             pauseView.IsPaused = pause.GetValueOrDefault() && pause.HasValue;
             // Each call adds the handlers again, so repeated status updates make OnEngineChanged
             // and RefreshAsync run once per subscription when the event fires.
-            ((ViewBase)this.controller.Model).DataChanged += this.OnEngineChanged;
-            ((ViewBase)this.controller.Model).LayoutChanged += this.RefreshAsync;
+            ((ModelView)this.controller.Model).DataChanged += this.OnEngineChanged;
+            ((ModelView)this.controller.Model).LayoutChanged += this.RefreshAsync;
 
             string[] parts = new string[5];
             // ElapsedTime is read once for each field. If it changes between reads, the hours,
             // minutes and seconds can come from slightly different moments. Hours is only the
             // hours component of the span, so 26 hours shows as 2.
-            TimeSpan hoursTime = ((ViewBase)this.controller.Model).ElapsedTime;
+            TimeSpan hoursTime = ((ModelView)this.controller.Model).ElapsedTime;
             int hours = hoursTime.Hours;
             parts[0] = hours.ToString(StringDecoder.DecryptString(65597152));
             parts[1] = StringDecoder.DecodeString5(1122166645);
-            TimeSpan minutesTime = ((ViewBase)this.controller.Model).ElapsedTime;
+            TimeSpan minutesTime = ((ModelView)this.controller.Model).ElapsedTime;
             int minutes = minutesTime.Minutes;
             parts[2] = minutes.ToString(StringDecoder.DecryptString(65597152));
             parts[3] = StringDecoder.DecodeString5(1122166645);
-            TimeSpan secondsTime = ((ViewBase)this.controller.Model).ElapsedTime;
+            TimeSpan secondsTime = ((ModelView)this.controller.Model).ElapsedTime;
             int seconds = secondsTime.Seconds;
             parts[4] = seconds.ToString(StringDecoder.DecryptString(65597152));
             this.elapsedText.Text = string.Concat(parts);
 
-            double width = ((ViewBase)this.controller.Model).ModelWidth;
+            double width = ((ModelView)this.controller.Model).ModelWidth;
             this.remainingText.Text = width.ToString();
         }
 

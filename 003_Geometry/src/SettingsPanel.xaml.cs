@@ -104,48 +104,48 @@ namespace Geometry {
 			int count;
 			text = global::Geometry.StringDecoder.ResolveString(1296867048);
 			flag = false;
-			bool closed = this.controller.Model.IsClosed();
+			bool closed = this.controller.Engine.IsClosed();
 			this.xEditor.SetChecked(closed);
 			this.ItemToggleOne.IsChecked = closed;
-			this.yEditor.SetChecked(this.controller.Model.IsVisible());
-			this.zEditor.SetChecked(this.controller.Model.IsTransparent());
-			this.scaleEditor.SetChecked(!this.controller.Model.IsReady());
-			elapsed = this.controller.Model.ElapsedTime();
+			this.yEditor.SetChecked(this.controller.Engine.IsVisible());
+			this.zEditor.SetChecked(this.controller.Engine.IsTransparent());
+			this.scaleEditor.SetChecked(!this.controller.Engine.IsReady());
+			elapsed = this.controller.Engine.ElapsedTime();
 			text = string.Concat(elapsed.Hours.ToString(global::Geometry.StringDecoder.DecodeString5(1122166426)), global::Geometry.StringDecoder.DecodeString4(877434108), elapsed.Minutes.ToString(global::Geometry.StringDecoder.DecodeString4(877434151)), global::Geometry.StringDecoder.DecodeString2(673209539), elapsed.Seconds.ToString(global::Geometry.StringDecoder.DecodeString2(673209600)));
 			if (this.elapsedText.Text != text) {
 				this.elapsedText.Text = text;
 			}
 			// Width is rounded to 4 decimals so tiny changes do not rewrite the text on every
 			// tick. For example, 12.345678 is shown as 12.3457.
-			double rounded = System.Math.Round(this.controller.Model.ModelWidth(), 4);
+			double rounded = System.Math.Round(this.controller.Engine.ModelWidth(), 4);
 			text = rounded.ToString();
 			if (this.remainingText.Text != text) {
 				this.remainingText.Text = text;
 			}
-			flag = this.controller.Model.IsClosed();
+			flag = this.controller.Engine.IsClosed();
 			if (this.xEditor.GetChecked() == flag) {
 			} else {
 				this.xEditor.SetChecked(flag);
 			}
-			flag = this.controller.Model.IsVisible();
+			flag = this.controller.Engine.IsVisible();
 			if (this.yEditor.GetChecked() == flag) {
 			} else {
 				this.yEditor.SetChecked(flag);
 			}
-			flag = this.controller.Model.IsTransparent();
+			flag = this.controller.Engine.IsTransparent();
 			if (flag == this.zEditor.GetChecked()) {
 			} else {
 				this.zEditor.SetChecked(flag);
 			}
-			flag = !this.controller.Model.IsReady();
+			flag = !this.controller.Engine.IsReady();
 			if (flag == this.scaleEditor.GetChecked()) {
 			} else {
 				this.scaleEditor.SetChecked(flag);
 			}
-			origin = this.controller.Model.Origin();
+			origin = this.controller.Engine.Origin();
 			// One number format is chosen per update and used for every position and bounds
 			// readout below, so they all show the same precision.
-			if (this.controller.Model.IsSorted()) {
+			if (this.controller.Engine.IsSorted()) {
 				format = global::Geometry.StringDecoder.ResolveString(1296867114);
 			} else {
 				format = global::Geometry.StringDecoder.DecodeString2(673209603);
@@ -167,38 +167,38 @@ namespace Geometry {
 				this.gammaLabel.Text = text;
 				this.depthBox.Text = this.gammaLabel.Text;
 			}
-			text = this.controller.Model.Bounds().X.ToString(format);
+			text = this.controller.Engine.Bounds().X.ToString(format);
 			if (this.offsetLabel.Text != text) {
 				this.offsetLabel.Text = text;
 			}
-			text = this.controller.Model.Bounds().Y.ToString(format);
+			text = this.controller.Engine.Bounds().Y.ToString(format);
 			if (this.xLabel.Text != text) {
 				this.xLabel.Text = text;
 			}
-			text = this.controller.Model.Bounds().Z.ToString(format);
+			text = this.controller.Engine.Bounds().Z.ToString(format);
 			if (this.zLabel.Text != text) {
 				this.zLabel.Text = text;
 			}
 			// The far corner is the minimum plus the size. For example, X = 2 and SizeX = 3 give
 			// 5.
-			double maxX = this.controller.Model.Bounds().X + this.controller.Model.Bounds().SizeX;
+			double maxX = this.controller.Engine.Bounds().X + this.controller.Engine.Bounds().SizeX;
 			text = maxX.ToString(format);
 			if (this.pitchLabel.Text != text) {
 				this.pitchLabel.Text = text;
 			}
-			double maxY = this.controller.Model.Bounds().Y + this.controller.Model.Bounds().SizeY;
+			double maxY = this.controller.Engine.Bounds().Y + this.controller.Engine.Bounds().SizeY;
 			text = maxY.ToString(format);
 			if (this.rollLabel.Text != text) {
 				this.rollLabel.Text = text;
 			}
-			double maxZ = this.controller.Model.Bounds().Z + this.controller.Model.Bounds().SizeZ;
+			double maxZ = this.controller.Engine.Bounds().Z + this.controller.Engine.Bounds().SizeZ;
 			text = maxZ.ToString(format);
 			if (this.scaleLabel.Text != text) {
 				this.scaleLabel.Text = text;
 			}
 			// When Style() returns null, volumeText gets a fixed string instead of an offset.
-			if ((this.controller.Model.Style() != null)) {
-				operation = this.controller.Model.Style();
+			if ((this.controller.Engine.Style() != null)) {
+				operation = this.controller.Engine.Style();
 				if (this.volumeText.Text != operation.Offset) {
 					this.volumeText.Text = operation.Offset;
 				}
@@ -245,7 +245,7 @@ namespace Geometry {
 				this.TitleText.Text = (100 + (int)(view.Thickness * 100)).ToString() + global::Geometry.StringDecoder.Decode(1825513983);
 				this.ApplyState(view);
 			}
-			this.controller.Model.Session().Lock();
+			this.controller.Engine.Session().Lock();
 			// This balances the increment made by the caller (RefreshFrame or OnDoWork).
 			this.retryCount--;
 		}

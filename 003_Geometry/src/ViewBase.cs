@@ -7,7 +7,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public class ViewBase
+	public partial class ViewBase
 	{
 		protected D3DFontHost host;
 

@@ -27,7 +27,7 @@ namespace Geometry
         private Point3D cursorWorld;
         private GeometryManager sceneGeometry;
         private GeometryManager overlayGeometry;
-        private EngineOptions model;
+        private ViewBase model;
         private SlimDX.Direct3D9.Material material;
         private SlimDX.Direct3D9.Light keyLight;
         private SlimDX.Direct3D9.Light fillLight;
@@ -66,7 +66,12 @@ namespace Geometry
             this.OnColorChanged(EventArgs.Empty);
         }
 
-        public EngineOptions Model
+        /// <summary>
+        /// The simulation the view shows: the motion simulation (ModelView, an EngineOptions) or a
+        /// stock simulation (StrokeRenderer, TerrainRenderer: a ContentGrid, which draws as the
+        /// ActiveTool the other version's controller holds).
+        /// </summary>
+        public ViewBase Model
         {
             get
             {
@@ -82,7 +87,7 @@ namespace Geometry
                     // replaced, so callers must not keep using the old instance.
                     if (this.model != null)
                     {
-                        this.model.Dispose();
+                        this.DisposeModel();
                     }
                     this.model = value;
                     // Locks the viewport so the new model is drawn, then raises StateChanged.
@@ -90,6 +95,50 @@ namespace Geometry
                     this.OnStateChanged(EventArgs.Empty);
                 }
             }
+        }
+
+        /// <summary>
+        /// The model as the motion engine, whose state the settings panel reads; null for a stock
+        /// simulation.
+        /// </summary>
+        public EngineOptions Engine
+        {
+            get
+            {
+                return this.model as EngineOptions;
+            }
+        }
+
+        private void DisposeModel()
+        {
+            if (this.model is EngineOptions)
+            {
+                ((EngineOptions)this.model).Dispose();
+            }
+            else
+            {
+                ((ActiveTool)this.model).Dispose();
+            }
+        }
+
+        private void RenderModel()
+        {
+            if (this.model is EngineOptions)
+            {
+                ((EngineOptions)this.model).Render();
+            }
+            else
+            {
+                ((ActiveTool)this.model).Flush();
+            }
+        }
+
+        /// <summary>
+        /// Only the motion engine animates; a stock simulation is drawn as it is cut.
+        /// </summary>
+        private bool IsModelAnimating()
+        {
+            return this.Engine != null && this.Engine.IsAnimating();
         }
 
         protected void OnColorChanged(EventArgs e)
@@ -178,9 +227,9 @@ namespace Geometry
             this.sceneGeometry = this.viewport.CreateState();
             this.overlayGeometry = this.viewport.CreateState();
             // A model assigned before the viewport loaded is attached here.
-            if (this.model != null)
+            if (this.Engine != null)
             {
-                this.model.Attach(this.viewport);
+                this.Engine.Attach(this.viewport);
             }
             this.initialized = true;
             this.RefreshLighting();
@@ -263,7 +312,7 @@ namespace Geometry
                 {
                     // The model is disposed but the field keeps the reference, so the Model setter
                     // will dispose it a second time when the next value is assigned.
-                    this.model.Dispose();
+                    this.DisposeModel();
                 }
                 Logger.Write("Overlays::Dispose");
             }
@@ -320,7 +369,7 @@ namespace Geometry
                 this.viewport.Sprite2()[0].DrawWithoutTexture(0);
                 if (this.model != null)
                 {
-                    this.model.Render();
+                    this.RenderModel();
                 }
                 if (!this.overlaySlot.IsEmpty())
                 {
@@ -371,7 +420,7 @@ namespace Geometry
             this.tracker.Rescale(e.Delta, false);
             // Redraws only while no model animation is running; otherwise the animation is left to
             // drive the frames. With no model there is no redraw either.
-            if ((this.model != null) && !this.model.IsAnimating())
+            if ((this.model != null) && !this.IsModelAnimating())
             {
                 this.viewport.Lock();
             }
@@ -384,7 +433,7 @@ namespace Geometry
             Point point = e.GetPosition(sender as Control);
             SlimDX.Vector2 screen = this.tracker.ToScreen(point.X, point.Y);
             this.pressPosition = new Point((double) screen.X, (double) screen.Y);
-            if ((this.model != null) && !this.model.IsAnimating())
+            if ((this.model != null) && !this.IsModelAnimating())
             {
                 this.viewport.Lock();
             }
@@ -393,7 +442,7 @@ namespace Geometry
         public void HandleLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.tracker.IsDragging = this.leftButtonDown = false;
-            if ((this.model != null) && !this.model.IsAnimating())
+            if ((this.model != null) && !this.IsModelAnimating())
             {
                 this.viewport.Lock();
             }
@@ -408,7 +457,7 @@ namespace Geometry
             this.cursorPosition.Y = screen.Y;
             // The cursor's world point is the screen point placed at depth zero.
             this.cursorWorld = new Point3D(this.cursorPosition.X, this.cursorPosition.Y, 0.0);
-            if ((this.model != null) && !this.model.IsAnimating())
+            if ((this.model != null) && !this.IsModelAnimating())
             {
                 this.viewport.Lock();
             }
@@ -445,9 +494,9 @@ namespace Geometry
         /// </summary>
         public void ApplyModelState()
         {
-            if (this.model != null)
+            if (this.Engine != null)
             {
-                this.tracker.ApplyBounds(this.model.GetBounds());
+                this.tracker.ApplyBounds(this.Engine.GetBounds());
             }
         }
 

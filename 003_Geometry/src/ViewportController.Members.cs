@@ -38,6 +38,15 @@ namespace Geometry
         }
 
         /// <summary>
+        /// While the host is resized nothing is drawn; the device reset that follows the resize
+        /// clears the flag again (HandleReset).
+        /// </summary>
+        public void SetResizing(bool value)
+        {
+            this.IsDragging = value;
+        }
+
+        /// <summary>
         /// The camera the controller moves over the model (an OrbitCamera once the viewport has
         /// started); the main window reads it under both names.
         /// </summary>
