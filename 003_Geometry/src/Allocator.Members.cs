@@ -56,5 +56,42 @@ namespace Geometry
         {
             this.ClearPatches();
         }
+
+        // The settings panel's calls (SettingsPanel, CadView.2.xaml.cs)
+
+        /// <summary>The axis entries in use (the removed devices' entries stay in the list).</summary>
+        public int Count()
+        {
+            return this.ValueCount;
+        }
+
+        public ShapeState GetItem(int index)
+        {
+            return this.GetEntry(index);
+        }
+
+        /// <summary>The panel's position box for axis entry index sets that axis's value.</summary>
+        public void SetComponent(int index, double value)
+        {
+            this.SetEntryValue(index, value);
+        }
+
+        /// <summary>
+        /// The panel's run toggle switched on: the devices are opened and the machine made ready
+        /// (the other version's panel calls Start here).
+        /// </summary>
+        public void Suspend()
+        {
+            this.Commit();
+        }
+
+        /// <summary>
+        /// The run toggle switched off: the ports are set back and the devices closed (the other
+        /// version's panel calls Stop here).
+        /// </summary>
+        public void Resume()
+        {
+            this.Refresh();
+        }
     }
 }
