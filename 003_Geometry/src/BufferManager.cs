@@ -351,7 +351,7 @@ namespace Geometry
 			// Empty slices own nothing, so releasing one does nothing.
 			if
 			(slice.
-			IsEmpty())
+			IsEmpty)
 			{
 				return;
 			}

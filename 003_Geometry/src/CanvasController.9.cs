@@ -402,6 +402,15 @@ namespace Geometry
             RaiseDetailed(StringDecoder.DecodeString(1266591578), false, false, false, false);
         }
 
+        /// <summary>
+        /// After the layout has been loaded the view goes back to selecting, as SceneViewport's
+        /// call of this name does.
+        /// </summary>
+        public void ႨႼ()
+        {
+            this.ActivateSelectTool();
+        }
+
         public void ActivateLineTool()
         {
             canvasModel.ClearSelection();

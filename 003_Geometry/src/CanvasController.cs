@@ -69,7 +69,7 @@ namespace Geometry
 		private OverlayLayer reportSource;
 		private ViewportLayer measureTool;
 		private RouteConnector pickTool;
-		private StringDecoder cutTool;
+		private AngularDimensionTool cutTool;
 		private Trail3DVisual clipTool;
 		private double rotationSpeed;
 		private CanvasController.EditMode currentMode;
@@ -388,7 +388,7 @@ namespace Geometry
 			this.measureTool.SetModel(this.canvasModel);
 			this.pickTool = new RouteConnector(this.PointerStart);
 			this.pickTool.SetStyle(this.canvasModel);
-			this.cutTool = new StringDecoder(this.PointerStart);
+			this.cutTool = new AngularDimensionTool(this.PointerStart);
 			this.clipTool = new Trail3DVisual(this.PointerStart);
 			this.taskRunner = new ListElement(this.canvasModel, this.PointerStart);
 			this.progressRunner = new RotatingElement(this.canvasModel, this.PointerStart);

@@ -147,6 +147,15 @@ namespace Geometry
             }
         }
 
+        /// <summary>
+        /// A text laid along a path is laid out again once its document has been read, when its
+        /// path has been found (see LayoutState's load).
+        /// </summary>
+        public bool NeedsRefresh()
+        {
+            return this.HasPath;
+        }
+
         public override Rect ComputeBounds2()
         {
             return this.Bounds;

@@ -941,6 +941,11 @@ namespace Geometry
 			textBox.VerticalScrollBarVisibility = visibility;
 		}
 
+		internal static string[] ReadLines(string path, int key1, int key2)
+		{
+			return System.IO.File.ReadAllLines(path);
+		}
+
 		// The tree node's batch slots: updates held, then a refresh once the batch ends.
 
 		void ContainerNode.BeginBatch() { this.Suspend(); }

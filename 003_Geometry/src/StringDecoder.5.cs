@@ -7,7 +7,12 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-    public partial class StringDecoder: DecoderBase
+    /// <summary>
+    /// The canvas's angle dimension tool: two picked lines or segments give an angular dimension.
+    /// It stood under the name StringDecoder, which the string table holds; it is built under its
+    /// own name and reads the string table as StringDecoder. Its step flag is ToolBase's rd.
+    /// </summary>
+    public partial class AngularDimensionTool : ToolBase
     {
         #region Static members...
 
@@ -33,7 +38,7 @@ namespace Geometry
         private static readonly string[] StringTable10;
 
         [System.Security.SecuritySafeCritical]
-        static StringDecoder()
+        static AngularDimensionTool()
         {
             // Bootstrap runs before any table is assigned, so it sees none of them set.
             Bootstrap.Initialize();
@@ -73,9 +78,9 @@ namespace Geometry
     
         AngularDimension builder;
 
-        public StringDecoder(GeometryManager manager) : base(manager)
+        public AngularDimensionTool(GeometryManager manager) : base(manager)
         {
-            this.builder = new AngularDimension(DecodeString2(673209530), manager, true);
+            this.builder = new AngularDimension(StringDecoder.DecodeString2(673209530), manager, true);
         }
 
 
@@ -93,10 +98,10 @@ namespace Geometry
         /// Disposes the current builder before replacing it, then lets the base class reset its own
         /// state last.
         /// </summary>
-        protected override void Reset()
+        public override void Reset()
         {
             this.builder.Dispose();
-            this.builder = new AngularDimension(DecodeString4(877434034), this.ra, true);
+            this.builder = new AngularDimension(StringDecoder.DecodeString4(877434034), this.ra, true);
             
             base.Reset();
         }

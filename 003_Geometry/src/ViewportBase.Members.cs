@@ -13,6 +13,24 @@ namespace Geometry
 	/// </summary>
 	public partial class ViewportBase
 	{
+		// Clipping planes: the near and far distances are kept as MinScale and MaxScale (OrbitCamera
+		// hands them so to SetOrthographic); PlotView raises Rotated when it sets them.
+		public float NearPlane
+		{
+			get { return this.MinScale; }
+		}
+
+		public float FarPlane
+		{
+			get { return this.MaxScale; }
+		}
+
+		public event EventHandler ViewChanged
+		{
+			add { this.Rotated += value; }
+			remove { this.Rotated -= value; }
+		}
+
 		// The page the view shows (ColorPickerBase.GetPage): its origin and its rectangle
 		public void SetOrigin(Point3D origin)
 		{

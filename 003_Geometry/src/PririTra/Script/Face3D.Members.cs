@@ -39,6 +39,11 @@ namespace PririTra.Script
             return array.Clone();
         }
 
+        internal static object Copy(System.Array array, int key1, int key2)
+        {
+            return array.Clone();
+        }
+
         internal static ItemCollection GetItems(ItemsControl control, int key1, int key2)
         {
             return control.Items;
