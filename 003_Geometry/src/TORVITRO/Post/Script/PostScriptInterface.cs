@@ -7,9 +7,20 @@ namespace TORVITRO.Post.Script
     {
 	    private GCodeWriter post;
 
+	    private PostGenerator generator;
+
         public PostScriptInterface(GCodeWriter post)
         {
 		    this.post = post;
+	    }
+
+	    /// <summary>
+	    /// Version A's post processor: each script call reaches PostGenerator's own emit method
+	    /// and position, which PostGenerator declares in the order this interface names them.
+	    /// </summary>
+        public PostScriptInterface(PostGenerator generator)
+        {
+		    this.generator = generator;
 	    }
 
         /// <summary>
@@ -18,24 +29,24 @@ namespace TORVITRO.Post.Script
         public double X {
 		    // Each script-facing property reads and writes the writer's state directly, so a
 		    // script assignment changes what later emitted moves use.
-		    get { return post.CurrentX; }
-		    set { post.CurrentX = value; }
+		    get { return generator != null ? generator.LastX : post.CurrentX; }
+		    set { if (generator != null) generator.LastX = value; else post.CurrentX = value; }
 	    }
 
         /// <summary>
         // current y
         /// </summary>
         public double Y {
-		    get { return post.CurrentY; }
-		    set { post.CurrentY = value; }
+		    get { return generator != null ? generator.LastY : post.CurrentY; }
+		    set { if (generator != null) generator.LastY = value; else post.CurrentY = value; }
 	    }
 
         /// <summary>
         // current z
         /// </summary>
         public double Z {
-		    get { return post.CurrentZ; }
-		    set { post.CurrentZ = value; }
+		    get { return generator != null ? generator.LastZ : post.CurrentZ; }
+		    set { if (generator != null) generator.LastZ = value; else post.CurrentZ = value; }
 	    }
 
         /// <summary>
@@ -69,24 +80,24 @@ namespace TORVITRO.Post.Script
 	    // current a
 	    /// </summary>
 	    public double AxisA {
-		    get { return post.LastX; }
-		    set { post.LastX = value; }
+		    get { return generator != null ? generator.LastA : post.LastX; }
+		    set { if (generator != null) generator.LastA = value; else post.LastX = value; }
 	    }
 
 	    /// <summary>
 	    // current b
 	    /// </summary>
 	    public double AxisB {
-		    get { return post.LastY; }
-		    set { post.LastY = value; }
+		    get { return generator != null ? generator.LastB : post.LastY; }
+		    set { if (generator != null) generator.LastB = value; else post.LastY = value; }
 	    }
 
 	    /// <summary>
 	    // current c
 	    /// </summary>
 	    public double AxisC {
-		    get { return post.LastZ; }
-		    set { post.LastZ = value; }
+		    get { return generator != null ? generator.LastC : post.LastZ; }
+		    set { if (generator != null) generator.LastC = value; else post.LastZ = value; }
 	    }
 
 	    /// <summary>
@@ -119,21 +130,21 @@ namespace TORVITRO.Post.Script
 	    public double safe {
 		    // This property is read-only; scripts cannot change the safe height through this
 		    // interface.
-		    get { return post.ElapsedTime; }
+		    get { return generator != null ? generator.Offset : post.ElapsedTime; }
 	    }
 
 	    /// <summary>
 	    // feed rate
 	    /// </summary>
 	    public double feed_rate {
-		    get { return post.FeedRate; }
+		    get { return generator != null ? generator.FeedRate : post.FeedRate; }
 	    }
 
 	    /// <summary>
 	    // plung rate
 	    /// </summary>
 	    public double plung_rate {
-		    get { return post.PlungeRate; }
+		    get { return generator != null ? generator.Depth : post.PlungeRate; }
 	    }
 
 	    public int tool_number {
@@ -147,7 +158,7 @@ namespace TORVITRO.Post.Script
 	    }
 
 	    public System.Windows.Media.Color color {
-		    get { return post.Color; }
+		    get { return generator != null ? generator.ToolColor : post.Color; }
 	    }
 
 	    /// <summary>
@@ -155,14 +166,14 @@ namespace TORVITRO.Post.Script
 	    /// </summary>
         public bool is_millimeter()
         {
-		    return post.IsMetric;
+		    return generator != null ? generator.IsMillimeter : post.IsMetric;
 	    }
 
 	    /// <summary>
 	    /// true when the program is in inches
 	    /// </summary>
 	    public bool is_inch() {
-		    return post.IsImperial;
+		    return generator != null ? generator.IsInch : post.IsImperial;
 	    }
 
 	    /// <summary>
@@ -209,6 +220,7 @@ namespace TORVITRO.Post.Script
 	    public void rapid_x ( double x ) {
 		    // Script entry points forward directly to the writer; each call emits output at the
 		    // point the script makes it, so the script's call order is the order of the program.
+		    if (generator != null) { generator.MoveToX(x); return; }
 		    post.MoveZ(x);
 	    }
 
@@ -217,6 +229,7 @@ namespace TORVITRO.Post.Script
 	    /// on y axis
 	    /// </summary>
 	    public void rapid_y ( double y ) {
+		    if (generator != null) { generator.MoveToY(y); return; }
 		    post.MoveY(y);
 	    }
 
@@ -225,6 +238,7 @@ namespace TORVITRO.Post.Script
 	    /// on xy axis
 	    /// </summary>
 	    public void rapid_xy ( double x, double y ) {
+		    if (generator != null) { generator.RapidTo(x, y); return; }
 		    post.MoveXY(x, y);
 	    }
 
@@ -233,6 +247,7 @@ namespace TORVITRO.Post.Script
 	    /// on xyz axis
 	    /// </summary>
 	    public void rapid ( double x, double y, double z ) {
+		    if (generator != null) { generator.RapidTo(x, y, z); return; }
 		    post.MoveXYZ(x, y, z);
 	    }
 
@@ -241,6 +256,7 @@ namespace TORVITRO.Post.Script
 	    /// on z axis
 	    /// </summary>
 	    public void rapid_z ( double z ) {
+		    if (generator != null) { generator.MoveToZ(z); return; }
 		    post.MoveZOnly(z);
 	    }
 
@@ -248,6 +264,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion at feed rate on x axis
 	    /// </summary>
 	    public void linear_x ( double x ) {
+		    if (generator != null) { generator.LinearToX(x); return; }
 		    post.PlungeX(x);
 	    }
 
@@ -255,6 +272,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion at feed rate on y axis
 	    /// </summary>
 	    public void linear_y ( double y ) {
+		    if (generator != null) { generator.LinearToY(y); return; }
 		    post.PlungeY(y);
 	    }
 
@@ -262,6 +280,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion at feed rate on xy axis
 	    /// </summary>
 	    public void linear_xy ( double x, double y ) {
+		    if (generator != null) { generator.LinearTo(x, y); return; }
 		    post.PlungeXY(x, y);
 	    }
 
@@ -269,6 +288,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion at feed rate on xyz axis
 	    /// </summary>
 	    public void linear ( double x, double y, double z ) {
+		    if (generator != null) { generator.LinearTo(x, y, z); return; }
 		    post.PlungeXYZ(x, y, z);
 	    }
 
@@ -276,6 +296,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion at feed rate on z axis
 	    /// </summary>
 	    public void linear_z ( double z ) {
+		    if (generator != null) { generator.EmitDepth(z); return; }
 		    post.PlungeZ(z);
 	    }
 
@@ -284,6 +305,7 @@ namespace TORVITRO.Post.Script
 	    /// </summary>
 	    public void rapid_safe () {
 		    // Takes no target; the retract height comes from the writer's own state.
+		    if (generator != null) { generator.EmitCurrentFeed(); return; }
 		    post.EmitCurrentZ();
 	    }
 
@@ -291,6 +313,7 @@ namespace TORVITRO.Post.Script
 	    /// Move on a axis
 	    /// </summary>
 	    public void rapid_a ( double a ) {
+		    if (generator != null) { generator.EmitAxisA(a); return; }
 		    post.EmitDepthLine(a);
 	    }
 
@@ -298,6 +321,7 @@ namespace TORVITRO.Post.Script
 	    /// Move on b axis
 	    /// </summary>
 	    public void rapid_b ( double b ) {
+		    if (generator != null) { generator.EmitAxisB(b); return; }
 		    post.EmitFeedY(b);
 	    }
 
@@ -305,6 +329,7 @@ namespace TORVITRO.Post.Script
 	    /// Move on c axis
 	    /// </summary>
 	    public void rapid_c ( double c ) {
+		    if (generator != null) { generator.EmitAxisC(c); return; }
 		    post.EmitFeedZ(c);
 	    }
 
@@ -312,6 +337,7 @@ namespace TORVITRO.Post.Script
 	    /// Move on axy axis
 	    /// </summary>
 	    public void rapid_axy ( double a, double x, double y ) {
+		    if (generator != null) { generator.RapidWithA(a, x, y); return; }
 		    post.EmitRotation(a, x, y); 
 	    }
 
@@ -319,6 +345,7 @@ namespace TORVITRO.Post.Script
 	    /// Move on axyz axis
 	    /// </summary>
 	    public void rapid_axyz ( double a, double x, double y, double z ) {
+		    if (generator != null) { generator.RapidWithA(a, x, y, z); return; }
 		    post.EmitRotationXYZ(a, x, y, z);
 	    }
 
@@ -326,6 +353,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion on a axis
 	    /// </summary>
 	    public void linear_a ( double a ) {
+		    if (generator != null) { generator.LinearAxisA(a); return; }
 		    post.EmitDrillX(a);
 	    }
 
@@ -333,6 +361,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion on b axis
 	    /// </summary>
 	    public void linear_b ( double b ) {
+		    if (generator != null) { generator.LinearAxisB(b); return; }
 		    post.EmitDrillY(b);
 	    }
 
@@ -340,6 +369,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion on c axis
 	    /// </summary>
 	    public void linear_c ( double c ) {
+		    if (generator != null) { generator.LinearAxisC(c); return; }
 		    post.EmitDrillZ(c);
 	    }
 
@@ -347,6 +377,7 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion on axy
 	    /// </summary>
 	    public void linear_axy (double a, double x, double y ) {
+		    if (generator != null) { generator.LinearWithA(a, x, y); return; }
 		    post.EmitTapping(a, x, y); 
 	    }
 
@@ -354,14 +385,17 @@ namespace TORVITRO.Post.Script
 	    /// Linear motion on axyz
 	    /// </summary>
 	    public void linear_axyz ( double a, double x, double y, double z ) {
+		    if (generator != null) { generator.LinearWithA(a, x, y, z); return; }
 		    post.EmitBoring(a, x, y, z);
 	    }
 
 	    public void append(string s) {
+		    if (generator != null) { generator.EmitRawText(s); return; }
 		    post.EmitProgramName(s);
 	    }
 
 	    public void pause ( double time ) {
+		    if (generator != null) { generator.EmitFeed(time); return; }
 		    post.EmitClearance(time);
 	    }
 
@@ -370,10 +404,12 @@ namespace TORVITRO.Post.Script
 	    /// the writer to emit.
 	    /// </summary>
 	    public void cw ( double sx, double sy, double cx, double cy, double dx, double dy) {
+		    if (generator != null) { generator.ArcClockwise(sx, sy, cx, cy, dx, dy); return; }
 		    post.ArcClockwise(sx, sy, cx, cy, dx, dy);
 	    }
 
 	    public void ccw ( double sx, double sy, double cx, double cy, double dx, double dy) {
+		    if (generator != null) { generator.ArcCounterClockwise(sx, sy, cx, cy, dx, dy); return; }
 		    post.ArcCounterClockwise(sx, sy, cx, cy, dx, dy);
 	    }
 
@@ -392,6 +428,7 @@ namespace TORVITRO.Post.Script
 		    // Each interpolated point becomes a feed move in XY only; Z is passed as 0 to the
 		    // interpolation and is never moved, so the tool stays at its current height.
 		    foreach (double[] p in r) {
+			    if (generator != null) { generator.LinearTo(p[0], p[1]); continue; }
 			    post.PlungeXY(p[0], p[1]);
 		    }
 	    }
@@ -407,6 +444,7 @@ namespace TORVITRO.Post.Script
 		    if (is_millimeter()) r = CurveGeometry.InterpolateArc(sx, sy, 0,   cx, cy,     dx, dy, 0,   false, PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecodeString4(978986999), 0.1));
 		    else r = CurveGeometry.InterpolateArc(sx, sy, 0,   cx, cy,     dx, dy, 0,   false, PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecodeString4(978986525), 0.004));
 		    foreach (double[] p in r) {
+			    if (generator != null) { generator.LinearTo(p[0], p[1]); continue; }
 			    post.PlungeXY(p[0], p[1]);
 		    }
 	    }
@@ -415,50 +453,62 @@ namespace TORVITRO.Post.Script
 	    /// Log a comment
 	    /// </summary>
 	    public void comment ( string s ) {
+		    if (generator != null) { generator.EmitComment(s); return; }
 		    post.EmitFile(s);
 	    }
 
 	    public void feed ( double s ) {
+		    if (generator != null) { generator.EmitFeedRate(s); return; }
 		    post.EmitDepthValue(s);
 	    }
 
 	    public void new_line ( ) {
+		    if (generator != null) { generator.ResetCycleCounter(); return; }
 		    post.EmitStart();
 	    }
 
 	    public void start_spindle() {
+		    if (generator != null) { generator.EmitCoolantOn(); return; }
 		    post.EmitRapid();
 	    }
 
 	    public void stop_spindle() {
+		    if (generator != null) { generator.EmitCoolantOff(); return; }
 		    post.EmitCoolantOn();
 	    }
 
 	    public void start_ccw_spindle() {
+		    if (generator != null) { generator.EmitCoolantEnd(); return; }
 		    post.EmitLinear();
 	    }
 
 	    public void start_flood() {
+		    if (generator != null) { generator.EmitFloodCoolant(); return; }
 		    post.EmitCoolantOff();
 	    }
 
 	    public void start_mist() {
+		    if (generator != null) { generator.EmitMistCoolant(); return; }
 		    post.EmitSpindleOn();
 	    }
 
 	    public void stop_coolant() {
+		    if (generator != null) { generator.EmitCoolantStop(); return; }
 		    post.EmitSpindleOff();
 	    }
 
 	    public void left() {
+		    if (generator != null) { generator.EmitCutterCompLeft(); return; }
 		    post.EmitDwell();
 	    }
 
 	    public void right() {
+		    if (generator != null) { generator.EmitCutterCompRight(); return; }
 		    post.EmitToolChange();
 	    }
 
 	    public void middle() {
+		    if (generator != null) { generator.EmitCutterCompOff(); return; }
 		    post.EmitHome();
 	    }
 
@@ -467,51 +517,63 @@ namespace TORVITRO.Post.Script
 	    /// so both names produce identical output.
 	    /// </summary>
 	    public void tool_left_radius_compensation() {
+		    if (generator != null) { generator.EmitCutterCompLeft(); return; }
 		    post.EmitDwell();
 	    }
 
 	    public void tool_right_radius_compensation() {
+		    if (generator != null) { generator.EmitCutterCompRight(); return; }
 		    post.EmitToolChange();
 	    }
 
 	    public void tool_cancel_radius_compensation() {
+		    if (generator != null) { generator.EmitCutterCompOff(); return; }
 		    post.EmitHome();
 	    }
 
 	    public void absolute() {
+		    if (generator != null) { generator.EmitAbsolute(); return; }
 		    post.EmitPause();
 	    }
 
 	    public void relative() {
+		    if (generator != null) { generator.EmitIncremental(); return; }
 		    post.EmitEnd();
 	    }
 
 	    public void rate_inverse_time() {
+		    if (generator != null) { generator.EmitPlaneXY(); return; }
 		    post.EmitComment();
 	    }
 
 	    public void rate_minute() {
+		    if (generator != null) { generator.EmitPlaneXZ(); return; }
 		    post.EmitUnits();
 	    }
 
 	    public void rate_revolution() {
+		    if (generator != null) { generator.EmitPlaneYZ(); return; }
 		    post.EmitAbsolute();
 	    }
 
 	    public void inch() {
+		    if (generator != null) { generator.EmitInch(); return; }
 		    post.EmitIncremental();
 	    }
 
 	    public void millimeter() {
+		    if (generator != null) { generator.EmitMetric(); return; }
 		    post.EmitPlane();
 	    }
 
 
 	    public void diameter() {
+		    if (generator != null) { generator.EmitOptionalStop(); return; }
 		    post.EmitFeedRate();
 	    }
 
 	    public void radius() {
+		    if (generator != null) { generator.EmitProgramStop(); return; }
 		    post.EmitSpindleSpeed();
 	    }
 
@@ -536,14 +598,17 @@ namespace TORVITRO.Post.Script
 	    }
 
 	    public void tool_length_compensation(int tool_number, int height_number) {
+		    if (generator != null) { generator.EmitToolOffset(tool_number, height_number); return; }
 		    post.EmitPosition(tool_number, height_number);
 	    }
 
 	    public void tool_cancel_length_compensation() {
+		    if (generator != null) { generator.EmitHomeAll(); return; }
 		    post.EmitStop();
 	    }
 
 	    public void program_pause() {
+		    if (generator != null) { generator.EmitHomeZ(); return; }
 		    post.EmitRetract();
 	    }
 
