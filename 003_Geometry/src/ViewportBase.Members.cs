@@ -13,6 +13,35 @@ namespace Geometry
 	/// </summary>
 	public partial class ViewportBase
 	{
+		// Clipping planes: the near and far distances are kept as MinScale and MaxScale (OrbitCamera
+		// hands them so to SetOrthographic); PlotView raises Rotated when it sets them.
+		public float NearPlane
+		{
+			get { return this.MinScale; }
+		}
+
+		public float FarPlane
+		{
+			get { return this.MaxScale; }
+		}
+
+		public event EventHandler ViewChanged
+		{
+			add { this.Rotated += value; }
+			remove { this.Rotated -= value; }
+		}
+
+		// The page the view shows (ColorPickerBase.GetPage): its origin and its rectangle
+		public void SetOrigin(Point3D origin)
+		{
+			this.Origin = origin;
+		}
+
+		public void SetBounds(double x, double y, double width, double height)
+		{
+			this.SetViewport(x, y, width, height);
+		}
+
 		// Scale
 		public double GetZoom()
 		{
