@@ -45,5 +45,34 @@ namespace Geometry.Tests
             Assert.True(driver.IsRunning);
             Assert.Equal(new[] { "lX0V200;", "lx40Z5V300;" }, Frames());
         }
+    
+        [Fact]
+        public void OutputsAreNumberedFromOneAndSetAsABitMask()
+        {
+            driver.WritePort(0, 0);
+            driver.WritePort(2, 1);
+            driver.WritePort(5, 1);
+            driver.WritePorts(new double[] { 1, 0, 0, 2, 0, 0, 0, 0, 0, -1 });
+            Assert.Equal(new[] { "OR1;", "OS3;", "OA9;" }, Frames());
+        }
+
+        [Fact]
+        public void ThePwmDutyIsScaledTo500AndCapped()
+        {
+            driver.PWM(0, 0, 24000, 12000);
+            driver.PWM(0, 0, 1000, 5000);
+            Assert.Equal(new[] { "WM250;", "WM500;" }, Frames());
+        }
+
+        [Fact]
+        public void OnlyAChoiceListChangesTheBaudRate()
+        {
+            driver.SetProperty(1, "256000");
+            Assert.Equal("115200", ((string[])driver.GetProperty(1))[0]);
+            driver.SetProperty(1, new[] { "256000", "115200", "256000" });
+            Assert.Equal("256000", ((string[])driver.GetProperty(1))[0]);
+            driver.SetProperty(1, new[] { "9600" });
+            Assert.Equal("256000", ((string[])driver.GetProperty(1))[0]);
+        }
     }
 }
