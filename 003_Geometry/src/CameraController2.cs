@@ -37,7 +37,7 @@ namespace Geometry
         private float defaultScale;
         private bool animateViewChange;
 
-        public override Point3D Center
+        public override Point3D Target
         {
             get
             {
@@ -61,7 +61,7 @@ namespace Geometry
             }
         }
 
-        public override Point3D Target
+        public override Point3D Eye
         {
             get
             {
@@ -106,7 +106,7 @@ namespace Geometry
         /// </summary>
         private void InitializeState()
         {
-            if (this.Host != null)
+            if (this.Renderer != null)
             {
                 this.SetTarget(0f, 0f, 0f);
                 this.SetEye(9f, -9f, -9f);
@@ -124,7 +124,7 @@ namespace Geometry
                 this.get_UnitSize();
                 this.orthoScale = 1f;
                 this.defaultScale = 1f;
-                this.Host.Closing += new EventHandler(this.OnHostClosing);
+                this.Renderer.Closing += new EventHandler(this.OnHostClosing);
                 this.Reset();
             }
         }
@@ -140,7 +140,7 @@ namespace Geometry
         /// </summary>
         public override void Initialize()
         {
-            this.Host.Closing -= new EventHandler(this.OnHostClosing);
+            this.Renderer.Closing -= new EventHandler(this.OnHostClosing);
             this.InitializeState();
         }
 
@@ -212,7 +212,7 @@ namespace Geometry
             this.orthoScale = this.defaultScale;
             this.SetPerspective(this.fieldOfView, this.aspectRatio, this.ZoomMin, this.ZoomMax);
             this.get_UnitSize();
-            this.Host.RenderFrame();
+            this.Renderer.RenderFrame();
         }
 
         public void get_ScaleY()
@@ -221,17 +221,17 @@ namespace Geometry
             this.orthoScale = this.defaultScale;
             this.SetOrthoExtents(this.ZoomMin, this.ZoomMax);
             this.get_UnitSize();
-            this.Host.RenderFrame();
+            this.Renderer.RenderFrame();
         }
 
         protected void SetPerspective(float fov, float aspect, float near, float far)
         {
-            this.Host.SetProjection(ShapeBody.CreatePerspectiveMatrix(fov, aspect, near, far, 717, 765));
+            this.Renderer.SetProjection(ShapeBody.CreatePerspectiveMatrix(fov, aspect, near, far, 717, 765));
         }
 
         protected void SetOrthoExtents(float near, float far)
         {
-            this.Host.SetProjection(CurvePathBuilder.CreateOrthoMatrix(this.Host.Width, this.Host.Height, (int)near, (int)far, 15, 16));
+            this.Renderer.SetProjection(CurvePathBuilder.CreateOrthoMatrix(this.Renderer.Width, this.Renderer.Height, (int)near, (int)far, 15, 16));
         }
 
         public override void OnMouseMove()
@@ -239,27 +239,27 @@ namespace Geometry
             this.SetViewMode(ViewMode.Top);
         }
 
-        public override void OnMouseWheel()
+        public override void OnMouseUp()
         {
             this.SetViewMode(ViewMode.Bottom);
         }
 
-        public override void OnMouseDown()
+        public override void OnLoaded()
         {
             this.SetViewMode(ViewMode.Front);
         }
 
-        public override void OnMouseUp()
+        public override void OnUnloaded()
         {
             this.SetViewMode(ViewMode.Back);
         }
 
-        public override void OnMouseEnter()
+        public override void OnMouseDown()
         {
             this.SetViewMode(ViewMode.Left);
         }
 
-        public override void OnMouseLeave()
+        public override void OnMouseWheel()
         {
             this.SetViewMode(ViewMode.Right);
         }
@@ -269,7 +269,7 @@ namespace Geometry
             this.SetViewMode(ViewMode.Auto);
         }
 
-        public override void OnGotFocus()
+        public override void OnRender()
         {
             this.SetViewMode(ViewMode.Iso);
         }
@@ -312,12 +312,12 @@ namespace Geometry
                     }
                 case ViewMode.Left:
                     {
-                        newEye.Y = newEye.X - span;
+                        newEye.Y = newEye.Y - span;
                         break;
                     }
                 case ViewMode.Right:
                     {
-                        newEye.Y = newEye.X + span;
+                        newEye.Y = newEye.Y + span;
                         break;
                     }
                 case ViewMode.Front:
@@ -332,12 +332,12 @@ namespace Geometry
                     }
                 case ViewMode.Top:
                     {
-                        newEye.X = newEye.Y - span;
+                        newEye.X = newEye.X - span;
                         break;
                     }
                 case ViewMode.Bottom:
                     {
-                        newEye.X = newEye.Y + span;
+                        newEye.X = newEye.X + span;
                         break;
                     }
             }
@@ -375,23 +375,26 @@ namespace Geometry
                     this.up = ColorPickerControl.AddVectors(this.up, upStep, 936, 935);
                     DispatcherPump.SleepFor(10000);
                     this.Reset();
-                    this.Host.RenderFrame();
+                    this.Renderer.RenderFrame();
                 }
             }
             this.eye = newEye;
             this.up = newUp;
             this.Reset();
-            this.Host.RenderFrame();
+            this.Renderer.RenderFrame();
             // A small rotation there and back, which recomputes pitch, yaw and the view after the
             // preset is applied.
             this.RefreshView();
         }
 
-        public override Vector3D GetNormal()
+        public override Vector3D UpVector
         {
-            Vector3 direction = ToolTipSlider.Subtract(this.eye, this.lookAt, 206, 240);
-            SplineTool.NormalizeVector(ref direction, 415, 443);
-            return new Vector3D((double)direction.X, (double)direction.Y, (double)direction.Z);
+            get
+            {
+                Vector3 direction = ToolTipSlider.Subtract(this.eye, this.lookAt, 206, 240);
+                SplineTool.NormalizeVector(ref direction, 415, 443);
+                return new Vector3D((double)direction.X, (double)direction.Y, (double)direction.Z);
+            }
         }
 
         /// <summary>
@@ -399,7 +402,7 @@ namespace Geometry
         /// projection is only rebuilt when projectionDirty is set, and the flag is cleared so the
         /// next call skips that work.
         /// </summary>
-        public override void Reset()
+        public override void Validate()
         {
             if (this.projectionDirty)
             {
@@ -412,19 +415,19 @@ namespace Geometry
             {
                 Matrix rotation = Expirable.CreateYawPitchRoll(-this.yaw, this.roll, this.pitch, 864, 809);
                 Vector3 rolledUp = VectorExtensions.TransformPointFromMatrix(rotation, new Vector3(0f, 0f, 1f));
-                this.Host.SetLookAt(this.eye, this.lookAt, rolledUp);
+                this.Renderer.LookAt(this.eye, this.lookAt, rolledUp);
             }
             else
             {
-                this.Host.SetLookAt(this.eye, this.lookAt, this.up);
+                this.Renderer.LookAt(this.eye, this.lookAt, this.up);
             }
             // The orthographic view zooms by uniform scale, so only that mode sends orthoScale to
             // the host.
             if (!this.perspective)
             {
-                this.Host.SetScale((double)this.orthoScale, (double)this.orthoScale, (double)this.orthoScale);
+                this.Renderer.SetScale((double)this.orthoScale, (double)this.orthoScale, (double)this.orthoScale);
             }
-            this.Host.OnProjectionUpdated();
+            this.Renderer.OnProjectionUpdated();
             this.CacheProjectionMatrix();
         }
 
@@ -434,13 +437,13 @@ namespace Geometry
         /// </summary>
         public void get_UnitSize()
         {
-            if (this.Host.Height == 0)
+            if (this.Renderer.Height == 0)
             {
-                this.aspectRatio = this.Host.Width;
+                this.aspectRatio = this.Renderer.Width;
             }
             else
             {
-                this.aspectRatio = (float)this.Host.Width / (float)this.Host.Height;
+                this.aspectRatio = (float)this.Renderer.Width / (float)this.Renderer.Height;
             }
             float currentDistance = this.distance;
             // The half extent is tan(fov/2) * distance. With fov 45 and distance 9, that is 0.4142
@@ -448,10 +451,10 @@ namespace Geometry
             float halfExtent = (float)CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) * currentDistance;
             // The longer screen side gets the wider extent. For an 800x400 host, left and right
             // are -/+7.46 and bottom and top are -/+3.73.
-            if (this.Host.Width > this.Host.Height)
+            if (this.Renderer.Width > this.Renderer.Height)
             {
-                this.frustumLeft = -halfExtent * this.Host.Width / this.Host.Height;
-                this.frustumRight = halfExtent * this.Host.Width / this.Host.Height;
+                this.frustumLeft = -halfExtent * this.Renderer.Width / this.Renderer.Height;
+                this.frustumRight = halfExtent * this.Renderer.Width / this.Renderer.Height;
                 this.frustumBottom = -halfExtent;
                 this.frustumTop = halfExtent;
             }
@@ -459,10 +462,10 @@ namespace Geometry
             {
                 this.frustumLeft = -halfExtent;
                 this.frustumRight = halfExtent;
-                this.frustumBottom = -halfExtent * this.Host.Height / this.Host.Width;
-                this.frustumTop = halfExtent * this.Host.Height / this.Host.Width;
+                this.frustumBottom = -halfExtent * this.Renderer.Height / this.Renderer.Width;
+                this.frustumTop = halfExtent * this.Renderer.Height / this.Renderer.Width;
             }
-            this.Host.OnMaterialChanged();
+            this.Renderer.OnMaterialChanged();
             if (this.perspective)
             {
                 this.SetPerspective(this.fieldOfView, this.aspectRatio, this.ZoomMin, this.ZoomMax);
@@ -471,10 +474,10 @@ namespace Geometry
             {
                 this.SetOrthoExtents(this.ZoomMin, this.ZoomMax);
             }
-            this.Host.OnWorldUpdated();
+            this.Renderer.OnWorldUpdated();
             this.CacheTextureMatrix();
-            this.Host.OnMaterialChanged();
-            this.Host.OnProjectionUpdated();
+            this.Renderer.OnMaterialChanged();
+            this.Renderer.OnProjectionUpdated();
         }
 
         /// <summary>
@@ -499,7 +502,7 @@ namespace Geometry
                 screenZ = (depth - this.ZoomMin) / (this.ZoomMax - this.ZoomMin);
             }
             Matrix viewProjection = MeshBuilder.MultiplyMatrix(this.projectionMatrix, this.textureMatrix, 973, 905);
-            Vector3 result = ProjectionSection.UnprojectVector(new Vector3(screenX, screenY, screenZ), 0f, 0f, this.Host.Width, this.Host.Height, this.ZoomMin, this.ZoomMax, viewProjection, 976, 1002);
+            Vector3 result = ProjectionSection.UnprojectVector(new Vector3(screenX, screenY, screenZ), 0f, 0f, this.Renderer.Width, this.Renderer.Height, this.ZoomMin, this.ZoomMax, viewProjection, 976, 1002);
             // Results smaller than float.Epsilon snap to 0, so later arithmetic does not carry
             // denormal noise.
             if (PdfGraphicsList.GetAbsolute(result.X, 685, 762) < float.Epsilon)
@@ -532,7 +535,7 @@ namespace Geometry
             float screenY = y;
             float screenZ = (depth - this.ZoomMin) / (this.ZoomMax - this.ZoomMin);
             Matrix viewProjection = MeshBuilder.MultiplyMatrix(this.projectionMatrix, this.textureMatrix, 447, 507);
-            Vector3 result = ProjectionSection.UnprojectVector(new Vector3(screenX, screenY, screenZ), 0f, 0f, this.Host.Width, this.Host.Height, this.ZoomMin, this.ZoomMax, viewProjection, 1015, 973);
+            Vector3 result = ProjectionSection.UnprojectVector(new Vector3(screenX, screenY, screenZ), 0f, 0f, this.Renderer.Width, this.Renderer.Height, this.ZoomMin, this.ZoomMax, viewProjection, 1015, 973);
             if (PdfGraphicsList.GetAbsolute(result.X, 366, 313) < float.Epsilon)
             {
                 result.X = 0f;
@@ -895,7 +898,7 @@ namespace Geometry
         /// centered on the origin, its eight corners are taken into view space, and for each side
         /// the corner needing the most distance to stay in view is recorded.
         /// </summary>
-        public override void SetCameraPosition(Vector3D min, Vector3D max)
+        public override void MoveCamera(Vector3D min, Vector3D max)
         {
             WeightedPosition right = new WeightedPosition(default(Vector3D), 0.0);
             WeightedPosition left = new WeightedPosition(default(Vector3D), 0.0);
@@ -931,23 +934,23 @@ namespace Geometry
             corners[0] = VectorExtensions.ToVector3(max);
             corners[1].X = (float)NodeEventArgs.GetVectorX(ref max, 740, 740);
             corners[1].Y = (float)TerrainView.GetVectorY(ref max, 766, 648);
-            corners[1].Z = (float)NodeEventArgs.GetVectorX(ref min, 688, 688);
+            corners[1].Z = (float)ColorPopup.ReadZ(ref min, 688, 688);
             corners[2].X = (float)NodeEventArgs.GetVectorX(ref max, 17, 17);
             corners[2].Y = (float)TerrainView.GetVectorY(ref min, 328, 318);
-            corners[2].Z = (float)NodeEventArgs.GetVectorX(ref min, 204, 204);
+            corners[2].Z = (float)ColorPopup.ReadZ(ref min, 204, 204);
             corners[3].X = (float)NodeEventArgs.GetVectorX(ref max, 621, 621);
             corners[3].Y = (float)TerrainView.GetVectorY(ref min, 481, 407);
-            corners[3].Z = (float)NodeEventArgs.GetVectorX(ref max, 829, 829);
+            corners[3].Z = (float)ColorPopup.ReadZ(ref max, 829, 829);
             corners[4] = VectorExtensions.ToVector3(min);
             corners[5].X = (float)NodeEventArgs.GetVectorX(ref min, 384, 384);
             corners[5].Y = (float)TerrainView.GetVectorY(ref min, 721, 679);
-            corners[5].Z = (float)NodeEventArgs.GetVectorX(ref max, 987, 987);
+            corners[5].Z = (float)ColorPopup.ReadZ(ref max, 987, 987);
             corners[6].X = (float)NodeEventArgs.GetVectorX(ref min, 91, 91);
             corners[6].Y = (float)TerrainView.GetVectorY(ref max, 251, 141);
-            corners[6].Z = (float)NodeEventArgs.GetVectorX(ref max, 174, 174);
+            corners[6].Z = (float)ColorPopup.ReadZ(ref max, 174, 174);
             corners[7].X = (float)NodeEventArgs.GetVectorX(ref min, 962, 962);
             corners[7].Y = (float)TerrainView.GetVectorY(ref max, 486, 400);
-            corners[7].Z = (float)NodeEventArgs.GetVectorX(ref min, 866, 866);
+            corners[7].Z = (float)ColorPopup.ReadZ(ref min, 866, 866);
             Matrix view = this.BuildViewMatrix();
             for (int index = 0; index < 8; index++)
             {
@@ -1068,7 +1071,7 @@ namespace Geometry
             }
             else
             {
-                if (this.Host.Width > this.Host.Height)
+                if (this.Renderer.Width > this.Renderer.Height)
                 {
                     width = (float)(behind.Position.X / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) / this.aspectRatio);
                     height = (float)(behind.Position.Y / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)));
@@ -1076,7 +1079,7 @@ namespace Geometry
                 else
                 {
                     width = (float)(behind.Position.X / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)));
-                    height = (float)(behind.Position.Y / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) / ((float)this.Host.Height / (float)this.Host.Width));
+                    height = (float)(behind.Position.Y / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) / ((float)this.Renderer.Height / (float)this.Renderer.Width));
                 }
                 this.orthoScale = (float)Math.Sqrt(top.Weight / bottom.Weight);
             }
@@ -1104,12 +1107,12 @@ namespace Geometry
             }
             this.get_UnitSize();
             this.SetEyeOffset(angles);
-            base.SetCameraPosition(min, max);
+            base.MoveCamera(min, max);
         }
 
-        public override void FrameBounds(Rect3D bounds)
+        public override void ApplyBounds(Rect3D bounds)
         {
-            base.FrameBounds(bounds);
+            base.ApplyBounds(bounds);
             this.RefreshView();
         }
 
@@ -1152,12 +1155,17 @@ namespace Geometry
 
         private void CacheTextureMatrix()
         {
-            this.textureMatrix = this.Host.GetTextureMatrix();
+            this.textureMatrix = this.Renderer.GetTextureMatrix();
         }
 
         private void CacheProjectionMatrix()
         {
-            this.projectionMatrix = this.Host.GetProjectionMatrix();
+            this.projectionMatrix = this.Renderer.GetProjectionMatrix();
+        }
+
+        protected override void RedrawHost()
+        {
+            this.Renderer.RenderFrame();
         }
 
         /// <summary>
@@ -1165,14 +1173,14 @@ namespace Geometry
         /// first move of a drag only records the point, so a drag never jumps from a stale
         /// position.
         /// </summary>
-        public override void MoveTo(Vector2 position)
+        public override void UpdatePosition(Vector2 position)
         {
             if (!this.handlingMove)
             {
                 this.handlingMove = true;
                 // Rotation takes priority over panning. When neither mode is active the drag ends,
                 // so the next drag starts fresh.
-                if (this.IsRunning)
+                if (this.IsDragging)
                 {
                     if (this.dragging)
                     {
@@ -1186,7 +1194,7 @@ namespace Geometry
                         this.lastRotatePoint = position;
                     }
                 }
-                else if (this.IsEnabled)
+                else if (this.IsTracking)
                 {
                     if (this.dragging)
                     {
@@ -1211,36 +1219,36 @@ namespace Geometry
                 }
                 this.handlingMove = false;
             }
-            base.MoveTo(position);
+            base.UpdatePosition(position);
         }
 
         /// <summary>
         /// With Highlighted set, the wheel dollies. Otherwise it zooms by an amount divided by
         /// distance, so each notch is a similar relative change near or far.
         /// </summary>
-        public override void Recalculate(int delta, bool flag = false)
+        public override void Rescale(int delta, bool flag = false)
         {
             if (base.Highlighted)
             {
-                this.Dolly(-delta * this.SpeedValue * 0.001);
+                this.Dolly(-delta * this.Depth * 0.001);
             }
             else
             {
-                this.Zoom(-delta / this.distance * this.SpeedValue * 0.025, -delta / this.distance * this.SpeedValue * 0.025);
+                this.Zoom(-delta / this.distance * this.Depth * 0.025, -delta / this.distance * this.Depth * 0.025);
             }
-            this.Host.RenderFrame();
-            base.Recalculate(delta, false);
+            this.Renderer.RenderFrame();
+            base.Rescale(delta, false);
         }
 
-        protected override void OnDisabled()
+        protected override void OnTrackEnded()
         {
-            base.OnDisabled();
+            base.OnTrackEnded();
             this.dragging = false;
         }
 
-        protected override void OnStopped()
+        protected override void OnDragEnded()
         {
-            base.OnStopped();
+            base.OnDragEnded();
             this.dragging = false;
         }
 
@@ -1340,7 +1348,7 @@ namespace Geometry
         /// skipped by name only. Keys 3 and 4 read a point and discard it, so files that contain
         /// them still stay aligned.
         /// </summary>
-        public override void Load(BinaryReader reader)
+        public override void LoadState(BinaryReader reader)
         {
             string key = OperationList.ReadString(reader, 405, 502);
             while (key != StringDecoder.DecodeString(1390533221) && key != StringDecoder.DecodeString2(417595754))
@@ -1465,7 +1473,7 @@ namespace Geometry
             }
             // A restore without a host skips rebuilding the projection, but the change
             // notification is still raised.
-            if (this.Host != null)
+            if (this.Renderer != null)
             {
                 this.get_UnitSize();
             }
@@ -1476,13 +1484,13 @@ namespace Geometry
         /// Writes each value under its own name, so Load accepts the entries in any order. The
         /// final string marks the end of the block.
         /// </summary>
-        public override void Save(BinaryWriter writer)
+        public override void SaveState(BinaryWriter writer)
         {
             BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecodeString4(978986564), this.Origin);
-            BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecodeText(1401823152), this.Center);
+            BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecodeText(1401823152), this.Target);
             BinaryExtensions.WriteNamedFloat(writer, StringDecoder.DecodeString3(1596659672), this.distance);
             BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecryptString2(920046838), Point3DExtensions.VectorToPoint(this.GetAlternateOffset()));
-            BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecryptString3(871139960), this.Target);
+            BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecryptString3(871139960), this.Eye);
             BinaryExtensions.WriteNamedFloat(writer, StringDecoder.DecodeString4(978986571), this.ZoomMin);
             BinaryExtensions.WriteNamedFloat(writer, StringDecoder.DecodeText(1401823153), this.ZoomMax);
             BinaryExtensions.WriteNamedFloat(writer, StringDecoder.DecodeString3(1596659673), this.pitch);

@@ -46,6 +46,13 @@ namespace Geometry
 			return XUnit.FromMillimeter(size);
 		}
 
+		// The camera's projection matrix, loaded as the top of the matrix stack
+		public void SetProjection(Matrix matrix)
+		{
+			LoadIdentity();
+			MultiplyMatrix(matrix);
+		}
+
 		// The matrix stack: push saves the current world transform, apply makes the stack top the
 		// world transform, pop restores the saved one.
 		public void PushMatrix()

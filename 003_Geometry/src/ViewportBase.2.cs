@@ -392,9 +392,9 @@ namespace Geometry
 			this.unitWidth = (this.ToScreen(1.0, 0.0).X - this.ToScreen(0.0, 0.0).X);
 			this.OnScrolled(EventArgs.Empty);
 			this.OnZoomed(EventArgs.Empty);
-			// Host.Lock runs only after both events have been raised, so handlers see the new unit
+			// The redraw runs only after both events have been raised, so handlers see the new unit
 			// width first.
-			this.Host.Lock();
+			this.RedrawHost();
 		}
 
 		public virtual void ApplyBounds(Rect3D bounds)
@@ -409,7 +409,7 @@ namespace Geometry
 		{
 			this.OnScrolled(EventArgs.Empty);
 			this.OnZoomed(EventArgs.Empty);
-			this.Host.Lock();
+			this.RedrawHost();
 		}
 
 		public virtual void UpdateUnitWidth(Rect rect)

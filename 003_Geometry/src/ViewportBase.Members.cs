@@ -313,6 +313,22 @@ namespace Geometry
 			this.OnTrackEnded();
 		}
 
+		// A view of the string-table scene (StringDecoder's CameraController2) is hosted on a
+		// SceneRenderer instead of a D3DViewportBase; Host then stays null.
+		protected SceneRenderer Renderer;
+
+		public ViewportBase(SceneRenderer renderer)
+			: this((D3DViewportBase)null)
+		{
+			this.Renderer = renderer;
+		}
+
+		// The redraw request to the host after the view is moved or resized.
+		protected virtual void RedrawHost()
+		{
+			this.Host.Lock();
+		}
+
 		// Saved views
 		public void Load(BinaryReader reader)
 		{
