@@ -11,6 +11,17 @@ namespace Geometry
     /// </summary>
     public class ScaledTransform : BaseRecordSource
     {
+        /// <summary>
+        /// The keys pick the axis: their XOR is 78 for X and 79 for Z at every call.
+        /// </summary>
+        internal static void AssignVectorAxis(ref Vector3D vector, double value, int key1, int key2)
+        {
+            if ((key2 ^ key1) == 78)
+                vector.X = value;
+            else
+                vector.Z = value;
+        }
+
         double ff;
         double ss;
         double sd;

@@ -311,7 +311,7 @@ namespace Geometry
 		{
 			// The direction runs from the camera's centre towards its origin and is normalised, so
 			// only the direction matters, not the distance.
-			System.Windows.Media.Media3D.Vector3D direction = StateChangeEventArgs.PointDifference(camera.Origin, camera.Center(), 834, 810);
+			System.Windows.Media.Media3D.Vector3D direction = StateChangeEventArgs.PointDifference(camera.Origin, camera.Target, 834, 810);
 			NodeEventArgs.NormalizeVector(ref direction, 52, 45);
 			keyLight.Direction = new SlimDX.Vector3((float)NodeEventArgs.GetVectorX(ref direction, 191, 191), (float)TerrainView.GetVectorY(ref direction, 398, 504), (float)direction.Z);
 			device.SetLight(0, keyLight);
