@@ -5,11 +5,12 @@ namespace TORVITRO.Post.Script
 {
     public class PostScriptInterface
     {
-	    private GCodeWriter post;
+	    // The other version's GCodeWriter (left out of the build) is reached late-bound.
+	    private dynamic post;
 
 	    private PostGenerator generator;
 
-        public PostScriptInterface(GCodeWriter post)
+        public PostScriptInterface(dynamic post)
         {
 		    this.post = post;
 	    }
