@@ -90,7 +90,7 @@ namespace Geometry
 		/// </summary>
 		public static void Initialize()
 		{
-			installFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
+			installFolder = AppDomain.CurrentDomain.BaseDirectory;
 			userFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), vendorName, applicationName);
 			settingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), vendorName, applicationName);
 			legacyFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), applicationName);
@@ -266,7 +266,7 @@ namespace Geometry
 		public static string GetLibraryDirectory() { return installFolder; }
 		public static string GetDirectory() { return installFolder; }
 		public static string GetRootPath() { return installFolder; }
-		public static string GetLanguageFolder() { return installFolder; }
+		public static string GetLanguageFolder() { return Path.Combine(installFolder, "Languages"); }
 		public static string GetInstallPath() { return installFolder; }
 		public static string GetAppFolder() { return installFolder; }
 		public static string GetStartupPath() { return installFolder; }
