@@ -48,7 +48,7 @@ namespace Geometry
 			System.Windows.Media.Media3D.Point3D position = this.points.First();
 			// Extent two screen units beyond the arrowhead's half size, padded by one more world
 			// unit on each side.
-			double extent = (double)(CachedArcs.MarkerSize() + 2) / this.owner.Context.Camera().Zoom();
+			double extent = (double)(CachedArcs.MarkerSize() + 2) / this.owner.Context.Camera().GetZoom();
 			this.bounds = new System.Windows.Rect(CurvePath.ExtractX(ref position, 713, 684) - extent - 1.0, ImageLibrary.GetY(ref position, 1019, 940) - extent - 1.0, 2.0 * extent + 2.0, 2.0 * extent + 2.0);
 			// Negated because the rotation in OnAttached runs the other way from the measured
 			// angle.
@@ -57,11 +57,11 @@ namespace Geometry
 			// records the current zoom.
 			if (!CachedArcs.bufferColors.Contains(this.color))
 			{
-				ResourceHandle buffer = this.owner.CreatePointMesh(3, this.owner.Context.VertexFormat(), true);
+				ResourceHandle buffer = this.owner.CreatePointMesh(3, this.owner.Context.VertexFormat, true);
 				this.owner.SetVertexData<ColoredVertex>(buffer, this.BuildVertices());
 				CachedArcs.buffers.Add(buffer);
 				CachedArcs.bufferColors.Add(this.color);
-				CachedArcs.bufferZooms.Add(this.owner.Context.Camera().Zoom());
+				CachedArcs.bufferZooms.Add(this.owner.Context.Camera().GetZoom());
 			}
 		}
 		public override void Update()
@@ -77,12 +77,12 @@ namespace Geometry
 			ResourceHandle buffer = CachedArcs.buffers[index];
 			// Zoom recorded before rebuilding so markers drawn next in this colour skip the
 			// rebuild.
-			CachedArcs.bufferZooms[index] = this.owner.Context.Camera().Zoom();
+			CachedArcs.bufferZooms[index] = this.owner.Context.Camera().GetZoom();
 			this.owner.SetIndexData<ColoredVertex>(buffer, this.BuildVertices());
 		}
 		private ColoredVertex[] BuildVertices()
 		{
-			this.halfSize = (double)(CachedArcs.MarkerSize()) / this.owner.Context.Camera().Zoom();
+			this.halfSize = (double)(CachedArcs.MarkerSize()) / this.owner.Context.Camera().GetZoom();
 			// Triangle whose tip is on +X, so a rotation of zero points along the X axis.
 			return new ColoredVertex[]
 			{
@@ -101,7 +101,7 @@ namespace Geometry
 				this.Invalidate();
 				return;
 			}
-			if (CachedArcs.bufferZooms[index] != this.owner.Context.Camera().Zoom())
+			if (CachedArcs.bufferZooms[index] != this.owner.Context.Camera().GetZoom())
 			{
 				this.UpdateCachedBuffer();
 			}
@@ -113,9 +113,9 @@ namespace Geometry
 			this.owner.Context.Rotate(0.0, 0.0, 1.0, this.angle);
 			this.owner.Context.Translate(position);
 			this.owner.Context.Translate(this.owner.Context.Camera().Offset());
-			this.owner.Context.Scale(this.owner.Context.Camera().Zoom(), this.owner.Context.Camera().Zoom(), 0.0);
+			this.owner.Context.Scale(this.owner.Context.Camera().GetZoom(), this.owner.Context.Camera().GetZoom(), 0.0);
 			this.owner.Context.ApplyTransform();
-			this.owner.SetIndexRange(buffer, this.owner.Context.TriangleStrip());
+			this.owner.SetIndexRange(buffer, this.owner.Context.TriangleStrip);
 			this.owner.Context.PopMatrix();
 		}
 		static CachedArcs()

@@ -19,7 +19,7 @@ namespace Geometry
 		protected int Width;
 		protected int Height;
 		protected MediaColor BackgroundColor;
-		protected ViewBase View;
+		protected ViewBase CurrentView;
 		protected Dictionary<Font, SegmentList> FontEntries;
 		protected VertexBufferManager Device;
 		protected BufferManager DeviceTexture;
@@ -87,12 +87,12 @@ namespace Geometry
 
 		public ViewBase GetView()
 		{
-			return this.View;
+			return this.CurrentView;
 		}
 
 		public void SetView(ViewBase value)
 		{
-			this.View = value;
+			this.CurrentView = value;
 		}
 
 		public ImageLibrary GetTextures()
@@ -650,8 +650,8 @@ namespace Geometry
 		{
 			// Translates to the view origin, then scales using the view's minimum, maximum and
 			// scale factor as the three axes.
-			this.Translate(this.View.Origin3D);
-			this.SetScale(this.View.MinimumScale, this.View.MaximumScale, this.View.ScaleFactor);
+			this.Translate(this.CurrentView.Origin3D);
+			this.SetScale(this.CurrentView.MinimumScale, this.CurrentView.MaximumScale, this.CurrentView.ScaleFactor);
 			this.UpdatePosition();
 		}
 

@@ -664,11 +664,11 @@ namespace Geometry
 			{
 				// Handles are only rebuilt when the zoom changed, because marker spacing depends
 				// on it.
-				if (Zoom == Context.Context.Viewport().Zoom())
+				if (Zoom == Context.Context.Viewport().GetZoom())
 				{
 					return;
 				}
-				Zoom = Context.Context.Viewport().Zoom();
+				Zoom = Context.Context.Viewport().GetZoom();
 				Handles.Clear();
 				this.OnChildrenChanged();
 				return;
@@ -740,7 +740,7 @@ namespace Geometry
 			var matrix = Matrix.Identity;
 			textBounds = this.textLayer.MeasureText(this.text);
 			// MeasureText returns screen units, so dividing by zoom gives drawing units.
-			textBounds.Scale(1.0 / Context.Context.Viewport().Zoom(), 1.0 / Context.Context.Viewport().Zoom());
+			textBounds.Scale(1.0 / Context.Context.Viewport().GetZoom(), 1.0 / Context.Context.Viewport().GetZoom());
 			matrix.Translate(-textBounds.Width / 2.0, -textBounds.Height);
 			matrix.Translate(anchor.X, anchor.Y);
 			textBounds.Transform(matrix);
@@ -827,11 +827,11 @@ namespace Geometry
 		{
 			// The text layer is recreated only when the zoom or the font changed, because the font
 			// is built at fontSize times zoom.
-			if (Zoom == Context.Context.Viewport().Zoom() && !fontChanged && textLayer != null)
+			if (Zoom == Context.Context.Viewport().GetZoom() && !fontChanged && textLayer != null)
 			{
 				return;
 			}
-			Zoom = Context.Context.Viewport().Zoom();
+			Zoom = Context.Context.Viewport().GetZoom();
 			if (textLayer != null)
 			{
 				Context.Context.ReleaseTextLayer(textLayer);

@@ -84,7 +84,7 @@ namespace Geometry
 			if (RingMarker.sharedBuffer.IsEmpty())
 			{
 				ColoredVertex[] vertices = this.BuildVertices();
-				RingMarker.sharedBuffer = this.owner.CreatePointMesh(vertices.Length, this.owner.Context.VertexFormat(), true);
+				RingMarker.sharedBuffer = this.owner.CreatePointMesh(vertices.Length, this.owner.Context.VertexFormat, true);
 				this.owner.SetVertexData<ColoredVertex>(RingMarker.sharedBuffer, vertices);
 			}
 			this.OnRefresh();
@@ -110,7 +110,7 @@ namespace Geometry
 		private ColoredVertex[] BuildVertices()
 		{
 			// Storing the zoom here is what lets OnAttached detect a later zoom change.
-			RingMarker.zoom = this.owner.Context.Camera().Zoom();
+			RingMarker.zoom = this.owner.Context.Camera().GetZoom();
 			double h = (double)(RingMarker.MarkerSize()) / RingMarker.zoom;
 			// Outline sits two screen units outside the filled square: at zoom 1, 3 inside and 5
 			// outside.
@@ -137,7 +137,7 @@ namespace Geometry
 				this.Invalidate();
 			}
 			// Exact comparison is enough because zoom is copied straight from the camera value.
-			if (RingMarker.zoom != this.owner.Context.Camera().Zoom())
+			if (RingMarker.zoom != this.owner.Context.Camera().GetZoom())
 			{
 				this.RebuildVertices();
 			}
@@ -152,13 +152,13 @@ namespace Geometry
 			this.owner.Context.ApplyTransform();
 			if (!this.selected && this.hideOutline)
 			{
-				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.TriangleStrip(), 0, 2);
+				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.TriangleStrip, 0, 2);
 			}
 			else
 			{
-				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.TriangleStrip(), 0, 2);
+				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.TriangleStrip, 0, 2);
 				// Outline drawn after the fill so it stays on top.
-				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.LineStrip(), 4, 4);
+				this.owner.WriteIndexPair(RingMarker.sharedBuffer, this.owner.Context.LineStrip, 4, 4);
 			}
 			this.owner.Context.PopMatrix();
 		}

@@ -93,7 +93,7 @@ namespace Geometry
 			Point3D point = points.First();
 			// The half-extent is the stroke width plus a 2-unit margin divided by zoom, so the
 			// marker keeps one on-screen size; at zoom 2 it is (5 + 2) / 2 = 3.5 world units.
-			double num = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().Zoom();
+			double num = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
 			// These bounds add one more unit on each side than the ones Update sets, so a box 9
 			// units wide at zoom 2 shrinks to 7 on the next Update.
 			bounds = new Rect(point.X - num - 1.0, point.Y - num - 1.0, 2.0 * num + 2.0, 2.0 * num + 2.0);
@@ -103,11 +103,11 @@ namespace Geometry
 			if (!buffers.ContainsColor(color))
 			{
 				ColoredVertex[] array = BuildVertices();
-				ResourceHandle handle = owner.CreatePointMesh(array.Length, owner.Context.VertexFormat(), true);
+				ResourceHandle handle = owner.CreatePointMesh(array.Length, owner.Context.VertexFormat, true);
 				owner.SetVertexData(handle, array);
 				// The zoom is stored with the entry so OnAttached can tell when the vertices,
 				// which are sized in world units for that zoom, need rebuilding.
-				buffers.AddEntry(color, owner.Context.View().Zoom(), handle);
+				buffers.AddEntry(color, owner.Context.View().GetZoom(), handle);
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace Geometry
 		{
 			base.Update();
 			Point3D point = points.First();
-			double num = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().Zoom();
+			double num = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
 			bounds = new Rect(point.X - num, point.Y - num, 2.0 * num, 2.0 * num);
 		}
 
@@ -129,7 +129,7 @@ namespace Geometry
 			// one.
 			int index = buffers.IndexOfColor(color);
 			ResourceHandle handle = buffers.GetItem(index);
-			buffers.SetValue(index, owner.Context.View().Zoom());
+			buffers.SetValue(index, owner.Context.View().GetZoom());
 			owner.SetIndexData(handle, BuildVertices());
 		}
 
@@ -137,7 +137,7 @@ namespace Geometry
 		{
 			// size is the stroke width in world units at the current zoom, so at zoom 5 it is 1
 			// and the outline spans -1 to 1 around the centre.
-			size = (double)StrokeWidth() / (double)owner.Context.View().Zoom();
+			size = (double)StrokeWidth() / (double)owner.Context.View().GetZoom();
 			ColoredVertex[] result = null;
 			switch (kind)
 			{
@@ -264,7 +264,7 @@ namespace Geometry
 			}
 			// Vertices are sized for the zoom at which they were built, so a zoom change since
 			// then forces a rebuild before drawing.
-			if (buffers.GetValue(num) != owner.Context.View().Zoom())
+			if (buffers.GetValue(num) != owner.Context.View().GetZoom())
 			{
 				RefreshBuffer();
 			}
@@ -279,7 +279,7 @@ namespace Geometry
 			// The vertices are built at the centre's origin, so they are moved to the stored point
 			// and view offset before the zoom scale is applied; z scales to zero so the marker
 			// stays flat.
-			owner.Context.Scale(owner.Context.View().Zoom(), owner.Context.View().Zoom(), 0.0);
+			owner.Context.Scale(owner.Context.View().GetZoom(), owner.Context.View().GetZoom(), 0.0);
 			owner.Context.ApplyMatrix();
 			owner.SetIndexRange(handle, owner.Context.PrimitiveType());
 			owner.Context.PopMatrix();

@@ -62,7 +62,7 @@ namespace Geometry {
 			if (renderer.IsEmpty() && width > 0 && height > 0 && scale > 0) {
 				double size = scale;
 				ColoredVertex[] vertices = BuildLines(size);
-				renderer = owner.CreatePointMesh(vertices.Length, owner.Context.VertexFormat(), true);
+				renderer = owner.CreatePointMesh(vertices.Length, owner.Context.VertexFormat, true);
 				owner.SetVertexData<ColoredVertex>(renderer, vertices);
 			}
 
