@@ -32,6 +32,10 @@ namespace Geometry
 			CachedArcs.buffers.Clear();
 			CachedArcs.bufferZooms.Clear();
 		}
+		public static void ႤႠႨ()
+		{
+			CachedArcs.ClearCache();
+		}
 		public CachedArcs(VertexBufferManager manager) : base(manager)
 		{
 		}

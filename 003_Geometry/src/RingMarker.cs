@@ -49,6 +49,31 @@ namespace Geometry
 			this.bounds = System.Windows.Rect.Offset(RingMarker.baseBounds, x, ImageLibrary.GetY(ref second, 308, 355));
 			return this.bounds;
 		}
+		// The callers' names for the marker size, the position and the shared buffer's release.
+		public static int DefaultSize()
+		{
+			return RingMarker.MarkerSize();
+		}
+		public System.Windows.Media.Media3D.Point3D Position()
+		{
+			return this.GetPosition();
+		}
+		public void MoveTo(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
+		public void SetActive(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
+		public void ႠႨ(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
+		public static void ႤႠႥ()
+		{
+			RingMarker.ReleaseSharedBuffer();
+		}
 		public void SetHideOutline(bool value)
 		{
 			this.hideOutline = value;

@@ -76,6 +76,18 @@ namespace Geometry
 			this.argumentValues = new object[0];
 		}
 
+		// The default list (SettingsCollection.AddDefaults) gives each entry its source and then its
+		// name.
+		public void SetValue(string value)
+		{
+			this.Source = value;
+		}
+
+		public void SetName(string value)
+		{
+			this.Name = value;
+		}
+
 		public ScriptSession Clone()
 		{
 			ScriptSession copy = new ScriptSession();

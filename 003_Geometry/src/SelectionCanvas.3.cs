@@ -147,7 +147,7 @@ namespace Geometry
                         EditRequestArgs request = Selection.GetCursor();
                         if (request != null)
                             OnActionRequested(request);
-                        if (Selection.IsReady() == true)
+                        if (Selection.IsReady == true)
                         {
                             ForegroundBrush.BeginTransaction();
                             ForegroundBrush.SuspendUpdates();
@@ -216,7 +216,7 @@ namespace Geometry
                         {
                             Pan.SetLevel(ColumnCount);
                             Selection.TryStart(CameraTarget);
-                            if (Selection.IsReady() == true)
+                            if (Selection.IsReady == true)
                                 ActiveTool.RepeatRotated(Selection.CloneShapes(), Pan.IsReady(), Pan.IsPending());
                             // ColumnCount takes the value from Pan after the repeat, so the next
                             // click continues from it.

@@ -79,11 +79,11 @@ namespace Geometry
                         this.Zoom.Angle = 360.0 - DrillToolpath2.NormalizeValue(ValueConverter2.ToDouble(value, 0.0), 45, 48);
                         // Brings the stored angle back to 360 or below by repeated subtraction. A
                         // stored 725 becomes 365 and then 5. Exactly 360 is kept.
-                        while (this.Zoom.IsReady() > 360.0)
+                        while (this.Zoom.Angle > 360.0)
                         {
-                            this.Zoom.Angle = this.Zoom.IsReady() - 360.0;
+                            this.Zoom.Angle = this.Zoom.Angle - 360.0;
                         }
-                        if (this.Selection.IsReady())
+                        if (this.Selection.IsReady)
                         {
                             Diagnostics2.BeginTrace();
                             Diagnostics2.BeginTiming();

@@ -133,7 +133,7 @@ namespace Geometry
 		public void SetScale(double value)
 		{
 			double num;
-			this.SidePanel.Scale(num = value);
+			this.SidePanel.Scale = (num = value);
 			this.CurrentScale = num;
 		}
 		public override ModelBase GetForegroundBrush()

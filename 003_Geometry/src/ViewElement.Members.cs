@@ -175,5 +175,31 @@ namespace Geometry {
 
         public virtual void OnClick(System.Windows.Media.Media3D.Point3D point) {
         }
+
+        // The callers' names: the draw pass (CheckBounds draws a visible element that is dirty or
+        // in view), the colour, the points the element stands on (snap candidates), the selection.
+        public void ႨႤ() {
+            this.CheckBounds();
+        }
+
+        public void Draw() {
+            this.CheckBounds();
+        }
+
+        public void UpdateMarker() {
+            this.CheckBounds();
+        }
+
+        public void SetColor(System.Windows.Media.Color value) {
+            this.Color(value);
+        }
+
+        public PointList ႤႨ() {
+            return points;
+        }
+
+        public void ႠႥ(bool value) {
+            this.Selected = value;
+        }
     }
 }
