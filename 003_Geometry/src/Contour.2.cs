@@ -147,6 +147,9 @@ namespace Geometry{
                 edge.Transform(matrix);
             }
         }
+        public Rect ReadBounds(){
+            return this.GetBounds();
+        }
         public Rect GetBounds(){
             // Throws on an empty contour. The first edge uses Bounds() and the others use
             // ComputeBounds().

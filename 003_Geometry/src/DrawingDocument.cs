@@ -156,6 +156,16 @@ namespace Geometry
             return unit;
         }
 
+        public TORVITRO.GraphicsUnit GetUnits()
+        {
+            return this.GetUnit();
+        }
+
+        public TORVITRO.GraphicsUnit ႨႰႳ()
+        {
+            return this.GetUnit();
+        }
+
         public void SetUnit(TORVITRO.GraphicsUnit value)
         {
             unit = value;

@@ -59,6 +59,12 @@ namespace Geometry
             }
         }
 
+        // The canvas snaps while measuring only when the document has layers to snap to.
+        public List<ShapeGroup2> ႼႠ()
+        {
+            return this.Layers;
+        }
+
         public bool IsDirty
         {
             set

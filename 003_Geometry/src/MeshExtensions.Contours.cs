@@ -11,6 +11,29 @@ namespace Geometry
     public static partial class MeshExtensions
     {
         /// <summary>
+        /// Splits each contour into its closed loops at the points where its edges meet or cross
+        /// (Contour.Combine in the given mode). A contour without such a point, for which Combine
+        /// gives no loop, stays as it is.
+        /// </summary>
+        public static List<Contour> ClipToPlane(List<Contour> contours, EdgeMode mode)
+        {
+            var result = new List<Contour>();
+            foreach (Contour contour in contours)
+            {
+                List<Contour> loops = contour.Combine(mode);
+                if (loops.Count == 0)
+                {
+                    result.Add(contour);
+                }
+                else
+                {
+                    result.AddRange(loops);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// A copy of the list with every contour cloned, so the copies can be changed freely.
         /// </summary>
         public static List<Contour> ToAlternateList(List<Contour> contours)
@@ -47,12 +70,12 @@ namespace Geometry
             for (int index = 1; index < contours.Count; index++)
             {
                 Contour current = contours[index];
-                Point3D start = contours[index - 1][0].StartPoint;
+                Point3D start = contours[index - 1][0].StartPoint();
                 int nearest = 0;
-                double nearestDistance = Point3DExtensions.DistanceSquared(start, current[0].StartPoint);
+                double nearestDistance = Point3DExtensions.DistanceSquared(start, current[0].StartPoint());
                 for (int edge = 1; edge < current.Count; edge++)
                 {
-                    double distance = Point3DExtensions.DistanceSquared(start, current[edge].StartPoint);
+                    double distance = Point3DExtensions.DistanceSquared(start, current[edge].StartPoint());
                     if (distance < nearestDistance)
                     {
                         nearest = edge;

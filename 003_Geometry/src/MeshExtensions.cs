@@ -89,13 +89,30 @@ namespace Geometry
         /// </summary>
         public static List<Point3D[]> BuildTriangles(this List<Polygon2> polygons)
         {
-            var triangles = new List<Point3D[]>();
-            var extraCoords = new List<double>();
-            if (polygons.Count == 0) {return triangles;}
-            var primitiveLists = new List<int[]>();
-            var indexLists = new List<int[]>();
+            if (polygons.Count == 0) {return new List<Point3D[]>();}
             var outlines = new List<Polyline3D>();
             foreach (Polygon2 polygon in polygons) {polygon.IsClosed2(false);outlines.Add(polygon.ToPoints());}
+            return TriangulateOutlines(outlines);
+        }
+
+        /// <summary>
+        /// The same for contours (edges are ArcEdge): every contour is turned counterclockwise
+        /// (EnsureOrientation(false)) before its points are taken, so the input list is changed.
+        /// </summary>
+        public static List<Point3D[]> Triangulate(List<Contour> contours)
+        {
+            if (contours.Count == 0) {return new List<Point3D[]>();}
+            var outlines = new List<Polyline3D>();
+            foreach (Contour contour in contours) {contour.EnsureOrientation(false);outlines.Add(new Polyline3D(contour.ToPoints()));}
+            return TriangulateOutlines(outlines);
+        }
+
+        private static List<Point3D[]> TriangulateOutlines(List<Polyline3D> outlines)
+        {
+            var triangles = new List<Point3D[]>();
+            var extraCoords = new List<double>();
+            var primitiveLists = new List<int[]>();
+            var indexLists = new List<int[]>();
             int vertexCount = 0;
             foreach (Polyline3D outline in outlines) {vertexCount += outline.Count;}
             Tesselator.Instance.ReserveVertices(vertexCount);

@@ -134,6 +134,12 @@ namespace Geometry
 			return SlideGroup.ItemAt(this.keyList, index, 571, 566);
 		}
 
+		// The enumerator's element: the key at the index, the same elements CopyTo copies.
+		public object GetItem(int index)
+		{
+			return this.GetByIndex(index);
+		}
+
 		public int IndexOfKey(object key)
 		{
 			return ToolTipSlider.FindOrAppend(this.keyList, key, 173, 222);
