@@ -73,7 +73,7 @@ namespace Geometry
 			// Layer bounds are refreshed before the overall bounds are read so the stored bounds
 			// match the moved shapes.
 			Parts.UpdateBounds();
-			bounds = Parts.GetBounds();
+			bounds = Parts.GetBounds3D();
 			OnChanged(EventArgs.Empty);
 			OnMeasured();
 		}
@@ -105,7 +105,7 @@ namespace Geometry
 					item.Invalidate();
 				}
 			}
-			bounds = Parts.GetBounds();
+			bounds = Parts.GetBounds3D();
 			OnChanged(EventArgs.Empty);
 			OnMeasured();
 		}

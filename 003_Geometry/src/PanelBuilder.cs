@@ -195,7 +195,7 @@ namespace Geometry
                 PathNode node = (PathNode) sender;
                 if (node.IsRedrawPending())
                 {
-                    this.bounds = this.Parts.ႤႨႨ();
+                    this.bounds = this.Parts.GetBounds3D();
                 }
                 this.OnChanged(EventArgs.Empty);
                 node.GetHostCanvas().AddElement(node);
