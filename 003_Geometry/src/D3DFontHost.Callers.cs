@@ -126,9 +126,14 @@ namespace Geometry
 			this.Refresh();
 		}
 
+		// Redraw off drops a pending refresh, redraw on asks for one, so a batch between the two
+		// is drawn once.
 		public void SetRedraw(bool value)
 		{
-			this.NeedsRedraw = value;
+			lock (this)
+			{
+				this.IsRefreshing = value;
+			}
 		}
 
 		// Render states the selection canvas sets up: lighting off, depth test on, the cull mode,
