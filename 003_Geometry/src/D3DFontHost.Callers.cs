@@ -273,19 +273,20 @@ namespace Geometry
 		}
 
 		// Primitive types, by what the callers draw with them.
-		// Point list: the dot of LineEntity, the annotation points of a shape at normal scale.
+		// Point list: the dot of LineEntity.
 		public int PointListMode()
 		{
 			return this.GetPointListType();
 		}
 
+		// Line list: the cross of LineEntity, marker segments in pairs, the lines of the dimension
+		// marks, a single underline or radius line, a shape's stroke outlines at scale 1 or less
+		// (OffsetPathBuilder.BuildOutline gives each edge's two ends).
 		public int GetNormalPass()
 		{
-			return this.GetPointListType();
+			return this.GetLineListType();
 		}
 
-		// Line list: the cross of LineEntity, marker segments in pairs, the lines of the dimension
-		// marks, a single underline or radius line.
 		public int LineListMode()
 		{
 			return this.GetLineListType();
@@ -316,8 +317,7 @@ namespace Geometry
 			return this.GetLineListType();
 		}
 
-		// Line strip: paths, trails, outlines, control polygons, the items' own draw type and the
-		// annotation polylines when zoomed in.
+		// Line strip: paths, trails, outlines, control polygons, the items' own draw type.
 		public int GetIndexCount()
 		{
 			return this.GetLineStripType();
@@ -363,11 +363,6 @@ namespace Geometry
 			return this.GetLineStripType();
 		}
 
-		public int GetHighlightPass()
-		{
-			return this.GetLineStripType();
-		}
-
 		public int NextIndex()
 		{
 			return this.GetLineStripType();
@@ -393,7 +388,13 @@ namespace Geometry
 			return this.GetLineStripType();
 		}
 
-		// Triangle list: arrowheads of three vertices, the dimension arrows, the box faces.
+		// Triangle list: arrowheads of three vertices, the dimension arrows, the box faces, a
+		// shape's stroke outlines above scale 1 (two triangles per edge).
+		public int GetHighlightPass()
+		{
+			return this.GetTriangleListType();
+		}
+
 		public int TrianglePrimitive()
 		{
 			return this.GetTriangleListType();
