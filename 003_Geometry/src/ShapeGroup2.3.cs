@@ -11,7 +11,7 @@ namespace Geometry
     using System.Windows.Media.Imaging;
     using System.Windows.Media.Media3D;
 
-    public class ShapeGroup2 : Shape2, ContainerNode, IValueProvider
+    public partial class ShapeGroup2 : Shape2, ContainerNode, IValueProvider
     {
         private List<Shape2> shapes;
         private List<List<Shape2>> shapeGroups;
