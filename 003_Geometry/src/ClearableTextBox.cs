@@ -41,7 +41,7 @@ namespace Geometry
 			// stopping beside it.
 			Grid.SetColumnSpan(textBox, 2);
 			clearButton = new Button();
-			Canvas icon = (Canvas)ToolpathSimulator.LookupResource(GCodeWriter.GetResources(strip, 718, 698), StringDecoder.DecodeString4(978986566), 373, 299);
+			Canvas icon = (Canvas)ToolpathSimulator.LookupResource(ScriptBlock.GetResources(strip, 718, 698), StringDecoder.DecodeString4(978986566), 373, 299);
 			clearButton.Content = icon;
 			clearButton.Click += this.OnClearClicked;
 			clearButton.Visibility = Visibility.Hidden;

@@ -43,7 +43,7 @@ namespace Geometry
 			Grid.SetColumnSpan(textBox, 2);
 
 			browseButton = new Button();
-			var icon = (Canvas)ToolpathSimulator.GetResourceItem(GCodeWriter.GetResources(owner, 77, 57), StringDecoder.DecodeString2(417595752), 687, 753);
+			var icon = (Canvas)ToolpathSimulator.GetResourceItem(ScriptBlock.GetResources(owner, 77, 57), StringDecoder.DecodeString2(417595752), 687, 753);
 			browseButton.Content = icon;
 			browseButton.Click += BrowseButton_Click;
 			browseButton.Visibility = Visibility.Hidden;

@@ -42,7 +42,7 @@ namespace Geometry
 			Grid.SetColumnSpan(textBox, 2);
 
 			browseButton = new Button();
-			var icon = (Canvas)ToolpathSimulator.GetResourceItem(GCodeWriter.GetResources(owner, 666, 750), StringDecoder.DecodeString2(417595752), 669, 707);
+			var icon = (Canvas)ToolpathSimulator.GetResourceItem(ScriptBlock.GetResources(owner, 666, 750), StringDecoder.DecodeString2(417595752), 669, 707);
 			browseButton.Content = icon;
 			browseButton.Click += BrowseButton_Click;
 			browseButton.Visibility = Visibility.Hidden;

@@ -20,5 +20,10 @@ namespace Geometry
         {
             return this.GetValue(key);
         }
+
+        public string FindValue(string key)
+        {
+            return this.GetValue(key);
+        }
     }
 }

@@ -69,11 +69,11 @@ namespace Geometry
             {
                 // Argument order is start, end, center, clockwise, matching the order WriteSegment
                 // emits them.
-                return new CircularArc(PointSerializer.ReadPoint(reader), PointSerializer.ReadPoint(reader), PointSerializer.ReadPoint(reader), reader.ReadBoolean());
+                return new CircularArc(reader.ReadPoint(), reader.ReadPoint(), reader.ReadPoint(), reader.ReadBoolean());
             }
             else
             {
-                return new PathSegment(PointSerializer.ReadPoint(reader), PointSerializer.ReadPoint(reader));
+                return new PathSegment(reader.ReadPoint(), reader.ReadPoint());
             }
         }
 

@@ -21,6 +21,14 @@ namespace Geometry
 		}
 
 		/// <summary>
+		/// The loaded flag under the name the model builders use.
+		/// </summary>
+		public void SetLoaded(bool value)
+		{
+			this.IsLoaded(value);
+		}
+
+		/// <summary>
 		/// Requires at least four points; the quad is split along the diagonal from point 0 to
 		/// point 2.
 		/// </summary>
