@@ -194,8 +194,23 @@ namespace Geometry {
 
         /// <summary>
         /// An empty layer gives Rect3D.Empty. Otherwise the result is the union of all item bounds,
-        /// starting from the first item.
+        /// starting from the first item. It stands over the shape's own protected bounds, which
+        /// the shape code reaches through Shape2.
         /// </summary>
+        public new System.Windows.Media.Media3D.Rect3D GetBounds3D() {
+            Rect3D ext = Rect3D.Empty;
+            LinkedListNode<DrawingItem> item = null;
+            if (this.Count > 0) {
+                ext = this.First.Value.GetBounds3D2();
+                item = this.First.Next;
+                while (item != null) {
+                    ext.Union(item.Value.GetBounds3D2());
+                    item = item.Next;
+                }
+                return ext;
+            }
+            return System.Windows.Media.Media3D.Rect3D.Empty;
+        }
 
         public Profile GetSelection() {
             return this.selection;
@@ -436,9 +451,9 @@ namespace Geometry {
         /// </summary>
 
         /// <summary>
-        /// Writes the layer in the tagged form that ReadFrom reads. The item count is written just
-        /// before the items, and each item is written as its kind followed by its own data. It
-        /// finishes with an end marker.
+        /// Writes the layer in the tagged form that the layer reader (ReadFrom in ShapeGroup2.2.cs)
+        /// reads. The item count is written just before the items, and each item is written as its
+        /// kind followed by its own data. It finishes with an end marker.
         /// </summary>
         public void GetTitle(System.IO.BinaryWriter writer) {
             BinaryHelper.WriteString(writer, StringDecoder.DecodeString3(1540053350), this.title);

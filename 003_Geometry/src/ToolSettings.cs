@@ -424,7 +424,7 @@ namespace Geometry {
 			// The cutter is read from the same file. A null label or the fixed label tested below
 			// means no cutter is linked, and target and index keep their previous values.
 			MillCutter cutter = new MillCutter();
-			cutter.Load(path);
+			cutter.LoadFromText(path);
 			if (((CamOperation) cutter).GetLabel() == null) return;
 			if (((CamOperation) cutter).GetLabel() == StringDecoder.DecodeString5(1434660460)) return;
 			if (ItemCollection2.Instance.ႳႣ(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);

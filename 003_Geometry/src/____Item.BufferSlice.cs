@@ -27,6 +27,17 @@ namespace Geometry {
                 return Start == 0;
             }
         }
+
+        /// <summary>
+        /// The vertex count the slice was asked for, which AllocateMesh keeps in Start.
+        /// </summary>
+        public int VertexCount
+        {
+            get
+            {
+                return Start;
+            }
+        }
         #endregion
 
         #region Methods
