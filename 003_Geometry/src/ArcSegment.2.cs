@@ -55,9 +55,9 @@ namespace Geometry
 
         /// <summary>Takes over the geometry of a segment the ArcEdge code made.</summary>
         private ArcSegment(ArcEdge edge, object tag)
-            : base(edge.StartPoint, edge.EndPoint, tag)
+            : base(edge.StartPoint(), edge.EndPoint(), tag)
         {
-            AssignCenter(edge.Center);
+            AssignCenter(edge.Center());
             IsArc = edge.IsArc;
             IsLargeArc = edge.IsLargeArc;
             IsClockwise = edge.IsClockwise;
@@ -99,35 +99,35 @@ namespace Geometry
 
         public Point3D GetStartPoint()
         {
-            return StartPoint;
+            return StartPoint();
         }
 
         public Point3D GetEndPoint()
         {
-            return EndPoint;
+            return EndPoint();
         }
 
         public Point3D GetCenterPoint()
         {
-            return Center;
+            return Center();
         }
 
         /// <summary>The first point of the segment.</summary>
         internal Point3D ႤႨႰ()
         {
-            return StartPoint;
+            return StartPoint();
         }
 
         /// <summary>Moves the start point; an arc's centre is fitted again.</summary>
         public void SetStartPoint(Point3D point)
         {
-            StartPoint = point;
+            StartPoint(point);
         }
 
         /// <summary>Moves the end point; an arc's centre is fitted again.</summary>
         public void SetEndPoint(Point3D point)
         {
-            EndPoint = point;
+            EndPoint(point);
         }
 
         /// <summary>Stores the start point as it is.</summary>
@@ -155,28 +155,28 @@ namespace Geometry
 
         public double GetLength()
         {
-            return Length;
+            return Length();
         }
 
         /// <summary>The length with the rise in Z (ArcLength).</summary>
         public double GetAngularExtent()
         {
-            return ArcLength;
+            return ArcLength();
         }
 
         public Point3D GetMidpoint()
         {
-            return Bounds2;
+            return Bounds2();
         }
 
         public Rect GetBounds()
         {
-            return Bounds;
+            return Bounds();
         }
 
         public Rect GetBoundingBox()
         {
-            return Bounds;
+            return Bounds();
         }
 
         public bool IsPointInArcRange(Point3D point)
@@ -202,7 +202,7 @@ namespace Geometry
 
         public bool IsNearStartPoint(Point3D point)
         {
-            return VectorMath.Distance(point, StartPoint) < Tolerances.Epsilon;
+            return VectorMath.Distance(point, StartPoint()) < Tolerances.Epsilon;
         }
 
         public bool IsNearEndPoint(Point3D point)

@@ -104,5 +104,10 @@ namespace Geometry
 		int[] IFontProvider.FormatHelper() { return this.GetReadOnlyIds(); }
 		bool IOptionDescriber.IsActive(int index) { return this.IsHiddenItem(index); }
 		bool IOptionDescriber.IsBusy(int index) { return this.IsLockedItem(index); }
+
+		internal static double ToDoubleValue(PdfSharp.Drawing.XUnit unit, int key1, int key2)
+		{
+			return unit.Point;
+		}
 	}
 }

@@ -37,5 +37,11 @@ namespace Geometry
         {
             this.CreateElement(node);
         }
+
+        /// <summary>The empty rectangle bounds start from before anything is measured.</summary>
+        internal static System.Windows.Rect ComputeBounds(int key1, int key2)
+        {
+            return System.Windows.Rect.Empty;
+        }
     }
 }

@@ -27,5 +27,11 @@ namespace Geometry
             // separator.
             return this.Position.X.ToString() + StringDecoder.DecryptString(428063221) + this.IsVisible;
         }
+
+        /// <summary>The named colour key1 XOR key2 picks, from the same table as MotionBridge.ResolveColor.</summary>
+        internal static System.Windows.Media.Color ResolveColor(int key1, int key2)
+        {
+            return MotionBridge.ResolveColor(key1, key2);
+        }
     }
 }
