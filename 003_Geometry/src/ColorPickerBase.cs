@@ -232,6 +232,14 @@ namespace Geometry
             }
         }
 
+        /// <summary>
+        /// Fits the view to everything the document holds (SyncModel).
+        /// </summary>
+        public void ZoomExtents()
+        {
+            this.SyncModel();
+        }
+
         public void RefreshDisplay(bool force = false)
         {
             // Passing force allows locking the display before IsInitialized has been set. Without

@@ -32,7 +32,7 @@ namespace Geometry {
 			}
 			this.IsFocusable = true;
 			this.primitive = (style.Device2().CreatePrimitive());
-			this.primitive.Scale(3.0);
+			this.primitive.Scale = 3.0;
 			this.contourVertices = new List<TVertex[]>();
 		}
 
@@ -56,7 +56,7 @@ namespace Geometry {
 			if (this.Style != style) {
 				base.SetStyle(style);
 				this.primitive = this.Style.Device2().CreatePrimitive();
-				this.primitive.Scale(3.0);
+				this.primitive.Scale = 3.0;
 			}
 		}
 

@@ -142,6 +142,7 @@ namespace Geometry {
 	}
 
     public class SettingsHelper : ShapeElement {
+        private object[] items;
 
         static SettingsHelper() {
             StringDecoder.Initialize();
@@ -150,11 +151,11 @@ namespace Geometry {
         public SettingsHelper(BufferManager owner)
             : base(owner) {
             state = ChartState.Shortcut;
-			caption = ShapeBody.JoinThree(DocumentManager.Instance.GetText(StringDecoder.DecodeText(1401822733)), StringDecoder.DecodeText(1401822734), Workbook.NextId().ToString(), 886, 782);
+			name = ShapeBody.JoinThree(DocumentManager.Instance.GetText(StringDecoder.DecodeText(1401822733)), StringDecoder.DecodeText(1401822734), Workbook.NextId().ToString(), 886, 782);
 			
         }
 
-        protected override ShapeElement CreateCopy() { SettingsHelper asd = new SettingsHelper(this.owner); return asd; }
+        protected override ShapeElement CreateCopy() { SettingsHelper asd = new SettingsHelper(this.buffers); return asd; }
 
         /// <summary>
         /// One slot for the element itself plus one per item, e.g. three items give { 4 }; a null

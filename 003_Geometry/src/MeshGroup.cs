@@ -243,6 +243,11 @@ namespace Geometry
             }
         }
 
+        public void SetItems(List<PathNode> items)
+        {
+            this.AddChildren(items);
+        }
+
         /// <summary>
         /// Used to add a child element.
         /// </summary>
@@ -1100,7 +1105,7 @@ namespace Geometry
 
                 for (int j = 0; j < this.meshModels[i].Count; j++)
                 {
-                    if (this.meshModels[i][j] == null)
+                    if (this.meshModels[i][j].IsEmpty)
                     {
                         continue;
                     }

@@ -26,7 +26,7 @@ namespace Geometry
         {
             // True only when Z lies strictly below the top of the rectangle's bounds (its Z plus
             // SizeZ); a point exactly at the top does not overlap.
-            if (position.Z < rectangle.GetBounds().Z + rectangle.GetBounds().SizeZ)
+            if (position.Z < rectangle.Bounds3D.Z + rectangle.Bounds3D.SizeZ)
             {
                 return true;
             }

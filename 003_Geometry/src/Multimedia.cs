@@ -201,6 +201,23 @@ namespace Geometry
         public virtual void DrawWithoutTexture(int index = 0)
         {
         }
+        // Begin binds the picture to the texture stage before a mesh is drawn, End clears the stage after it.
+        public void Begin(int index)
+        {
+            this.Draw(index);
+        }
+        public void End(int index)
+        {
+            this.DrawWithoutTexture(index);
+        }
+        public void ႼႣ(int index)
+        {
+            this.Draw(index);
+        }
+        public void ႼႰ(int index)
+        {
+            this.DrawWithoutTexture(index);
+        }
         /// <summary>
         /// The path has to be absolute, because a relative path cannot form a Uri here.
         /// </summary>

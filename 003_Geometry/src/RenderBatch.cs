@@ -53,6 +53,19 @@ namespace Geometry
         {
             marked = value;
         }
+        // A filled, visible batch is drawn as triangles (drawEnabled); the texture flag is the marked flag.
+        public void SetFilled(bool value)
+        {
+            SetDrawEnabled(value);
+        }
+        public void SetVisible(bool value)
+        {
+            SetDrawEnabled(value);
+        }
+        public void SetTextured(bool value)
+        {
+            SetMarked(value);
+        }
 
         /// <summary>
         /// Releases any segment held with the previous manager before switching, so the old manager

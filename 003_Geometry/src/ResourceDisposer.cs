@@ -69,6 +69,24 @@ namespace Geometry
             this.MoveToOffset(value);
         }
 
+        // The names the ring builder (PanelBuilder.CreateRings) sets the block by: the outline it
+        // follows, its height above the plane, its length and its distance along the outline.
+        public void SetPath(Polygon2 value) {
+            this.SetContour(value);
+        }
+
+        public void SetElevation(double value) {
+            this.SetHeight(value);
+        }
+
+        public void SetSize(double value) {
+            this.SetLength(value);
+        }
+
+        public void SetDistance(double value) {
+            this.SetOffset(value);
+        }
+
         /// <summary>
         /// Used to construct the object.
         /// </summary>

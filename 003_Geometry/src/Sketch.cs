@@ -935,9 +935,9 @@ namespace Geometry
             }
         }
 
-        private Vertex2[] BuildOutlineVertices(Polyline3D outline)
+        private TexturedVertex[] BuildOutlineVertices(Polyline3D outline)
         {
-            Vertex2[] vertices = new Vertex2[outline.Count];
+            TexturedVertex[] vertices = new TexturedVertex[outline.Count];
             double width = this.Bounds.Width;
             double height = this.Bounds.Height;
             if (this.mode == BitmapMode.Stretch)
@@ -945,7 +945,7 @@ namespace Geometry
                 for (int i = 0; i < vertices.Length; i++)
                 {
                     Point3D point = outline[i];
-                    vertices[i] = new Vertex2(
+                    vertices[i] = new TexturedVertex(
                         new SlimDX.Vector3((float)point.X, (float)point.Y, 0f),
                         new SlimDX.Vector2((float)((point.X - this.Bounds.Left) / width), (float)((this.Bounds.Top - point.Y) / height)));
                 }
@@ -965,7 +965,7 @@ namespace Geometry
                     Point3D point = outline[j];
                     double x = point.X;
                     double y = point.Y;
-                    vertices[j] = new Vertex2(
+                    vertices[j] = new TexturedVertex(
                         new SlimDX.Vector3((float)x, (float)y, 0f),
                         new SlimDX.Vector2((float)((x - this.Bounds.Left) / this.image.Width() * dpiX), (float)((this.Bounds.Top - y) / this.image.Height() * dpiY)));
                 }
@@ -974,16 +974,16 @@ namespace Geometry
             return vertices;
         }
 
-        private Vertex2[] BuildCoordVertices(double[] coords)
+        private TexturedVertex[] BuildCoordVertices(double[] coords)
         {
-            Vertex2[] vertices = new Vertex2[coords.Length / 3];
+            TexturedVertex[] vertices = new TexturedVertex[coords.Length / 3];
             double width = this.Bounds.Width;
             double height = this.Bounds.Height;
             if (this.mode == BitmapMode.Stretch)
             {
                 for (int i = 0; i < vertices.Length; i++)
                 {
-                    vertices[i] = new Vertex2(
+                    vertices[i] = new TexturedVertex(
                         new SlimDX.Vector3((float)coords[i * 3], (float)coords[i * 3 + 1], (float)coords[i * 3 + 2]),
                         new SlimDX.Vector2((float)((coords[i * 3] - this.Bounds.Left) / width), (float)((this.Bounds.Top - coords[i * 3 + 1]) / height)));
                 }
@@ -1002,7 +1002,7 @@ namespace Geometry
                 {
                     double x = coords[j * 3];
                     double y = coords[j * 3 + 1];
-                    vertices[j] = new Vertex2(
+                    vertices[j] = new TexturedVertex(
                         new SlimDX.Vector3((float)coords[j * 3], (float)coords[j * 3 + 1], 0f),
                         new SlimDX.Vector2((float)((x - this.Bounds.Left) / this.image.Width() * dpiX), (float)((this.Bounds.Top - y) / this.image.Height() * dpiY)));
                 }

@@ -83,6 +83,11 @@ namespace Geometry
 			return this.Zoom();
 		}
 
+		public double ႤႼႤ()
+		{
+			return this.Zoom();
+		}
+
 		public double get_ScaleX()
 		{
 			return this.ZoomX;
@@ -124,6 +129,24 @@ namespace Geometry
 			return this.UnitWidth;
 		}
 
+		public double ႳႤႣ()
+		{
+			return this.UnitWidth;
+		}
+
+		public double SnapDistance()
+		{
+			return this.UnitWidth;
+		}
+
+		public double UnitSize
+		{
+			get
+			{
+				return this.UnitWidth;
+			}
+		}
+
 		// View points
 		public Point3D Pan()
 		{
@@ -131,6 +154,11 @@ namespace Geometry
 		}
 
 		public Point3D GetOffset()
+		{
+			return this.Center();
+		}
+
+		public Point3D Offset()
 		{
 			return this.Center();
 		}
@@ -336,6 +364,11 @@ namespace Geometry
 		}
 
 		public void ReadFrom(BinaryReader reader)
+		{
+			this.LoadState(reader);
+		}
+
+		public void Read(BinaryReader reader)
 		{
 			this.LoadState(reader);
 		}
