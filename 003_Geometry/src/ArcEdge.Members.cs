@@ -10,6 +10,11 @@ namespace Geometry
             return this.StartPoint();
         }
 
+        public Point3D GetLast()
+        {
+            return this.EndPoint();
+        }
+
         public Point3D GetStart()
         {
             return this.StartPoint();

@@ -28,6 +28,28 @@ namespace Geometry
             }
         }
 
+        // The names the operations read the library by: HasItems, the tool at a catalog index
+        // (FindById, ႳႣ(int)) and the tool with a name (ႳႣ(string)).
+        public bool HasItems()
+        {
+            return this.HasTools();
+        }
+
+        public CamOperation FindById(int index)
+        {
+            return this[index];
+        }
+
+        public CamOperation ႳႣ(int index)
+        {
+            return this[index];
+        }
+
+        public CamOperation ႳႣ(string name)
+        {
+            return this.FindByName(name);
+        }
+
         public ToolLibrary Duplicate()
         {
             ToolLibrary copy = new ToolLibrary();
