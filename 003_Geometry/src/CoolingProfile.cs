@@ -301,7 +301,7 @@ namespace Geometry
             List<string> groups = new List<string>();
             for (int i = 0; i < EntityList.Instance.Count; i++) {
               if (EntityList.Instance[i].FindByName(toolName) != null)
-                groups.Add(EntityList.Instance[i].Description);
+                groups.Add(EntityList.Instance[i].Description());
             }
             if (groups.Contains(this.groupName))
               this.groupName = StringDecoder.DecodeString(1390533207);
@@ -414,16 +414,16 @@ namespace Geometry
             if (PropertyBag2.Instance.GetBool(StringDecoder.DecodeString4(978986813)) ||
                 (!PropertyBag2.Instance.GetBool(StringDecoder.DecodeText(1401822925)) &&
                  EntityList.Instance[i].FindByName(this.displayName) != null)) {
-              if (EntityList.Instance[i].Description == StringDecoder.DecodeString(1390533207))
+              if (EntityList.Instance[i].Description() == StringDecoder.DecodeString(1390533207))
                 groups.Add(DocumentManager.Instance.Translate(StringDecoder.DecodeText(1401822926)));
               else
-                groups.Add(EntityList.Instance[i].Description);
+                groups.Add(EntityList.Instance[i].Description());
             }
           }
           string current;
           if (this.groupName != StringDecoder.ResolveCachedString(1265196957) &&
               EntityList.Instance.FindByName(this.groupName) != null)
-            current = EntityList.Instance.FindByName(this.groupName).Description;
+            current = EntityList.Instance.FindByName(this.groupName).Description();
           else
             current = DocumentManager.Instance.Translate(StringDecoder.DecryptString3(871140142));
           if (!groups.Contains(current) && groups.Count > 0)

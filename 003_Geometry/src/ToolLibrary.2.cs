@@ -9,6 +9,12 @@ namespace Geometry
     {
         private string legacyPath;
 
+        // The folder a group of tools is kept in (its name) and the group's description, as the
+        // tool groups (EntityList) read and set them.
+        private string vCodeName;
+
+        private string vPath;
+
         public static ToolLibrary Instance;
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -48,6 +54,37 @@ namespace Geometry
         public CamOperation ႳႣ(string name)
         {
             return this.FindByName(name);
+        }
+
+        public string Name()
+        {
+            return vCodeName;
+        }
+
+        public void SetName(string value)
+        {
+            vCodeName = value;
+        }
+
+        public string Description()
+        {
+            return vPath;
+        }
+
+        public void SetDescription(string value)
+        {
+            vPath = value;
+        }
+
+        /// <summary>
+        /// A copy (Duplicate) that keeps the group's folder and description.
+        /// </summary>
+        public ToolLibrary Clone()
+        {
+            ToolLibrary library = this.Duplicate();
+            library.vPath = vPath;
+            library.vCodeName = vCodeName;
+            return library;
         }
 
         public ToolLibrary Duplicate()
