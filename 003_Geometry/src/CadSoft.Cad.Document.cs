@@ -11,7 +11,7 @@ namespace Geometry
 	/// bags. Depending on the parse method, the bags are sections or vertices. CurrentCode and
 	/// CurrentValue hold the last group-code/value pair read, and every parse method shares them.
 	/// </summary>
-	public class Document2
+	public partial class Document2
 	{
 		protected int CurrentCode;
 
@@ -61,6 +61,13 @@ namespace Geometry
 			values[StringDecoder.Decode(1825513872)] = StringDecoder.DecodeString5(1122166679);
 			GetValues()[StringDecoder.DecodeString3(1419167655)] = StringDecoder.ResolveString(1296867048);
 			sections = new List<SettingsStore>();
+			// The document half (Document2.Members.cs): an empty sheet collection and selection.
+			sheets = new RecordCollection();
+			sheets.Store = this;
+			sheets.SubscribeAdded(new RecordCollection.ItemEventHandler(this.OnSheetAdded));
+			sheets.SubscribeRemoved(new RecordCollection.ItemEventHandler(this.OnSheetRemoved));
+			notifyEnabled = true;
+			selection = new List<Shape3D>();
 		}
 
 		public Document2 Clone()
