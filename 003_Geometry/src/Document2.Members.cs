@@ -709,4 +709,10 @@ public partial class Document2 {
 	public LayoutBase.GroupList GetRoot() {
 		return model.GetRoot();
 	}
+
+	// The names the canvas calls the document by: a frame's arrange pass, a refresh after the
+	// origin moves, and the change notice given when a drag begins.
+	public void ႰႰ() { Arrange(); }
+	public void Refresh() { ResetItems(); }
+	public void BeginEdit() { NotifyChange(); }
 }

@@ -30,7 +30,7 @@ namespace Geometry
             // children rather than creating a second operation.
             if (selectedItem == null || selectedItem.GetModel() != OperationKind.Contour)
                 selectedItem = new ContourLayer(dataSource);
-            ((ContourLayer)selectedItem).SetChildren(source.GetItems());
+            ((ContourLayer)selectedItem).SetChildren(source.GetItemList());
             // The builder is emptied after its items are handed over, so the same items are never
             // applied twice.
             source.ClearItems();
@@ -43,7 +43,7 @@ namespace Geometry
         /// </summary>
         public void ApplyOperations(ClusterBuilder source, bool spiral = false)
         {
-            foreach (DrawingItem group in source.GetItems())
+            foreach (DrawingItem group in source.GetItemList())
             {
                 DrillToolpath2 DrillParas = new DrillToolpath2(dataSource);
 
@@ -56,7 +56,7 @@ namespace Geometry
 
                 // A plasma cutter forces an uncentred inside cut, overriding the spiral choice
                 // made above.
-                MillCutter miller = ItemCollection2.Instance.Find(this.GetActivePage().CatalogName) as MillCutter;
+                MillCutter miller = ItemCollection2.Instance.FindByName(this.GetActivePage().CatalogName) as MillCutter;
                 if (miller != null && miller.GetShapeType() == MillType.Plasma)
                 {
                     DrillParas.SetCentered(false);
@@ -77,7 +77,7 @@ namespace Geometry
         {
             if (selectedItem == null || selectedItem.GetModel() != OperationKind.Engraving)
                 selectedItem = new ExtrudedSolid(dataSource);
-            ((ExtrudedSolid)selectedItem).SetChildren(source.GetItems());
+            ((ExtrudedSolid)selectedItem).SetChildren(source.GetItemList());
             source.ClearItems();
             OnActivated(EventArgs.Empty);
         }
@@ -91,7 +91,7 @@ namespace Geometry
                 outline.Enabled(true);
             }
 
-            ((OutlinePath)selectedItem).SetChildren(source.GetItems());
+            ((OutlinePath)selectedItem).SetChildren(source.GetItemList());
             source.ClearItems();
             OnActivated(EventArgs.Empty);
         }
@@ -105,7 +105,7 @@ namespace Geometry
                 outline.Enabled(false);
             }
 
-            ((OutlinePath)selectedItem).SetChildren(source.GetItems());
+            ((OutlinePath)selectedItem).SetChildren(source.GetItemList());
             source.ClearItems();
             OnActivated(EventArgs.Empty);
         }
@@ -115,7 +115,7 @@ namespace Geometry
             if (selectedItem == null || selectedItem.GetModel() != OperationKind.Milling)
                 selectedItem = new DockingGroup(dataSource);
 
-            ((DockingGroup)selectedItem).SetChildren(source.GetItems());
+            ((DockingGroup)selectedItem).SetChildren(source.GetItemList());
             source.ClearItems();
             OnActivated(EventArgs.Empty);
         }
@@ -125,7 +125,7 @@ namespace Geometry
             if (selectedItem == null || selectedItem.GetModel() != OperationKind.Milling)
                 selectedItem = new DrillToolpath(dataSource);
 
-            ((DrillToolpath)selectedItem).SetChildren(source.GetItems());
+            ((DrillToolpath)selectedItem).SetChildren(source.GetItemList());
             source.ClearItems();
             OnActivated(EventArgs.Empty);
         }
@@ -135,7 +135,7 @@ namespace Geometry
             if (selectedItem == null || selectedItem.GetModel() != OperationKind.Pocket)
                 selectedItem = new TimelineTrackGroup(dataSource);
 
-            ((TimelineTrackGroup)selectedItem).SetChildren(source.GetItems());
+            ((TimelineTrackGroup)selectedItem).SetChildren(source.GetItemList());
             source.ClearItems();
             OnActivated(EventArgs.Empty);
         }
@@ -438,13 +438,13 @@ namespace Geometry
                         if (ArcSegment.StringsEqual(structname, StringDecoder.DecodeString2(1906432730), 536, 618))
                             instanceCounter = Polyline3D.ReadInteger(reader, 131, 151);
                         else if (ArcSegment.StringsEqual(structname, StringDecoder.DecodeString(540082093), 506, 392))
-                            sheets.Read(reader, document);
+                            sheets.Deserialize(reader, document);
                     }
                     structname = LineRenderer.ReadText(reader, 26, 14);
                 }
             }
             else
-                sheets.Read(reader, document);
+                sheets.Deserialize(reader, document);
 
             if (sheets.Count > 0)
                 this.SetActivePage(sheets[0]);
@@ -458,7 +458,7 @@ namespace Geometry
         public void WriteTo(BinaryWriter writer)
         {
             RouteGenerator.WriteLabel(writer, StringDecoder.DecryptString(1890623734), 452, 456);
-            sheets.Write(writer);
+            sheets.Serialize(writer);
             BinaryHelper.WriteValue(writer, StringDecoder.DecodeString3(1540053396), instanceCounter);
             writer.Write(StringDecoder.ResolveString(1017064685));
         }
@@ -475,8 +475,8 @@ namespace Geometry
         /// </summary>
         protected override void DecrementPageCount(object sender, CacheEntryEventArgs e)
         {
-            if (e.GetShape().GetModel() == OperationKind.Milling ||
-                e.GetShape().GetModel() == OperationKind.Pocket)
+            if (e.Shape.GetModel() == OperationKind.Milling ||
+                e.Shape.GetModel() == OperationKind.Pocket)
                 base.DecrementPageCount(sender, e);
             RefreshPreview();
         }
