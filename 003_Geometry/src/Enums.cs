@@ -54,6 +54,14 @@ namespace Geometry
             set { line.Width = (float)value; }
         }
 
+        /// <summary>
+        /// The line width, the value Opacity holds.
+        /// </summary>
+        public void SetThickness(double thickness)
+        {
+            Opacity = thickness;
+        }
+
         public LineRenderer(D3DViewportBase viewport) : base(viewport)
         {
             // The cast throws if the viewport is not a Direct3DRenderer, so this renderer only

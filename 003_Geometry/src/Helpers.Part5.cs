@@ -42,7 +42,7 @@ namespace Geometry
         }
     }
 
-    public partial class ViewportNode
+    internal partial class ViewportNode
     {
         internal static Key GetKey(KeyEventArgs e, int key1, int key2)
         {

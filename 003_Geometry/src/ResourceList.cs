@@ -41,5 +41,22 @@ namespace Geometry
         {
             Remaining = 0;
         }
+
+        /// <summary>
+        /// Once its mesh is removed the handle lets go of the buffer too, so it reads as disposed.
+        /// </summary>
+        public void Release()
+        {
+            Resource = null;
+            Remaining = 0;
+        }
+
+        /// <summary>
+        /// A handle with no buffer (never created, or released) has to be built again.
+        /// </summary>
+        public bool IsDisposed()
+        {
+            return Resource == null;
+        }
     }
 }

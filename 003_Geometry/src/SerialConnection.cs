@@ -4,7 +4,7 @@ using System.IO;
 using System.IO.Ports;
 
 namespace Geometry {
-    public class SerialConnection : ConnectionBase {
+    public partial class SerialConnection : ConnectionBase, ItemNode {
         private SerialPortCom portCom;
         private string portName;
         private int baudRate;
