@@ -168,7 +168,7 @@ namespace Geometry
                     Rect bounds = outlines[index].ReadBounds();
                     // The current boundary's bounds are read again on each pass, and the outline
                     // must fit within them in width, in height and in position.
-                    currentBounds = current.ReadBounds();
+                    currentBounds = current.ComputeBounds();
                     if (bounds.Width > currentBounds.Width)
                     {
                         outlines.RemoveAt(index--);
@@ -181,7 +181,7 @@ namespace Geometry
                         continue;
                     }
 
-                    if (!current.ReadBounds().Contains(bounds))
+                    if (!current.ComputeBounds().Contains(bounds))
                     {
                         outlines.RemoveAt(index--);
                     }

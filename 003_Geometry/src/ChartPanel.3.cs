@@ -20,7 +20,7 @@ namespace Geometry
         private double offsetX;
         private double offsetY;
         private Point3D lastPoint;
-        private LayoutState layoutState;
+        private LayoutBase layoutState;
 
         public void SetOffsetX(double value)
         {
@@ -33,6 +33,23 @@ namespace Geometry
         }
 
         public void SetPointerState(LayoutState value)
+        {
+            this.layoutState = value;
+        }
+
+        // The names the other canvas sets them by: the two sizes, and the model refreshed as the
+        // pointer moves.
+        public void SetOriginX(double value)
+        {
+            SetOffsetX(value);
+        }
+
+        public void SetOriginY(double value)
+        {
+            SetOffsetY(value);
+        }
+
+        public void SetTracker(ClusterBuilder value)
         {
             this.layoutState = value;
         }

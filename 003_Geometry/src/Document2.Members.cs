@@ -647,12 +647,11 @@ public partial class Document2 {
 	/// </summary>
 	public List<FaceGroup> FindItemsByIds(List<long> ids) {
 		List<FaceGroup> found = new List<FaceGroup>();
-		foreach (ShapeGroup2 group in model.GetGroups()) {
-			foreach (DrawingItem drawingItem in group) {
-				foreach (FaceGroup face in drawingItem.GetInputs()) {
-					if (ids.Contains(face.Timestamp))
-						found.Add(face);
-				}
+		// The model's drawing items, those of all its groups.
+		foreach (DrawingItem drawingItem in model.GetItemList()) {
+			foreach (FaceGroup face in drawingItem.GetInputs()) {
+				if (ids.Contains(face.Timestamp))
+					found.Add(face);
 			}
 		}
 		return found;
