@@ -705,8 +705,8 @@ public partial class Document2 {
 
 	public VertexBufferManager GetViewport() => dataSource;
 
-	public LayoutBase.GroupList GetRoot() {
-		return model.GetRoot();
+	public ModelBase GetRoot() {
+		return model;
 	}
 
 	// The names the canvas calls the document by: a frame's arrange pass, a refresh after the
