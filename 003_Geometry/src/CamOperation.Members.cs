@@ -2,6 +2,63 @@ namespace Geometry
 {
     public partial class CamOperation
     {
+        // The other versions' callers reach these fields under their getter names: the tool's name
+        // (kept by AssignFrom) as GetLabel and GetProgramName, Count as GetOrder, Feed as GetTolerance.
+        public string GetLabel()
+        {
+            return Name;
+        }
+
+        public string GetProgramName()
+        {
+            return Name;
+        }
+
+        public int GetOrder()
+        {
+            return Count;
+        }
+
+        public double GetDepth()
+        {
+            return Depth;
+        }
+
+        public double GetStepover()
+        {
+            return Stepover;
+        }
+
+        public double GetTolerance()
+        {
+            return Feed;
+        }
+
+        public bool GetEnabled()
+        {
+            return Enabled;
+        }
+
+        public void CopyFrom(CamOperation source)
+        {
+            AssignFrom(source);
+        }
+
+        public void ReadBinary(System.IO.BinaryReader reader)
+        {
+            Load(reader);
+        }
+
+        public void Load(string path)
+        {
+            LoadFromText(path);
+        }
+
+        public void LoadFromFile(string path)
+        {
+            LoadFromText(path);
+        }
+
         internal static System.Windows.Controls.RowDefinitionCollection GetRowDefinitions(System.Windows.Controls.Grid grid, int key1, int key2)
         {
             return grid.RowDefinitions;

@@ -5,7 +5,7 @@ namespace Geometry
 {
     /// <summary>
     /// A milling cutter as a CamOperation. Its shape, sample points and contact geometry are
-    /// those of a MillTool it holds, which models the same cutter for ToolOperation.
+    /// those of a MillTool it holds.
     /// </summary>
     public class MillCutter : CamOperation
     {
@@ -26,14 +26,14 @@ namespace Geometry
             tool = new MillTool();
         }
 
-        protected override CamOperation CreateInstance()
+        protected override CamOperation Clone()
         {
             return new MillCutter();
         }
 
-        public override void CopyFrom(CamOperation source)
+        public override void AssignFrom(CamOperation source)
         {
-            base.CopyFrom(source);
+            base.AssignFrom(source);
             MillCutter cutter = source as MillCutter;
             if (cutter != null)
             {
@@ -48,7 +48,7 @@ namespace Geometry
 
         public void CopyFrom(MillCutter source)
         {
-            CopyFrom((CamOperation)source);
+            AssignFrom(source);
         }
 
         // Shape
@@ -98,6 +98,14 @@ namespace Geometry
 
         // Size
 
+        /// <summary>
+        /// The toolpath builders read the cutter's diameter under this name.
+        /// </summary>
+        public new double GetTolerance()
+        {
+            return tool.GetSafeHeight();
+        }
+
         public double GetDiameter()
         {
             return tool.GetSafeHeight();
@@ -134,6 +142,25 @@ namespace Geometry
         public double ToolRadius()
         {
             return tool.GetRotation();
+        }
+
+        public double GetEstimatedTime()
+        {
+            return tool.GetRotation();
+        }
+
+        /// <summary>
+        /// Overall length and tolerance of the cutter; a cast to CamOperation reaches the name and
+        /// the tool kind.
+        /// </summary>
+        public new double GetLabel()
+        {
+            return tool.get_Feed();
+        }
+
+        public double GetToolKind()
+        {
+            return tool.get_Tolerance();
         }
 
         public void SetLength(double value)
@@ -186,6 +213,11 @@ namespace Geometry
             tool.ApplyOffset(resolution, scale);
         }
 
+        public void ApplyScale(double resolution, double scale)
+        {
+            tool.ApplyOffset(resolution, scale);
+        }
+
         /// <summary>
         /// The profile sample points moved to origin.
         /// </summary>
@@ -207,24 +239,24 @@ namespace Geometry
         /// <summary>
         /// The contact geometry the cutter is tested against the surface with.
         /// </summary>
-        public Quadric Cutter()
+        public ProfileBase Cutter()
         {
-            return tool.GetGeometry();
+            return tool.get_Segment();
         }
 
-        public Quadric GetCutter()
+        public ProfileBase GetCutter()
         {
-            return tool.GetGeometry();
+            return tool.get_Segment();
         }
 
-        public Quadric GetShape()
+        public ProfileBase GetShape()
         {
-            return tool.GetGeometry();
+            return tool.get_Segment();
         }
 
-        public Quadric Profile()
+        public ProfileBase Profile()
         {
-            return tool.GetGeometry();
+            return tool.get_Segment();
         }
     }
 }

@@ -10,7 +10,7 @@ using TORVITRO.Motion;
 
 namespace Geometry
 {
-	public class MillTool : CamOperation
+	public partial class MillTool : CamOperation
 	{
 		private double width;
 		private double diameter;

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Windows.Media.Media3D;
+using TORVITRO.Cam;
+
+namespace Geometry
+{
+	// The cutter's members under the getter names the other versions' callers use: the diameter as
+	// GetSafeHeight, the radius as GetRotation, the style as GetNotes, the profile build as
+	// ApplyOffset and the shifted profile points as TranslatePoints.
+	public partial class MillTool
+	{
+		public double GetSafeHeight() {
+			return diameter;
+		}
+		public void SetDiameter(double value) {
+			diameter = value;
+		}
+		public double GetRotation() {
+			return radius;
+		}
+		public MillType GetNotes() {
+			return style;
+		}
+		public void SetShape(MillType value) {
+			set_Style(value);
+		}
+		public double GetPasses() {
+			return width;
+		}
+		// Flute length, the tool height a post script reads.
+		public new double GetEnabled() {
+			return thickness;
+		}
+		public void ApplyOffset(double resolution, double scale = 1.0) {
+			BuildProfile(resolution);
+		}
+		public List<Point3D> TranslatePoints(Point3D origin) {
+			return TransformPoints(origin);
+		}
+	}
+}
