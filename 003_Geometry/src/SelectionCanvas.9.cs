@@ -15,7 +15,7 @@ namespace Geometry {
         /// them all in a single batch.
         /// </summary>
         public void RebuildSelection(DrawingDocument2 document) {
-            Diagnostics2.BeginUpdate();
+            this.ActiveTool.BeginUpdate();
             List<DrawingItem> items = new List<DrawingItem>();
             if (!document.HasFile) {
                 document.ReloadFile();
@@ -34,7 +34,7 @@ namespace Geometry {
                     if (targetLayer == null) {
                         // A missing layer is created from a clone of the source layer, so its name
                         // matches later lookups.
-                        targetLayer = Diagnostics2.AddLayer((ShapeGroup2) layer.Clone());
+                        targetLayer = this.ActiveTool.AddLayer((ShapeGroup2) layer.Clone());
                     }
                     foreach (DrawingItem source in layer) {
                         // Reassigned before cloning so the copy belongs to the open drawing.
@@ -64,9 +64,9 @@ namespace Geometry {
                 items.Add(composite);
             }
             // All items are added together between BeginUpdate and EndUpdate.
-            Diagnostics2.AddItems(items);
+            this.ActiveTool.AddItems(items);
             this.RequestRefresh();
-            Diagnostics2.EndUpdate();
+            this.ActiveTool.EndUpdate();
         }
     }
 }

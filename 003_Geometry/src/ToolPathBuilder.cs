@@ -97,6 +97,28 @@ namespace Geometry
       return (EditRequestArgs) null;
     }
 
+    // The canvas reaches the step, the snap samples, the placed points and the point handler
+    // under these names.
+    public int ႳႠ()
+    {
+      return this.CurrentStep;
+    }
+
+    public List<Point3D> ႳႣ()
+    {
+      return this.GetPointSamples();
+    }
+
+    public PointList ႳႰ()
+    {
+      return this.Points;
+    }
+
+    public EditRequestArgs CreateRequest(Point3D point, DrawingItem element)
+    {
+      return this.ProcessPoint(point, element);
+    }
+
     internal static System.Drawing.Color MakeColor(int alpha, int red, int green, int blue, int key1, int key2)
     {
       return System.Drawing.Color.FromArgb(alpha, red, green, blue);
