@@ -313,6 +313,12 @@ namespace Geometry
 			RouteGenerator.WriteLabel(writer, this.signature, 365, 353);
 		}
 
+		// The settings lists show each function under this name.
+		public string ႼႳ()
+		{
+			return this.DisplayName();
+		}
+
 		internal static bool AreReferenceEqual(object first, object second, int key1, int key2)
 		{
 			return object.ReferenceEquals(first, second);

@@ -38,6 +38,11 @@ namespace Geometry
             }
         }
 
+        internal static string Slice(string text, int start, int length, int key1, int key2)
+        {
+            return text.Substring(start, length);
+        }
+
         internal static System.Net.ICredentials GetDefaultCredentials(int key1, int key2)
         {
             return System.Net.CredentialCache.DefaultCredentials;
