@@ -6,7 +6,8 @@ namespace Geometry
 {
 	// The cutter's members under the getter names the other versions' callers use: the diameter as
 	// GetSafeHeight, the radius as GetRotation, the style as GetNotes, the profile build as
-	// ApplyOffset and the shifted profile points as TranslatePoints.
+	// ApplyOffset, the contact profile as GetGeometry and the shifted profile points as
+	// TranslatePoints.
 	public partial class MillTool
 	{
 		public double GetSafeHeight() {
@@ -31,8 +32,30 @@ namespace Geometry
 		public new double GetEnabled() {
 			return thickness;
 		}
+		public double GetDiameter() {
+			return diameter;
+		}
+		public double GetRadius() {
+			return radius;
+		}
 		public void ApplyOffset(double resolution, double scale = 1.0) {
 			BuildProfile(resolution);
+		}
+		public void Configure(double resolution, double scale) {
+			BuildProfile(resolution);
+		}
+		public void Setup(double resolution, double scale) {
+			BuildProfile(resolution);
+		}
+		public void Update(double resolution, double scale) {
+			BuildProfile(resolution);
+		}
+		// The contact profile the surface is probed with.
+		public ProfileBase GetGeometry() {
+			return Segment;
+		}
+		public ProfileBase GetCutter() {
+			return Segment;
 		}
 		public List<Point3D> TranslatePoints(Point3D origin) {
 			return TransformPoints(origin);

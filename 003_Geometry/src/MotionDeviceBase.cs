@@ -230,6 +230,10 @@ namespace Geometry
 			this.axisTargets[axis] = value;
 			return ;
 		}
+		public void ႣႣ(System.Int32 axis, System.Int32 value)
+		{
+			this.WriteAxis(axis, value);
+		}
 		public System.Boolean MoveAxes(System.Int32 mode, System.Int32[] positions, System.Int32 feed)
 		{
 			// Targets change only when the controller accepts the move. Positions longer than
