@@ -44,6 +44,34 @@ namespace Geometry
             get { return this.duration; }
         }
 
+        // The hatch reads the waypoint as a stroke: start is the line thickness (0.35 for the
+        // default routes), height the angle, duration the spacing, end the offset, and the
+        // section the dash style.
+        public double Thickness()
+        {
+            return this.start;
+        }
+
+        public double Angle()
+        {
+            return this.height;
+        }
+
+        public double Spacing()
+        {
+            return this.duration;
+        }
+
+        public double Offset()
+        {
+            return this.end;
+        }
+
+        public Section LineStyle()
+        {
+            return this.section;
+        }
+
         public Waypoint()
         {
         }
