@@ -52,6 +52,16 @@ namespace Geometry
 			return this.GetColor();
 		}
 
+		public Color DefaultColor()
+		{
+			return this.GetColor();
+		}
+
+		public Color GetTint()
+		{
+			return this.GetColor();
+		}
+
 		internal static object GetItemAt(ItemCollection items, int index, int key1, int key2)
 		{
 			return items[index];

@@ -201,6 +201,11 @@ namespace XamlGeneratedNamespace
             return rect.IntersectsWith(other);
         }
 
+        internal static bool RectTest(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
+        {
+            return CompareRects(ref rect, other, key1, key2);
+        }
+
         internal static bool RectsIntersect(ref System.Windows.Rect rect, System.Windows.Rect other, int key1, int key2)
         {
             return rect.IntersectsWith(other);

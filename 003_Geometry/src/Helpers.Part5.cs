@@ -193,6 +193,11 @@ namespace Geometry
         {
             return TimeSpan.FromMilliseconds(milliseconds);
         }
+
+        internal static System.Windows.Media.Color GetNamedColor(int key1, int key2)
+        {
+            return System.Windows.Media.Colors.Black;
+        }
     }
 }
 

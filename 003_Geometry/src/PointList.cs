@@ -141,6 +141,11 @@ namespace Geometry
             return new PointList(this);
         }
 
+        public PointList ToPointList()
+        {
+            return new PointList(this);
+        }
+
         /// <summary>
         /// key1 and key2 are ignored, as in the helpers below.
         /// </summary>

@@ -37,6 +37,28 @@ namespace Geometry {
             }
         }
 
+        /// <summary>
+        /// The dash pattern under the names the drawing items read it by.
+        /// </summary>
+        public double[] DashPattern() {
+            return this.values;
+        }
+
+        public double[] GetPattern() {
+            return this.values;
+        }
+
+        /// <summary>
+        /// A locked pattern starts with a gap, so its dashes do not start drawn.
+        /// </summary>
+        public bool IsSolid() {
+            return locked;
+        }
+
+        public bool IsOpen() {
+            return locked;
+        }
+
         private bool modified;
 
         public bool Modified {

@@ -6,7 +6,7 @@ namespace Geometry
     /// </summary>
     public partial class StrokeGeometry
     {
-        internal static System.Exception GetScriptException(TORVITRO.Script.Script script, int key1, int key2)
+        internal static Microsoft.Scripting.SyntaxErrorException GetScriptException(TORVITRO.Script.Script script, int key1, int key2)
         {
             return script.Exception;
         }

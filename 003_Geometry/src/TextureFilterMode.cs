@@ -21,6 +21,8 @@ namespace Geometry
         /// <summary>Linear filtering, as the renderers set it up by default.</summary>
         Bilinear = Linear,
         SourceColor = Linear,
-        Modulate = Linear
+        Modulate = Linear,
+        /// <summary>The filter the scene viewport sets under the name LightSlot.SourceAlpha.</summary>
+        SourceAlpha = Anisotropic
     }
 }

@@ -49,7 +49,7 @@ namespace Geometry
 
             // The marker mesh is sized for one zoom, so it is rebuilt whenever the view's zoom
             // differs from the captured value.
-            if (zoom != manager.Context.View().Zoom())
+            if (zoom != manager.Context.GetView().Zoom)
                 Rebuild();
 
             foreach (Point3D point in points)
@@ -58,7 +58,7 @@ namespace Geometry
                 manager.Context.LoadIdentity();
                 manager.Context.Translate(point);
 
-                manager.Context.Translate(manager.Context.View().Offset());
+                manager.Context.Translate(manager.Context.GetView().Origin3D);
                 manager.Context.Scale(zoom, zoom, 0);
                 manager.Context.ApplyMatrix();
 
@@ -86,7 +86,7 @@ namespace Geometry
 
             // The zoom is captured here before sizing, which is what Draw compares against to
             // decide whether a rebuild is needed.
-            zoom = manager.Context.View().Zoom();
+            zoom = manager.Context.GetView().Zoom;
 
             // Marker size is 10 divided by zoom, so at zoom 2 the radius is 5 and at zoom 0.5 it
             // is 20; a zoom of zero would divide by zero here.

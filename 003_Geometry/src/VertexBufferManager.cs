@@ -238,6 +238,50 @@ namespace Geometry
 			buffer.Render(mesh, (col.A & 255) << 24 | (col.R & 255) << 16 | (col.G & 255) << 8 | col.B & 255);
 		}
 
+		/// <summary>
+		/// A toolpath pass as a mesh of its points in one colour, under the names the operations use.
+		/// </summary>
+		public ResourceHandle CreateFragment(List<Point3D> verts, Color col)
+		{
+			return this.CreateColoredMesh(verts, col);
+		}
+
+		public ResourceHandle AddPolyline(List<Point3D> verts, Color col)
+		{
+			return this.CreateColoredMesh(verts, col);
+		}
+
+		/// <summary>
+		/// Recolours a mesh, under the names the operations use.
+		/// </summary>
+		public void Draw(ResourceHandle mesh, Color col)
+		{
+			this.FillColor(mesh, col);
+		}
+
+		public void ႭႨ(ResourceHandle mesh, Color col)
+		{
+			this.FillColor(mesh, col);
+		}
+
+		/// <summary>
+		/// The renderer the meshes are drawn on.
+		/// </summary>
+		public D3DFontHost GetRenderer()
+		{
+			return this.Device;
+		}
+
+		public D3DFontHost ႨႳႣ()
+		{
+			return this.Device;
+		}
+
+		public ViewBase GetView()
+		{
+			return this.Device.GetView();
+		}
+
 		public void SetIndexRange(ResourceHandle mesh, int topology)
 		{
 			DataBuffer buffer = this.GetBuffer(mesh);
