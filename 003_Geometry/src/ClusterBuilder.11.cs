@@ -123,7 +123,7 @@ namespace Geometry
             BeginUndoGroup();
             // Copy first, because RemoveItems may change the selection list passed in as source.
             var n = new List<DrawingItem>(source);
-            var result = new CompositeShape(StringDecoder.DecodeString(540082149), canvas, true);
+            var result = new CompositeShape(StringDecoder.DecodeString(540082149), geometry, true);
             // Items are added to the composite before being removed from the model, so they stay
             // reachable through it.
             result.NeedsRedraw.AddRange(n);

@@ -222,7 +222,7 @@ namespace Geometry
                 next.MovePoint(0, nextTangent);
             }
 
-            ArcShape3 fillet = new ArcShape3(StringDecoder.DecryptString(1890623625), iv, true);
+            ArcShape3 fillet = new ArcShape3(StringDecoder.DecryptString(1890623625), geometry, true);
             fillet.AddPoint(prevTangent);
             fillet.AddPoint(center);
             fillet.AddPoint(nextTangent);

@@ -77,7 +77,7 @@ namespace Geometry
 				head.MovePoint( 1, p1 );
 				tail.MovePoint( 0, p2 );
 				
-				ArcShape2 arc = new ArcShape2( StringDecoder.DecodeString3(1540053451), viewPort, true );
+				ArcShape2 arc = new ArcShape2( StringDecoder.DecodeString3(1540053451), geometry, true );
 				arc.AddPoint( p1 );
 				arc.AddPoint( p2 );
 				arc.Finish();

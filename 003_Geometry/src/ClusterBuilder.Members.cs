@@ -11,5 +11,75 @@ namespace Geometry
         {
             window.Top = top;
         }
+
+        // The canvas's calls
+
+        /// <summary>
+        /// True while an operation runs; the canvas then leaves the mouse alone.
+        /// </summary>
+        public bool IsFrozen()
+        {
+            return this.Ⴜ();
+        }
+
+        public bool IsProcessing()
+        {
+            return this.Ⴜ();
+        }
+
+        public bool IsBlocked()
+        {
+            return this.Ⴜ();
+        }
+
+        /// <summary>
+        /// Adds an item to the selection; EndSelectionChange tells the listeners once all changes
+        /// are made.
+        /// </summary>
+        public void AddToSelection(DrawingItem item)
+        {
+            if (!selectedItems.Contains(item))
+                selectedItems.Add(item);
+        }
+
+        public void RemoveFromSelection(DrawingItem item)
+        {
+            selectedItems.Remove(item);
+        }
+
+        public void SelectItem(DrawingItem item)
+        {
+            this.AddToSelection(item);
+        }
+
+        public void ToggleItem(DrawingItem item)
+        {
+            if (selectedItems.Contains(item))
+                selectedItems.Remove(item);
+            else
+                selectedItems.Add(item);
+        }
+
+        /// <summary>
+        /// A rectangle selection is bracketed so the listeners see it as one change.
+        /// </summary>
+        public void BeginSelectionChange()
+        {
+            BeginUpdate();
+        }
+
+        public void EndSelectionChange()
+        {
+            EndUpdate();
+            OnSelectionChanged();
+        }
+
+        /// <summary>
+        /// The manager the drawing's items are made on.
+        /// </summary>
+        public VertexBufferManager GetDocument()
+        {
+            return vertexManager;
+        }
     }
 }

@@ -82,7 +82,7 @@ namespace Geometry
 
         public ArcShape2 CreateRectangle(string name, double x1, double y1, double x2, double y2)
         {
-            ArcShape2 shape = new ArcShape2(name, context, true);
+            ArcShape2 shape = new ArcShape2(name, geometry, true);
             shape.AddCoordinates(x1, y1, 0);
             shape.AddCoordinates(x2, y2, 0);
             shape.Finish();
@@ -112,7 +112,7 @@ namespace Geometry
 
         public ArcShape3 CreatePolygon(Point3D first, Point3D third, Point3D second, bool mirrored)
         {
-            ArcShape3 shape = new ArcShape3(StringDecoder.DecodeString6(224054228), context, true);
+            ArcShape3 shape = new ArcShape3(StringDecoder.DecodeString6(224054228), geometry, true);
             // Points are added in the order first, second, third, which differs from the order of
             // the parameters.
             shape.AddPoint(first);
@@ -130,7 +130,7 @@ namespace Geometry
             // original item is not finished, so callers must use the returned item.
             if (item.Points.Count == 2)
             {
-                ArcShape2 shape = new ArcShape2(StringDecoder.DecryptString(1890623625), context, true);
+                ArcShape2 shape = new ArcShape2(StringDecoder.DecryptString(1890623625), geometry, true);
                 shape.Points.AddRange(item.Points);
                 item = shape;
             }
@@ -360,7 +360,7 @@ namespace Geometry
             int lastTick = Win32Api.Gdi.GetTickCount(548, 568);
             foreach (Contour contour in parser.Views)
             {
-                CompositeShape composite = new CompositeShape(StringDecoder.DecodeString(540082149), context, true);
+                CompositeShape composite = new CompositeShape(StringDecoder.DecodeString(540082149), geometry, true);
                 composite.NeedsRedraw.AddRange(this.ConvertFigure(contour));
                 shapes.Add(composite);
                 // Messages are pumped at most about every 250 ms. With ticks 1000 and then 1300,

@@ -107,6 +107,24 @@ namespace Geometry
 
         private EventHandler loadFinished;
 
+        // The same state under the names the documents' pieces use
+
+        /// <summary>
+        /// The default colour of new items (LayoutBase's shape colour).
+        /// </summary>
+        protected System.Windows.Media.Color lineColor { get { return ix; } set { ix = value; } }
+
+        protected List<DrawingItem> elements { get { return items; } }
+
+        protected int elementCount { get { return itemCount; } }
+
+        protected LayoutBase documentState { get { return GetState(); } }
+
+        public void RebuildItems()
+        {
+            Rebuild();
+        }
+
         protected ModelBase()
         {
             layers = new ElementCollection();
