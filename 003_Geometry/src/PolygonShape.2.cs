@@ -5,7 +5,7 @@ using System.Windows.Media.Media3D;
 namespace Geometry
 {
     #region PolyLine
-    public class PolygonShape : ViewElement
+    public partial class PolygonShape : ViewElement
     {
         private int index;
         private double width;
@@ -33,6 +33,7 @@ namespace Geometry
         public Point3D Visible() { return startPoint; }
         public Point3D Tag() { return endPoint; }
         public int CheckBounds() { return startSegment; }
+        public int ValidateBounds() { return CheckBounds(); }
         public int Activate() { return endSegment; }
         public Point3D Anchor()
         {
@@ -104,17 +105,17 @@ namespace Geometry
             owner.RemoveMesh(frameMesh);
             {
                 var vertices = CreateOutlineVertices();
-                renderer = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                renderer = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(renderer, vertices);
             }
             {
                 var vertices = CreateMarkerVertices();
-                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(markerMesh, vertices);
             }
             {
                 var vertices = CreateCornerVertices();
-                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(cornerMesh, vertices);
             }
             // OnRefresh has to run after the outline is rebuilt and before the frame vertices are
@@ -122,7 +123,7 @@ namespace Geometry
             OnRefresh();
             {
                 var vertices = CreateFrameVertices();
-                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(frameMesh, vertices);
             }
         }
@@ -143,23 +144,23 @@ namespace Geometry
             owner.RemoveMesh(frameMesh);
             {
                 var vertices = CreateLineVertices();
-                renderer = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                renderer = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(renderer, vertices);
             }
             {
                 var vertices = CreateMarkerVertices();
-                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(markerMesh, vertices);
             }
             {
                 var vertices = CreateCornerVertices();
-                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(cornerMesh, vertices);
             }
             OnRefresh();
             {
                 var vertices = CreateFrameVertices();
-                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context().ႨႥႤ(), false);
+                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
                 owner.SetVertexData(frameMesh, vertices);
             }
         }
@@ -292,17 +293,17 @@ namespace Geometry
 
             if (outline.Count > 1)
             {
-                owner.SetIndexRange(cornerMesh, owner.Context().ႨႨႼ());
-                owner.SetIndexRange(renderer, owner.Context().ႨႨႰ());
+                owner.SetIndexRange(cornerMesh, owner.Context.ႨႨႼ());
+                owner.SetIndexRange(renderer, owner.Context.ႨႨႰ());
             }
-            owner.SetIndexRange( markerMesh, owner.Context().ႨႨႭ() );
+            owner.SetIndexRange( markerMesh, owner.Context.ႨႨႭ() );
 
             if (selected || highlighted)
             {
                 // The frame is drawn only while the element is selected or highlighted, although
                 // its buffer is always rebuilt.
-                owner.WriteIndexPair( frameMesh, owner.Context().ႨႨႼ(), 0, 2 );
-                owner.WriteIndexPair( frameMesh, owner.Context().ႨႨႰ(), 4, 4 );
+                owner.WriteIndexPair( frameMesh, owner.Context.ႨႨႼ(), 0, 2 );
+                owner.WriteIndexPair( frameMesh, owner.Context.ႨႨႰ(), 4, 4 );
             }
         }
 
@@ -325,7 +326,7 @@ namespace Geometry
                 {
                     // Segments shorter than ten times the context tolerance are left out of the
                     // snap geometry.
-                    if (i.Length() > owner.Context().ႨႳႼ().ႨႤႨ()*10)
+                    if (i.Length() > owner.Context.ႨႳႼ().ႨႤႨ()*10)
                     {
                         c.Add(i.Bounds2());
                         c.Add(i.EndPoint());
