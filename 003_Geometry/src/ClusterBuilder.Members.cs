@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Windows.Media.Media3D;
+
 namespace Geometry
 {
     public partial class ClusterBuilder
@@ -72,6 +75,44 @@ namespace Geometry
         {
             EndUpdate();
             OnSelectionChanged();
+        }
+
+        /// <summary>
+        /// The layer a finished path's segments are looked up in.
+        /// </summary>
+        public ShapeGroup2 GetSegmentQuery()
+        {
+            return this.ႤႳ();
+        }
+
+        public void ႨႰ()
+        {
+            this.Refresh();
+        }
+
+        /// <summary>
+        /// No item stays marked as under the pointer.
+        /// </summary>
+        public void ClearHover()
+        {
+            foreach (DrawingItem item in items)
+                item.IsFrozen = false;
+        }
+
+        /// <summary>
+        /// The item extended to the closest curve while the pointer moves.
+        /// </summary>
+        public DrawingItem InsertAt(DrawingItem item, Point3D point, bool split)
+        {
+            return this.FindClosestNode(item, point, split);
+        }
+
+        /// <summary>
+        /// The drawing's contour items, which the tools snap to.
+        /// </summary>
+        public List<DrawingItem> GetGuides()
+        {
+            return finishedContours;
         }
 
         /// <summary>
