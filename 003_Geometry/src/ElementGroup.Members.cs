@@ -57,11 +57,6 @@ namespace Geometry
 			return this.GetColor();
 		}
 
-		public Color GetTint()
-		{
-			return this.GetColor();
-		}
-
 		internal static object GetItemAt(ItemCollection items, int index, int key1, int key2)
 		{
 			return items[index];

@@ -187,6 +187,25 @@ namespace Geometry
         }
 
         /// <summary>
+        /// The layer new items go to, under the names the documents' pieces and views use: the
+        /// item layer, not LayoutBase's shape group of the same names.
+        /// </summary>
+        public new ShapeGroup2 GetCurrentLayer()
+        {
+            return targetLayer;
+        }
+
+        public new ShapeGroup2 GetActiveLayer()
+        {
+            return targetLayer;
+        }
+
+        public new ShapeGroup2 GetActiveGroup()
+        {
+            return targetLayer;
+        }
+
+        /// <summary>
         /// Lays the layers out again and redraws.
         /// </summary>
         public void RefreshLayers()
