@@ -367,6 +367,22 @@ namespace Geometry
 		}
 
 		/// <summary>
+		/// Reads the layers, under the name the document's loader uses.
+		/// </summary>
+		public void Load(BinaryReader reader, DrawingDocument document)
+		{
+			ReadItems(reader, document);
+		}
+
+		/// <summary>
+		/// The bounding box of all layers, under the name the document's loader uses.
+		/// </summary>
+		public Rect GetExtents()
+		{
+			return GetBounds();
+		}
+
+		/// <summary>
 		///             Saves all shapes to a file.
 		///             </summary>
 		/// \param[in] IO stream.
