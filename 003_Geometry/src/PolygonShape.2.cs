@@ -105,17 +105,17 @@ namespace Geometry
             owner.RemoveMesh(frameMesh);
             {
                 var vertices = CreateOutlineVertices();
-                renderer = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                renderer = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(renderer, vertices);
             }
             {
                 var vertices = CreateMarkerVertices();
-                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(markerMesh, vertices);
             }
             {
                 var vertices = CreateCornerVertices();
-                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(cornerMesh, vertices);
             }
             // OnRefresh has to run after the outline is rebuilt and before the frame vertices are
@@ -123,7 +123,7 @@ namespace Geometry
             OnRefresh();
             {
                 var vertices = CreateFrameVertices();
-                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(frameMesh, vertices);
             }
         }
@@ -144,23 +144,23 @@ namespace Geometry
             owner.RemoveMesh(frameMesh);
             {
                 var vertices = CreateLineVertices();
-                renderer = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                renderer = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(renderer, vertices);
             }
             {
                 var vertices = CreateMarkerVertices();
-                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                markerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(markerMesh, vertices);
             }
             {
                 var vertices = CreateCornerVertices();
-                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                cornerMesh = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(cornerMesh, vertices);
             }
             OnRefresh();
             {
                 var vertices = CreateFrameVertices();
-                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context.ႨႥႤ(), false);
+                frameMesh = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
                 owner.SetVertexData(frameMesh, vertices);
             }
         }
@@ -293,17 +293,17 @@ namespace Geometry
 
             if (outline.Count > 1)
             {
-                owner.SetIndexRange(cornerMesh, owner.Context.ႨႨႼ());
-                owner.SetIndexRange(renderer, owner.Context.ႨႨႰ());
+                owner.SetIndexRange(cornerMesh, owner.Context.GetTriangleStrip());
+                owner.SetIndexRange(renderer, owner.Context.GetLineStrip());
             }
-            owner.SetIndexRange( markerMesh, owner.Context.ႨႨႭ() );
+            owner.SetIndexRange( markerMesh, owner.Context.GetLineList() );
 
             if (selected || highlighted)
             {
                 // The frame is drawn only while the element is selected or highlighted, although
                 // its buffer is always rebuilt.
-                owner.WriteIndexPair( frameMesh, owner.Context.ႨႨႼ(), 0, 2 );
-                owner.WriteIndexPair( frameMesh, owner.Context.ႨႨႰ(), 4, 4 );
+                owner.WriteIndexPair( frameMesh, owner.Context.GetTriangleStrip(), 0, 2 );
+                owner.WriteIndexPair( frameMesh, owner.Context.GetLineStrip(), 4, 4 );
             }
         }
 
