@@ -1668,6 +1668,11 @@ namespace Geometry
             SetStatus(text);
         }
 
+        public void ShowStatus(string text, bool refresh)
+        {
+            SetStatus(text, refresh);
+        }
+
         // Subscriptions under the names the views and the main window use
 
         public void AddUpdatedHandler(EventHandler handler) { updated += handler; }
