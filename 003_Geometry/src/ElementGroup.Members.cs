@@ -52,6 +52,11 @@ namespace Geometry
 			return this.GetColor();
 		}
 
+		public Color DefaultColor()
+		{
+			return this.GetColor();
+		}
+
 		internal static object GetItemAt(ItemCollection items, int index, int key1, int key2)
 		{
 			return items[index];

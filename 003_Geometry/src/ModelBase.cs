@@ -107,6 +107,24 @@ namespace Geometry
 
         private EventHandler loadFinished;
 
+        // The same state under the names the documents' pieces use
+
+        /// <summary>
+        /// The default colour of new items (LayoutBase's shape colour).
+        /// </summary>
+        protected System.Windows.Media.Color lineColor { get { return ix; } set { ix = value; } }
+
+        protected List<DrawingItem> elements { get { return items; } }
+
+        protected int elementCount { get { return itemCount; } }
+
+        protected LayoutBase documentState { get { return GetState(); } }
+
+        public void RebuildItems()
+        {
+            Rebuild();
+        }
+
         protected ModelBase()
         {
             layers = new ElementCollection();
@@ -164,6 +182,25 @@ namespace Geometry
         }
 
         public ShapeGroup2 ႤႳ()
+        {
+            return targetLayer;
+        }
+
+        /// <summary>
+        /// The layer new items go to, under the names the documents' pieces and views use: the
+        /// item layer, not LayoutBase's shape group of the same names.
+        /// </summary>
+        public new ShapeGroup2 GetCurrentLayer()
+        {
+            return targetLayer;
+        }
+
+        public new ShapeGroup2 GetActiveLayer()
+        {
+            return targetLayer;
+        }
+
+        public new ShapeGroup2 GetActiveGroup()
         {
             return targetLayer;
         }

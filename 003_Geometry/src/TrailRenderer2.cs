@@ -58,7 +58,7 @@ namespace Geometry
                 manager.Context.LoadIdentity();
                 manager.Context.Translate(point);
 
-                manager.Context.Translate(manager.Context.View().Offset());
+                manager.Context.Translate(manager.Context.GetView().Origin3D);
                 manager.Context.Scale(zoom, zoom, 0);
                 manager.Context.ApplyMatrix();
 
