@@ -22,7 +22,7 @@ namespace Geometry
             return elapsed.Hours;
         }
 
-        internal static object GetException(TORVITRO.Script.Script script, int key1, int key2)
+        internal static Microsoft.Scripting.SyntaxErrorException GetException(TORVITRO.Script.Script script, int key1, int key2)
         {
             return script.Exception;
         }
