@@ -2,6 +2,11 @@ namespace Geometry
 {
     public partial class BufferBase
     {
+        public void SetData<T>(T[] data) where T : struct
+        {
+            this.Write<T>(data);
+        }
+
         /// <summary>
         /// The colour depends on key1 ^ key2, as in the other colour pickers: 106 is green (the Y axis),
         /// and 98 red (the X axis, the highlight and the default shape colour). 99 (one caller, which

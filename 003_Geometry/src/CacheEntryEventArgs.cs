@@ -17,6 +17,10 @@ namespace Geometry
 				this.shape = value;
 			}
 		}
+		public Shape3D GetShape()
+		{
+			return this.shape;
+		}
 		public Toolpath Toolpath
 		{
 			get

@@ -51,6 +51,11 @@ namespace Geometry
 			flatten = value;
 		}
 
+		public void SetQuiet(bool value)
+		{
+			this.SetSuppressed(value);
+		}
+
 		public override void LoadFile(string path)
 		{
 			TextFormatter stopwatch = new TextFormatter();

@@ -38,5 +38,9 @@ namespace Geometry
 				foreach (VectorFontLoader l in this) if (PolylineVisual3D.StringEquals(l.Title, name, 81, 59)) return l;
 			return null;
 		}
+		public TurtleDocument FindEntry(string name)
+		{
+			return this.FindItem(name) as TurtleDocument;
+		}
 	}
 }

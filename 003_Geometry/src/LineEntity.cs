@@ -74,7 +74,7 @@ namespace Geometry
         public LineEntity(string name, VertexBufferManager context, bool initialize = true) : 
                 base(name, context, initialize)
         {
-            this.Index = context.Context.PointListMode();
+            this.Index = context.Context.GetPointList();
             this.Style = ElementKind.None;
             this.IsClosed = false;
             // Only a default label is replaced, by a localized prefix plus a fresh id, so that a
@@ -311,17 +311,17 @@ namespace Geometry
                 {
                     // Four vertices for the cross, one for the dot. This must match the length
                     // BuildVertices returns in the same mode.
-                    this.Layers = this.Context.CreatePointMesh(4, this.Context.Context.VertexFormat(), false);
+                    this.Layers = this.Context.CreatePointMesh(4, this.Context.Context.GetVertexFormat(), false);
                 } else
                 {
-                    this.Layers = this.Context.CreatePointMesh(1, this.Context.Context.VertexFormat(), false);
+                    this.Layers = this.Context.CreatePointMesh(1, this.Context.Context.GetVertexFormat(), false);
                 }
                 this.Context.SetVertexData(this.Layers, this.BuildVertices());
                 LineEntity.cachedBuffers.Add(this.Layers);
                 LineEntity.cachedColors.Add(this.CurrentColor);
                 // Records the zoom the vertices were sized at, so Refresh2 can tell when they are
                 // stale.
-                LineEntity.cachedZooms.Add(this.Context.Context.View().Zoom());
+                LineEntity.cachedZooms.Add(this.Context.Context.GetView().Zoom);
             }
         }
         
@@ -343,7 +343,7 @@ namespace Geometry
             if (LineEntity.IsInitialized())
             {
                 ColoredVertex[] vertices = new ColoredVertex[4];
-                double size = (this.HandleSize / this.Context.Context.View().Zoom());
+                double size = (this.HandleSize / this.Context.Context.GetView().Zoom);
                 vertices[0] = new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-size, 0, 0), this.CurrentColor);
                 vertices[1] = new ColoredVertex(new System.Windows.Media.Media3D.Point3D(size, 0, 0), this.CurrentColor);
                 vertices[2] = new ColoredVertex(new System.Windows.Media.Media3D.Point3D(0, size, 0), this.CurrentColor);
@@ -373,7 +373,7 @@ namespace Geometry
             int index;
             index = LineEntity.cachedColors.IndexOf(this.CurrentColor);
             this.Layers = LineEntity.cachedBuffers[index];
-            LineEntity.cachedZooms[index] = this.Context.Context.View().Zoom();
+            LineEntity.cachedZooms[index] = this.Context.Context.GetView().Zoom;
             this.Context.SetIndexData(this.Layers, this.BuildVertices());
         }
 
@@ -389,7 +389,7 @@ namespace Geometry
             {
                 // The buffer is rebuilt when the zoom has changed since it was built, so the cross
                 // stays a constant screen size.
-                if ((LineEntity.cachedZooms[index] != this.Context.Context.View().Zoom()))
+                if ((LineEntity.cachedZooms[index] != this.Context.Context.GetView().Zoom))
                 {
                     this.UpdateCachedBuffer();
                 }
@@ -400,8 +400,8 @@ namespace Geometry
                 this.Context.Context.PushMatrix();
                 this.Context.Context.LoadIdentity();
                 this.Context.Context.Translate(position);
-                this.Context.Context.Translate(this.Context.Context.View().Offset());
-                this.Context.Context.Scale(this.Context.Context.View().Zoom(), this.Context.Context.View().Zoom(), 0);
+                this.Context.Context.Translate(this.Context.Context.GetView().Origin3D);
+                this.Context.Context.Scale(this.Context.Context.GetView().Zoom, this.Context.Context.GetView().Zoom, 0);
                 this.Context.Context.ApplyMatrix();
                 if (LineEntity.IsInitialized())
                 {

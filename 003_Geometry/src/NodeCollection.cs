@@ -141,14 +141,14 @@ namespace Geometry
 		{
 			// Cached path: each call offsets the cached contours again in place and places them
 			// afresh, so the offset accumulates across calls; only the first build applies
-			// ReduceContours.
+			// SortByNearestEnd.
 			if (this.contours != null)
 			{
 				List<Contour> list = new List<Contour>();
 				foreach (Contour contour in this.contours)
 				{
 					contour.OffsetAll(offset);
-					list.Add(this.PlaceContour(contour, x, offset, y, z));
+					list.Add(this.AddRamp(contour, x, offset, y, z));
 				}
 				return list;
 			}
@@ -171,12 +171,12 @@ namespace Geometry
 					// chosen winding.
 					contour.EnsureOrientation(this.orientContours);
 					contour.OffsetAll(offset);
-					this.contours.Add(this.PlaceContour(contour, x, offset, y, z));
+					this.contours.Add(this.AddRamp(contour, x, offset, y, z));
 				}
 			}
 			if (this.canEdit)
 			{
-				this.contours = this.ReduceContours(this.contours);
+				this.contours = this.SortByNearestEnd(this.contours);
 			}
 			return this.contours;
 		}

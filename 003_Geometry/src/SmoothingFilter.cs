@@ -359,6 +359,13 @@ namespace Geometry
             return new FontFamily(); 
         } 
 
+        bool IFontProvider.SetValue(int index, object value) { return this.ProcessCommand(index, value); }
+        int IFontProvider.GetCount() { return this.GetDimension(); }
+        bool IFontProvider.IsModified() { return this.IsClosed(); }
+        FontFamily IFontProvider.GetFontFamily(int index) { return this.CreateFontFamily(index); }
+        int[] IFontProvider.GetIndexList() { return this.GetIndices(); }
+        int[] IFontProvider.FormatHelper() { return this.GetBreakpoints(); }
+
         internal static int ReadInt(BinaryReader reader, int key1, int key2)
         {
             return reader.ReadInt32();
