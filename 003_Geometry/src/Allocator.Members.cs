@@ -65,6 +65,11 @@ namespace Geometry
             return this.ValueCount;
         }
 
+        public ShapeState GetColumn(int index)
+        {
+            return this.GetEntry(index);
+        }
+
         public ShapeState GetItem(int index)
         {
             return this.GetEntry(index);
@@ -93,5 +98,36 @@ namespace Geometry
         {
             this.Refresh();
         }
+
+        // The other version's program display (SurfacePlot) reads the program under these names;
+        // each is the member version A's display (ModelView) reads at the same place.
+        public bool HasData() { return this.IsBusy; }
+
+        public bool HasPoints() { return this.IsAnimating; }
+
+        public bool AlwaysVisible() { return this.IsLocked; }
+
+        public bool IsVisible() { return this.IsStable; }
+
+        public System.Windows.Media.Media3D.Point3D Origin() { return this.CenterOfMass; }
+
+        public int PointCount() { return this.ActivePin; }
+
+        public string Label() { return this.CurrentCommand; }
+
+        public bool HasLabel() { return this.IsActive; }
+
+        public bool IsSorted() { return this.HasAnchorB; }
+
+        public bool IsClosed() { return this.HasAnchorA; }
+
+        public bool IsFilled() { return this.HasSelection; }
+
+        public double Threshold() { return this.Progress; }
+
+        public int Capacity() { return this.PinCount; }
+
+        /// <summary>Puts the program back on the slot it stood at before a replay (ModelView sets ActivePin so).</summary>
+        public void Restore(int pointCount) { this.ActivePin = pointCount; }
     }
 }

@@ -925,6 +925,16 @@ namespace Geometry
             }
         }
 
+        public void DisposeDrawing()
+        {
+            this.ReleaseVisual();
+        }
+
+        public void ClearDrawing()
+        {
+            this.DetachVisual();
+        }
+
         public void Translate(double x, double y)
         {
             // Has the same guard as DetachVisual: with no closed frame, the move is silently

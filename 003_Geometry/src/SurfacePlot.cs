@@ -258,8 +258,8 @@ namespace Geometry
         public SurfacePlot(SceneRenderer scene, Allocator dataSource)
         {
             this.dataSource = dataSource;
-            dataSource.PositionChanged = (PositionChangedHandler)SlideGroup.CombineDelegates(dataSource.PositionChanged, new PositionChangedHandler(this.OnPositionChanged), 926, 915);
-            dataSource.PointAdded = (PointAddedHandler)SlideGroup.CombineDelegates(dataSource.PointAdded, new PointAddedHandler(this.UpdateBounds), 283, 278);
+            dataSource.PositionsChanged = (PositionsChangedHandler)SlideGroup.CombineDelegates(dataSource.PositionsChanged, new PositionsChangedHandler(this.OnPositionChanged), 926, 915);
+            dataSource.ForcesChanged = (ForcesChangedHandler)SlideGroup.CombineDelegates(dataSource.ForcesChanged, new ForcesChangedHandler(this.UpdateBounds), 283, 278);
             this.lineSlices = new System.Collections.Generic.List<BufferSlice>();
             this.SetScene(scene);
             scene.FrameStarted += new System.EventHandler(this.OnSceneFrameStarted);
