@@ -402,15 +402,15 @@ namespace Geometry
                 this.Context.Context.Translate(position);
                 this.Context.Context.Translate(this.Context.Context.GetView().Origin3D);
                 this.Context.Context.Scale(this.Context.Context.GetView().Zoom, this.Context.Context.GetView().Zoom, 0);
-                this.Context.Context.ApplyMatrix();
+                this.Context.Context.ApplyWorldMatrix();
                 if (LineEntity.IsInitialized())
                 {
                     // The cross is drawn as a line list (two segments from four vertices), the dot
                     // as a point list.
-                    this.Context.SetIndexRange(this.Layers, this.Context.Context.LineListMode());
+                    this.Context.SetIndexRange(this.Layers, this.Context.Context.GetLineList());
                 } else
                 {
-                    this.Context.SetIndexRange(this.Layers, this.Context.Context.PointListMode());
+                    this.Context.SetIndexRange(this.Layers, this.Context.Context.GetPointList());
                 }
                 this.Context.Context.PopMatrix();
             }
