@@ -540,7 +540,7 @@ namespace Geometry {
                 return;
             }
             if ((int)handle.Tag() < 4) {
-                Point3D target = VectorMath.Add(Handles[index].GetPosition(), offset);
+                Point3D target = VectorMath.Add(Handles[index].GetPosition(), (Vector3D)offset);
                 double angle = VectorMath.Angle(Points.First(), target);
                 double distance = VectorMath.Distance(Points.First(), target);
                 if ((int)handle.Tag() == 0) {
@@ -809,6 +809,11 @@ namespace Geometry {
         internal static double GetFontSize(System.Drawing.Font font, int key1, int key2)
         {
             return font.Size;
+        }
+
+        internal static Point3D ToPoint3D(Vector3D vector, int key1, int key2)
+        {
+            return (Point3D)vector;
         }
     }
 }

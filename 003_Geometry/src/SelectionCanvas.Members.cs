@@ -25,6 +25,31 @@ namespace Geometry
 			this.OnUpdateRequested(sender, e);
 		}
 
+		/// <summary>
+		/// The document becomes the active tool, and its edit requests reach the window through
+		/// OnRequestRaised. InitializeScene binds it to the render target.
+		/// </summary>
+		private void AttachSource(ClusterBuilder source)
+		{
+			if (this.ActiveTool != null)
+			{
+				this.ActiveTool.RemoveEditRequested(new ActionHandler(this.OnRequestRaised));
+			}
+			this.ActiveTool = source;
+			if (source != null)
+			{
+				source.AddEditRequested(new ActionHandler(this.OnRequestRaised));
+			}
+		}
+
+		/// <summary>
+		/// The operations become the data source; InitializeScene binds them to the selection target.
+		/// </summary>
+		private void AttachTarget(OperationSet target)
+		{
+			this.DataSource = target;
+		}
+
 		internal static byte[] ReadBlock(System.IO.BinaryReader reader, int count, int key1, int key2)
 		{
 			return reader.ReadBytes(count);

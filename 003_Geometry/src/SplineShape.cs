@@ -302,11 +302,11 @@ public class SplineShape : DrawingItem
 		// samples, only that edge or nothing is produced.
 		for (int i = 0; i < this.curvePoints.Count - 1; i++)
 		{
-			list2.Add(new Edge(VectorMath.ToVector(this.curvePoints[i]), VectorMath.ToVector(this.curvePoints[i + 1])));
+			list2.Add(new Edge(VectorMath.ToPoint(this.curvePoints[i]), VectorMath.ToPoint(this.curvePoints[i + 1])));
 		}
 		if (this.isClosed)
 		{
-			list2.Add(new Edge(VectorMath.ToVector(this.curvePoints.LastPoint()), VectorMath.ToVector(this.curvePoints.FirstPoint())));
+			list2.Add(new Edge(VectorMath.ToPoint(this.curvePoints.LastPoint()), VectorMath.ToPoint(this.curvePoints.FirstPoint())));
 		}
 		return list;
 	}
