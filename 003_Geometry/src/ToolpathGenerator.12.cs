@@ -17,7 +17,7 @@ namespace Geometry
             // end, so index 0 of 5 reads cell 4.
             Contour source = Cells[!IsMirrored && NeedsRebuild ? Cells.Count - index - 1 : index];
             Contour contour = null;
-            if (mode == EngraveMode.Offset)
+            if (mode == FillStyle.Outline)
             {
                 // In Offset mode an offset below the tool radius yields no contour.
                 if (offset >= canvas.GetToolRadius())

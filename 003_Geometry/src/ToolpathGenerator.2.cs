@@ -72,7 +72,7 @@ namespace Geometry
 
         protected override void ReloadModel()
         {
-            if (mode == EngraveMode.Contour)
+            if (mode == FillStyle.Outline)
                 RenderFrame();
             StopAnimation();
         }
@@ -87,7 +87,7 @@ namespace Geometry
             {
                 KeyIds = null;
                 closedPaths = false;
-                if (mode == EngraveMode.Contour)
+                if (mode == FillStyle.Outline)
                     Activate();
                 StopAnimation();
                 return;
@@ -111,7 +111,7 @@ namespace Geometry
                 ComputeOffsets();
                 if (isBuilt)
                 {
-                    if (mode == EngraveMode.Contour)
+                    if (mode == FillStyle.Outline)
                     {
                         GetSegmentGroups();
                     }
@@ -206,15 +206,15 @@ namespace Geometry
                 // no shift. With no cutter the previous values are kept.
                 switch (Edge)
                 {
-                    case (AlignmentMode.Inside):
+                    case (Alignment2.Inside):
                         Thickness2 = -cutter.GetTolerance() / 2;
                         rotation = -cutter.GetTolerance() / 2;
                         break;
-                    case (AlignmentMode.Outside):
+                    case (Alignment2.Outside):
                         Thickness2 = cutter.GetTolerance() / 2;
                         rotation = cutter.GetTolerance() / 2;
                         break;
-                    case (AlignmentMode.Center):
+                    case (Alignment2.Center):
                         Thickness2 = 0;
                         rotation = 0;
                         break;
