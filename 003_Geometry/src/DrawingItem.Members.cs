@@ -411,6 +411,14 @@ namespace Geometry
 			return this.GetName(index);
 		}
 
+		/// <summary>
+		/// Sets whether the item takes its layer's tint (HasCache), as Shape2.IsReady does.
+		/// </summary>
+		public void IsReady(bool value)
+		{
+			this.HasCache = value;
+		}
+
 		bool IFontProvider.IsModified()
 		{
 			return this.IsReady();

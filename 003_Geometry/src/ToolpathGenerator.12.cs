@@ -27,7 +27,7 @@ namespace Geometry
                     contour = AddRamp(contour, z, offset, step, finish);
                 }
             }
-            else contour = SimplifyPath(source.Clone(), offset);
+            else contour = ClampToDepth(source.Clone(), offset);
             if (!IsMirrored && NeedsRebuild)
             {
                 contour.ReverseDirection(true);
@@ -40,7 +40,7 @@ namespace Geometry
             // point meets the last.
             if (contour.Count > 1)
             {
-                if (PathBuilder2.PointsEqual(contour[0].GetFirst(), contour[contour.Count - 1].GetLast(), 972, 944))
+                if (PathBuilder2.PointsEqual(contour[0].GetFirst(), contour[contour.Count - 1].EndPoint(), 972, 944))
                 {
                     contour.EnsureOrientation(!IsInverted);
                 }
