@@ -2,6 +2,54 @@ namespace Geometry
 {
 	public partial class SelectionCanvas
 	{
+		// The host (D3DFontHost.Attach) raises these: OnInitialized every frame (the drawing pass),
+		// OnUpdated once the device is made, OnClosed before a device reset (default-pool resources
+		// go) and OnResized after it (the canvas binds to the new targets).
+		void IEditable.OnInitialized(object sender, System.EventArgs e)
+		{
+			this.OnDetach(sender, e);
+		}
+
+		void IEditable.OnUpdated(object sender, System.EventArgs e)
+		{
+			this.OnReset(sender, e);
+		}
+
+		void IEditable.OnClosed(object sender, System.EventArgs e)
+		{
+			this.OnRefreshRequested(sender, e);
+		}
+
+		void IEditable.OnResized(object sender, System.EventArgs e)
+		{
+			this.OnUpdateRequested(sender, e);
+		}
+
+		/// <summary>
+		/// The document becomes the active tool, and its edit requests reach the window through
+		/// OnRequestRaised. InitializeScene binds it to the render target.
+		/// </summary>
+		private void AttachSource(ClusterBuilder source)
+		{
+			if (this.ActiveTool != null)
+			{
+				this.ActiveTool.RemoveEditRequested(new ActionHandler(this.OnRequestRaised));
+			}
+			this.ActiveTool = source;
+			if (source != null)
+			{
+				source.AddEditRequested(new ActionHandler(this.OnRequestRaised));
+			}
+		}
+
+		/// <summary>
+		/// The operations become the data source; InitializeScene binds them to the selection target.
+		/// </summary>
+		private void AttachTarget(OperationSet target)
+		{
+			this.DataSource = target;
+		}
+
 		internal static byte[] ReadBlock(System.IO.BinaryReader reader, int count, int key1, int key2)
 		{
 			return reader.ReadBytes(count);
