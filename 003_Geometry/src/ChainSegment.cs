@@ -607,7 +607,7 @@ namespace Geometry
                     glyphTransforms[g].Scale(new Vector3D(scale, scale, 0d));
                     glyphTransforms[g].Translate(new Vector3D(x, y, 0d));
                     glyphTransforms[g].RotateAt(new Quaternion(new Vector3D(0d, 0d, 1d), Weight), Points.StartPoint());
-                    StringDecoder glyphSource = (StringDecoder)(object)glyphs[g].Source;
+                    StrokeGlyph glyphSource = (StrokeGlyph)(object)glyphs[g].Source;
                     // A glyph with row index 10 starts a new line: x goes back to the anchor while
                     // y still moves by the glyph's origin.
                     if (glyphSource.GetRowIndex() == 10)

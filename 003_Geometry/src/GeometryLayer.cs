@@ -98,7 +98,7 @@ namespace Geometry
             }
         }
         /// <summary>
-        /// Builds a parent layer from the source's smoothed figures. StringDecoder sources are kept
+        /// Builds a parent layer from the source's smoothed figures. StrokeGlyph sources are kept
         /// open and get no mesh here.
         /// </summary>
         public GeometryLayer(VertexBufferManager vertexBuffers, BufferManager bufferManager, BezierPath source, Color color, double size)
@@ -126,7 +126,7 @@ namespace Geometry
                 Point = source.GetSmoothedFigure(Pub);
                 // Repeating the first point closes the outline. Tessellate later skips the last
                 // point of each outline so that this duplicate is not fed twice.
-                if (!(source is StringDecoder))
+                if (!(source is StrokeGlyph))
                 {
                     Point.Add(Point[0]);
                 }
@@ -135,7 +135,7 @@ namespace Geometry
                 this.polylines.Add(Point);
             }
             
-                if (!(source is StringDecoder))
+                if (!(source is StrokeGlyph))
                 {
                     // The mesh is sized for every point of every outline. AddPolyline then appends
                     // the outlines in list order, and index offsets elsewhere rely on that order.

@@ -501,7 +501,7 @@ namespace Geometry
         /// </summary>
         private void RefreshPreview()
         {
-            StrokeRenderer drillpreview;
+            LineBatch drillpreview;
             Point3D holestart;
             if (this.loading)
             {
@@ -527,7 +527,7 @@ namespace Geometry
             drillpreview.UploadVertices();
         }
 
-        private Point3D DrawPreview(Shape3D item, StrokeRenderer drillpreview, Point3D holestart)
+        private Point3D DrawPreview(Shape3D item, LineBatch drillpreview, Point3D holestart)
         {
             bool pointPath = item.GetModel() == OperationKind.DrillPattern;
             if (item.GetModel() == OperationKind.Drilling)

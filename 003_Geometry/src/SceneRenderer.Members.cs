@@ -262,7 +262,7 @@ namespace Geometry
 			DisposeResource(resource);
 		}
 
-		public StrokeRenderer GetGlyph(Font font, int character, Color color)
+		public GlyphRenderer GetGlyph(Font font, int character, Color color)
 		{
 			return GetGlyphRenderer(font, character, color);
 		}

@@ -174,7 +174,7 @@ namespace Geometry
 			}
 			foreach (KeyValuePair<Font, SwatchList> fontEntry in FontEntries)
 			{
-				foreach (StrokeRenderer current in fontEntry.Value)
+				foreach (GlyphRenderer current in fontEntry.Value)
 				{
 					current.Dispose();
 				}
@@ -926,10 +926,10 @@ namespace Geometry
 		/// Looks up an exact font key first, then any cached font with the same family name and
 		/// style, ignoring size. It returns null if the glyph cannot be built.
 		/// </summary>
-		public StrokeRenderer GetGlyphRenderer(Font font, int character, Color color)
+		public GlyphRenderer GetGlyphRenderer(Font font, int character, Color color)
 		{
 			SwatchList strokes = null;
-			StrokeRenderer renderer = null;
+			GlyphRenderer renderer = null;
 			if (FontEntries.ContainsKey(font))
 			{
 				strokes = FontEntries[font];
@@ -957,11 +957,11 @@ namespace Geometry
 				try
 				{
 					// The outline is taken from a 300-unit copy of the font; the real size is
-					// passed separately to StrokeRenderer.
+					// passed separately to GlyphRenderer.
 					Font glyphFont = new Font(font.FontFamily, 300f, font.Style);
 					GlyphCache glyphCache = new GlyphCache(glyphFont);
 					PathGeometry glyph = glyphCache.GetGlyph((char)character);
-					renderer = new StrokeRenderer(Device, ActiveTarget, glyph, color, font.Size);
+					renderer = new GlyphRenderer(Device, ActiveTarget, glyph, color, font.Size);
 					strokes.Add(renderer);
 					// glyphFont is disposed only on success; if an exception is thrown, it is left
 					// for the finalizer.
@@ -1174,13 +1174,13 @@ namespace Geometry
 					for (int j = 0; j < num; j++)
 					{
 						PathGeometry glyph = new PathGeometry();
-						StrokeRenderer renderer = new StrokeRenderer(Device, ActiveTarget, glyph, size);
+						GlyphRenderer renderer = new GlyphRenderer(Device, ActiveTarget, glyph, size);
 						renderer.ReadState(binaryReader);
 						// Kerning pairs whose second character equals the renderer's vertex count
 						// are copied into the glyph's cached values.
 						for (int k = 0; k < glyphCache.KerningPairs().Length; k++)
 						{
-							if (glyphCache.KerningPairs()[k].wSecond == (short)renderer.get_VertexCount())
+							if (glyphCache.KerningPairs()[k].wSecond == (short)renderer.VertexCount)
 							{
 								glyph.SetCachedValue(glyphCache.KerningPairs()[k].wFirst, glyphCache.KerningPairs()[k].iKernAmount);
 							}
@@ -1259,15 +1259,15 @@ namespace Geometry
 				// Child renderers are not written, so the count written below covers only
 				// top-level renderers.
 				SwatchList list = new SwatchList();
-				foreach (StrokeRenderer item2 in value)
+				foreach (GlyphRenderer item2 in value)
 				{
-					if (!item2.get_IsChild())
+					if (!item2.IsChild)
 					{
 						list.Add(item2);
 					}
 				}
 				binaryWriter.Write(list.Count);
-				foreach (StrokeRenderer item3 in list)
+				foreach (GlyphRenderer item3 in list)
 				{
 					item3.WriteState(binaryWriter);
 				}

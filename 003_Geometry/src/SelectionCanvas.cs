@@ -89,7 +89,7 @@ namespace Geometry
 		private System.Windows.Media.Media3D.Point3D FocusPoint;
 		private double AnimationSpeed;
 		private bool IsSnapped;
-		private StrokeRenderer Hint;
+		private LineBatch Hint;
 		public void SetIsReady(bool value)
 		{
 			this.isBusy = value;
@@ -195,7 +195,7 @@ namespace Geometry
 		{
 			return this.IsEnabledState;
 		}
-		public StrokeRenderer GetHint()
+		public LineBatch GetHint()
 		{
 			return this.Hint;
 		}
@@ -388,7 +388,7 @@ namespace Geometry
 			this.SidePanel = new ZigzagPattern(new System.Windows.Media.Media3D.Point3D(-50.0, -50.0, 0.0), 297.0, 210.0, this.CurrentScale, this.SceneCanvas);
 			this.BackgroundBrush.RecalculateUnitScale(-1, false);
 			this.BackgroundBrush.RecalculateUnitScale(1, false);
-			this.Hint = new StrokeRenderer(this.SceneCanvas);
+			this.Hint = new LineBatch(this.SceneCanvas);
 		}
 		/// <summary>
 		/// Tears down everything InitializeScene built. The isVisible flag makes a second call

@@ -5,7 +5,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class StringDecoder : BezierPath
+    public partial class StrokeGlyph : BezierPath
     {
         public string GetFigures()
         {
@@ -38,7 +38,7 @@ namespace Geometry
             this.rowIndex = (int)CurvePath.ExtractX(ref this.anchor, 797, 888);
         }
 
-        public StringDecoder(int id, string name, string title)
+        public StrokeGlyph(int id, string name, string title)
         {
             this.id = id;
             this.name = name;

@@ -6,7 +6,7 @@ namespace Geometry
     using System.Windows;
     using System.Windows.Media;
 
-    public class StrokeRenderer : IDisposable
+    public class GlyphRenderer : IDisposable
     {
         private PathGeometry source;
         private BufferSlice vertexSlice;
@@ -23,12 +23,12 @@ namespace Geometry
         private bool isTessellated;
         private List<BufferBase> fillBuffers;
         private bool isChild;
-        private StrokeRenderer parent;
+        private GlyphRenderer parent;
         private int kind;
         private List<int[]> fillIndices;
         private List<int[]> fillRanges;
         private double[] combinedCoords;
-        private List<StrokeRenderer> children;
+        private List<GlyphRenderer> children;
         private int strokeVertexCount;
 
         public double ExtentX
@@ -73,7 +73,7 @@ namespace Geometry
             get { return this.source; }
         }
 
-        public StrokeRenderer(BufferManager manager, BufferFactory factory, PathGeometry path, Color color, double thickness)
+        public GlyphRenderer(BufferManager manager, BufferFactory factory, PathGeometry path, Color color, double thickness)
         {
             this.isChild = false;
             this.source = path;
@@ -115,7 +115,7 @@ namespace Geometry
             this.fillBuffers = new List<BufferBase>();
             this.fillRanges = new List<int[]>();
             this.fillIndices = new List<int[]>();
-            this.children = new List<StrokeRenderer>();
+            this.children = new List<GlyphRenderer>();
             this.combinedCoords = new double[0];
         }
 
@@ -137,7 +137,7 @@ namespace Geometry
         /// This makes a recoloured copy that shares the parent's strokes and fill data but has its
         /// own vertex slice in the new colour.
         /// </summary>
-        public StrokeRenderer(StrokeRenderer parent, Color color)
+        public GlyphRenderer(GlyphRenderer parent, Color color)
         {
             this.isChild = true;
             this.parent = parent;
@@ -166,7 +166,7 @@ namespace Geometry
         /// This leaves the geometry empty, with only the lists allocated. It is meant to be filled
         /// by ReadState, whose Add calls need these lists.
         /// </summary>
-        public StrokeRenderer(BufferManager manager, BufferFactory factory, PathGeometry path, double thickness)
+        public GlyphRenderer(BufferManager manager, BufferFactory factory, PathGeometry path, double thickness)
         {
             this.bufferManager = manager;
             this.bufferFactory = factory;
@@ -176,7 +176,7 @@ namespace Geometry
             this.fillRanges = new List<int[]>();
             this.fillIndices = new List<int[]>();
             this.source = path;
-            this.children = new List<StrokeRenderer>();
+            this.children = new List<GlyphRenderer>();
             this.combinedCoords = new double[0];
         }
 
@@ -364,7 +364,7 @@ namespace Geometry
             this.RebuildVertexBuffer();
             this.BuildFillBuffers();
             // Children copy again after tessellation so they pick up the combined vertices.
-            foreach (StrokeRenderer child in this.children)
+            foreach (GlyphRenderer child in this.children)
             {
                 child.CopyParentVertices();
             }
@@ -450,7 +450,7 @@ namespace Geometry
             }
             // Children hold their own copy of the parent's vertices, so every parent rebuild has
             // to be repeated into each child.
-            foreach (StrokeRenderer child in this.children)
+            foreach (GlyphRenderer child in this.children)
             {
                 child.CopyParentVertices();
             }

@@ -4,15 +4,15 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public class SwatchList : List<StrokeRenderer>
+	public class SwatchList : List<GlyphRenderer>
 	{
 		private int savedCount;
 
 		public bool HasChanged()
 		{
-			StrokeRenderer renderer = default(StrokeRenderer);
+			GlyphRenderer renderer = default(GlyphRenderer);
 			int num = 0;
-			using (List<StrokeRenderer>.Enumerator enumerator = GetEnumerator())
+			using (List<GlyphRenderer>.Enumerator enumerator = GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -39,12 +39,12 @@ namespace Geometry
 		/// recoloured copy of the first renderer with that vertex count, or returns null if none
 		/// has it.
 		/// </summary>
-		public StrokeRenderer FindOrAdd(int vertexCount, Color color)
+		public GlyphRenderer FindOrAdd(int vertexCount, Color color)
 		{
-			StrokeRenderer current = default(StrokeRenderer);
-			StrokeRenderer created = default(StrokeRenderer);
-			StrokeRenderer template = null;
-			using (List<StrokeRenderer>.Enumerator enumerator = this.GetEnumerator())
+			GlyphRenderer current = default(GlyphRenderer);
+			GlyphRenderer created = default(GlyphRenderer);
+			GlyphRenderer template = null;
+			using (List<GlyphRenderer>.Enumerator enumerator = this.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -70,7 +70,7 @@ namespace Geometry
 			{
 				return null;
 			}
-			created = new StrokeRenderer(template, color);
+			created = new GlyphRenderer(template, color);
 			this.Add(created);
 			return created;
 		}

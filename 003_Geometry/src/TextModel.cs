@@ -80,7 +80,7 @@ namespace Geometry {
         public virtual void Dispose() {
         }
 
-        public StrokeRenderer GetGlyph(int ch) {
+        public GlyphRenderer GetGlyph(int ch) {
             return this.renderer.GetGlyph(font, ch, color);
         }
 

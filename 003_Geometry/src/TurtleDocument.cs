@@ -48,17 +48,21 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The glyph of a character as a BezierPath holding the glyph's polylines as figures.
+        /// The glyph of a character as a StrokeGlyph (the stroke-font BezierPath the text shapes
+        /// cast to) holding the glyph's polylines as open figures, with the glyph's advance as its
+        /// origin.
         /// </summary>
         public BezierPath GetPage(int code)
         {
-            BezierPath path = new BezierPath(IntPtr.Zero, (char)code, 0, 0, new Point(0, 0), Spacing, 0);
-            foreach (List<Point> polyline in GetGlyph(code).GetLevel())
+            PathBuilder3 glyph = GetGlyph(code);
+            StrokeGlyph path = new StrokeGlyph(code, glyph.GetKind(), glyph.GetContours());
+            foreach (List<Point> polyline in glyph.GetLevel())
             {
-                path.BeginFigure();
-                foreach (Point point in polyline)
-                    path.AddPoint(point);
+                for (int i = 0; i + 1 < polyline.Count; i++)
+                    path.AddLine(polyline[i].X, polyline[i].Y, polyline[i + 1].X, polyline[i + 1].Y);
             }
+            path.SetAnchor(glyph.GetOrigin());
+            path.BeginFigure();
             return path;
         }
 
