@@ -31,11 +31,11 @@ namespace Geometry
 			base.Invalidate();
 			if (this.renderer.IsEmpty())
 			{
-				this.renderer = this.owner.CreatePointMesh(4, this.owner.Context().VertexFormat(), true);
+				this.renderer = this.owner.CreatePointMesh(4, this.owner.Context.VertexFormat, true);
 				// View size times 10000 divided by zoom keeps the lines past the view edges after
 				// Scale multiplies by zoom.
-				double halfWidth = this.owner.Context().ViewWidth() * 10000 / this.zoom;
-				double halfHeight = this.owner.Context().ViewHeight() * 10000 / this.zoom;
+				double halfWidth = this.owner.Context.GetWidth() * 10000 / this.zoom;
+				double halfHeight = this.owner.Context.GetHeight() * 10000 / this.zoom;
 				this.owner.SetVertexData<ColoredVertex>(this.renderer, new ColoredVertex[]
 				{
 					new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-halfWidth, 0.0, 0.0), this.color),
@@ -55,9 +55,9 @@ namespace Geometry
 		}
 		private void RebuildVertices()
 		{
-			this.zoom = this.owner.Context().Camera().Zoom();
-			double halfWidth = this.owner.Context().ViewWidth() * 10000 / this.zoom;
-			double halfHeight = this.owner.Context().ViewHeight() * 10000 / this.zoom;
+			this.zoom = this.owner.Context.Camera().Zoom;
+			double halfWidth = this.owner.Context.GetWidth() * 10000 / this.zoom;
+			double halfHeight = this.owner.Context.GetHeight() * 10000 / this.zoom;
 			this.owner.SetIndexData<ColoredVertex>(this.renderer, new ColoredVertex[]
 			{
 				new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-halfWidth, 0.0, 0.0), this.color),
@@ -72,20 +72,20 @@ namespace Geometry
 			{
 				// The buffer is rebuilt only for visible crosses, so a hidden one may keep a stale
 				// zoom until shown.
-				if (this.zoom != this.owner.Context().Camera().Zoom())
+				if (this.zoom != this.owner.Context.Camera().Zoom)
 				{
 					this.RebuildVertices();
 				}
 				System.Windows.Media.Media3D.Point3D position = this.points.First();
-				this.owner.Context().PushMatrix();
-				this.owner.Context().LoadIdentity();
-				this.owner.Context().Translate(position);
-				this.owner.Context().Translate(this.owner.Context().Camera().Offset());
-				this.owner.Context().Scale(this.zoom, this.zoom, 0.0);
-				this.owner.Context().ApplyTransform();
+				this.owner.Context.PushMatrix();
+				this.owner.Context.LoadIdentity();
+				this.owner.Context.Translate(position);
+				this.owner.Context.Translate(this.owner.Context.Camera().Offset());
+				this.owner.Context.Scale(this.zoom, this.zoom, 0.0);
+				this.owner.Context.ApplyTransform();
 				// Four vertices as a line list give one horizontal and one vertical segment.
-				this.owner.SetIndexRange(this.renderer, this.owner.Context().LineList());
-				this.owner.Context().PopMatrix();
+				this.owner.SetIndexRange(this.renderer, this.owner.Context.GetLineListType());
+				this.owner.Context.PopMatrix();
 			}
 		}
 		internal static DateTime GetNow(int a, int b)

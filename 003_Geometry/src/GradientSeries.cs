@@ -68,7 +68,7 @@ namespace Geometry
             base.Invalidate();
             owner.RemoveMesh(renderer);
             ColoredVertex[] vertices = this.BuildVertices();
-            renderer = owner.CreatePointMesh(vertices.Length, owner.Context().GetVertexFormat(), false);
+            renderer = owner.CreatePointMesh(vertices.Length, owner.Context.GetVertexFormat(), false);
             owner.SetVertexData<ColoredVertex>(renderer, vertices);
         }
 
@@ -129,8 +129,9 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Draw order matters. The extra vertices start at points.Count and are drawn with the
-        /// changed blend state, and the fill from index 0 is drawn after that state is restored.
+        /// Draw order matters. The extra vertices start at points.Count and are drawn as a triangle
+        /// strip with the changed blend state, and the outline from index 0 is drawn as a line
+        /// strip after that state is restored.
         /// </summary>
         protected override void OnAttached()
         {
@@ -138,23 +139,23 @@ namespace Geometry
             {
                 // Saves the current blend settings so the shared context returns to its prior
                 // state for later drawing.
-                bool alphaBlend = owner.Context().GetAlphaBlendEnabled();
-                ChartOption sourceBlend = owner.Context().GetSourceBlend();
-                ChartOption destinationBlend = owner.Context().GetDestinationBlend();
-                owner.Context().SetAlphaBlendEnabled(true);
-                owner.Context().SetSourceBlend(ChartOption.InverseDestinationColor);
-                owner.Context().SetDestinationBlend(ChartOption.DestinationAlpha);
-                owner.WriteIndexPair(renderer, owner.Context().GetLinePrimitive(), points.Count, 2);
-                owner.Context().SetAlphaBlendEnabled(alphaBlend);
-                owner.Context().SetSourceBlend(sourceBlend);
-                owner.Context().SetDestinationBlend(destinationBlend);
-                // Draws the fill primitive over the first four vertices.
-                owner.WriteIndexPair(renderer, owner.Context().GetFillPrimitive(), 0, 4);
+                bool alphaBlend = owner.Context.GetAlphaBlendEnabled();
+                ChartOption sourceBlend = owner.Context.GetSourceBlend();
+                ChartOption destinationBlend = owner.Context.GetDestinationBlend();
+                owner.Context.SetAlphaBlendEnabled(true);
+                owner.Context.SetSourceBlend(ChartOption.InverseDestinationColor);
+                owner.Context.SetCachedState(ChartOption.DestinationAlpha);
+                owner.WriteIndexPair(renderer, owner.Context.GetTriangleStripType(), points.Count, 2);
+                owner.Context.SetAlphaBlendEnabled(alphaBlend);
+                owner.Context.SetSourceBlend(sourceBlend);
+                owner.Context.SetCachedState(destinationBlend);
+                // Draws the outline, four segments through the five points.
+                owner.WriteIndexPair(renderer, owner.Context.GetLineStripType(), 0, 4);
             }
             else
             {
-                // When hidden, only the fill primitive is drawn.
-                owner.SetIndexRange(renderer, owner.Context().GetFillPrimitive());
+                // When hidden, only the outline is drawn.
+                owner.SetIndexRange(renderer, owner.Context.GetLineStripType());
             }
         }
 

@@ -11,7 +11,7 @@ namespace Geometry
     /// edit window. The value is committed on Return or on losing focus, and Escape restores the
     /// previous committed text.
     /// </summary>
-    public class InlineEditor : ValueEditor
+    public class PopupTextEditor : ValueEditor
     {
         private string editedText;
 
@@ -37,7 +37,7 @@ namespace Geometry
 
         private Grid layoutGrid;
 
-        public InlineEditor(PageStrip strip) : base(strip)
+        public PopupTextEditor(PageStrip strip) : base(strip)
         {
             this.textBox = new TextBox();
             this.textBox.Background = ColorBrushList.CreateBrush(638, 583);
@@ -50,7 +50,7 @@ namespace Geometry
             this.textBox.TextWrapping = TextWrapping.NoWrap;
             Grid.SetColumnSpan(this.textBox, 2);
             this.popupButton = new Button();
-            Canvas buttonImage = (Canvas)ElementSearch.CloneFromXaml((Canvas)ToolpathSimulator.GetResource(GCodeWriter.GetOwnerResources(strip, 670, 746), StringDecoder.DecodeString2(417595752), 865, 831));
+            Canvas buttonImage = (Canvas)ElementSearch.CloneFromXaml((Canvas)ToolpathSimulator.GetResourceItem(ScriptBlock.GetResources(strip, 670, 746), StringDecoder.DecodeString2(417595752), 865, 831));
             this.popupButton.Content = buttonImage;
             this.popupButton.Click += new RoutedEventHandler(this.OnPopupButtonClick);
             // The button starts hidden and appears only while the text box or the button has focus
@@ -92,7 +92,7 @@ namespace Geometry
 
         private void CreatePopupWindow()
         {
-            this.popupContent = (FrameworkElement)ElementSearch.CloneFromXaml((FrameworkElement)ToolpathSimulator.GetResource(GCodeWriter.GetOwnerResources(this.context, 656, 740), StringDecoder.DecryptString2(920046825), 958, 992));
+            this.popupContent = (FrameworkElement)ElementSearch.CloneFromXaml((FrameworkElement)ToolpathSimulator.GetResourceItem(ScriptBlock.GetResources(this.context, 656, 740), StringDecoder.DecryptString2(920046825), 958, 992));
             this.popupWindow = new Window();
             this.popupWindow.Topmost = true;
             this.popupWindow.WindowStartupLocation = WindowStartupLocation.Manual;

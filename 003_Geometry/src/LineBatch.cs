@@ -120,7 +120,7 @@ namespace Geometry
 			}
 			// The index range is set before the autoRefresh check, so strokes still draw when
 			// autoRefresh is off.
-			this.manager.SetIndexRange(this.mesh, this.manager.Context.LineListMode());
+			this.manager.SetIndexRange(this.mesh, this.manager.Context.GetLineListType());
 			if (!this.autoRefresh)
 			{
 				return;

@@ -219,9 +219,9 @@ namespace Geometry
 		}
 		public void AddLinkItem(string caption, object value, int beforeIndex = -1)
 		{
-			InlineEditor control = new InlineEditor(this);
-			control.Caption = caption;
-			control.Value = value;
+			PopupTextEditor control = new PopupTextEditor(this);
+			control.Caption(caption);
+			control.Value(value);
 			AddItem(control, beforeIndex);
 		}
 		public void AddBoldItem(string caption, object value, int beforeIndex = -1)

@@ -134,7 +134,7 @@ namespace Geometry
       // are skipped.
       if (IsEnabledState || IsLocked)
       {
-        ActiveOverlay.SetRectangle(new Rect(ViewportOrigin, box));
+        ActiveOverlay.BuildPoints(new Rect(ViewportOrigin, box));
         NodeList.Clear();
       }
       else if (!IsDirty)

@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace Geometry
 {
-  public class FilePathEditor : ValueEditorBase
+  public class TrackFileEditor : ValueEditorBase
   {
     private string cached;
 
@@ -22,7 +22,7 @@ namespace Geometry
     /// Editor for a file path: a borderless text field with a browse button that stays hidden until
     /// the field gains focus and the property is not locked.
     /// </summary>
-    public FilePathEditor(TrackView ppg) : base(ppg)
+    public TrackFileEditor(TrackView ppg) : base(ppg)
     {
       content = new TextBox();
       content.Background = Brushes.Transparent;
@@ -91,9 +91,9 @@ namespace Geometry
 
         // String != compares by content, so leaving the field without an edit raises no change. A
         // null value differs from any text, so it always commits.
-        if ((string)this.value != this.content.Text) {
+        if ((string)this.propertyTagValue != this.content.Text) {
           this.cached = this.content.Text;
-          this.value = this.cached;
+          this.propertyTagValue = this.cached;
           // The change is raised before oldValue moves, so handlers still see the previous value
           // in oldValue. oldValue then becomes the new baseline that Escape restores.
           this.OnValueChanged(EventArgs.Empty);
@@ -123,7 +123,7 @@ namespace Geometry
     protected override void RefreshDisplay()
     {
       // A value set from outside becomes both the shown text and the Escape baseline.
-      this.cached = (string)value;
+      this.cached = (string)propertyTagValue;
       content.Text = this.cached;
       this.oldValue = this.cached;
     }
@@ -146,11 +146,11 @@ namespace Geometry
         // Escape puts the baseline back into the text and the value without raising a change.
         this.cached = (string)this.oldValue;
         this.content.Text = cached;
-        this.value = this.cached;
+        this.propertyTagValue = this.cached;
       } else if (e.Key == System.Windows.Input.Key.Return) {
-        if ((string)this.value != this.content.Text) {
+        if ((string)this.propertyTagValue != this.content.Text) {
           this.cached = this.content.Text;
-          this.value = this.cached;
+          this.propertyTagValue = this.cached;
           this.OnValueChanged(EventArgs.Empty);
           this.oldValue = this.cached;
         }
@@ -167,13 +167,13 @@ namespace Geometry
       // leaves everything as it was.
       Nullable<bool> result = fd.ShowDialog();
       if (result == true) {
-        if ((string)this.value!=fd.FileName) {
+        if ((string)this.propertyTagValue!=fd.FileName) {
           // The pre-dialog path is kept in oldValue so Escape can still return to it after the
           // pick.
           this.oldValue = this.cached;
           this.content.Text = fd.FileName;
           this.cached = fd.FileName;
-          this.value = fd.FileName;
+          this.propertyTagValue = fd.FileName;
           this.OnValueChanged (EventArgs.Empty);
         }
         // Focus goes back to the field only after a confirmed pick.
@@ -184,10 +184,10 @@ namespace Geometry
   }
 
   /// <summary>
-  /// Folder counterpart of FilePathEditor. It works the same way but browses with the Windows Forms
+  /// Folder counterpart of TrackFileEditor. It works the same way but browses with the Windows Forms
   /// folder dialog.
   /// </summary>
-  public class FolderPathEditor : ValueEditorBase
+  public class TrackFolderEditor : ValueEditorBase
   {
     private string cached;
 
@@ -199,7 +199,7 @@ namespace Geometry
     private System.Windows.Forms.FolderBrowserDialog fd;
     private Grid grid;
 
-    public FolderPathEditor(TrackView ppg) : base(ppg)
+    public TrackFolderEditor(TrackView ppg) : base(ppg)
     {
       content = new TextBox();
       content.Background = Brushes.Transparent;
@@ -271,9 +271,9 @@ namespace Geometry
 
         // Only a differing text is committed. The change is raised before oldValue becomes the new
         // baseline.
-        if ((string)this.value != this.content.Text) {
+        if ((string)this.propertyTagValue != this.content.Text) {
           this.cached = this.content.Text;
-          this.value = this.cached;
+          this.propertyTagValue = this.cached;
           this.OnValueChanged(EventArgs.Empty);
           this.oldValue = this.cached;
         }
@@ -297,7 +297,7 @@ namespace Geometry
     }
     protected override void RefreshDisplay()
     {
-      this.cached = (string)value;
+      this.cached = (string)propertyTagValue;
       content.Text = this.cached;
       this.oldValue = this.cached;
     }
@@ -313,11 +313,11 @@ namespace Geometry
         // Escape restores the baseline without raising a change.
         this.cached = (string)this.oldValue;
         this.content.Text = cached;
-        this.value = this.cached;
+        this.propertyTagValue = this.cached;
       } else if (e.Key == System.Windows.Input.Key.Return) {
-        if ((string)this.value != this.content.Text) {
+        if ((string)this.propertyTagValue != this.content.Text) {
           this.cached = this.content.Text;
-          this.value = this.cached;
+          this.propertyTagValue = this.cached;
           this.OnValueChanged(EventArgs.Empty);
           this.oldValue = this.cached;
         }
@@ -335,12 +335,12 @@ namespace Geometry
       // Only DialogResult.OK applies the chosen folder. Any other result leaves the value and text
       // unchanged.
       if (fd.ShowDialog() == System.Windows.Forms.DialogResult.OK){
-        if ((string)this.value!=fd.SelectedPath) {
+        if ((string)this.propertyTagValue!=fd.SelectedPath) {
           // The value from before the dialog is kept in oldValue so Escape can return to it.
-          this.oldValue = this.value;
+          this.oldValue = this.propertyTagValue;
           this.content.Text = fd.SelectedPath;
           this.cached = fd.SelectedPath;
-          this.value = fd.SelectedPath;
+          this.propertyTagValue = fd.SelectedPath;
           this.OnValueChanged (EventArgs.Empty);
         }
         content.Focus();

@@ -4,7 +4,7 @@ namespace Geometry
     /// A label row of the property view: its value is shown as read-only text. GetLength is a
     /// helper moved here; its two trailing ints are ignored.
     /// </summary>
-    public class SuggestionBox : TextValueEditor
+    public class SuggestionBox : TrackTextEditor
     {
         public SuggestionBox(TrackView trackView) : base(trackView)
         {

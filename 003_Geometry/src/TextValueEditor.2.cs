@@ -8,12 +8,12 @@ namespace Geometry
     /// Read-only display of the formatted value on one line, cut with an ellipsis when it is too
     /// wide.
     /// </summary>
-    public class TextValueEditor : ValueEditorBase
+    public class TrackTextEditor : ValueEditorBase
     {
         private string textValue;
         private TextBlock textBlock;
 
-        public TextValueEditor(TrackView trackView) : base(trackView)
+        public TrackTextEditor(TrackView trackView) : base(trackView)
         {
             textBlock = new TextBlock();
             textBlock.VerticalAlignment = VerticalAlignment.Center;

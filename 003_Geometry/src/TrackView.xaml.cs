@@ -275,7 +275,7 @@ namespace Geometry
 
 		public void AddStringItem(string name, object value, int insertAtIndex = -1)
 		{
-			var item = new TextValueEditor(this);
+			var item = new TrackTextEditor(this);
 
 			item.SetTextFormat(name);
 			item.SetValue(value);
@@ -326,7 +326,7 @@ namespace Geometry
 
 		public void AddLinkItem(string name, object value, int insertAtIndex = -1)
 		{
-			var item = new FilePathEditor(this);
+			var item = new TrackFileEditor(this);
 
 			item.SetTextFormat(name);
 			item.SetValue(value);
@@ -336,7 +336,7 @@ namespace Geometry
 
 		public void AddGroupItem(string name, object value, int insertAtIndex = -1)
 		{
-			var item = new FolderPathEditor(this);
+			var item = new TrackFolderEditor(this);
 
 			item.SetTextFormat(name);
 			item.SetValue(value);
