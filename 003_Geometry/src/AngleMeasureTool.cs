@@ -61,13 +61,13 @@ namespace Geometry
             : base(manager)
         {
             arcPoints = new PointList();
-            this.Options = manager.CreatePointMesh(2, manager.Context().GetVertexFormat(), true);
+            this.Options = manager.CreatePointMesh(2, manager.Context.GetVertexFormat(), true);
             manager.SetVertexData(this.Options, new ColoredVertex[]
             {
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(856, 810)),
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(76, 62))
             });
-            guideMesh = manager.CreatePointMesh(3, manager.Context().GetVertexFormat(), true);
+            guideMesh = manager.CreatePointMesh(3, manager.Context.GetVertexFormat(), true);
             manager.SetVertexData(this.guideMesh, new ColoredVertex[]
             {
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(812, 862)),
@@ -77,7 +77,7 @@ namespace Geometry
             this.Aborted = false;
             mode = HatchStyle.CenterStartEnd;
             StepCounter = 2;
-            textLayer = manager.Context().CreateTextLayer(new System.Drawing.Font(
+            textLayer = manager.Context.CreateTextLayer(new System.Drawing.Font(
                 SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString4(1467999105), StringDecoder.DecodeString5(1434660792)),
                 SettingsStore2.FieldAccessor.GetSingle(StringDecoder.DecodeString4(1467999104), 8f)));
         }
@@ -112,14 +112,14 @@ namespace Geometry
         protected override void ResetStepCounter()
         {
             this.Context.RemoveMesh(this.Options);
-            this.Options = this.Context.CreatePointMesh(2, Context.Context().GetVertexFormat(), true);
+            this.Options = this.Context.CreatePointMesh(2, Context.Context.GetVertexFormat(), true);
             this.Context.SetVertexData(this.Options, new ColoredVertex[]
             {
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(597, 551)),
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(20, 102))
             });
             this.Context.RemoveMesh(this.guideMesh);
-            this.guideMesh = this.Context.CreatePointMesh(2, Context.Context().GetVertexFormat(), true);
+            this.guideMesh = this.Context.CreatePointMesh(2, Context.Context.GetVertexFormat(), true);
             this.Context.SetVertexData(this.guideMesh, new ColoredVertex[]
             {
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(1002, 920)),
@@ -153,7 +153,7 @@ namespace Geometry
 
                 if (this.arcPoints.Count > 1)
                 {
-                    this.Options = this.Context.CreatePointMesh(this.arcPoints.Count, Context.Context().GetVertexFormat(), true);
+                    this.Options = this.Context.CreatePointMesh(this.arcPoints.Count, Context.Context.GetVertexFormat(), true);
                     var data = new ColoredVertex[this.arcPoints.Count];
                     for (int i = 0; i < this.arcPoints.Count; i++)
                         data[i] = new ColoredVertex(this.arcPoints[i], color);
@@ -166,7 +166,7 @@ namespace Geometry
                     if (PointBuffer.Count == 2)
                     {
                         this.Context.RemoveMesh(this.guideMesh);
-                        this.guideMesh = this.Context.CreatePointMesh(2, Context.Context().GetVertexFormat(), true);
+                        this.guideMesh = this.Context.CreatePointMesh(2, Context.Context.GetVertexFormat(), true);
                         this.Context.SetVertexData(this.guideMesh, new ColoredVertex[]
                         {
                             new ColoredVertex(PointBuffer[0], DrawingItem.AccentColor),
@@ -176,7 +176,7 @@ namespace Geometry
                     else if (PointBuffer.Count == 3)
                     {
                         this.Context.RemoveMesh(this.guideMesh);
-                        this.guideMesh = this.Context.CreatePointMesh(3, Context.Context().GetVertexFormat(), true);
+                        this.guideMesh = this.Context.CreatePointMesh(3, Context.Context.GetVertexFormat(), true);
                         this.Context.SetVertexData(this.guideMesh, new ColoredVertex[]
                         {
                             new ColoredVertex(this.startPoint, DrawingItem.AccentColor),
@@ -198,7 +198,7 @@ namespace Geometry
             UpdatePreview(point, color);
             if (this.arcPoints.Count > 0)
             {
-                SlimDX.Vector2 s = this.Context.Context().GetCamera().Project(point.X, point.Y);
+                SlimDX.Vector2 s = this.Context.Context.GetCamera().Project(point.X, point.Y);
                 // The label is offset 5 units right and down from the cursor's projected screen
                 // position.
                 Point3D d = new Point3D(s.X + 5f, s.Y + 5f, 0);
@@ -216,12 +216,12 @@ namespace Geometry
                     this.textLayer.DrawText(strRadius + StringDecoder.DecryptString2(687115636) + strAngle + StringDecoder.DecodeString(540081742), SettingsStore2.FieldAccessor.GetColor(StringDecoder.ResolveString(1017064748), SubmitEventArgs.GetColor(813, 863)), d);
                 }
 
-                this.Context.SetIndexRange(this.Options, this.Context.Context().GetDrawMode());
+                this.Context.SetIndexRange(this.Options, this.Context.Context.GetDrawMode());
             }
             if (showGuides)
             {
                 if (this.PointBuffer.Count > 0)
-                    this.Context.SetIndexRange(this.guideMesh, this.Context.Context().GetDrawMode());
+                    this.Context.SetIndexRange(this.guideMesh, this.Context.Context.GetDrawMode());
             }
         }
 

@@ -48,9 +48,9 @@ namespace Geometry
           : base(manager)
         {
             this.outline = new PointList();
-            this.Options = manager.CreatePointMesh(2, manager.Context().VertexFormat(), true);
+            this.Options = manager.CreatePointMesh(2, manager.Context.VertexFormat, true);
             manager.SetVertexData(this.Options, new ColoredVertex[] { new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Red), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Red) });
-            this.axisHandle = manager.CreatePointMesh(3, manager.Context().VertexFormat(), true);
+            this.axisHandle = manager.CreatePointMesh(3, manager.Context.VertexFormat, true);
             manager.SetVertexData(this.axisHandle, new ColoredVertex[] { new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Red), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Red), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Red) });
             this.Aborted = false;
             this.mode = TrimMode.Center;
@@ -76,7 +76,7 @@ namespace Geometry
         protected override void ResetStepCounter()
         {
             this.Context.RemoveMesh(this.Options);
-            this.Options = this.Context.CreatePointMesh(2, this.Context.Context().VertexFormat(), true);
+            this.Options = this.Context.CreatePointMesh(2, this.Context.Context.VertexFormat, true);
             VertexBufferManager manager1 = this.Context;
             ResourceHandle handle = this.Options;
             ColoredVertex[] vertices = new ColoredVertex[2];
@@ -84,7 +84,7 @@ namespace Geometry
             vertices[1] = new ColoredVertex(new Point3D(0.0, 0.0, 0.0), Colors.Red);
             manager1.SetVertexData(handle, vertices);
             this.Context.RemoveMesh(this.axisHandle);
-            this.axisHandle = this.Context.CreatePointMesh(2, this.Context.Context().VertexFormat(), true);
+            this.axisHandle = this.Context.CreatePointMesh(2, this.Context.Context.VertexFormat, true);
             VertexBufferManager manager2 = this.Context;
             ResourceHandle handle1 = this.axisHandle;
             ColoredVertex[] vertices1 = new ColoredVertex[2];
@@ -118,7 +118,7 @@ namespace Geometry
             // empty and no outline mesh is built.
             if (this.outline.Count >= 2)
             {
-                this.Options = this.Context.CreatePointMesh(this.outline.Count, this.Context.Context().VertexFormat(), true);
+                this.Options = this.Context.CreatePointMesh(this.outline.Count, this.Context.Context.VertexFormat, true);
                 ColoredVertex[] vertices = new ColoredVertex[this.outline.Count];
                 for (int index = 0; index < this.outline.Count; ++index)
                     vertices[index] = new ColoredVertex(this.outline[index], color);
@@ -131,7 +131,7 @@ namespace Geometry
                 if (this.PointBuffer.Count == 2)
                 {
                     this.Context.RemoveMesh(this.axisHandle);
-                    this.axisHandle = this.Context.CreatePointMesh(2, this.Context.Context().VertexFormat(), true);
+                    this.axisHandle = this.Context.CreatePointMesh(2, this.Context.Context.VertexFormat, true);
                     VertexBufferManager manager = this.Context;
                     ResourceHandle handle = this.axisHandle;
                     ColoredVertex[] vertices1 = new ColoredVertex[2];
@@ -142,7 +142,7 @@ namespace Geometry
                 else if (this.PointBuffer.Count == 3)
                 {
                     this.Context.RemoveMesh(this.axisHandle);
-                    this.axisHandle = this.Context.CreatePointMesh(4, this.Context.Context().VertexFormat(), true);
+                    this.axisHandle = this.Context.CreatePointMesh(4, this.Context.Context.VertexFormat, true);
                     VertexBufferManager manager = this.Context;
                     ResourceHandle handle = this.axisHandle;
                     ColoredVertex[] vertices1 = new ColoredVertex[4];
@@ -164,11 +164,11 @@ namespace Geometry
             this.UpdatePreview(point, color);
             // Nothing outline-related is drawn while the outline is empty.
             if (this.outline.Count > 0)
-                this.Context.SetIndexRange(this.Options, this.Context.Context().LineStripMode());
+                this.Context.SetIndexRange(this.Options, this.Context.Context.LineStripMode());
             // The outline is a connected strip, while the axes are a list of separate segments.
             if (!this.showAxes || this.PointBuffer.Count <= 0)
                 return;
-            this.Context.SetIndexRange(this.axisHandle, this.Context.Context().LineListMode());
+            this.Context.SetIndexRange(this.axisHandle, this.Context.Context.LineListMode());
         }
 
         public override List<DrawingItem> QuerySegments(ShapeGroup2 group)

@@ -66,13 +66,13 @@ namespace Geometry
 		public CurveAnnotation(VertexBufferManager manager) : base(manager)
 		{
 			outline = new PointList();
-			Options = manager.CreatePointMesh(2, manager.Context().GetVertexFormat(), true);
+			Options = manager.CreatePointMesh(2, manager.Context.GetVertexFormat(), true);
 			manager.SetVertexData(Options, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(510, 396)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(457, 443))
 			});
-			guideMesh = manager.CreatePointMesh(3, manager.Context().GetVertexFormat(), true);
+			guideMesh = manager.CreatePointMesh(3, manager.Context.GetVertexFormat(), true);
 			manager.SetVertexData(guideMesh, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(359, 277)),
@@ -82,7 +82,7 @@ namespace Geometry
 			Aborted = false;
 			this.state = SplineKind.CenterPoint;
 			StepCounter = 2;
-			textLayer = manager.Context().CreateTextLayer(new D.Font(SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString4(1467999105), StringDecoder.DecodeString5(1434660792)), SettingsStore2.FieldAccessor.GetFloat(StringDecoder.DecodeString4(1467999104), 8f)));
+			textLayer = manager.Context.CreateTextLayer(new D.Font(SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString4(1467999105), StringDecoder.DecodeString5(1434660792)), SettingsStore2.FieldAccessor.GetFloat(StringDecoder.DecodeString4(1467999104), 8f)));
 		}
 
 		public override void Dispose()
@@ -105,14 +105,14 @@ namespace Geometry
 		protected override void ResetStepCounter()
 		{
 			Context.RemoveMesh(Options);
-			Options = Context.CreatePointMesh(2, Context.Context().GetVertexFormat(), true);
+			Options = Context.CreatePointMesh(2, Context.Context.GetVertexFormat(), true);
 			Context.SetVertexData(Options, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(821, 839)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(200, 186))
 			});
 			Context.RemoveMesh(guideMesh);
-			guideMesh = Context.CreatePointMesh(3, Context.Context().GetVertexFormat(), true);
+			guideMesh = Context.CreatePointMesh(3, Context.Context.GetVertexFormat(), true);
 			Context.SetVertexData(guideMesh, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), SubmitEventArgs.GetColor(733, 687)),
@@ -158,7 +158,7 @@ namespace Geometry
 				// outline points.
 				if (outline.Count > 1)
 				{
-					Options = Context.CreatePointMesh(outline.Count, Context.Context().GetVertexFormat(), true);
+					Options = Context.CreatePointMesh(outline.Count, Context.Context.GetVertexFormat(), true);
 					ColoredVertex[] array = new ColoredVertex[outline.Count];
 					for (int i = 0; i < outline.Count; i++)
 					{
@@ -174,7 +174,7 @@ namespace Geometry
 					if (PointBuffer.Count == 2)
 					{
 						Context.RemoveMesh(guideMesh);
-						guideMesh = Context.CreatePointMesh(2, Context.Context().GetVertexFormat(), true);
+						guideMesh = Context.CreatePointMesh(2, Context.Context.GetVertexFormat(), true);
 						Context.SetVertexData(guideMesh, new ColoredVertex[]
 						{
 							new ColoredVertex(PointBuffer[0], DrawingItem.AccentColor),
@@ -186,7 +186,7 @@ namespace Geometry
 						if (PointBuffer.Count == 3)
 						{
 							Context.RemoveMesh(guideMesh);
-							guideMesh = Context.CreatePointMesh(4, Context.Context().GetVertexFormat(), true);
+							guideMesh = Context.CreatePointMesh(4, Context.Context.GetVertexFormat(), true);
 							Context.SetVertexData(guideMesh, new ColoredVertex[]
 							{
 								new ColoredVertex(PointBuffer[0], DrawingItem.AccentColor),
@@ -210,19 +210,19 @@ namespace Geometry
 				this.UpdatePreview(location, color);
 				if (outline.Count > 0)
 				{
-					Vector2 point = this.Context.Context().GetView().WorldToScreen(CurvePath.ExtractX(ref location, 827, 862), ImageLibrary.GetY(ref location, 171, 252));
+					Vector2 point = this.Context.Context.GetView().WorldToScreen(CurvePath.ExtractX(ref location, 827, 862), ImageLibrary.GetY(ref location, 171, 252));
 					Point3D point2 = new Point3D((double)(point.X + 5f), (double)(point.Y + 5f), 0.0);
 					// Shown value is the distance from the first point to the cursor, rounded to 2
 					// decimals; in three-point mode this is not the radius.
 					double distance = ConfigRecord.RoundValue(VectorMath.Distance(PointBuffer.GetFirst(), location), 2, 858, 796);
 					textLayer.DrawText(distance.ToString(), SettingsStore2.FieldAccessor.GetColor(StringDecoder.DecodeString5(1434660795), SubmitEventArgs.GetColor(90, 40)), point2);
-					Context.SetIndexRange(Options, Context.Context().GetCurrentFrame());
+					Context.SetIndexRange(Options, Context.Context.GetCurrentFrame());
 				}
 				if (showGuide)
 				{
 					if (PointBuffer.Count > 0)
 					{
-						Context.SetIndexRange(guideMesh, Context.Context().GetCurrentFrame());
+						Context.SetIndexRange(guideMesh, Context.Context.GetCurrentFrame());
 					}
 				}
 			}

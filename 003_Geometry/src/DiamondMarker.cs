@@ -40,7 +40,7 @@ namespace Geometry
 			// that colour whatever their own.
 			if (DiamondMarker.SharedBuffer.IsEmpty())
 			{
-				DiamondMarker.SharedBuffer = this.owner.CreatePointMesh(4, this.owner.Context().VertexFormat(), true);
+				DiamondMarker.SharedBuffer = this.owner.CreatePointMesh(4, this.owner.Context.VertexFormat, true);
 				// Buffer created at the stored zoom, which may differ from the camera, and
 				// corrected on the first draw.
 				double half = (double)(DiamondMarker.Size) / DiamondMarker.zoom;
@@ -64,7 +64,7 @@ namespace Geometry
 		private void RebuildVertices()
 		{
 			// Zoom stored first so other markers drawn in the same frame do not rebuild again.
-			DiamondMarker.zoom = this.owner.Context().Camera().Zoom();
+			DiamondMarker.zoom = this.owner.Context.Camera().Zoom;
 			double half = (double)(DiamondMarker.Size) / DiamondMarker.zoom;
 			this.owner.SetIndexData<ColoredVertex>(DiamondMarker.SharedBuffer, new ColoredVertex[]
 			{
@@ -85,19 +85,19 @@ namespace Geometry
 		{
 			if (this.visible)
 			{
-				if (DiamondMarker.zoom != this.owner.Context().Camera().Zoom())
+				if (DiamondMarker.zoom != this.owner.Context.Camera().Zoom)
 				{
 					this.RebuildVertices();
 				}
 				System.Windows.Media.Media3D.Point3D position = this.points.First();
-				this.owner.Context().PushMatrix();
-				this.owner.Context().LoadIdentity();
-				this.owner.Context().Translate(position);
-				this.owner.Context().Translate(this.owner.Context().Camera().Offset());
-				this.owner.Context().Scale(DiamondMarker.zoom, DiamondMarker.zoom, 0.0);
-				this.owner.Context().ApplyTransform();
-				this.owner.SetIndexRange(DiamondMarker.SharedBuffer, this.owner.Context().LineList());
-				this.owner.Context().PopMatrix();
+				this.owner.Context.PushMatrix();
+				this.owner.Context.LoadIdentity();
+				this.owner.Context.Translate(position);
+				this.owner.Context.Translate(this.owner.Context.Camera().Offset());
+				this.owner.Context.Scale(DiamondMarker.zoom, DiamondMarker.zoom, 0.0);
+				this.owner.Context.ApplyTransform();
+				this.owner.SetIndexRange(DiamondMarker.SharedBuffer, this.owner.Context.LineList());
+				this.owner.Context.PopMatrix();
 			}
 		}
 		static DiamondMarker()
