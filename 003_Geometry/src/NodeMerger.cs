@@ -5,7 +5,7 @@ namespace Geometry {
         /// <summary>
         /// Nests a flat list in place; each node absorbed by another is removed from this list.
         /// </summary>
-        public static void MergeNodes(this List<SceneNode> nodes) {
+        public static void MergeNodes(this List<OutlineNode> nodes) {
             Changed = false;
             if (nodes.Count < 2) {
                 return;

@@ -1,6 +1,6 @@
 namespace Geometry
 {
-    public class OrthogonalRouter : PolygonClipper
+    public class OrthogonalRouter : OutlineClipper
     {
         private Polygon2 workPolygon = new Polygon2();
 
@@ -34,7 +34,7 @@ namespace Geometry
 
         private bool spreadLabels = true;
 
-        private PolygonClipper clipper = null;
+        private OutlineClipper clipper = null;
 
         public System.Collections.Generic.List<Polygon2> LeftOutline
         {
@@ -133,24 +133,24 @@ namespace Geometry
             // MaximumTolerance, all three spacings are multiplied by MinimumTolerance and the
             // input outlines are transformed by OffsetPaths. The same test at the end undoes this
             // with ScalePaths, so both checks must stay identical.
-            if (outerSpacing / 2 < PolygonClipper.MaximumTolerance)
+            if (outerSpacing / 2 < OutlineClipper.MaximumTolerance)
             {
-                clusterSpacing *= PolygonClipper.MinimumTolerance;
-                step *= PolygonClipper.MinimumTolerance;
-                bandSpacing *= PolygonClipper.MinimumTolerance;
+                clusterSpacing *= OutlineClipper.MinimumTolerance;
+                step *= OutlineClipper.MinimumTolerance;
+                bandSpacing *= OutlineClipper.MinimumTolerance;
 
-                PolygonClipper.OffsetPaths(this.leftOutlines);
+                OutlineClipper.OffsetPaths(this.leftOutlines);
                 this.scaled = true;
             }
 
-            this.clipper = new PolygonClipper();
+            this.clipper = new OutlineClipper();
 
             // The clipper is kept so that OnRebuild can refresh it after a layout has run.
             var clusters = this.clipper.ComputeClusters(this.leftOutlines, clusterSpacing, this.useAlternate);
-            var bands = PolygonClipper.WrapBands(clusters);
+            var bands = OutlineClipper.WrapGroups(clusters);
 
-            System.Collections.Generic.List<SceneNode> active = bands;
-            System.Collections.Generic.List<SceneNode> innerBands = null;
+            System.Collections.Generic.List<OutlineNode> active = bands;
+            System.Collections.Generic.List<OutlineNode> innerBands = null;
 
             // With detour on, a second set of inner offset bands is built from the outer clusters.
             // Its offset is bandSpacing scaled by spacingPercent; for example, 2.0 at 50 gives
@@ -159,7 +159,7 @@ namespace Geometry
             {
                 var innerClusters = this.clipper.ComputeClusters(MeshExtensions.ProjectItems(clusters), bandSpacing * (this.spacingPercent / 100), this.useAlternate);
 
-                active = innerBands = PolygonClipper.WrapBands(innerClusters);
+                active = innerBands = OutlineClipper.WrapGroups(innerClusters);
             }
 
             // Without the alternate mode, any region nested inside a hole is discarded. With it,
@@ -177,7 +177,7 @@ namespace Geometry
 
             // Grandchildren, meaning islands inside holes, are detached and appended as top-level
             // bands. Each band then holds only an outer contour and its direct holes.
-            var loose = new System.Collections.Generic.List<SceneNode>();
+            var loose = new System.Collections.Generic.List<OutlineNode>();
 
             foreach (var band in bands)
             {
@@ -297,12 +297,12 @@ namespace Geometry
 
             // Undoes the up-scaling on the inputs, the results and both outline outputs. They are
             // all still at working scale at this point.
-            if (outerSpacing / 2 < PolygonClipper.MaximumTolerance)
+            if (outerSpacing / 2 < OutlineClipper.MaximumTolerance)
             {
-                PolygonClipper.ScalePaths(this.leftOutlines);
-                PolygonClipper.ScalePaths(result);
-                PolygonClipper.ScalePaths(this.rightOutlines);
-                PolygonClipper.ScalePaths(this.enabledOutlines);
+                OutlineClipper.ScalePaths(this.leftOutlines);
+                OutlineClipper.ScalePaths(result);
+                OutlineClipper.ScalePaths(this.rightOutlines);
+                OutlineClipper.ScalePaths(this.enabledOutlines);
             }
 
             // ScratchOutline receives the final paths, already back at the caller's scale.
@@ -323,7 +323,7 @@ namespace Geometry
             this.rightOutlines.Clear();
             this.enabledOutlines.Clear();
 
-            var bands = PolygonClipper.WrapBands(MeshExtensions.ProjectItems(this.leftOutlines));
+            var bands = OutlineClipper.WrapGroups(MeshExtensions.ProjectItems(this.leftOutlines));
 
             if (this.useAlternate == false)
             {
@@ -336,7 +336,7 @@ namespace Geometry
                 }
             }
 
-            var loose = new System.Collections.Generic.List<SceneNode>();
+            var loose = new System.Collections.Generic.List<OutlineNode>();
 
             foreach (var band in bands)
             {
@@ -875,7 +875,7 @@ namespace Geometry
                 if (this.scaled == true)
                 {
                     var copy = path.Clone();
-                    PolygonClipper.ScalePathStatic(copy);
+                    OutlineClipper.ScalePathStatic(copy);
                     this.RaiseItemChanged(copy);
                 }
                 else
@@ -1135,8 +1135,8 @@ namespace Geometry
             // The clip contour is forced clockwise before it is split. GenerateRoutes sets the
             // final orientation again after every contour has been clipped.
             clip.IsClockwise = true;
-            var subjectNodes = PolygonClipper.ToSegmentList(subject);
-            var clipNodes = PolygonClipper.ToSegmentList(clip);
+            var subjectNodes = OutlineClipper.ToSegmentList(subject);
+            var clipNodes = OutlineClipper.ToSegmentList(clip);
 
             for (var subjectNode = subjectNodes.First; subjectNode != null; subjectNode = subjectNode.Next)
             {
@@ -1249,10 +1249,10 @@ namespace Geometry
 
             // Only the clip list is turned into the result. Inserting into the subject list too
             // keeps both sides consistent for the shared nodes.
-            PolygonClipper.InsertIntersections(clipNodes, subject);
-            PolygonClipper.InsertIntersections(subjectNodes, clip);
+            OutlineClipper.InsertIntersections(clipNodes, subject);
+            OutlineClipper.InsertIntersections(subjectNodes, clip);
             var result = ToChain(clipNodes);
-            PolygonClipper.RemoveZeroVertices(result);
+            OutlineClipper.RemoveZeroVertices(result);
             return result;
         }
 

@@ -269,7 +269,7 @@ namespace Geometry {
 
         public bool SameAs(Outline2 other)
         { 
-            return PolygonClipper.TestMerge(this, other);
+            return OutlineClipper.TestMerge(this, other);
         }
 
         /// <summary>

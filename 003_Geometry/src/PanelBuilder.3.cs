@@ -154,7 +154,7 @@ namespace Geometry
 			MeshExtensions.ApplyValueToAll(list3, 0.0);
 			// Overlapping outlines are merged into new outlines; each becomes its own contour
 			// object below.
-			list3 = PolygonClipper.CollectSegments(list3);
+			list3 = OutlineClipper.CollectSegments(list3);
 			if (list3.Count > 0)
 			{
 				foreach (Polygon2 item in list3)
@@ -204,7 +204,7 @@ namespace Geometry
 			// from it, so selection order decides which shape survives.
 			list4.Add(list3[0]);
 			list3.RemoveAt(0);
-			list3 = PolygonClipper.SubtractPolygons(list4, list3);
+			list3 = OutlineClipper.SubtractPolygons(list4, list3);
 			if (list3.Count > 0)
 			{
 				foreach (Polygon2 item in list3)
@@ -249,7 +249,7 @@ namespace Geometry
 			MeshExtensions.ApplyValueToAll(list3, 0.0);
 			// The same flatten, restore-Z and replace steps as the merge, but the outlines are
 			// only simplified rather than combined.
-			list3 = PolygonClipper.Simplify(list3);
+			list3 = OutlineClipper.Simplify(list3);
 			if (list3.Count > 0)
 			{
 				foreach (Polygon2 item in list3)

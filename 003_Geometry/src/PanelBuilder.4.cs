@@ -47,7 +47,7 @@ namespace Geometry
 
             // Overlapping contours are merged here, so one output contour may replace several
             // inputs.
-            posList = PolygonClipper.SimplifyAlternate(posList);
+            posList = OutlineClipper.SimplifyAlternate(posList);
 
             // The selection is cleared before the new contours are attached and again afterwards,
             // so neither the new contours nor the consumed ones remain selected.

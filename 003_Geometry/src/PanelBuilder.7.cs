@@ -18,7 +18,7 @@ namespace Geometry
             int             index;
             double          elevation;
             int             next;
-            PolygonClipper  clipper;
+            OutlineClipper  clipper;
             List<Polygon2>  outlines;
             List<PathNode>  result;
             ContourSet      contourSet;
@@ -60,7 +60,7 @@ namespace Geometry
                 // not.
                 polygon.TransformSegments(0);
             }
-            clipper  = new PolygonClipper();
+            clipper  = new OutlineClipper();
             outlines = new List<Polygon2>();
             this.InvalidateLayout();
             // A negative offset takes the right-hand outline and any other value, zero included,
@@ -244,10 +244,10 @@ namespace Geometry
             // Selected items are cut by a horizontal plane at the given elevation, with the normal
             // pointing along the Z axis.
             List<Polygon2>    segments = this.BuildSegments(this.Selected, new Point3D(0, 0, elevation), new Point3D(0, 0, 1));
-            List<SceneNode>   groups   = PolygonClipper.WrapGroups(segments);
-            foreach (SceneNode group in groups)
+            List<OutlineNode>   groups   = OutlineClipper.WrapGroups(segments);
+            foreach (OutlineNode group in groups)
             {
-                outline = group.GetOutline();
+                outline = group.ToSegmentList();
                 double length = outline.ComputeLength();
                 // Because of operator precedence this is length / count, minus 1. With a length of
                 // 100 and 4 rings the spacing is 24, not 100 / 3.

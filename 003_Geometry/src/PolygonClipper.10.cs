@@ -6,7 +6,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class PolygonClipper
+    public partial class OutlineClipper
     {
         public static List<Outline2> CombinePolylines(Outline2 first, Outline2 second)
         {
@@ -149,7 +149,7 @@ namespace Geometry
                 // second outline is tagged start, so each traced outline begins where the first
                 // outline enters the second. When no unmarked start crossing is left, every
                 // combined boundary has been traced.
-                while (startNode != null && (startNode.Value.IsMarked || !startNode.Value.IsLeaf || startNode.Value.Tag != CrossingKind.start))
+                while (startNode != null && (startNode.Value.IsMarked || !startNode.Value.IsLeaf || startNode.Value.Tag != NodeKind.Entering))
                 {
                     startNode = startNode.Next;
                 }
@@ -191,7 +191,7 @@ namespace Geometry
                 {
                     // SmoothPolyline is an instance method, so a temporary clipper is created for
                     // each finished outline.
-                    PolygonClipper clipper = new PolygonClipper();
+                    OutlineClipper clipper = new OutlineClipper();
                     clipper.SmoothPolyline(outline);
                     list.Add(outline);
                 }
@@ -268,11 +268,11 @@ namespace Geometry
                         LinkedListNode<GraphNode> inserted = nodes.AddAfter(node, child);
                         if (other.ContainsPoint(node.Value.Payload.GetMidpoint()))
                         {
-                            inserted.Value.Tag = CrossingKind.start;
+                            inserted.Value.Tag = NodeKind.Entering;
                         }
                         else
                         {
-                            inserted.Value.Tag = CrossingKind.finish;
+                            inserted.Value.Tag = NodeKind.Exit;
                         }
                         node = inserted;
                     }
@@ -304,11 +304,11 @@ namespace Geometry
                         inserted.Value.Payload = parts[1];
                         if (other.ContainsPoint(node.Value.Payload.GetMidpoint()))
                         {
-                            inserted.Value.Tag = CrossingKind.start;
+                            inserted.Value.Tag = NodeKind.Entering;
                         }
                         else
                         {
-                            inserted.Value.Tag = CrossingKind.finish;
+                            inserted.Value.Tag = NodeKind.Exit;
                         }
                         node = inserted;
                     }

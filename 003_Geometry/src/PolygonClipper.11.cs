@@ -8,7 +8,7 @@ namespace Geometry
     /// <summary>
     /// Combines overlapping outlines.
     /// </summary>
-    public partial class PolygonClipper
+    public partial class OutlineClipper
     {
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace Geometry
 
                     for (int position = 0; position < ordered.Count; position++)
                     {
-                        Rect bounds = outline.Bounds();
+                        Rect bounds = outline.Bounds;
                         double left = NodeComparer.GetRectX(ref bounds, 249, 203);
-                        Rect otherBounds = ordered[position].Bounds();
+                        Rect otherBounds = ordered[position].Bounds;
 
                         // Strict less-than places an outline after any with the same left edge, so
                         // equal edges keep their input order.

@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class PolygonClipper
+    public partial class OutlineClipper
     {
         public static List<Outline2> ClipContours(Outline2 first, Outline2 second)
         {
@@ -32,7 +32,7 @@ namespace Geometry
                     if (!near)
                     {
                         bounds = outerNode.Payload.GetBounds();
-                        near = RectComparer.IntersectsWith(ref bounds, innerNode.Payload.GetBounds(), 352, 299);
+                        near = RectHelper.IntersectsWith(ref bounds, innerNode.Payload.GetBounds(), 352, 299);
                     }
                     if (!near)
                         continue;
@@ -123,7 +123,7 @@ namespace Geometry
                     if (!near)
                     {
                         bounds = outerNode.Payload.GetBounds();
-                        near = RectComparer.IntersectsWith(ref bounds, innerNode.Payload.GetBounds(), 452, 399);
+                        near = RectHelper.IntersectsWith(ref bounds, innerNode.Payload.GetBounds(), 452, 399);
                     }
                     if (!near)
                         continue;
@@ -239,7 +239,7 @@ namespace Geometry
 
         public static void OffsetPaths(List<Polygon2> paths)
         {
-            PolygonClipper cleaner = new PolygonClipper();
+            OutlineClipper cleaner = new OutlineClipper();
             cleaner.OffsetEach(paths);
         }
 
@@ -264,7 +264,7 @@ namespace Geometry
 
         public static void ScalePaths(List<Polygon2> paths)
         {
-            PolygonClipper clipper = new PolygonClipper();
+            OutlineClipper clipper = new OutlineClipper();
             clipper.ScaleEach(paths);
         }
 
@@ -278,7 +278,7 @@ namespace Geometry
 
         public static void ScalePathStatic(Polygon2 path)
         {
-            PolygonClipper clipper = new PolygonClipper();
+            OutlineClipper clipper = new OutlineClipper();
             clipper.ScalePath(path);
         }
 

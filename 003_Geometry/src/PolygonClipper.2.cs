@@ -1,6 +1,6 @@
 namespace Geometry {
     
-    public partial class PolygonClipper {
+    public partial class OutlineClipper {
         
         /// <summary>
         /// Builds one offset segment per contour segment. The source index is stored as the weight

@@ -5,7 +5,7 @@ namespace Geometry
     using System.Linq;
     using System.Windows.Media.Media3D;
 
-    public partial class PolygonClipper
+    public partial class OutlineClipper
     {
         // Methods
         private List<Outline2> Split(Outline2 outline)
@@ -46,7 +46,7 @@ namespace Geometry
                 }
 
                 contour.ResetGeometry();
-                System.Windows.Rect rect = contour.Bounds();
+                System.Windows.Rect rect = contour.Bounds;
                 LinkedList<LinkedListNode<ArcSegment>> list2 = new LinkedList<LinkedListNode<ArcSegment>>();
 
                 list2.AddLast(contour.First);
@@ -450,15 +450,15 @@ namespace Geometry
 
         private bool AreOverlapping(Outline2 first, Outline2 second)
         {
-            System.Windows.Rect rect = first.Bounds();
-            System.Windows.Rect rect2 = second.Bounds();
+            System.Windows.Rect rect = first.Bounds;
+            System.Windows.Rect rect2 = second.Bounds;
 
             // The bounds test is only a cheap filter. Outlines whose boxes neither contain nor
             // intersect each other cannot overlap, so the costlier CanMerge runs only when the
             // boxes meet.
             if (Route.RectContains(ref rect, rect2, 504, 501)
                 || Route.RectContains(ref rect2, rect, 804, 809)
-                || RectComparer.IntersectsWith(ref rect, rect2, 652, 711))
+                || RectHelper.IntersectsWith(ref rect, rect2, 652, 711))
             {
                 Outline2 a1 = this.SortByPosition(first);
                 Outline2 a2 = this.SortByPosition(second);

@@ -4,15 +4,15 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 
 namespace Geometry {
-   public partial class PolygonClipper {
+   public partial class OutlineClipper {
       bool CanMerge(Outline2 first, Outline2 second) {
-         Rect firstBounds = first.Bounds();
-         Rect secondBounds = second.Bounds();
+         Rect firstBounds = first.Bounds;
+         Rect secondBounds = second.Bounds;
          // Outlines whose bounds neither contain one another nor intersect cannot cross, so the
          // sweep is skipped.
          if (!Route.RectContains(ref firstBounds, secondBounds, 123, 118)
             && !Route.RectContains(ref secondBounds, firstBounds, 743, 746)
-            && !RectComparer.Intersects(ref firstBounds, secondBounds, 921, 978))
+            && !RectHelper.Intersects(ref firstBounds, secondBounds, 921, 978))
             return false;
          // The sweep starts at the larger of the two left edges, since no crossing can lie left of
          // where both outlines begin.
@@ -82,7 +82,7 @@ namespace Geometry {
       }
 
       public static bool TestMerge(Outline2 first, Outline2 second) {
-         PolygonClipper clipper = new PolygonClipper();
+         OutlineClipper clipper = new OutlineClipper();
          return clipper.AreOverlapping(first, second);
       }
 
@@ -102,7 +102,7 @@ namespace Geometry {
             return;
          if (clipToContour) {
             for (int i = 0; i < clusters.Count; i++) {
-               Rect bounds = clusters[i].Bounds();
+               Rect bounds = clusters[i].Bounds;
                Rect contourBounds = contour.ComputeBounds();
                if (SortKeyComparer.GetRectEdge(ref bounds, 704, 726) > SortKeyComparer.GetRectEdge(ref contourBounds, 316, 298)) {
                   clusters.RemoveAt(i--);
@@ -123,7 +123,7 @@ namespace Geometry {
          // 4 * pi / 6, about 2.09.
          double minArea = tolerance * tolerance * Math.PI / 6d;
          for (int i = 0; i < clusters.Count; i++) {
-            clusters[i].Bounds();
+            _ = clusters[i].Bounds;
             if (ArcSegment.ApplyTrig(clusters[i].Area(), 391, 467) < minArea)
                clusters.RemoveAt(i--);
          }

@@ -5,7 +5,7 @@ namespace Geometry {
     /// <summary>
     /// Clips, sorts and arranges outlines built from segments.
     /// </summary>
-    public partial class PolygonClipper {
+    public partial class OutlineClipper {
         /// <summary>
         /// Sweeps along X over both outlines and checks whether any segment of the
         /// first lies within the tolerance of a segment of the second.
@@ -14,8 +14,8 @@ namespace Geometry {
             // The pair test uses a tolerance 10% smaller than the one the sweep is given, so a
             // tolerance of 1.0 accepts only segments closer than 0.9.
             double tightTolerance = tolerance - tolerance * 0.1;
-            Rect firstBounds = first.Bounds();
-            Rect secondBounds = second.Bounds();
+            Rect firstBounds = first.Bounds;
+            Rect secondBounds = second.Bounds;
             // The sweep starts at the larger of the two left edges, so nothing to the left of both
             // outlines' overlap is examined.
             double sweepX = AngleMath.Max(NodeComparer.GetRectX(ref firstBounds, 444, 398),
@@ -44,7 +44,7 @@ namespace Geometry {
                     foreach (ArcSegment b in secondCandidates) {
                         // Any single pair within the tighter tolerance is enough to report
                         // contact.
-                        if (a.IsWithinTolerance(b, tightTolerance)) return true;
+                        if (a.HasClearPathTo(b, tightTolerance)) return true;
                     }
                 }
                 // Move the sweep line to the next segment start
@@ -90,9 +90,9 @@ namespace Geometry {
         /// <summary>
         /// Wraps each outline into a scene node and merges the nodes.
         /// </summary>
-        public static List<SceneNode> WrapBands(List<Outline2> outlines) {
-            List<SceneNode> nodes = new List<SceneNode>();
-            foreach (Outline2 outline in outlines) { nodes.Add(new SceneNode(outline)); }
+        public static List<OutlineNode> WrapBands(List<Outline2> outlines) {
+            List<OutlineNode> nodes = new List<OutlineNode>();
+            foreach (Outline2 outline in outlines) { nodes.Add(new OutlineNode(outline)); }
             // Merging runs on the whole list after every node is created, so it can change the
             // list that is returned.
             NodeMerger.MergeNodes(nodes);
@@ -102,9 +102,9 @@ namespace Geometry {
         /// <summary>
         /// Wraps each polygon into a scene node and merges the nodes.
         /// </summary>
-        public static List<SceneNode> WrapGroups(List<Polygon2> polygons) {
-            List<SceneNode> nodes = new List<SceneNode>();
-            foreach (Polygon2 polygon in polygons) { nodes.Add(new SceneNode(polygon.ToChain())); }
+        public static List<OutlineNode> WrapGroups(List<Polygon2> polygons) {
+            List<OutlineNode> nodes = new List<OutlineNode>();
+            foreach (Polygon2 polygon in polygons) { nodes.Add(new OutlineNode(polygon.ToChain())); }
             NodeMerger.MergeNodes(nodes);
             return nodes;
         }
@@ -112,18 +112,18 @@ namespace Geometry {
         /// <summary>
         /// Collects the polygons of all scene nodes.
         /// </summary>
-        public static List<Polygon2> FlattenWrappers(List<SceneNode> nodes, bool flag = true) {
+        public static List<Polygon2> FlattenWrappers(List<OutlineNode> nodes, bool flag = true) {
             List<Polygon2> polygons = new List<Polygon2>();
-            foreach (SceneNode node in nodes) { polygons.AddRange(node.IsClosed(flag)); }
+            foreach (OutlineNode node in nodes) { polygons.AddRange(node.IsClosed(flag)); }
             return polygons;
         }
 
         /// <summary>
         /// Collects the polygons of all scene nodes using both flags.
         /// </summary>
-        public static List<Polygon2> FlattenWrappersWithFlags(List<SceneNode> nodes, bool flag, bool secondFlag = true) {
+        public static List<Polygon2> FlattenWrappersWithFlags(List<OutlineNode> nodes, bool flag, bool secondFlag = true) {
             List<Polygon2> polygons = new List<Polygon2>();
-            foreach (SceneNode node in nodes) { polygons.AddRange(node.CollectSegmentsWithFlag(flag, secondFlag)); }
+            foreach (OutlineNode node in nodes) { polygons.AddRange(node.CollectSegmentsWithFlag(flag, secondFlag)); }
             return polygons;
         }
 

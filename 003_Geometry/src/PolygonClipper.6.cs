@@ -3,7 +3,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public partial class PolygonClipper
+	public partial class OutlineClipper
 	{
 		// Calculates cutter paths
 		//
@@ -46,18 +46,18 @@ namespace Geometry
 
 				// Paths tagged true were made on a first pass, so offsetting them again uses
 				// initialStep rather than stepOver.
-				if ( current.Count > 0 && current[ 0 ].Tag != null && (bool)current[ 0 ].Tag )
+				if ( current.Count > 0 && current[ 0 ].Tag() != null && (bool)current[ 0 ].Tag() )
 					offset = initialStep;
 
-				List<SceneNode> groups = WrapGroups( current );
+				List<OutlineNode> groups = WrapGroups( current );
 
 				// Without keepIslands, first-pass islands are dropped, so the whole outline is
 				// cleared.
 				if ( firstPass && !keepIslands )
 				{
-					foreach ( SceneNode group in groups )
+					foreach ( OutlineNode group in groups )
 					{
-						foreach ( SceneNode child in group.Children )
+						foreach ( OutlineNode child in group.Children )
 							child.Children.Clear();
 					}
 				}
@@ -65,12 +65,12 @@ namespace Geometry
 				//
 				// lift nested children up to the top level
 				//
-				List<SceneNode> nested = new List<SceneNode>();
+				List<OutlineNode> nested = new List<OutlineNode>();
 
 				// Nested contours become top-level groups, each offset as its own outline.
-				foreach ( SceneNode group in groups )
+				foreach ( OutlineNode group in groups )
 				{
-					foreach ( SceneNode child in group.Children )
+					foreach ( OutlineNode child in group.Children )
 					{
 						if ( child.Children.Count > 0 )
 						{
@@ -83,7 +83,7 @@ namespace Geometry
 				if ( nested.Count > 0 )
 					groups.AddRange( nested );
 
-				foreach ( SceneNode group in groups )
+				foreach ( OutlineNode group in groups )
 				{
 					if ( group.Count <= 0 )
 						continue;
@@ -258,7 +258,7 @@ namespace Geometry
 
 						if ( outlines.Count > 0 )
 						{
-							foreach ( SceneNode child in group.Children )
+							foreach ( OutlineNode child in group.Children )
 							{
 								MeshSlicer islandSlicer = new MeshSlicer();
 								islands.AddRange( MeshExtensions.ToRows( islandSlicer.OffsetRight( child.ToSegmentList(), offset ) ) );
@@ -287,7 +287,7 @@ namespace Geometry
 							{
 								Polygon2 outline = outlines[ index ].ToSegmentList();
 
-								foreach ( SceneNode child in group.Children )
+								foreach ( OutlineNode child in group.Children )
 								{
 									if ( containment.ContainsContour( outline, child.ToSegmentList() ) )
 									{
@@ -334,7 +334,7 @@ namespace Geometry
 						// The tag records whether these offsets came from the first pass, so that
 						// when they are popped again line 47 picks initialStep.
 						foreach ( Polygon2 path in offsets )
-							path.Tag = firstPass;
+							path.Tag( firstPass );
 
 						if ( offsets.Count > 0 )
 						{

@@ -7,7 +7,7 @@ using System.Windows;
 using IOPath = System.IO.Path;
 
 namespace Geometry {
-    public partial class PolygonClipper {
+    public partial class OutlineClipper {
 
         /// <summary>
         /// Groups each outer shape with its holes. Outer shapes are offset inward and holes outward
@@ -22,23 +22,23 @@ namespace Geometry {
             List<Polygon2> rslt = new List<Polygon2>();
             this.horizontalSegments = new List<Polygon2>();
             this.rightOutline = new List<Polygon2>();
-            List<SceneNode> groups = WrapGroups(paths);
+            List<OutlineNode> groups = WrapGroups(paths);
             // Without islands, the shapes inside holes are dropped here, so the flattening below
             // finds nothing to lift.
             if(!keepIslands)
             {
-            foreach(SceneNode group in groups)
+            foreach(OutlineNode group in groups)
             {
-            foreach(SceneNode child in group.Children)
+            foreach(OutlineNode child in group.Children)
             child.Children.Clear();
 }
 }
             // Shapes inside holes become groups of their own, so they are offset as outer shapes
             // in a later pass of the loop.
-            List<SceneNode> nested = new List<SceneNode>();
-            foreach(SceneNode group in groups)
+            List<OutlineNode> nested = new List<OutlineNode>();
+            foreach(OutlineNode group in groups)
             {
-            foreach(SceneNode child in group.Children)
+            foreach(OutlineNode child in group.Children)
             {
             if(child.Children.Count > 0)
             {
@@ -49,7 +49,7 @@ namespace Geometry {
 }
             if(nested.Count > 0)
             groups.AddRange(nested);
-            foreach(SceneNode item in groups)
+            foreach(OutlineNode item in groups)
             {
 if(this.CancelRequested)
 break;
@@ -61,7 +61,7 @@ this.leftSlicer = new MeshSlicer();
                 outer.AddRange(MeshExtensions.ToRows(leftOffset));
 if(outer.Count > 0)
 {
-foreach(SceneNode child in item.Children)
+foreach(OutlineNode child in item.Children)
 {
 this.endCap = new MeshSlicer();
                 List<Polygon2> rightOffset = this.endCap.OffsetRight(child.ToSegmentList(), d);
@@ -86,7 +86,7 @@ while(t < outer.Count)
 {
 MeshSlicer slicer = new MeshSlicer();
 Polygon2 path1 = outer[t].ToSegmentList();
-foreach(SceneNode child in item.Children)
+foreach(OutlineNode child in item.Children)
 {
 if(slicer.ContainsContour(path1, child.ToSegmentList()))
 {
@@ -188,7 +188,7 @@ rslt.AddRange(MeshExtensions.ProjectItems(collected));
                     {
                         // The strict comparison places a path after existing paths with equal X.
                         // For X values 5, 2 and 5 the order becomes 2, 5a, 5b.
-                        if (current.Bounds().X < resultMatrix[i].Bounds().X)
+                        if (current.Bounds.X < resultMatrix[i].Bounds.X)
                         {
                             // Insert the path here
                             resultMatrix.Insert(i, current);
@@ -248,8 +248,8 @@ rslt.AddRange(MeshExtensions.ProjectItems(collected));
         {
             // Both outlines are forced to clockwise order so the clipper sees one winding
             // direction.
-            first.IsClockwise(true);
-            second.IsClockwise(true);
+            first.IsClockwise = true;
+            second.IsClockwise = true;
 
             return ClipPolygons(first, second);
         }

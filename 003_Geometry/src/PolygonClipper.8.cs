@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 
 namespace Geometry {
-    public partial class PolygonClipper {
+    public partial class OutlineClipper {
 
         public static List<Polygon2> SubtractPolygons(List<Polygon2> polygons, List<Polygon2> holes) {
             var outlines = new List<Outline2>();
@@ -51,7 +51,7 @@ namespace Geometry {
 
                 var append = true;
                 for (var position = 0; position < sortedHoles.Count; position++) {
-                    if (hole.Bounds().X >= sortedHoles[position].Bounds().X) {
+                    if (hole.Bounds.X >= sortedHoles[position].Bounds.X) {
                         continue;
                     }
                     else {
@@ -73,7 +73,7 @@ namespace Geometry {
                 var outline = outlineList[index];
                 var append = true;
                 for (var position = 0; position < sortedOutlines.Count; position++) {
-                    if (outline.Bounds().X >= sortedOutlines[position].Bounds().X) {
+                    if (outline.Bounds.X >= sortedOutlines[position].Bounds.X) {
                         continue;
                     }
                     else {
@@ -119,8 +119,8 @@ namespace Geometry {
         public static List<Outline2> SubtractSegments(Outline2 outline, Outline2 hole) {
             // Outline and hole are given opposite winding before clipping; these calls alter the
             // passed outlines, not copies made here.
-            outline.IsClockwise(true);
-            hole.IsClockwise(false);
+            outline.IsClockwise = true;
+            hole.IsClockwise = false;
 
             return ClipPolygons(outline, hole);
         }
@@ -160,7 +160,7 @@ namespace Geometry {
 
                     var append = true;
                     for (var position = 0; position < sorted.Count; position++) {
-                        if (outline.Bounds().X >= sorted[position].Bounds().X) {
+                        if (outline.Bounds.X >= sorted[position].Bounds.X) {
                             continue;
                         }
                         else {
@@ -204,8 +204,8 @@ namespace Geometry {
         public static List<Outline2> IntersectSegments(Outline2 first, Outline2 second) {
             // Both outlines get the same winding so the combine step merges them, unlike
             // SubtractSegments, which uses opposite winding.
-            first.IsClockwise(true);
-            second.IsClockwise(true);
+            first.IsClockwise = true;
+            second.IsClockwise = true;
 
             return CombinePolylines(first, second);
         }
@@ -244,7 +244,7 @@ namespace Geometry {
 
                     var append = true;
                     for (var position = 0; position < sorted.Count; position++) {
-                        if (outline.Bounds().X >= sorted[position].Bounds().X) {
+                        if (outline.Bounds.X >= sorted[position].Bounds.X) {
                             continue;
                         }
                         else {
@@ -279,14 +279,14 @@ namespace Geometry {
             return result;
         }
         public static List<Outline2> SymmetricDifference(Outline2 first, Outline2 second) {
-            first.IsClockwise(true);
-            second.IsClockwise(false);
+            first.IsClockwise = true;
+            second.IsClockwise = false;
             var pieces = CombinePolylines(first, second);
             // Orientation is flipped on both inputs before the second pass, so the inputs are left
             // with reversed winding after this call; callers must not rely on their original
             // direction.
-            second.IsClockwise(true);
-            first.IsClockwise(false);
+            second.IsClockwise = true;
+            first.IsClockwise = false;
             // The second pass runs only when the first returned a list; a null first result yields
             // an empty list, which callers skip, so the pair stays unmerged.
             if (pieces != null) {

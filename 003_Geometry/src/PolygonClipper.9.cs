@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class PolygonClipper
+    public partial class OutlineClipper
     {
         /// <summary>
         /// Returns null, not an empty list, when no edge of first properly crosses an edge of
@@ -33,7 +33,7 @@ namespace Geometry
                     // the boxes do not intersect.
                     if (Route.RectContains(ref firstBounds, secondNode.Payload.GetBounds(), 825, 820) == false &&
                         Route.RectContains(ref secondBounds, firstNode.Payload.GetBounds(), 954, 951) == false &&
-                        RectComparer.Intersects(ref overlapBounds, secondNode.Payload.GetBounds(), 138, 193) == false)
+                        RectHelper.Intersects(ref overlapBounds, secondNode.Payload.GetBounds(), 138, 193) == false)
                     {
                         continue;
                     }
@@ -141,7 +141,7 @@ namespace Geometry
                     Rect overlapBounds = firstNode.Payload.GetBounds();
                     if (Route.RectContains(ref firstBounds, secondNode.Payload.GetBounds(), 82, 95) == false &&
                         Route.RectContains(ref secondBounds, firstNode.Payload.GetBounds(), 907, 902) == false &&
-                        RectComparer.Intersects(ref overlapBounds, secondNode.Payload.GetBounds(), 796, 855) == false)
+                        RectHelper.Intersects(ref overlapBounds, secondNode.Payload.GetBounds(), 796, 855) == false)
                     {
                         continue;
                     }
@@ -209,7 +209,7 @@ namespace Geometry
                     }
                     // Start nodes tagged Inside are skipped, so every contour starts from a
                     // crossing that is not inside.
-                    if (startNode.Value.Tag == CrossingKind.Inside)
+                    if (startNode.Value.Tag == NodeKind.Inside)
                     {
                         continue;
                     }
@@ -276,7 +276,7 @@ namespace Geometry
                 // added.
                 if (outline.Count > 0)
                 {
-                    var clipper = new PolygonClipper();
+                    var clipper = new OutlineClipper();
                     clipper.SmoothPolyline(outline);
                     results.Add(outline);
                 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 namespace Geometry {
-    public partial class PolygonClipper {
+    public partial class OutlineClipper {
         private double tolerance;
         private Polygon2 contour;
         private bool flipSide;
@@ -15,14 +15,23 @@ namespace Geometry {
         private MeshSlicer leftSlicer;
         private MeshSlicer endCap;
         private List<Polygon2> scratchOutline;
-        public static double MinimumTolerance;
-        public static double MaximumTolerance;
+        // The working-scale weight and the small-spacing limit are the ones PolygonClipper sets
+        // up (DefaultWeight, DefaultSpacing); this version names them MinimumTolerance and
+        // MaximumTolerance.
+        public static double MinimumTolerance {
+            get { return PolygonClipper.DefaultWeight; }
+            set { PolygonClipper.DefaultWeight = value; }
+        }
+        public static double MaximumTolerance {
+            get { return PolygonClipper.DefaultSpacing; }
+            set { PolygonClipper.DefaultSpacing = value; }
+        }
 
-        public event ChangeHandler Changed;
+        public event System.EventHandler<PolygonListEventArgs> Changed;
 
         protected void RaiseChanged(List<Polygon2> items) {
             if (Changed != null) {
-                Changed(this, new ItemListEventArgs(items));
+                Changed(this, new PolygonListEventArgs(items));
             }
         }
 
@@ -30,7 +39,7 @@ namespace Geometry {
             List<Polygon2> items = new List<Polygon2>();
             items.Add(item);
             if (Changed != null) {
-                Changed(this, new ItemListEventArgs(items));
+                Changed(this, new PolygonListEventArgs(items));
             }
         }
 
@@ -53,7 +62,7 @@ namespace Geometry {
             get { return scratchOutline; }
         }
 
-        public PolygonClipper() {
+        public OutlineClipper() {
             horizontalSegments = new List<Polygon2>();
             rightOutline = new List<Polygon2>();
             contours = new List<Polygon2>();

@@ -5,24 +5,24 @@ namespace Geometry {
     /// Nesting node: an outline plus the outlines found inside it, each child again a node with its
     /// own children.
     /// </summary>
-    public class SceneNode : Outline2 {
-        public List<SceneNode> Children;
-        public SceneNode() {
-            Children = new List<SceneNode>();
+    public class OutlineNode : Outline2 {
+        public List<OutlineNode> Children;
+        public OutlineNode() {
+            Children = new List<OutlineNode>();
         }
 
         /// <summary>
         /// Copies the segments of the given outline in order, then recomputes derived geometry from
         /// them.
         /// </summary>
-        public SceneNode(Outline2 outline) {
+        public OutlineNode(Outline2 outline) {
             LinkedListNode<ArcSegment> i = outline.First;
-            this.isClosed = outline.IsClosed();
-            this.tag = outline.Tag();
+            this.isClosed = outline.IsClosed;
+            this.tag = outline.Tag;
             for (; i != null; i = i.Next) {
                 AddLast(i.Value);
             }
-            Children = new List<SceneNode>();
+            Children = new List<OutlineNode>();
             ResetGeometry();
         }
         /// <summary>

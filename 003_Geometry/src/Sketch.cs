@@ -50,7 +50,7 @@ namespace Geometry
 
         private bool ignoreScale;
 
-        private List<SceneNode> regions;
+        private List<OutlineNode> regions;
 
         private List<BufferBase> indexBuffers;
 
@@ -1102,7 +1102,7 @@ namespace Geometry
                     }
                 }
 
-                this.regions = PolygonClipper.WrapGroups(polygons);
+                this.regions = OutlineClipper.WrapGroups(polygons);
                 this.CopyVisiblePixels(bitmap, source, bitmap.Width, bitmap.Height);
             }
             else
@@ -1137,7 +1137,7 @@ namespace Geometry
                     }
                 }
 
-                this.regions = PolygonClipper.WrapGroups(polygons);
+                this.regions = OutlineClipper.WrapGroups(polygons);
                 this.CopyTiledPixels(bitmap, tile);
             }
 
@@ -1172,9 +1172,9 @@ namespace Geometry
 
                     bool visible = false;
                     bool inHole = false;
-                    foreach (SceneNode region in this.regions)
+                    foreach (OutlineNode region in this.regions)
                     {
-                        foreach (SceneNode hole in region.Children)
+                        foreach (OutlineNode hole in region.Children)
                         {
                             if (hole.ContainsPoint(new Point3D(x, y, 0d)))
                             {
@@ -1221,9 +1221,9 @@ namespace Geometry
                 {
                     bool visible = false;
                     bool inHole = false;
-                    foreach (SceneNode region in this.regions)
+                    foreach (OutlineNode region in this.regions)
                     {
-                        foreach (SceneNode hole in region.Children)
+                        foreach (OutlineNode hole in region.Children)
                         {
                             if (hole.ContainsPoint(new Point3D(x, y, 0d)))
                             {
