@@ -33,7 +33,7 @@ namespace Geometry
         protected void OnSegmentsChanged(List<Contour> items)
         {
             if (Changed != null)
-                Changed(this, new ItemListEventArgs(items));
+                Changed(this, new ContourListEventArgs(items));
         }
 
         protected void OnSegmentAdded(Contour segment)
@@ -41,7 +41,7 @@ namespace Geometry
             List<Contour> items = new List<Contour>();
             items.Add(segment);
             if (Changed != null)
-                Changed(this, new ItemListEventArgs(items));
+                Changed(this, new ContourListEventArgs(items));
         }
 
         //---------------------------------------------------------------------------

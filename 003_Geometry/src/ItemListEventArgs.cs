@@ -6,11 +6,11 @@ namespace Geometry
     /// <summary>
     /// Event data passing a list of contours to handlers.
     /// </summary>
-    public class ItemListEventArgs : EventArgs
+    public class ContourListEventArgs : EventArgs
     {
         public List<Contour> Items;
 
-        public ItemListEventArgs(List<Contour> items)
+        public ContourListEventArgs(List<Contour> items)
         {
             // Keeps the caller's list reference.
             this.Items = items;

@@ -19,7 +19,7 @@ namespace Geometry
         private bool notifyRemoval;
         private double scale;
         private double lineWeight;
-        private Section frame;
+        private Section2 frame;
         private int zOrder;
         private object tag;
         private Document2 pattern;
@@ -94,7 +94,7 @@ namespace Geometry
             }
         }
 
-        public Section Frame {
+        public Section2 Frame {
             get { return frame; }
             set { SetFrame(value); }
         }
@@ -289,17 +289,17 @@ namespace Geometry
                     {
                         // Slot 0 holds the current frame name, or a default section when there is
                         // none. The remaining slots list every known section in collection order.
-                        var names = new string[SectionCollection.Instance.Count + 1];
+                        var names = new string[SectionList.Instance.Count + 1];
                         for (int i = 1; i < names.Length; i++)
                         {
-                            names[i] = SectionCollection.Instance[i - 1].Name;
+                            names[i] = SectionList.Instance[i - 1].Name();
                         }
-                        // When no section with the default name exists, FindByName is dereferenced
-                        // here.
+                        // When no section with the default name exists, the null BuildSections
+                        // returns is dereferenced here.
                         if (frame != null)
-                            names[0] = frame.Name;
+                            names[0] = frame.Name();
                         else
-                            names[0] = SectionCollection.Instance.FindByName(StringDecoder.DecodeString4(978986577)).Name;
+                            names[0] = SectionList.Instance.BuildSections(StringDecoder.DecodeString4(978986577)).Name();
                         return names;
                     }
                 default:
@@ -465,7 +465,7 @@ namespace Geometry
             if (node.GetAnchor() == ShapeKind.Duct)
             {
                 node.SetScale(1d, 0.35);
-                node.SetOutline(SectionCollection.Instance.FindByName(StringDecoder.DecodeString(1390533522)));
+                node.SetOutline(SectionList.Instance.BuildSections(StringDecoder.DecodeString(1390533522)));
             }
             else
             {
@@ -606,19 +606,19 @@ namespace Geometry
                 }
                 else if (key == StringDecoder.DecryptString(428063068))
                 {
-                    // A saved frame is matched to the shared SectionCollection by name. When the
+                    // A saved frame is matched to the shared SectionList by name. When the
                     // name already exists, the existing instance is used and the stored definition
                     // is dropped, so two layers naming the same section share one object.
-                    var section = new Section();
+                    var section = new Section2();
                     section.Read(reader);
-                    if (SectionCollection.Instance.FindByName(section.Name) == null)
+                    if (SectionList.Instance.BuildSections(section.Name()) == null)
                     {
-                        SectionCollection.Instance.Add(section);
+                        SectionList.Instance.Add(section);
                         this.SetFrame(section);
                     }
                     else
                     {
-                        this.SetFrame(SectionCollection.Instance.FindByName(section.Name));
+                        this.SetFrame(SectionList.Instance.BuildSections(section.Name()));
                     }
                 }
                 key = reader.ReadString();
@@ -780,15 +780,15 @@ namespace Geometry
         {
             // The special name selects no frame at all. Any other name is looked up, and an
             // unknown name also ends up as null.
-            Section section = null;
+            Section2 section = null;
             if (frameName != StringDecoder.DecodeString3(1596659628))
             {
-                section = SectionCollection.Instance.FindByName(frameName);
+                section = SectionList.Instance.BuildSections(frameName);
             }
             this.SetFrame(section);
         }
 
-        private void SetFrame(Section newFrame)
+        private void SetFrame(Section2 newFrame)
         {
             if (newFrame != frame)
             {

@@ -610,12 +610,12 @@ namespace Geometry
                     int i;
                     for (i = 1; i < names.Length; i++)
                     {
-                        names[i] = ProfileCollection.Instance[i - 1].Name();
+                        names[i] = ProfileCollection.Instance[i - 1].Name;
                     }
 
                     if (this.route == null)
                     {
-                        names[0] = ProfileCollection.Instance.FindByName("").Name();
+                        names[0] = ProfileCollection.Instance.FindByName("").Name;
                     }
                     else
                     {
@@ -949,7 +949,7 @@ namespace Geometry
                     stroke.SetFlipped(true);
                     // The dash array is cloned before it is scaled, so the shared route's pattern
                     // is never changed.
-                    double[] dashes = (double[])this.route[i].LineStyle().Dashes().Clone();
+                    double[] dashes = (double[])this.route[i].LineStyle().Values().Clone();
                     double thickness = this.route[i].Thickness();
                     // Dashes and thickness are converted only for inch drawings. For a 0.35 mm
                     // stroke this gives about 0.0138 inch.
@@ -994,7 +994,7 @@ namespace Geometry
                     StrokeGeometry stroke = new StrokeGeometry();
                     stroke.SetScale(this.Style.Device2().View().PixelSize());
                     stroke.SetFlipped(true);
-                    double[] dashes = (double[])this.route[i].LineStyle().Dashes().Clone();
+                    double[] dashes = (double[])this.route[i].LineStyle().Values().Clone();
                     if (this.GetHostCanvas().Owner.Unit == GraphicsUnit.Inch)
                     {
                         for (int j = 0; j < dashes.Length; j++)

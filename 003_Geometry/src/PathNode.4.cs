@@ -263,7 +263,7 @@ namespace Geometry {
                 if (Outline == null)
                     dashes = stroke.ApplyDashPattern(segment, new double[0], true);
                 else
-                    dashes = stroke.ApplyDashPattern(segment, Outline.Values(), !Outline.Enabled());
+                    dashes = stroke.ApplyDashPattern(segment, Outline.Values(), !Outline.IsLocked());
                 foreach (Polygon2 dash in dashes) {
                     List<Point3D> outline = stroke.CreateStrokeOutline(dash, Scale2);
                     ColoredVertex[] vertices = this.CreateControlPoints(outline);

@@ -188,7 +188,7 @@ namespace Geometry {
                                 StrokeGeometry stroke = new StrokeGeometry();
                                 // The third argument is the negation of the outline's enabled
                                 // flag.
-                                List<Polygon2> dashes = stroke.ApplyDashPattern(segment, Outline.Values(), !Outline.Enabled());
+                                List<Polygon2> dashes = stroke.ApplyDashPattern(segment, Outline.Values(), !Outline.IsLocked());
                                 foreach (Polygon2 dash in dashes) {
                                     Polygon2 polygon = dash;
                                     Polyline3D polygonPoints = polygon.ToPoints();

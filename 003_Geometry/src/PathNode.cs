@@ -44,7 +44,7 @@ namespace Geometry
 		private int ParentId;
 		private int SiblingId;
 		private bool suppressEvents;
-		private Section Outline;
+		private Section2 Outline;
 		private double Scale2;
 		private double ScaleY;
 		private List<List<Point3D>> Contours;
@@ -114,12 +114,12 @@ namespace Geometry
 			OnChanged(EventArgs.Empty);
 		}
 		[SpecialName]
-		public virtual Section GetOutline()
+		public virtual Section2 GetOutline()
 		{
 			return Outline;
 		}
 		[SpecialName]
-		public virtual void SetOutline(Section value)
+		public virtual void SetOutline(Section2 value)
 		{
 			Outline = value;
 			UpdateLayout();

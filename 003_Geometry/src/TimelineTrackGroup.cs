@@ -646,7 +646,7 @@ namespace Geometry
 			BuildFinishPaths();
 		}
 
-		private void OnPathsGenerated(object sender, ItemListEventArgs e)
+		private void OnPathsGenerated(object sender, ContourListEventArgs e)
 		{
 			// Each batch is oriented, turned into a mesh with a direction marker, and flushed to
 			// the viewport right away; DoEvents lets the view repaint while generation continues.

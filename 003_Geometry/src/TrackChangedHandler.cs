@@ -3,5 +3,5 @@ namespace Geometry
     /// <summary>
     /// Handles a change of the paths or routes a merger or router produced.
     /// </summary>
-    public delegate void TrackChangedHandler(object sender, ItemListEventArgs e);
+    public delegate void TrackChangedHandler(object sender, ContourListEventArgs e);
 }

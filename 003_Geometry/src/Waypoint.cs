@@ -9,7 +9,7 @@ namespace Geometry
 {
     public class Waypoint
     {
-        private Section section;
+        private Section2 section;
 
         private double start;
 
@@ -19,7 +19,7 @@ namespace Geometry
 
         private double duration;
 
-        public Section Section
+        public Section2 Section
         {
             get { return this.section; }
         }
@@ -67,7 +67,7 @@ namespace Geometry
             return this.end;
         }
 
-        public Section LineStyle()
+        public Section2 LineStyle()
         {
             return this.section;
         }
@@ -80,7 +80,7 @@ namespace Geometry
         /// Argument order does not follow field order: the third argument becomes duration and the
         /// last becomes end.
         /// </summary>
-        public Waypoint(Section loop, double f1, double f2, double f3, double W)
+        public Waypoint(Section2 loop, double f1, double f2, double f3, double W)
         {
             this.section = loop;
             this.start = f1;
@@ -102,7 +102,7 @@ namespace Geometry
                 this.start = value;
                 this.height = ValueChangedArgs.ReadDoubleValue(reader, 474, 416);
                 this.end = ValueChangedArgs.ReadDoubleValue(reader, 302, 340);
-                this.section = new Section();
+                this.section = new Section2();
                 this.section.Read(reader);
                 return;
             }
@@ -138,7 +138,7 @@ namespace Geometry
                     {
                         // A fresh section is built per section key, so only the last one in the
                         // record survives.
-                        this.section = new Section();
+                        this.section = new Section2();
                         this.section.Read(reader);
                     }
                 }
@@ -173,7 +173,7 @@ namespace Geometry
         {
             string line = TextExtensions.ReadTrimmedLine(reader);
             // The section is always replaced, even when the text sets none of its fields.
-            this.section = new Section();
+            this.section = new Section2();
             while (line != null && line.ToUpper() != "ENDLOOP")
             {
                 line = TextRendererBase.ReplaceText(line, StringDecoder.DecodeString(1390533233), StringDecoder.DecodeString3(1596659218), 991, 940);
@@ -203,7 +203,7 @@ namespace Geometry
                         }
                         else if (PolylineVisual3D.StringEquals(key, StringDecoder.DecodeString2(417595521), 921, 1011))
                         {
-                            this.section.Enabled = ValueConverter.ToBoolean(parts[1], false);
+                            this.section.SetLocked(ValueConverter.ToBoolean(parts[1], false));
                         }
                         else if (PolylineVisual3D.StringEquals(key, "#SPECIAL", 589, 551))
                         {
@@ -213,10 +213,10 @@ namespace Geometry
                             }, 797, 795);
                             // Values come space-separated; an entry that fails to parse becomes
                             // 1.0 rather than 0.0, unlike the scalar settings.
-                            this.section.Values = new double[values.Length];
+                            this.section.SetValues(new double[values.Length]);
                             for (int i = 0; i < values.Length; i++)
                             {
-                                this.section.Values[i] = ValueConverter.ToDouble(values[i], 1.0);
+                                this.section.Values()[i] = ValueConverter.ToDouble(values[i], 1.0);
                             }
                         }
                     }
