@@ -15,7 +15,7 @@ namespace Geometry
 	/// arrow targets and the label placement, and rebuilds the screen meshes from them. Until
 	/// RefreshGeometry resolves the saved edge ids, Render draws nothing.
 	/// </summary>
-	public class AngularDimension : PathNode, IChartContainer
+	public class AngleDimensionNode : PathNode, IChartContainer
 	{
 		#region Fields
 		private bool arrowsInside;
@@ -130,11 +130,11 @@ namespace Geometry
 
 		#region Construction, Copying, Modification and Disposing
 
-		public AngularDimension(string name, BufferManager style, bool register = true) : base(name, style, register)
+		public AngleDimensionNode(string name, BufferManager style, bool register = true) : base(name, style, register)
 		{
 			// Captures the device's current index at construction time, so the dimension belongs
 			// to whichever index is current when it is created.
-			Index = style.Device2().CurrentIndex();
+			Index = style.Device2().NextIndex();
 			Anchor = ShapeKind.AngularDimension;
 			// A placeholder name is replaced by a translated prefix, a separator and a running
 			// count, so every new dimension gets a distinct default name.
@@ -175,7 +175,7 @@ namespace Geometry
 		/// </summary>
 		protected override object CreateInstance(bool copyIdentity = true)
 		{
-			AngularDimension copy = new AngularDimension(StringDecoder.DecryptString2(920046895), Style, copyIdentity);
+			AngleDimensionNode copy = new AngleDimensionNode(StringDecoder.DecryptString2(920046895), Style, copyIdentity);
 			copy.arrowsInside = arrowsInside;
 			copy.textAngle = textAngle;
 			copy.text = text;
@@ -217,15 +217,15 @@ namespace Geometry
 
 
 		/// <summary>
-		/// Copies state from another AngularDimension. Any other source type is ignored. Lists are
+		/// Copies state from another AngleDimensionNode. Any other source type is ignored. Lists are
 		/// appended to, so calling this on a populated instance adds to the existing arc and arrow
 		/// data.
 		/// </summary>
 		protected override void OnCopied(PathNode source)
 		{
-			if (source is AngularDimension == false)
+			if (source is AngleDimensionNode == false)
 				return;
-			AngularDimension other = (AngularDimension)source;
+			AngleDimensionNode other = (AngleDimensionNode)source;
 			arrowsInside = other.arrowsInside;
 			textAngle = other.textAngle;
 			text = other.text;
@@ -308,7 +308,7 @@ namespace Geometry
 
 		protected override PathNode CreateEmpty()
 		{
-			return new AngularDimension(StringDecoder.DecodeText(1401822842), Style, true);
+			return new AngleDimensionNode(StringDecoder.DecodeText(1401822842), Style, true);
 		}
 
 
@@ -806,9 +806,9 @@ namespace Geometry
 			{
 				return;
 			}
-			if (Scale != Style.Device2().Viewport().Scale || textDirty || textRenderer == null)
+			if (Scale != Style.Device2().Viewport().Scale() || textDirty || textRenderer == null)
 			{
-				Scale = Style.Device2().Viewport().Scale;
+				Scale = Style.Device2().Viewport().Scale();
 				if (textRenderer != null)
 					Style.Device2().ReleaseTextRenderer(textRenderer);
 				if (useDefaultFont)
@@ -823,10 +823,10 @@ namespace Geometry
 				textDirty = false;
 			}
 			textRenderer.IsEnabled = false;
-			Style.SetIndexData(arcBuffer, Style.Device2().CurrentIndex());
+			Style.SetIndexData(arcBuffer, Style.Device2().NextIndex());
 			// Vertices 0-3 are the two extension segments (2 lines). From vertex 4 come the two
 			// arrow triangles, matching the upload order in BuildGeometry.
-			Style.SetVertexRange(Key, Style.Device2().LineListTopology(), 0, 2);
+			Style.SetVertexRange(Key, Style.Device2().LineListType(), 0, 2);
 			Style.SetVertexRange(Key, Style.Device2().TriangleListTopology(), 4, 2);
 			if (text == null)
 			{
@@ -1142,21 +1142,21 @@ namespace Geometry
 						// The label is kept on the arc. Its current bearing is tried first, then
 						// the same radius turned by 90, 180 and 270 degrees, until one lands
 						// inside the measured sector. The last candidate is taken unchecked.
-						if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+						if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 						{
 							textPosition = candidate;
 						}
 						else
 						{
 							candidate = Point3DExtensions.OffsetByPolar(center, textBearing + 90, radius);
-							if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+							if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 							{
 								textPosition = candidate;
 							}
 							else
 							{
 								candidate = Point3DExtensions.OffsetByPolar(center, textBearing + 180, radius);
-								if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+								if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 								{
 									textPosition = candidate;
 								}
@@ -1294,21 +1294,21 @@ namespace Geometry
 			angle = ArcGeometry.AngleDelta(startPoint, center, endPoint, reverseArc);
 			double textBearing = Point3DExtensions.Bearing(center, textPosition);
 			Point3D candidate = Point3DExtensions.OffsetByPolar(center, textBearing, radius);
-			if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+			if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 			{
 				textPosition = candidate;
 			}
 			else
 			{
 				candidate = Point3DExtensions.OffsetByPolar(center, textBearing + 90, radius);
-				if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+				if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 				{
 					textPosition = candidate;
 				}
 				else
 				{
 					candidate = Point3DExtensions.OffsetByPolar(center, textBearing + 180, radius);
-					if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+					if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 					{
 						textPosition = candidate;
 					}
@@ -1401,21 +1401,21 @@ namespace Geometry
 				angle = ArcGeometry.AngleDelta(startPoint, center, endPoint, reverseArc);
 				double textBearing = Point3DExtensions.Bearing(center, textPosition);
 				candidate = Point3DExtensions.OffsetByPolar(center, textBearing, radius);
-				if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+				if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 				{
 					textPosition = candidate;
 				}
 				else
 				{
 					candidate = Point3DExtensions.OffsetByPolar(center, textBearing + 90, radius);
-					if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+					if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 					{
 						textPosition = candidate;
 					}
 					else
 					{
 						candidate = Point3DExtensions.OffsetByPolar(center, textBearing + 180, radius);
-						if (CurveGeometry.IsInsideQuad(candidate, startPoint, center, endPoint, reverseArc))
+						if (Tolerances.IsOnArc(candidate, startPoint, center, endPoint, reverseArc))
 						{
 							textPosition = candidate;
 						}
@@ -1829,7 +1829,7 @@ namespace Geometry
 				return this;
 			}
 			NotifyRedrawn();
-			AngularDimension copy = (AngularDimension)Clone();
+			AngleDimensionNode copy = (AngleDimensionNode)Clone();
 			copy.Reset();
 			foreach (Point3D point in GetPointSet())
 			{
@@ -1867,6 +1867,9 @@ namespace Geometry
 		public void Release()
 		{
 		}
+
+		void IChartContainer.Commit() { this.Initialize2(); }
+		void IChartContainer.Revert() { this.Release(); }
 
 		#endregion Functional Methods
 	}

@@ -10,7 +10,7 @@ namespace Geometry
 	/// Lead-in/lead-out marker for a closed contour: points[0] is the picked point,
 	/// startPoint/endPoint lie half the overlap before and after it along the contour.
 	/// </summary>
-	public class ArcShape : ViewElement
+	public class LeadMarker : ViewElement
 	{
 		private bool clockwise;
 		private bool straightLeads;
@@ -35,49 +35,55 @@ namespace Geometry
 		private CachedArcs arcs;
 		private System.Windows.Rect selectionBounds;
 
-		public bool IsBuilt
+		public bool IsBuilt()
 		{
-			get { return this.built; }
+			return this.built;
 		}
 
-		public Contour Segments
+		public Contour Segments()
 		{
-			get { return contour; }
-			set { contour = value; }
+			return contour;
 		}
 
-		public ArcEdge StartSegment
+		public void SetContour(Contour value)
 		{
-			get { return startSegment; }
+			contour = value;
 		}
 
-		public ArcEdge EndSegment
+		public ArcEdge StartSegment()
 		{
-			get { return endSegment; }
+			return startSegment;
 		}
 
-		public int StartIndex
+		public ArcEdge EndSegment()
 		{
-			get { return startIndex; }
+			return endSegment;
 		}
 
-		public int EndIndex
+		public int StartIndex()
 		{
-			get { return endIndex; }
+			return startIndex;
 		}
 
-		public bool IsClosedLoop
+		public int EndIndex()
 		{
-			get
-			{
-				// A single large-arc edge counts as closed even when its stored endpoints differ;
-				// otherwise the first start must equal the last end exactly.
-				return contour.GetFirst().IsLargeArc ||
-					contour.GetFirst().StartPoint == contour.GetLast().EndPoint;
-			}
+			return endIndex;
 		}
 
-		public ArcShape(VertexBufferManager manager)
+		public bool IsClosedLoop()
+		{
+			// A single large-arc edge counts as closed even when its stored endpoints differ;
+			// otherwise the first start must equal the last end exactly.
+			return contour.GetFirst().IsLargeArc ||
+				contour.GetFirst().StartPoint() == contour.GetLast().EndPoint();
+		}
+
+		public void SetTag(object value)
+		{
+			this.Tag(value);
+		}
+
+		public LeadMarker(VertexBufferManager manager)
 			: base(manager)
 		{
 			this.leadInPoints = new PointList();
@@ -113,7 +119,7 @@ namespace Geometry
 				Point3D previous = this.points[0];
 				// If the point already equals the first edge's start, the end is used, so the
 				// stored point always changes before snapping.
-				this.points[0] = (this.points[0] != this.contour.GetFirst().StartPoint) ? this.contour.GetFirst().StartPoint : this.contour.GetFirst().EndPoint;
+				this.points[0] = (this.points[0] != this.contour.GetFirst().StartPoint()) ? this.contour.GetFirst().StartPoint() : this.contour.GetFirst().EndPoint();
 				this.OnClick(previous);
 			}
 			else
@@ -136,7 +142,7 @@ namespace Geometry
 			base.Invalidate();
 			// Meshes are only rebuilt for a closed loop; open contours keep whatever meshes they
 			// had and draw no leads.
-			if (this.IsClosedLoop)
+			if (this.IsClosedLoop())
 			{
 				this.owner.RemoveMesh(this.renderer);
 				this.owner.RemoveMesh(this.markerMesh);
@@ -167,7 +173,7 @@ namespace Geometry
 		{
 			if (this.built)
 			{
-				if (this.IsClosedLoop)
+				if (this.IsClosedLoop())
 				{
 					// Same order as Invalidate: lead-in rebuilds both point lists before lead-out
 					// reads them.
@@ -319,25 +325,25 @@ namespace Geometry
 			// Nothing is drawn when the lead length is zero or negative.
 			if (this.leadLength > 0.0)
 			{
-				if (this.IsClosedLoop)
+				if (this.IsClosedLoop())
 				{
 					// A lead needs at least two points to form a segment.
 					if (this.leadInPoints.Count > 1)
 					{
-						this.owner.SetIndexRange(this.renderer, this.owner.Context.NormalStyle);
+						this.owner.SetIndexRange(this.renderer, this.owner.Context.LineStrip);
 					}
 					if (this.leadOutPoints.Count > 1)
 					{
-						this.owner.SetIndexRange(this.leadOutMesh, this.owner.Context.NormalStyle);
+						this.owner.SetIndexRange(this.leadOutMesh, this.owner.Context.LineStrip);
 					}
-					this.owner.SetIndexRange(this.markerMesh, this.owner.Context.MarkerStyle);
+					this.owner.SetIndexRange(this.markerMesh, this.owner.Context.GetLineList());
 					this.arcs.CheckBounds();
 					if (this.selected || this.highlighted)
 					{
 						// The fill uses two primitives from vertex 0 and the outline four from
 						// vertex 4, matching BuildBox's layout.
-						this.owner.WriteIndexPair(this.boxMesh, this.owner.Context.SelectedStyle, 0, 2);
-						this.owner.WriteIndexPair(this.boxMesh, this.owner.Context.NormalStyle, 4, 4);
+						this.owner.WriteIndexPair(this.boxMesh, this.owner.Context.TriangleStrip, 0, 2);
+						this.owner.WriteIndexPair(this.boxMesh, this.owner.Context.LineStrip, 4, 4);
 					}
 				}
 			}
@@ -345,7 +351,7 @@ namespace Geometry
 
 		public override bool HitTest(Point3D point)
 		{
-			if (!this.IsClosedLoop)
+			if (!this.IsClosedLoop())
 			{
 				return false;
 			}
@@ -354,35 +360,31 @@ namespace Geometry
 			return this.selected;
 		}
 
-		public override PointList Geometry
+		public override PointList Geometry()
 		{
-			get
+			PointList result = new PointList();
+			if (this.contour.Count > 0)
 			{
-				PointList result = new PointList();
-				if (this.contour.Count > 0)
+				foreach (ArcEdge edge in this.contour)
 				{
-					foreach (ArcEdge edge in this.contour)
+					// Edges no longer than ten view units are skipped as too short to matter.
+					if (edge.Length() > this.owner.Context.View().UnitScale * 10.0)
 					{
-						// Edges no longer than ten times the tolerance epsilon are skipped as too
-						// short to matter.
-						if (edge.Length > this.owner.Context.Tolerance.Epsilon * 10.0)
-						{
-							result.Add(edge.Bounds2);
-							result.Add(edge.EndPoint);
-						}
-					}
-					if (this.contour.Count > 1)
-					{
-						// An open chain adds its last end point explicitly so the final point is
-						// not lost.
-						if (this.contour.GetFirst().StartPoint != this.contour.GetLast().EndPoint)
-						{
-							result.Add(this.contour.GetLast().EndPoint);
-						}
+						result.Add(edge.Bounds2());
+						result.Add(edge.EndPoint());
 					}
 				}
-				return result;
+				if (this.contour.Count > 1)
+				{
+					// An open chain adds its last end point explicitly so the final point is
+					// not lost.
+					if (this.contour.GetFirst().StartPoint() != this.contour.GetLast().EndPoint())
+					{
+						result.Add(this.contour.GetLast().EndPoint());
+					}
+				}
 			}
+			return result;
 		}
 
 		private void BuildLineLeads()
@@ -609,40 +611,40 @@ namespace Geometry
 				}
 				if (this.contour[i].IsLargeArc)
 				{
-					if (this.contour[i].Length > half)
+					if (this.contour[i].Length() > half)
 					{
 						Contour parts = this.contour[i].SplitByLine(point);
 						// A large arc is measured from its first split piece, unlike other edges
 						// which use the last.
 						parts = parts[0].DivideByLength(half);
-						this.endPoint = parts[0].EndPoint;
+						this.endPoint = parts[0].EndPoint();
 						if (parts.Count > 1)
 						{
 							// The tangent is the radius angle turned ±90° by arc direction; a
 							// line's tangent is its own direction.
-							this.endAngle = VectorMath.Angle(parts[1].Center, this.endPoint) + ((parts[0].IsClockwise) ? 90 : -90);
+							this.endAngle = VectorMath.Angle(parts[1].Center(), this.endPoint) + ((parts[0].IsClockwise) ? 90 : -90);
 						}
 						else
 						{
-							this.endAngle = VectorMath.Angle(parts[0].Center, this.endPoint) + ((parts[0].IsClockwise) ? 90 : -90);
+							this.endAngle = VectorMath.Angle(parts[0].Center(), this.endPoint) + ((parts[0].IsClockwise) ? 90 : -90);
 						}
 						return i;
 					}
 				}
 				else
 				{
-					if (this.contour[i].Length > half)
+					if (this.contour[i].Length() > half)
 					{
 						Contour parts = this.contour[i].SplitByLine(point);
 						parts = parts.GetLast().DivideByLength(half);
-						this.endPoint = parts[0].EndPoint;
+						this.endPoint = parts[0].EndPoint();
 						if (parts[0].IsArc)
 						{
-							this.endAngle = VectorMath.Angle(parts[0].Center, this.endPoint) + ((parts[0].IsClockwise) ? 90 : -90);
+							this.endAngle = VectorMath.Angle(parts[0].Center(), this.endPoint) + ((parts[0].IsClockwise) ? 90 : -90);
 						}
 						else
 						{
-							this.endAngle = VectorMath.Angle(parts[0].StartPoint, this.endPoint);
+							this.endAngle = VectorMath.Angle(parts[0].StartPoint(), this.endPoint);
 						}
 						return i;
 					}
@@ -650,7 +652,7 @@ namespace Geometry
 				// The picked edge is too short, so the walk continues to following edges, wrapping
 				// past the end, until half the overlap is reached.
 				Contour pieces = this.contour[i].SplitByLine(point);
-				double length = pieces[0].Length;
+				double length = pieces[0].Length();
 				int j = i;
 				while (true)
 				{
@@ -659,21 +661,21 @@ namespace Geometry
 					{
 						j = 0;
 					}
-					length += this.contour[j].Length;
+					length += this.contour[j].Length();
 					// The remaining distance is not subtracted: the cut is taken half the overlap
 					// into edge j itself.
 					if (length >= half)
 					{
 						pieces = this.contour[j].SplitByLine(point);
 						pieces = pieces.GetLast().DivideByLength(half);
-						this.endPoint = pieces[0].EndPoint;
+						this.endPoint = pieces[0].EndPoint();
 						if (pieces[0].IsArc)
 						{
-							this.endAngle = VectorMath.Angle(pieces[0].Center, this.endPoint) + ((pieces[0].IsClockwise) ? 90 : -90);
+							this.endAngle = VectorMath.Angle(pieces[0].Center(), this.endPoint) + ((pieces[0].IsClockwise) ? 90 : -90);
 						}
 						else
 						{
-							this.endAngle = VectorMath.Angle(pieces[0].StartPoint, this.endPoint);
+							this.endAngle = VectorMath.Angle(pieces[0].StartPoint(), this.endPoint);
 						}
 						return j;
 					}
@@ -696,37 +698,37 @@ namespace Geometry
 				}
 				if (this.contour[i].IsLargeArc)
 				{
-					if (this.contour[i].Length > half)
+					if (this.contour[i].Length() > half)
 					{
 						Contour parts = this.contour[i].SplitByLine(point);
 						// Cutting at length minus half leaves exactly half the overlap between the
 						// cut and the split point.
-						parts = parts[0].DivideByLength(parts[0].Length - half);
-						this.startPoint = parts[0].EndPoint;
-						this.startAngle = VectorMath.Angle(parts[0].Center, this.startPoint) + ((parts[0].IsClockwise) ? 90 : -90);
+						parts = parts[0].DivideByLength(parts[0].Length() - half);
+						this.startPoint = parts[0].EndPoint();
+						this.startAngle = VectorMath.Angle(parts[0].Center(), this.startPoint) + ((parts[0].IsClockwise) ? 90 : -90);
 						return i;
 					}
 				}
 				else
 				{
-					if (this.contour[i].Length > half)
+					if (this.contour[i].Length() > half)
 					{
 						Contour parts = this.contour[i].SplitByLine(point);
-						parts = parts[0].DivideByLength(parts[0].Length - half);
-						this.startPoint = parts[0].EndPoint;
+						parts = parts[0].DivideByLength(parts[0].Length() - half);
+						this.startPoint = parts[0].EndPoint();
 						if (parts[0].IsArc)
 						{
-							this.startAngle = VectorMath.Angle(parts[0].Center, this.startPoint) + ((parts[0].IsClockwise) ? 90 : -90);
+							this.startAngle = VectorMath.Angle(parts[0].Center(), this.startPoint) + ((parts[0].IsClockwise) ? 90 : -90);
 						}
 						else
 						{
-							this.startAngle = VectorMath.Angle(parts[0].StartPoint, this.startPoint);
+							this.startAngle = VectorMath.Angle(parts[0].StartPoint(), this.startPoint);
 						}
 						return i;
 					}
 				}
 				Contour pieces = this.contour[i].SplitByLine(point);
-				double length = pieces[0].Length;
+				double length = pieces[0].Length();
 				int j = i;
 				while (true)
 				{
@@ -736,19 +738,19 @@ namespace Geometry
 					{
 						j = this.contour.Count - 1;
 					}
-					length += this.contour[j].Length;
+					length += this.contour[j].Length();
 					if (length >= half)
 					{
 						pieces = this.contour[j].SplitByLine(point);
-						pieces = pieces[0].DivideByLength(pieces[0].Length - half);
-						this.startPoint = pieces[0].EndPoint;
+						pieces = pieces[0].DivideByLength(pieces[0].Length() - half);
+						this.startPoint = pieces[0].EndPoint();
 						if (pieces[0].IsArc)
 						{
-							this.startAngle = VectorMath.Angle(pieces[0].Center, this.startPoint) + ((pieces[0].IsClockwise) ? 90 : -90);
+							this.startAngle = VectorMath.Angle(pieces[0].Center(), this.startPoint) + ((pieces[0].IsClockwise) ? 90 : -90);
 						}
 						else
 						{
-							this.startAngle = VectorMath.Angle(pieces[0].StartPoint, this.startPoint);
+							this.startAngle = VectorMath.Angle(pieces[0].StartPoint(), this.startPoint);
 						}
 						return j;
 					}
@@ -774,7 +776,7 @@ namespace Geometry
 					{
 						// For a large arc the nearest circle crossing on the line through the
 						// centre is taken without checking the arc range.
-						Point3D[] hits = new Line2(point, this.contour[i].Center).IntersectCircle(this.contour[i].Center, this.contour[i].Radius);
+						Point3D[] hits = new Line2(point, this.contour[i].Center()).IntersectCircle(this.contour[i].Center(), this.contour[i].Radius);
 						if (hits.Length == 1)
 						{
 							candidate = hits[0];
@@ -795,7 +797,7 @@ namespace Geometry
 					}
 					else if (this.contour[i].IsArc)
 					{
-						Point3D[] hits = new Line2(point, this.contour[i].Center).IntersectCircle(this.contour[i].Center, this.contour[i].Radius);
+						Point3D[] hits = new Line2(point, this.contour[i].Center()).IntersectCircle(this.contour[i].Center(), this.contour[i].Radius);
 						if (hits.Length == 1)
 						{
 							if (this.contour[i].ContainsPoint(hits[0]))
@@ -840,7 +842,7 @@ namespace Geometry
 					{
 						// For a line the click is projected onto it and accepted only if the foot
 						// lies within the edge.
-						candidate = new Line2(this.contour[i].StartPoint, this.contour[i].EndPoint).ProjectPoint(point);
+						candidate = new Line2(this.contour[i].StartPoint(), this.contour[i].EndPoint()).ProjectPoint(point);
 						found = this.contour[i].ContainsPoint(candidate);
 					}
 					// The distance is computed even for unfound candidates but only used when

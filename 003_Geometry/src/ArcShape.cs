@@ -11,7 +11,7 @@ namespace Geometry
     /// <summary>
     /// Circular arc given by its start point (Points[0]), center (Points[1]) and end point (Points[2]).
     /// </summary>
-    public class ArcShape : PathNode
+    public class ArcNode : PathNode
     {
         private double radius;
         private bool mirrored;
@@ -20,7 +20,7 @@ namespace Geometry
         private bool locked;
         private double sampleStep;
 
-        public ArcShape(string name, BufferManager manager, bool flag = true)
+        public ArcNode(string name, BufferManager manager, bool flag = true)
             : base(name, manager, flag)
         {
             Index = manager.Device2().NextIndex();
@@ -108,7 +108,7 @@ namespace Geometry
 
         protected override object CreateInstance(bool flag = true)
         {
-            ArcShape c = new ArcShape(StringDecoder.DecodeString3(1596659218), Style, flag);
+            ArcNode c = new ArcNode(StringDecoder.DecodeString3(1596659218), Style, flag);
             c.radius = radius;
             c.mirrored = mirrored;
             return c;
@@ -116,16 +116,16 @@ namespace Geometry
 
         protected override void OnCopied(PathNode source)
         {
-            if (!(source is ArcShape))
+            if (!(source is ArcNode))
                 return;
-            ArcShape c = (ArcShape)source;
+            ArcNode c = (ArcNode)source;
             radius = c.radius;
             mirrored = c.mirrored;
         }
 
         protected override PathNode CreateEmpty()
         {
-            return new ArcShape(StringDecoder.DecryptString4(1188681552), Style, true);
+            return new ArcNode(StringDecoder.DecryptString4(1188681552), Style, true);
         }
 
         public override bool Invalidate(int index, object value)
@@ -402,7 +402,7 @@ namespace Geometry
             // The sample spacing follows the camera pixel size. Render compares sampleStep against
             // the current pixel size and resamples once zooming in makes the stored step too
             // coarse.
-            sampleStep = Style.Device2().Camera().PixelSize() / 5.0;
+            sampleStep = Style.Device2().Camera.PixelSize() / 5.0;
             radius = Point3DExtensions.Distance3D(center, first);
             List<double[]> samples = CurveGeometry.SampleArc(first.X, first.Y, first.Z, center.X, center.Y,
                                                              last.X, last.Y, last.Z, mirrored, sampleStep * 5.0);
@@ -446,9 +446,9 @@ namespace Geometry
                 Children.Add(new ShapeMarker(Points.Last(), Style));
                 return;
             }
-            if (Scale != Style.Device2().Camera().Zoom() || IsDirty)
+            if (Scale != Style.Device2().Camera.Zoom() || IsDirty)
             {
-                Scale = Style.Device2().Camera().Zoom();
+                Scale = Style.Device2().Camera.Zoom();
                 foreach (ShapeMarker marker in Children)
                     marker.Refresh();
             }
@@ -516,7 +516,7 @@ namespace Geometry
             // The geometry is resampled only when the arc lies in the default view and the stored
             // step is larger than a pixel at the current zoom.
             if ((limits.Contains(Bounds) || limits.IntersectsWith(Bounds)) &&
-                sampleStep > Style.Device2().Camera().PixelSize())
+                sampleStep > Style.Device2().Camera.PixelSize())
                 RefreshGeometry();
             base.Render();
             if (IsHighlighted && GetHostCanvas() != null && PathNode.AllowMerge)
@@ -590,7 +590,7 @@ namespace Geometry
                 moved.X = moved.X + delta.X;
                 moved.Y = moved.Y + delta.Y;
                 Point3D[] crossings = SlopeLine.IntersectLineWithCircle(Center(), moved, Center(), radius);
-                moved = CurveGeometry.FindClosestVertex(crossings, moved);
+                moved = Tolerances.Nearest(crossings, moved);
                 if (index == 0)
                 {
                     Points[0] = moved;
@@ -631,7 +631,7 @@ namespace Geometry
                 // When locked, the moved end is first snapped onto the current circle. Then the
                 // centre is placed again at its old distance from the chord midpoint.
                 Point3D[] crossings = SlopeLine.IntersectLineWithCircle(Center(), position, Center(), radius);
-                Point3D moved = CurveGeometry.FindClosestVertex(crossings, position);
+                Point3D moved = Tolerances.Nearest(crossings, position);
                 if (index == 0)
                     Points[0] = moved;
                 else
@@ -813,8 +813,8 @@ namespace Geometry
             List<Point3D> points = new List<Point3D>();
             if (other.GetAnchor() == ShapeKind.Arc)
             {
-                List<Point3D> arcPoints = new List<Point3D>(CurveGeometry.ComputeBezierHandles(Center(), radius,
-                                                            (other as ArcShape).Center(), (other as ArcShape).Rotation()));
+                List<Point3D> arcPoints = new List<Point3D>(Tolerances.IntersectCircles(Center(), radius,
+                                                            (other as ArcNode).Center(), (other as ArcNode).Rotation()));
                 // The candidate crossings of the two full circles are kept only when they lie on
                 // both arcs. The index steps back after a removal so the next item is not skipped.
                 for (int i = 0; i < arcPoints.Count; i++)
@@ -824,7 +824,7 @@ namespace Geometry
             }
             if (other.GetAnchor() == ShapeKind.Circle)
             {
-                List<Point3D> circlePoints = new List<Point3D>(CurveGeometry.ComputeBezierHandles(Center(), radius,
+                List<Point3D> circlePoints = new List<Point3D>(Tolerances.IntersectCircles(Center(), radius,
                                                                (other as BallNode).GetCenter(), (other as BallNode).GetRadius()));
                 for (int i = 0; i < circlePoints.Count; i++)
                     if (!HitTest(circlePoints[i]) || !other.HitTest(circlePoints[i]))
@@ -868,10 +868,10 @@ namespace Geometry
                 }
                 else
                 {
-                    center = ((ArcShape)other).Center();
-                    otherRadius = ((ArcShape)other).Rotation();
+                    center = ((ArcNode)other).Center();
+                    otherRadius = ((ArcNode)other).Rotation();
                 }
-                points.AddRange(CurveGeometry.ComputeBezierHandles(Points[1], radius, center, otherRadius));
+                points.AddRange(Tolerances.IntersectCircles(Points[1], radius, center, otherRadius));
             }
             else if (Points.Count > 2 && index > 0)
             {
@@ -900,8 +900,8 @@ namespace Geometry
                 if (Point3DExtensions.Distance3D(split, Points.First()) > DefaultRotation &&
                     Point3DExtensions.Distance3D(split, Points.Last()) > DefaultRotation)
                 {
-                    ArcShape head = (ArcShape)Clone();
-                    ArcShape tail = (ArcShape)Clone();
+                    ArcNode head = (ArcNode)Clone();
+                    ArcNode tail = (ArcNode)Clone();
                     // Each clone gets one end moved to the split point. Its centre is then moved
                     // onto itself, which sets the centre again on the new chord's bisector.
                     head.OnPointMoved(2, split);

@@ -13,7 +13,7 @@ namespace Geometry
 	/// Ellipse or elliptical arc around Points[0]. Start and end angles are kept in radians while
 	/// Angle (rotation) is in degrees; property slots 4 and 5 convert between them.
 	/// </summary>
-	public class ArcShape2 : PathNode
+	public class EllipseNode : PathNode
 	{
 		private double radiusX;
 
@@ -124,7 +124,7 @@ namespace Geometry
 			return new Rect(a, b, c - a, d - b);
 		}
 
-		public ArcShape2(string name, BufferManager style, bool initialize = true)
+		public EllipseNode(string name, BufferManager style, bool initialize = true)
 			: base(name, style, initialize)
 		{
 			Index = style.Device2().NextIndex();
@@ -143,7 +143,7 @@ namespace Geometry
 
 		protected override object CreateInstance(bool initialize = true)
 		{
-			ArcShape2 copy = new ArcShape2(StringDecoder.DecryptString(428062858), Style, initialize);
+			EllipseNode copy = new EllipseNode(StringDecoder.DecryptString(428062858), Style, initialize);
 			copy.radiusX = radiusX;
 			copy.radiusY = radiusY;
 			copy.Angle = Angle;
@@ -154,9 +154,9 @@ namespace Geometry
 
 		protected override void OnCopied(PathNode source)
 		{
-			if (source is ArcShape2)
+			if (source is EllipseNode)
 			{
-				ArcShape2 other = (ArcShape2)source;
+				EllipseNode other = (EllipseNode)source;
 				radiusX = other.radiusX;
 				radiusY = other.radiusY;
 				Angle = other.Angle;
@@ -167,7 +167,7 @@ namespace Geometry
 
 		protected override PathNode CreateEmpty()
 		{
-			return new ArcShape2(StringDecoder.DecodeText(1401822842), Style, true);
+			return new EllipseNode(StringDecoder.DecodeText(1401822842), Style, true);
 		}
 
 		public override bool Invalidate(int index, object value)
@@ -425,7 +425,7 @@ namespace Geometry
 				{
 					RefreshGeometry();
 				}
-				else if (Key.IsReleased())
+				else if (Key.IsEmpty)
 				{
 					RefreshGeometry();
 				}
@@ -797,7 +797,7 @@ namespace Geometry
 
 		public override PathNode CloneWithTransform(SlopeLine line, bool mirror)
 		{
-			ArcShape2 obj = (ArcShape2)base.CloneWithTransform(line, mirror);
+			EllipseNode obj = (EllipseNode)base.CloneWithTransform(line, mirror);
 			// Mirroring negates the rotation and turns the arc by half a turn, π, in radians.
 			obj.Angle = 0.0 - obj.Angle;
 			obj.startAngle = Math.PI + startAngle;

@@ -847,15 +847,15 @@ namespace Geometry
 			}
 		      if (copy.GetAnchor() == ShapeKind.Folder)
 			{
-			  FolderNode folderSource = (FolderNode)copy.GetTag();
-			  ((FolderNode)copy).SetTarget(FindCopy(result, folderSource.IsInitialized()));
+			  RadialDimension folderSource = (RadialDimension)copy.GetTag();
+			  ((RadialDimension)copy).SetTarget(FindCopy(result, folderSource.IsInitialized()));
 			  copy.Finish();
 			}
 		      if (copy.GetAnchor() == ShapeKind.AngularDimension)
 			{
-			  AngularDimension dimensionSource = (AngularDimension)copy.GetTag();
-			  ((AngularDimension)copy).SetStartEdge(FindCopy(result, dimensionSource.GetSharedScale()));
-			  ((AngularDimension)copy).SetEndEdge(FindCopy(result, dimensionSource.IsOutlineVisible()));
+			  AngleDimensionNode dimensionSource = (AngleDimensionNode)copy.GetTag();
+			  ((AngleDimensionNode)copy).SetStartEdge(FindCopy(result, dimensionSource.GetSharedScale()));
+			  ((AngleDimensionNode)copy).SetEndEdge(FindCopy(result, dimensionSource.IsOutlineVisible()));
 			  copy.Finish();
 			}
 		      ControlHelpers.Initialize();
@@ -927,15 +927,15 @@ namespace Geometry
 			}
 		      if (copy.GetAnchor() == ShapeKind.Folder)
 			{
-			  FolderNode folderSource = (FolderNode)copy.GetTag();
-			  ((FolderNode)copy).SetTarget(FindCopy(all, folderSource.IsInitialized()));
+			  RadialDimension folderSource = (RadialDimension)copy.GetTag();
+			  ((RadialDimension)copy).SetTarget(FindCopy(all, folderSource.IsInitialized()));
 			  copy.Finish();
 			}
 		      if (copy.GetAnchor() == ShapeKind.AngularDimension)
 			{
-			  AngularDimension dimensionSource = (AngularDimension)copy.GetTag();
-			  ((AngularDimension)copy).SetStartEdge(FindCopy(all, dimensionSource.GetSharedScale()));
-			  ((AngularDimension)copy).SetEndEdge(FindCopy(all, dimensionSource.IsOutlineVisible()));
+			  AngleDimensionNode dimensionSource = (AngleDimensionNode)copy.GetTag();
+			  ((AngleDimensionNode)copy).SetStartEdge(FindCopy(all, dimensionSource.GetSharedScale()));
+			  ((AngleDimensionNode)copy).SetEndEdge(FindCopy(all, dimensionSource.IsOutlineVisible()));
 			  copy.Finish();
 			}
 		      ControlHelpers.Initialize();

@@ -12,7 +12,7 @@ namespace Geometry
     /// <summary>
     /// вложенная фигура
     /// </summary>
-    public class CompositeShape : PathNode
+    public class GroupNode : PathNode
     {
         /// <summary>
         /// Child shapes in drawing order. RefreshGeometry regroups this list into chains, and
@@ -31,7 +31,7 @@ namespace Geometry
         /// GetLabel have their decoder ready.
         /// </summary>
         [System.Security.SecuritySafeCritical]
-        static CompositeShape()
+        static GroupNode()
         {
             StringDecoder.Initialize();
         }
@@ -115,7 +115,7 @@ namespace Geometry
         /// A new group starts empty and cannot be hit-tested on its own. The default name is
         /// replaced by a translated name with a running counter.
         /// </summary>
-        public CompositeShape(string n, BufferManager b, bool c = true)
+        public GroupNode(string n, BufferManager b, bool c = true)
             : base(n, b, c)
         {
             Index = b.Device2().NextIndex();
@@ -132,7 +132,7 @@ namespace Geometry
         /// </summary>
         protected override object CreateInstance(bool l = true)
         {
-            var clone = new CompositeShape(StringDecoder.ResolveCachedString(1265196957), Style, l);
+            var clone = new GroupNode(StringDecoder.ResolveCachedString(1265196957), Style, l);
 
             foreach (PathNode item in figures)
             {
@@ -145,15 +145,15 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Copies only from another CompositeShape and ignores other kinds. Existing children are
+        /// Copies only from another GroupNode and ignores other kinds. Existing children are
         /// dropped first, so repeated copies do not accumulate.
         /// </summary>
         protected override void OnCopied(PathNode c)
         {
-            if (!(c is CompositeShape))
+            if (!(c is GroupNode))
                 return;
 
-            CompositeShape fig = (CompositeShape)c;
+            GroupNode fig = (GroupNode)c;
 
             this.IsInitialized().Clear();
             foreach (PathNode item in fig.figures)
@@ -166,7 +166,7 @@ namespace Geometry
 
         protected override PathNode CreateEmpty()
         {
-            return new CompositeShape(StringDecoder.DecodeString4(978986909), Style, true);
+            return new GroupNode(StringDecoder.DecodeString4(978986909), Style, true);
         }
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace Geometry
                 return this;
             }
 
-            var clone = new CompositeShape(StringDecoder.DecodeString3(1596659218), Style, true);
+            var clone = new GroupNode(StringDecoder.DecodeString3(1596659218), Style, true);
             foreach (PathNode item in figures)
             {
                 clone.figures.Add(item.CloneWithTransform(line, false));

@@ -29,7 +29,7 @@ namespace Geometry
         private double extraOffset;
         private double allowance;
         private double secondaryAllowance;
-        private List<ArcShape> arcShapes;
+        private List<LeadMarker> arcShapes;
         private List<Contour> cachedLayers;
         private double clearance;
         private bool hasCoolant;
@@ -62,7 +62,7 @@ namespace Geometry
             contours = new List<Contour>();
             isSpiral = false;
             clearance = 0.0;
-            arcShapes = new List<ArcShape>();
+            arcShapes = new List<LeadMarker>();
             hasCoolant = false;
             polygonCount = 0;
             polygonSize = 1.0;
@@ -161,7 +161,7 @@ namespace Geometry
 
         public new void GetNameKey()
         {
-            foreach (ArcShape shape in arcShapes)
+            foreach (LeadMarker shape in arcShapes)
             {
                 canvas.GetOverlays().Remove(shape);
                 shape.Dispose();
@@ -212,7 +212,7 @@ namespace Geometry
             }
             if (arcShapes != null)
             {
-                foreach (ArcShape shape in arcShapes)
+                foreach (LeadMarker shape in arcShapes)
                     shape.Owner(value);
             }
             base.SetScene(value);
@@ -302,7 +302,7 @@ namespace Geometry
                     scene.SetIndexRange(mesh, scene.Context.GetIndexCount());
             }
             isBusy = false;
-            foreach (ArcShape shape in arcShapes)
+            foreach (LeadMarker shape in arcShapes)
                 shape.CheckBounds();
             foreach (PolygonShape polygon in polygons)
                 polygon.CheckBounds();
@@ -568,7 +568,7 @@ namespace Geometry
                     AddDirectionMarker(path);
                 }
             }
-            foreach (ArcShape shape in arcShapes)
+            foreach (LeadMarker shape in arcShapes)
                 shape.Color(color);
             foreach (PolygonShape polygon in polygons)
                 polygon.Color(color);
@@ -582,7 +582,7 @@ namespace Geometry
                 scene.FillColor(mesh, displayColor);
             foreach (CachedArcs arrow in arrows)
                 arrow.Color(displayColor);
-            foreach (ArcShape shape in arcShapes)
+            foreach (LeadMarker shape in arcShapes)
                 shape.Color(displayColor);
             foreach (PolygonShape polygon in polygons)
                 polygon.Color(displayColor);
@@ -1344,13 +1344,13 @@ namespace Geometry
                             toolDiameter = reader.ReadDouble();
                             for (int i = 0; i < count; i++)
                             {
-                                var shape = new ArcShape(scene);
+                                var shape = new LeadMarker(scene);
                                 // This relies on contours having already been read, and on there
                                 // being at least count of them.
                                 shape.SetContour(contours[i]);
                                 shape.Load(reader);
                                 arcShapes.Add(shape);
-                                shape.Tag = this;
+                                shape.Tag(this);
                                 canvas.GetOverlays().Add(shape);
                             }
                         }
@@ -1434,7 +1434,7 @@ namespace Geometry
                 writer.Write(hasCoolant);
                 writer.Write(stepOver);
                 writer.Write(toolDiameter);
-                foreach (ArcShape shape in arcShapes)
+                foreach (LeadMarker shape in arcShapes)
                     shape.Save(writer);
             }
             // The same pairing applies here: polygons may be present only while polygonCount is

@@ -8,7 +8,7 @@ using PdfSharp.Drawing;
 
 namespace Geometry
 {
-	public class FolderNode : PathNode, IChartContainer
+	public class RadialDimension : PathNode, IChartContainer
 	{
 		private static Dictionary<string, int> propertyIndexByName;
 
@@ -95,10 +95,10 @@ namespace Geometry
 			format = value;
 		}
 
-		public FolderNode(string name, BufferManager style, bool register = true)
+		public RadialDimension(string name, BufferManager style, bool register = true)
 			: base(name, style, register)
 		{
-			Index = style.Device2().GetDefaultPrimitive();
+			Index = style.Device2().NextIndex();
 			Anchor = ShapeKind.Dimension;
 			CanHitTest = true;
 			if (PolylineVisual3D.StringEquals(Name, StringDecoder.ResolveCachedString(1265196957), 329, 291))
@@ -121,7 +121,7 @@ namespace Geometry
 
 		protected override object CreateInstance(bool register = true)
 		{
-			FolderNode copy = new FolderNode(StringDecoder.DecodeString2(417595552), Style, register);
+			RadialDimension copy = new RadialDimension(StringDecoder.DecodeString2(417595552), Style, register);
 			copy.autoValue = autoValue;
 			copy.AttachTarget(target);
 			copy.text = text;
@@ -142,9 +142,9 @@ namespace Geometry
 
 		protected override void OnCopied(PathNode source)
 		{
-			if (source != null && source is FolderNode)
+			if (source != null && source is RadialDimension)
 			{
-				FolderNode other = (FolderNode)source;
+				RadialDimension other = (RadialDimension)source;
 				autoValue = other.autoValue;
 				AttachTarget(other.target);
 				text = other.text;
@@ -199,7 +199,7 @@ namespace Geometry
 
 		protected override PathNode CreateEmpty()
 		{
-			return new FolderNode(StringDecoder.ResolveCachedString(1265196957), Style, true);
+			return new RadialDimension(StringDecoder.ResolveCachedString(1265196957), Style, true);
 		}
 
 		public override bool Finish()
@@ -545,10 +545,10 @@ namespace Geometry
 						{
 							// For an arc the auto value is the radius, while for a circle it is
 							// the diameter computed above.
-							double radius = ((ArcShape)target).Rotation();
+							double radius = ((ArcNode)target).Rotation();
 							text = GeometryBuilder.FormatDouble(ref radius, format, 628, 598);
 						}
-						Point3D[] hits = new SlopeLine(((ArcShape)target).Center(), Points.First()).IntersectCircle(((ArcShape)target).Center(), ((ArcShape)target).Rotation());
+						Point3D[] hits = new SlopeLine(((ArcNode)target).Center(), Points.First()).IntersectCircle(((ArcNode)target).Center(), ((ArcNode)target).Rotation());
 						if (hits.Length == 2)
 						{
 							Points[0] = (Point3DExtensions.Distance3D(Points.First(), hits[0]) < Point3DExtensions.Distance3D(Points.First(), hits[1])) ? hits[0] : hits[1];
@@ -689,7 +689,7 @@ namespace Geometry
 			InputDialog.ScaleRect(ref textBounds, 1.0 / Style.Device2().GetView().GetZoom(), 1.0 / Style.Device2().GetView().GetZoom(), 1003, 936);
 			PageSummaryComparer.TranslateMatrix(ref matrix, -SortKeyComparer.GetRectEdge(ref textBounds, 80, 70) / 2.0, -TimelineView.GetRectDimension(ref textBounds, 638, 585), 892, 803);
 			PageSummaryComparer.TranslateMatrix(ref matrix, anchor.X, anchor.Y, 927, 960);
-			GeometryBufferCache.TransformRect(ref textBounds, matrix, 188, 180);
+			PointXComparer.TransformRect(ref textBounds, matrix, 188, 180);
 			underlineStart = PointExtensions.ToPoint3D(ToolpathGenerator.GetBottomLeft(ref textBounds, 299, 360));
 			underlineEnd = PointExtensions.ToPoint3D(ElementList.GetBottomRight(ref textBounds, 407, 487));
 			Point3D last = Points.Last();
@@ -719,7 +719,7 @@ namespace Geometry
 			InputDialog.ScaleRect(ref textBounds, 1.0 / Scale, 1.0 / Scale, 637, 574);
 			PageSummaryComparer.TranslateMatrix(ref matrix, -SortKeyComparer.GetRectEdge(ref textBounds, 630, 608) / 2.0, 0.0, 531, 588);
 			PageSummaryComparer.TranslateMatrix(ref matrix, point.X, point.Y, 629, 554);
-			GeometryBufferCache.TransformRect(ref textBounds, matrix, 995, 1003);
+			PointXComparer.TransformRect(ref textBounds, matrix, 995, 1003);
 			double num = double.MaxValue;
 			double num2 = double.MaxValue;
 			double num3 = double.MinValue;
@@ -750,7 +750,7 @@ namespace Geometry
 				// pick tolerance to stay selectable.
 				if (Bounds.Width == 0.0 || Bounds.Height == 0.0)
 				{
-					Bounds.Inflate(Style.Device2().GetView().GetPickTolerance(), Style.Device2().GetView().GetPickTolerance());
+					Bounds.Inflate(Style.Device2().GetView().PickTolerance(), Style.Device2().GetView().PickTolerance());
 				}
 				Bounds.Union(textBounds);
 			}
@@ -803,8 +803,8 @@ namespace Geometry
 			UpdateTextRenderer();
 			textRenderer.IsEnabled = false;
 			Style.SetIndexData(Key, Index);
-			Style.SetVertexRange(arrowBuffer, Style.Device2().GetArrowPrimitive(), 0, 1);
-			Style.SetVertexRange(underlineBuffer, Style.Device2().GetLinePrimitive(), 0, 1);
+			Style.SetVertexRange(arrowBuffer, Style.Device2().TrianglePrimitive(), 0, 1);
+			Style.SetVertexRange(underlineBuffer, Style.Device2().LinePrimitive(), 0, 1);
 			Point3D point = new Point3D(labelPosition.X, labelPosition.Y + MeasureAnnotation.Zoom * CurveGeometry.UnitScale, 0.0);
 			SlimDX.Vector2 screen = Style.Device2().GetView().WorldToScreen(point.X, point.Y);
 			Matrix3D transform = ControlExtensions.GetIdentityMatrix(50, 121);
@@ -1201,7 +1201,7 @@ namespace Geometry
 				return this;
 			}
 			NotifyRedrawn();
-			FolderNode copy = (FolderNode)Clone();
+			RadialDimension copy = (RadialDimension)Clone();
 			copy.Reset();
 			foreach (Point3D item in GetPointSet())
 			{
@@ -1222,5 +1222,8 @@ namespace Geometry
 		public void NotifyChanged2()
 		{
 		}
+
+		void IChartContainer.Commit() { this.Initialize3(); }
+		void IChartContainer.Revert() { this.NotifyChanged2(); }
 	}
 }

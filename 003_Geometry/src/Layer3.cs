@@ -683,10 +683,10 @@ namespace Geometry
                 case ShapeKind.Connector: return new ConnectorShape(StringDecoder.ResolveCachedString(1265196957), owner.Style, true);
                 case ShapeKind.Sweep: return new SweepShape(StringDecoder.DecryptString2(920046895), owner.Style, true);
                 case ShapeKind.Path: return new PathShape(StringDecoder.DecodeString4(978986909), owner.Style, true);
-                case ShapeKind.Arc: return new ArcShape(StringDecoder.DecodeText(1401822842), owner.Style, true);
+                case ShapeKind.Arc: return new ArcNode(StringDecoder.DecodeText(1401822842), owner.Style, true);
                 case ShapeKind.Ball: return new BallNode(StringDecoder.DecodeString3(1596659218), owner.Style, true);
-                case ShapeKind.EllipticArc: return new ArcShape2(StringDecoder.DecryptString4(1188681552), owner.Style, true);
-                case ShapeKind.Spline: return new SplineCurve(StringDecoder.DecryptString3(871140242), owner.Style, true);
+                case ShapeKind.EllipticArc: return new EllipseNode(StringDecoder.DecryptString4(1188681552), owner.Style, true);
+                case ShapeKind.Spline: return new SplineNode(StringDecoder.DecryptString3(871140242), owner.Style, true);
                 case ShapeKind.Text:
                     // With a format version of 2002 or later, Text is built as TextElement. Older
                     // files build NativeOutline for the same kind.
@@ -697,12 +697,12 @@ namespace Geometry
                 // Composite and Resource require the owner to be a PanelBuilder. For any other
                 // owner the cast throws.
                 case ShapeKind.Composite: return new CompositeShape2(StringDecoder.DecodeString3(1596659218), owner.Style, ((PanelBuilder)owner).GetRenderer(), true);
-                case ShapeKind.Group: return new CompositeShape(StringDecoder.DecodeString4(978986909), owner.Style, true);
+                case ShapeKind.Group: return new GroupNode(StringDecoder.DecodeString4(978986909), owner.Style, true);
                 case ShapeKind.Mesh: return new MeshGroup(StringDecoder.DecryptString3(871140242), owner.Style, true);
                 case ShapeKind.Measure: return new MeasureAnnotation(StringDecoder.DecryptString4(1188681552), owner.Style, true);
-                case ShapeKind.Folder: return new FolderNode(StringDecoder.DecodeString(1390533207), owner.Style, true);
+                case ShapeKind.Folder: return new RadialDimension(StringDecoder.DecodeString(1390533207), owner.Style, true);
                 case ShapeKind.Duct: return new DuctSegment(StringDecoder.DecryptString(428062858), owner.Style, true);
-                case ShapeKind.AngularDimension: return new AngularDimension(StringDecoder.DecodeString2(417595552), owner.Style, true);
+                case ShapeKind.AngularDimension: return new AngleDimensionNode(StringDecoder.DecodeString2(417595552), owner.Style, true);
                 case ShapeKind.ShapeGroup: return new ShapeGroup2(StringDecoder.ResolveCachedString(1265196957), owner.Style, true);
                 case ShapeKind.Sketch: return new Sketch(StringDecoder.DecryptString2(920046895), owner.Style, true);
                 case ShapeKind.Resource: return new ResourceDisposer(StringDecoder.DecryptString3(871140242), owner.Style, ((PanelBuilder)owner).GetRenderer(), true);
@@ -722,22 +722,22 @@ namespace Geometry
                 case ShapeKind.Connector: return new ConnectorShape(StringDecoder.DecodeString(1390533207), style, true);
                 case ShapeKind.Sweep: return new SweepShape(StringDecoder.DecodeString2(417595552), style, true);
                 case ShapeKind.Path: return new PathShape(StringDecoder.DecryptString2(920046895), style, true);
-                case ShapeKind.Arc: return new ArcShape(StringDecoder.ResolveCachedString(1265196957), style, true);
+                case ShapeKind.Arc: return new ArcNode(StringDecoder.ResolveCachedString(1265196957), style, true);
                 case ShapeKind.Ball: return new BallNode(StringDecoder.DecryptString(428062858), style, true);
-                case ShapeKind.EllipticArc: return new ArcShape2(StringDecoder.DecodeText(1401822842), style, true);
-                case ShapeKind.Spline: return new SplineCurve(StringDecoder.DecodeString3(1596659218), style, true);
+                case ShapeKind.EllipticArc: return new EllipseNode(StringDecoder.DecodeText(1401822842), style, true);
+                case ShapeKind.Spline: return new SplineNode(StringDecoder.DecodeString3(1596659218), style, true);
                 case ShapeKind.Text:
                     if (Document2.FormatVersion >= 2002u)
                         return new TextElement(StringDecoder.DecryptString(428062858), style, true);
                     return new NativeOutline(StringDecoder.DecodeString2(417595552), style, true);
                 case ShapeKind.Outline: return new NativeOutline(StringDecoder.ResolveCachedString(1265196957), style, true);
                 case ShapeKind.Composite: return new CompositeShape2(StringDecoder.DecryptString(428062858), style, factory, true);
-                case ShapeKind.Group: return new CompositeShape(StringDecoder.DecryptString2(920046895), style, true);
+                case ShapeKind.Group: return new GroupNode(StringDecoder.DecryptString2(920046895), style, true);
                 case ShapeKind.Mesh: return new MeshGroup(StringDecoder.DecodeString3(1596659218), style, true);
                 case ShapeKind.Measure: return new MeasureAnnotation(StringDecoder.DecodeText(1401822842), style, true);
-                case ShapeKind.Folder: return new FolderNode(StringDecoder.DecodeString4(978986909), style, true);
+                case ShapeKind.Folder: return new RadialDimension(StringDecoder.DecodeString4(978986909), style, true);
                 case ShapeKind.Duct: return new DuctSegment(StringDecoder.DecryptString4(1188681552), style, true);
-                case ShapeKind.AngularDimension: return new AngularDimension(StringDecoder.DecryptString3(871140242), style, true);
+                case ShapeKind.AngularDimension: return new AngleDimensionNode(StringDecoder.DecryptString3(871140242), style, true);
                 case ShapeKind.ShapeGroup: return new ShapeGroup2(StringDecoder.DecodeString(1390533207), style, true);
                 case ShapeKind.Sketch: return new Sketch(StringDecoder.DecodeString2(417595552), style, true);
                 case ShapeKind.Resource: return new ResourceDisposer(StringDecoder.DecodeString(1390533207), style, factory, true);

@@ -24,7 +24,7 @@ namespace Geometry {
   private List<List<Edge>> edgeGroups;
   private List<Contour> contours;
   private double toolDiameter;
-  private List<ArcShape> tabs;
+  private List<LeadMarker> tabs;
   private double tabHeight;
   private bool tabOption;
   private List<Contour> tabPaths;
@@ -72,7 +72,7 @@ namespace Geometry {
    this.outside = true;
    this.edgeGroups = new List<List<Edge>>();
    this.tabHeight = 0.0;
-   this.tabs = new List<ArcShape>();
+   this.tabs = new List<LeadMarker>();
    this.tabOption = false;
    this.bridgeCount = 0;
    this.bridgeSpacing = 1.0;
@@ -117,7 +117,7 @@ namespace Geometry {
   }
 
   public void GetName() {
-   using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
+   using (List<LeadMarker>.Enumerator enumerator = this.tabs.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement tab = enumerator.Current;
      this.canvas.GetOverlays().Remove(tab);
@@ -168,7 +168,7 @@ namespace Geometry {
     }
    }
    if (this.tabs != null) {
-    using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
+    using (List<LeadMarker>.Enumerator enumerator = this.tabs.GetEnumerator()) {
      while (enumerator.MoveNext()) {
       ViewElement tab = enumerator.Current;
       tab.Owner(scene);
@@ -383,7 +383,7 @@ namespace Geometry {
     }
    }
    this.isBusy = false;
-   using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
+   using (List<LeadMarker>.Enumerator enumerator = this.tabs.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement tab = enumerator.Current;
      tab.CheckBounds();
@@ -486,7 +486,7 @@ namespace Geometry {
      this.AddArrow(points);
     }
    }
-   using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
+   using (List<LeadMarker>.Enumerator enumerator = this.tabs.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement tab = enumerator.Current;
      tab.Color(this.color);
@@ -519,7 +519,7 @@ namespace Geometry {
      arrow.Color(this.displayColor);
     }
    }
-   using (List<ArcShape>.Enumerator enumerator = this.tabs.GetEnumerator()) {
+   using (List<LeadMarker>.Enumerator enumerator = this.tabs.GetEnumerator()) {
     while (enumerator.MoveNext()) {
      ViewElement tab = enumerator.Current;
      tab.Color(this.displayColor);
@@ -971,7 +971,7 @@ namespace Geometry {
      this.tabWidth = BinaryHelpers.ReadBinaryDouble(reader, 405, 489);
      this.toolDiameter = BinaryHelpers.ReadBinaryDouble(reader, 957, 961);
      for (int tabIndex = 0; tabIndex < tabCount; tabIndex++) {
-      ArcShape tab = new ArcShape(this.scene);
+      LeadMarker tab = new LeadMarker(this.scene);
       tab.SetContour(this.contours[tabIndex]);
       tab.Load(reader);
       this.tabs.Add(tab);
@@ -1030,7 +1030,7 @@ namespace Geometry {
     Diagnostics2.WriteBoolean(writer, this.tabOption, 376, 335);
     SphereMeshBuilder.WriteDouble(writer, this.tabWidth, 685, 684);
     SphereMeshBuilder.WriteDouble(writer, this.toolDiameter, 669, 668);
-    foreach (ArcShape tab in this.tabs) {
+    foreach (LeadMarker tab in this.tabs) {
      tab.Save(writer);
     }
    }

@@ -29,7 +29,7 @@ namespace Geometry
                         }
                     case ShapeKind.Arc:
                         {
-                            current = this.AppendLink(chains, current, new ArcSegment(node.GetPointSet()[0], node.GetPointSet()[1], node.GetPointSet()[2], ((ArcShape)node).Mirrored(), null));
+                            current = this.AppendLink(chains, current, new ArcSegment(node.GetPointSet()[0], node.GetPointSet()[1], node.GetPointSet()[2], ((ArcNode)node).Mirrored(), null));
                             break;
                         }
                     case ShapeKind.Circle:
@@ -76,7 +76,7 @@ namespace Geometry
                             // Group members are chained on their own and their chains are appended
                             // as separate entries, so they never join the chain in progress;
                             // current still points at the chain from before the group.
-                            chains.AddRange(this.BuildChains(((CompositeShape)node).IsInitialized()));
+                            chains.AddRange(this.BuildChains(((GroupNode)node).IsInitialized()));
                             break;
                         }
                 }
@@ -104,7 +104,7 @@ namespace Geometry
             result.Add(first);
             if (first is BallNode) return result;
             if (first is PathShape && ((PathShape)first).IsClosed()) return result;
-            if (first is SplineCurve && ((SplineCurve)first).get_IsClosed()) return result;
+            if (first is SplineNode && ((SplineNode)first).IsClosed) return result;
             if (first is NativeOutline) return result;
             PathNode last = first;
             int index = 0;

@@ -269,7 +269,7 @@ namespace Geometry
                 for (int i = 0; i < GetPointSet().Count; i++)
                     GetPointSet()[i] = mirror.ReflectPoint(GetPointSet()[i]);
                 if (GetAnchor() == ShapeKind.Arc)
-                    ((ArcShape)this).SetMirrored(!((ArcShape)this).Mirrored());
+                    ((ArcNode)this).SetMirrored(!((ArcNode)this).Mirrored());
                 OnChanged(EventArgs.Empty);
                 return this;
             }
@@ -281,7 +281,7 @@ namespace Geometry
             foreach (Point3D point in GetPointSet())
                 copy.AddPoint2(mirror.ReflectPoint(point));
             if (copy.GetAnchor() == ShapeKind.Arc)
-                ((ArcShape)copy).SetMirrored(!((ArcShape)copy).Mirrored());
+                ((ArcNode)copy).SetMirrored(!((ArcNode)copy).Mirrored());
             copy.SetPendingParent(null);
             copy.SetParent(null);
             copy.Finish();

@@ -36,7 +36,7 @@ namespace Geometry
             {
                 return narcs;
             }
-            if (source is SplineCurve && ((SplineCurve)source).IsClosed)
+            if (source is SplineNode && ((SplineNode)source).IsClosed)
             {
                 return narcs;
             }
@@ -68,11 +68,11 @@ namespace Geometry
             {
                 return narcs;
             }
-            if (source is FolderNode)
+            if (source is RadialDimension)
             {
                 return narcs;
             }
-            if (source is ArcShape2 && ((ArcShape2)source).AnglesEqual())
+            if (source is EllipseNode && ((EllipseNode)source).AnglesEqual())
             {
                 return narcs;
             }
@@ -92,7 +92,7 @@ namespace Geometry
                 {
                     continue;
                 }
-                else if (items[i] is SplineCurve && ((SplineCurve)items[i]).IsClosed)
+                else if (items[i] is SplineNode && ((SplineNode)items[i]).IsClosed)
                 {
                     continue;
                 }
@@ -124,11 +124,11 @@ namespace Geometry
                 {
                     continue;
                 }
-                else if (items[i] is FolderNode)
+                else if (items[i] is RadialDimension)
                 {
                     continue;
                 }
-                else if (items[i] is ArcShape2 && ((ArcShape2)items[i]).AnglesEqual())
+                else if (items[i] is EllipseNode && ((EllipseNode)items[i]).AnglesEqual())
                 {
                     continue;
                 }
@@ -151,23 +151,23 @@ namespace Geometry
                 Point3D s0 = last.GetPointSet().First();
                 // For arcs, the endpoints come from the first segment rather than the point set.
                 // The chain is matched where the arc is drawn.
-                if (target is ArcShape2)
+                if (target is EllipseNode)
                 {
-                    Polyline3D segment = (target as ArcShape2).GetSegments()[0];
+                    Polyline3D segment = (target as EllipseNode).GetSegments()[0];
                     rs = segment.First();
                     re = segment.Last();
                 }
-                if (final is ArcShape2)
+                if (final is EllipseNode)
                 {
-                    e1 = (final as ArcShape2).GetSegments()[0].Last();
+                    e1 = (final as EllipseNode).GetSegments()[0].Last();
                 }
-                if (last is ArcShape2)
+                if (last is EllipseNode)
                 {
-                    s0 = (last as ArcShape2).GetSegments()[0].First();
+                    s0 = (last as EllipseNode).GetSegments()[0].First();
                 }
                 // A piece with at most one point has no direction to join, so it is removed. An
                 // arc is exempt unless its angles are equal.
-                if (target.Points.Count <= 1 && (!(target is ArcShape2) || ((ArcShape2)target).AnglesEqual()))
+                if (target.Points.Count <= 1 && (!(target is EllipseNode) || ((EllipseNode)target).AnglesEqual()))
                 {
                     items.RemoveAt(i);
                     i = -1;

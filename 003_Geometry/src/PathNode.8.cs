@@ -34,7 +34,7 @@ namespace Geometry
                 return result;
             if (start is PathShape && ((PathShape)start).IsClosed())
                 return result;
-            if (start is SplineCurve && ((SplineCurve)start).IsClosed)
+            if (start is SplineNode && ((SplineNode)start).IsClosed)
                 return result;
             if (start is NativeOutline)
                 return result;
@@ -50,9 +50,9 @@ namespace Geometry
                 return result;
             if (start is MeasureAnnotation)
                 return result;
-            if (start is FolderNode)
+            if (start is RadialDimension)
                 return result;
-            if (start is ArcShape2 && ((ArcShape2)start).AnglesEqual())
+            if (start is EllipseNode && ((EllipseNode)start).AnglesEqual())
                 return result;
 
             // first and last track the two open ends of the chain. Both begin at start.
@@ -65,7 +65,7 @@ namespace Geometry
                     continue;
                 if (node is PathShape && ((PathShape)node).IsClosed())
                     continue;
-                if (node is SplineCurve && ((SplineCurve)node).IsClosed)
+                if (node is SplineNode && ((SplineNode)node).IsClosed)
                     continue;
                 if (node is NativeOutline)
                     continue;
@@ -81,9 +81,9 @@ namespace Geometry
                     continue;
                 if (node is MeasureAnnotation)
                     continue;
-                if (node is FolderNode)
+                if (node is RadialDimension)
                     continue;
-                if (node is ArcShape2 && ((ArcShape2)node).AnglesEqual())
+                if (node is EllipseNode && ((EllipseNode)node).AnglesEqual())
                     continue;
 
                 // A piece with the same Depth as start is treated as start itself and dropped, so
@@ -104,26 +104,26 @@ namespace Geometry
                 Point3D pathStart = first.GetPointSet().First();
                 // For arcs, the end points come from the first segment of GetSegments instead of
                 // GetPointSet.
-                if (node is ArcShape2)
+                if (node is EllipseNode)
                 {
-                    Polyline3D segment = (node as ArcShape2).GetSegments()[0];
+                    Polyline3D segment = (node as EllipseNode).GetSegments()[0];
                     nodeStart = segment.First();
                     nodeEnd = segment.Last();
                 }
-                if (last is ArcShape2)
+                if (last is EllipseNode)
                 {
-                    Polyline3D segment = (last as ArcShape2).GetSegments()[0];
+                    Polyline3D segment = (last as EllipseNode).GetSegments()[0];
                     pathEnd = segment.Last();
                 }
-                if (first is ArcShape2)
+                if (first is EllipseNode)
                 {
-                    Polyline3D segment = (first as ArcShape2).GetSegments()[0];
+                    Polyline3D segment = (first as EllipseNode).GetSegments()[0];
                     pathStart = segment.First();
                 }
 
                 // Pieces with at most one point have no direction and are dropped. The exception
                 // is an arc with distinct angles, whose ends come from its segments.
-                if (node.Points.Count <= 1 && !(node is ArcShape2 && !(node as ArcShape2).AnglesEqual()))
+                if (node.Points.Count <= 1 && !(node is EllipseNode && !(node as EllipseNode).AnglesEqual()))
                 {
                     nodes.RemoveAt(index);
                     index = -1;
@@ -212,7 +212,7 @@ namespace Geometry
             {
                 if (node.GetAnchor() == ElementKind.Group)
                 {
-                    result.AddRange(FlattenChildren((node as CompositeShape).IsInitialized()));
+                    result.AddRange(FlattenChildren((node as GroupNode).IsInitialized()));
                     continue;
                 }
                 result.Add(node);

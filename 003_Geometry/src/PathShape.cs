@@ -607,8 +607,8 @@ namespace Geometry
                 }
                 else
                 {
-                    center = ((ArcShape)other).Center();
-                    radius = ((ArcShape)other).Rotation();
+                    center = ((ArcNode)other).Center();
+                    radius = ((ArcNode)other).Rotation();
                 }
                 for (int i = 0; i < Points.Count - 1; i++)
                 {
@@ -681,8 +681,8 @@ namespace Geometry
                 }
                 else
                 {
-                    center = ((ArcShape)other).Center();
-                    radius = ((ArcShape)other).Rotation();
+                    center = ((ArcNode)other).Center();
+                    radius = ((ArcNode)other).Rotation();
                 }
                 if (Points.Count > 1 && index == 0)
                 {

@@ -493,11 +493,11 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Keeps one ArcShape per contour that is closed or a full circle, reusing the existing
+        /// Keeps one LeadMarker per contour that is closed or a full circle, reusing the existing
         /// list when it is not empty. Extras are disposed and removed from the canvas so the view
         /// and the list stay in step.
         /// </summary>
-        protected virtual List<ArcShape> BuildArcShapes(List<ArcShape> shapes, List<Contour> contours, double offset, double depth, bool closed, bool reverse)
+        protected virtual List<LeadMarker> BuildArcShapes(List<LeadMarker> shapes, List<Contour> contours, double offset, double depth, bool closed, bool reverse)
         {
             List<Contour> list = new List<Contour>();
             if (shapes.Count == 0)
@@ -506,7 +506,7 @@ namespace Geometry
                 {
                     if (contour[0].IsLargeArc || contour[0].StartPoint() == contour[contour.Count - 1].EndPoint())
                     {
-                        ArcShape shape = new ArcShape(scene);
+                        LeadMarker shape = new LeadMarker(scene);
                         shapes.Add(shape);
                         shape.Color(color);
                         shape.SetTag(this);
@@ -522,7 +522,7 @@ namespace Geometry
             }
             while (shapes.Count > list.Count)
             {
-                ArcShape shape = shapes[shapes.Count - 1];
+                LeadMarker shape = shapes[shapes.Count - 1];
                 shape.Dispose();
                 canvas.Points.Remove(shape);
                 shapes.Remove(shape);
@@ -561,14 +561,14 @@ namespace Geometry
         /// Same as the overload above, except every contour gets a shape and the caller's closed
         /// flag is used instead of the contour's own.
         /// </summary>
-        protected virtual List<ArcShape> BuildArcShapes(List<ArcShape> shapes, List<Contour> contours, double offset, double depth, bool closed, bool reverse, bool mode)
+        protected virtual List<LeadMarker> BuildArcShapes(List<LeadMarker> shapes, List<Contour> contours, double offset, double depth, bool closed, bool reverse, bool mode)
         {
             List<Contour> list = new List<Contour>();
             if (shapes.Count == 0)
             {
                 foreach (Contour contour in contours)
                 {
-                    ArcShape shape = new ArcShape(scene);
+                    LeadMarker shape = new LeadMarker(scene);
                     shapes.Add(shape);
                     shape.Color(color);
                     shape.SetTag(this);
@@ -583,7 +583,7 @@ namespace Geometry
             }
             while (shapes.Count > list.Count)
             {
-                ArcShape shape = shapes[shapes.Count - 1];
+                LeadMarker shape = shapes[shapes.Count - 1];
                 shape.Dispose();
                 canvas.Points.Remove(shape);
                 shapes.Remove(shape);
@@ -622,7 +622,7 @@ namespace Geometry
         /// with a straight edge back to the start. Contours without a closed loop pass through
         /// unchanged.
         /// </summary>
-        protected virtual List<Contour> MergeArcShapes(List<ArcShape> shapes, List<Contour> contours)
+        protected virtual List<Contour> MergeArcShapes(List<LeadMarker> shapes, List<Contour> contours)
         {
             List<Contour> list = new List<Contour>();
             for (int i = 0; i < contours.Count; i++)

@@ -14,7 +14,7 @@ namespace Geometry
     /// Smooth curve element: Points holds the user's control points and curvePoints holds the
     /// interpolated polyline that is drawn, hit tested and exported.
     /// </summary>
-    public class SplineCurve : PathNode
+    public class SplineNode : PathNode
     {
         private SplineType splineKind;
         private Polyline3D curvePoints;
@@ -82,10 +82,10 @@ namespace Geometry
         /// New curves default to Bezier and start hit-testable; only a name matching the reserved
         /// default is replaced with a catalog name plus a running count.
         /// </summary>
-        public SplineCurve(string name, BufferManager bufferManager, bool attach = true)
+        public SplineNode(string name, BufferManager bufferManager, bool attach = true)
             : base(name, bufferManager, attach)
         {
-            this.Index = bufferManager.Device2().DefaultIndex();
+            this.Index = bufferManager.Device2().NextIndex();
             this.Anchor = ShapeKind.Spline;
             this.splineKind = SplineType.Bezier;
             this.curvePoints = new Polyline3D();
@@ -101,7 +101,7 @@ namespace Geometry
         /// </summary>
         protected override object CreateInstance(bool attach = true)
         {
-            return (object)new SplineCurve(StringDecoder.DecodeString2(417595552), this.Style, attach)
+            return (object)new SplineNode(StringDecoder.DecodeString2(417595552), this.Style, attach)
             {
                 isClosed = this.isClosed,
                 splineKind = this.splineKind
@@ -110,9 +110,9 @@ namespace Geometry
 
         protected override void OnCopied(PathNode source)
         {
-            if (source is SplineCurve)
+            if (source is SplineNode)
             {
-                SplineCurve other = (SplineCurve)source;
+                SplineNode other = (SplineNode)source;
                 isClosed = other.isClosed;
                 splineKind = other.splineKind;
             }
@@ -120,7 +120,7 @@ namespace Geometry
 
         protected override PathNode CreateEmpty()
         {
-            return (PathNode)new SplineCurve(StringDecoder.DecodeString3(1596659218), this.Style, true);
+            return (PathNode)new SplineNode(StringDecoder.DecodeString3(1596659218), this.Style, true);
         }
 
         /// <summary>
@@ -432,9 +432,9 @@ namespace Geometry
                 return;
             }
 
-            if (this.Scale == this.Style.Device2().Camera().Zoom())
+            if (this.Scale == this.Style.Device2().Camera.Zoom())
                 return;
-            this.Scale = this.Style.Device2().Camera().Zoom();
+            this.Scale = this.Style.Device2().Camera.Zoom();
             foreach (ShapeMarker marker in this.Children)
                 marker.Refresh();
         }
@@ -450,7 +450,7 @@ namespace Geometry
         {
             base.Render();
             if (this.IsHighlighted && this.showControlPolygon && this.GetHostCanvas() != null)
-                this.Style.SetIndexData(this.controlPolygonBuffer, this.Style.Device2().DefaultIndex());
+                this.Style.SetIndexData(this.controlPolygonBuffer, this.Style.Device2().NextIndex());
         }
 
         /// <summary>
@@ -550,31 +550,31 @@ namespace Geometry
         private void BuildDefaultCurve()
         {
             this.showControlPolygon = true;
-            this.curvePoints.AddRange(CurveGeometry.RemoveDuplicatePoints(this.Points));
+            this.curvePoints.AddRange(Tolerances.Bezier(this.Points));
         }
 
         private void BuildBSpline()
         {
             this.showControlPolygon = true;
-            this.curvePoints.AddRange(CurveGeometry.SmoothPolyline(this.Points));
+            this.curvePoints.AddRange(Tolerances.BSpline(this.Points));
         }
 
         private void BuildCatmullRom()
         {
             this.showControlPolygon = false;
-            this.curvePoints.AddRange(CurveGeometry.DistributePoints(this.Points));
+            this.curvePoints.AddRange(Tolerances.CatmullRom(this.Points));
         }
 
         private void BuildLagrange()
         {
             this.showControlPolygon = false;
-            this.curvePoints.AddRange(CurveGeometry.ComputeSplinePoints(this.Points));
+            this.curvePoints.AddRange(Tolerances.Lagrange(this.Points));
         }
 
         private void BuildNaturalCubic()
         {
             this.showControlPolygon = false;
-            this.curvePoints.AddRange(CurveGeometry.ComputeCubicSpline(this.Points));
+            this.curvePoints.AddRange(Tolerances.NaturalCubic(this.Points));
         }
 
         /// <summary>
@@ -659,7 +659,7 @@ namespace Geometry
             BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecryptString4(1188681497), (int)this.splineKind);
             BinaryExtensions.WriteNamedBool(writer, StringDecoder.DecryptString3(871139924), this.isClosed);
 
-            ResourceDisposer.WriteText(writer, StringDecoder.DecodeString4(978986586), 435, 390);
+            ResourceDisposer.WriteTag(writer, StringDecoder.DecodeString4(978986586), 435, 390);
 
             PointListExtensions.WritePoints(this.Points, writer);
         }
@@ -796,9 +796,9 @@ namespace Geometry
                 }
                 else
                 {
-                    center = ((ArcShape)other).Center();
+                    center = ((ArcNode)other).Center();
                     // The value returned by Rotation is used as the arc's radius here.
-                    radius = ((ArcShape)other).Rotation();
+                    radius = ((ArcNode)other).Rotation();
                 }
 
                 if (polyline.Count > 1 && snapIndex == 0)

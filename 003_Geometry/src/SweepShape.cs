@@ -607,13 +607,13 @@ namespace Geometry
             }
             if (other.GetAnchor() == ShapeKind.Arc)
             {
-                ArcShape arc = (ArcShape)other;
+                ArcNode arc = (ArcNode)other;
                 list.AddRange(line.IntersectCircle(arc.Center(), arc.Rotation()));
                 return list;
             }
             if (other.GetAnchor() == ShapeKind.Composite)
             {
-                foreach (PathNode child in (other as CompositeShape).IsInitialized())
+                foreach (PathNode child in (other as GroupNode).IsInitialized())
                 {
                     list.AddRange(this.GetSnapPoints(child, index));
                 }

@@ -654,11 +654,6 @@ namespace Geometry
             Dispatcher.PushFrame(frame);
         }
 
-        internal static Point GetBottomLeft(ref Rect rect, int check1, int check2)
-        {
-            return rect.BottomLeft;
-        }
-
         internal static string[] ReadLines(string path, Encoding encoding, int check1, int check2)
         {
             return File.ReadAllLines(path, encoding);
