@@ -7,7 +7,7 @@ namespace Geometry
 {
 	/// <summary>
 	/// A circle: its first point is the centre and its second a point on the rim, so the radius
-	/// is kept with the points. It is drawn as an outline sampled like ArcShape's.
+	/// is kept with the points. It is drawn as an outline sampled like ArcNode's.
 	/// </summary>
 	// The circle's entries in the property editor and in the drawing file are those of PathNode;
 	// its own keys are not in the files. ClearTrails, which the camera controller calls with its
@@ -117,7 +117,7 @@ namespace Geometry
 			}
 			OnReset();
 			IsDirty = false;
-			// Opacity holds the length of the outline, as for ArcShape.
+			// Opacity holds the length of the outline, as for ArcNode.
 			Opacity = 2.0 * Math.PI * GetRadius();
 		}
 
@@ -144,7 +144,7 @@ namespace Geometry
 
 		public override void Render()
 		{
-			// As for ArcShape, the outline is resampled once zooming in makes the stored step
+			// As for ArcNode, the outline is resampled once zooming in makes the stored step
 			// coarser than a pixel.
 			if (sampleStep > Style.Device2().Camera.PixelSize())
 			{

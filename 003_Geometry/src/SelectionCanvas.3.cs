@@ -40,7 +40,7 @@ namespace Geometry
             if (DragTracker != null)
             {
                 DragTracker.Highlighted(false);
-                // Sheets are reloaded only when the dragged object was a PathTrace or ArcShape and
+                // Sheets are reloaded only when the dragged object was a PathTrace or LeadMarker and
                 // a DataSource exists.
                 if (DataSource != null && ((object)DragTracker is PathTrace || (object)DragTracker is LeadMarker))
                     DataSource.GetSheets();
