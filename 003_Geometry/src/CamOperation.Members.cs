@@ -39,6 +39,27 @@ namespace Geometry
             return Enabled;
         }
 
+        // Whether the tool is written back to its group's folder (ToolLibrary.ResetAndImport); a new
+        // tool is active. Notes holds the description of the group the tool was loaded into.
+        private bool isActive = true;
+
+        private string notes;
+
+        public bool GetIsActive()
+        {
+            return isActive;
+        }
+
+        public void SetIsActive(bool value)
+        {
+            isActive = value;
+        }
+
+        public void SetNotes(string value)
+        {
+            notes = value;
+        }
+
         public void CopyFrom(CamOperation source)
         {
             AssignFrom(source);

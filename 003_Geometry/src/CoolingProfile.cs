@@ -318,12 +318,12 @@ namespace Geometry
           }
           // Copies the tool's values into this profile. Note the pairings: cut depth goes to
           // flowRate, passes to dropletSize, safe height to coolingTime and step-over to delay.
-          this.displayName = ((ToolOperation)tool).GetProgramName();
-          flowRate = ((ToolOperation)tool).GetCutDepth();
+          this.displayName = ((CamOperation)tool).GetProgramName();
+          flowRate = ((CamOperation)tool).GetDepth();
           dropletSize = tool.GetPasses();
-          coolingTime = ((ToolOperation)tool).GetSafeHeight();
-          delay = ((ToolOperation)tool).GetStepOver();
-          enabled = ((ToolOperation)tool).GetEnabled();
+          coolingTime = ((CamOperation)tool).GetTolerance();
+          delay = ((CamOperation)tool).GetStepover();
+          enabled = ((CamOperation)tool).GetEnabled();
           break;
         }
         case 3:
@@ -450,7 +450,7 @@ namespace Geometry
           else {
             List<string> names = new List<string>();
             foreach (ToolLibrary library in EntityList.Instance) {
-              foreach (ToolOperation tool in library) {
+              foreach (CamOperation tool in library) {
                 string toolName = tool.GetProgramName() == StringDecoder.DecryptString(428062858)
                   ? DocumentManager.Instance.Translate(StringDecoder.DecryptString2(920047024))
                   : tool.GetProgramName();

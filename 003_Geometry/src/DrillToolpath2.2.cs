@@ -381,7 +381,7 @@ namespace Geometry
                     }
                     toolDiameter = cutter.GetTolerance();
                     allowance = cutter.GetToolKind();
-                    stepDown = cutter.Clone();
+                    stepDown = cutter.StepOver();
                     // Defaults are derived from the diameter. A 6 mm tool gives polygon size 12,
                     // polygon depth 6 and, if the cutter's step is zero, stepDown 3.
                     polygonSize = toolDiameter * 2.0;
@@ -744,7 +744,7 @@ namespace Geometry
             double toolRadius = cutter.GetTolerance() / 2.0;
             // A step of zero falls back to the tool radius. A step is never larger than the full
             // tool diameter, so rings always overlap or touch.
-            double step = cutter.Clone();
+            double step = cutter.StepOver();
             toolDiameter = cutter.GetTolerance();
             if (step == 0.0)
                 step = toolRadius;
@@ -840,7 +840,7 @@ namespace Geometry
             var circle = (CircleShape)geometry;
             double radius = circle.GetRadius();
             double margin = stepDown;
-            double pitch = cutter.Clone();
+            double pitch = cutter.StepOver();
             if (pitch == 0.0)
                 pitch = margin;
             if (pitch > cutter.GetTolerance())

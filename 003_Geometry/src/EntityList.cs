@@ -83,7 +83,7 @@ namespace Geometry
             foreach (ToolLibrary group in this)
             {
                 bool active = false;
-                foreach (ToolOperation operation in group)
+                foreach (CamOperation operation in group)
                 {
                     active |= operation.GetIsActive();
 

@@ -163,6 +163,15 @@ namespace Geometry
             return tool.get_Tolerance();
         }
 
+        /// <summary>
+        /// The step-over between passes the toolpath builders read; 0 lets them fall back to the
+        /// tool radius.
+        /// </summary>
+        public double StepOver()
+        {
+            return tool.Speed;
+        }
+
         public void SetLength(double value)
         {
             length = value;

@@ -8,13 +8,13 @@ namespace Geometry
     /// Ordered list of tool definitions; lookups and merges match entries by label, so at most one
     /// entry per label is expected to be updated.
     /// </summary>
-    public class PageCache : List<ToolSettings>
+    public class ToolSettingsList : List<ToolSettings>
     {
-        public static PageCache Instance;
+        public static ToolSettingsList Instance;
         private string settingsFile;
         public int maxEntries = 0x7d0;
 
-        public PageCache()
+        public ToolSettingsList()
         {
             // The first instance constructed becomes the shared Instance; later ones, including
             // those made by Snapshot, leave it unchanged.
@@ -25,10 +25,10 @@ namespace Geometry
             this.settingsFile = SyntaxColorizer.ConcatStrings(AppInfo.GetUserDataFolder(), StringDecoder.ResolveString(1017064491), 0x165, 0x17d);
         }
 
-        public PageCache Snapshot()
+        public ToolSettingsList Snapshot()
         {
             // Each entry is cloned, so edits to the copy do not reach the entries held here.
-            PageCache item = new PageCache();
+            ToolSettingsList item = new ToolSettingsList();
             foreach (ToolSettings current in this)
             {
                 item.Add(current.Clone());
@@ -62,6 +62,12 @@ namespace Geometry
                     }
                 }
             }
+        }
+
+        // The preset with a label, as the toolpath pages look it up.
+        public ToolSettings FindByName(string name)
+        {
+            return this[name];
         }
 
         private void AddDefault()

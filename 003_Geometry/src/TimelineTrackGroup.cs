@@ -350,7 +350,7 @@ namespace Geometry
 					// The cutter's tolerance value is treated as its diameter, so the radius is
 					// half of it and the stepover is capped at it.
 					toolRadius = cutter.GetTolerance() / 2.0;
-					stepover = cutter.Clone();
+					stepover = cutter.StepOver();
 					// A zero stepover from the cutter falls back to the tool radius, that is half
 					// the diameter.
 					if (stepover == 0.0)
@@ -589,7 +589,7 @@ namespace Geometry
 			{
 				cutter = (MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()];
 				toolRadius = cutter.GetTolerance() / 2.0;
-				stepover = cutter.Clone();
+				stepover = cutter.StepOver();
 				if (stepover == 0.0)
 				{
 					stepover = toolRadius;
@@ -891,7 +891,7 @@ namespace Geometry
 				// The tool index is used without a range check here, unlike in GenerateToolpaths.
 				cutter = (MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()];
 				radius = cutter.GetTolerance() / 2.0;
-				step = cutter.Clone();
+				step = cutter.StepOver();
 				if (step == 0.0)
 				{
 					// Here the zero-stepover fallback is 0.75 of the radius and the next one is

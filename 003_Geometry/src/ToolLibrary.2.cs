@@ -5,7 +5,7 @@ using System.IO;
 namespace Geometry
 {
     [System.Reflection.DefaultMember("Item")]
-    public class ToolLibrary : List<CamOperation>
+    public partial class ToolLibrary : List<CamOperation>
     {
         private string legacyPath;
 

@@ -470,15 +470,15 @@ namespace Geometry
             {
                 case 0:
                     {
-                        if (PageCache.Instance.Count <= 0)
+                        if (ToolSettingsList.Instance.Count <= 0)
                         {
                             return null;
                         }
 
                         // Element 0 is the current choice, either the preset's label or a fixed
-                        // default text. Element 1 is a fixed entry, and every preset in PageCache
+                        // default text. Element 1 is a fixed entry, and every preset in ToolSettingsList
                         // follows. An empty cache yields null instead of a list.
-                        string[] array = new string[PageCache.Instance.Count + 2];
+                        string[] array = new string[ToolSettingsList.Instance.Count + 2];
                         array[0] = StringDecoder.DecodeString2(1906432652);
                         array[1] = StringDecoder.ResolveString(1017064632);
                         if (tool != null)
@@ -486,9 +486,9 @@ namespace Geometry
                             array[0] = tool.GetLabel();
                         }
 
-                        for (int i = 0; i < PageCache.Instance.Count; i++)
+                        for (int i = 0; i < ToolSettingsList.Instance.Count; i++)
                         {
-                            array[i + 2] = PageCache.Instance[i].GetLabel();
+                            array[i + 2] = ToolSettingsList.Instance[i].GetLabel();
                         }
 
                         return array;
@@ -754,7 +754,7 @@ namespace Geometry
                         {
                             // A named preset has all its values copied in through AttachTool. A
                             // null or empty name only detaches the current preset.
-                            AttachTool(PageCache.Instance.FindByName(text), true);
+                            AttachTool(ToolSettingsList.Instance.FindByName(text), true);
                         }
                         else
                         {
@@ -1530,13 +1530,13 @@ namespace Geometry
                                         // being replaced by the preset's. The catalog link follows
                                         // the preset only when the preset's target exists in the
                                         // catalog.
-                                        AttachTool(PageCache.Instance.FindByName(text2), false);
-                                        if (PageCache.Instance.FindByName(text2) != null)
+                                        AttachTool(ToolSettingsList.Instance.FindByName(text2), false);
+                                        if (ToolSettingsList.Instance.FindByName(text2) != null)
                                         {
-                                            if (ItemCollection2.Instance.FindByName(PageCache.Instance.FindByName(text2).GetTarget()) != null)
+                                            if (ItemCollection2.Instance.FindByName(ToolSettingsList.Instance.FindByName(text2).GetTarget()) != null)
                                             {
-                                                catalogName = PageCache.Instance.FindByName(text2).GetTarget();
-                                                catalogIndex = PageCache.Instance.FindByName(text2).GetIndex();
+                                                catalogName = ToolSettingsList.Instance.FindByName(text2).GetTarget();
+                                                catalogIndex = ToolSettingsList.Instance.FindByName(text2).GetIndex();
                                             }
                                         }
                                     }

@@ -37,6 +37,11 @@ namespace PririTra.Script
             return string.Concat(parts);
         }
 
+        internal static void CloseStream(System.IO.Stream stream, int key1, int key2)
+        {
+            stream.Dispose();
+        }
+
         internal static string Ⴅ(string[] parts, int key1, int key2)
         {
             return string.Concat(parts);
