@@ -7,7 +7,7 @@ namespace Geometry
 	/// Hatch region built from chained outlines. It keeps the source items in children, the derived
 	/// outer and inner offset contours, and one mesh and direction marker for each boundary drawn.
 	/// </summary>
-	public class DockingGroup : Shape3D, IEntityContainer
+	public partial class DockingGroup : Shape3D, IEntityContainer
 	{
 		private bool autoUpdate;
 		private bool isSuspended;
@@ -553,7 +553,7 @@ namespace Geometry
 			{
 				cutter = (MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()];
 				currentOuterOffset = cutter.GetTolerance() / 2;
-				currentInnerOffset = cutter.Clone();
+				currentInnerOffset = cutter.StepOver();
 				if (currentInnerOffset > cutter.GetTolerance())
 				{
 					currentInnerOffset = cutter.GetTolerance();

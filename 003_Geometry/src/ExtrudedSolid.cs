@@ -10,7 +10,7 @@ using SlimDX;
 
 namespace Geometry
 {
-	public class ExtrudedSolid : Shape3D
+	public partial class ExtrudedSolid : Shape3D
 	{
 		private bool isOutdated;
 
@@ -558,7 +558,7 @@ namespace Geometry
 			{
 				vertexCount += item.Count;
 			}
-			Tessellator.Instance.SetVertexTotal(vertexCount);
+			Tesselator.Instance.ReserveVertices(vertexCount);
 			List<PointList> list2 = new List<PointList>(contours);
 			// This splits the contours into polygons by containment. The contour that contains the
 			// others is moved to the front of its group as the outer ring, and the contours inside
@@ -593,7 +593,7 @@ namespace Geometry
 				{
 					array[i] = contours.IndexOf(list3[i]);
 				}
-				Tessellator.Instance.StartPolygon();
+				Tesselator.Instance.StartPolygon();
 				for (int i = 0; i < list3.Count; i++)
 				{
 					// The vertex index base is the total point count of all contours that come
@@ -605,31 +605,31 @@ namespace Geometry
 					{
 						j += contours[k].Count;
 					}
-					Tessellator.Instance.StartContour();
+					Tesselator.Instance.StartContour();
 					// The last point of each contour is skipped because it repeats the first point
 					// of the closed ring.
 					for (int num = 0; num < list3[i].Count - 1; num++)
 					{
 						Point3D point3D = list3[i][num];
-						Tessellator.Instance.AddVertexData(new double[3]
+						Tesselator.Instance.AppendVertex(new double[3]
 						{
 							CurvePath.ExtractX(ref point3D, 559, 586),
 							ImageLibrary.GetY(ref point3D, 905, 990),
 							0.0
 						}, j++);
 					}
-					Tessellator.Instance.FinishContour();
+					Tesselator.Instance.FinishContour();
 				}
-				Tessellator.Instance.FinishPolygon();
-				Tessellator.Instance.Tessellate();
+				Tesselator.Instance.FinishPolygon();
+				Tesselator.Instance.Tessellate();
 				// Vertices that the tessellator creates at crossings are gathered here. They are
 				// appended after all contour vertices in the fill mesh.
-				if (Tessellator.Instance.CombinedVertices().Length > 0)
+				if (Tesselator.Instance.CombinedCoords.Length > 0)
 				{
-					list.AddRange(Tessellator.Instance.CombinedVertices());
+					list.AddRange(Tesselator.Instance.CombinedCoords);
 				}
-				int[] item = Tessellator.Instance.Indices();
-				int[] item2 = Tessellator.Instance.Indexes();
+				int[] item = Tesselator.Instance.Indices;
+				int[] item2 = Tesselator.Instance.Indexes;
 				primitiveLists.Add(item2);
 				indexLists.Add(item);
 			}
