@@ -319,7 +319,7 @@ namespace Geometry
                     while (enumerator3.MoveNext())
                     {
                         Contour current2 = enumerator3.Current;
-                        list2.AddRange(this.SubdivideSegment(current2, zLevel + Tolerances.Epsilon * 0.1, this.opacity * 1.5));
+                        list2.AddRange(this.SplitAboveLevel(current2, zLevel + Tolerances.Epsilon * 0.1, this.opacity * 1.5));
                     }
                 }
             }

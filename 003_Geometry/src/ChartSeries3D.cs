@@ -250,8 +250,8 @@ namespace Geometry {
 				this.RebuildContours();
 				
 				if (isBuilt && segments.Count > 0 && seriesStyle != null) {
-					// Ball and square cutters get a toolpath. Any other cutter type gets contours.
-					if (seriesStyle.GetShapeType() == MillType.Ball || seriesStyle.GetShapeType() == MillType.Square) {
+					// Ball and flat (square) cutters get a toolpath. Any other cutter type gets contours.
+					if (seriesStyle.GetShapeType() == MillType.Ball || seriesStyle.GetShapeType() == MillType.Flat) {
 						this.BuildToolpath();
 					} else {
 						this.BuildContours();

@@ -217,6 +217,11 @@ namespace Geometry
             tool.ApplyOffset(resolution, scale);
         }
 
+        public void SetDiameter(double resolution, double scale)
+        {
+            tool.ApplyOffset(resolution, scale);
+        }
+
         public void SetSpacing(double resolution, double scale)
         {
             tool.ApplyOffset(resolution, scale);

@@ -7,6 +7,12 @@ namespace Geometry
     // the folder, ResetAndImport(folder) writes its active tools back there.
     public partial class ToolLibrary
     {
+        // The tool at a catalog index, as the operations read it.
+        public CamOperation FindOperation(int index)
+        {
+            return this[index];
+        }
+
         public void LoadTools(string folder)
         {
             try
