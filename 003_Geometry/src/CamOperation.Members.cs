@@ -34,6 +34,11 @@ namespace Geometry
             return Feed;
         }
 
+        public TORVITRO.Cam.ToolType GetToolKind()
+        {
+            return Tool;
+        }
+
         public bool GetEnabled()
         {
             return Enabled;

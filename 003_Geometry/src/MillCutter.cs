@@ -158,7 +158,7 @@ namespace Geometry
             return tool.get_Feed();
         }
 
-        public double GetToolKind()
+        public new double GetToolKind()
         {
             return tool.get_Tolerance();
         }

@@ -387,7 +387,7 @@ namespace Geometry {
 			if (ItemCollection2.Instance.ႳႣ(target) != null) {
 				writer.Write(StringDecoder.DecodeString(540081987));
 				writer.Write((int) ItemCollection2.Instance.ႳႣ(target).GetToolKind());
-				ItemCollection2.Instance.ႳႣ(target).WriteBinary(writer);
+				ItemCollection2.Instance.ႳႣ(target).Save(writer);
 			}
 			// Terminator key that ends the loop in ReadFrom; leaving it out makes the reader run
 			// on into whatever follows this record.
