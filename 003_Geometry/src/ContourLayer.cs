@@ -554,7 +554,7 @@ namespace Geometry
 			{
 				if (!isBuilt)
 				{
-					contours = BuildContours(chains);
+					contours = ToContours(chains);
 					pointLists = AddContours(chains);
 				}
 				StopAnimation();

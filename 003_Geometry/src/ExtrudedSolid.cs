@@ -510,7 +510,7 @@ namespace Geometry
 		List<PointList> OffsetGroup(List<DrawingItem> group)
 		{
 			List<PointList> list = new List<PointList>();
-			List<Contour> list2 = ToContours(group);
+			List<Contour> list2 = BuildContours(group);
 			foreach (Contour item in list2)
 			{
 				BoundsMerger merger = new BoundsMerger();

@@ -631,7 +631,7 @@ namespace Geometry
 			// OnPathsGenerated only draws intermediate results while ArrangeItems runs.
 			merger = new BoundsMerger();
 			merger.Changed += new TrackChangedHandler(OnPathsGenerated);
-			List<Contour> list = BuildContours(groups);
+			List<Contour> list = ToContours(groups);
 			MeshExtensions.ReverseAndSetFlag(list, climbMilling);
 			// The cutter width passed on is the full diameter, twice the tool radius.
 			roughContours.AddRange(merger.ArrangeItems(list, toolRadius * 2.0, finishStep, roughStep, linkPasses));
