@@ -34,9 +34,35 @@ namespace Geometry
             return Feed;
         }
 
+        public TORVITRO.Cam.ToolType GetToolKind()
+        {
+            return Tool;
+        }
+
         public bool GetEnabled()
         {
             return Enabled;
+        }
+
+        // Whether the tool is written back to its group's folder (ToolLibrary.ResetAndImport); a new
+        // tool is active. Notes holds the description of the group the tool was loaded into.
+        private bool isActive = true;
+
+        private string notes;
+
+        public bool GetIsActive()
+        {
+            return isActive;
+        }
+
+        public void SetIsActive(bool value)
+        {
+            isActive = value;
+        }
+
+        public void SetNotes(string value)
+        {
+            notes = value;
         }
 
         public void CopyFrom(CamOperation source)

@@ -158,9 +158,18 @@ namespace Geometry
             return tool.get_Feed();
         }
 
-        public double GetToolKind()
+        public new double GetToolKind()
         {
             return tool.get_Tolerance();
+        }
+
+        /// <summary>
+        /// The step-over between passes the toolpath builders read; 0 lets them fall back to the
+        /// tool radius.
+        /// </summary>
+        public double StepOver()
+        {
+            return tool.Speed;
         }
 
         public void SetLength(double value)
@@ -204,6 +213,11 @@ namespace Geometry
         }
 
         public void Setup(double resolution, double scale)
+        {
+            tool.ApplyOffset(resolution, scale);
+        }
+
+        public void SetDiameter(double resolution, double scale)
         {
             tool.ApplyOffset(resolution, scale);
         }
