@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public partial class CircleMeshBuilder : MeshBuilder
+    public partial class CircleMeshBuilder : BufferMeshBuilder
     {
         #region PrivateValues
 
@@ -66,7 +66,7 @@ namespace Geometry
                 // neighbouring rim points, with every normal pointing down the -Z axis.
                 for (int i = 0; i < path.Count - 1; ++i)
                 {
-                    var t = new GeometryBuffer();
+                    var t = new GeometryBuffer2();
                     triangles.Add(t);
                     var pp = path[i];
                     t.Corner1 = new SlimDX.Vector3((float)(pp.X * _x), (float)(pp.Y * _x), 0);
@@ -83,7 +83,7 @@ namespace Geometry
                 // gives a cone-like frustum.
                 for (int i = 0; i < path.Count - 1; ++i)
                 {
-                    var t = new GeometryBuffer();
+                    var t = new GeometryBuffer2();
                     triangles.Add(t);
                     var pp = path[i];
                     t.Corner1 = new SlimDX.Vector3((float)(pp.X * _y), (float)(pp.Y * _y), (float)_z);
@@ -101,7 +101,7 @@ namespace Geometry
             // face normal, so the wall looks faceted rather than smoothly shaded.
             for (int i = 0; i < path.Count - 1; ++i)
             {
-                var t = new GeometryBuffer();
+                var t = new GeometryBuffer2();
                 triangles.Add(t);
                 var pp = path[i];
                 t.Corner1 = new SlimDX.Vector3((float)(pp.X * _x), (float)(pp.Y * _x), 0);
@@ -116,7 +116,7 @@ namespace Geometry
                 t.Corner5 = n;
                 t.Corner6 = n;
 
-                t = new GeometryBuffer();
+                t = new GeometryBuffer2();
                 triangles.Add(t);
                 t.Corner1 = new SlimDX.Vector3((float)(pp.X * _y), (float)(pp.Y * _y), (float)_z);
 
@@ -229,7 +229,7 @@ namespace Geometry
         protected override void DrawGeometry()
         {
             if (effect != null)
-                effect.Begin(0);
+                effect.Draw(0);
 
             // Here the cross product uses -Z while Release uses +Z, so the axis sign differs
             // between the two paths.
@@ -238,7 +238,7 @@ namespace Geometry
             newAxis.Normalize();
             var axis = Vector3D.CrossProduct(xAxis, newAxis);
             axis.Normalize();
-            format.GetModelView().LoadIdentity();
+            format.LoadIdentity();
             format.PushMatrix();
             format.PushMatrix();
             // Z of the position is negated to match the flipped coordinate system used in Release.
@@ -246,14 +246,14 @@ namespace Geometry
             format.Rotate(axis.X, axis.Y, axis.Z, angle);
             // The transform is applied after the translate and rotate while both pushes are still
             // on the stack, and reapplied after the inner pop.
-            format.TransformMatrices();
-            device.SetIndexData(vertexBuffer, format.GetMatrixIndex());
+            format.ApplyTransform();
+            device.SetIndexData(vertexBuffer, format.AddressU);
             format.PopMatrix();
-            format.TransformMatrices();
+            format.ApplyTransform();
             format.PopMatrix();
 
             if (effect != null)
-                effect.End(0);
+                effect.Erase(0);
         }
 
         #endregion

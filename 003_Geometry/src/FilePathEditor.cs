@@ -194,5 +194,10 @@ namespace Geometry
 				this.textBox.Focus();
 			}
 		}
+
+		internal static SlimDX.Vector4 TransformVector(SlimDX.Vector3 vector, SlimDX.Matrix matrix, int key1, int key2)
+		{
+			return SlimDX.Vector3.Transform(vector, matrix);
+		}
 	}
 }

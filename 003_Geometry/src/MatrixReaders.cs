@@ -5,11 +5,18 @@ namespace Geometry
     public static class MatrixReader
     {
         /// <summary>
-        /// M14. The same name is called for M42 and M43 in MeshBuilder, where one helper cannot
-        /// give all three.
+        /// A component of the matrix chosen by the keys: OffsetY (M42), OffsetZ (M43) or M14.
         /// </summary>
         internal static double ReadComponent(ref Matrix3D matrix, int key1, int key2)
         {
+            if ((key1 ^ key2) == 7)
+            {
+                return matrix.OffsetY;
+            }
+            if ((key1 ^ key2) == 8)
+            {
+                return matrix.OffsetZ;
+            }
             return matrix.M14;
         }
     }

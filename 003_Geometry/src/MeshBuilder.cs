@@ -8,11 +8,11 @@ using System.Windows;
 
 namespace Geometry
 {
-    public class MeshBuilder : IDisposable
+    public class BufferMeshBuilder : IDisposable
     {
         protected BufferManager device;
         protected SceneRenderer format;
-        protected List<GeometryBuffer> triangles;
+        protected List<GeometryBuffer2> triangles;
         protected BufferSlice vertexBuffer;
         protected bool isBuilt;
         protected bool isInitialized;
@@ -27,7 +27,7 @@ namespace Geometry
         /// <summary>
         /// Returns the live list, not a copy; triangles added here are picked up by the next Build.
         /// </summary>
-        public List<GeometryBuffer> GetTriangles()
+        public List<GeometryBuffer2> GetTriangles()
         {
             return triangles;
         }
@@ -37,7 +37,7 @@ namespace Geometry
         }
         #endregion
 
-        public MeshBuilder(BufferManager manager)
+        public BufferMeshBuilder(BufferManager manager)
         {
             this.device = manager;
             this.format = manager.Device2();
@@ -45,7 +45,7 @@ namespace Geometry
         }
         private void InitializeLists()
         {
-            this.triangles = new List<GeometryBuffer>();
+            this.triangles = new List<GeometryBuffer2>();
             this.positions = new List<Point3D>();
             this.normals = new List<Point3D>();
             this.texCoords = new List<System.Windows.Point>();
@@ -84,11 +84,11 @@ namespace Geometry
                 this.vertexBuffer = this.device.AllocateSharedMesh(checked(this.triangles.Count * 3), this.format.SourceBlend, false);
                 int index = 0;
                 var array = new Face2[checked(this.triangles.Count * 3)];
-                using (List<GeometryBuffer>.Enumerator enumerator = this.triangles.GetEnumerator())
+                using (List<GeometryBuffer2>.Enumerator enumerator = this.triangles.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
-                        GeometryBuffer current = enumerator.Current;
+                        GeometryBuffer2 current = enumerator.Current;
                         array[index++] = new Face2(current.Corner1, current.Corner4, num);
                         array[index++] = new Face2(current.Corner2, current.Corner5, num);
                         array[index++] = new Face2(current.Corner3, current.Corner6, num);
@@ -101,16 +101,16 @@ namespace Geometry
                 this.vertexBuffer = this.device.AllocateStaticMesh(checked(this.triangles.Count * 3), this.format.SourceBlend, false);
                 int index = 0;
                 var array = new Triangle2[checked(this.triangles.Count * 3)];
-                using (List<GeometryBuffer>.Enumerator enumerator2 = this.triangles.GetEnumerator())
+                using (List<GeometryBuffer2>.Enumerator enumerator2 = this.triangles.GetEnumerator())
                 {
                     while (enumerator2.MoveNext())
                     {
-                        GeometryBuffer current2 = enumerator2.Current;
+                        GeometryBuffer2 current2 = enumerator2.Current;
                         // Each triangle supplies its own texture coordinates per corner, paired
                         // with position and normal in the same order as the colored path.
-                        array[index++] = new Triangle2(current2.Corner1, current2.Corner4, current2.TexCoord1);
-                        array[index++] = new Triangle2(current2.Corner2, current2.Corner5, current2.TexCoord2);
-                        array[index++] = new Triangle2(current2.Corner3, current2.Corner6, current2.TexCoord3);
+                        array[index++] = new Triangle2(current2.Corner1, current2.Corner4, current2.TexCoordA);
+                        array[index++] = new Triangle2(current2.Corner2, current2.Corner5, current2.TexCoordB);
+                        array[index++] = new Triangle2(current2.Corner3, current2.Corner6, current2.TexCoordC);
                     }
                 }
                 this.device.UploadData<Triangle2>(this.vertexBuffer, array);
@@ -194,13 +194,13 @@ namespace Geometry
             matrix.M42 = (float)MatrixReader.ReadComponent(ref transform, 192, 199);
             matrix.M43 = (float)MatrixReader.ReadComponent(ref transform, 389, 397);
             matrix.M44 = (float)MeasureRecord.PickMatrixValue(ref transform, 86, 26);
-            using (List<GeometryBuffer>.Enumerator enumerator = this.triangles.GetEnumerator())
+            using (List<GeometryBuffer2>.Enumerator enumerator = this.triangles.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     // Triangles are changed in place, so every holder of the list returned by
                     // GetTriangles sees the new positions.
-                    GeometryBuffer current = enumerator.Current;
+                    GeometryBuffer2 current = enumerator.Current;
                     current.Corner1 = this.TransformPosition(current.Corner1, matrix);
                     current.Corner2 = this.TransformPosition(current.Corner2, matrix);
                     current.Corner3 = this.TransformPosition(current.Corner3, matrix);

@@ -16,10 +16,10 @@ namespace Geometry
 	/// Builds one box as twelve triangles, two per face, from the eight corners that AddBoxPoints
 	/// stores.
 	/// </summary>
-	public class MeshBuilder2 : MeshBuilder
+	public class BufferBoxMeshBuilder : BufferMeshBuilder
 	{
 
-		public MeshBuilder2(BufferManager bufferManager)
+		public BufferBoxMeshBuilder(BufferManager bufferManager)
 			: base(bufferManager)
 		{ }
 
@@ -30,7 +30,7 @@ namespace Geometry
 		/// </summary>
 		public override void Initialize()
 		{
-			GeometryBuffer triangle;
+			GeometryBuffer2 triangle;
 			// Cleared first so that calling this again replaces the twelve triangles instead of
 			// appending twelve more.
 			triangles.Clear();
@@ -44,7 +44,7 @@ namespace Geometry
 			
 			#region north
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			// Corner1 to Corner3 take the three positions, and Corner4 to Corner6 each take the
@@ -56,18 +56,18 @@ namespace Geometry
 			triangle.Corner3 = ToVector3(positions[1]);
 			triangle.Corner6 = new SlimDX.Vector3(0, 1, 0);
 			
-			// Texture coordinates are filled only when an effect is set; otherwise TexCoord1 to
-			// TexCoord3 keep whatever GeometryBuffer starts with.
+			// Texture coordinates are filled only when an effect is set; otherwise TexCoordA to
+			// TexCoordC keep whatever GeometryBuffer2 starts with.
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[4]);
-				triangle.TexCoord2 = ToVector2(texCoords[5]);
-				triangle.TexCoord3 = ToVector2(texCoords[1]);
+				triangle.TexCoordA = ToVector2(texCoords[4]);
+				triangle.TexCoordB = ToVector2(texCoords[5]);
+				triangle.TexCoordC = ToVector2(texCoords[1]);
 			}
 			
 			// The second triangle of each face reuses the two outer corners of the first, so the
 			// pair covers the face's four corners along one diagonal.
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[1]);
@@ -79,16 +79,16 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[1]);
-				triangle.TexCoord2 = ToVector2(texCoords[0]);
-				triangle.TexCoord3 = ToVector2(texCoords[4]);
+				triangle.TexCoordA = ToVector2(texCoords[1]);
+				triangle.TexCoordB = ToVector2(texCoords[0]);
+				triangle.TexCoordC = ToVector2(texCoords[4]);
 			}
 			
 			#endregion north
 			
 			#region south
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[3]);
@@ -100,12 +100,12 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[3]);
-				triangle.TexCoord2 = ToVector2(texCoords[7]);
-				triangle.TexCoord3 = ToVector2(texCoords[6]);
+				triangle.TexCoordA = ToVector2(texCoords[3]);
+				triangle.TexCoordB = ToVector2(texCoords[7]);
+				triangle.TexCoordC = ToVector2(texCoords[6]);
 			}
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[6]);
@@ -117,16 +117,16 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[6]);
-				triangle.TexCoord2 = ToVector2(texCoords[2]);
-				triangle.TexCoord3 = ToVector2(texCoords[3]);
+				triangle.TexCoordA = ToVector2(texCoords[6]);
+				triangle.TexCoordB = ToVector2(texCoords[2]);
+				triangle.TexCoordC = ToVector2(texCoords[3]);
 			}
 			
 			#endregion south
 			
 			#region west
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[4]);
@@ -138,12 +138,12 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[4]);
-				triangle.TexCoord2 = ToVector2(texCoords[0]);
-				triangle.TexCoord3 = ToVector2(texCoords[3]);
+				triangle.TexCoordA = ToVector2(texCoords[4]);
+				triangle.TexCoordB = ToVector2(texCoords[0]);
+				triangle.TexCoordC = ToVector2(texCoords[3]);
 			}
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[3]);
@@ -155,16 +155,16 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[3]);
-				triangle.TexCoord2 = ToVector2(texCoords[7]);
-				triangle.TexCoord3 = ToVector2(texCoords[4]);
+				triangle.TexCoordA = ToVector2(texCoords[3]);
+				triangle.TexCoordB = ToVector2(texCoords[7]);
+				triangle.TexCoordC = ToVector2(texCoords[4]);
 			}
 			
 			#endregion west
 			
 			#region east
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[1]);
@@ -176,12 +176,12 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[1]);
-				triangle.TexCoord2 = ToVector2(texCoords[5]);
-				triangle.TexCoord3 = ToVector2(texCoords[6]);
+				triangle.TexCoordA = ToVector2(texCoords[1]);
+				triangle.TexCoordB = ToVector2(texCoords[5]);
+				triangle.TexCoordC = ToVector2(texCoords[6]);
 			}
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[6]);
@@ -193,16 +193,16 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[6]);
-				triangle.TexCoord2 = ToVector2(texCoords[2]);
-				triangle.TexCoord3 = ToVector2(texCoords[1]);
+				triangle.TexCoordA = ToVector2(texCoords[6]);
+				triangle.TexCoordB = ToVector2(texCoords[2]);
+				triangle.TexCoordC = ToVector2(texCoords[1]);
 			}
 			
 			#endregion east
 			
 			#region bottom
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[4]);
@@ -214,12 +214,12 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[4]);
-				triangle.TexCoord2 = ToVector2(texCoords[5]);
-				triangle.TexCoord3 = ToVector2(texCoords[6]);
+				triangle.TexCoordA = ToVector2(texCoords[4]);
+				triangle.TexCoordB = ToVector2(texCoords[5]);
+				triangle.TexCoordC = ToVector2(texCoords[6]);
 			}
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[6]);
@@ -231,16 +231,16 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[6]);
-				triangle.TexCoord2 = ToVector2(texCoords[7]);
-				triangle.TexCoord3 = ToVector2(texCoords[4]);
+				triangle.TexCoordA = ToVector2(texCoords[6]);
+				triangle.TexCoordB = ToVector2(texCoords[7]);
+				triangle.TexCoordC = ToVector2(texCoords[4]);
 			}
 			
 			#endregion bottom
 			
 			#region top
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[0]);
@@ -252,12 +252,12 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[0]);
-				triangle.TexCoord2 = ToVector2(texCoords[1]);
-				triangle.TexCoord3 = ToVector2(texCoords[2]);
+				triangle.TexCoordA = ToVector2(texCoords[0]);
+				triangle.TexCoordB = ToVector2(texCoords[1]);
+				triangle.TexCoordC = ToVector2(texCoords[2]);
 			}
 			
-			triangle = new GeometryBuffer();
+			triangle = new GeometryBuffer2();
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[2]);
@@ -269,9 +269,9 @@ namespace Geometry
 			
 			if (effect != null)
 			{
-				triangle.TexCoord1 = ToVector2(texCoords[2]);
-				triangle.TexCoord2 = ToVector2(texCoords[3]);
-				triangle.TexCoord3 = ToVector2(texCoords[0]);
+				triangle.TexCoordA = ToVector2(texCoords[2]);
+				triangle.TexCoordB = ToVector2(texCoords[3]);
+				triangle.TexCoordC = ToVector2(texCoords[0]);
 			}
 			
 			#endregion top

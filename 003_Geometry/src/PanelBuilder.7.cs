@@ -178,17 +178,17 @@ namespace Geometry
         #region CreateBox
         public PathNode CreateBox(Point3D position, Size3D size)
         {
-            MeshBuilder2     meshBuilder;
+            BufferBoxMeshBuilder     meshBuilder;
             CompositeShape2  shape;
             Layer2           layer;
             Facet            facet;
-            meshBuilder = new MeshBuilder2(this.Style);
+            meshBuilder = new BufferBoxMeshBuilder(this.Style);
             meshBuilder.AddBoxPoints(new Rect3D(position, size));
             meshBuilder.Initialize();
             shape = new CompositeShape2(StringDecoder.DecryptString2(920046895), this.Style, this.currentModel, true);
             layer = new Layer2();
             shape.GetParts().Add(layer);
-            foreach (GeometryBuffer triangle in meshBuilder.GetTriangles())
+            foreach (GeometryBuffer2 triangle in meshBuilder.GetTriangles())
             {
                 // Box and cylinder faces are built from four corners each, while BuildShape makes
                 // three-point facets.
@@ -222,7 +222,7 @@ namespace Geometry
             shape = new CompositeShape2(StringDecoder.DecryptString3(871140242), this.Style, this.currentModel, true);
             layer = new Layer2();
             shape.GetParts().Add(layer);
-            foreach (GeometryBuffer triangle in meshNode.GetTriangles())
+            foreach (GeometryBuffer2 triangle in ((CircleMeshBuilder)meshNode).GetTriangles())
             {
                 facet = new Facet(triangle.Corner1, triangle.Corner2, triangle.Corner3, triangle.Corner4);
                 layer.Add(facet);

@@ -7,7 +7,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class PathBuilder4
+    public partial class PathBuilder4
     {
         protected List<Outline2> paths;
 
@@ -105,11 +105,6 @@ namespace Geometry
 
         protected virtual void Prepare()
         {
-        }
-
-        internal static double GetM33(ref Matrix3D matrix, int b, int c)
-        {
-            return matrix.M33;
         }
 
         internal static MessageBoxResult ShowMessage(Window owner, string text, string caption, MessageBoxButton button, MessageBoxImage icon, int g, int h)

@@ -85,13 +85,21 @@ namespace Geometry
         }
 
         /// <summary>
-        /// A component of the matrix chosen by the keys: M23 or M31.
+        /// A component of the matrix chosen by the keys: M23, M34, OffsetX (M41) or M31.
         /// </summary>
         internal static double GetMatrixComponent(ref System.Windows.Media.Media3D.Matrix3D matrix, int key1, int key2)
         {
             if ((key1 ^ key2) == 9)
             {
                 return matrix.M23;
+            }
+            if ((key1 ^ key2) == 11)
+            {
+                return matrix.M34;
+            }
+            if ((key1 ^ key2) == 12)
+            {
+                return matrix.OffsetX;
             }
             return matrix.M31;
         }

@@ -161,5 +161,10 @@ protected virtual void OnValueChanged()
 	{
 		return matrix.M22;
 	}
+
+	internal static double ReadM22(ref System.Windows.Media.Media3D.Matrix3D matrix, int key1, int key2)
+	{
+		return matrix.M22;
+	}
 }
 }
