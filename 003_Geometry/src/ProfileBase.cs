@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 
 namespace Geometry {
-	public class ProfileBase {
+	public partial class ProfileBase {
 
 		protected double Diameter;
 		protected double Radius;

@@ -10,7 +10,7 @@ namespace Geometry {
 		bool BuildCutMoves(double x, double y, Rect region, GridMesher mesher, ref Point3D lastPoint, double depth, ref Contour contour, double stepOver, ref int lastTick, double done, double total, int interval, bool useCells = true) {
 			bool hit = false;
 			Point3D center = new Point3D(x, y, origin.Z);
-			Movable3D tool = new Movable3D(center.X, center.Y, origin.Z);
+			Box3D tool = new Box3D(center.X, center.Y, origin.Z);
 
 			// Cell range covers the cutter's reach on each side of the center, widened by one cell
 			// and clamped to the grid; the lower bounds are clamped at zero.
@@ -61,7 +61,7 @@ namespace Geometry {
 								// For a flat cutter the first contact settles the height, so both
 								// loops stop at once.
 								if (flat) {
-									tool.X = edge.ႭႥ().Z;
+									tool.WriteX(edge.ႭႥ().Z);
 									break;
 								}
 							}
@@ -90,7 +90,7 @@ namespace Geometry {
 					break;
 			}
 			if (hit) {
-				Point3D target = global::Geometry.VectorMath.Ⴐ(tool.Vector);
+				Point3D target = global::Geometry.VectorMath.Ⴐ(tool.GetVector());
 				// The first point of a contour is added as a zero-length edge, and later points
 				// join on from the previous point.
 				if (contour.Count != 0) {

@@ -121,7 +121,7 @@ namespace Geometry
                     {
                         Point3D probePoint = new Point3D(scanX, scanY, origin.Z);
                         bool hit = false;
-                        Movable3D probe = new Movable3D(scanX, scanY, origin.Z);
+                        Box3D probe = new Box3D(scanX, scanY, origin.Z);
 
                         // This is the cell window under the tool footprint, widened by one cell on
                         // each side and clamped to the grid. With radius 2, cellSize 1 and X -
@@ -191,7 +191,7 @@ namespace Geometry
                                             hit = true;
                                             if (flatCell)
                                             {
-                                                probe.X = edge.GetPoint().Z;
+                                                probe.WriteX(edge.GetPoint().Z);
                                                 break;
                                             }
                                         }
@@ -233,7 +233,7 @@ namespace Geometry
 
                         if (hit)
                         {
-                            Point3D contact = global::Geometry.VectorMath.ToPoint(probe.Vector);
+                            Point3D contact = global::Geometry.VectorMath.ToPoint(probe.GetVector());
                             // A first hit starts the path with a zero-length edge, so later edges
                             // can chain from lastPoint.
                             if (path.Count == 0)

@@ -1,0 +1,14 @@
+namespace Geometry {
+	/// <summary>
+	/// The contact test under the names the toolpath callers use.
+	/// </summary>
+	public partial class ProfileBase {
+		public bool Collides(ref Box3D box, MeshFace face) {
+			return this.StepCandidate(ref box, face);
+		}
+
+		public bool ႣႷ(ref Box3D box, MeshFace face) {
+			return this.StepCandidate(ref box, face);
+		}
+	}
+}
