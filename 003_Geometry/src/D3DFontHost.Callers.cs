@@ -136,6 +136,19 @@ namespace Geometry
 			}
 		}
 
+		public void SetAutoUpdate(bool value)
+		{
+			this.SetRedraw(value);
+		}
+
+		public bool IsAutoUpdate()
+		{
+			lock (this)
+			{
+				return this.IsRefreshing;
+			}
+		}
+
 		// Render states the selection canvas sets up: lighting off, depth test on, the cull mode,
 		// alpha blending on and the source blend.
 		public void ႤႷႥ(bool value)
@@ -339,6 +352,11 @@ namespace Geometry
 		}
 
 		public int GetStripMode()
+		{
+			return this.GetLineStripType();
+		}
+
+		public int GetDefaultLayer()
 		{
 			return this.GetLineStripType();
 		}

@@ -335,6 +335,26 @@ namespace Geometry
             {
                 return FindElementByKey(id);
             }
+
+            public Shape2 FindByZOrder(int zOrder)
+            {
+                return FindElementByKey(zOrder);
+            }
+
+            public Shape2 FindById(int id)
+            {
+                return FindElementByKey(id);
+            }
+
+            public Shape2 GetById(int id)
+            {
+                return FindElementByKey(id);
+            }
+
+            public Shape2 FindItem(int id)
+            {
+                return FindElementByKey(id);
+            }
         }
 
         // The same state under the names the subclasses use

@@ -508,6 +508,11 @@ namespace Geometry
             return layers.GetBounds3D();
         }
 
+        public Rect3D Ⴈ()
+        {
+            return this.GetBounds3D();
+        }
+
         /// <summary>
         /// The buffers the items are drawn with.
         /// </summary>

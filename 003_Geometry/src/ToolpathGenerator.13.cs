@@ -485,7 +485,7 @@ namespace Geometry
 				this.scene.GetRenderer().SetAutoUpdate(false);
 				foreach (ResourceHandle fragment in this.Fragments)
 				{
-					this.scene.Add(fragment, this.scene.GetRenderer().GetDefaultLayer());
+					this.scene.SetIndexRange(fragment, this.scene.GetRenderer().GetDefaultLayer());
 				}
 				this.scene.GetRenderer().SetAutoUpdate(autoUpdate);
 			}

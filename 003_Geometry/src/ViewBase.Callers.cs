@@ -85,5 +85,11 @@ namespace Geometry
 		{
 			this.PanTo(x, y);
 		}
+
+		// A redraw of the view is asked of its host.
+		public void Invalidate()
+		{
+			this.host.Refresh();
+		}
 	}
 }
