@@ -25,11 +25,11 @@ using System.Windows.Shell;
 
 namespace Geometry
 {
-	public class ArcShape2 : DrawingItem
+	public class LineItem : DrawingItem
 	{
-		public ArcShape2(string name, VertexBufferManager manager, bool register = true) : base(name, manager, register)
+		public LineItem(string name, VertexBufferManager manager, bool register = true) : base(name, manager, register)
 		{
-			this.Index = manager.Context().NextIndex();
+			this.Index = manager.Context.NextIndex();
 			this.Style = ElementKind.Line;
 			this.IsClosed = true;
 			if (this.Label == StringDecoder.ResolveString(1017064632))
@@ -40,13 +40,13 @@ namespace Geometry
 
 		protected override object CreateInstance(bool register = true)
 		{
-			ArcShape2 shape = new ArcShape2(StringDecoder.DecodeString(540082149), this.Context, register);
+			LineItem shape = new LineItem(StringDecoder.DecodeString(540082149), this.Context, register);
 			return shape;
 		}
 
 		protected override DrawingItem CreateEmpty()
 		{
-			return new ArcShape2(StringDecoder.DecodeString6(224054228), this.Context, true);
+			return new LineItem(StringDecoder.DecodeString6(224054228), this.Context, true);
 		}
 
 		public Point3D Center
@@ -356,7 +356,7 @@ namespace Geometry
 		{
 			return new List<PointList>
 			{
-				this.Points.ToPointList()
+				this.Points.Clone()
 			};
 		}
 
@@ -369,7 +369,7 @@ namespace Geometry
 			return list;
 		}
 
-		public override Point3D Transform(Point3D point)
+		public override Point3D TransformPoint(Point3D point)
 		{
 			return new Line2(this.Points[0], this.Points[1]).ProjectPoint(point);
 		}
@@ -379,7 +379,7 @@ namespace Geometry
 			this.rotation = VectorMath.Distance(this.Points.StartPoint(), this.Points.EndPoint());
 			this.Weight = VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint());
 			// The mesh always holds two vertices, one for each end point.
-			this.Layers = this.Context.CreatePointMesh(2, this.Context.Context().VertexFormat(), false);
+			this.Layers = this.Context.CreatePointMesh(2, this.Context.Context.VertexFormat(), false);
 			this.Context.SetVertexData(this.Layers, this.GetVertices());
 			this.NeedsUpdate = true;
 			base.Refresh();
@@ -407,7 +407,7 @@ namespace Geometry
 
 		protected override bool CanUpdate()
 		{
-			if (this.Layers.Count > 0)
+			if (this.Layers.Remaining > 0)
 			{
 				this.Context.FillColor(this.Layers, this.CurrentColor);
 			}
@@ -436,9 +436,9 @@ namespace Geometry
 				this.Handles.Add(new RingMarker(this.Points.EndPoint(), this.Context));
 				return;
 			}
-			if (this.Zoom != this.Context.Context().View().ZoomLevel())
+			if (this.Zoom != this.Context.Context.View().ZoomLevel())
 			{
-				this.Zoom = this.Context.Context().View().ZoomLevel();
+				this.Zoom = this.Context.Context.View().ZoomLevel();
 				this.Handles[0].Update();
 				this.Handles[1].Update();
 			}
@@ -604,12 +604,12 @@ namespace Geometry
 			}
 			else if (other.Transform == ElementKind.Arc)
 			{
-				ArcShape3 arc = (ArcShape3)other;
+				ArcItem arc = (ArcItem)other;
 				list.AddRange(line.IntersectCircle(arc.Center, arc.Angle));
 			}
 			else if (other.Transform == ElementKind.Group)
 			{
-				CompositeShape composite = other as CompositeShape;
+				ItemGroup composite = other as ItemGroup;
 				// Groups are searched recursively through their children.
 				foreach (DrawingItem child in composite.NeedsRedraw)
 				{
@@ -675,7 +675,7 @@ namespace Geometry
 		}
 
 		[SecuritySafeCritical]
-		static ArcShape2()
+		static LineItem()
 		{
 			StringDecoder.Initialize();
 		}

@@ -12,7 +12,7 @@ namespace Geometry
     /// <summary>
     ///     3 point arc based on start point, end point and circle center point
     /// </summary>
-    public class ArcShape3 : DrawingItem
+    public class ArcItem : DrawingItem
     {
         private double radius;          //半径
         private bool mirrored;          //圆弧方向
@@ -72,35 +72,32 @@ namespace Geometry
             }
         }
 
-        public override Rect ComputeBounds2
+        public override Rect ComputeBounds2()
         {
-            get
+            double minX = double.MaxValue;
+            double minY = double.MaxValue;
+            double maxX = double.MinValue;
+            double maxY = double.MinValue;
+            // With an empty polyline, the loop leaves min above max, and the Epsilon padding
+            // then yields a tiny rectangle near MaxValue.
+            foreach (Point3D p in arcPoints)
             {
-                double minX = double.MaxValue;
-                double minY = double.MaxValue;
-                double maxX = double.MinValue;
-                double maxY = double.MinValue;
-                // With an empty polyline, the loop leaves min above max, and the Epsilon padding
-                // then yields a tiny rectangle near MaxValue.
-                foreach (Point3D p in arcPoints)
-                {
-                    if (p.X < minX)
-                        minX = p.X;
-                    if (p.X > maxX)
-                        maxX = p.X;
-                    if (p.Y < minY)
-                        minY = p.Y;
-                    if (p.Y > maxY)
-                        maxY = p.Y;
-                }
-                // A degenerate extent, such as a purely vertical run of points, is widened by
-                // Epsilon so the rectangle never has zero width or height.
-                if (maxX <= minX)
-                    maxX = minX + Tolerances.Epsilon;
-                if (maxY <= minY)
-                    maxY = minY + Tolerances.Epsilon;
-                return new Rect(minX, minY, maxX - minX, maxY - minY);
+                if (p.X < minX)
+                    minX = p.X;
+                if (p.X > maxX)
+                    maxX = p.X;
+                if (p.Y < minY)
+                    minY = p.Y;
+                if (p.Y > maxY)
+                    maxY = p.Y;
             }
+            // A degenerate extent, such as a purely vertical run of points, is widened by
+            // Epsilon so the rectangle never has zero width or height.
+            if (maxX <= minX)
+                maxX = minX + Tolerances.Epsilon;
+            if (maxY <= minY)
+                maxY = minY + Tolerances.Epsilon;
+            return new Rect(minX, minY, maxX - minX, maxY - minY);
         }
 
         /// <summary>
@@ -120,10 +117,10 @@ namespace Geometry
         /// <param name="name">名字</param>
         /// <param name="context">绘图层</param>
         /// <param name="attach">是否与绘图层之间关联</param>
-        public ArcShape3(string name, VertexBufferManager context, bool attach = true)
+        public ArcItem(string name, VertexBufferManager context, bool attach = true)
             : base(name, context, attach)
         {
-            Index = context.Context().ActiveLayer();
+            Index = context.Context.ActiveLayer();
             Style = ElementKind.Arc;
             arcPoints = new PointList();
             // New arcs default to the mirrored direction.
@@ -139,7 +136,7 @@ namespace Geometry
         {
             // The copy gets radius and direction directly. Points are expected to be copied by the
             // base class.
-            ArcShape3 rst = new ArcShape3(StringDecoder.DecodeString2(1906432652), Context, copyName);
+            ArcItem rst = new ArcItem(StringDecoder.DecodeString2(1906432652), Context, copyName);
             rst.radius = radius;
             rst.mirrored = mirrored;
             return rst;
@@ -147,16 +144,16 @@ namespace Geometry
 
         protected override void CopyExtras(DrawingItem proto)
         {
-            if (!(proto is ArcShape3))
+            if (!(proto is ArcItem))
                 return;
-            ArcShape3 arc = (ArcShape3)proto;
+            ArcItem arc = (ArcItem)proto;
             radius = arc.radius;
             mirrored = arc.mirrored;
         }
 
         protected override DrawingItem CreateEmpty()
         {
-            return new ArcShape3(StringDecoder.DecodeString3(1540053451), Context, true);
+            return new ArcItem(StringDecoder.DecodeString3(1540053451), Context, true);
         }
 
         public override bool TryUpdate(int index, object value)
@@ -342,7 +339,7 @@ namespace Geometry
             return groups;
         }
 
-        public override Point3D Transform(Point3D point)
+        public override Point3D TransformPoint(Point3D point)
         {
             double angle = VectorMath.Angle(Points[1], point);
             // A point whose angle projects onto the arc is snapped to the circle. Otherwise the
@@ -350,7 +347,7 @@ namespace Geometry
             Point3D onCircle = VectorMath.PolarPoint(Points[1], angle, radius);
             if (BinaryIO(onCircle))
                 return onCircle;
-            return base.Transform(point);
+            return base.TransformPoint(point);
         }
 
         /// <summary>
@@ -372,9 +369,9 @@ namespace Geometry
             Context.RemoveMesh(Layers);
             Context.RemoveMesh(handleMesh);
             ColoredVertex[] vertices = BuildVertices();
-            Layers = Context.CreatePointMesh(vertices.Length, Context.Context().MeshSlot(), true);
+            Layers = Context.CreatePointMesh(vertices.Length, Context.Context.MeshSlot(), true);
             Context.SetVertexData<ColoredVertex>(Layers, vertices);
-            handleMesh = Context.CreatePointMesh(3, Context.Context().MeshSlot(), true);
+            handleMesh = Context.CreatePointMesh(3, Context.Context.MeshSlot(), true);
             Context.SetVertexData<ColoredVertex>(handleMesh, BuildHandleVertices());
             base.Refresh();
         }
@@ -439,7 +436,7 @@ namespace Geometry
             // The polyline tolerance is five screen pixels in world units, so the number of points
             // grows as the view zooms in. RebuildPoints also records that pixel size so Refresh2
             // can detect when a finer polyline is needed.
-            List<double[]> coordinates = Tolerances.ArcPoints(start.X, start.Y, start.Z, center.X, center.Y, end.X, end.Y, end.Z, mirrored, Context.Context().View().PixelSize() * 5.0);
+            List<double[]> coordinates = Tolerances.ArcPoints(start.X, start.Y, start.Z, center.X, center.Y, end.X, end.Y, end.Z, mirrored, Context.Context.View().PixelSize() * 5.0);
             arcPoints.Clear();
             foreach (double[] c in coordinates)
             {
@@ -454,7 +451,7 @@ namespace Geometry
                 // uses it to skip arcs shorter than one point on the page.
                 rotation += VectorMath.Distance(arcPoints[i], arcPoints[i + 1]);
             }
-            lastPixelSize = Context.Context().View().PixelSize();
+            lastPixelSize = Context.Context.View().PixelSize();
         }
 
         private ColoredVertex[] BuildVertices()
@@ -489,9 +486,9 @@ namespace Geometry
                 Handles.Add(new RingMarker(Points.Last(), Context));
                 return;
             }
-            if (Zoom != Context.Context().View().ZoomLevel() || IsDirty)
+            if (Zoom != Context.Context.View().ZoomLevel() || IsDirty)
             {
-                Zoom = Context.Context().View().ZoomLevel();
+                Zoom = Context.Context.View().ZoomLevel();
                 foreach (RingMarker handle in Handles)
                 {
                     handle.Update();
@@ -565,11 +562,11 @@ namespace Geometry
             // A smaller pixel size than the one the polyline was built with means the view has
             // zoomed in. The arc is then rebuilt only if it lies in the visible area, so coarse
             // segments do not show up as corners.
-            if ((visible.Contains(Bounds) || visible.IntersectsWith(Bounds)) && lastPixelSize > Context.Context().View().PixelSize())
+            if ((visible.Contains(Bounds) || visible.IntersectsWith(Bounds)) && lastPixelSize > Context.Context.View().PixelSize())
                 Refresh();
             base.Refresh2();
             if (IsHighlighted && Layer != null && DrawingItem.AllowOverlap)
-                Context.SetIndexRange(handleMesh, Context.Context().ActiveLayer());
+                Context.SetIndexRange(handleMesh, Context.Context.ActiveLayer());
         }
 
         public override bool HitTest(Point3D point)
@@ -867,7 +864,7 @@ namespace Geometry
             List<Point3D> result = new List<Point3D>();
             if (other.Transform == ElementKind.Arc)
             {
-                List<Point3D> hits = new List<Point3D>(Tolerances.IntersectCircles(Center, radius, (other as ArcShape3).Center, (other as ArcShape3).Angle));
+                List<Point3D> hits = new List<Point3D>(Tolerances.IntersectCircles(Center, radius, (other as ArcItem).Center, (other as ArcItem).Angle));
                 // Circle-circle intersections include points outside either arc. Each hit is kept
                 // only if it lies on both elements. The index steps back after RemoveAt so the
                 // next element is not skipped.
@@ -924,8 +921,8 @@ namespace Geometry
                 }
                 else
                 {
-                    otherCenter = ((ArcShape3)other).Center;
-                    otherRadius = ((ArcShape3)other).Angle;
+                    otherCenter = ((ArcItem)other).Center;
+                    otherRadius = ((ArcItem)other).Angle;
                 }
                 result.AddRange(Tolerances.IntersectCircles(Points[1], radius, otherCenter, otherRadius));
             }
@@ -957,8 +954,8 @@ namespace Geometry
                 // the other starts there, and each re-projects its centre afterwards.
                 if (VectorMath.Distance(split, Points.First()) > DrawingItem.DefaultSpacing && VectorMath.Distance(split, Points.Last()) > DrawingItem.DefaultSpacing)
                 {
-                    ArcShape3 first = (ArcShape3)Clone();
-                    ArcShape3 second = (ArcShape3)Clone();
+                    ArcItem first = (ArcItem)Clone();
+                    ArcItem second = (ArcItem)Clone();
                     // Moving the centre to itself afterwards re-projects it for the new chord.
                     first.OnPointMoved(2, split);
                     first.OnPointMoved(1, Center);

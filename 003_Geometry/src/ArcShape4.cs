@@ -750,7 +750,7 @@ namespace Geometry {
             List<PointList> strokes = this.GetStrokes();
             foreach (PointList stroke in strokes) {
                 for (int i = 0; i < stroke.Count - 1; i++) {
-                    ArcShape2 segment = new ArcShape2(StringDecoder.DecodeString4(1467998781), Context, true);
+                    LineItem segment = new LineItem(StringDecoder.DecodeString4(1467998781), Context, true);
                     segment.AddPoint(stroke[i]);
                     segment.AddPoint(stroke[i + 1]);
                     items.Add(segment);

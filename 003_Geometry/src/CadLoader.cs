@@ -29,7 +29,7 @@ namespace Geometry
 		private bool importPoints;
 		private bool groupByLayer;
 		private bool joinShapes;
-		private Dictionary<ShapeGroup2, CompositeShape> layerComposites;
+		private Dictionary<ShapeGroup2, ItemGroup> layerComposites;
 		private int textColorIndex = -1;
 
 		static CadLoader()
@@ -42,7 +42,7 @@ namespace Geometry
 			groups = clusterBuilder.GetGroups();
 			document = manager;
 			builder = clusterBuilder;
-			layerComposites = new Dictionary<ShapeGroup2, CompositeShape>();
+			layerComposites = new Dictionary<ShapeGroup2, ItemGroup>();
 		}
 
 		public void SetSuppressed(bool value)
@@ -211,7 +211,7 @@ namespace Geometry
 					{
 						if (item.Transform == ElementKind.Composite)
 						{
-							foreach (DrawingItem child in ((CompositeShape)item).NeedsRedraw)
+							foreach (DrawingItem child in ((ItemGroup)item).NeedsRedraw)
 							{
 								items.Add(child);
 							}
@@ -230,7 +230,7 @@ namespace Geometry
 							{
 								member.Layer = null;
 							}
-							CompositeShape composite = new CompositeShape(StringDecoder.DecryptString2(687115555), document, true);
+							ItemGroup composite = new ItemGroup(StringDecoder.DecryptString2(687115555), document, true);
 							composite.NeedsRedraw.AddRange(chain);
 							composite.Layer = group;
 						}
@@ -251,7 +251,7 @@ namespace Geometry
 						{
 							continue;
 						}
-						CompositeShape composite = new CompositeShape(StringDecoder.DecryptString2(687115555), document, true);
+						ItemGroup composite = new ItemGroup(StringDecoder.DecryptString2(687115555), document, true);
 						composite.NeedsRedraw.AddRange(group);
 						foreach (DrawingItem item in new List<DrawingItem>(group))
 						{
@@ -299,7 +299,7 @@ namespace Geometry
 			{
 				try
 				{
-					item = new ArcShape2(name, document, true);
+					item = new LineItem(name, document, true);
 					item.AddCoordinates(Converter.ToDouble(values[StringDecoder.DecodeString5(1434659963)], 0d), Converter.ToDouble(values[StringDecoder.DecodeString5(1434659965)], 0d), 0d);
 					item.AddCoordinates(Converter.ToDouble(values[StringDecoder.DecodeString4(1467998253)], 0d), Converter.ToDouble(values[StringDecoder.DecodeString4(1467998267)], 0d), 0d);
 					// Whether a shape is added is decided by the dialog options. Polyline branches
@@ -344,7 +344,7 @@ namespace Geometry
 				try
 				{
 					add = importShapes;
-					ArcShape3 arc = new ArcShape3(name, document, true);
+					ArcItem arc = new ArcItem(name, document, true);
 					item = arc;
 					Point3D center = new Point3D(Converter.ToDouble(values[StringDecoder.DecodeString4(1467998250)], 0d), Converter.ToDouble(values[StringDecoder.DecodeString4(1467998270)], 0d), 0d);
 					double radius = Converter.ToDouble(DictionaryExtensions.GetValueOrNull(values, StringDecoder.DecodeString2(1906432890)), 0d);
@@ -771,7 +771,7 @@ namespace Geometry
 			{
 				name = record.GetName().Replace(StringDecoder.Decrypt(957505557), (shapeCounter++).ToString());
 			}
-			DrawingItem polyline = new Polyline3D(name, document, true);
+			DrawingItem polyline = new PolylineItem(name, document, true);
 			bool pending = true;
 			Point3D previous = new Point3D((double)record.GetEntries()[0].GetValues()[StringDecoder.DecodeString5(1434659947)], (double)record.GetEntries()[0].GetValues()[StringDecoder.DecodeString(540081608)], 0d);
 			Point3D current = default(Point3D);
@@ -803,7 +803,7 @@ namespace Geometry
 						{
 							name = record.GetName().Replace(StringDecoder.DecodeString4(1467998243), (shapeCounter++).ToString());
 						}
-						polyline = new Polyline3D(name, document, true);
+						polyline = new PolylineItem(name, document, true);
 						polyline.AddPoint(current);
 						pointCount = 1;
 					}
@@ -847,7 +847,7 @@ namespace Geometry
 						{
 							name = record.GetName().Replace(StringDecoder.Decrypt(957505557), (shapeCounter++).ToString());
 						}
-						polyline = new Polyline3D(name, document, true);
+						polyline = new PolylineItem(name, document, true);
 						polyline.AddPoint(current);
 						pointCount = 1;
 					}
@@ -909,7 +909,7 @@ namespace Geometry
 				deltaX = (end.X - start.X) / 2d - Math.Cos(direction - 1.5707963267948966) * centerOffset;
 				deltaY = (end.Y - start.Y) / 2d - Math.Sin(direction - 1.5707963267948966) * centerOffset;
 			}
-			ArcShape3 arc = new ArcShape3(StringDecoder.DecryptString2(687116091) + (shapeCounter++).ToString(), document, true);
+			ArcItem arc = new ArcItem(StringDecoder.DecryptString2(687116091) + (shapeCounter++).ToString(), document, true);
 			Point3D center = new Point3D(start.X + deltaX, start.Y + deltaY, 0d);
 			arc.AddPoint(start);
 			arc.AddPoint(center);
@@ -957,18 +957,18 @@ namespace Geometry
 					AddToGroup(item, group);
 				}
 			}
-			else if (item.Points.Count == 2 && (item is Polyline3D || item is SplineShape))
+			else if (item.Points.Count == 2 && (item is PolylineItem || item is SplineShape))
 			{
-				ArcShape2 line = new ArcShape2(StringDecoder.ResolveString(1017064632), document, true);
+				LineItem line = new LineItem(StringDecoder.ResolveString(1017064632), document, true);
 				line.Points.AddRange(item.Points);
 				item = line;
 				AddToGroup(item, group);
 			}
-			else if (item is ArcShape2)
+			else if (item is LineItem)
 			{
-				// An ArcShape2 whose Rotation is not positive is kept only when point import is
+				// An LineItem whose Rotation is not positive is kept only when point import is
 				// on, and then as a LineEntity at its first point.
-				if (((ArcShape2)item).Rotation > 0d)
+				if (((LineItem)item).Rotation > 0d)
 				{
 					AddToGroup(item, group);
 				}
@@ -995,11 +995,11 @@ namespace Geometry
 				item.Layer = group;
 				return;
 			}
-			CompositeShape composite;
+			ItemGroup composite;
 			layerComposites.TryGetValue(group, out composite);
 			if (composite == null)
 			{
-				composite = new CompositeShape(StringDecoder.ResolveString(1017064632), document, true);
+				composite = new ItemGroup(StringDecoder.ResolveString(1017064632), document, true);
 				layerComposites[group] = composite;
 				composite.Layer = group;
 			}

@@ -1389,7 +1389,7 @@ namespace Geometry
         {
             List<DrawingItem> linked = new List<DrawingItem>();
             if (item is CircleShape
-                || (item is Polyline3D && ((Polyline3D)item).GetIsClosed())
+                || (item is PolylineItem && ((PolylineItem)item).GetIsClosed())
                 || (item is SplineShape && ((SplineShape)item).IsClosed)
                 || item is LabelShape
                 || (item.Parent == null && item.Anchor == null))
@@ -1421,7 +1421,7 @@ namespace Geometry
                     || single.Transform == ElementKind.Circle
                     || single.Transform == ElementKind.Ellipse
                     || (single.Transform == ElementKind.Spline && ((SplineShape)single).IsClosed)
-                    || (single.Transform == ElementKind.Polyline && ((Polyline3D)single).GetIsClosed()))
+                    || (single.Transform == ElementKind.Polyline && ((PolylineItem)single).GetIsClosed()))
                 {
                     chainClosed = true;
                 }
@@ -1683,7 +1683,7 @@ namespace Geometry
             {
                 for (int d = 0; d < stroke.Count - 1; d++)
                 {
-                    ArcShape2 segment = new ArcShape2(StringDecoder.DecodeString2(1906432652), Context, true);
+                    LineItem segment = new LineItem(StringDecoder.DecodeString2(1906432652), Context, true);
                     segment.AddPoint(stroke[d]);
                     segment.AddPoint(stroke[d + 1]);
                     result.Add(segment);

@@ -18,7 +18,7 @@ namespace Geometry {
                     if (enumerator.Current.Transform == ElementKind.Line && enumerator.Current.Rotation < Tolerances.Epsilon) {
                         continue;
                     }
-                    if (enumerator.Current.Transform == ElementKind.Arc && ((ArcShape3)enumerator.Current).get_Angle() < Tolerances.Epsilon) {
+                    if (enumerator.Current.Transform == ElementKind.Arc && ((ArcItem)enumerator.Current).get_Angle() < Tolerances.Epsilon) {
                         continue;
                     }
                     if (enumerator.Current.Transform == ElementKind.Circle && ((CircleShape)enumerator.Current).GetRadius() < Tolerances.Epsilon) {
@@ -72,8 +72,8 @@ namespace Geometry {
                             // agree when both arcs have the same mirrored flag, and must differ
                             // when the flags differ. Arcs with unequal angles are kept.
                             if (enumerator.Current.Transform == ElementKind.Arc && q.Transform == ElementKind.Arc) {
-                                var arc = (ArcShape3)enumerator.Current;
-                                var other = (ArcShape3)q;
+                                var arc = (ArcItem)enumerator.Current;
+                                var other = (ArcItem)q;
                                 if (arc.get_Angle() == other.get_Angle()) {
                                     // This compares the points exactly, not within Epsilon like
                                     // the checks above.
@@ -218,7 +218,7 @@ namespace Geometry {
         {
             if (activeChild == null || activeChild.Transform != ElementKind.SheetPart)
             {
-                activeChild = new SheetPart(StringDecoder.DecodeString4(1467998781), document, true);
+                activeChild = new HatchItem(StringDecoder.DecodeString4(1467998781), document, true);
                 var args = new EditRequestArgs();
                 // The fixed numbers are passed to SelectString as they stand.
                 args.Text = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432770)), StringDecoder.DecodeString2(1906432585), Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432792)), 1020, 896);
@@ -227,7 +227,7 @@ namespace Geometry {
                 args.KeepUndo = true;
                 RequestEdit(args);
             }
-            var sheet = (SheetPart)activeChild;
+            var sheet = (HatchItem)activeChild;
             // The selection is added after the edit request. A new part therefore gets the
             // selection even on the first call.
             sheet.AddBoundaries(GetSelection());
@@ -241,7 +241,7 @@ namespace Geometry {
         {
             if (activeChild == null || activeChild.Transform != ElementKind.ShapeGroup)
             {
-                activeChild = new ShapeGroup(StringDecoder.DecryptString2(687115555), document, true);
+                activeChild = new FillRegion(StringDecoder.DecryptString2(687115555), document, true);
                 var args = new EditRequestArgs();
                 args.Text = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660804)), StringDecoder.DecodeString5(1434660485), Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660803)), 417, 477);
                 args.IsRequested = true;
@@ -249,7 +249,7 @@ namespace Geometry {
                 args.KeepUndo = true;
                 RequestEdit(args);
             }
-            var group = (ShapeGroup)activeChild;
+            var group = (FillRegion)activeChild;
             group.AddItems(GetSelection());
             OnSelectionChanged(EventArgs.Empty);
         }
@@ -293,14 +293,14 @@ namespace Geometry {
                 var flag = true;
                 SaveUndoState();
                 if (activeChild.Transform == ElementKind.SheetPart) {
-                    ((SheetPart)activeChild).SetMirrored(false);
-                    flag = !((SheetPart)activeChild).get_NeedsRedraw();
-                    list = CollectEndpoints(((SheetPart)activeChild).get_Anchor());
+                    ((HatchItem)activeChild).SetMirrored(false);
+                    flag = !((HatchItem)activeChild).get_NeedsRedraw();
+                    list = CollectEndpoints(((HatchItem)activeChild).get_Anchor());
                 }
                 if (activeChild.Transform == ElementKind.ShapeGroup) {
-                    ((ShapeGroup)activeChild).SetMirrored(false);
-                    flag = !((ShapeGroup)activeChild).get_NeedsRedraw();
-                    list = CollectEndpoints(((ShapeGroup)activeChild).get_Anchor());
+                    ((FillRegion)activeChild).SetMirrored(false);
+                    flag = !((FillRegion)activeChild).get_NeedsRedraw();
+                    list = CollectEndpoints(((FillRegion)activeChild).get_Anchor());
                 }
                 if (activeChild.Transform == ElementKind.DrawingGroup) {
                     ((DrawingGroup)activeChild).SetClosed(false);

@@ -19,15 +19,15 @@ namespace Geometry
                 BeginUpdate();
                 if (activeChild.Transform == ElementKind.SheetPart)
                 {
-                    ((SheetPart)activeChild).SetMirrored(true);
-                    b = !((SheetPart)activeChild).NeedsRedraw;
-                    list = CollectEndpoints(((SheetPart)activeChild).Anchor);
+                    ((HatchItem)activeChild).SetMirrored(true);
+                    b = !((HatchItem)activeChild).NeedsRedraw;
+                    list = CollectEndpoints(((HatchItem)activeChild).Anchor);
                 }
                 else if (activeChild.Transform == ElementKind.ShapeGroup)
                 {
-                    ((ShapeGroup)activeChild).SetMirrored(true);
-                    b = !((ShapeGroup)activeChild).NeedsRedraw;
-                    list = CollectEndpoints(((ShapeGroup)activeChild).Anchor);
+                    ((FillRegion)activeChild).SetMirrored(true);
+                    b = !((FillRegion)activeChild).NeedsRedraw;
+                    list = CollectEndpoints(((FillRegion)activeChild).Anchor);
                 }
                 else if (activeChild.Transform == ElementKind.DrawingGroup)
                 {
@@ -79,7 +79,7 @@ namespace Geometry
                         || seq.Transform == ElementKind.Image
                         || seq.Transform == ElementKind.Hatch
                         || seq.Transform == ElementKind.None
-                        || (seq.Transform == ElementKind.Polyline3D && (seq as Polyline3D).GetIsClosed())
+                        || (seq.Transform == ElementKind.Polyline3D && (seq as PolylineItem).GetIsClosed())
                         || (seq.Transform == ElementKind.Spline && (seq as SplineShape).IsClosed);
 
                     if (!skip)
@@ -123,7 +123,7 @@ namespace Geometry
             BeginUndoGroup();
             // Copy first, because RemoveItems may change the selection list passed in as source.
             var n = new List<DrawingItem>(source);
-            var result = new CompositeShape(StringDecoder.DecodeString(540082149), canvas, true);
+            var result = new ItemGroup(StringDecoder.DecodeString(540082149), canvas, true);
             // Items are added to the composite before being removed from the model, so they stay
             // reachable through it.
             result.NeedsRedraw.AddRange(n);
@@ -158,7 +158,7 @@ namespace Geometry
                     if (seq.Transform == ElementKind.Composite)
                         list.Add(seq);
 
-                foreach (CompositeShape item in list)
+                foreach (ItemGroup item in list)
                     foreach (DrawingItem item2 in item.NeedsRedraw)
                     {
                         // Each child takes over its composite's layer so it stays on the same

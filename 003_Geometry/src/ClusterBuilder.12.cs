@@ -259,7 +259,7 @@ namespace Geometry
                 points.Add(VectorMath.Copy(points[0]));
 
             SuspendUpdates();
-            Polyline3D outline = new Polyline3D(StringDecoder.DecodeString3(1540053451), document, true);
+            PolylineItem outline = new PolylineItem(StringDecoder.DecodeString3(1540053451), document, true);
             // The duplicate closing point is removed again because the polyline is marked closed.
             if (points[0] == points[points.Count - 1])
                 points.RemoveAt(points.Count - 1);

@@ -187,7 +187,7 @@ namespace Geometry
                 points.Add(VectorMath.Clone(points[0]));
             }
 
-            Polyline3D profile = new Polyline3D(StringDecoder.DecryptString(1890623625), Colors.Black, true);
+            PolylineItem profile = new PolylineItem(StringDecoder.DecryptString(1890623625), Colors.Black, true);
             profile.Points.AddRange(points);
             profile.Finish();
             profile.Layer = GetLayer();

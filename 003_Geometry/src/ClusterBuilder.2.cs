@@ -201,7 +201,7 @@ namespace Geometry
                     {
                         // When the earlier piece is an arc, the following piece's start is moved
                         // to the arc's last point rather than bending the arc's end.
-                        if (current is ArcShape3)
+                        if (current is ArcItem)
                         {
                             pending[index].MovePoint(0, current.Points.LastPoint());
                         }
@@ -222,7 +222,7 @@ namespace Geometry
                     {
                         // Same rule at the front of the chain: an arc keeps its end, and the
                         // chain's first item moves its start to meet it.
-                        if (pending[index] is ArcShape3)
+                        if (pending[index] is ArcItem)
                         {
                             current.MovePoint(0, pending[index].Points.LastPoint());
                         }

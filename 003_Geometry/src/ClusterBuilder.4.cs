@@ -77,8 +77,8 @@ namespace Geometry
             }
             else if (prev.Transform == ElementKind.Arc && next.Transform == ElementKind.Arc)
             {
-                ArcShape3 prevArc = (ArcShape3)prev;
-                ArcShape3 nextArc = (ArcShape3)next;
+                ArcItem prevArc = (ArcItem)prev;
+                ArcItem nextArc = (ArcItem)next;
                 // A center at radius from both arcs lies on circles enlarged by radius around each
                 // arc's center. Of two candidates, the one closer to the corner is kept.
                 double prevOffset = prevArc.Angle + radius;
@@ -120,7 +120,7 @@ namespace Geometry
             }
             else if (prev.Transform == ElementKind.Line && next.Transform == ElementKind.Arc)
             {
-                ArcShape3 arc = (ArcShape3)next;
+                ArcItem arc = (ArcItem)next;
                 // The angle between the arc radius at the joint and the line is rounded to whole
                 // degrees. A value strictly between 89 and 91 means the line already meets the
                 // curve at a right angle, so no fillet is added.
@@ -176,7 +176,7 @@ namespace Geometry
             }
             else if (prev.Transform == ElementKind.Arc && next.Transform == ElementKind.Line)
             {
-                ArcShape3 arc = (ArcShape3)prev;
+                ArcItem arc = (ArcItem)prev;
                 double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
                 if (turn < 91d && turn > 89d)
                 {
@@ -222,7 +222,7 @@ namespace Geometry
                 next.MovePoint(0, nextTangent);
             }
 
-            ArcShape3 fillet = new ArcShape3(StringDecoder.DecryptString(1890623625), iv, true);
+            ArcItem fillet = new ArcItem(StringDecoder.DecryptString(1890623625), iv, true);
             fillet.AddPoint(prevTangent);
             fillet.AddPoint(center);
             fillet.AddPoint(nextTangent);
@@ -230,13 +230,13 @@ namespace Geometry
             // The fillet turns the opposite way to a neighbouring arc. Between two lines, its
             // direction comes from comparing the angles from the corner to the tangents and the
             // center.
-            if (prev is ArcShape3)
+            if (prev is ArcItem)
             {
-                fillet.Mirrored = !(prev as ArcShape3).Mirrored;
+                fillet.Mirrored = !(prev as ArcItem).Mirrored;
             }
-            else if (next is ArcShape3)
+            else if (next is ArcItem)
             {
-                fillet.Mirrored = !(next as ArcShape3).Mirrored;
+                fillet.Mirrored = !(next as ArcItem).Mirrored;
             }
             else
             {

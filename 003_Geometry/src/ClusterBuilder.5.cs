@@ -77,7 +77,7 @@ namespace Geometry
 				head.MovePoint( 1, p1 );
 				tail.MovePoint( 0, p2 );
 				
-				ArcShape2 arc = new ArcShape2( StringDecoder.DecodeString3(1540053451), viewPort, true );
+				LineItem arc = new LineItem( StringDecoder.DecodeString3(1540053451), viewPort, true );
 				arc.AddPoint( p1 );
 				arc.AddPoint( p2 );
 				arc.Finish();
@@ -134,7 +134,7 @@ namespace Geometry
 					(circle as CircleShape).Radius = radius;
 				}
 			}
-			else if( target is CompositeShape )
+			else if( target is ItemGroup )
 			{
 				// Composite shapes are aligned by their bounding-box centre, moving only their
 				// last vertex.
@@ -240,7 +240,7 @@ namespace Geometry
 				{
 					// An arc's centre is captured before the endpoint move and restored at index 1
 					// so the arc keeps its centre.
-					center = (item as ArcShape3).Center;
+					center = (item as ArcItem).Center;
 				}
 				
 				item.MovePoint( index, nearest );
@@ -265,7 +265,7 @@ namespace Geometry
 			}
 			else
 			{
-				copyCenter = (copy as ArcShape3).Center;
+				copyCenter = (copy as ArcItem).Center;
 			}
 			
 			copy.MovePoint( index, nearest );

@@ -103,7 +103,7 @@ namespace  Geometry
 						}
 						if (polyline == null)
 						{
-							polyline = new Polyline3D(StringDecoder.ResolveString(1017064632), document, true);
+							polyline = new PolylineItem(StringDecoder.ResolveString(1017064632), document, true);
 							polyline.AddPoint(PointMath.ToPoint3D(edge.Start()));
 						}
 						polyline.AddPoint(PointMath.ToPoint3D(edge.End()));
@@ -118,7 +118,7 @@ namespace  Geometry
 			{
 				foreach (List<Edge> contour in contours)
 				{
-					Polyline3D polyline = new Polyline3D(StringDecoder.DecodeString5(1434660460), items[0].Document, true);
+					PolylineItem polyline = new PolylineItem(StringDecoder.DecodeString5(1434660460), items[0].Document, true);
 					PointList points = DrawingItem.FlattenShapes(contour);
 					polyline.Points.AddRange(points);
 					polyline.Color = GradientSeries.GetPaletteColor(749, 641);

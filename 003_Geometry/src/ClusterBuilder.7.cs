@@ -176,7 +176,7 @@ namespace Geometry
                     && kind != ElementKind.Arc)
                 {
                     if (kind != ElementKind.Composite) continue;
-                    if (((CompositeShape)items[i]).NeedsRedraw.Count <= 0) continue;
+                    if (((ItemGroup)items[i]).NeedsRedraw.Count <= 0) continue;
                 }
                 Decompose.Add(items[i]);
             }
@@ -190,7 +190,7 @@ namespace Geometry
             for (int i = 0; i < rect.Count; i++)
             {
                 var ir = rect[i];
-                var en = new CompositeShape(StringDecoder.DecodeString5(1434660460), document, true);
+                var en = new ItemGroup(StringDecoder.DecodeString5(1434660460), document, true);
                 en.NeedsRedraw.AddRange(ConvertFigure(ir));
                 tbn.Add(en);
                 

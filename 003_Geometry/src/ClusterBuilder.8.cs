@@ -178,7 +178,7 @@ namespace Geometry
                     // so a 5-point stroke gives 4 separate items.
                     for (var i = 0; i < g.Count - 1; i++)
                     {
-                        var h = new ArcShape2(StringDecoder.DecodeString5(1434660460), style, true);
+                        var h = new LineItem(StringDecoder.DecodeString5(1434660460), style, true);
                         h.AddPoint(g[i]);
                         h.AddPoint(g[i + 1]);
                         h.Color = e.Layer.GetColor();

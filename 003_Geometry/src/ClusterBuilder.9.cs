@@ -27,7 +27,7 @@ namespace Geometry
                         current = AppendSegment(figures, current, new ArcEdge(item.MinCorner, item.MaxCorner, item.Layer));
                         break;
                     case ElementKind.Arc:
-                        current = AppendSegment(figures, current, new ArcEdge(item.Points[0], item.Points[1], item.Points[2], ((ArcShape3)item).Mirrored, item.Layer));
+                        current = AppendSegment(figures, current, new ArcEdge(item.Points[0], item.Points[1], item.Points[2], ((ArcItem)item).Mirrored, item.Layer));
                         break;
                     case ElementKind.Circle:
                         CircleShape circle = (CircleShape)item;
@@ -55,7 +55,7 @@ namespace Geometry
                         }
                         // Closing edge runs from the last point back to the first; with a single
                         // point this yields a zero-length edge.
-                        if (((Polyline3D)item).GetIsClosed())
+                        if (((PolylineItem)item).GetIsClosed())
                         {
                             current = AppendSegment(figures, current, new ArcEdge(item.Points[item.Points.Count - 1], item.Points[0], item.Layer));
                         }
@@ -64,7 +64,7 @@ namespace Geometry
                         // Composite members are chained separately and appended as their own
                         // figures, so they never join the figure currently being built; later
                         // items still chain onto the previous current figure.
-                        List<List<DrawingItem>> groups = SplitIntoGroups(((CompositeShape)item).NeedsRedraw);
+                        List<List<DrawingItem>> groups = SplitIntoGroups(((ItemGroup)item).NeedsRedraw);
                         figures.AddRange(ToPolylines(groups));
                         break;
                 }
@@ -98,7 +98,7 @@ namespace Geometry
                         chain = AppendSegment(result, chain, new ArcEdge(element.MinCorner, element.MaxCorner, element.Layer));
                         break;
                     case ElementKind.Arc:
-                        chain = AppendSegment(result, chain, new ArcEdge(element.Points[0], element.Points[1], element.Points[2], ((ArcShape3)element).Mirrored, element.Layer));
+                        chain = AppendSegment(result, chain, new ArcEdge(element.Points[0], element.Points[1], element.Points[2], ((ArcItem)element).Mirrored, element.Layer));
                         break;
                     case ElementKind.Circle:
                         CircleShape circleShape = (CircleShape)element;
@@ -120,13 +120,13 @@ namespace Geometry
                         {
                             chain = AppendSegment(result, chain, new ArcEdge(element.Points[k], element.Points[k + 1], element.Layer));
                         }
-                        if (((Polyline3D)element).GetIsClosed())
+                        if (((PolylineItem)element).GetIsClosed())
                         {
                             chain = AppendSegment(result, chain, new ArcEdge(element.Points[last], element.Points[0], element.Layer));
                         }
                         break;
                     case ElementKind.Composite:
-                        List<List<DrawingItem>> parts = SplitIntoGroups(((CompositeShape)element).NeedsRedraw);
+                        List<List<DrawingItem>> parts = SplitIntoGroups(((ItemGroup)element).NeedsRedraw);
                         result.AddRange(ToPolylines(parts));
                         break;
                 }
@@ -218,7 +218,7 @@ namespace Geometry
                         {
                             items.Add(shape);
                         }
-                        shape = new Polyline3D(StringDecoder.Decrypt(957506102), document, true);
+                        shape = new PolylineItem(StringDecoder.Decrypt(957506102), document, true);
                         shape.AddPoint(edge.StartPoint);
                         shape.Tag = edge.Tag;
                     }
@@ -235,7 +235,7 @@ namespace Geometry
                         // next shape starts.
                         if (shape.Transform == ElementKind.Polyline && shape.Points.Count == 2)
                         {
-                            ArcShape2 line = new ArcShape2(StringDecoder.DecryptString(1890623625), document, true);
+                            LineItem line = new LineItem(StringDecoder.DecryptString(1890623625), document, true);
                             line.AddPoint(shape.Points.First());
                             line.AddPoint(shape.Points.Last());
                             line.Tag = edge.Tag;
@@ -256,16 +256,16 @@ namespace Geometry
                         // An arc that continues an arc around the same centre is not emitted; the
                         // new arc starts at the previous arc's first point, so both become one arc
                         // sweeping from that point to this edge's end.
-                        if (shape.Transform == ElementKind.Arc && ((ArcShape3)shape).Center == edge.Center)
+                        if (shape.Transform == ElementKind.Arc && ((ArcItem)shape).Center == edge.Center)
                         {
                             //merge with the previous arc around the same center
-                            edge.StartPoint = ((ArcShape3)shape).Points.First();
+                            edge.StartPoint = ((ArcItem)shape).Points.First();
                         }
                         else
                         {
                             if (shape.Transform == ElementKind.Polyline && shape.Points.Count == 2)
                             {
-                                ArcShape2 line = new ArcShape2(StringDecoder.DecryptString(1890623625), document, true);
+                                LineItem line = new LineItem(StringDecoder.DecryptString(1890623625), document, true);
                                 line.AddPoint(shape.Points.First());
                                 line.AddPoint(shape.Points.Last());
                                 line.Tag = edge.Tag;
@@ -274,7 +274,7 @@ namespace Geometry
                             items.Add(shape);
                         }
                     }
-                    ArcShape3 arc = new ArcShape3(StringDecoder.DecryptString2(687115555), document, true);
+                    ArcItem arc = new ArcItem(StringDecoder.DecryptString2(687115555), document, true);
                     arc.AddPoint(edge.StartPoint);
                     arc.AddPoint(edge.Center);
                     arc.AddPoint(edge.EndPoint);
@@ -290,7 +290,7 @@ namespace Geometry
             // it is neither line nor arc.
             if (shape.Transform == ElementKind.Polyline && shape.Points.Count == 2)
             {
-                ArcShape2 line = new ArcShape2(StringDecoder.DecodeString3(1540053451), document, true);
+                LineItem line = new LineItem(StringDecoder.DecodeString3(1540053451), document, true);
                 line.AddPoint(shape.Points.First());
                 line.AddPoint(shape.Points.Last());
                 line.Tag = shape.Tag;

@@ -80,9 +80,9 @@ namespace Geometry
             bounds = items.GetBounds();
         }
 
-        public ArcShape2 CreateRectangle(string name, double x1, double y1, double x2, double y2)
+        public LineItem CreateRectangle(string name, double x1, double y1, double x2, double y2)
         {
-            ArcShape2 shape = new ArcShape2(name, context, true);
+            LineItem shape = new LineItem(name, context, true);
             shape.AddCoordinates(x1, y1, 0);
             shape.AddCoordinates(x2, y2, 0);
             shape.Finish();
@@ -90,7 +90,7 @@ namespace Geometry
             return shape;
         }
 
-        public ArcShape2 CreateRectangleBetween(Point3D start, Point3D end)
+        public LineItem CreateRectangleBetween(Point3D start, Point3D end)
         {
             return this.CreateRectangle(StringDecoder.DecodeString3(1540053451), start.X, start.Y, end.X, end.Y);
         }
@@ -110,9 +110,9 @@ namespace Geometry
             return shape;
         }
 
-        public ArcShape3 CreatePolygon(Point3D first, Point3D third, Point3D second, bool mirrored)
+        public ArcItem CreatePolygon(Point3D first, Point3D third, Point3D second, bool mirrored)
         {
-            ArcShape3 shape = new ArcShape3(StringDecoder.DecodeString6(224054228), context, true);
+            ArcItem shape = new ArcItem(StringDecoder.DecodeString6(224054228), context, true);
             // Points are added in the order first, second, third, which differs from the order of
             // the parameters.
             shape.AddPoint(first);
@@ -126,11 +126,11 @@ namespace Geometry
 
         public DrawingItem WrapChild(DrawingItem item)
         {
-            // A two-point item is swapped for an ArcShape2 that holds the same points. The
+            // A two-point item is swapped for an LineItem that holds the same points. The
             // original item is not finished, so callers must use the returned item.
             if (item.Points.Count == 2)
             {
-                ArcShape2 shape = new ArcShape2(StringDecoder.DecryptString(1890623625), context, true);
+                LineItem shape = new LineItem(StringDecoder.DecryptString(1890623625), context, true);
                 shape.Points.AddRange(item.Points);
                 item = shape;
             }
@@ -360,7 +360,7 @@ namespace Geometry
             int lastTick = Win32Api.Gdi.GetTickCount(548, 568);
             foreach (Contour contour in parser.Views)
             {
-                CompositeShape composite = new CompositeShape(StringDecoder.DecodeString(540082149), context, true);
+                ItemGroup composite = new ItemGroup(StringDecoder.DecodeString(540082149), context, true);
                 composite.NeedsRedraw.AddRange(this.ConvertFigure(contour));
                 shapes.Add(composite);
                 // Messages are pumped at most about every 250 ms. With ticks 1000 and then 1300,

@@ -11,7 +11,7 @@ using TORVITRO.Motion;
 
 namespace Geometry
 {
-	public class CompositeShape : DrawingItem
+	public class ItemGroup : DrawingItem
 	{
 		/// <summary>
 		/// Returns the live child list, so adding to it changes this group directly.
@@ -103,9 +103,9 @@ namespace Geometry
 			this.center = position;
 		}
 
-		public CompositeShape(string name, VertexBufferManager document, bool initialize = true) : base(name, document, initialize)
+		public ItemGroup(string name, VertexBufferManager document, bool initialize = true) : base(name, document, initialize)
 		{
-			this.Index = document.Context().NextIndex();
+			this.Index = document.Context.NextIndex();
 			this.Style = ElementKind.Composite;
 			this.IsClosed = false;
 			this.children = new List<DrawingItem>();
@@ -120,7 +120,7 @@ namespace Geometry
 		/// </summary>
 		protected override object CreateInstance(bool deep = true)
 		{
-			CompositeShape copy = new CompositeShape(StringDecoder.DecodeString3(1540053451), this.Context, deep);
+			ItemGroup copy = new ItemGroup(StringDecoder.DecodeString3(1540053451), this.Context, deep);
 			using (List<DrawingItem>.Enumerator enumerator = this.children.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -136,11 +136,11 @@ namespace Geometry
 		protected override void CopyExtras(DrawingItem source)
 		{
 			// Copying from a non-composite source leaves the children and centre unchanged.
-			if (!(source is CompositeShape))
+			if (!(source is ItemGroup))
 			{
 				return;
 			}
-			CompositeShape other = (CompositeShape)source;
+			ItemGroup other = (ItemGroup)source;
 			this.NeedsRedraw.Clear();
 			using (List<DrawingItem>.Enumerator enumerator = other.children.GetEnumerator())
 			{
@@ -155,7 +155,7 @@ namespace Geometry
 
 		protected override DrawingItem CreateEmpty()
 		{
-			return new CompositeShape(StringDecoder.DecodeString6(224054228), this.Context, true);
+			return new ItemGroup(StringDecoder.DecodeString6(224054228), this.Context, true);
 		}
 
 		/// <summary>
@@ -411,7 +411,7 @@ namespace Geometry
 		{
 			if (!inPlace)
 			{
-				CompositeShape copy = new CompositeShape(StringDecoder.ResolveString(1017064632), this.Context, true);
+				ItemGroup copy = new ItemGroup(StringDecoder.ResolveString(1017064632), this.Context, true);
 				using (List<DrawingItem>.Enumerator enumerator = this.children.GetEnumerator())
 				{
 					while (enumerator.MoveNext())

@@ -25,7 +25,7 @@ namespace Geometry
             contour = AppendSegment(list, contour, new ArcEdge(item.Points[0], item.Points[1], null));
             continue;
           case ElementKind.Arc:
-            ArcShape3 arc = (ArcShape3) item;
+            ArcItem arc = (ArcItem) item;
             contour = AppendSegment(list, contour, new ArcEdge(arc.Points[0], arc.Points[1], arc.Points[2], arc.Mirrored, null));
             continue;
           case ElementKind.Circle:
@@ -46,7 +46,7 @@ namespace Geometry
               contour = AppendPoint(list, contour, stroke);
             continue;
           case ElementKind.Group:
-            list.AddRange(BuildChains(((CompositeShape) item).NeedsRedraw));
+            list.AddRange(BuildChains(((ItemGroup) item).NeedsRedraw));
             continue;
           case ElementKind.Polyline:
             break;
@@ -57,7 +57,7 @@ namespace Geometry
           contour = AppendSegment(list, contour, new ArcEdge(item.Points[index], item.Points[index + 1], null));
         // Closing edge from the last point back to the first, so a closed polyline of n points
         // gives n edges instead of n - 1.
-        if (((Polyline3D) item).GetIsClosed())
+        if (((PolylineItem) item).GetIsClosed())
           contour = AppendSegment(list, contour, new ArcEdge(item.Points[item.Points.Count - 1], item.Points[0], null));
       }
       // The list is seeded with an empty contour, which stays empty when the first item adds
@@ -86,7 +86,7 @@ namespace Geometry
       ordered.Add(first);
       // A closed first element cannot be chained, so it is returned alone.
       if (first is CircleShape
-          || (first is Polyline3D && ((Polyline3D) first).GetIsClosed())
+          || (first is PolylineItem && ((PolylineItem) first).GetIsClosed())
           || (first is SplineShape && ((SplineShape) first).IsClosed)
           || first is ChainSegment)
         return ordered;

@@ -43,12 +43,12 @@ namespace Geometry
 				if (stroke.Count == 1)
 				{
 					// Punkt wurde übergeben (Radius = 0)
-					segment = new ArcShape2(StringDecoder.Decrypt(957506102), Context, true);
+					segment = new LineItem(StringDecoder.Decrypt(957506102), Context, true);
 				}
 				else if(stroke.Count > 2)
 				{
 					// Polyline wurde übergeben
-					segment = new Polyline3D(StringDecoder.Decrypt(957506102), Context, true);
+					segment = new PolylineItem(StringDecoder.Decrypt(957506102), Context, true);
 				}
 				segment.Points.AddRange(stroke);
 

@@ -34,9 +34,9 @@ namespace Geometry
 			{
 				return result;
 			}
-			if (start is Polyline3D)
+			if (start is PolylineItem)
 			{
-				if (((Polyline3D)start).GetIsClosed())
+				if (((PolylineItem)start).GetIsClosed())
 				{
 					return result;
 				}
@@ -56,7 +56,7 @@ namespace Geometry
 			{
 				return result;
 			}
-			else if (start is SheetPart)
+			else if (start is HatchItem)
 			{
 				return result;
 			}
@@ -64,7 +64,7 @@ namespace Geometry
 			{
 				return result;
 			}
-			else if (start is ShapeGroup)
+			else if (start is FillRegion)
 			{
 				return result;
 			}
@@ -72,7 +72,7 @@ namespace Geometry
 			{
 				return result;
 			}
-			else if (start is TextLabel)
+			else if (start is LinearDimension)
 			{
 				return result;
 			}
@@ -98,9 +98,9 @@ namespace Geometry
 				{
 					closed = true;
 				}
-				else if (item is Polyline3D)
+				else if (item is PolylineItem)
 				{
-					closed = ((Polyline3D)item).GetIsClosed();
+					closed = ((PolylineItem)item).GetIsClosed();
 				}
 				else if (item is SplineShape)
 				{
@@ -114,7 +114,7 @@ namespace Geometry
 				{
 					closed = true;
 				}
-				else if (item is SheetPart)
+				else if (item is HatchItem)
 				{
 					closed = true;
 				}
@@ -122,7 +122,7 @@ namespace Geometry
 				{
 					closed = true;
 				}
-				else if (item is ShapeGroup)
+				else if (item is FillRegion)
 				{
 					closed = true;
 				}
@@ -130,7 +130,7 @@ namespace Geometry
 				{
 					closed = true;
 				}
-				else if (item is TextLabel)
+				else if (item is LinearDimension)
 				{
 					closed = true;
 				}

@@ -33,7 +33,7 @@ namespace Geometry
             // true the list holds its copy, otherwise start itself.
             if (start is CircleShape)
                 return chain;
-            if (start is Polyline3D && ((Polyline3D)start).GetIsClosed())
+            if (start is PolylineItem && ((PolylineItem)start).GetIsClosed())
                 return chain;
             if (start is SplineShape && ((SplineShape)start).IsClosed)
                 return chain;
@@ -41,15 +41,15 @@ namespace Geometry
                 return chain;
             if (start is LabelShape)
                 return chain;
-            if (start is SheetPart)
+            if (start is HatchItem)
                 return chain;
             if (start is DrawingGroup)
                 return chain;
-            if (start is ShapeGroup)
+            if (start is FillRegion)
                 return chain;
             if (start is PipeRoute)
                 return chain;
-            if (start is TextLabel)
+            if (start is LinearDimension)
                 return chain;
             if (start is LabeledDimension)
                 return chain;
@@ -65,15 +65,15 @@ namespace Geometry
             {
                 DrawingItem item = candidates[index];
                 if (item is CircleShape
-                    || (item is Polyline3D && ((Polyline3D)item).GetIsClosed())
+                    || (item is PolylineItem && ((PolylineItem)item).GetIsClosed())
                     || (item is SplineShape && ((SplineShape)item).IsClosed)
                     || item is ChainSegment
                     || item is LabelShape
-                    || item is SheetPart
+                    || item is HatchItem
                     || item is DrawingGroup
-                    || item is ShapeGroup
+                    || item is FillRegion
                     || item is PipeRoute
-                    || item is TextLabel
+                    || item is LinearDimension
                     || item is LabeledDimension
                     || (item is ArcShape4 && ((ArcShape4)item).IsFullCircle()))
                 {

@@ -432,7 +432,7 @@ namespace Geometry
 				{
 					list.Add(item);
 				}
-				else if (item[0].Transform == ElementKind.Polyline && ((Polyline3D)item[0]).GetIsClosed())
+				else if (item[0].Transform == ElementKind.Polyline && ((PolylineItem)item[0]).GetIsClosed())
 				{
 					list.Add(item);
 				}

@@ -102,7 +102,7 @@ namespace Geometry
                     }
                     else if (obj.Transform == ElementKind.Arc)
                     {
-                        ArcShape3 arc = (ArcShape3)obj;
+                        ArcItem arc = (ArcItem)obj;
 
                         formatString = StringDecoder.DecodeString2(1906432719);
                         double radius = arc.Angle;
@@ -122,7 +122,7 @@ namespace Geometry
                     else if (obj.Transform == ElementKind.Line)
                     {
                         formatString = StringDecoder.DecodeString6(224054169);
-                        double totalLength = ((ArcShape2)obj).Rotation;
+                        double totalLength = ((LineItem)obj).Rotation;
                         MeasureText = totalLength.ToString(formatString);
 
                         // For a line the pick is projected onto the line through its two end

@@ -363,8 +363,8 @@ namespace Geometry
 			}
 			else if (source.Transform == ElementKind.Line)
 			{
-				ArcShape2 current = (ArcShape2)source;
-				ArcShape2 previous = (ArcShape2)sourceSnapshot;
+				LineItem current = (LineItem)source;
+				LineItem previous = (LineItem)sourceSnapshot;
 				// Only when both endpoints changed is it treated as a move and the whole label
 				// shifted by the change of the centre; if one endpoint stayed, the tip is
 				// projected onto the new line instead.
@@ -596,9 +596,9 @@ namespace Geometry
 					{
 						// For an arc the shown value and the intersection radius both come from
 						// Angle.
-						text = ((ArcShape3)source).Angle.ToString(valueFormat);
+						text = ((ArcItem)source).Angle.ToString(valueFormat);
 					}
-					Point3D[] array2 = new Line2(((ArcShape3)source).Center, Points.FirstPoint()).IntersectCircle(((ArcShape3)source).Center, ((ArcShape3)source).Angle);
+					Point3D[] array2 = new Line2(((ArcItem)source).Center, Points.FirstPoint()).IntersectCircle(((ArcItem)source).Center, ((ArcItem)source).Angle);
 					if (array2.Length == 2)
 					{
 						Points[0] = VectorMath.Distance(Points.FirstPoint(), array2[0]) < VectorMath.Distance(Points.FirstPoint(), array2[1]) ? array2[0] : array2[1];
@@ -612,7 +612,7 @@ namespace Geometry
 				{
 					if (autoText)
 					{
-						text = ((ArcShape2)source).Rotation.ToString(valueFormat);
+						text = ((LineItem)source).Rotation.ToString(valueFormat);
 					}
 					Points[0] = new Line2(source.Points[0], source.Points[1]).ProjectPoint(Points.FirstPoint());
 				}
@@ -764,7 +764,7 @@ namespace Geometry
 			{
 				return;
 			}
-			var anchor = new Point3D(textPosition.X, textPosition.Y + TextLabel.DefaultScale * Tolerances.MarkerSize, 0.0);
+			var anchor = new Point3D(textPosition.X, textPosition.Y + LinearDimension.DefaultScale * Tolerances.MarkerSize, 0.0);
 			var matrix = Matrix.Identity;
 			textBounds = textLayer.MeasureText(text);
 			textBounds.Scale(1.0 / Zoom, 1.0 / Zoom);
@@ -861,7 +861,7 @@ namespace Geometry
 			// Both meshes are drawn with indices 0 and 1 only.
 			Context.WriteIndexPair(arrowMesh, Context.Context.TrianglePrimitive(), 0, 1);
 			Context.WriteIndexPair(underlineMesh, Context.Context.LinePrimitive(), 0, 1);
-			var anchor = new Point3D(textPosition.X, textPosition.Y + TextLabel.DefaultScale * Tolerances.MarkerSize, 0.0);
+			var anchor = new Point3D(textPosition.X, textPosition.Y + LinearDimension.DefaultScale * Tolerances.MarkerSize, 0.0);
 			var point = Context.Context.Viewport().ToScreen(anchor.X, anchor.Y);
 			var matrix = Matrix3D.Identity;
 			matrix.Translate(new Vector3D(point.X, point.Y, 0.0));
@@ -1169,7 +1169,7 @@ namespace Geometry
 			{
 				return;
 			}
-			var anchor = new Point3D(textPosition.X, textPosition.Y + TextLabel.DefaultScale * Tolerances.MarkerSize, 0.0);
+			var anchor = new Point3D(textPosition.X, textPosition.Y + LinearDimension.DefaultScale * Tolerances.MarkerSize, 0.0);
 			var xpoint = this.ToPageCoords(anchor.X, anchor.Y, unit, scale);
 			XFont xfont = null;
 			if (useDefaultFont)
@@ -1193,7 +1193,7 @@ namespace Geometry
 			XSize xsize = graphics.MeasureString(text, xfont);
 			graphics.Save();
 			graphics.TranslateTransform(xpoint.X, xpoint.Y);
-			graphics.DrawString(text, xfont, brush, (-xsize.Width) / 2.0, -this.ToPoints(TextLabel.DefaultScale * Tolerances.MarkerSize, unit));
+			graphics.DrawString(text, xfont, brush, (-xsize.Width) / 2.0, -this.ToPoints(LinearDimension.DefaultScale * Tolerances.MarkerSize, unit));
 			graphics.Restore();
 		}
 

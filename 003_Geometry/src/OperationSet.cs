@@ -375,7 +375,7 @@ namespace Geometry
                         onehole.Transform == ElementKind.Text ||
                         onehole.Transform == ElementKind.Image ||
                         onehole.Transform == ElementKind.Point ||
-                        (onehole.Transform == ElementKind.Polyline && (onehole as Polyline3D).GetIsClosed()) ||
+                        (onehole.Transform == ElementKind.Polyline && (onehole as PolylineItem).GetIsClosed()) ||
                         (onehole.Transform == ElementKind.Spline && (onehole as SplineShape).IsClosed);
 
                     if (!skip)

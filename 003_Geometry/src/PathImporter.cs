@@ -156,7 +156,7 @@ namespace Geometry
                                 {
                                     penUp = false;
                                     mode = 0;
-                                    current = new Polyline3D(StringDecoder.ResolveString(1017064632), this.setting, true);
+                                    current = new PolylineItem(StringDecoder.ResolveString(1017064632), this.setting, true);
                                     current.AddCoordinates(x, y, 0d);
                                 }
                                 var point_result = this.SplitCoordinates(arguments);
@@ -372,14 +372,14 @@ namespace Geometry
             // import.
             if (item.Points.Count > maxPoints)
             {
-                if (item is Polyline3D)
+                if (item is PolylineItem)
                 {
                     while (item.Points.Count > 0)
                     {
                         // cutCount lives on the instance, so part numbers keep increasing across
                         // several runs.
                         var number = this.cutCount++;
-                        var part = new Polyline3D(SyntaxColorizer.ConcatStrings(StringDecoder.DecryptString2(687115434), number.ToString(), 348, 324), this.setting, true);
+                        var part = new PolylineItem(SyntaxColorizer.ConcatStrings(StringDecoder.DecryptString2(687115434), number.ToString(), 348, 324), this.setting, true);
                         part.Points.AddRange(item.Points.GetRange(0, SegmentList.SmallerOf(item.Points.Count, maxPoints - 1, 461, 422)));
                         item.Points.RemoveRange(0, SegmentList.SmallerOf(item.Points.Count, maxPoints, 567, 604));
                         part.Layer = layer;
@@ -393,7 +393,7 @@ namespace Geometry
                     item.Layer = layer;
                 }
             }
-            else if (item is ArcShape2 && !((item as ArcShape2).Rotation > 0d))
+            else if (item is LineItem && !((item as LineItem).Rotation > 0d))
             {
                 var line = new LineEntity(item.Name, this.setting, true);
                 line.Color = item.Color;

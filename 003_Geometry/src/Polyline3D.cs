@@ -9,7 +9,7 @@ namespace Geometry
     using PdfSharp.Drawing;
 
     /// <summary>A class representing a polyline object in cad.</summary>
-    public class Polyline3D : DrawingItem
+    public class PolylineItem : DrawingItem
     {
 
         /// <summary>Is polyline closed.</summary>
@@ -52,9 +52,9 @@ namespace Geometry
         /// Takes the next index from the manager's context, so every constructed polyline,
         /// including temporary ones from CreateEmpty or SplitAt, uses up an index.
         /// </summary>
-        public Polyline3D(string name, VertexBufferManager manager, bool initDefaultConfig = true) : base(name, manager, initDefaultConfig)
+        public PolylineItem(string name, VertexBufferManager manager, bool initDefaultConfig = true) : base(name, manager, initDefaultConfig)
         {
-            Index = manager.Context().NextIndex();
+            Index = manager.Context.NextIndex();
             Style = ElementKind.Polyline;
             IsClosed = true;
             // Replaces the label with a generated one only when it equals this fixed default; a
@@ -67,7 +67,7 @@ namespace Geometry
         /// <summary>Creates a copy of the polyline settings</summary>
         protected override object CreateInstance(bool initDefaultConfig = true)
         {
-            var newitem = new Polyline3D(StringDecoder.Decrypt(957506102), Context, initDefaultConfig);
+            var newitem = new PolylineItem(StringDecoder.Decrypt(957506102), Context, initDefaultConfig);
             // The constructor leaves closed false, so it is copied here; the points are not copied
             // by this method.
             newitem.closed = closed;
@@ -79,16 +79,16 @@ namespace Geometry
         {
             // Any other item type is ignored, so copying from a non-polyline keeps the current
             // closed flag.
-            if (!(iSrc is Polyline3D))
+            if (!(iSrc is PolylineItem))
                 return;
-            var src = (Polyline3D) iSrc;
+            var src = (PolylineItem) iSrc;
             closed = src.closed;
         }
 
         /// <summary>Creates a new polyline</summary>
         protected override DrawingItem CreateEmpty()
         {
-            return new Polyline3D(StringDecoder.DecryptString2(687115555), Context, true);
+            return new PolylineItem(StringDecoder.DecryptString2(687115555), Context, true);
         }
 
         /// <summary>Finishes the creation of the polyline</summary>
@@ -295,7 +295,7 @@ namespace Geometry
             ColoredVertex[] res = BuildVertices();
             // One vertex is not drawable, so the mesh and the length stay as they were.
             if (res.Length > 1) {
-                Layers = Context.CreatePointMesh(res.Length, Context.Context().VertexFlags(), false);
+                Layers = Context.CreatePointMesh(res.Length, Context.Context.VertexFlags(), false);
                 Context.SetVertexData<ColoredVertex>(Layers, res);
                 // The sum runs over consecutive points only, so the closing segment of a closed
                 // polyline is not included. For example, points (0,0), (3,4), (3,10) give 5 + 6 =
@@ -391,8 +391,8 @@ namespace Geometry
                 Handles.Add(blk);
                 return;
             }
-            if (Zoom != Context.Context().View().GetZoom()) {
-                Zoom = Context.Context().View().GetZoom();
+            if (Zoom != Context.Context.View().GetZoom()) {
+                Zoom = Context.Context.View().GetZoom();
                 Handles.Clear();
                 OnChildrenChanged();
             }
@@ -646,9 +646,9 @@ namespace Geometry
                     rayOrigin = ((CircleShape) line).GetCenter();
                     rayLength = ((CircleShape) line).GetRadius();
                 } else {
-                    rayOrigin = ((ArcShape3) line).Center;
+                    rayOrigin = ((ArcItem) line).Center;
                     // For arcs, Angle is passed where the circle case passes the radius.
-                    rayLength = ((ArcShape3) line).Angle;
+                    rayLength = ((ArcItem) line).Angle;
                 }
                 for (int i = 0; i < Points.Count - 1; i++) {
                     Line2 s = new Line2(Points[i], Points[i + 1]);
@@ -710,8 +710,8 @@ namespace Geometry
                     rayOrigin = ((CircleShape) line).GetCenter();
                     rayLength = ((CircleShape) line).GetRadius();
                 } else {
-                    rayOrigin = ((ArcShape3) line).Center;
-                    rayLength = ((ArcShape3) line).Angle;
+                    rayOrigin = ((ArcItem) line).Center;
+                    rayLength = ((ArcItem) line).Angle;
                 }
                 if (Points.Count > 1 && index == 0) {
                     Line2 tmp = new Line2(Points[0], Points[1]);
@@ -790,8 +790,8 @@ namespace Geometry
                     }
                 }
             }
-            DrawingItem result1 = new Polyline3D(StringDecoder.DecodeString2(1906432652), Context, true);
-            DrawingItem result2 = new Polyline3D(StringDecoder.DecryptString(1890623625), Context, true);
+            DrawingItem result1 = new PolylineItem(StringDecoder.DecodeString2(1906432652), Context, true);
+            DrawingItem result2 = new PolylineItem(StringDecoder.DecryptString(1890623625), Context, true);
             // result1 takes Points[0..tmpcnt]. result2 takes Points[tmpcnt+1..], and the split
             // point is added to each unless it equals that piece's end point.
             for (int cnt = 0; cnt < tmpcnt + 1; cnt++) {
@@ -806,15 +806,15 @@ namespace Geometry
             for (int cnt = tmpcnt + 1; cnt < Points.Count; cnt++) {
                 result2.AddPoint(Points[cnt]);
             }
-            // A piece with exactly two points is replaced by an ArcShape2 item holding the same
+            // A piece with exactly two points is replaced by an LineItem item holding the same
             // points.
             if (result1.Points.Count == 2) {
-                var line1 = new ArcShape2(StringDecoder.DecodeString5(1434660460), Context, true);
+                var line1 = new LineItem(StringDecoder.DecodeString5(1434660460), Context, true);
                 line1.Points.AddRange(result1.Points);
                 result1 = line1;
             }
             if (result2.Points.Count == 2) {
-                var line2 = new ArcShape2(StringDecoder.ResolveString(1017064632), Context, true);
+                var line2 = new LineItem(StringDecoder.ResolveString(1017064632), Context, true);
                 line2.Points.AddRange(result2.Points);
                 result2 = line2;
             }
@@ -841,7 +841,7 @@ namespace Geometry
             var paths = GetStrokes();
             foreach (PointList path in paths) {
                 for (int i = 0; i < path.Count - 1; i++) {
-                    var open = new ArcShape2(StringDecoder.DecodeString2(1906432652), Context, true);
+                    var open = new LineItem(StringDecoder.DecodeString2(1906432652), Context, true);
                     open.AddPoint(path[i]);
                     open.AddPoint(path[i + 1]);
                     res.Add(open);
@@ -891,7 +891,7 @@ namespace Geometry
         }
 
         [System.Security.SecuritySafeCritical]
-        static Polyline3D()
+        static PolylineItem()
         {
             // Runs before any instance exists, so the string lookups in the constructor have what
             // they need.

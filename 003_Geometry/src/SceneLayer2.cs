@@ -5,7 +5,7 @@ namespace Geometry
 {
     public class SceneLayer2 : ToolPathBuilder
     {
-		private TextLabel label;
+		private LinearDimension label;
 		private ClusterBuilder activeTarget;
 
 		public ClusterBuilder Points
@@ -21,7 +21,7 @@ namespace Geometry
 		public SceneLayer2 (VertexBufferManager manager)
 			: base(manager)
 		{
-			this.label = new TextLabel ("line", manager, true);
+			this.label = new LinearDimension ("line", manager, true);
 		}
 
 		public override void Dispose ()
@@ -34,7 +34,7 @@ namespace Geometry
 		protected override void ResetStepCounter ()
 		{
 			this.label.Dispose ();
-			this.label = new TextLabel ("plot", Context, true);
+			this.label = new LinearDimension ("plot", Context, true);
 			base.ResetStepCounter ();
 		}
 
@@ -132,7 +132,7 @@ namespace Geometry
             List<DrawingItem> result = new List<DrawingItem>();
             // Clone before ResetStepCounter, because the reset disposes this label and replaces
             // it; the copy is what goes to the caller.
-            TextLabel copy = (TextLabel)this.label.Clone();
+            LinearDimension copy = (LinearDimension)this.label.Clone();
 
             copy.Color(group.GetTint());
             copy.Layer = group;

@@ -182,7 +182,7 @@ namespace Geometry
                     // itself.
                     if (item.Transform == ElementKind.Composite)
                     {
-                      CollectItems(item as CompositeShape);
+                      CollectItems(item as ItemGroup);
                     }
                     else
                     {

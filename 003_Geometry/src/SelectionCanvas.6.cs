@@ -255,11 +255,11 @@ namespace Geometry
                 }
 
                 // The perpendicular snap is only tried when no axis matched and ArmTrigger is
-                // TickerLabel on an ArcShape2. The cursor is projected onto the line through the
+                // TickerLabel on an LineItem. The cursor is projected onto the line through the
                 // first ArmTrigger point perpendicular to the shape's corner diagonal. It is
                 // accepted only within tolerance.
                 if (!hasX && !hasY && ReferenceEquals(ArmTrigger, TickerLabel) && SecondaryNode != null
-                    && SecondaryNode is ArcShape2 && ArmTrigger.ႳႰ().Count > 0)
+                    && SecondaryNode is LineItem && ArmTrigger.ႳႰ().Count > 0)
                 {
                     double width = SecondaryNode.Width;
                     // The perpendicular is not used for widths at multiples of 45 degrees other
@@ -290,7 +290,7 @@ namespace Geometry
                         // Splines, labels, chain segments, ArcShape4 and polylines over 50 points
                         // are excluded from intersection tests to bound the cost.
                         if (firstItem is SplineShape || firstItem is LabelShape || firstItem is ChainSegment || firstItem is ArcShape4
-                            || (firstItem is Polyline3D && firstItem.Points.Count > 50))
+                            || (firstItem is PolylineItem && firstItem.Points.Count > 50))
                         {
                             continue;
                         }
@@ -300,7 +300,7 @@ namespace Geometry
                         {
                             DrawingItem secondItem = NodeList[second];
                             if (secondItem is SplineShape || secondItem is LabelShape || secondItem is ChainSegment || secondItem is ArcShape4
-                                || (secondItem is Polyline3D && secondItem.Points.Count > 50))
+                                || (secondItem is PolylineItem && secondItem.Points.Count > 50))
                             {
                                 continue;
                             }

@@ -47,7 +47,7 @@ namespace Geometry {
                     }
                 }
             } else {
-                CompositeShape composite = new CompositeShape(StringDecoder.DecodeString4(1467998781), this.CaretPosition, true);
+                ItemGroup composite = new ItemGroup(StringDecoder.DecodeString4(1467998781), this.CaretPosition, true);
                 foreach (ShapeGroup2 layer in document.Layers) {
                     foreach (DrawingItem source in layer) {
                         source.Document = this.ActiveTool.GetDocument();

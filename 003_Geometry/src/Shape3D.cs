@@ -1166,13 +1166,13 @@ namespace Geometry
                         {
                             current = AppendEdge(list, current, new ArcEdge(item.Points[i], item.Points[i + 1], null));
                         }
-                        if (((Polyline3D)item).GetIsClosed())
+                        if (((PolylineItem)item).GetIsClosed())
                         {
                             current = AppendEdge(list, current, new ArcEdge(item.Points[item.Points.Count - 1], item.Points[0], null));
                         }
                         break;
                     case ElementKind.Arc:
-                        current = AppendEdge(list, current, new ArcEdge(item.Points[0], item.Points[1], item.Points[2], ((ArcShape3)item).Mirrored, null));
+                        current = AppendEdge(list, current, new ArcEdge(item.Points[0], item.Points[1], item.Points[2], ((ArcItem)item).Mirrored, null));
                         break;
                     case ElementKind.Circle:
                         {
@@ -1194,7 +1194,7 @@ namespace Geometry
                     case ElementKind.Group:
                         // Groups are flattened recursively and their contours are appended as
                         // point chains.
-                        foreach (Contour contour in BuildContours(((CompositeShape)item).NeedsRedraw))
+                        foreach (Contour contour in BuildContours(((ItemGroup)item).NeedsRedraw))
                         {
                             current = AppendPoints(list, current, contour.ToPoints());
                         }

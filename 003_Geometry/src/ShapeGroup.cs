@@ -13,7 +13,7 @@ namespace Geometry
     /// another contour become holes of that outer contour, and each outer group is triangulated
     /// separately for display and PDF output.
     /// </summary>
-    public class ShapeGroup : DrawingItem, IEntityContainer
+    public class FillRegion : DrawingItem, IEntityContainer
     {
         private List<DrawingItem> items;
         private List<List<DrawingItem>> chains;
@@ -57,9 +57,9 @@ namespace Geometry
             }
         }
 
-        public ShapeGroup(string name, VertexBufferManager context, bool register = true) : base(name, context, register)
+        public FillRegion(string name, VertexBufferManager context, bool register = true) : base(name, context, register)
         {
-            base.Index = context.Context().NextIndex();
+            base.Index = context.Context.NextIndex();
             base.Style = ElementKind.FilledGroup;
             base.IsClosed = false;
             if (base.Label == StringDecoder.DecodeString3(1540053451))
@@ -75,7 +75,7 @@ namespace Geometry
             this.indexBuffers = new List<BufferBase>();
             this.triangleIndices = new List<int[]>();
             this.primitiveRuns = new List<int[]>();
-            this.bufferManager = context.Context().GetBufferManager();
+            this.bufferManager = context.Context.GetBufferManager();
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Geometry
         /// </summary>
         protected override object CreateInstance(bool register = true)
         {
-            ShapeGroup copy = new ShapeGroup(StringDecoder.DecodeString4(1467998781), base.Context, register) {
+            FillRegion copy = new FillRegion(StringDecoder.DecodeString4(1467998781), base.Context, register) {
                 fillEnabled = this.fillEnabled,
                 joinChains = this.joinChains
             };
@@ -97,9 +97,9 @@ namespace Geometry
 
         protected override void CopyExtras(DrawingItem source)
         {
-            if (source is ShapeGroup)
+            if (source is FillRegion)
             {
-                ShapeGroup group = (ShapeGroup) source;
+                FillRegion group = (FillRegion) source;
                 this.fillEnabled = group.fillEnabled;
                 this.joinChains = group.joinChains;
                 foreach (DrawingItem item in group.items)
@@ -139,7 +139,7 @@ namespace Geometry
 
         protected override DrawingItem CreateEmpty()
         {
-            return new ShapeGroup(StringDecoder.DecodeString2(1906432652), base.Context, true);
+            return new FillRegion(StringDecoder.DecodeString2(1906432652), base.Context, true);
         }
 
         /// <summary>
@@ -731,15 +731,15 @@ namespace Geometry
                     // primitive at 0.
                     if (runs[index + 1] == 0)
                     {
-                        primitive = base.Context.Context().FanPrimitive();
+                        primitive = base.Context.Context.FanPrimitive();
                     }
                     if (runs[index + 1] == 1)
                     {
-                        primitive = base.Context.Context().StripPrimitive();
+                        primitive = base.Context.Context.StripPrimitive();
                     }
                     if (runs[index + 1] == 2)
                     {
-                        primitive = base.Context.Context().ListPrimitive();
+                        primitive = base.Context.Context.ListPrimitive();
                     }
                     // total counts run-array entries accumulated so far, not vertices. Below
                     // 0x7fff the indices are written as 16-bit values, otherwise as 32-bit values.
@@ -794,7 +794,7 @@ namespace Geometry
             {
                 // The buffer holds all contour vertices first, then the combined vertices,
                 // matching the global ids used during tessellation.
-                this.Layers = base.Context.CreatePointMesh(count, base.Context.Context().VertexFormat(), true);
+                this.Layers = base.Context.CreatePointMesh(count, base.Context.Context.VertexFormat(), true);
                 foreach (PointList contour in this.contours)
                 {
                     base.Context.SetVertexData<ColoredVertex>(this.Layers, this.ToVertices(contour));
@@ -844,7 +844,7 @@ namespace Geometry
                 {
                     foreach (ResourceHandle handle in this.outlineMeshes)
                     {
-                        base.Context.SetIndexRange(handle, base.Context.Context().LineStripPrimitive());
+                        base.Context.SetIndexRange(handle, base.Context.Context.LineStripPrimitive());
                     }
                 }
             }
@@ -1027,7 +1027,7 @@ namespace Geometry
         }
 
         [System.Security.SecuritySafeCritical]
-        static ShapeGroup()
+        static FillRegion()
         {
             StringDecoder.Initialize();
         }

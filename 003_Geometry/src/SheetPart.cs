@@ -9,7 +9,7 @@ using PdfSharp.Pdf;
 
 namespace Geometry
 {
-    public class SheetPart : DrawingItem, IEntityContainer
+    public class HatchItem : DrawingItem, IEntityContainer
     {
         private Section section;
 
@@ -56,9 +56,9 @@ namespace Geometry
             get { return boundaries; }
         }
 
-        public SheetPart(string name, VertexBufferManager context, bool attach = true) : base(name, context, attach)
+        public HatchItem(string name, VertexBufferManager context, bool attach = true) : base(name, context, attach)
         {
-            Index = context.Context().GetDefaultIndex();
+            Index = context.Context.GetDefaultIndex();
             Style = ElementKind.SheetPart;
             IsClosed = false;
             if (ArcSegment.StringsEqual(Label, StringDecoder.DecodeString3(1540053451), 670, 748))
@@ -76,7 +76,7 @@ namespace Geometry
 
         protected override object CreateInstance(bool attach = true)
         {
-            SheetPart copy = new SheetPart(StringDecoder.DecodeString4(1467998781), Context, attach);
+            HatchItem copy = new HatchItem(StringDecoder.DecodeString4(1467998781), Context, attach);
             copy.isEnabled = isEnabled;
             copy.section = section;
             copy.isMirrored = isMirrored;
@@ -91,11 +91,11 @@ namespace Geometry
 
         protected override void CopyExtras(DrawingItem source)
         {
-            if (!(source is SheetPart))
+            if (!(source is HatchItem))
             {
                 return;
             }
-            SheetPart other = (SheetPart)source;
+            HatchItem other = (HatchItem)source;
             section = other.section;
             isEnabled = other.isEnabled;
             isMirrored = other.isMirrored;
@@ -121,7 +121,7 @@ namespace Geometry
 
         protected override DrawingItem CreateEmpty()
         {
-            return new SheetPart(StringDecoder.DecryptString(1890623625), this.Context, true);
+            return new HatchItem(StringDecoder.DecryptString(1890623625), this.Context, true);
         }
 
         public void AddBoundaries(List<DrawingItem> items)
@@ -380,7 +380,7 @@ namespace Geometry
             }
             if (Context != null && this.HasMatrix)
             {
-                Context.Context().RequestRedraw();
+                Context.Context.RequestRedraw();
             }
             return true;
         }
@@ -676,7 +676,7 @@ namespace Geometry
                 foreach (PointList figure in MeshExtensions.ToPointLists(this.routes[i]))
                 {
                     OffsetPathBuilder builder = new OffsetPathBuilder();
-                    builder.SetOffset(this.Context.Context().GetView().GetTolerance());
+                    builder.SetOffset(this.Context.Context.GetView().GetTolerance());
                     builder.SetClosed(true);
                     // The dash array is cloned because the loop below divides it in place. Without
                     // the clone, the section's own pattern would shrink on each rebuild.
@@ -703,7 +703,7 @@ namespace Geometry
                         {
                             continue;
                         }
-                        ResourceHandle mesh = this.Context.CreatePointMesh(vertices.Length, this.Context.Context().GetVertexFormat(), false);
+                        ResourceHandle mesh = this.Context.CreatePointMesh(vertices.Length, this.Context.Context.GetVertexFormat(), false);
                         this.Context.SetVertexData<ColoredVertex>(mesh, vertices);
                         this.meshes[i].Add(mesh);
                         this.outlines[i].Add(outline);
@@ -722,7 +722,7 @@ namespace Geometry
                     foreach (PointList figure in MeshExtensions.ToPointLists(this.routes[i]))
                     {
                         OffsetPathBuilder builder = new OffsetPathBuilder();
-                        builder.SetOffset(this.Context.Context().GetView().GetTolerance());
+                        builder.SetOffset(this.Context.Context.GetView().GetTolerance());
                         builder.SetClosed(true);
                         double[] dashes = (double[])ArrayCloner.Clone(this.section[i].GetPattern().GetDashes(), 275, 323);
                         if (this.Layer.GetOwner().GetUnits() == TORVITRO.GraphicsUnit.Inch)
@@ -787,9 +787,9 @@ namespace Geometry
                 {
                     return;
                 }
-                if (this.Zoom != this.Context.Context().GetView().GetZoom())
+                if (this.Zoom != this.Context.Context.GetView().GetZoom())
                 {
-                    this.Zoom = this.Context.Context().GetView().GetZoom();
+                    this.Zoom = this.Context.Context.GetView().GetZoom();
                     for (int i = 0; i < this.section.Count; i++)
                     {
                         // A width of at least 0.7 selects the filled-triangle path. A zoom change
@@ -808,12 +808,12 @@ namespace Geometry
                 }
                 for (int i = 0; i < this.section.Count; i++)
                 {
-                    int indexRange = this.Context.Context().GetDefaultIndex();
+                    int indexRange = this.Context.Context.GetDefaultIndex();
                     // Here the test is strictly greater than 0.7, so a width of exactly 0.7 is
                     // reset on zoom changes but still gets the default index range.
                     if (this.section[i].GetWidth() > 0.7)
                     {
-                        indexRange = this.Context.Context().GetWideIndex();
+                        indexRange = this.Context.Context.GetWideIndex();
                     }
                     if (this.meshes[i] == null)
                     {
@@ -831,7 +831,7 @@ namespace Geometry
             }
             foreach (ResourceHandle mesh in this.highlightMeshes)
             {
-                this.Context.SetIndexRange(mesh, this.Context.Context().GetHighlightIndex());
+                this.Context.SetIndexRange(mesh, this.Context.Context.GetHighlightIndex());
             }
         }
 
@@ -1012,7 +1012,7 @@ namespace Geometry
         }
 
         [System.Security.SecuritySafeCritical]
-        static SheetPart()
+        static HatchItem()
         {
             StringDecoder.Initialize();
         }

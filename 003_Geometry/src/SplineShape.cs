@@ -883,8 +883,8 @@ public class SplineShape : DrawingItem
 			}
 			else
 			{
-				center = ((ArcShape3)other).Center;
-				radius = ((ArcShape3)other).Angle;
+				center = ((ArcItem)other).Center;
+				radius = ((ArcItem)other).Angle;
 			}
 			if (stroke.Count > 1 && end == 0)
 			{
@@ -962,7 +962,7 @@ public class SplineShape : DrawingItem
 		{
 			for (int i = 0; i < item.Count - 1; i++)
 			{
-				ArcShape2 segment = new ArcShape2(StringDecoder.DecodeString(540082149), this.Context, true);
+				LineItem segment = new LineItem(StringDecoder.DecodeString(540082149), this.Context, true);
 				segment.AddPoint(item[i]);
 				segment.AddPoint(item[i + 1]);
 				list.Add(segment);

@@ -7,7 +7,7 @@ namespace Geometry {
     using System.Windows.Media.Media3D;
     using PdfSharp.Drawing;
     
-    public class TextLabel : DrawingItem, IEntityContainer {
+    public class LinearDimension : DrawingItem, IEntityContainer {
         
         private bool arrowsOutside;
         
@@ -211,9 +211,9 @@ namespace Geometry {
         /// Pending ids of -1 mean there are no targets to resolve on Refresh. Text starts at 3.5
         /// units and the diameter at 315 degrees.
         /// </summary>
-        public TextLabel(string name, VertexBufferManager document, bool register = true) : 
+        public LinearDimension(string name, VertexBufferManager document, bool register = true) : 
                 base(name, document, register) {
-            this.Index = document.Context().NextIndex();
+            this.Index = document.Context.NextIndex();
             this.Style = ElementKind.Dimension;
             if ((this.Label == StringDecoder.DecodeString2(1906432652))) {
                 this.Label = SplineShape.SelectString(Localizer.Creator.GetText(StringDecoder.ResolveString(1017064586)), StringDecoder.ResolveString(1017064589), ModelBase.NextNumber().ToString(), 297, 338);
@@ -239,7 +239,7 @@ namespace Geometry {
         /// so the copied geometry is kept instead of being rebuilt from the targets.
         /// </summary>
         protected override object CreateInstance(bool register = true) {
-            TextLabel copy = new TextLabel(StringDecoder.DecodeString5(1434660460), this.Context, register);
+            LinearDimension copy = new LinearDimension(StringDecoder.DecodeString5(1434660460), this.Context, register);
             copy.arrowsOutside = this.arrowsOutside;
             copy.angle = this.angle;
             copy.text = this.text;
@@ -274,13 +274,13 @@ namespace Geometry {
         }
         
         /// <summary>
-        /// Copies every setting and point of another TextLabel. Recompute is cleared for the same
+        /// Copies every setting and point of another LinearDimension. Recompute is cleared for the same
         /// reason as in CreateInstance. Arrow polygons are appended to the existing list, not
         /// replacing it.
         /// </summary>
         protected override void CopyExtras(DrawingItem source) {
-            if ((source is TextLabel)) {
-                TextLabel other = (TextLabel)(source);
+            if ((source is LinearDimension)) {
+                LinearDimension other = (LinearDimension)(source);
                 this.arrowsOutside = other.arrowsOutside;
                 this.angle = other.angle;
                 this.text = other.text;
@@ -327,7 +327,7 @@ namespace Geometry {
                 return base.Document;
             }
             set {
-                this.textLayer = value.Context().CreateTextLayer(this.fontName, (this.fontSize * this.Zoom), this.italic, this.bold);
+                this.textLayer = value.Context.CreateTextLayer(this.fontName, (this.fontSize * this.Zoom), this.italic, this.bold);
                 this.textLayer.SetIsVisible(false);
                 base.Document = value;
             }
@@ -339,14 +339,14 @@ namespace Geometry {
         public override void Bind(VertexBufferManager document, BufferManager buffers) {
             base.Bind(document, buffers);
             if ((this.textLayer != null)) {
-                document.Context().ReleaseTextLayer(this.textLayer);
+                document.Context.ReleaseTextLayer(this.textLayer);
             }
-            this.textLayer = document.Context().CreateTextLayer(this.fontName, (this.fontSize * this.Zoom), this.italic, this.bold);
+            this.textLayer = document.Context.CreateTextLayer(this.fontName, (this.fontSize * this.Zoom), this.italic, this.bold);
             this.textLayer.SetIsVisible(false);
         }
         
         protected override DrawingItem CreateEmpty() {
-            return new TextLabel(StringDecoder.DecryptString2(687115555), this.Context, true);
+            return new LinearDimension(StringDecoder.DecryptString2(687115555), this.Context, true);
         }
         
         /// <summary>
@@ -478,8 +478,8 @@ namespace Geometry {
                 else {
                     if ((this.startTarget.Transform == ElementKind.Line)) {
                         if ((this.endTarget == null)) {
-                            ArcShape2 current = ((ArcShape2)(this.startTarget));
-                            ArcShape2 previous = ((ArcShape2)(this.startSnapshot));
+                            LineItem current = ((LineItem)(this.startTarget));
+                            LineItem previous = ((LineItem)(this.startSnapshot));
                             bool startMoved = (current.Points[0] != previous.Points[0]);
                             bool endMoved = (current.Points[1] != previous.Points[1]);
                             // With both ends moved the line was translated, so everything follows
@@ -503,8 +503,8 @@ namespace Geometry {
                             this.startSnapshot = ((DrawingItem)(this.startTarget.Clone()));
                         }
                         else {
-                            ArcShape2 current = ((ArcShape2)(this.startTarget));
-                            ArcShape2 previous = ((ArcShape2)(this.startSnapshot));
+                            LineItem current = ((LineItem)(this.startTarget));
+                            LineItem previous = ((LineItem)(this.startSnapshot));
                             // With two targets, the stored handle indexes give the current anchor
                             // points. If both anchors differ the whole label is shifted by the
                             // start target's center move, otherwise only the side that moved is
@@ -638,7 +638,7 @@ namespace Geometry {
             // Ten vertices: two for the diameter line, three for each arrow and two for the
             // leader. Refresh2 reads them back by fixed index, so the write order below has to
             // stay as it is.
-            this.Layers = this.Context.CreatePointMesh(10, this.Context.Context().VertexFormat(), false);
+            this.Layers = this.Context.CreatePointMesh(10, this.Context.Context.VertexFormat(), false);
             this.Context.SetVertexData<ColoredVertex>(this.Layers, new ColoredVertex[] {
                     new ColoredVertex(this.lineStart, this.CurrentColor),
                     new ColoredVertex(this.lineEnd, this.CurrentColor)});
@@ -660,7 +660,7 @@ namespace Geometry {
         
         private void BuildLineGeometry(bool rebuild) {
             this.arrowPolygons.Clear();
-            ArcShape2 line = ((ArcShape2)(this.startTarget));
+            LineItem line = ((LineItem)(this.startTarget));
             // On a rebuild the dimension line and both extension lines collapse onto the measured
             // line itself. The angle follows the line so the text reads along it.
             if (rebuild) {
@@ -674,7 +674,7 @@ namespace Geometry {
             }
             // Fourteen vertices: three two-point lines, three for each arrow and the leader's two.
             // The leader is written before the arrows, and Refresh2 depends on that order.
-            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context().VertexFormat(), false);
+            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context.VertexFormat(), false);
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.lineStart, this.lineEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.startExtensionBegin, this.startExtensionEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.endExtensionBegin, this.endExtensionEnd));
@@ -748,7 +748,7 @@ namespace Geometry {
                     this.angle = 0;
                 }
             }
-            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context().VertexFormat(), false);
+            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context.VertexFormat(), false);
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.lineStart, this.lineEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.startExtensionBegin, this.startExtensionEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.endExtensionBegin, this.endExtensionEnd));
@@ -844,14 +844,14 @@ namespace Geometry {
                 // box, which is grown by the pick tolerance so it can still be hit.
                 if (((base.Bounds.Width == 0) 
                             || (base.Bounds.Height == 0))) {
-                    base.Bounds.Inflate(this.Context.Context().Camera().PickTolerance(), this.Context.Context().Camera().PickTolerance());
+                    base.Bounds.Inflate(this.Context.Context.Camera().PickTolerance(), this.Context.Context.Camera().PickTolerance());
                 }
                 base.Bounds.Union(this.textRect);
             }
             catch (System.Exception) {
             }
             this.CachedBounds = Rect.Empty;
-            if (((this.Zoom != this.Context.Context().Camera().ZoomFactor()) 
+            if (((this.Zoom != this.Context.Context.Camera().ZoomFactor()) 
                         || (this.CachedBounds.IsEmpty == false))) {
                 if ((base.Bounds.IsEmpty == false)) {
                     // The cached box adds a margin of 2 * BaseScale on every side. Offset uses it
@@ -955,20 +955,20 @@ namespace Geometry {
         /// changes, and the previous layer is released first.
         /// </summary>
         private void EnsureTextLayer() {
-            if (((this.Zoom == this.Context.Context().Camera().ZoomFactor()) 
+            if (((this.Zoom == this.Context.Context.Camera().ZoomFactor()) 
                         && ((this.fontDirty == false) 
                         && (this.textLayer != null)))) {
                 return;
             }
-            this.Zoom = this.Context.Context().Camera().ZoomFactor();
+            this.Zoom = this.Context.Context.Camera().ZoomFactor();
             if ((this.textLayer != null)) {
-                this.Context.Context().ReleaseTextLayer(this.textLayer);
+                this.Context.Context.ReleaseTextLayer(this.textLayer);
             }
             if (this.useDefaultFont) {
                 this.textLayer = this.CreateBrush(this.Zoom);
             }
             else {
-                this.textLayer = this.Context.Context().CreateTextLayer(this.fontName, (this.fontSize * this.Zoom), this.italic, this.bold);
+                this.textLayer = this.Context.Context.CreateTextLayer(this.fontName, (this.fontSize * this.Zoom), this.italic, this.bold);
             }
             this.ComputeBounds();
             this.fontDirty = false;
@@ -989,14 +989,14 @@ namespace Geometry {
                     // to 7 and the leader at 8 to 9, which is why it is created with 10 vertices.
                     // Reordering the SetVertexData calls in BuildRadialGeometry would break these
                     // index ranges.
-                    this.Context.WriteIndexPair(this.Layers, this.Context.Context().LineListType(), 0, 1);
-                    this.Context.WriteIndexPair(this.Layers, this.Context.Context().TriangleListType(), 2, 2);
-                    this.Context.WriteIndexPair(this.Layers, this.Context.Context().LineListType(), 8, 1);
+                    this.Context.WriteIndexPair(this.Layers, this.Context.Context.LineListType(), 0, 1);
+                    this.Context.WriteIndexPair(this.Layers, this.Context.Context.TriangleListType(), 2, 2);
+                    this.Context.WriteIndexPair(this.Layers, this.Context.Context.LineListType(), 8, 1);
                     if ((this.text == null)) {
                         return;
                     }
                     Point3D anchor = VectorMath.PolarPoint(this.textPosition, (this.angle - 90), (DefaultScale * Tolerances.UnitLength));
-                    SlimDX.Vector2 screen = this.Context.Context().Camera().WorldToScreen(anchor.X, anchor.Y);
+                    SlimDX.Vector2 screen = this.Context.Context.Camera().WorldToScreen(anchor.X, anchor.Y);
                     Matrix3D placement = Matrix3D.Identity;
                     placement.Rotate(new Quaternion(new Vector3D(0, 0, 1), this.angle));
                     placement.Translate(new Vector3D(screen.X, screen.Y, 0));
@@ -1014,13 +1014,13 @@ namespace Geometry {
             // and two arrows (8 to 13), so four line segments start at vertex 0 and two triangles
             // start at vertex 8. The order of the SetVertexData calls in BuildLineGeometry and
             // BuildPointGeometry must keep this layout.
-            this.Context.WriteIndexPair(this.Layers, this.Context.Context().LineListType(), 0, 4);
-            this.Context.WriteIndexPair(this.Layers, this.Context.Context().TriangleListType(), 8, 2);
+            this.Context.WriteIndexPair(this.Layers, this.Context.Context.LineListType(), 0, 4);
+            this.Context.WriteIndexPair(this.Layers, this.Context.Context.TriangleListType(), 8, 2);
             if ((this.text == null)) {
                 return;
             }
             Point3D position = VectorMath.PolarPoint(this.textPosition, (this.angle - 90), (DefaultScale * Tolerances.UnitLength));
-            SlimDX.Vector2 target = this.Context.Context().Camera().WorldToScreen(position.X, position.Y);
+            SlimDX.Vector2 target = this.Context.Context.Camera().WorldToScreen(position.X, position.Y);
             Matrix3D transform = Matrix3D.Identity;
             this.textBounds = this.textLayer.MeasureText(this.text);
             // Flipped text is turned 180 degrees and shifted by its height so it stays on the same
@@ -1032,7 +1032,7 @@ namespace Geometry {
             if (this.mirrored) {
                 transform.Translate(new Vector3D(0, this.textBounds.Height, 0));
                 position = VectorMath.PolarPoint(this.textPosition, (this.angle + 90), (DefaultScale * Tolerances.UnitLength));
-                target = this.Context.Context().Camera().WorldToScreen(position.X, position.Y);
+                target = this.Context.Context.Camera().WorldToScreen(position.X, position.Y);
             }
             transform.Rotate(new Quaternion(new Vector3D(0, 0, 1), this.angle));
             transform.Translate(new Vector3D(target.X, target.Y, 0));
@@ -1121,13 +1121,13 @@ namespace Geometry {
                 Matrix3D transform = Matrix3D.Identity;
                 TextLayer layer = null;
                 if ((this.textLayer != null)) {
-                    this.Context.Context().ReleaseTextLayer(this.textLayer);
+                    this.Context.Context.ReleaseTextLayer(this.textLayer);
                 }
                 if (this.useDefaultFont) {
                     layer = this.CreateBrush(1);
                 }
                 else {
-                    layer = this.Context.Context().CreateTextLayer(this.fontName, this.fontSize, this.italic, this.bold);
+                    layer = this.Context.Context.CreateTextLayer(this.fontName, this.fontSize, this.italic, this.bold);
                 }
                 Rect measured = layer.MeasureText(this.text);
                 transform.Translate(new Vector3D((measured.Width / 2), ((-1 * DefaultScale * Tolerances.UnitLength) 
@@ -1640,14 +1640,14 @@ namespace Geometry {
             this.UpdateLayout();
             if (((this.Context != null) 
                         && this.HasMatrix)) {
-                this.Context.Context().Redraw();
+                this.Context.Context.Redraw();
             }
             return true;
         }
         
         protected override void OnLoadProperty(BinaryReader reader, string key, PathBuilder context) {
             if ((key != null)) {
-                if ((TextLabel.propertyKeys == null)) {
+                if ((LinearDimension.propertyKeys == null)) {
                     Dictionary<string, int> keys = new Dictionary<string, int>(27);
                     keys.Add(StringDecoder.Decrypt(957506173), 0);
                     keys.Add(StringDecoder.DecryptString2(687115631), 1);
@@ -1676,10 +1676,10 @@ namespace Geometry {
                     keys.Add(StringDecoder.ResolveString(1017064588), 24);
                     keys.Add(StringDecoder.DecodeString5(1434660401), 25);
                     keys.Add(StringDecoder.DecodeString6(224054168), 26);
-                    TextLabel.propertyKeys = keys;
+                    LinearDimension.propertyKeys = keys;
                 }
                 int propertyIndex;
-                if (TextLabel.propertyKeys.TryGetValue(key, out propertyIndex)) {
+                if (LinearDimension.propertyKeys.TryGetValue(key, out propertyIndex)) {
                     switch (propertyIndex) {
                         case 0:
                             this.arrowsOutside = reader.ReadBoolean();
@@ -1835,7 +1835,7 @@ namespace Geometry {
                 return this;
             }
             this.OnInvalidated();
-            TextLabel copy = ((TextLabel)(this.Clone()));
+            LinearDimension copy = ((LinearDimension)(this.Clone()));
             copy.Reset();
             foreach (Point3D point in base.Points) {
                 copy.AddPoint(mirror.ReflectPoint(point));
@@ -1863,9 +1863,9 @@ namespace Geometry {
         }
         
         [System.Security.SecuritySafeCriticalAttribute()]
-        static TextLabel() {
+        static LinearDimension() {
             StringDecoder.Initialize();
-            TextLabel.DefaultScale = 1;
+            LinearDimension.DefaultScale = 1;
         }
     }
 }
