@@ -379,7 +379,7 @@ namespace Geometry
 			this.rotation = VectorMath.Distance(this.Points.StartPoint(), this.Points.EndPoint());
 			this.Weight = VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint());
 			// The mesh always holds two vertices, one for each end point.
-			this.Layers = this.Context.CreatePointMesh(2, this.Context.Context.VertexFormat(), false);
+			this.Layers = this.Context.CreatePointMesh(2, this.Context.Context.VertexFormat, false);
 			this.Context.SetVertexData(this.Layers, this.GetVertices());
 			this.NeedsUpdate = true;
 			base.Refresh();
@@ -436,9 +436,9 @@ namespace Geometry
 				this.Handles.Add(new RingMarker(this.Points.EndPoint(), this.Context));
 				return;
 			}
-			if (this.Zoom != this.Context.Context.View().ZoomLevel())
+			if (this.Zoom != this.Context.Context.View().GetZoom())
 			{
-				this.Zoom = this.Context.Context.View().ZoomLevel();
+				this.Zoom = this.Context.Context.View().GetZoom();
 				this.Handles[0].Update();
 				this.Handles[1].Update();
 			}

@@ -120,7 +120,7 @@ namespace Geometry
         public ArcItem(string name, VertexBufferManager context, bool attach = true)
             : base(name, context, attach)
         {
-            Index = context.Context.ActiveLayer();
+            Index = context.Context.NextIndex();
             Style = ElementKind.Arc;
             arcPoints = new PointList();
             // New arcs default to the mirrored direction.
@@ -369,9 +369,9 @@ namespace Geometry
             Context.RemoveMesh(Layers);
             Context.RemoveMesh(handleMesh);
             ColoredVertex[] vertices = BuildVertices();
-            Layers = Context.CreatePointMesh(vertices.Length, Context.Context.MeshSlot(), true);
+            Layers = Context.CreatePointMesh(vertices.Length, Context.Context.GetVertexFormat(), true);
             Context.SetVertexData<ColoredVertex>(Layers, vertices);
-            handleMesh = Context.CreatePointMesh(3, Context.Context.MeshSlot(), true);
+            handleMesh = Context.CreatePointMesh(3, Context.Context.GetVertexFormat(), true);
             Context.SetVertexData<ColoredVertex>(handleMesh, BuildHandleVertices());
             base.Refresh();
         }
@@ -436,7 +436,7 @@ namespace Geometry
             // The polyline tolerance is five screen pixels in world units, so the number of points
             // grows as the view zooms in. RebuildPoints also records that pixel size so Refresh2
             // can detect when a finer polyline is needed.
-            List<double[]> coordinates = Tolerances.ArcPoints(start.X, start.Y, start.Z, center.X, center.Y, end.X, end.Y, end.Z, mirrored, Context.Context.View().PixelSize() * 5.0);
+            List<double[]> coordinates = Tolerances.ArcPoints(start.X, start.Y, start.Z, center.X, center.Y, end.X, end.Y, end.Z, mirrored, Context.Context.View().UnitScale * 5.0);
             arcPoints.Clear();
             foreach (double[] c in coordinates)
             {
@@ -451,7 +451,7 @@ namespace Geometry
                 // uses it to skip arcs shorter than one point on the page.
                 rotation += VectorMath.Distance(arcPoints[i], arcPoints[i + 1]);
             }
-            lastPixelSize = Context.Context.View().PixelSize();
+            lastPixelSize = Context.Context.View().UnitScale;
         }
 
         private ColoredVertex[] BuildVertices()
@@ -486,9 +486,9 @@ namespace Geometry
                 Handles.Add(new RingMarker(Points.Last(), Context));
                 return;
             }
-            if (Zoom != Context.Context.View().ZoomLevel() || IsDirty)
+            if (Zoom != Context.Context.View().GetZoom() || IsDirty)
             {
-                Zoom = Context.Context.View().ZoomLevel();
+                Zoom = Context.Context.View().GetZoom();
                 foreach (RingMarker handle in Handles)
                 {
                     handle.Update();
@@ -562,11 +562,11 @@ namespace Geometry
             // A smaller pixel size than the one the polyline was built with means the view has
             // zoomed in. The arc is then rebuilt only if it lies in the visible area, so coarse
             // segments do not show up as corners.
-            if ((visible.Contains(Bounds) || visible.IntersectsWith(Bounds)) && lastPixelSize > Context.Context.View().PixelSize())
+            if ((visible.Contains(Bounds) || visible.IntersectsWith(Bounds)) && lastPixelSize > Context.Context.View().UnitScale)
                 Refresh();
             base.Refresh2();
             if (IsHighlighted && Layer != null && DrawingItem.AllowOverlap)
-                Context.SetIndexRange(handleMesh, Context.Context.ActiveLayer());
+                Context.SetIndexRange(handleMesh, Context.Context.GetLineStripType());
         }
 
         public override bool HitTest(Point3D point)

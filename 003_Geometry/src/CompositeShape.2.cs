@@ -417,7 +417,7 @@ namespace Geometry
 					while (enumerator.MoveNext())
 					{
 						DrawingItem child = enumerator.Current;
-						copy.children.Add(child.Transformed(line));
+						copy.children.Add(child.Transformed(line, false));
 					}
 				}
 				copy.center = line.ReflectPoint(this.center);
@@ -528,9 +528,9 @@ namespace Geometry
 			}
 		}
 
-		protected override void UpdateColors()
+		protected override void UpdateColor()
 		{
-			base.UpdateColors();
+			base.UpdateColor();
 			// Only the first child's colour is compared, so children are assumed to share one
 			// colour. With no children nothing is pushed.
 			if (this.children.Count > 0 && ColorPickerControl2.ColorsDiffer(this.children[0].Color, this.CurrentColor, 551, 578))
@@ -571,7 +571,7 @@ namespace Geometry
 				{
 					DrawingItem current = enumerator.Current;
 					this.Points.AddRange(current.Points);
-					this.Handles.AddRange(current.Dependents);
+					this.Handles.AddRange(current.Handles);
 				}
 			}
 			this.ComputeBounds();
@@ -604,8 +604,8 @@ namespace Geometry
 					// gets one new ring marker per point.
 					if (child.Transform == ElementKind.Arc)
 					{
-						this.Handles.Add(child.Dependents[0]);
-						this.Handles.Add(child.Dependents[2]);
+						this.Handles.Add(child.Handles[0]);
+						this.Handles.Add(child.Handles[2]);
 					}
 					else
 					{

@@ -295,7 +295,7 @@ namespace Geometry
             ColoredVertex[] res = BuildVertices();
             // One vertex is not drawable, so the mesh and the length stay as they were.
             if (res.Length > 1) {
-                Layers = Context.CreatePointMesh(res.Length, Context.Context.VertexFlags(), false);
+                Layers = Context.CreatePointMesh(res.Length, Context.Context.GetVertexFormat(), false);
                 Context.SetVertexData<ColoredVertex>(Layers, res);
                 // The sum runs over consecutive points only, so the closing segment of a closed
                 // polyline is not included. For example, points (0,0), (3,4), (3,10) give 5 + 6 =
@@ -368,12 +368,12 @@ namespace Geometry
             if (Handles.Count == 0 && Points.Count > 0) {
                 // The minimum spacing is measured in model units and shrinks as zoom grows. For
                 // example, at zoom 2 with a marker radius r it is 1.25 r.
-                double spacing = 1d / Zoom * RingMarker.GetRadius() * 2.5;
+                double spacing = 1d / Zoom * RingMarker.MarkerSize() * 2.5;
                 Point3D pos = Points.First();
                 var blk = new RingMarker(pos, Context);
                 // Tag holds the point index, so handle index and point index can differ once
                 // points are skipped.
-                blk.Tag = 0;
+                blk.Tag(0);
                 Handles.Add(blk);
                 // The loop stops before the last point, which always gets its own handle below.
                 // The first point can get a second handle only if it lies at least one spacing
@@ -381,13 +381,13 @@ namespace Geometry
                 for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                     if (VectorMath.Distance(Points[cnt], pos) >= spacing) {
                         blk = new RingMarker(Points[cnt], Context);
-                        blk.Tag = cnt;
+                        blk.Tag(cnt);
                         Handles.Add(blk);
                         pos = Points[cnt];
                     }
                 }
                 blk = new RingMarker(Points.Last(), Context);
-                blk.Tag = Points.Count - 1;
+                blk.Tag(Points.Count - 1);
                 Handles.Add(blk);
                 return;
             }
@@ -409,17 +409,17 @@ namespace Geometry
             }
             Handles.Clear();
             blk = new RingMarker(pos, Context);
-            blk.Tag = 0;
+            blk.Tag(0);
             Handles.Add(blk);
             // Point 0 gets two handles: the one above and the first one in this loop, both tagged
             // 0.
             for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                 blk = new RingMarker(Points[cnt], Context);
-                blk.Tag = cnt;
+                blk.Tag(cnt);
                 Handles.Add(blk);
             }
             blk = new RingMarker(Points.Last(), Context);
-            blk.Tag = Points.Count - 1;
+            blk.Tag(Points.Count - 1);
             Handles.Add(blk);
         }
 
@@ -468,7 +468,7 @@ namespace Geometry
         {
             base.OnPointChanged(pos, newpos);
             // pos is a handle index; the handle's Tag gives the point it controls.
-            int cnt = (int) Handles[pos].Tag;
+            int cnt = (int) Handles[pos].Tag();
             Point3D org = Points[cnt];
             // newpos is an offset. Only X and Y are added, and Z of the point is kept.
             ChartSeries3D.SetAxis(ref org, CurvePath.ExtractX(ref org, 928, 965) + CurvePath.ExtractX(ref newpos, 343, 306), 849, 873);
@@ -485,7 +485,7 @@ namespace Geometry
             // thinning has no handle, and then only the point moves.
             Points[pos] = newpos;
             for (int cnt = 0; cnt < Handles.Count; cnt++) {
-                if ((int) Handles[cnt].Tag == pos) {
+                if ((int) Handles[cnt].Tag() == pos) {
                     Handles[cnt].MoveTo(newpos);
                     break;
                 }
@@ -768,9 +768,9 @@ namespace Geometry
             int tmpcnt = 0;
             // When the nearest handle is an inner vertex, the split is made there and result1 ends
             // at that vertex. Otherwise the nearest projection onto a segment is searched.
-            if (checkbrd && handle > -1 && (int) Handles[handle].Tag > 0 && (int) Handles[handle].Tag < Points.Count - 1) {
+            if (checkbrd && handle > -1 && (int) Handles[handle].Tag() > 0 && (int) Handles[handle].Tag() < Points.Count - 1) {
                 splitPoint = Handles[handle].GetPosition();
-                tmpcnt = (int) Handles[handle].Tag - 1;
+                tmpcnt = (int) Handles[handle].Tag() - 1;
             } else {
                 for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                     Point3D projected = new Line2(Points[cnt], Points[cnt + 1]).ProjectPoint(point);
@@ -869,7 +869,7 @@ namespace Geometry
                 && !XamlGeneratedNamespace.GeneratedInternalTypeHelper.CompareRects(ref clip, Bounds, 930, 904)) {
                 return;
             }
-            var pen = new XPen(GGScriptInterface.FromArgb(Gauge.GetAlpha(ref StrokeColor, 878, 774), ColorChannelReader.GetRed(ref StrokeColor, 187, 167), ConcaveSurface.GetGreen(ref StrokeColor, 957, 972), Polygon3D.GetBlue(ref StrokeColor, 1002, 995), 512, 517), resolution);
+            var pen = new XPen(ColorFactory.FromArgb(Gauge.GetAlpha(ref StrokeColor, 878, 774), ColorChannelReader.GetRed(ref StrokeColor, 187, 167), ConcaveSurface.GetGreen(ref StrokeColor, 957, 972), Polygon3D.GetBlue(ref StrokeColor, 1002, 995), 512, 517), resolution);
             var paths = GetStrokes();
             if (paths.Count > 0) {
                 foreach (PointList path in paths) {

@@ -731,15 +731,15 @@ namespace Geometry
                     // primitive at 0.
                     if (runs[index + 1] == 0)
                     {
-                        primitive = base.Context.Context.FanPrimitive();
+                        primitive = base.Context.Context.GetTriangleFanType();
                     }
                     if (runs[index + 1] == 1)
                     {
-                        primitive = base.Context.Context.StripPrimitive();
+                        primitive = base.Context.Context.GetTriangleStripType();
                     }
                     if (runs[index + 1] == 2)
                     {
-                        primitive = base.Context.Context.ListPrimitive();
+                        primitive = base.Context.Context.GetTriangleListType();
                     }
                     // total counts run-array entries accumulated so far, not vertices. Below
                     // 0x7fff the indices are written as 16-bit values, otherwise as 32-bit values.
@@ -794,7 +794,7 @@ namespace Geometry
             {
                 // The buffer holds all contour vertices first, then the combined vertices,
                 // matching the global ids used during tessellation.
-                this.Layers = base.Context.CreatePointMesh(count, base.Context.Context.VertexFormat(), true);
+                this.Layers = base.Context.CreatePointMesh(count, base.Context.Context.VertexFormat, true);
                 foreach (PointList contour in this.contours)
                 {
                     base.Context.SetVertexData<ColoredVertex>(this.Layers, this.ToVertices(contour));
@@ -844,7 +844,7 @@ namespace Geometry
                 {
                     foreach (ResourceHandle handle in this.outlineMeshes)
                     {
-                        base.Context.SetIndexRange(handle, base.Context.Context.LineStripPrimitive());
+                        base.Context.SetIndexRange(handle, base.Context.Context.GetLineStripType());
                     }
                 }
             }

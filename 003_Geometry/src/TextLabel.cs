@@ -638,7 +638,7 @@ namespace Geometry {
             // Ten vertices: two for the diameter line, three for each arrow and two for the
             // leader. Refresh2 reads them back by fixed index, so the write order below has to
             // stay as it is.
-            this.Layers = this.Context.CreatePointMesh(10, this.Context.Context.VertexFormat(), false);
+            this.Layers = this.Context.CreatePointMesh(10, this.Context.Context.VertexFormat, false);
             this.Context.SetVertexData<ColoredVertex>(this.Layers, new ColoredVertex[] {
                     new ColoredVertex(this.lineStart, this.CurrentColor),
                     new ColoredVertex(this.lineEnd, this.CurrentColor)});
@@ -674,7 +674,7 @@ namespace Geometry {
             }
             // Fourteen vertices: three two-point lines, three for each arrow and the leader's two.
             // The leader is written before the arrows, and Refresh2 depends on that order.
-            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context.VertexFormat(), false);
+            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context.VertexFormat, false);
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.lineStart, this.lineEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.startExtensionBegin, this.startExtensionEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.endExtensionBegin, this.endExtensionEnd));
@@ -748,7 +748,7 @@ namespace Geometry {
                     this.angle = 0;
                 }
             }
-            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context.VertexFormat(), false);
+            this.Layers = this.Context.CreatePointMesh(14, this.Context.Context.VertexFormat, false);
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.lineStart, this.lineEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.startExtensionBegin, this.startExtensionEnd));
             this.Context.SetVertexData<ColoredVertex>(this.Layers, this.BuildLine(this.endExtensionBegin, this.endExtensionEnd));
@@ -851,7 +851,7 @@ namespace Geometry {
             catch (System.Exception) {
             }
             this.CachedBounds = Rect.Empty;
-            if (((this.Zoom != this.Context.Context.Camera().ZoomFactor()) 
+            if (((this.Zoom != this.Context.Context.Camera().GetZoom()) 
                         || (this.CachedBounds.IsEmpty == false))) {
                 if ((base.Bounds.IsEmpty == false)) {
                     // The cached box adds a margin of 2 * BaseScale on every side. Offset uses it
@@ -955,12 +955,12 @@ namespace Geometry {
         /// changes, and the previous layer is released first.
         /// </summary>
         private void EnsureTextLayer() {
-            if (((this.Zoom == this.Context.Context.Camera().ZoomFactor()) 
+            if (((this.Zoom == this.Context.Context.Camera().GetZoom()) 
                         && ((this.fontDirty == false) 
                         && (this.textLayer != null)))) {
                 return;
             }
-            this.Zoom = this.Context.Context.Camera().ZoomFactor();
+            this.Zoom = this.Context.Context.Camera().GetZoom();
             if ((this.textLayer != null)) {
                 this.Context.Context.ReleaseTextLayer(this.textLayer);
             }
@@ -996,7 +996,7 @@ namespace Geometry {
                         return;
                     }
                     Point3D anchor = VectorMath.PolarPoint(this.textPosition, (this.angle - 90), (DefaultScale * Tolerances.UnitLength));
-                    SlimDX.Vector2 screen = this.Context.Context.Camera().WorldToScreen(anchor.X, anchor.Y);
+                    SlimDX.Vector2 screen = this.Context.Context.Camera().ToScreen(anchor.X, anchor.Y);
                     Matrix3D placement = Matrix3D.Identity;
                     placement.Rotate(new Quaternion(new Vector3D(0, 0, 1), this.angle));
                     placement.Translate(new Vector3D(screen.X, screen.Y, 0));
@@ -1020,7 +1020,7 @@ namespace Geometry {
                 return;
             }
             Point3D position = VectorMath.PolarPoint(this.textPosition, (this.angle - 90), (DefaultScale * Tolerances.UnitLength));
-            SlimDX.Vector2 target = this.Context.Context.Camera().WorldToScreen(position.X, position.Y);
+            SlimDX.Vector2 target = this.Context.Context.Camera().ToScreen(position.X, position.Y);
             Matrix3D transform = Matrix3D.Identity;
             this.textBounds = this.textLayer.MeasureText(this.text);
             // Flipped text is turned 180 degrees and shifted by its height so it stays on the same
@@ -1032,7 +1032,7 @@ namespace Geometry {
             if (this.mirrored) {
                 transform.Translate(new Vector3D(0, this.textBounds.Height, 0));
                 position = VectorMath.PolarPoint(this.textPosition, (this.angle + 90), (DefaultScale * Tolerances.UnitLength));
-                target = this.Context.Context.Camera().WorldToScreen(position.X, position.Y);
+                target = this.Context.Context.Camera().ToScreen(position.X, position.Y);
             }
             transform.Rotate(new Quaternion(new Vector3D(0, 0, 1), this.angle));
             transform.Translate(new Vector3D(target.X, target.Y, 0));
