@@ -630,7 +630,7 @@ namespace Geometry
             }
             // The tessellator is told the total vertex count before any contour so that the ids of
             // new vertices start after every original vertex.
-            Tessellator.Instance.SetVertexTotal(this.vertexCount);
+            Tesselator.Instance.ReserveVertices(this.vertexCount);
             List<PointList> remaining = new List<PointList>(this.contours);
             while (remaining.Count > 0)
             {
@@ -668,7 +668,7 @@ namespace Geometry
                 {
                     order[i] = this.contours.IndexOf(group[i]);
                 }
-                Tessellator.Instance.StartPolygon();
+                Tesselator.Instance.StartPolygon();
                 for (int j = 0; j < group.Count; j++)
                 {
                     int offset = 0;
@@ -680,7 +680,7 @@ namespace Geometry
                     {
                         offset += this.contours[l].Count;
                     }
-                    Tessellator.Instance.StartContour();
+                    Tesselator.Instance.StartContour();
                     // The last point is skipped on the assumption that it repeats the first point
                     // of a closed contour.
                     for (int m = 0; m < (group[j].Count - 1); m++)
@@ -689,20 +689,20 @@ namespace Geometry
                         double[] coordinates = new double[3];
                         coordinates[0] = point.X;
                         coordinates[1] = point.Y;
-                        Tessellator.Instance.AddVertexData(coordinates, offset++);
+                        Tesselator.Instance.AppendVertex(coordinates, offset++);
                     }
-                    Tessellator.Instance.FinishContour();
+                    Tesselator.Instance.FinishContour();
                 }
-                Tessellator.Instance.FinishPolygon();
-                Tessellator.Instance.Tessellate();
-                if (Tessellator.Instance.CombinedVertices().Length > 0)
+                Tesselator.Instance.FinishPolygon();
+                Tesselator.Instance.Tessellate();
+                if (Tesselator.Instance.CombinedCoords.Length > 0)
                 {
                     // Vertices the tessellator creates at intersections are appended after all
                     // contour vertices. Their indices continue past vertexCount.
-                    combined.AddRange(Tessellator.Instance.CombinedVertices());
+                    combined.AddRange(Tesselator.Instance.CombinedCoords);
                 }
-                int[] indices = Tessellator.Instance.Indices();
-                int[] runs = Tessellator.Instance.Indexes();
+                int[] indices = Tesselator.Instance.Indices;
+                int[] runs = Tesselator.Instance.Indexes;
                 this.primitiveRuns.Add(runs);
                 this.triangleIndices.Add(indices);
             }
@@ -759,7 +759,7 @@ namespace Geometry
                         {
                             array[j] = (short) indices[start + j];
                         }
-                        buffer.SetData<short>(array);
+                        buffer.Write<short>(array);
                         this.indexBuffers.Add(buffer);
                     }
                     else
@@ -775,7 +775,7 @@ namespace Geometry
                         {
                             destinationArray[m] = indices[start + m];
                         }
-                        buffer.SetData<int>(destinationArray);
+                        buffer.Write<int>(destinationArray);
                         this.indexBuffers.Add(buffer);
                     }
                 }

@@ -486,8 +486,8 @@ namespace Geometry {
                             // the move of its center. With one end moved, only that side of the
                             // dimension is rebuilt.
                             if ((startMoved && endMoved)) {
-                                Point3D oldCenter = previous.Center();
-                                Point3D newCenter = current.Center();
+                                Point3D oldCenter = previous.Center;
+                                Point3D newCenter = current.Center;
                                 this.ShiftAll(new Point3D((oldCenter.X - newCenter.X), (oldCenter.Y - newCenter.Y), 0));
                             }
                             else {
@@ -515,8 +515,8 @@ namespace Geometry {
                                 Point3D newEnd = this.endTarget.GetHandlePoint(this.endHandleIndex);
                                 if (((this.startAnchor != newStart) 
                                             && (this.endAnchor != newEnd))) {
-                                    Point3D oldCenter = previous.Center();
-                                    Point3D newCenter = current.Center();
+                                    Point3D oldCenter = previous.Center;
+                                    Point3D newCenter = current.Center;
                                     this.ShiftAll(new Point3D((oldCenter.X - newCenter.X), (oldCenter.Y - newCenter.Y), 0));
                                 }
                                 else {
@@ -882,25 +882,25 @@ namespace Geometry {
                     // top edge, whichever faces the line.
                     if ((Math.Abs((from.X - to.X)) > Math.Abs((from.Y - to.Y)))) {
                         if ((this.textRect.Left < from.X)) {
-                            Point3D upper = line.ProjectPoint(this.textRect.Left, base.Bounds.Top);
-                            Point3D lower = line.ProjectPoint(this.textRect.Left, base.Bounds.Bottom);
+                            Point3D upper = line.ProjectXY(this.textRect.Left, base.Bounds.Top);
+                            Point3D lower = line.ProjectXY(this.textRect.Left, base.Bounds.Bottom);
                             this.leaderEnd = ((upper.X < lower.X) ? upper : lower);
                         }
                         else {
-                            Point3D upper = line.ProjectPoint(this.textRect.Left, base.Bounds.Top);
-                            Point3D lower = line.ProjectPoint(this.textRect.Left, base.Bounds.Bottom);
+                            Point3D upper = line.ProjectXY(this.textRect.Left, base.Bounds.Top);
+                            Point3D lower = line.ProjectXY(this.textRect.Left, base.Bounds.Bottom);
                             this.leaderEnd = ((upper.X > lower.X) ? upper : lower);
                         }
                     }
                     else {
                         if ((this.textRect.Bottom > from.Y)) {
-                            Point3D left = line.ProjectPoint(this.textRect.Left, base.Bounds.Bottom);
-                            Point3D right = line.ProjectPoint(this.textRect.Right, base.Bounds.Bottom);
+                            Point3D left = line.ProjectXY(this.textRect.Left, base.Bounds.Bottom);
+                            Point3D right = line.ProjectXY(this.textRect.Right, base.Bounds.Bottom);
                             this.leaderEnd = ((left.Y > right.Y) ? left : right);
                         }
                         else {
-                            Point3D left = line.ProjectPoint(this.textRect.Left, base.Bounds.Top);
-                            Point3D right = line.ProjectPoint(this.textRect.Right, base.Bounds.Top);
+                            Point3D left = line.ProjectXY(this.textRect.Left, base.Bounds.Top);
+                            Point3D right = line.ProjectXY(this.textRect.Right, base.Bounds.Top);
                             this.leaderEnd = ((left.Y < right.Y) ? left : right);
                         }
                     }
@@ -1645,7 +1645,7 @@ namespace Geometry {
             return true;
         }
         
-        protected override void OnLoadProperty(BinaryReader reader, string key, PathBuilder context) {
+        protected override void OnLoadProperty(BinaryReader reader, string key, DrawingDocument context) {
             if ((key != null)) {
                 if ((LinearDimension.propertyKeys == null)) {
                     Dictionary<string, int> keys = new Dictionary<string, int>(27);
@@ -1860,6 +1860,15 @@ namespace Geometry {
         }
         
         public void EndEdit() {
+        }
+        
+        // The batch slots of IEntityContainer are the edit bracket.
+        void IEntityContainer.BeginBatch() {
+            this.BeginEdit();
+        }
+        
+        void IEntityContainer.EndBatch() {
+            this.EndEdit();
         }
         
         [System.Security.SecuritySafeCriticalAttribute()]
