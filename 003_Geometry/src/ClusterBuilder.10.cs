@@ -18,7 +18,7 @@ namespace Geometry {
                     if (enumerator.Current.Transform == ElementKind.Line && enumerator.Current.Rotation < Tolerances.Epsilon) {
                         continue;
                     }
-                    if (enumerator.Current.Transform == ElementKind.Arc && ((ArcItem)enumerator.Current).get_Angle() < Tolerances.Epsilon) {
+                    if (enumerator.Current.Transform == ElementKind.Arc && ((ArcItem)enumerator.Current).Angle < Tolerances.Epsilon) {
                         continue;
                     }
                     if (enumerator.Current.Transform == ElementKind.Circle && ((CircleShape)enumerator.Current).GetRadius() < Tolerances.Epsilon) {
@@ -74,11 +74,11 @@ namespace Geometry {
                             if (enumerator.Current.Transform == ElementKind.Arc && q.Transform == ElementKind.Arc) {
                                 var arc = (ArcItem)enumerator.Current;
                                 var other = (ArcItem)q;
-                                if (arc.get_Angle() == other.get_Angle()) {
+                                if (arc.Angle == other.Angle) {
                                     // This compares the points exactly, not within Epsilon like
                                     // the checks above.
                                     var sameStart = enumerator.Current.Points[0] == q.Points[0];
-                                    duplicate = arc.get_Mirrored() == other.get_Mirrored() ? sameStart : !sameStart;
+                                    duplicate = arc.Mirrored == other.Mirrored ? sameStart : !sameStart;
                                 }
                                 break;
                             }
@@ -294,18 +294,18 @@ namespace Geometry {
                 SaveUndoState();
                 if (activeChild.Transform == ElementKind.SheetPart) {
                     ((HatchItem)activeChild).SetMirrored(false);
-                    flag = !((HatchItem)activeChild).get_NeedsRedraw();
-                    list = CollectEndpoints(((HatchItem)activeChild).get_Anchor());
+                    flag = !((HatchItem)activeChild).NeedsRedraw;
+                    list = CollectEndpoints(((HatchItem)activeChild).Anchor);
                 }
                 if (activeChild.Transform == ElementKind.ShapeGroup) {
                     ((FillRegion)activeChild).SetMirrored(false);
-                    flag = !((FillRegion)activeChild).get_NeedsRedraw();
-                    list = CollectEndpoints(((FillRegion)activeChild).get_Anchor());
+                    flag = !((FillRegion)activeChild).NeedsRedraw;
+                    list = CollectEndpoints(((FillRegion)activeChild).Anchor);
                 }
                 if (activeChild.Transform == ElementKind.DrawingGroup) {
                     ((DrawingGroup)activeChild).SetClosed(false);
-                    flag = !((DrawingGroup)activeChild).get_NeedsRedraw();
-                    list = CollectEndpoints(((DrawingGroup)activeChild).get_Anchor());
+                    flag = !((DrawingGroup)activeChild).NeedsRedraw;
+                    list = CollectEndpoints(((DrawingGroup)activeChild).Anchor);
                 }
                 // The composite is finished and put on the current layer only when it needs no
                 // redraw and no endpoints were collected. The returned list gives the caller the

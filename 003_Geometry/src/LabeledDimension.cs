@@ -370,7 +370,7 @@ namespace Geometry
 				// projected onto the new line instead.
 				if (current.Points[0] != previous.Points[0] && current.Points[1] != previous.Points[1])
 				{
-					var delta = new Point3D(previous.Center().X - current.Center().X, previous.Center().Y - current.Center().Y, 0.0);
+					var delta = new Point3D(previous.Center.X - current.Center.X, previous.Center.Y - current.Center.Y, 0.0);
 					textPosition = new Point3D(textPosition.X - delta.X, textPosition.Y - delta.Y, 0.0);
 					underlineStart = new Point3D(underlineStart.X - delta.X, underlineStart.Y - delta.Y, 0.0);
 					underlineEnd = new Point3D(underlineEnd.X - delta.X, underlineEnd.Y - delta.Y, 0.0);

@@ -78,7 +78,7 @@ namespace Geometry
                 {
                     if (this.label.NeedsRedraw == null)
                     {
-                        this.label.AttachTo(item, point);
+                        this.label.AttachTarget(item, point);
                         this.label.Finish();
                     }
                     else
@@ -94,7 +94,7 @@ namespace Geometry
                         // and this branch never sets Completed.
                         if (this.label.NeedsRedraw == null || this.label.Name == null)
                         {
-                            this.label.AttachTo(item, point);
+                            this.label.AttachTarget(item, point);
                             this.label.Finish();
                         }
                         return;
@@ -120,7 +120,7 @@ namespace Geometry
 		{
 			// Only a label that needs a redraw or is selected follows the pointer, by moving its
 			// second point (index 1).
-			if (this.label.NeedsRedraw != null || this.label.IsSelected) {
+			if (this.label.NeedsRedraw != null || this.label.IsHighlighted) {
 				this.label.MovePoint (1, point);
 				this.label.Reset2 ();
 				this.label.Refresh2 ();

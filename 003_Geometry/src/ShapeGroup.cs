@@ -41,6 +41,12 @@ namespace Geometry
             }
         }
 
+        // The callers' name for JoinChains, as HatchItem names its own chain flag.
+        public void SetMirrored(bool value)
+        {
+            this.JoinChains = value;
+        }
+
         public new bool NeedsRedraw
         {
             get
