@@ -135,7 +135,7 @@ namespace Geometry
             LinearDimension copy = (LinearDimension)this.label.Clone();
 
             copy.Color(group.GetTint());
-            copy.Layer = group;
+            ((DrawingItem)copy).Layer = group;
             // Clears the tool for the next line once the finished label has been copied out.
             this.ResetStepCounter();
             result.Add(copy);
