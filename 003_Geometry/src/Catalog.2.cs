@@ -5,18 +5,18 @@ namespace Geometry
 	/// <summary>
 	/// The pattern library. Lookups match by name, and the first entry with a given name wins.
 	/// </summary>
-	public class Catalog : List<Section>
+	public class PatternLibrary : List<FillPattern>
 	{
 		private string folder;
 
 		/// <summary>
-		/// Points to the first Catalog constructed. Later instances never replace it.
+		/// Points to the first PatternLibrary constructed. Later instances never replace it.
 		/// </summary>
-		public static Catalog Instance;
+		public static PatternLibrary Instance;
 
-		public Section FindSection(string name)
+		public FillPattern FindSection(string name)
 		{
-			foreach (Section section in this)
+			foreach (FillPattern section in this)
 			{
 				if (ArcSegment.StringsEqual(section.Name, name, 274, 352))
 				{
@@ -30,7 +30,7 @@ namespace Geometry
 		/// Replaces the first pattern whose name matches, or appends the section when none does.
 		/// This keeps the built-in defaults unique no matter how often they are added.
 		/// </summary>
-		public void ReplaceSection(string name, Section section)
+		public void ReplaceSection(string name, FillPattern section)
 		{
 			for (int i = 0; i < base.Count; i++)
 			{
@@ -43,7 +43,7 @@ namespace Geometry
 			Add(section);
 		}
 
-		public Catalog()
+		public PatternLibrary()
 		{
 			folder = SyntaxColorizer.ConcatStrings(AppInfo.GetBaseDirectory(), StringDecoder.DecodeString4(1467998731), 126, 102);
 			if (Instance == null)
@@ -60,7 +60,7 @@ namespace Geometry
 		/// </summary>
 		private void AddDefaults()
 		{
-			Section section = new Section();
+			FillPattern section = new FillPattern();
 			section.Name = StringDecoder.DecodeString3(1540053482);
 			section.Visible = true;
 			// This depends on ProfileList.Instance already being populated, because FindByName is
@@ -68,13 +68,13 @@ namespace Geometry
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.Decrypt(957506063)), 0.35, -45.0, 5.0, 0.0));
 			ReplaceSection(StringDecoder.DecodeString3(1540053482), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.DecodeString2(1906432673);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecodeString(540082118)), 0.35, -45.0, 15.0, 0.0));
 			ReplaceSection(StringDecoder.DecodeString2(1906432673), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.ResolveString(1017064599);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecodeString5(1434660424)), 0.35, -45.0, 10.0, 0.0));
@@ -83,7 +83,7 @@ namespace Geometry
 			// different lookup than section.Name.
 			ReplaceSection(StringDecoder.DecodeString2(1906432672), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.ResolveString(1017064598);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecodeString5(1434660424)), 0.35, -45.0, 35.0, 0.0));
@@ -92,28 +92,28 @@ namespace Geometry
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecryptString2(687115546)), 0.35, -45.0, 35.0, 15.0));
 			ReplaceSection(StringDecoder.DecodeString6(224054254), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.DecodeString3(1540053483);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.Decrypt(957506062)), 0.35, -45.0, 10.0, 0.0));
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecryptString2(687115546)), 0.35, -45.0, 10.0, 5.0));
 			ReplaceSection(StringDecoder.DecodeString6(224054253), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.DecodeString3(1540053476);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.Decrypt(957506062)), 0.35, -45.0, 10.0, 0.0));
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecryptString2(687115549)), 0.35, -45.0, 10.0, 5.0));
 			ReplaceSection(StringDecoder.DecodeString6(224054252), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.DecodeString3(1540053477);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.Decrypt(957506063)), 0.35, -45.0, 10.0, 0.0));
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.DecryptString2(687115546)), 0.35, 45.0, 10.0, 0.0));
 			ReplaceSection(StringDecoder.DecodeString6(224054251), section);
 
-			section = new Section();
+			section = new FillPattern();
 			section.Name = StringDecoder.DecodeString3(1540053478);
 			section.Visible = true;
 			section.Add(new PageBounds(ProfileList.Instance.FindByName(StringDecoder.Decrypt(957506063)), 0.35, -45.0, 5.0, 0.0));
@@ -133,7 +133,7 @@ namespace Geometry
 			List<string> list = FileHelper.GetFiles(path, StringDecoder.DecryptString(1890623654));
 			foreach (string file in list)
 			{
-				Section section = new Section();
+				FillPattern section = new FillPattern();
 				section.Load(file);
 				// A file whose name was never set still goes through FindSection with a null name.
 				if (FindSection(section.Name) == null)

@@ -9,7 +9,7 @@ namespace Geometry
 	/// A named hatch pattern made up of line definitions. New instances start with Visible false,
 	/// and only the built-in defaults turn it on.
 	/// </summary>
-	public class Section : List<PageBounds>
+	public class FillPattern : List<PageBounds>
 	{
 		private string name;
 		private bool visible;
@@ -34,7 +34,7 @@ namespace Geometry
 			}
 		}
 
-		public Section()
+		public FillPattern()
 		{
 			visible = false;
 		}
@@ -99,7 +99,7 @@ namespace Geometry
 						// not read again after a definition.
 						line = ReferenceHelper.ReadLine(reader);
 					}
-					else if (ArcSegment.StringsEqual(TextFormatter.Format(line, 11, 93), StringDecoder.DecodeString2(1906432678), 268, 382))
+					else if (ArcSegment.StringsEqual(TextFormatter.ToUpper(line, 11, 93), StringDecoder.DecodeString2(1906432678), 268, 382))
 					{
 						PageBounds lineDef = new PageBounds();
 						// The returned line goes back into the loop unread, so a marker that

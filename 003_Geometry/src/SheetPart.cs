@@ -11,7 +11,7 @@ namespace Geometry
 {
     public class HatchItem : DrawingItem, IEntityContainer
     {
-        private Section section;
+        private FillPattern section;
 
         private List<DrawingItem> boundaries;
 
@@ -58,7 +58,7 @@ namespace Geometry
 
         public HatchItem(string name, VertexBufferManager context, bool attach = true) : base(name, context, attach)
         {
-            Index = context.Context.GetDefaultIndex();
+            Index = context.Context.GetLineListType();
             Style = ElementKind.SheetPart;
             IsClosed = false;
             if (ArcSegment.StringsEqual(Label, StringDecoder.DecodeString3(1540053451), 670, 748))
@@ -67,7 +67,7 @@ namespace Geometry
             }
             boundaries = new List<DrawingItem>();
             boundaryGroups = new List<List<DrawingItem>>();
-            section = Catalog.Instance.FindSection(StringDecoder.DecodeString4(1467998832));
+            section = PatternLibrary.Instance.FindSection(StringDecoder.DecodeString4(1467998832));
             highlightMeshes = new List<ResourceHandle>();
             strokes = new List<PointList>();
             layers = new List<ShapeGroup2>();
@@ -394,11 +394,11 @@ namespace Geometry
                         // Slot 0 holds the current section name, and slots 1..Count list every
                         // catalog section. With an empty catalog the array has only the current
                         // name.
-                        string[] array = new string[Catalog.Instance.Count + 1];
+                        string[] array = new string[PatternLibrary.Instance.Count + 1];
                         int i = 1;
                         while (i < array.Length)
                         {
-                            array[i] = Catalog.Instance[i - 1].Name;
+                            array[i] = PatternLibrary.Instance[i - 1].Name;
                             i++;
                         }
                         if (section != null)
@@ -407,7 +407,7 @@ namespace Geometry
                         }
                         else
                         {
-                            array[0] = Catalog.Instance.FindSection(StringDecoder.DecodeString2(1906432715)).Name;
+                            array[0] = PatternLibrary.Instance.FindSection(StringDecoder.DecodeString2(1906432715)).Name;
                         }
                         return array;
                     }
@@ -470,10 +470,10 @@ namespace Geometry
 
         private void SetSectionByName(string name)
         {
-            this.SetSection(Catalog.Instance.FindSection(name));
+            this.SetSection(PatternLibrary.Instance.FindSection(name));
         }
 
-        private void SetSection(Section value)
+        private void SetSection(FillPattern value)
         {
             // Assigning the same section skips the relayout and the change event.
             if (this.section != value)
@@ -492,7 +492,7 @@ namespace Geometry
 
         protected override void ComputeBounds()
         {
-            this.Bounds = PririTra.Script.Face3D.EmptyBounds(628, 593);
+            this.Bounds = PririTra.Script.Face3D.GetEmptyBounds(628, 593);
             if (this.routes == null)
             {
                 return;
@@ -618,7 +618,7 @@ namespace Geometry
 
         private void BuildRoutes()
         {
-            this.Bounds = PririTra.Script.Face3D.EmptyBounds(357, 320);
+            this.Bounds = PririTra.Script.Face3D.GetEmptyBounds(357, 320);
             this.routes = new List<Contour>[this.section.Count];
             RouteGenerator generator = new RouteGenerator();
             // When the only boundary is a single circle, the generator is not allowed to shift the
@@ -636,9 +636,9 @@ namespace Geometry
             generator.SetAlignCenter(true);
             for (int i = 0; i < this.section.Count; i++)
             {
-                // Section spacing and step are stored in millimetres. For any non-millimetre
+                // FillPattern spacing and step are stored in millimetres. For any non-millimetre
                 // drawing they are divided by 25.4, so a 2.54 mm spacing becomes 0.1 inch.
-                if (this.Layer.GetOwner().GetUnits() != TORVITRO.GraphicsUnit.Millimeter)
+                if (this.Layer.GetOwner().GetUnit() != TORVITRO.GraphicsUnit.Millimeter)
                 {
                     this.routes[i] = generator.BuildBranchRoutes(this.section[i].GetSpacing() / 25.4, this.section[i].GetStep() / 25.4, this.section[i].GetAngle());
                 }
@@ -676,7 +676,7 @@ namespace Geometry
                 foreach (PointList figure in MeshExtensions.ToPointLists(this.routes[i]))
                 {
                     OffsetPathBuilder builder = new OffsetPathBuilder();
-                    builder.SetOffset(this.Context.Context.GetView().GetTolerance());
+                    builder.SetOffset(this.Context.Context.GetView().PickTolerance());
                     builder.SetClosed(true);
                     // The dash array is cloned because the loop below divides it in place. Without
                     // the clone, the section's own pattern would shrink on each rebuild.
@@ -684,7 +684,7 @@ namespace Geometry
                     double width = this.section[i].GetWidth();
                     // Only Inch units convert dash lengths and width here. This differs from
                     // BuildRoutes, which converts for every non-millimetre unit.
-                    if (this.Layer.GetOwner().GetUnits() == TORVITRO.GraphicsUnit.Inch)
+                    if (this.Layer.GetOwner().GetUnit() == TORVITRO.GraphicsUnit.Inch)
                     {
                         for (int j = 0; j < dashes.Length; j++)
                         {
@@ -722,10 +722,10 @@ namespace Geometry
                     foreach (PointList figure in MeshExtensions.ToPointLists(this.routes[i]))
                     {
                         OffsetPathBuilder builder = new OffsetPathBuilder();
-                        builder.SetOffset(this.Context.Context.GetView().GetTolerance());
+                        builder.SetOffset(this.Context.Context.GetView().PickTolerance());
                         builder.SetClosed(true);
                         double[] dashes = (double[])ArrayCloner.Clone(this.section[i].GetPattern().GetDashes(), 275, 323);
-                        if (this.Layer.GetOwner().GetUnits() == TORVITRO.GraphicsUnit.Inch)
+                        if (this.Layer.GetOwner().GetUnit() == TORVITRO.GraphicsUnit.Inch)
                         {
                             for (int j = 0; j < dashes.Length; j++)
                             {
@@ -808,12 +808,12 @@ namespace Geometry
                 }
                 for (int i = 0; i < this.section.Count; i++)
                 {
-                    int indexRange = this.Context.Context.GetDefaultIndex();
+                    int indexRange = this.Context.Context.GetLineListType();
                     // Here the test is strictly greater than 0.7, so a width of exactly 0.7 is
                     // reset on zoom changes but still gets the default index range.
                     if (this.section[i].GetWidth() > 0.7)
                     {
-                        indexRange = this.Context.Context.GetWideIndex();
+                        indexRange = this.Context.Context.GetTriangleListType();
                     }
                     if (this.meshes[i] == null)
                     {
@@ -821,7 +821,7 @@ namespace Geometry
                     }
                     for (int j = 0; j < this.meshes[i].Count; j++)
                     {
-                        if (this.meshes[i][j] != null)
+                        if (!this.meshes[i][j].IsDisposed())
                         {
                             this.Context.SetIndexRange(this.meshes[i][j], indexRange);
                         }
@@ -831,7 +831,7 @@ namespace Geometry
             }
             foreach (ResourceHandle mesh in this.highlightMeshes)
             {
-                this.Context.SetIndexRange(mesh, this.Context.Context.GetHighlightIndex());
+                this.Context.SetIndexRange(mesh, this.Context.Context.GetLineStripType());
             }
         }
 
@@ -848,7 +848,7 @@ namespace Geometry
                 // Wider passes hold triangle lists, read three points at a time, and are filled.
                 if (this.section[i].GetWidth() < 0.7)
                 {
-                    XPen pen = new XPen(PririTra.Script.GGScriptInterface.CreateColor(Gauge.GetAlpha(ref this.StrokeColor, 216, 176), ColorChannelReader.GetRed(ref this.StrokeColor, 543, 515), ConcaveSurface.GetGreen(ref this.StrokeColor, 1002, 923), PririTra.Script.Polygon3D.GetBlue(ref this.StrokeColor, 245, 252), 402, 407), Vector3Extensions.ToDouble(SceneRenderer.MillimeterToXUnit(this.section[i].GetWidth(), 704, 662), 260, 332));
+                    XPen pen = new XPen(ColorFactory.FromArgb(Gauge.GetAlpha(ref this.StrokeColor, 216, 176), ColorChannelReader.GetRed(ref this.StrokeColor, 543, 515), ConcaveSurface.GetGreen(ref this.StrokeColor, 1002, 923), PririTra.Script.Polygon3D.GetBlue(ref this.StrokeColor, 245, 252), 402, 407), Vector3Extensions.ToDouble(SceneRenderer.MillimeterToXUnit(this.section[i].GetWidth(), 704, 662), 260, 332));
                     foreach (List<Point3D> outline in this.outlines[i])
                     {
                         if (outline.Count <= 0)
@@ -865,7 +865,7 @@ namespace Geometry
                         // When the first and last points coincide, the outline is drawn as one
                         // closed shape. Otherwise each consecutive pair is drawn as a separate
                         // segment.
-                        if (DocumentExporter.PointsEqual(points[0], points[points.Length - 1], 747, 663))
+                        if (NaNHelper.PointsEqual(points[0], points[points.Length - 1], 747, 663))
                         {
                             ChainSegment.DrawOutline(graphics, pen, points, 909, 926);
                         }
@@ -873,14 +873,14 @@ namespace Geometry
                         {
                             for (int j = 0; j < points.Length - 1; j++)
                             {
-                                FolderNode.DrawConnectorLine(graphics, pen, points[j], points[j + 1], 94, 24);
+                                ValueEditor.DrawConnector(graphics, pen, points[j], points[j + 1], 94, 24);
                             }
                         }
                     }
                 }
                 else
                 {
-                    XSolidBrush brush = new XSolidBrush(PririTra.Script.GGScriptInterface.CreateColor(Gauge.GetAlpha(ref this.StrokeColor, 577, 553), ColorChannelReader.GetRed(ref this.StrokeColor, 422, 442), ConcaveSurface.GetGreen(ref this.StrokeColor, 29, 108), PririTra.Script.Polygon3D.GetBlue(ref this.StrokeColor, 586, 579), 749, 744));
+                    XSolidBrush brush = new XSolidBrush(ColorFactory.FromArgb(Gauge.GetAlpha(ref this.StrokeColor, 577, 553), ColorChannelReader.GetRed(ref this.StrokeColor, 422, 442), ConcaveSurface.GetGreen(ref this.StrokeColor, 29, 108), PririTra.Script.Polygon3D.GetBlue(ref this.StrokeColor, 586, 579), 749, 744));
                     foreach (List<Point3D> triangles in this.outlines[i])
                     {
                         // This assumes each wide-pass outline holds a multiple of three points. A
@@ -911,15 +911,15 @@ namespace Geometry
                 }
                 else if (ArcSegment.StringsEqual(key, StringDecoder.DecodeString5(1434660403), 780, 894))
                 {
-                    Section loaded = new Section();
+                    FillPattern loaded = new FillPattern();
                     loaded.Read(reader);
-                    if (Catalog.Instance.FindSection(loaded.Name) != null)
+                    if (PatternLibrary.Instance.FindSection(loaded.Name) != null)
                     {
-                        this.SetSection(Catalog.Instance.FindSection(loaded.Name));
+                        this.SetSection(PatternLibrary.Instance.FindSection(loaded.Name));
                     }
                     else
                     {
-                        Catalog.Instance.Add(loaded);
+                        PatternLibrary.Instance.Add(loaded);
                         this.SetSection(loaded);
                     }
                 }
@@ -1004,6 +1004,17 @@ namespace Geometry
                 this.UpdateLayout();
             }
             this.hasPendingChanges = false;
+        }
+
+        // The batch slots of IEntityContainer are Suspend and Resume.
+        void IEntityContainer.BeginBatch()
+        {
+            this.Suspend();
+        }
+
+        void IEntityContainer.EndBatch()
+        {
+            this.Resume();
         }
 
         public List<List<DrawingItem>> Anchor
