@@ -134,7 +134,7 @@ namespace Geometry
             // it; the copy is what goes to the caller.
             LinearDimension copy = (LinearDimension)this.label.Clone();
 
-            copy.Color(group.GetTint());
+            copy.Color = group.GetTint();
             ((DrawingItem)copy).Layer = group;
             // Clears the tool for the next line once the finished label has been copied out.
             this.ResetStepCounter();
