@@ -9,7 +9,7 @@ namespace Geometry
     using PdfSharp.Drawing;
 
     /// <summary>A class representing a polyline object in cad.</summary>
-    public class Polyline3D : DrawingItem
+    public class PolylineItem : DrawingItem
     {
 
         /// <summary>Is polyline closed.</summary>
@@ -52,9 +52,9 @@ namespace Geometry
         /// Takes the next index from the manager's context, so every constructed polyline,
         /// including temporary ones from CreateEmpty or SplitAt, uses up an index.
         /// </summary>
-        public Polyline3D(string name, VertexBufferManager manager, bool initDefaultConfig = true) : base(name, manager, initDefaultConfig)
+        public PolylineItem(string name, VertexBufferManager manager, bool initDefaultConfig = true) : base(name, manager, initDefaultConfig)
         {
-            Index = manager.Context().NextIndex();
+            Index = manager.Context.NextIndex();
             Style = ElementKind.Polyline;
             IsClosed = true;
             // Replaces the label with a generated one only when it equals this fixed default; a
@@ -67,7 +67,7 @@ namespace Geometry
         /// <summary>Creates a copy of the polyline settings</summary>
         protected override object CreateInstance(bool initDefaultConfig = true)
         {
-            var newitem = new Polyline3D(StringDecoder.Decrypt(957506102), Context, initDefaultConfig);
+            var newitem = new PolylineItem(StringDecoder.Decrypt(957506102), Context, initDefaultConfig);
             // The constructor leaves closed false, so it is copied here; the points are not copied
             // by this method.
             newitem.closed = closed;
@@ -79,16 +79,16 @@ namespace Geometry
         {
             // Any other item type is ignored, so copying from a non-polyline keeps the current
             // closed flag.
-            if (!(iSrc is Polyline3D))
+            if (!(iSrc is PolylineItem))
                 return;
-            var src = (Polyline3D) iSrc;
+            var src = (PolylineItem) iSrc;
             closed = src.closed;
         }
 
         /// <summary>Creates a new polyline</summary>
         protected override DrawingItem CreateEmpty()
         {
-            return new Polyline3D(StringDecoder.DecryptString2(687115555), Context, true);
+            return new PolylineItem(StringDecoder.DecryptString2(687115555), Context, true);
         }
 
         /// <summary>Finishes the creation of the polyline</summary>
@@ -295,7 +295,7 @@ namespace Geometry
             ColoredVertex[] res = BuildVertices();
             // One vertex is not drawable, so the mesh and the length stay as they were.
             if (res.Length > 1) {
-                Layers = Context.CreatePointMesh(res.Length, Context.Context().VertexFlags(), false);
+                Layers = Context.CreatePointMesh(res.Length, Context.Context.GetVertexFormat(), false);
                 Context.SetVertexData<ColoredVertex>(Layers, res);
                 // The sum runs over consecutive points only, so the closing segment of a closed
                 // polyline is not included. For example, points (0,0), (3,4), (3,10) give 5 + 6 =
@@ -368,12 +368,12 @@ namespace Geometry
             if (Handles.Count == 0 && Points.Count > 0) {
                 // The minimum spacing is measured in model units and shrinks as zoom grows. For
                 // example, at zoom 2 with a marker radius r it is 1.25 r.
-                double spacing = 1d / Zoom * RingMarker.GetRadius() * 2.5;
+                double spacing = 1d / Zoom * RingMarker.MarkerSize() * 2.5;
                 Point3D pos = Points.First();
                 var blk = new RingMarker(pos, Context);
                 // Tag holds the point index, so handle index and point index can differ once
                 // points are skipped.
-                blk.Tag = 0;
+                blk.Tag(0);
                 Handles.Add(blk);
                 // The loop stops before the last point, which always gets its own handle below.
                 // The first point can get a second handle only if it lies at least one spacing
@@ -381,18 +381,18 @@ namespace Geometry
                 for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                     if (VectorMath.Distance(Points[cnt], pos) >= spacing) {
                         blk = new RingMarker(Points[cnt], Context);
-                        blk.Tag = cnt;
+                        blk.Tag(cnt);
                         Handles.Add(blk);
                         pos = Points[cnt];
                     }
                 }
                 blk = new RingMarker(Points.Last(), Context);
-                blk.Tag = Points.Count - 1;
+                blk.Tag(Points.Count - 1);
                 Handles.Add(blk);
                 return;
             }
-            if (Zoom != Context.Context().View().GetZoom()) {
-                Zoom = Context.Context().View().GetZoom();
+            if (Zoom != Context.Context.View().GetZoom()) {
+                Zoom = Context.Context.View().GetZoom();
                 Handles.Clear();
                 OnChildrenChanged();
             }
@@ -409,17 +409,17 @@ namespace Geometry
             }
             Handles.Clear();
             blk = new RingMarker(pos, Context);
-            blk.Tag = 0;
+            blk.Tag(0);
             Handles.Add(blk);
             // Point 0 gets two handles: the one above and the first one in this loop, both tagged
             // 0.
             for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                 blk = new RingMarker(Points[cnt], Context);
-                blk.Tag = cnt;
+                blk.Tag(cnt);
                 Handles.Add(blk);
             }
             blk = new RingMarker(Points.Last(), Context);
-            blk.Tag = Points.Count - 1;
+            blk.Tag(Points.Count - 1);
             Handles.Add(blk);
         }
 
@@ -468,7 +468,7 @@ namespace Geometry
         {
             base.OnPointChanged(pos, newpos);
             // pos is a handle index; the handle's Tag gives the point it controls.
-            int cnt = (int) Handles[pos].Tag;
+            int cnt = (int) Handles[pos].Tag();
             Point3D org = Points[cnt];
             // newpos is an offset. Only X and Y are added, and Z of the point is kept.
             ChartSeries3D.SetAxis(ref org, CurvePath.ExtractX(ref org, 928, 965) + CurvePath.ExtractX(ref newpos, 343, 306), 849, 873);
@@ -485,7 +485,7 @@ namespace Geometry
             // thinning has no handle, and then only the point moves.
             Points[pos] = newpos;
             for (int cnt = 0; cnt < Handles.Count; cnt++) {
-                if ((int) Handles[cnt].Tag == pos) {
+                if ((int) Handles[cnt].Tag() == pos) {
                     Handles[cnt].MoveTo(newpos);
                     break;
                 }
@@ -646,9 +646,9 @@ namespace Geometry
                     rayOrigin = ((CircleShape) line).GetCenter();
                     rayLength = ((CircleShape) line).GetRadius();
                 } else {
-                    rayOrigin = ((ArcShape3) line).Center;
+                    rayOrigin = ((ArcItem) line).Center;
                     // For arcs, Angle is passed where the circle case passes the radius.
-                    rayLength = ((ArcShape3) line).Angle;
+                    rayLength = ((ArcItem) line).Angle;
                 }
                 for (int i = 0; i < Points.Count - 1; i++) {
                     Line2 s = new Line2(Points[i], Points[i + 1]);
@@ -710,8 +710,8 @@ namespace Geometry
                     rayOrigin = ((CircleShape) line).GetCenter();
                     rayLength = ((CircleShape) line).GetRadius();
                 } else {
-                    rayOrigin = ((ArcShape3) line).Center;
-                    rayLength = ((ArcShape3) line).Angle;
+                    rayOrigin = ((ArcItem) line).Center;
+                    rayLength = ((ArcItem) line).Angle;
                 }
                 if (Points.Count > 1 && index == 0) {
                     Line2 tmp = new Line2(Points[0], Points[1]);
@@ -768,9 +768,9 @@ namespace Geometry
             int tmpcnt = 0;
             // When the nearest handle is an inner vertex, the split is made there and result1 ends
             // at that vertex. Otherwise the nearest projection onto a segment is searched.
-            if (checkbrd && handle > -1 && (int) Handles[handle].Tag > 0 && (int) Handles[handle].Tag < Points.Count - 1) {
+            if (checkbrd && handle > -1 && (int) Handles[handle].Tag() > 0 && (int) Handles[handle].Tag() < Points.Count - 1) {
                 splitPoint = Handles[handle].GetPosition();
-                tmpcnt = (int) Handles[handle].Tag - 1;
+                tmpcnt = (int) Handles[handle].Tag() - 1;
             } else {
                 for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                     Point3D projected = new Line2(Points[cnt], Points[cnt + 1]).ProjectPoint(point);
@@ -790,8 +790,8 @@ namespace Geometry
                     }
                 }
             }
-            DrawingItem result1 = new Polyline3D(StringDecoder.DecodeString2(1906432652), Context, true);
-            DrawingItem result2 = new Polyline3D(StringDecoder.DecryptString(1890623625), Context, true);
+            DrawingItem result1 = new PolylineItem(StringDecoder.DecodeString2(1906432652), Context, true);
+            DrawingItem result2 = new PolylineItem(StringDecoder.DecryptString(1890623625), Context, true);
             // result1 takes Points[0..tmpcnt]. result2 takes Points[tmpcnt+1..], and the split
             // point is added to each unless it equals that piece's end point.
             for (int cnt = 0; cnt < tmpcnt + 1; cnt++) {
@@ -806,15 +806,15 @@ namespace Geometry
             for (int cnt = tmpcnt + 1; cnt < Points.Count; cnt++) {
                 result2.AddPoint(Points[cnt]);
             }
-            // A piece with exactly two points is replaced by an ArcShape2 item holding the same
+            // A piece with exactly two points is replaced by an LineItem item holding the same
             // points.
             if (result1.Points.Count == 2) {
-                var line1 = new ArcShape2(StringDecoder.DecodeString5(1434660460), Context, true);
+                var line1 = new LineItem(StringDecoder.DecodeString5(1434660460), Context, true);
                 line1.Points.AddRange(result1.Points);
                 result1 = line1;
             }
             if (result2.Points.Count == 2) {
-                var line2 = new ArcShape2(StringDecoder.ResolveString(1017064632), Context, true);
+                var line2 = new LineItem(StringDecoder.ResolveString(1017064632), Context, true);
                 line2.Points.AddRange(result2.Points);
                 result2 = line2;
             }
@@ -841,7 +841,7 @@ namespace Geometry
             var paths = GetStrokes();
             foreach (PointList path in paths) {
                 for (int i = 0; i < path.Count - 1; i++) {
-                    var open = new ArcShape2(StringDecoder.DecodeString2(1906432652), Context, true);
+                    var open = new LineItem(StringDecoder.DecodeString2(1906432652), Context, true);
                     open.AddPoint(path[i]);
                     open.AddPoint(path[i + 1]);
                     res.Add(open);
@@ -869,7 +869,7 @@ namespace Geometry
                 && !XamlGeneratedNamespace.GeneratedInternalTypeHelper.CompareRects(ref clip, Bounds, 930, 904)) {
                 return;
             }
-            var pen = new XPen(GGScriptInterface.FromArgb(Gauge.GetAlpha(ref StrokeColor, 878, 774), ColorChannelReader.GetRed(ref StrokeColor, 187, 167), ConcaveSurface.GetGreen(ref StrokeColor, 957, 972), Polygon3D.GetBlue(ref StrokeColor, 1002, 995), 512, 517), resolution);
+            var pen = new XPen(ColorFactory.FromArgb(Gauge.GetAlpha(ref StrokeColor, 878, 774), ColorChannelReader.GetRed(ref StrokeColor, 187, 167), ConcaveSurface.GetGreen(ref StrokeColor, 957, 972), Polygon3D.GetBlue(ref StrokeColor, 1002, 995), 512, 517), resolution);
             var paths = GetStrokes();
             if (paths.Count > 0) {
                 foreach (PointList path in paths) {
@@ -891,7 +891,7 @@ namespace Geometry
         }
 
         [System.Security.SecuritySafeCritical]
-        static Polyline3D()
+        static PolylineItem()
         {
             // Runs before any instance exists, so the string lookups in the constructor have what
             // they need.

@@ -5,7 +5,7 @@ namespace Geometry
 {
     public class SceneLayer2 : ToolPathBuilder
     {
-		private TextLabel label;
+		private LinearDimension label;
 		private ClusterBuilder activeTarget;
 
 		public ClusterBuilder Points
@@ -21,7 +21,7 @@ namespace Geometry
 		public SceneLayer2 (VertexBufferManager manager)
 			: base(manager)
 		{
-			this.label = new TextLabel ("line", manager, true);
+			this.label = new LinearDimension ("line", manager, true);
 		}
 
 		public override void Dispose ()
@@ -34,7 +34,7 @@ namespace Geometry
 		protected override void ResetStepCounter ()
 		{
 			this.label.Dispose ();
-			this.label = new TextLabel ("plot", Context, true);
+			this.label = new LinearDimension ("plot", Context, true);
 			base.ResetStepCounter ();
 		}
 
@@ -78,7 +78,7 @@ namespace Geometry
                 {
                     if (this.label.NeedsRedraw == null)
                     {
-                        this.label.AttachTo(item, point);
+                        this.label.AttachTarget(item, point);
                         this.label.Finish();
                     }
                     else
@@ -94,7 +94,7 @@ namespace Geometry
                         // and this branch never sets Completed.
                         if (this.label.NeedsRedraw == null || this.label.Name == null)
                         {
-                            this.label.AttachTo(item, point);
+                            this.label.AttachTarget(item, point);
                             this.label.Finish();
                         }
                         return;
@@ -120,7 +120,7 @@ namespace Geometry
 		{
 			// Only a label that needs a redraw or is selected follows the pointer, by moving its
 			// second point (index 1).
-			if (this.label.NeedsRedraw != null || this.label.IsSelected) {
+			if (this.label.NeedsRedraw != null || this.label.IsHighlighted) {
 				this.label.MovePoint (1, point);
 				this.label.Reset2 ();
 				this.label.Refresh2 ();
@@ -132,10 +132,10 @@ namespace Geometry
             List<DrawingItem> result = new List<DrawingItem>();
             // Clone before ResetStepCounter, because the reset disposes this label and replaces
             // it; the copy is what goes to the caller.
-            TextLabel copy = (TextLabel)this.label.Clone();
+            LinearDimension copy = (LinearDimension)this.label.Clone();
 
-            copy.Color(group.GetTint());
-            copy.Layer = group;
+            copy.Color = group.GetTint();
+            ((DrawingItem)copy).Layer = group;
             // Clears the tool for the next line once the finished label has been copied out.
             this.ResetStepCounter();
             result.Add(copy);

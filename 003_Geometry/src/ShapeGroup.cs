@@ -13,7 +13,7 @@ namespace Geometry
     /// another contour become holes of that outer contour, and each outer group is triangulated
     /// separately for display and PDF output.
     /// </summary>
-    public class ShapeGroup : DrawingItem, IEntityContainer
+    public class FillRegion : DrawingItem, IEntityContainer
     {
         private List<DrawingItem> items;
         private List<List<DrawingItem>> chains;
@@ -41,6 +41,12 @@ namespace Geometry
             }
         }
 
+        // The callers' name for JoinChains, as HatchItem names its own chain flag.
+        public void SetMirrored(bool value)
+        {
+            this.JoinChains = value;
+        }
+
         public new bool NeedsRedraw
         {
             get
@@ -57,9 +63,9 @@ namespace Geometry
             }
         }
 
-        public ShapeGroup(string name, VertexBufferManager context, bool register = true) : base(name, context, register)
+        public FillRegion(string name, VertexBufferManager context, bool register = true) : base(name, context, register)
         {
-            base.Index = context.Context().NextIndex();
+            base.Index = context.Context.NextIndex();
             base.Style = ElementKind.FilledGroup;
             base.IsClosed = false;
             if (base.Label == StringDecoder.DecodeString3(1540053451))
@@ -75,7 +81,7 @@ namespace Geometry
             this.indexBuffers = new List<BufferBase>();
             this.triangleIndices = new List<int[]>();
             this.primitiveRuns = new List<int[]>();
-            this.bufferManager = context.Context().GetBufferManager();
+            this.bufferManager = context.Context.GetBufferManager();
         }
 
         /// <summary>
@@ -83,7 +89,7 @@ namespace Geometry
         /// </summary>
         protected override object CreateInstance(bool register = true)
         {
-            ShapeGroup copy = new ShapeGroup(StringDecoder.DecodeString4(1467998781), base.Context, register) {
+            FillRegion copy = new FillRegion(StringDecoder.DecodeString4(1467998781), base.Context, register) {
                 fillEnabled = this.fillEnabled,
                 joinChains = this.joinChains
             };
@@ -97,9 +103,9 @@ namespace Geometry
 
         protected override void CopyExtras(DrawingItem source)
         {
-            if (source is ShapeGroup)
+            if (source is FillRegion)
             {
-                ShapeGroup group = (ShapeGroup) source;
+                FillRegion group = (FillRegion) source;
                 this.fillEnabled = group.fillEnabled;
                 this.joinChains = group.joinChains;
                 foreach (DrawingItem item in group.items)
@@ -139,7 +145,7 @@ namespace Geometry
 
         protected override DrawingItem CreateEmpty()
         {
-            return new ShapeGroup(StringDecoder.DecodeString2(1906432652), base.Context, true);
+            return new FillRegion(StringDecoder.DecodeString2(1906432652), base.Context, true);
         }
 
         /// <summary>
@@ -630,7 +636,7 @@ namespace Geometry
             }
             // The tessellator is told the total vertex count before any contour so that the ids of
             // new vertices start after every original vertex.
-            Tessellator.Instance.SetVertexTotal(this.vertexCount);
+            Tesselator.Instance.ReserveVertices(this.vertexCount);
             List<PointList> remaining = new List<PointList>(this.contours);
             while (remaining.Count > 0)
             {
@@ -668,7 +674,7 @@ namespace Geometry
                 {
                     order[i] = this.contours.IndexOf(group[i]);
                 }
-                Tessellator.Instance.StartPolygon();
+                Tesselator.Instance.StartPolygon();
                 for (int j = 0; j < group.Count; j++)
                 {
                     int offset = 0;
@@ -680,7 +686,7 @@ namespace Geometry
                     {
                         offset += this.contours[l].Count;
                     }
-                    Tessellator.Instance.StartContour();
+                    Tesselator.Instance.StartContour();
                     // The last point is skipped on the assumption that it repeats the first point
                     // of a closed contour.
                     for (int m = 0; m < (group[j].Count - 1); m++)
@@ -689,20 +695,20 @@ namespace Geometry
                         double[] coordinates = new double[3];
                         coordinates[0] = point.X;
                         coordinates[1] = point.Y;
-                        Tessellator.Instance.AddVertexData(coordinates, offset++);
+                        Tesselator.Instance.AppendVertex(coordinates, offset++);
                     }
-                    Tessellator.Instance.FinishContour();
+                    Tesselator.Instance.FinishContour();
                 }
-                Tessellator.Instance.FinishPolygon();
-                Tessellator.Instance.Tessellate();
-                if (Tessellator.Instance.CombinedVertices().Length > 0)
+                Tesselator.Instance.FinishPolygon();
+                Tesselator.Instance.Tessellate();
+                if (Tesselator.Instance.CombinedCoords.Length > 0)
                 {
                     // Vertices the tessellator creates at intersections are appended after all
                     // contour vertices. Their indices continue past vertexCount.
-                    combined.AddRange(Tessellator.Instance.CombinedVertices());
+                    combined.AddRange(Tesselator.Instance.CombinedCoords);
                 }
-                int[] indices = Tessellator.Instance.Indices();
-                int[] runs = Tessellator.Instance.Indexes();
+                int[] indices = Tesselator.Instance.Indices;
+                int[] runs = Tesselator.Instance.Indexes;
                 this.primitiveRuns.Add(runs);
                 this.triangleIndices.Add(indices);
             }
@@ -731,15 +737,15 @@ namespace Geometry
                     // primitive at 0.
                     if (runs[index + 1] == 0)
                     {
-                        primitive = base.Context.Context().FanPrimitive();
+                        primitive = base.Context.Context.GetTriangleFanType();
                     }
                     if (runs[index + 1] == 1)
                     {
-                        primitive = base.Context.Context().StripPrimitive();
+                        primitive = base.Context.Context.GetTriangleStripType();
                     }
                     if (runs[index + 1] == 2)
                     {
-                        primitive = base.Context.Context().ListPrimitive();
+                        primitive = base.Context.Context.GetTriangleListType();
                     }
                     // total counts run-array entries accumulated so far, not vertices. Below
                     // 0x7fff the indices are written as 16-bit values, otherwise as 32-bit values.
@@ -759,7 +765,7 @@ namespace Geometry
                         {
                             array[j] = (short) indices[start + j];
                         }
-                        buffer.SetData<short>(array);
+                        buffer.Write<short>(array);
                         this.indexBuffers.Add(buffer);
                     }
                     else
@@ -775,7 +781,7 @@ namespace Geometry
                         {
                             destinationArray[m] = indices[start + m];
                         }
-                        buffer.SetData<int>(destinationArray);
+                        buffer.Write<int>(destinationArray);
                         this.indexBuffers.Add(buffer);
                     }
                 }
@@ -794,7 +800,7 @@ namespace Geometry
             {
                 // The buffer holds all contour vertices first, then the combined vertices,
                 // matching the global ids used during tessellation.
-                this.Layers = base.Context.CreatePointMesh(count, base.Context.Context().VertexFormat(), true);
+                this.Layers = base.Context.CreatePointMesh(count, base.Context.Context.VertexFormat, true);
                 foreach (PointList contour in this.contours)
                 {
                     base.Context.SetVertexData<ColoredVertex>(this.Layers, this.ToVertices(contour));
@@ -844,7 +850,7 @@ namespace Geometry
                 {
                     foreach (ResourceHandle handle in this.outlineMeshes)
                     {
-                        base.Context.SetIndexRange(handle, base.Context.Context().LineStripPrimitive());
+                        base.Context.SetIndexRange(handle, base.Context.Context.GetLineStripType());
                     }
                 }
             }
@@ -1027,7 +1033,7 @@ namespace Geometry
         }
 
         [System.Security.SecuritySafeCritical]
-        static ShapeGroup()
+        static FillRegion()
         {
             StringDecoder.Initialize();
         }
