@@ -35,7 +35,7 @@ namespace Geometry
         }
 
         // The names the operations read the library by: HasItems, the tool at a catalog index
-        // (FindById, ႳႣ(int)) and the tool with a name (ႳႣ(string)).
+        // (FindById, Find(int), ႳႣ(int)) and the tool with a name (ႳႣ(string)).
         public bool HasItems()
         {
             return this.HasTools();
@@ -49,6 +49,11 @@ namespace Geometry
         public CamOperation ႳႣ(int index)
         {
             return this[index];
+        }
+
+        public CamOperation Find(int index)
+        {
+            return this.FindById(index);
         }
 
         public CamOperation ႳႣ(string name)

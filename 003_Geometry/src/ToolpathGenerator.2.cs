@@ -265,13 +265,13 @@ namespace Geometry
                 Pitch = pitch;
                 switch (cutter.GetExtraSize())
                 {
-                    case (ToolType2.VBit):
+                    case (CutterShape.VBit):
                         if (((CamOperation)cutter).GetEnabled())
                         {
                             IsInverted = false;
                         }
                         break;
-                    case (ToolType2.EndMill):
+                    case (CutterShape.Flat):
                         if (!((CamOperation)cutter).GetEnabled())
                         {
                             IsInverted = false;

@@ -42,7 +42,7 @@ namespace PririTra.Script
             stream.Dispose();
         }
 
-        internal static string Ⴅ(string[] parts, int key1, int key2)
+        internal static string Ⴅ(object[] parts, int key1, int key2)
         {
             return string.Concat(parts);
         }
