@@ -105,11 +105,15 @@ namespace Geometry
 
         public bool HasPoints() { return this.IsAnimating; }
 
+        public double Scale() { return this.Energy; }
+
         public bool AlwaysVisible() { return this.IsLocked; }
 
         public bool IsVisible() { return this.IsStable; }
 
         public System.Windows.Media.Media3D.Point3D Origin() { return this.CenterOfMass; }
+
+        public CamOperation CurrentTool() { return this.ForceField; }
 
         public int PointCount() { return this.ActivePin; }
 
