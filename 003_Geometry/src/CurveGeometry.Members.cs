@@ -24,6 +24,31 @@ namespace Geometry
         public static double LooseTolerance { get { return Tolerances.LooseEpsilon; } }
 
         /// <summary>
+        /// The crossing of the lines through first-second and third-fourth in the XY plane;
+        /// onFirst and onSecond tell whether it lies within each segment. Parallel lines have
+        /// no crossing: the first point comes back, on neither segment.
+        /// </summary>
+        public static Point3D IntersectLines(Point3D first, Point3D second, Point3D third, Point3D fourth, ref bool onFirst, ref bool onSecond)
+        {
+            double dx1 = second.X - first.X;
+            double dy1 = second.Y - first.Y;
+            double dx2 = fourth.X - third.X;
+            double dy2 = fourth.Y - third.Y;
+            double denominator = dx1 * dy2 - dy1 * dx2;
+            if (Math.Abs(denominator) < ParallelTolerance)
+            {
+                onFirst = false;
+                onSecond = false;
+                return first;
+            }
+            double t = ((third.X - first.X) * dy2 - (third.Y - first.Y) * dx2) / denominator;
+            double u = ((third.X - first.X) * dy1 - (third.Y - first.Y) * dx1) / denominator;
+            onFirst = t >= 0.0 && t <= 1.0;
+            onSecond = u >= 0.0 && u <= 1.0;
+            return new Point3D(first.X + t * dx1, first.Y + t * dy1, first.Z + t * (second.Z - first.Z));
+        }
+
+        /// <summary>
         /// The format numbers are shown with; set with the unit.
         /// </summary>
         public static string DefaultLabel

@@ -1053,7 +1053,7 @@ namespace Geometry
 							while (num2 < num)
 							{
 								int num3 = reader.ReadInt32();
-								AddItem(canvas.GetHost().GetDocument().GetRoot().FindItem(num3));
+								AddItem(FindItemByZOrder(canvas.GetHost().GetDocument(), num3));
 								num2++;
 							}
 							break;

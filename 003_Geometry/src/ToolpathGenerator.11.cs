@@ -204,8 +204,7 @@ namespace Geometry
 						for (int i = 0; i < layerCount; i++)
 						{
 							int zOrder = reader.ReadInt32();
-							RegisterLayer(canvas.GetDocument().GetRoot().GetItems()
-								.FindByZOrder(zOrder));
+							RegisterLayer(FindItemByZOrder(canvas.GetDocument().GetRoot(), zOrder));
 						}
 						AttachLayers();
 						break;
