@@ -69,6 +69,14 @@ namespace Geometry
 		}
 
 		/// <summary>
+		/// The view the controller shows; the drawing saves and reads its camera through it.
+		/// </summary>
+		public virtual ViewportBase GetView()
+		{
+			return this.viewport;
+		}
+
+		/// <summary>
 		/// A controller with nothing in progress is idle.
 		/// </summary>
 		public virtual bool IsIdle()

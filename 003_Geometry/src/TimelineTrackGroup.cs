@@ -673,7 +673,7 @@ namespace Geometry
 				meshes.Add(scene.CreateColoredMesh(item, isSelected ? Shape3D.defaultColor : color));
 				AddDirectionMarkers(item);
 			}
-			canvas.GetHost().GetViewport().Context().Flush();
+			canvas.GetHost().GetViewport().Context.Refresh();
 			ThreadHelper.DoEvents();
 			pointLists.AddRange(list);
 		}

@@ -117,7 +117,7 @@ namespace Geometry
                     {
                         Point3D probePoint = new Point3D(scanX, scanY, origin.Z);
                         bool hit = false;
-                        Movable3D probe = new Movable3D(scanX, scanY, origin.Z);
+                        Box3D probe = new Box3D(scanX, scanY, origin.Z);
 
                         int firstColumn = Math.Max(0, (int)((probePoint.X - radius - bounds.Left) / cellSize) - 1);
                         int firstRow = Math.Max(0, (int)((probePoint.Y - radius - bounds.Top) / cellSize) - 1);
@@ -176,7 +176,7 @@ namespace Geometry
                                             hit = true;
                                             if (flatCell)
                                             {
-                                                probe.X = edge.GetPoint().Z;
+                                                probe.WriteX(edge.GetPoint().Z);
                                                 break;
                                             }
                                         }
@@ -213,7 +213,7 @@ namespace Geometry
 
                         if (hit)
                         {
-                            Point3D contact = global::Geometry.VectorMath.ToPoint(probe.Vector);
+                            Point3D contact = global::Geometry.VectorMath.ToPoint(probe.GetVector());
                             if (path.Count == 0)
                             {
                                 path.Add(new ArcEdge(contact, contact, null));

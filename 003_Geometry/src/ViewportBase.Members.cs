@@ -373,6 +373,11 @@ namespace Geometry
 			this.LoadState(reader);
 		}
 
+		public void Write(BinaryWriter writer)
+		{
+			this.SaveState(writer);
+		}
+
 		internal static void SetLineNumbers(ICSharpCode.AvalonEdit.TextEditor editor, bool value, int key1, int key2)
 		{
 			editor.ShowLineNumbers = value;
