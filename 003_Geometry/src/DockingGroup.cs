@@ -1029,7 +1029,7 @@ namespace Geometry
 								for (int i = 0; i < count; i++)
 								{
 									int id = reader.ReadInt32();
-									this.AddChild(canvas.GetDocument().GetDocument().GetItems().FindById(id));
+									this.AddChild(FindItemByZOrder(canvas.GetDocument().GetDocument(), id));
 								}
 								break;
 							}
