@@ -136,7 +136,7 @@ namespace Geometry
                     for (int k = 0; k < num4; k++)
                     {
                         int id = reader.ReadInt32();
-                        this.AddItem(FindItemByZOrder(this.canvas.GetWorkspace().GetDocument(), id));
+                        this.AddItem(this.canvas.GetWorkspace().GetDocument().DefaultLayer().FindItemById(id));
                     }
                     this.TrackAllItems();
                     return;

@@ -240,7 +240,7 @@ namespace Geometry
                                 for (int i = 0; i < counter; i++)
                                 {
                                     int id = sr.ReadInt32();
-                                    AddFeature(FindItemByZOrder(canvas.GetWorkspace().GetDocument(), id));
+                                    AddFeature(canvas.GetWorkspace().GetDocument().DefaultLayer().FindItemById(id));
                                 }
                                 // Features are detached right after being attached. FindById may
                                 // return nothing for an id that is not in the document.

@@ -1039,7 +1039,7 @@ namespace Geometry
 			case 1:
 			{
 				int id = Polyline3D.ReadInteger(reader, 46, 58);
-				AddContour(FindItemByZOrder(canvas.GetOwner().GetDocument(), id));
+				AddContour(canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(id));
 				break;
 			}
 			case 2:
@@ -1047,7 +1047,7 @@ namespace Geometry
 				int num = Polyline3D.ReadInteger(reader, 43, 63);
 				for (int i = 0; i < num; i++)
 				{
-					AddContour(FindItemByZOrder(canvas.GetOwner().GetDocument(), Polyline3D.ReadInteger(reader, 724, 704)));
+					AddContour(canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(Polyline3D.ReadInteger(reader, 724, 704)));
 				}
 				break;
 			}

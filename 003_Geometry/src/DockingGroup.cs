@@ -1029,7 +1029,7 @@ namespace Geometry
 								for (int i = 0; i < count; i++)
 								{
 									int id = reader.ReadInt32();
-									this.AddChild(FindItemByZOrder(canvas.GetDocument().GetDocument(), id));
+									this.AddChild(canvas.GetDocument().GetDocument().DefaultLayer().FindItemById(id));
 								}
 								break;
 							}

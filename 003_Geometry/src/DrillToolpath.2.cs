@@ -825,7 +825,7 @@ namespace Geometry
 					int id = Polyline3D.ReadInteger(reader, 68, 80);
 					// Elements are looked up by id, and WriteTo saves ZOrder as that id. This
 					// requires a canvas to be set while loading.
-					AddFeature(FindItemByZOrder(canvas.GetDocument().GetDocument(), id));
+					AddFeature(canvas.GetDocument().GetDocument().DefaultLayer().FindItemById(id));
 				}
 			}
 			else if (key == StringDecoder.DecodeString4(1467998885))

@@ -1319,7 +1319,7 @@ namespace Geometry
                         int id = reader.ReadInt32();
                         // Attaching also subscribes to the geometry's layer events and rebuilds
                         // the layout.
-                        AttachGeometry(FindItemByZOrder(canvas.GetActiveDocument().GetDocument(), id));
+                        AttachGeometry(canvas.GetActiveDocument().GetDocument().DefaultLayer().FindItemById(id));
                         break;
                     }
                     case 12:

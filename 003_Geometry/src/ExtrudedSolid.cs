@@ -1109,7 +1109,7 @@ namespace Geometry
 					case 12:
 						{
 							int id = Polyline3D.ReadInteger(reader, 207, 219);
-							AddSegment(FindItemByZOrder(canvas.GetOwner().GetDocument(), id));
+							AddSegment(canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(id));
 							break;
 						}
 					// This reads a count followed by that many segment ids. Key 12 holds a single
@@ -1119,7 +1119,7 @@ namespace Geometry
 							int num = reader.ReadInt32();
 							for (int i = 0; i < num; i++)
 							{
-								AddSegment(FindItemByZOrder(canvas.GetOwner().GetDocument(), reader.ReadInt32()));
+								AddSegment(canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(reader.ReadInt32()));
 							}
 							break;
 						}

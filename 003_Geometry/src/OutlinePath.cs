@@ -943,12 +943,12 @@ namespace Geometry {
      int id = Polyline3D.ReadInteger(reader, 1019, 1007);
      // Items are resolved by id through the canvas owner's document, so canvas must be attached
      // before reading.
-     this.AddUniquePoint(FindItemByZOrder(this.canvas.GetOwner().GetDocument(), id));
+     this.AddUniquePoint(this.canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(id));
      return;
     case 7:
      int itemCount = Polyline3D.ReadInteger(reader, 258, 278);
      for (int itemIndex = 0; itemIndex < itemCount; itemIndex++) {
-      this.AddUniquePoint(FindItemByZOrder(this.canvas.GetOwner().GetDocument(), Polyline3D.ReadInteger(reader, 424, 444)));
+      this.AddUniquePoint(this.canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(Polyline3D.ReadInteger(reader, 424, 444)));
      }
      return;
     case 8:

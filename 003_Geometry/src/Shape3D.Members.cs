@@ -8,22 +8,6 @@ namespace Geometry
     /// </summary>
     public partial class Shape3D
     {
-        /// <summary>
-        /// The drawing item of the document whose ZOrder is the saved id, or null: the operations
-        /// save their items by ZOrder and look them up again this way when read.
-        /// </summary>
-        protected static DrawingItem FindItemByZOrder(ModelBase document, int zOrder)
-        {
-            foreach (DrawingItem item in document.GetItemList())
-            {
-                if (item.ZOrder == zOrder)
-                {
-                    return item;
-                }
-            }
-            return null;
-        }
-
         public bool HasLayers()
         {
             return UsesTabs();

@@ -1053,7 +1053,7 @@ namespace Geometry
 							while (num2 < num)
 							{
 								int num3 = reader.ReadInt32();
-								AddItem(FindItemByZOrder(canvas.GetHost().GetDocument(), num3));
+								AddItem(canvas.GetHost().GetDocument().DefaultLayer().FindItemById(num3));
 								num2++;
 							}
 							break;

@@ -204,7 +204,7 @@ namespace Geometry
 						for (int i = 0; i < layerCount; i++)
 						{
 							int zOrder = reader.ReadInt32();
-							RegisterLayer(FindItemByZOrder(canvas.GetDocument().GetRoot(), zOrder));
+							RegisterLayer(canvas.GetDocument().GetRoot().DefaultLayer().FindItemById(zOrder));
 						}
 						AttachLayers();
 						break;
