@@ -41,6 +41,11 @@ namespace Geometry
 			return this.UnitScale;
 		}
 
+		public double ႨႤႨ()
+		{
+			return this.UnitScale;
+		}
+
 		// The drawing offset added before the zoom is applied.
 		public Point3D Offset()
 		{
