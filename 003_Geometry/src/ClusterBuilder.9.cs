@@ -156,7 +156,7 @@ namespace Geometry
         {
             // Edges chain only when the new start equals the previous end exactly; any gap, even a
             // tiny rounding difference, opens a new figure.
-            if (current.Count == 0 || current[current.Count - 1].EndPoint == edge.StartPoint)
+            if (current.Count == 0 || current[current.Count - 1].EndPoint() == edge.StartPoint())
             {
                 current.Add(edge);                                  //edge continues the current figure
                 return current;
@@ -175,7 +175,7 @@ namespace Geometry
 
             // Strokes are built into their own contour first so that the whole stroke joins the
             // current figure or starts a new one as a unit, judged by its first edge.
-            if (current.Count == 0 || current[current.Count - 1].EndPoint == contour[0].StartPoint)
+            if (current.Count == 0 || current[current.Count - 1].EndPoint() == contour[0].StartPoint())
             {
                 current.AddRange(contour);
                 return current;
@@ -210,7 +210,7 @@ namespace Geometry
             DrawingItem shape = null;
             foreach (ArcEdge edge in contour)
             {
-                if (edge.IsLine)
+                if (edge.IsLine())
                 {
                     if (shape == null || shape.Transform != ElementKind.Polyline)
                     {
@@ -219,12 +219,12 @@ namespace Geometry
                             items.Add(shape);
                         }
                         shape = new PolylineItem(StringDecoder.Decrypt(957506102), document, true);
-                        shape.AddPoint(edge.StartPoint);
+                        shape.AddPoint(edge.StartPoint());
                         shape.Tag = edge.Tag;
                     }
                     // Each following line adds only its end point, relying on the contour being
                     // connected so its start equals the previous end.
-                    shape.AddPoint(edge.EndPoint);
+                    shape.AddPoint(edge.EndPoint());
                 }
                 else if (edge.IsLargeArc || (edge.IsArc && edge.SweepAngle == 360d))
                 {
@@ -244,8 +244,8 @@ namespace Geometry
                         items.Add(shape);
                     }
                     shape = new CircleShape(StringDecoder.DecodeString3(1540053451), document, true);
-                    shape.AddPoint(edge.Center);
-                    shape.AddPoint(edge.EndPoint);
+                    shape.AddPoint(edge.Center());
+                    shape.AddPoint(edge.EndPoint());
                     ((CircleShape)shape).UpdateRadius();
                     shape.Tag = edge.Tag;
                 }
@@ -256,10 +256,10 @@ namespace Geometry
                         // An arc that continues an arc around the same centre is not emitted; the
                         // new arc starts at the previous arc's first point, so both become one arc
                         // sweeping from that point to this edge's end.
-                        if (shape.Transform == ElementKind.Arc && ((ArcItem)shape).Center == edge.Center)
+                        if (shape.Transform == ElementKind.Arc && ((ArcItem)shape).Center == edge.Center())
                         {
                             //merge with the previous arc around the same center
-                            edge.StartPoint = ((ArcItem)shape).Points.First();
+                            edge.StartPoint(((ArcItem)shape).Points.First());
                         }
                         else
                         {
@@ -275,9 +275,9 @@ namespace Geometry
                         }
                     }
                     ArcItem arc = new ArcItem(StringDecoder.DecryptString2(687115555), document, true);
-                    arc.AddPoint(edge.StartPoint);
-                    arc.AddPoint(edge.Center);
-                    arc.AddPoint(edge.EndPoint);
+                    arc.AddPoint(edge.StartPoint());
+                    arc.AddPoint(edge.Center());
+                    arc.AddPoint(edge.EndPoint());
                     arc.Mirrored = edge.IsClockwise;
                     arc.UpdateAngle();
                     arc.Tag = edge.Tag;

@@ -122,5 +122,13 @@ namespace Geometry
         {
             return vertexManager;
         }
+
+        /// <summary>
+        /// The same manager under the names the pieces make their items with (LayoutBase's
+        /// context and document are version A's buffer pool and geometry manager).
+        /// </summary>
+        private new VertexBufferManager context { get { return vertexManager; } }
+
+        private new VertexBufferManager document { get { return vertexManager; } }
     }
 }
