@@ -300,12 +300,12 @@ namespace Geometry {
                 if (activeChild.Transform == ElementKind.ShapeGroup) {
                     ((FillRegion)activeChild).SetMirrored(false);
                     flag = !((FillRegion)activeChild).NeedsRedraw;
-                    list = CollectEndpoints(((FillRegion)activeChild).Anchor);
+                    list = CollectEndpoints(((FillRegion)activeChild).get_Anchor());
                 }
                 if (activeChild.Transform == ElementKind.DrawingGroup) {
                     ((DrawingGroup)activeChild).SetClosed(false);
                     flag = !((DrawingGroup)activeChild).NeedsRedraw;
-                    list = CollectEndpoints(((DrawingGroup)activeChild).Anchor);
+                    list = CollectEndpoints(((DrawingGroup)activeChild).get_Anchor());
                 }
                 // The composite is finished and put on the current layer only when it needs no
                 // redraw and no endpoints were collected. The returned list gives the caller the

@@ -27,13 +27,13 @@ namespace Geometry
                 {
                     ((FillRegion)activeChild).SetMirrored(true);
                     b = !((FillRegion)activeChild).NeedsRedraw;
-                    list = CollectEndpoints(((FillRegion)activeChild).Anchor);
+                    list = CollectEndpoints(((FillRegion)activeChild).get_Anchor());
                 }
                 else if (activeChild.Transform == ElementKind.DrawingGroup)
                 {
                     ((DrawingGroup)activeChild).SetClosed(true);
                     b = !((DrawingGroup)activeChild).NeedsRedraw;
-                    list = CollectEndpoints(((DrawingGroup)activeChild).Anchor);
+                    list = CollectEndpoints(((DrawingGroup)activeChild).get_Anchor());
                 }
 
                 // The shape is finished only if it reports no pending redraw and no endpoint gaps;

@@ -108,6 +108,74 @@ namespace Geometry
         }
 
         /// <summary>
+        /// Opens the update bracket of a press; the canvas closes it with EndUpdate, as
+        /// CanvasController does around its press with the layout's BeginUpdate and EndUpdate.
+        /// </summary>
+        public void UpdateHover()
+        {
+            this.BeginUpdate();
+        }
+
+        /// <summary>
+        /// Drops the offset preview's cache (the chain offset last and its outliner), so the next
+        /// offset is built afresh, as LayoutState.EndInteraction does for its own offsets.
+        /// </summary>
+        public void ResetPreview()
+        {
+            lastOuter = null;
+            layerCutter = null;
+        }
+
+        /// <summary>
+        /// The offset contours, under the name the fillet tool calls them by.
+        /// </summary>
+        public List<DrawingItem> CreateOffset(double height, Point3D origin, bool nested)
+        {
+            return this.SliceAtHeight(height, origin, nested);
+        }
+
+        /// <summary>
+        /// Makes the offset contours just made the selection, as LayoutState.ApplyContours does.
+        /// </summary>
+        public void ApplySlices(List<DrawingItem> slices)
+        {
+            selectedItems.Clear();
+            selectedItems.AddRange(slices);
+            OnSelectionChanged();
+        }
+
+        /// <summary>
+        /// A committed offset starts from an empty selection, as LayoutState.ExtractContours does.
+        /// </summary>
+        public void ClearResults()
+        {
+            this.ClearSelection();
+        }
+
+        public void ႣႨ()
+        {
+            this.ClearSelection();
+        }
+
+        public void ClearMarks()
+        {
+            this.ClearHover();
+        }
+
+        public DrawingDocument2 InsertDocument(DrawingDocument2 document)
+        {
+            return this.RegisterDocument(document);
+        }
+
+        /// <summary>
+        /// True while items are selected; the canvas then draws the selection's handles.
+        /// </summary>
+        public bool ႤႼ()
+        {
+            return selectedItems.Count > 0;
+        }
+
+        /// <summary>
         /// The drawing's contour items, which the tools snap to.
         /// </summary>
         public List<DrawingItem> GetGuides()
@@ -130,5 +198,23 @@ namespace Geometry
         private new VertexBufferManager context { get { return vertexManager; } }
 
         private new VertexBufferManager document { get { return vertexManager; } }
+
+        private VertexBufferManager canvas { get { return vertexManager; } }
+
+        private VertexBufferManager iv { get { return vertexManager; } }
+
+        private VertexBufferManager viewPort { get { return vertexManager; } }
+
+        private VertexBufferManager style { get { return vertexManager; } }
+
+        /// <summary>
+        /// The host whose view a drawing file's view section is read into.
+        /// </summary>
+        private D3DFontHost zoomView { get { return host; } }
+
+        /// <summary>
+        /// The item layers, which the clustering walks.
+        /// </summary>
+        private new ElementCollection Groups { get { return layers; } }
     }
 }

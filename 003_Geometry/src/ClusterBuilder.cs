@@ -77,7 +77,7 @@ namespace Geometry
 
         protected override void RefreshBounds()
         {
-            bounds = items.GetBounds();
+            bounds = GetBounds(items);
         }
 
         public LineItem CreateRectangle(string name, double x1, double y1, double x2, double y2)
@@ -236,7 +236,7 @@ namespace Geometry
                 {
                     // Bounds are rebuilt from all items instead of unioned, so a shrinking item
                     // can also shrink them.
-                    bounds = items.GetBounds();
+                    bounds = GetBounds(items);
                     this.OnChildChanged(item);
                 }
                 this.OnBoundsChanged(System.EventArgs.Empty);
@@ -269,7 +269,7 @@ namespace Geometry
                 this.ReportExportTime(path);
             }
             needsRedraw = savedSuppressRefresh;
-            bounds = items.GetBounds();
+            bounds = GetBounds(items);
             this.GetView().ZoomExtents();
             // currentItem changes only when the load left at least one item. After an empty load
             // it keeps whatever it held before.
@@ -292,7 +292,7 @@ namespace Geometry
             // Normalize runs before GetBounds so that bounds and ZoomExtents see the normalized
             // items.
             items.Normalize();
-            bounds = items.GetBounds();
+            bounds = GetBounds(items);
             this.GetView().ZoomExtents();
             if (items.Count > 0)
             {

@@ -219,6 +219,52 @@ namespace Geometry
             return host;
         }
 
+        /// <summary>
+        /// The item layers under the names the loaders and items read them by: the item layers,
+        /// not LayoutBase's shape groups of the same names.
+        /// </summary>
+        public new ElementCollection GetGroups()
+        {
+            return layers;
+        }
+
+        public new ElementCollection GetLayers()
+        {
+            return layers;
+        }
+
+        public ElementCollection ႤႨ()
+        {
+            return layers;
+        }
+
+        /// <summary>
+        /// The manager the items are made and drawn on.
+        /// </summary>
+        public VertexBufferManager GetBufferManager()
+        {
+            return vertexManager;
+        }
+
+        /// <summary>
+        /// A new layer's number, from the shared id numbering, as version A's ElementGroup takes its id.
+        /// </summary>
+        public static int NextSerial()
+        {
+            return NextId();
+        }
+
+        /// <summary>
+        /// The box around the items; empty for no items.
+        /// </summary>
+        public static System.Windows.Rect GetBounds(List<DrawingItem> items)
+        {
+            System.Windows.Rect bounds = System.Windows.Rect.Empty;
+            foreach (DrawingItem item in items)
+                bounds.Union(item.Bounds);
+            return bounds;
+        }
+
         // Items
 
         public void AddItem(DrawingItem item)
@@ -285,6 +331,23 @@ namespace Geometry
         public List<DrawingItem> ႤႣ()
         {
             return selectedItems;
+        }
+
+        /// <summary>
+        /// The selected items under the names the documents' pieces use: the item selection, not
+        /// LayoutBase's shape selection of the same names.
+        /// </summary>
+        public new List<DrawingItem> GetSelection()
+        {
+            return selectedItems;
+        }
+
+        protected new List<DrawingItem> selection { get { return selectedItems; } }
+
+        public new void ClearSelection()
+        {
+            selectedItems.Clear();
+            OnSelectionChanged();
         }
 
         // Brackets

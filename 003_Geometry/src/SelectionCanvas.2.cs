@@ -74,7 +74,7 @@ namespace Geometry
 						if (this.ArmTrigger.IsDone)
 						{
 							this.RequestClear();
-							this.ActiveTool.Refresh();
+							this.ActiveTool.EndUpdate();
 							List<DrawingItem> segments = this.ArmTrigger.QuerySegments(this.ActiveTool.GetSegmentQuery());
 							// Last() throws if the query returns no segments, so it needs at least
 							// one.
@@ -210,7 +210,7 @@ namespace Geometry
 					break;
 			}
 			// The tool and surface are redrawn even after the builder branch breaks out early.
-			this.ActiveTool.Refresh();
+			this.ActiveTool.EndUpdate();
 			this.Surface.Redraw();
 			this.isRefreshing = false;
 		}
