@@ -13,9 +13,9 @@ namespace Geometry
 
             //Parameters
             RouteGenerator.WriteLabel(bw, StringDecoder.DecodeString4(1467998822), 296, 292);
-            parameters.GetCurrent().Serialize(bw);
+            zoomView.GetView().WriteState(bw);
             RouteGenerator.WriteLabel(bw, StringDecoder.DecodeString6(224054154), 368, 380);
-            content.Save(bw);
+            layers.WriteItems(bw);
 
 
             RouteGenerator.WriteLabel(bw, StringDecoder.DecryptString2(687115412), 122, 118);

@@ -187,7 +187,7 @@ namespace Geometry
                 points.Add(VectorMath.Clone(points[0]));
             }
 
-            PolylineItem profile = new PolylineItem(StringDecoder.DecryptString(1890623625), Colors.Black, true);
+            PolylineItem profile = new PolylineItem(StringDecoder.DecryptString(1890623625), document, true);
             profile.Points.AddRange(points);
             profile.Finish();
             profile.Layer = GetLayer();
@@ -242,14 +242,14 @@ namespace Geometry
 
         public DrawingDocument2 RegisterDocument(DrawingDocument2 document)
         {
-            // The title falls back in order: the creator entry, then the first entry's name, then
+            // The title falls back in order: the creator entry, then the first entry's value, then
             // a default string.
             string title = document.Entries.FindValue(Localizer.Creator.GetKey());
             if (title == null)
             {
                 if (document.Entries.Count > 0)
                 {
-                    title = document.Entries[0].GetName();
+                    title = document.Entries[0].GetValue();
                 }
                 else
                 {

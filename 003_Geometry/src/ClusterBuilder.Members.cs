@@ -152,6 +152,32 @@ namespace Geometry
             this.ClearSelection();
         }
 
+        /// <summary>
+        /// Item changes stop reaching the bounds, the layer and the listeners until tracking is
+        /// turned on again, as the PathNode document's twin of BuildContours2 switches its change
+        /// events off before it rebuilds.
+        /// </summary>
+        public void ResetState()
+        {
+            isTracking = false;
+        }
+
+        /// <summary>
+        /// The converted contours without degenerate and repeated items.
+        /// </summary>
+        public List<DrawingItem> ToDrawingItems(List<DrawingItem> items)
+        {
+            return this.RemoveDuplicates(items);
+        }
+
+        /// <summary>
+        /// A load ends with the bounds taken again from the items it placed.
+        /// </summary>
+        private void FinishLoad()
+        {
+            this.RefreshBounds();
+        }
+
         public void ႣႨ()
         {
             this.ClearSelection();
@@ -211,6 +237,17 @@ namespace Geometry
         /// The host whose view a drawing file's view section is read into.
         /// </summary>
         private D3DFontHost zoomView { get { return host; } }
+
+        /// <summary>
+        /// The drawing document whose unit a reload sets, as the PathNode document's twin keeps its
+        /// default format. Nothing in the build sets it yet.
+        /// </summary>
+        private DrawingDocument drawingDocument;
+
+        /// <summary>
+        /// The layout mode written with the drawing, which Deserialize reads back into formatVersion.
+        /// </summary>
+        private static int CurrentVersion { get { return formatVersion; } }
 
         /// <summary>
         /// The item layers, which the clustering walks.

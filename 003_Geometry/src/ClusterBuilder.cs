@@ -289,9 +289,9 @@ namespace Geometry
             needsRedraw = false;
             this.LoadWithProgress(path, drawingDocument);
             needsRedraw = savedSuppressRefresh;
-            // Normalize runs before GetBounds so that bounds and ZoomExtents see the normalized
-            // items.
-            items.Normalize();
+            // The layers are measured before GetBounds so that bounds and ZoomExtents see the
+            // measured items.
+            layers.MeasureAll();
             bounds = GetBounds(items);
             this.GetView().ZoomExtents();
             if (items.Count > 0)
