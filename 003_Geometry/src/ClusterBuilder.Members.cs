@@ -163,6 +163,22 @@ namespace Geometry
         }
 
         /// <summary>
+        /// The grid copy runs with change tracking off; layer_end turns it on again.
+        /// </summary>
+        private void newsketchxy()
+        {
+            isTracking = false;
+        }
+
+        /// <summary>
+        /// The grid copy's progress, the number of the copy being made, in the status bar.
+        /// </summary>
+        private void entitysetnow(string text)
+        {
+            this.SetStatus(text);
+        }
+
+        /// <summary>
         /// The converted contours without degenerate and repeated items.
         /// </summary>
         public List<DrawingItem> ToDrawingItems(List<DrawingItem> items)
@@ -181,6 +197,15 @@ namespace Geometry
         public void ႣႨ()
         {
             this.ClearSelection();
+        }
+
+        /// <summary>
+        /// An undo point before the canvas builds on the drawing, as CanvasController's twin takes
+        /// with LayoutState.PrepareSnapshot (LayoutBase.Prepare is the shared numbering's).
+        /// </summary>
+        public new void Prepare()
+        {
+            this.SaveUndoState();
         }
 
         public void ClearMarks()

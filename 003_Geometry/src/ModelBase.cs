@@ -131,6 +131,9 @@ namespace Geometry
             layers.SetOwner(this);
             items = new List<DrawingItem>();
             selectedItems = new List<DrawingItem>();
+            // Changes are tracked from the start, as the PathNode document starts with its
+            // change events on.
+            isTracking = true;
         }
 
         // Layers
@@ -430,9 +433,13 @@ namespace Geometry
             BeginUpdate();
         }
 
+        /// <summary>
+        /// Item changes reach the bounds, the layers and the listeners again (see ClusterBuilder's
+        /// OnChildUpdated), as the PathNode document's SuspendUpdates turns its change events back on.
+        /// </summary>
         public void layer_end()
         {
-            EndUpdate();
+            isTracking = true;
         }
 
         public void UpdateView()
