@@ -108,6 +108,125 @@ namespace Geometry
         }
 
         /// <summary>
+        /// Opens the update bracket of a press; the canvas closes it with EndUpdate, as
+        /// CanvasController does around its press with the layout's BeginUpdate and EndUpdate.
+        /// </summary>
+        public void UpdateHover()
+        {
+            this.BeginUpdate();
+        }
+
+        /// <summary>
+        /// Drops the offset preview's cache (the chain offset last and its outliner), so the next
+        /// offset is built afresh, as LayoutState.EndInteraction does for its own offsets.
+        /// </summary>
+        public void ResetPreview()
+        {
+            lastOuter = null;
+            layerCutter = null;
+        }
+
+        /// <summary>
+        /// The offset contours, under the name the fillet tool calls them by.
+        /// </summary>
+        public List<DrawingItem> CreateOffset(double height, Point3D origin, bool nested)
+        {
+            return this.SliceAtHeight(height, origin, nested);
+        }
+
+        /// <summary>
+        /// Makes the offset contours just made the selection, as LayoutState.ApplyContours does.
+        /// </summary>
+        public void ApplySlices(List<DrawingItem> slices)
+        {
+            selectedItems.Clear();
+            selectedItems.AddRange(slices);
+            OnSelectionChanged();
+        }
+
+        /// <summary>
+        /// A committed offset starts from an empty selection, as LayoutState.ExtractContours does.
+        /// </summary>
+        public void ClearResults()
+        {
+            this.ClearSelection();
+        }
+
+        /// <summary>
+        /// Item changes stop reaching the bounds, the layer and the listeners until tracking is
+        /// turned on again, as the PathNode document's twin of BuildContours2 switches its change
+        /// events off before it rebuilds.
+        /// </summary>
+        public void ResetState()
+        {
+            isTracking = false;
+        }
+
+        /// <summary>
+        /// The grid copy runs with change tracking off; layer_end turns it on again.
+        /// </summary>
+        private void newsketchxy()
+        {
+            isTracking = false;
+        }
+
+        /// <summary>
+        /// The grid copy's progress, the number of the copy being made, in the status bar.
+        /// </summary>
+        private void entitysetnow(string text)
+        {
+            this.SetStatus(text);
+        }
+
+        /// <summary>
+        /// The converted contours without degenerate and repeated items.
+        /// </summary>
+        public List<DrawingItem> ToDrawingItems(List<DrawingItem> items)
+        {
+            return this.RemoveDuplicates(items);
+        }
+
+        /// <summary>
+        /// A load ends with the bounds taken again from the items it placed.
+        /// </summary>
+        private void FinishLoad()
+        {
+            this.RefreshBounds();
+        }
+
+        public void ႣႨ()
+        {
+            this.ClearSelection();
+        }
+
+        /// <summary>
+        /// An undo point before the canvas builds on the drawing, as CanvasController's twin takes
+        /// with LayoutState.PrepareSnapshot (LayoutBase.Prepare is the shared numbering's).
+        /// </summary>
+        public new void Prepare()
+        {
+            this.SaveUndoState();
+        }
+
+        public void ClearMarks()
+        {
+            this.ClearHover();
+        }
+
+        public DrawingDocument2 InsertDocument(DrawingDocument2 document)
+        {
+            return this.RegisterDocument(document);
+        }
+
+        /// <summary>
+        /// True while items are selected; the canvas then draws the selection's handles.
+        /// </summary>
+        public bool ႤႼ()
+        {
+            return selectedItems.Count > 0;
+        }
+
+        /// <summary>
         /// The drawing's contour items, which the tools snap to.
         /// </summary>
         public List<DrawingItem> GetGuides()
@@ -122,5 +241,42 @@ namespace Geometry
         {
             return vertexManager;
         }
+
+        /// <summary>
+        /// The same manager under the names the pieces make their items with (LayoutBase's
+        /// context and document are version A's buffer pool and geometry manager).
+        /// </summary>
+        private new VertexBufferManager context { get { return vertexManager; } }
+
+        private new VertexBufferManager document { get { return vertexManager; } }
+
+        private VertexBufferManager canvas { get { return vertexManager; } }
+
+        private VertexBufferManager iv { get { return vertexManager; } }
+
+        private VertexBufferManager viewPort { get { return vertexManager; } }
+
+        private VertexBufferManager style { get { return vertexManager; } }
+
+        /// <summary>
+        /// The host whose view a drawing file's view section is read into.
+        /// </summary>
+        private D3DFontHost zoomView { get { return host; } }
+
+        /// <summary>
+        /// The drawing document whose unit a reload sets, as the PathNode document's twin keeps its
+        /// default format. Nothing in the build sets it yet.
+        /// </summary>
+        private DrawingDocument drawingDocument;
+
+        /// <summary>
+        /// The layout mode written with the drawing, which Deserialize reads back into formatVersion.
+        /// </summary>
+        private static int CurrentVersion { get { return formatVersion; } }
+
+        /// <summary>
+        /// The item layers, which the clustering walks.
+        /// </summary>
+        private new ElementCollection Groups { get { return layers; } }
     }
 }
