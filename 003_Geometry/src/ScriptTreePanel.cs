@@ -34,9 +34,9 @@ namespace Geometry
         {
             // Only a selection of exactly one folder changes the current folder. Multi-selections
             // and document selections leave it unchanged.
-            if (treeView.SelectedItems.Count == 1 && treeView.SelectedItems[0].Tag is FolderNode)
+            if (treeView.SelectedItems.Count == 1 && treeView.SelectedItems[0].Tag is DocumentFolder)
             {
-                fileManager.SetCurrent(treeView.SelectedItems[0].Tag as FolderNode);
+                fileManager.SetCurrent(treeView.SelectedItems[0].Tag as DocumentFolder);
             }
 
             if (ItemsChanged != null)
@@ -93,7 +93,7 @@ namespace Geometry
             List<TreeViewItem> documents = new List<TreeViewItem>();
             foreach (TreeViewItem item in treeView.SelectedItems)
             {
-                if (item.Tag is FolderNode)
+                if (item.Tag is DocumentFolder)
                 {
                     folders.Add(item);
                 }
@@ -113,7 +113,7 @@ namespace Geometry
 
             foreach (TreeViewItem item in folders)
             {
-                fileManager.RemoveNode(item.Tag as FolderNode);
+                fileManager.RemoveNode(item.Tag as DocumentFolder);
                 // A top-level folder's Parent is the tree view, not a TreeViewItem. The cast below
                 // only works for nested folders, so top-level ones are removed from treeView.Items
                 // instead.
@@ -132,7 +132,7 @@ namespace Geometry
         {
             // The new folder takes the canvas foreground brush. It is handed to the file manager
             // only if the editor dialog is confirmed.
-            FolderNode folder = new FolderNode(canvas.GetForegroundBrush());
+            DocumentFolder folder = new DocumentFolder(canvas.GetForegroundBrush());
             ParameterEditorWindow editor = new ParameterEditorWindow(folder);
             if (editor.ShowDialog() == true)
             {
@@ -169,7 +169,7 @@ namespace Geometry
             fileManager.AddChanged(OnFileManagerChanged);
             foreach (object folder in fileManager.GetItems())
             {
-                AddFolderNode((FolderNode)folder, treeView.Items);
+                AddFolderNode((DocumentFolder)folder, treeView.Items);
             }
 
             // Loading ends with no selection and the current folder reset, so no folder is current
@@ -221,7 +221,7 @@ namespace Geometry
             }
         }
 
-        private void AddFolderNode(FolderNode folder, ItemCollection items)
+        private void AddFolderNode(DocumentFolder folder, ItemCollection items)
         {
             TreeViewItem item = new TreeViewItem();
             item.Tag = folder;
@@ -255,7 +255,7 @@ namespace Geometry
             item.Header = header;
             foreach (object child in folder.GetChildren())
             {
-                AddFolderNode((FolderNode)child, item.Items);
+                AddFolderNode((DocumentFolder)child, item.Items);
             }
 
             foreach (DrawingDocument2 document in folder.GetFiles2())
@@ -277,7 +277,7 @@ namespace Geometry
             return document.GetNames().Count > 0 ? document.GetNames()[0].GetText() : StringDecoder.DecodeString4(1467998950);
         }
 
-        private void SelectFolder(FolderNode folder)
+        private void SelectFolder(DocumentFolder folder)
         {
             // SelectSingle raises SelectionChanged, which can call SetCurrent and fire the file
             // manager's change event back into this method. The flag stops that loop.
@@ -300,11 +300,11 @@ namespace Geometry
         /// <summary>
         /// Depth-first search through all levels; returns null when no item holds the folder.
         /// </summary>
-        private TreeViewItem FindItem(ItemCollection items, FolderNode folder)
+        private TreeViewItem FindItem(ItemCollection items, DocumentFolder folder)
         {
             foreach (TreeViewItem item in items)
             {
-                // Matches by reference, not by value, so only the exact FolderNode instance is
+                // Matches by reference, not by value, so only the exact DocumentFolder instance is
                 // found.
                 if (item.Tag == (object)folder)
                 {
