@@ -77,7 +77,7 @@ namespace Geometry
         }
         public bool IsLocked()
         {
-            return dataSource.IsLocked();
+            return dataSource.IsLocked;
         }
         /// <summary>
         /// AlwaysVisible overrides the source's own visibility flag.
