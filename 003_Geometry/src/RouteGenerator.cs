@@ -136,6 +136,38 @@ namespace Geometry
 
         public List<Contour> BuildRoutesWithSpacing(double outerSpacing, double innerSpacing, double lineSpacing)
         {
+            this.CreateLayout();
+
+            // The layout's progress reports reach this generator's Changed listeners as contours.
+            BuildHandler forward = delegate(object sender, ItemListEventArgs e)
+            {
+                this.OnSegmentsChanged(ToContours(e.Items));
+            };
+            this.layout.AddChangeHandler(forward);
+            List<SegmentPath> routes = this.layout.BuildLayout(outerSpacing, innerSpacing, lineSpacing);
+            this.layout.RemoveChangeHandler(forward);
+            return this.CollectResults(routes);
+        }
+
+        /// <summary>
+        /// Hatches the kept contours as they are: lines at the given angle, step apart, starting
+        /// startOffset from the top edge (DockLayout.BuildLayoutFromTree).
+        /// </summary>
+        public List<Contour> BuildBranchRoutes(double startOffset, double step, double angle)
+        {
+            this.CreateLayout();
+            BuildHandler forward = delegate(object sender, ItemListEventArgs e)
+            {
+                this.OnSegmentsChanged(ToContours(e.Items));
+            };
+            this.layout.AddChangeHandler(forward);
+            List<SegmentPath> routes = this.layout.BuildLayoutFromTree(startOffset, step, angle);
+            this.layout.RemoveChangeHandler(forward);
+            return this.CollectResults(routes);
+        }
+
+        private void CreateLayout()
+        {
             this.layout = new DockLayout();
             this.layout.SetCollapsed(this.allowShift);
             this.layout.SetEnabled(this.useSmoothing);
@@ -147,16 +179,10 @@ namespace Geometry
             this.layout.SetMerged(this.alignCenter);
             this.layout.SetInitialized(this.enableCorners);
             this.layout.GetMainCurves().AddRange(ToPaths(this.keptContours));
+        }
 
-            // The layout's progress reports reach this generator's Changed listeners as contours.
-            BuildHandler forward = delegate(object sender, ItemListEventArgs e)
-            {
-                this.OnSegmentsChanged(ToContours(e.Items));
-            };
-            this.layout.AddChangeHandler(forward);
-            List<SegmentPath> routes = this.layout.BuildLayout(outerSpacing, innerSpacing, lineSpacing);
-            this.layout.RemoveChangeHandler(forward);
-
+        private List<Contour> CollectResults(List<SegmentPath> routes)
+        {
             this.discardedContours = ToContours(this.layout.GetAltCurves());
             this.pendingContours = ToContours(this.layout.GetPendingSegments());
             this.queuedContours = ToContours(this.layout.GetOtherSegments());
