@@ -204,6 +204,43 @@ namespace Geometry
         }
 
         /// <summary>
+        /// Reads contour groups stored by WriteElementGroups (a group count, then each group's
+        /// contour count and contours) and adds them to the list.
+        /// </summary>
+        public static void ReadElementGroups(List<List<Contour>> groups, BinaryReader reader)
+        {
+            int count = reader.ReadInt32();
+            for (int index = 0; index < count; index++)
+            {
+                List<Contour> group = new List<Contour>();
+                int contours = reader.ReadInt32();
+                for (int i = 0; i < contours; i++)
+                {
+                    Contour contour = new Contour();
+                    contour.ReadFrom(reader);
+                    group.Add(contour);
+                }
+                groups.Add(group);
+            }
+        }
+
+        /// <summary>
+        /// Writes the group count, then each group's contour count and contours.
+        /// </summary>
+        public static void WriteElementGroups(List<List<Contour>> groups, BinaryWriter writer)
+        {
+            writer.Write(groups.Count);
+            foreach (List<Contour> group in groups)
+            {
+                writer.Write(group.Count);
+                foreach (Contour contour in group)
+                {
+                    contour.WriteTo(writer);
+                }
+            }
+        }
+
+        /// <summary>
         /// A helper the obfuscator moved into this class; the two trailing ints are ignored.
         /// </summary>
         internal static void SetLightDiffuse(ref SlimDX.Direct3D9.Light light, SlimDX.Color4 color, int key1, int key2)

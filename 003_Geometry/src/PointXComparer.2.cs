@@ -13,7 +13,7 @@ namespace Geometry
 	/// <summary>
 	/// Orders contours by the X coordinate of their first point.
 	/// </summary>
-	public class PointXComparer : IComparer<Contour>
+	public class ContourXComparer : IComparer<Contour>
 	{
 		#region IComparer<Contour> Members
 		

@@ -11,7 +11,7 @@ namespace Geometry
 	/// <summary>
 	/// Orders contours by the Y coordinate of their first point.
 	/// </summary>
-	public class PointYComparer : IComparer<Contour>
+	public class ContourYComparer : IComparer<Contour>
 	{
 		#region IComparer<Contour> Members
 		

@@ -7,7 +7,7 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-	public class SurfacePlot : Shape3D
+	public class SliceOperation : Shape3D
 	{
 		private List<FaceGroup> faceGroups;
 
@@ -53,7 +53,7 @@ namespace Geometry
 			return true;
 		}
 
-		public SurfacePlot(VertexBufferManager owner)
+		public SliceOperation(VertexBufferManager owner)
 			: base(owner)
 		{
 			model = OperationKind.Slice;
@@ -61,7 +61,7 @@ namespace Geometry
 			fillLayers = new List<List<Contour>>();
 			outlineLayers = new List<List<Contour>>();
 			pendingGroupIds = null;
-			supportsLayers = true;
+			canEdit = true;
 			ownerScene = owner;
 			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString(540082005)), StringDecoder.DecodeString(540082069), Document2.NextInstanceId().ToString(), 903, 1020);
 			layerHeight = Tolerances.DefaultStep;
@@ -126,7 +126,7 @@ namespace Geometry
 
 		protected override Shape3D Clone()
 		{
-			return new SurfacePlot(scene);
+			return new SliceOperation(scene);
 		}
 
 		public override int[] GetIndices()
@@ -244,26 +244,26 @@ namespace Geometry
 		/// </summary>
 		public override void PositionLayers()
 		{
-			if (isVisible && isReady)
+			if (isVisible && isBuilt)
 			{
 				List<ResourceHandle> value2 = null;
-				bool flag = scene.Context().GetLighting();
-				scene.Context().SetLighting(false);
+				bool flag = scene.Context.GetLighting();
+				scene.Context.SetLighting(false);
 				if (showFill && fillMeshes.TryGetValue(color, out value2))
 				{
 					foreach (ResourceHandle item in value2)
 					{
-						scene.SetIndexRange(item, scene.Context().GetDrawMode());
+						scene.SetIndexRange(item, scene.Context.GetDrawMode());
 					}
 				}
 				if (showOutlines && outlineMeshes.TryGetValue(color, out value2))
 				{
 					foreach (ResourceHandle item2 in value2)
 					{
-						scene.SetIndexRange(item2, scene.Context().GetDrawMode());
+						scene.SetIndexRange(item2, scene.Context.GetDrawMode());
 					}
 				}
-				scene.Context().SetLighting(flag);
+				scene.Context.SetLighting(flag);
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace Geometry
 				{
 					DrawingGroup.EnterLock(this, ref flag, 407, 422);
 					SyncFaceGroups();
-					if (isReady)
+					if (isBuilt)
 					{
 						if (faceGroups.Count > 0)
 						{
@@ -335,7 +335,7 @@ namespace Geometry
 			}
 			// The shape is marked ready even when nothing was built, so later layout passes are
 			// not blocked.
-			isReady = true;
+			isBuilt = true;
 		}
 
 		private void SyncFaceGroups()
@@ -346,7 +346,7 @@ namespace Geometry
 		{
 			if (canvas != null)
 			{
-				CamOperation tool = ItemCollection2.Instance.FindTool(canvas.GetToolId());
+				CamOperation tool = ItemCollection2.Instance.FindById(canvas.GetToolId());
 				// Reference comparison, so the spacing is only reset when a different tool object
 				// is selected.
 				if ((object)cutter != (object)tool)
@@ -380,7 +380,7 @@ namespace Geometry
 						Monitor.Exit(this);
 					}
 				}
-				scene.Context().Refresh();
+				scene.Context.Refresh();
 			}
 		}
 
@@ -431,7 +431,7 @@ namespace Geometry
 					AddOutlineLayer(list);
 					MeshExtensions.ApplyScaleToAll(generator.Queued(), num);
 					AddFillLayer(generator.Queued());
-					scene.Context().Refresh();
+					scene.Context.Refresh();
 					Diagnostics2.DoEvents();
 				}
 				// A full slice also rebuilds the fill, so the fill flag is cleared here and the
@@ -444,7 +444,7 @@ namespace Geometry
 			if (needsFill)
 			{
 				ClearFillMeshes();
-				scene.Context().Refresh();
+				scene.Context.Refresh();
 				if (showFill)
 				{
 					foreach (List<Contour> item2 in outlineLayers)
@@ -510,7 +510,7 @@ namespace Geometry
 			{
 				value.Add(scene.CreateColoredMesh(contour.ToPoints(), color));
 			}
-			scene.Context().Refresh();
+			scene.Context.Refresh();
 		}
 
 		private void AddOutlineLayer(List<Contour> contours)
@@ -544,7 +544,7 @@ namespace Geometry
 			{
 				value.Add(scene.CreateColoredMesh(contour.ToPoints(), color));
 			}
-			scene.Context().Refresh();
+			scene.Context.Refresh();
 		}
 
 		protected override void ReadFrom(BinaryReader reader, string propertyName, DrawingDocument document)
@@ -583,7 +583,7 @@ namespace Geometry
 				{
 					// Loaded layers take the canvas's current color, because the meshes are
 					// grouped by color.
-					color = canvas.GetCurrentColor();
+					color = canvas.GetColor();
 					List<List<Contour>> fill = new List<List<Contour>>();
 					MeshExtensions.ReadElementGroups(fill, reader);
 					foreach (List<Contour> layer in fill)
@@ -593,7 +593,7 @@ namespace Geometry
 				}
 				else if (ArcSegment.StringsEqual(propertyName, StringDecoder.DecodeString(540082004), 388, 502))
 				{
-					color = canvas.GetCurrentColor();
+					color = canvas.GetColor();
 					List<List<Contour>> outlines = new List<List<Contour>>();
 					MeshExtensions.ReadElementGroups(outlines, reader);
 					foreach (List<Contour> layer2 in outlines)
@@ -602,7 +602,7 @@ namespace Geometry
 					}
 				}
 			}
-			isReady = true;
+			isBuilt = true;
 		}
 
 		protected override void WriteTo(BinaryWriter writer)
@@ -634,12 +634,12 @@ namespace Geometry
 					if (showFill)
 					{
 						// With the fill shown, outlines are kept in their stored order; without it
-						// they are ordered by OrderContours.
+						// they are ordered by SortByNearestStart.
 						list.AddRange(outlineLayers[i]);
 					}
 					else
 					{
-						list.AddRange(this.OrderContours(outlineLayers[i]));
+						list.AddRange(this.SortByNearestStart(outlineLayers[i]));
 					}
 				}
 				if (showFill && i < fillLayers.Count)
@@ -673,7 +673,7 @@ namespace Geometry
 					current.ReverseDirection(true);
 				}
 			}
-			list.Sort(new PointYComparer());
+			list.Sort(new ContourYComparer());
 			if (!ascending)
 			{
 				list.Reverse();
@@ -702,7 +702,7 @@ namespace Geometry
 						break;
 					}
 				}
-				row.Sort(new PointXComparer());
+				row.Sort(new ContourXComparer());
 				if (flag)
 				{
 					row.Reverse();
@@ -734,7 +734,7 @@ namespace Geometry
 					current.ReverseDirection(true);
 				}
 			}
-			list.Sort(new PointXComparer());
+			list.Sort(new ContourXComparer());
 			if (!ascending)
 			{
 				list.Reverse();
@@ -762,7 +762,7 @@ namespace Geometry
 						break;
 					}
 				}
-				row.Sort(new PointYComparer());
+				row.Sort(new ContourYComparer());
 				if (flag)
 				{
 					row.Reverse();
@@ -778,7 +778,7 @@ namespace Geometry
 		}
 
 		[SecuritySafeCritical]
-		static SurfacePlot()
+		static SliceOperation()
 		{
 			StringDecoder.Initialize();
 		}

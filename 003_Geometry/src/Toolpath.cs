@@ -1291,7 +1291,7 @@ namespace Geometry
                 case OperationKind.DrillToolpath:
                     return new DrillToolpath(project.GetDataSource());
                 case OperationKind.SurfacePlot:
-                    return new SurfacePlot(project.GetDataSource());
+                    return new SliceOperation(project.GetDataSource());
                 case OperationKind.AnimatedPanel:
                     return new AnimatedPanel(project.GetDataSource());
                 case OperationKind.ChartSeries3D:
