@@ -17,7 +17,7 @@ namespace Geometry
 	/// <summary>
 	/// A list of image assets found under the texture folder.
 	/// </summary>
-	public class AssetFolder : List<ImageAsset>, IDisposable
+	public partial class AssetFolder : List<ImageAsset>, IDisposable
 	{
 		string folderPath;
 		SceneRenderer engine;

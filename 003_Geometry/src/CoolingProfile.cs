@@ -489,7 +489,7 @@ namespace Geometry
         case 17: {
           string[] labels = new string[SettingsCollection.Instance.Count + 2];
           for (int i = 0; i < labels.Length - 2; i++)
-            labels[i + 2] = SettingsCollection.Instance[i].GetName();
+            labels[i + 2] = SettingsCollection.Instance[i].Name;
           labels[1] = StringDecoder.DecryptString2(920046895);
           labels[0] = unitLabel;
           return labels;
@@ -497,7 +497,7 @@ namespace Geometry
         case 18: {
           string[] labels = new string[SettingsCollection.Instance.Count + 2];
           for (int i = 0; i < labels.Length - 2; i++)
-            labels[i + 2] = SettingsCollection.Instance[i].GetName();
+            labels[i + 2] = SettingsCollection.Instance[i].Name;
           labels[1] = StringDecoder.DecodeText(1401822842);
           labels[0] = iconPath;
           return labels;

@@ -703,7 +703,7 @@ namespace Geometry
                 case ShapeKind.Folder: return new RadialDimension(StringDecoder.DecodeString(1390533207), owner.Style, true);
                 case ShapeKind.Duct: return new DuctSegment(StringDecoder.DecryptString(428062858), owner.Style, true);
                 case ShapeKind.AngularDimension: return new AngleDimensionNode(StringDecoder.DecodeString2(417595552), owner.Style, true);
-                case ShapeKind.ShapeGroup: return new ShapeGroup2(StringDecoder.ResolveCachedString(1265196957), owner.Style, true);
+                case ShapeKind.ShapeGroup: return new PathGroup(StringDecoder.ResolveCachedString(1265196957), owner.Style, true);
                 case ShapeKind.Sketch: return new Sketch(StringDecoder.DecryptString2(920046895), owner.Style, true);
                 case ShapeKind.Resource: return new ResourceDisposer(StringDecoder.DecryptString3(871140242), owner.Style, ((PanelBuilder)owner).GetRenderer(), true);
                 case ShapeKind.Contour: return new ContourSet(StringDecoder.DecodeString2(417595552), owner.Style, true);
@@ -738,7 +738,7 @@ namespace Geometry
                 case ShapeKind.Folder: return new RadialDimension(StringDecoder.DecodeString4(978986909), style, true);
                 case ShapeKind.Duct: return new DuctSegment(StringDecoder.DecryptString4(1188681552), style, true);
                 case ShapeKind.AngularDimension: return new AngleDimensionNode(StringDecoder.DecryptString3(871140242), style, true);
-                case ShapeKind.ShapeGroup: return new ShapeGroup2(StringDecoder.DecodeString(1390533207), style, true);
+                case ShapeKind.ShapeGroup: return new PathGroup(StringDecoder.DecodeString(1390533207), style, true);
                 case ShapeKind.Sketch: return new Sketch(StringDecoder.DecodeString2(417595552), style, true);
                 case ShapeKind.Resource: return new ResourceDisposer(StringDecoder.DecodeString(1390533207), style, factory, true);
                 case ShapeKind.Contour: return new ContourSet(StringDecoder.DecryptString3(871140242), style, true);

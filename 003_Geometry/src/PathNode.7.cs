@@ -56,7 +56,7 @@ namespace Geometry
             {
                 return narcs;
             }
-            if (source is ShapeGroup2)
+            if (source is PathGroup)
             {
                 return narcs;
             }
@@ -112,7 +112,7 @@ namespace Geometry
                 {
                     continue;
                 }
-                else if (items[i] is ShapeGroup2)
+                else if (items[i] is PathGroup)
                 {
                     continue;
                 }

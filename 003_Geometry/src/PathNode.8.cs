@@ -44,7 +44,7 @@ namespace Geometry
                 return result;
             if (start is Sketch)
                 return result;
-            if (start is ShapeGroup2)
+            if (start is PathGroup)
                 return result;
             if (start is DuctSegment)
                 return result;
@@ -75,7 +75,7 @@ namespace Geometry
                     continue;
                 if (node is Sketch)
                     continue;
-                if (node is ShapeGroup2)
+                if (node is PathGroup)
                     continue;
                 if (node is DuctSegment)
                     continue;

@@ -8,7 +8,7 @@ using TORVITRO;
 #pragma warning disable 1591
 namespace Geometry
 {
-	public class ShapeGroup2 : PathNode, IChartContainer
+	public class PathGroup : PathNode, IChartContainer
 	{
 		private List<PathNode> children;
 		private List<List<PathNode>> chains;
@@ -39,7 +39,7 @@ namespace Geometry
 		{
 			return children;
 		}
-		public ShapeGroup2(string name, BufferManager style, bool register = true)
+		public PathGroup(string name, BufferManager style, bool register = true)
 			: base(name, style, register)
 		{
 			Index = style.Device2().ႳႳႼ();
@@ -58,11 +58,11 @@ namespace Geometry
 			indexBuffers = new List<BufferBase>();
 			indexLists = new List<int[]>();
 			primitiveLists = new List<int[]>();
-			bufferFactory = style.Device2().ႳႣႣ();
+			bufferFactory = style.Device2().GetBufferFactory();
 		}
 		protected override object CreateInstance(bool register = true)
 		{
-			ShapeGroup2 copy = new ShapeGroup2(StringDecoder.DecodeString4(978986909), Style, register);
+			PathGroup copy = new PathGroup(StringDecoder.DecodeString4(978986909), Style, register);
 			copy.filled = filled;
 			copy.closed = closed;
 			foreach (PathNode child in children)
@@ -74,11 +74,11 @@ namespace Geometry
 		}
 		protected override void OnCopied(PathNode source)
 		{
-			if (!(source is ShapeGroup2))
+			if (!(source is PathGroup))
 			{
 				return;
 			}
-			ShapeGroup2 other = (ShapeGroup2)source;
+			PathGroup other = (PathGroup)source;
 			filled = other.filled;
 			closed = other.closed;
 			foreach (PathNode child in other.children)
@@ -118,7 +118,7 @@ namespace Geometry
 		}
 		protected override PathNode CreateEmpty()
 		{
-			return new ShapeGroup2(StringDecoder.DecodeString3(1596659218), Style, true);
+			return new PathGroup(StringDecoder.DecodeString3(1596659218), Style, true);
 		}
 		/// <summary>
 		/// After adding the members, outlines are rebuilt, and outline meshes are created only if
@@ -940,6 +940,8 @@ namespace Geometry
 		{
 			return chains;
 		}
+		void IChartContainer.Commit() { this.Suspend(); }
+		void IChartContainer.Revert() { this.Resume(); }
 		internal static bool IsThreadAlive(System.Threading.Thread thread, int b, int c)
 		{
 			return thread.IsAlive;

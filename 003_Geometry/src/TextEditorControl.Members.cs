@@ -1,0 +1,10 @@
+namespace Geometry
+{
+    public partial class TextEditorControl
+    {
+        internal static void ႤႣ(PdfSharp.Drawing.XGraphicsPath path, PdfSharp.Drawing.XFillMode fillMode, int key1, int key2)
+        {
+            path.FillMode = fillMode;
+        }
+    }
+}
