@@ -13,6 +13,12 @@ namespace Geometry
             this.layer = new Layer2();
         }
 
+        // The border loop is the quad's closed outline: closing it switches the loop on.
+        public void SetClosed(bool value)
+        {
+            this.SetEnabled2(value);
+        }
+
         public override bool Finish()
         {
             Facet A;

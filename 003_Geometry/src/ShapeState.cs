@@ -26,6 +26,11 @@ namespace Geometry
 			get { return Scale; }
 		}
 
+		public double StepsPerUnit
+		{
+			get { return Scale; }
+		}
+
 		public double MaxSize=100, BaseZoom;
 		public double OffsetX=0, Rotation;
 		public double Opacity;
