@@ -6,9 +6,9 @@ namespace Geometry
 {
 	public class FileManager
 	{
-		private FolderNode root;
+		private DocumentFolder root;
 		private string basePath;
-		private FolderNode current;
+		private DocumentFolder current;
 		private ModelBase model;
 		private EventHandler changed;
 		private ItemHandler itemChanged;
@@ -69,17 +69,17 @@ namespace Geometry
 		{
 			return this.root.GetChildren();
 		}
-		public FolderNode GetCurrent()
+		public DocumentFolder GetCurrent()
 		{
 			// Falls back to the first top-level folder, so an empty root leaves current as
-			// whatever GetChildAt(0) returns.
+			// whatever root[0] gives.
 			if(this.current == null)
 			{
-				this.current = this.root.GetChildAt(0);
+				this.current = this.root[0];
 			}
 			return this.current;
 		}
-		public void SetCurrent(FolderNode node)
+		public void SetCurrent(DocumentFolder node)
 		{
 			// Compares references, so setting the same node again raises no change event.
 			if((object)this.current != (object)node)
@@ -91,7 +91,7 @@ namespace Geometry
 				}
 			}
 		}
-		public FolderNode GetRoot()
+		public DocumentFolder GetRoot()
 		{
 			return this.root;
 		}
@@ -102,7 +102,7 @@ namespace Geometry
 				Instance = this;
 			}
 			this.model = model;
-			this.root = new FolderNode(model);
+			this.root = new DocumentFolder(model);
 			this.basePath = SyntaxColorizer.ConcatStrings(AppInfo.GetAppDirectory(), StringDecoder.DecodeString(540081954), 104, 112);
 		}
 		public void AddItem(DrawingDocument2 document)
@@ -130,7 +130,7 @@ namespace Geometry
 				this.itemRemoved.Invoke(this, a);
 			}
 		}
-		public void RenameItem(FolderNode node)
+		public void RenameItem(DocumentFolder node)
 		{
 			ItemEventArgs2 a;
 			// Attaches the node under the current folder before its path is filled in, so
@@ -149,7 +149,7 @@ namespace Geometry
 				this.itemChanged.Invoke(this, a);
 			}
 		}
-		public void RemoveNode(FolderNode node)
+		public void RemoveNode(DocumentFolder node)
 		{
 			// Top-level folders are also deleted from disk recursively; nested ones are only
 			// unlinked from their parent, one level below the root.
@@ -160,7 +160,7 @@ namespace Geometry
 			}
 			else
 			{
-				foreach(FolderNode a in this.root.GetChildren())
+				foreach(DocumentFolder a in this.root.GetChildren())
 				{
 					a.RemoveChild(node);
 				}
@@ -172,7 +172,7 @@ namespace Geometry
 		}
 		public void ScanDirectories()
 		{
-			FolderNode b;
+			DocumentFolder b;
 			DirectoryInfo[] d;
 			int e;
 			DirectoryInfo c;
@@ -185,7 +185,7 @@ namespace Geometry
 				for(e = 0;e < d.Length;e++)
 				{
 					c = d[e];
-					b = new FolderNode(this.model);
+					b = new DocumentFolder(this.model);
 					this.root.AddChild(b);
 					b.ScanDirectory(FileInfoHelper.GetFullName(c, 787, 825));
 				}
@@ -194,13 +194,13 @@ namespace Geometry
 			// not folders.
 			if(this.root.GetFiles2().Count > 0)
 			{
-				this.current = this.root.GetChildAt(0);
+				this.current = this.root[0];
 			}
 			this.model.EndUpdate();
 		}
 		public void RefreshAll()
 		{
-			FolderNode a;
+			DocumentFolder a;
 			// One failing manifest write stops the rest of the loop; the error is logged and not
 			// rethrown.
 			try
@@ -209,7 +209,7 @@ namespace Geometry
 				{
 					while(c.MoveNext())
 					{
-						a = (FolderNode)c.Current;
+						a = (DocumentFolder)c.Current;
 						a.WriteManifest();
 					}
 				}
@@ -224,9 +224,9 @@ namespace Geometry
 		}
 		public void OpenPath(string path)
 		{
-			FolderNode a;
+			DocumentFolder a;
 			this.model.BeginUpdate();
-			a = new FolderNode(this.model);
+			a = new DocumentFolder(this.model);
 			a.LoadFromFile(path);
 			// With a folder selected the import merges into it; at the root it becomes a new
 			// top-level folder.
@@ -247,11 +247,11 @@ namespace Geometry
 		}
 		public void OpenCurrentPath(string path)
 		{
-			FolderNode a;
+			DocumentFolder a;
 			a = this.GetCurrent();
 			a.SaveToFile(path);
 		}
-		private void MergeFolder(FolderNode target, FolderNode source)
+		private void MergeFolder(DocumentFolder target, DocumentFolder source)
 		{
 			NamedValue a;
 			// Makes target current so that RenameItem and AddItem below act on it.
@@ -262,19 +262,19 @@ namespace Geometry
 				{
 					a = e.Current;
 					// Existing property values win; only names the target lacks are copied.
-					if(!target.GetProperties().ContainsName(a.Name))
+					if(!target.GetProperties().ContainsKey(a.Name))
 					{
 						target.GetProperties().SetValue(a.Name, a.Value);
 					}
 				}
 			}
-			FolderNode b;
-			FolderNode c;
+			DocumentFolder b;
+			DocumentFolder c;
 			using(List<object>.Enumerator g = source.GetChildren().GetEnumerator())
 			{
 				while(g.MoveNext())
 				{
-					b = (FolderNode)g.Current;
+					b = (DocumentFolder)g.Current;
 					// Folders match by their Creator property; a match merges recursively, and
 					// current is restored afterwards because the recursion moved it.
 					c = this.FindFolder(target.GetChildren(), b);
@@ -306,14 +306,14 @@ namespace Geometry
 				}
 			}
 		}
-		private FolderNode FindFolder(List<object> folders, FolderNode folder)
+		private DocumentFolder FindFolder(List<object> folders, DocumentFolder folder)
 		{
-			FolderNode a;
+			DocumentFolder a;
 			using(List<object>.Enumerator c = folders.GetEnumerator())
 			{
 				while(c.MoveNext())
 				{
-					a = (FolderNode)c.Current;
+					a = (DocumentFolder)c.Current;
 					// Returns the first match; two folders with equal Creator values make the
 					// later one unreachable here.
 					if(ArcSegment.StringsEqual(a.GetProperties().GetValue(Localizer.Creator.GetKey()), folder.GetProperties().GetValue(Localizer.Creator.GetKey()), 53, 71))

@@ -6,7 +6,7 @@ using PdfSharp.Drawing;
 
 namespace Geometry
 {
-	public class FolderNode : DocumentBase
+	public class DocumentFolder : DocumentBase
 	{
 		private KeyValueList properties;
 
@@ -43,7 +43,7 @@ namespace Geometry
 			this.path = path;
 		}
 
-		public FolderNode(ModelBase model)
+		public DocumentFolder(ModelBase model)
 		{
 			properties = new KeyValueList();
 			children = new List<object>();
@@ -52,11 +52,11 @@ namespace Geometry
 			path = StringDecoder.DecodeString6(224054228);
 		}
 
-		public FolderNode this[int index]
+		public DocumentFolder this[int index]
 		{
 			get
 			{
-				return (FolderNode)children[index];
+				return (DocumentFolder)children[index];
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace Geometry
 		/// none yet, and it has at least one property. The first property's value, lowercased and
 		/// made safe, becomes the directory name under this path.
 		/// </summary>
-		public void AddChild(FolderNode child)
+		public void AddChild(DocumentFolder child)
 		{
 			children.Add(child);
 			if (path != null && Gauge.NotEquals(path, StringDecoder.Decrypt(957506102), 390, 494))
@@ -85,7 +85,7 @@ namespace Geometry
 		{
 			foreach (object item in children)
 			{
-				FolderNode child = (FolderNode)item;
+				DocumentFolder child = (DocumentFolder)item;
 				if (path != null && Gauge.NotEquals(path, StringDecoder.DecodeString6(224054228), 672, 712))
 				{
 					if ((child.path == null || ArcSegment.StringsEqual(child.path, StringDecoder.DecodeString2(1906432652), 388, 502)) && child.properties.Count > 0)
@@ -103,17 +103,17 @@ namespace Geometry
 		/// Searches depth-first and removes only the first folder level holding the child, deleting
 		/// its directory recursively from disk as well.
 		/// </summary>
-		public void RemoveChild(FolderNode child)
+		public void RemoveChild(DocumentFolder child)
 		{
 			if (children.Contains(child))
 			{
 				children.Remove(child);
-				FileHelper.DeleteDirectory(child.GetPath(), true);
+				FileHelper.DeleteDirectory(child.GetPath());
 				return;
 			}
 			foreach (object item in children)
 			{
-				FolderNode folderNode = (FolderNode)item;
+				DocumentFolder folderNode = (DocumentFolder)item;
 				folderNode.RemoveChild(child);
 			}
 		}
@@ -135,7 +135,7 @@ namespace Geometry
 			}
 			foreach (object item in children)
 			{
-				FolderNode folderNode = (FolderNode)item;
+				DocumentFolder folderNode = (DocumentFolder)item;
 				folderNode.RemoveFile(file);
 			}
 		}
@@ -182,7 +182,7 @@ namespace Geometry
 			for (int j = 0; j < directories.Length; j++)
 			{
 				DirectoryInfo subDirectory = directories[j];
-				FolderNode folderNode = new FolderNode(model);
+				DocumentFolder folderNode = new DocumentFolder(model);
 				children.Add(folderNode);
 				folderNode.ScanDirectory(FileInfoHelper.GetFullName(subDirectory, 246, 220));
 			}
@@ -232,7 +232,7 @@ namespace Geometry
 			}
 			foreach (object item in children)
 			{
-				FolderNode folderNode = (FolderNode)item;
+				DocumentFolder folderNode = (DocumentFolder)item;
 				folderNode.WriteManifest();
 			}
 		}
@@ -279,7 +279,7 @@ namespace Geometry
 					}
 					else if (ArcSegment.StringsEqual(tag, StringDecoder.DecryptString2(687115772), 757, 647))
 					{
-						FolderNode folderNode = new FolderNode(model);
+						DocumentFolder folderNode = new DocumentFolder(model);
 						folderNode.ReadFrom(reader);
 						children.Add(folderNode);
 					}
@@ -328,7 +328,7 @@ namespace Geometry
 			}
 			foreach (object item in children)
 			{
-				FolderNode folderNode = (FolderNode)item;
+				DocumentFolder folderNode = (DocumentFolder)item;
 				RouteGenerator.WriteLabel(writer, StringDecoder.Decrypt(957506283), 710, 714);
 				folderNode.WriteTo(writer);
 			}
@@ -341,7 +341,7 @@ namespace Geometry
 		}
 
 		[SecuritySafeCritical]
-		static FolderNode()
+		static DocumentFolder()
 		{
 			StringDecoder.Initialize();
 		}

@@ -9,13 +9,13 @@ namespace Geometry
 	/// </summary>
 	public class ItemEventArgs2 : EventArgs
 	{
-		private FolderNode item;
+		private DocumentFolder item;
 		private DrawingDocument2 source;
-		public FolderNode GetItem()
+		public DocumentFolder GetItem()
 		{
 			return this.item;
 		}
-		public void SetItem(FolderNode value)
+		public void SetItem(DocumentFolder value)
 		{
 			this.item = value;
 		}
