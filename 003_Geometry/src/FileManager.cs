@@ -72,10 +72,10 @@ namespace Geometry
 		public DocumentFolder GetCurrent()
 		{
 			// Falls back to the first top-level folder, so an empty root leaves current as
-			// whatever GetChildAt(0) returns.
+			// whatever root[0] gives.
 			if(this.current == null)
 			{
-				this.current = this.root.GetChildAt(0);
+				this.current = this.root[0];
 			}
 			return this.current;
 		}
@@ -194,7 +194,7 @@ namespace Geometry
 			// not folders.
 			if(this.root.GetFiles2().Count > 0)
 			{
-				this.current = this.root.GetChildAt(0);
+				this.current = this.root[0];
 			}
 			this.model.EndUpdate();
 		}
