@@ -5,7 +5,7 @@ using System.Windows.Media;
 using SlimDX;
 
 namespace Geometry {
-    public class ChartPanel : ToolPathBuilder {
+    public class RectangleTool : ToolPathBuilder {
         TextLayer textLayer;
         double originX, originY;
         Point3D currentPoint;
@@ -23,7 +23,7 @@ namespace Geometry {
             tracker = value;
         }
 
-        public ChartPanel(VertexBufferManager manager)
+        public RectangleTool(VertexBufferManager manager)
             : base(manager) {
             Options = manager.CreatePointMesh(5, manager.Context().VertexFormat(), false);
             VertexBufferManager b = manager;
@@ -151,7 +151,7 @@ namespace Geometry {
         }
 
         DrawingItem GetPolyline(Point3D start, Point3D end, ShapeGroup2 group) {
-            ArcShape2 b = new ArcShape2(StringDecoder.DecodeString5(1434660460), Context, true);
+            LineItem b = new LineItem(StringDecoder.DecodeString5(1434660460), Context, true);
             b.AddPoint(start);
             b.AddPoint(end);
             b.Color = group.GetTint();

@@ -497,11 +497,11 @@ namespace Geometry
         /// </summary>
         public void CommitSelection()
         {
-            if (this.ActiveTool.GetSelectedItems().Count == 1)
+            if (this.ActiveTool.ႤႣ().Count == 1)
             {
-                if (this.ActiveTool.GetSelectedItems()[0].Transform == ElementKind.Chain)
+                if (this.ActiveTool.ႤႣ()[0].Transform == ElementKind.Chain)
                 {
-                    (this.ActiveTool.GetSelectedItems()[0] as ChainSegment).SetParent(null);
+                    (this.ActiveTool.ႤႣ()[0] as ChainSegment).SetParent(null);
                     this.ClearState();
                 }
             }

@@ -54,5 +54,37 @@ namespace Geometry
 		{
 			return reader.ReadBytes(count);
 		}
+
+		// The command modes the panel buttons start (and that a finished or empty step starts
+		// again): like CommitDrawing, each clears the tool's selection and sets the mode.
+		public void ReportFirstFault()
+		{
+			this.ActiveTool.ClearSelection();
+			this.CurrentViewMode = ViewState.Draw;
+		}
+
+		public void ReportSecondFault()
+		{
+			this.ActiveTool.ClearSelection();
+			this.CurrentViewMode = ViewState.DrawContinuous;
+		}
+
+		public void ShowLoadError()
+		{
+			this.ActiveTool.ClearSelection();
+			this.CurrentViewMode = ViewState.Load;
+		}
+
+		public void ShowSaveError()
+		{
+			this.ActiveTool.ClearSelection();
+			this.CurrentViewMode = ViewState.Save;
+		}
+
+		public void ShowExportError()
+		{
+			this.ActiveTool.ClearSelection();
+			this.CurrentViewMode = ViewState.Export;
+		}
 	}
 }

@@ -49,9 +49,9 @@ namespace Geometry
 		private ViewElement DragTracker;
 		private ToolPathBuilder ArmTrigger;
 		private ArcTool TickerLabel;
-		private ChartPanel BinderField;
+		private RectangleTool BinderField;
 		private LineBundle ScaleAxis;
-		private TrailVisual RulerAxis;
+		private PolylineTool RulerAxis;
 		private SplineDrawTool LegendAxis;
 		private CurveAnnotation Annotations;
 		private AngleMeasureTool Gauge;
@@ -344,10 +344,10 @@ namespace Geometry
 				this.DataSource.SetDataSource(this.SelectionRange);
 			}
 			this.TickerLabel = new ArcTool(this.CaretPosition);
-			this.BinderField = new ChartPanel(this.CaretPosition);
+			this.BinderField = new RectangleTool(this.CaretPosition);
 			this.BinderField.SetTracker(this.ActiveTool);
 			this.ScaleAxis = new LineBundle(this.CaretPosition);
-			this.RulerAxis = new TrailVisual(this.CaretPosition);
+			this.RulerAxis = new PolylineTool(this.CaretPosition);
 			this.LegendAxis = new SplineDrawTool(this.CaretPosition);
 			this.Annotations = new CurveAnnotation(this.CaretPosition);
 			this.Gauge = new AngleMeasureTool(this.CaretPosition);

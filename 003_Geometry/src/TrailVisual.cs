@@ -4,13 +4,13 @@ using System.Windows.Media.Media3D;
 
 namespace Geometry
 {
-    public class TrailVisual : ToolPathBuilder
+    public class PolylineTool : ToolPathBuilder
     {
         /// <summary>
         /// Starts with a two-vertex point mesh so the trail has a buffer before any point is
         /// placed; StepCounter -1 marks that no step has run yet.
         /// </summary>
-        public TrailVisual(VertexBufferManager manager) : base(manager)
+        public PolylineTool(VertexBufferManager manager) : base(manager)
         {
             Options = manager.CreatePointMesh(2, manager.Context().GetVertexFormat(), false);
             manager.SetVertexData(Options, new ColoredVertex[]
@@ -77,7 +77,7 @@ namespace Geometry
         public override List<DrawingItem> QuerySegments(ShapeGroup2 group)
         {
             List<DrawingItem> result = new List<DrawingItem>();
-            Polyline3D polyline = new Polyline3D(StringDecoder.DecodeString6(224054228), this.Context, true);
+            PolylineItem polyline = new PolylineItem(StringDecoder.DecodeString6(224054228), this.Context, true);
             polyline.Points.AddRange(this.PointBuffer);
             polyline.Color = group.GetTint();
             polyline.Finish();
