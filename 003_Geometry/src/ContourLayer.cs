@@ -482,7 +482,7 @@ namespace Geometry
 			isBusy = true;
 			foreach (ResourceHandle mesh in meshes)
 			{
-				scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
+				scene.SetIndexRange(mesh, scene.Context.GetIndexCount());
 			}
 			using (List<ArcShape>.Enumerator enumerator = leads.GetEnumerator())
 			{

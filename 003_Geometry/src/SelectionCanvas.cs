@@ -124,7 +124,7 @@ namespace Geometry
 		}
 		public double GetScale()
 		{
-			return this.SidePanel.Scale();
+			return this.SidePanel.Scale;
 		}
 		/// <summary>
 		/// Keeps CurrentScale in step with SidePanel, so SaveSettings persists the scale shown on

@@ -624,5 +624,11 @@ namespace Geometry {
         public void RemoveItemChanged(ChangeHandler value) {
             this.RemoveItemReplacedHandler(value);
         }
+
+        // The layer's name under the name the layer lists and the canvas read it by (the group's
+        // own Name() hands out its shapes).
+        public string GetName() {
+            return this.Label;
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace Geometry
         /// </summary>
         public PolylineTool(VertexBufferManager manager) : base(manager)
         {
-            Options = manager.CreatePointMesh(2, manager.Context().GetVertexFormat(), false);
+            Options = manager.CreatePointMesh(2, manager.Context.GetVertexFormat(), false);
             manager.SetVertexData(Options, new ColoredVertex[]
             {
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(339, 289)),
@@ -37,7 +37,7 @@ namespace Geometry
             // The old mesh is removed before replacing it, so each reset leaves only one trail
             // mesh in the context.
             this.Context.RemoveMesh(this.Options);
-            this.Options = this.Context.CreatePointMesh(2, this.Context.Context().GetVertexFormat(), false);
+            this.Options = this.Context.CreatePointMesh(2, this.Context.Context.GetVertexFormat(), false);
             this.Context.SetVertexData(this.Options, new ColoredVertex[]
             {
                 new ColoredVertex(new Point3D(0, 0, 0), SubmitEventArgs.GetColor(942, 988)),
@@ -50,7 +50,7 @@ namespace Geometry
             this.Context.RemoveMesh(this.Options);
             // The mesh is rebuilt on every cursor move because its size is one more than the
             // placed points, which grows as points are added.
-            this.Options = this.Context.CreatePointMesh(this.PointBuffer.Count + 1, this.Context.Context().GetVertexFormat(), false);
+            this.Options = this.Context.CreatePointMesh(this.PointBuffer.Count + 1, this.Context.Context.GetVertexFormat(), false);
             ColoredVertex[] vertices = new ColoredVertex[this.PointBuffer.Count + 1];
             for (int i = 0; i < this.PointBuffer.Count; i++)
             {
@@ -71,7 +71,7 @@ namespace Geometry
                 return;
             }
             this.UpdateTrail(point, color);
-            this.Context.SetIndexRange(this.Options, this.Context.Context().GetPointCount());
+            this.Context.SetIndexRange(this.Options, this.Context.Context.GetPointCount());
         }
 
         public override List<DrawingItem> QuerySegments(ShapeGroup2 group)
