@@ -25,7 +25,7 @@ namespace Geometry {
 
         public RectangleTool(VertexBufferManager manager)
             : base(manager) {
-            Options = manager.CreatePointMesh(5, manager.Context.VertexFormat(), false);
+            Options = manager.CreatePointMesh(5, manager.Context.VertexFormat, false);
             VertexBufferManager b = manager;
             ResourceHandle c = Options;
             ColoredVertex[] a = new ColoredVertex[5];
@@ -102,18 +102,18 @@ namespace Geometry {
                 Rect szText = textLayer.MeasureText(deltaRect.ToString());
                 Point3D pointTextX = VectorMath.Midpoint(PointBuffer[0], new Point3D(point.X, PointBuffer[0].Y, 0));
                 Point3D pointTextY = VectorMath.Midpoint(point, new Point3D(point.X, PointBuffer[0].Y, 0));
-                Vector2 pointDrawX = Context.Context.Camera().WorldToScreen(pointTextX.X, pointTextX.Y);
+                Vector2 pointDrawX = Context.Context.Camera().ConvertToScreen(pointTextX.X, pointTextX.Y);
                 // The width label is centred above the midpoint of the horizontal edge in screen
                 // space, 5 pixels clear of it.
                 pointTextX = new Point3D(pointDrawX.X - szText.Width / 2, pointDrawX.Y - szText.Height - 5, 0);
-                pointDrawX = Context.Context.Camera().WorldToScreen(pointTextY.X, pointTextY.Y);
+                pointDrawX = Context.Context.Camera().ConvertToScreen(pointTextY.X, pointTextY.Y);
                 // The height label sits 5 pixels right of the vertical edge's midpoint, vertically
                 // centred.
                 pointTextY = new Point3D(pointDrawX.X + 5f, pointDrawX.Y - szText.Height / 2, 0);
                 textLayer.DrawText(deltaRect.ToString(Tolerances.NumberFormat), SettingsStore2.FieldAccessor.GetColor("Courier", Colors.Black), pointTextX);
                 textLayer.DrawText(deltaDrawRect.ToString(Tolerances.NumberFormat), SettingsStore2.FieldAccessor.GetColor("Courier Final Cut Pro", Colors.Black), pointTextY);
             }
-            Context.SetIndexRange(Options, Context.Context.LineStrip());
+            Context.SetIndexRange(Options, Context.Context.LineStrip);
             // QuerySegments reads this point to choose the direction of each side.
             currentPoint = point;
         }

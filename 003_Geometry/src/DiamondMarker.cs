@@ -81,6 +81,18 @@ namespace Geometry
 		{
 			DiamondMarker.SharedBuffer.Reset();
 		}
+		public static void ႤႠႨ()
+		{
+			DiamondMarker.ReleaseSharedBuffer();
+		}
+		public void MoveTo(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
+		public void ႠႨ(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
 		protected override void OnAttached()
 		{
 			if (this.visible)
@@ -96,7 +108,7 @@ namespace Geometry
 				this.owner.Context.Translate(this.owner.Context.Camera().Offset());
 				this.owner.Context.Scale(DiamondMarker.zoom, DiamondMarker.zoom, 0.0);
 				this.owner.Context.ApplyTransform();
-				this.owner.SetIndexRange(DiamondMarker.SharedBuffer, this.owner.Context.LineList());
+				this.owner.SetIndexRange(DiamondMarker.SharedBuffer, this.owner.Context.GetLineList());
 				this.owner.Context.PopMatrix();
 			}
 		}

@@ -347,7 +347,7 @@ namespace Geometry
 			isBusy = true;
 			foreach (ResourceHandle item in outlineMeshes)
 			{
-				scene.SetIndexRange(item, scene.Context.LineStripType());
+				scene.SetIndexRange(item, scene.Context.GetLineStripType());
 			}
 			if (showFill && !fillMesh.IsEmpty())
 			{
@@ -714,7 +714,7 @@ namespace Geometry
 			}
 			if (num > 0)
 			{
-				fillMesh = scene.CreatePointMesh(num, scene.Context.ColoredVertexFormat(), true);
+				fillMesh = scene.CreatePointMesh(num, scene.Context.GetVertexFormat(), true);
 				foreach (PointList item in contours)
 				{
 					scene.SetVertexData(fillMesh, ToColoredVertices(item));
