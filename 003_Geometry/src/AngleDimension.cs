@@ -13,7 +13,7 @@ namespace Geometry
     /// snapshot, and listens to the arms' groups so it can follow edits to them or remove itself
     /// when an arm goes away.
     /// </summary>
-    public class AngleDimension : DrawingItem, IEntityContainer
+    public class AngleDimensionItem : DrawingItem, IEntityContainer
     {
         private bool arrowsInside;
         private double textAngle;
@@ -92,7 +92,7 @@ namespace Geometry
             Subscribe(arm);
         }
 
-        public AngleDimension(string name, VertexBufferManager document, bool attach = true) : base(name, document, attach) {
+        public AngleDimensionItem(string name, VertexBufferManager document, bool attach = true) : base(name, document, attach) {
             Index = document.Context().GetNextIndex();
             Style = ElementKind.AngleDimension;
             if (Label == StringDecoder.DecodeString4(1467998781))
@@ -116,7 +116,7 @@ namespace Geometry
         }
 
         protected override object CreateInstance(bool attach = true) {
-            AngleDimension copy = new AngleDimension(StringDecoder.DecryptString2(687115555), Context, attach);
+            AngleDimensionItem copy = new AngleDimensionItem(StringDecoder.DecryptString2(687115555), Context, attach);
             copy.arrowsInside = arrowsInside;
             copy.textAngle = textAngle;
             copy.text = text;
@@ -153,9 +153,9 @@ namespace Geometry
         }
 
         protected override void CopyExtras(DrawingItem source) {
-            if (!(source is AngleDimension))
+            if (!(source is AngleDimensionItem))
                 return;
-            AngleDimension other = (AngleDimension)source;
+            AngleDimensionItem other = (AngleDimensionItem)source;
             arrowsInside = other.arrowsInside;
             textAngle = other.textAngle;
             text = other.text;
@@ -215,7 +215,7 @@ namespace Geometry
         }
 
         protected override DrawingItem CreateEmpty() {
-            return new AngleDimension(StringDecoder.DecodeString(540082149), Context, true);
+            return new AngleDimensionItem(StringDecoder.DecodeString(540082149), Context, true);
         }
 
         public void SetArm(DrawingItem arm, Point3D pick) {
@@ -1276,7 +1276,7 @@ namespace Geometry
                 return this;
             }
             OnInvalidated();
-            AngleDimension copy = (AngleDimension)Clone();
+            AngleDimensionItem copy = (AngleDimensionItem)Clone();
             copy.Reset();
             foreach (Point3D point in Points)
                 copy.AddPoint(mirror.ReflectPoint(point));

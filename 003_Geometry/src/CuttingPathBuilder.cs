@@ -12,7 +12,7 @@ namespace Geometry
   /// </summary>
   public class CuttingPathBuilder : ToolPathBuilder
   {
-    private AngleDimension dimension;
+    private AngleDimensionItem dimension;
     private ClusterBuilder cluster;
 
     /// <summary>
@@ -32,7 +32,7 @@ namespace Geometry
     public CuttingPathBuilder(VertexBufferManager context)
       : base(context)
     {
-      this.dimension = new AngleDimension(StringDecoder.DecodeString3(1540053451), context, true);
+      this.dimension = new AngleDimensionItem(StringDecoder.DecodeString3(1540053451), context, true);
     }
 
     public override void Dispose()
@@ -47,7 +47,7 @@ namespace Geometry
     protected override void ResetStepCounter()
     {
       this.dimension.Dispose();
-      this.dimension = new AngleDimension(StringDecoder.ResolveString(1017064632), this.Context, true);
+      this.dimension = new AngleDimensionItem(StringDecoder.ResolveString(1017064632), this.Context, true);
       base.ResetStepCounter();
     }
 
@@ -102,7 +102,7 @@ namespace Geometry
     public override List<DrawingItem> QuerySegments(ShapeGroup2 group)
     {
       List<DrawingItem> result = new List<DrawingItem>();
-      AngleDimension copy = (AngleDimension) this.dimension.Clone();
+      AngleDimensionItem copy = (AngleDimensionItem) this.dimension.Clone();
       ((DrawingItem) copy).Color = group.GetTint();
       copy.Layer = group;
       this.ResetStepCounter();

@@ -142,7 +142,7 @@ namespace Geometry
 
             // Both flags come from the live button states in the event, so a press of either
             // button updates each.
-            BackgroundBrush.IsCapturing = (IsDragging = (Gauge.GetLeftButtonState(e, 474, 471) == MouseButtonState.Pressed));
+            BackgroundBrush.IsCapturing = (IsDragging = (AngleMeasureTool.GetLeftButtonState(e, 474, 471) == MouseButtonState.Pressed));
             BackgroundBrush.IsEnabled = (IsDirty = (ActivationWindow.GetRightButtonState(e, 276, 313) == MouseButtonState.Pressed));
         }
 
@@ -154,7 +154,7 @@ namespace Geometry
             if (ForegroundBrush.Ⴜ())
                 return;
 
-            BackgroundBrush.IsCapturing = (IsDragging = (Gauge.GetLeftButtonState(e, 128, 141) == MouseButtonState.Pressed));
+            BackgroundBrush.IsCapturing = (IsDragging = (AngleMeasureTool.GetLeftButtonState(e, 128, 141) == MouseButtonState.Pressed));
             BackgroundBrush.IsEnabled = (IsDirty = (ActivationWindow.GetRightButtonState(e, 782, 803) == MouseButtonState.Pressed));
 
         }

@@ -87,6 +87,11 @@ namespace Geometry
       this.ResetStepCounter();
     }
 
+    public void ႭႤ()
+    {
+      this.Reset();
+    }
+
     public virtual EditRequestArgs GetResult()
     {
       return (EditRequestArgs) null;
