@@ -93,7 +93,7 @@ namespace Geometry
         }
 
         public AngleDimensionItem(string name, VertexBufferManager document, bool attach = true) : base(name, document, attach) {
-            Index = document.Context().GetNextIndex();
+            Index = document.Context.GetNextIndex();
             Style = ElementKind.AngleDimension;
             if (Label == StringDecoder.DecodeString4(1467998781))
                 Label = SplineShape.SelectString(Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054242)), StringDecoder.DecodeString6(224054225), ModelBase.NextNumber().ToString(), 216, 163);
@@ -199,7 +199,7 @@ namespace Geometry
             set {
                 // The text layer is created hidden. Refresh2 draws the text through its own
                 // transform.
-                textLayer = value.Context().CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
+                textLayer = value.Context.CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
                 textLayer.SetIsVisible(false);
                 base.Document = value;
             }
@@ -209,8 +209,8 @@ namespace Geometry
             base.Bind(document, buffers);
             // The old text layer is released before a new one is made for the new document.
             if (textLayer != null)
-                document.Context().ReleaseTextLayer(textLayer);
-            textLayer = document.Context().CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
+                document.Context.ReleaseTextLayer(textLayer);
+            textLayer = document.Context.CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
             textLayer.SetIsVisible(false);
         }
 
@@ -278,21 +278,21 @@ namespace Geometry
             if (e.GetElement() != firstArm && e.GetElement() != secondArm)
                 return;
             if (firstArm != null && secondArm != null) {
-                // The cast assumes every arm is an ArcShape2. Any other arm type throws here.
-                ArcShape2 arm = (ArcShape2)firstArm;
-                ArcShape2 snapshot = (ArcShape2)firstArmSnapshot;
+                // The cast assumes every arm is a LineItem. Any other arm type throws here.
+                LineItem arm = (LineItem)firstArm;
+                LineItem snapshot = (LineItem)firstArmSnapshot;
                 // When both measure points have fallen off their arms, the whole dimension moves
                 // with the first arm. The text is shifted by the difference between the old
                 // snapshot center and the new one, then the points are rebuilt as if handle 1 were
                 // dragged to the text.
                 if (!firstArm.BinaryIO(firstPoint) && !secondArm.BinaryIO(secondPoint)) {
-                    Point3D snapshotCenter = snapshot.Center();
-                    Point3D armCenter = arm.Center();
+                    Point3D snapshotCenter = snapshot.Center;
+                    Point3D armCenter = arm.Center;
                     double shiftX = snapshotCenter.X - armCenter.X;
                     // The centers are read a second time before taking the Y difference. The
                     // values are the same as the first read.
-                    snapshotCenter = snapshot.Center();
-                    armCenter = arm.Center();
+                    snapshotCenter = snapshot.Center;
+                    armCenter = arm.Center;
                     Point3D shift = new Point3D(shiftX, snapshotCenter.Y - armCenter.Y, 0d);
                     textPosition = new Point3D(textPosition.X - shift.X, textPosition.Y - shift.Y, 0d);
                     firstLine = new Line2(firstArm.Points[0], firstArm.Points[1]);
@@ -391,7 +391,7 @@ namespace Geometry
                     textAngle = 180d;
                 textPosition = VectorMath.Midpoint(firstPoint, secondPoint);
             }
-            Layers = Context.CreatePointMesh(10, Context.Context().GetVertexFormat(), false);
+            Layers = Context.CreatePointMesh(10, Context.Context.GetVertexFormat(), false);
             BuildArc(firstPoint, secondPoint);
             Context.SetVertexData<ColoredVertex>(Layers, CreateSegments(firstExtensionStart, firstExtensionEnd));
             Context.SetVertexData<ColoredVertex>(Layers, CreateSegments(secondExtensionStart, secondExtensionEnd));
@@ -462,7 +462,7 @@ namespace Geometry
                 // A zero width or height box cannot be hit, so it is grown by the camera pick
                 // tolerance.
                 if (Bounds.Width == 0d || Bounds.Height == 0d)
-                    Bounds.Inflate(Context.Context().GetCamera().GetPickTolerance(), Context.Context().GetCamera().GetPickTolerance());
+                    Bounds.Inflate(Context.Context.GetCamera().GetPickTolerance(), Context.Context.GetCamera().GetPickTolerance());
                 Bounds.Union(textScreenBounds);
             } catch {
             }
@@ -507,7 +507,7 @@ namespace Geometry
                 arcPoints.Add(point);
                 vertices[index++] = new ColoredVertex(point, CurrentColor);
             }
-            arcHandle = Context.CreatePointMesh(vertices.Length, Context.Context().GetVertexFormat(), true);
+            arcHandle = Context.CreatePointMesh(vertices.Length, Context.Context.GetVertexFormat(), true);
             Context.SetVertexData<ColoredVertex>(arcHandle, vertices);
             // The arrow tips are the fourth point from each end of the arc, which sets the arrow
             // direction along the curve. With four or fewer arc points, the previous tips are left
@@ -523,25 +523,25 @@ namespace Geometry
                 return;
             // The text layer is rebuilt only when the zoom or the font changes, because the glyph
             // size equals textHeight times Zoom.
-            if (Zoom != Context.Context().GetCamera().GetZoom() || fontDirty || textLayer == null) {
-                Zoom = Context.Context().GetCamera().GetZoom();
+            if (Zoom != Context.Context.GetCamera().GetZoom() || fontDirty || textLayer == null) {
+                Zoom = Context.Context.GetCamera().GetZoom();
                 if (textLayer != null)
-                    Context.Context().ReleaseTextLayer(textLayer);
+                    Context.Context.ReleaseTextLayer(textLayer);
                 if (useDefaultFont)
                     textLayer = CreateBrush(Zoom);
                 else
-                    textLayer = Context.Context().CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
+                    textLayer = Context.Context.CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
                 ComputeBounds();
                 fontDirty = false;
             }
             textLayer.SetIsVisible(false);
-            Context.SetIndexRange(arcHandle, Context.Context().GetNextIndex());
-            Context.WriteIndexPair(Layers, Context.Context().GetLineStyle(), 0, 2);
-            Context.WriteIndexPair(Layers, Context.Context().GetFillStyle(), 4, 2);
+            Context.SetIndexRange(arcHandle, Context.Context.GetNextIndex());
+            Context.WriteIndexPair(Layers, Context.Context.GetLineStyle(), 0, 2);
+            Context.WriteIndexPair(Layers, Context.Context.GetFillStyle(), 4, 2);
             if (text == null)
                 return;
             Point3D anchor = VectorMath.Polar(textPosition, textAngle - 90d, DefaultScale * Tolerances.Unit);
-            SlimDX.Vector2 screen = Context.Context().GetCamera().Project(anchor.X, anchor.Y);
+            SlimDX.Vector2 screen = Context.Context.GetCamera().Project(anchor.X, anchor.Y);
             Matrix3D transform = Matrix3D.Identity;
             textBounds = textLayer.MeasureText(text);
             if (flipText) {
@@ -551,7 +551,7 @@ namespace Geometry
             if (mirrorText) {
                 transform.Translate(new Vector3D(0d, textBounds.Height, 0d));
                 anchor = VectorMath.Polar(textPosition, textAngle + 90d, DefaultScale * Tolerances.Unit);
-                screen = Context.Context().GetCamera().Project(anchor.X, anchor.Y);
+                screen = Context.Context.GetCamera().Project(anchor.X, anchor.Y);
             }
             transform.Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), textAngle));
             transform.Translate(new Vector3D((double)screen.X, (double)screen.Y, 0d));
@@ -1087,7 +1087,7 @@ namespace Geometry
             if (Context == null)
                 return true;
             if (HasMatrix)
-                Context.Context().Invalidate();
+                Context.Context.Invalidate();
             return true;
         }
 
@@ -1301,6 +1301,15 @@ namespace Geometry
         }
 
         public void NotifyRemoved() {
+        }
+
+        // The batch slots of IEntityContainer are the class's two notify slots, in their order.
+        void IEntityContainer.BeginBatch() {
+            this.NotifyChanged();
+        }
+
+        void IEntityContainer.EndBatch() {
+            this.NotifyRemoved();
         }
     }
 }

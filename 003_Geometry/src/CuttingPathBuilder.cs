@@ -59,13 +59,13 @@ namespace Geometry
     {
       if (element == null)
       {
-        if (this.dimension.DefaultScale != null)
+        if (this.dimension.GetFirstArm() != null)
           this.Completed = true;
         return;
       }
       if (element.Transform == ElementKind.Arc)
       {
-        if (this.dimension.DefaultScale != null)
+        if (this.dimension.GetFirstArm() != null)
         {
           this.Completed = true;
           return;
@@ -76,7 +76,7 @@ namespace Geometry
       }
       if (element.Transform != ElementKind.Line)
         return;
-      if (this.dimension.DefaultScale == null || this.dimension.Color == null)
+      if (this.dimension.GetFirstArm() == null || this.dimension.GetSecondArm() == null)
       {
         this.dimension.SetArm(element, point);
         this.dimension.Finish();
@@ -88,7 +88,7 @@ namespace Geometry
     /// </summary>
     public override void PaintPoint(Point3D point, System.Windows.Media.Color color, DrawingItem element)
     {
-      if (this.dimension.DefaultScale == null)
+      if (this.dimension.GetFirstArm() == null)
         return;
       this.dimension.MovePoint(1, point);
       this.dimension.Reset2();
