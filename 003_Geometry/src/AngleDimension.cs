@@ -93,7 +93,7 @@ namespace Geometry
         }
 
         public AngleDimensionItem(string name, VertexBufferManager document, bool attach = true) : base(name, document, attach) {
-            Index = document.Context.GetNextIndex();
+            Index = document.Context.NextIndex();
             Style = ElementKind.AngleDimension;
             if (Label == StringDecoder.DecodeString4(1467998781))
                 Label = SplineShape.SelectString(Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054242)), StringDecoder.DecodeString6(224054225), ModelBase.NextNumber().ToString(), 216, 163);
@@ -462,7 +462,7 @@ namespace Geometry
                 // A zero width or height box cannot be hit, so it is grown by the camera pick
                 // tolerance.
                 if (Bounds.Width == 0d || Bounds.Height == 0d)
-                    Bounds.Inflate(Context.Context.GetCamera().GetPickTolerance(), Context.Context.GetCamera().GetPickTolerance());
+                    Bounds.Inflate(Context.Context.GetCamera().PickTolerance(), Context.Context.GetCamera().PickTolerance());
                 Bounds.Union(textScreenBounds);
             } catch {
             }
@@ -535,9 +535,9 @@ namespace Geometry
                 fontDirty = false;
             }
             textLayer.SetIsVisible(false);
-            Context.SetIndexRange(arcHandle, Context.Context.GetNextIndex());
-            Context.WriteIndexPair(Layers, Context.Context.GetLineStyle(), 0, 2);
-            Context.WriteIndexPair(Layers, Context.Context.GetFillStyle(), 4, 2);
+            Context.SetIndexRange(arcHandle, Context.Context.GetLineStripType());
+            Context.WriteIndexPair(Layers, Context.Context.LineListType(), 0, 2);
+            Context.WriteIndexPair(Layers, Context.Context.TriangleListType(), 4, 2);
             if (text == null)
                 return;
             Point3D anchor = VectorMath.Polar(textPosition, textAngle - 90d, DefaultScale * Tolerances.Unit);

@@ -630,5 +630,73 @@ namespace Geometry {
         public string GetName() {
             return this.Label;
         }
+
+        /// <summary>
+        /// Static factory for items with no layer, by the kind stored in a file (moved over from
+        /// the left-out ShapeGroup2.2.cs, on the DrawingItem classes built under their own names;
+        /// the layer and track kinds, whose classes stay out of the build, are not made here).
+        /// </summary>
+        public static DrawingItem CreateItem(ElementKind kind, VertexBufferManager document, BufferManager viewPort = null) {
+            switch (kind) {
+            case ElementKind.Line:
+                return new LineEntity(StringDecoder.Decrypt(957506102), document, true);
+
+            case ElementKind.Arc:
+                return new LineItem(StringDecoder.ResolveString(1017064632), document, true);
+
+            case ElementKind.Polyline:
+                return new PolylineItem(StringDecoder.DecryptString2(687115555), document, true);
+
+            case ElementKind.ArcSegment:
+                return new ArcItem(StringDecoder.DecodeString6(224054228), document, true);
+
+            case ElementKind.Circle:
+                return new CircleShape(StringDecoder.DecodeString5(1434660460), document, true);
+
+            case ElementKind.Ellipse:
+                return new ArcShape4(StringDecoder.DecodeString(540082149), document, true);
+
+            case ElementKind.Spline:
+                return new SplineShape(StringDecoder.DecodeString2(1906432652), document, true);
+
+            case ElementKind.Label:
+                // Files older than version 2002 store labels as chain segments.
+                if (DrawingDocument.Version >= 2002) {
+                    return new LabelShape(StringDecoder.DecodeString5(1434660460), document, true);
+                }
+                return new ChainSegment(StringDecoder.ResolveString(1017064632), document, true);
+
+            case ElementKind.Chain:
+                return new ChainSegment(StringDecoder.DecodeString6(224054228), document, true);
+
+            case ElementKind.Composite:
+                return new ItemGroup(StringDecoder.DecryptString2(687115555), document, true);
+
+            case ElementKind.Sheet:
+                return new HatchItem(StringDecoder.DecodeString2(1906432652), document, true);
+
+            case ElementKind.Text:
+                return new LinearDimension(StringDecoder.DecodeString(540082149), document, true);
+
+            case ElementKind.Dimension:
+                return new LabeledDimension(StringDecoder.DecodeString4(1467998781), document, true);
+
+            case ElementKind.Pipe:
+                return new PipeRoute(StringDecoder.DecodeString3(1540053451), document, true);
+
+            case ElementKind.AngleDimension:
+                return new AngleDimensionItem(StringDecoder.DecryptString(1890623625), document, true);
+
+            case ElementKind.Group:
+                return new FillRegion(StringDecoder.Decrypt(957506102), document, true);
+
+            case ElementKind.Block:
+                return new DrawingGroup(StringDecoder.ResolveString(1017064632), document, true);
+
+            case ElementKind.Surface:
+                return new SurfaceModel(StringDecoder.DecryptString(1890623625), document, true);
+            }
+            return null;
+        }
     }
 }
