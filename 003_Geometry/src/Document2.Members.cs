@@ -702,10 +702,19 @@ public partial class Document2 {
 	public void ႭႼ(string text) { ShowProgress(text); }
 	public void ႰႣ() { ResetProgress(); }
 	public void ႰႥ() { HideProgress(); }
+	// The same under the names the surface and series operations call it by.
+	public void Begin(string text) { ShowProgress(text); }
+	public void ShowStatus(string text) { ShowProgress(text); }
+	public void Reset() { ResetProgress(); }
+	public void End() { HideProgress(); }
 
 	public VertexBufferManager GetViewport() => dataSource;
 
 	public ModelBase GetRoot() {
+		return model;
+	}
+
+	public ModelBase ႭႠ() {
 		return model;
 	}
 
