@@ -135,7 +135,7 @@ namespace Geometry
                         var y = point[1] + origin.Y + offsetY / 2d;
 
                         var hit = false;
-                        var tool = new Movable3D(x, y, origin.Z);
+                        var tool = new Box3D(x, y, origin.Z);
 
                         // The cell window spans the tool radius on each side plus one extra cell
                         // of margin, clamped to the grid. For example, with a cell size of 2,
@@ -223,7 +223,7 @@ namespace Geometry
                                             // down, leaves all three loops.
                                             if (flat)
                                             {
-                                                tool.X = edge.Location().Z;
+                                                tool.WriteX(edge.Location().Z);
                                                 break;
                                             }
                                         }
@@ -266,7 +266,7 @@ namespace Geometry
                             }
                         }
 
-                        var target = VectorMath.ToPoint(tool.Vector);
+                        var target = VectorMath.ToPoint(tool.GetVector());
 
                         // When nothing is hit and isEnabled is set, the point is kept at origin.Z,
                         // so the ring continues instead of breaking.

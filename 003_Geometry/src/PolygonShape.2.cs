@@ -326,7 +326,7 @@ namespace Geometry
                 {
                     // Segments shorter than ten times the context tolerance are left out of the
                     // snap geometry.
-                    if (i.Length() > owner.Context.ႨႳႼ().ႨႤႨ()*10)
+                    if (i.Length() > owner.Context.ႨႳႼ().PickTolerance()*10)
                     {
                         c.Add(i.Bounds2());
                         c.Add(i.EndPoint());
