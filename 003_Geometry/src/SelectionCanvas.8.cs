@@ -174,7 +174,7 @@ namespace Geometry
             {
                 return;
             }
-            this.ActiveTool.Prepare();
+            ClusterBuilder.Prepare();
             // QuerySegments must return at least one item; Last throws on an empty list.
             List<DrawingItem> segments = this.ArmTrigger.QuerySegments(this.ActiveTool.GetActiveGroup());
             this.SecondaryNode = segments.Last<DrawingItem>();
@@ -230,7 +230,7 @@ namespace Geometry
             {
                 return;
             }
-            this.ActiveTool.Prepare();
+            ClusterBuilder.Prepare();
             List<DrawingItem> list = this.ArmTrigger.QuerySegments(this.ActiveTool.GetActiveGroup());
             this.SecondaryNode = list.Last<DrawingItem>();
             // Same restart rule as in UpdateGeometry. Here the re-added point takes its X and Y
@@ -497,11 +497,11 @@ namespace Geometry
         /// </summary>
         public void CommitSelection()
         {
-            if (this.ActiveTool.GetSelectedItems().Count == 1)
+            if (this.ActiveTool.ႤႣ().Count == 1)
             {
-                if (this.ActiveTool.GetSelectedItems()[0].Transform == ElementKind.Chain)
+                if (this.ActiveTool.ႤႣ()[0].Transform == ElementKind.Chain)
                 {
-                    (this.ActiveTool.GetSelectedItems()[0] as ChainSegment).SetParent(null);
+                    (this.ActiveTool.ႤႣ()[0] as ChainSegment).SetParent(null);
                     this.ClearState();
                 }
             }
