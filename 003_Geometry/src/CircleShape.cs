@@ -84,5 +84,13 @@ namespace Geometry {
             double angle = VectorMath.Angle(Points[0], point);
             return VectorMath.Polar(Points[0], angle, radius);
         }
+
+        /// <summary>
+        /// Releases the meshes a view's render target holds, as the view tears its scene down
+        /// before it disposes that target.
+        /// </summary>
+        public static void ႠႥ(VertexBufferManager target) {
+            target.ReleaseBuffers();
+        }
     }
 }

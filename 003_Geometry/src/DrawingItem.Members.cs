@@ -46,7 +46,7 @@ namespace Geometry
 		public int EndId;
 		public bool HasCache;
 		public Profile Hatch;
-		public double Scale;
+		public virtual double Scale { get; set; }
 		public double ScaleY;
 		public List<List<Point3D>> Polylines;
 		public List<ResourceHandle> Annotations;
@@ -349,6 +349,16 @@ namespace Geometry
 					this.UpdateColor();
 				}
 			}
+		}
+
+		/// <summary>
+		/// The line style (dash profile) the item is drawn with: Hatch under the name groups
+		/// override to pass it on to their children.
+		/// </summary>
+		public virtual Profile LineStyle
+		{
+			get { return this.Hatch; }
+			set { this.Hatch = value; }
 		}
 
 		public virtual VertexBufferManager Document

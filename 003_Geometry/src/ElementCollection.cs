@@ -70,7 +70,7 @@ namespace Geometry
 			// name only finds its first group.
 			foreach (ShapeGroup2 item in (List<ShapeGroup2>)this)
 			{
-				if (ArcSegment.StringsEqual(item.GetName(), name, 1020, 910))
+				if (ArcSegment.StringsEqual(item.GetTitle(), name, 1020, 910))
 				{
 					return item;
 				}
@@ -87,7 +87,7 @@ namespace Geometry
 		{
 			foreach (ShapeGroup2 item in (List<ShapeGroup2>)this)
 			{
-				if (ArcSegment.StringsEqual(item.GetName(), name, 225, 147))
+				if (ArcSegment.StringsEqual(item.GetTitle(), name, 225, 147))
 				{
 					return true;
 				}
@@ -329,7 +329,7 @@ namespace Geometry
 			string text = StringDecoder.Decrypt(957506102);
 			foreach (ShapeGroup2 item in (List<ShapeGroup2>)this)
 			{
-				text = SplineShape.SelectString(text, item.GetName(), StringDecoder.Decrypt(957506329), 755, 648);
+				text = SplineShape.SelectString(text, item.GetTitle(), StringDecoder.Decrypt(957506329), 755, 648);
 			}
 			return text;
 		}
@@ -345,7 +345,7 @@ namespace Geometry
 			// takes that group out of this list; a name the owner cannot match would loop forever.
 			while (Count > 0)
 			{
-				owner.RemoveGroup(base[0].GetName());
+				owner.RemoveGroup(base[0].GetTitle());
 			}
 			// The stored count comes first, matching WriteItems, which writes Count before the
 			// groups. A count of zero or less leaves the list empty.

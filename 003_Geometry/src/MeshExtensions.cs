@@ -54,6 +54,7 @@ namespace Geometry
         /// bounds.
         /// </summary>
         public static Rect3D ComputeBounds(this List<Polygon2> polygons) {if (polygons.Count <= 0) {return new Rect3D();} var bounds = polygons[0].ComputeBounds3D(); for (var index = 1; index < polygons.Count; index++) {bounds.Union(polygons[index].ComputeBounds3D());} return bounds;}
+        public static Rect3D ComputeBounds(this List<Contour> contours) {if (contours.Count <= 0) {return new Rect3D();} var bounds = contours[0].ComputeBounds3D(); for (var index = 1; index < contours.Count; index++) {bounds.Union(contours[index].ComputeBounds3D());} return bounds;}
 
         #endregion
         #region File operations 

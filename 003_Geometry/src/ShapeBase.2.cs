@@ -211,7 +211,7 @@ namespace Geometry
         public override void Begin()
         {
             base.Begin();
-            originals.AddRange(scene.GetSelection());
+            originals.AddRange(scene.ႤႣ());
         }
 
         public override EditRequestArgs GetCursor()
