@@ -115,6 +115,25 @@ namespace Geometry
 		}
 
 		/// <summary>
+		/// The item with a saved id, under the names the readers of saved links use (as GroupList
+		/// has them for version A's groups).
+		/// </summary>
+		public DrawingItem FindById(int id)
+		{
+			return FindNodeByKey(id);
+		}
+
+		public DrawingItem GetById(int id)
+		{
+			return FindNodeByKey(id);
+		}
+
+		public DrawingItem FindItem(int id)
+		{
+			return FindNodeByKey(id);
+		}
+
+		/// <summary>
 		///             Gets the bounding box of this collection.
 		///             </summary>
 		public Rect GetBounds()
