@@ -133,6 +133,11 @@ namespace Geometry
 			return FindNodeByKey(id);
 		}
 
+		public DrawingItem FindByZOrder(int zOrder)
+		{
+			return FindNodeByKey(zOrder);
+		}
+
 		/// <summary>
 		///             Gets the bounding box of this collection.
 		///             </summary>
