@@ -252,7 +252,11 @@ namespace Geometry
             CompositeShape2 shape = new CompositeShape2(StringDecoder.DecryptString(428062858), this.materialSource, this.currentModel, true);
             Layer2 layer = new Layer2();
             shape.GetParts().Add(layer);
-            layer.AddRange(reader.ReadPoints(path));
+            // The reader gives MeshFaces, the same triangles (corners and normal) the layer holds as Facets.
+            foreach (MeshFace face in reader.LoadPoints(path))
+            {
+                layer.Add(new Facet(face.GetPoint1(), face.GetPoint2(), face.GetPoint3(), face.GetNormal()));
+            }
             shape.ApplyHostCanvas(this.ActiveChild);
             shape.Finish();
             // A new item is created only when no parts exist after the cloud is read, so a load
