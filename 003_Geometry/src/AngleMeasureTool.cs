@@ -228,7 +228,7 @@ namespace Geometry
         public override List<DrawingItem> QuerySegments(ShapeGroup2 group)
         {
             List<DrawingItem> list = new List<DrawingItem>();
-            ArcShape3 item = new ArcShape3(StringDecoder.DecryptString2(687115555), Context, true);
+            ArcItem item = new ArcItem(StringDecoder.DecryptString2(687115555), Context, true);
             // Points go in start, centre, end order, matching the order passed to ComputeArcPoints
             // when building.
             item.Points.Add(this.startPoint);
