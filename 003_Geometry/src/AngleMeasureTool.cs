@@ -10,7 +10,7 @@ namespace Geometry
         private HatchStyle mode;
         private PointList arcPoints;
         private double radius;
-        private ResourceHandle guideMesh = null;
+        private ResourceHandle guideMesh;
         private bool showGuides = false;
         private Point3D startPoint;
         private Point3D center;
