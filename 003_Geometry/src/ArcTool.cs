@@ -162,7 +162,7 @@ namespace Geometry
 
             // The index range is refreshed after either preview branch so that the drawn span
             // matches the data that was just set.
-            Context.SetIndexRange(Options, Context.Context.IndexCount());
+            Context.SetIndexRange(Options, Context.Context.GetIndexCount());
         }
 
         private void UpdateTangent(Point3D point, DrawingItem item)
