@@ -55,12 +55,12 @@ namespace Geometry
             base.SetThickness(thickness);
         }
 
-        public override Section GetOutline()
+        public override Section2 GetOutline()
         {
             return base.GetOutline();
         }
 
-        public override void SetOutline(Section outline)
+        public override void SetOutline(Section2 outline)
         {
             foreach (PathNode item in figures)
             {

@@ -680,7 +680,7 @@ namespace Geometry
                     builder.SetClosed(true);
                     // The dash array is cloned because the loop below divides it in place. Without
                     // the clone, the section's own pattern would shrink on each rebuild.
-                    double[] dashes = (double[])ArrayCloner.Clone(this.section[i].GetPattern().GetDashes(), 399, 479);
+                    double[] dashes = (double[])ArrayCloner.Clone(this.section[i].GetPattern().DashPattern(), 399, 479);
                     double width = this.section[i].GetWidth();
                     // Only Inch units convert dash lengths and width here. This differs from
                     // BuildRoutes, which converts for every non-millimetre unit.
@@ -724,7 +724,7 @@ namespace Geometry
                         OffsetPathBuilder builder = new OffsetPathBuilder();
                         builder.SetOffset(this.Context.Context.GetView().PickTolerance());
                         builder.SetClosed(true);
-                        double[] dashes = (double[])ArrayCloner.Clone(this.section[i].GetPattern().GetDashes(), 275, 323);
+                        double[] dashes = (double[])ArrayCloner.Clone(this.section[i].GetPattern().DashPattern(), 275, 323);
                         if (this.Layer.GetOwner().GetUnit() == TORVITRO.GraphicsUnit.Inch)
                         {
                             for (int j = 0; j < dashes.Length; j++)

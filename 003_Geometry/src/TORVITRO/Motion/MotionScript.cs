@@ -213,6 +213,11 @@ namespace TORVITRO.Motion
             return Math.Round(value, digits);
         }
 
+        internal static bool PointsMatch(System.Windows.Point first, System.Windows.Point second, int key1, int key2)
+        {
+            return first == second;
+        }
+
         internal static string UpperCase(string text, int key1, int key2)
         {
             return text.ToUpper();
