@@ -143,13 +143,13 @@ namespace Geometry
                 segment.Generate(0d, 0d, offset);
                 offset += segment.SizeZ();
             }
-            bool autoRefresh = scene.GetView().GetAutoRefresh();
+            bool autoRefresh = scene.GetRenderer().IsAutoUpdate();
             // Auto refresh is off while the hatch lines are placed so the view is not redrawn for
             // each one, then restored to its previous value rather than forced on.
-            scene.GetView().SetAutoRefresh(false);
+            scene.GetRenderer().SetAutoUpdate(false);
             foreach (ResourceHandle hatch in hatchLines)
-                scene.AddToLayer(hatch, scene.GetView().GetActiveLayer());
-            scene.GetView().SetAutoRefresh(autoRefresh);
+                scene.SetIndexRange(hatch, scene.GetRenderer().GetDefaultLayer());
+            scene.GetRenderer().SetAutoUpdate(autoRefresh);
         }
 
         public void AddContours(List<FaceGroup> items)

@@ -182,7 +182,7 @@ namespace Geometry
                 {
                     Contour copy = contour.Clone();
                     copy.OffsetAll(level);
-                    hatchLines.Add(scene.ႳႼ(copy.ToPoints(), base.color));
+                    hatchLines.Add(scene.AddPolyline(copy.ToPoints(), base.color));
                     // An exact floating-point match with bottom is what marks the bottom as
                     // already drawn. Otherwise the extra pass after the loop adds it, so the
                     // bottom is never skipped and never drawn twice.
@@ -201,7 +201,7 @@ namespace Geometry
             {
                 Contour copy = contour.Clone();
                 copy.OffsetAll(bottom);
-                hatchLines.Add(scene.ႳႼ(copy.ToPoints(), base.color));
+                hatchLines.Add(scene.AddPolyline(copy.ToPoints(), base.color));
             }
         }
 
