@@ -131,6 +131,9 @@ namespace Geometry
             layers.SetOwner(this);
             items = new List<DrawingItem>();
             selectedItems = new List<DrawingItem>();
+            // Changes are tracked from the start, as the PathNode document starts with its
+            // change events on.
+            isTracking = true;
         }
 
         // Layers
@@ -219,6 +222,52 @@ namespace Geometry
             return host;
         }
 
+        /// <summary>
+        /// The item layers under the names the loaders and items read them by: the item layers,
+        /// not LayoutBase's shape groups of the same names.
+        /// </summary>
+        public new ElementCollection GetGroups()
+        {
+            return layers;
+        }
+
+        public new ElementCollection GetLayers()
+        {
+            return layers;
+        }
+
+        public ElementCollection ႤႨ()
+        {
+            return layers;
+        }
+
+        /// <summary>
+        /// The manager the items are made and drawn on.
+        /// </summary>
+        public VertexBufferManager GetBufferManager()
+        {
+            return vertexManager;
+        }
+
+        /// <summary>
+        /// A new layer's number, from the shared id numbering, as version A's ElementGroup takes its id.
+        /// </summary>
+        public static int NextSerial()
+        {
+            return NextId();
+        }
+
+        /// <summary>
+        /// The box around the items; empty for no items.
+        /// </summary>
+        public static System.Windows.Rect GetBounds(List<DrawingItem> items)
+        {
+            System.Windows.Rect bounds = System.Windows.Rect.Empty;
+            foreach (DrawingItem item in items)
+                bounds.Union(item.Bounds);
+            return bounds;
+        }
+
         // Items
 
         public void AddItem(DrawingItem item)
@@ -285,6 +334,23 @@ namespace Geometry
         public List<DrawingItem> ႤႣ()
         {
             return selectedItems;
+        }
+
+        /// <summary>
+        /// The selected items under the names the documents' pieces use: the item selection, not
+        /// LayoutBase's shape selection of the same names.
+        /// </summary>
+        public new List<DrawingItem> GetSelection()
+        {
+            return selectedItems;
+        }
+
+        protected new List<DrawingItem> selection { get { return selectedItems; } }
+
+        public new void ClearSelection()
+        {
+            selectedItems.Clear();
+            OnSelectionChanged();
         }
 
         // Brackets
@@ -367,9 +433,13 @@ namespace Geometry
             BeginUpdate();
         }
 
+        /// <summary>
+        /// Item changes reach the bounds, the layers and the listeners again (see ClusterBuilder's
+        /// OnChildUpdated), as the PathNode document's SuspendUpdates turns its change events back on.
+        /// </summary>
         public void layer_end()
         {
-            EndUpdate();
+            isTracking = true;
         }
 
         public void UpdateView()

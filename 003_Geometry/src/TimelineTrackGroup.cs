@@ -673,7 +673,7 @@ namespace Geometry
 				meshes.Add(scene.CreateColoredMesh(item, isSelected ? Shape3D.defaultColor : color));
 				AddDirectionMarkers(item);
 			}
-			canvas.GetHost().GetViewport().Context().Flush();
+			canvas.GetHost().GetViewport().Context.Refresh();
 			ThreadHelper.DoEvents();
 			pointLists.AddRange(list);
 		}
@@ -1053,7 +1053,7 @@ namespace Geometry
 							while (num2 < num)
 							{
 								int num3 = reader.ReadInt32();
-								AddItem(canvas.GetHost().GetDocument().GetRoot().FindItem(num3));
+								AddItem(canvas.GetHost().GetDocument().DefaultLayer().FindItemById(num3));
 								num2++;
 							}
 							break;
