@@ -52,8 +52,8 @@ namespace Geometry
     }
 
     /// <summary>
-    /// A pick on empty space or on an arc ends the tool once DefaultScale exists. A line adds an
-    /// arm while DefaultScale or Color is still null. Picks on other kinds of element are ignored.
+    /// A pick on empty space or on an arc ends the tool once the first arm is set. A line adds an
+    /// arm while the first or second arm is still unset. Picks on other kinds of element are ignored.
     /// </summary>
     public override void AddPoint(Point3D point, DrawingItem element)
     {
@@ -84,7 +84,7 @@ namespace Geometry
     }
 
     /// <summary>
-    /// Nothing moves until the first arm has set DefaultScale.
+    /// Nothing moves until the first arm is set.
     /// </summary>
     public override void PaintPoint(Point3D point, System.Windows.Media.Color color, DrawingItem element)
     {
