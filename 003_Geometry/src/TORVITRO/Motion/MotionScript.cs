@@ -295,10 +295,5 @@ namespace TORVITRO.Motion
         {
             return text.Trim();
         }
-
-        internal static bool PointsMatch(System.Windows.Point first, System.Windows.Point second, int key1, int key2)
-        {
-            return first == second;
-        }
     }
 }
