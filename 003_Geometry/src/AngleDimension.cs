@@ -13,7 +13,7 @@ namespace Geometry
     /// snapshot, and listens to the arms' groups so it can follow edits to them or remove itself
     /// when an arm goes away.
     /// </summary>
-    public class AngleDimension : DrawingItem, IEntityContainer
+    public class AngleDimensionItem : DrawingItem, IEntityContainer
     {
         private bool arrowsInside;
         private double textAngle;
@@ -92,8 +92,8 @@ namespace Geometry
             Subscribe(arm);
         }
 
-        public AngleDimension(string name, VertexBufferManager document, bool attach = true) : base(name, document, attach) {
-            Index = document.Context().GetNextIndex();
+        public AngleDimensionItem(string name, VertexBufferManager document, bool attach = true) : base(name, document, attach) {
+            Index = document.Context.NextIndex();
             Style = ElementKind.AngleDimension;
             if (Label == StringDecoder.DecodeString4(1467998781))
                 Label = SplineShape.SelectString(Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054242)), StringDecoder.DecodeString6(224054225), ModelBase.NextNumber().ToString(), 216, 163);
@@ -116,7 +116,7 @@ namespace Geometry
         }
 
         protected override object CreateInstance(bool attach = true) {
-            AngleDimension copy = new AngleDimension(StringDecoder.DecryptString2(687115555), Context, attach);
+            AngleDimensionItem copy = new AngleDimensionItem(StringDecoder.DecryptString2(687115555), Context, attach);
             copy.arrowsInside = arrowsInside;
             copy.textAngle = textAngle;
             copy.text = text;
@@ -153,9 +153,9 @@ namespace Geometry
         }
 
         protected override void CopyExtras(DrawingItem source) {
-            if (!(source is AngleDimension))
+            if (!(source is AngleDimensionItem))
                 return;
-            AngleDimension other = (AngleDimension)source;
+            AngleDimensionItem other = (AngleDimensionItem)source;
             arrowsInside = other.arrowsInside;
             textAngle = other.textAngle;
             text = other.text;
@@ -199,7 +199,7 @@ namespace Geometry
             set {
                 // The text layer is created hidden. Refresh2 draws the text through its own
                 // transform.
-                textLayer = value.Context().CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
+                textLayer = value.Context.CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
                 textLayer.SetIsVisible(false);
                 base.Document = value;
             }
@@ -209,13 +209,13 @@ namespace Geometry
             base.Bind(document, buffers);
             // The old text layer is released before a new one is made for the new document.
             if (textLayer != null)
-                document.Context().ReleaseTextLayer(textLayer);
-            textLayer = document.Context().CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
+                document.Context.ReleaseTextLayer(textLayer);
+            textLayer = document.Context.CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
             textLayer.SetIsVisible(false);
         }
 
         protected override DrawingItem CreateEmpty() {
-            return new AngleDimension(StringDecoder.DecodeString(540082149), Context, true);
+            return new AngleDimensionItem(StringDecoder.DecodeString(540082149), Context, true);
         }
 
         public void SetArm(DrawingItem arm, Point3D pick) {
@@ -278,21 +278,21 @@ namespace Geometry
             if (e.GetElement() != firstArm && e.GetElement() != secondArm)
                 return;
             if (firstArm != null && secondArm != null) {
-                // The cast assumes every arm is an ArcShape2. Any other arm type throws here.
-                ArcShape2 arm = (ArcShape2)firstArm;
-                ArcShape2 snapshot = (ArcShape2)firstArmSnapshot;
+                // The cast assumes every arm is a LineItem. Any other arm type throws here.
+                LineItem arm = (LineItem)firstArm;
+                LineItem snapshot = (LineItem)firstArmSnapshot;
                 // When both measure points have fallen off their arms, the whole dimension moves
                 // with the first arm. The text is shifted by the difference between the old
                 // snapshot center and the new one, then the points are rebuilt as if handle 1 were
                 // dragged to the text.
                 if (!firstArm.BinaryIO(firstPoint) && !secondArm.BinaryIO(secondPoint)) {
-                    Point3D snapshotCenter = snapshot.Center();
-                    Point3D armCenter = arm.Center();
+                    Point3D snapshotCenter = snapshot.Center;
+                    Point3D armCenter = arm.Center;
                     double shiftX = snapshotCenter.X - armCenter.X;
                     // The centers are read a second time before taking the Y difference. The
                     // values are the same as the first read.
-                    snapshotCenter = snapshot.Center();
-                    armCenter = arm.Center();
+                    snapshotCenter = snapshot.Center;
+                    armCenter = arm.Center;
                     Point3D shift = new Point3D(shiftX, snapshotCenter.Y - armCenter.Y, 0d);
                     textPosition = new Point3D(textPosition.X - shift.X, textPosition.Y - shift.Y, 0d);
                     firstLine = new Line2(firstArm.Points[0], firstArm.Points[1]);
@@ -391,7 +391,7 @@ namespace Geometry
                     textAngle = 180d;
                 textPosition = VectorMath.Midpoint(firstPoint, secondPoint);
             }
-            Layers = Context.CreatePointMesh(10, Context.Context().GetVertexFormat(), false);
+            Layers = Context.CreatePointMesh(10, Context.Context.GetVertexFormat(), false);
             BuildArc(firstPoint, secondPoint);
             Context.SetVertexData<ColoredVertex>(Layers, CreateSegments(firstExtensionStart, firstExtensionEnd));
             Context.SetVertexData<ColoredVertex>(Layers, CreateSegments(secondExtensionStart, secondExtensionEnd));
@@ -462,7 +462,7 @@ namespace Geometry
                 // A zero width or height box cannot be hit, so it is grown by the camera pick
                 // tolerance.
                 if (Bounds.Width == 0d || Bounds.Height == 0d)
-                    Bounds.Inflate(Context.Context().GetCamera().GetPickTolerance(), Context.Context().GetCamera().GetPickTolerance());
+                    Bounds.Inflate(Context.Context.GetCamera().PickTolerance(), Context.Context.GetCamera().PickTolerance());
                 Bounds.Union(textScreenBounds);
             } catch {
             }
@@ -507,7 +507,7 @@ namespace Geometry
                 arcPoints.Add(point);
                 vertices[index++] = new ColoredVertex(point, CurrentColor);
             }
-            arcHandle = Context.CreatePointMesh(vertices.Length, Context.Context().GetVertexFormat(), true);
+            arcHandle = Context.CreatePointMesh(vertices.Length, Context.Context.GetVertexFormat(), true);
             Context.SetVertexData<ColoredVertex>(arcHandle, vertices);
             // The arrow tips are the fourth point from each end of the arc, which sets the arrow
             // direction along the curve. With four or fewer arc points, the previous tips are left
@@ -523,25 +523,25 @@ namespace Geometry
                 return;
             // The text layer is rebuilt only when the zoom or the font changes, because the glyph
             // size equals textHeight times Zoom.
-            if (Zoom != Context.Context().GetCamera().GetZoom() || fontDirty || textLayer == null) {
-                Zoom = Context.Context().GetCamera().GetZoom();
+            if (Zoom != Context.Context.GetCamera().GetZoom() || fontDirty || textLayer == null) {
+                Zoom = Context.Context.GetCamera().GetZoom();
                 if (textLayer != null)
-                    Context.Context().ReleaseTextLayer(textLayer);
+                    Context.Context.ReleaseTextLayer(textLayer);
                 if (useDefaultFont)
                     textLayer = CreateBrush(Zoom);
                 else
-                    textLayer = Context.Context().CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
+                    textLayer = Context.Context.CreateTextLayer(fontName, textHeight * Zoom, italic, bold);
                 ComputeBounds();
                 fontDirty = false;
             }
             textLayer.SetIsVisible(false);
-            Context.SetIndexRange(arcHandle, Context.Context().GetNextIndex());
-            Context.WriteIndexPair(Layers, Context.Context().GetLineStyle(), 0, 2);
-            Context.WriteIndexPair(Layers, Context.Context().GetFillStyle(), 4, 2);
+            Context.SetIndexRange(arcHandle, Context.Context.NextIndex());
+            Context.WriteIndexPair(Layers, Context.Context.LineListType(), 0, 2);
+            Context.WriteIndexPair(Layers, Context.Context.TriangleListType(), 4, 2);
             if (text == null)
                 return;
             Point3D anchor = VectorMath.Polar(textPosition, textAngle - 90d, DefaultScale * Tolerances.Unit);
-            SlimDX.Vector2 screen = Context.Context().GetCamera().Project(anchor.X, anchor.Y);
+            SlimDX.Vector2 screen = Context.Context.GetCamera().Project(anchor.X, anchor.Y);
             Matrix3D transform = Matrix3D.Identity;
             textBounds = textLayer.MeasureText(text);
             if (flipText) {
@@ -551,7 +551,7 @@ namespace Geometry
             if (mirrorText) {
                 transform.Translate(new Vector3D(0d, textBounds.Height, 0d));
                 anchor = VectorMath.Polar(textPosition, textAngle + 90d, DefaultScale * Tolerances.Unit);
-                screen = Context.Context().GetCamera().Project(anchor.X, anchor.Y);
+                screen = Context.Context.GetCamera().Project(anchor.X, anchor.Y);
             }
             transform.Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), textAngle));
             transform.Translate(new Vector3D((double)screen.X, (double)screen.Y, 0d));
@@ -1087,7 +1087,7 @@ namespace Geometry
             if (Context == null)
                 return true;
             if (HasMatrix)
-                Context.Context().Invalidate();
+                Context.Context.Invalidate();
             return true;
         }
 
@@ -1276,7 +1276,7 @@ namespace Geometry
                 return this;
             }
             OnInvalidated();
-            AngleDimension copy = (AngleDimension)Clone();
+            AngleDimensionItem copy = (AngleDimensionItem)Clone();
             copy.Reset();
             foreach (Point3D point in Points)
                 copy.AddPoint(mirror.ReflectPoint(point));
@@ -1301,6 +1301,15 @@ namespace Geometry
         }
 
         public void NotifyRemoved() {
+        }
+
+        // The batch slots of IEntityContainer are these two notifications.
+        void IEntityContainer.BeginBatch() {
+            NotifyChanged();
+        }
+
+        void IEntityContainer.EndBatch() {
+            NotifyRemoved();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Geometry
   /// </summary>
   public class CuttingPathBuilder : ToolPathBuilder
   {
-    private AngleDimension dimension;
+    private AngleDimensionItem dimension;
     private ClusterBuilder cluster;
 
     /// <summary>
@@ -32,7 +32,7 @@ namespace Geometry
     public CuttingPathBuilder(VertexBufferManager context)
       : base(context)
     {
-      this.dimension = new AngleDimension(StringDecoder.DecodeString3(1540053451), context, true);
+      this.dimension = new AngleDimensionItem(StringDecoder.DecodeString3(1540053451), context, true);
     }
 
     public override void Dispose()
@@ -47,25 +47,25 @@ namespace Geometry
     protected override void ResetStepCounter()
     {
       this.dimension.Dispose();
-      this.dimension = new AngleDimension(StringDecoder.ResolveString(1017064632), this.Context, true);
+      this.dimension = new AngleDimensionItem(StringDecoder.ResolveString(1017064632), this.Context, true);
       base.ResetStepCounter();
     }
 
     /// <summary>
-    /// A pick on empty space or on an arc ends the tool once DefaultScale exists. A line adds an
-    /// arm while DefaultScale or Color is still null. Picks on other kinds of element are ignored.
+    /// A pick on empty space or on an arc ends the tool once the first arm exists. A line adds an
+    /// arm while either arm is still null. Picks on other kinds of element are ignored.
     /// </summary>
     public override void AddPoint(Point3D point, DrawingItem element)
     {
       if (element == null)
       {
-        if (this.dimension.DefaultScale != null)
+        if (this.dimension.GetFirstArm() != null)
           this.Completed = true;
         return;
       }
       if (element.Transform == ElementKind.Arc)
       {
-        if (this.dimension.DefaultScale != null)
+        if (this.dimension.GetFirstArm() != null)
         {
           this.Completed = true;
           return;
@@ -76,7 +76,7 @@ namespace Geometry
       }
       if (element.Transform != ElementKind.Line)
         return;
-      if (this.dimension.DefaultScale == null || this.dimension.Color == null)
+      if (this.dimension.GetFirstArm() == null || this.dimension.GetSecondArm() == null)
       {
         this.dimension.SetArm(element, point);
         this.dimension.Finish();
@@ -84,11 +84,11 @@ namespace Geometry
     }
 
     /// <summary>
-    /// Nothing moves until the first arm has set DefaultScale.
+    /// Nothing moves until the first arm is set.
     /// </summary>
     public override void PaintPoint(Point3D point, System.Windows.Media.Color color, DrawingItem element)
     {
-      if (this.dimension.DefaultScale == null)
+      if (this.dimension.GetFirstArm() == null)
         return;
       this.dimension.MovePoint(1, point);
       this.dimension.Reset2();
@@ -102,7 +102,7 @@ namespace Geometry
     public override List<DrawingItem> QuerySegments(ShapeGroup2 group)
     {
       List<DrawingItem> result = new List<DrawingItem>();
-      AngleDimension copy = (AngleDimension) this.dimension.Clone();
+      AngleDimensionItem copy = (AngleDimensionItem) this.dimension.Clone();
       ((DrawingItem) copy).Color = group.GetTint();
       copy.Layer = group;
       this.ResetStepCounter();
