@@ -10,7 +10,7 @@ namespace Geometry
         private HatchStyle mode;
         private PointList arcPoints;
         private double radius;
-        private ResourceHandle guideMesh = null;
+        private ResourceHandle guideMesh;
         private bool showGuides = false;
         private Point3D startPoint;
         private Point3D center;
@@ -228,7 +228,7 @@ namespace Geometry
         public override List<DrawingItem> QuerySegments(ShapeGroup2 group)
         {
             List<DrawingItem> list = new List<DrawingItem>();
-            ArcShape3 item = new ArcShape3(StringDecoder.DecryptString2(687115555), Context, true);
+            ArcItem item = new ArcItem(StringDecoder.DecryptString2(687115555), Context, true);
             // Points go in start, centre, end order, matching the order passed to ComputeArcPoints
             // when building.
             item.Points.Add(this.startPoint);

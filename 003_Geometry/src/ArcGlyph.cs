@@ -164,7 +164,7 @@ namespace Geometry
             this.UpdatePreview(point, color);
             // Nothing outline-related is drawn while the outline is empty.
             if (this.outline.Count > 0)
-                this.Context.SetIndexRange(this.Options, this.Context.Context.LineStripMode());
+                this.Context.SetIndexRange(this.Options, this.Context.Context.GetLineStripType());
             // The outline is a connected strip, while the axes are a list of separate segments.
             if (!this.showAxes || this.PointBuffer.Count <= 0)
                 return;

@@ -162,7 +162,7 @@ namespace Geometry
 
             // The index range is refreshed after either preview branch so that the drawn span
             // matches the data that was just set.
-            Context.SetIndexRange(Options, Context.Context.IndexCount());
+            Context.SetIndexRange(Options, Context.Context.GetIndexCount());
         }
 
         private void UpdateTangent(Point3D point, DrawingItem item)
@@ -215,7 +215,7 @@ namespace Geometry
                 else if (firstCurve.Transform == ElementKind.Arc)
                 {
                     Point3D center = firstCurve.Points[1];
-                    double radius = ((ArcShape3)firstCurve).Angle;
+                    double radius = ((ArcItem)firstCurve).Angle;
 
                     Point3D middle = VectorMath.Midpoint(center, point);
 
@@ -286,7 +286,7 @@ namespace Geometry
             else if (item != null && item.Transform == ElementKind.Arc)
             {
                 Point3D center = item.Points[1];
-                double radius = ((ArcShape3)item).Angle;
+                double radius = ((ArcItem)item).Angle;
                 Point3D middle = VectorMath.Midpoint(center, startPoint);
 
                 Point3D[] points;
@@ -332,7 +332,7 @@ namespace Geometry
             if (firstCurve.Transform == ElementKind.Arc)
             {
                 firstCenter = firstCurve.Points[1];
-                firstRadius = ((ArcShape3)firstCurve).Angle;
+                firstRadius = ((ArcItem)firstCurve).Angle;
             }
 
             if (item.Transform == ElementKind.Circle)
@@ -343,7 +343,7 @@ namespace Geometry
             if (item.Transform == ElementKind.Arc)
             {
                 secondCenter = item.Points[1];
-                secondRadius = ((ArcShape3)item).Angle;
+                secondRadius = ((ArcItem)item).Angle;
             }
 
             Point3D middle = VectorMath.Midpoint(firstCenter, secondCenter);
@@ -394,7 +394,7 @@ namespace Geometry
 
             // The arc is built directly from the buffered start and end points. On a tangent path
             // these are the computed touch points, not the clicks.
-            ArcShape2 arc = new ArcShape2(StringDecoder.Decrypt(957506102), Context, true);
+            LineItem arc = new LineItem(StringDecoder.Decrypt(957506102), Context, true);
             arc.Points.AddRange(PointBuffer);
 
             arc.Color = group.GetTint();

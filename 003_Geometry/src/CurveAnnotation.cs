@@ -210,19 +210,19 @@ namespace Geometry
 				this.UpdatePreview(location, color);
 				if (outline.Count > 0)
 				{
-					Vector2 point = this.Context.Context.GetView().WorldToScreen(CurvePath.ExtractX(ref location, 827, 862), ImageLibrary.GetY(ref location, 171, 252));
+					Vector2 point = this.Context.Context.GetView().ToScreen(CurvePath.ExtractX(ref location, 827, 862), ImageLibrary.GetY(ref location, 171, 252));
 					Point3D point2 = new Point3D((double)(point.X + 5f), (double)(point.Y + 5f), 0.0);
 					// Shown value is the distance from the first point to the cursor, rounded to 2
 					// decimals; in three-point mode this is not the radius.
 					double distance = ConfigRecord.RoundValue(VectorMath.Distance(PointBuffer.GetFirst(), location), 2, 858, 796);
 					textLayer.DrawText(distance.ToString(), SettingsStore2.FieldAccessor.GetColor(StringDecoder.DecodeString5(1434660795), SubmitEventArgs.GetColor(90, 40)), point2);
-					Context.SetIndexRange(Options, Context.Context.GetCurrentFrame());
+					Context.SetIndexRange(Options, Context.Context.GetLineStripType());
 				}
 				if (showGuide)
 				{
 					if (PointBuffer.Count > 0)
 					{
-						Context.SetIndexRange(guideMesh, Context.Context.GetCurrentFrame());
+						Context.SetIndexRange(guideMesh, Context.Context.GetLineStripType());
 					}
 				}
 			}

@@ -96,7 +96,7 @@ namespace Geometry
 				this.owner.Context.Translate(this.owner.Context.Camera().Offset());
 				this.owner.Context.Scale(DiamondMarker.zoom, DiamondMarker.zoom, 0.0);
 				this.owner.Context.ApplyTransform();
-				this.owner.SetIndexRange(DiamondMarker.SharedBuffer, this.owner.Context.LineList());
+				this.owner.SetIndexRange(DiamondMarker.SharedBuffer, this.owner.Context.LineListType());
 				this.owner.Context.PopMatrix();
 			}
 		}
