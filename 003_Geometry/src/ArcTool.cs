@@ -56,6 +56,12 @@ namespace Geometry
             endPoint = new Point3D();
         }
 
+        // The canvas clears the tool's points and curve picks under this name.
+        public void ႭႤ()
+        {
+            Reset();
+        }
+
         public override void AddPoint(Point3D point, DrawingItem item)
         {
             if ((ZigzagPattern.ReadModifierKeys(859, 857) & ModifierKeys.Control) == ModifierKeys.Control

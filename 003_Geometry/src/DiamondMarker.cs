@@ -26,6 +26,14 @@ namespace Geometry
 			this.points.Clear();
 			this.points.Add(position);
 		}
+		public void MoveTo(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
+		public void ႠႨ(System.Windows.Media.Media3D.Point3D position)
+		{
+			this.SetPosition(position);
+		}
 		public DiamondMarker(System.Windows.Media.Media3D.Point3D position, VertexBufferManager manager) : base(manager)
 		{
 			this.dirty = true;
@@ -80,6 +88,10 @@ namespace Geometry
 		public static void ReleaseSharedBuffer()
 		{
 			DiamondMarker.SharedBuffer.Reset();
+		}
+		public static void ႤႠႨ()
+		{
+			DiamondMarker.ReleaseSharedBuffer();
 		}
 		protected override void OnAttached()
 		{
