@@ -153,7 +153,7 @@ namespace Geometry
             // end angle one arc point is added. Each pass advances 0.2 degrees.
             do
             {
-                var x = VectorMath.Distance(center, arcStart) * DrawingEntry.Transform(current, 626, 591) + center.X;
+                var x = VectorMath.Distance(center, arcStart) * CurveGeometry.CosDegrees(current) + center.X;
                 var y = VectorMath.Distance(center, arcStart) * Sine.Evaluate(current, 553, 584) + center.Y;
                 points.Add(new Point3D(x, y, 0));
                 current += angleStep * 20;

@@ -211,6 +211,14 @@ namespace Geometry
 
             return record;
         }
+
+        /// <summary>
+        /// Rounds to the nearest whole number; the callers cast the result to int.
+        /// </summary>
+        internal static double Transform(double value, int key1, int key2)
+        {
+            return Math.Round(value);
+        }
     }
 
     public class PageSettingsEntry : DrawingEntry
