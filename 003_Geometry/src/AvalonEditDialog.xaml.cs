@@ -8,7 +8,7 @@ using System.Windows.Media;
 namespace Geometry {
 	public partial class TableView : UserControl, System.Windows.Markup.IComponentConnector
 	{
-		ElementList Clients = new ElementList();
+		ElementRegistry Clients = new ElementRegistry();
         public List<Object[]> Rows = new List<Object[]>();
 
 		public TableView()
@@ -16,8 +16,8 @@ namespace Geometry {
 			InitializeComponent();
 			// Columns are added and removed in step with Clients, so a column's position is the
 			// element's position in the list.
-			Clients.ElementAdded +=OnClientInserted;
-			Clients.ElementRemoved +=OnClientRemoved;
+			Clients.AddHandler(OnClientInserted);
+			Clients.RemoveHandler(OnClientRemoved);
 
 			Object[] Headers = {
 			};

@@ -6,7 +6,7 @@ namespace Geometry
     /// <summary>
     /// Draws point lists as antialiased lines; Scale maps to the line width.
     /// </summary>
-    public class LinePrimitive : RenderPrimitive
+    public partial class LinePrimitive : RenderPrimitive
     {
         Direct3D9Renderer renderer = null;
 

@@ -12,7 +12,7 @@ namespace Geometry
 	/// </summary>
 	// ReadSettings and WriteSettings store the values in a fixed order without names: the names
 	// the page's records use are not in the files.
-	public class PageSetup
+	public partial class PageSetup
 	{
 		private string name;
 
@@ -119,11 +119,13 @@ namespace Geometry
 		public void CopyFrom(PageSetup other)
 		{
 			this.orientation = other.orientation;
+			this.pageType = other.pageType;
 			this.originX = other.originX;
 			this.originY = other.originY;
 			this.paperWidth = other.paperWidth;
 			this.paperHeight = other.paperHeight;
 			this.scale = other.scale;
+			this.color = other.color;
 		}
 
 		/// <summary>
