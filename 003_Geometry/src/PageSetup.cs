@@ -38,8 +38,10 @@ namespace Geometry
 		public PageSetup()
 		{
 			this.orientation = PririTra.PrintPageOrientation.Horizontal;
+			this.pageType = PririTra.PrintPageType.A4;
 			this.paperWidth = 210;
 			this.paperHeight = 297;
+			this.color = DocumentExporter.GetNamedColor(17, 60);
 			this.scale = 1;
 		}
 
