@@ -208,8 +208,8 @@ namespace Geometry
         private List<Contour> ApplyClipping(List<Contour> source)
         {
             List<Contour> result;
-            // Pocket mode bypasses the grouping, ordering and orientation steps entirely.
-            if (clipSettings.GetExtraSize() == ToolType2.Pocket)
+            // With no milling direction set, the grouping, ordering and orientation steps are bypassed.
+            if ((CornerKind)clipSettings.Corner == CornerKind.Default)
             {
                 result = this.SortByNearestStart(source);
                 return result;
@@ -219,11 +219,11 @@ namespace Geometry
             // exclusive-or.
             bool reversed = false;
             List<ShapeGroup3> groups = BoundsMerger.WrapItems(source);
-            if (clipSettings.GetExtraSize() == ToolType2.Climb)
+            if ((CornerKind)clipSettings.Corner == CornerKind.Climb)
             {
                 reversed = enabled;
             }
-            if (clipSettings.GetExtraSize() == ToolType2.Conventional)
+            if ((CornerKind)clipSettings.Corner == CornerKind.Conventional)
             {
                 reversed = !enabled;
             }

@@ -1230,10 +1230,10 @@ namespace Geometry
 						list.Add(pass);
 					}
 				}
-				// With zig-zag cutting, every second call reverses all passes. The alternate flag
+				// With no milling direction set (zig-zag), every second call reverses all passes. The alternate flag
 				// flips on each call and is reset only by FlattenFacets, so callers must call
 				// FlattenFacets before a new run to start in the forward direction.
-				if (cutter.GetExtraSize() == CutDirection.ZigZag && alternate)
+				if ((CornerKind)cutter.Corner == CornerKind.Default && alternate)
 				{
 					using (List<Contour>.Enumerator enumerator2 = list.GetEnumerator())
 					{

@@ -673,9 +673,9 @@ namespace Geometry
         {
             // Climb and conventional pick opposite directions for inside and outside cuts. Any
             // other tool setting keeps the user's direction.
-            if (cutter.GetExtraSize() == ToolType2.Climb)
+            if ((CornerKind)cutter.Corner == CornerKind.Climb)
                 clockwise = true;
-            if (cutter.GetExtraSize() == ToolType2.Conventional)
+            if ((CornerKind)cutter.Corner == CornerKind.Conventional)
                 clockwise = false;
             toolDiameter = cutter.GetTolerance();
             var circle = (CircleShape)geometry;
@@ -701,9 +701,9 @@ namespace Geometry
 
         private void BuildOutsideContour()
         {
-            if (cutter.GetExtraSize() == ToolType2.Climb)
+            if ((CornerKind)cutter.Corner == CornerKind.Climb)
                 clockwise = false;
-            if (cutter.GetExtraSize() == ToolType2.Conventional)
+            if ((CornerKind)cutter.Corner == CornerKind.Conventional)
                 clockwise = true;
             GetNameKey();
             var circle = (CircleShape)geometry;
@@ -727,11 +727,11 @@ namespace Geometry
 
         private void BuildOffsetContours(bool inside = true)
         {
-            if (cutter.GetExtraSize() != ToolType2.Any)
+            if ((CornerKind)cutter.Corner != CornerKind.Default)
             {
-                if (cutter.GetExtraSize() == ToolType2.Climb)
+                if ((CornerKind)cutter.Corner == CornerKind.Climb)
                     clockwise = true;
-                if (cutter.GetExtraSize() == ToolType2.Conventional)
+                if ((CornerKind)cutter.Corner == CornerKind.Conventional)
                     clockwise = false;
                 // Offset and spiral cuts invert the chosen direction when working inside.
                 if (inside)
@@ -827,11 +827,11 @@ namespace Geometry
 
         private void BuildSpiral(bool inside = true)
         {
-            if (cutter.GetExtraSize() != ToolType2.Any)
+            if ((CornerKind)cutter.Corner != CornerKind.Default)
             {
-                if (cutter.GetExtraSize() == ToolType2.Climb)
+                if ((CornerKind)cutter.Corner == CornerKind.Climb)
                     clockwise = true;
-                if (cutter.GetExtraSize() == ToolType2.Conventional)
+                if ((CornerKind)cutter.Corner == CornerKind.Conventional)
                     clockwise = false;
                 if (inside)
                     clockwise = !clockwise;

@@ -96,6 +96,15 @@ namespace Geometry
             }
         }
 
+        /// <summary>
+        /// The milling direction, which the held tool keeps as its Corner (read as CornerKind:
+        /// Default, Climb, Conventional).
+        /// </summary>
+        public JoinStyle Corner
+        {
+            get { return tool.Corner; }
+        }
+
         // Size
 
         /// <summary>
