@@ -32,7 +32,7 @@ namespace Geometry
 
 		private double toolRadius;
 
-		private List<ArcShape> leads;
+		private List<LeadMarker> leads;
 
 		private double leadLength;
 
@@ -87,7 +87,7 @@ namespace Geometry
 			meshes = new List<ResourceHandle>();
 			arrows = new List<CachedArcs>();
 			leadLength = 0.0;
-			leads = new List<ArcShape>();
+			leads = new List<LeadMarker>();
 			leadEnabled = false;
 			tabCount = 0;
 			tabWidth = 1.0;
@@ -133,7 +133,7 @@ namespace Geometry
 
 		public void IsInitialized()
 		{
-			using (List<ArcShape>.Enumerator enumerator = leads.GetEnumerator())
+			using (List<LeadMarker>.Enumerator enumerator = leads.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -206,7 +206,7 @@ namespace Geometry
 			}
 			if (leads != null)
 			{
-				using (List<ArcShape>.Enumerator enumerator3 = leads.GetEnumerator())
+				using (List<LeadMarker>.Enumerator enumerator3 = leads.GetEnumerator())
 				{
 					while (enumerator3.MoveNext())
 					{
@@ -482,9 +482,9 @@ namespace Geometry
 			isBusy = true;
 			foreach (ResourceHandle mesh in meshes)
 			{
-				scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
+				scene.SetIndexRange(mesh, scene.Context.GetIndexCount());
 			}
-			using (List<ArcShape>.Enumerator enumerator = leads.GetEnumerator())
+			using (List<LeadMarker>.Enumerator enumerator = leads.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -635,7 +635,7 @@ namespace Geometry
 					AddDirectionArrow(current2);
 				}
 			}
-			using (List<ArcShape>.Enumerator enumerator4 = leads.GetEnumerator())
+			using (List<LeadMarker>.Enumerator enumerator4 = leads.GetEnumerator())
 			{
 				while (enumerator4.MoveNext())
 				{
@@ -676,7 +676,7 @@ namespace Geometry
 					enumerator2.Current.Color(displayColor);
 				}
 			}
-			using (List<ArcShape>.Enumerator enumerator3 = leads.GetEnumerator())
+			using (List<LeadMarker>.Enumerator enumerator3 = leads.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
@@ -1074,7 +1074,7 @@ namespace Geometry
 				}
 				for (int j = 0; j < num2; j++)
 				{
-					ArcShape lead = new ArcShape(scene);
+					LeadMarker lead = new LeadMarker(scene);
 					// The j-th saved lead belongs to the j-th contour.
 					lead.SetContour(contours[j]);
 					lead.Load(reader);
@@ -1148,7 +1148,7 @@ namespace Geometry
 				Diagnostics2.WriteBool(writer, leadEnabled, 218, 237);
 				SphereMeshBuilder.WriteDouble(writer, leadRadius, 305, 304);
 				SphereMeshBuilder.WriteDouble(writer, toolRadius, 498, 499);
-				using (List<ArcShape>.Enumerator enumerator = leads.GetEnumerator())
+				using (List<LeadMarker>.Enumerator enumerator = leads.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{

@@ -374,7 +374,7 @@ namespace Geometry
 				isBusy = true;
 				foreach (ResourceHandle mesh in meshes)
 				{
-					scene.SetIndexRange(mesh, scene.Context().GetIndexCount());
+					scene.SetIndexRange(mesh, scene.Context.GetIndexCount());
 				}
 				isBusy = false;
 			}

@@ -105,7 +105,7 @@ namespace Geometry
 			inside = false;
 			indexLists = new List<int[]>();
 			primitiveLists = new List<int[]>();
-			bufferManager = scene.Context().CreateBufferManager();
+			bufferManager = scene.Context.CreateBufferManager();
 			paths = new List<Contour>();
 			canEdit = true;
 			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecryptString(1890623722)), StringDecoder.DecryptString(1890623723), Document2.NextInstanceId().ToString(), 260, 383);
@@ -347,7 +347,7 @@ namespace Geometry
 			isBusy = true;
 			foreach (ResourceHandle item in outlineMeshes)
 			{
-				scene.SetIndexRange(item, scene.Context().LineStripType());
+				scene.SetIndexRange(item, scene.Context.LineStripType());
 			}
 			if (showFill && !fillMesh.IsEmpty())
 			{
@@ -657,15 +657,15 @@ namespace Geometry
 					int num2 = 0;
 					if (array[j + 1] == 0)
 					{
-						num2 = scene.Context().TriangleListType();
+						num2 = scene.Context.TriangleListType();
 					}
 					else if (array[j + 1] == 1)
 					{
-						num2 = scene.Context().TriangleStripType();
+						num2 = scene.Context.TriangleStripType();
 					}
 					else if (array[j + 1] == 2)
 					{
-						num2 = scene.Context().TriangleFanType();
+						num2 = scene.Context.TriangleFanType();
 					}
 					int num3 = 0;
 					for (int k = 0; k < j; k += 2)
@@ -714,7 +714,7 @@ namespace Geometry
 			}
 			if (num > 0)
 			{
-				fillMesh = scene.CreatePointMesh(num, scene.Context().ColoredVertexFormat(), true);
+				fillMesh = scene.CreatePointMesh(num, scene.Context.ColoredVertexFormat(), true);
 				foreach (PointList item in contours)
 				{
 					scene.SetVertexData(fillMesh, ToColoredVertices(item));
@@ -968,7 +968,7 @@ namespace Geometry
 						{
 							roundProfile = flag;
 							BuildLayers();
-							scene.Context().Invalidate();
+							scene.Context.Invalidate();
 						}
 						return false;
 					}
