@@ -389,7 +389,7 @@ namespace Geometry
 				{
 					foreach (CachedArcs marker in markers)
 					{
-						marker.Refresh();
+						marker.CheckBounds();
 					}
 				}
 				isBusy = false;
@@ -639,7 +639,7 @@ namespace Geometry
 		/// Each batch is oriented, meshed and given a marker, then appended to boundaries. DoEvents
 		/// lets the canvas repaint while routing continues.
 		/// </summary>
-		private void OnRoutesChanged(object sender, ItemListEventArgs e)
+		private void OnRoutesChanged(object sender, ContourListEventArgs e)
 		{
 			List<PointList> lists = MeshExtensions.ToPointLists(e.Items);
 			foreach (PointList points in lists)

@@ -105,7 +105,7 @@ namespace Geometry
 			inside = false;
 			indexLists = new List<int[]>();
 			primitiveLists = new List<int[]>();
-			bufferManager = scene.Context.CreateBufferManager();
+			bufferManager = scene.Context.GetBufferManager();
 			paths = new List<Contour>();
 			canEdit = true;
 			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecryptString(1890623722)), StringDecoder.DecryptString(1890623723), Document2.NextInstanceId().ToString(), 260, 383);
@@ -347,7 +347,7 @@ namespace Geometry
 			isBusy = true;
 			foreach (ResourceHandle item in outlineMeshes)
 			{
-				scene.SetIndexRange(item, scene.Context.LineStripType());
+				scene.SetIndexRange(item, scene.Context.GetLineStripType());
 			}
 			if (showFill && !fillMesh.IsEmpty())
 			{
@@ -714,7 +714,7 @@ namespace Geometry
 			}
 			if (num > 0)
 			{
-				fillMesh = scene.CreatePointMesh(num, scene.Context.ColoredVertexFormat(), true);
+				fillMesh = scene.CreatePointMesh(num, scene.Context.GetVertexFormat(), true);
 				foreach (PointList item in contours)
 				{
 					scene.SetVertexData(fillMesh, ToColoredVertices(item));
