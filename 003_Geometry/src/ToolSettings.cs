@@ -461,13 +461,13 @@ namespace Geometry {
 			settings.Ⴗ(StringDecoder.DecodeString2(1906432552), depth);
 			settings.Ⴗ(StringDecoder.DecodeString3(1540053348), (object) code);
 			settings.Ⴗ(StringDecoder.DecryptString(1890623580), (object) tag);
-			// The linked cutter writes its own settings into the same file, only when target is
-			// set and names a library item.
+			settings.Ⴈ();
+			// The linked cutter writes its own settings into the same file once these are saved,
+			// only when target is set and names a library item (LoadFromText reads them back).
 			if (target != null)
 				if (target != StringDecoder.DecryptString(1890623625))
 					if (ItemCollection2.Instance.ႳႣ(target) != null)
-						ItemCollection2.Instance.ႳႣ(target).WriteSettings(settings);
-			settings.Ⴈ();
+						ItemCollection2.Instance.ႳႣ(target).SaveToFile(path);
 		}
 
 		/// <summary>Compares these settings with the ones supplied and returns true if they are identical.</summary>
