@@ -59,7 +59,7 @@ namespace Geometry
 				double yctr = 0d;
 				double radiusEnd = Math.Max(maximum / 2d, offsetY / 2d) + lineWidth;
 
-				canvas.GetView().Reset();
+				canvas.GetView().ResetProgress();
 				List<List<double[]>> rings = new List<List<double[]>>();
 				// Rings start no smaller than the cutter radius and grow by minimum until they
 				// pass radiusEnd; if minimum is zero or negative this loop does not end.

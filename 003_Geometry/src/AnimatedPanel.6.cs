@@ -39,7 +39,7 @@ namespace Geometry
             }
             if (step == 0.0)
             {
-                Rect3D bounds = canvas.ႼႣ().ႭႠ().Ⴈ();
+                Rect3D bounds = canvas.ႼႣ().GetDocument().Ⴈ();
                 step = Win32Api.Gdi.Ⴃ(ref bounds, 468, 440);
             }
             if (step == 0.0)
@@ -230,7 +230,7 @@ namespace Geometry
                         for (int i = 0; i < count; i++)
                         {
                             int id = reader.ReadInt32();
-                            AddChild(canvas.ႼႣ().ႭႠ().ႤႨ().ႠႳ(id));
+                            AddChild(canvas.ႼႣ().GetDocument().ႤႨ().ႠႳ(id));
                         }
                         AttachAllNodes();
                         break;

@@ -143,13 +143,13 @@ namespace Geometry
                 segment.Generate(0d, 0d, offset);
                 offset += segment.SizeZ();
             }
-            bool autoRefresh = scene.GetView().GetAutoRefresh();
+            bool autoRefresh = scene.Context.IsAutoUpdate();
             // Auto refresh is off while the hatch lines are placed so the view is not redrawn for
             // each one, then restored to its previous value rather than forced on.
-            scene.GetView().SetAutoRefresh(false);
+            scene.Context.SetAutoUpdate(false);
             foreach (ResourceHandle hatch in hatchLines)
-                scene.AddToLayer(hatch, scene.GetView().GetActiveLayer());
-            scene.GetView().SetAutoRefresh(autoRefresh);
+                scene.SetIndexRange(hatch, scene.Context.GetLineStripType());
+            scene.Context.SetAutoUpdate(autoRefresh);
         }
 
         public void AddContours(List<FaceGroup> items)
@@ -229,7 +229,7 @@ namespace Geometry
 
             Logger2.Log(new object[] { SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), name, StringDecoder.DecodeString(540082148), 662, 749) });
             DateTime started = CrossMarker.GetCurrentTime(906, 974);
-            canvas.GetProgress().Begin(name);
+            canvas.GetProgress().ShowProgress(name);
             // Blocks until the cancel flag is cleared, so a new regeneration never starts while a
             // cancel is still pending.
             while (isCancelled)
@@ -237,7 +237,7 @@ namespace Geometry
             contourBuilder.ClearAll();
             fillBuilder.ClearAll();
             if (canvas != null)
-                canvas.GetProgress().Reset();
+                canvas.GetProgress().ResetProgress();
 
             // The shape is locked while geometry is regenerated so the centre offset, segments and
             // bounds are updated as one step.
@@ -276,7 +276,7 @@ namespace Geometry
             parts[6] = StringDecoder.Decrypt(957506151);
             parts[7] = elapsed.Milliseconds;
             Logger2.Log(new object[] { string.Concat(parts) });
-            canvas.GetProgress().End();
+            canvas.GetProgress().HideProgress();
         }
 
         private void RecalculateBounds(bool updateOrigin)

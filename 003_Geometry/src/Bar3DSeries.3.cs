@@ -113,7 +113,7 @@ namespace Geometry
 
                 foreach (ResourceHandle hatchLine in hatchLines)
                 {
-                    scene.ApplyColor(hatchLine, displayColor);
+                    scene.FillColor(hatchLine, displayColor);
                 }
                 isCancelled = false;
             }
@@ -125,7 +125,7 @@ namespace Geometry
                 }
             }
             // Runs after the lock is released, so the redraw happens outside it.
-            scene.GetViewport().Invalidate();
+            scene.Context.Invalidate();
         }
 
         protected override void StartAnimation()
@@ -145,7 +145,7 @@ namespace Geometry
 
             foreach (ResourceHandle hatchLine in hatchLines)
             {
-                scene.ApplyColor(hatchLine, displayColor);
+                scene.FillColor(hatchLine, displayColor);
             }
             // The base call comes after segments and hatch lines are recoloured.
             base.StartAnimation();
@@ -154,7 +154,7 @@ namespace Geometry
         private void ResetLayout()
         {
             UpdateCenterOffset();
-            scene.GetViewport().Invalidate();
+            scene.Context.Invalidate();
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Geometry
                 Contour path = null;
                 Point3D previous = default(Point3D);
                 Point3D current = default(Point3D);
-                Movable3D probe = new Movable3D();
+                Box3D probe = new Box3D();
                 double x = 0d;
                 double y = 0d;
                 List<Contour> contours = new List<Contour>();
@@ -199,7 +199,7 @@ namespace Geometry
                         x = CurvePath.ExtractX(ref target, 709, 672);
                         y = ImageLibrary.GetY(ref target, 790, 833);
                         bool hit = false;
-                        probe = new Movable3D(x, y, PrintSettings.GetPointZ(ref origin, 953, 906));
+                        probe = new Box3D(x, y, PrintSettings.GetPointZ(ref origin, 953, 906));
                         // The search window covers the cells under the cutter radius, with one
                         // extra cell on each side. For example, x=10, radius=2, left=0 and
                         // offset=1 give firstColumn max(0, 8-1)=7 and lastColumn min(columnCount,
@@ -265,7 +265,7 @@ namespace Geometry
                                         {
                                             continue;
                                         }
-                                        if (clipSettings.GetCutter().TryDrop(ref probe, edge))
+                                        if (clipSettings.GetCutter().Collides(ref probe, edge))
                                         {
                                             hit = true;
                                             if (flatBottom)
@@ -274,7 +274,7 @@ namespace Geometry
                                                 // For a flat bottom the edge point's height is
                                                 // written into the probe and the search stops at
                                                 // this first hit.
-                                                probe.X = PrintSettings.GetPointZ(ref edgePoint, 585, 634);
+                                                probe.WriteX(PrintSettings.GetPointZ(ref edgePoint, 585, 634));
                                                 break;
                                             }
                                         }
@@ -314,7 +314,7 @@ namespace Geometry
                             }
                         }
 
-                        current = VectorMath.ToPoint(probe.Vector);
+                        current = VectorMath.ToPoint(probe.GetVector());
                         // When nothing was hit and focusable is set, the point is kept at the
                         // origin's height instead of breaking the path.
                         if (!hit && focusable)

@@ -182,7 +182,7 @@ namespace Geometry
                 {
                     Contour copy = contour.Clone();
                     copy.OffsetAll(level);
-                    hatchLines.Add(scene.ႳႼ(copy.ToPoints(), base.color));
+                    hatchLines.Add(scene.AddPolyline(copy.ToPoints(), base.color));
                     // An exact floating-point match with bottom is what marks the bottom as
                     // already drawn. Otherwise the extra pass after the loop adds it, so the
                     // bottom is never skipped and never drawn twice.
@@ -201,7 +201,7 @@ namespace Geometry
             {
                 Contour copy = contour.Clone();
                 copy.OffsetAll(bottom);
-                hatchLines.Add(scene.ႳႼ(copy.ToPoints(), base.color));
+                hatchLines.Add(scene.AddPolyline(copy.ToPoints(), base.color));
             }
         }
 
@@ -272,7 +272,7 @@ namespace Geometry
             }
             if (r == 0)
             {
-                Rect3D extent = canvas.ႼႣ().ႭႠ().Ⴈ();
+                Rect3D extent = canvas.ႼႣ().GetDocument().Ⴈ();
                 r = Win32Api.Gdi.Ⴃ(ref extent, 869, 777);
             }
             if (r == 0)

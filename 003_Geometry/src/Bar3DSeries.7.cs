@@ -104,7 +104,7 @@ namespace Geometry
                         while (enumerator.MoveNext())
                         {
                             Contour current = enumerator.Current;
-                            this.hatchLines.Add(this.scene.CreatePolyline(current.ToPoints(), base.color));
+                            this.hatchLines.Add(this.scene.AddPolyline(current.ToPoints(), base.color));
                         }
                     }
                     return;

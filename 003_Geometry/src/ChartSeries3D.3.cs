@@ -66,7 +66,7 @@ namespace Geometry
                 // Starts the rapid point at a bounds corner, one unit above the top of the 3D
                 // bounds, so the first real move comes down from clear height.
                 Point3D lastPoint = new Point3D(SerialController.SelectRectEdge(ref bounds, 878, 776), StringSplitter.GetRectY(ref bounds, 577, 518), BinaryHelpers.GetRect3DZ(ref bounds3D, 470, 411) + Win32Api.Gdi.GetSizeZ(ref bounds3D, 227, 143) + 1.0);
-                Movable3D probe = new Movable3D();
+                Box3D probe = new Box3D();
                 double x = 0.0;
                 double y = 0.0;
                 Interpolator.Combine(this.endAngle / 2.0, this.depth2 / 2.0, 625, 575);
@@ -110,7 +110,7 @@ namespace Geometry
                     x = pathPoint[0] + CurvePath.ExtractX(ref this.origin, 152, 253) + this.endAngle / 2.0;
                     y = pathPoint[1] + ImageLibrary.GetY(ref this.origin, 290, 373) + this.depth2 / 2.0;
                     bool hit = false;
-                    probe = new Movable3D(x, y, PrintSettings.GetPointZ(ref this.origin, 35, 16));
+                    probe = new Box3D(x, y, PrintSettings.GetPointZ(ref this.origin, 35, 16));
                     // Turns the tool's reach, x plus or minus the radius, into cell indices,
                     // widened by one cell on each side and kept inside 0..count. For example, x=5,
                     // radius 1, left edge 0, cell 1 gives columns 3 to 7.
@@ -172,7 +172,7 @@ namespace Geometry
                                     {
                                         continue;
                                     }
-                                    if (this.seriesStyle.GetCutter().Touches(ref probe, edge))
+                                    if (this.seriesStyle.GetCutter().Collides(ref probe, edge))
                                     {
                                         hit = true;
                                         // With a flat tool on filled cells the first touch is
@@ -180,7 +180,7 @@ namespace Geometry
                                         if (flat)
                                         {
                                             Point3D edgePoint = edge.GetPoint();
-                                            probe.X = PrintSettings.GetPointZ(ref edgePoint, 254, 205);
+                                            probe.WriteX(PrintSettings.GetPointZ(ref edgePoint, 254, 205));
                                             break;
                                         }
                                     }
@@ -215,7 +215,7 @@ namespace Geometry
                             break;
                         }
                     }
-                    Point3D position = VectorMath.ToPoint(probe.Vector);
+                    Point3D position = VectorMath.ToPoint(probe.GetVector());
                     // When hidden, a step that touches nothing still counts as a hit at the
                     // origin's height, so the contour stays unbroken.
                     if (!hit && this.isHidden)

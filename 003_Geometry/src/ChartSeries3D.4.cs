@@ -20,7 +20,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.GetWorkspace().ShowStatus(PathBuilder.Concat(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Localize(StringDecoder.DecodeString4(1467998795)), 690, 748));
+            canvas.GetWorkspace().NotifyNamedChange(PathBuilder.Concat(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Localize(StringDecoder.DecodeString4(1467998795)), 690, 748));
             // The dirty flag is cleared before rebuilding, so an exception later in this method
             // still leaves the shape marked as clean.
             isDirty = false;
