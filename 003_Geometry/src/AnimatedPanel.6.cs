@@ -230,7 +230,7 @@ namespace Geometry
                         for (int i = 0; i < count; i++)
                         {
                             int id = reader.ReadInt32();
-                            AddChild(canvas.ႼႣ().GetDocument().ႤႨ().ႠႳ(id));
+                            AddChild(canvas.ႼႣ().GetDocument().DefaultLayer().FindItemById(id));
                         }
                         AttachAllNodes();
                         break;
