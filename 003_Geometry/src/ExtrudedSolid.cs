@@ -105,7 +105,7 @@ namespace Geometry
 			inside = false;
 			indexLists = new List<int[]>();
 			primitiveLists = new List<int[]>();
-			bufferManager = scene.Context.CreateBufferManager();
+			bufferManager = scene.Context.GetBufferManager();
 			paths = new List<Contour>();
 			canEdit = true;
 			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecryptString(1890623722)), StringDecoder.DecryptString(1890623723), Document2.NextInstanceId().ToString(), 260, 383);
