@@ -23,6 +23,12 @@ namespace Geometry
 
 		private CadObject scene;
 
+		/// <summary>
+		/// The undo history of the scene the controller shows: the scene's History is its
+		/// controller, and undoes, redoes and clears through it.
+		/// </summary>
+		private UndoManager undoHistory = new UndoManager();
+
 		internal static void SetIsEnabled(UIElement element, bool enabled, int key1, int key2)
 		{
 			element.IsEnabled = enabled;
@@ -74,6 +80,24 @@ namespace Geometry
 		public virtual ViewportBase GetView()
 		{
 			return this.viewport;
+		}
+
+		public virtual void Undo()
+		{
+			this.undoHistory.Undo();
+		}
+
+		public virtual void Redo()
+		{
+			this.undoHistory.Redo();
+		}
+
+		/// <summary>
+		/// Empties the undo history, so undo cannot step back into a file being read.
+		/// </summary>
+		public virtual void ႤႼ()
+		{
+			this.undoHistory.Clear();
 		}
 
 		/// <summary>

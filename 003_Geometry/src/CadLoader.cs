@@ -108,11 +108,11 @@ namespace Geometry
 			dialog.ShowDialog();
 			firstOption = dialog.GetOptionOneChecked();
 			importTexts = dialog.GetOptionThreeChecked();
-			// An unticked first setting switches the owner's option on. A ticked one leaves it as
+			// An unticked first setting sets the flag on the owner's options. A ticked one leaves it as
 			// it is.
 			if (dialog.firstSettingBox.IsChecked == false)
 			{
-				groups.GetOwner().GetSettings().SetOption(true);
+				groups.GetOwner().GetOptions().SetFlag(true);
 			}
 			groupByLayer = dialog.secondSettingBox.IsChecked == true;
 			joinShapes = dialog.thirdSettingBox.IsChecked == true;

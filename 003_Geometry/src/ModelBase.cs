@@ -158,6 +158,15 @@ namespace Geometry
             OnChanged();
         }
 
+        /// <summary>
+        /// Adds a new item layer of the name: the item layer, not LayoutBase's shape group of the
+        /// same name (as the item documents add CreateLayer's layer).
+        /// </summary>
+        public new ShapeGroup2 AddGroup(string name)
+        {
+            return AddGroup(CreateLayer(name));
+        }
+
         public ShapeGroup2 CreateLayer(string name)
         {
             return new ShapeGroup2(name, GetGeometryManager(), true);

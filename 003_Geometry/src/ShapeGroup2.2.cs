@@ -37,7 +37,6 @@ namespace Geometry {
         private ChangeHandler itemSorted;
         private EventHandler invalidated;
         private EventHandler refreshed;
-        private EventHandler closing;
 
         /// <summary>
         /// Handlers are added and removed with a compare-exchange loop so concurrent calls cannot
@@ -211,30 +210,6 @@ namespace Geometry {
             } while ((object)Value_old != Value_assumed);
         }
 
-        public void AddClosingHandler(EventHandler value) {
-            EventHandler Value_old;
-            EventHandler Value_assumed;
-            EventHandler newValue;
-            Value_old = this.closing;
-            do {
-                Value_assumed = Value_old;
-                newValue = ((EventHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
-                Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.closing, newValue, Value_assumed);
-            } while ((object)Value_old != Value_assumed);
-        }
-
-        public void RemoveClosingHandler(EventHandler value) {
-            EventHandler Value_old;
-            EventHandler Value_assumed;
-            EventHandler newValue;
-            Value_old = this.closing;
-            do {
-                Value_assumed = Value_old;
-                newValue = ((EventHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
-                Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.closing, newValue, Value_assumed);
-            } while ((object)Value_old != Value_assumed);
-        }
-
         public string GetTitle() {
             return this.title;
         }
@@ -325,13 +300,6 @@ namespace Geometry {
 
         public void SetContext(DrawingDocument value) {
             this.context = value;
-        }
-
-        protected virtual void OnClosing() {
-            if (this.closing == null) {
-                return;
-            }
-            SettingsStore.RaiseEvent(this.closing, this, EventArgs.Empty, 372, 278);
         }
 
         protected virtual void OnItemAdding(ArcEventArgs e) {
@@ -791,73 +759,6 @@ namespace Geometry {
 
         public override string ToString() {
             return this.title;
-        }
-
-        /// <summary>
-        /// Reads tagged fields until one of two end tags is reached. The first tag comes through a
-        /// helper, and the rest are read with ReadString. Tags it does not know are skipped without
-        /// reading their data, so the tags must match what the writer method below produces.
-        /// </summary>
-        public void ReadFrom(System.IO.BinaryReader reader, DrawingDocument document) {
-            this.context = document;
-            string str = LineRenderer.ReadText(reader, 142, 154);
-            while (str != StringDecoder.DecryptString2(687115593) && str != StringDecoder.DecodeString2(1906432784)) {
-                if (str != null) {
-                    if (str == StringDecoder.Decrypt(957506095)) {
-                        this.title = LineRenderer.ReadText(reader, 74, 94);
-                    }
-                    else if (str == StringDecoder.DecryptString2(687115577)) {
-                        this.tint = BinaryHelper.ReadColor(reader);
-                    }
-                    else if (str == StringDecoder.DecryptString(1890623831)) {
-                        this.visible = ElementList.ReadFlag(reader, 361, 321);
-                    }
-                    else if (str == StringDecoder.DecodeString5(1434660791)) {
-                        this.enabled = ElementList.ReadFlag(reader, 823, 799);
-                    }
-                    else if (str == StringDecoder.DecodeString(540081736)) {
-                        this.SetZoom(BinaryHelpers.ReadBinaryDouble(reader, 43, 87));
-                    }
-                    else if (str == StringDecoder.Decrypt(957506534)) {
-                        this.serial = Polyline3D.ReadInteger(reader, 241, 229);
-                    }
-                    else if (str == StringDecoder.DecryptString2(687115500)) {
-                        this.tag = LineRenderer.ReadText(reader, 454, 466);
-                    }
-                    else if (str == StringDecoder.DecryptString(1890623828)) {
-                        int count = Polyline3D.ReadInteger(reader, 272, 260);
-                        for (int i = 0; i < count; i++) {
-                            // Each stored item begins with its kind as an integer. An unknown kind
-                            // returns null and that item's data is not read, so the stream falls
-                            // out of step with the tags that follow.
-                            DrawingItem item = this.CreateItemOfKind((ElementKind)Polyline3D.ReadInteger(reader, 164, 176));
-                            if (item != null) {
-                                item.Load(reader, document);
-                                item.Layer = this;
-                                // The closing event is raised once for each item that loads.
-                                this.OnClosing();
-                            }
-                            // Keeps the UI responsive while large layers load.
-                            ThreadHelper.DoEvents();
-                        }
-                    }
-                    else if (str == StringDecoder.DecodeString5(1434660784)) {
-                        // A loaded profile is merged with the global list by name: an existing
-                        // entry with the same name wins, so every layer shares one instance per
-                        // name.
-                        Profile profile = new Profile();
-                        profile.Read(reader);
-                        if (ProfileList.Instance.FindByName(profile.GetName()) == null) {
-                            ProfileList.Instance.Add(profile);
-                            this.ApplySelection(profile);
-                        }
-                        else {
-                            this.ApplySelection(ProfileList.Instance.FindByName(profile.GetName()));
-                        }
-                    }
-                }
-                str = reader.ReadString();
-            }
         }
 
         /// <summary>

@@ -30,6 +30,7 @@ namespace Geometry {
         private ChangeHandler itemReplaced;
         private ChangeHandler itemSorted;
         private EventHandler refreshed;
+        private EventHandler closing;
 
         /// <summary>
         /// Handlers are added and removed with a compare-exchange loop so concurrent calls cannot
@@ -132,6 +133,30 @@ namespace Geometry {
             } while ((object)Value_old != Value_assumed);
         }
 
+
+        public void AddClosingHandler(EventHandler value) {
+            EventHandler Value_old;
+            EventHandler Value_assumed;
+            EventHandler newValue;
+            Value_old = this.closing;
+            do {
+                Value_assumed = Value_old;
+                newValue = ((EventHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.closing, newValue, Value_assumed);
+            } while ((object)Value_old != Value_assumed);
+        }
+
+        public void RemoveClosingHandler(EventHandler value) {
+            EventHandler Value_old;
+            EventHandler Value_assumed;
+            EventHandler newValue;
+            Value_old = this.closing;
+            do {
+                Value_assumed = Value_old;
+                newValue = ((EventHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.closing, newValue, Value_assumed);
+            } while ((object)Value_old != Value_assumed);
+        }
 
         public void AddRefreshedHandler(EventHandler value) {
             EventHandler Value_old;
@@ -280,6 +305,13 @@ namespace Geometry {
         /// Before the refreshed event is raised, the host's buffer context is touched whenever a
         /// buffer manager is present.
         /// </summary>
+        protected virtual void OnClosing() {
+            if (this.closing == null) {
+                return;
+            }
+            SettingsStore.RaiseEvent(this.closing, this, EventArgs.Empty, 372, 278);
+        }
+
         protected void OnRefreshed(EventArgs e) {
             if (this.GetHostState() != null) {
                 this.GetHostState().Context.Refresh();
@@ -451,8 +483,75 @@ namespace Geometry {
         /// </summary>
 
         /// <summary>
-        /// Writes the layer in the tagged form that the layer reader (ReadFrom in ShapeGroup2.2.cs)
-        /// reads. The item count is written just before the items, and each item is written as its
+        /// Reads tagged fields until one of two end tags is reached. The first tag comes through a
+        /// helper, and the rest are read with ReadString. Tags it does not know are skipped without
+        /// reading their data, so the tags must match what the writer method below produces.
+        /// </summary>
+        public void ReadFrom(System.IO.BinaryReader reader, DrawingDocument document) {
+            this.context = document;
+            string str = LineRenderer.ReadText(reader, 142, 154);
+            while (str != StringDecoder.DecryptString2(687115593) && str != StringDecoder.DecodeString2(1906432784)) {
+                if (str != null) {
+                    if (str == StringDecoder.Decrypt(957506095)) {
+                        this.title = LineRenderer.ReadText(reader, 74, 94);
+                    }
+                    else if (str == StringDecoder.DecryptString2(687115577)) {
+                        this.tint = BinaryHelper.ReadColor(reader);
+                    }
+                    else if (str == StringDecoder.DecryptString(1890623831)) {
+                        this.visible = ElementList.ReadFlag(reader, 361, 321);
+                    }
+                    else if (str == StringDecoder.DecodeString5(1434660791)) {
+                        this.enabled = ElementList.ReadFlag(reader, 823, 799);
+                    }
+                    else if (str == StringDecoder.DecodeString(540081736)) {
+                        this.SetZoom(BinaryHelpers.ReadBinaryDouble(reader, 43, 87));
+                    }
+                    else if (str == StringDecoder.Decrypt(957506534)) {
+                        this.serial = Polyline3D.ReadInteger(reader, 241, 229);
+                    }
+                    else if (str == StringDecoder.DecryptString2(687115500)) {
+                        this.tag = LineRenderer.ReadText(reader, 454, 466);
+                    }
+                    else if (str == StringDecoder.DecryptString(1890623828)) {
+                        int count = Polyline3D.ReadInteger(reader, 272, 260);
+                        for (int i = 0; i < count; i++) {
+                            // Each stored item begins with its kind as an integer. An unknown kind
+                            // returns null and that item's data is not read, so the stream falls
+                            // out of step with the tags that follow.
+                            DrawingItem item = CreateItem((ElementKind)Polyline3D.ReadInteger(reader, 164, 176), this.owner.GetBufferManager());
+                            if (item != null) {
+                                item.Load(reader, document);
+                                item.Layer = this;
+                                // The closing event is raised once for each item that loads.
+                                this.OnClosing();
+                            }
+                            // Keeps the UI responsive while large layers load.
+                            ThreadHelper.DoEvents();
+                        }
+                    }
+                    else if (str == StringDecoder.DecodeString5(1434660784)) {
+                        // A loaded profile is merged with the global list by name: an existing
+                        // entry with the same name wins, so every layer shares one instance per
+                        // name.
+                        Profile profile = new Profile();
+                        profile.Read(reader);
+                        if (ProfileList.Instance.FindByName(profile.Name) == null) {
+                            ProfileList.Instance.Add(profile);
+                            this.ApplySelection(profile);
+                        }
+                        else {
+                            this.ApplySelection(ProfileList.Instance.FindByName(profile.Name));
+                        }
+                    }
+                }
+                str = reader.ReadString();
+            }
+        }
+
+        /// <summary>
+        /// Writes the layer in the tagged form that the layer reader
+        /// (ReadFrom above) reads. The item count is written just before the items, and each item is written as its
         /// kind followed by its own data. It finishes with an end marker.
         /// </summary>
         public void GetTitle(System.IO.BinaryWriter writer) {
