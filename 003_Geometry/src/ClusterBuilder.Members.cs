@@ -243,6 +243,21 @@ namespace Geometry
         }
 
         /// <summary>
+        /// The view's buffer manager (made again after a device reset) becomes the drawing's, and
+        /// every item of every layer is handed it and builds its meshes again, as
+        /// LayoutBase.SetGeometry does for version A's shapes.
+        /// </summary>
+        public void Ⴜ(VertexBufferManager manager)
+        {
+            vertexManager = manager;
+            foreach (ShapeGroup2 layer in layers)
+            {
+                foreach (DrawingItem item in layer)
+                    item.Document = manager;
+            }
+        }
+
+        /// <summary>
         /// The same manager under the names the pieces make their items with (LayoutBase's
         /// context and document are version A's buffer pool and geometry manager).
         /// </summary>

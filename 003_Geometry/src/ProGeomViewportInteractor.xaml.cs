@@ -67,11 +67,11 @@ namespace Geometry
                     allowOverlap = false;
 
                 DrawingItem.AllowOverlap = allowOverlap;
-                ActiveTool.ႤႨ().ႤႠႨ();
+                ActiveTool.ႤႨ().ArrangeAll();
                 // The second call runs only after AllowOverlap has been set above, so it sees this
                 // pass's value.
                 if (DrawingItem.AllowOverlap)
-                    ActiveTool.ႤႨ().ႤႠႣ();
+                    ActiveTool.ႤႨ().ResetAll();
             }
 
             if (RootItem != null)

@@ -174,7 +174,7 @@ namespace Geometry
             {
                 return;
             }
-            ClusterBuilder.Prepare();
+            this.ActiveTool.Prepare();
             // QuerySegments must return at least one item; Last throws on an empty list.
             List<DrawingItem> segments = this.ArmTrigger.QuerySegments(this.ActiveTool.GetActiveGroup());
             this.SecondaryNode = segments.Last<DrawingItem>();
@@ -230,7 +230,7 @@ namespace Geometry
             {
                 return;
             }
-            ClusterBuilder.Prepare();
+            this.ActiveTool.Prepare();
             List<DrawingItem> list = this.ArmTrigger.QuerySegments(this.ActiveTool.GetActiveGroup());
             this.SecondaryNode = list.Last<DrawingItem>();
             // Same restart rule as in UpdateGeometry. Here the re-added point takes its X and Y

@@ -4,7 +4,7 @@ using System.Windows;
 namespace Geometry {
     public partial class SelectionCanvas : StyledTextControl, IEditable {
         public void Initialize() {
-            ClusterBuilder.Prepare();
+            this.ActiveTool.Prepare();
             this.CurrentViewMode = ViewState.Hp_PolyAndPolyLine;
             this.ViewCamera = new DrawingDocument2(this.ActiveTool);
             this.RequestEdit(StringDecoder.ResolveString(1017064747), true, false, false, true);
