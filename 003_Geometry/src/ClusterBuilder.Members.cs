@@ -243,6 +243,22 @@ namespace Geometry
         }
 
         /// <summary>
+        /// The canvas the drawing is shown on: SelectionCanvas hands itself over when it takes the
+        /// drawing, as version A's views do with SetViewer. OperationSet draws its preview there.
+        /// </summary>
+        private StyledTextControl canvasView;
+
+        public void SetCanvasView(StyledTextControl value)
+        {
+            canvasView = value;
+        }
+
+        public StyledTextControl GetCanvasView()
+        {
+            return canvasView;
+        }
+
+        /// <summary>
         /// The view's buffer manager (made again after a device reset) becomes the drawing's, and
         /// every item of every layer is handed it and builds its meshes again, as
         /// LayoutBase.SetGeometry does for version A's shapes.

@@ -511,7 +511,7 @@ namespace Geometry
             {
                 return;
             }
-            drillpreview = ((this.model as ClusterBuilder).GetView() as SelectionCanvas).GetHint();
+            drillpreview = ((this.model as ClusterBuilder).GetCanvasView() as SelectionCanvas).GetHint();
             drillpreview.ClearAll();
             drillpreview.SetAutoRefresh(SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecryptString(1890623735), true));
             holestart = default(Point3D);

@@ -27,7 +27,8 @@ namespace Geometry
 
 		/// <summary>
 		/// The document becomes the active tool, and its edit requests reach the window through
-		/// OnRequestRaised. InitializeScene binds it to the render target.
+		/// OnRequestRaised; it is told this canvas as its view. InitializeScene binds it to the
+		/// render target.
 		/// </summary>
 		private void AttachSource(ClusterBuilder source)
 		{
@@ -39,6 +40,7 @@ namespace Geometry
 			if (source != null)
 			{
 				source.AddEditRequested(new ActionHandler(this.OnRequestRaised));
+				source.SetCanvasView(this);
 			}
 		}
 
