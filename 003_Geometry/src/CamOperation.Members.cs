@@ -70,6 +70,26 @@ namespace Geometry
             AssignFrom(source);
         }
 
+        // The simulator's cutter calls (other version's names): ApplyOffset builds the profile,
+        // SetPosition draws the tool at the point, SetHolder keeps the simulator's buffer. The tool
+        // draws into its Target (BuildToolpaths), not into the holder.
+        private BufferManager holder;
+
+        public void ApplyOffset(double resolution, double scale = 1.0)
+        {
+            BuildProfile(resolution);
+        }
+
+        public void SetHolder(BufferManager value)
+        {
+            holder = value;
+        }
+
+        public void SetPosition(System.Windows.Media.Media3D.Point3D position)
+        {
+            Draw(position);
+        }
+
         public void ReadBinary(System.IO.BinaryReader reader)
         {
             Load(reader);

@@ -17,7 +17,7 @@ namespace Geometry
 
         Point3D Origin();
 
-        ToolOperation Axis();
+        CamOperation Axis();
 
         TimeSpan Elapsed();
 

@@ -432,7 +432,7 @@ Vars['Dragging'] = True
             return "\\X{0}\\";
         }
 
-        public virtual string FormatUnit(ToolOperation operation)
+        public virtual string FormatUnit(CamOperation operation)
         {
             // Ignores the operation and returns the pattern unformatted.
             return "\\P{0}\\";

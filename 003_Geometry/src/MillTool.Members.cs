@@ -5,8 +5,8 @@ using TORVITRO.Cam;
 namespace Geometry
 {
 	// The cutter's members under the getter names the other versions' callers use: the diameter as
-	// GetSafeHeight, the radius as GetRotation, the style as GetNotes, the profile build as
-	// ApplyOffset, the contact profile as GetGeometry and the shifted profile points as
+	// GetSafeHeight, the radius as GetRotation, the style as GetNotes, the contact profile as
+	// GetGeometry and the shifted profile points as
 	// TranslatePoints.
 	public partial class MillTool
 	{
@@ -37,9 +37,6 @@ namespace Geometry
 		}
 		public double GetRadius() {
 			return radius;
-		}
-		public void ApplyOffset(double resolution, double scale = 1.0) {
-			BuildProfile(resolution);
 		}
 		public void Configure(double resolution, double scale) {
 			BuildProfile(resolution);

@@ -102,7 +102,7 @@ namespace Geometry
         {
             return isReady;
         }
-        public ToolOperation Axis()
+        public CamOperation Axis()
         {
             return dataSource.CurrentTool();
         }

@@ -60,7 +60,7 @@ namespace Geometry
 
         protected int toolIndex;
         protected ToolLibrary toolState;
-        protected ToolOperation activeCutter;
+        protected CamOperation activeCutter;
         protected MillTool millTool;
 
         protected bool isDisposed;
@@ -144,7 +144,7 @@ namespace Geometry
             toolState = value;
         }
 
-        public ToolOperation GetActiveCutter()
+        public CamOperation GetActiveCutter()
         {
             return activeCutter;
         }
@@ -1237,7 +1237,7 @@ namespace Geometry
             return StringDecoder.DecodeString(1390533207);
         }
 
-        public override string FormatUnit(ToolOperation tool)
+        public override string FormatUnit(CamOperation tool)
         {
             if (tool == null)
             {
@@ -1620,7 +1620,7 @@ namespace Geometry
 
         Point3D FilterOptions.Origin() { return this.LastPoint(); }
 
-        ToolOperation FilterOptions.Axis() { return this.GetActiveCutter(); }
+        CamOperation FilterOptions.Axis() { return this.GetActiveCutter(); }
 
         TimeSpan FilterOptions.Elapsed() { return this.GetElapsedTime(); }
 
