@@ -678,13 +678,13 @@ namespace Geometry
 				this.SetOrientation(this.pendingContours, true);
 				this.SetOrientation(discardedContours, false);
 			}
-			// Queued contours form the outer set. The expanded pending and discarded contours form
-			// the inner set.
+			// Queued contours form the outer set. The pending and discarded contours, each set
+			// ordered by nearest start, form the inner set.
 			outerContours = new List<Contour>();
 			outerContours.AddRange(queuedContours);
 			innerContours = new List<Contour>();
-			innerContours.AddRange(this.ExpandContours(this.pendingContours));
-			innerContours.AddRange(this.ExpandContours(discardedContours));
+			innerContours.AddRange(this.SortByNearestEnd(this.pendingContours));
+			innerContours.AddRange(this.SortByNearestEnd(discardedContours));
 		}
 
 		/// <summary>
