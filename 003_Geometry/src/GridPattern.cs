@@ -43,7 +43,7 @@ namespace Geometry {
 			owner.RemoveMesh(renderer);
 			// Nine vertices: four for the fill strip and five for the outline, which ends on its
 			// start point to close.
-			renderer = owner.CreatePointMesh(9, owner.Context().VertexFormat(), true);
+			renderer = owner.CreatePointMesh(9, owner.Context.VertexFormat, true);
 			owner.SetVertexData<ColoredVertex>(renderer, BuildVertices());
 			changed = false;
 			base.Invalidate();
@@ -84,8 +84,8 @@ namespace Geometry {
 
 			// The fill is drawn as a triangle strip over vertices 0 to 3, and the outline as a
 			// line strip from vertex 4.
-			owner.WriteIndexPair(renderer, owner.Context().TriangleStripType(), 0, 2);
-			owner.WriteIndexPair(renderer, owner.Context().LineStripType(), 4, 4);
+			owner.WriteIndexPair(renderer, owner.Context.TriangleStripType(), 0, 2);
+			owner.WriteIndexPair(renderer, owner.Context.GetLineStripType(), 4, 4);
 		}
 		protected override void OnResized(double dx, double dy) {
 			if (!visible)
@@ -100,18 +100,18 @@ namespace Geometry {
 
 			// Push and pop keep the pan and zoom transform local to this sheet, so later drawing
 			// keeps the previous transform.
-			owner.Context().PushTransform();
+			owner.Context.PushMatrix();
 
-			owner.Context().ResetTransform();
-			owner.Context().Translate(pos);
-			owner.Context().Translate(owner.Context().View().GetOrigin());
+			owner.Context.ResetTransform();
+			owner.Context.Translate(pos);
+			owner.Context.Translate(owner.Context.View().Offset());
 
 			// Z scale is zero, which flattens the sheet onto the drawing plane.
-			owner.Context().Scale(owner.Context().View().GetZoom(), owner.Context().View().GetZoom(), 0);
-			owner.Context().ApplyTransform();
-			owner.WriteIndexPair(renderer, owner.Context().TriangleStripType(), 0, 2);
-			owner.WriteIndexPair(renderer, owner.Context().LineStripType(), 4, 4);
-			owner.Context().PopTransform();
+			owner.Context.Scale(owner.Context.View().GetZoom(), owner.Context.View().GetZoom(), 0);
+			owner.Context.ApplyTransform();
+			owner.WriteIndexPair(renderer, owner.Context.TriangleStripType(), 0, 2);
+			owner.WriteIndexPair(renderer, owner.Context.GetLineStripType(), 4, 4);
+			owner.Context.PopMatrix();
 		}
 	}
 }

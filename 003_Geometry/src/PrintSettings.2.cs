@@ -12,7 +12,7 @@ namespace Geometry
     /// 图纸类型
     /// <para>存储图纸的相关信息。</para>
     /// </summary>
-    public class PrintSettings : ItemNode
+    public partial class PrintSettings : ItemNode
     {
         private static Dictionary<string, int> fieldKeys;
 

@@ -15,8 +15,6 @@ namespace Geometry {
         double paperWidth;
         double paperHeight;
         Color color;
-        GridPattern drawing;
-        VertexBufferManager canvas;
         double scale;
 
         public string Title {
@@ -55,18 +53,6 @@ namespace Geometry {
         public PririTra.PrintPageOrientation Orientation {
             get {
                 return orientation;
-            }
-        }
-        /// <summary>
-        /// Rebuilds the outline only when a different canvas is assigned; setting null removes the
-        /// current outline.
-        /// </summary>
-        public VertexBufferManager Canvas {
-            set {
-                if (canvas != value) {
-                    canvas = value;
-                    UpdateDrawing();
-                }
             }
         }
         /// <summary>W en mm</summary>
@@ -685,31 +671,6 @@ namespace Geometry {
             return null;
         }
 
-        /// <summary>
-        /// Always rebuilds from scratch so the outline reflects the current colour, origin and
-        /// effective size.
-        /// </summary>
-        private void UpdateDrawing() {
-            if (canvas == null) {
-                DisposeDrawing();
-                return;
-            }
-
-            // The old outline is disposed first so only one is ever held per settings object.
-            if (drawing != null)
-                DisposeDrawing();
-
-            this.drawing = new GridPattern(canvas);
-
-            // All properties are set before Activate so the outline is shown with its final
-            // values.
-            this.drawing.Color(this.color);
-            this.drawing.Anchor(new Point3D(this.originX, this.originY, 0));
-
-            this.drawing.Width(this.EffectiveWidth);
-            this.drawing.Height(this.EffectiveHeight);
-            this.drawing.Activate();
-        }
 
         /// <summary>
         /// Needed after any property change, since setters and TrySetValue do not redraw.
