@@ -256,6 +256,15 @@ namespace Geometry
         /// </summary>
         public void HandleStateChange()
         {
+            this.HandleStateChange(() => this.DataSource.GetIsDirty());
+        }
+
+        /// <summary>
+        /// The A key (HandleStateChange) and the M key (ExecutePipeline) run the same modes; they
+        /// differ only in how the pending operation is committed, which collect does.
+        /// </summary>
+        private void HandleStateChange(Func<List<Point3D>> collect)
+        {
             List<Point3D> list = null;
             // Every case opens its own inner scope, nested inside this outer one. Each Begin must
             // stay paired with its End.
@@ -267,7 +276,7 @@ namespace Geometry
                     this.DataSource.RebuildFrom(this.ActiveTool);
                     // The result is read here but not used. After a rebuild the canvas always
                     // returns to select mode.
-                    this.DataSource.GetIsDirty();
+                    collect();
                     Diagnostics2.EndScope();
                     this.SwitchToSelectMode();
                     break;
@@ -275,7 +284,7 @@ namespace Geometry
                     Diagnostics2.BeginScope();
                     this.DataSource.ApplyDrilling(this.ActiveTool);
                     // A null list and an empty list are treated alike, as "no result".
-                    list = this.DataSource.GetIsDirty();
+                    list = collect();
                     Diagnostics2.EndScope();
                     if (list != null && list.Count > 0)
                     {
@@ -290,7 +299,7 @@ namespace Geometry
                 case ViewState.Rotation:
                     Diagnostics2.BeginScope();
                     this.DataSource.ApplyAndEnable(this.ActiveTool);
-                    list = this.DataSource.GetIsDirty();
+                    list = collect();
                     Diagnostics2.EndScope();
                     if (list != null && list.Count > 0)
                     {
@@ -305,7 +314,7 @@ namespace Geometry
                 case ViewState.Scaling:
                     Diagnostics2.BeginScope();
                     this.DataSource.ApplyAndDisable(this.ActiveTool);
-                    list = this.DataSource.GetIsDirty();
+                    list = collect();
                     Diagnostics2.EndScope();
                     if (list != null && list.Count > 0)
                     {
@@ -320,7 +329,7 @@ namespace Geometry
                 case ViewState.Translation:
                     Diagnostics2.BeginScope();
                     this.DataSource.ApplyMilling(this.ActiveTool);
-                    list = this.DataSource.GetIsDirty();
+                    list = collect();
                     Diagnostics2.EndScope();
                     if (list != null && list.Count > 0)
                     {
@@ -335,7 +344,7 @@ namespace Geometry
                 case ViewState.Extrusion:
                     Diagnostics2.BeginScope();
                     this.DataSource.ApplyPeck(this.ActiveTool);
-                    list = this.DataSource.GetIsDirty();
+                    list = collect();
                     Diagnostics2.EndScope();
                     if (list != null && list.Count > 0)
                     {
@@ -350,7 +359,7 @@ namespace Geometry
                 case ViewState.Deletion:
                     Diagnostics2.BeginScope();
                     this.DataSource.ApplyPart(this.ActiveTool);
-                    list = this.DataSource.GetIsDirty();
+                    list = collect();
                     Diagnostics2.EndScope();
                     if (list != null && list.Count > 0)
                     {
