@@ -5,6 +5,9 @@ namespace Geometry
 		internal static string ResolveCachedString(int id)
 		{
 			int index = id ^ 0x4B695F9A;
+			// The tables' loader is a hidden resource that is not in the tree, and ids of other families
+			// fall outside them: those calls get the stand-ins' opaque token, nothing decoded.
+			if (secondTokens == null || (uint)index >= (uint)secondTokens.Length) return "_" + id;
 			string cached = secondTokens[index];
 			if (cached != null)
 			{

@@ -5,6 +5,9 @@ namespace Geometry
         internal static string DecodeString(int id)
         {
             int index = id ^ 1390533213;
+            // The tables' loader is a hidden resource that is not in the tree, and many callers pass ids
+            // of other decoders' families: those calls get the stand-ins' opaque token, nothing decoded.
+            if (thirdTokens == null || (uint)index >= (uint)thirdTokens.Length) return "_" + id;
             string result = thirdTokens[index];
             if (result != null)
             {

@@ -1,38 +1,39 @@
 // Stand-ins for the decoder methods that StringDecoder's callers use and no file holds.
-// Each returns the number it is given as text: no table, no key, nothing is decoded.
+// Each returns one opaque token made from the number it is given, "_" and its digits: a valid WPF
+// element name, file or folder name, key and caption. No table, no key, nothing is decoded.
 // The decoders the first commit holds (DecodeString, ResolveCachedString) are not these.
 namespace Geometry
 {
 	public partial class StringDecoder
 	{
-		internal static string DecodeString2(int id) { return id.ToString(); }
+		internal static string DecodeString2(int id) { return "_" + id; }
 
-		internal static string DecodeString3(int id) { return id.ToString(); }
+		internal static string DecodeString3(int id) { return "_" + id; }
 
-		internal static string DecodeString4(int id) { return id.ToString(); }
+		internal static string DecodeString4(int id) { return "_" + id; }
 
-		internal static string DecodeString5(int id) { return id.ToString(); }
+		internal static string DecodeString5(int id) { return "_" + id; }
 
-		internal static string DecodeString6(int id) { return id.ToString(); }
+		internal static string DecodeString6(int id) { return "_" + id; }
 
-		internal static string Decode(int id) { return id.ToString(); }
+		internal static string Decode(int id) { return "_" + id; }
 
-		internal static string DecodeText(int id) { return id.ToString(); }
+		internal static string DecodeText(int id) { return "_" + id; }
 
-		internal static string Decrypt(int id) { return id.ToString(); }
+		internal static string Decrypt(int id) { return "_" + id; }
 
-		internal static string DecryptString(int id) { return id.ToString(); }
+		internal static string DecryptString(int id) { return "_" + id; }
 
-		internal static string DecryptString2(int id) { return id.ToString(); }
+		internal static string DecryptString2(int id) { return "_" + id; }
 
-		internal static string DecryptString3(int id) { return id.ToString(); }
+		internal static string DecryptString3(int id) { return "_" + id; }
 
-		internal static string DecryptString4(int id) { return id.ToString(); }
+		internal static string DecryptString4(int id) { return "_" + id; }
 
-		internal static string ResolveString(int id) { return id.ToString(); }
+		internal static string ResolveString(int id) { return "_" + id; }
 
-		internal static string ResolveString2(int id) { return id.ToString(); }
+		internal static string ResolveString2(int id) { return "_" + id; }
 
-		internal static string ResolveString3(int id) { return id.ToString(); }
+		internal static string ResolveString3(int id) { return "_" + id; }
 	}
 }
