@@ -27,6 +27,8 @@ namespace Geometry
 
         public static bool SetProperty(this BaseRecordSource source, int index, object value) { return source.SetValue(index, value); }
 
+        public static bool ApplyProperty(this BaseRecordSource source, int index, object value) { return source.SetValue(index, value); }
+
         public static FontFamily GetSlotFont(this BaseRecordSource source, int index) { return source.GetFontFamily(index); }
 
         public static bool IsSlotReadOnly(this BaseRecordSource source) { return source.IsModified(); }
@@ -38,6 +40,8 @@ namespace Geometry
         public static bool IsRotatable(this BaseRecordSource source) { return source.IsModified(); }
 
         public static bool IsPropertySupported(this BaseRecordSource source) { return source.IsModified(); }
+
+        public static bool IsTemporary(this BaseRecordSource source) { return source.IsModified(); }
 
         public static int[] GetSlots(this BaseRecordSource source) { return source.GetIndexList(); }
 

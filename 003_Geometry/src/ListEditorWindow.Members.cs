@@ -4,7 +4,7 @@ using System.Windows.Input;
 namespace Geometry
 {
     /// <summary>
-    /// The helpers built code calls on ListEditorWindow, copied from ListEditorWindow.xaml.cs; the rest of the class stays out of the build (not-built.txt).
+    /// The helper built code calls on ListEditorWindow, copied from ListEditorWindow.xaml.cs, the copy that stays out of the build (not-built.txt); the built copy, ShaderEditor.xaml.cs, lacks it.
     /// </summary>
     public partial class ListEditorWindow
     {

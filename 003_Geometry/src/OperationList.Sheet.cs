@@ -23,6 +23,9 @@ namespace Geometry
         private bool selected;
         private Color displayColor;
         private ToolOperation tool;
+        private CoolingProfile toolHolder;
+        private string toolKey;
+        private string pageName;
         private double clearance;
         private double retract;
         private double bottom;
@@ -162,6 +165,37 @@ namespace Geometry
         public ToolOperation CurrentTool()
         {
             return this.tool;
+        }
+
+        // The tool holder: the stored preset the sheet takes its values from, with the names of
+        // the tool and of its library group that the preset named when the sheet took it.
+
+        public CoolingProfile ToolHolder()
+        {
+            return this.toolHolder;
+        }
+
+        public CoolingProfile GetToolHolder()
+        {
+            return this.toolHolder;
+        }
+
+        public void ToolHolder(CoolingProfile profile)
+        {
+            this.toolHolder = profile;
+            this.toolKey = profile.DisplayName;
+            this.pageName = profile.GroupName;
+            this.CopyFrom(profile);
+        }
+
+        public string ToolKey()
+        {
+            return this.toolKey;
+        }
+
+        public string PageName()
+        {
+            return this.pageName;
         }
 
         // Heights and depths. The cut starts at the top and goes down by the step to the bottom;

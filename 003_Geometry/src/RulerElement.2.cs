@@ -35,6 +35,14 @@ namespace Geometry
 			lastLine = value;
 		}
 
+		public int GetFirstNumber() => GetFirstLine();
+
+		public void SetFirstNumber(int value) => SetFirstLine(value);
+
+		public int GetLastNumber() => GetLastLine();
+
+		public void SetLastNumber(int value) => SetLastLine(value);
+
 		public RulerElement()
 		{
 			firstLine = 0;

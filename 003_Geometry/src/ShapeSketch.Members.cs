@@ -22,5 +22,15 @@ namespace Geometry
     {
       return rect.IsEmpty;
     }
+
+    internal static double GetTextDimension(FormattedText text, int key1, int key2)
+    {
+      // Width is returned only when the two keys XOR to 3; any other pair returns the height.
+      if ((key2 ^ key1) == 3)
+      {
+        return text.Width;
+      }
+      return text.Height;
+    }
     }
 }

@@ -116,6 +116,11 @@ namespace Geometry
 			return text.ToUpper();
 		}
 
+		internal static string Format(string text)
+		{
+			return text.ToUpper();
+		}
+
 		internal static string GetStartupOptions(string text, int key1, int key2)
 		{
 			return text.ToUpper();
