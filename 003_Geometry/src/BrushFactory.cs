@@ -22,11 +22,12 @@ namespace Geometry
         }
 
         /// <summary>
-        /// A name defined by the script, such as its class.
+        /// A new instance of the class the script defines under that name, the object its runner
+        /// calls every script method on.
         /// </summary>
         internal static object GetGlobal(TORVITRO.Script.PythonScript script, string name, int key1, int key2)
         {
-            return script.GetSymbol(name);
+            return script.Instanciate(name);
         }
 
         internal static string Ⴅ(string text, char character, int key1, int key2)

@@ -22,9 +22,10 @@ namespace Geometry
                 trailingItems.Items.Insert(0, last);
             }
 
-            // When no script matches the changed path, the menus are only split and rejoined, with
-            // no entries added.
-            ScriptRunner script = documentStore.FindScript(e.FullPath);
+            // Every Created event for a script carries its module name as the event's Name (ScriptFolder
+            // and NotifyScriptCreated), and FindScript looks scripts up by it. When no script
+            // matches, the menus are only split and rejoined, with no entries added.
+            ScriptRunner script = documentStore.FindScript(e.Name);
             if (script != null)
             {
                 // The category and name read next come from the refreshed script. Refreshing first

@@ -160,11 +160,12 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The python module name of a script file: its name without the extension.
+        /// The module name of a script file, by which its folder finds it: its file name with the
+        /// extension (New Script waits for the typed name plus the script extension).
         /// </summary>
         internal static string GetModuleName(string path)
         {
-            return Path.GetFileNameWithoutExtension(path);
+            return Path.GetFileName(path);
         }
 
         internal static string GetClassName(string path)
