@@ -34,7 +34,7 @@ namespace Geometry
 			// 5.0 model units, and at scale 0.5 it is 20.0.
 			double tolerance = 10.0 / Model.GetScale();
 			bool snapped = false;
-			if (forceSnap || (currentMode == EditMode.Move && cameraController.GetItems().Count > 0) || currentMode == EditMode.DrawLine || currentMode == EditMode.DrawPolyline || activeHandle != null || activeTool != null || isCanvasFocused || hoverNode != null || connectorTarget != null)
+			if (forceSnap || (currentMode == EditMode.Edit && cameraController.GetItems().Count > 0) || currentMode == EditMode.DrawLine || currentMode == EditMode.DrawPolyline || activeHandle != null || activeTool != null || isCanvasFocused || hoverNode != null || connectorTarget != null)
 			{
 				if (activeTool != null && activeTool.GetStep() == 0)
 				{
@@ -207,7 +207,7 @@ namespace Geometry
 						}
 					}
 				}
-				else if (forceSnap || (currentMode == EditMode.Move && cameraController.GetItems().Count > 0) || currentMode == EditMode.DrawLine || currentMode == EditMode.DrawPolyline || activeTool != null || connectorTarget != null || isCanvasFocused || hoverNode != null)
+				else if (forceSnap || (currentMode == EditMode.Edit && cameraController.GetItems().Count > 0) || currentMode == EditMode.DrawLine || currentMode == EditMode.DrawPolyline || activeTool != null || connectorTarget != null || isCanvasFocused || hoverNode != null)
 				{
 					foreach (Shape2 shape in collectedItems)
 					{

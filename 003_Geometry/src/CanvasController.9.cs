@@ -10,7 +10,7 @@ namespace Geometry
     {
         /// <summary>
         /// Applies one typed value to whichever setting the current mode edits; when the active
-        /// tool is complete, it also turns the tool into shapes. The Rotate and tool-specific
+        /// tool is complete, it also turns the tool into shapes. The rotation and tool-specific
         /// branches act only when apply is true, while the cursor branch acts on every call.
         /// </summary>
         public void UpdateRotation(object value, bool apply = false)
@@ -65,7 +65,7 @@ namespace Geometry
                     // as it was.
                     this.extentX = ValueConverter2.ParseDouble(value, this.extentX);
                     break;
-                case EditMode.Rotate:
+                case EditMode.Secondary:
                     if (apply)
                     {
                         // Stores 360 minus the converted entry, so the typed angle is reversed in

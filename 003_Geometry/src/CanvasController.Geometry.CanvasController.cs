@@ -585,9 +585,9 @@ namespace Geometry
 		{
 			ColorChangedArgs dre;
 			canvasModel.CancelOperation();
-			currentMode = EditMode.Pan;
+			currentMode = EditMode.Contour;
 			dre = new ColorChangedArgs();
-			// The pan prompt starts from the depth offset value.
+			// The prompt starts from the contour distance, depthOffset.
 			dre.Payload = depthOffset;
 			dre.Text = Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513980));
 			dre.IsRefresh = true;
