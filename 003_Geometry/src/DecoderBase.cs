@@ -204,19 +204,26 @@ namespace Geometry
 			this.completed = value;
 		}
 
+		/// <summary>
+		/// A repeating tool (a line) starts its next shape at the last point of the one it built.
+		/// </summary>
 		public bool CanContinue()
 		{
-			return !this.completed;
+			return this.IsRepeating;
 		}
 
 		public bool HasPreview()
 		{
-			return this.Points.Count > 0;
+			return this.IsRepeating;
 		}
 
+		/// <summary>
+		/// The number of points that completes the tool: -1 for an open-ended tool (a spline, a
+		/// polyline), which the canvas builds when it is ended (ClearState).
+		/// </summary>
 		public int GetStep()
 		{
-			return this.Points.Count;
+			return this.RequiredPoints;
 		}
 
 		public PointList GetPlacedPoints()
@@ -463,9 +470,12 @@ namespace Geometry
 		{
 		}
 
+		/// <summary>
+		/// After a typed value completed the tool, as Reset after a click.
+		/// </summary>
 		public void ClearPreview()
 		{
-			this.Rebuild();
+			this.Reset();
 		}
 
 		public virtual void Dispose()
