@@ -8,6 +8,8 @@ namespace Geometry
 		CenterRadius,
 		ThreePoints,
 		FixedRadius,
-		Symmetric
+		// A typed diameter holds the circle tool Symmetric while it re-adds the centre with the
+		// radius set, which is the fixed-radius mode.
+		Symmetric = FixedRadius
 	}
 }
