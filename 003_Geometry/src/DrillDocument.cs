@@ -321,7 +321,7 @@ namespace Geometry
 
         public void SetNew(bool value)
         {
-            isLoading = value;
+            isNew = value;
         }
 
         public void SetInitialized(bool value)
