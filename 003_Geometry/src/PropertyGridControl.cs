@@ -299,7 +299,7 @@ namespace Geometry
 
         protected void ShowStringEditor(string text, int x, int y, int width)
         {
-            stringEditor.Value = text;
+            stringEditor.Value(text);
             stringEditor.Location = PointToScreen(new System.Drawing.Point(x, y));
             stringEditor.Width = width;
             _editorShown = true;
@@ -308,7 +308,7 @@ namespace Geometry
 
         protected void ShowListEditor(string text, System.Array values, int x, int y, int width)
         {
-            listEditor.Value = text;
+            listEditor.Value(text);
             listEditor.SetChoices(ConversionHelpers.ToStringArray((IList)values));
             listEditor.Location = PointToScreen(new System.Drawing.Point(x, y));
             listEditor.Width = width;
@@ -369,8 +369,8 @@ namespace Geometry
             }
             else if (editor is MultilineEditorForm)
             {
-                newValue = stringEditor.Value;
-                cell.Value = stringEditor.Value;
+                newValue = stringEditor.Value();
+                cell.Value = stringEditor.Value();
             }
             else if (editor is DateTimePopup)
             {
@@ -384,8 +384,8 @@ namespace Geometry
             }
             else if (editor is ListEditorForm)
             {
-                newValue = listEditor.Value;
-                cell.Value = listEditor.Value;
+                newValue = listEditor.Value();
+                cell.Value = listEditor.Value();
             }
             else if (editor is TextBox)
             {

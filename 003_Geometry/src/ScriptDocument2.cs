@@ -592,7 +592,7 @@ namespace Geometry
 			{
 				ConfigWindow window = new ConfigWindow();
 				window.SetModel(this);
-				window.ItemList.LabelWidth = 150.0;
+				window.ItemList.ViewWidth = 150.0;
 				window.SetAllowResize(false);
 				window.ShowDialog();
 				bool? result = window.DialogResult;

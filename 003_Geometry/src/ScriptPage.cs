@@ -48,6 +48,9 @@ namespace Geometry {
         public string Source() {
             return this.sourcePath;
         }
+        string IEditable2.GetFilePath() {
+            return this.sourcePath;
+        }
         [System.Runtime.CompilerServices.SpecialName]
         public void SetSource(string path) {
             this.sourcePath = path;

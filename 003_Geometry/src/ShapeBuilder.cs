@@ -258,5 +258,10 @@ namespace Geometry
 
             return rectangle;
         }
+
+        internal static System.Drawing.Pen PickPen(int key1, int key2)
+        {
+            return System.Drawing.Pens.Black;
+        }
     }
 }
