@@ -18,7 +18,7 @@ using SlimDX;
 namespace Geometry
 {
     [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public class ViewportControl
+    public partial class ViewportControl
       : UserControl,
         IComponentConnector
     {

@@ -16,15 +16,5 @@ namespace Geometry
         {
             return text.Trim();
         }
-
-        internal static void AddFocusHandler(UIElement element, RoutedEventHandler handler, int key1, int key2)
-        {
-            element.GotFocus += handler;
-        }
-
-        internal static SlimDX.Matrix CreatePerspective(float width, float height, float nearPlane, float farPlane, int key1, int key2)
-        {
-            return SlimDX.Matrix.PerspectiveLH(width, height, nearPlane, farPlane);
-        }
     }
 }
