@@ -74,14 +74,19 @@ namespace Geometry
             return null;
         }
 
+        /// <summary>
+        /// The element at or below root in the logical tree that has the given name, or null: the
+        /// callers look up the named parts of a copied resource they placed in a window made in code,
+        /// whose names stand in the copy's own name scope, out of reach of the window's FindName.
+        /// </summary>
         public static object FindElement(FrameworkElement root, string name)
         {
-            return root.FindName(name);
+            return LogicalTreeHelper.FindLogicalNode(root, name);
         }
 
         public static object FindByName(FrameworkElement root, string name)
         {
-            return root.FindName(name);
+            return LogicalTreeHelper.FindLogicalNode(root, name);
         }
 
         /// <summary>
