@@ -15,10 +15,16 @@ namespace Geometry
     {
         /// <summary>
         /// Renders the element at its laid-out size into a cursor whose hot spot lies at
-        /// (hotX, hotY). The element must have been measured and arranged.
+        /// (hotX, hotY). An element that was never laid out (a resource drawn only for the
+        /// cursor, as ViewerControl's are) is measured and arranged on its own first.
         /// </summary>
         internal static Cursor FromElement(FrameworkElement element, int hotX, int hotY)
         {
+            if (element.ActualWidth <= 0 && element.DesiredSize.Width <= 0)
+            {
+                element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                element.Arrange(new Rect(element.DesiredSize));
+            }
             int width = (int)Math.Ceiling(element.ActualWidth > 0 ? element.ActualWidth : element.DesiredSize.Width);
             int height = (int)Math.Ceiling(element.ActualHeight > 0 ? element.ActualHeight : element.DesiredSize.Height);
             RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
