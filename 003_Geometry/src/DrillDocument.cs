@@ -546,17 +546,19 @@ namespace Geometry
         // Reset
 
         /// <summary>
-        /// Groups and pages are removed from the front until none remain. With refresh false no
-        /// default layer or page is made, and the shown document and pages are used afterwards as
-        /// they are.
+        /// Groups and pages are removed from the front until none remain; the drawing and the
+        /// model are each left with a default layer and the page lists with a default page, as
+        /// the window reads index 0 of them after a reset or a switch of the shown document
+        /// (ShowLayoutDialog, LoadFile, the 3-D open commands). A switch of the shown document
+        /// passes refresh false and a load true; both are read that way afterwards.
         /// </summary>
         public void ResetDocument(bool refresh)
         {
             savedView = null;
             if (header != null)
-                header.ClearGroups();
+                header.ResetLayers();
             if (panelBuilder != null)
-                panelBuilder.ClearGroups();
+                panelBuilder.ResetLayers();
             // Pages are removed one at a time from index 0 because RemovePageByName changes the
             // collection.
             if (body != null)
@@ -565,19 +567,14 @@ namespace Geometry
                 while (pages.GetPages().Count > 0)
                     pages.RemovePageByName(pages.GetPages()[0].Name());
                 pages.GetPages().SetContext(this);
+                pages.EnsureSelectedPage();
             }
             if (elementBuilder != null)
             {
                 while (elementBuilder.GetPages().Count > 0)
                     elementBuilder.RemovePageByName(elementBuilder.GetPages()[0].Name());
                 elementBuilder.GetPages().SetContext(this);
-            }
-            if (refresh)
-            {
-                if (GetCurrentPage() != null)
-                    GetCurrentPage().ResetLayers();
-                if (GetCurrentBody() != null)
-                    GetCurrentBody().EnsureSelectedPage();
+                elementBuilder.EnsureSelectedPage();
             }
             if (GetCurrentPage() != null)
                 GetCurrentPage().SetUnit(unit);

@@ -257,7 +257,7 @@ namespace Geometry
 
 		public void Load (BinaryReader reader, DrillDocument document)
 		{
-			// With layers already present, the first one is selected before any are loaded.
+			// The default layer a reset leaves is dropped before the file's layers are loaded.
 			if (Count > 0)
 				this.host.SelectLayer (this [0].GetName ());
 

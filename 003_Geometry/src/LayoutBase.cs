@@ -137,8 +137,6 @@ namespace Geometry
 
         protected TORVITRO.GraphicsUnit unit;
 
-        private List<Shape2> initialShapes;
-
         protected ColorPickerBase view;
 
         private List<PrintSettings> pages;
@@ -152,6 +150,8 @@ namespace Geometry
         private int layoutDepth;
 
         private int undoDepth;
+
+        private bool undoOpened;
 
         private string statusText;
 
@@ -170,6 +170,8 @@ namespace Geometry
         private EventHandler itemActivated;
 
         private EventHandler updated;
+
+        private EventHandler invalidated;
 
         private ColorChangedHandler stateChanged;
 
@@ -192,7 +194,6 @@ namespace Geometry
             ik = new GroupList();
             ik.set_Host(this);
             io = new List<Shape2>();
-            initialShapes = new List<Shape2>();
             pages = new List<PrintSettings>();
             notifying = true;
             unit = TORVITRO.GraphicsUnit.Millimeter;
@@ -385,12 +386,12 @@ namespace Geometry
 
         protected ElementGroup CurrentGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         protected ElementGroup ActiveLayer()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         // Managers
@@ -529,9 +530,10 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The print pages of the document.
+        /// The print pages of the document; the drawing's are the pages its reader and page
+        /// dialog fill (LayoutState overrides this).
         /// </summary>
-        public List<PrintSettings> GetPages()
+        public virtual List<PrintSettings> GetPages()
         {
             return pages;
         }
@@ -570,22 +572,22 @@ namespace Geometry
 
         public ElementGroup GetActiveGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         public ElementGroup ActiveGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         public ElementGroup GetCurrentLayer()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         public ElementGroup GetActiveLayer()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         /// <summary>
@@ -593,7 +595,7 @@ namespace Geometry
         /// </summary>
         public ElementGroup GetRenderer()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         /// <summary>
@@ -601,7 +603,7 @@ namespace Geometry
         /// </summary>
         public ElementGroup GetCheckedGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         public void SetCurrentLayer(ElementGroup group)
@@ -622,7 +624,7 @@ namespace Geometry
 
         public ElementGroup GetCurrentGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         public void SelectGroup(ElementGroup group)
@@ -630,24 +632,50 @@ namespace Geometry
             SetCurrentLayer(group);
         }
 
+        /// <summary>
+        /// Drops the named group. The group list's reader calls this for the first group before it
+        /// reads a file's groups, so the default group a reset leaves does not stay beside them
+        /// (the other version's reader drops its layers through SelectNamedItem the same way).
+        /// </summary>
         public void SelectLayer(string name)
         {
-            ElementGroup group = ik.FindByName(name);
-            if (group != null)
-                SetCurrentLayer(group);
+            RemoveGroup(name);
         }
 
         /// <summary>
         /// Adds the group unless the document holds it already, as a group made by CreateGroup.
+        /// The document hears the shapes the group takes and gives up, and the group list raises
+        /// ItemAdded (the layers panel adds its row, the window hooks its undo recording).
         /// </summary>
         public ElementGroup AddGroup(ElementGroup group)
         {
             if (!ik.Contains(group))
-                ik.Add(group);
+            {
+                group.AddAddedHandler(new ChangeHandler(OnChildAttached));
+                group.AddModifiedHandler(new ChangeHandler(OnChildDetached));
+                group.AddResizedHandler(new ChangeHandler(OnChildrenDetached));
+                ik.AddItem(group);
+            }
             if (iq == null)
                 iq = group;
             OnChanged();
             return group;
+        }
+
+        /// <summary>
+        /// The active group. As the other version's document takes its active layer, a group no
+        /// longer in the document gives way to the first one, and a document without groups (new
+        /// or cleared) first gets a default group, named as the model names its own.
+        /// </summary>
+        private ElementGroup ActiveOrDefault()
+        {
+            if (iq == null || !ik.Contains(iq))
+            {
+                if (ik.Count == 0)
+                    AddGroup(new ElementGroup(this, CuboidModel.Concat(Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866947)), StringDecoder.ResolveString(1296866946), 59, 80)));
+                iq = ik[0];
+            }
+            return iq;
         }
 
         public ElementGroup CreateGroup(string name)
@@ -665,11 +693,18 @@ namespace Geometry
             return AddGroup(group);
         }
 
+        /// <summary>
+        /// The group list raises ItemRemoved (the layers panel drops the row, the window unhooks
+        /// its undo recording).
+        /// </summary>
         public void RemoveGroup(ElementGroup group)
         {
             foreach (Shape2 shape in group)
                 io.Remove(shape);
-            ik.Remove(group);
+            group.RemoveAddedHandler(new ChangeHandler(OnChildAttached));
+            group.RemoveModifiedHandler(new ChangeHandler(OnChildDetached));
+            group.RemoveResizedHandler(new ChangeHandler(OnChildrenDetached));
+            ik.RemoveItem(group);
             if (iq == group)
                 iq = ik.Count > 0 ? ik[0] : null;
             OnChanged();
@@ -692,20 +727,26 @@ namespace Geometry
             RemoveGroup(name);
         }
 
+        /// <summary>
+        /// No shape of any group stays selected. The automatic contours call this before they are
+        /// made from the drawing's shapes, which stay where they are (the contours keep them by
+        /// their ids).
+        /// </summary>
         public void ClearGroups()
         {
-            io.Clear();
-            ik.Clear();
-            iq = null;
-            OnChanged();
+            ClearSelection();
         }
 
         /// <summary>
-        /// Drops the groups; the next group created becomes the active one.
+        /// Drops the groups, each as RemoveGroup does, and leaves one default group, the active
+        /// one, as the other version's Reset ends with EnsureDefaultLayer: the callers read
+        /// GetLayers()[0] right after.
         /// </summary>
         public void ResetLayers()
         {
-            ClearGroups();
+            while (ik.Count > 0)
+                RemoveGroup(ik[0]);
+            ActiveOrDefault();
         }
 
         public void SetColor(Color color)
@@ -774,41 +815,46 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The shapes that may be edited: those in visible, unlocked groups.
+        /// The shapes a paste puts into the drawing: copies under new ids, as the other version's
+        /// paste copies what it read (SplitByKind), so no pasted shape shares the saved id of the
+        /// shape it was copied from or of an earlier paste.
         /// </summary>
         public List<Shape2> FilterShapes(List<Shape2> shapes)
         {
             List<Shape2> result = new List<Shape2>();
             foreach (Shape2 shape in shapes)
-            {
-                foreach (ElementGroup group in ik)
-                {
-                    if (group.Contains(shape) && group.GetIsVisible() && !group.GetIsLocked())
-                    {
-                        result.Add(shape);
-                        break;
-                    }
-                }
-            }
+                result.Add((Shape2)shape.Clone());
             return result;
         }
 
+        /// <summary>
+        /// Adds the shapes to the selection, as the other version's SelectRange: a paste selects
+        /// the shapes it put into the active group.
+        /// </summary>
         public void AddShapes(List<Shape2> shapes)
         {
-            if (iq == null)
-                return;
-            foreach (Shape2 shape in shapes)
-                iq.AddElement(shape);
-            OnChanged();
+            Select(shapes);
         }
 
+        /// <summary>
+        /// Takes the shapes out of their groups, each group once with its own shapes (as the
+        /// other version's RemoveSelected hands each layer its run), inside one undo bracket, so
+        /// a delete is one undo step.
+        /// </summary>
         public void DeleteShapes(List<Shape2> shapes)
         {
-            foreach (ElementGroup group in ik)
-                group.RemoveElements(shapes);
+            BeginUndoGroup();
+            foreach (ElementGroup group in new List<ElementGroup>(ik))
+            {
+                List<Shape2> own = shapes.FindAll(shape => shape.Renderer() == group);
+                if (own.Count > 0)
+                    group.RemoveElements(own);
+            }
             foreach (Shape2 shape in shapes)
                 io.Remove(shape);
             OnChanged();
+            EndUndoGroup();
+            OnSelectionChanged();
             if (Deleted != null)
                 Deleted(this, EventArgs.Empty);
         }
@@ -818,29 +864,29 @@ namespace Geometry
             DeleteShapes(shapes);
         }
 
+        /// <summary>
+        /// Drops the selection, as the other version's paste and delete key do before and after.
+        /// </summary>
         public void RemoveSelection()
         {
-            DeleteShapes(new List<Shape2>(io));
-            OnSelectionChanged();
+            ClearSelection();
         }
 
         /// <summary>
-        /// Removes every shape but keeps the groups.
+        /// Drops the selection before a new one is made (the other version's ClearSelection in
+        /// its invert-selection and select-layer commands).
         /// </summary>
         public void ClearAll()
         {
-            foreach (ElementGroup group in ik)
-                group.ClearElements();
-            io.Clear();
-            OnChanged();
+            ClearSelection();
         }
 
         /// <summary>
-        /// The shapes as they were when the document was opened.
+        /// The shapes of the active group, which the select-layer command selects.
         /// </summary>
         public List<Shape2> GetInitialShapes()
         {
-            return initialShapes;
+            return ActiveOrDefault().ToList();
         }
 
         public void RestoreShapes(List<Shape2> shapes)
@@ -959,17 +1005,34 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The shapes under the cursor, which the canvas keeps as the selection.
+        /// The shapes under the cursor: those of the visible groups that the canvas marked
+        /// (IsLoaded) as the pointer moved over them.
         /// </summary>
         public List<Shape2> GetHits()
         {
-            return io;
+            List<Shape2> hits = new List<Shape2>();
+            foreach (ElementGroup group in ik)
+            {
+                if (!group.GetIsVisible())
+                    continue;
+                foreach (Shape2 shape in group)
+                {
+                    if (shape.IsLoaded())
+                        hits.Add(shape);
+                }
+            }
+            return hits;
         }
 
+        /// <summary>
+        /// A selected shape carries the mark IsVisible, which the canvas tests before it selects
+        /// or deselects one (as the other version's document marks its selected items).
+        /// </summary>
         public void Select(Shape2 shape)
         {
             if (!io.Contains(shape))
                 io.Add(shape);
+            shape.IsVisible(true);
             OnSelectionChanged();
         }
 
@@ -984,6 +1047,7 @@ namespace Geometry
             {
                 if (!io.Contains(shape))
                     io.Add(shape);
+                shape.IsVisible(true);
             }
             OnSelectionChanged();
         }
@@ -998,22 +1062,27 @@ namespace Geometry
         /// </summary>
         public void ႣႰ(List<Shape2> shapes)
         {
-            io.Clear();
-            io.AddRange(shapes);
-            OnSelectionChanged();
+            Unmark();
+            Select(shapes);
         }
 
         public void SelectAll()
         {
-            io.Clear();
-            io.AddRange(GetVisibleShapes());
-            OnSelectionChanged();
+            Unmark();
+            Select(GetVisibleShapes());
         }
 
         public void ClearSelection()
         {
-            io.Clear();
+            Unmark();
             OnSelectionChanged();
+        }
+
+        private void Unmark()
+        {
+            foreach (Shape2 shape in io)
+                shape.IsVisible(false);
+            io.Clear();
         }
 
         public void ResetSelection()
@@ -1037,10 +1106,16 @@ namespace Geometry
             return false;
         }
 
+        /// <summary>
+        /// The views draw the new selection.
+        /// </summary>
         protected virtual void OnSelectionChanged()
         {
             if (notifying)
+            {
                 Raise(selectionChanged);
+                Raise(invalidated);
+            }
         }
 
         // Updates
@@ -1113,12 +1188,13 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Tells the listeners to draw the document again.
+        /// Tells the views to draw the document again. It raises neither Changed nor Updated: a
+        /// redraw changes nothing, so it opens no undo step and marks nothing modified.
         /// </summary>
         public void Invalidate()
         {
             if (notifying)
-                Raise(changed);
+                Raise(invalidated);
         }
 
         public void OnInvalidate()
@@ -1142,9 +1218,19 @@ namespace Geometry
 
         // Undo
 
+        /// <summary>
+        /// The outermost bracket raises Changed, on which the window opens its undo batch, and its
+        /// end raises Updated, on which the window closes it, so what the bracket does is one undo
+        /// step (the other version's main window opens and closes the batch on its document's
+        /// RequestRender and RequestMeasure the same way).
+        /// </summary>
         public void BeginUndoGroup()
         {
-            undoDepth++;
+            if (undoDepth++ == 0 && notifying)
+            {
+                undoOpened = true;
+                Raise(changed);
+            }
         }
 
         public void EndUndoGroup()
@@ -1152,7 +1238,23 @@ namespace Geometry
             if (undoDepth > 0)
                 undoDepth--;
             if (undoDepth == 0)
+            {
                 SetModified(true);
+                CloseUndoGroup();
+            }
+        }
+
+        /// <summary>
+        /// Updated follows each Changed the bracket raised, even when notifications went off in
+        /// between, so the window's batch never stays open.
+        /// </summary>
+        private void CloseUndoGroup()
+        {
+            if (undoOpened)
+            {
+                undoOpened = false;
+                Raise(updated);
+            }
         }
 
         public void BeginUndoCollection()
@@ -1176,16 +1278,19 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Replaying an undo or redo step changes the document without a new step of its own.
+        /// An undo or redo step has been replayed (the window calls this after the history has
+        /// put shapes back or taken them away, as the other version's OnUndone): the bounds are
+        /// taken again from the shapes. Notifications stay as they are; the window switches the
+        /// drawing's off around the replay itself.
         /// </summary>
         public void BeginUndo()
         {
-            notifying = false;
+            UpdateBounds();
         }
 
         public void BeginRedo()
         {
-            notifying = false;
+            UpdateBounds();
         }
 
         /// <summary>
@@ -1212,6 +1317,7 @@ namespace Geometry
             updateDepth = 0;
             layoutDepth = 0;
             undoDepth = 0;
+            CloseUndoGroup();
             notifying = true;
             progressVisible = false;
             Redraw();
@@ -1266,7 +1372,7 @@ namespace Geometry
         /// </summary>
         public void Export()
         {
-            RemoveSelection();
+            DeleteShapes(new List<Shape2>(io));
         }
 
         // Drawing
@@ -1375,14 +1481,27 @@ namespace Geometry
 
         // Notifications from the groups and shapes
 
+        // A group's Added event reaches OnChildAttached and its Modified event OnChildDetached
+        // (AddGroup subscribes them); the drawing overrides these two, the model the two they
+        // hand on to (OnCollectionChanged, OnItemsRemoved).
+
         protected virtual void OnChildAttached(object sender, EntityEventArgs e)
         {
-            OnChanged();
+            OnCollectionChanged(sender, e);
         }
 
         protected virtual void OnChildDetached(object sender, EntityEventArgs e)
         {
-            OnChanged();
+            OnItemsRemoved(sender, e);
+        }
+
+        /// <summary>
+        /// Shapes a group gave up at once (its Resized event) leave the document one by one.
+        /// </summary>
+        private void OnChildrenDetached(object sender, EntityEventArgs e)
+        {
+            foreach (Shape2 shape in e.Entities())
+                OnChildDetached(sender, new EntityEventArgs((ElementGroup)sender, shape, false));
         }
 
         protected virtual void OnChildChanged(object sender, EventArgs e)
@@ -1407,7 +1526,8 @@ namespace Geometry
 
         protected virtual void OnItemsRemoved(object sender, EntityEventArgs e)
         {
-            RefreshSelection();
+            io.Remove(e.Target());
+            OnChanged();
         }
 
         protected virtual void OnNodeChanged(object sender, EventArgs e)
@@ -1550,32 +1670,32 @@ namespace Geometry
 
         public ElementGroup ႨႣ()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         protected ElementGroup CurrentLayer()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         protected ElementGroup GetGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         protected ElementGroup OwnerGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
         public ElementGroup DefaultGroup()
         {
-            return iq;
+            return ActiveOrDefault();
         }
 
-        protected ElementGroup CurrentRenderer { get { return iq; } }
+        protected ElementGroup CurrentRenderer { get { return ActiveOrDefault(); } }
 
-        protected ElementGroup defaultRenderer { get { return iq; } }
+        protected ElementGroup defaultRenderer { get { return ActiveOrDefault(); } }
 
         public ElementGroup AddGroup(string name)
         {
@@ -1646,12 +1766,12 @@ namespace Geometry
             ReportProgress(args);
         }
 
-        // Subscriptions under the names the controller uses: the selection (updated), the content
-        // (changed) and the document being loaded again (activated).
+        // Subscriptions under the names the controller uses: the redraws (Invalidate and the
+        // selection), the content (changed) and the document being loaded again (activated).
 
-        public void ႨႳ(EventHandler handler) { RemoveSelectionChanged(handler); }
+        public void ႨႳ(EventHandler handler) { invalidated -= handler; }
 
-        public void ႨႭ(EventHandler handler) { AddSelectionChanged(handler); }
+        public void ႨႭ(EventHandler handler) { invalidated += handler; }
 
         public void ႨႼ(EventHandler handler) { RemoveChangedHandler(handler); }
 
@@ -1703,9 +1823,9 @@ namespace Geometry
 
         public void RemoveChanged(EventHandler handler) { RemoveChangedHandler(handler); }
 
-        public void AddInvalidated(EventHandler handler) { AddSelectionChanged(handler); }
+        public void AddInvalidated(EventHandler handler) { invalidated += handler; }
 
-        public void RemoveInvalidated(EventHandler handler) { RemoveSelectionChanged(handler); }
+        public void RemoveInvalidated(EventHandler handler) { invalidated -= handler; }
 
         public void AddReloaded(EventHandler handler) { AddActivatedHandler(handler); }
 

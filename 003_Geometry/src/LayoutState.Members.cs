@@ -160,11 +160,13 @@ namespace Geometry
 		{
 			if (!io.Contains(shape))
 				io.Add(shape);
+			shape.IsVisible(true);
 		}
 
 		public void RemoveFromSelection(Shape2 shape)
 		{
 			io.Remove(shape);
+			shape.IsVisible(false);
 		}
 
 		public void UpdateSelection()
@@ -174,8 +176,16 @@ namespace Geometry
 
 		public void Deselect(Shape2 shape)
 		{
-			io.Remove(shape);
+			RemoveFromSelection(shape);
 			OnSelectionChanged();
+		}
+
+		/// <summary>
+		/// The print pages are the ones the reader and the page dialog fill.
+		/// </summary>
+		public override List<PrintSettings> GetPages()
+		{
+			return Pages;
 		}
 
 		/// <summary>
