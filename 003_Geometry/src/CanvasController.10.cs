@@ -78,8 +78,8 @@ namespace Geometry
                 pastedShapes.Add(composite);
             }
 
-            // All pasted shapes are added in one call inside the undo collection, so a single undo
-            // removes the whole paste.
+            // The pasted shapes, added above inside the undo collection so a single undo removes
+            // the whole paste, are selected in one call.
             Target.AddShapes(pastedShapes);
             RaiseFromKeyboard();
             Target.EndCollection();

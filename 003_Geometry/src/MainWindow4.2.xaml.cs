@@ -136,8 +136,8 @@ namespace Geometry {
                     }
                 }
                 // Delete needs no modifier. It acts only when the active document is the project
-                // tree and something is selected. The export handler runs first, and the selection
-                // is deleted and the drawing redrawn afterwards.
+                // tree and something is selected. The export handler deletes the selection; the
+                // selection is then dropped and the drawing redrawn.
                 if ((e.Key == System.Windows.Input.Key.Delete)) {
                     if (object.ReferenceEquals(this.activeDocument, this.ProjectTree)) {
                         if (this.commandRouter.HasSelection()) {

@@ -54,8 +54,8 @@ namespace Geometry {
         }
         
         private void OnApplySelectionClick(object sender, RoutedEventArgs e) {
-            // The list keeps only the shapes that are not visible. After the clear, just those
-            // shapes are added back.
+            // The list keeps only the shapes that are not selected (a selected shape is marked
+            // visible). After the selection is cleared, just those shapes are selected.
             List<Shape2> backup = new List<Shape2>();
             foreach (ElementGroup group in this.activeDocument.GetGroups()) {
                 foreach (Shape2 shape in group) {

@@ -41,8 +41,7 @@ namespace Geometry
                 changeTracker.SetUnit((GraphicsUnit)appController.ReadSetting(StringDecoder.DecryptString2(920046699), 1));
             }
             ProjectTree.Load(path);
-            // Assumes the loaded drawing has at least one layer and one page; an empty list
-            // throws here.
+            // A reset leaves the drawing a layer and the pages a page, so index 0 is there.
             ProjectTree.SetActiveLayer(ProjectTree.GetLayers()[0]);
             DocumentTab.SetSelectedPage(((PageManager)DocumentTab).GetPages()[0]);
             // The drawing's unit takes precedence over the unit from settings or the tracker.
