@@ -107,9 +107,9 @@ namespace Geometry
 
         public void ApplyFacing(LayoutState doc)
         {
-            if (SelectedElement == null || SelectedElement.Page() != OperationKind.Series)
+            if (SelectedElement == null || SelectedElement.Page() != OperationKind.Layer)
             {
-                // Facing and roughing share the Series element type and differ only in the locked
+                // Facing and roughing share the SketchLayer element type and differ only in the locked
                 // flag. That flag is set only when the element is created, so a reused element
                 // keeps its first setting.
                 SelectedElement = new SketchLayer(Template);
@@ -125,7 +125,7 @@ namespace Geometry
 
         public void ApplyRoughing(LayoutState doc)
         {
-            if (SelectedElement == null || SelectedElement.Page() != OperationKind.Series)
+            if (SelectedElement == null || SelectedElement.Page() != OperationKind.Layer)
             {
                 SelectedElement = new SketchLayer(Template);
                 ((SketchLayer)SelectedElement).SetLocked(false);
@@ -154,8 +154,7 @@ namespace Geometry
 
         public void ApplyEngraving(LayoutState doc)
         {
-            // This checks the ToolPathSet kind but creates a DrillScript.
-            if (SelectedElement == null || SelectedElement.Page() != OperationKind.ToolPathSet)
+            if (SelectedElement == null || SelectedElement.Page() != OperationKind.Script)
             {
                 SelectedElement = new DrillScript(Template);
             }

@@ -516,7 +516,7 @@ namespace Geometry
                 {
                     printable = false;
                 }
-                if (element.Page() == OperationKind.Layer)
+                if (element.Page() == OperationKind.Toolpath)
                 {
                     printable = false;
                 }
@@ -1408,7 +1408,7 @@ namespace Geometry
                 case OperationKind.ContourMap:
                     return new ContourMapView(this.workspace.GetTemplate());
 
-                case OperationKind.Layer:
+                case OperationKind.Toolpath:
                     return new ToolpathLayer(this.workspace.GetTemplate());
 
                 case OperationKind.Drawing:

@@ -49,7 +49,7 @@ namespace Geometry
 		}
 		public DrillScript(GeometryManager manager) : base(manager)
 		{
-			base.Kind = OperationKind.Drill;
+			base.Kind = OperationKind.DrillScript;
 			this.operation = DrillOperation.Drilling;
 			this.depth = 0.0;
 			this.retract = 0.0;

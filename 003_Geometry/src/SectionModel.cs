@@ -70,7 +70,7 @@ namespace Geometry
 		public SectionModel(GeometryManager manager)
 			: base(manager)
 		{
-			Kind = OperationKind.Profile;
+			Kind = OperationKind.Section;
 			clockwise = FontFactory.Api.ReadBool(StringDecoder.ResolveString(1296866930), true);
 			shapes = new List<Shape2>();
 			chains = new List<List<Shape2>>();

@@ -40,7 +40,7 @@ namespace Geometry
 
 		public ToolPathSet(GeometryManager manager) : base(manager)
 		{
-			this.Kind = OperationKind.Pocket;
+			this.Kind = OperationKind.ToolPathSet;
 			this.clockwise = FontFactory.Api.Ⴍ(StringDecoder.ResolveString3(1195819558), true);
 			this.groups = new List<List<Shape2>>();
 			this.paths = new List<PointList>();

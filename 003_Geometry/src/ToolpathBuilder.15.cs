@@ -121,7 +121,7 @@ namespace Geometry{
         /// </summary>
         public ToolpathBuilder(GeometryManager manager) : 
                 base(manager) {
-            this.Kind = OperationKind.Toolpath;
+            this.Kind = OperationKind.Builder;
             this.engraveMethod = Engrave3DMethod.Vertical;
             this.mode = EngraveMode.Fill;
             this.IsClosed2 = true;
