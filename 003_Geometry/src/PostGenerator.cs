@@ -30,6 +30,9 @@ namespace Geometry
         protected double lastA;
         protected double lastB;
         protected double lastC;
+        protected double offsetX;
+        protected double offsetY;
+        protected double offsetZ;
         protected char XAxisLetter;
         protected char YAxisLetter;
         protected char ZAxisLetter;
@@ -101,6 +104,25 @@ namespace Geometry
         {
             get { return lastC; }
             set { lastC = value; }
+        }
+
+        // I, J and K of a post script (PostScriptInterface), held as GCodeWriter holds them.
+        public double OffsetX
+        {
+            get { return offsetX; }
+            set { offsetX = value; }
+        }
+
+        public double OffsetY
+        {
+            get { return offsetY; }
+            set { offsetY = value; }
+        }
+
+        public double OffsetZ
+        {
+            get { return offsetZ; }
+            set { offsetZ = value; }
         }
 
         public double FeedRate
@@ -629,7 +651,7 @@ namespace Geometry
             outputLine = Formatter.ProgramName() + StringDecoder.DecodeString5(1122166381) + element.Title();
             Logger.Log(new object[] { StringDecoder.DecodeString5(1122166106) + element.Title() + StringDecoder.ResolveString(1296867053) });
 
-            if (element.Page() == OperationKind.Script)
+            if (element.Page() == OperationKind.View)
             {
                 Emit(Formatter.FormatComment(element.Title() + StringDecoder.ResolveString(1296866538) + element.ScriptName2() + StringDecoder.ResolveString3(1195819729)));
                 Emit(RunScript(element.ScriptName2(), element.ParamValues()));

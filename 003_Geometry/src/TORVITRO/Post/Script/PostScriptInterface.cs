@@ -54,27 +54,27 @@ namespace TORVITRO.Post.Script
         /// current u
         /// </summary>
         public double U {
-		    // The getter and setter here use different writer members, so a value assigned to U is
-		    // not necessarily what U returns afterwards. V, W, I, J and K are paired the same way,
-		    // so none of them should be assumed to round-trip.
-		    get { return post.CurrentXValue; }
-		    set { post.CurrentUValue = value; }
+		    // GCodeWriter's getter and setter name different members that hold one value; version
+		    // A's PostGenerator keeps U, V and W in its X, Y and Z, as GCodeWriter does, and I, J
+		    // and K in its offsets.
+		    get { return generator != null ? generator.LastX : post.CurrentXValue; }
+		    set { if (generator != null) generator.LastX = value; else post.CurrentUValue = value; }
 	    }
 
         /// <summary>
         // current v
         /// </summary>
         public double V {
-		    get { return post.CurrentYValue; }
-		    set { post.CurrentXValue = value; }
+		    get { return generator != null ? generator.LastY : post.CurrentYValue; }
+		    set { if (generator != null) generator.LastY = value; else post.CurrentXValue = value; }
 	    }
 
 	    /// <summary>
 	    // current w
 	    /// </summary>
 	    public double W {
-		    get { return post.CurrentZValue; }
-		    set { post.CurrentYValue = value; }
+		    get { return generator != null ? generator.LastZ : post.CurrentZValue; }
+		    set { if (generator != null) generator.LastZ = value; else post.CurrentYValue = value; }
 	    }
 
 	    /// <summary>
@@ -105,24 +105,24 @@ namespace TORVITRO.Post.Script
 	    // current i
 	    /// </summary>
 	    public double I {
-		    get { return post.OffsetX; }
-		    set { post.CurrentZValue = value; }
+		    get { return generator != null ? generator.OffsetX : post.OffsetX; }
+		    set { if (generator != null) generator.OffsetX = value; else post.CurrentZValue = value; }
 	    }
 
 	    /// <summary>
 	    // current j
 	    /// </summary>
 	    public double J {
-		    get { return post.OffsetY; }
-		    set { post.OffsetX = value; }
+		    get { return generator != null ? generator.OffsetY : post.OffsetY; }
+		    set { if (generator != null) generator.OffsetY = value; else post.OffsetX = value; }
 	    }
 
 	    /// <summary>
 	    // current k
 	    /// </summary>
 	    public double K {
-		    get { return post.OffsetZ; }
-		    set { post.OffsetY = value; }
+		    get { return generator != null ? generator.OffsetZ : post.OffsetZ; }
+		    set { if (generator != null) generator.OffsetZ = value; else post.OffsetY = value; }
 	    }
 
 	    /// <summary>
@@ -149,13 +149,13 @@ namespace TORVITRO.Post.Script
 	    }
 
 	    public int tool_number {
-		    get { return post.CurrentTool.GetPasses(); }
+		    get { return generator != null ? generator.CurrentOperation.Width : post.CurrentTool.GetPasses(); }
 	    }
 
 	    public double tool_height {
 		    // The cast throws InvalidCastException when the current tool is not a MillTool, and a
 		    // null current tool throws here and in tool_number.
-		    get { return ((MillTool)post.CurrentTool).GetEnabled(); }
+		    get { return generator != null ? ((MillTool)generator.CurrentOperation).GetEnabled() : ((MillTool)post.CurrentTool).GetEnabled(); }
 	    }
 
 	    public System.Windows.Media.Color color {
