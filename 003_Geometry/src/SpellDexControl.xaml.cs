@@ -262,9 +262,9 @@ namespace Geometry
             // nothing is renamed.
             if (ViewportNode.GetKey(e, 522, 518) == Key.Return)
             {
-                if (((object)this.rootItem) is SketchElement)
+                if (this.rootItem.Tag is SketchElement)
                 {
-                    SketchElement element = (SketchElement)((object)this.rootItem);
+                    SketchElement element = (SketchElement)this.rootItem.Tag;
                     if (!Drill2.MatchesName(element.Title(), ImageMeasureWindow.GetText(editBox, 96, 15), 814, 777))
                     {
                         this.EndEdit(sender, new RoutedEventArgs());
@@ -276,7 +276,7 @@ namespace Geometry
                 }
                 else
                 {
-                    DrillOperationList list = (DrillOperationList)((object)this.rootItem);
+                    DrillOperationList list = (DrillOperationList)this.rootItem.Tag;
                     if (!Drill2.MatchesName(list.Name(), ImageMeasureWindow.GetText(editBox, 855, 824), 398, 425))
                     {
                         this.EndEdit(sender, new RoutedEventArgs());
@@ -296,7 +296,7 @@ namespace Geometry
                         return;
                     }
 
-                    ((DrillOperationList)((object)this.rootItem)).Name(editBox.Text);
+                    ((DrillOperationList)this.rootItem.Tag).Name(editBox.Text);
                     label.Text = editBox.Text;
                 }
 
