@@ -298,9 +298,9 @@ namespace Geometry
 
         void OnEditSettingsClick(object sender, RoutedEventArgs e)
         {
-            // The lookup uses the "SelectedScript" key, not "Solution". When no entry is found, no
-            // dialog opens.
-            var item = exporter[appController.GetString("SelectedScript")];
+            // The entry is looked up under the "Solution" key OnHighlightMenuItemClick stores. When
+            // no entry is found, no dialog opens.
+            var item = exporter[appController.GetString("Solution")];
             if (item != null)
             {
                 var config = new OverlayWindow();
