@@ -210,7 +210,14 @@ namespace Geometry
 
             public override string FormatDuration(double number) { return defaults.FormatNumberA(number); }
 
-            public override string FormatIndex(int index, string text = "") { return defaults.FormatIntWithSuffix(index, text); }
+            /// <summary>
+            /// A tool change (FormatToolChange): the grid takes the named tool.
+            /// </summary>
+            public override string FormatIndex(int index, string text = "")
+            {
+                grid.SelectTool(text);
+                return defaults.FormatIntWithSuffix(index, text);
+            }
 
             public override string FormatRatio(double number) { return defaults.FormatNumberB(number); }
 

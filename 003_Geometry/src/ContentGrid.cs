@@ -69,6 +69,8 @@ namespace Geometry
 
         private bool hasToolPosition;
 
+        private double stepSize;
+
         protected ContentGrid(D3DViewportBase viewport)
             : base(null)
         {
@@ -101,9 +103,26 @@ namespace Geometry
 
         // The tool and the units
 
+        /// <summary>
+        /// The library the program's tool changes name their tools from (SelectTool).
+        /// </summary>
         public void SetTools(ToolLibrary library)
         {
             tools = library;
+        }
+
+        /// <summary>
+        /// A tool change of the program: the grid cuts on with the library's tool of that name (its
+        /// first tool when none has it), of its radius and, for a ball-end mill, with a ball end.
+        /// </summary>
+        internal void SelectTool(string name)
+        {
+            if (tools == null || tools.Count == 0)
+                return;
+            CamOperation cutter = tools.FindByName(name) ?? tools[0];
+            MillTool mill = cutter as MillTool;
+            if (mill != null && mill.Diameter > 0.0)
+                tool = new ToolShape(mill.Diameter / 2.0, mill.get_Style() == TORVITRO.Cam.MillType.Ball);
         }
 
         public void SetMetric(bool isMetric)
@@ -111,9 +130,14 @@ namespace Geometry
             metric = isMetric;
         }
 
+        /// <summary>
+        /// The step the tool cuts along a move at: the caller passes a tenth of the finest
+        /// cutter's radius (the other version names it SetStepSize). The cutter itself comes from
+        /// the program's tool changes (SelectTool).
+        /// </summary>
         public void SetToolRadius(double radius)
         {
-            tool = new ToolShape(radius, tool.IsBall);
+            stepSize = radius;
         }
 
         public void ShowBasicItems()
@@ -195,15 +219,16 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Moves the tool to point. Unless moveOnly is set, the tool cuts along the way, at steps
-        /// of half a cell.
+        /// Moves the tool to point. Unless moveOnly is set, the tool cuts along the way, at the
+        /// step SetToolRadius gave, or at half a cell without one.
         /// </summary>
         protected virtual void ProcessPoint(Point3D point, bool moveOnly)
         {
             if (!moveOnly && hasToolPosition)
             {
                 Vector3D path = point - toolPosition;
-                int steps = Math.Max(1, (int)Math.Ceiling(path.Length / (cellSize / 2.0)));
+                double step = stepSize > 0.0 ? stepSize : cellSize / 2.0;
+                int steps = Math.Max(1, (int)Math.Ceiling(path.Length / step));
                 for (int i = 1; i <= steps; i++)
                 {
                     Cut(toolPosition + path * ((double)i / steps), i == steps);
