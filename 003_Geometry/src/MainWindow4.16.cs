@@ -10,14 +10,14 @@ namespace Geometry
         private void OnStartClick(object sender, RoutedEventArgs e)
         {
             this.isBusy2 = false;
-            string path = this.changeTracker.GetFilePath();
+            string path = this.changeTracker.GetOutputPath();
             // The path is tried in order: the tracker path as given, then with the definition's
             // extension, then with an extra segment and the extension. If none of these exists,
             // nothing is sent.
             if (!ScriptEditorWindow.FileExists(path, 9, 38))
                 path = CuboidModel.Concat(path, this.GetSelectedDefinition().GetExtension(), 219, 176);
             if (!ScriptEditorWindow.FileExists(path, 58, 21))
-                path = SyntaxColorizer.JoinThree(this.changeTracker.GetFilePath(), StringDecoder.ResolveString3(1195819609), this.GetSelectedDefinition().GetExtension(), 294, 314);
+                path = SyntaxColorizer.JoinThree(this.changeTracker.GetOutputPath(), StringDecoder.ResolveString3(1195819609), this.GetSelectedDefinition().GetExtension(), 294, 314);
             if (!ScriptEditorWindow.FileExists(path, 179, 156))
                 return;
 

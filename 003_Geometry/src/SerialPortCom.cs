@@ -3,12 +3,15 @@ global using PortEventHub = Geometry.SerialPortCom;
 using System;
 using System.IO.Ports;
 using System.Text;
+using System.Threading;
 
 namespace Geometry
 {
 	/// <summary>
 	/// Writes buffers to a serial port, each followed by the chosen line ending, and reports the
-	/// port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written.
+	/// port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written. RxEvent
+	/// is raised on the thread that made the port (the window's), since its handlers update the
+	/// window; the port reports arriving data on a thread of its own.
 	/// SerialController holds it as PortEventHub and calls its members by the short names below.
 	/// </summary>
 	public class SerialPortCom
@@ -16,6 +19,8 @@ namespace Geometry
 		private readonly SerialPort port;
 
 		private LineEnding lineEnding;
+
+		private readonly SynchronizationContext context;
 
 		public event EventHandler RxEvent;
 
@@ -25,10 +30,19 @@ namespace Geometry
 		{
 			this.port = port;
 			this.lineEnding = LineEnding.CrLf;
+			this.context = SynchronizationContext.Current;
 			this.port.DataReceived += new SerialDataReceivedEventHandler(this.OnDataReceived);
 		}
 
 		private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
+		{
+			if (context != null)
+				context.Post(new SendOrPostCallback(RaiseRx), null);
+			else
+				RaiseRx(null);
+		}
+
+		private void RaiseRx(object state)
 		{
 			if (RxEvent != null)
 			{
