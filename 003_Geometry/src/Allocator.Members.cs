@@ -33,6 +33,27 @@ namespace Geometry
             return string.Join(StringDecoder.DecodeString3(1419167418), lines);
         }
 
+        /// <summary>
+        /// A script's G-code line (MotionScript.code): cleaned and queued as EnqueueCommand does,
+        /// then run as Begin runs its commands: the planner is busy while its worker parses the
+        /// queue, and this returns once the moves have ended, with the program's step where it
+        /// was. Without a loaded program the line belongs to no step.
+        /// </summary>
+        public bool ParseAndQueue(string line, int index, bool immediate = false)
+        {
+            int entryIndex = this.EntryIndex;
+            this.isIdle = false;
+            this.isBusy = true;
+            bool queued = this.EnqueueCommand(line, this.slots != null ? index : -1, immediate);
+            while ((this.pendingCount2 > 0 || this.pendingQueue.Count > 0 || this.isClosed || this.Source != null || this.isLooping) && this.PendingEnd && !AppPaths.IsStopRequested())
+            {
+                Initializer.WaitStep();
+            }
+            this.isBusy = false;
+            this.EntryIndex = entryIndex;
+            return queued;
+        }
+
         /// <summary>Millimetre (G21) or inch (G20) units, as the program's G20/G21 set them.</summary>
         public void SetMillimeterMode(bool value)
         {

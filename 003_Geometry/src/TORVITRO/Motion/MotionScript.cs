@@ -106,7 +106,7 @@ namespace TORVITRO.Motion
         public void code(string s)
         {
             // Queues the text with 0 and false as fixed arguments.
-            engine.EnqueueCommand(s, 0, false);
+            engine.ParseAndQueue(s, 0, false);
         }
 
         public void LoadFile(string path)
