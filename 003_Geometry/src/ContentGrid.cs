@@ -280,12 +280,15 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Asks the render source for a new frame.
+        /// Asks the render source for a new frame; without one (version A's view sets none), the
+        /// viewport the grid draws in, which draws a stock simulation only when asked.
         /// </summary>
         protected virtual void InvalidateContent()
         {
             if (source != null)
                 source.Refresh();
+            else
+                viewport.Lock();
         }
 
         public virtual void LoadSettings()

@@ -1731,6 +1731,10 @@ namespace Geometry
                     if (usesCenters)
                     {
                         List<Point3D> centers = null;
+                        if (element is DrillScript)
+                        {
+                            centers = ((DrillScript) element).Clone();
+                        }
                         if (element is DrillPath)
                         {
                             centers = ((DrillPath) element).GetCenterPoints();
