@@ -248,9 +248,14 @@ namespace Geometry
                 InvalidateContent();
         }
 
+        /// <summary>
+        /// Each cut (TerrainRenderer's too, which cuts on its own) records when it happened and
+        /// asks for a frame, so the stock is seen as it is cut.
+        /// </summary>
         protected void BeginCut()
         {
             lastTick = Environment.TickCount;
+            RequestFrame();
         }
 
         /// <summary>
@@ -280,10 +285,18 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Asks the render source for a new frame; without one (version A's view sets none), the
-        /// viewport the grid draws in, which draws a stock simulation only when asked.
+        /// Asks for a new frame.
         /// </summary>
         protected virtual void InvalidateContent()
+        {
+            RequestFrame();
+        }
+
+        /// <summary>
+        /// The render source, or without one (version A's view sets none) the viewport the grid
+        /// draws in, which draws a stock simulation only when asked.
+        /// </summary>
+        private void RequestFrame()
         {
             if (source != null)
                 source.Refresh();
