@@ -516,7 +516,7 @@ namespace Geometry
                 {
                     printable = false;
                 }
-                if (element.Page() == OperationKind.Layer)
+                if (element.Page() == OperationKind.Toolpath)
                 {
                     printable = false;
                 }
@@ -1408,7 +1408,7 @@ namespace Geometry
                 case OperationKind.ContourMap:
                     return new ContourMapView(this.workspace.GetTemplate());
 
-                case OperationKind.Layer:
+                case OperationKind.Toolpath:
                     return new ToolpathLayer(this.workspace.GetTemplate());
 
                 case OperationKind.Drawing:
@@ -1731,6 +1731,10 @@ namespace Geometry
                     if (usesCenters)
                     {
                         List<Point3D> centers = null;
+                        if (element is DrillScript)
+                        {
+                            centers = ((DrillScript) element).Clone();
+                        }
                         if (element is DrillPath)
                         {
                             centers = ((DrillPath) element).GetCenterPoints();
