@@ -217,6 +217,7 @@ namespace Geometry {
 			this.DockableDrawer.StateChanged += new RoutedEventHandler(this.UpdateWindowMenuChecks);
 			
 			// BuildLayout runs last, once every panel field has been assigned.
+			this.CreateWorkspace();
 			this.BuildLayout();
 		}
 		

@@ -15,9 +15,10 @@ namespace Geometry
         /// Creates the workspace that CreateDockContents' panes hold: the drawing view and its
         /// controller, the drawing and its pages, the script interfaces and scripts, the simulation
         /// canvas, the property list, both editors and the trees. Runs once, at the end of
-        /// CreateDockContents, when every pane exists.
+        /// CreateDockContents, when every pane exists, before BuildLayout(true) shows the
+        /// simulation panel.
         /// </summary>
-        private void BuildLayout()
+        private void CreateWorkspace()
         {
             commandRouter = new CanvasController();
             cameraService = new ViewerControl();
@@ -115,7 +116,7 @@ namespace Geometry
             changeTracker.SetPanelBuilder(gridOptionsView);
             changeTracker.SetElementBuilder(breadcrumbs);
             GridOptions.Palette = breadcrumbs;
-            // The viewer takes the place of cameraService, which BuildLayout put in documentPane,
+            // The viewer takes the place of cameraService, which CreateWorkspace put in documentPane,
             // only for the edition that SwitchActiveDrawing shows it for; it is wired once it sits
             // in the pane.
             if (pageIndex == 16)
