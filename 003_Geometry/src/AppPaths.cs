@@ -301,6 +301,8 @@ namespace Geometry
 		public static string CacheFolder() { return dataFolder; }
 		public static string GetCacheFolder() { return dataFolder; }
 		public static string Ⴄ() { return dataFolder; }
+		/// <summary>The folder the dock layout is saved to at exit; the start reads it from GetDataDirectory.</summary>
+		public static string Ⴅ() { return dataFolder; }
 		public static string GetLibraryFolder() { return dataFolder; }
 		public static string ImageFolder() { return dataFolder; }
 		public static string GetImagesPath() { return dataFolder; }
@@ -358,7 +360,6 @@ namespace Geometry
 		public static string GetConfigPath() { return settingsFolder; }
 		public static string ConfigDirectory() { return settingsFolder; }
 		public static string GetPath() { return settingsFolder; }
-		public static string Ⴅ() { return settingsFolder; }
 
 		public static string SettingsFilePath()
 		{
