@@ -64,11 +64,19 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Keeps the user folder in place at start-up; its files are left as they are.
+        /// Cleans the folder at start-up: the empty folders left under it are removed. Its files
+        /// stay, as the start reads them back (the first-run check, the settings, the licence and
+        /// the backup in the user folder).
         /// </summary>
         public static void CleanDirectory(string path)
         {
             Directory.CreateDirectory(path);
+            foreach (string folder in Directory.GetDirectories(path))
+            {
+                CleanDirectory(folder);
+                if (Directory.GetFileSystemEntries(folder).Length == 0)
+                    Directory.Delete(folder);
+            }
         }
 
         public static void DeleteDirectory(string path)
@@ -133,8 +141,14 @@ namespace Geometry
             FileUtilities.CopyDirectory(source, destination, recursive);
         }
 
+        /// <summary>
+        /// The files of the folder that match the pattern; none for a missing folder, as the
+        /// callers only look at the count or walk the list.
+        /// </summary>
         public static List<string> GetFiles(string folder, string pattern)
         {
+            if (!Directory.Exists(folder))
+                return new List<string>();
             return new List<string>(Directory.GetFiles(folder, pattern));
         }
 
