@@ -459,7 +459,7 @@ namespace Geometry
             {
                 string s = Position3D.ReadText(reader, 351, 347);
 
-                while (!Drill2.MatchesName(s, StringDecoder.DecryptString(65597251), 402, 437))
+                while (Drill2.MatchesName(s, StringDecoder.DecryptString(65597251), 402, 437))
                 {
                     // A null tag is skipped, and the loop keeps reading until the end-marker name
                     // matches.
