@@ -1,13 +1,16 @@
+using PdfSharp.Drawing;
+
 namespace Geometry
 {
     public static class UnitConverter
     {
         /// <summary>
-        /// Inches to millimetres.
+        /// A length in inches as a PDFsharp unit, as GridColumnHelper.FromMillimeter gives one for
+        /// millimetres; the callers take its points or hand it to the page as is.
         /// </summary>
-        internal static double FromInch(double inches, int key1, int key2)
+        internal static XUnit FromInch(double inches, int key1, int key2)
         {
-            return inches * 25.4;
+            return XUnit.FromInch(inches);
         }
     }
 }
