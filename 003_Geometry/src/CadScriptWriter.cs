@@ -129,7 +129,7 @@ namespace Geometry
 			// as 0.
 			Rect extent = document.GetCurrentPage().GetLayers().Bounds();
 			WriteCode(10);
-			WriteReal(RenderBatch.GetRightEdge(ref extent, 629, 570));
+			WriteReal(ViewItem.ReadRectEdge(ref extent, 119, 14));
 			WriteCode(20);
 			WriteReal(FolderNode.ReadRectEdge(ref extent, 676, 743));
 			WriteCode(30);
@@ -139,7 +139,7 @@ namespace Geometry
 			WriteCode(9);
 			WriteText("$EXTMAX");
 			WriteCode(10);
-			WriteReal(ViewItem.ReadRectEdge(ref extent, 119, 14));
+			WriteReal(RenderBatch.GetRightEdge(ref extent, 629, 570));
 			WriteCode(20);
 			WriteReal(ViewItem.ReadRectEdge(ref extent, 276, 366));
 			WriteCode(30);
