@@ -430,11 +430,12 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// A solution file is opened like any drawing file.
+		/// A solution file only names the drawing's file, as the other version's window does with
+		/// its document model; no reader of solution files is in the tree.
 		/// </summary>
 		public void LoadSolution(string path)
 		{
-			Load(path);
+			fileName = path;
 		}
 
 		/// <summary>
