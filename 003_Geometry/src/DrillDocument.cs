@@ -55,6 +55,7 @@ namespace Geometry
         private bool isLoading;
 
         private EventHandler alternateActivated;
+        private EventHandler panelModeSelected;
 
         /// <summary>
         /// formatVersion is the edition the window runs as; Load checks a file's edition against
@@ -215,13 +216,20 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Switching to draft mode raises AlternateActivated, whose handler binds the drawing.
+        /// Switching to draft mode raises AlternateActivated, whose handler binds the drawing;
+        /// otherwise the panel-mode event is raised, whose handler shows the model, as
+        /// Document2.IsDrawingMode does.
         /// </summary>
         public void SetDraftMode(bool value)
         {
             drawingMode = value;
             if (drawingMode && alternateActivated != null)
+            {
                 alternateActivated(this, EventArgs.Empty);
+                return;
+            }
+            if (panelModeSelected != null)
+                panelModeSelected(this, EventArgs.Empty);
         }
 
         public void SetKeepLayout(bool value)
@@ -244,9 +252,13 @@ namespace Geometry
             alternateActivated += handler;
         }
 
+        /// <summary>
+        /// The window hands its model-mode handler in here, next to the draft-mode one, as it
+        /// subscribes Document2's PanelModeSelected.
+        /// </summary>
         public void RemoveAlternateActivatedHandler(EventHandler handler)
         {
-            alternateActivated -= handler;
+            panelModeSelected += handler;
         }
 
         // Flags
@@ -610,85 +622,119 @@ namespace Geometry
             {
                 try
                 {
-                    // The file's format is the format while it is read; the finally block puts
-                    // the program's own back.
-                    VersionNumber = reader.ReadUInt32();
-                    createdAt = DateTime.FromBinary(reader.ReadInt64());
-                    modifiedAt = DateTime.FromBinary(reader.ReadInt64());
-                    outputFolder = reader.ReadString();
-                    outputFile = reader.ReadString();
-                    postCommand = reader.ReadString();
-                    if (postCommand.Length == 0)
-                        postCommand = null;
-                    defaultFont = reader.ReadString();
-                    defaultSize = reader.ReadDouble();
-                    unit = (TORVITRO.GraphicsUnit)reader.ReadInt32();
-                    ApplyUnit();
-
-                    // Only a mismatch between the file's edition and supportedVersion is
-                    // examined. A mismatch fails only for the combinations listed: 15 with 16 or
-                    // 18, 17 with 16 or 18, and any file when 18 is supported.
-                    int fileVersion = reader.ReadInt32();
-                    if (supportedVersion != fileVersion)
+                    // The header and the tagged records of Document2's files: a key string, then
+                    // a payload whose layout depends on the key, up to the terminator key. Every
+                    // key WriteFile emits has a branch here. The file's format is the format while
+                    // it is read; the finally block puts the program's own back.
+                    if (reader.ReadString() == StringDecoder.DecryptString(428063089))
                     {
-                        bool incompatible = false;
-                        if (supportedVersion == 15 && (fileVersion == 16 || fileVersion == 18))
-                            incompatible = true;
-                        if (supportedVersion == 18)
-                            incompatible = true;
-                        if (supportedVersion == 17 && (fileVersion == 16 || fileVersion == 18))
-                            incompatible = true;
-                        if (incompatible)
+                        VersionNumber = uint.Parse(reader.ReadString().Replace(StringDecoder.DecodeText(1401822872), StringDecoder.DecodeString2(417595552)));
+                        createdAt = DateTime.FromBinary(reader.ReadInt64());
+                        modifiedAt = DateTime.FromBinary(reader.ReadInt64());
+                        outputFolder = reader.ReadString();
+                        outputFile = reader.ReadString();
+                        string key = reader.ReadString();
+                        while (key != StringDecoder.DecodeString3(1596659711))
                         {
-                            ResetDocument(true);
-                            MessageBox.Show(Localizer.ResourceLookup.Translate(StringDecoder.DecryptString2(920046785)), StringDecoder.DecryptString2(920046784), MessageBoxButton.OK, MessageBoxImage.Hand);
-                            result = false;
-                            throw new EndOfStreamException();
-                        }
-                    }
-
-                    // Model mode is accepted only when CodeChecker allows it. Otherwise the
-                    // document goes back to draft mode, is reset, a message is shown, and loading
-                    // stops with a false result.
-                    bool draft = reader.ReadBoolean();
-                    if (draft)
-                    {
-                        SetDraftMode(true);
-                    }
-                    else if (CodeChecker.Instance.ValidateRuleFive())
-                    {
-                        SetDraftMode(false);
-                    }
-                    else
-                    {
-                        SetDraftMode(true);
-                        ResetDocument(true);
-                        MessageBox.Show(Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(428063092)), StringDecoder.DecryptString(428063138), MessageBoxButton.OK, MessageBoxImage.Hand);
-                        result = false;
-                        throw new EndOfStreamException();
-                    }
-
-                    header.Load(reader, this);
-                    body.ReadState(reader, this);
-                    // The model and its pages follow only in files saved in model mode.
-                    if (reader.ReadBoolean())
-                    {
-                        panelBuilder.ReadData(reader, this);
-                        elementBuilder.ReadFrom(reader, this);
-                    }
-
-                    // With no view there yet, the view state is kept in savedView so it can be
-                    // applied later.
-                    if (reader.ReadBoolean())
-                    {
-                        if (viewSettings != null && viewSettings.Tracker != null)
-                        {
-                            viewSettings.Tracker.LoadState(reader);
-                        }
-                        else
-                        {
-                            savedView = new PlotView(null);
-                            savedView.LoadState(reader);
+                            if (key == StringDecoder.DecodeString4(978986690))
+                            {
+                                unit = (TORVITRO.GraphicsUnit)reader.ReadInt32();
+                                ApplyUnit();
+                            }
+                            else if (key == StringDecoder.DecodeString2(417595685))
+                            {
+                                postCommand = reader.ReadString();
+                                if (postCommand.Length == 0)
+                                    postCommand = null;
+                            }
+                            else if (key == StringDecoder.DecryptString4(1188681041))
+                            {
+                                // Model mode is accepted only when CodeChecker allows it. Otherwise
+                                // the document goes back to draft mode, is reset, a message is
+                                // shown, and loading stops with a false result.
+                                if (reader.ReadBoolean())
+                                {
+                                    SetDraftMode(true);
+                                }
+                                else if (CodeChecker.Instance.ValidateRuleFive())
+                                {
+                                    SetDraftMode(false);
+                                }
+                                else
+                                {
+                                    SetDraftMode(true);
+                                    ResetDocument(true);
+                                    MessageBox.Show(Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(428063092)), StringDecoder.DecryptString(428063138), MessageBoxButton.OK, MessageBoxImage.Hand);
+                                    result = false;
+                                    throw new EndOfStreamException();
+                                }
+                            }
+                            else if (key == StringDecoder.DecodeText(1401823111))
+                            {
+                                defaultSize = reader.ReadDouble();
+                            }
+                            else if (key == StringDecoder.DecodeString4(978986594))
+                            {
+                                defaultFont = reader.ReadString();
+                            }
+                            else if (key == StringDecoder.DecryptString3(871139957))
+                            {
+                                // Only a mismatch between the file's edition and
+                                // supportedVersion is examined. A mismatch fails only for the
+                                // combinations listed: 15 with 16 or 18, 17 with 16 or 18, and
+                                // any file when 18 is supported.
+                                int fileVersion = reader.ReadInt32();
+                                if (supportedVersion != fileVersion)
+                                {
+                                    bool incompatible = false;
+                                    if (supportedVersion == 15 && (fileVersion == 16 || fileVersion == 18))
+                                        incompatible = true;
+                                    if (supportedVersion == 18)
+                                        incompatible = true;
+                                    if (supportedVersion == 17 && (fileVersion == 16 || fileVersion == 18))
+                                        incompatible = true;
+                                    if (incompatible)
+                                    {
+                                        ResetDocument(true);
+                                        MessageBox.Show(Localizer.ResourceLookup.Translate(StringDecoder.DecryptString2(920046785)), StringDecoder.DecryptString2(920046784), MessageBoxButton.OK, MessageBoxImage.Hand);
+                                        result = false;
+                                        throw new EndOfStreamException();
+                                    }
+                                }
+                            }
+                            else if (key == StringDecoder.DecodeString4(978986620))
+                            {
+                                header.Load(reader, this);
+                            }
+                            else if (key == StringDecoder.DecodeString2(417595764))
+                            {
+                                body.ReadState(reader, this);
+                            }
+                            else if (key == StringDecoder.DecodeString3(1596659709))
+                            {
+                                // The model and its pages are there only in files saved in model
+                                // mode, after the mode record that builds them.
+                                panelBuilder.ReadData(reader, this);
+                            }
+                            else if (key == StringDecoder.DecryptString4(1188681040))
+                            {
+                                elementBuilder.ReadFrom(reader, this);
+                            }
+                            else if (key == StringDecoder.DecodeString3(1596659710))
+                            {
+                                // With no view there yet, the view state is kept in savedView so
+                                // it can be applied later.
+                                if (viewSettings != null && viewSettings.Tracker != null)
+                                {
+                                    viewSettings.Tracker.LoadState(reader);
+                                }
+                                else
+                                {
+                                    savedView = new PlotView(null);
+                                    savedView.LoadState(reader);
+                                }
+                            }
+                            key = reader.ReadString();
                         }
                     }
                 }
@@ -767,32 +813,38 @@ namespace Geometry
                 Logger.Write(new object[] { path });
                 try
                 {
-                    writer.Write(CurrentVersion);
+                    writer.Write(StringDecoder.DecryptString(428063089));
+                    writer.Write(CurrentVersion.ToString());
                     writer.Write(createdAt.ToBinary());
                     writer.Write(modifiedAt.ToBinary());
                     writer.Write(outputFolder ?? string.Empty);
                     writer.Write(outputFile ?? string.Empty);
-                    writer.Write(postCommand ?? string.Empty);
-                    writer.Write(defaultFont ?? string.Empty);
-                    writer.Write(defaultSize);
-                    writer.Write((int)unit);
-                    writer.Write(formatVersion);
-                    writer.Write(drawingMode);
+                    BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString4(978986690), (int)unit);
+                    BinaryExtensions.WriteNamedString(writer, StringDecoder.DecodeString2(417595685), postCommand ?? string.Empty);
+                    BinaryExtensions.WriteNamedBool(writer, StringDecoder.DecryptString4(1188681041), drawingMode);
+                    BinaryExtensions.WriteNamedDouble(writer, StringDecoder.DecodeText(1401823111), defaultSize);
+                    BinaryExtensions.WriteNamedString(writer, StringDecoder.DecodeString4(978986594), defaultFont ?? string.Empty);
+                    BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecryptString3(871139957), formatVersion);
+                    writer.Write(StringDecoder.DecodeString4(978986620));
                     header.Save(writer);
+                    writer.Write(StringDecoder.DecodeString2(417595764));
                     body.WriteState(writer);
                     // The model and its pages are written only in model mode. A file saved in
                     // draft mode therefore has no model.
-                    bool withModel = panelBuilder != null && elementBuilder != null && !drawingMode;
-                    writer.Write(withModel);
-                    if (withModel)
+                    if (panelBuilder != null && elementBuilder != null && !drawingMode)
                     {
+                        writer.Write(StringDecoder.DecodeString3(1596659709));
                         panelBuilder.WriteData(writer);
+                        writer.Write(StringDecoder.DecryptString4(1188681040));
                         elementBuilder.WriteTo(writer);
                     }
-                    bool withView = viewSettings != null && viewSettings.Tracker != null;
-                    writer.Write(withView);
-                    if (withView)
+                    if (viewSettings != null && viewSettings.Tracker != null)
+                    {
+                        writer.Write(StringDecoder.DecodeString3(1596659710));
                         viewSettings.Tracker.SaveState(writer);
+                    }
+                    // The terminator key that ends the record loop in Load; it is written last.
+                    writer.Write(StringDecoder.DecodeString3(1596659711));
                 }
                 catch (Exception ex)
                 {
