@@ -235,6 +235,15 @@ namespace Geometry
 			ArrangeMirrored();
 		}
 
+		/// <summary>
+		/// Aligns the Y centres of the selected shapes with the first one; the model's button
+		/// between Play and Record, where LayoutBase.Stop would only break off an operation.
+		/// </summary>
+		public new void Stop()
+		{
+			ArrangeOffset();
+		}
+
 		public void SetTransform(Matrix3D matrix)
 		{
 			TransformChildren(matrix);

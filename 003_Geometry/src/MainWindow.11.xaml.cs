@@ -190,7 +190,7 @@ namespace Geometry
 
         private void OnHelpClick2(object sender, RoutedEventArgs e)
         {
-            Process.Start(exporter.GetDirectoryPath());
+            Process.Start(exporter.GetHelpUrl());
         }
 
         void BuildHighlightMenu()

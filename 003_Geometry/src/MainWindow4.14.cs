@@ -200,7 +200,7 @@ namespace Geometry {
         }
 
         private void OnStopClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.ArrangeOffset();
+            this.gridOptionsView.Stop();
         }
 
         private void OnPlayClicked(object sender, RoutedEventArgs e) {

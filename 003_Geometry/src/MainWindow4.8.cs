@@ -130,7 +130,7 @@ namespace Geometry
 			layerService.Refresh ();
 			ExternalTools.Refresh ();
 			pageFilter.FlushAll ();
-			cameraService.ReloadContent ();
+			cameraService.Stop ();
 			if (documentProvider != null)
 				documentProvider.Dispose ();
 			if (activeNode != null)

@@ -11,6 +11,15 @@ namespace Geometry
         }
 
         /// <summary>
+        /// What the post-processor menu opens: the folder the scripts are loaded from, as the other
+        /// versions' windows open their script folder from that menu.
+        /// </summary>
+        public string GetHelpUrl()
+        {
+            return GetDirectoryPath();
+        }
+
+        /// <summary>
         /// The name the main window calls LoadScripts by after a script was saved.
         /// </summary>
         public void Reload()

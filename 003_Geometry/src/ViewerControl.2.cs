@@ -262,6 +262,15 @@ namespace Geometry
             }
         }
 
+        /// <summary>
+        /// Stops the viewer when the window closes: its renderer gives up its device and fonts,
+        /// as ViewerControl2.RefreshChart does for the model's viewer.
+        /// </summary>
+        public void Stop()
+        {
+            controller.OnLoadedComplete();
+        }
+
         public void ReloadContent()
         {
             RefreshLayout();
