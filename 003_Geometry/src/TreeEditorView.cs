@@ -1,15 +1,18 @@
 using System;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using SlimDX;
 
 namespace Geometry
 {
     /// <summary>
-    /// The script panel of the main window: it tells its listeners when it has been refreshed.
-    /// The static members are helpers the obfuscator moved here; their two trailing ints are
-    /// ignored.
+    /// The tree panel of the main window's drawer pane: the folders and drawings of the library
+    /// (FileTree), which the window reads just before it refreshes this panel, as the other
+    /// version's tree panel shows its file manager. It tells its listeners when it has been
+    /// refreshed. The static members are helpers the obfuscator moved here; their two trailing
+    /// ints are ignored.
     /// </summary>
-    public class TreeEditorView
+    public class TreeEditorView : TreeView
     {
         private EventHandler changed;
 
@@ -20,8 +23,26 @@ namespace Geometry
 
         public void Refresh()
         {
+            Items.Clear();
+            if (FileTree.Instance != null)
+            {
+                foreach (object folder in FileTree.Instance.Root.Children)
+                    AddFolder((FolderNode)folder, Items);
+            }
             if (changed != null)
                 changed(this, EventArgs.Empty);
+        }
+
+        private static void AddFolder(FolderNode folder, ItemCollection items)
+        {
+            TreeViewItem item = new TreeViewItem();
+            item.Tag = folder;
+            item.Header = System.IO.Path.GetFileName(folder.Path);
+            items.Add(item);
+            foreach (object child in folder.Children)
+                AddFolder((FolderNode)child, item.Items);
+            foreach (Document3 file in folder.Files)
+                item.Items.Add(new TreeViewItem { Tag = file, Header = file.Title });
         }
 
         internal static double SignOf(double value, int key1, int key2)
