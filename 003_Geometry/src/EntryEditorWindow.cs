@@ -12,10 +12,13 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The X scale, M11.
+        /// The X scale, M11, for key XOR 92; M31 for 93, which the plain-scale checks test against
+        /// 0 between OffsetZ and M32.
         /// </summary>
         internal static double GetMatrixComponent(ref Matrix3D matrix, int key1, int key2)
         {
+            if ((key1 ^ key2) == 93)
+                return matrix.M31;
             return matrix.M11;
         }
     }

@@ -2,8 +2,14 @@ namespace Geometry
 {
     public partial class PolygonShape
     {
+        /// <summary>
+        /// The left edge (X) for key XOR 32, the height for 33 (its callers pair it with the
+        /// width).
+        /// </summary>
         internal static double RectValue(ref System.Windows.Rect rect, int key1, int key2)
         {
+            if ((key1 ^ key2) == 33)
+                return rect.Height;
             return rect.X;
         }
 

@@ -28,10 +28,14 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Reference equality, for the equality operators that must not call themselves.
+		/// Reference equality for key XOR 117, for the equality operators that must not call
+		/// themselves; the first object's own Equals for 116, which its caller calls only on a
+		/// value it has checked for null.
 		/// </summary>
 		internal static bool ObjectsEqual(object first, object second, int key1, int key2)
 		{
+			if ((key1 ^ key2) == 116)
+				return first.Equals(second);
 			return object.ReferenceEquals(first, second);
 		}
 

@@ -21,9 +21,14 @@ namespace Geometry
             return item.Header;
         }
 
-        /// <summary>The matrix's last diagonal element (M44).</summary>
+        /// <summary>
+        /// The matrix's last diagonal element (M44) for key XOR 18, M14 for 17: the plain-scale
+        /// checks test the first against 1 and the second, next to M12 and M13, against 0.
+        /// </summary>
         internal static double GetMatrixValue(ref Matrix3D matrix, int key1, int key2)
         {
+            if ((key1 ^ key2) == 17)
+                return matrix.M14;
             return matrix.M44;
         }
     }

@@ -16,9 +16,14 @@ namespace Geometry
             RegisterEntries();
         }
 
-        /// <summary>The hours of an elapsed time, the first part of its "h:m:s" text.</summary>
+        /// <summary>
+        /// The hours of an elapsed time (key XOR 65) or its seconds (66): the parts before and after
+        /// the minutes in its "h:m:s" text.
+        /// </summary>
         internal static int GetTimeComponent(ref TimeSpan elapsed, int key1, int key2)
         {
+            if ((key1 ^ key2) == 66)
+                return elapsed.Seconds;
             return elapsed.Hours;
         }
 

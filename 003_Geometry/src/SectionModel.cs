@@ -1103,8 +1103,14 @@ namespace Geometry
 			return list;
 		}
 
+		/// <summary>
+		/// The next node for key XOR 62; the next attribute for 63, whose callers read the
+		/// attributes of an SVG element by name and value.
+		/// </summary>
 		internal static bool ReadNext(System.Xml.XmlReader reader, int key1, int key2)
 		{
+			if ((key1 ^ key2) == 63)
+				return reader.MoveToNextAttribute();
 			return reader.Read();
 		}
 	}
