@@ -26,17 +26,6 @@ namespace Geometry
 
         private bool contentLoaded;
 
-        public ViewportControl()
-        {
-            this.InitializeComponent();
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            Geometry.ChartPanel.GetMousePosition(e, this, 689, 696);
-            base.OnMouseMove(e);
-        }
-
         public void InitializeComponent()
         {
             if (this.contentLoaded)
@@ -59,21 +48,6 @@ namespace Geometry
             {
                 this.contentLoaded = true;
             }
-        }
-
-        internal static SlimDX.Vector3 NormalizeVector(SlimDX.Vector3 vector, int key1, int key2)
-        {
-            return SlimDX.Vector3.Normalize(vector);
-        }
-
-        internal static void AddFocusHandler(UIElement element, RoutedEventHandler handler, int key1, int key2)
-        {
-            element.GotFocus += handler;
-        }
-
-        internal static SlimDX.Matrix CreatePerspective(float width, float height, float nearPlane, float farPlane, int key1, int key2)
-        {
-            return SlimDX.Matrix.PerspectiveLH(width, height, nearPlane, farPlane);
         }
     }
 }
