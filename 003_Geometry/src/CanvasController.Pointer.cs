@@ -26,5 +26,21 @@ namespace Geometry
 		{
 			return this.dragNode.Renderer().GetIsLocked();
 		}
+
+		/// <summary>
+		/// The main window's A key: what the canvas's own A key does (ProcessPendingCommands).
+		/// </summary>
+		public void OnKeyA()
+		{
+			this.ProcessPendingCommands();
+		}
+
+		/// <summary>
+		/// The main window's M key: what the canvas's own M key does (RunWorkflow).
+		/// </summary>
+		public void OnKeyM()
+		{
+			this.RunWorkflow();
+		}
 	}
 }

@@ -236,7 +236,7 @@ namespace Geometry {
                             != System.Windows.Input.ModifierKeys.Control)) {
                     if ((this.pageIndex != 14)) {
                         if (object.ReferenceEquals(this.activeNode, this.DocumentTab)) {
-                            this.commandRouter.ActivateArrowTool();
+                            this.commandRouter.OnKeyA();
                         }
                     }
                 }
@@ -246,7 +246,7 @@ namespace Geometry {
                             != System.Windows.Input.ModifierKeys.Control)) {
                     if ((this.pageIndex != 14)) {
                         if (object.ReferenceEquals(this.activeNode, this.DocumentTab)) {
-                            this.commandRouter.ActivateMoveTool();
+                            this.commandRouter.OnKeyM();
                         }
                     }
                 }
