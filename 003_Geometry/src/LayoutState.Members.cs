@@ -372,6 +372,15 @@ namespace Geometry
 		// The main window's calls
 
 		/// <summary>
+		/// The print pages of the layout: the list its file reads and writes (GetStyles), which the
+		/// page dialog edits and printing and PDF export go through.
+		/// </summary>
+		public new ItemOwner GetPages()
+		{
+			return Pages;
+		}
+
+		/// <summary>
 		/// The shapes that hang on other shapes (labels, dimensions, groups), which follow the
 		/// undo history.
 		/// </summary>

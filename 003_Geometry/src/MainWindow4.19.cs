@@ -46,7 +46,7 @@ namespace Geometry {
             ScriptListDialog dialog;
 
             if (changeTracker.HasDrawing()) {
-                dialog = new ScriptListDialog(ProjectTree.GetStyles());
+                dialog = new ScriptListDialog(ProjectTree.GetPages());
                 dialog.Title = ValueConverter.ToText(SpriteRenderer.GetHeaderContent(openMenuItem, 271, 297), 555, 631);
                 dialog.ShowDialog();
             }
