@@ -326,7 +326,7 @@ namespace Geometry
 
         public void SetInitialized(bool value)
         {
-            isLoading = value;
+            isNew = value;
         }
 
         public void SetActiveState(bool value)
