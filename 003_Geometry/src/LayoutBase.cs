@@ -139,7 +139,7 @@ namespace Geometry
 
         protected ColorPickerBase view;
 
-        private List<PrintSettings> pages;
+        private ItemOwner pages;
 
         private bool modified;
 
@@ -194,7 +194,7 @@ namespace Geometry
             ik = new GroupList();
             ik.set_Host(this);
             io = new List<Shape2>();
-            pages = new List<PrintSettings>();
+            pages = new ItemOwner();
             notifying = true;
             unit = TORVITRO.GraphicsUnit.Millimeter;
         }
@@ -533,7 +533,7 @@ namespace Geometry
         /// The print pages of the document; the drawing's are the pages its reader and page
         /// dialog fill (LayoutState overrides this).
         /// </summary>
-        public virtual List<PrintSettings> GetPages()
+        public virtual ItemOwner GetPages()
         {
             return pages;
         }

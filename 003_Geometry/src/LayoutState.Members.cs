@@ -183,7 +183,7 @@ namespace Geometry
 		/// <summary>
 		/// The print pages are the ones the reader and the page dialog fill.
 		/// </summary>
-		public override List<PrintSettings> GetPages()
+		public override ItemOwner GetPages()
 		{
 			return Pages;
 		}
@@ -380,15 +380,6 @@ namespace Geometry
 		}
 
 		// The main window's calls
-
-		/// <summary>
-		/// The print pages of the layout: the list its file reads and writes (GetStyles), which the
-		/// page dialog edits and printing and PDF export go through.
-		/// </summary>
-		public new ItemOwner GetPages()
-		{
-			return Pages;
-		}
 
 		/// <summary>
 		/// The shapes that hang on other shapes (labels, dimensions, groups), which follow the
