@@ -75,16 +75,38 @@ namespace Geometry
           this.Add(section);
       }
       AppPaths.EndLoad(false);
-      this.SortSections();
+      this.AddDefaultSections();
     }
 
     /// <summary>
-    /// Orders the sections by name once all files are in, so the order does not depend on file
-    /// enumeration.
+    /// The built-in sections: the names PageList's default pages and ElementGroup (arc arrows and
+    /// its default slot) look up, so BuildSections finds them. No dash lengths for them stand in
+    /// the code, so each is written solid (an empty pattern); a file of the same name keeps its own.
     /// </summary>
-    public void SortSections()
+    private void AddDefaultSections()
     {
-      this.Sort((first, second) => string.Compare(first.Name(), second.Name(), System.StringComparison.Ordinal));
+      string[] names = new string[11]
+      {
+        StringDecoder.ResolveString(1296867020),
+        StringDecoder.ResolveString2(2082973706),
+        StringDecoder.DecryptString(65597203),
+        StringDecoder.ResolveString2(2082973705),
+        StringDecoder.DecodeString(1266591473),
+        StringDecoder.ResolveString(1296867027),
+        StringDecoder.DecodeString(1266591472),
+        StringDecoder.DecodeString(1266591487),
+        StringDecoder.Decode(1825513590),
+        StringDecoder.ResolveString(1296867155),
+        StringDecoder.ResolveString3(1195819904)
+      };
+      foreach (string name in names)
+      {
+        if (this.BuildSections(name) != null)
+          continue;
+        Section2 section = new Section2(name, new double[0]);
+        section.SetEnabled(true);
+        this.Add(section);
+      }
     }
 
     public void Refresh()
