@@ -502,6 +502,20 @@ namespace Geometry
             this.isSuspended = true;
         }
 
+        /// <summary>
+        /// The Geometry menu's pair (the other version's EnableTools/DisableTools at the same
+        /// place): Undo lets every handle take the pointer moves, Redo only path outlines.
+        /// </summary>
+        public void Undo()
+        {
+            this.EnableHistory();
+        }
+
+        public void Redo()
+        {
+            this.DisableHistory();
+        }
+
         public void BeginEdit()
         {
             canvasModel.ClearSelection();

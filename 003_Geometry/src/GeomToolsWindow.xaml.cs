@@ -37,10 +37,10 @@ AppPaths.EndUpdate(false);
 ProjectTree.ResetItems(ProjectTree.GetSelection());
 		}
 		void OnEditorEventsClick(object sender, RoutedEventArgs e) {
-commandRouter.EnableHistory();
+commandRouter.Undo();
 		}
 		void OnTileClick(object sender, RoutedEventArgs e) {
-commandRouter.DisableHistory();
+commandRouter.Redo();
 		}
 		void OnShowAllClick(object sender, RoutedEventArgs e) {
 ProjectTree.ShowAll(false);
