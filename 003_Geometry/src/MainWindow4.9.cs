@@ -29,8 +29,8 @@ namespace Geometry
             this.appController.Ⴗ(StringDecoder.ResolveString3(1195819776), this.changeTracker.ႤႭႣ());
             this.appController.Ⴗ(StringDecoder.ResolveString2(2082973955), (object)IsBorderless());
             this.appController.Ⴅ();
-            // The docking layout is saved to a file in the application folder so the panel
-            // arrangement returns at the next start.
+            // The docking layout is saved to a file in the data folder, where the start reads it
+            // (OnWindowLoaded), so the panel arrangement returns at the next start.
             this.dockingManager.SaveLayout(AppPaths.Ⴅ() + StringDecoder.ResolveString3(1195819779));
             AppPaths.Ⴐ(false);
         }
