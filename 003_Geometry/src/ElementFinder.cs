@@ -10,7 +10,7 @@ using System.Windows.Media;
 namespace Geometry
 {
     /// <summary>
-    /// Finds elements in the visual tree or by name, copies elements and other helpers moved
+    /// Finds elements in the logical tree or by name, copies elements and other helpers moved
     /// here; the two trailing ints, where present, are ignored.
     /// </summary>
     public static class ElementFinder
@@ -21,7 +21,9 @@ namespace Geometry
         public static MainWindow4 CurrentWindow { get; set; }
 
         /// <summary>
-        /// Every element below root in the visual tree that is of the given type, in tree order.
+        /// Every element below root in the logical tree that is of the given type, in tree order:
+        /// the callers look into rows they built in code (a tree item's header before its child
+        /// rows, a list item's content), not into the controls' templates.
         /// </summary>
         public static List<FrameworkElement> FindChildren(DependencyObject root, Type type)
         {
@@ -32,10 +34,11 @@ namespace Geometry
 
         private static void Collect(DependencyObject parent, Type type, List<FrameworkElement> found)
         {
-            int count = VisualTreeHelper.GetChildrenCount(parent);
-            for (int i = 0; i < count; i++)
+            foreach (object entry in LogicalTreeHelper.GetChildren(parent))
             {
-                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                DependencyObject child = entry as DependencyObject;
+                if (child == null)
+                    continue;
                 if (type.IsInstanceOfType(child) && child is FrameworkElement)
                 {
                     found.Add((FrameworkElement)child);
@@ -60,7 +63,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The element below root in the visual tree that has the given name, or null.
+        /// The element below root in the logical tree that has the given name, or null.
         /// </summary>
         public static FrameworkElement FindChild(DependencyObject root, string name)
         {
