@@ -1785,5 +1785,28 @@ namespace Geometry
         {
             Emit(Formatter.FormatHomeZ());
         }
+
+        // The drilling cycles a post script asks for (drilling, peck, tapping, boring), written
+        // as ProcessDrill writes them at a hole.
+
+        public void Drill(double x, double y, double z, double retract, double pause)
+        {
+            Emit(Formatter.FormatDrillCycle(ChangedAxes(x, y, z), TrackAxes(x, y, z), retract, pause));
+        }
+
+        public void PeckDrill(double x, double y, double z, double retract, double delta)
+        {
+            Emit(Formatter.FormatPeckCycle(ChangedAxes(x, y, z), TrackAxes(x, y, z), retract, delta));
+        }
+
+        public void Tap(double x, double y, double z, double retract)
+        {
+            Emit(Formatter.FormatTapCycle(ChangedAxes(x, y, z), TrackAxes(x, y, z), retract));
+        }
+
+        public void Bore(double x, double y, double z, double retract, double pause)
+        {
+            Emit(Formatter.FormatBoreCycle(ChangedAxes(x, y, z), TrackAxes(x, y, z), retract, pause));
+        }
     }
 }

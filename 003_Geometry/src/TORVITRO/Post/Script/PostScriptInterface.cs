@@ -583,18 +583,22 @@ namespace TORVITRO.Post.Script
 	    /// increment straight to the writer; no checks are made here.
 	    /// </summary>
 	    public void drilling (double x, double y, double z, double retract, double pause) {
+		    if (generator != null) { generator.Drill(x, y, z, retract, pause); return; }
 		    post.Drill(x, y, z, retract, pause);
 	    }
 
 	    public void peck (double x, double y, double z, double retract, double delta ) {
+		    if (generator != null) { generator.PeckDrill(x, y, z, retract, delta); return; }
 		    post.PeckDrill(x, y, z, retract, delta);
 	    }
 
 	    public void tapping (double x, double y, double z, double retract ) {
+		    if (generator != null) { generator.Tap(x, y, z, retract); return; }
 		    post.Tap(x, y, z, retract);
 	    }
 
 	    public void boring (double x, double y, double z, double retract, double pause ) {
+		    if (generator != null) { generator.Bore(x, y, z, retract, pause); return; }
 		    post.Bore(x, y, z, retract, pause);
 	    }
 
