@@ -206,6 +206,8 @@ namespace Geometry
             rows = (int)Math.Ceiling(height / cellSize) + 1;
             textureColumns = columns - 1;
             textureRows = rows - 1;
+            // The cutter's footprint is taken to the grid's own corner, where column and row 0 lie.
+            toolOffset = new Vector(x, y);
             hasToolPosition = false;
             BuildGrid(x, y, width, height);
         }
