@@ -104,8 +104,8 @@ namespace Geometry
 							}
 						}
 					}
-					// A single hit with a vertex near the cursor selects that vertex for editing
-					// instead of changing the shape selection.
+					// A single selected shape with a vertex near the cursor gives that vertex for
+					// editing instead of changing the shape selection.
 					if(canvasModel.GetHits().Count == 1 && canvasModel.GetHits()[0].FindNearestIndex(cursorPosition3D) > -1)
 					{
 						Shape2 hit = canvasModel.GetHits()[0];
@@ -136,8 +136,8 @@ namespace Geometry
 							else
 							{
 								focusNode = null;
-								// Clicking the only hit shape keeps the current selection; any
-								// other click replaces it.
+								// Clicking the only selected shape keeps the current selection;
+								// any other click replaces it.
 								if(!(canvasModel.GetHits().Count == 1 && canvasModel.GetHits()[0] == dragNode))
 								{
 									canvasModel.ClearSelection();

@@ -1005,23 +1005,13 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The shapes under the cursor: those of the visible groups that the canvas marked
-        /// (IsLoaded) as the pointer moved over them.
+        /// The selection, which a press on the canvas tests: the only selected shape keeps the
+        /// selection and gives up a vertex near the cursor (the other version's canvas reads its
+        /// selected items there).
         /// </summary>
         public List<Shape2> GetHits()
         {
-            List<Shape2> hits = new List<Shape2>();
-            foreach (ElementGroup group in ik)
-            {
-                if (!group.GetIsVisible())
-                    continue;
-                foreach (Shape2 shape in group)
-                {
-                    if (shape.IsLoaded())
-                        hits.Add(shape);
-                }
-            }
-            return hits;
+            return io;
         }
 
         /// <summary>
