@@ -34,12 +34,10 @@ namespace Geometry
 		Folder,
 		Sketch,
 		Polygon,
-		LINE_PG,
 		Label,
 		SheetPart,
 		Outline,
 		MeshGroup,
-		LINE_TG,
 		Group2,
 		ArcArrow,
 		Bezier,
@@ -102,7 +100,6 @@ namespace Geometry
 		bezier,
 		text,
 		Branch,
-		Segment,
 		ႤႭ,
 		LINE_COORD,
 		PLANE,
@@ -135,6 +132,12 @@ namespace Geometry
 		Route,
 		COLLECTION,
 		Polyline3D,
-		Component
+		Component,
+
+		// Names the first commit gives a kind in one file only: the angle dimension tool's
+		// arms (Segment) and the dimension's single line (LINE_PG) and circle (LINE_TG) layouts.
+		Segment = Line,
+		LINE_PG = Line,
+		LINE_TG = Circle
 	}
 }

@@ -110,10 +110,10 @@ namespace Geometry
         {
             if (shape != null)
             {
-	            if (shape.Layout() == ShapeKind.Line)
+	            if (shape.Layout() == ShapeKind.Arc)
 	            {
-	                // A line picked after the first pick has been recorded sets rd instead of
-	                // adding another endpoint.
+	                // An arc picked after the first line has been recorded sets rd; before it, the
+	                // dimension takes no arc (SetEndpoint takes lines only).
 	                if (this.builder.DefaultDepth() != null)
 	                    this.rd = true;
 	                else
@@ -124,8 +124,8 @@ namespace Geometry
 	            }
 	            else if (shape.Layout() == ShapeKind.Segment)
 	            {
-	                // A segment is accepted while either DefaultDepth or Color is still unset;
-	                // once both are set, further segment picks are ignored.
+	                // A line is accepted while either DefaultDepth or Color is still unset; once
+	                // both are set, further line picks are ignored.
 	                if (this.builder.DefaultDepth() == null || this.builder.Color() == null)
 	                {
 	                    this.builder.SetEndpoint(shape, point);

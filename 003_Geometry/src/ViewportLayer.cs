@@ -69,9 +69,10 @@ namespace Geometry
                 }
                 return;
             }
-            // An arc picked before any point is clicked supplies the arm directly. If the
-            // dimension already reports a redraw, the pick finishes the tool instead.
-            if (this.points.Count == 0 && shape.Layout() == ShapeKind.Arc)
+            // A circle picked before any point is clicked supplies the arm directly (its
+            // diameter). If the dimension already reports a redraw, the pick finishes the tool
+            // instead.
+            if (this.points.Count == 0 && shape.Layout() == ShapeKind.Circle)
             {
                 if (this.dimension.NeedsRedraw() != null)
                 {
