@@ -618,11 +618,13 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Breaks off the running tool.
+		/// Breaks off the running tool and returns the canvas to selecting, as OpenDocument does
+		/// before a load (ResetView); ResetTool's mode would leave the canvas in the replace
+		/// edit after a cancelled open.
 		/// </summary>
 		public void Stop()
 		{
-			this.ResetTool();
+			this.ResetView();
 		}
 	}
 }
