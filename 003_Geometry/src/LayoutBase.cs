@@ -678,8 +678,16 @@ namespace Geometry
             return iq;
         }
 
+        /// <summary>
+        /// The group of that name, made and added when the document has none, as the other
+        /// version's CreateItem and the page list's CreatePage: a drawing import finds the layers
+        /// its records made, and a layer name given twice stays one layer.
+        /// </summary>
         public ElementGroup CreateGroup(string name)
         {
+            ElementGroup group = ik.FindByName(name);
+            if (group != null)
+                return group;
             return AddGroup(new ElementGroup(this, name));
         }
 
@@ -694,10 +702,20 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The group list raises ItemRemoved (the layers panel drops the row, the window unhooks
-        /// its undo recording).
+        /// The group becomes the active one: the layers tree calls this for the layer it has just
+        /// added and selected (RemoveNodeTree), where the other version's twin sets its active
+        /// layer.
         /// </summary>
         public void RemoveGroup(ElementGroup group)
+        {
+            SetCurrentLayer(group);
+        }
+
+        /// <summary>
+        /// Takes the group out of the document; the group list raises ItemRemoved (the layers
+        /// panel drops the row, the window unhooks its undo recording).
+        /// </summary>
+        private void DropGroup(ElementGroup group)
         {
             foreach (Shape2 shape in group)
                 io.Remove(shape);
@@ -714,7 +732,7 @@ namespace Geometry
         {
             ElementGroup group = ik.FindByName(name);
             if (group != null)
-                RemoveGroup(group);
+                DropGroup(group);
         }
 
         public void DeleteGroup(string name)
@@ -738,14 +756,14 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Drops the groups, each as RemoveGroup does, and leaves one default group, the active
+        /// Drops the groups, each as RemoveGroup(name) does, and leaves one default group, the active
         /// one, as the other version's Reset ends with EnsureDefaultLayer: the callers read
         /// GetLayers()[0] right after.
         /// </summary>
         public void ResetLayers()
         {
             while (ik.Count > 0)
-                RemoveGroup(ik[0]);
+                DropGroup(ik[0]);
             ActiveOrDefault();
         }
 

@@ -37,8 +37,8 @@ namespace Geometry {
                         if(e.Details.Stroke2().IndexOf(e.Details)>=0 && e.Details.Stroke2().IndexOf(e.Details)<pageItem.Items.Count) {
                             System.Windows.Controls.TreeViewItem item=(System.Windows.Controls.TreeViewItem)pageItem.Items[e.Details.Stroke2().IndexOf(e.Details)];
                             this.errorPanel.ItemTree.RemoveItem(item);
-                            // The removed element is marked selected and pushed to SelectItem, so
-                            // it stays the current item after its row is gone.
+                            // The element's row is selected, the element marked selected and its
+                            // properties shown.
                             e.Details.Selected(true);
                             this.SelectItem(e.Details);
                         }

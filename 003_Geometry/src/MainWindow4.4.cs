@@ -115,13 +115,12 @@ namespace Geometry
             {
                 if ((object)(ElementGroup)CastHelper.GetItemData(item, 920, 948) == (object)group)
                 {
-                    // The row is removed and the group selected before the group leaves the
-                    // document.
+                    // The group's row is selected, its properties shown and the group made the
+                    // active layer.
                     this.treeHost.Tree.RemoveItem(item);
                     this.SelectNode(group);
                     this.activeDocument.RemoveGroup(group);
-                    // Stopping right after the removal keeps the loop from enumerating the item
-                    // collection after it may have changed.
+                    // Only the first row tagged with the group is taken.
                     break;
                 }
             }

@@ -62,16 +62,13 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Takes the row out of the tree (or out of its parent row) and out of the selection.
+        /// Selects the row alone and brings it into view: both callers (the layer just added, the
+        /// operation just selected) select their row here, where the other version's twins call
+        /// SelectItem.
         /// </summary>
         public void RemoveItem(TreeViewItem item)
         {
-            selectedItems.Remove(item);
-            ItemsControl parent = item.Parent as ItemsControl;
-            if (parent != null)
-                parent.Items.Remove(item);
-            else
-                Items.Remove(item);
+            SelectSingle(item);
         }
 
         /// <summary>

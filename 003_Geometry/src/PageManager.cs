@@ -881,12 +881,12 @@ public partial class PageManager
 
     /// <summary>
     /// Drops every page with its elements and starts again with one empty page, as a new document
-    /// has.
+    /// has. Each page leaves through RemovePageByName, so the window's tree drops its row.
     /// </summary>
     public void Reset()
     {
-        this.Dispose();
-        this.Pages.Clear();
+        while (this.Pages.Count > 0)
+            this.RemovePageByName(this.Pages[0].Name());
         this.SelectedElement = null;
         this.SelectedPage = null;
         this.dirty = true;

@@ -262,12 +262,13 @@ namespace Geometry
             return (PolygonClipper.Merge(this, other));
         }
         /// <summary>
-        /// An empty chain, or one that IsSameAs matches, contains nothing. Otherwise only the other
-        /// shape's first start point is tested, and other must not be empty.
+        /// An empty chain, or one that IsSameAs matches, contains nothing, and an empty chain is in
+        /// none (the automatic contours wrap an empty path for shapes that give no segment).
+        /// Otherwise only the other shape's first start point is tested.
         /// </summary>
         public bool ContainsShape(ShapeChain other)
         {
-            if (Count == 0)
+            if (Count == 0 || other.Count == 0)
             {
                 return (false);
             }
