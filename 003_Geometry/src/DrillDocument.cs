@@ -562,7 +562,9 @@ namespace Geometry
         /// model are each left with a default layer and the page lists with a default page, as
         /// the window reads index 0 of them after a reset or a switch of the shown document
         /// (ShowLayoutDialog, LoadFile, the 3-D open commands). A switch of the shown document
-        /// passes refresh false and a load true; both are read that way afterwards.
+        /// passes refresh false and a load true; both are read that way afterwards. The emptied
+        /// document is unmodified, so the save question of a later new drawing (the start's, when
+        /// the edition has bound the drawing before) asks only about real edits.
         /// </summary>
         public void ResetDocument(bool refresh)
         {
@@ -592,6 +594,7 @@ namespace Geometry
                 GetCurrentPage().SetUnit(unit);
             if (GetCurrentBody() != null)
                 GetCurrentBody().SetUnit(unit);
+            SetModified(false);
         }
 
         // Files
