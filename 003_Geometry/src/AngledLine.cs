@@ -597,7 +597,7 @@ namespace Geometry
 					points.AddRange(line.IntersectCircle(arc.Pivot, arc.Radius));
 					break;
 				}
-				case ShapeKind.Group:
+				case ShapeKind.Composite:
 					// Recurses into each child so that groups yield the crossings of their
 					// members.
 					foreach (Shape2 child in ((CompositeShape)shape).NeedsRedraw())

@@ -66,7 +66,7 @@ public partial class AssimpModel : LayoutBase
         List<Shape2> contours = new List<Shape2>(this.items);
         for (int i = 0; i < contours.Count; i++)
         {
-            if (contours[i].Layout() != ShapeKind.Contour)
+            if (contours[i].Layout() != ShapeKind.Mesh)
             {
                 contours.RemoveAt(i--);
             }
@@ -127,7 +127,7 @@ public partial class AssimpModel : LayoutBase
         List<Shape2> list = new List<Shape2>();
         foreach (Shape2 shape in shapes)
         {
-            if (shape.Layout() == ShapeKind.Contour)
+            if (shape.Layout() == ShapeKind.Mesh)
             {
                 list.Add(shape);
             }
@@ -178,7 +178,7 @@ public partial class AssimpModel : LayoutBase
         List<Shape2> list2 = new List<Shape2>();
         foreach (Shape2 objectMaker in paths)
         {
-            if (objectMaker.Layout() == ShapeKind.Contour)
+            if (objectMaker.Layout() == ShapeKind.Mesh)
             {
                 MeshBody body = (MeshBody)objectMaker;
                 list.AddRange(body.Points2());

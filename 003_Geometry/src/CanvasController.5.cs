@@ -200,7 +200,7 @@ namespace Geometry
                             // CollectRecursively instead of adding itself.
                             if (!collectedItems.Contains(shape))
                             {
-                                if (shape.Layout() == ShapeKind.Group)
+                                if (shape.Layout() == ShapeKind.Composite)
                                 {
                                     this.CollectRecursively(shape as CompositeShape);
                                 }
@@ -298,7 +298,7 @@ namespace Geometry
                                     // Group shapes never get a handle drag. A circle's point 0 is
                                     // also excluded, so dragging there moves the circle as a
                                     // whole.
-                                    if (index != -1 && candidate.Layout() != ShapeKind.Group && (candidate.Layout() != ShapeKind.Circle || index != 0))
+                                    if (index != -1 && candidate.Layout() != ShapeKind.Composite && (candidate.Layout() != ShapeKind.Circle || index != 0))
                                     {
                                         hoverNode = candidate;
                                         selectedIndex = index;

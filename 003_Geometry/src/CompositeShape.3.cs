@@ -107,7 +107,7 @@ namespace Geometry
         {
             // Each new group takes its index from the device when it is created.
             this.Index = manager.Device().ႤႨႼ();
-            base.LayoutState = ShapeKind.Group;
+            base.LayoutState = ShapeKind.Composite;
             base.HoveredFlag = false;
             this.children = new List<Shape2>();
             if (this.Label == "ان جديد")

@@ -168,7 +168,7 @@ namespace Geometry
         public Drill2(string name, GeometryManager manager, bool register = true) : base(name, manager, register)
         {
             this.Index = -1;
-            this.LayoutState = ShapeKind.Text;
+            this.LayoutState = ShapeKind.Drill;
             this.HoveredFlag = false;
             this.label = StringDecoder.DecodeString4(877434034);
             this.fontName = StringDecoder.Decode(1825513968);

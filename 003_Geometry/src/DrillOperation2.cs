@@ -41,7 +41,7 @@ namespace Geometry
         /// <param name="name">Name of element.</param>
         public DrillOperation2(string name, GeometryManager manager, BufferPool pool, bool enabled = true) : base(name, manager, pool, enabled)
         {
-            LayoutState = ShapeKind.Drill;
+            LayoutState = ShapeKind.DrillOperation;
             faces = new List<MeshFace>();
             primaryMesh = new RenderBatch();
             primaryMesh.Attach(manager, pool);

@@ -434,7 +434,7 @@ namespace Geometry
 						if (current[0].Layout() == ShapeKind.Circle
 							|| (current[0].Layout() == ShapeKind.Polyline && (current[0] as PolylineShape).IsClosed())
 							|| (current[0].Layout() == ShapeKind.Spline && (current[0] as SplineCurve).GetIsClosed())
-							|| (current[0].Layout() == ShapeKind.Arc && (current[0] as ArcShape2).AnglesEqual()))
+							|| (current[0].Layout() == ShapeKind.Ellipse && (current[0] as ArcShape2).AnglesEqual()))
 						{
 							list.Add(current);
 						}

@@ -730,7 +730,7 @@ namespace Geometry
 					return new ArcShape3(StringDecoder.ResolveString2(2082973737), layer.GetGeometryManager(), true);
 				case ShapeKind.RoundHandle:
 					return new RoundHandle(StringDecoder.DecodeString3(1419167300), layer.GetGeometryManager(), true);
-				case ShapeKind.ArcSegment:
+				case ShapeKind.Ellipse:
 					return new ArcShape2(StringDecoder.DecodeString2(673209530), layer.GetGeometryManager(), true);
 				case ShapeKind.Spline:
 					return new SplineCurve(StringDecoder.Decode(1825513560), layer.GetGeometryManager(), true);
@@ -751,7 +751,7 @@ namespace Geometry
 					return new CompositeShape(StringDecoder.ResolveString3(1195819591), layer.GetGeometryManager(), true);
 				case ShapeKind.Sheet:
 					return new SheetPart(StringDecoder.Decode(1825513560), layer.GetGeometryManager(), true);
-				case ShapeKind.AngleDimension:
+				case ShapeKind.Dimension:
 					return new AngleDimension(StringDecoder.DecodeString2(673209530), layer.GetGeometryManager(), true);
 				case ShapeKind.TextLabel:
 					return new TextLabel(StringDecoder.ResolveString(1296867048), layer.GetGeometryManager(), true);
@@ -788,7 +788,7 @@ namespace Geometry
 					return new ArcShape3(StringDecoder.DecodeString5(1122166639), room, true);
 				case ShapeKind.RoundHandle:
 					return new RoundHandle(StringDecoder.DecryptString(65597238), room, true);
-				case ShapeKind.ArcSegment:
+				case ShapeKind.Ellipse:
 					return new ArcShape2(StringDecoder.ResolveString2(2082973737), room, true);
 				case ShapeKind.Spline:
 					return new SplineCurve(StringDecoder.DecodeString3(1419167300), room, true);
@@ -805,7 +805,7 @@ namespace Geometry
 					return new CompositeShape(StringDecoder.DecodeString(1266591437), room, true);
 				case ShapeKind.Sheet:
 					return new SheetPart(StringDecoder.DecodeString3(1419167300), room, true);
-				case ShapeKind.AngleDimension:
+				case ShapeKind.Dimension:
 					return new AngleDimension(StringDecoder.ResolveString2(2082973737), room, true);
 				case ShapeKind.TextLabel:
 					return new TextLabel(StringDecoder.ResolveString3(1195819591), room, true);

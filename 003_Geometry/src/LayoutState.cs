@@ -208,15 +208,15 @@ namespace Geometry
         {
             base.OnChildAttached(sender, e);
 
-            // Drawable kinds go to PendingItems and text goes to Items. Any other kind is added to
-            // neither list but is still added to ip and subscribed.
+            // Drawable kinds go to PendingItems and text laid along a path goes to Items. Any other
+            // kind is added to neither list but is still added to ip and subscribed.
             ShapeKind kind = e.Target().Layout();
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
             {
                 PendingItems.Add(e.Target());
             }
-            if (kind == ShapeKind.Text)
+            if (kind == ShapeKind.Drill)
             {
                 Items.Add(e.Target());
             }
@@ -270,7 +270,7 @@ namespace Geometry
                 if (PendingItems.Contains(e.Target()))
                     PendingItems.Remove(e.Target());
             }
-            if (kind == ShapeKind.Text)
+            if (kind == ShapeKind.Drill)
             {
                 if (Items.Contains(e.Target()))
                     Items.Remove(e.Target());

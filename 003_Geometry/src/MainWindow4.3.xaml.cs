@@ -204,7 +204,7 @@ namespace Geometry {
                 shp.Commit();
                 shp.Invalidate();
             }
-            if ((shp.Layout() == ShapeKind.ShapeGroup)) {
+            if ((shp.Layout() == ShapeKind.Group)) {
                 List<Shape2> lstS = new List<Shape2>();
                 foreach (Shape2 part in ((ShapeGroup)(shp)).Name()) {
                     lstS.Add(shp.Renderer().FindElementById(part.ZIndex(), true));
@@ -226,7 +226,7 @@ namespace Geometry {
             }
             // For the two dimension kinds and the text label, only the referenced shapes are
             // relinked. These kinds are committed but not invalidated.
-            if ((shp.Layout() == ShapeKind.AngleDimension)) {
+            if ((shp.Layout() == ShapeKind.Dimension)) {
                 ((AngleDimension)(shp)).FirstShape(shp.Renderer().FindElementById(((AngleDimension)(shp)).NeedsRedraw().ZIndex(), true));
                 ((AngleDimension)(shp)).SecondShape(shp.Renderer().FindElementById(((AngleDimension)(shp)).Name().ZIndex(), true));
                 shp.Commit();

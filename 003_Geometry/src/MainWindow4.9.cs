@@ -137,7 +137,7 @@ namespace Geometry
             {
                 foreach (Shape2 shape in group)
                 {
-                    if (shape.Layout() == ShapeKind.AngleDimension)
+                    if (shape.Layout() == ShapeKind.Dimension)
                     {
                         ((AngleDimension)shape).IsLoaded();
                     }

@@ -65,7 +65,7 @@ namespace Geometry
                         }
                         break;
 
-                    case ShapeKind.Group:
+                    case ShapeKind.Composite:
                         // Group chains are appended directly and are never joined to the current
                         // chain, so the next shape after a group keeps testing against the chain
                         // that was open before it.

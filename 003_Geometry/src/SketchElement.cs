@@ -1253,7 +1253,7 @@ namespace Geometry
                         break;
                     // A group is built recursively, and each resulting path is appended as points.
                     // Its arcs are therefore flattened.
-                    case ShapeKind.Group:
+                    case ShapeKind.Composite:
                         foreach (SegmentPath path in BuildPath(((CompositeShape)shape).NeedsRedraw()))
                         {
                             current = AppendPoints(result, current, path.ToPointList());

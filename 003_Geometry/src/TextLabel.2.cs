@@ -102,7 +102,7 @@ namespace Geometry
 		public TextLabel(string name, GeometryManager manager, bool register = true) : base(name, manager, register)
 		{
 			this.Index = manager.Device().LineStripTopology();
-			this.LayoutState = ShapeKind.Text;
+			this.LayoutState = ShapeKind.TextLabel;
 			this.HoveredFlag = true;
 			// A placeholder name is replaced by a localized prefix plus a fresh id so each new
 			// label gets a distinct name.

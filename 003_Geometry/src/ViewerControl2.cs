@@ -610,7 +610,7 @@ namespace Geometry
         {
             if (args.IsFinal)
             {
-                if (args.Source != null && args.Source.Layout() == ShapeKind.Drill)
+                if (args.Source != null && args.Source.Layout() == ShapeKind.DrillOperation)
                 {
                     this.ShowDrillSlider(args.Source);
                     return;
@@ -713,7 +713,7 @@ namespace Geometry
         /// </summary>
         private void ShowDrillSlider(Shape2 shape)
         {
-            if (shape.Layout() == ShapeKind.Drill)
+            if (shape.Layout() == ShapeKind.DrillOperation)
             {
                 this.activeDrill = (DrillOperation2)shape;
                 ႥႤ.Ⴜ(this.zoomSlider, 0d, 813, 812);
