@@ -2017,8 +2017,9 @@ namespace Geometry
 			string key;
 			if ((key = name) != null)
 			{
-				// The key table is built once and kept in the static EnumCache.ReadKeys for all
-				// later loads. Each key must match the one OnSave writes for the same field.
+				// The key table is set in EnumCache.ReadKeys, which hands it out once, so the
+				// drilling operation's reader never gets it. Each key must match the one OnSave
+				// writes for the same field.
 				if (EnumCache.ReadKeys == null)
 				{
 					EnumCache.ReadKeys = new Dictionary<string, int>(27)

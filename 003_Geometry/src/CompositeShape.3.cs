@@ -855,15 +855,15 @@ namespace Geometry
             // the member from the kind code.
             foreach (Shape2 child in this.children)
             {
-                writer.Write("دوراني نقطة");
+                writer.Write("خط نوع");
                 writer.Write((int)child.Layout());
                 child.Write(writer);
             }
 
             PointSerializer.Ⴀ(writer, "الأصل", this.rotationPoint);
-            // The separator line and the point list follow the rotation point record. The point
-            // list is saved with the group.
-            writer.Write("---------------");
+            // The point list follows the rotation point record under its own key. The point list
+            // is saved with the group.
+            writer.Write("مجموع");
             ClickBinder2.Ⴃ((List<Point3D>)this.Points, writer);
         }
 

@@ -810,7 +810,8 @@ namespace Geometry
 			string a;
 			if ((a = name) != null)
 			{
-				// The key table is built on first use and shared through EnumCache.
+				// The key table is set in EnumCache.ReadKeys, which hands it out once, so the angle
+				// dimension's reader never gets it.
 				if (EnumCache.ReadKeys == null)
 				{
 					Dictionary<string, int> dictionary = new Dictionary<string, int>(11);

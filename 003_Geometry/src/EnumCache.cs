@@ -9,7 +9,25 @@ namespace Geometry
     /// </summary>
     public static class EnumCache
     {
-        public static Dictionary<string, int> ReadKeys { get; set; }
+        private static Dictionary<string, int> readKeys;
+
+        /// <summary>
+        /// Two readers keep their own key tables under this one name, the angle dimension's
+        /// (AngleDimension.ReadExtra) and the drilling operation's (DrillScript.OnReadExtra).
+        /// Each builds its table when it reads null and then looks the key up in the table it
+        /// has just set, so a table is handed out once after it is set and neither reader is
+        /// given the other's.
+        /// </summary>
+        public static Dictionary<string, int> ReadKeys
+        {
+            get
+            {
+                Dictionary<string, int> keys = readKeys;
+                readKeys = null;
+                return keys;
+            }
+            set { readKeys = value; }
+        }
 
         public static Dictionary<string, int> PropertyKeys { get; set; }
 
