@@ -121,6 +121,17 @@ namespace Geometry {
             ItemSection.ClearItems(this.treeHost.Items, 924, 909);
             foreach (ElementGroup group in this.activeDocument.GetGroups()) {
                 this.BuildListItem(this.activeDocument, group);
+                // The tree panel, when it is the one wired, gets its rows as its own ItemAdded and
+                // Added handlers build them; the group's tree handlers are dropped first, as
+                // WireTreeHandlers does, so none is hooked twice.
+                if (this.dataContext == (object)this.treeHost) {
+                    group.RemoveAddedHandler(new ChangeHandler(this.CreateTreeItem));
+                    group.RemoveModifiedHandler(new ChangeHandler(this.RemoveNode));
+                    this.AddNodeItem(this.activeDocument, group);
+                    foreach (Shape2 shape in group) {
+                        this.CreateTreeItem(this.activeDocument, new EntityEventArgs(group, shape, false));
+                    }
+                }
             }
             foreach (DrillOperationList page in this.activeNode.GetPages()) {
                 StateChangedEventArgs args = new StateChangedEventArgs();
