@@ -83,11 +83,12 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Menu: aligns the bottom edges of the selected shapes with the first one.
+		/// Fits the view to the model, as Load and the import call it once the bounds are rebuilt
+		/// (the other version's model calls GetView().ZoomExtents() at that place).
 		/// </summary>
 		public void FitView()
 		{
-			ArrangePadded();
+			GetView().ZoomExtents();
 		}
 
 		public void SetTitle(string value)
