@@ -513,6 +513,9 @@ namespace Geometry
 		{
 			this.Display = (D3DViewportBase)sender;
 			this.BuildVisuals();
+			// Built, the view redraws on the page model's changes (OnPageModelChanged), as
+			// SceneViewport marks itself initialized at the end of its host set-up.
+			this.IsInitialized = true;
 			// The display is locked only after every visual has been created.
 			this.Display.Lock();
 		}
@@ -595,16 +598,18 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// The drawing is edited: the action bar shows.
+		/// The window's edition and edit-mode switches (SetEditMode, SetViewMode, SetEditMode2)
+		/// change the menus and the viewer around the canvas; the grid flag (SetHighlighted) stays
+		/// the viewer's grid toggle's, so the canvas is only drawn again.
 		/// </summary>
 		public void EnterEditMode()
 		{
-			this.SetHighlighted(true);
+			this.RefreshDisplay(true);
 		}
 
 		public void EnterViewMode()
 		{
-			this.SetHighlighted(false);
+			this.RefreshDisplay(true);
 		}
 
 		public void Attach()
