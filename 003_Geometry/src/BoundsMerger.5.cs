@@ -90,7 +90,7 @@ namespace Geometry
                         {
                             Contour ring = new Contour();
                             Point3D center = edge.Center();
-                            edge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, edge.Tag);
+                            edge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, edge.Tag());
                             ring.Add(edge);
                             if (outerPass && separateOuter)
                                 extras.Add(ring.Clone());
@@ -131,7 +131,7 @@ namespace Geometry
                         {
                             Contour ring = new Contour();
                             Point3D center = outerEdge.Center();
-                            outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag);
+                            outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag());
                             ring.Add(outerEdge);
                             if (outerPass && separateOuter)
                                 extras.Add(ring.Clone());
@@ -153,7 +153,7 @@ namespace Geometry
                             radius = minRadius;
                             Contour ring = new Contour();
                             Point3D center = outerEdge.Center();
-                            outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag);
+                            outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag());
                             ring.Add(outerEdge);
                             result.Add(ring.Clone());
                             rings.Add(ring);
@@ -165,7 +165,7 @@ namespace Geometry
                             radius = innerEdge.Radius + toolWidth / 2d;
                             Contour ring = new Contour();
                             Point3D center = outerEdge.Center();
-                            outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag);
+                            outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag());
                             ring.Add(outerEdge);
                             result.Add(ring.Clone());
                             rings.Add(ring);

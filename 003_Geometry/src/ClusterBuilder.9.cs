@@ -220,7 +220,7 @@ namespace Geometry
                         }
                         shape = new PolylineItem(StringDecoder.Decrypt(957506102), document, true);
                         shape.AddPoint(edge.StartPoint());
-                        shape.Tag = edge.Tag;
+                        shape.Tag = edge.Tag();
                     }
                     // Each following line adds only its end point, relying on the contour being
                     // connected so its start equals the previous end.
@@ -238,7 +238,7 @@ namespace Geometry
                             LineItem line = new LineItem(StringDecoder.DecryptString(1890623625), document, true);
                             line.AddPoint(shape.Points.First());
                             line.AddPoint(shape.Points.Last());
-                            line.Tag = edge.Tag;
+                            line.Tag = edge.Tag();
                             shape = line;
                         }
                         items.Add(shape);
@@ -247,7 +247,7 @@ namespace Geometry
                     shape.AddPoint(edge.Center());
                     shape.AddPoint(edge.EndPoint());
                     ((CircleShape)shape).UpdateRadius();
-                    shape.Tag = edge.Tag;
+                    shape.Tag = edge.Tag();
                 }
                 else if (edge.IsArc)
                 {
@@ -268,7 +268,7 @@ namespace Geometry
                                 LineItem line = new LineItem(StringDecoder.DecryptString(1890623625), document, true);
                                 line.AddPoint(shape.Points.First());
                                 line.AddPoint(shape.Points.Last());
-                                line.Tag = edge.Tag;
+                                line.Tag = edge.Tag();
                                 shape = line;
                             }
                             items.Add(shape);
@@ -280,7 +280,7 @@ namespace Geometry
                     arc.AddPoint(edge.EndPoint());
                     arc.Mirrored = edge.IsClockwise;
                     arc.UpdateAngle();
-                    arc.Tag = edge.Tag;
+                    arc.Tag = edge.Tag();
                     shape = arc;
                 }
             }

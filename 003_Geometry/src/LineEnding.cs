@@ -1,7 +1,7 @@
-// The serial connection of version A (SerialConnection) keeps the same setting as its command
-// mode: stored as int, set from the same three choices and handed to SerialPortCom.SetCncCommand.
-// Its names for the three values stand beside the line-ending names.
-global using CommandMode = Geometry.LineEnding;
+// The serial connection of version A (SerialConnection) keeps a handshake as its command mode:
+// stored as int, set from the three choices None/XOnXOff/RequestToSend and handed to
+// SerialPortCom.SetCncCommand, which sets it as the port's handshake.
+global using CommandMode = System.IO.Ports.Handshake;
 
 namespace Geometry
 {
@@ -12,9 +12,6 @@ namespace Geometry
 	{
 		CrLf,
 		Lf,
-		Cr,
-		None = CrLf,
-		XOnXOff = Lf,
-		RequestToSend = Cr
+		Cr
 	}
 }

@@ -205,7 +205,7 @@ namespace Geometry
 				{
 					Logger2.Report(new object[]
 					{
-						StringDecoder.DecodeString6(224054205) + this.DisplayName + StringDecoder.DecodeString(540082092) + D3DIndexBuffer.GetErrorLine(SecondSampleEntries.GetException(this.script, 1000, 1003), 603, 514) + StringDecoder.DecryptString2(687115586) + this.script.Exception.Column + StringDecoder.DecodeString5(1434660383) + this.script.Exception.Message
+						StringDecoder.DecodeString6(224054205) + this.DisplayName() + StringDecoder.DecodeString(540082092) + D3DIndexBuffer.GetErrorLine(SecondSampleEntries.GetException(this.script, 1000, 1003), 603, 514) + StringDecoder.DecryptString2(687115586) + this.script.Exception.Column + StringDecoder.DecodeString5(1434660383) + this.script.Exception.Message
 					});
 					return false;
 				}

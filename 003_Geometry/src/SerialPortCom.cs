@@ -2,23 +2,20 @@ global using PortEventHub = Geometry.SerialPortCom;
 
 using System;
 using System.IO.Ports;
-using System.Text;
 using System.Threading;
 
 namespace Geometry
 {
 	/// <summary>
-	/// Writes buffers to a serial port, each followed by the chosen line ending, and reports the
-	/// port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written. RxEvent
-	/// is raised on the thread that made the port (the window's), since its handlers update the
-	/// window; the port reports arriving data on a thread of its own.
+	/// Writes buffers to a serial port as they are given, with the handshake it is told, and reports
+	/// the port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written.
+	/// RxEvent is raised on the thread that made the port (the window's), since its handlers update
+	/// the window; the port reports arriving data on a thread of its own.
 	/// SerialController holds it as PortEventHub and calls its members by the short names below.
 	/// </summary>
 	public class SerialPortCom
 	{
 		private readonly SerialPort port;
-
-		private LineEnding lineEnding;
 
 		private readonly SynchronizationContext context;
 
@@ -29,7 +26,6 @@ namespace Geometry
 		public SerialPortCom(SerialPort port)
 		{
 			this.port = port;
-			this.lineEnding = LineEnding.CrLf;
 			this.context = SynchronizationContext.Current;
 			this.port.DataReceived += new SerialDataReceivedEventHandler(this.OnDataReceived);
 		}
@@ -59,18 +55,16 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Chooses the line ending written after every following buffer.
+		/// Sets the handshake the port uses for the following buffers.
 		/// </summary>
-		public void SetCncCommand(LineEnding ending)
+		public void SetCncCommand(CommandMode handshake)
 		{
-			lineEnding = ending;
+			port.Handshake = handshake;
 		}
 
 		public void WriteBuffer(byte[] data)
 		{
 			port.Write(data, 0, data.Length);
-			byte[] ending = Encoding.ASCII.GetBytes(lineEnding == LineEnding.Lf ? "\n" : lineEnding == LineEnding.Cr ? "\r" : "\r\n");
-			port.Write(ending, 0, ending.Length);
 			if (TxEvent != null)
 			{
 				TxEvent(this, EventArgs.Empty);
@@ -104,11 +98,6 @@ namespace Geometry
 		public int Ⴄ()
 		{
 			return Retries();
-		}
-
-		public void Ⴄ(LineEnding ending)
-		{
-			SetCncCommand(ending);
 		}
 
 		public void Ⴈ(byte[] data)
