@@ -610,6 +610,7 @@ namespace Geometry
         {
             iq = group;
             Raise(itemActivated);
+            Raise(styleChanged);
         }
 
         public void SetActiveGroup(ElementGroup group)
@@ -769,9 +770,7 @@ namespace Geometry
 
         public void SetColor(Color color)
         {
-            if (iq != null)
-                iq.SetColor(color);
-            Raise(styleChanged);
+            ix = color;
         }
 
         /// <summary>
@@ -1302,13 +1301,14 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Ends an edit: notifications go out again and the document is marked changed.
+        /// Ends an edit: notifications go out again and the views are told to draw. The document
+        /// is not marked changed (PDF and print end an edit before they export an unchanged
+        /// drawing).
         /// </summary>
         public void Commit()
         {
             notifying = true;
-            SetModified(true);
-            OnChanged();
+            Invalidate();
         }
 
         public void Complete()

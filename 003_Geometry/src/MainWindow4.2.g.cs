@@ -39,11 +39,13 @@ namespace Geometry
                 if (DocumentController.ContainsIndex(15))
                 {
                     pageIndex = 15;
+                    CodeChecker.Instance.SetCode(pageIndex);
                     DocumentController.AcquireLock();
                 }
                 else if (DocumentController.ContainsIndex(16))
                 {
                     pageIndex = 16;
+                    CodeChecker.Instance.SetCode(pageIndex);
                     DocumentController.AcquireLock();
                 }
                 if (helpFeedbackMenuItem != null)
@@ -111,6 +113,7 @@ namespace Geometry
                         else if (dialog.GetResultCode() == 4)
                         {
                             pageIndex = 14;
+                            CodeChecker.Instance.SetCode(pageIndex);
                         }
                     }
                 }

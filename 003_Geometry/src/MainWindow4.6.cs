@@ -67,8 +67,8 @@ namespace Geometry
             // The stored count decides the edition name below; 15, 16 and 14 each add their own
             // suffix, and any other value leaves labelKeySix unchanged.
             this.pageIndex = LicenseState.ReadStoredCount(14);
-            // The edition rules that the document and views ask CodeChecker.Instance follow the
-            // same stored count.
+            // The edition rules that the document and views ask CodeChecker.Instance start from
+            // the same stored count; ReloadDocument and SaveFile set it again with pageIndex.
             new CodeChecker(this.pageIndex);
             this.DocumentController = new StateTracker();
             this.autoSaveTimer = new System.Windows.Threading.DispatcherTimer();
