@@ -363,8 +363,9 @@ namespace Geometry
             double[] a = (double[])PririTra.Script.Face3D.Ⴗ(values, 317, 278);
 
             // Scaling comes before the relative offset, so the offset is added in stored units.
-            // For example, 2 in relative from 10 gives 2 × 25.4 + 10 = 60.8.
-            if (IsInches)
+            // For example, 2 in relative from 10 gives 2 × 25.4 + 10 = 60.8. IsInches holds what
+            // ApplyRunState is given, true for G21 (millimetres), so a G20 program is the one scaled.
+            if (!IsInches)
             {
                 for (int c = 0; c < ValueCount; c++)
                 {
@@ -387,7 +388,7 @@ namespace Geometry
 
         double ScaleToMillimetres(double value)
         {
-            if (IsInches)
+            if (!IsInches)
             {
                 return value * 25.4; // # Inch 2 Metric
             }

@@ -32,14 +32,14 @@ namespace Geometry {
             ScriptItemsWindow.SetVisibility(this.newFileMenuItem, global::System.Windows.Visibility.Visible, 708, 723);
             if (this.gridOptionsView != null) {
                 this.cadScriptInterface.Cad3D = this.gridOptionsView;
-                this.gridOptionsView.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-                this.gridOptionsView.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+                this.gridOptionsView.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+                this.gridOptionsView.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
                 foreach (ElementGroup group in this.gridOptionsView.GetGroups()) {
                     this.SubscribeNodeHandlers(this.gridOptionsView, group);
                 }
             }
-            this.ProjectTree.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-            this.ProjectTree.GetGroups().AddItemAddedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.ProjectTree.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.ProjectTree.GetGroups().AddItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
             foreach (ElementGroup group in this.ProjectTree.GetGroups()) {
                 this.UnsubscribeNodeHandlers(this.ProjectTree, group);
             }
@@ -75,8 +75,8 @@ namespace Geometry {
             ScriptItemsWindow.SetVisibility(this.openMenuItem, global::System.Windows.Visibility.Collapsed, 137, 158);
             ScriptItemsWindow.SetVisibility(this.menuSeparator, global::System.Windows.Visibility.Collapsed, 363, 380);
             ScriptItemsWindow.SetVisibility(this.newFileMenuItem, global::System.Windows.Visibility.Collapsed, 638, 617);
-            this.ProjectTree.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-            this.ProjectTree.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.ProjectTree.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.ProjectTree.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
             foreach (ElementGroup group in this.ProjectTree.GetGroups()) {
                 this.SubscribeNodeHandlers(this.ProjectTree, group);
             }
@@ -85,8 +85,8 @@ namespace Geometry {
             }
             this.cadScriptInterface.Cad3D = this.gridOptionsView;
             this.cadScriptInterface.Draft = false;
-            this.gridOptionsView.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-            this.gridOptionsView.GetGroups().AddItemAddedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.gridOptionsView.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.gridOptionsView.GetGroups().AddItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
             foreach (ElementGroup group in this.gridOptionsView.GetGroups()) {
                 this.UnsubscribeNodeHandlers(this.gridOptionsView, group);
             }

@@ -424,6 +424,8 @@ namespace Geometry
 		{
 		    DialogResult = true;
 			
+			foreach (PrintSettings script in this.scripts)
+				script.ReleaseVisual();
 			// The caller's list is emptied and refilled in the dialog's current order, which
 			// carries additions, removals, renames and reordering back in one step.
 			scripts.Clear();
