@@ -63,13 +63,24 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The check runs between EnterCheck and LeaveCheck. An exception in VerifyLicense2 skips
-        /// LeaveCheck.
+        /// The check runs between EnterCheck and LeaveCheck. Where the trial file can't be written
+        /// or read, the error is logged and the check fails, as for an expired trial.
         /// </summary>
         public static bool CheckTrial(int riaipint)
         {
             AppPaths.EnterCheck(false);
-            bool bRet = VerifyLicense2(riaipint);
+            bool bRet = false;
+            try
+            {
+                bRet = VerifyLicense2(riaipint);
+            }
+            catch (Exception ex)
+            {
+                Logger.Write(new object[]
+                {
+                    ex.Message
+                });
+            }
             AppPaths.LeaveCheck(false);
             return bRet;
         }

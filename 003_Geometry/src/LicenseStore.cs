@@ -193,8 +193,8 @@ namespace Geometry
             }
 
             _Result = System.Convert.ToBase64String(data);
-            _Result = this.EncryptText(ImageHelper.BuildImageBlockB(), TableHelper.BuildTableBlockA(), _Result);
             Thread.CurrentThread.CurrentCulture = cultureInfo;
+            _Result = this.EncryptText(ImageHelper.BuildImageBlockB(), TableHelper.BuildTableBlockA(), _Result);
             return _Result;
         }
 

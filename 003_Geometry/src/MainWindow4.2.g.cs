@@ -95,7 +95,16 @@ namespace Geometry
                                     + appController.GetString(StringDecoder.ResolveString2(2082974033))
                                     + StringDecoder.ResolveString2(2082974032);
                                 if (saveDialog.ShowDialog() == true)
-                                    FileHelper.WriteAllText(saveDialog.FileName, request.Serialize());
+                                {
+                                    try
+                                    {
+                                        FileHelper.WriteAllText(saveDialog.FileName, request.Serialize());
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Logger.Write(new object[] { ex.Message });
+                                    }
+                                }
                             }
                         }
                         else if (dialog.GetResultCode() == 2 && File.Exists(dialog.GetFilePathText()))
