@@ -49,6 +49,9 @@ namespace Geometry {
                 dialog = new ScriptListDialog(ProjectTree.GetPages());
                 dialog.Title = ValueConverter.ToText(SpriteRenderer.GetHeaderContent(openMenuItem, 271, 297), 555, 631);
                 dialog.ShowDialog();
+                // OK releases the replaced pages' frames; the drawing is redrawn so the canvas
+                // shows the new pages' frames.
+                ProjectTree.Invalidate();
             }
         }
         private void ExportToPdf(object sender, System.Windows.RoutedEventArgs e) {
