@@ -39,15 +39,14 @@ namespace Geometry
                 if (DocumentController.ContainsIndex(15))
                 {
                     pageIndex = 15;
-                    CodeChecker.Instance.SetCode(pageIndex);
                     DocumentController.AcquireLock();
                 }
                 else if (DocumentController.ContainsIndex(16))
                 {
                     pageIndex = 16;
-                    CodeChecker.Instance.SetCode(pageIndex);
                     DocumentController.AcquireLock();
                 }
+                CodeChecker.Instance.SetCode(pageIndex);
                 if (helpFeedbackMenuItem != null)
                     SaveFile();
             }
