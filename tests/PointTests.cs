@@ -17,5 +17,13 @@ namespace Geometry.Tests
         {
             Assert.Equal(expected, new Point(0, 0).angle(new Point(x, y)), 9);
         }
+
+        [Fact]
+        public void PositionMovesTowardTheTarget()
+        {
+            Point p = new Point(0, 0).position(new Point(0, 2), 1);
+            Assert.Equal(0, p.x, 9);
+            Assert.Equal(1, p.y, 9);
+        }
     }
 }

@@ -75,7 +75,7 @@ namespace PririTra.Script
         }
         public Point position(Point p, double length)
         {
-            return this.position(this.angle(p),length);
+            return this.position(-this.angle(p),length);
         }
 
 		public Point rotate (double angle,Point center)
