@@ -72,8 +72,15 @@ namespace Geometry
                     entry.Id -= count;
                 }
             }
-            // The removed device's entries stay in Entries, so only the first ValueCount entries
-            // are walked by the loops here.
+            // The removed device's entries are taken out of Entries, so ValueCount matches its
+            // length again.
+            for (int i = this.Entries.Count - 1; i >= 0; i--)
+            {
+                if (this.Entries[i].Context == this.Commands[index])
+                {
+                    this.Entries.RemoveAt(i);
+                }
+            }
             this.ValueCount -= count;
             this.Commands.RemoveAt(index);
         }
