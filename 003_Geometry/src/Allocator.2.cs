@@ -61,6 +61,10 @@ namespace Geometry
 					state.Slot -= count;
 				}
 			}
+			for (int i = activeCount - 1; i >= 0; i--)
+			{
+				if (columns[i].Config == cells[index]) columns.RemoveAt(i);
+			}
 			activeCount -= count;
 			cells.RemoveAt(index);
 
