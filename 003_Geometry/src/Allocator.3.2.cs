@@ -9,8 +9,8 @@ namespace Geometry
     {
         /// <summary>
         /// Parses one program line left to right and acts on it after every word is read. M-word
-        /// commands run before any motion, and a line with an M word does no motion. A null line
-        /// returns false without touching any state.
+        /// commands run before any motion, and a line with an M word moves only when it has an
+        /// axis word. A null line returns false without touching any state.
         /// </summary>
         bool ParseLine(string text, int lineIndex)
         {
@@ -31,6 +31,7 @@ namespace Geometry
             double pValue = 0, rValue = 0, qValue = 0;
             int mCode = -1, tool = -1, gCode = 0;
             bool hasMotion = false;
+            bool hasAxisWord = false;
 
             // Each axis starts at its current position, so an axis missing from the line keeps
             // where it is.
@@ -126,6 +127,7 @@ namespace Geometry
                         }
 
                         hasMotion = true;
+                        hasAxisWord = true;
                         // An axis word with no active motion mode, for example after a dwell or an
                         // M word, falls back to the last motion mode recorded in revision.
                         switch (this.commandIndex)
@@ -155,8 +157,11 @@ namespace Geometry
             if (mCode > -1)
             {
                 // An M word cancels the active mode, so the motion switch below matches no case
-                // for this line.
-                this.commandIndex = -1;
+                // for this line unless it has an axis word.
+                if (!hasAxisWord)
+                {
+                    this.commandIndex = -1;
+                }
                 switch (mCode)
                 {
                     case 2:

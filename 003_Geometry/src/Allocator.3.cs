@@ -23,6 +23,7 @@ namespace Geometry
 			int tCode = -1;
 			int gCode = 0;
 			bool hasMotion = false;
+			bool hasAxisWord = false;
 
 			for (int cnt = 0; cnt < activeCount; cnt++)
 			{
@@ -98,6 +99,7 @@ namespace Geometry
 							break;
 						}
 						hasMotion = true;
+						hasAxisWord = true;
 						// An axis word on its own resumes the last motion or cycle, e.g. after a
 						// G4 dwell or an M code has changed activeRow.
 						if (!(activeRow == 0 || activeRow == 1 || activeRow == 2 || activeRow == 3
@@ -114,7 +116,10 @@ namespace Geometry
 			{
 				// An M code cancels the active motion, so the switch below runs nothing unless an
 				// axis word in the same block has restored previousCode.
-				activeRow = -1;
+				if (!hasAxisWord)
+				{
+					activeRow = -1;
+				}
 				switch (mCode)
 				{
 					case 2:
