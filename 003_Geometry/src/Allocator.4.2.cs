@@ -169,7 +169,7 @@ namespace Geometry
             // Enqueues one step per call and stops at the first visible step whose EnqueueCommand
             // returns true. The index is then moved past any hidden steps so the next call lands
             // on a visible one.
-            if (this.EntryIndex < this.slots.Length - 1)
+            if (this.EntryIndex < this.slots.Length)
             {
                 bool flag = false;
                 while (!flag && this.EntryIndex < this.slots.Length && !AppPaths.IsStopRequested())

@@ -137,9 +137,9 @@ this.CharReader++;
 }
 }
 // Queue only the next line that ParseAndQueue accepts, then skip ahead over disabled lines so the
-// reader rests on the next enabled one. Nothing is queued when the reader is already on the last
+// reader rests on the next enabled one. Nothing is queued once the reader has passed the last
 // line.
-if (this.CharReader<filters.Length-1) {
+if (this.CharReader<filters.Length) {
 bool queued=false;
 while (!queued && this.CharReader<filters.Length && !global::Geometry.RunGuard.IsCancelled()){
 if (filters[this.CharReader].IsActive) {
