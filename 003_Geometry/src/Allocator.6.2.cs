@@ -88,9 +88,11 @@ namespace Geometry
 				this.WriteResult(target, AxisProfile.G0, side);
 				// Marks that the next step would pass limit. In the example -4 - 2 = -6 < -5 sets
 				// last, so one more pass follows at -5.
-				last = depth - step < limit;
+				last = depth - step < limit || (step <= 0 && depth > limit);
 				previous = depth;
 				depth -= step;
+				if (step <= 0)
+					break;
 			}
 			// When a pass landed exactly on limit, last stays false and the extra pass below is
 			// skipped.

@@ -79,9 +79,11 @@ namespace Geometry {
                 this.WriteOutput(target, MoveKind.Linear, step);
                 // Only the last pass decides this flag. It is true when the next step would pass
                 // bottom, so the loop's final plunge did not reach bottom exactly.
-                overshoot = depth - pitch < bottom;
+                overshoot = depth - pitch < bottom || (pitch <= 0 && depth > bottom);
                 previous = depth;
                 depth -= pitch;
+                if (pitch <= 0)
+                    break;
             }
 
             // The extra pass plunges to bottom itself, because the loop stops short of it. In the
