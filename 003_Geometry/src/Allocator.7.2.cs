@@ -19,7 +19,7 @@ namespace Geometry {
                 while ((next == lastIndex2) && PendingEnd && !isIdle && !AppPaths.IsShuttingDown()) {
                     Initializer.Idle();
                 }
-                if (PendingEnd && !isIdle) {
+                if (PendingEnd && !isIdle && next != lastIndex2) {
                     AxisState stage = pool[currentFrame];
                     stage.ResetState();
                     stage.Profile = profile;
@@ -167,7 +167,7 @@ namespace Geometry {
             while ((next == lastIndex2) && PendingEnd && !isIdle && !AppPaths.IsShuttingDown()) {
                 Initializer.Idle();
             }
-            if (PendingEnd && !isIdle) {
+            if (PendingEnd && !isIdle && next != lastIndex2) {
                 AxisState stage = pool[currentFrame];
                 stage.ResetState();
                 stage.Profile = AxisProfile.Dwell;
@@ -183,7 +183,7 @@ namespace Geometry {
             while ((next == lastIndex2) && PendingEnd && !isIdle && !AppPaths.IsShuttingDown()) {
                 Initializer.Idle();
             }
-            if (PendingEnd && !isIdle) {
+            if (PendingEnd && !isIdle && next != lastIndex2) {
                 AxisState stage = pool[currentFrame];
                 stage.ResetState();
                 stage.Profile = AxisProfile.Output;
@@ -235,7 +235,7 @@ namespace Geometry {
                 while ((next == lastIndex2) && PendingEnd && !isIdle && !AppPaths.IsShuttingDown()) {
                     Initializer.Idle();
                 }
-                if (!PendingEnd || isIdle) {
+                if (!PendingEnd || isIdle || next == lastIndex2) {
                     return;
                 }
                 AxisState stage = pool[currentFrame];

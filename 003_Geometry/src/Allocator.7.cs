@@ -28,7 +28,7 @@ namespace Geometry
                 }
                 // If the wait ended because motion stopped or went idle, nothing is queued and the
                 // target is dropped.
-                if (!this.isForward || this.isIdle)
+                if (!this.isForward || this.isIdle || nextIndex == this.PendingIndex)
                 {
                     return;
                 }
@@ -45,12 +45,6 @@ namespace Geometry
                     // Delta is measured in steps from the last queued position, not from the
                     // machine's current position.
                     delta[axis] = steps[axis] - this.columns[axis].Min;
-                    // A positive one-step move on any axis drops the whole block, and the stored
-                    // position is left unchanged.
-                    if (delta[axis] > 0 && delta[axis] < 2)
-                    {
-                        return;
-                    }
                     block.Positions[axis] = CurveEditor.SignOf(delta[axis], 793, 886);
                     block.Targets[axis] = GeometryBuilder.ComputeAbsolute(delta[axis], 294, 272);
                     // LastIndex ends up as the largest step count on any axis, which sets the
@@ -215,7 +209,7 @@ namespace Geometry
             {
                 DispatcherPump.DoEvents();
             }
-            if (!this.isForward || this.isIdle)
+            if (!this.isForward || this.isIdle || nextIndex == this.PendingIndex)
             {
                 return;
             }
@@ -238,7 +232,7 @@ namespace Geometry
             {
                 DispatcherPump.DoEvents();
             }
-            if (!this.isForward || this.isIdle)
+            if (!this.isForward || this.isIdle || nextIndex == this.PendingIndex)
             {
                 return;
             }
@@ -296,7 +290,7 @@ namespace Geometry
                 {
                     DispatcherPump.DoEvents();
                 }
-                if (!this.isForward || this.isIdle)
+                if (!this.isForward || this.isIdle || nextIndex == this.PendingIndex)
                 {
                     return;
                 }
