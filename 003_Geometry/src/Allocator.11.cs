@@ -637,6 +637,8 @@ namespace Geometry {
 			this.Source = null;
 			while (this.PendingEnd && !AppPaths.IsExiting()) {
 				BoundsMath.Pause();
+				this.isClosed = true;
+				System.Threading.Thread.MemoryBarrier();
 				if (this.isBusy || this.needsRefresh) {
 					if (this.Source != null) {
 						// isClosed stays true while a state is being applied.
@@ -680,7 +682,8 @@ namespace Geometry {
 						}
 					}
 				}
-				// Reset on every pass, including passes where nothing was applied.
+				// Raised before the run check and reset on every pass, including passes where
+				// nothing was applied.
 				this.isClosed = false;
 			}
 		}
@@ -727,6 +730,7 @@ namespace Geometry {
 						this.needsRefresh = false;
 						this.isIdle = true;
 						this.isBusy = false;
+						System.Threading.Thread.MemoryBarrier();
 						this.ClearPending();
 						while (this.isClosed && this.PendingEnd) {
 							Initializer.Wait();

@@ -565,6 +565,8 @@ namespace Geometry {
 			// running nor jogging it just loops without touching segments.
 			while (isForward && !AppPaths.ႤႭ()) {
 				ControlHelpers.Initialize();
+				hasOffset = true;
+				Thread.MemoryBarrier();
 				if (isActive2 || isSending) {
 					// A segment is consumed only when its profile is one of the two listed kinds;
 					// the position, last durations, bearings and status codes are updated from it,
@@ -605,7 +607,7 @@ namespace Geometry {
 						}
 					}
 				}
-				// hasOffset stays true only while a segment is being handled; SenderLoop spins on
+				// hasOffset is raised before the run check and held for the pass; SenderLoop spins on
 				// it before ResetState so the planner is never mid-segment during a reset.
 				hasOffset = false;
 			}
@@ -647,6 +649,7 @@ namespace Geometry {
 						isSending = false;
 						isIdle = true;
 						isActive2 = false;
+						Thread.MemoryBarrier();
 						this.ResetPlayback();
 						while (hasOffset && isForward) {
 							DispatcherPump.DoEvents();
