@@ -1311,6 +1311,7 @@ namespace Geometry
 			if (this.textRenderer != null)
 			{
 				this.Context.Device().ReleaseTextRenderer(this.textRenderer);
+				this.textRenderer = null;
 			}
 			if (this.useDefaultFont)
 			{

@@ -1308,6 +1308,7 @@ namespace Geometry
 			if (textRenderer != null)
 			{
 				Style.Device2().ReleaseTextRenderer(textRenderer);
+				textRenderer = null;
 			}
 
 			if (useDefaultFont)
