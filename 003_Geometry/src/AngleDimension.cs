@@ -143,6 +143,11 @@ namespace Geometry
             copy.isNew = false;
             copy.flipText = flipText;
             copy.mirrorText = mirrorText;
+            copy.fontName = fontName;
+            copy.bold = bold;
+            copy.italic = italic;
+            copy.useDefaultFont = useDefaultFont;
+            copy.fontDirty = true;
             copy.center = center;
             copy.reversed = reversed;
             copy.measuredAngle = measuredAngle;
@@ -180,6 +185,11 @@ namespace Geometry
             isNew = false;
             flipText = other.flipText;
             mirrorText = other.mirrorText;
+            fontName = other.fontName;
+            bold = other.bold;
+            italic = other.italic;
+            useDefaultFont = other.useDefaultFont;
+            fontDirty = true;
             center = other.center;
             reversed = other.reversed;
             measuredAngle = other.measuredAngle;
@@ -187,7 +197,12 @@ namespace Geometry
         }
 
         public override void Dispose() {
+            Unsubscribe();
+            subscribedGroups.Clear();
+            if (textLayer != null)
+                Context.Context.ReleaseTextLayer(textLayer);
             textLayer = null;
+            Context.RemoveMesh(Layers);
             Context.RemoveMesh(arcHandle);
             base.Dispose();
         }
@@ -337,6 +352,8 @@ namespace Geometry
                 Subscribe(secondArm);
             }
             Rebuild(isNew);
+            if (secondArm != null)
+                isNew = false;
             base.Refresh();
         }
 
@@ -1269,6 +1286,8 @@ namespace Geometry
                 firstPick = mirror.ReflectPoint(firstPick);
                 secondPick = mirror.ReflectPoint(secondPick);
                 textPosition = mirror.ReflectPoint(textPosition);
+                center = mirror.ReflectPoint(center);
+                reversed = !reversed;
                 // A reflection reverses the reading direction, so the mirrorText flag is flipped
                 // on every reflection.
                 mirrorText = !mirrorText;
@@ -1291,6 +1310,8 @@ namespace Geometry
             copy.firstPick = mirror.ReflectPoint(firstPick);
             copy.secondPick = mirror.ReflectPoint(secondPick);
             copy.textPosition = mirror.ReflectPoint(textPosition);
+            copy.center = mirror.ReflectPoint(center);
+            copy.reversed = !reversed;
             copy.mirrorText = !mirrorText;
             copy.Finish();
             OnChanged(EventArgs.Empty);
