@@ -76,7 +76,8 @@ namespace Geometry
             });
             this.Aborted = false;
             mode = HatchStyle.CenterStartEnd;
-            StepCounter = 2;
+            StepCounter = 3;
+            showGuides = true;
             textLayer = manager.Context.CreateTextLayer(new System.Drawing.Font(
                 SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString4(1467999105), StringDecoder.DecodeString5(1434660792)),
                 SettingsStore2.FieldAccessor.GetSingle(StringDecoder.DecodeString4(1467999104), 8f)));
