@@ -167,12 +167,12 @@ namespace Geometry
 					break;
 				}
 				case 6:
-					// Both point cases fall back to the first point when the value cannot be
-					// converted, including the end-point case.
+					// Each point case falls back to its own current point when the value cannot
+					// be converted.
 					this.ApplyPointOffset(0, ValueConverter2.ToPoint(value, this.Points[0]));
 					break;
 				case 7:
-					this.ApplyPointOffset(1, ValueConverter2.ToPoint(value, this.Points[0]));
+					this.ApplyPointOffset(1, ValueConverter2.ToPoint(value, this.Points[1]));
 					break;
 				case 8:
 					// Casting assumes the value is a bool; any other type throws before anything
