@@ -149,6 +149,11 @@ namespace Geometry
             copy.needsRecompute = false;
             copy.flipText = flipText;
             copy.mirrored = mirrored;
+            copy.fontName = fontName;
+            copy.bold = bold;
+            copy.italic = italic;
+            copy.useDefaultFont = useDefaultFont;
+            copy.fontChanged = true;
 
             copy.center = center;
             copy.reflex = reflex;
@@ -187,6 +192,11 @@ namespace Geometry
             needsRecompute = false;
             flipText = other.flipText;
             mirrored = other.mirrored;
+            fontName = other.fontName;
+            bold = other.bold;
+            italic = other.italic;
+            useDefaultFont = other.useDefaultFont;
+            fontChanged = true;
 
             center = other.center;
             reflex = other.reflex;
@@ -196,7 +206,11 @@ namespace Geometry
 
         public override void Dispose()
         {
+            if (textRenderer != null)
+                Context.Device().ReleaseTextRenderer(textRenderer);
             textRenderer = null;
+            Unsubscribe();
+            groups.Clear();
             // The arc lives in its own vertex slot, separate from Brush, and is released here.
             Context.ReleaseSegment(arcSlot);
             base.Dispose();
@@ -1603,6 +1617,8 @@ namespace Geometry
                 for (int i = 0; i < Points2().Count; i++)
                     Points2()[i] = mirror.Reflect(Points2()[i]);
 
+                center = mirror.Reflect(center);
+                reflex = !reflex;
                 startPoint = mirror.Reflect(startPoint);
                 endPoint = mirror.Reflect(endPoint);
                 extension1Start = mirror.Reflect(extension1Start);
@@ -1640,6 +1656,8 @@ namespace Geometry
             copy.startAnchor = mirror.Reflect(startAnchor);
             copy.endAnchor = mirror.Reflect(endAnchor);
             copy.textPosition = mirror.Reflect(textPosition);
+            copy.center = mirror.Reflect(center);
+            copy.reflex = !reflex;
             copy.mirrored = !mirrored;
             copy.Commit();
             OnChanged(System.EventArgs.Empty);
