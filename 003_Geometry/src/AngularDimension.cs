@@ -207,6 +207,11 @@ namespace Geometry
 			copy.isInitialPlacement = false;
 			copy.flipText = flipText;
 			copy.textOnOppositeSide = textOnOppositeSide;
+			copy.fontName = fontName;
+			copy.bold = bold;
+			copy.italic = italic;
+			copy.useDefaultFont = useDefaultFont;
+			copy.textDirty = true;
 			copy.center = center;
 			copy.reverseArc = reverseArc;
 			copy.angle = angle;
@@ -252,6 +257,11 @@ namespace Geometry
 			isInitialPlacement = false;
 			flipText = other.flipText;
 			textOnOppositeSide = other.textOnOppositeSide;
+			fontName = other.fontName;
+			bold = other.bold;
+			italic = other.italic;
+			useDefaultFont = other.useDefaultFont;
+			textDirty = true;
 			center = other.center;
 			reverseArc = other.reverseArc;
 			angle = other.angle;
@@ -260,12 +270,16 @@ namespace Geometry
 
 
 		/// <summary>
-		/// Drops the text renderer and frees the arc mesh before base disposal. The extension and
+		/// Releases the text renderer and frees the arc mesh before base disposal. The extension and
 		/// arrow mesh under Key is left to the base class.
 		/// </summary>
 		public override void Dispose()
 		{
+			if (textRenderer != null)
+				Style.Device2().ReleaseTextRenderer(textRenderer);
 			textRenderer = null;
+			UnsubscribeFromLayers();
+			observedLayers.Clear();
 			Style.ReleaseMesh(arcBuffer);
 			base.Dispose();
 		}
@@ -1801,7 +1815,7 @@ namespace Geometry
 		/// <summary>
 		/// Mirrors the dimension across a line. In place, it reflects every stored point and swaps
 		/// the text side, then raises a change. Otherwise it clones, rebuilds the copy's points
-		/// reflected and finishes it. The center is not reflected here.
+		/// reflected and finishes it. The center is reflected and the arc direction reversed too.
 		/// </summary>
 		public override PathNode CloneWithTransform(SlopeLine mirror, bool inPlace)
 		{
@@ -1825,6 +1839,8 @@ namespace Geometry
 				// Mirroring reverses the winding, so the label moves to the other side of its
 				// anchor to keep its position relative to the arc.
 				textOnOppositeSide = !textOnOppositeSide;
+				center = mirror.ReflectPoint(center);
+				reverseArc = !reverseArc;
 				OnChanged(EventArgs.Empty);
 				return this;
 			}
@@ -1847,6 +1863,8 @@ namespace Geometry
 			copy.secondEdgeOffset = mirror.ReflectPoint(secondEdgeOffset);
 			copy.textPosition = mirror.ReflectPoint(textPosition);
 			copy.textOnOppositeSide = !textOnOppositeSide;
+			copy.center = mirror.ReflectPoint(center);
+			copy.reverseArc = !reverseArc;
 			copy.Finish();
 			OnChanged(EventArgs.Empty);
 			return copy;
