@@ -83,6 +83,7 @@ namespace Geometry
 					{
 						// Several items can arrive in one event; the rebuild runs once, and only
 						// if at least one of them was attached here.
+						item.Changed -= new System.EventHandler(this.OnNodeUpdated);
 						this.attachedNodes.Remove(item);
 						flag = true;
 					}
