@@ -17,6 +17,7 @@ namespace Geometry
 			if (theme.GetDiameter() == 0d)
 			{
 				MessageBox.Show("choose a cutter");
+				isBusy = false;
 				return;
 			}
 			depth = double.MaxValue;
@@ -81,6 +82,7 @@ namespace Geometry
 
 				List<Point3D[]> preview = new List<Point3D[]>(1000);
 				List<List<Contour>> piles = cuts.AddSegmentGroup();
+				HashSet<ArcEdge> raised = new HashSet<ArcEdge>();
 
 				foreach (List<double[]> ring in rings)
 				{
@@ -287,6 +289,10 @@ namespace Geometry
 							{
 								foreach (ArcEdge path_seg in path_segs)
 								{
+									if (!raised.Add(path_seg))
+									{
+										continue;
+									}
 									path_seg.SetStartX(path_seg.StartPoint().Z + currentValue);
 									path_seg.SetEndX(path_seg.EndPoint().Z + currentValue);
 									if (!path_seg.IsLine())

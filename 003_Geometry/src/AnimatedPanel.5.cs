@@ -115,6 +115,7 @@ namespace Geometry
                     }));
 
                 var groups = layer.AddSegmentGroup();
+                var raised = new HashSet<ArcEdge>();
 
                 foreach (var circle in circles)
                 {
@@ -307,6 +308,10 @@ namespace Geometry
                             {
                                 foreach (var edge in item)
                                 {
+                                    if (!raised.Add(edge))
+                                    {
+                                        continue;
+                                    }
                                     edge.SetStartX(edge.StartPoint().Z + currentValue);
                                     edge.SetEndX(edge.EndPoint().Z + currentValue);
 
