@@ -252,6 +252,7 @@ namespace Geometry
             {
                 startPoint = value;
                 RecomputeGeometry();
+                bounds = Rect.Empty;
             }
         }
 
@@ -269,6 +270,7 @@ namespace Geometry
             {
                 endPoint = value;
                 RecomputeGeometry();
+                bounds = Rect.Empty;
             }
         }
 
@@ -412,6 +414,7 @@ namespace Geometry
                     IsClockwise = !IsClockwise;
             }
             CalculateNormalAngle();
+            bounds = Rect.Empty;
         }
 
         /// <summary>

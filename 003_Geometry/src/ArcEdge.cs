@@ -185,6 +185,7 @@ namespace Geometry
             // Assigning through this setter rebuilds the center for arcs; use AssignStart to
             // move the point without that side effect.
             RecomputeCenter();
+            bounds = Rect.Empty;
         }
 
         public Point3D EndPoint()
@@ -196,6 +197,7 @@ namespace Geometry
         {
             end = value;
             RecomputeCenter();
+            bounds = Rect.Empty;
         }
 
         public Point3D Center()
@@ -328,6 +330,7 @@ namespace Geometry
             }
             // 更新角度
             ComputeSweepAngle();
+            bounds = Rect.Empty;
         }
 
         /// <summary>
