@@ -61,10 +61,10 @@ namespace Geometry
 		protected override object CreateInstance(bool initialize = true)
 		{
 			ArcArrowShape copy = new ArcArrowShape(StringDecoder.ResolveString2(2082973737), Context, initialize);
-			// This clears placeHandles on this shape, not on the copy. The copy's constructor sets
-			// its own flag to true, so its first RefreshGeometry recomputes the handles from its
-			// points.
+			// This clears placeHandles on this shape and on the copy, so the copy's first
+			// RefreshGeometry keeps the copied handles and anchors instead of recomputing them.
 			placeHandles = false;
+			copy.placeHandles = false;
 			copy.startHandle = PointMath.Copy(startHandle);
 			copy.startAnchor = PointMath.Copy(startAnchor);
 			copy.endHandle = PointMath.Copy(endHandle);
@@ -603,7 +603,7 @@ namespace Geometry
 			Points[index] = point;
 			for (int i = 0; i < Annotations.Count; i++)
 			{
-				if ((int)Annotations[i].GetTag() == index)
+				if (Annotations[i].GetTag() != null && (int)Annotations[i].GetTag() == index)
 				{
 					Annotations[i].SetOrigin(point);
 					break;
