@@ -235,9 +235,9 @@ namespace Geometry
             this.majorEnd = VectorMath.PointAtAngle(this.center, -this.rotation + 180.0, this.height / 2.0);
             if (this.PointBuffer.Count != 3)
                 return;
-            // The width is twice the distance from the third point to the segment between the
+            // The width is twice the distance from the third point to the line through the
             // center and the axis end. For (-8,6) that distance is 10, so the width is 20.
-            this.width = GeometryUtils.DistanceToSegment(this.PointBuffer[2].X, this.PointBuffer[2].Y, this.center.X, this.center.Y, this.PointBuffer[1].X, this.PointBuffer[1].Y) * 2.0;
+            this.width = DistanceToAxisLine(this.PointBuffer[2], this.center, this.PointBuffer[1]) * 2.0;
             this.BuildOutline();
         }
 
@@ -256,8 +256,18 @@ namespace Geometry
             this.majorEnd = VectorMath.PointAtAngle(this.center, -this.rotation + 180.0, this.height / 2.0);
             if (this.PointBuffer.Count != 3)
                 return;
-            this.width = GeometryUtils.DistanceToSegment(this.PointBuffer[2].X, this.PointBuffer[2].Y, this.center.X, this.center.Y, this.PointBuffer[1].X, this.PointBuffer[1].Y) * 2.0;
+            this.width = DistanceToAxisLine(this.PointBuffer[2], this.center, this.PointBuffer[1]) * 2.0;
             this.BuildOutline();
+        }
+
+        private static double DistanceToAxisLine(Point3D point, Point3D lineStart, Point3D lineEnd)
+        {
+            double dx = lineEnd.X - lineStart.X;
+            double dy = lineEnd.Y - lineStart.Y;
+            double length = Math.Sqrt(dx * dx + dy * dy);
+            if (length == 0.0)
+                return Math.Sqrt((point.X - lineStart.X) * (point.X - lineStart.X) + (point.Y - lineStart.Y) * (point.Y - lineStart.Y));
+            return Math.Abs(dx * (point.Y - lineStart.Y) - dy * (point.X - lineStart.X)) / length;
         }
     }
 }

@@ -218,9 +218,9 @@ namespace Geometry
             {
                 Point3D third = mPoints[2];
                 Point3D second = mPoints[1];
-                // The other axis is twice the third point's distance from the
-                // centre-to-second-point segment; a point 3 away gives a height of 6.
-                mHeight = CurveGeometry.DistanceToSegment(third.X, third.Y, mCenter.X, mCenter.Y, second.X, second.Y) * 2;
+                // The other axis is twice the third point's distance from the line
+                // through the centre and the second point; a point 3 away gives a height of 6.
+                mHeight = PointMath.Distance(new Line2(mCenter, second).ProjectPoint(third), third) * 2;
                 BuildOutline();
             }
         }
@@ -242,7 +242,7 @@ namespace Geometry
             {
                 Point3D third = mPoints[2];
                 Point3D second = mPoints[1];
-                mHeight = CurveGeometry.DistanceToSegment(third.X, third.Y, mCenter.X, mCenter.Y, second.X, second.Y) * 2;
+                mHeight = PointMath.Distance(new Line2(mCenter, second).ProjectPoint(third), third) * 2;
                 BuildOutline();
             }
         }
