@@ -187,9 +187,9 @@ namespace Geometry
 				this.MovePoint(0, ValueConverter2.ToPoint3D(value, this.Points[0]));
 				break;
 			case 7:
-				// Both point entries fall back to the start point when the value cannot be
+				// Each point entry falls back to its current point when the value cannot be
 				// converted.
-				this.MovePoint(1, ValueConverter2.ToPoint3D(value, this.Points[0]));
+				this.MovePoint(1, ValueConverter2.ToPoint3D(value, this.Points[1]));
 				break;
 			case 8:
 				// A value that matches the current flag returns false at once. Every path through
