@@ -222,7 +222,7 @@ namespace Geometry
     case 4:
      // Start and sweep are entered in degrees but stored in radians. GetAttribute converts them
      // back to degrees.
-     angle = LayoutBase.ToDouble(value, startAngle);
+     angle = LayoutBase.ToDouble(value, CurveMath.ToDegrees(startAngle));
      angle = CurveMath.ToRadians(angle);
      if (angle != startAngle)
      {
@@ -232,7 +232,7 @@ namespace Geometry
      }
      break;
     case 5:
-     angle = LayoutBase.ToDouble(value, this.sweepAngle);
+     angle = LayoutBase.ToDouble(value, CurveMath.ToDegrees(this.sweepAngle));
      angle = CurveMath.ToRadians(angle);
      if (angle != this.sweepAngle)
      {
@@ -839,7 +839,7 @@ namespace Geometry
   }
   /// <summary>
   /// Accepts points near either end of a segment, on a segment by the detour test, or near their
-  /// projection onto the segment's line.
+  /// projection onto the segment's line inside the segment's box.
   /// </summary>
   public override bool Contains(Point3D point)
   {
@@ -861,7 +861,7 @@ namespace Geometry
       {
        return true;
       }
-      if (PointMath.Distance(new Line2(segment[index], segment[index + 1]).ProjectPoint(point), point) < Shape2.DefaultSpacing)
+      if (PointMath.Distance(new Line2(segment[index], segment[index + 1]).ProjectPoint(point), point) < Shape2.DefaultSpacing && CurveGeometry.IsWithinBoundingBox(segment[index], segment[index + 1], point, Shape2.DefaultSpacing))
       {
        return true;
       }

@@ -224,7 +224,7 @@ namespace Geometry
 			}
 			case 4:
 			{
-				double num = CadObject.EvaluateOrDefault(value, startAngle);
+				double num = CadObject.EvaluateOrDefault(value, CurveGeometry.ToDegrees(startAngle));
 				// The user enters degrees, but the field holds radians.
 				num = CurveGeometry.ToRadians(num);
 				if (num != startAngle)
@@ -237,7 +237,7 @@ namespace Geometry
 			}
 			case 5:
 			{
-				double num = CadObject.EvaluateOrDefault(value, endAngle);
+				double num = CadObject.EvaluateOrDefault(value, CurveGeometry.ToDegrees(endAngle));
 				num = CurveGeometry.ToRadians(num);
 				if (num != endAngle)
 				{
@@ -797,11 +797,12 @@ namespace Geometry
 
 		public override PathNode CloneWithTransform(SlopeLine line, bool mirror)
 		{
+			double start = startAngle;
 			EllipseNode obj = (EllipseNode)base.CloneWithTransform(line, mirror);
-			// Mirroring negates the rotation and turns the arc by half a turn, π, in radians.
-			obj.Angle = 0.0 - obj.Angle;
-			obj.startAngle = Math.PI + startAngle;
-			obj.endAngle = Math.PI + endAngle;
+			// Mirroring reflects the rotation about the line's angle and the arc angles, swapping start and end.
+			obj.Angle = 2.0 * (line.IsDefined ? 90.0 : Math.Atan(line.Slope) * 180.0 / Math.PI) - obj.Angle;
+			obj.startAngle = Math.PI * 2.0 - endAngle;
+			obj.endAngle = Math.PI * 2.0 - start;
 			obj.Invalidate();
 			return obj;
 		}
@@ -826,7 +827,7 @@ namespace Geometry
 					{
 						return true;
 					}
-					if (Point3DExtensions.Distance3D(new SlopeLine(current[i], current[i + 1]).ProjectPoint(point), point) < PathNode.DefaultRotation)
+					if (Point3DExtensions.Distance3D(new SlopeLine(current[i], current[i + 1]).ProjectPoint(point), point) < PathNode.DefaultRotation && CurveGeometry.IsWithinBoundingBox(current[i], current[i + 1], point, PathNode.DefaultRotation))
 					{
 						return true;
 					}
