@@ -85,6 +85,10 @@ namespace Geometry
   public override Rect ComputeBounds2()
   {
     Point3D current;
+    if (points.Count == 0)
+    {
+     return Rect.Empty;
+    }
     double minX = double.MaxValue;
     double minY = double.MaxValue;
     double maxX = double.MinValue;
@@ -825,15 +829,16 @@ namespace Geometry
     return true;
   }
   /// <summary>
-  /// Mirroring negates the rotation and turns both arc angles by π, so the arc faces the other way.
+  /// Mirroring reflects the rotation about the axis angle and the arc angles, swapping start and end.
   /// </summary>
   public override Shape2 Duplicate(Line2 axis, bool keep)
   {
     ArcShape2 copy;
+    double start = startAngle;
     copy = (ArcShape2)base.Duplicate(axis, keep);
-    copy.OpacityValue = -copy.OpacityValue;
-    copy.startAngle = Math.PI + startAngle;
-    copy.sweepAngle = Math.PI + this.sweepAngle;
+    copy.OpacityValue = 2d * (axis.IsVertical ? 90d : Math.Atan(axis.Slope) * 180d / Math.PI) - copy.OpacityValue;
+    copy.startAngle = 2 * Math.PI - this.sweepAngle;
+    copy.sweepAngle = 2 * Math.PI - start;
     copy.Invalidate();
     return copy;
   }

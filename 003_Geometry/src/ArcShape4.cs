@@ -68,10 +68,12 @@ namespace Geometry {
         }
 
         /// <summary>
-        /// Bounds come only from the sampled outline; an empty outline returns a rectangle built
-        /// from the MaxValue/MinValue sentinels.
+        /// Bounds come only from the sampled outline; an empty outline returns Rect.Empty.
         /// </summary>
         public override Rect ComputeBounds2() {
+            if (outline.Count == 0) {
+                return Rect.Empty;
+            }
             double minX = double.MaxValue, minY = double.MaxValue, maxX = double.MinValue, maxY = double.MinValue;
             foreach (Point3D point in outline) {
                 if (point.X < minX) {
@@ -182,7 +184,7 @@ namespace Geometry {
                 }
                 break;
             case 4:
-                double start = ModelBase.ToDouble(value, this.startAngle);
+                double start = ModelBase.ToDouble(value, Tolerances.ToDegrees(this.startAngle));
                 start = Tolerances.ToRadians(start);
                 if (start != this.startAngle) {
                     OnInvalidated();
@@ -191,7 +193,7 @@ namespace Geometry {
                 }
                 break;
             case 5:
-                double end = ModelBase.ToDouble(value, this.endAngle);
+                double end = ModelBase.ToDouble(value, Tolerances.ToDegrees(this.endAngle));
                 end = Tolerances.ToRadians(end);
                 if (end != this.endAngle) {
                     OnInvalidated();
@@ -666,21 +668,22 @@ namespace Geometry {
         }
 
         /// <summary>
-        /// Mirroring negates the rotation and turns both sweep angles by pi; Reset2 then rebuilds
-        /// from the new values.
+        /// Mirroring reflects the rotation about the axis angle and the sweep angles, swapping
+        /// start and end; Reset2 then rebuilds from the new values.
         /// </summary>
         public override DrawingItem Transformed(Line2 axis, bool copy) {
+            double start = this.startAngle;
             ArcShape4 result = (ArcShape4)base.Transformed(axis, copy);
-            result.Weight = -result.Weight;
-            result.startAngle = Math.PI + this.startAngle;
-            result.endAngle = Math.PI + this.endAngle;
+            result.Weight = 2d * (axis.IsVertical ? 90d : Math.Atan(axis.Slope) * 180d / Math.PI) - result.Weight;
+            result.startAngle = 6.283185307179586 - this.endAngle;
+            result.endAngle = 6.283185307179586 - start;
             result.Reset2();
             return result;
         }
 
         /// <summary>
         /// A point counts as on the arc if it is near a vertex, near the segment by the
-        /// triangle-sum test, or near its projection onto the segment's line.
+        /// triangle-sum test, or near its projection between the segment's ends.
         /// </summary>
         public override bool BinaryIO(Point3D point) {
             List<PointList> strokes = this.GetStrokes();
@@ -701,7 +704,9 @@ namespace Geometry {
                         return true;
                     }
 
-                    if (VectorMath.Distance(new Line2(stroke[i], stroke[i + 1]).ProjectPoint(point), point) < DrawingItem.DefaultSpacing) {
+                    var projected = new Line2(stroke[i], stroke[i + 1]).ProjectPoint(point);
+                    if (VectorMath.Distance(projected, point) < DrawingItem.DefaultSpacing
+                        && Math.Abs(VectorMath.Distance(stroke[i], projected) + VectorMath.Distance(projected, stroke[i + 1]) - VectorMath.Distance(stroke[i], stroke[i + 1])) < DrawingItem.DefaultSpacing) {
                         return true;
                     }
                 }
