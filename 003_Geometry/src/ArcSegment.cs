@@ -329,6 +329,9 @@ namespace Geometry
             arc.cer = matrix.Transform(arc.cer);
             arc.ces = matrix.Transform(arc.ces);
             arc.Ⴅ = matrix.Transform(arc.Ⴅ);
+            if (matrix.Determinant < 0)
+                arc.cet = !arc.cet;
+            arc.RecalculateArc();
             return arc;
         }
         #endregion

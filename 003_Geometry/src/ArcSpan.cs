@@ -354,8 +354,8 @@ namespace Geometry
             return arc;
         }
         /// <summary>
-        /// Points are transformed directly with no Recalculate. A mirroring matrix reverses the
-        /// turning direction while isFlipped is left unchanged.
+        /// Points are transformed and then Recalculate is called. A mirroring matrix reverses the
+        /// turning direction, so isFlipped is toggled.
         /// </summary>
         public override CurveSegment Transform(Matrix matrix)
         {
@@ -365,6 +365,11 @@ namespace Geometry
             arc.endPoint = matrix.Transform(arc.endPoint);
             arc.pivot = matrix.Transform(arc.pivot);
             arc.centerPoint = matrix.Transform(arc.centerPoint);
+            if (matrix.Determinant < 0)
+            {
+                arc.isFlipped = !arc.isFlipped;
+            }
+            arc.Recalculate();
             return arc;
         }
         public override Point[] IntersectPoints(CurveSegment other)//Пересечение с другой фигурой
