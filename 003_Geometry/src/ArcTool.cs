@@ -176,11 +176,10 @@ namespace Geometry
             // Curve-to-point mode applies when a first curve is picked and the cursor is over
             // nothing, over that same curve, or over a non-curve item. A different circle or arc
             // switches to the curve-to-curve case.
-            if (firstCurve != null &&
-                (item == null || item == firstCurve ||
-                (item.Transform != ElementKind.Circle && item.Transform != ElementKind.Arc)))
+            if (firstCurve != null)
             {
-                if (item != null && item != firstCurve)
+                if (item != null && item != firstCurve &&
+                    (item.Transform == ElementKind.Circle || item.Transform == ElementKind.Arc))
                 {
                     this.TangentBetweenCurves(point, item);
                     return;
@@ -377,7 +376,7 @@ namespace Geometry
                     // The reduced tangent point is pushed out along the ray from the centre to
                     // reach the full circle. The other end uses the same polar angle on the second
                     // circle, because both radii of a common tangent are parallel.
-                    Point3D[] linePoints = Line2.LineCircleIntersection(firstCenter, nearest, firstCenter, firstRadius - secondRadius);
+                    Point3D[] linePoints = Line2.LineCircleIntersection(firstCenter, nearest, firstCenter, firstRadius);
                     startPoint = Tolerances.Nearest(linePoints, this.anchorPoint);
                     endPoint = VectorMath.PolarPoint(secondCenter, VectorMath.Angle(firstCenter, startPoint), secondRadius);
                 }
@@ -387,7 +386,7 @@ namespace Geometry
                     // In this branch the pick is made against the cursor rather than the anchor,
                     // and the end point is solved first.
                     Point3D nearest = Tolerances.Nearest(points, point);
-                    Point3D[] linePoints = Line2.LineCircleIntersection(secondCenter, nearest, firstCenter, secondRadius - firstRadius);
+                    Point3D[] linePoints = Line2.LineCircleIntersection(secondCenter, nearest, secondCenter, secondRadius);
                     endPoint = Tolerances.Nearest(linePoints, point);
                     startPoint = VectorMath.PolarPoint(firstCenter, VectorMath.Angle(secondCenter, endPoint), firstRadius);
                 }
