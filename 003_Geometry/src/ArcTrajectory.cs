@@ -45,7 +45,7 @@ namespace Geometry
 			// Plane equation solved for height at the rim point's X and Y. This is only valid
 			// because normalZ was checked above.
 			rim.WriteX(1 / normalZ * (-planeOffset - normalX * rim.ReadX() - normalY * rim.ReadY()));
-			double rimLevel = rim.ReadZ() - Spacing;
+			double rimLevel = rim.ReadZ() - OffsetY;
 			Position3D center = new Position3D(box.ReadX(), box.ReadY(), 0);
 			center.WriteX(1 / normalZ * (-planeOffset - normalX * center.ReadX() - normalY * center.ReadY()));
 			// Both the centre and the rim contact are tested, and neither short-circuits the
@@ -73,8 +73,8 @@ namespace Geometry
 			double x;
 			if (onCone)
 			{
-				// The denominator reaches zero when Spacing equals Radius times |slope|.
-				x = TreeEditorView.SignOf(slope, 604, 635) * ScriptPlotter.CosOrSqrt(Radius * Radius * (slope * slope) * (y * y) / (Spacing * Spacing - Radius * Radius * (slope * slope)), 878, 771);
+				// The denominator reaches zero when OffsetY equals Radius times |slope|.
+				x = TreeEditorView.SignOf(slope, 604, 635) * ScriptPlotter.CosOrSqrt(Radius * Radius * (slope * slope) * (y * y) / (OffsetY * OffsetY - Radius * Radius * (slope * slope)), 878, 771);
 			}
 			else
 			{
