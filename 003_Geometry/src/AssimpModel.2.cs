@@ -60,9 +60,10 @@ namespace Geometry
                     // material average when it is not black, then the first vertex color last.
                     group.Color(OwnerGroup().GetColor());
 
-                    if (i < materials.Length)
+                    int matIndex = (int)curMesh.getMaterialIndex();
+                    if (matIndex < materials.Length)
                     {
-                        System.Windows.Media.Color c = GetAverageColor(materials[i]);
+                        System.Windows.Media.Color c = GetAverageColor(materials[matIndex]);
 
                         group.IsReady(false);
                         // Pure black is treated as "no material color", so the owner color is

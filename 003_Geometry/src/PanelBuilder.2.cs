@@ -53,11 +53,11 @@ namespace Geometry
 					// the vertex colours supply one.
 					shape.SetFillColor(this.ActiveChild.FillColor);
 
-					// The material is looked up by the mesh's position in the scene, and only when
-					// that position is within the material array.
-					if (meshIndex < materials.Length)
+					// The material is looked up by the mesh's material index, and only when that
+					// index is within the material array.
+					if (mesh.mMaterialIndex < materials.Length)
 					{
-						Color color = this.GetAverageColor(materials[meshIndex]);
+						Color color = this.GetAverageColor(materials[mesh.mMaterialIndex]);
 						shape.SetEnabled(false);
 						// An averaged colour of pure black is treated as "no colour", so the
 						// fallback fill is kept.

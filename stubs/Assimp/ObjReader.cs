@@ -23,6 +23,7 @@ namespace Assimp
 			public readonly Dictionary<long, uint> Corners = new Dictionary<long, uint>();
 			public bool HasNormals;
 			public bool HasColors;
+			public string Material;
 		}
 
 		private class Group
@@ -36,6 +37,7 @@ namespace Assimp
 		private readonly List<aiVector3D> normals = new List<aiVector3D>();
 		private int texCoordCount;
 		private readonly List<Material> materials = new List<Material>();
+		private readonly Dictionary<string, uint> materialIndex = new Dictionary<string, uint>();
 		private readonly List<MeshBuilder> meshes = new List<MeshBuilder>();
 		private readonly List<Group> groups = new List<Group>();
 		private readonly Dictionary<string, MeshBuilder> meshByKey = new Dictionary<string, MeshBuilder>();
@@ -157,6 +159,7 @@ namespace Assimp
 				{
 					case "newmtl":
 						material = new Material();
+						this.materialIndex[RestOf(tokens)] = (uint)this.materials.Count;
 						this.materials.Add(material);
 						break;
 					case "Ka":
@@ -216,7 +219,7 @@ namespace Assimp
 			MeshBuilder mesh;
 			if (!this.meshByKey.TryGetValue(key, out mesh))
 			{
-				mesh = new MeshBuilder();
+				mesh = new MeshBuilder { Material = this.currentMaterial };
 				this.meshByKey[key] = mesh;
 				this.currentGroup.Meshes.Add((uint)this.meshes.Count);
 				this.meshes.Add(mesh);
@@ -280,8 +283,11 @@ namespace Assimp
 			for (int i = 0; i < sceneMeshes.Length; i++)
 			{
 				MeshBuilder builder = this.meshes[i];
+				uint material;
 				sceneMeshes[i] = new Mesh
 				{
+					// A usemtl name no library defines indexes past the materials, so no colour.
+					mMaterialIndex = this.materialIndex.TryGetValue(builder.Material, out material) ? material : (uint)this.materials.Count,
 					mVertices = builder.Vertices.ToArray(),
 					mNormals = builder.HasNormals ? builder.Normals.ToArray() : null,
 					mColors = new aiColor4D[][] { builder.HasColors ? builder.Colors.ToArray() : null },

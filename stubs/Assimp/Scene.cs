@@ -105,6 +105,12 @@ namespace Assimp.ManagedAssimp
 		public aiVector3D[] mNormals;
 		public aiColor4D[][] mColors;
 		public Face[] mFaces;
+		public uint mMaterialIndex;
+
+		public uint getMaterialIndex()
+		{
+			return this.mMaterialIndex;
+		}
 
 		public aiVector3D[] getVertices()
 		{
