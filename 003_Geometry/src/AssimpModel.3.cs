@@ -108,6 +108,7 @@ namespace Geometry
                     current2.Invalidate();
                 }
             }
+            groups.UpdateBounds();
             bounds = groups.GetBounds();
             OnBoundsChanged(EventArgs.Empty);
             Redraw();
