@@ -31,10 +31,12 @@ namespace Geometry
                 }
             }
 
-            // An empty list is returned here without EndUpdate or RestoreItems, so a selection
-            // with no mesh items leaves the update begun.
+            // An empty list is returned here without RestoreItems; the update is ended first.
             if (segments.Count == 0)
+            {
+                EndUpdate();
                 return result;
+            }
 
             // All segments are flattened to one Z before normalising, and this Z from the first
             // point of the first path is restored on every output path afterwards, so mixed-height
