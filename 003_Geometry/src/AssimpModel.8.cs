@@ -397,15 +397,15 @@ namespace Geometry
             }
             else
             {
+                UpdateBounds();
+
                 System.Windows.Media.Media3D.Rect3D bounds = selection[0].Bounds3D2();
 
-                // This branch offsets by half the first selected shape's size and does not read
-                // its X or Y position.
-                transform.Translate(new System.Windows.Media.Media3D.Vector3D(-bounds.SizeX / 2.0, -bounds.SizeY / 2.0, 0));
+                // This branch offsets by the centre of the first selected shape's bounds in X and Y.
+                transform.Translate(new System.Windows.Media.Media3D.Vector3D(-(bounds.X + bounds.SizeX / 2.0), -(bounds.Y + bounds.SizeY / 2.0), 0));
             }
 
-            // The translation is built before bounds are refreshed, so it reflects the bounds as
-            // they stood on entry.
+            // Bounds are refreshed before the transform is applied to the shapes.
             UpdateBounds();
 
             // The transform goes to every shape in every group, not only the selection, so the

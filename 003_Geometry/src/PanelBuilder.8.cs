@@ -275,10 +275,9 @@ namespace Geometry
 			}
 			else
 			{
-				// The offset here is built only from half the first selected shape's sizes, not
-				// from its position.
+				// The offset here is the centre of the first selected shape's bounds in X and Y.
 				Rect3D bounds = Selected[0].GetBounds3D();
-				PointExtensions.TranslateMatrix(ref matrix, new Vector3D(-ValueConverter.GetSizeX(ref bounds, 562, 570) / 2.0, -ScriptWindow.GetSizeY(ref bounds, 849, 769) / 2.0, 0.0), 840, 774);
+				PointExtensions.TranslateMatrix(ref matrix, new Vector3D(-(bounds.X + ValueConverter.GetSizeX(ref bounds, 562, 570) / 2.0), -(bounds.Y + ScriptWindow.GetSizeY(ref bounds, 849, 769) / 2.0), 0.0), 840, 774);
 			}
 			OnRendered();
 			// Every node in every layer gets the same matrix, so the whole drawing moves, not just
