@@ -232,7 +232,14 @@ namespace Geometry
 					bounds = groups.ComputeBounds();
 				}
 				OnBoundsChanged(EventArgs.Empty);
-				shape.Renderer().OnElementMoved(shape);
+				if (( shape.Renderer() != null))
+				{
+					shape.Renderer().OnElementMoved(shape);
+				}
+				else
+				{
+					this.DefaultGroup().OnElementMoved(shape);
+				}
 			}
 
 		}

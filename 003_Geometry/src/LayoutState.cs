@@ -305,7 +305,10 @@ namespace Geometry
 
                 this.ႥႤ(EventArgs.Empty);
 
-                node.Renderer().OnElementMoved(node);
+                if (node.Renderer() != null)
+                    node.Renderer().OnElementMoved(node);
+                else
+                    this.ႨႣ().OnElementMoved(node);
             }
         }
         /// <summary>
