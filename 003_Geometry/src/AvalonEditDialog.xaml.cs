@@ -56,6 +56,13 @@ namespace Geometry {
 			if(index < 0)
 				return;
 			this.columnGrid.ColumnDefinitions.RemoveAt(index);
+			this.columnGrid.Children.Remove(e.Element.Visual);
+			foreach (UIElement child in this.columnGrid.Children)
+			{
+				int column = Grid.GetColumn(child);
+				if (column > index)
+					Grid.SetColumn(child, column - 1);
+			}
 		}
 
 		void SetHeader(Object[] headers)

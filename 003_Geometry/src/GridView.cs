@@ -49,7 +49,15 @@ namespace Geometry
             // Assumes list positions match grid column positions; a negative index means the entry
             // is not in the list, and then nothing is removed.
             var index = _entries.IndexOfEntry(e.Entry);
-            if (index >= 0) contentGrid.ColumnDefinitions.RemoveAt(index);
+            if (index < 0) return;
+            contentGrid.ColumnDefinitions.RemoveAt(index);
+            contentGrid.Children.Remove(e.Entry.GetElement());
+            foreach (UIElement child in contentGrid.Children)
+            {
+                int column = Grid.GetColumn(child);
+                if (column > index)
+                    Grid.SetColumn(child, column - 1);
+            }
         }
 
         void update_rows(object[] data)
