@@ -64,6 +64,7 @@ namespace Geometry
         {
             // This subscription is made before the null and layer checks, so it happens even for
             // an item whose layer is already tracked or missing.
+            item.Changed -= OnItemDisposed;
             item.Changed += OnItemDisposed;
             // A layer shared by several children is subscribed once; surfaces doubles as the set
             // of layers already handled.
@@ -110,6 +111,7 @@ namespace Geometry
             {
                 if (children.Contains(item))
                 {
+                    item.Changed -= OnItemDisposed;
                     children.Remove(item);
                     changed = true;
                 }
