@@ -8,14 +8,14 @@ namespace Geometry
     public partial class Bar3DSeries : Shape3D
     {
         /// <summary>
-        /// Called once per stored field name. Each call resets the element id list and marks the
-        /// shape initialized and not dirty. Names not listed below are ignored.
+        /// Called once per stored field name. Each call creates the element id list if it is missing
+        /// and marks the shape initialized and not dirty. Names not listed below are ignored.
         /// </summary>
         protected override void ReadFrom(BinaryReader reader, string name, DrawingDocument document)
         {
             this.isInitialized = true;
             this.isDirty = false;
-            this.elementIds = new List<long>();
+            this.elementIds = this.elementIds ?? new List<long>();
             switch (name)
             {
                 case "entityname":

@@ -67,10 +67,10 @@ namespace Geometry
 		protected override void ReadFrom(BinaryReader reader, string name, DrawingDocument document)
 		{
 			// These resets run on every call, before the key lookup, so each field read starts
-			// with the job ready, disabled and with an empty key id list.
+			// with the job ready, disabled and with a key id list, created if missing.
 			IsReady = true;
 			IsEnabled = false;
-			KeyIds = new List<long>();
+			KeyIds = KeyIds ?? new List<long>();
 			int num;
 			if (name == null || !GetFieldKeys().TryGetValue(name, out num))
 			{
