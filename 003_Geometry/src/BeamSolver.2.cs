@@ -52,8 +52,8 @@ namespace Geometry
             var bRemoved = false;
             var iSameCount = segments[index].GetAxisCount();
             // Axes after the first axis of the removed device are shifted down by its axis count
-            // so DisplayIndex stays contiguous; the device's own axes are skipped but stay in the
-            // axes list.
+            // so DisplayIndex stays contiguous; the device's own axes are skipped and then removed
+            // from the axes list.
             for (var i = 0; i < axisCount; ++i)
             {
                 var srClipPos = GetAxis(i);
@@ -69,8 +69,14 @@ namespace Geometry
                 }
             }
 
-            // Shrinking axisCount hides the trailing entries from GetAxis-based loops; the
-            // per-axis arrays are not resized here.
+            var removedHost = segments[index];
+            for (var j = axes.Count - 1; j >= 0; --j)
+            {
+                if (axes[j].Host == removedHost) axes.RemoveAt(j);
+            }
+
+            // axisCount shrinks to match the axes left in the list; the per-axis arrays are not
+            // resized here.
             axisCount -= iSameCount;
             segments.RemoveAt(index);
         }
