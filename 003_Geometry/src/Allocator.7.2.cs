@@ -4,7 +4,7 @@ namespace Geometry {
     public partial class Allocator {
         /// <summary>
         /// Queues one move to the given per-axis targets. The move is dropped when the planner is
-        /// ending or idle, or when some axis delta is exactly one step. Exceptions are logged and
+        /// ending or idle, or when no axis moves a step. Exceptions are logged and
         /// the move is not queued.
         /// </summary>
         public void Solve(double[] targets, AxisProfile profile, int mode) {
@@ -30,11 +30,6 @@ namespace Geometry {
                         stage.Accelerations[axis] = targets[axis];
                         stage.Directions[axis] = targetSteps[axis];
                         deltas[axis] = targetSteps[axis] - Entries[axis].Steps;
-                        // Returns before currentFrame and Entries change, so the filled slot is
-                        // left unqueued and the machine position keeps its old steps.
-                        if (deltas[axis] == 1) {
-                            return;
-                        }
                         stage.Steps[axis] = StateTracker.AbsOrSign(deltas[axis], 367, 332);
                         stage.Speeds[axis] = StateTracker.AbsOrSign(deltas[axis], 736, 706);
                         stage.LastError = ElementEventArgs.Maximum(stage.LastError, stage.Speeds[axis], 945, 911);

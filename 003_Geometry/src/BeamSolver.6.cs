@@ -26,7 +26,7 @@ namespace Geometry
 				}
 				
 				// No segment is written if the wait ended because of stop, reverse or close.
-				if (!allowForward || allowReverse) return;
+				if (!allowForward || allowReverse || nextIndex == StartIndex) return;
 				
 				AxisState segment = Segments[TargetIndex];
 				segment.Reset();
@@ -40,9 +40,6 @@ namespace Geometry
 					segment.EndPositions[i] = positions[i];
 					segment.TargetSteps[i] = targetSteps[i];
 					deltas[i] = targetSteps[i] - axes[i].Ticks;
-					// A delta of exactly +1 step drops the whole move, and no axis state is
-					// updated.
-					if (deltas[i] > 0 && deltas[i] < 2) return;
 					segment.Directions[i] = ImageAsset.SignOf(deltas[i], 515, 547);
 					segment.StepCounts[i] = LineBundle.AbsoluteValueByMask(deltas[i], 97, 51);
 					segment.MaxSteps = SphereMeshBuilder.Larger(segment.MaxSteps, segment.StepCounts[i], 142, 143);
@@ -212,7 +209,7 @@ namespace Geometry
 				ThreadHelper.Wait();
 			}
 			
-			if (!allowForward || allowReverse) return;
+			if (!allowForward || allowReverse || nextIndex == StartIndex) return;
 			
 			AxisState segment = Segments[TargetIndex];
 			segment.Reset();
@@ -235,7 +232,7 @@ namespace Geometry
 				ThreadHelper.Wait();
 			}
 			
-			if (!allowForward || allowReverse) return;
+			if (!allowForward || allowReverse || nextIndex == StartIndex) return;
 			
 			AxisState segment = Segments[TargetIndex];
 			segment.Reset();
@@ -299,7 +296,7 @@ namespace Geometry
 					ThreadHelper.Wait();
 				}
 				
-				if (!allowForward || allowReverse) return;
+				if (!allowForward || allowReverse || nextIndex == StartIndex) return;
 				
 				AxisState segment = Segments[TargetIndex];
 				segment.Reset();
