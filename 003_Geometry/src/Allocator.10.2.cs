@@ -85,8 +85,8 @@ namespace Geometry {
 
         /// <summary>
         /// Builds the plugin list: every matching file in the motion folder is loaded as an
-        /// assembly, and each exported type that implements IMotion is kept. Types whose instance
-        /// does not cast to IMotion stay in motionTypes but get no entry in motions.
+        /// assembly, and each exported non-abstract type that implements IMotion is kept. Types
+        /// whose instance does not cast to IMotion stay in motionTypes but get no entry in motions.
         /// </summary>
         private void LoadMotions()
         {
@@ -118,7 +118,7 @@ namespace Geometry {
                 List<Type> interfaces = new List<Type>((IEnumerable<Type>)PririTra.Script.CamScriptInterface.GetInterfaces(type, 643, 708));
                 // Only types that declare IMotion directly or through inheritance are kept,
                 // because the check looks at the full interface list of the type.
-                if (interfaces.Contains(PathOutline.ResolveType(typeof(IMotion).TypeHandle, 426, 415)))
+                if (!type.IsAbstract && interfaces.Contains(PathOutline.ResolveType(typeof(IMotion).TypeHandle, 426, 415)))
                 {
                     motionTypes.Add(type);
                 }

@@ -90,7 +90,7 @@ namespace Geometry
 			foreach (Type type in types)
 			{
 				List<Type> interfaces = new List<Type>(PropertyBag4.GetInterfaceTypes(type, 887, 806));
-				if (interfaces.Contains(ColorTextBox.ResolveType(typeof(IMotion).TypeHandle, 913, 969)))
+				if (!type.IsAbstract && interfaces.Contains(ColorTextBox.ResolveType(typeof(IMotion).TypeHandle, 913, 969)))
 				{
 					motionTypes.Add(type);
 				}

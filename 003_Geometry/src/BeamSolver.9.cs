@@ -158,7 +158,7 @@ namespace Geometry
 
                 // Only types that implement IMotion directly or through a base interface pass,
                 // because GetInterfaces returns every interface the type implements.
-                if (interfaces.Contains(typeof(IMotion)))
+                if (!type.IsAbstract && interfaces.Contains(typeof(IMotion)))
                 {
                     motionTypes.Add(type);
                 }
