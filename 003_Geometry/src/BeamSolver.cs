@@ -368,9 +368,9 @@ namespace Geometry
                     this.flagG = false;
                     continue;
                 }
-                // This inner loop has no exit of its own. Once entered, it keeps polling
-                // DequeueItem even after the queue runs dry.
-                while (true)
+                // This inner loop ends when DequeueItem finds nothing or allowForward is cleared,
+                // so the outer loop can clear flagG once there is no work left.
+                while (this.allowForward)
                 {
                     if (this.Pivot == null)
                     {
@@ -387,6 +387,7 @@ namespace Geometry
                             // drop back to zero.
                             this.lastError = 0.0;
                             this.damping = 0.0;
+                            break;
                         }
                         continue;
                     }
