@@ -138,12 +138,15 @@ namespace Geometry {
 		
 		
 		/// <summary>
-		/// Arguments evaluate left to right, so the doubles come back in write order; a negative
-		/// width or height throws.
+		/// The doubles are read in write order; an empty rectangle comes back as Rect.Empty,
+		/// any other negative width or height throws.
 		/// </summary>
 		public static Rect ReadRect (this BinaryReader reader) {
-			return new Rect(reader.ReadDouble(), reader.ReadDouble(),
-			    reader.ReadDouble(), reader.ReadDouble() );
+			double x = reader.ReadDouble(), y = reader.ReadDouble();
+			double width = reader.ReadDouble(), height = reader.ReadDouble();
+			if (double.IsNegativeInfinity(width) ) return Rect.Empty;
+			return new Rect(x, y,
+			    width, height );
 		}
 	}
 }
