@@ -35,12 +35,12 @@ namespace Geometry
     {
       // An area that fits in neither half (including one straddling the midline) stays at this
       // node, so a node's own items are those too wide for either child.
-      if (leftBounds.Contains(area))
+      if (leftBounds.Width < bounds.Width && leftBounds.Contains(area))
       {
         EnsureChildren();
         children[0].Insert(item, area);
       }
-      else if (rightBounds.Contains(area))
+      else if (rightBounds.Width < bounds.Width && rightBounds.Contains(area))
       {
         EnsureChildren();
         children[1].Insert(item, area);

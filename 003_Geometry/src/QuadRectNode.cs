@@ -42,22 +42,22 @@ namespace Geometry
     {
       // Quadrants are tried in order, so an area lying exactly on a shared edge goes to the first
       // quadrant that contains it; an area crossing a midline stays at this node.
-      if (topLeft.Contains(area))
+      if (topLeft.Size != bounds.Size && topLeft.Contains(area))
       {
         EnsureChildren();
         children[0].Insert(item, area);
       }
-      else if (topRight.Contains(area))
+      else if (topRight.Size != bounds.Size && topRight.Contains(area))
       {
         EnsureChildren();
         children[1].Insert(item, area);
       }
-      else if (bottomRight.Contains(area))
+      else if (bottomRight.Size != bounds.Size && bottomRight.Contains(area))
       {
         EnsureChildren();
         children[2].Insert(item, area);
       }
-      else if (bottomLeft.Contains(area))
+      else if (bottomLeft.Size != bounds.Size && bottomLeft.Contains(area))
       {
         EnsureChildren();
         children[3].Insert(item, area);
