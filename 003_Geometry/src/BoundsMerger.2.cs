@@ -28,7 +28,14 @@ namespace Geometry
                     {
                         Point3D point;
                         if (inside)
+                        {
+                            if (edge.Radius - Tolerances.Adjust(offset) <= 0.0)
+                            {
+                                num++;
+                                continue;
+                            }
                             point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius - Tolerances.Adjust(offset));
+                        }
                         else
                             point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius + Tolerances.Adjust(offset));
                         outline.AddLast(new PrioritizedPlacement(point, edge.Center(), point, edge.IsClockwise, num++));
@@ -52,9 +59,10 @@ namespace Geometry
                         }
                         PrioritizedPlacement arc = new PrioritizedPlacement(start, edge.Center(), end, edge.IsClockwise, num++);
                         // An offset larger than a clockwise arc's radius collapses it, so arcs
-                        // with no positive radius are dropped. The index counter still advances,
-                        // so later priorities stay aligned with current.
-                        if (arc.Radius > 0.0)
+                        // with no positive radius are dropped (arc.Radius is a distance, never
+                        // negative). The index counter still advances, so later priorities stay
+                        // aligned with current.
+                        if ((edge.IsClockwise ? edge.Radius - offset : edge.Radius + offset) > 0.0)
                             outline.AddLast(arc);
                     }
                     else
