@@ -70,10 +70,10 @@ namespace Geometry {
                     }
                 }
                 foreach (ArcEdge edge in second) {
-                    if (edge.Bounds().Left > position) {
+                    if (edge.Bounds().Left + distance > position) {
                         // Keep the smaller of the two candidates so that no edge start is skipped.
-                        if (!found || edge.Bounds().X < next) {
-                            next = edge.Bounds().X;
+                        if (!found || edge.Bounds().X + distance < next) {
+                            next = edge.Bounds().X + distance;
                         }
                         found = true;
                         break;

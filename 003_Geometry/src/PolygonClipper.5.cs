@@ -60,11 +60,12 @@ namespace Geometry {
                 }
                 foreach (ArcSegment segment in second) {
                     Rect bounds = segment.GetBounds();
-                    if (NodeComparer.GetRectX(ref bounds, 399, 445) > sweepX) {
+                    if (NodeComparer.GetRectX(ref bounds, 399, 445) + tolerance > sweepX) {
                         // The next sweep position is the nearer of the first later start in each
-                        // outline; each loop stops at the first segment in stored order whose
-                        // start lies past the line, which need not be the smallest such start.
-                        if (!found || bounds.X < nextX) nextX = bounds.X;
+                        // outline, the second's shifted by the tolerance; each loop stops at the
+                        // first segment in stored order whose start lies past the line, which need
+                        // not be the smallest such start.
+                        if (!found || bounds.X + tolerance < nextX) nextX = bounds.X + tolerance;
                         found = true;
                         break;
                     }
