@@ -81,7 +81,7 @@ namespace Geometry
                     {//Plain circle: concentric circles down to the tool radius.
                         ArcEdge edge = first;
                         double radius = edge.Radius - toolWidth / 2d;
-                        extras = new List<Contour>();
+                        bool outerRing = outerPass;
                         firstRing = true;
                         List<Contour> rings = new List<Contour>();
                         // Stops once the ring radius drops below the tool radius, so a circle
@@ -92,7 +92,7 @@ namespace Geometry
                             Point3D center = edge.Center();
                             edge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, edge.Tag());
                             ring.Add(edge);
-                            if (outerPass && separateOuter)
+                            if (outerRing && separateOuter)
                                 extras.Add(ring.Clone());
                             else
                                 result.Add(ring.Clone());
@@ -101,10 +101,10 @@ namespace Geometry
                                 radius -= firstStep;
                             else
                                 radius -= step;
-                            // outerPass is cleared after the first ring, so only the outermost
+                            // outerRing is cleared after the first ring, so only the outermost
                             // ring can go to extras when separateOuter is set.
                             firstRing = false;
-                            outerPass = false;
+                            outerRing = false;
                             rings.Add(ring);
                         }
                         OnSegmentsChanged(rings);
@@ -125,7 +125,8 @@ namespace Geometry
                             minRadius += firstStep;
                         radius -= toolWidth / 2d;
                         firstRing = true;
-                        extras = new List<Contour>();
+                        int resultStart = result.Count;
+                        bool outerRing = outerPass;
                         List<Contour> rings = new List<Contour>();
                         while (radius >= minRadius)
                         {
@@ -133,7 +134,7 @@ namespace Geometry
                             Point3D center = outerEdge.Center();
                             outerEdge = new ArcEdge(center.X + radius, center.Y, center.Z, center.X, center.Y, center.Z, center.X + radius, center.Y, center.Z, flipWinding, outerEdge.Tag());
                             ring.Add(outerEdge);
-                            if (outerPass && separateOuter)
+                            if (outerRing && separateOuter)
                                 extras.Add(ring.Clone());
                             else
                                 result.Add(ring.Clone());
@@ -143,12 +144,12 @@ namespace Geometry
                             else
                                 radius -= step;
                             firstRing = false;
-                            outerPass = false;
+                            outerRing = false;
                             rings.Add(ring);
                         }
                         // Adds a ring at minRadius when the stepping stopped above it, so no band
                         // is left uncut near the inner edge.
-                        if (result.Count > 0 && result[result.Count - 1][0].Radius > minRadius)
+                        if (rings.Count > 0 && rings[rings.Count - 1][0].Radius > minRadius)
                         {
                             radius = minRadius;
                             Contour ring = new Contour();
@@ -160,7 +161,7 @@ namespace Geometry
                         }
                         // Adds a final ring touching the inner circle at the tool radius, so the
                         // hole edge is always followed.
-                        if (result.Count > 0 && result[result.Count - 1][0].Radius > innerEdge.Radius + toolWidth / 2d)
+                        if (rings.Count > 0 && rings[rings.Count - 1][0].Radius > innerEdge.Radius + toolWidth / 2d)
                         {
                             radius = innerEdge.Radius + toolWidth / 2d;
                             Contour ring = new Contour();
@@ -170,10 +171,9 @@ namespace Geometry
                             result.Add(ring.Clone());
                             rings.Add(ring);
                         }
-                        // The last ring is moved from result to extras. This relies on result
-                        // ending with this group's rings, which holds only if the loop added at
-                        // least one.
-                        if (result.Count > 0)
+                        // The last ring is moved from result to extras when this group added
+                        // at least one ring to result.
+                        if (result.Count > resultStart)
                         {
                             extras.Add(result[result.Count - 1]);
                             result.RemoveAt(result.Count - 1);

@@ -101,7 +101,7 @@ namespace Geometry
 
 						radius -= toolDiameter / 2;
 
-						scratchOutline = new List<Polygon2>();
+						bool firstRing = firstPass;
 
 						afterFirstPass = true;
 
@@ -119,7 +119,7 @@ namespace Geometry
 
 							ring.Add( circle );
 
-							if ( firstPass && separateFirstPass )
+							if ( firstRing && separateFirstPass )
 								scratchOutline.Add( ring.Clone() );
 							else
 								cutPaths.Add( ring.Clone() );
@@ -134,7 +134,7 @@ namespace Geometry
 							// Only the first ring after the tool-radius offset steps by
 							// initialStep; later rings step by stepOver.
 							afterFirstPass = false;
-							firstPass = false;
+							firstRing = false;
 
 							rings.Add( ring );
 						}
@@ -165,7 +165,8 @@ namespace Geometry
 
 						afterFirstPass = true;
 
-						scratchOutline = new List<Polygon2>();
+						int cutStart = cutPaths.Count;
+						bool firstRing = firstPass;
 
 						List<Polygon2> rings = new List<Polygon2>();
 
@@ -178,7 +179,7 @@ namespace Geometry
 
 							ring.Add( circle );
 
-							if ( firstPass && separateFirstPass )
+							if ( firstRing && separateFirstPass )
 								scratchOutline.Add( ring.Clone() );
 							else
 								cutPaths.Add( ring.Clone() );
@@ -191,14 +192,14 @@ namespace Geometry
 								radius -= stepOver;
 
 							afterFirstPass = false;
-							firstPass = false;
+							firstRing = false;
 
 							rings.Add( ring );
 						}
 
 						// If the last ring stopped above the limit, a ring is added exactly at the
 						// limit so no band is left uncut.
-						if ( cutPaths.Count > 0 && cutPaths[ cutPaths.Count - 1 ][ 0 ].Radius > limit )
+						if ( rings.Count > 0 && rings[ rings.Count - 1 ][ 0 ].Radius > limit )
 						{
 							radius = limit;
 
@@ -215,7 +216,7 @@ namespace Geometry
 
 						// A final ring is added at island radius plus tool radius so the cutter
 						// runs along the island edge.
-						if ( cutPaths.Count > 0 && cutPaths[ cutPaths.Count - 1 ][ 0 ].Radius > island.Radius + toolDiameter / 2 )
+						if ( rings.Count > 0 && rings[ rings.Count - 1 ][ 0 ].Radius > island.Radius + toolDiameter / 2 )
 						{
 							radius = island.Radius + toolDiameter / 2;
 
@@ -230,8 +231,9 @@ namespace Geometry
 							rings.Add( ring );
 						}
 
-						// The innermost ring is moved from cutPaths to scratchOutline.
-						if ( cutPaths.Count > 0 )
+						// The innermost ring is moved from cutPaths to scratchOutline when this
+						// group added one.
+						if ( cutPaths.Count > cutStart )
 						{
 							scratchOutline.Add( cutPaths[ cutPaths.Count - 1 ] );
 							cutPaths.RemoveAt( cutPaths.Count - 1 );
