@@ -31,9 +31,8 @@ List<Outline> firstItems = new List<Outline>(first);
 List<Outline> pending = new List<Outline>(second);
 List<Outline> result = new List<Outline>();
 List<Outline> sortedSecond = new List<Outline>();
-// Both lists must hold at least one outline, because the first element of each is read without a
-// check.
-sortedSecond.Add(pending[0]);
+// Either list may be empty; the first element of each is read only when there is one.
+if(pending.Count > 0) sortedSecond.Add(pending[0]);
 for (int index = 1;index < pending.Count;index++)
 {
 bool append = true;
@@ -55,7 +54,7 @@ if(append) sortedSecond.Add(item);
 }
 List<Outline> combined;
 pending = new List<Outline>();
-pending.Add(firstItems[0]);
+if(firstItems.Count > 0) pending.Add(firstItems[0]);
 for (int index = 1;index < firstItems.Count;index++)
 {
 bool append = true;
@@ -135,10 +134,8 @@ public static List<Outline> SweepRegions(List<Outline> outlines)
 {
 List<Outline> items = new List<Outline>(outlines);
 List<Outline> result = new List<Outline>();
-// With fewer than two outlines the result is empty. FlattenGroups passes a single contour through
-// before getting here, but a list that shrinks to one outline after dropping empty contours still
-// comes back empty.
-if(items.Count > 1)
+// An empty list gives an empty result, and a single outline comes back as it is.
+if(items.Count > 0)
 {
 List<Outline> sorted = new List<Outline>();
 sorted.Add(items[0]);
@@ -215,7 +212,7 @@ public static List<Outline> ResolveRegions(List<Outline> outlines)
 {
 List<Outline> items = new List<Outline>(outlines);
 List<Outline> result = new List<Outline>();
-if(items.Count > 1)
+if(items.Count > 0)
 {
 List<Outline> sorted = new List<Outline>();
 sorted.Add(items[0]);
@@ -287,7 +284,9 @@ if(parts == null)
 // A null first pass returns an empty list, which the caller treats as no change.
 return new List<Outline>();
 }
-parts.AddRange(CombineContours(second,first));
+List<Outline> rest = CombineContours(second,first);
+if(rest == null) return new List<Outline>();
+parts.AddRange(rest);
 return parts;
 }
 }

@@ -45,9 +45,8 @@ namespace Geometry
         {
             List<ShapeChain> source = new List<ShapeChain>(chains);
             List<ShapeChain> merged = new List<ShapeChain>();
-            // With fewer than two chains, merged stays empty, so nothing is passed on to the arc
-            // checks or returned.
-            if (source.Count > 1)
+            // A single chain is passed on as it is; an empty list gives an empty result.
+            if (source.Count > 0)
             {
                 List<ShapeChain> sorted;
                 sorted = new List<ShapeChain>();

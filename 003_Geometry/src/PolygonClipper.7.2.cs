@@ -31,8 +31,8 @@ namespace Geometry {
       var outside = new List<ShapeChain>(outsideContours);
 
       var sortedOutside = new List<ShapeChain>();
-      // Both input lists must hold at least one contour, or indexing element 0 throws.
-      sortedOutside.Add(outside[0]);
+      // Either list may be empty; element 0 is read only when there is one.
+      if (outside.Count > 0) sortedOutside.Add(outside[0]);
 
       for (var i = 1; i < outside.Count; i++) {
         var candidate = outside[i];
@@ -50,7 +50,7 @@ namespace Geometry {
       }
 
       var sortedInside = new List<ShapeChain>();
-      sortedInside.Add(inside[0]);
+      if (inside.Count > 0) sortedInside.Add(inside[0]);
 
       for (var k = 1; k < inside.Count; k++) {
         var candidate = inside[k];
@@ -111,7 +111,7 @@ namespace Geometry {
     public static List<ShapeChain> RemoveOverlaps(List<ShapeChain> shapes) {
       var source = new List<ShapeChain>(shapes);
       var result = new List<ShapeChain>();
-      if (source.Count > 1) {
+      if (source.Count > 0) {
         var sorted = new List<ShapeChain>();
         sorted.Add(source[0]);
         for (var i = 1; i < source.Count; i++) {
@@ -171,7 +171,7 @@ namespace Geometry {
     public static List<ShapeChain> NormalizeContours(List<ShapeChain> shapes) {
       var source = new List<ShapeChain>(shapes);
       var result = new List<ShapeChain>();
-      if (source.Count > 1) {
+      if (source.Count > 0) {
         var sorted = new List<ShapeChain>();
         sorted.Add(source[0]);
         for (var i = 1; i < source.Count; i++) {
@@ -214,11 +214,13 @@ namespace Geometry {
       // The flags are flipped for the reverse clip. Both callers' chains keep these modified
       // IsReversed values after return.
       second.IsReversed = true; first.IsReversed = false;
-      // If the first clip gives null, the reverse clip never runs and an empty list comes back.
+      // If either clip gives null, an empty list comes back.
       if (pieces == null) return new List<ShapeChain>();
       // The result holds the pieces from clipping first against second followed by those from
       // second against first.
-      pieces.AddRange(Clip(second, first));
+      var rest = Clip(second, first);
+      if (rest == null) return new List<ShapeChain>();
+      pieces.AddRange(rest);
       return pieces;
     }
   }
