@@ -21,11 +21,11 @@ namespace Geometry {
 
 			// Each side is two triangles with one flat normal on all three corners, so edges stay
 			// sharp rather than smoothed.
-			AddFace( 4, 5, 1, new Vector3( 0, 1, 0 ) );
-			AddFace( 1, 0, 4, new Vector3( 0, 1, 0 ) );
+			AddFace( 4, 5, 1, new Vector3( 0, -1, 0 ) );
+			AddFace( 1, 0, 4, new Vector3( 0, -1, 0 ) );
 
-			AddFace( 3, 7, 6, new Vector3( 0, -1, 0 ) );
-			AddFace( 6, 2, 3, new Vector3( 0, -1, 0 ) );
+			AddFace( 3, 7, 6, new Vector3( 0, 1, 0 ) );
+			AddFace( 6, 2, 3, new Vector3( 0, 1, 0 ) );
 
 			AddFace( 4, 0, 3, new Vector3( -1, 0, 0 ) );
 			AddFace( 3, 7, 4, new Vector3( -1, 0, 0 ) );

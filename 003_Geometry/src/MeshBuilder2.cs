@@ -50,11 +50,11 @@ namespace Geometry
 			// Corner1 to Corner3 take the three positions, and Corner4 to Corner6 each take the
 			// same face vector, so all three vertices of a triangle carry one flat normal.
 			triangle.Corner1 = ToVector3(positions[4]);
-			triangle.Corner4 = new SlimDX.Vector3(0, 1, 0);
+			triangle.Corner4 = new SlimDX.Vector3(0, -1, 0);
 			triangle.Corner2 = ToVector3(positions[5]);
-			triangle.Corner5 = new SlimDX.Vector3(0, 1, 0);
+			triangle.Corner5 = new SlimDX.Vector3(0, -1, 0);
 			triangle.Corner3 = ToVector3(positions[1]);
-			triangle.Corner6 = new SlimDX.Vector3(0, 1, 0);
+			triangle.Corner6 = new SlimDX.Vector3(0, -1, 0);
 			
 			// Texture coordinates are filled only when an effect is set; otherwise TexCoordA to
 			// TexCoordC keep whatever GeometryBuffer2 starts with.
@@ -71,11 +71,11 @@ namespace Geometry
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[1]);
-			triangle.Corner4 = new SlimDX.Vector3(0, 1, 0);
+			triangle.Corner4 = new SlimDX.Vector3(0, -1, 0);
 			triangle.Corner2 = ToVector3(positions[0]);
-			triangle.Corner5 = new SlimDX.Vector3(0, 1, 0);
+			triangle.Corner5 = new SlimDX.Vector3(0, -1, 0);
 			triangle.Corner3 = ToVector3(positions[4]);
-			triangle.Corner6 = new SlimDX.Vector3(0, 1, 0);
+			triangle.Corner6 = new SlimDX.Vector3(0, -1, 0);
 			
 			if (effect != null)
 			{
@@ -92,11 +92,11 @@ namespace Geometry
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[3]);
-			triangle.Corner4 = new SlimDX.Vector3(0, -1, 0);
+			triangle.Corner4 = new SlimDX.Vector3(0, 1, 0);
 			triangle.Corner2 = ToVector3(positions[7]);
-			triangle.Corner5 = new SlimDX.Vector3(0, -1, 0);
+			triangle.Corner5 = new SlimDX.Vector3(0, 1, 0);
 			triangle.Corner3 = ToVector3(positions[6]);
-			triangle.Corner6 = new SlimDX.Vector3(0, -1, 0);
+			triangle.Corner6 = new SlimDX.Vector3(0, 1, 0);
 			
 			if (effect != null)
 			{
@@ -109,11 +109,11 @@ namespace Geometry
 			this.triangles.Add(triangle);
 			
 			triangle.Corner1 = ToVector3(positions[6]);
-			triangle.Corner4 = new SlimDX.Vector3(0, -1, 0);
+			triangle.Corner4 = new SlimDX.Vector3(0, 1, 0);
 			triangle.Corner2 = ToVector3(positions[2]);
-			triangle.Corner5 = new SlimDX.Vector3(0, -1, 0);
+			triangle.Corner5 = new SlimDX.Vector3(0, 1, 0);
 			triangle.Corner3 = ToVector3(positions[3]);
-			triangle.Corner6 = new SlimDX.Vector3(0, -1, 0);
+			triangle.Corner6 = new SlimDX.Vector3(0, 1, 0);
 			
 			if (effect != null)
 			{
