@@ -63,6 +63,8 @@ namespace Geometry
 			AppPaths.BeginOperation(false);
 			dxfHeaderBuilder.Clear();
 			dxfLayerBuilder.Clear();
+			dxfBlocksBuilder.Clear();
+			dxfBodyBuilder.Clear();
 			// Handles start after 256, so the first one issued is 257, written in hex as "101".
 			objectCounter = 256;
 
@@ -77,12 +79,14 @@ namespace Geometry
 			{
 				System.Windows.MessageBox.Show(Localizer.ResourceLookup.GetString("AccesDeniedByOperatingSystem"), Localizer.ResourceLookup.GetString("DXF2"),
 					MessageBoxButton.OK, MessageBoxImage.Hand);
+				AppPaths.EndOperation(false);
 				return;
 			}
 			catch (IOException)
 			{
 				System.Windows.MessageBox.Show(Localizer.ResourceLookup.GetString("ErrorWritingDXF"), Localizer.ResourceLookup.GetString("ProblemInDXF"),
 					MessageBoxButton.OK, MessageBoxImage.Hand);
+				AppPaths.EndOperation(false);
 				return;
 			}
 
@@ -95,12 +99,17 @@ namespace Geometry
 			WriteHeader();
 			WriteLayerSection();
 
-			File.WriteAllText(fileName,
-				dxfHeaderBuilder.ToString() + dxfLayerBuilder.ToString()
-				+ dxfBlocksBuilder.ToString() + EndSectionText()
-				+ dxfBodyBuilder.ToString() + EndSectionText() + EofText(), AppPaths.GetEncoding());
-
-			AppPaths.EndOperation(false);
+			try
+			{
+				File.WriteAllText(fileName,
+					dxfHeaderBuilder.ToString() + dxfLayerBuilder.ToString()
+					+ dxfBlocksBuilder.ToString() + EndSectionText()
+					+ dxfBodyBuilder.ToString() + EndSectionText() + EofText(), AppPaths.GetEncoding());
+			}
+			finally
+			{
+				AppPaths.EndOperation(false);
+			}
 		}
 
 		private void WriteHeader()
