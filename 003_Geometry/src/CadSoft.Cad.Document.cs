@@ -976,11 +976,11 @@ namespace Geometry
 				}
 				ReadPair(reader);
 			}
-			// Each item consumes exactly two pairs, each being one of codes 10, 20 or 30. A pair
-			// with another code still counts toward the two.
+			// Each item consumes exactly three pairs, each being one of codes 10, 20 or 30. A pair
+			// with another code still counts toward the three.
 			for (int index = 0; index < count; index++)
 			{
-				for (int pair = 0; pair < 2; pair++)
+				for (int pair = 0; pair < 3; pair++)
 				{
 					switch (CurrentCode)
 					{
