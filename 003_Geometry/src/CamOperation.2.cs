@@ -151,7 +151,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Reads "IsLeft" into the spindle flag, while WriteXml writes it as "Spindle_Speed" and
+        /// Reads "Spindle_Speed", or "IsLeft" when that is absent, into the spindle flag. WriteXml
         /// writes "Type", which is never read back here. Missing or unparsable attributes fall back
         /// to 0, 0.0 or false.
         /// </summary>
@@ -162,7 +162,7 @@ namespace Geometry
             Depth = ValueConverter2.ToDouble(reader.GetAttribute("Diameter"), 0.0);
             Stepover = ValueConverter2.ToDouble(reader.GetAttribute("Flute"), 0.0);
             Feed = ValueConverter2.ToDouble(reader.GetAttribute("Length"), 0.0);
-            Enabled = ValueConverter2.ToBool(reader.GetAttribute("IsLeft"), false);
+            Enabled = ValueConverter2.ToBool(reader.GetAttribute("Spindle_Speed") ?? reader.GetAttribute("IsLeft"), false);
         }
 
         public virtual void WriteXml(System.Xml.XmlTextWriter writer) {
