@@ -227,7 +227,7 @@ namespace Geometry
 			Description = PathHelper.GetAttribute(reader, "_I", 934, 997);
 			Depth = ValueConverter2.ToDouble(PathHelper.GetAttribute(reader, "IX", 593, 530), 0.0);
 			Stepover = ValueConverter2.ToDouble(PathHelper.GetAttribute(reader, "LX", 952, 1019), 0.0);
-			Tolerance = ValueConverter2.ToDouble(reader.GetAttribute("_P"), 0.0);
+			Tolerance = ValueConverter2.ToDouble(reader.GetAttribute("IP"), 0.0);
 			Enabled = ValueConverter2.ToBoolean(reader.GetAttribute("_C"), false);
 		}
 
@@ -356,7 +356,7 @@ namespace Geometry
 		public void WriteSettings(DialogService settings)
 		{
 			settings.SetSection("VC");
-			settings.WriteValue("LU", (object)Label);
+			settings.WriteValue("SU", (object)Label);
 			settings.WriteValue("dI", (object)Order);
 			settings.WriteValue("LU", (object)Description);
 			settings.WriteValue("ID", (object)Depth);
