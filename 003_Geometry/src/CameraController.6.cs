@@ -144,11 +144,12 @@ namespace Geometry
         /// </summary>
         void AttachModel(CurvePathBuilder model)
         {
-            if (model != null)
+            if (selection != null)
             {
-                model.Changed -= OnModelRefreshed;
-                model.Updated -= OnModelUpdated;
-                model.Moved -= OnModelClosed;
+                selection.Changed -= OnModelRefreshed;
+                selection.Updated -= OnModelUpdated;
+                selection.Moved -= OnModelClosed;
+                selection.Invalidated -= HandleNotification;
             }
 
             selection = model;
@@ -189,12 +190,13 @@ namespace Geometry
         {
             if (generator != binder)
             {
-                if (generator != null)
+                if (binder != null)
                 {
-                    generator.RemoveRefreshedHandler(OnModelRefreshed);
-                    generator.AddSheetAddedHandler(OnModelUpdated);
-                    generator.RemoveUpdatedHandler(HandleNotification);
-                    generator.RemoveSheetsChangedHandler(HandleTick);
+                    binder.RemoveRefreshedHandler(OnModelRefreshed);
+                    // AddSheetAddedHandler takes the handler off the modified event.
+                    binder.AddSheetAddedHandler(OnModelUpdated);
+                    binder.RemoveUpdatedHandler(HandleNotification);
+                    binder.RemoveSheetsChangedHandler(HandleTick);
                 }
 
                 binder = generator;

@@ -540,13 +540,13 @@ namespace Geometry
 
         void AttachScene(PanelBuilder value)
         {
-            // Remove any earlier subscription from this same object, so attaching it again does
-            // not add its handlers twice.
-            if (value != null)
+            // The previous scene is unsubscribed, so it no longer fires into this controller.
+            if (scene != null)
             {
-                value.Changed -= new EventHandler(OnSceneChanged);
-                value.Updated -= new EventHandler(OnSceneUpdated);
-                value.Moved -= new EventHandler(OnSceneMoved);
+                scene.Changed -= new EventHandler(OnSceneChanged);
+                scene.Updated -= new EventHandler(OnSceneUpdated);
+                scene.Moved -= new EventHandler(OnSceneMoved);
+                scene.Invalidated -= new HitEventHandler(OnInvalidated);
             }
 
             scene = value;
@@ -582,10 +582,12 @@ namespace Geometry
 
         void AttachDocument(ElementBuilder value)
         {
-            if (value != null)
+            if (elementBuilder != null)
             {
-                value.RemoveRefreshedHandler(new EventHandler(OnSceneChanged));
-                value.AddSheetAddedHandler(new EventHandler(OnSceneUpdated));
+                elementBuilder.RemoveRefreshedHandler(new EventHandler(OnSceneChanged));
+                elementBuilder.AddSheetAddedHandler(new EventHandler(OnSceneUpdated));
+                elementBuilder.RemoveUpdatedHandler(new HitEventHandler(OnInvalidated));
+                elementBuilder.RemoveSheetsChangedHandler(new EventHandler(OnSheetsChanged));
             }
 
             elementBuilder = value;
