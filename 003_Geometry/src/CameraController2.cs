@@ -57,7 +57,7 @@ namespace Geometry
             }
             set
             {
-                this.SetEye((float)ScriptPanel2.ReadPointX(ref value, 535, 562), (float)PropertyEditorWindow.ReadPointY(ref value, 258, 306), (float)value.Z);
+                this.SetTarget((float)ScriptPanel2.ReadPointX(ref value, 535, 562), (float)PropertyEditorWindow.ReadPointY(ref value, 258, 306), (float)value.Z);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Geometry
             }
             set
             {
-                this.SetEye((float)ScriptPanel2.ReadPointX(ref value, 651, 686), (float)PropertyEditorWindow.ReadPointY(ref value, 602, 618), (float)value.Z);
+                this.SetUp((float)ScriptPanel2.ReadPointX(ref value, 651, 686), (float)PropertyEditorWindow.ReadPointY(ref value, 602, 618), (float)value.Z);
             }
         }
 
