@@ -29,12 +29,13 @@ namespace Geometry
 			bool ctrl, shift;
 			ctrl = (CommandOptions.GetModifierKeys(375, 464) & ModifierKeys.Control) == ModifierKeys.Control;
 			shift = (CommandOptions.GetModifierKeys(380, 467) & ModifierKeys.Shift) == ModifierKeys.Shift;
-			// The selection is rebuilt from scratch on every call. Both the collected items and
-			// the model selection are cleared first, so an empty rectangle leaves nothing
-			// selected.
+			// Without Shift the selection is rebuilt from scratch. The collected items are always
+			// cleared first and the model selection is cleared unless Shift is held, so an empty
+			// rectangle without Shift leaves nothing selected.
 			isBusy2 = false;
 			collectedItems.Clear();
-			canvasModel.ClearSelection();
+			if (!shift)
+				canvasModel.ClearSelection();
 			// Without Shift, shapes inside the rectangle are added to the selection. With Shift,
 			// shapes inside it are removed.
 			if (!shift)
