@@ -857,10 +857,11 @@ namespace Geometry
                             hex += text[i];
                             i++;
                         }
-                        // An empty hex run adds nothing. Hex digits that are not valid make
-                        // int.Parse throw.
-                        if (hex.Length > 0)
-                            result += (char)int.Parse(hex, NumberStyles.HexNumber);
+                        // An empty hex run adds nothing. Hex digits that are not valid add
+                        // nothing either.
+                        int code;
+                        if (hex.Length > 0 && int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
+                            result += (char)code;
                     }
                 }
                 else
@@ -1612,7 +1613,7 @@ namespace Geometry
                     outline[c] = matrix.Transform(outline[c]);
             }
             Point3D start = VectorMath.Flatten(Points.StartPoint());
-            Point3D direction = VectorMath.Polar(Points.StartPoint(), Weight, 10d);
+            Point3D direction = VectorMath.Polar(Points.StartPoint(), -Weight, 10d);
             start = matrix.Transform(start);
             direction = matrix.Transform(direction);
             // The angle is negated to match the sign used by the layout's RotateAt.
@@ -1737,6 +1738,8 @@ namespace Geometry
             }
             List<PointList> shapes = GetStrokes();
             XBrush brush = new XSolidBrush(XColor.FromArgb(StrokeColor.A, StrokeColor.R, StrokeColor.G, StrokeColor.B));
+            XGraphicsPath fillPath = new XGraphicsPath();
+            fillPath.FillMode = XFillMode.Winding;
             foreach (PointList shape in shapes)
             {
                 XPoint[] points = new XPoint[shape.Count];
@@ -1745,8 +1748,9 @@ namespace Geometry
                     points[t++] = ToPageCoords(point.X, point.Y, unit, scale);
                 // Winding fill keeps the counters of letters from being filled in where the
                 // contours run in opposite directions.
-                graphics.DrawPolygon(brush, points, XFillMode.Winding);
+                fillPath.AddPolygon(points);
             }
+            graphics.DrawPath(brush, fillPath);
         }
 
         static ChainSegment()
