@@ -107,6 +107,7 @@ namespace Geometry {
 					continue;
 				}
 			
+				element.Changed -= new EventHandler(this.OnRefreshRequested);
 				this.features.Remove(element);
 				removed = true;
 			}
