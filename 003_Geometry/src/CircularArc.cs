@@ -320,6 +320,11 @@ namespace Geometry
 			arc.end = matrix.Transform(arc.end);
 			arc.center = matrix.Transform(arc.center);
 			arc.midPoint = matrix.Transform(arc.midPoint);
+			if (matrix.Determinant < 0.0)
+			{
+				arc.clockwise = !arc.clockwise;
+			}
+			arc.ComputeArc();
 			return arc;
 		}
 
