@@ -310,7 +310,7 @@ namespace Geometry {
                 // The composite is finished and put on the current layer only when it needs no
                 // redraw and no endpoints were collected. The returned list gives the caller the
                 // endpoints that blocked finishing.
-                if (flag && list.Count == 0) {
+                if (flag && list != null && list.Count == 0) {
                     activeChild.Layer = GetCurrentLayer();
                     if (activeChild.Transform == ElementKind.DrawingGroup) {
                         (activeChild as DrawingGroup).get_Points();

@@ -40,9 +40,8 @@ namespace Geometry
                 // otherwise it is dropped without being finished.
                 if (b)
                 {
-                    // If no branch above matched, list is still null here and this line throws
-                    // before EndUpdate runs.
-                    if (list.Count == 0)
+                    // If no branch above matched, list is still null here and nothing is finished.
+                    if (list != null && list.Count == 0)
                     {
                         activeChild.Layer = GetActiveLayer();
                         if (activeChild.Transform == ElementKind.DrawingGroup)
@@ -84,9 +83,8 @@ namespace Geometry
 
                     if (!skip)
                     {
-                        // checkForCircle is set after every item, skipped ones included, so the
-                        // first item of each chain is never compared with the previous chain's
-                        // end.
+                        // checkForCircle is set after every open item, so the first open item of
+                        // each chain is never compared with the previous chain's end.
                         if (checkForCircle && PathTrace.PointsDiffer(seq.MinCorner, lastPoint, 843, 815))
                         {
                             // Each gap is stored as two consecutive points, end of one item then
@@ -97,8 +95,8 @@ namespace Geometry
                         // Only items that pass the filter update lastPoint, so a skipped item in
                         // the middle of a chain is bridged by comparing its neighbours.
                         lastPoint = seq.MaxCorner;
+                        checkForCircle = true;
                     }
-                    checkForCircle = true;
                 }
 
                 // After the per-item gaps, a chain of two or more items whose first start and last

@@ -179,10 +179,10 @@ namespace Geometry
                 }
 
                 // points is only null when the element is none of the three kinds; in that case
-                // this line throws. An empty result from an element that is not initialized means
-                // there were no gaps, so the element is placed on the canvas and finished instead
-                // of being dropped.
-                if (incomplete && points.Count == 0)
+                // nothing is finished. An empty result from an element that is not initialized
+                // means there were no gaps, so the element is placed on the canvas and finished
+                // instead of being dropped.
+                if (incomplete && points != null && points.Count == 0)
                 {
                     activeElement.ApplyHostCanvas(ActiveChild);
                     if (activeElement.GetAnchor() == ShapeKind.Sketch)
@@ -227,7 +227,7 @@ namespace Geometry
                     points = ExtractEndpoints(sketch.GetParent());
                 }
 
-                if (incomplete && points.Count == 0)
+                if (incomplete && points != null && points.Count == 0)
                 {
                     activeElement.ApplyHostCanvas(ActiveChild);
                     if (activeElement.GetAnchor() == ShapeKind.Sketch)
@@ -268,18 +268,16 @@ namespace Geometry
 
                     if (!skipped)
                     {
-                        // shakal still holds its old value when only skipped items came before, so
-                        // the first open item after them is compared against that stale point.
+                        // Set after each open item, so a gap is only checked against an open
+                        // item before it in the same list.
                         if (composition && ItemEditorWindow.PointsDiffer(basket.GetMinPoint(), shakal, 917, 993))
                         {
                             text.Add(shakal);
                             text.Add(basket.GetMinPoint());
                         }
                         shakal = basket.GetMaxPoint();
+                        composition = true;
                     }
-                    // Set even for skipped items, so a gap is only checked against an item that
-                    // follows at least one other item in the same list.
-                    composition = true;
                 }
 
                 // Besides inner gaps, a list of two or more items also reports the gap between the
