@@ -124,14 +124,14 @@ namespace Geometry
                     }
                     // Likewise, a start meeting the chain's start is flipped so its end can join
                     // before the chain's first item.
-                    if (PathBuilder2.PointsEqual(pending[index].MinCorner, current.MinCorner, 328, 308))
+                    if (PathBuilder2.PointsEqual(pending[index].MinCorner, first.MinCorner, 328, 308))
                     {
                         pending[index].Flip();
                     }
-                    if (PathBuilder2.PointsEqual(pending[index].MaxCorner, current.MinCorner, 611, 543))
+                    if (PathBuilder2.PointsEqual(pending[index].MaxCorner, first.MinCorner, 611, 543))
                     {
-                        current.Parent = pending[index];
-                        pending[index].Anchor = current;
+                        first.Parent = pending[index];
+                        pending[index].Anchor = first;
                         first = pending[index];
                         pending.RemoveAt(index);
                         index = -1;
@@ -214,21 +214,21 @@ namespace Geometry
                         index = -1;
                         continue;
                     }
-                    if (VectorMath.Distance(pending[index].MinCorner, current.MinCorner) <= tolerance)
+                    if (VectorMath.Distance(pending[index].MinCorner, first.MinCorner) <= tolerance)
                     {
                         pending[index].Flip();
                     }
-                    if (VectorMath.Distance(pending[index].MaxCorner, current.MinCorner) <= tolerance)
+                    if (VectorMath.Distance(pending[index].MaxCorner, first.MinCorner) <= tolerance)
                     {
                         // Same rule at the front of the chain: an arc keeps its end, and the
                         // chain's first item moves its start to meet it.
                         if (pending[index] is ArcItem)
                         {
-                            current.MovePoint(0, pending[index].Points.LastPoint());
+                            first.MovePoint(0, pending[index].Points.LastPoint());
                         }
                         else
                         {
-                            pending[index].MovePoint(pending[index].Points.Count - 1, current.MinCorner);
+                            pending[index].MovePoint(pending[index].Points.Count - 1, first.MinCorner);
                         }
                         first = pending[index];
                         pending.RemoveAt(index);
