@@ -22,12 +22,19 @@ namespace Geometry
 
             // Unlinked segments are ordered by matching endpoints. A shared max or min corner
             // means one segment runs backwards, so it is flipped before the end-to-start test.
+            DrawingItem flipped = null;
             if (first.Anchor != second && first.Parent != second)
             {
                 if (VectorMath.Ⴅ(first.MaxCorner, second.MaxCorner) < Tolerances.Epsilon)
+                {
                     second.Flip();
+                    flipped = second;
+                }
                 else if (VectorMath.Ⴅ(first.MinCorner, second.MinCorner) < Tolerances.Epsilon)
+                {
                     first.Flip();
+                    flipped = first;
+                }
 
                 if (VectorMath.Ⴅ(first.MaxCorner, second.MinCorner) < Tolerances.Epsilon)
                 {
@@ -46,8 +53,9 @@ namespace Geometry
             Point3D start = prev.Points.Ⴄ();
             Point3D corner = prev.Points.Ⴈ();
             Point3D end = next.Points.Ⴈ();
-            // Both links are cleared here, so every exit after this point returns with the two
-            // segments no longer chained to each other.
+            // Both links are cleared here; the early exits below restore them and undo any flip.
+            var prevAnchor = prev.Anchor;
+            var nextParent = next.Parent;
             prev.Anchor = null;
             next.Parent = null;
 
@@ -57,6 +65,9 @@ namespace Geometry
                 // count as no corner; nearly straight lines still get a fillet.
                 if (VectorMath.Ⴓ(start, corner) == VectorMath.Ⴓ(corner, end))
                 {
+                    prev.Anchor = prevAnchor;
+                    next.Parent = nextParent;
+                    if (flipped != null) flipped.Flip();
                     this.ႨႳ();
                     return new List<DrawingItem>();
                 }
@@ -127,6 +138,9 @@ namespace Geometry
                 double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴄ(), prev.Points.Ⴄ()), 50, 12), 98, 127);
                 if (turn < 91d && turn > 89d)
                 {
+                    prev.Anchor = prevAnchor;
+                    next.Parent = nextParent;
+                    if (flipped != null) flipped.Flip();
                     this.ႨႳ();
                     return new List<DrawingItem>();
                 }
@@ -142,10 +156,10 @@ namespace Geometry
 
                 Line2 offsetLine = new Line2(VectorMath.Ⴃ(start, offsetAngle, radius), VectorMath.Ⴃ(corner, offsetAngle, radius));
                 Point3D[] hits = offsetLine.IntersectCircle(arc.Center, offsetRadius);
-                // With no hit, center is still its default value here, so the result comes from
-                // that default point and not from the geometry.
+                // With no hit, center is taken as the point on the offset line nearest the arc
+                // center.
                 if (hits.Length == 0)
-                    center = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                    center = offsetLine.IntersectWith(offsetLine.PerpendicularThrough(arc.Center));
                 else if (hits.Length == 1)
                     center = hits[0];
                 else if (hits.Length == 2)
@@ -180,6 +194,9 @@ namespace Geometry
                 double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
                 if (turn < 91d && turn > 89d)
                 {
+                    prev.Anchor = prevAnchor;
+                    next.Parent = nextParent;
+                    if (flipped != null) flipped.Flip();
                     this.ႨႳ();
                     return new List<DrawingItem>();
                 }
@@ -194,7 +211,7 @@ namespace Geometry
                 Line2 offsetLine = new Line2(VectorMath.Ⴃ(corner, offsetAngle, radius), VectorMath.Ⴃ(end, offsetAngle, radius));
                 Point3D[] hits = offsetLine.IntersectCircle(arc.Center, offsetRadius);
                 if (hits.Length == 0)
-                    center = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                    center = offsetLine.IntersectWith(offsetLine.PerpendicularThrough(arc.Center));
                 else if (hits.Length == 1)
                     center = hits[0];
                 else if (hits.Length == 2)
