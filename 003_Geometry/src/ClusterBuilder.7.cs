@@ -227,9 +227,13 @@ namespace Geometry
             var recs = SplitIntoGroups(clon_of_items);
             var tbr = ToPolylines(recs);
           
+            if (tbr.Count == 0)
+            {
+                StopUndoRecord();
+                return new List<DrawingItem>();
+            }
             var ntb = new List<Contour>();
-            // The first contour is the base that all remaining contours merge into; an empty input
-            // makes this throw.
+            // The first contour is the base that all remaining contours merge into.
             ntb.Add(tbr[0]);
             tbr.RemoveAt(0);
             tbr = BoundsMerger.MergeGroups(ntb, tbr);

@@ -242,14 +242,17 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The first polygon is united with the rest. An empty chain list makes polygons[0] throw
-        /// after the undo step has been opened.
+        /// The first polygon is united with the rest. With no polygon an empty list comes back.
         /// </summary>
         public override List<Shape2> LayoutTwoPass(List<Shape2> shapes) {
             this.BeginUndoStep();
             var input = new List<Shape2>(shapes);
             var chains = this.SplitIntoChains(input);
             var polygons = this.CollectPolygons(chains);
+            if (polygons.Count == 0) {
+                this.EndUndoStep();
+                return new List<Shape2>();
+            }
             var first = new List<SegmentPath>();
             first.Add(polygons[0]);
             polygons.RemoveAt(0);
