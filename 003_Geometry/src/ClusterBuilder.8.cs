@@ -44,9 +44,9 @@ namespace Geometry
             var c = this.ToPolylines(b);
             c = BoundsMerger.CollapseGroups(c);
             this.BeginUpdate();
-            // Unlike Arrange, this conversion runs after BeginUpdate, and its results are returned
-            // together with every converted figure.
-            var d = this.ConvertToContours(c);
+            // Unlike Arrange, conversion runs after BeginUpdate, and every converted figure is
+            // returned together.
+            var d = new System.Collections.Generic.List<DrawingItem>();
             // Each collapsed contour is converted and clustered separately, so clustering never
             // mixes shapes from different figures.
             foreach (var e in c)
