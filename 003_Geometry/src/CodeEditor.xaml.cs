@@ -86,11 +86,14 @@ namespace Geometry
 					File.WriteAllText(this.fileName, AvalonTextEditor.Text, this.localEncoding);
 					
 					Logger.Write("Script saved ("+this.fileName+")");
-					// RunRequested fires only after the write succeeded; any failure is swallowed,
-					// so no run and no log follow.
+					// RunRequested fires only after the write succeeded; any failure is logged,
+					// and no run follows.
 					if (RunRequested != null) RunRequested(this, EventArgs.Empty);
 				}
-				catch {}
+				catch (Exception ex)
+				{
+					Logger.Write("Script save error! "+ex.Message);
+				}
 			}
 		}
 
@@ -181,7 +184,16 @@ namespace Geometry
 			{
 				// Reads with the same encoding used for saving, so the round trip keeps the text
 				// intact.
-				string contents = File.ReadAllText(dlg.FileName, this.localEncoding);
+				string contents;
+				try
+				{
+					contents = File.ReadAllText(dlg.FileName, this.localEncoding);
+				}
+				catch (Exception ex)
+				{
+					Logger.Write("Script open error! "+ex.Message);
+					return;
+				}
 				AvalonTextEditor.Text = contents;
 				// The path updates only after reading succeeds, so a failed read keeps the
 				// previous file current.
