@@ -332,7 +332,7 @@ namespace Geometry
             base.OnMouseMove(e);
 
             ClusterBuilder cluster = (ClusterBuilder)(object)ColorModelField.GetForegroundBrush();
-            if (cluster.GetRootGroup().Count > 0)
+            if (cluster != null && cluster.GetRootGroup().Count > 0)
             {
                 ItemComparer.SetVisibility(OptionToggle03, Visibility.Visible, 604, 612);
             }
