@@ -277,7 +277,7 @@ namespace Geometry
 		{
 			base.OnMouseMove(e);
 			CurvePathBuilder builder = (CurvePathBuilder)(object)Player.GetSceneNode();
-			AutoPlayToggle.Visibility = builder.GetQueuedItems().Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+			AutoPlayToggle.Visibility = builder != null && builder.GetQueuedItems().Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 			UpdateSummaryText();
 
 			// Auto-hide applies only when contentLoaded2 is set, or when the header is already
