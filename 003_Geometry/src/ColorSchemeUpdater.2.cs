@@ -271,7 +271,7 @@ namespace Geometry
                 this.UpdateSegments();
                 if (base.IsDirty)
                 {
-                    if (this.baseEdges.Count > 0)
+                    if (this.baseEdges != null && this.baseEdges.Count > 0)
                     {
                         if (this.cutter != null)
                         {
@@ -390,6 +390,10 @@ namespace Geometry
                 if ((object)this.cutter != (object)operation)
                 {
                     this.cutter = (MillTool)operation;
+                    if (this.cutter == null)
+                    {
+                        return;
+                    }
                     // depthScale is a quarter of the diameter, so 8 gives 2; the element is marked
                     // dirty only if that value changed.
                     double num = this.cutter.Diameter * 0.25;

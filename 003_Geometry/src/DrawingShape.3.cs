@@ -69,6 +69,8 @@ namespace Geometry
                 return;
 
             this.Options = (MillTool)tool;
+            if (this.Options == null)
+                return;
             double depth = this.Options.Diameter * 0.25;
             // Compare before overwriting Depth4 so that hasScaleChanged reflects the old depth.
             // For example, a 6.0 diameter gives a depth of 1.5, and the flag is true only if

@@ -792,6 +792,11 @@ namespace Geometry
 
       tool = (MillTool)found;
 
+      if (tool == null)
+      {
+        return;
+      }
+
       if (tool.Corner == JoinStyle.Round)
       {
         if (((CamOperation)tool).Thickness)
