@@ -280,7 +280,7 @@ namespace Geometry
                 oldText = Convert.ToString(values.GetValue(0));
                 textBox.Text = oldText;
             }
-            if (e.Key == Key.Return && string.Equals((string)previousValue, textBox.Text))
+            if (e.Key == Key.Return && listBox != null && string.Equals(Convert.ToString(((Array)previousValue).GetValue(0)), textBox.Text))
             {
                 oldText = textBox.Text;
                 Array values = (Array)currentValue;

@@ -327,7 +327,8 @@ namespace Geometry
                 {
                     // Only commits when the text differs from the last stored value, so Return on
                     // unchanged text raises no change event.
-                    if (((string)(this.previousValue)) != this.textBox.Text)
+                    if ((this.listBox != null)
+                            && (Convert.ToString(((Array)(this.previousValue)).GetValue(0)) != this.textBox.Text))
                     {
                         this.text = this.textBox.Text;
                         Array arr = ((Array)(this.currentValue));
