@@ -19,7 +19,7 @@ namespace Geometry
             this.cone = new ConicSegment (radius, angle, length);
             // The cone is raised by offset, so its tip height also shifts by offset.
             this.cone.SetUpperBound (offset);
-            this.cone.SetOffsetZ (radius / Math.Tan(this.lowerBound) + offset);
+            this.cone.SetOffsetZ (radius / Math.Tan(CurveGeometry.ToRadians(angle)) + offset);
             shank = new Cylinder (shankRadius, length);
             this.upperBound = offset;
         }
