@@ -359,7 +359,7 @@ namespace Geometry
 				remaining.RemoveAt(0);
 				DrawingItem next = first.Anchor;
 				this.children.Add(first);
-				while (next != null && next != first && remaining.Count > 0)
+				while (next != null && next != first && remaining.Contains(next))
 				{
 					this.children.Add(next);
 					remaining.Remove(next);
@@ -690,7 +690,7 @@ namespace Geometry
 			{
 				child.Translate3(offset, true);
 			}
-			this.center = new Point3D(point.X - this.center.X, point.Y - this.center.Y, 0.0);
+			this.center = new Point3D(point.X, point.Y, 0.0);
 			this.Handles[this.Handles.Count - 1].SetPosition(this.center);
 		}
 

@@ -355,8 +355,7 @@ namespace Geometry
         private void SortChildren()
         {
             // Chain order: each shape is followed by the run of shapes its Sibling() reaches,
-            // until the chain returns to its start, ends, or no unplaced shapes remain. A sibling
-            // that was already placed can still be added a second time.
+            // until the chain returns to its start, ends, or reaches a shape already placed.
             List<Shape2> remaining = new List<Shape2>(this.children);
             this.children.Clear();
             while (remaining.Count > 0)
@@ -365,7 +364,7 @@ namespace Geometry
                 remaining.RemoveAt(0);
                 Shape2 next = first.Sibling();
                 this.children.Add(first);
-                while (next != null && (object)next != (object)first && remaining.Count > 0)
+                while (next != null && (object)next != (object)first && remaining.Contains(next))
                 {
                     this.children.Add(next);
                     remaining.Remove(next);
@@ -694,10 +693,9 @@ namespace Geometry
                 geometry.Reset(offset, true);
             }
 
-            // The new rotation point is the dropped point minus the old rotation point, and this
-            // value is written back into the last handle so the handle list and the field stay the
-            // same.
-            this.rotationPoint = new Point3D(point.X - this.rotationPoint.X, point.Y - this.rotationPoint.Y, 0);
+            // The new rotation point is the dropped point, and this value is written back into the
+            // last handle so the handle list and the field stay the same.
+            this.rotationPoint = new Point3D(point.X, point.Y, 0);
             this.Annotations[last].SetOrigin(this.rotationPoint);
         }
 
