@@ -187,7 +187,7 @@ namespace Geometry
                 case 0:
                     bounds = ComputeBounds();
                     double width = CadObject.EvaluateOrDefault(o, bounds.Width);
-                    if (width == bounds.Width)
+                    if (width == bounds.Width || bounds.Width == 0)
                         return false;
                     center = new Point3D(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
                     // The scale is about the origin, which also shifts the shape. The centre is
@@ -206,7 +206,7 @@ namespace Geometry
                 case 1:
                     bounds = ComputeBounds();
                     double height = CadObject.EvaluateOrDefault(o, bounds.Height);
-                    if (height == bounds.Height)
+                    if (height == bounds.Height || bounds.Height == 0)
                         return false;
                     center = new Point3D(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
                     // Same as width: scale Y about the origin, then move the new centre back onto
@@ -442,7 +442,7 @@ namespace Geometry
                 PathNode cur = first.GetPendingParent();
                 figures.Add(first);
 
-                while (cur != null && cur != first && temp.Count > 0)
+                while (cur != null && cur != first && temp.Count > 0 && temp.Contains(cur))
                 {
                     figures.Add(cur);
                     temp.Remove(cur);
@@ -723,7 +723,7 @@ namespace Geometry
             }
 
             // The start marker is moved to match, so the last child keeps showing the start point.
-            startpoint = new Point3D(p.X - startpoint.X, p.Y - startpoint.Y, 0);
+            startpoint = new Point3D(startpoint.X + shift.X, startpoint.Y + shift.Y, 0);
             Children[Children.Count - 1].SetPosition(startpoint);
         }
 
