@@ -193,9 +193,13 @@ public override bool Finish() {
 		layer.Attach(Style, Renderer);
 		layer.RebuildVertices();
 	}
-	// Unlike GetInputs, this adds a reversed copy of every layer without checking backLayers, so
-	// each call appends another full set on top of any already present.
+	// Unlike GetInputs, this rebuilds the reversed copies from the current layers, releasing any
+	// set already present first.
 	if (showBackFaces) {
+		foreach (Layer2 oldBackLayer in backLayers) {
+			oldBackLayer.ClearBounds();
+		}
+		backLayers.Clear();
 		foreach (Layer2 layer in layers) {
 			Layer2 backLayer = new Layer2();
 			backLayer.SetColor(layer.GetColor());
@@ -286,7 +290,7 @@ protected override void OnUpdate() {
 				plane = (int)((object[])GetTag())[0];
 				Point3D origin = (Point3D)((object[])GetTag())[1];
 				Style.Device2().SetClipPlane(plane, origin, new Point3D(0, 0, 1));
-				Style.Device2().EnableClipPlane(0);
+				Style.Device2().EnableClipPlane(plane);
 			}
 
 			// The device's cull mode is saved so it can be put back after drawing; back layers
@@ -321,7 +325,7 @@ protected override void OnUpdate() {
 				}
 			}
 			if (clipped) {
-				Style.Device2().DisableClipPlane(0);
+				Style.Device2().DisableClipPlane(plane);
 			}
 			isDrawing = false;
 		}

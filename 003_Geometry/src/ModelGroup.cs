@@ -169,9 +169,13 @@ namespace Geometry {
 				batch.Initialize(Context, StyleContext);
 				batch.RebuildBuffers();
 			}
-			// The back-face list is not cleared here, so each commit while double sided appends
-			// another full set of reversed batches.
+			// The back faces are rebuilt from the current batches; any set already present is
+			// released first.
 			if (doubleSided) {
+				foreach (RenderBatch batch in backFaces) {
+					batch.Reset();
+				}
+				backFaces.Clear();
 				{
 					foreach (RenderBatch batch in batches) {
 						RenderBatch reversed = new RenderBatch();
@@ -262,7 +266,7 @@ namespace Geometry {
 					planeIndex = (int)((object[])Tag())[0];
 					planePoint = (Point3D)((object[])Tag())[1];
 					Context.Device().SetClipPlane(planeIndex, new SlimDX.Vector3((float)planePoint.X, (float)planePoint.Y, (float)planePoint.Z), new SlimDX.Vector3(0f, 0f, 1f));
-					Context.Device().SetQuality(0);
+					Context.Device().SetQuality(planeIndex);
 				}
 				// The display mode is saved and restored around drawing, so turning it off for
 				// double-sided models does not leak into shapes drawn afterwards.
@@ -287,7 +291,7 @@ namespace Geometry {
 				}
 				// The clip plane is switched off before the lock is released so it does not affect
 				// other shapes.
-				if (clip) {Context.Device().SetZoom(0);}
+				if (clip) {Context.Device().SetZoom(planeIndex);}
 			}
 		}
 		public override void Initialize() {
