@@ -50,7 +50,7 @@ namespace Geometry
             // normal.
             rimPoint = new SpatialVector(bounds.GetVector() - radius * normal);
             rimPoint.SetX(1 / normalZ * (-planeOffset - normalX * rimPoint.GetX() - normalY * rimPoint.GetY()));
-            rimHeight = rimPoint.GetZ() - halfHeight;
+            rimHeight = rimPoint.GetZ() - this.offsetZ;
             axisPoint = new SpatialVector(bounds.GetX(), bounds.GetY(), 0);
             axisPoint.SetX(1 / normalZ * (-planeOffset - normalX * axisPoint.GetX() - normalY * axisPoint.GetY()));
             axisHeight = axisPoint.GetZ();
@@ -87,7 +87,7 @@ namespace Geometry
              onCone = ArcSegment.ApplyTrig(slope, 851, 775) <= ArcSegment.ApplyTrig(limit, 517, 593);
 
              if (onCone) {
-               x = Math.Sign(slope) * Math.Sqrt(radius * radius * (slope * slope) * (offsetY * offsetY) / (halfHeight * halfHeight - radius * radius * (slope * slope)));
+               x = Math.Sign(slope) * Math.Sqrt(radius * radius * (slope * slope) * (offsetY * offsetY) / (this.offsetZ * this.offsetZ - radius * radius * (slope * slope)));
              }
              else
              {
