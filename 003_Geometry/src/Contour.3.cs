@@ -68,6 +68,7 @@ namespace Geometry {
                 if( len == step ) {
                     trc.Add(currSegm.EndPoint());
                     was = true;
+                    len = 0d;
                 }
                 if( ++i < Count )
                     currSegm = base[i];
@@ -147,10 +148,11 @@ namespace Geometry {
                     }
                 }
                 else {
-                    trc.AddRange(line.IntersectCircle(s.Center(), s.Radius));
-                    indices.Add(i);
+                    Point3D[] tes = line.IntersectCircle(s.Center(), s.Radius);
+                    trc.AddRange(tes);
 
-                    indices.Add(i);
+                    foreach(Point3D te in tes)
+                        indices.Add(i);
                 }
                 i++;
             }

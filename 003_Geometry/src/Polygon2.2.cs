@@ -355,6 +355,7 @@ namespace Geometry
                 {
                     list.Add(segment.GetEndPoint());
                     atEnd = true;
+                    distance = 0.0;
                 }
                 index++;
                 if (index < Count)

@@ -95,11 +95,13 @@ namespace Geometry
 
                     else
                     {
-                        points.AddRange(line.IntersectCircle(segment.GetCenterPoint(), segment.Radius));
-                        // Two entries are added here, one for each crossing a full circle is
-                        // expected to give.
-                        indices.Add(index);
-                        indices.Add(index);
+                        Point3D[] crossings = line.IntersectCircle(segment.GetCenterPoint(), segment.Radius);
+                        points.AddRange(crossings);
+                        // One entry is added for each crossing the full circle gives.
+                        for (int i = 0; i < crossings.Length; i++)
+                        {
+                            indices.Add(index);
+                        }
                     }
                 }
 

@@ -684,6 +684,7 @@ namespace Geometry
                     {
                         res.Add(cont.EndPoint);
                         atEnd = true;
+                        leng = 0;
                     }
                     i++;
                     if (i < Count)
@@ -735,8 +736,8 @@ namespace Geometry
 
         /// <summary>
         /// Same tests as IntersectPoints, but it also appends the segment index of each hit to
-        /// 'indices'. For full circles it always adds two indices, whatever number of points
-        /// IntersectCircle returns, so the two lists can fall out of step.
+        /// 'indices'. For full circles it adds one index per point IntersectCircle returns, so the
+        /// two lists stay in step.
         /// </summary>
         public List<Point3D> IntersectWithIndices(Line2 line, List<int> indices)
         {
@@ -769,9 +770,10 @@ namespace Geometry
                 }
                 else
                 {
-                    res.AddRange(line.IntersectCircle(seg.CenterPoint, seg.Radius));
-                    indices.Add(i);
-                    indices.Add(i);
+                    var pts = line.IntersectCircle(seg.CenterPoint, seg.Radius);
+                    res.AddRange(pts);
+                    foreach (var p in pts)
+                        indices.Add(i);
                 }
                 i++;
             }
