@@ -512,8 +512,8 @@ namespace Geometry
                         {
                             // A shared segment is crossed over by jumping to its partner, which is
                             // marked Selected so it is not used as a start.
+                            current[index].Parent.Selected = true;
                             index = current[index].Parent.Index;
-                            current[index].Selected = true;
                             Contour swap = first;
                             first = second;
                             second = swap;

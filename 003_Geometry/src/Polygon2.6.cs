@@ -492,8 +492,8 @@ namespace Geometry
 							}
 						}
 						else if (currentList[index].IsHidden) {
+							currentList[index].Parent.IsLocked = true;
 							index = currentList[index].Parent.Depth;
-							currentList[index].IsLocked = true;
 							swap = first;
 							first = second;
 							second = swap;
