@@ -172,12 +172,13 @@ namespace Geometry
 						if (firstParts.Count > 1)
 						{
 							this.InsertRange(d + 1, firstParts);
-							// The original edge at d is replaced by its pieces. Stepping d back,
-							// but not below 0, makes the outer loop look again at the first piece.
+							// The original edge at d is replaced by its pieces. Stepping d back
+							// makes the outer loop look again at the first piece; at index 0 the
+							// inner loop is ended so that d is not used below 0.
 							this.RemoveAt(d--);
 							if (d == -1)
 							{
-								d = 0;
+								e = this.Count;
 							}
 						}
 						if (secondParts.Count > 1)
@@ -291,7 +292,7 @@ namespace Geometry
 										double startX = CurvePath.ExtractX(ref anchor, 77, 40) - CurvePath.ExtractX(ref point, 781, 872);
 										anchor = second.StartPoint();
 										double startY = ImageLibrary.GetY(ref anchor, 285, 330) - ImageLibrary.GetY(ref point, 907, 988);
-										if (DrillToolpath2.Absolute(centerX * centerY + startX * startY, 143, 146) < Tolerances.Epsilon)
+										if (DrillToolpath2.Absolute(centerX * startX + centerY * startY, 143, 146) < Tolerances.Epsilon)
 										{
 											onFirst = false;
 										}
@@ -306,7 +307,7 @@ namespace Geometry
 										double startX = CurvePath.ExtractX(ref anchor, 463, 426) - CurvePath.ExtractX(ref point, 854, 819);
 										anchor = first.StartPoint();
 										double startY = ImageLibrary.GetY(ref anchor, 540, 587) - ImageLibrary.GetY(ref point, 706, 661);
-										if (DrillToolpath2.Absolute(centerX * centerY + startX * startY, 866, 895) < Tolerances.Epsilon)
+										if (DrillToolpath2.Absolute(centerX * startX + centerY * startY, 866, 895) < Tolerances.Epsilon)
 										{
 											onFirst = false;
 										}

@@ -278,7 +278,7 @@ namespace Geometry
 											double centerY = segA.GetCenterPoint().Y - point.Y;
 											double lineX = segB.GetStartPoint().X - point.X;
 											double lineY = segB.GetStartPoint().Y - point.Y;
-											if (Math.Abs(centerX * centerY + lineX * lineY) < CurveGeometry.Tolerance
+											if (Math.Abs(centerX * lineX + centerY * lineY) < CurveGeometry.Tolerance
 												&& Point3DExtensions.Distance3D(segA.GetCenterPoint(), segB.GetStartPoint()) > segA.Radius
 												&& Point3DExtensions.Distance3D(segA.GetCenterPoint(), segB.GetEndPoint()) > segA.Radius)
 												onA = false;
@@ -288,7 +288,7 @@ namespace Geometry
 											double centerY = segB.GetCenterPoint().Y - point.Y;
 											double lineX = segA.GetStartPoint().X - point.X;
 											double lineY = segA.GetStartPoint().Y - point.Y;
-											if (Math.Abs(centerX * centerY + lineX * lineY) < CurveGeometry.Tolerance
+											if (Math.Abs(centerX * lineX + centerY * lineY) < CurveGeometry.Tolerance
 												&& Point3DExtensions.Distance3D(segB.GetCenterPoint(), segA.GetStartPoint()) > segB.Radius
 												&& Point3DExtensions.Distance3D(segB.GetCenterPoint(), segA.GetEndPoint()) > segB.Radius)
 												onA = false;
