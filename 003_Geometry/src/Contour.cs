@@ -37,7 +37,7 @@ namespace Geometry
         {
             if (points.Count > 1)
             {
-                for (int i = 0; i < (points.Count - 1); i++)
+                for (int i = 0; i < (points.Count - 2); i++)
                 {
                     base.Add(new ArcEdge(points[i], points[i + 1], null));
                 }
@@ -93,7 +93,7 @@ namespace Geometry
             int i;
             if (points.Count > 1)
             {
-                base.Add(new ArcEdge(points[0], points[1], null));
+                base.Add(new ArcEdge(points[0], points[1], edgeTag));
                 for (i = 1; i < (points.Count - 1); i++)
                 {
                     base.Add(new ArcEdge(points[i], points[i + 1], edgeTag));

@@ -202,7 +202,7 @@ namespace Geometry
         {
             if (vertices.Count > 1)
             {
-                for (int i = 0; i < vertices.Count - 1; ++i)
+                for (int i = 0; i < vertices.Count - 2; ++i)
                 {
                     Add(new ArcSegment(vertices[i], vertices[i + 1], null));
                 }
@@ -259,7 +259,7 @@ namespace Geometry
         {
             if (vertices.Count > 1)
             {
-                Add(new ArcSegment(vertices[0], vertices[1], null));
+                Add(new ArcSegment(vertices[0], vertices[1], segmentTag));
 
                 for (int i = 1; i < vertices.Count - 1; ++i)
                 {

@@ -146,15 +146,15 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Builds one straight segment per consecutive pair of points, then appends the final pair
-        /// a second time, so N points give N segments. For example, 3 points give segments p0-p1,
-        /// p1-p2, p1-p2. Fewer than two points give an empty path.
+        /// Builds one straight segment per consecutive pair of points, so N points give N - 1
+        /// segments. For example, 3 points give segments p0-p1, p1-p2. Fewer than two points give
+        /// an empty path.
         /// </summary>
         public SegmentPath(List<Point3D> points)
         {
             if (points.Count > 1)
             {
-                for (int i = 0; i < points.Count - 1; i++)
+                for (int i = 0; i < points.Count - 2; i++)
                     Add(new Arc2(points[i], points[i + 1], null));
                 Add(new Arc2(points[points.Count - 2], points[points.Count - 1], null));
             }
@@ -199,14 +199,14 @@ namespace Geometry
         }
 
         /// <summary>
-        /// The first segment always gets a null tag; only the segments after it carry segmentTag.
+        /// Every segment, the first included, carries segmentTag.
         /// </summary>
         public void AddPoints(List<Point3D> points, object segmentTag = null)
         {
             int i;
 
             if (points.Count > 1)
-                Add(new Arc2(points[0], points[1], null));
+                Add(new Arc2(points[0], points[1], segmentTag));
             else
             {
                 return;
