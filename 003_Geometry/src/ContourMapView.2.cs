@@ -319,6 +319,10 @@ namespace Geometry {
                     this.cutter = tool;
                 }
 
+                if (this.cutter == null) {
+                    return;
+                }
+
                 // The width is a quarter of the cutter diameter, so a 10 mm cutter gives 2.5.
                 // isDirty is set only when that width differs from the current Width.
                 var width = this.cutter.Diameter * 0.25;
