@@ -191,10 +191,10 @@ namespace Geometry
                     }
                 case 2:
                     this.showFill = (bool)value;
+                    this.needsFillUpdate = true;
                     // An immediate refresh is requested only when no contours exist yet.
                     if (this.contourLayers.Count == 0)
                     {
-                        this.needsFillUpdate = true;
                         this.UpdateLinks();
                     }
                     return false;
@@ -296,7 +296,9 @@ namespace Geometry
             // overrides any spacing the user set or loaded.
             if ((object)found == tool)
                 return;
-            tool = (MillTool)found;
+            tool = found as MillTool;
+            if (tool == null)
+                return;
             // The fill line spacing is a quarter of the tool diameter. For example, a 4 mm tool
             // gives 1 mm spacing.
             lineSpacing = 0.25d * tool.Diameter;

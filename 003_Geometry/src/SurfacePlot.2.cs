@@ -218,11 +218,11 @@ namespace Geometry
 			}
 			case 2:
 				showFill = (bool)value;
-				// Turning fill on or off before any outline exists forces a fill pass and a layout
-				// update.
+				needsFill = true;
+				// Turning fill on or off forces a fill pass; before any outline exists a layout
+				// update is requested as well.
 				if (outlineLayers.Count == 0)
 				{
-					needsFill = true;
 					base.UpdateLayout();
 				}
 				return false;
