@@ -64,7 +64,7 @@ namespace Geometry {
 			// Initialized stays false while the vertex list is rebuilt, so Update draws nothing
 			// until the rebuild and bounds are complete.
 			this.ResetInitialized();
-			this.contourVertices.Clear();
+			List<TVertex[]> rebuilt = new List<TVertex[]>();
 			foreach (Polygon2 contour in this.contours) {
 				List<TLine> list = contour.ToPoints();
 				// Contours with fewer than two points produce no vertex array, so contourVertices
@@ -79,8 +79,13 @@ namespace Geometry {
 						vertices[num++] = new TVertex((float)tline.X, (float)tline.Y, (float)(-tline.Z));
 					}
 
-					this.contourVertices.Add(vertices);
+					rebuilt.Add(vertices);
 				}
+			}
+
+			lock (this) {
+				this.contourVertices.Clear();
+				this.contourVertices.AddRange(rebuilt);
 			}
 
 			this.Initialized = true;
@@ -126,8 +131,10 @@ namespace Geometry {
 
 		public void RemoveContour(int index) {
 			lock (this) {
-				this.contourVertices.RemoveAt(index);
+				this.contours.RemoveAt(index);
 			}
+
+			this.GetAnchor();
 		}
 
 		protected override object CreateInstance(bool initialize) {

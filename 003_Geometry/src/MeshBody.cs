@@ -96,7 +96,7 @@ namespace Geometry
 		public void Opacity()
 		{
 			this.DisableDrawing();
-			this.lines.Clear();
+			List<Vector3[]> rebuilt = new List<Vector3[]>();
 			foreach (SegmentPath contour in this.contours)
 			{
 				List<Point3D> list = contour.GetPointList();
@@ -113,7 +113,12 @@ namespace Geometry
 					// becomes (1, 2, -5).
 					array[num++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
 				}
-				this.lines.Add(array);
+				rebuilt.Add(array);
+			}
+			lock (this)
+			{
+				this.lines.Clear();
+				this.lines.AddRange(rebuilt);
 			}
 			this.Enabled = true;
 			this.Bounds3D = PanelExtensions.GetBounds(this.contours);
@@ -166,10 +171,11 @@ namespace Geometry
 		{
 			lock (this)
 			{
-				// The index refers to the strip list, not the contour list, and the contour is
-				// left in place.
-				this.lines.RemoveAt(index);
+				// The contour itself is removed and the strips rebuilt, so it does not come back
+				// later.
+				this.contours.RemoveAt(index);
 			}
+			this.Opacity();
 		}
 
 		protected override object CreateInstance(bool initialize)

@@ -56,7 +56,7 @@ namespace Geometry
     public void RebuildVertices()
     {
       ClearPrepared();
-      vertexLists.Clear();
+      List<Vector3[]> rebuilt = new List<Vector3[]>();
       for (int i = 0; i < contours.Count; i++)
       {
         List<Point3D> points = contours[i].ToPoints();
@@ -68,7 +68,12 @@ namespace Geometry
         int index = 0;
         foreach (Point3D point in points)
           vertices[index++] = new Vector3((float)point.X, (float)point.Y, -(float)point.Z);
-        vertexLists.Add(vertices);
+        rebuilt.Add(vertices);
+      }
+      lock (this)
+      {
+        vertexLists.Clear();
+        vertexLists.AddRange(rebuilt);
       }
       // HasMatrix is set only after all arrays are rebuilt; Update draws nothing while it is
       // false.
@@ -103,10 +108,10 @@ namespace Geometry
     }
     public void RemoveContour(int index)
     {
-      // The index is into vertexLists, not contours, and no contour is removed here; because short
-      // contours are skipped, the two lists may not line up.
+      // The contour itself is removed and the vertices rebuilt, so it does not come back later.
       lock (this)
-        vertexLists.RemoveAt(index);
+        contours.RemoveAt(index);
+      RebuildVertices();
     }
     protected override object CreateInstance(bool attach)
     {
