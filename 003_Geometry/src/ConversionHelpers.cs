@@ -415,7 +415,7 @@ namespace Geometry
                 return null;
 
             byte[] data;
-            using (FileStream stream = new FileStream(path, FileMode.Open)) {
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 data = new byte[stream.Length];
                 stream.Read(data, 0, data.Length);
                 stream.Close();
