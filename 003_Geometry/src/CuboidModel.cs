@@ -177,22 +177,22 @@ namespace Geometry
                 part.SetPrimitive(host.Device().TriangleListType());
                 // Each group of six vertices is one face, and every vertex in it carries that
                 // face's normal. Each face uses its own copies of the corners so normals are not
-                // shared across edges. In order: y = Y face with (0,1,0), y = Y+SizeY face with
-                // (0,-1,0), x = X with (-1,0,0), x = X+SizeX with (1,0,0), z = Z with (0,0,-1),
+                // shared across edges. In order: y = Y face with (0,-1,0), y = Y+SizeY face with
+                // (0,1,0), x = X with (-1,0,0), x = X+SizeX with (1,0,0), z = Z with (0,0,-1),
                 // and z = Z+SizeZ with (0,0,1).
                 ColoredSegment[] vertices = new ColoredSegment[]{
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
-                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, -1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
+                    new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(0, 1, 0), color),
                     new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y, bounds.Z), new System.Windows.Media.Media3D.Point3D(-1, 0, 0), color),
                     new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), new System.Windows.Media.Media3D.Point3D(-1, 0, 0), color),
                     new ColoredSegment(new System.Windows.Media.Media3D.Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new System.Windows.Media.Media3D.Point3D(-1, 0, 0), color),

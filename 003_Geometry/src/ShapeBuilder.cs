@@ -157,19 +157,19 @@ namespace Geometry
                 // third vertex is repeated as the fourth to start the second triangle, and the
                 // first is repeated as the sixth.
                 Face2[] e = new Face2[36];
-                e[0] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z), new Point3D(0, 1, 0), color);
-                e[1] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y, rect3d.Z), new Point3D(0, 1, 0), color);
-                e[2] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y, rect3d.Z + rect3d.SizeZ), new Point3D(0, 1, 0), color);
-                e[3] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y, rect3d.Z + rect3d.SizeZ), new Point3D(0, 1, 0), color);
-                e[4] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z + rect3d.SizeZ), new Point3D(0, 1, 0), color);
-                e[5] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z), new Point3D(0, 1, 0), color);
+                e[0] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z), new Point3D(0, -1, 0), color);
+                e[1] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y, rect3d.Z), new Point3D(0, -1, 0), color);
+                e[2] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y, rect3d.Z + rect3d.SizeZ), new Point3D(0, -1, 0), color);
+                e[3] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y, rect3d.Z + rect3d.SizeZ), new Point3D(0, -1, 0), color);
+                e[4] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z + rect3d.SizeZ), new Point3D(0, -1, 0), color);
+                e[5] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z), new Point3D(0, -1, 0), color);
 
-                e[6] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(0, -1, 0), color);
-                e[7] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(0, -1, 0), color);
-                e[8] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y + rect3d.SizeY, rect3d.Z + rect3d.SizeZ), new Point3D(0, -1, 0), color);
-                e[9] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y + rect3d.SizeY, rect3d.Z + rect3d.SizeZ), new Point3D(0, -1, 0), color);
-                e[10] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z + rect3d.SizeZ), new Point3D(0, -1, 0), color);
-                e[11] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(0, -1, 0), color);
+                e[6] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(0, 1, 0), color);
+                e[7] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(0, 1, 0), color);
+                e[8] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y + rect3d.SizeY, rect3d.Z + rect3d.SizeZ), new Point3D(0, 1, 0), color);
+                e[9] = new Face2(new Point3D(rect3d.X + rect3d.SizeX, rect3d.Y + rect3d.SizeY, rect3d.Z + rect3d.SizeZ), new Point3D(0, 1, 0), color);
+                e[10] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z + rect3d.SizeZ), new Point3D(0, 1, 0), color);
+                e[11] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(0, 1, 0), color);
 
                 e[12] = new Face2(new Point3D(rect3d.X, rect3d.Y, rect3d.Z), new Point3D(-1, 0, 0), color);
                 e[13] = new Face2(new Point3D(rect3d.X, rect3d.Y + rect3d.SizeY, rect3d.Z), new Point3D(-1, 0, 0), color);
