@@ -94,6 +94,11 @@ namespace Geometry
 		public override void AddPoint(Point3D point, DrawingItem item)
 		{
 			base.AddPoint(point, item);
+			// With a preset radius the single click is the centre.
+			if (this.state == SplineKind.FixedRadius)
+			{
+				this.FromCenter();
+			}
 			// Completion is checked after the base call has stored the point, so the count already
 			// includes it.
 			if (StepCounter == PointBuffer.Count)
