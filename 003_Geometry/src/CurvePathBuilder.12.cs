@@ -155,7 +155,15 @@ namespace Geometry
 		public void Save(BinaryWriter writer)
 		{
 			ResourceDisposer.WriteString(writer, StringDecoder.DecryptString2(920046750), 639, 586);
-			History.GetViewport().Save(writer);
+			if (History != null)
+			{
+				History.GetViewport().Save(writer);
+			}
+			else
+			{
+				ViewportBase viewport = new ViewportControl(null);
+				viewport.Save(writer);
+			}
 			ResourceDisposer.WriteString(writer, StringDecoder.DecodeString(1390533525), 355, 342);
 			Parts.WriteTo(writer);
 			ResourceDisposer.WriteString(writer, StringDecoder.DecodeString2(417595650), 981, 992);
