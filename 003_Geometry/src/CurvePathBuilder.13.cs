@@ -61,6 +61,7 @@ namespace Geometry
             Point3D pts = new Point3D(0, 0, 0);
             Point3D rootPoint = new Point3D(0, 0, 0);
             Point3D trimPoint = new Point3D(0, 0, 0);
+            Point3D trimNext = new Point3D(0, 0, 0);
             bool trimmed = false;
             // Steps the involute roll angle by 0.01 rad and keeps points between ROOT and MidR.
             // The loop stops at the first point beyond MidR, so that point is tested but never
@@ -86,6 +87,7 @@ namespace Geometry
                 if (offset > 0 && dist <= MidR - offset / 2 && Direction != 1)
                 {
                     trimPoint = pts;
+                    trimNext = new Point3D(BaseR * Math.Cos(angle) + BaseR * angle * Math.Sin(angle), BaseR * Math.Sin(angle) - BaseR * angle * Math.Cos(angle), 0);
                     trimmed = true;
                 }
             }
@@ -109,10 +111,10 @@ namespace Geometry
             }
             if (trimmed)
             {
-                Point3D[] trimCross = new SlopeLine(trimPoint, ListPoints[0]).IntersectCircle(PullBack, MidR - offset / 2);
+                Point3D[] trimCross = new SlopeLine(trimPoint, trimNext).IntersectCircle(PullBack, MidR - offset / 2);
                 if (trimCross.Length == 2)
                 {
-                    if (trimCross[0].X > trimPoint.X && trimCross[0].X < ListPoints[0].X)
+                    if (trimCross[0].X > trimPoint.X && trimCross[0].X < trimNext.X)
                         ListPoints.Add(trimCross[0]);
                     else
                         ListPoints.Add(trimCross[1]);
