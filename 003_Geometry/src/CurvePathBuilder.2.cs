@@ -84,15 +84,15 @@ namespace Geometry
                     // tests must wait for the next pass.
                     if (index >= 0)
                     {
-                        if (ChartModel.Point3DEquals(remaining[index].GetMinPoint(), current.GetMinPoint(), 1016, 912))
+                        if (ChartModel.Point3DEquals(remaining[index].GetMinPoint(), head.GetMinPoint(), 1016, 912))
                             remaining[index].SwapNeighbors();
 
-                        if (ChartModel.Point3DEquals(remaining[index].GetMaxPoint(), current.GetMinPoint(), 234, 130))
+                        if (ChartModel.Point3DEquals(remaining[index].GetMaxPoint(), head.GetMinPoint(), 234, 130))
                         {
                             // Prepend before the head: the found node becomes the new head and the
                             // tail stays the same.
-                            current.SetParent(remaining[index]);
-                            remaining[index].SetPendingParent(current);
+                            head.SetParent(remaining[index]);
+                            remaining[index].SetPendingParent(head);
                             head = remaining[index];
                             remaining.RemoveAt(index);
                             index = -1;
@@ -178,17 +178,17 @@ namespace Geometry
                     }
                     if (index >= 0)
                     {
-                        if (Point3DExtensions.Distance3D(remaining[index].GetMinPoint(), current.GetMinPoint()) <= tolerance)
+                        if (Point3DExtensions.Distance3D(remaining[index].GetMinPoint(), head.GetMinPoint()) <= tolerance)
                             remaining[index].SwapNeighbors();
 
-                        if (Point3DExtensions.Distance3D(remaining[index].GetMaxPoint(), current.GetMinPoint()) <= tolerance)
+                        if (Point3DExtensions.Distance3D(remaining[index].GetMaxPoint(), head.GetMinPoint()) <= tolerance)
                         {
                             // This is the head-side mirror of the tail join: an arc's last point
                             // stays put and the other shape is moved to match it.
                             if (remaining[index] is ArcShape)
-                                current.MovePoint(0, remaining[index].GetPointSet().LastPoint());
+                                head.MovePoint(0, remaining[index].GetPointSet().LastPoint());
                             else
-                                remaining[index].MovePoint(remaining[index].GetPointSet().Count-1, current.GetMinPoint());
+                                remaining[index].MovePoint(remaining[index].GetPointSet().Count-1, head.GetMinPoint());
 
                             head = remaining[index];
                             remaining.RemoveAt(index);

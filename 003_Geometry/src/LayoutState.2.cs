@@ -64,12 +64,12 @@ namespace Geometry
                     // not read the list with that index.
                     if (copyCount >= 0)
                     {
-                        if (ScriptEditorControl.ArePointsEqual(remList[copyCount].MinPoint(), actElem.MinPoint(), 613, 521))
+                        if (ScriptEditorControl.ArePointsEqual(remList[copyCount].MinPoint(), nextElem.MinPoint(), 613, 521))
                             remList[copyCount].SwapNeighbours();
-                        if (ScriptEditorControl.ArePointsEqual(remList[copyCount].MaxPoint(), actElem.MinPoint(), 194, 174))
+                        if (ScriptEditorControl.ArePointsEqual(remList[copyCount].MaxPoint(), nextElem.MinPoint(), 194, 174))
                         {
-                            actElem.Parent(remList[copyCount]);
-                            remList[copyCount].Sibling(actElem);
+                            nextElem.Parent(remList[copyCount]);
+                            remList[copyCount].Sibling(nextElem);
                             // nextElem tracks the chain's head as segments are prepended; the
                             // closing check below compares it with the tail.
                             nextElem = remList[copyCount];
@@ -139,16 +139,16 @@ namespace Geometry
                     }
                     if (copyCount >= 0)
                     {
-                        if (PointMath.Distance(remList[copyCount].MinPoint(), actElem.MinPoint()) <= tolerance)
+                        if (PointMath.Distance(remList[copyCount].MinPoint(), nextElem.MinPoint()) <= tolerance)
                             remList[copyCount].SwapNeighbours();
-                        if (PointMath.Distance(remList[copyCount].MaxPoint(), actElem.MinPoint()) <= tolerance)
+                        if (PointMath.Distance(remList[copyCount].MaxPoint(), nextElem.MinPoint()) <= tolerance)
                         {
                             // Mirrors the arc rule above for prepending: the arc keeps its point
                             // and the other segment moves.
                             if (remList[copyCount] is ArcShape3)
-                                actElem.ApplyPointOffset(0, remList[copyCount].Points2().GetLast());
+                                nextElem.ApplyPointOffset(0, remList[copyCount].Points2().GetLast());
                             else
-                                remList[copyCount].ApplyPointOffset(remList[copyCount].Points2().Count - 1, actElem.MinPoint());
+                                remList[copyCount].ApplyPointOffset(remList[copyCount].Points2().Count - 1, nextElem.MinPoint());
                             nextElem = remList[copyCount];
                             remList.RemoveAt(copyCount);
                             copyCount = -1;
