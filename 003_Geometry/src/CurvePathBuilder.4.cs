@@ -54,9 +54,9 @@ namespace Geometry
 
             if (d.GetAnchor() == ShapeKind.Line && e.GetAnchor() == ShapeKind.Line)
             {
-                // Two lines are filleted only when both bearings compare exactly equal, with no
-                // tolerance. Any other pair returns an empty list.
-                if (Point3DExtensions.Bearing(start, corner) != Point3DExtensions.Bearing(corner, end))
+                // Two lines are rejected only when both bearings compare exactly equal, with no
+                // tolerance. Such a pair returns an empty list.
+                if (Point3DExtensions.Bearing(start, corner) == Point3DExtensions.Bearing(corner, end))
                 {
                     this.RequestMeasure();
                     return new List<PathNode>();
