@@ -5,6 +5,8 @@ namespace Geometry
 {
     public partial class CurvePathBuilder : CadObject
     {
+        private double lastOffset = double.NaN;
+
         public void RouteFrom(Point3D point)
         {
             this.RequestRender();
@@ -102,8 +104,8 @@ namespace Geometry
                 return result;
             }
 
-            // The offset is rebuilt only when the selection or the chosen side differs from the
-            // last call. Otherwise the cached result from that call is returned.
+            // The offset is rebuilt only when the selection, the chosen side or the offset distance
+            // differs from the last call. Otherwise the cached result from that call is returned.
             bool changed = false;
             if (this.lastSegments.Count != this.Selected.Count)
                 changed = true;
@@ -123,6 +125,8 @@ namespace Geometry
             // point is inside it and right otherwise.
             bool inside = polygons[0].ContainsPoint(side);
             if (inside != this.lastFlag)
+                changed = true;
+            if (offset != this.lastOffset)
                 changed = true;
             if (changed)
             {
@@ -175,6 +179,7 @@ namespace Geometry
                 this.lastSegments.Clear();
                 this.lastSegments.AddRange(this.Selected);
                 this.lastFlag = inside;
+                this.lastOffset = offset;
             }
             else
             {
