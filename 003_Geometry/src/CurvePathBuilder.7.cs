@@ -236,6 +236,11 @@ namespace Geometry
             System.Collections.Generic.List<PathNode> items = new System.Collections.Generic.List<PathNode>((System.Collections.Generic.IEnumerable<PathNode>)nodes);
             System.Collections.Generic.List<System.Collections.Generic.List<PathNode>> groups = this.GroupConnected(items);
             System.Collections.Generic.List<Polygon2> outlines = this.FlattenSegments(groups);
+            if (outlines.Count == 0)
+            {
+                this.OnMeasured();
+                return new System.Collections.Generic.List<PathNode>();
+            }
             System.Collections.Generic.List<Polygon2> first = new System.Collections.Generic.List<Polygon2>();
             // The first outline is the base, and every later outline is cut out of it. Which shape
             // is the base depends on the order of the groups returned by GroupConnected.
