@@ -54,14 +54,13 @@ namespace Geometry
             List<List<PathNode>> lProfileArray = GroupConnected(lProfile);
             List<Polygon2> EntityPolylineArray = FlattenSegments(lProfileArray);
             
-            // Uses the alternate simplification, unlike FilterGroups, and the same cleaned list
-            // then feeds both the polylines and the per-outline element moves below.
+            // Uses the alternate simplification, unlike FilterGroups, and the cleaned list then
+            // feeds the per-outline element moves below.
             EntityPolylineArray = PolygonClipper.SimplifyAlternate(EntityPolylineArray);
 
             this.ClearSelection();
-            // The result holds the polylines of every outline; the element moves of each outline
-            // are appended after them in the loop.
-            List<PathNode> lAllOp = BuildPolylines(EntityPolylineArray);
+            // The result holds the element moves of each outline, appended in the loop.
+            List<PathNode> lAllOp = new List<PathNode>();
 
             foreach (Polygon2 Item in EntityPolylineArray)
             {
@@ -91,8 +90,7 @@ namespace Geometry
                 #region 封线槽型
 
                 double dispose = this.GetUnitScale();
-                // Ordering is done only within each outline's element moves; the polylines at the
-                // head of lAllOp are never reordered here.
+                // Ordering is done only within each outline's element moves.
                 this.ImproveOrderWithin(lTemp, dispose, true);
                 #endregion
             }
