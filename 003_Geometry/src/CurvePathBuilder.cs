@@ -248,7 +248,10 @@ namespace Geometry
                     TrackNode(ele);
                 }
                 OnChanged(EventArgs.Empty);
-                ele.GetHostCanvas().RefreshShape(ele);
+                if (ele.GetHostCanvas() != null)
+                {
+                    ele.GetHostCanvas().RefreshShape(ele);
+                }
             }
         }
 

@@ -198,7 +198,10 @@ namespace Geometry
                     this.bounds = this.Parts.GetBounds3D();
                 }
                 this.OnChanged(EventArgs.Empty);
-                node.GetHostCanvas().AddElement(node);
+                if (node.GetHostCanvas() != null)
+                {
+                    node.GetHostCanvas().AddElement(node);
+                }
             }
         }
 
