@@ -141,6 +141,7 @@ namespace Geometry
             copy.startPoint = matrix.Transform(copy.startPoint);
             copy.endPoint = matrix.Transform(copy.endPoint);
             copy.centerPoint = matrix.Transform(copy.centerPoint);
+            copy.Recalculate();
             return copy;
         }
         /// <summary>
@@ -155,6 +156,7 @@ namespace Geometry
             c.startPoint = matrix.Transform(c.startPoint);
             c.endPoint = matrix.Transform(c.endPoint);
             c.centerPoint = matrix.Transform(c.centerPoint);
+            c.Recalculate();
             return c;
         }
         /// <summary>
