@@ -151,12 +151,11 @@ namespace Geometry
 		}
 		private void UpdateTangent(Point3D point, Shape2 shape)
 		{
-			// Takes this branch when the first shape is fixed and the second target is empty, the
-			// same shape, or not round. A different round shape goes to the two-shape tangent
-			// instead.
-			if (firstShape != null && (shape == null || shape == firstShape || (shape.Layout() != ShapeKind.Circle && shape.Layout() != ShapeKind.Arc)))
+			// Takes this branch when the first shape is fixed. A different round shape goes to the
+			// two-shape tangent; an empty, same or non-round target uses the single-shape tangent.
+			if (firstShape != null)
 			{
-				if (shape != null && shape != firstShape)
+				if (shape != null && shape != firstShape && (shape.Layout() == ShapeKind.Circle || shape.Layout() == ShapeKind.Arc))
 				{
 					ComputeTangent(point, shape);
 					return;
@@ -328,7 +327,7 @@ namespace Geometry
 				// direction. For example, radii 5 and 2 give a helper circle of radius 3.
 				Point3D[] hits = CurveMath.IntersectCircles(a, c - d, middle, PointMath.Distance(a, middle));
 				Point3D nearest = CurveMath.Nearest(hits, firstPick);
-				Point3D[] candidates = Line2.IntersectLineCircle(a, nearest, a, c - d);
+				Point3D[] candidates = Line2.IntersectLineCircle(a, nearest, a, c);
 				startPoint = CurveMath.Nearest(candidates, firstPick);
 				endPoint = PointMath.PolarPoint(b, PointMath.Angle(a, startPoint), d);
 			}
@@ -338,7 +337,7 @@ namespace Geometry
 				// d - c and steered by the current pointer instead of the first pick.
 				Point3D[] hits = CurveMath.IntersectCircles(b, d - c, middle, PointMath.Distance(b, middle));
 				Point3D nearest = CurveMath.Nearest(hits, point);
-				Point3D[] candidates = Line2.IntersectLineCircle(b, nearest, a, d - c);
+				Point3D[] candidates = Line2.IntersectLineCircle(b, nearest, b, d);
 				endPoint = CurveMath.Nearest(candidates, point);
 				startPoint = PointMath.PolarPoint(a, PointMath.Angle(b, endPoint), c);
 			}
