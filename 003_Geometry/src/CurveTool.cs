@@ -171,9 +171,9 @@ namespace Geometry
             // gives a tangent between two curves. Anything else, including the first curve again
             // or no node at all, keeps the cursor as the free end and moves the start to a tangent
             // point on the first curve.
-            if (this.firstNode != null && (node == null || (object)node == (object)this.firstNode || (node.GetAnchor() != ElementKind.Circle && node.GetAnchor() != ElementKind.Arc)))
+            if (this.firstNode != null)
             {
-                if (node != null && (object)node != (object)this.firstNode)
+                if (node != null && (object)node != (object)this.firstNode && (node.GetAnchor() == ElementKind.Circle || node.GetAnchor() == ElementKind.Arc))
                 {
                     this.ComputeCircleTangent(point, node);
                     return;
@@ -357,7 +357,7 @@ namespace Geometry
             {
                 Point3D[] handles = CurveGeometry.ComputeBezierHandles(firstCenter, firstRadius - secondRadius, middle, Point3DExtensions.Distance3D(firstCenter, middle));
                 Point3D nearest = CurveGeometry.FindClosestVertex(handles, this.firstClick);
-                Point3D[] crossings = SlopeLine.IntersectLineWithCircle(firstCenter, nearest, firstCenter, firstRadius - secondRadius);
+                Point3D[] crossings = SlopeLine.IntersectLineWithCircle(firstCenter, nearest, firstCenter, firstRadius);
                 this.startPoint = CurveGeometry.FindClosestVertex(crossings, this.firstClick);
                 this.endPoint = Point3DExtensions.OffsetByPolar(secondCenter, Point3DExtensions.Bearing(firstCenter, this.startPoint), secondRadius);
             }
@@ -365,9 +365,9 @@ namespace Geometry
             {
                 Point3D[] handles = CurveGeometry.ComputeBezierHandles(secondCenter, secondRadius - firstRadius, middle, Point3DExtensions.Distance3D(secondCenter, middle));
                 Point3D nearest = CurveGeometry.FindClosestVertex(handles, point);
-                // The centre argument passed here is firstCenter, while the handles were built
-                // around secondCenter.
-                Point3D[] crossings = SlopeLine.IntersectLineWithCircle(secondCenter, nearest, firstCenter, secondRadius - firstRadius);
+                // The centre argument passed here is secondCenter, matching the circle the handles
+                // were built around.
+                Point3D[] crossings = SlopeLine.IntersectLineWithCircle(secondCenter, nearest, secondCenter, secondRadius);
                 this.endPoint = CurveGeometry.FindClosestVertex(crossings, point);
                 // When the second curve is larger, the end is solved first, near the cursor. The
                 // start is then placed on the first curve at the matching bearing.
