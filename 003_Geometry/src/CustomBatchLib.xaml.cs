@@ -80,6 +80,11 @@ namespace Geometry
                 // would break the foreach.
                 foreach (ImageAsset asset in broken)
                 {
+                    int index = files.IndexOf(asset);
+                    if (index >= 0 && index < currentFile)
+                    {
+                        currentFile--;
+                    }
                     files.Remove(asset);
                 }
             }
