@@ -176,9 +176,9 @@ namespace Geometry
 
         private void ScrollingTextList_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this._rightgap = this.Width - this._margin;
+            this._rightgap = e.NewSize.Width - this._margin;
             // Only whole rows count. For example, a height of 200 with rows of 15.3 gives 13 rows.
-            this._RowsVisible = (int)(Height / _RowHeight);
+            this._RowsVisible = (int)(e.NewSize.Height / _RowHeight);
             this.InvalidateVisual();
         }
 
@@ -238,21 +238,21 @@ namespace Geometry
                     // the comment brush.
                     if (ch == '(')
                     {
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         i = j;
                         brush = _CommentBrush;
                         while (j < line.Length && line[j] != ')') ++j;
-                        i = this.drawText(dc, line, i, j, brush);
+                        i = this.drawText(dc, line, i, Math.Min(j, line.Length - 1), brush);
                     }
                     else if (ch == 'G' || ch == 'g')
                     {
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         i = j;
                         brush = _GCodeBrush;
                     }
                     else if (ch == 'M' || ch == 'm')
                     {
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         i = j;
                         brush = _MCodeBrush;
                     }
@@ -260,7 +260,7 @@ namespace Geometry
                     {
                         // Any pending run is drawn first. The axis letter is drawn alone, then the
                         // digits, signs, dots and spaces after it in the value brush.
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         this.drawText(dc, line, j, j, _AxisBrush);
                         i = j = j + 1;
                         while (j < line.Length && this.matches(line[j], ' ', '-', '+', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9')) ++j;
@@ -271,7 +271,7 @@ namespace Geometry
                     }
                     else if (this.matches(ch, 'I', 'J', 'K', 'i', 'j', 'k'))
                     {
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         this.drawText(dc, line, j, j, _ArcBrush);
                         i = j = j + 1;
                         while (j < line.Length && this.matches(line[j], ' ', '-', '+', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9')) ++j;
@@ -280,7 +280,7 @@ namespace Geometry
                     }
                     else if (this.matches(ch, 'F'))
                     {
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         // Unlike the axis words, the F letter belongs to the feed run itself, so
                         // "F120" is drawn as one piece. Signs do not count as part of the feed
                         // value.
@@ -293,7 +293,7 @@ namespace Geometry
                     {
                         // A stray ')' only ends the pending run. The character itself is picked up
                         // by the next run or by the final drawing of the rest of the line.
-                        if (i > -1) i = this.drawText(dc, line, i, j - 1, brush);
+                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
                     }
                 }
             }
