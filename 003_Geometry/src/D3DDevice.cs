@@ -249,9 +249,11 @@ namespace Geometry
             }
             catch (Direct3D9Exception)
             {
-                // Creation failure leaves the status Failed. The render loop then skips drawing
-                // until recovery succeeds.
-                SetStatus(RenderLoop.Failed);
+                // Creation failure frees the Direct3D object and keeps the status Ready, so the
+                // render loop retries from scratch through its lazy creation steps; the hidden
+                // window made for this try goes with it.
+                hwndSource.Dispose();
+                this.OnLoaded();
                 return;
             }
             base.CreateTextures();
@@ -406,8 +408,8 @@ namespace Geometry
                     this.CreateTextures();
                     this.Refresh();
                 }
-                // Device creation can fail and leave the status at Failed. In that case there is
-                // nothing to draw into on this frame.
+                // Device creation can fail. In that case there is nothing to draw into on this
+                // frame.
                 if (this.GetDevice() == null)
                     return;
 
@@ -448,6 +450,8 @@ namespace Geometry
                     // The surface stays locked from the first draw call until the dirty rect is
                     // added, so WPF never composes a half-drawn buffer.
                     Surface.Lock();
+                    try
+                    {
                     // While the front buffer is unavailable no drawing is done, but the buffer is
                     // still rebound below.
                     if (Surface.IsFrontBufferAvailable)
@@ -507,7 +511,11 @@ namespace Geometry
                     // The whole surface is marked dirty, because every frame clears and redraws
                     // the full target.
                     Surface.AddDirtyRect(new Int32Rect(0, 0, Surface.PixelWidth, Surface.PixelHeight));
-                    Surface.Unlock();
+                    }
+                    finally
+                    {
+                        Surface.Unlock();
+                    }
                 }
             }
             catch (Direct3D9Exception ex)

@@ -261,9 +261,11 @@ namespace Geometry
 			}
 			catch (Direct3D9Exception)
 			{
-				// A device creation failure leaves the status Unavailable, and OnRendering then
-				// skips every frame.
-				base.SetStatus(ViewSettings.Unavailable);
+				// A device creation failure frees the Direct3D object and keeps the status Ready,
+				// so OnRendering retries from scratch through its lazy creation steps; the hidden
+				// window made for this try goes with it.
+				hwndSource.Dispose();
+				PostRelease();
 				return;
 			}
 			base.InitializeResources();
@@ -440,6 +442,8 @@ namespace Geometry
 				if (TryUnlock() && !failed)
 				{
 					LineRenderer.LockImage(Image, 327, 303);
+					try
+					{
 					if (ValueConverter2.IsFrontBufferAvailable(Image, 800, 785))
 					{
 						// The device is checked before drawing. A bad state becomes a
@@ -487,7 +491,11 @@ namespace Geometry
 					// The whole surface is marked dirty, so WPF recomposites the full image every
 					// frame that is drawn.
 					Image.AddDirtyRect(new System.Windows.Int32Rect(0, 0, Image.PixelWidth, Image.PixelHeight));
-					Image.Unlock();
+					}
+					finally
+					{
+						Image.Unlock();
+					}
 				}
 			}
 			catch (Direct3D9Exception ex3)
