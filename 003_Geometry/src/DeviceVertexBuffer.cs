@@ -80,8 +80,6 @@ namespace Geometry
 				stream.Write(bytes, 0, 4);
 			}
 			this.vertexBuffer.Unlock();
-			// Advances Position by the whole capacity, not by the vertices recoloured.
-			this.Position += this.Size;
 			stream.Dispose();
 		}
 

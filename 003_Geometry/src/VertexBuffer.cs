@@ -180,7 +180,6 @@ namespace Geometry
                 stream.Write(bytes, 0, 4);
             }
             vertexBuffer.Unlock();
-            Cursor += VertexCount;
 
             stream.Dispose();
         }
