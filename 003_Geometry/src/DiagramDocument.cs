@@ -230,7 +230,15 @@ namespace Geometry
             // A preview-loaded document lacks layers, so the full file is read before overwriting
             // it.
             if (!isEditable)
-                this.LoadFile(path);
+            {
+                string keptTitle = this.title;
+                string keptDescription = this.description;
+                string keptNotes = this.notes;
+                this.LoadFile(this.filePath);
+                this.title = keptTitle;
+                this.description = keptDescription;
+                this.notes = keptNotes;
+            }
 
             // The old file is deleted first; a failure while writing afterwards leaves no file at
             // this path.

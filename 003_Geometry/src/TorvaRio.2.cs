@@ -178,8 +178,11 @@ namespace Geometry {
 			if (hasChanges) {
 				// For a document that was opened, the file is read again before writing, so its
 				// groups and origin are added to the current lists before the save.
-				if (!isNew)
-					LoadFile(path);
+				if (!isNew) {
+					string keptTitle = title;
+					LoadFile(filePath);
+					title = keptTitle;
+				}
 				// The old file is deleted first and then created again, so a failure while writing
 				// leaves no previous copy.
 				if (ScriptEditorWindow.FileExists(path, 861, 882))
