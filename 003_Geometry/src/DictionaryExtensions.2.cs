@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Geometry
 {
@@ -8,7 +9,7 @@ namespace Geometry
         public static object GetLast(this Dictionary<object, object> dictionary)
         {
             if (dictionary.Count > 0)
-                return dictionary[dictionary.Count - 1];
+                return dictionary.Values.Last();
 
             throw new IndexOutOfRangeException(StringDecoder.DecodeString5(1434659944));
         }
@@ -19,7 +20,7 @@ namespace Geometry
             object value = null;
             foreach (KeyValuePair<string, object> item in dictionary)
             {
-                value = item;
+                value = item.Value;
             }
             return value;
         }
