@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Geometry
 {
@@ -10,20 +11,19 @@ namespace Geometry
         {
             if (dictionary.Count > 0)
             {
-                // Looks up the value stored under the boxed integer key Count - 1. With three
-                // entries that is key 2, and a missing key throws KeyNotFoundException.
-                return dictionary[(Object)(dictionary.Count - 1)];
+                // Returns the value of the last entry in enumeration order.
+                return dictionary.Values.Last();
             }
             else throw new IndexOutOfRangeException(StringDecoder.DecryptString(428063371));
         }
         public static Object GetLastEnumeratedValue(this Dictionary<System.String, Object> dictionary)
         {
             Object t = null;
-            // Returns the last boxed KeyValuePair in enumeration order, not only its value, and
+            // Returns the value of the last entry in enumeration order, and
             // returns null for an empty dictionary.
             foreach (KeyValuePair<System.String, Object> p in dictionary)
             {
-                Object t2 = p;
+                Object t2 = p.Value;
                 t = t2;
             }
             return t;
