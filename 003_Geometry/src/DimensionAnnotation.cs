@@ -69,6 +69,7 @@ namespace Geometry
             // Clearing the reference node means the next first point decides the snap target and
             // label again.
             referenceNode = null;
+            labelFormat = null;
             points.Clear();
             context.ReleaseMesh(options);
             context.ReleaseMesh(underlineBuffer);

@@ -61,6 +61,7 @@ namespace Geometry
         protected override void ResetStepCounter()
         {
             selectedItem = null;
+            formatString = null;
             PointBuffer.Clear();
             Context.RemoveMesh(Options);
             Context.RemoveMesh(RadiusLines);
