@@ -238,7 +238,8 @@ namespace Geometry
             }
             catch (Direct3D9Exception)
             {
-                base.Quality = RenderStatus.Failed;
+                новыйИсточник.Dispose();
+                PostStart();
                 return;
             }
 
@@ -437,6 +438,8 @@ namespace Geometry
                 if (this.TryAcquireDevice() && !deviceLost)
                 {
                     Surface.Lock();
+                    try
+                    {
                     if (Surface.IsFrontBufferAvailable)
                     {
                         // A failed cooperative level check is raised as Direct3D9Exception. The
@@ -486,7 +489,11 @@ namespace Geometry
                     backBuffer = Device.GetBackBuffer(0, 0);
                     Surface.SetBackBuffer(D3DResourceType.IDirect3DSurface9, backBuffer.ComPointer);
                     Surface.AddDirtyRect(new Int32Rect(0, 0, Surface.PixelWidth, Surface.PixelHeight));
-                    Surface.Unlock();
+                    }
+                    finally
+                    {
+                        Surface.Unlock();
+                    }
                 }
             }
             catch (Direct3D9Exception exception)
