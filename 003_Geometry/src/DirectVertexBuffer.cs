@@ -94,7 +94,6 @@ namespace Geometry
                 stream.Write(bytes, 0, 4);
             }
             this.vertexBuffer.Unlock();
-            this.Offset += this.Size;
             stream.Dispose();
         }
         
@@ -112,7 +111,7 @@ namespace Geometry
             this.vertexBuffer.Unlock();
             stream.Dispose();
             // The buffer is unlocked before SetData, because SetData takes its own lock.
-            this.SetData<ColoredVertex>(0, vertices);
+            this.SetData<ColoredVertex>(slice.Size, vertices);
         }
 
         public override void DrawPrimitive(int type)
