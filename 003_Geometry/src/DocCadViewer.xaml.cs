@@ -45,13 +45,13 @@ namespace Geometry
         public override Point3D Origin
         {
             get { return new Point3D(_position.X, _position.Y, _position.Z); }
-            set { SetTargetPosition((float)value.X, (float)value.Y, (float)value.Z); }
+            set { SetEye((float)value.X, (float)value.Y, (float)value.Z); }
         }
 
         public override Point3D Eye
         {
             get { return new Point3D(_upVector.X, _upVector.Y, _upVector.Z); }
-            set { SetTargetPosition((float)value.X, (float)value.Y, (float)value.Z); }
+            set { SetUp((float)value.X, (float)value.Y, (float)value.Z); }
         }
 
         /// <summary>
