@@ -275,6 +275,7 @@ namespace Geometry
                 PolygonClipper.UnscaleAll(list);
                 PolygonClipper.UnscaleAll(this.altCurves);
                 PolygonClipper.UnscaleAll(this.pendingSegments);
+                this.isScaled = false;
             }
             // otherSegments gets copies of the already unscaled result. Callers can therefore
             // change the returned list without touching it.
