@@ -340,7 +340,7 @@ namespace Geometry
 		{
 			// The cutter is picked by the canvas tool index. outerOffset is half its tolerance;
 			// for example, tolerance 3 gives 1.5.
-			if (ItemCollection2.Instance.HasItems())
+			if (ItemCollection2.Instance.HasItems() && canvas.GetToolIndex() >= 0 && canvas.GetToolIndex() < ItemCollection2.Instance.Count)
 			{
 				cutter = (MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()];
 				outerOffset = cutter.GetTolerance() / 2;
@@ -613,7 +613,7 @@ namespace Geometry
 			router.SetMirrorLayout(mirrorLayout);
 			router.SetKeepLanes(this.keepLanes);
 			router.SetUseSmoothing((markHeight > 0));
-			if (cutter.GetTolerance() > 0)
+			if (cutter != null && cutter.GetTolerance() > 0)
 			{
 				// The spread is the mark height as a percentage of the half tolerance. For
 				// example, mark height 0.3 with tolerance 2 gives 0.3*100/1 = 30.
@@ -802,7 +802,10 @@ namespace Geometry
 					// not route again.
 					this.clockwise = (bool)value;
 					this.StopAnimation();
-					this.CollectOutlines();
+					if (queuedContours != null && this.pendingContours != null && discardedContours != null)
+					{
+						this.CollectOutlines();
+					}
 					return true;
 				case 1:
 					this.mirrorLayout = (bool)value;

@@ -886,9 +886,8 @@ namespace Geometry
 		{
 			double radius = savedRadius;
 			double step = savedStepover;
-			if (useToolLibrary && canvas != null && ItemCollection2.Instance.HasItems())
+			if (useToolLibrary && canvas != null && ItemCollection2.Instance.HasItems() && canvas.GetToolIndex() >= 0 && canvas.GetToolIndex() < ItemCollection2.Instance.Count)
 			{
-				// The tool index is used without a range check here, unlike in GenerateToolpaths.
 				cutter = (MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()];
 				radius = cutter.GetTolerance() / 2.0;
 				step = cutter.StepOver();
