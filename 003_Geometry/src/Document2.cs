@@ -43,6 +43,7 @@ namespace Geometry
         private int progressStep;
         private uint revision;
         private bool isLoading;
+        private bool writeFailed;
 
         public static string VersionName;
         public static uint Version;
@@ -466,7 +467,8 @@ namespace Geometry
                         VersionName = reader.ReadString();
                         // Version is the version name with one substring replaced, parsed as an
                         // unsigned integer. If any character outside 0-9 remains, uint.Parse
-                        // throws FormatException, which the general catch only logs.
+                        // throws FormatException, which the general catch logs and reports as a
+                        // failed load.
                         Version = uint.Parse(VersionName.Replace(StringDecoder.DecodeText(1401822872), StringDecoder.DecodeString2(417595552)));
                         createdAt = DateTime.FromBinary(reader.ReadInt64());
                         modifiedAt = DateTime.FromBinary(reader.ReadInt64());
@@ -482,7 +484,7 @@ namespace Geometry
                         {
                             if (key == StringDecoder.ResolveCachedString(1265196669))
                             {
-                                revision = reader.ReadUInt32();
+                                revision = (uint)reader.ReadInt64();
                             }
                             else if (key == StringDecoder.DecodeString4(978986690))
                             {
@@ -701,6 +703,7 @@ namespace Geometry
                 catch (Exception ex)
                 {
                     FileLogger.Write(new object[] { ex.Message });
+                    result = false;
                 }
             }
             finally
@@ -765,6 +768,7 @@ namespace Geometry
         private void WriteFile(string path)
         {
             DateTime start = DateTime.Now;
+            writeFailed = false;
             modifiedAt = start;
             if (drawingMode)
                 drawing.InvalidateMessage(StringExtensions2.GetParent(path));
@@ -931,6 +935,7 @@ namespace Geometry
             catch (Exception ex)
             {
                 FileLogger.Write(new object[] { ex.Message });
+                writeFailed = true;
             }
 
             TimeSpan elapsed = DateTime.Now - start;
@@ -946,13 +951,15 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Save adopts the path and clears the new and modified flags. SaveCopy writes the same
-        /// content but leaves the file name and flags unchanged.
+        /// Save adopts the path and, once the file is written, clears the new and modified flags.
+        /// SaveCopy writes the same content but leaves the file name and flags unchanged.
         /// </summary>
         public void Save(string path)
         {
             fileName = path;
             WriteFile(path);
+            if (writeFailed)
+                return;
             isNew = false;
             IsModified = false;
         }
