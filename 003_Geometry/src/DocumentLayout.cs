@@ -119,6 +119,7 @@ namespace Geometry
 				{
 					this.buffers.ReleaseMesh(slice);
 				}
+				this.meshes.Clear();
 			}
 			if (this.arrows != null)
 			{
@@ -126,6 +127,7 @@ namespace Geometry
 				{
 					arrow.Dispose();
 				}
+				this.arrows.Clear();
 			}
 		}
 
@@ -325,9 +327,9 @@ namespace Geometry
 			{
 				this.tool = (MillTool)this.project.GetTool();
 				this.toolRadius = this.tool.GetSafeHeight() / 2.0;
+				this.allowance = this.project.GetAllowance();
+				this.finishAllowance = this.project.GetFinishAllowance();
 			}
-			this.allowance = this.project.GetAllowance();
-			this.finishAllowance = this.project.GetFinishAllowance();
 			base.ApplyDefaults();
 		}
 
@@ -440,7 +442,7 @@ namespace Geometry
 			array[0] = ShapeBody.JoinThree(StringDecoder.DecodeText(1401822964), this.name, StringDecoder.ResolveCachedString(1265196802), 627, 523);
 			FileLogger.Write(array);
 			DateTime now = LabeledItem.GetNow(524, 565);
-			if (!this.isSuspended)
+			if (!this.isSuspended && this.project != null)
 			{
 				this.project.GetWorkbook().Notify(this.name);
 			}
@@ -479,7 +481,7 @@ namespace Geometry
 				timeSpan.Milliseconds
 			});
 			FileLogger.Write(array2);
-			if (!this.isSuspended)
+			if (!this.isSuspended && this.project != null)
 			{
 				this.project.GetWorkbook().HideAll();
 			}
@@ -506,7 +508,7 @@ namespace Geometry
 		{
 			// Buffers and arrows are released before they are rebuilt, so repeated calls don't
 			// leak GPU slices.
-			if (this.isSuspended || this.meshes != null)
+			if (this.meshes != null)
 			{
 				foreach (BufferSlice slice in this.meshes)
 				{
@@ -866,7 +868,10 @@ namespace Geometry
 				// done.
 				this.clockwise = (bool)value;
 				this.RenderSegments();
-				this.AssignPasses();
+				if (this.primaryPasses != null && this.innerPasses != null && this.outerPasses != null)
+				{
+					this.AssignPasses();
+				}
 				return true;
 			case 1:
 				this.avoidOverlap = (bool)value;

@@ -485,9 +485,9 @@ namespace Geometry
 		protected override void RefreshAll()
 		{
 			FileLogger.Write(new object[] { ShapeBody.JoinThree(StringDecoder.DecodeString4(978986783), name, StringDecoder.DecryptString2(920047030), 772, 892) });
-			project.GetWorkbook().Notify(name);
 			if (project != null)
 			{
+				project.GetWorkbook().Notify(name);
 				tool = (MillTool)project.CurrentTool();
 				toolValue = tool.GetSafeHeight();
 			}
@@ -509,7 +509,10 @@ namespace Geometry
 				}
 			}
 			FileLogger.Write(new object[] { StringDecoder.ResolveCachedString(1265196819) });
-			project.GetWorkbook().HideAll();
+			if (project != null)
+			{
+				project.GetWorkbook().HideAll();
+			}
 		}
 
 		/// <summary>

@@ -641,7 +641,8 @@ namespace Geometry
 
             FileLogger.Write(new object[] { StringDecoder.DecryptString2(920046940) + name + StringDecoder.DecodeString2(417595602) });
             DateTime started = DateTime.Now;
-            project.GetWorkbook().Notify(name);
+            if (project != null)
+                project.GetWorkbook().Notify(name);
             clipper.Reset();
 
             if (project != null)
@@ -683,7 +684,8 @@ namespace Geometry
                 StringDecoder.ResolveCachedString(1265196949), elapsed.Minutes,
                 StringDecoder.DecryptString3(871140103), elapsed.Seconds,
                 StringDecoder.ResolveCachedString(1265196949), elapsed.Milliseconds }) });
-            project.GetWorkbook().HideAll();
+            if (project != null)
+                project.GetWorkbook().HideAll();
 
             isGenerated = true;
         }
