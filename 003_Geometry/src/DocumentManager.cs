@@ -143,6 +143,7 @@ namespace Geometry
 							}
 							pages.SetValue(item2.GetName(), currentPage);
 						}
+						currentPage = (PageItem)pages.GetValueByKey(this.currentName) ?? (PageItem)pages.GetValueByKey("Ⴐ0");
 						// Stops at the first node that has a Layer child; later nodes are ignored.
 						return true;
 					}
