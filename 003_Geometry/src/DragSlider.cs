@@ -67,9 +67,9 @@ namespace Geometry{
             var position = e.GetPosition(this);
             if (this.mouse && this.ActualWidth > 0) {
                 var newValue = position.X * (this.max - this.min) / this.ActualWidth;
-                // Only a leftward move larger than one step changes val, and the new value is
-                // divided by step; with step 1 a drag from 200 to 100 sets val to 100.
-                if (this.val - newValue > 0 && this.val - newValue > this.step) this.val = newValue / this.step;
+                // A move in either direction larger than one step changes val; a drag from 200
+                // to 100 sets val to 100.
+                if (System.Math.Abs(this.val - newValue) > this.step) this.val = newValue;
                 this.new_position();
             }
             // Recorded on every move, even without a drag, so new_position and the next press

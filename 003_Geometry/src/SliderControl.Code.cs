@@ -93,12 +93,9 @@ namespace Geometry
             if (this.isDragging && Geometry.TrailVisual.GetElementSize(this, 501, 401) > 0.0)
             {
                 num = Geometry.Line2.GetPointX(ref point, 864, 867) * (this.maximum - this.minimum) / Geometry.TrailVisual.GetElementSize(this, 390, 482);
-                if (this.currentValue - num > 0.0)
+                if (System.Math.Abs(this.currentValue - num) > this.step)
                 {
-                    if (this.currentValue - num > this.step)
-                    {
-                        this.currentValue = num / this.step;
-                    }
+                    this.currentValue = num;
                 }
                 this.UpdateIndicator();
             }

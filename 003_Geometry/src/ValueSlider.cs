@@ -87,9 +87,9 @@ namespace Geometry
 			if (isDragging && ActualWidth > 0.0)
 			{
 				double newValue = position.X * (maximum - minimum) / ActualWidth;
-				if (value - newValue > 0.0 && value - newValue > step)
+				if (System.Math.Abs(value - newValue) > step)
 				{
-					value = newValue / step;
+					value = newValue;
 				}
 				UpdateThumb();
 			}
