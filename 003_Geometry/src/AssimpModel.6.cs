@@ -36,9 +36,9 @@ public partial class AssimpModel : LayoutBase
         foreach (MeshFace face in list)
         {
             Point3D[] array = face.Subdivide(point, vector3d, PointMath.Length(vector3d), true);
-            // A face contributes a segment only when it has sub-faces. The segment runs between
-            // the first two points returned by Subdivide.
-            if (face.SubFacesA != null && face.SubFacesA.Length > 0)
+            // A face contributes a segment only when the cut crosses it. The segment runs between
+            // the two points returned by Subdivide.
+            if (array.Length > 1)
             {
                 path.Add(new Arc2(array[0], array[1], null));
             }

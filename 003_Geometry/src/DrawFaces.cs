@@ -345,7 +345,7 @@ namespace Geometry
                                 foreach (Edge2 pip in fce)
                                 {
                                         Point3D[] crossPoints = pip.Intersect(pt, vec, VectorMath.GetRayLength(vec), true);
-                                        if (pip.Extent().Length > 0)
+                                        if (crossPoints != null && crossPoints.Length > 1)
                                                 vecArray.Add(new ArcEdge(crossPoints[0], crossPoints[1], (object)null));
                                 }
                         }

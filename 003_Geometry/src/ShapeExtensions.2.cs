@@ -68,9 +68,9 @@ namespace Geometry
                 foreach (MeshFace face in batch)
                 {
                     points = face.Subdivide(origin, direction, PointMath.Length(direction), true);
-                    // Only faces that report sub-faces from the cut add a segment, taking the
-                    // first two returned points as its ends.
-                    if (face.SubFacesA.Length > 0) path.Add(new Arc2(points[0], points[1], null));
+                    // Only faces the cut crosses add a segment, taking the two returned
+                    // points as its ends.
+                    if (points.Length > 1) path.Add(new Arc2(points[0], points[1], null));
                 }
             }
             // All segments build one path, which is split into separate subpaths at the end.
