@@ -205,6 +205,7 @@ namespace Geometry
             {
                 // After a full load the document no longer needs a reload before saving.
                 hasFile = true;
+                layers.Clear();
                 FileStream stream = new FileStream(path, FileMode.Open);
                 BinaryReader reader = new BinaryReader(stream);
                 this.ReadContent(reader);
@@ -253,7 +254,7 @@ namespace Geometry
                     else if (section == StringDecoder.DecodeString5(1434660520))
                     {
                         // Each layer section adds a new layer; layers already in the list stay, so
-                        // loading twice duplicates them.
+                        // reading twice without clearing the list duplicates them.
                         ShapeGroup2 layer = new ShapeGroup2(model, StringDecoder.DecodeString5(1434660460));
                         layer.ReadFrom(reader, null);
                         layers.Add(layer);
