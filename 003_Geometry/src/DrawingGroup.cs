@@ -535,6 +535,7 @@ namespace Geometry
             if (flag.GetValueOrDefault() && flag.HasValue)
             {
                 imagePath = openFileDialog.FileName;
+                dirty = true;
                 this.UpdateLayout();
             }
         }
