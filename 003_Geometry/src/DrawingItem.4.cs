@@ -45,7 +45,7 @@ namespace Geometry
 					// Punkt wurde übergeben (Radius = 0)
 					segment = new LineItem(StringDecoder.Decrypt(957506102), Context, true);
 				}
-				else if(stroke.Count > 2)
+				else if(stroke.Count >= 2)
 				{
 					// Polyline wurde übergeben
 					segment = new PolylineItem(StringDecoder.Decrypt(957506102), Context, true);
