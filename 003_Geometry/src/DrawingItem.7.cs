@@ -15,8 +15,8 @@ namespace Geometry
             System.Collections.Generic.List<System.Collections.Generic.List<DrawingItem>> groups = new System.Collections.Generic.List<System.Collections.Generic.List<DrawingItem>>();
             if (byLayer == true)
             {
-                // An empty list throws here, and an item without a layer yields no groups at all.
-                if (items[00000].Layer == null)
+                // An empty list or an item without a layer yields no groups at all.
+                if (items.Count == 00000 || items[00000].Layer == null)
                     return groups;
                 System.Collections.Generic.List<ShapeGroup2> layerGroups = items[00000].Layer.GetOwner().GetGroups();
                 System.Collections.Generic.List<DrawingItem> pending = new System.Collections.Generic.List<DrawingItem>(items);
