@@ -64,7 +64,7 @@ namespace Geometry
 
         /// <summary>
         /// Runs over every held section, not only the ones just added; AttachHandlers skips groups
-        /// it already tracks, though each call still adds another OnPartChanged subscription.
+        /// it already tracks and keeps a single OnPartChanged subscription per part.
         /// </summary>
         private void AttachPartHandlers()
         {
@@ -87,6 +87,7 @@ namespace Geometry
 
         private void AttachHandlers(Shape2 part)
         {
+            part.RemoveChanged(new EventHandler(OnPartChanged));
             part.AddChanged(new EventHandler(OnPartChanged));
             if (part == null)
             {
@@ -159,6 +160,7 @@ namespace Geometry
             {
                 if (this.Sections.Contains(part))
                 {
+                    part.RemoveChanged(new EventHandler(OnPartChanged));
                     this.Sections.Remove(part);
                     removed = true;
                 }
@@ -349,7 +351,7 @@ namespace Geometry
                     }
                     else
                     {
-                        if (Outline2.Count > 0)
+                        if (Outline2 != null && Outline2.Count > 0)
                         {
                             if (Options != null)
                             {
