@@ -24,6 +24,7 @@ namespace Geometry
 			if (Options.Diameter == 0d)
 				{
 				Arc2.ShowMessage(StringDecoder.ResolveString3(1195819566), 351, 284);
+				IsBusy2 = false;
 				return;
 				}
 

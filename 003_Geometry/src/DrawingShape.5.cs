@@ -13,6 +13,7 @@ namespace Geometry {
             // A zero tool diameter shows a message and returns before any grid is touched.
             if (Options.Diameter == 0.0) {
                 Arc2.ShowMessage(StringDecoder.DecodeString(1266591421), 518, 581);
+                IsBusy2 = false;
                 return;
             }
 
