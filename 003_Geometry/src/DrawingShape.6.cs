@@ -60,9 +60,8 @@ namespace Geometry
 			var first = points[0];
 			
 			double closing = PointMath.Distance(previous, first);
-			// When the closing gap is short, the last point is appended again instead of the
-			// first, so the output then ends with a repeated point rather than returning to the
-			// start.
+			// When the closing gap is short, the first point is appended directly without
+			// subdivision, so the output still returns to the start.
 			if (closing > maxLength)
 			{
 				var from = new double[3];
@@ -82,7 +81,7 @@ namespace Geometry
 				result.Add(first);
 			}
 			else
-				result.Add(previous);
+				result.Add(first);
 			
 			return result;
 		}
@@ -93,10 +92,11 @@ namespace Geometry
 			
 			Options.BuildProfile(Options.Diameter);
 			// A zero diameter after BuildProfile aborts the rebuild before any paths are touched;
-			// IsBusy2 stays set on this path.
+			// IsBusy2 is cleared on this path.
 			if (Options.Diameter == 0)
 			{
 				Arc2.ShowMessage("Laser Offset Failed! (NO POINT)", 608, 547);
+				IsBusy2 = false;
 				return;
 			}
 
