@@ -206,7 +206,7 @@ namespace Geometry
             copy.letterSpacing = this.letterSpacing;
             copy.isReversed = this.isReversed;
             copy.isBelowPath = this.isBelowPath;
-            copy.contours.AddRange(this.contours);
+            copy.contours.AddRange(this.contours.ConvertAll<PointList>(c => c.Copy()));
             return copy;
         }
 
@@ -226,7 +226,7 @@ namespace Geometry
                 this.isBelowPath = other.isBelowPath;
                 // AddRange appends to any contours already present, so a target that already holds
                 // contours ends up with both sets.
-                this.contours.AddRange(other.contours);
+                this.contours.AddRange(other.contours.ConvertAll<PointList>(c => c.Copy()));
             }
         }
 
@@ -564,9 +564,9 @@ namespace Geometry
                     while (!placed && position <= center && segment < points.Count)
                     {
                         int next = segment + 1;
-                        // For an open path the walk stops one vertex earlier than in the forward
-                        // loop, at next == Count - 1.
-                        if (!this.isPathClosed && next == points.Count - 1)
+                        // For an open path the walk stops past the last vertex, as in the forward
+                        // loop.
+                        if (!this.isPathClosed && next == points.Count)
                         {
                             break;
                         }
@@ -1592,7 +1592,7 @@ namespace Geometry
                 }
             }
             Point3D origin = PointMath.Copy(this.Points.FirstPoint());
-            Point3D direction = PointMath.Polar(this.Points.FirstPoint(), this.OpacityValue, 10.0);
+            Point3D direction = PointMath.Polar(this.Points.FirstPoint(), -this.OpacityValue, 10.0);
             origin = matrix.Transform(origin);
             direction = matrix.Transform(direction);
             // The measured angle is negated to match the sign convention of OpacityValue, then
@@ -1727,8 +1727,8 @@ namespace Geometry
 
         /// <summary>
         /// Without fill, each contour is drawn as a polygon when its first and last page points
-        /// match, and as separate lines otherwise. With fill, every contour is filled as a polygon
-        /// using the winding rule.
+        /// match, and as separate lines otherwise. With fill, all contours are filled together as
+        /// one path using the winding rule.
         /// </summary>
         protected override void DrawFallback(XGraphics graphics, double lineWidth, TORVITRO.GraphicsUnit unit, double scale, Rect clip)
         {
@@ -1785,6 +1785,8 @@ namespace Geometry
             }
             List<PointList> outlines = this.GetSegments();
             XBrush brush = new XSolidBrush(XColor.FromArgb(this.FillColor2.A, this.FillColor2.R, this.FillColor2.G, this.FillColor2.B));
+            XGraphicsPath fillPath = new XGraphicsPath();
+            fillPath.FillMode = XFillMode.Winding;
             foreach (PointList contour in outlines)
             {
                 XPoint[] points = new XPoint[contour.Count];
@@ -1793,8 +1795,9 @@ namespace Geometry
                 {
                     points[count++] = this.ToPagePoint(point.X, point.Y, unit, scale);
                 }
-                graphics.DrawPolygon(brush, points, XFillMode.Winding);
+                fillPath.AddPolygon(points);
             }
+            graphics.DrawPath(brush, fillPath);
         }
 
         internal static bool IsDisposed(SlimDX.ComObject instance, int key1, int key2)

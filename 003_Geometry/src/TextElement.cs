@@ -1174,7 +1174,7 @@ namespace Geometry
             Point3D start, end;
 
             start = Point3DExtensions.Copy(Points.First());
-            end = Point3DExtensions.OffsetByPolar(Points.First(), Angle, 10);
+            end = Point3DExtensions.OffsetByPolar(Points.First(), -Angle, 10);
 
             start = ValueCollection.TransformPoint(start, transform, 833, 793);
             end = ValueCollection.TransformPoint(end, transform, 928, 1016);

@@ -773,7 +773,7 @@ namespace Geometry
     protected override bool CanTransform(Matrix3D matrix)
     {
       Point3D start = PointMath.At(Points.FirstPoint());
-      Point3D direction = PointMath.At(Points.FirstPoint(), OpacityValue, 10d);
+      Point3D direction = PointMath.At(Points.FirstPoint(), -OpacityValue, 10d);
       start = matrix.Transform(start);
       direction = matrix.Transform(direction);
 
