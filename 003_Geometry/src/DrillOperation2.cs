@@ -392,17 +392,16 @@ namespace Geometry
                         // ends are reset to match.
                         if (ScriptEditorControl.ArePointsEqual(first, last, 505, 405)) { first = startLeft; last = startRight; outline.GetFirst().SetStartPoint(startLeft); outline.GetLast().SetEndPoint(startRight); }
 
-                        // These three arcs close the trimmed outline from the first cut point
+                        // These three arcs close the trimmed outline from the last cut point
                         // through the far corners, so ToPolylines gets a closed loop to turn into
                         // triangles.
-                        outline.Add(new Arc2(first, endRight, null));
+                        outline.Add(new Arc2(last, endRight, null));
                         outline.Add(new Arc2(endRight, endLeft, null));
                         outline.Add(new Arc2(endLeft, first, null));
                         List<Point3D[]> triangles = outline.ToPolylines();
 
-                        // This branch locks the element itself, while the other branches lock the
-                        // mesh; code that locks only on primaryMesh is not held off by this one.
-                        lock (this)
+                        // This branch locks the mesh, as the other branches do.
+                        lock (primaryMesh)
                         {
                             primaryMesh.Reset();
                             primaryMesh.Clear();

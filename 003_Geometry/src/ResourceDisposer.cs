@@ -534,14 +534,13 @@ namespace Geometry
 
                         // These three segments close the clipped contour piece around the block's
                         // far end into a loop that can be turned into triangles.
-                        clipped.Add(new ArcSegment(first, endRight, null));
+                        clipped.Add(new ArcSegment(last, endRight, null));
                         clipped.Add(new ArcSegment(endRight, endLeft, null));
                         clipped.Add(new ArcSegment(endLeft, first, null));
 
                         List<Point3D[]> triangles = clipped.ToPointArrays();
-                        // This branch locks the object itself while the other branches lock the
-                        // layer, so they do not guard the top layer against each other.
-                        lock (this) {
+                        // This branch locks the top layer, as the other branches do.
+                        lock (this.topLayer) {
                             this.topLayer.ClearBounds();
                             this.topLayer.Clear();
                             foreach (Point3D[] triangle in triangles) {
