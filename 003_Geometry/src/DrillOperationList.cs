@@ -483,7 +483,7 @@ namespace Geometry
             {
                 list.Add(6);
             }
-            if (ToolLibrary.Instance.FindByName(this.ToolName()) != null)
+            if (ToolLibrary.Instance.FindByName(this.ToolName()) is MillTool)
             {
                 if ((ToolLibrary.Instance.FindByName(this.ToolName()) as MillTool).get_Style() == MillType.Plasma)
                 {
@@ -1234,6 +1234,14 @@ namespace Geometry
             this.offset = this.owner.GetIntensity();
             this.isActive = this.owner.GetLooping();
             this.zOffset = this.owner.GetDistance();
+            if (this.label != this.owner.GetLabel())
+            {
+                this.tags = null;
+            }
+            if (this.comment != this.owner.GetTag())
+            {
+                this.aliases = null;
+            }
             this.label = this.owner.GetLabel();
             this.comment = this.owner.GetTag();
             this.finalDepth = this.owner.GetHeight();
@@ -1585,7 +1593,7 @@ namespace Geometry
                         // the fields just read from the file. The tool name is then taken from the
                         // owner only if the tool library knows that name.
                         this.SetOwner(PageCollection.Instance.FindByName(pageName), false);
-                        if (ToolLibrary.Instance.FindByName(PageCollection.Instance.FindByName(pageName).GetKey()) != null)
+                        if ((PageCollection.Instance.FindByName(pageName) != null) && (ToolLibrary.Instance.FindByName(PageCollection.Instance.FindByName(pageName).GetKey()) != null))
                         {
                             this.toolName = PageCollection.Instance.FindByName(pageName).GetKey();
                             this.selectedIndex = PageCollection.Instance.FindByName(pageName).GetIndex();

@@ -366,7 +366,7 @@ namespace Geometry
                 list.Add(6);
             }
 
-            if (ItemCollection2.Instance.FindByName(CatalogName) != null)
+            if (ItemCollection2.Instance.FindByName(CatalogName) is MillCutter)
             {
                 if ((ItemCollection2.Instance.FindByName(CatalogName) as MillCutter).GetShapeType() == MillType.Plasma)
                 {
@@ -1133,6 +1133,14 @@ namespace Geometry
             angle = this.tool.GetVolume();
             showPath = this.tool.GetIsEnabled();
             zOffset = this.tool.GetAngle();
+            if (primaryKey != this.tool.GetCode())
+            {
+                primaryValues = null;
+            }
+            if (secondaryKey != this.tool.GetTag())
+            {
+                secondaryValues = null;
+            }
             primaryKey = this.tool.GetCode();
             secondaryKey = this.tool.GetTag();
             topHeight = this.tool.GetOffset();
