@@ -207,6 +207,12 @@ namespace Geometry
         this.adorners = null;
       }
       this.ClearOverlays();
+      this.AttachShape(null);
+      if (this.visual != null)
+      {
+        this.visual.Dispose();
+        this.visual = null;
+      }
     }
 
     private void ClearOverlays()
@@ -629,6 +635,7 @@ namespace Geometry
       else
       {
         this.pointLists.Clear();
+        this.finishStart = 0;
         switch (this.operation)
         {
           case DrillOperation.Drilling:
@@ -871,6 +878,7 @@ namespace Geometry
       }
       else if (ScriptEditorControl.ArePointsEqual(this.visual.Position(), location, 694, 731))
       {
+        this.visual.Dispose();
         this.visual = new ShapeVisual(location, this.IsSelected ? SketchElement.DefaultColor : this.FillColor, this.Material);
       }
       this.ApplyOperation(this.operation);
@@ -2011,7 +2019,7 @@ namespace Geometry
       StreamWriterHelper.WriteDouble(writer, StringDecoder.ResolveString(1296866966), this.clearance);
       StreamWriterHelper.WriteDouble(writer, StringDecoder.DecodeString2(673209559), this.allowance);
       StreamWriterHelper.WriteInt(writer, StringDecoder.Decode(1825513529), this.patterns.Count);
-      if (this.patternHeight > 0d)
+      if (this.patterns.Count > 0)
       {
         ColorSchemeUpdater.WriteValue(writer, this.patternHeight, 106, 101);
         Segment3D.WriteFlag(writer, this.patternFlag, 664, 767);
@@ -2023,7 +2031,7 @@ namespace Geometry
         }
       }
       StreamWriterHelper.WriteInt(writer, StringDecoder.DecodeString3(1419167277), this.connectors.Count);
-      if (this.connectorCount > 0)
+      if (this.connectors.Count > 0)
       {
         ItemListView.WriteValue(writer, this.connectorCount, 727, 678);
         ColorSchemeUpdater.WriteValue(writer, this.connectorSpacing, 162, 173);
