@@ -397,8 +397,6 @@ namespace Geometry
             }
             else
             {
-                UpdateBounds();
-
                 System.Windows.Media.Media3D.Rect3D bounds = selection[0].Bounds3D2();
 
                 // This branch offsets by the centre of the first selected shape's bounds in X and Y.

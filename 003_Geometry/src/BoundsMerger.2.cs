@@ -29,12 +29,13 @@ namespace Geometry
                         Point3D point;
                         if (inside)
                         {
-                            if (edge.Radius - Tolerances.Adjust(offset) <= 0.0)
+                            double shrunk = edge.Radius - Tolerances.Adjust(offset);
+                            if (shrunk <= 0.0)
                             {
                                 num++;
                                 continue;
                             }
-                            point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius - Tolerances.Adjust(offset));
+                            point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), shrunk);
                         }
                         else
                             point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius + Tolerances.Adjust(offset));
@@ -42,27 +43,18 @@ namespace Geometry
                     }
                     else if (edge.IsArc)
                     {
-                        Point3D start;
-                        Point3D end;
                         // A clockwise arc's material side lies outward, so its radius shrinks by
                         // offset. A counter-clockwise arc grows by offset. Example: radius 10 and
                         // offset 2 give 8 clockwise and 12 counter-clockwise.
-                        if (edge.IsClockwise)
-                        {
-                            start = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius - offset);
-                            end = VectorMath.PointAtDistance(edge.Center(), edge.EndPoint(), edge.Radius - offset);
-                        }
-                        else
-                        {
-                            start = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius + offset);
-                            end = VectorMath.PointAtDistance(edge.Center(), edge.EndPoint(), edge.Radius + offset);
-                        }
+                        double radius = edge.IsClockwise ? edge.Radius - offset : edge.Radius + offset;
+                        Point3D start = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), radius);
+                        Point3D end = VectorMath.PointAtDistance(edge.Center(), edge.EndPoint(), radius);
                         PrioritizedPlacement arc = new PrioritizedPlacement(start, edge.Center(), end, edge.IsClockwise, num++);
                         // An offset larger than a clockwise arc's radius collapses it, so arcs
                         // with no positive radius are dropped (arc.Radius is a distance, never
                         // negative). The index counter still advances, so later priorities stay
                         // aligned with current.
-                        if ((edge.IsClockwise ? edge.Radius - offset : edge.Radius + offset) > 0.0)
+                        if (radius > 0.0)
                             outline.AddLast(arc);
                     }
                     else

@@ -8,6 +8,15 @@ namespace Geometry
 	public partial class CanvasController : ColorPickerBase, IViewportHost
 	{
 		/// <summary>
+		/// While the canvas has focus, the dragged shape (unless a connector is being attached) and
+		/// the selected shapes give no snap points.
+		/// </summary>
+		private bool IsDraggedWhileFocused(Shape2 shape)
+		{
+			return isCanvasFocused && ((shape == dragNode && connectorTarget == null) || Target.GetSelectedShapes().Contains(shape));
+		}
+
+		/// <summary>
 		/// Returns the snapped cursor position for canvas coordinates (x, y) and shows guide
 		/// markers as a side effect. Later snap steps overwrite earlier ones, so the order of the
 		/// blocks sets their priority.
@@ -161,8 +170,8 @@ namespace Geometry
 					foreach (Shape2 shape in collectedItems)
 					{
 						// The hovered shape is skipped here so that a shape does not snap to
-						// itself.
-						if (shape == hoverNode || (isCanvasFocused && ((shape == dragNode && connectorTarget == null) || Target.GetSelectedShapes().Contains(shape))))
+						// itself, and so are the shapes being dragged while the canvas has focus.
+						if (shape == hoverNode || this.IsDraggedWhileFocused(shape))
 						{
 							continue;
 						}
@@ -211,16 +220,9 @@ namespace Geometry
 				{
 					foreach (Shape2 shape in collectedItems)
 					{
-						if (isCanvasFocused)
+						if (this.IsDraggedWhileFocused(shape))
 						{
-							if (shape == dragNode && connectorTarget == null)
-							{
-								continue;
-							}
-							if (Target.GetSelectedShapes().Contains(shape))
-							{
-								continue;
-							}
+							continue;
 						}
 						// For the hovered shape, the vertex being edited is passed to GetPoints,
 						// while other shapes pass -1.

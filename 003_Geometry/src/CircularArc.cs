@@ -319,7 +319,6 @@ namespace Geometry
 			arc.start = matrix.Transform(arc.start);
 			arc.end = matrix.Transform(arc.end);
 			arc.center = matrix.Transform(arc.center);
-			arc.midPoint = matrix.Transform(arc.midPoint);
 			if (matrix.Determinant < 0.0)
 			{
 				arc.clockwise = !arc.clockwise;

@@ -37,11 +37,10 @@ namespace Geometry
         {
             if (points.Count > 1)
             {
-                for (int i = 0; i < (points.Count - 2); i++)
+                for (int i = 0; i < (points.Count - 1); i++)
                 {
                     base.Add(new ArcEdge(points[i], points[i + 1], null));
                 }
-                base.Add(new ArcEdge(points[points.Count - 2], points[points.Count - 1], null));
             }
             this.bounds = PririTra.Script.Face3D.Ⴗ(226, 199);
         }
@@ -93,8 +92,7 @@ namespace Geometry
             int i;
             if (points.Count > 1)
             {
-                base.Add(new ArcEdge(points[0], points[1], edgeTag));
-                for (i = 1; i < (points.Count - 1); i++)
+                for (i = 0; i < (points.Count - 1); i++)
                 {
                     base.Add(new ArcEdge(points[i], points[i + 1], edgeTag));
                 }

@@ -43,7 +43,6 @@ namespace Geometry
         private int progressStep;
         private uint revision;
         private bool isLoading;
-        private bool writeFailed;
 
         public static string VersionName;
         public static uint Version;
@@ -765,10 +764,13 @@ namespace Geometry
             return result;
         }
 
-        private void WriteFile(string path)
+        /// <summary>
+        /// Returns false when the write failed (the error is logged).
+        /// </summary>
+        private bool WriteFile(string path)
         {
             DateTime start = DateTime.Now;
-            writeFailed = false;
+            bool written = true;
             modifiedAt = start;
             if (drawingMode)
                 drawing.InvalidateMessage(StringExtensions2.GetParent(path));
@@ -935,7 +937,7 @@ namespace Geometry
             catch (Exception ex)
             {
                 FileLogger.Write(new object[] { ex.Message });
-                writeFailed = true;
+                written = false;
             }
 
             TimeSpan elapsed = DateTime.Now - start;
@@ -948,6 +950,7 @@ namespace Geometry
                     StringDecoder.DecodeString2(417595644), elapsed.Milliseconds
                 })
             });
+            return written;
         }
 
         /// <summary>
@@ -957,8 +960,7 @@ namespace Geometry
         public void Save(string path)
         {
             fileName = path;
-            WriteFile(path);
-            if (writeFailed)
+            if (!WriteFile(path))
                 return;
             isNew = false;
             IsModified = false;

@@ -510,16 +510,7 @@ namespace Geometry
 			// leak GPU slices.
 			if (this.meshes != null)
 			{
-				foreach (BufferSlice slice in this.meshes)
-				{
-					this.buffers.ReleaseMesh(slice);
-				}
-				this.meshes.Clear();
-				foreach (ArrowShape arrow in this.arrows)
-				{
-					arrow.Dispose();
-				}
-				this.arrows.Clear();
+				this.ReleaseBuffers();
 				foreach (Polyline3D path in this.paths)
 				{
 					if (this.clockwise)

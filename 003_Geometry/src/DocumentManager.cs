@@ -40,6 +40,13 @@ namespace Geometry
 		public void SetFilePath(string name)
 		{
 			this.currentName = name;
+			this.ResolveCurrentPage();
+			// Raised on every selection, even when the same name is set again.
+			OnSaved();
+		}
+
+		private void ResolveCurrentPage()
+		{
 			// Falls back to the "Ⴐ0" page when the name is unknown; currentPage stays null only if
 			// that is missing too.
 			currentPage = (PageItem)pages.GetValueByKey(this.currentName);
@@ -47,8 +54,6 @@ namespace Geometry
 			{
 				currentPage = (PageItem)pages.GetValueByKey("Ⴐ0");
 			}
-			// Raised on every selection, even when the same name is set again.
-			OnSaved();
 		}
 
 		[SpecialName]
@@ -143,7 +148,7 @@ namespace Geometry
 							}
 							pages.SetValue(item2.GetName(), currentPage);
 						}
-						currentPage = (PageItem)pages.GetValueByKey(this.currentName) ?? (PageItem)pages.GetValueByKey("Ⴐ0");
+						this.ResolveCurrentPage();
 						// Stops at the first node that has a Layer child; later nodes are ignored.
 						return true;
 					}

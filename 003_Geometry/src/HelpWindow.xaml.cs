@@ -228,6 +228,9 @@ namespace Geometry {
             // The operation list's handlers are attached before its tree node is created and
             // added.
             operations.AddVisibilityChangedHandler(new System.EventHandler(this.RefreshItemVisibility));
+            // A page hooked already (an undo that puts a layer back rebuilds the tree over it)
+            // has its row handler dropped first, so a new operation gets one row.
+            operations.RemoveOperationAdded(new CountChangedHandler(this.OnOperationChanged));
             operations.AddOperationChangedHandler(new CountChangedHandler(this.OnOperationChanged));
             operations.AddFocusRequestedHandler(new CountChangedHandler(this.FocusAdjacentItem));
             operations.AddIconChangedHandler(new CountChangedHandler(this.ApplyIconTransform));

@@ -202,12 +202,10 @@ namespace Geometry
         {
             if (vertices.Count > 1)
             {
-                for (int i = 0; i < vertices.Count - 2; ++i)
+                for (int i = 0; i < vertices.Count - 1; ++i)
                 {
                     Add(new ArcSegment(vertices[i], vertices[i + 1], null));
                 }
-
-                Add(new ArcSegment(vertices[vertices.Count - 2], vertices[vertices.Count - 1], null));
             }
             bounds = Layer3.ComputeBounds(836, 884);
         }
@@ -259,9 +257,7 @@ namespace Geometry
         {
             if (vertices.Count > 1)
             {
-                Add(new ArcSegment(vertices[0], vertices[1], segmentTag));
-
-                for (int i = 1; i < vertices.Count - 1; ++i)
+                for (int i = 0; i < vertices.Count - 1; ++i)
                 {
                     Add(new ArcSegment(vertices[i], vertices[i + 1], segmentTag));
                 }

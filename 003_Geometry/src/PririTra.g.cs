@@ -136,9 +136,6 @@ namespace Geometry {
             foreach (DrillOperationList page in this.activeNode.GetPages()) {
                 StateChangedEventArgs args = new StateChangedEventArgs();
                 args.Tag = page;
-                // An undo that puts a layer back rebuilds the tree over pages hooked already, so
-                // the page's row handler is dropped first and a new operation gets one row.
-                page.RemoveOperationAdded(new CountChangedHandler(this.OnOperationChanged));
                 this.BuildTreeItem(this.activeNode, args);
                 foreach (SketchElement operation in page) {
                     this.OnOperationChanged(this.activeNode, new ElementEventArgs2(page, operation));

@@ -154,9 +154,8 @@ namespace Geometry
         {
             if (points.Count > 1)
             {
-                for (int i = 0; i < points.Count - 2; i++)
+                for (int i = 0; i < points.Count - 1; i++)
                     Add(new Arc2(points[i], points[i + 1], null));
-                Add(new Arc2(points[points.Count - 2], points[points.Count - 1], null));
             }
             bounds = Rect.Empty;
         }
@@ -205,14 +204,7 @@ namespace Geometry
         {
             int i;
 
-            if (points.Count > 1)
-                Add(new Arc2(points[0], points[1], segmentTag));
-            else
-            {
-                return;
-            }
-
-            for (i = 1; i < points.Count - 1; i++)
+            for (i = 0; i < points.Count - 1; i++)
             {
                 Add(new Arc2(points[i], points[i + 1], segmentTag));
             }
