@@ -821,6 +821,8 @@ namespace Geometry
 			// restyled in place.
 			if (this.marker == null || ItemEditorWindow.PointsDiffer(this.marker.Origin(), point, 65, 53))
 			{
+				if (this.marker != null)
+					this.marker.Dispose();
 				this.marker = new GeometricShape(point, this.isSelected ? ShapeElement.SelectedColor : this.color, this.bufferManager);
 			}
 			this.ApplyOperation(this.operation);

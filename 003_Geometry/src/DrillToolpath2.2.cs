@@ -664,7 +664,11 @@ namespace Geometry
             if (geometry.Transform == ElementKind.Marker)
                 point = geometry.Points[1];
             if (marker == null || PathTrace.PointsDiffer(marker.Center(), point, 978, 950))
+            {
+                if (marker != null)
+                    marker.Dispose();
                 marker = new ShapePiece(point, isSelected ? Shape3D.defaultColor : color, scene);
+            }
             ApplyOperation(operation);
             marker.Color(isSelected ? Shape3D.defaultColor : color);
         }
