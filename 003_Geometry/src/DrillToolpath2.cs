@@ -391,7 +391,7 @@ namespace Geometry
         {
             object[] startMessage = new object[] { StringDecoder.DecodeText(1401822964) + this.name + StringDecoder.ResolveCachedString(1265196802) };
             FileLogger.Write(startMessage);
-            if (!isCancelled)
+            if (!isCancelled && job != null)
             {
                 job.GetHost().BeginWork(this.name);
             }
@@ -413,7 +413,7 @@ namespace Geometry
             }
             BuildHoles();
             RenderSegments();
-            if (!isCancelled)
+            if (!isCancelled && job != null)
             {
                 job.GetHost().EndWork();
             }
