@@ -54,7 +54,7 @@ public class DropDownForm : Form
  {
 								if (e.KeyCode == Keys.Escape)
 								 {
-												Show();
+												Hide();
 								}
 								base.OnKeyDown(e);
 				}
