@@ -42,9 +42,9 @@ namespace Geometry
         protected override object CreateInstance(bool attach = true)
         {
             DuctSegment copy = new DuctSegment(StringDecoder.DecodeText(1401822842), this.Style, attach);
-            // Clears the flag on this instance, not on the copy, so the copy still auto-places its
-            // leaders when its geometry is refreshed.
-            autoPlaceLeaders = false;
+            // Clears the flag on the copy, so its copied leaders are kept when its geometry is
+            // refreshed.
+            copy.autoPlaceLeaders = false;
             copy.startTail = Point3DExtensions.Copy(startTail);
             copy.startTip = Point3DExtensions.Copy(startTip);
             copy.endTail = Point3DExtensions.Copy(this.endTail);
@@ -52,7 +52,7 @@ namespace Geometry
             copy.dragPosition = Point3DExtensions.Copy(this.dragPosition);
             // The arrow polygon arrays are shared by reference with the source, not copied.
             copy.arrowPolygons.AddRange(arrowPolygons);
-            IsDirty = true;
+            copy.IsDirty = true;
             return copy;
         }
 
@@ -539,9 +539,8 @@ namespace Geometry
             int i = 0;
             for (i = 0; i < Children.Count; i++)
             {
-                // Casts the tag directly. A child with a null tag, such as the leader markers,
-                // would throw here, while the loop at 452 checks for null first.
-                if ((int)Children[i].GetTag() == index)
+                // Children with a null tag, such as the leader markers, are skipped.
+                if (Children[i].GetTag() != null && (int)Children[i].GetTag() == index)
                     break;
             }
             if (i < Children.Count)
