@@ -219,7 +219,7 @@ namespace Geometry
       // Shows at least 2 and at most maxVisibleRows rows. For example, 45 items with the default
       // of 30 gives 30 rows, and 0 items gives 2.
       int rows = Math.Max(2, Math.Min(this.ItemList.ItemCount, this.maxVisibleRows));
-      double height = this.RootGrid.RowDefinitions[0].ActualHeight + chrome + this.ItemList.RowHeight * rows;
+      double height = chrome + this.ItemList.RowHeight * rows;
       // The extra 1.0 is added on top of the list margins, so the last row is not cut off.
       this.Height = height + this.ItemList.Margin.Top + this.ItemList.Margin.Bottom + 1.0;
       this.ItemList.RefreshAll();

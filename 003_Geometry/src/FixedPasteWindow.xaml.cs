@@ -288,9 +288,9 @@ namespace Geometry
             // Clamped to 2..maxVisibleRows; 50 visible rows with max 30 gives 30, and 0 rows gives
             // 2.
             int rowCount = Math.Max(2, Math.Min(this.propertyGrid.GetVisibleCount(), this.maxVisibleRows));
-            // Header row height is counted again on top of the chrome; the extra 1.0 avoids a
-            // partly hidden last row.
-            this.Height = this.layoutGrid.RowDefinitions[0].ActualHeight + chromeHeight + this.propertyGrid.GetRowHeight() * rowCount + this.propertyGrid.Margin.Top + this.propertyGrid.Margin.Bottom + 1.0;
+            // The header row is already inside the chrome; the extra 1.0 avoids a partly hidden
+            // last row.
+            this.Height = chromeHeight + this.propertyGrid.GetRowHeight() * rowCount + this.propertyGrid.Margin.Top + this.propertyGrid.Margin.Bottom + 1.0;
             this.propertyGrid.Reload();
         }
 

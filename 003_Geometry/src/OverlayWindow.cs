@@ -273,9 +273,9 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Height = header row + window chrome + rowHeight × rows + panel margins + 1, with rows
-        /// clamped to 2..maxRows. E.g. row height 20, 50 visible rows, margin 2: rows = 30, so 600
-        /// + 4 + 1 plus header and chrome.
+        /// Height = window chrome (header row included) + rowHeight × rows + panel margins + 1,
+        /// with rows clamped to 2..maxRows. E.g. row height 20, 50 visible rows, margin 2: rows =
+        /// 30, so 600 + 4 + 1 plus chrome.
         /// </summary>
         private void UpdateHeight()
         {
@@ -284,7 +284,7 @@ namespace Geometry
             // row list.
             double num = TrailVisual.GetElementSize(this, 1001, 906) - this.RootGrid.RowDefinitions[1].ActualHeight;
             int num2 = Math.Max(2, Math.Min(this.PageView.GetVisibleCount(), this.maxRows));
-            double num3 = this.RootGrid.RowDefinitions[0].ActualHeight + num + (double)this.PageView.GetRowHeight() * (double)num2 + this.PageView.Margin.Top + this.PageView.Margin.Bottom + 1.0;
+            double num3 = num + (double)this.PageView.GetRowHeight() * (double)num2 + this.PageView.Margin.Top + this.PageView.Margin.Bottom + 1.0;
             this.Height = num3;
             this.PageView.RefreshLayout();
         }
