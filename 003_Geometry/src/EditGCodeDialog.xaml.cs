@@ -113,7 +113,7 @@ namespace Geometry
 
 		private void SelectCurrent()
 		{
-			if (!this.IsLoaded)
+			if (!this.IsLoaded || this.library.Count == 0)
 			{
 				return;
 			}

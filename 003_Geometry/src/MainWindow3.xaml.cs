@@ -131,7 +131,7 @@ namespace Geometry
 
         private void SelectCurrentImage()
         {
-            if (this.IsLoaded)
+            if (this.IsLoaded && images.Count > 0)
             {
                 // selectedIndex must be a valid index into images here; this method does not check
                 // the range.
