@@ -112,8 +112,8 @@ namespace Geometry
                         // These are cell indices clamped at zero. With a cell size of 2 and an
                         // offset of 5, the probe falls in column 2. Each window covers at most one
                         // cell per axis, and the upper bounds are clipped to the cell counts.
-                        int firstColumn = Math.Max(0, (int)((probe.X - bounds.Y) / weight));
-                        int firstRow = Math.Max(0, (int)((probe.Y - bounds.X) / weight));
+                        int firstColumn = Math.Max(0, (int)((probe.X - bounds.X) / weight));
+                        int firstRow = Math.Max(0, (int)((probe.Y - bounds.Y) / weight));
                         int lastColumn = Math.Min(rowIndex, firstColumn + 1);
                         int lastRow = Math.Min(columnIndex, firstRow + 1);
 
