@@ -672,10 +672,10 @@ namespace Geometry
 					{
 						num3 += array[k];
 					}
-					// Once the running index total reaches 32767, buffers use 32-bit indices.
-					// Below that, they use 16-bit shorts. The total grows across polygons, so
-					// earlier polygons may still get short buffers.
-					if (num >= 32767)
+					// Once the running index total or the fill mesh vertex count reaches 32767,
+					// buffers use 32-bit indices. Below that, they use 16-bit shorts. The total
+					// grows across polygons, so earlier polygons may still get short buffers.
+					if (num >= 32767 || vertexCount + (extraVertices != null ? extraVertices.Length / 3 : 0) >= 32767)
 					{
 						BufferBase buffer2 = bufferManager.CreateBuffer(array[j], num2, false);
 						int[] array4 = new int[array[j]];
