@@ -62,7 +62,7 @@ namespace Geometry
 		public void SetVertexA(Point3D value)
 		{
 			this.vertexA = value;
-			this.bounds3D = Rect3D.Empty;
+			this.Reset();
 		}
 
 		public Point3D GetVertexB()
@@ -73,7 +73,7 @@ namespace Geometry
 		public void SetVertexB(Point3D value)
 		{
 			this.vertexB = value;
-			this.bounds3D = Rect3D.Empty;
+			this.Reset();
 		}
 
 		public Point3D GetVertexC()
@@ -84,7 +84,7 @@ namespace Geometry
 		public void SetVertexC(Point3D value)
 		{
 			this.vertexC = value;
-			this.bounds3D = Rect3D.Empty;
+			this.Reset();
 		}
 
 		public Point3D GetReference()
@@ -320,7 +320,7 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// An empty Rect3D marks the cache as stale. The vertex setters clear only this 3D cache.
+		/// An empty Rect3D marks the cache as stale. The vertex setters clear it through Reset.
 		/// </summary>
 		public Rect3D ComputeBounds3D()
 		{
@@ -386,7 +386,10 @@ namespace Geometry
 				// becomes the first.
 				if (flag)
 				{
-					ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexC, ref points[1]);
+					if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexC, ref points[1]) != ArcGeometry.LineIntersection.True)
+					{
+						return new Point3D[0];
+					}
 					this.crossesACSecond = true;
 				}
 				else

@@ -404,7 +404,10 @@ namespace Geometry
 			{
 				if (flag)
 				{
-					CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[1]);
+					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[1]) != CurveGeometry.IntersectionKind.Intersection)
+					{
+						return new Point3D[0];
+					}
 					_hasSecondCut = true;
 				}
 				else
