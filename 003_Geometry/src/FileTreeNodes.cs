@@ -359,6 +359,8 @@ namespace Geometry
                 } else {
                     //refresh child nodes
                     MergeNode(file2, file1);
+                    //make the target the current node again
+                    UpdateCurrent(target);
                 }
             }
             //add new drawings
