@@ -138,9 +138,9 @@ namespace Geometry {
 		
 		public static bool TryRunCommandLine (string path) {
 			String[] parts;
-			// Splits on "//" and skips empty parts, then creates each prefix folder in turn; a
-			// path with one part or none returns true without creating anything.
-			parts= StringExtensions2.SplitNonEmpty(path, "//");
+			// Splits on "//" or a backslash and skips empty parts, then creates each prefix folder
+			// in turn; a path with one part or none returns true without creating anything.
+			parts= StringExtensions2.SplitNonEmpty(path.Replace("\\", "//"), "//");
 			Int32 index;
 			index=1;
 			 if (parts.Length<=1 )
