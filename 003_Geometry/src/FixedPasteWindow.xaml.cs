@@ -55,7 +55,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// When false, a point's text is cut at its last ';' before display; when true it is shown
+        /// When false, a point's text is cut at its last separator before display; when true it is shown
         /// whole.
         /// </summary>
         private bool locked = false;
@@ -221,9 +221,8 @@ namespace Geometry
                 string pointText = value.ToString();
                 if (!this.locked)
                 {
-                    // LastIndexOf would give -1 with no ';' and Remove would throw, so the point
-                    // text must contain one.
-                    pointText = pointText.Remove(pointText.LastIndexOf(';'));
+                    // The list separator is ';' when the culture's decimal mark is ',', else ','.
+                    pointText = pointText.Remove(pointText.LastIndexOf(pointText.Contains(';') ? ';' : ','));
                 }
                 this.propertyGrid.AddLinkItem(caption, pointText, index);
             }

@@ -48,7 +48,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// When false, Point3D values show without their text after the last ';'.
+        /// When false, Point3D values show without their text after the last separator (';' or ',').
         /// </summary>
         public void SetSuppressUpdates(bool value)
         {
@@ -217,7 +217,7 @@ namespace Geometry
                 string text4 = ValueConverter.Ⴗ(obj, 816, 876);
                 if (!this.showFullPoint)
                 {
-                    text4 = text4.Remove(text4.LastIndexOf(';'));
+                    text4 = text4.Remove(text4.LastIndexOf(text4.Contains(";") ? ';' : ','));
                 }
                 this.PageView.AddChoiceProperty(text3, text4, index);
             }
