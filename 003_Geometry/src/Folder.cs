@@ -161,6 +161,10 @@ namespace Geometry
 					}
 				}
 			}
+			if (!Directory.Exists(path))
+			{
+				return;
+			}
 			DirectoryInfo[] directories = new DirectoryInfo(path).GetDirectories();
 			foreach (DirectoryInfo directory in directories)
 			{

@@ -146,8 +146,7 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Settings are read only if the directory exists, but the subdirectory and file listing
-		/// below run regardless, so a missing directory will throw there.
+		/// Settings, subfolders and files are read only if the directory exists.
 		/// </summary>
 		public void ScanDirectory(string directory)
 		{
@@ -182,6 +181,10 @@ namespace Geometry
 						}
 					}
 				}
+			}
+			if (!Vector3Extensions.DirectoryExists(directory, 839, 777))
+			{
+				return;
 			}
 			DirectoryInfo[] directories = DirectoryHelper.GetDirectories(new DirectoryInfo(directory), 185, 159);
 			for (int j = 0; j < directories.Length; j++)

@@ -137,8 +137,10 @@ namespace Geometry
                     }
                 }
             }
-            // This runs even when the directory is missing, in which case GetDirectories throws
-            // DirectoryNotFoundException.
+            if (!Directory.Exists(directory))
+            {
+                return;
+            }
             DirectoryInfo[] directories = new DirectoryInfo(directory).GetDirectories();
             foreach (DirectoryInfo subDirectory in directories)
             {
