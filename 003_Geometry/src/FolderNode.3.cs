@@ -94,11 +94,11 @@ namespace Geometry
             if (MachineObjects.Contains(file))
             {
                 MachineObjects.Remove(file);
-                // The existence check uses the .xml name, but the .bmp name is deleted;
+                // The existence check and the delete both use the .xml name;
                 // File.Delete does not throw when that file is absent.
                 if (File.Exists(System.IO.Path.Combine(FullPath, file.Title + ".xml")))
                 {
-                    File.Delete(System.IO.Path.Combine(FullPath, file.Title + ".bmp"));
+                    File.Delete(System.IO.Path.Combine(FullPath, file.Title + ".xml"));
                 }
                 return;
             }
@@ -184,7 +184,7 @@ namespace Geometry
             File.WriteAllLines(FullPath + "/folder.ini", nxt, Encoding.Default);
             foreach (var document in MachineObjects)
             {
-                document.SaveFile(FullPath + "/" + document.Title + ".bmp");
+                document.SaveFile(FullPath + "/" + document.Title + ".xml");
             }
             ////Потом подбиблиотеки
             foreach (object item in SubLibraries)
