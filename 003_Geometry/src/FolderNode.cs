@@ -169,6 +169,13 @@ namespace Geometry
 			Style.ReleaseMesh(Key);
 			Style.ReleaseMesh(underlineBuffer);
 			Style.ReleaseMesh(arrowBuffer);
+			UnsubscribeTarget();
+			targetLayer = null;
+			if (textRenderer != null)
+			{
+				Style.Device2().ReleaseTextRenderer(textRenderer);
+				textRenderer = null;
+			}
 			base.Dispose();
 		}
 
@@ -889,7 +896,7 @@ namespace Geometry
 			if (index == Points.Count - 1)
 			{
 				SlopeLine line = new SlopeLine(Points.Last(), new Point3D(labelPosition.X + 10.0, Points.Last().Y, 0.0));
-				labelPosition = line.ProjectPoint(point);
+				labelPosition = line.ProjectPoint(labelPosition);
 			}
 			UpdateLayout();
 			base.OnPointMoved(index, point);
