@@ -200,14 +200,14 @@ namespace Geometry
             {
                 if (Drill2.MatchesName((string) bss, Document3.GetDialogString(this.fileDialog, 0x33a, 0x360), 0x226, 0x201))
                 {
-                    // previousValue takes the value from before the pick, so Escape afterwards
-                    // undoes the browse.
-                    previousValue = this.currentValue;
+                    // Like the typed commits, the picked file becomes the Escape target after
+                    // the event.
                     string fileName = Document3.GetDialogString(this.fileDialog, 0x189, 0x1d3);
                     this.textBox.Text = fileName;
                     this.currentValue = fileName;
                     bss = fileName;
                     this.RaiseValueChanged(EventArgs.Empty);
+                    previousValue = this.currentValue;
                 }
                 // Focus goes back to the text box only when the user confirmed the dialog, whether
                 // or not the path changed.

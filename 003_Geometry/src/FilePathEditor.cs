@@ -183,11 +183,11 @@ namespace Geometry
 			{
 				if ((string)base.currentValue != this.dialog.FileName)
 				{
-					// Here the old path is saved before overwriting, unlike the typed-commit
-					// paths, which save the new one afterwards.
-					previousValue = this.path;
+					// Like the typed commits, the new path is stored after raising the event
+					// and becomes what Escape returns to.
 					this.currentValue = this.path = this.textBox.Text = dialog.FileName;
 					this.OnValueChanged(EventArgs.Empty);
+					previousValue = this.path;
 				}
 				// Returning focus to the text box keeps the button visible and the row in edit
 				// mode.

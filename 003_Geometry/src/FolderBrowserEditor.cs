@@ -177,14 +177,14 @@ namespace Geometry
             {
                 if (Drill2.MatchesName((string) bss, ScriptHost2.Ⴜ(this.folderDialog, 0x94, 0x90), 0x389, 0x3ae))
                 {
-                    // Unlike the file editor, this takes bss rather than currentValue as the
-                    // Escape target; the two match after any commit or load.
-                    previousValue = bss;
+                    // Like the typed commits, the picked folder becomes the Escape target after
+                    // the event.
                     string path = this.folderDialog.SelectedPath;
                     this.textBox.Text = path;
                     this.currentValue = path;
                     bss = path;
                     this.RaiseValueChanged(EventArgs.Empty);
+                    previousValue = this.currentValue;
                 }
                 // Focus comes back to the text box only after OK, whether or not the folder
                 // changed.

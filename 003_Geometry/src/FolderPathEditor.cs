@@ -182,11 +182,11 @@ namespace Geometry
             {
                 if ((string)base.currentValue != this.dialog.SelectedPath)
                 {
-                    // Here the prior value is saved before the new folder is written, unlike the
-                    // typed commits, which store the new value after raising the event.
-                    previousValue = this.currentValue;
+                    // Like the typed commits, the new value is stored after raising the event
+                    // and becomes what Escape returns to.
                     this.currentValue = this.path = this.textBox.Text = this.dialog.SelectedPath;
                     this.OnValueChanged(EventArgs.Empty);
+                    previousValue = this.path;
                 }
                 // Returns focus to the text box so the row stays in edit mode with the button
                 // visible.
