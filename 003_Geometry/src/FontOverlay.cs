@@ -164,7 +164,10 @@ namespace Geometry
 				finally
 				{
 					if (lockTaken)
+					{
+						busy = false;
 						Monitor.Exit(this);
+					}
 				}
 			}
 			finally
