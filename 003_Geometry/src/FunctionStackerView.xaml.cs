@@ -198,6 +198,10 @@ namespace Geometry {
         // replaced, so the old editor no longer raises SelectionChanged.
         items[index].RemoveValueChanged(new EventHandler(OnItemValueChanged));
         items[index].DetachBorder();
+        int visibleIndex = visibleItems.IndexOf(items[index]);
+        if(visibleIndex > -1) {
+          visibleItems[visibleIndex] = item;
+        }
         items[index] = item;
       } else {
         item.AddValueChanged(new EventHandler(OnItemValueChanged));
@@ -476,10 +480,14 @@ namespace Geometry {
           if(this.selectedIndices.Contains(logicIndex)) {
             this.captionBorders[row].Background = this.selectedBackground;
             canvas = (Canvas)panel.Children[0];
-            // The one selectionMarker polyline is reused; it is added only to a canvas that is
-            // still empty, and its points were fixed in the constructor.
+            // A copy of the selectionMarker polyline is added only to a canvas that is still
+            // empty, and its points were fixed in the constructor.
             if(canvas.Children.Count == 0) {
-              canvas.Children.Add(this.selectionMarker);
+              Polyline marker = new Polyline();
+              marker.Stroke = this.selectionMarker.Stroke;
+              marker.StrokeThickness = this.selectionMarker.StrokeThickness;
+              marker.Points = this.selectionMarker.Points.Clone();
+              canvas.Children.Add(marker);
               canvas.Visibility = Visibility.Visible;
             }
           } else {

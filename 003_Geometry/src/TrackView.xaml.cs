@@ -251,6 +251,11 @@ namespace Geometry
 				item.AddValueChanged(OnItemValueChanged);
 				items[index].RemoveValueChanged(OnItemValueChanged);
 				items[index].ClearContainer();
+				var visibleIndex = visibleItems.IndexOf(items[index]);
+				if (visibleIndex > -1)
+				{
+					visibleItems[visibleIndex] = item;
+				}
 
 				items[index] = item;
 			}
@@ -600,7 +605,11 @@ namespace Geometry
 						var markerCanvas = (Canvas)panel.Children[0];
 						if (markerCanvas.Children.Count == 0)
 						{
-							markerCanvas.Children.Add(selectionMarker);
+							var marker = new Polyline();
+							marker.Stroke = selectionMarker.Stroke;
+							marker.StrokeThickness = selectionMarker.StrokeThickness;
+							marker.Points = selectionMarker.Points.Clone();
+							markerCanvas.Children.Add(marker);
 							markerCanvas.Visibility = Visibility.Visible;
 						}
 					}
