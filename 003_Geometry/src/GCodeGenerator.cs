@@ -658,6 +658,8 @@ namespace Geometry
 
             bool toolChanged = this.currentTool == null || this.currentTool.GetLabel() != toolpath.CatalogName;
             this.currentTool = this.toolLibrary.FindTool(toolpath.CatalogName);
+            if (this.currentTool == null)
+                return;
             if (toolChanged || (this.currentTool != null && this.currentTool.GetOrder() != this.currentOperationId))
             {
                 this.currentOperationId = this.currentTool.GetOrder();
@@ -700,8 +702,8 @@ namespace Geometry
                     allRenderable = false;
                     continue;
                 }
-                shapeDepth = shape.GetDepth();
-                if (shapeDepth == double.MaxValue)
+                shapeDepth = Math.Min(shapeDepth, shape.GetDepth());
+                if (shape.GetDepth() == double.MaxValue)
                     missingName = shape.GetName();
             }
 
@@ -1020,6 +1022,8 @@ namespace Geometry
 
                     foreach (Contour contour in contours)
                     {
+                        if (contour.Count == 0)
+                            continue;
                         contour.MergeShortSegments();
                         if (shape.IsActive())
                             this.depth = contour[0].StartPoint().Z;
@@ -1520,7 +1524,7 @@ namespace Geometry
                 return StringDecoder.DecodeString(540082149);
 
             this.minZ = z;
-            return this.writer.FormatCharsA(new char[] { 'Z' }, new double[] { z });
+            return this.writer.FormatCharsA(new char[] { this.zAxisLetter }, new double[] { z });
         }
 
         private string SafeZMove()

@@ -771,15 +771,14 @@ namespace Geometry
                     bool allClosed = true;
                     double extent = double.MaxValue;
                     string openName = StringDecoder.DecryptString3(871140242);
-                    // extent ends up as the value from the last closed element. openName records
-                    // the last closed element whose extent is still double.MaxValue, for the error
-                    // text.
+                    // extent ends up as the lowest value of the closed elements. openName records
+                    // the last closed element whose extent is double.MaxValue, for the error text.
                     foreach (ShapeElement element in operation)
                     {
                         if (element.IsClosed())
                         {
-                            extent = element.GetExtent();
-                            if (extent == double.MaxValue)
+                            extent = Math.Min(extent, element.GetExtent());
+                            if (element.GetExtent() == double.MaxValue)
                             {
                                 openName = element.IsReady();
                             }
@@ -1222,6 +1221,11 @@ namespace Geometry
                     paths = MeshExtensions.ScaleAll(paths, shiftX, shiftY);
                     foreach (Polygon2 path in paths)
                     {
+                        if (path.Count == 0)
+                        {
+                            continue;
+                        }
+
                         path.ReduceWithTimeBudget();
                         if (element.CanMove())
                         {
@@ -1897,7 +1901,7 @@ namespace Geometry
             }
 
             currentZ = z;
-            return Writer.BuildFromChars(new char[] { 'Z' }, new double[] { z });
+            return Writer.BuildFromChars(new char[] { axisZName }, new double[] { z });
         }
 
         private string FormatSafeZ()

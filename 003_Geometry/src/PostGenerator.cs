@@ -530,6 +530,8 @@ namespace Geometry
 
             bool toolChanged = currentOperation == null || Drill2.MatchesName(currentOperation.Offset, list.ToolName(), 77, 106);
             currentOperation = OperationFactoryRef.FindByName(list.ToolName());
+            if (currentOperation == null)
+                return;
             if (toolChanged || (currentOperation != null && currentOperation.Width != CurrentOperationKind))
             {
                 CurrentOperationKind = currentOperation.Width;
@@ -564,8 +566,8 @@ namespace Geometry
                     allPrintable = false;
                     continue;
                 }
-                depth = element.Weight();
-                if (depth == double.MaxValue)
+                depth = Math.Min(depth, element.Weight());
+                if (element.Weight() == double.MaxValue)
                     unnamed = element.Title();
             }
 
@@ -864,6 +866,8 @@ namespace Geometry
 
                     foreach (SegmentPath path in paths)
                     {
+                        if (path.Count == 0)
+                            continue;
                         if (op.CanDelete2())
                             currentDepth = path[0].StartPoint.Z;
                         if (IsFirstPass)
@@ -1342,7 +1346,7 @@ namespace Geometry
             if (lastZ == z)
                 return StringDecoder.DecryptString(65597238);
             lastZ = z;
-            return Formatter.FormatRapid(new char[] { 'Z' }, new double[] { z });
+            return Formatter.FormatRapid(new char[] { ZAxisLetter }, new double[] { z });
         }
 
         private string RapidToSafeZ()
