@@ -537,7 +537,7 @@ namespace Geometry
             foreach (Outline figure in figures)
             {
                 Outline last = Segments[Segments.Count - 1];
-                if (last.Last.Value.EndPoint() != figure.First.Value.StartPoint())
+                if (last.Count == 0 || last.Last.Value.EndPoint() != figure.First.Value.StartPoint())
                 {
                     Segments.Add(figure);
                 }

@@ -500,7 +500,7 @@ namespace Geometry
       }
       foreach (Outline2 path in paths)
       {
-        if (Pages[Pages.Count - 1].Last.Value.GetEndPoint() != path.First.Value.GetStartPoint())
+        if (Pages[Pages.Count - 1].Count == 0 || Pages[Pages.Count - 1].Last.Value.GetEndPoint() != path.First.Value.GetStartPoint())
         {
           Pages.Add(path);
         }
