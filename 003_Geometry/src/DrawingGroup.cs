@@ -770,7 +770,7 @@ namespace Geometry
             {
                 int[] primitives = primitiveLists[b];
                 int[] indices = indexLists[b];
-                total += primitives.Length;
+                total = vertexCount + extraVertices.Length / 3;
                 for (int e = 0; e < primitives.Length; e += 2)
                 {
                     int type = 0;
@@ -793,9 +793,8 @@ namespace Geometry
                     {
                         start += primitives[k];
                     }
-                    // 16-bit indices are used only while the running total of primitive-list
-                    // entries stays under 32767, the largest positive short. Past that, 32-bit
-                    // buffers are created, so mixed formats can occur within one shape.
+                    // 16-bit indices are used only while the vertex count stays under 32767, the
+                    // largest positive short. Past that, 32-bit buffers are created.
                     if (total < 32767)
                     {
                         BufferBase buffer = bufferManager.CreateBuffer(primitives[e], type, true);

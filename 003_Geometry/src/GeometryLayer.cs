@@ -474,7 +474,7 @@ namespace Geometry
             {
                 int[] LineSegment = indexRanges[index3];
                 int[] indices = indexData[index3];
-                filler += LineSegment.Length;
+                filler = vertexCount + extraVertices.Length / 3;
 
                 for (int index = 0; index < LineSegment.Length; index += 2)
                 {
@@ -492,7 +492,7 @@ namespace Geometry
                         com = vertexBuffers.Context.TriangleFan;
                     }
 
-                    // 16-bit indices are used only while the running total stays below 32767, so
+                    // 16-bit indices are used only while the total vertex count stays below 32767, so
                     // that each value fits in a short. Beyond that, 32-bit buffers are used.
                     if (filler < 32767)
                     {
@@ -626,11 +626,15 @@ namespace Geometry
                 }
                 this.indexData.Add(array);
             }
-            // Sized from the point counts read above. Extra vertices are not uploaded here.
-            this.mesh = this.vertexBuffers.CreatePointMesh(num, this.vertexBuffers.Context.VertexFormat, true);
+            // Sized from the point counts read above plus the extra vertices, which follow the outline points.
+            this.mesh = this.vertexBuffers.CreatePointMesh(num + extraVertices.Length, this.vertexBuffers.Context.VertexFormat, true);
             foreach (List<Point> current in this.polylines)
             {
                 this.vertexBuffers.SetVertexData(this.mesh, this.ToVertices(current));
+            }
+            if (extraVertices.Length > 0)
+            {
+                this.vertexBuffers.SetVertexData(this.mesh, this.ToVertices(this.extraVertices));
             }
 
             vertexCount = 0;

@@ -560,7 +560,7 @@ namespace Geometry {
 			for(int set = 0;set < this.fillContours.Count;set++) {
 				int[] contours = this.fillContours[set];
 				int[] indices = this.fillIndices[set];
-				total += contours.Length;
+				total = this.vertexCount + this.combinedCoords.Length / 3;
 
 				for(int e = 0;e < contours.Length;e += 2) {
 					int type = 0;
@@ -577,7 +577,7 @@ namespace Geometry {
 					for(int k = 0;k < e;k += 2)
 						offset += contours[k];
 
-					// 16-bit indices are used while the running total stays below the largest
+					// 16-bit indices are used while the vertex count stays below the largest
 					// short value. After that, 32-bit indices are written.
 					if(total < 32767) {
 						var buffer = this.bufferPool.Create(contours[e], type, true);

@@ -684,9 +684,9 @@ namespace Geometry
 			{
 				int[] contourInfo = contourLists[listIndex];
 				int[] indices = indexLists[listIndex];
-				// The total grows by every entry of each contour list, counts and kinds alike. It
-				// is compared against the 16-bit limit below.
-				total += contourInfo.Length;
+				// The total is the vertex count, outline points and extra vertices. It is
+				// compared against the 16-bit limit below.
+				total = vertexCount + combinedCoords.Length / 3;
 				// contourInfo holds pairs of values: an index count, then a primitive kind, where
 				// 0 is a fan, 1 is a strip and 2 is a triangle list. Example: {6,0,9,2} describes
 				// a fan of 6 indices followed by a list of 9 indices.
@@ -712,9 +712,8 @@ namespace Geometry
 					{
 						offset += contourInfo[i];
 					}
-					// The short/int choice depends on the running total of contourInfo entries,
-					// not on the vertex indices themselves. 32767 is short.MaxValue, and 16-bit
-					// buffers are used only while the total stays below it.
+					// The short/int choice depends on the vertex count. 32767 is short.MaxValue,
+					// and 16-bit buffers are used only while the total stays below it.
 					if (total < 32767)
 					{
 						BufferBase buffer = bufferPool.Create(contourInfo[entry], primitive, true);

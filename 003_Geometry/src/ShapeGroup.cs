@@ -729,7 +729,7 @@ namespace Geometry
             {
                 int[] runs = this.primitiveRuns[run];
                 int[] indices = this.triangleIndices[run];
-                total += runs.Length;
+                total = this.vertexCount + this.combinedVertices.Length / 3;
                 for (int index = 0; index < runs.Length; index += 2)
                 {
                     int primitive = 0;
@@ -747,8 +747,8 @@ namespace Geometry
                     {
                         primitive = base.Context.Context.GetTriangleListType();
                     }
-                    // total counts run-array entries accumulated so far, not vertices. Below
-                    // 0x7fff the indices are written as 16-bit values, otherwise as 32-bit values.
+                    // total counts the vertices. Below 0x7fff the indices are written as 16-bit
+                    // values, otherwise as 32-bit values.
                     if (total < 0x7fff)
                     {
                         BufferBase buffer = this.bufferManager.CreateBuffer(runs[index], primitive, true);

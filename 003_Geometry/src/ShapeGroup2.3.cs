@@ -722,7 +722,7 @@ namespace Geometry
             {
                 int[] contours = this.contourInfos[b];
                 int[] indices = this.triangleIndices[b];
-                total += contours.Length;
+                total = this.vertexCount + this.extraCoordinates.Length / 3;
                 // Contour info holds pairs: element 0 is the index count and element 1 is the
                 // primitive kind (0 list, 1 strip, 2 fan).
                 for (int e = 0; e < contours.Length; e += 2)
@@ -747,9 +747,7 @@ namespace Geometry
                     {
                         start += contours[p];
                     }
-                    // Below 32767, 16-bit indices are used. The test sums contour info lengths
-                    // rather than vertex indices, so it holds only while that sum stays as large
-                    // as the highest index.
+                    // Below 32767 vertices, 16-bit indices are used.
                     if (total < 32767)
                     {
                         BufferBase buffer = this.bufferPool.Create(contours[e], primitive, true);

@@ -653,7 +653,7 @@ namespace Geometry
 			{
 				int[] primitives = primitiveLists[b];
 				int[] indices = indexLists[b];
-				total += primitives.Length;
+				total = vertexCount + combinedCoords.Length / 3;
 				// primitiveLists entries come in pairs: index count, then type (0, 1 or 2, mapped
 				// to a device primitive type). The offset of a primitive in its index list is the
 				// sum of the counts of the earlier pairs. For example, pairs (3,2),(5,0) give the
@@ -673,9 +673,9 @@ namespace Geometry
 					{
 						primitiveType = Style.Device2().ႳႥႤ();
 					}
-					// Short indices are used only while the running count of primitive-list
-					// entries stays below 32767. Above that, 32-bit indices are used so that
-					// values above the short range are not truncated.
+					// Short indices are used only while the vertex count stays below 32767. Above
+					// that, 32-bit indices are used so that values above the short range are not
+					// truncated.
 					if (total < 32767)
 					{
 						BufferBase buffer = bufferFactory.Create(primitives[e], primitiveType, true);

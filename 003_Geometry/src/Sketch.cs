@@ -849,7 +849,7 @@ namespace Geometry
             {
                 int[] counts = this.primitiveCounts[b];
                 int[] indices = this.indexLists[b];
-                total += counts.Length;
+                total = this.vertexCount + this.tessellatedCoords.Length / 3;
                 for (int e = 0; e < counts.Length; e += 2)
                 {
                     int type = 0;

@@ -378,7 +378,7 @@ namespace Geometry
             {
                 int[] ranges = this.fillRanges[i];
                 int[] indices = this.fillIndices[i];
-                total += ranges.Length;
+                total = this.strokeVertexCount + this.combinedCoords.Length / 3;
                 for (int j = 0; j < ranges.Length; j += 2)
                 {
                     int primitiveType = 0;
@@ -403,9 +403,8 @@ namespace Geometry
                     {
                         offset += ranges[k];
                     }
-                    // Total is the running sum of range-array lengths across all groups so far,
-                    // not of index counts. Once it reaches 32767, the top of a signed 16-bit
-                    // value, buffers switch to 32-bit int indices instead of short ones.
+                    // Total is the vertex count. Once it reaches 32767, the top of a signed
+                    // 16-bit value, buffers switch to 32-bit int indices instead of short ones.
                     if (total >= 32767)
                     {
                         BufferBase buffer = this.bufferFactory.Create(ranges[j], primitiveType, false);
@@ -528,11 +527,16 @@ namespace Geometry
             // This check runs before BuildFillBuffers so that a damaged stream throws
             // InvalidDataException instead of indexing out of range.
             this.CheckFillData();
-            // The slice is sized from the point counts read above, one vertex per stored point.
-            this.vertexSlice = this.bufferManager.AllocateMesh(vertexCount, this.bufferManager.Device2().VertexFormat(), true);
+            // The slice is sized from the point counts read above plus the combined vertices,
+            // which follow the stroke points.
+            this.vertexSlice = this.bufferManager.AllocateMesh(vertexCount + this.combinedCoords.Length, this.bufferManager.Device2().VertexFormat(), true);
             foreach (List<Point> stroke in this.strokes)
             {
                 this.bufferManager.UploadData<ColoredVertex>(this.vertexSlice, this.ToVertices(stroke));
+            }
+            if (this.combinedCoords.Length > 0)
+            {
+                this.bufferManager.UploadData<ColoredVertex>(this.vertexSlice, this.CoordsToVertices(this.combinedCoords));
             }
             // This is recounted after reading, because the fill index offsets assume it equals the
             // total stored points.

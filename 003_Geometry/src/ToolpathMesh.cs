@@ -362,7 +362,7 @@ namespace Geometry
             {
                 int[] descriptors = contourIndexes[i];
                 int[] polygonIndices = indices[i];
-                total += descriptors.Length;
+                total = vertexCount + combinedCoords.Length / 3;
                 // Descriptors come in pairs: an index count, then a primitive kind where 0 is a
                 // fan, 1 a strip and 2 a list; any other kind leaves the type at 0.
                 for (int j = 0; j < descriptors.Length; j += 2)
@@ -388,10 +388,8 @@ namespace Geometry
                     {
                         start += descriptors[k];
                     }
-                    // Sixteen-bit indices are used only while the running descriptor total stays
-                    // under the short range; total counts descriptor entries, not vertices, and
-                    // grows across polygons, so earlier buffers may be 16-bit and later ones
-                    // 32-bit.
+                    // Sixteen-bit indices are used only while the vertex count stays under the
+                    // short range.
                     if (total < 32767)
                     {
                         BufferBase buffer = bufferPool.Create(descriptors[j], primitiveType, true);
