@@ -106,12 +106,12 @@ using System.Runtime.InteropServices;
 			{
 				if (num5 != (int)array[j].c)
 				{
+					result.RenderCurves();
 					result.StartStroke();
 				}
 				result.AddPoint(new System.Windows.Point((double)array[j].x, (double)array[j].y));
 				if (num5 != (int)array[j].c)
 				{
-					result.RenderCurves();
 					num5 = (int)array[j].c;
 				}
 			}

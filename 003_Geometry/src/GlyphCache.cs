@@ -86,8 +86,8 @@ namespace Geometry
             for(int i = 0; i < count; i++)
             {
                 // Each pair is read at a byte offset growing by the struct size; a pointer is
-                // taken from ToInt32, so addresses must fit in 32 bits.
-                kerningPairs[i] = (KERNINGPAIR)Marshal.PtrToStructure(new IntPtr(buffer.ToInt32() + offset),
+                // taken from ToInt64, so any address width is handled.
+                kerningPairs[i] = (KERNINGPAIR)Marshal.PtrToStructure(new IntPtr(buffer.ToInt64() + offset),
                     typeof(KERNINGPAIR));
                 offset += size;
             }
@@ -123,7 +123,7 @@ namespace Geometry
             GPOINT[] points = new GPOINT[pointCount];
             for (int i = 0; i < (long)pointCount; i++)
             {
-                points[i] = (GPOINT)Marshal.PtrToStructure(new IntPtr((coordinates.ToInt32() + offset)),
+                points[i] = (GPOINT)Marshal.PtrToStructure(new IntPtr((coordinates.ToInt64() + offset)),
                     typeof(GPOINT));
                 offset += size;
             }
@@ -137,13 +137,13 @@ namespace Geometry
             {
                 if (contour != points[i].ContourIndex)
                 {
+                    glyph.NormalizeContourEnds();
                     glyph.BeginContour();
                 }
                 glyph.AddPoint(
                     new System.Windows.Point(points[i].x, points[i].y));
                 if (contour != points[i].ContourIndex)
                 {
-                    glyph.NormalizeContourEnds();
                     contour = 
                         points[i].ContourIndex;
                 }
