@@ -305,7 +305,7 @@ namespace Geometry
     private void UpdateFixedRadius ()
       {
       // Only the centre is picked here; the radius comes from the Length setter.
-      if (this.Points.Count == 1)
+      if (this.Points.Count >= 1)
         {
         this.center = this.Points.First();
         this.BuildArcPoints();
