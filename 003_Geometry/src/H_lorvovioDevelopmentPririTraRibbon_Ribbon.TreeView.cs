@@ -38,10 +38,10 @@ namespace Geometry
         {
             selectedItems = new List<TreeViewItem>();
             // Reads a non-public instance property of TreeView by name through reflection and sets
-            // it to true. The property must exist on the running framework: GetProperty returns
-            // null otherwise, and the SetValue call then throws during construction.
+            // it to true when the running framework has it. GetProperty returns null otherwise,
+            // and the value is then left unset.
             selectionProperty = (typeof(TreeView)).GetProperty("Service", BindingFlags.NonPublic | BindingFlags.Instance);
-            selectionProperty.SetValue(this, true, null);
+            if (selectionProperty != null) selectionProperty.SetValue(this, true, null);
             deselectOnEmptyClick = false;
         }
 
@@ -81,18 +81,19 @@ namespace Geometry
         {
             FrameworkElement element;
             element = this.InputHitTest(point) as FrameworkElement;
-            // Climbs logical parents from the hit element until it reaches a TreeViewItem. If the
-            // hit element is itself a TreeViewItem, the loop never runs and null is returned. A
-            // null parent ends the search with null.
+            // Climbs parents from the hit element until it reaches a TreeViewItem. If the hit
+            // element is itself a TreeViewItem, the loop never runs and that item is returned.
+            // Without a logical parent the visual parent is used. A null parent ends the search
+            // with null.
             while (element != null && (element is TreeViewItem) == false)
             {
-                element = (FrameworkElement)(element.Parent);
+                element = (element.Parent ?? VisualTreeHelper.GetParent(element)) as FrameworkElement;
                 if (element is TreeViewItem == true)
                 {
                     return ((TreeViewItem)(element));
                 }
             }
-            return null;
+            return element as TreeViewItem;
         }
 
         private void HandleItemClick(TreeViewItem item)
@@ -120,10 +121,10 @@ namespace Geometry
             }
             else if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
             {
-                // A range is only built when the anchor and the last clicked item share the same
+                // A range is only built when the anchor and the clicked item share the same
                 // parent. Otherwise Shift+click leaves the list unchanged but still raises
                 // SelectionChanged.
-                if (anchorItem != null && anchorItem.Parent != null && anchorItem.Parent == lastClickedItem.Parent)
+                if (anchorItem != null && anchorItem.Parent != null && anchorItem.Parent == item.Parent)
                 {
                     ItemsControl first;
                     ItemsControl start;
@@ -274,7 +275,7 @@ namespace Geometry
         }
         /// <summary>
         /// Handled on key-up, after the base TreeView has processed the key. Each branch reads
-        /// Items[0] first, so an empty tree throws when an arrow key is released.
+        /// Items[0] first, so an empty tree is passed straight to the base TreeView.
         /// </summary>
         protected override void OnKeyUp(KeyEventArgs e)
         {
@@ -282,6 +283,11 @@ namespace Geometry
             TreeViewItem previousFrom;
             TreeViewItem expandFrom;
             
+            if (this.Items.Count == 0)
+            {
+                base.OnKeyUp(e);
+                return;
+            }
             if (e.Key == Key.Down)
             {
                 nextFrom = (TreeViewItem)(this.Items[0]);
