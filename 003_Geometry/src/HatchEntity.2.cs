@@ -607,7 +607,9 @@ namespace Geometry {
 		private void UploadFill() {
 			Material.ReleaseSegment(this.fillSlot);
 
-			int count = this.vertexCount;
+			int count = 0;
+			foreach(var points in this.segments)
+				count += points.Count;
 			if(this.combinedCoords != null)
 				count += this.combinedCoords.Length;
 
@@ -708,6 +710,8 @@ namespace Geometry {
 			// pageOffset so Refresh can tell when it changes.
 			for(int i = 0;i < offsets.Count;i++)
 				offsets[i] += Stroke.GetOffset();
+
+			if(offsets.Count == 0) return;
 
 			// The first loop sits at the tool-radius offset and takes the first depth. Each later
 			// loop is offset by a further spacing from the previous one.
