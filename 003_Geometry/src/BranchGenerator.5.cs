@@ -47,6 +47,8 @@ namespace Geometry {
                     }
                 }
 
+                if (facets.Count == 0)
+                    continue;
                 Rect bounds = facets[0].GetBounds2D();
                 foreach (Facet facet in facets)
                     bounds.Union(facet.GetBounds2D());

@@ -98,6 +98,10 @@ namespace Geometry
 		/// </summary>
 		public override void Dispose()
 		{
+			foreach (PathNode element in this.Slices)
+			{
+				element.UnsubscribeChanged(new EventHandler(OnRebuildRequested));
+			}
 			this.ResetHandles();
 			this.ResetSegments();
 			base.Dispose();

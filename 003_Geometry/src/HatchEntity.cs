@@ -84,6 +84,9 @@ namespace Geometry
         }
 
         public override void Dispose() {
+            foreach (PathNode source in sources) {
+                source.UnsubscribeChanged(new EventHandler(OnSourceChanged));
+            }
             DetachSourceLayers();
             ResetSegments();
             base.Dispose();
@@ -866,7 +869,10 @@ namespace Geometry
                     }
                 }
 
-                // Assumes at least one facet exists; an empty facets list throws here.
+                // A model with no facets is skipped.
+                if (facets.Count == 0) {
+                    continue;
+                }
                 Rect area = facets[0].GetBounds2D();
                 foreach (Facet facet in facets) {
                     area.Union(facet.GetBounds2D());

@@ -90,6 +90,10 @@ namespace Geometry
 
         public override void Dispose()
         {
+            foreach (PathNode node in sources)
+            {
+                node.UnsubscribeChanged(new EventHandler(OnSourceChanged));
+            }
             UnsubscribeLayers();
             ResetSegments();
 

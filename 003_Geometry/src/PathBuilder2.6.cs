@@ -62,7 +62,9 @@ namespace Geometry
                     }
                 }
 
-                // This needs at least one collected facet; an empty list throws here.
+                // A layer with no collected facets is skipped.
+                if (facets.Count == 0)
+                    continue;
                 Rect bounds = facets[0].GetBounds2D();
                 foreach (Facet facet in facets)
                     bounds.Union(facet.GetBounds2D());

@@ -141,6 +141,10 @@ namespace Geometry
 		
 		public override void Dispose()
 		{
+			foreach (PathNode part in this.parts)
+			{
+				part.UnsubscribeChanged(new EventHandler(this.OnPartChanged));
+			}
 			this.DetachLayers();
 			this.ResetSegments();
 			base.Dispose();
@@ -1064,8 +1068,11 @@ namespace Geometry
 						}
 					}
 				}
-				// facets[0] is read without a count check, so the selected mode must yield at
-				// least one facet from the parts.
+				// A scene with no facets from the parts is skipped.
+				if (facets.Count == 0)
+				{
+					continue;
+				}
 				Rect facetBounds = facets[0].GetBounds2D();
 				foreach (Facet facet in facets)
 				{
