@@ -175,9 +175,9 @@ namespace Geometry
             // still grow.
             int capacity = (int) ((this.bitmap.Width / this.stepX) * (this.bitmap.Height / this.stepY));
             List<MeshFace> list = new List<MeshFace>(capacity);
-            for (double k = this.offsetX; (k + marginX) < this.bitmap.Width; k += this.stepX)
+            for (double k = this.offsetX; (k + this.stepX + marginX) < this.bitmap.Width; k += this.stepX)
             {
-                for (double m = this.offsetY; (m + marginY) < this.bitmap.Height; m += this.stepY)
+                for (double m = this.offsetY; (m + this.stepY + marginY) < this.bitmap.Height; m += this.stepY)
                 {
                     int left = (int) k;
                     int top = (int) m;

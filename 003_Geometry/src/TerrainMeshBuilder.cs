@@ -159,9 +159,9 @@ namespace Geometry {
             int xPixelCount = (int)(heightMap.Width/stepX * (heightMap.Height/stepY));
             List<Facet> retVal = new List<Facet>(xPixelCount);
             double x = kernelRadiusX;
-            while(x+gaugeX < heightMap.Width) {
+            while(x+stepX+gaugeX < heightMap.Width) {
                 double y = kernelRadiusY;
-                while(y+gaugeY < heightMap.Height) {
+                while(y+stepY+gaugeY < heightMap.Height) {
                     int startXPixel = (int)x;
                     int startYPixel = (int)y;
                     int endXPixel = (int)(x + stepX); 
