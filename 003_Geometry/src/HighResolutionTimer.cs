@@ -27,6 +27,7 @@ namespace Geometry {
 		#endregion
 
 		private long startTime = 0, stopTime = 0;
+		private long tickStartTime;
 		private long timerInterval;
 		private double ticksPerMicroSecond;
 		private double clockTime;
@@ -58,9 +59,10 @@ namespace Geometry {
 		/// </summary>
 		public void Start() {
 			running = true;
-			// The counter is read after the thread starts, so the first Elapsed values in PollLoop
-			// may be computed from a startTime of zero.
+			// The start counter is read after the thread starts; PollLoop measures ticks from
+			// tickStartTime, which is read before the thread starts.
 			Thread.Sleep(0);
+			QueryPerformanceCounter(out tickStartTime);
 			_thread = new Thread(PollLoop);
 			_thread.Start();
 			QueryPerformanceCounter(out startTime);
@@ -89,8 +91,9 @@ namespace Geometry {
 		public void PollLoop() {
 			// A busy loop with no sleep, so it keeps one core busy until Stop clears running.
 			while(running) {
-				QueryPerformanceCounter(out stopTime);
-				currentMicroTime = Elapsed;
+				long now;
+				QueryPerformanceCounter(out now);
+				currentMicroTime = (now - tickStartTime) / ticksPerMicroSecond;
 				// clockTime is never assigned in this class, so it stays 0 and OnTick fires on
 				// each pass once any time has elapsed.
 				if(currentMicroTime > clockTime && OnTick != null) {
@@ -98,7 +101,7 @@ namespace Geometry {
 					OnTick(this);
 					// The interval restarts after the callback returns, so time spent in OnTick is
 					// not counted toward the next tick.
-					QueryPerformanceCounter(out startTime);
+					QueryPerformanceCounter(out tickStartTime);
 				}
 			}
 		}
@@ -108,7 +111,7 @@ namespace Geometry {
 		/// </summary>
 		/// <param name="microSecond"></param>
 		public void SpinWait(double microSecond) {
-			// This shares startTime and stopTime with Start, Stop and PollLoop, so calling it
+			// This shares startTime and stopTime with Start and Stop, so calling it
 			// while the timer runs changes their values.
 			QueryPerformanceCounter(out startTime);
 			QueryPerformanceCounter(out stopTime);
