@@ -236,14 +236,14 @@ namespace Geometry
             BitmapImage bitmapImage = (BitmapImage)this.previewImage.Source;
             if (this.isMetric)
             {
-                this.widthInput.Text = Math.Round(bitmapImage.Width / bitmapImage.DpiX * 25.4, 2).ToString();
-                double value2 = Math.Round(bitmapImage.Height / bitmapImage.DpiY * 25.4, 2);
+                this.widthInput.Text = Math.Round(bitmapImage.PixelWidth / bitmapImage.DpiX * 25.4, 2).ToString();
+                double value2 = Math.Round(bitmapImage.PixelHeight / bitmapImage.DpiY * 25.4, 2);
                 this.heightInput.Text = value2.ToString();
             }
             else
             {
-                this.widthInput.Text = Math.Round(bitmapImage.Width / bitmapImage.DpiX, 4).ToString();
-                this.heightInput.Text = Math.Round(bitmapImage.Height / bitmapImage.DpiY, 4).ToString();
+                this.widthInput.Text = Math.Round(bitmapImage.PixelWidth / bitmapImage.DpiX, 4).ToString();
+                this.heightInput.Text = Math.Round(bitmapImage.PixelHeight / bitmapImage.DpiY, 4).ToString();
             }
             AppInfo.EndUpdate(false);
             this.isUpdating = false;
@@ -328,7 +328,7 @@ namespace Geometry
                         double num3 = this.ReadHeight() / this.previewImage.Source.Height;
                         double horizontalStep = this.ReadPixelSize() / num2;
                         double verticalStep = this.ReadPixelSize() / num3;
-                        num = (int)(this.previewImage.Source.Width / horizontalStep * (this.previewImage.Source.Height / verticalStep));
+                        num = (int)Math.Min(this.previewImage.Source.Width / horizontalStep * (this.previewImage.Source.Height / verticalStep), int.MaxValue);
                         if (num > 500000)
                         {
                             AppInfo.BeginUpdate(false);

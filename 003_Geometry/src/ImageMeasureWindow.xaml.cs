@@ -231,14 +231,14 @@ namespace Geometry
             {
                 // Pixels / DPI gives inches; times 25.4 gives millimetres. Example: 600 px at 300
                 // DPI becomes 50.8 mm.
-                this.widthMmBox.Text = Math.Round(source.Width / source.DpiX * 25.4, 2).ToString();
-                this.heightMmBox.Text = Math.Round(source.Height / source.DpiY * 25.4, 2).ToString();
+                this.widthMmBox.Text = Math.Round(source.PixelWidth / source.DpiX * 25.4, 2).ToString();
+                this.heightMmBox.Text = Math.Round(source.PixelHeight / source.DpiY * 25.4, 2).ToString();
             }
             else
             {
                 // Here the size stays in inches, rounded to 4 places.
-                this.widthMmBox.Text = Math.Round(source.Width / source.DpiX, 4).ToString();
-                this.heightMmBox.Text = Math.Round(source.Height / source.DpiY, 4).ToString();
+                this.widthMmBox.Text = Math.Round(source.PixelWidth / source.DpiX, 4).ToString();
+                this.heightMmBox.Text = Math.Round(source.PixelHeight / source.DpiY, 4).ToString();
             }
             AppPaths.EndUpdate(false);
             _updating = false;
@@ -325,7 +325,7 @@ namespace Geometry
                         double pixelsPerStepY = SizeCapMm / mmPerPixelY;
                         // The count is (width in mm / step) * (height in mm / step); the pixel
                         // size cancels out. The int cast truncates toward zero.
-                        count = (int)(this.previewImage.Source.Width / pixelsPerStepX * (this.previewImage.Source.Height / pixelsPerStepY));
+                        count = (int)Math.Min(this.previewImage.Source.Width / pixelsPerStepX * (this.previewImage.Source.Height / pixelsPerStepY), int.MaxValue);
                         if (count > 500000)
                         {
                             AppPaths.BeginUpdate(false);

@@ -231,13 +231,13 @@ namespace Geometry {
 			{
 				// Pixels / DPI gives inches; times 25.4 gives millimetres. Example: 2000 px at 96
 				// DPI is about 20.83 in, or 529.17 mm.
-				this.widthValue = Math.Round(image.Width / image.DpiX * 25.4, 2);
-				this.heightValue = Math.Round(image.Height / image.DpiY * 25.4, 2);
+				this.widthValue = Math.Round(image.PixelWidth / image.DpiX * 25.4, 2);
+				this.heightValue = Math.Round(image.PixelHeight / image.DpiY * 25.4, 2);
 			}
 			else
 			{
-				this.widthValue = Math.Round(image.Width / image.DpiX, 4);
-				this.heightValue = Math.Round(image.Height / image.DpiY, 4);
+				this.widthValue = Math.Round(image.PixelWidth / image.DpiX, 4);
+				this.heightValue = Math.Round(image.PixelHeight / image.DpiY, 4);
 			}
 			this.widthBox.Text = this.widthValue.ToString();
 			this.heightBox.Text = this.heightValue.ToString();
@@ -340,7 +340,7 @@ namespace Geometry {
 							// Points per row times rows. Example: a 1000 x 500 image scaled to 100
 							// x 50 with a step of 0.1 gives scaleX = 0.1, stepX = 1, so 1000 * 500
 							// = 500000 points, exactly at the cap.
-							count = (int)(previewImage.Source.Width / stepX * (previewImage.Source.Height / stepY));
+							count = (int)Math.Min(previewImage.Source.Width / stepX * (previewImage.Source.Height / stepY), int.MaxValue);
 							if ((count <= 500000))
 							{
 								break;
