@@ -309,14 +309,14 @@ namespace Geometry
 
 			// This flag stays set between key down and key up. The key-up handler clears it, and
 			// so does closing the popup, so a stale flag can't carry into the next popup.
-			if(e.Key == Key.LeftCtrl || e.Key == Key.Right)
+			if(e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
 			{
 				this.submitModifierDown = true;
 			}
 		}
 		private void OnPopupInputPreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
 		{
-			if(e.Key == Key.LeftCtrl || e.Key == Key.Right)
+			if(e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
 			{
 				this.submitModifierDown = false;
 			}

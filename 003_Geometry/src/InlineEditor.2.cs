@@ -308,7 +308,7 @@ namespace Geometry
                     this.popupTextBox.SelectionStart = caret + 2;
                 }
             }
-            if (e.Key == Key.LeftCtrl || e.Key == Key.Right)
+            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
             {
                 // Set on key down and cleared on key up in the key-up handler. This lets Return
                 // tell the two cases apart.
@@ -318,7 +318,7 @@ namespace Geometry
 
         private void OnPopupTextPreviewKeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.LeftCtrl || e.Key == Key.Right)
+            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
             {
                 this.isControlDown = false;
             }

@@ -342,10 +342,10 @@ namespace Geometry
                     this.popupTextBox.SelectionStart = caret + 2;
                 }
             }
-            // Both LeftCtrl and Right set the flag, and the preview key-up handler clears it for
+            // Both LeftCtrl and RightCtrl set the flag, and the preview key-up handler clears it for
             // the same two keys. The flag therefore tracks only those keys, not
             // Keyboard.Modifiers.
-            if (e.Key == Key.LeftCtrl || e.Key == Key.Right)
+            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
             {
                 this.modifierHeld = true;
             }
@@ -358,7 +358,7 @@ namespace Geometry
                 this.modifierHeld = false;
                 return;
             }
-            if (e.Key == Key.Right)
+            if (e.Key == Key.RightCtrl)
             {
                 this.modifierHeld = false;
                 return;
