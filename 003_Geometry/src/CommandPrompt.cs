@@ -285,11 +285,16 @@ namespace Geometry
 				// text.
 				if(this.submitModifierDown)
 				{
-					// Ctrl+Return copies the popup text into the inline box and the current value.
-					// It leaves oldValue untouched, so Escape in the inline box still brings back
-					// the value from before the popup opened.
+					// Ctrl+Return commits the popup text to the inline box and the current value,
+					// raising the change event when the text differs.
+					bool changed = (string)propertyTagValue != this.popupInput.Text;
 					this.currentText = this.inputBox.Text = this.popupInput.Text;
 					propertyTagValue = this.currentText;
+					if(changed)
+					{
+						this.OnValueChanged(EventArgs.Empty);
+						oldValue = this.currentText;
+					}
 					this.ClosePopupWindow();
 					this.inputBox.Focus();
 				}

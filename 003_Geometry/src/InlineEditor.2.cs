@@ -290,9 +290,15 @@ namespace Geometry
                 if (this.isControlDown)
                 {
                     string text;
+                    bool changed = (string)this.currentValue != this.popupTextBox.Text;
                     this.textBox.Text = text = this.popupTextBox.Text;
                     this.editText = text;
                     this.currentValue = this.editText;
+                    if (changed)
+                    {
+                        this.RaiseValueChanged(EventArgs.Empty);
+                        this.previousValue = this.editText;
+                    }
                     this.ClosePopup();
                     this.textBox.Focus();
                 }

@@ -322,11 +322,17 @@ namespace Geometry
                 if (this.modifierHeld)
                 {
                     string text;
-                    // Unlike OK, this path also updates currentValue directly, without raising
-                    // OnValueChanged.
+                    // Unlike OK, this path also commits currentValue directly, raising
+                    // OnValueChanged when the text differs.
+                    bool changed = (string)this.currentValue != this.popupTextBox.Text;
                     this.textBox.Text = text = this.popupTextBox.Text;
                     this.editedText = text;
                     this.currentValue = text;
+                    if (changed)
+                    {
+                        this.OnValueChanged(EventArgs.Empty);
+                        this.previousValue = this.editedText;
+                    }
                     this.ClosePopupWindow();
                     this.textBox.Focus();
                 }
