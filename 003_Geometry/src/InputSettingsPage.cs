@@ -199,7 +199,7 @@ namespace Geometry {
                         settings.InitialRatio = t;
                     break;
                 case 2:
-                    t = ArcSegment.ApplyTrig(ValueConverter.ToDouble(value, settings.UpperBound), 683, 767);
+                    t = ArcSegment.ApplyTrig(ValueConverter.ToDouble(value, settings.UpperBound / 3600d), 683, 767);
                     // Converts the hours the user typed back to seconds, for example 0.5 becomes
                     // 1800. Zero and negative values are dropped and the old bound is kept.
                     if (t > 0d)

@@ -171,7 +171,7 @@ namespace Geometry
                     break;
 
                 case 2:
-                    double vect = DrillToolpath2.ToDouble(ValueConverter2.ToValue(value, settings.MaxScale), 1010, 1007);
+                    double vect = DrillToolpath2.ToDouble(ValueConverter2.ToValue(value, settings.MaxScale / 3600d), 1010, 1007);
 
                     // The entered value is scaled by 3600 to match the stored form. For example,
                     // entering 2 stores 7200.
