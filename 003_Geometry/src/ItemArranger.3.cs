@@ -91,6 +91,7 @@ namespace Geometry
           item.MovePoint(center);
           item.Reset2();
         }
+      groups.RecalculateBounds();
       bounds = groups.GetBounds3D();
       OnChanged(EventArgs.Empty);
       EndUpdate();
@@ -121,9 +122,12 @@ namespace Geometry
           consumed.Add(item);
         }
       }
-      // With no surfaces the method returns an empty list before EndUpdate is reached.
+      // With no surfaces the method ends the update and returns an empty list.
       if (contours.Count == 0)
+      {
+        EndUpdate();
         return result;
+      }
       // The height of the first point of the first outline is kept, so the new surfaces are
       // restored to that height after the outlines are flattened.
       Point3D start = contours[0][0].GetFirst();
@@ -169,7 +173,10 @@ namespace Geometry
         }
       }
       if (contours.Count == 0)
+      {
+        EndUpdate();
         return result;
+      }
       Point3D start = contours[0][0].GetFirst();
       z = PrintSettings.GetPointZ(ref start, 940, 927);
       MeshExtensions.ApplyScaleToAll(contours, 0);
@@ -216,7 +223,10 @@ namespace Geometry
         }
       }
       if (contours.Count == 0)
+      {
+        EndUpdate();
         return result;
+      }
       Point3D start = contours[0][0].GetFirst();
       z = PrintSettings.GetPointZ(ref start, 666, 681);
       MeshExtensions.ApplyScaleToAll(contours, 0);

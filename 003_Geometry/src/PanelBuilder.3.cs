@@ -105,6 +105,7 @@ namespace Geometry
 					item.Invalidate();
 				}
 			}
+			Parts.UpdateBounds();
 			bounds = Parts.GetBounds3D();
 			OnChanged(EventArgs.Empty);
 			OnMeasured();
