@@ -196,7 +196,7 @@ namespace Geometry
 
 		/// <summary>
 		/// Merges the surface contours of the given items into connected outlines. Contours whose
-		/// first start misses their last end, and lone large-arc contours, bypass joining and are
+		/// first start meets their last end, and lone large-arc contours, bypass joining and are
 		/// emitted as they are. Every surface in the input is removed and one new surface per
 		/// outline is returned.
 		/// </summary>
@@ -217,8 +217,8 @@ namespace Geometry
 			{
 				Contour contour = list[i];
 				bool isSingleArc = contour.Count == 1 && contour[0].IsLargeArc;
-				bool isOpen = contour.Count > 1 && !PathBuilder2.PointsEqual(contour[0].StartPoint, contour[contour.Count - 1].EndPoint, 658, 750);
-				if (!isSingleArc && !isOpen)
+				bool isClosed = contour.Count > 1 && PathBuilder2.PointsEqual(contour[0].StartPoint, contour[contour.Count - 1].EndPoint, 658, 750);
+				if (!isSingleArc && !isClosed)
 				{
 					continue;
 				}
