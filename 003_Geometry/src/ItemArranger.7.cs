@@ -200,9 +200,9 @@ namespace Geometry
             {
                 Contour path = group.GetContour();
                 double length = path.TotalLength();
-                // Precedence gives (length / count) - 1, not length / (count - 1). For length 100
-                // and count 4 the spacing is 24, with rings at 12, 36, 60 and 84.
-                double spacing = length / count - 1;
+                // The path is closed, so it is split into count equal parts. For length 100
+                // and count 4 the spacing is 25, with rings at 12.5, 37.5, 62.5 and 87.5.
+                double spacing = length / count;
                 // The first ring sits half a spacing along the path, and each later ring adds one
                 // full spacing.
                 double position = spacing / 2;

@@ -249,9 +249,9 @@ namespace Geometry
             {
                 outline = group.ToSegmentList();
                 double length = outline.ComputeLength();
-                // Because of operator precedence this is length / count, minus 1. With a length of
-                // 100 and 4 rings the spacing is 24, not 100 / 3.
-                spacing  = length / count - 1;
+                // The outline is closed, so it is split into count equal parts. With a length of
+                // 100 and 4 rings the spacing is 25.
+                spacing  = length / count;
                 // The first ring sits half a spacing along the path, and each later ring is one
                 // full spacing further on.
                 distance = spacing / 2;
