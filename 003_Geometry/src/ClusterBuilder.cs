@@ -240,9 +240,15 @@ namespace Geometry
                     this.OnChildChanged(item);
                 }
                 this.OnBoundsChanged(System.EventArgs.Empty);
-                // This assumes every tracked item has a layer, which WrapChild and the Create
-                // methods always assign.
-                item.Layer.UpdateItem(item);
+                // As in OnChildAttached, an item that has no layer is reported to the current layer.
+                if (item.Layer != null)
+                {
+                    item.Layer.UpdateItem(item);
+                }
+                else
+                {
+                    GetCurrentLayer().UpdateItem(item);
+                }
             }
         }
 

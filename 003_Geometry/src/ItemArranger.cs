@@ -204,8 +204,15 @@ namespace Geometry
                     bounds = layers.GetBounds();
                 }
                 OnChanged(EventArgs.Empty);
-                // Unlike OnItemDisposed, this assumes the item has a layer.
-                item.Layer.NotifyItemAdding(item);
+                // As in OnItemDisposed, an item that has no layer is reported to the default layer.
+                if (item.Layer != null)
+                {
+                    item.Layer.NotifyItemAdding(item);
+                }
+                else
+                {
+                    this.DefaultLayer().NotifyItemAdding(item);
+                }
             }
         }
 
