@@ -217,10 +217,11 @@ namespace Geometry
 				this.propertyGrid.AddLabelItem(label, value, index);
 			else if (value is Point3D)
 			{
-				// The text has three comma-separated components, and only the first two are shown.
-				// For example "1,2,3" becomes "1,2".
+				// The text has three components separated by the culture's list separator, and only
+				// the first two are shown. For example "1,2,3" becomes "1,2".
 				string text = value.ToString();
-				text = text.Remove(text.LastIndexOf(','));
+				char separator = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ',';
+				text = text.Remove(text.LastIndexOf(separator));
 				this.propertyGrid.AddBoolItem(label, text, index);
 			}
 			else if (value != null)
@@ -457,8 +458,10 @@ namespace Geometry
 
 			// Record the old label before it is overwritten. The file stored under the previous
 			// name is deleted on OK.
-			this.deletedNames.Add(item.GetLabel());
-			item.SetLabel(ViewportControl.ParseText(dialog.GetValue(), 148, 202));
+			string newLabel = ViewportControl.ParseText(dialog.GetValue(), 148, 202);
+			if (newLabel != item.GetLabel())
+				this.deletedNames.Add(item.GetLabel());
+			item.SetLabel(newLabel);
 			selectedItem.Content = item.GetLabel();
 		}
 	
