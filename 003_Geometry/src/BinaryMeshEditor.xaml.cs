@@ -132,10 +132,10 @@ namespace Geometry
                 propertyView.AddBoldItem(label, value, index);
             else if (value is Point3D)
             {
-                // The point's text has its last comma-separated part removed. For example, "1,2,3"
+                // The point's text has its last separated part removed. For example, "1,2,3"
                 // becomes "1,2", so the third coordinate is not shown.
                 string text = Convert.ToString(value);
-                text = text.Remove(text.LastIndexOf(','));
+                text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                 propertyView.AddLinkItem(label, text, index);
             }
             else if (value != null)

@@ -223,10 +223,10 @@ namespace Geometry
             }
             else if (value is Point3D)
             {
-                // The last comma and everything after it are dropped, so only the first two
+                // The last separator and everything after it are dropped, so only the first two
                 // coordinates are shown. For example, "1,2,3" becomes "1,2".
                 string point = value.ToString();
-                point = point.Remove(point.LastIndexOf(','));
+                point = point.Remove(point.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                 Preview.AddLinkItem(text, point, index);
             }
             else if (value != null)

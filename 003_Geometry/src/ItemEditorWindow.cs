@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -116,9 +117,10 @@ namespace Geometry
 			else if (value is Point3D)
 			{
 				string text = value.ToString();
-				// Drops the last comma-separated component, so a point shows only two of its three
+				// Drops the last list-separated component, so a point shows only two of its three
 				// coordinates, e.g. "1,2,3" becomes "1,2".
-				text = text.Remove(text.LastIndexOf(','));
+				char separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.StartsWith(",") ? ';' : ',';
+				text = text.Remove(text.LastIndexOf(separator));
 				propertyGrid.AddLinkItem(caption, text, index);
 			}
 			else if (value != null)

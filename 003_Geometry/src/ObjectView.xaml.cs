@@ -136,9 +136,9 @@ namespace Geometry
             else if (v is System.Windows.Media.Media3D.Point3D)
             {
                 string cstr = v.ToString();
-                // This drops the text after the last comma, so a point printed as "1,2,3" is shown
-                // as "1,2".
-                cstr = cstr.Remove(cstr.LastIndexOf(','));
+                // This drops the text after the last separator, so a point printed as "1,2,3" is
+                // shown as "1,2".
+                cstr = cstr.Remove(cstr.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                 targetList.AddLinkItem(header, cstr, index);
             }
             else if( v != null )

@@ -164,9 +164,9 @@ namespace Geometry {
 			  this.PropertyGrid.AddLabelItem(label, value, index);
 		  else if (value is Point3D) {
 			  string text = value.ToString();
-			  // Point3D text has three comma-separated parts, and cutting at the last comma drops
+			  // Point3D text has three separated parts, and cutting at the last separator drops
 			  // Z. For example, "1,2,3" becomes "1,2".
-			  text = text.Remove(text.LastIndexOf(','));
+			  text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
 			  this.PropertyGrid.AddBoolItem(label, text, index);
 		  } else if (value != null) {
 			  this.PropertyGrid.AddBoolItem(label, value.ToString(), index);

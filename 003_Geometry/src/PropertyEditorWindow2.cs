@@ -213,10 +213,11 @@ namespace Geometry
             }
             else if (value is System.Windows.Media.Media3D.Point3D)
             {
-                // This cuts the text at the last comma, keeping the first two coordinates: "1,2,3"
-                // becomes "1,2". The text must contain a comma, or Remove throws.
+                // This cuts the text at the last separator, keeping the first two coordinates:
+                // "1,2,3" becomes "1,2". The separator is a semicolon where the decimal separator is
+                // a comma.
                 var text = value.ToString();
-                text = text.Remove(text.LastIndexOf(','));
+                text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                 PropertyGrid.AddBoolItem(key, text, index);
             }
             else if (value != null)

@@ -144,7 +144,7 @@ namespace Geometry {
                         else {
                             if ((value is Point3D)) {
                                 string text = Convert.ToString(value);
-                                text = text.Remove(text.LastIndexOf(','));
+                                text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                                 this.PropertyView.AddChoiceProperty(label, text, index);
                             }
                             else {

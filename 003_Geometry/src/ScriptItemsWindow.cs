@@ -152,11 +152,11 @@ namespace Geometry
             }
             else if (value is Point3D)
             {
-                // The text after the last comma is cut off, so only the first two coordinates are
-                // shown, e.g. "1,2,3" becomes "1,2". This relies on the invariant-style formatting
-                // with comma separators.
+                // The text after the last separator is cut off, so only the first two coordinates
+                // are shown, e.g. "1,2,3" becomes "1,2". The separator is a semicolon where the
+                // decimal separator is a comma.
                 string text = value.ToString();
-                text = text.Remove(text.LastIndexOf(','));
+                text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                 this.PropertyGrid.AddChoiceProperty(label, text, index);
             }
             else

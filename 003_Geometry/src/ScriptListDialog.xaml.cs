@@ -129,9 +129,9 @@ namespace Geometry
 			else if (value is Point3D)
 			{
 				string text = value.ToString();
-				// Everything from the last comma onward is dropped from the point text, so "1,2,3"
+				// Everything from the last separator onward is dropped from the point text, so "1,2,3"
 				// is shown as "1,2".
-				text = text.Remove(text.LastIndexOf(','));
+				text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
 				this.parameterGrid.AddChoiceProperty(label, text, index);
 			}
 			else if (value != null)

@@ -146,9 +146,9 @@ namespace Geometry
             else if (value is Point3D)
             {
                 string text = Convert.ToString(value);
-                // Everything from the last comma on is dropped, so only the first two components
+                // Everything from the last separator on is dropped, so only the first two components
                 // of the point are shown.
-                text = text.Remove(text.LastIndexOf(','));
+                text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
                 this.currentList.AddChoiceProperty(label, text, index);
             }
             else

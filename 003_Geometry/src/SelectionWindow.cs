@@ -198,9 +198,9 @@ namespace Geometry
             {
                 string d;
                 d = ValueConverter.ToText(a, 85, 9);
-                // The text after the last comma of the point's text form is removed before it is
-                // shown.
-                d = HeightMapBuilder.RemoveFrom(d, IndexBufferPool.FindLastIndex(d, ',', 257, 347), 885, 867);
+                // The text after the last separator of the point's text form is removed before it
+                // is shown.
+                d = HeightMapBuilder.RemoveFrom(d, IndexBufferPool.FindLastIndex(d, System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ',', 257, 347), 885, 867);
                 this.Viewer.AddChoiceProperty(c, d, index);
             }
             else if ((a != null))

@@ -222,9 +222,9 @@ namespace Geometry
 				Layout.AddGroupProperty(label, value, index);
 			} else if (value is Point3D) {
 				string text = value.ToString();
-				// Drops everything from the last comma onward, so a point that prints as "1,2,3"
+				// Drops everything from the last separator onward, so a point that prints as "1,2,3"
 				// is shown as "1,2". Only the leading components stay visible and editable.
-				text = text.Remove(text.LastIndexOf(','));
+				text = text.Remove(text.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ','));
 				Layout.AddChoiceProperty(label, text, index);
 			} else if (value != null) {
 				Layout.AddChoiceProperty(label, value.ToString(), index);

@@ -144,9 +144,10 @@ namespace Geometry
                 this.propertyGrid.AddBoldItem(parName, parValue, index);
             }
             else if (parValue is Point3D) {
-                // Point3D.ToString gives the three coordinates separated by commas. Cutting at the
-                // last comma drops Z, so "1,2,3" is shown as "1,2".
-                var str = parValue.ToString(); str = str.Remove(str.LastIndexOf(',')); this.propertyGrid.AddLinkItem(parName, str, index);
+                // Point3D.ToString gives the three coordinates separated by commas (semicolons where
+                // the decimal separator is a comma). Cutting at the last one drops Z, so "1,2,3" is
+                // shown as "1,2".
+                var str = parValue.ToString(); str = str.Remove(str.LastIndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ',')); this.propertyGrid.AddLinkItem(parName, str, index);
             }
             else {
                 this.propertyGrid.AddLinkItem(parName, parValue.ToString(), index);

@@ -145,9 +145,9 @@ namespace Geometry
             else if ( value is Point3D )
             {
                 string text = value.ToString();
-                // Drops everything from the last comma onward, so only the first two coordinates
-                // are shown. For example, "1,2,3" becomes "1,2".
-                text = text.Remove( text.LastIndexOf( ',' ) );
+                // Drops everything from the last separator onward, so only the first two
+                // coordinates are shown. For example, "1,2,3" becomes "1,2".
+                text = text.Remove( text.LastIndexOf( System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith( "," ) ? ';' : ',' ) );
                 this.currentView.AddBoolItem( label, text, index );
             }
             else
