@@ -181,19 +181,19 @@ namespace Geometry
         public void ApplyTextColor(string styleSheet)
         {
             string name = styleSheet.ToLower();
-            if (name.Contains("Css_Dialogs.css"))
+            if (name.Contains("css_dialogs.css"))
             {
                 this.Foreground = new SolidColorBrush(StrokeRenderer.SelectNamedColor(1022, 973));
             }
-            if (name.Contains("Css_Dialogs_Light.css"))
+            if (name.Contains("css_dialogs_light.css"))
             {
                 this.Foreground = new SolidColorBrush(StrokeRenderer.SelectNamedColor(557, 542));
             }
-            if (name.Contains("Css_Dialogs_Blue.css"))
+            if (name.Contains("css_dialogs_blue.css"))
             {
                 this.Foreground = new SolidColorBrush(Marker.ResolveColor(944, 972));
             }
-            if (name.Contains("Css_Dialogs_Coffee.css"))
+            if (name.Contains("css_dialogs_coffee.css"))
             {
                 this.Foreground = new SolidColorBrush(Marker.ResolveColor(511, 387));
             }
