@@ -248,10 +248,12 @@ namespace Geometry
             else if (value is Point3D)
             {
                 text = value.ToString();
-                // Cuts the text at the last comma, dropping the final component of the point's
-                // string form. For example, "1,2,3" becomes "1,2". This assumes the string
-                // contains a comma; LastIndexOf returns -1 otherwise and Remove would throw.
-                text = text.Remove(text.LastIndexOf(','));
+                // Cuts the text at the last list separator, dropping the final component of the point's
+                // string form. For example, "1,2,3" becomes "1,2". The separator is a semicolon when
+                // the culture uses a comma as decimal separator. This assumes the string contains the
+                // separator; LastIndexOf returns -1 otherwise and Remove would throw.
+                char separator = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ',';
+                text = text.Remove(text.LastIndexOf(separator));
                 this.PropertyGrid.AddLinkItem(label, text, index);
             }
             else if (value != null)
