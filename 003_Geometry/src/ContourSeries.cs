@@ -503,7 +503,7 @@ namespace Geometry
                 int count = SmoothingFilter.ReadInt(reader, 593, 563);
                 this.sourceIds = new List<long>();
                 for (int index = 0; index < count; index++)
-                    this.sourceIds.Add(SmoothingFilter.ReadInt(reader, 388, 486));
+                    this.sourceIds.Add(reader.ReadInt64());
             }
             else if (key == StringDecoder.ResolveString3(1195819752))
             {

@@ -240,9 +240,9 @@ namespace Geometry
                 }
                 else if (s == StringDecoder.DecodeString3(1596659286))
                 {
-                    // The identifier is read as a 32-bit value although Write stores it through
+                    // The identifier is read as a 64-bit value, matching how Write stores it through
                     // WriteNamedLong.
-                    mIdentifier = Reader.ReadInt32();
+                    mIdentifier = Reader.ReadInt64();
                 }
                 else if (s == StringDecoder.ResolveCachedString(1265197005))
                 {

@@ -260,7 +260,7 @@ namespace Geometry
                     }
                     else if (MeshBuilder.StringEquals(key, StringDecoder.DecodeString3(1419167239), 525, 550))
                     {
-                        this.timestamp = SmoothingFilter.ReadInt(reader, 405, 503);
+                        this.timestamp = reader.ReadInt64();
                     }
                     else if (MeshBuilder.StringEquals(key, StringDecoder.DecodeString5(1122166576), 617, 578))
                     {

@@ -576,7 +576,7 @@ namespace Geometry
 					pendingGroupIds = new List<long>();
 					for (int i = 0; i < num; i++)
 					{
-						pendingGroupIds.Add((long)Polyline3D.ReadInteger(reader, 981, 961));
+						pendingGroupIds.Add(reader.ReadInt64());
 					}
 				}
 				else if (ArcSegment.StringsEqual(propertyName, StringDecoder.DecodeString4(1467998871), 259, 369))
