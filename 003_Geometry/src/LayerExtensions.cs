@@ -69,7 +69,7 @@ namespace Geometry
                     Point3D[] oPoints = figure.Split(point, normal, Point3DExtensions.VectorLength(normal), true);
                     // Only facets that have neighbouring facets contribute a segment; the first
                     // two split points are taken as its ends.
-                    if (figure.GetNearFacets().Length > 0)
+                    if (figure.GetNearFacets().Length > 0 && oPoints.Length >= 2)
                     {
                         builderLines.Add(
                             new ArcSegment(

@@ -87,7 +87,7 @@ namespace Geometry
                                         // the returned array. Only the near pieces go on to the
                                         // top cut.
                                         Point3D[] array = facet.Split(point3D2, v, Point3DExtensions.VectorLength(v), true);
-                                        if (facet.GetNearFacets() != null && facet.GetNearFacets().Length > 0)
+                                        if (array.Length >= 2 && facet.GetNearFacets() != null && facet.GetNearFacets().Length > 0)
                                         {
                                             layer4.AddRange(facet.GetNearFacets());
                                             if (capBottom)
@@ -154,7 +154,7 @@ namespace Geometry
                                         // Only pieces on the far side of the top plane are kept. A
                                         // facet the plane does not cross and that is not inside
                                         // the rect is dropped.
-                                        if (facet2.GetFarFacets() != null && facet2.GetFarFacets().Length > 0)
+                                        if (array2.Length >= 2 && facet2.GetFarFacets() != null && facet2.GetFarFacets().Length > 0)
                                         {
                                             layer3.AddRange(facet2.GetFarFacets());
                                             if (capTop)

@@ -39,7 +39,7 @@ namespace Geometry
 				// Only facets that have neighbouring facets add a cut segment.
 				if(null != facet.GetNearFacets())
 				{
-					if(facet.GetNearFacets().Length > 0)
+					if(facet.GetNearFacets().Length > 0 && cut.Length >= 2)
 					{
 						segments.Add(new ArcSegment(cut[0], cut[1], null));
 						continue;
