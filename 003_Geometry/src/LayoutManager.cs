@@ -695,6 +695,8 @@ namespace Geometry
 			// Runs on the worker thread until the port is closed from elsewhere, so recording
 			// stops only when Desconectar or another caller closes the shared port; nothing else
 			// ends the loop.
+			try
+			{
 			while (serialport.IsOpen)
 			{
 				TimerHelper.Launch();
@@ -709,18 +711,22 @@ namespace Geometry
 					if (Codigo_Cargado_Desde_Un_Archivo)
 					{
 						if (writer != null)
-							writer.Write(buffer);
+							writer.BaseStream.Write(buffer, 0, buffer.Length);
 					}
 					TimerHelper.Launch();
 				}
 			}
 			
+			}
+			finally
+			{
 			// The writer is closed only after the port has closed, so the file stays open for the
 			// whole recording session.
 			if (Codigo_Cargado_Desde_Un_Archivo)
 			{
 				if (writer != null)
 					writer.Close();
+			}
 			}
 		}
 

@@ -563,11 +563,12 @@ namespace Geometry {
             }
             // The loop ends only when the port is closed by another call, so the log writer stays
             // open for the whole life of the connection.
+            try {
             while (serial.IsOpen) {
                 DelayHelper.Wait();
                 // Drains every byte available before returning to the outer wait, reading exactly
                 // BytesToRead into a fresh buffer each pass. If the port closes mid-drain, Read
-                // throws and the worker ends without closing the writer.
+                // throws and the writer is closed on the way out.
                 while (serial.BytesToRead > 0) {
                     count = serial.BytesToRead;
                     buffer = new byte[count];
@@ -581,8 +582,10 @@ namespace Geometry {
                     DelayHelper.Wait();
                 }
             }
+            } finally {
             if (streamLog && writer != null) {
                 writer.Close();
+            }
             }
         }
 
