@@ -13,7 +13,15 @@ namespace Geometry
 
             //Parameters
             RouteGenerator.WriteLabel(bw, StringDecoder.DecodeString4(1467998822), 296, 292);
-            zoomView.GetView().WriteState(bw);
+            if (zoomView != null)
+            {
+                zoomView.GetView().WriteState(bw);
+            }
+            else
+            {
+                ViewBase view = new ZoomView(null);
+                view.WriteState(bw);
+            }
             RouteGenerator.WriteLabel(bw, StringDecoder.DecodeString6(224054154), 368, 380);
             layers.WriteItems(bw);
 

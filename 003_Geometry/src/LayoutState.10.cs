@@ -132,7 +132,13 @@ namespace Geometry
         public void Save(System.IO.BinaryWriter writer)
         {
             PageSettings2.WriteString(writer, StringDecoder.Decode(1825513982), 205, 129);
-            ViewHost.GetView().SaveState(writer);
+            if (ViewHost != null)
+                ViewHost.GetView().SaveState(writer);
+            else
+            {
+                ViewportBase view = new PlotView(null);
+                view.SaveState(writer);
+            }
             PageSettings2.WriteString(writer, StringDecoder.DecodeString(1266591580), 584, 516);
             Groups().Write(writer);
             PageSettings2.WriteString(writer, StringDecoder.DecodeString3(1419167710), 100, 40);
