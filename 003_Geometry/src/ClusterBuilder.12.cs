@@ -91,7 +91,9 @@ namespace Geometry
             Point3D current = new Point3D();
             Point3D lastRoot = new Point3D();
             Point3D lastTip = new Point3D();
+            Point3D firstBeyondTip = new Point3D();
             bool tipFound = false;
+            bool beyondTipFound = false;
             double distance;
 
             do
@@ -126,6 +128,11 @@ namespace Geometry
                     lastTip = current;
                     tipFound = true;
                 }
+                else if (tipFound && !beyondTipFound)
+                {
+                    firstBeyondTip = current;
+                    beyondTipFound = true;
+                }
             } while (distance <= outerRadius);
 
             // Simplify runs before points[0] is read below. An empty list here throws on that
@@ -151,11 +158,11 @@ namespace Geometry
             // Relief for the tool at the tip
             if (tipFound)
             {
-                Line2 tipLine = new Line2(lastTip, points[0]);
+                Line2 tipLine = new Line2(lastTip, firstBeyondTip);
                 Point3D[] tipHits = tipLine.IntersectCircle(center, outerRadius - toolDiameter / 2);
                 if (tipHits.Length == 2)
                 {
-                    if (tipHits[0].X > lastTip.X && tipHits[0].X < points[0].X)
+                    if (tipHits[0].X > lastTip.X && tipHits[0].X < firstBeyondTip.X)
                         points.Add(tipHits[0]);
                     else
                         points.Add(tipHits[1]);

@@ -75,7 +75,9 @@ namespace Geometry
             Point3D current = new Point3D();
             Point3D lastBelowRoot = new Point3D();
             Point3D lastBelowRelief = new Point3D();
+            Point3D firstAboveRelief = new Point3D();
             bool hasRelief = false;
+            bool hasAboveRelief = false;
             double distance;
             do
             {
@@ -114,6 +116,11 @@ namespace Geometry
                     lastBelowRelief = current;
                     hasRelief = true;
                 }
+                else if (hasRelief && !hasAboveRelief)
+                {
+                    firstAboveRelief = current;
+                    hasAboveRelief = true;
+                }
             }
             while (distance <= outerRadius);
 
@@ -145,11 +152,11 @@ namespace Geometry
             // from the last sample inside it is appended as the flank end.
             if (hasRelief)
             {
-                Line2 reliefLine = new Line2(lastBelowRelief, points[0]);
+                Line2 reliefLine = new Line2(lastBelowRelief, firstAboveRelief);
                 Point3D[] reliefCrossings = reliefLine.IntersectCircle(origin, outerRadius - relief / 2);
                 if (reliefCrossings.Length == 2)
                 {
-                    Point3D first = points[0];
+                    Point3D first = firstAboveRelief;
                     if (CoordinateReader.GetX(ref reliefCrossings[0], 119, 16) > CoordinateReader.GetX(ref lastBelowRelief, 827, 860)
                         && CoordinateReader.GetX(ref reliefCrossings[0], 856, 831) < CoordinateReader.GetX(ref first, 72, 47))
                     {
