@@ -61,9 +61,9 @@ namespace Geometry
 
             if (prev.Transform == ElementKind.Line && next.Transform == ElementKind.Line)
             {
-                // The direction comparison uses exact equality, so only exactly collinear lines
-                // count as no corner; nearly straight lines still get a fillet.
-                if (VectorMath.Ⴓ(start, corner) == VectorMath.Ⴓ(corner, end))
+                // Direction angles equal within Tolerances.Epsilon mean the lines are collinear,
+                // so no corner is filleted.
+                if (System.Math.Abs(VectorMath.Ⴓ(start, corner) - VectorMath.Ⴓ(corner, end)) < Tolerances.Epsilon)
                 {
                     prev.Anchor = prevAnchor;
                     next.Parent = nextParent;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Media.Media3D;
 using PririTra.Script;
@@ -80,6 +81,8 @@ namespace Geometry
             end = trailing.Points2().EndPoint();
             // The links between the two are cleared here because the fillet is inserted between
             // them.
+            Shape2 leadingSibling = leading.Sibling();
+            Shape2 trailingParent = trailing.Parent();
             leading.Sibling(null);
             trailing.Parent(null);
 
@@ -87,8 +90,10 @@ namespace Geometry
             {
                 // Equal direction angles mean the lines are collinear, and no tangent arc exists,
                 // so nothing is changed.
-                if (PointMath.Angle(start, corner) == PointMath.Angle(corner, end))
+                if (Math.Abs(PointMath.Angle(start, corner) - PointMath.Angle(corner, end)) < CurveMath.Epsilon)
                 {
+                    leading.Sibling(leadingSibling);
+                    trailing.Parent(trailingParent);
                     this.EndEdit();
                     return new List<Shape2>();
                 }
@@ -208,6 +213,8 @@ namespace Geometry
                 int angle = (int)MeshBuilder.AbsoluteValue(ControlFocusHelper.Round(CurveGeometry.ArcComplementAngle(arc.Pivot, arc.Points2().StartPoint(), leading.Points2().StartPoint()), 932, 896), 690, 680);
                 if (angle < 91 && angle > 89)
                 {
+                    leading.Sibling(leadingSibling);
+                    trailing.Parent(trailingParent);
                     this.EndEdit();
                     return new List<Shape2>();
                 }
@@ -313,6 +320,8 @@ namespace Geometry
                 int angle = (int)MeshBuilder.AbsoluteValue(ControlFocusHelper.Round(CurveGeometry.ArcComplementAngle(arc.Pivot, arc.Points2().EndPoint(), trailing.Points2().EndPoint()), 583, 611), 37, 63);
                 if (angle < 91 && angle > 89)
                 {
+                    leading.Sibling(leadingSibling);
+                    trailing.Parent(trailingParent);
                     this.EndEdit();
                     return new List<Shape2>();
                 }
