@@ -45,9 +45,9 @@ namespace Geometry
 			// Unlike Transform, the polygons are normalized rather than simplified.
 			list3 = PolygonClipper.NormalizeShapes(list3);
 			this.ClearSelection();
-			System.Collections.Generic.List<Shape2> list4 = this.FlattenContours(list3);
-			// For each normalized path, its converted shapes are added on top of the flattened
-			// result and are styled and sorted per path. Every source chain is removed again on
+			System.Collections.Generic.List<Shape2> list4 = new System.Collections.Generic.List<Shape2>();
+			// For each normalized path, its converted shapes are added to the result and are
+			// styled and sorted per path. Every source chain is removed again on
 			// each pass.
 			foreach (SegmentPath current in list3)
 			{
