@@ -64,9 +64,9 @@ namespace Geometry
 
         public void RemoveSelectedElement()
         {
-            // Needs at least two selected items, with a drill first. Indexing throws on a shorter
-            // selection.
-            if (selection[0].Layout() != ShapeKind.Drill)
+            // Needs at least two selected items, with a drill first. A shorter selection does
+            // nothing.
+            if (selection.Count < 2 || selection[0].Layout() != ShapeKind.Drill)
                 return;
 
             Drill2 drill = (Drill2)selection[0];
