@@ -102,7 +102,7 @@ namespace Geometry
 
         public CircleShape BuildCircle(string name, double x, double y, double radius)
         {
-            CircleShape shape = new CircleShape(StringDecoder.DecodeString(540082149), context, true);
+            CircleShape shape = new CircleShape(name, context, true);
             shape.AddCoordinates(x, y, 0);
             shape.SetRadius(radius);
             shape.Finish();

@@ -142,7 +142,7 @@ namespace Geometry
         /// <returns></returns>
         public RoundHandle AddAnnotation(string layerName, double xCenter, double yCenter, double radius)
         {
-            RoundHandle handle = new RoundHandle(StringDecoder.ResolveString2(2082973737), this.il, true);
+            RoundHandle handle = new RoundHandle(layerName, this.il, true);
             handle.AddCoordinate(xCenter, yCenter, 0d);
             // The radius is set before Commit so the committed handle already carries it.
             handle.Radius = radius;
