@@ -32,6 +32,7 @@ namespace Geometry
         {
             // Distance is |y - m x - k| / sqrt(1 + m²). For example, point (0,0) and line y = x +
             // 1 give 1/√2.
+            if (this.IsVertical) return Math.Abs(point.X - this.Intercept);
             double d = Math.Sqrt(1 + this.Slope * this.Slope);
             return Math.Abs((point.Y - this.Slope * point.X - this.Intercept) / d);
         }

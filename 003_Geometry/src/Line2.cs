@@ -227,6 +227,7 @@ namespace Geometry {
 		public Double DistanceFromPoint(Double x, Double y) { //DistanceFromPoint
 			// Distance is |y - m x - k| / sqrt(1 + m²). For example, point (0,0) and line y = x +
 			// 1 give 1/√2.
+			if (this.isVertical) return Math.Abs(x - this.intercept);
 			Double d = Math.Sqrt(1 + this.slope * this.slope);
 			return Math.Abs((y - this.slope * x - this.intercept) / d);
 		}
