@@ -39,6 +39,7 @@ namespace Geometry
             }
             catch
             {
+                AppInfo.EndUpdate(false);
             }
         }
 
@@ -103,6 +104,7 @@ namespace Geometry
                 }
                 catch
                 {
+                    AppInfo.EndUpdate(false);
                 }
             }
 
@@ -134,6 +136,7 @@ namespace Geometry
             }
             catch
             {
+                AppInfo.EndUpdate(false);
             }
             // Focus leaves the text box even when the conversion threw.
             this.Focus();

@@ -36,6 +36,7 @@ namespace Geometry
             }
             catch
             {
+                AppPaths.EndUpdate(false);
             }
         }
 
@@ -69,8 +70,7 @@ namespace Geometry
                 try
                 {
                     // BeginUpdate and EndUpdate bracket the change. If ChangeType or UpdateOverlay
-                    // throws, EndUpdate is skipped, because the catch swallows the exception
-                    // without closing the update.
+                    // throws, the catch swallows the exception and still closes the update.
                     AppPaths.BeginUpdate(false);
                     // This is a live preview: UpdateOverlay gets false here, while CommitValue
                     // passes true on Return. Any conversion failure, for example "abc" into a
@@ -100,6 +100,7 @@ namespace Geometry
                 }
                 catch
                 {
+                    AppPaths.EndUpdate(false);
                 }
             }
 
@@ -116,7 +117,7 @@ namespace Geometry
         /// <summary>
         /// Converts the EmailBox text to the runtime type of currentValue, so the result has the
         /// same type as the value being edited. If currentValue is null, GetType throws and the
-        /// empty catch skips the update, but focus still moves away.
+        /// catch skips the update, but focus still moves away.
         /// </summary>
         private void CommitValue()
         {
@@ -133,6 +134,7 @@ namespace Geometry
             }
             catch
             {
+                AppPaths.EndUpdate(false);
             }
             Focus();
         }
