@@ -170,11 +170,12 @@ namespace Geometry
             }
             else if (value is Point3D)
             {
-                // The text after the last comma of the point's string form is cut off, so only the
-                // part before it is shown. If the string has no comma, LastIndexOf returns -1 and
-                // Remove throws.
+                // The text after the last list separator of the point's string form is cut off, so
+                // only the part before it is shown. The separator is ';' when the culture's decimal
+                // separator is a comma, else ','.
                 string text = value.ToString();
-                text = text.Remove(text.LastIndexOf(','));
+                char separator = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.StartsWith(",") ? ';' : ',';
+                text = text.Remove(text.LastIndexOf(separator));
                 this.Editor.AddBoolItem(caption, text, index);
             }
             else if (value != null)
