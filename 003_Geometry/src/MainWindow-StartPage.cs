@@ -24,11 +24,14 @@ namespace Geometry {
             double offsetY = 0;
             double width = 0;
             double height = 0;
-            // Width and height are only set for millimetres; in any other unit they stay 0, which
-            // also makes the landscape shift by -height zero.
+            // Width and height are converted from millimetres or inches to match the unit; height
+            // also drives the landscape shift by -height.
             if (dialogService.GetUnit() == TORVITRO.GraphicsUnit.Millimeter) {
                 width = (double)XUnit.FromMillimeter(settings.PaperWidth * settings.Scale);
                 height = (double)XUnit.FromMillimeter(settings.PaperHeight * settings.Scale);
+            } else {
+                width = (double)XUnit.FromInch(settings.PaperWidth * settings.Scale);
+                height = (double)XUnit.FromInch(settings.PaperHeight * settings.Scale);
             }
             var gfx = XGraphicsGdi.FromGraphics(graphics, new XSize(width, height));
             // HardMarginX/Y are in hundredths of an inch, so 25 becomes 0.25 in, or 18 pt;
@@ -102,9 +105,8 @@ namespace Geometry {
                     page.Height = XUnit.FromInch(settings.EffectiveHeight * settings.Scale);
                 }
                 XGraphics gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(page);
-                // The Y shift is positive here while the X shift is negative, unlike the printing
-                // path.
-                gfx.TranslateTransform(-originX * settings.Scale, originY * settings.Scale);
+                // Both shifts are negative here, as in the printing path.
+                gfx.TranslateTransform(-originX * settings.Scale, -originY * settings.Scale);
                 gfx.ScaleTransform(settings.Scale, settings.Scale);
                 dialogService.GetLayout().Render(gfx, settings.Scale, new Rect(settings.OriginX, settings.OriginY, settings.EffectiveWidth, settings.EffectiveHeight));
                 if (previewRenderEvent != null) {

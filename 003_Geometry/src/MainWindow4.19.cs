@@ -163,10 +163,13 @@ namespace Geometry {
             width = 0;
             height = 0;
 
-            // Width and height stay 0 for any unit other than millimetres.
+            // Width and height are taken in millimetres or, for any other unit, in inches.
             if (this.changeTracker.GetUnit() == TORVITRO.GraphicsUnit.Millimeter) {
                 width = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.PaperWidth * page.Zoom, 68, 12), 288, 354);
                 height = (double)DirectoryHelper.ToPoints(GridColumnHelper.FromMillimeter(page.PaperHeight * page.Zoom, 353, 297), 735, 669);
+            } else {
+                width = (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.PaperWidth * page.Zoom, 68, 12), 288, 354);
+                height = (double)DirectoryHelper.ToPoints(UnitConverter.FromInch(page.PaperHeight * page.Zoom, 353, 297), 735, 669);
             }
             xgraphics = StrokeBuilder.CreateXGraphics(graphics, new PdfSharp.Drawing.XSize(width, height), 262, 272);
 
@@ -190,8 +193,7 @@ namespace Geometry {
             // drawing area starts at the printable corner instead of the paper edge.
             xgraphics.TranslateTransform(-left * page.Zoom, -top * page.Zoom);
             // Horizontal pages are rotated 90 degrees and moved back by the page height so the
-            // rotated content lands on the sheet; this relies on height having been set in the
-            // millimetre branch, otherwise it stays 0.
+            // rotated content lands on the sheet.
             if (page.Orientation == PririTra.PrintPageOrientation.Horizontal) {
                 xgraphics.RotateTransform(90);
                 xgraphics.TranslateTransform(-2 * left * page.Zoom, -height);
