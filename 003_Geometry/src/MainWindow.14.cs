@@ -24,6 +24,7 @@ namespace Geometry
                 scriptsMenu.Items.Remove(lastItem);
                 trailingItems.Items.Insert(0, lastItem);
             }
+            scriptsMenu.Items.RemoveAt(scriptsMenu.Items.Count - 1);
             ScriptDocument2 script = commandRegistry.FindScriptByPath(e.FullPath);
             if (script != null)
             {
@@ -65,11 +66,11 @@ namespace Geometry
                         scriptItems.Items.Insert(insertIndex, labelMenu);
                     }
                     MenuItem scriptMenuItem = null;
-                    // A new entry is added only when no child's header equals the label. New
+                    // A new entry is added only when no child's header equals the description. New
                     // entries use the description as their header.
                     foreach (MenuItem item in labelMenu.Items)
                     {
-                        if ((string)item.Header == label)
+                        if ((string)item.Header == description)
                         {
                             scriptMenuItem = item;
                             break;
@@ -115,7 +116,7 @@ namespace Geometry
                     MenuItem runMenuItem = null;
                     foreach (MenuItem item in labelMenu.Items)
                     {
-                        if ((string)item.Header == label)
+                        if ((string)item.Header == description)
                         {
                             runMenuItem = item;
                             break;
@@ -153,7 +154,7 @@ namespace Geometry
                 MenuItem groupMenuItem = null;
                 foreach (MenuItem item in groupLabelMenu.Items)
                 {
-                    if ((string)item.Header == label)
+                    if ((string)item.Header == description)
                     {
                         groupMenuItem = item;
                         break;

@@ -29,6 +29,7 @@ namespace Geometry
                 // before it is added to the holder.
                 mnisabit.Items.Insert(0, mni);
             }
+            importMenuItem4.Items.RemoveAt(importMenuItem4.Items.Count - 1);
 
             ScriptHost2 script = drawingSettings.FindScript(e.FullPath);
             if (script != null)
@@ -43,8 +44,7 @@ namespace Geometry
                 {
                     MenuItem mniler = new MenuItem();
                     // This moves the script groups above the separator into a detached holder. The
-                    // loop stops at the first item that is not a MenuItem, so the separator stays
-                    // in the menu.
+                    // separator was taken out above, so the loop takes every remaining item.
                     while (importMenuItem4.Items.Count > 0 && importMenuItem4.Items[0] is MenuItem)
                     {
                         mni = (MenuItem)importMenuItem4.Items[0];
