@@ -279,6 +279,7 @@ namespace Geometry
             dialog.SetValue(value.ToString());
 
             result = dialog.ShowDialog();
+            AppInfo.SetInputEnabled(true);
             if (result == true)
             {
                 // The finally block stores the value and turns off capture even if parsing throws.
