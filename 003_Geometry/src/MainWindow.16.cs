@@ -156,10 +156,16 @@ namespace Geometry {
                                 SyntaxColorizer.ConcatStrings(lines[lineIndex], this.transfer.ResponseText, 827, 803), 948, 925);
                             
                             // A line that would push the block to the buffer size or beyond is
-                            // left for the next block: lineIndex is not advanced, so the same line
-                            // starts that block.
+                            // left for the next block: unless the block is still empty, lineIndex
+                            // is not advanced, so the same line starts that block.
                             if (block.Count + lineBytes.Length >= this.transfer.BufferedCount)
                             {
+                                
+                                if (block.Count == 0)
+                                {
+                                    block.AddRange(lineBytes);
+                                    lineIndex++;
+                                }
                                 
                                 // From the second block on, the open command is put in front of
                                 // the block. Each part is joined with the response text where the
@@ -187,9 +193,9 @@ namespace Geometry {
                                     
                                 }
                                 
-                                // The close command is appended only when more lines remain after
-                                // the current one, so the final block never gets it.
-                                if (lineIndex < lines.Length - 1 && SuggestionBox.GetLength(this.transfer.CloseCommand, 149, 176) > 0)
+                                // The close command is appended only when lines remain for a later
+                                // block, so the final block never gets it.
+                                if (lineIndex < lines.Length && SuggestionBox.GetLength(this.transfer.CloseCommand, 149, 176) > 0)
                                 {
                                     
                                     closeCommand = this.transfer.CloseCommand;

@@ -108,14 +108,18 @@ namespace Geometry
                             }
 
                             // A single line longer than BlockSize() makes the check below true on
-                            // an empty buffer; the block is then shown and sent without that line,
-                            // and lineIndex never advances.
+                            // an empty buffer; that line then makes up the block on its own.
                             byte[] lineBytes = layoutManager.TextEncoding().GetBytes(lines[lineIndex] + layoutManager.LineEnding());
                             // A line that would fill the block is left for the next one. With
                             // BlockSize() 256 and 250 bytes buffered, a 10-byte line closes this
                             // block, and the line is read again after buffer.Clear().
                             if (buffer.Count + lineBytes.Length >= layoutManager.BlockSize())
                             {
+                                if (buffer.Count == 0)
+                                {
+                                    buffer.AddRange(lineBytes);
+                                    lineIndex++;
+                                }
                                 if (blockCount > 1 && layoutManager.BlockHeader().Length > 0)
                                 {
                                     string header = layoutManager.BlockHeader();
@@ -129,7 +133,7 @@ namespace Geometry
                                     }
                                     buffer.InsertRange(0, layoutManager.TextEncoding().GetBytes(header));
                                 }
-                                if (lineIndex < lines.Length - 1 && layoutManager.BlockFooter().Length > 0)
+                                if (lineIndex < lines.Length && layoutManager.BlockFooter().Length > 0)
                                 {
                                     string footer = layoutManager.BlockFooter();
                                     if (!ShapeFileImporter.MatchesAffix(footer, StringDecoder.DecodeString3(1596659468), 46, 20))

@@ -103,7 +103,7 @@ namespace Geometry
                                         header = CuboidModel.Concat(this.idleTimer.Signature(), header, 451, 424);
                                     byteList.InsertRange(0, (IEnumerable<byte>)Position3D.EncodeString(this.idleTimer.Encoding(), header, 91, 95));
                                 }
-                                if (lineIndex < lines.Length - 1 && RouteConnector2.GetTextLength(this.idleTimer.DeviceSerial(), 118, 59) > 0)
+                                if (lineIndex < lines.Length && RouteConnector2.GetTextLength(this.idleTimer.DeviceSerial(), 118, 59) > 0)
                                 {
                                     string trailer = this.idleTimer.DeviceSerial();
                                     if (!EventRaiser.StartsWithText(trailer, StringDecoder.DecodeString(1266591655), 257, 357))
