@@ -96,8 +96,9 @@ namespace Geometry
             }
 
             // Resume and EndUpdate pair with Suspend and BeginUpdate above. BeginUpdate is called
-            // twice there but EndUpdate only once.
+            // twice there, so EndUpdate is called twice here.
             breakpointManager.Resume();
+            statusBar.EndUpdate();
             statusBar.EndUpdate();
             documentController.Focus();
             statusBar.GetCanvas().Update(true);
