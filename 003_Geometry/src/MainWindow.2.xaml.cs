@@ -49,9 +49,9 @@ namespace Geometry {
                 // The sheet's position in Sheets2() is used as its position in the tree, so this
                 // relies on the top-level tree items being in the same order as the sheets.
                 int index = compileService.Sheets2().IndexOf(e.Context.Owner());
-                // IndexOf gives -1 for an owner not in the list, and -1 passes this count check,
-                // so the cast below can be reached with a negative index.
-                if (documentContext.itemTree.Items.Count > index) {
+                // IndexOf gives -1 for an owner not in the list; such an owner has no tree item
+                // and is skipped here.
+                if (index >= 0 && documentContext.itemTree.Items.Count > index) {
                     var treeItem = (TreeViewItem)documentContext.itemTree.Items[index];
                     // The element's index in its owner doubles as its child index under the sheet
                     // item; the range check skips elements that have no tree entry yet instead of

@@ -26,11 +26,10 @@ namespace Geometry {
         
         private void SelectEntryInTree(object sender, ObjectEventArgs e) {
             if ((e.Info != null)) {
-                // IndexOf returns -1 when the shape's canvas is not among the sheets;
-                // GetItemAt(-1) then throws, since the count check below only guards the upper
-                // bound.
+                // IndexOf returns -1 when the shape's canvas is not among the sheets; such a
+                // canvas has no tree item and is skipped.
                 int pageIndex = this.currentTree.GetSheets().IndexOf(e.Info.GetCanvas());
-                if ((this.documentModel2.NavigationTree.Items.Count > pageIndex)) {
+                if ((pageIndex >= 0) && (this.documentModel2.NavigationTree.Items.Count > pageIndex)) {
                     global::System.Windows.Controls.TreeViewItem pageItem = ((global::System.Windows.Controls.TreeViewItem)(this.documentModel2.NavigationTree.Items.GetItemAt(pageIndex)));
                     // The shape's position in its canvas is used as the child index, so tree
                     // children must stay in the same order as the canvas contents.

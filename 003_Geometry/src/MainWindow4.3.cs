@@ -27,9 +27,9 @@ namespace Geometry {
             if(e.Details!=null) {
                 // The page's position in GetPages() is taken to equal its row index in the tree,
                 // so the tree must keep the same order as the page list. A page that is not found
-                // gives -1 and makes the indexer throw.
+                // gives -1 and has no row, so it is skipped.
                 int index=this.activeNode.GetPages().IndexOf(e.Details.Stroke2());
-                if(this.errorPanel.ItemTree.Items.Count>index) {
+                if(index>=0 && this.errorPanel.ItemTree.Items.Count>index) {
                     System.Windows.Controls.TreeViewItem pageItem=(System.Windows.Controls.TreeViewItem)this.errorPanel.ItemTree.Items[index];
                     if(e.Details!=null) {
                         // The element's position in its page also stands for the child row index,
