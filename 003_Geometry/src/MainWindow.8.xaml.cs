@@ -92,12 +92,17 @@ namespace Geometry
 
             double width = 0, height = 0;
 
-            // Width and height stay 0 unless the unit is millimetres. In that case the XGraphics
-            // size and the landscape shift below use a zero height.
+            // Width and height are taken from the paper sides in the document unit. They set the
+            // XGraphics size and the landscape shift below.
             if (dockHost.GetUnit() == TORVITRO.GraphicsUnit.Millimeter)
             {
                 width = (double)XUnit.FromMillimeter(pageInfo.GetPaperShortSide() * pageInfo.GetScale());
                 height = (double)XUnit.FromMillimeter(pageInfo.GetPaperLongSide() * pageInfo.GetScale());
+            }
+            else
+            {
+                width = (double)XUnit.FromInch(pageInfo.GetPaperShortSide() * pageInfo.GetScale());
+                height = (double)XUnit.FromInch(pageInfo.GetPaperLongSide() * pageInfo.GetScale());
             }
 
             XGraphics gfx = XGraphicsGdi.FromGraphics(graphics, new XSize(width, height));
@@ -172,9 +177,9 @@ namespace Geometry
 
                 XGraphics gfx = XGraphics.FromPdfPage(page);
 
-                // The vertical offset is positive here but negative in PrintPage, so the two
-                // outputs shift in opposite directions.
-                gfx.TranslateTransform(-left * pageInfo.GetScale(), top * pageInfo.GetScale());
+                // Both offsets are negated here as in PrintPage, so the two outputs shift in the
+                // same direction.
+                gfx.TranslateTransform(-left * pageInfo.GetScale(), -top * pageInfo.GetScale());
 
                 gfx.ScaleTransform(pageInfo.GetScale(), pageInfo.GetScale());
 
