@@ -56,7 +56,7 @@ namespace Geometry {
                     bookmarkPanel.ApplyScale(0.8);
                     documentController.RootGrid.Children.Add(bookmarkPanel);
                     Grid.SetColumn(bookmarkPanel, 0);
-                    Grid.SetColumn(bookmarkPanel, 2);
+                    Grid.SetColumnSpan(bookmarkPanel, 2);
                     Grid.SetRow(bookmarkPanel, 2);
                 }
                 if (consolePanel != null) {
