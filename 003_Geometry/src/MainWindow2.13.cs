@@ -73,7 +73,7 @@ namespace Geometry
                     // changed script does not create a second group.
                     foreach (MenuItem item in mnigrup.Items)
                     {
-                        if ((string)item.Header == name)
+                        if ((string)item.Header == description)
                         {
                             mni = item;
                             break;
@@ -123,7 +123,7 @@ namespace Geometry
                     mni = null;
                     foreach (MenuItem item in mnigrup.Items)
                     {
-                        if ((string)item.Header == name)
+                        if ((string)item.Header == description)
                         {
                             mni = item;
                             break;
@@ -165,7 +165,7 @@ namespace Geometry
 
                 foreach (MenuItem item in mnir.Items)
                 {
-                    if ((string)item.Header == name)
+                    if ((string)item.Header == description)
                     {
                         mnio = item;
                         break;
