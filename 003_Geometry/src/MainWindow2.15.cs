@@ -32,7 +32,10 @@ namespace Geometry
             if (dialog.ShowDialog() == true)
             {
                 ListBoxItem selected = (ListBoxItem) dialog.LayerList.SelectedItem;
-                this.activeTask.ApplyToSelection((Layer3) selected.Tag);
+                if (selected != null)
+                {
+                    this.activeTask.ApplyToSelection((Layer3) selected.Tag);
+                }
             }
             // The document is marked modified even when the dialog is cancelled.
             this.autoRecoveryService.SetModified(true);
