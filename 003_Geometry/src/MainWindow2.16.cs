@@ -220,6 +220,8 @@ namespace Geometry {
                 if ((scale!=0)) {
                     this.breakpointList.ApplyScale(scale);
                 }
+            } else {
+                AppPaths.EndBatch(false);
             }
         }
         
