@@ -100,13 +100,14 @@ namespace Geometry
                 RefreshDrawingState();
 
             // The host is suspended before the unit, grid, font, library path and draft mode are
-            // applied one after another. It is not resumed anywhere in this method.
+            // applied one after another. It is resumed once they are all applied.
             dockHost.SetSuspended(true);
             dockHost.SetUnit((TORVITRO.GraphicsUnit)settingsStore.GetIntOrDefault(StringDecoder.DecodeString4(978986690), 1));
             dockHost.SetGridSize(PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecodeText(1401823025), 0d));
             dockHost.SetFontName(PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecodeString2(417595881), StringDecoder.DecodeText(1401822842)));
             dockHost.SetLibraryPath(PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecryptString3(871140075), AppPaths.GetApplicationFolder() + StringDecoder.DecryptString3(871140074)));
             dockHost.SetDraftMode(!resetDraft);
+            dockHost.SetSuspended(false);
             // Identifiers restart with each new drawing, so objects created from here on do not
             // continue numbering from the discarded drawing.
             CadObject.ResetIdentifiers();
