@@ -99,7 +99,9 @@ namespace Geometry
                 if (DialogService.ShowMessage(SplineShape.SelectString(this.localizer.Translate(StringDecoder.DecodeString6(224053991)), StringDecoder.DecodeString6(224054023), PathHelper2.GetDisplayName(this.dialogService.GetFileName()), 22, 106), Title, MessageBoxButton.YesNo, MessageBoxImage.Question, 396, 470) == MessageBoxResult.Yes)
                 {
                     // Saving goes through the normal save handler, so an untitled document still
-                    // gets a save dialog.
+                    // gets a save dialog. The drawing is activated first, as that handler saves
+                    // the active document.
+                    DockingGroup.ActivateContent(this.documentContent2, 110, 8);
                     OnSaveFileClick(this.openMenuItem2, new RoutedEventArgs());
                 }
             }

@@ -104,6 +104,8 @@ namespace Geometry
             // closes without saving.
             if (this.dockHost != null && this.dockHost.IsModified() && UiHelpers.ShowMessage(TextRendererBase.ReplaceText(this.localizer.Translate(StringDecoder.DecodeString(1390533383)), StringDecoder.DecodeString(1390533301), StringExtensions2.Capitalize(this.dockHost.GetTitle()), 95, 44), this.Title, MessageBoxButton.YesNo, MessageBoxImage.Question, 501, 419) == MessageBoxResult.Yes)
             {
+                // The drawing is activated first, as the save handler saves the active document.
+                this.documentPanel.Activate();
                 this.SaveActiveDocument(this.newMenuItem, new RoutedEventArgs());
             }
             // A pending print or a load error ends the process straight away, and the teardown

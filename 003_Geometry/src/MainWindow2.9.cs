@@ -91,7 +91,11 @@ namespace Geometry
                     .Replace(StringDecoder.DecodeString(1390533301), StringExtensions2.Capitalize(dockHost.GetDocumentName()));
 
                 if (MessageBox.Show(question, Title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                {
+                    // The drawing is activated first, as the save handler saves the active document.
+                    documentPanel.Activate();
                     SaveActiveDocument(newMenuItem, new RoutedEventArgs());
+                }
             }
 
             if (resetDraft)

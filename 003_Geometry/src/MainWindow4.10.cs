@@ -100,7 +100,9 @@ namespace Geometry
 					MessageBoxImage.Question) == MessageBoxResult.Yes )
 				{
 					// The save runs before the drawing is reset, so a Yes answer keeps the current
-					// work. A No answer drops the unsaved changes.
+					// work. A No answer drops the unsaved changes. The drawing is activated first, as
+					// the save handler saves the active document, which may be a script.
+					this.documentPane.Activate();
 					this.OnSaveFileClick(this.runMenuItem, new System.Windows.RoutedEventArgs());
 				}
 			}

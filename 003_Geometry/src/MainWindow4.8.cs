@@ -91,7 +91,11 @@ namespace Geometry
 			{
 				string Question=TextFormatter.Format (documentManager.Translate (StringDecoder.ResolveString2 (2082973960)),StringDecoder.ResolveString2 (2082973935),PathHelper.GetFileName (changeTracker.GetFilePath ()),412,500);
 				if (MessageBox.Show (Question,Title,MessageBoxButton.YesNo,MessageBoxImage.Question) == MessageBoxResult.Yes)
+				{
+					// The drawing is activated first, as the save handler saves the active document.
+					documentPane.Activate ();
 					OnSaveFileClick (runMenuItem,new RoutedEventArgs ());
+				}
 			}
 
 			if (ClipboardService)

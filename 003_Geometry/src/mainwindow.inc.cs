@@ -118,6 +118,8 @@ namespace Geometry
 				string message = SplineShape.SelectString(this.localizer.Translate(StringDecoder.DecodeString6(224053991)), StringDecoder.DecodeString6(224054023), PathHelper2.GetShortName(this.dialogService.GetFileName()), 612, 536);
 				if (DialogService.ShowMessage(message, Title, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, 537, 579) == System.Windows.MessageBoxResult.Yes)
 				{
+					// The drawing is activated first, as the save handler saves the active document.
+					DockingGroup.ActivateContent(this.documentContent2, 110, 8);
 					this.OnSaveFileClick(this.openMenuItem2, new System.Windows.RoutedEventArgs());
 				}
 			}
