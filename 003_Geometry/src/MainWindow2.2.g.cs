@@ -89,6 +89,16 @@ namespace Geometry {
                     if ((child is AvalonDock.DockablePane)) {
                         ((AvalonDock.DockablePane)(child)).Items.Clear();
                     }
+                    if ((child is AvalonDock.ResizingPanel)) {
+                        foreach (System.Windows.UIElement inner in ((AvalonDock.ResizingPanel)(child)).Children) {
+                            if ((inner is AvalonDock.DocumentPane)) {
+                                ((AvalonDock.DocumentPane)(inner)).Items.Clear();
+                            }
+                            if ((inner is AvalonDock.DockablePane)) {
+                                ((AvalonDock.DockablePane)(inner)).Items.Clear();
+                            }
+                        }
+                    }
                 }
                 previous.Children.Clear();
             }

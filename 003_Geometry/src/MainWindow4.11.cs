@@ -83,6 +83,14 @@ namespace Geometry {
 						((DocumentPane)child).Items.Clear();
 					if (child is DockablePane)
 						((DockablePane)child).Items.Clear();
+					if (child is ResizingPanel) {
+						foreach (UIElement inner in ((ResizingPanel)child).Children) {
+							if (inner is DocumentPane)
+								((DocumentPane)inner).Items.Clear();
+							if (inner is DockablePane)
+								((DockablePane)inner).Items.Clear();
+						}
+					}
 				}
 				oldPanel.Children.Clear();
 			}

@@ -77,6 +77,16 @@ namespace Geometry {
                     if (child is DockablePane) {
                         ((DockablePane)child).Items.Clear();
                     }
+                    if (child is ResizingPanel) {
+                        foreach (UIElement inner in ((ResizingPanel)child).Children) {
+                            if (inner is DocumentPane) {
+                                ((DocumentPane)inner).Items.Clear();
+                            }
+                            if (inner is DockablePane) {
+                                ((DockablePane)inner).Items.Clear();
+                            }
+                        }
+                    }
                 }
                 oldRoot.Children.Clear();
             }
