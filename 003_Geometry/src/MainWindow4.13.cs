@@ -186,9 +186,12 @@ namespace Geometry
                 }
             }
 
-            // A Separator is appended before the detached trailing items are restored after it in
-            // their original order.
-            attributeExportMenuItem.Items.Add(new Separator());
+            // A Separator is appended, unless one already ends the menu, before the detached
+            // trailing items are restored after it in their original order.
+            if (attributeExportMenuItem.Items.Count == 0 || !(attributeExportMenuItem.Items[attributeExportMenuItem.Items.Count - 1] is Separator))
+            {
+                attributeExportMenuItem.Items.Add(new Separator());
+            }
             while (trailingItems.Items.Count > 0)
             {
                 MenuItem item = (MenuItem)trailingItems.Items[0];
