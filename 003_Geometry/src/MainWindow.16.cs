@@ -79,10 +79,9 @@ namespace Geometry {
                         
                         blockNumber++;
                         
-                        // Each block is capped two bytes under the transfer buffer size, so the
-                        // open and close commands added at its edges still have room in the
-                        // buffer.
-                        while (block.Count < this.transfer.BufferedCount - 2 && keepGoing)
+                        // Each block is closed by the size check below, which compares against
+                        // the full transfer buffer size, or by reaching the end of the lines.
+                        while (keepGoing)
                         {
                             
                             // All lines are used up. This sends the last, partly filled block, and

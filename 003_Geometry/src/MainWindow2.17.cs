@@ -42,9 +42,9 @@ namespace Geometry
                     while (lineIndex < lines.Length && proceed)
                     {
                         blockCount++;
-                        // Two bytes are kept back from BlockSize() so the loop stops before a
-                        // block is completely full; header and footer bytes are not counted here.
-                        while (buffer.Count < layoutManager.BlockSize() - 2 && proceed)
+                        // Each block is closed by the size check below, which compares against
+                        // the full BlockSize(), or by reaching the end of the lines.
+                        while (proceed)
                         {
                             // The file has run out, so the partly filled buffer becomes the last
                             // block. Only this path waits for the transfer to finish before
@@ -107,19 +107,13 @@ namespace Geometry
                                 break;
                             }
 
-                            // A single line longer than BlockSize() makes the check below true on
-                            // an empty buffer; that line then makes up the block on its own.
                             byte[] lineBytes = layoutManager.TextEncoding().GetBytes(lines[lineIndex] + layoutManager.LineEnding());
-                            // A line that would fill the block is left for the next one. With
-                            // BlockSize() 256 and 250 bytes buffered, a 10-byte line closes this
-                            // block, and the line is read again after buffer.Clear().
-                            if (buffer.Count + lineBytes.Length >= layoutManager.BlockSize())
+                            // A line that would fill a block that already holds data is left for
+                            // the next one. With BlockSize() 256 and 250 bytes buffered, a 10-byte
+                            // line closes this block, and the line is read again after
+                            // buffer.Clear().
+                            if (buffer.Count > 0 && buffer.Count + lineBytes.Length >= layoutManager.BlockSize())
                             {
-                                if (buffer.Count == 0)
-                                {
-                                    buffer.AddRange(lineBytes);
-                                    lineIndex++;
-                                }
                                 if (blockCount > 1 && layoutManager.BlockHeader().Length > 0)
                                 {
                                     string header = layoutManager.BlockHeader();

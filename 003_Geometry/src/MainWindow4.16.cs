@@ -43,9 +43,9 @@ namespace Geometry
                     while (lineIndex < lines.Length && flag)
                     {
                         packetNumber++;
-                        // Packets are capped two bytes below PendingCount, so there is room for
-                        // the size check at 78, which compares against the full PendingCount.
-                        while (byteList.Count < this.idleTimer.PendingCount() - 2 && flag)
+                        // Each packet is closed by the size check below, which compares against
+                        // the full PendingCount, or by reaching the end of the lines.
+                        while (flag)
                         {
                             if (lineIndex >= lines.Length)
                             {
@@ -89,10 +89,10 @@ namespace Geometry
                             }
 
                             byte[] lineBytes = Position3D.EncodeString(this.idleTimer.Encoding(), CuboidModel.Concat(lines[lineIndex], this.idleTimer.Signature(), 995, 904), 714, 718);
-                            // If the next line would reach the limit, the packet is closed without
-                            // it and lineIndex is not advanced, so the same line opens the next
-                            // packet.
-                            if (byteList.Count + lineBytes.Length >= this.idleTimer.PendingCount())
+                            // If the next line would reach the limit and the packet already holds
+                            // data, the packet is closed without it and lineIndex is not advanced,
+                            // so the same line opens the next packet.
+                            if (byteList.Count > 0 && byteList.Count + lineBytes.Length >= this.idleTimer.PendingCount())
                             {
                                 if (packetNumber > 1 && RouteConnector2.GetTextLength(this.idleTimer.DeviceInfo(), 288, 365) > 0)
                                 {
