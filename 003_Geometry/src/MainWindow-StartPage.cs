@@ -112,9 +112,6 @@ namespace Geometry {
                 if (previewRenderEvent != null) {
                     previewRenderEvent(gfx);
                 }
-                if (previewRenderEvent != null) {
-                    previewRenderEvent(gfx);
-                }
             }
             // With an empty root group the document is never closed.
             if (this.documentModel.GetRootGroup().Count > 0) {

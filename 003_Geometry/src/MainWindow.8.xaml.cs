@@ -185,10 +185,7 @@ namespace Geometry
 
                 dockHost.GetView().Draw(gfx, pageInfo.GetScale(), new Rect(pageInfo.GetOffsetX(), pageInfo.GetOffsetY(), pageInfo.GetWidth(), pageInfo.GetHeight()));
 
-                // The handler is called twice per page, so anything it draws appears twice.
-                if (pageRenderHandler != null)
-                    pageRenderHandler(gfx);
-
+                // The handler is called once per page, after the drawing.
                 if (pageRenderHandler != null)
                     pageRenderHandler(gfx);
             }

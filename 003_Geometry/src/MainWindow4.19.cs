@@ -246,9 +246,6 @@ namespace Geometry {
                 // done.
                 if (this.renderEvent != null)
                     this.renderEvent.Invoke(graphics);
-
-                if (this.renderEvent != null)
-                    this.renderEvent.Invoke(graphics);
             }
             // The document is closed, and so saved to the path, only when there is at least one
             // page.
