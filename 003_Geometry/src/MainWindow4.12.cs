@@ -56,6 +56,7 @@ namespace Geometry {
 			DocumentPane2 pane;
 			string question;
 			DocumentPane2 target;
+			((DispatcherTimer)sender).Stop();
 			if (isDirty2) {
 				// The editor's Tag is checked for both ScriptHost and ScriptRunner. Either branch
 				// may save, but isDirty2 is cleared only after both have run.
@@ -189,6 +190,7 @@ namespace Geometry {
 		
 		private void OnReloadTick(object sender, EventArgs e) {
 			string path;
+			((DispatcherTimer)sender).Stop();
 			// isDrawingLocked is set only by user edits in codeEditor. The editor's Tag is read as
 			// the file path that the text is written back to.
 			if (isDrawingLocked) {

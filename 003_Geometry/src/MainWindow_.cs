@@ -54,6 +54,7 @@ namespace Geometry {
             ScriptDocument2 script;
             IEditable2 editable;
             string message;
+            ((System.Windows.Threading.DispatcherTimer)sender).Stop();
             // isBusy2 is set only by user edits through MarkContentDirty. An untouched document is
             // never prompted for.
             if (isBusy2) {
@@ -201,6 +202,7 @@ namespace Geometry {
         }
         private void OnEditorSaveTimerTick(object sender, System.EventArgs e) {
             string path;
+            ((System.Windows.Threading.DispatcherTimer)sender).Stop();
             // isCompiling is set only by edits in secondaryEditor through MarkEditorDirty.
             if (isCompiling) {
                 path = (string)secondaryEditor.Tag;

@@ -108,6 +108,8 @@ namespace Geometry {
              ScriptHost2 script;
              IScriptEvents events;
 
+             ((System.Windows.Threading.DispatcherTimer)(sender)).Stop();
+
             if (this.isBusy) {
 
                 if (global::Geometry.ItemEventArgs.GetTag( this.codeEditor, 586, 534 ) is ScriptHost) {
@@ -330,6 +332,8 @@ namespace Geometry {
         private void OnSaveTimerTick(object sender, System.EventArgs e) {
   
              string file_name;
+
+             ((System.Windows.Threading.DispatcherTimer)(sender)).Stop();
 
             if (this.isDirty4) {
 
