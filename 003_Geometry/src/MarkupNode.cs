@@ -373,10 +373,10 @@ namespace Geometry {
                 }
             }
             catch (XmlException ex) {
-                // This assumes the node belongs to a document, so the error can be recorded there.
+                // This assumes the node is or belongs to a document, so the error can be recorded there.
                 // The return value is false when the XML is malformed. Nodes added before the
                 // error stay in the tree.
-                this.document.SetLastError(ex.ToString());
+                (this.document ?? (this as DocumentFile)).SetLastError(ex.ToString());
                 ConversionHelpers.WriteTrace(ex.ToString());
                 success = false;
             } finally {
