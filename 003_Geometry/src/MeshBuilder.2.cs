@@ -28,7 +28,7 @@ namespace Geometry
         {
           Release();
           host = value;
-          Build();
+          if (host != null) Build();
         }
       }
     }
@@ -138,16 +138,16 @@ namespace Geometry
 
         // Dividing by divisions+1 spaces lines evenly between the borders; width 10 with 4
         // divisions gives H = 2 and lines at 2, 4, 6, 8.
-        double H = Math.Abs(start.X - end.X) / (divisions + 1);
+        double H = (end.X - start.X) / (divisions + 1);
         for (int i = 0; i < divisions; ++i)
         {
-          // Offsets always add to start.X, so the lines fall inside the rectangle only when end.X
-          // is at least start.X; the same holds for Y below.
+          // Offsets step from start.X toward end.X, so the lines fall inside the rectangle in
+          // either direction; the same holds for Y below.
           gridVertices[N++] = new ColoredVertex(new Point3D(start.X + (i + 1) * H, start.Y, start.Z), color);
           gridVertices[N++] = new ColoredVertex(new Point3D(start.X + (i + 1) * H, end.Y, start.Z), color);
         }
 
-        double V = Math.Abs(start.Y - end.Y) / (divisions + 1);
+        double V = (end.Y - start.Y) / (divisions + 1);
         for (int j = 0; j < divisions; ++j)
         {
           gridVertices[N++] = new ColoredVertex(new Point3D(start.X, start.Y + (j + 1) * V, start.Z), color);
