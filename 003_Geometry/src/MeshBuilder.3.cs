@@ -289,16 +289,16 @@ namespace Geometry
             matrix.M43 = (float)orientationMatrix.OffsetZ;
             matrix.M44 = (float)orientationMatrix.M44;
 
-            // Normals go through the same matrix as positions, translation included.
+            // Normals go through the same matrix as positions, without its translation.
             foreach (GeometryBuffer2 triangle in faces)
             {
                 // Transform everything, including normals.
                 triangle.Corner1 = TransformPoint(triangle.Corner1, matrix);
                 triangle.Corner2 = TransformPoint(triangle.Corner2, matrix); 
                 triangle.Corner3 = TransformPoint(triangle.Corner3, matrix);
-                triangle.Corner4 = TransformPoint(triangle.Corner4, matrix);
-                triangle.Corner5 = TransformPoint(triangle.Corner5, matrix);
-                triangle.Corner6 = TransformPoint(triangle.Corner6, matrix);
+                triangle.Corner4 = Vector3.TransformNormal(triangle.Corner4, matrix);
+                triangle.Corner5 = Vector3.TransformNormal(triangle.Corner5, matrix);
+                triangle.Corner6 = Vector3.TransformNormal(triangle.Corner6, matrix);
                 // Rescales normals to unit length after any scaling in the matrix.
                 triangle.Corner4.Normalize();
                 triangle.Corner5.Normalize();

@@ -129,6 +129,15 @@ namespace SlimDX
 				vector.X * transform.M14 + vector.Y * transform.M24 + vector.Z * transform.M34 + transform.M44);
 		}
 
+		/// <summary>(x, y, z, 0) times the matrix: the direction turned and scaled, not moved.</summary>
+		public static Vector3 TransformNormal(Vector3 normal, Matrix transform)
+		{
+			return new Vector3(
+				normal.X * transform.M11 + normal.Y * transform.M21 + normal.Z * transform.M31,
+				normal.X * transform.M12 + normal.Y * transform.M22 + normal.Z * transform.M32,
+				normal.X * transform.M13 + normal.Y * transform.M23 + normal.Z * transform.M33);
+		}
+
 		/// <summary>
 		/// Maps a point in the viewport (x, y, width, height, minZ, maxZ) back through the inverse
 		/// of worldViewProjection, dividing by w.
