@@ -204,9 +204,9 @@ namespace Geometry
                     current.Corner1 = this.TransformPosition(current.Corner1, matrix);
                     current.Corner2 = this.TransformPosition(current.Corner2, matrix);
                     current.Corner3 = this.TransformPosition(current.Corner3, matrix);
-                    current.Corner4 = this.TransformPosition(current.Corner4, matrix);
-                    current.Corner5 = this.TransformPosition(current.Corner5, matrix);
-                    current.Corner6 = this.TransformPosition(current.Corner6, matrix);
+                    current.Corner4 = Vector3.TransformNormal(current.Corner4, matrix);
+                    current.Corner5 = Vector3.TransformNormal(current.Corner5, matrix);
+                    current.Corner6 = Vector3.TransformNormal(current.Corner6, matrix);
                     // Corner4 to Corner6 hold the per-vertex normals that Build pairs with Corner1
                     // to Corner3, so after they go through the same matrix they are rescaled to
                     // unit length; a scaling transform would otherwise leave them longer or
