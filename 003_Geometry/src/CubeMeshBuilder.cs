@@ -35,11 +35,11 @@ namespace Geometry
 			// Corner1 to Corner3 hold the triangle's positions and Corner4 to Corner6 the matching
 			// normals, so each normal line pairs with the position just before it.
 			vertex3d.Corner1 = this.ToVector3(Positions[4]);
-			vertex3d.Corner4 = new Vector3(0f, 1f, 0f);
+			vertex3d.Corner4 = new Vector3(0f, -1f, 0f);
 			vertex3d.Corner2 = this.ToVector3(Positions[5]);
-			vertex3d.Corner5 = new Vector3(0f, 1f, 0f);
+			vertex3d.Corner5 = new Vector3(0f, -1f, 0f);
 			vertex3d.Corner3 = this.ToVector3(Positions[1]);
-			vertex3d.Corner6 = new Vector3(0f, 1f, 0f);
+			vertex3d.Corner6 = new Vector3(0f, -1f, 0f);
 			// Texture coordinates are read only when an effect is set, and then TextureCoords must
 			// also have eight entries, indexed like Positions.
 			if (Effect != null)
@@ -51,11 +51,11 @@ namespace Geometry
 			vertex3d = new GeometryBundle();
 			Faces.Add(vertex3d);
 			vertex3d.Corner1 = this.ToVector3(Positions[1]);
-			vertex3d.Corner4 = new Vector3(0f, 1f, 0f);
+			vertex3d.Corner4 = new Vector3(0f, -1f, 0f);
 			vertex3d.Corner2 = this.ToVector3(Positions[0]);
-			vertex3d.Corner5 = new Vector3(0f, 1f, 0f);
+			vertex3d.Corner5 = new Vector3(0f, -1f, 0f);
 			vertex3d.Corner3 = this.ToVector3(Positions[4]);
-			vertex3d.Corner6 = new Vector3(0f, 1f, 0f);
+			vertex3d.Corner6 = new Vector3(0f, -1f, 0f);
 			if (Effect != null)
 			{
 				vertex3d.UvA = this.ToVector2(TextureCoords[1]);
@@ -65,11 +65,11 @@ namespace Geometry
 			vertex3d = new GeometryBundle();
 			Faces.Add(vertex3d);
 			vertex3d.Corner1 = this.ToVector3(Positions[3]);
-			vertex3d.Corner4 = new Vector3(0f, -1f, 0f);
+			vertex3d.Corner4 = new Vector3(0f, 1f, 0f);
 			vertex3d.Corner2 = this.ToVector3(Positions[7]);
-			vertex3d.Corner5 = new Vector3(0f, -1f, 0f);
+			vertex3d.Corner5 = new Vector3(0f, 1f, 0f);
 			vertex3d.Corner3 = this.ToVector3(Positions[6]);
-			vertex3d.Corner6 = new Vector3(0f, -1f, 0f);
+			vertex3d.Corner6 = new Vector3(0f, 1f, 0f);
 			if (Effect != null)
 			{
 				vertex3d.UvA = this.ToVector2(TextureCoords[3]);
@@ -79,11 +79,11 @@ namespace Geometry
 			vertex3d = new GeometryBundle();
 			Faces.Add(vertex3d);
 			vertex3d.Corner1 = this.ToVector3(Positions[6]);
-			vertex3d.Corner4 = new Vector3(0f, -1f, 0f);
+			vertex3d.Corner4 = new Vector3(0f, 1f, 0f);
 			vertex3d.Corner2 = this.ToVector3(Positions[2]);
-			vertex3d.Corner5 = new Vector3(0f, -1f, 0f);
+			vertex3d.Corner5 = new Vector3(0f, 1f, 0f);
 			vertex3d.Corner3 = this.ToVector3(Positions[3]);
-			vertex3d.Corner6 = new Vector3(0f, -1f, 0f);
+			vertex3d.Corner6 = new Vector3(0f, 1f, 0f);
 			if (Effect != null)
 			{
 				vertex3d.UvA = this.ToVector2(TextureCoords[6]);
