@@ -61,6 +61,8 @@ namespace Geometry
 			{
 				_P1 = value;
 				_rect3D = Rect3D.Empty;
+				_rect = Rect.Empty;
+				_hasUV = false;
 			}
 		}
 
@@ -74,6 +76,8 @@ namespace Geometry
 			{
 				_P2 = value;
 				_rect3D = Rect3D.Empty;
+				_rect = Rect.Empty;
+				_hasUV = false;
 			}
 		}
 
@@ -87,6 +91,8 @@ namespace Geometry
 			{
 				_P3 = value;
 				_rect3D = Rect3D.Empty;
+				_rect = Rect.Empty;
+				_hasUV = false;
 			}
 		}
 
