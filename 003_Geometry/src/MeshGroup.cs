@@ -715,6 +715,7 @@ namespace Geometry
             }
 
             this.route = value;
+            this.skipNextLayout = false;
             this.UpdateLayout();
             this.OnChanged(EventArgs.Empty);
         }
