@@ -262,8 +262,8 @@ namespace Geometry
             // On a loop the last end and first start are tied together so the chain closes.
             if (hasLoop && !chain.First().IsLargeArc)
             {
-                chain[chain.Count - 1].InitEndPoint(chain[0].GetEndPoint());
-                chain[0].InitStartPoint(chain[chain.Count - 1].GetStartPoint());
+                chain[chain.Count - 1].InitEndPoint(chain[0].GetStartPoint());
+                chain[0].InitStartPoint(chain[chain.Count - 1].GetEndPoint());
             }
         }
 
