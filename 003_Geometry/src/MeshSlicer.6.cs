@@ -129,7 +129,7 @@ namespace Geometry {
                             }
 
                             pending.Push(outer);
-                            continue;
+                            break;
                         }
 
                         if (!IsLeftOf(first, second))
