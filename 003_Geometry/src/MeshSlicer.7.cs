@@ -160,12 +160,13 @@ namespace Geometry
                             }
                             currentSummary = summary;
                             current = piece;
+                            nextSplit = null;
                             foreach (PendingSplit split in summary.Pages)
                             {
                                 if (Point3DExtensions.DistanceSquared(current.GetEndPoint(), split.Location) < CurveGeometry.ParallelTolerance)
                                 {
-                                    // If no crossing matches the piece's end, nextSplit keeps its
-                                    // value from an earlier pass.
+                                    // If no crossing matches the piece's end, nextSplit stays
+                                    // null.
                                     nextSplit = split;
                                     break;
                                 }
@@ -182,7 +183,7 @@ namespace Geometry
                 else
                 {
                     current = polygon[0];
-                    position = 0;
+                    position = 1;
                     finished = false;
                 }
                 if (!finished && !this.isClosed)
