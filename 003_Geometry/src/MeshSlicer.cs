@@ -97,10 +97,14 @@ namespace Geometry
 				{
 					continue;
 				}
-				// Arcs with almost no sweep are removed outright rather than converted to lines.
+				// Arcs with almost no sweep are converted to lines that keep their links and ordinal.
 				if (arc.SweepAngle < CurveGeometry.Tolerance)
 				{
-					stroke.RemoveAt(i--);
+					ArcSegment flat = new ArcSegment(arc.GetStartPoint(), arc.GetEndPoint(), null);
+					flat.Previous = arc.Previous;
+					flat.Next = arc.Next;
+					flat.SetOrdinal(arc.GetOrdinal());
+					stroke[i] = flat;
 					continue;
 				}
 				bool intersects = false;
