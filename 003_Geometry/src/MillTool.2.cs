@@ -135,6 +135,7 @@ namespace Geometry
 			tool.radiusSquared = radiusSquared;
 			tool.flatRadiusSquared = flatRadiusSquared;
 			tool.radii = radii;
+			tool.radiiSquared = radiiSquared;
 			tool.heights = heights;
 			tool.style = style;
 			tool.models.AddRange(this.models);
@@ -169,6 +170,7 @@ namespace Geometry
 				radiusSquared = tool.radiusSquared;
 				flatRadiusSquared = tool.flatRadiusSquared;
 				radii = tool.radii;
+				radiiSquared = tool.radiiSquared;
 				heights = tool.heights;
 				style = tool.style;
 				models.AddRange(tool.models);
@@ -242,7 +244,7 @@ namespace Geometry
 				// The rest of the ball is filled with even steps from the last crowded level up to
 				// the radius. The while loop never adds a level at or past the radius.
 				double step = (radius - levels[levels.Count - 1]) / steps;
-				level += step;
+				level = levels[levels.Count - 1] + step;
 				while (level < radius) {
 					levels.Add(level);
 					level += step;
