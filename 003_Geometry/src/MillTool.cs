@@ -264,6 +264,8 @@ public class MillTool : ToolOperation
 			ringHeights = other.ringHeights;
 			millType = other.millType;
 			shapeBuilders.AddRange(other.shapeBuilders);
+			feedRate = other.feedRate;
+			spindleSpeed = other.spindleSpeed;
 			tipAngle = other.tipAngle;
 			tipRadius = other.tipRadius;
 			layoutKind = other.layoutKind;
