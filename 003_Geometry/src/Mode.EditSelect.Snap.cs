@@ -166,6 +166,8 @@ namespace Geometry
                         // points.
                         if (node == activeItem)
                             continue;
+                        if (TextHelper && Utilities.GetExcludedNodes().Contains(node))
+                            continue;
 
                         foreach (Point3D candidate in node.GetPoints(-1))
                         {
