@@ -97,6 +97,8 @@ namespace Geometry
         /// </summary>
         public virtual void Dispose()
         {
+            workerRunning = false;
+            isOpen = false;
             motion.Close();
         }
 

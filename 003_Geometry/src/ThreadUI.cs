@@ -317,6 +317,8 @@ namespace Geometry
 
 		public virtual void Dispose()
 		{
+			this.IsWorking = false;
+			this.IsConnected = false;
 			this.Motion.Close();
 		}
 
