@@ -110,6 +110,8 @@ namespace Geometry
 		public virtual void Dispose()
 		{
 			this.motion.Close();
+			this.isOpen = false;
+			this.worker.Dispose();
 			return;
 		}
 		protected virtual void LoadAxisCounts()
