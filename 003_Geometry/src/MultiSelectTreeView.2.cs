@@ -48,9 +48,9 @@ namespace Geometry {
 		public MultiSelectTreeView() {
 			this.selectedItems = new List<TreeViewItem>();
 			Type type = typeof(TreeView);
-			// Setting TreeView's non-public isSelectionChangeActive to true through reflection; if
+			// Setting TreeView's non-public IsSelectionChangeActive to true through reflection; if
 			// the property is not found, GetProperty returns null and the next line throws.
-			this.selectionChangeActiveProperty = type.GetProperty("isSelectionChangeActive", BindingFlags.NonPublic | BindingFlags.Instance);
+			this.selectionChangeActiveProperty = type.GetProperty("IsSelectionChangeActive", BindingFlags.NonPublic | BindingFlags.Instance);
 			this.selectionChangeActiveProperty.SetValue(this, true, null);
 			this.deselectOnEmptyClick = false;
 		}
@@ -109,10 +109,10 @@ namespace Geometry {
 					selected.IsSelected = true;
 				}
 			} else if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift) {
-				// A Shift range is built only when the anchor and the last clicked item share a
+				// A Shift range is built only when the anchor and the clicked item share a
 				// parent; otherwise the selection is left as it was, though listeners are still
 				// notified.
-				if ((this.anchorItem != null) && (this.anchorItem.Parent != null) && (this.anchorItem.Parent == this.lastClickedItem.Parent)) {
+				if ((this.anchorItem != null) && (this.anchorItem.Parent != null) && (this.anchorItem.Parent == item.Parent)) {
 					ItemsControl anchor = this.anchorItem;
 					ItemsControl current = this.anchorItem;
 					ItemsControl last = item;
@@ -220,9 +220,13 @@ namespace Geometry {
 		}
 
 		protected override void OnKeyUp(KeyEventArgs e) {
+			if (this.Items.Count == 0) {
+				base.OnKeyUp(e);
+				return;
+			}
 			if (e.Key == Key.Down) {
 				// With nothing selected, navigation starts from the first root; an empty tree
-				// throws here.
+				// returns above.
 				TreeViewItem last = (TreeViewItem) this.Items[0];
 				if (this.selectedItems.Count > 0) {
 					last = this.selectedItems[this.selectedItems.Count - 1];

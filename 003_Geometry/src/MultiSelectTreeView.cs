@@ -255,10 +255,15 @@ namespace Geometry
 		/// <summary>
 		/// Down moves on from the last selected entry and Up moves back from the first. Right moves
 		/// to the first child of the first selected entry. With no selection the root's first entry
-		/// is used, so the tree must not be empty.
+		/// is used; an empty tree is passed straight to the base TreeView.
 		/// </summary>
 		protected override void OnKeyUp(System.Windows.Input.KeyEventArgs e)
 		{
+			if(this.Items.Count==0)
+			{
+				base.OnKeyUp(e);
+				return;
+			}
 			if(e.Key==Key.Down)
 			{
 				TreeViewItem a =
