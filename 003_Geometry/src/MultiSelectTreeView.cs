@@ -109,10 +109,10 @@ namespace Geometry
 			}
 			else if((Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Shift) == System.Windows.Input.ModifierKeys.Shift)
 			{
-				// A shift range is built only when the anchor and the last clicked entry share the
+				// A shift range is built only when the anchor and the clicked entry share the
 				// same non-null logical parent. Otherwise the selection stays as it was, but
 				// listeners are still notified.
-				if(anchorItem != null && anchorItem.Parent != null && anchorItem.Parent == lastClickedItem.Parent)
+				if(anchorItem != null && anchorItem.Parent != null && anchorItem.Parent == item.Parent)
 				{
 					System.Windows.Controls.ItemsControl anchor = anchorItem;
 					System.Windows.Controls.ItemsControl current = anchorItem;
