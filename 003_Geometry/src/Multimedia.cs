@@ -142,7 +142,10 @@ namespace Geometry
                 finally
                 {
                     if (l)
+                    {
+                        init = false;
                         System.Threading.Monitor.Exit(this);
+                    }
                 }
             }
             finally
