@@ -13,9 +13,9 @@ namespace Geometry
         /// </summary>
         public static void MergeOverlappingNodes(this List<SceneNode> span)
         {
-            // Nothing to nest with fewer than two shapes; children are still left unnested in that
-            // case.
-            if (span.Count < 2) return;
+            // Nothing to nest in an empty list; a single shape still has its children nested
+            // below.
+            if (span.Count == 0) return;
             for (int x = 0; x < span.Count - 1; x++)
             {
                 for (int y = x + 1; y < span.Count; y++)

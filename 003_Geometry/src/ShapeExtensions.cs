@@ -6,7 +6,7 @@ namespace Geometry
 	{
 		public static void MergeAdjacentShapes(this List<ShapeGroup3> shapes)
 		{
-			if (shapes.Count < 2) return;
+			if (shapes.Count == 0) return;
 			for (int i = 0; i < shapes.Count - 1; i++)
 			{
 				for (int j = i + 1; j < shapes.Count; j++)
