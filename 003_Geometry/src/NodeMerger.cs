@@ -7,7 +7,7 @@ namespace Geometry {
         /// </summary>
         public static void MergeNodes(this List<OutlineNode> nodes) {
             Changed = false;
-            if (nodes.Count < 2) {
+            if (nodes.Count < 1) {
                 return;
             }
             for (int i = 0; i < nodes.Count - 1 && !Changed; i++) {
