@@ -50,8 +50,8 @@ namespace Geometry
                     p = new Outline();
                     Figures.Add(p);
                     a = new Point3D(startX - CornerSize / 2, startY - NotchDepth / 2, 0);
-                    b = new Point3D(endX + CornerSize / 2, endY - NotchDepth / 2, 0);
-                    c = new Point3D(endX + CornerSize / 2, startY + NotchDepth / 2, 0);
+                    b = new Point3D(endX + CornerSize / 2, startY - NotchDepth / 2, 0);
+                    c = new Point3D(endX + CornerSize / 2, endY + NotchDepth / 2, 0);
                     d = new Point3D(startX - CornerSize / 2, endY + NotchDepth / 2, 0);
                     p.AddLast(new ArcEdge(a, b, null));
                     p.AddLast(new ArcEdge(b, c, null));
