@@ -39,12 +39,12 @@ namespace Geometry
                 object v2 = selset2.GetPropertyValue(i);
                 // Values of different runtime types always count as a difference. For arrays, only
                 // the first element is compared.
-                if (v1.GetType() == v2.GetType())
+                if (v1 == null || v2 == null ? v1 == v2 : v1.GetType() == v2.GetType())
                 {
                     if (v1 is Array)
                     {
-                        v1 = ((Array)v1).GetValue(0);
-                        v2 = ((Array)v2).GetValue(0);
+                        v1 = ((Array)v1).Length > 0 ? ((Array)v1).GetValue(0) : null;
+                        v2 = ((Array)v2).Length > 0 ? ((Array)v2).GetValue(0) : null;
                     }
                     if (!object.Equals(v1, v2))
                         diffList.Add(i);

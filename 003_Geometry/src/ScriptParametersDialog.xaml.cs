@@ -39,10 +39,10 @@ namespace Geometry
                     if (p1 is Array)
                     {
                         // For arrays only the first element is compared, so differences later in
-                        // the array go unmarked. An empty array throws here. p2 is also an array
-                        // because the types matched above.
-                        p1 = ((Array)p1).GetValue(0);
-                        p2 = ((Array)p2).GetValue(0);
+                        // the array go unmarked. An empty array compares as null. p2 is also an
+                        // array because the types matched above.
+                        p1 = ((Array)p1).Length > 0 ? ((Array)p1).GetValue(0) : null;
+                        p2 = ((Array)p2).Length > 0 ? ((Array)p2).GetValue(0) : null;
                     }
                     if (!Object.Equals(p1, p2))
                     {

@@ -33,18 +33,16 @@ namespace Geometry
             {
                 object leftValue = left.GetValue( i );
                 object rightValue = right.GetValue( i );
-                // Values of different runtime types always count as a difference. Calling GetType
-                // on a null value throws here, so neither source may return null for an index
-                // below the left count.
-                if ( leftValue.GetType() == rightValue.GetType() )
+                // Values of different runtime types always count as a difference; a null value
+                // matches only another null.
+                if ( leftValue == null || rightValue == null ? leftValue == rightValue : leftValue.GetType() == rightValue.GetType() )
                 {
                     // For arrays only the first element of each side is compared, so arrays that
-                    // differ only after index 0 are not marked. An empty array throws on
-                    // GetValue(0).
+                    // differ only after index 0 are not marked. An empty array compares as null.
                     if ( leftValue is Array )
                     {
-                        leftValue = ( (Array) leftValue ).GetValue( 0 );
-                        rightValue = ( (Array) rightValue ).GetValue( 0 );
+                        leftValue = ( (Array) leftValue ).Length > 0 ? ( (Array) leftValue ).GetValue( 0 ) : null;
+                        rightValue = ( (Array) rightValue ).Length > 0 ? ( (Array) rightValue ).GetValue( 0 ) : null;
                     }
                     if ( !object.Equals( leftValue, rightValue ) )
                     {
