@@ -80,10 +80,22 @@ namespace Geometry
                 int patternIndex = 0;
                 int segmentIndex = 0;
                 bool drawing = startWithDash;
+                int emptyEntries = 0;
 
                 while (segmentIndex < path.Count)
                 {
                     double dashLength = pattern[patternIndex];
+                    if (dashLength <= 0)
+                    {
+                        // A zero-length entry covers nothing; move to the next entry and switch
+                        // between dash and gap, stopping if no entry has any length.
+                        if (++emptyEntries >= pattern.Length)
+                            break;
+                        patternIndex = (patternIndex + 1) % pattern.Length;
+                        drawing = !drawing;
+                        continue;
+                    }
+                    emptyEntries = 0;
                     double covered = 0;
                     SegmentPath piece = new SegmentPath();
                     while (covered < dashLength && segmentIndex < path.Count)

@@ -90,9 +90,23 @@ namespace Geometry
                 int patternIndex = 0;
                 int segmentIndex = 0;
                 bool draw = drawFirst;
+                int emptyEntries = 0;
                 while (segmentIndex < polygon.Count)
                 {
                     double dashLength = pattern[patternIndex];
+                    if (dashLength <= 0.0)
+                    {
+                        // A zero-length entry covers nothing; move to the next entry and switch
+                        // between dash and gap, stopping if no entry has any length.
+                        if (++emptyEntries >= pattern.Length)
+                        {
+                            break;
+                        }
+                        patternIndex = (patternIndex + 1) % pattern.Length;
+                        draw = !draw;
+                        continue;
+                    }
+                    emptyEntries = 0;
                     double length = 0.0;
                     Polygon2 dash = new Polygon2();
                     while ((length < dashLength) && (segmentIndex < polygon.Count))
