@@ -220,7 +220,8 @@ namespace Geometry {
             // as it is.
             if (e.GetItem().GetModel() != OperationKind.Drill
                 && e.GetItem().GetModel() != OperationKind.DrillPattern
-                && e.GetItem().GetModel() != OperationKind.OutsideProfile) {
+                && e.GetItem().GetModel() != OperationKind.OutsideProfile
+                && e.GetItem().GetModel() != OperationKind.InsideProfile) {
                 return;
             }
             TreeViewItem treeItem = this.FindTreeViewItem(e.GetItem());
