@@ -84,7 +84,7 @@ namespace Geometry
 
         public void ApplyAndEnable(ClusterBuilder source)
         {
-            if (selectedItem == null || selectedItem.GetModel() != OperationKind.Pocket)
+            if (selectedItem == null || (selectedItem.GetModel() != OperationKind.OutsideProfile && selectedItem.GetModel() != OperationKind.InsideProfile))
             {
                 OutlinePath outline = new OutlinePath(dataSource);
                 selectedItem = outline;
@@ -98,7 +98,7 @@ namespace Geometry
 
         public void ApplyAndDisable(ClusterBuilder source)
         {
-            if (selectedItem == null || selectedItem.GetModel() != OperationKind.Pocket)
+            if (selectedItem == null || (selectedItem.GetModel() != OperationKind.OutsideProfile && selectedItem.GetModel() != OperationKind.InsideProfile))
             {
                 OutlinePath outline = new OutlinePath(dataSource);
                 selectedItem = outline;
@@ -122,7 +122,7 @@ namespace Geometry
 
         public void ApplyDrilling(ClusterBuilder source)
         {
-            if (selectedItem == null || selectedItem.GetModel() != OperationKind.Milling)
+            if (selectedItem == null || selectedItem.GetModel() != OperationKind.DrillPattern)
                 selectedItem = new DrillToolpath(dataSource);
 
             ((DrillToolpath)selectedItem).SetChildren(source.GetItemList());
