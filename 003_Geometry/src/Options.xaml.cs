@@ -233,9 +233,12 @@ namespace Geometry
 
         private void OnDocumentSaved(object sender, EventArgs e)
         {
-            // The model is cast without a type check, so this path expects a ModelView.
+            // The bounds are updated only when the model is a ModelView.
             this.LayoutExtensions.Begin();
-            (this.canvas.Model as ModelView).UpdateBounds();
+            if (this.canvas.Model is ModelView)
+            {
+                (this.canvas.Model as ModelView).UpdateBounds();
+            }
         }
 
         private void OnDocumentClosed(object sender, EventArgs e)
