@@ -205,8 +205,10 @@ namespace Geometry
             var newAxis = new Vector3D(Normal.X - p0.X, Normal.Y - p0.Y, Normal.Z - p0.Z);
             newAxis.Normalize();
             // The rotation axis is the cross product with +Z; when the direction is parallel to Z
-            // this axis has zero length.
+            // this axis has zero length and the X axis, perpendicular to Z, is used instead.
             var axis = Vector3D.CrossProduct(xAxis, newAxis);
+            if (axis.LengthSquared == 0.0)
+                axis = new Vector3D(1, 0, 0);
             axis.Normalize();
             var r = Matrix3D.Identity;
 
@@ -237,6 +239,8 @@ namespace Geometry
             var newAxis = new Vector3D(Normal.X - p0.X, Normal.Y - p0.Y, Normal.Z - p0.Z);
             newAxis.Normalize();
             var axis = Vector3D.CrossProduct(xAxis, newAxis);
+            if (axis.LengthSquared == 0.0)
+                axis = new Vector3D(1, 0, 0);
             axis.Normalize();
             format.LoadIdentity();
             format.PushMatrix();

@@ -64,8 +64,12 @@ namespace Geometry
             Vector3D toTarget = new Vector3D(this.direction.X - this.position.X, this.direction.Y - this.position.Y, this.direction.Z - this.position.Z);
             toTarget.Normalize();
             // When the target lies straight along the Z axis the cross product is zero, so the
-            // rotation axis is undefined.
+            // rotation axis is undefined and the X axis, perpendicular to Z, is used instead.
             Vector3D axis = Vector3D.CrossProduct(up, toTarget);
+            if (axis.LengthSquared == 0.0)
+            {
+                axis = new Vector3D(1.0, 0.0, 0.0);
+            }
             axis.Normalize();
             Matrix3D matrix = Matrix3D.Identity;
             // Quaternion expects degrees, so the cached radians are converted; for example pi/2
@@ -95,6 +99,10 @@ namespace Geometry
             Vector3D toTarget = new Vector3D(this.direction.X - this.position.X, this.direction.Y - this.position.Y, this.direction.Z - this.position.Z);
             toTarget.Normalize();
             Vector3D axis = Vector3D.CrossProduct(up, toTarget);
+            if (axis.LengthSquared == 0.0)
+            {
+                axis = new Vector3D(1.0, 0.0, 0.0);
+            }
             axis.Normalize();
             this.Resources.ႨႳႼ().ႤႠႠ();
             this.Resources.ႨႭႳ();

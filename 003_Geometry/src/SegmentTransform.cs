@@ -73,11 +73,15 @@ namespace Geometry
 			Matrix3D matrix = default(Matrix3D);
 			GeometryBuffer2 face = default(GeometryBuffer2);
 			// Uses +Z here while the angle was measured from -Z. If direction lies along Z, the
-			// cross product is zero and the rotation axis becomes NaN.
+			// cross product is zero and the X axis, perpendicular to Z, is used instead.
 			reference = new Vector3D(0.0, 0.0, 1.0);
 			direction = new Vector3D(axis.X - this.origin.X, axis.Y - this.origin.Y, axis.Z - this.origin.Z);
 			direction.Normalize();
 			rotationAxis = Vector3D.CrossProduct(reference, direction);
+			if (rotationAxis.LengthSquared == 0.0)
+			{
+				rotationAxis = new Vector3D(1.0, 0.0, 0.0);
+			}
 			rotationAxis.Normalize();
 			matrix = Matrix3D.Identity;
 			matrix.Rotate(new System.Windows.Media.Media3D.Quaternion(rotationAxis, AngleMath.Ⴃ(angle)));
@@ -112,6 +116,10 @@ namespace Geometry
 			direction = new Vector3D(axis.X - this.origin.X, axis.Y - this.origin.Y, axis.Z - this.origin.Z);
 			direction.Normalize();
 			rotationAxis = Vector3D.CrossProduct(reference, direction);
+			if (rotationAxis.LengthSquared == 0.0)
+			{
+				rotationAxis = new Vector3D(1.0, 0.0, 0.0);
+			}
 			rotationAxis.Normalize();
 			layout.ႤႰႤ().ႨႠႨ();
 			layout.ႤႰႠ();
