@@ -130,16 +130,13 @@ namespace Geometry
 
         public override List<SegmentPath> Slice(double x, double scale, double y, double angle)
         {
-            // A cache hit returns freshly trimmed copies, while a miss returns the cached list
-            // itself, so callers on the first call hold the same list the cache keeps.
+            // The cache keeps the untrimmed paths; each call sets them to this pass's depth in
+            // place and returns freshly trimmed paths in a new list.
             if (cachedData != null)
             {
                 List<SegmentPath> result = new List<SegmentPath>();
                 foreach (SegmentPath path in cachedData)
                 {
-                    // ScaleSegments is applied to the cached path object itself on every hit, so
-                    // repeated slices of the same cache apply scale again to paths already scaled
-                    // when they were built.
                     path.ScaleSegments(scale);
                     result.Add(this.Trim(path, x, scale, y, angle));
                 }
@@ -165,16 +162,16 @@ namespace Geometry
                     // every output path shares one winding.
                     D.SetClockwise(Mirror);
                     D.ScaleSegments(scale);
-                    cachedData.Add(this.Trim(D, x, scale, y, angle));
+                    cachedData.Add(D);
                 }
             }
-            // Merging runs after all words are trimmed and replaces the cache, so later hits reuse
+            // Merging runs after all words are built and replaces the cache, so later hits reuse
             // the merged set rather than the per-word paths.
             if (IsNew)
             {
                 cachedData = this.MergePaths(cachedData);
             }
-            return (cachedData);
+            return this.Slice(x, scale, y, angle);
         }
 
         public override List<Shape2> GetHandles()
