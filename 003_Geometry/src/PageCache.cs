@@ -137,8 +137,8 @@ namespace Geometry
 				List<Polygon2> collection = new List<Polygon2>();
 				foreach (Polygon2 cached in cachedSegments)
 				{
-					// The cached paths are transformed again in place on every reuse, and the
-					// clipped results go into a new list rather than the cache.
+					// The cache keeps the unclipped paths; each call sets them to this pass's depth in
+					// place and returns freshly clipped paths in a new list.
 					cached.TransformSegments(angle);
 					collection.Add(this.ClipPolygon(cached, spacing, angle, offset, margin));
 				}
@@ -163,16 +163,16 @@ namespace Geometry
 					// only when the cache is rebuilt.
 					polygon.IsClosed2(closeChains);
 					polygon.TransformSegments(angle);
-					cachedSegments.Add(this.ClipPolygon(polygon, spacing, angle, offset, margin));
+					cachedSegments.Add(polygon);
 				}
 			}
-			// Merging runs once over the whole clipped set and its result replaces the cache, so
+			// Merging runs once over the whole unclipped set and its result replaces the cache, so
 			// reused calls return merged paths.
 			if (optimize)
 			{
 				cachedSegments = this.OptimizeSegments(cachedSegments);
 			}
-			return cachedSegments;
+			return this.GenerateHatchLines(spacing, angle, offset, margin);
 		}
 		public override List<PathNode> GetNodes()
 		{
