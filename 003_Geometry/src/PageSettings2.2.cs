@@ -209,7 +209,7 @@ namespace Geometry {
                return false;
             }
             case 2: {
-               rate = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(value, this.state.MaxSize), 440, 418);
+               rate = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(value, this.state.MaxSize / 3600.0), 440, 418);
                if (rate > 0.0) {
                   // Converts the per-hour entry back to the stored unit: an entry of 2 stores
                   // 7200. The absolute value is taken first, so an entry of -2 also stores 7200.
@@ -278,10 +278,9 @@ namespace Geometry {
             }
             case 10: {
                selection = ((string[])value)[0];
-               // Element 1 is the list's own first fixed entry, so picking it gives 1 and anything
-               // else gives -1; GetValues shows a negative Selection with that same entry, which
-               // flips the two meanings.
-               this.state.Selection = (MeshBuilder.StringEquals(selection, ((string[])value)[1], 906, 929) ? 1 : -1);
+               // Element 1 is the list's own first fixed entry, so picking it gives -1 and anything
+               // else gives 1; GetValues shows a negative Selection with that same entry.
+               this.state.Selection = (MeshBuilder.StringEquals(selection, ((string[])value)[1], 906, 929) ? -1 : 1);
                return false;
             }
             case 11: {

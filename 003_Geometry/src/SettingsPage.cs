@@ -249,9 +249,9 @@ namespace Geometry
                     // Modifier is only ever set to 1 or -1. The result depends on whether the
                     // selection equals element 1 of the passed array.
                     if (ArcSegment.StringsEqual(messageLevel, ((string[])value)[1], 495, 413))
-                        settings.Modifier = 1;
-                    else
                         settings.Modifier = -1;
+                    else
+                        settings.Modifier = 1;
                     break;
 
                 case 11:
