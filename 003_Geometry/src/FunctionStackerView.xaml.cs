@@ -205,13 +205,13 @@ namespace Geometry {
         items[index] = item;
       } else {
         item.AddValueChanged(new EventHandler(OnItemValueChanged));
-        if(autoRefresh) {
-          // Views are rebuilt before the new item is added to visibleItems, so the new item is not
-          // yet part of that layout.
-          UpdateViews();
-        }
         visibleItems.Add(item);
         items.Add(item);
+        if(autoRefresh) {
+          // Views are rebuilt after the new item is added to visibleItems, so the new item is
+          // part of that layout.
+          UpdateViews();
+        }
       }
       if(autoRefresh) {
         ResetScroll(0);
@@ -274,9 +274,13 @@ namespace Geometry {
       item.GotFocus -= new RoutedEventHandler(OnItemGotFocus);
       // The item is shown again first, so its index leaves hiddenIndices while IndexOf can still
       // find it in items.
-      this.ShowItem(this.items.IndexOf(item));
+      int position = this.items.IndexOf(item);
+      this.ShowItem(position);
       this.visibleItems.Remove(item);
       this.items.Remove(item);
+      for(int k = 0; k < this.hiddenIndices.Count; k++)
+        if(position >= 0 && this.hiddenIndices[k] > position)
+          this.hiddenIndices[k]--;
       // The last pooled row is dropped, not the item's own row; rows are reused by position and
       // are rebound on the next UpdateViews.
       index = this.RowGrid.RowDefinitions.Count - 1;

@@ -182,15 +182,18 @@ namespace Geometry
 				item.AddValueChanged(new EventHandler(OnItemValueChanged));
 				allItems[beforeIndex].RemoveValueChanged(new EventHandler(OnItemValueChanged));
 				allItems[beforeIndex].DetachFromBorder();
+				int visibleIndex = visibleItems.IndexOf(allItems[beforeIndex]);
+				if (visibleIndex >= 0)
+					visibleItems[visibleIndex] = item;
 				allItems[beforeIndex] = item;
 			}
 			else
 			{
 				item.AddValueChanged(new EventHandler(OnItemValueChanged));
-				if (autoLayout)
-					BuildRows();
 				visibleItems.Add(item);
 				allItems.Add(item);
+				if (autoLayout)
+					BuildRows();
 			}
 			if (autoLayout)
 				ResetScroll(0);
@@ -260,9 +263,13 @@ namespace Geometry
 			item.GotFocus -= new RoutedEventHandler(OnItemGotFocus);
 			// Unpin first. A hidden item is put back into visibleItems so the Remove below clears
 			// it, and its index leaves hiddenIndices while it still matches.
-			UnpinItem(allItems.IndexOf(item));
+			int index = allItems.IndexOf(item);
+			UnpinItem(index);
 			visibleItems.Remove(item);
 			allItems.Remove(item);
+			for (int k = 0; k < hiddenIndices.Count; k++)
+				if (index >= 0 && hiddenIndices[k] > index)
+					hiddenIndices[k]--;
 			// Drops the last grid row, not this item's row, so rows, label borders and value
 			// borders stay the same length.
 			int last = pageGrid.RowDefinitions.Count - 1;

@@ -263,13 +263,13 @@ namespace Geometry
 			{
 				item.AddValueChanged(OnItemValueChanged);
 
+				visibleItems.Add(item);
+				items.Add(item);
+
 				if (autoRefresh)
 				{
 					UpdateRows();
 				}
-
-				visibleItems.Add(item);
-				items.Add(item);
 			}
 
 			if (autoRefresh)
@@ -355,10 +355,19 @@ namespace Geometry
 			item.GotFocus -= OnItemGotFocus;
 
 			// Expanding first removes the item's index from collapsedIndices.
-			ExpandItem(items.IndexOf(item));
+			var position = items.IndexOf(item);
+			ExpandItem(position);
 
 			visibleItems.Remove(item);
 			items.Remove(item);
+
+			for (var k = 0; k < collapsedIndices.Count; k++)
+			{
+				if (position >= 0 && collapsedIndices[k] > position)
+				{
+					collapsedIndices[k]--;
+				}
+			}
 
 			// Row containers are not tied to any item, so only their count matters and the last
 			// one is dropped.
