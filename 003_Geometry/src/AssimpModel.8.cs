@@ -386,9 +386,9 @@ namespace Geometry
                     // Worked example: the square (0,0),(2,0),(2,2),(0,2),(0,0) gives crosses 0, 4,
                     // 4, 0, so area is 8 / 2 = 4, centreX is 24 / (6 * 4) = 1 and centreY is 1.
                     area /= 2d;
-                    centreX /= 6d * area;
+                    centreX = area != 0d ? centreX / (6d * area) : 0d;
 
-                    centreY /= 6d * area;
+                    centreY = area != 0d ? centreY / (6d * area) : 0d;
                 }
 
                 // Only X and Y are shifted; the centroid is taken in the outline's XY plane and Z

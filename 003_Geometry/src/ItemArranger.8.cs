@@ -303,8 +303,8 @@ namespace Geometry
                         area /= 2;
                         // The centroid formula divides by 6 times the area. In the square example,
                         // 24 / 24 = 1 on each axis.
-                        centerX /= (6 * area);
-                        centerY /= (6 * area);
+                        centerX = area != 0 ? centerX / (6 * area) : 0;
+                        centerY = area != 0 ? centerY / (6 * area) : 0;
                     }
                     // Negating the centroid moves it to the origin, and Z is left unchanged.
                     DrillToolpath2.TranslateMatrix(ref matrix, new System.Windows.Media.Media3D.

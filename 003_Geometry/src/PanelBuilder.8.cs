@@ -268,8 +268,8 @@ namespace Geometry
 					// the square (0,0),(2,0),(2,2),(0,2),(0,0) the area is 4 and the centroid is
 					// (1,1), so the drawing moves by (-1,-1).
 					area /= 2.0;
-					centerX /= 6.0 * area;
-					centerY /= 6.0 * area;
+					centerX = area != 0.0 ? centerX / (6.0 * area) : 0.0;
+					centerY = area != 0.0 ? centerY / (6.0 * area) : 0.0;
 				}
 				PointExtensions.TranslateMatrix(ref matrix, new Vector3D(-centerX, -centerY, 0.0), 337, 287);
 			}
