@@ -190,11 +190,10 @@ namespace Geometry
                 // counts gives where this primitive starts in the index array.
                 for (var primitive = 0; primitive < primitives.Length; primitive += 2)
                 {
-                    var vertexIndices = new short[primitives[primitive]];
+                    var vertexIndices = new int[primitives[primitive]];
                     var start = 0;
                     for (var previous = 0; previous < primitive; previous += 2) {start += primitives[previous];}
-                    // Indices are cast to short, so a vertex id above 32767 would wrap.
-                    for (var index = 0; index < vertexIndices.Length; index++) {vertexIndices[index] = (short)indices[start + index];}
+                    for (var index = 0; index < vertexIndices.Length; index++) {vertexIndices[index] = indices[start + index];}
                     switch (primitives[primitive + 1])
                     {
                         // Kind 0 is a triangle fan. Every triangle shares the first vertex, so n

@@ -354,14 +354,14 @@ namespace Geometry
                 // slice of the indices array starts at the sum of the earlier counts.
                 for (Int32 entry = 0; entry < contours.Length; entry += 2)
                 {
-                    Int16[] primitive = new Int16[contours[entry]];
+                    Int32[] primitive = new Int32[contours[entry]];
                     Int32 offset = 0;
 
                     for (Int32 k = 0; k < entry; k += 2)
                         offset += contours[k];
 
                     for (Int32 k = 0; k < primitive.Length; k++)
-                        primitive[k] = (Int16)indices[offset + k];
+                        primitive[k] = indices[offset + k];
 
                     switch (contours[entry + 1])
                     {

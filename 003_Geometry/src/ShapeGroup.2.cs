@@ -848,7 +848,7 @@ namespace Geometry
 				int[] indices = indexLists[listIndex];
 				for (int entry = 0; entry < contourInfo.Length; entry += 2)
 				{
-					short[] part = new short[contourInfo[entry]];
+					int[] part = new int[contourInfo[entry]];
 					int offset = 0;
 					for (int i = 0; i < entry; i += 2)
 					{
@@ -856,9 +856,7 @@ namespace Geometry
 					}
 					for (int i = 0; i < part.Length; i++)
 					{
-						// Narrowing to short here holds only while vertex indices are at or below
-						// 32767.
-						part[i] = (short)indices[offset + i];
+						part[i] = indices[offset + i];
 					}
 					XGraphicsPath path = new XGraphicsPath();
 					path.FillMode = XFillMode.Winding;

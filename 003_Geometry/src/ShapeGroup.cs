@@ -894,8 +894,7 @@ namespace Geometry
                     total += runs.Length;
                     for (int run = 0; run < runs.Length; run += 2)
                     {
-                        short[] indices = new short[runs[run]];
-                        // Both branches narrow indices to short. Indices above 32767 wrap around.
+                        int[] indices = new int[runs[run]];
                         if (total < 0x7fff)
                         {
                             int start = 0;
@@ -905,7 +904,7 @@ namespace Geometry
                             }
                             for (int n = 0; n < indices.Length; n++)
                             {
-                                indices[n] = (short) indexData[start + n];
+                                indices[n] = indexData[start + n];
                             }
                         }
                         else
@@ -917,7 +916,7 @@ namespace Geometry
                             }
                             for (int n = 0; n < indices.Length; n++)
                             {
-                                indices[n] = (short) indexData[start + n];
+                                indices[n] = indexData[start + n];
                             }
                         }
                         XGraphicsPath path = new XGraphicsPath();

@@ -817,7 +817,7 @@ namespace Geometry
 				int[] indices = indexLists[g];
 				for (int j = 0; j < primitives.Length; j += 2)
 				{
-					short[] vertexIndices = new short[primitives[j]];
+					int[] vertexIndices = new int[primitives[j]];
 					int offset = 0;
 					for (int m = 0; m < j; m += 2)
 					{
@@ -825,9 +825,7 @@ namespace Geometry
 					}
 					for (int p = 0; p < vertexIndices.Length; p++)
 					{
-						// Indices are narrowed to short here regardless of the total, unlike
-						// BuildIndexBuffers.
-						vertexIndices[p] = (short)indices[offset + p];
+						vertexIndices[p] = indices[offset + p];
 					}
 					PdfSharp.Drawing.XGraphicsPath path = new PdfSharp.Drawing.XGraphicsPath();
 					TextEditorControl.ႤႣ(path, PdfSharp.Drawing.XFillMode.Winding, 1001, 946);
