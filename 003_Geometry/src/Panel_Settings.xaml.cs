@@ -239,9 +239,10 @@ namespace Geometry
                 if (active != null)
                     active.Activate();
 
-                // GetBorderBrush is called here without the null check used above.
-                foreach (Shape3D shape in ColorModelField.GetBorderBrush().IsOverLimit())
-                    shape.Activate();
+                // GetBorderBrush is called here with the same null check used above.
+                if (ColorModelField.GetBorderBrush() != null)
+                    foreach (Shape3D shape in ColorModelField.GetBorderBrush().IsOverLimit())
+                        shape.Activate();
 
                 ColorModelField.SetIsReady(true);
                 HoverBorder.IsEnabled = true;
