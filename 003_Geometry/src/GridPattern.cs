@@ -94,7 +94,7 @@ namespace Geometry {
 			if (changed)
 				UpdateVertices();
 
-			var pos = points[0];
+			var pos = new Point3D();
 			pos.X += dx;
 			pos.Y += dy;
 

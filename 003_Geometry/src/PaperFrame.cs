@@ -161,10 +161,10 @@ namespace Geometry
                     UpdateVertices();
                 }
 
-                Point3D origin = points.First();
+                Point3D origin = new Point3D(0, 0, 0);
 
-                // Point3D is a struct, so this shifts only the local copy used for the
-                // translation. The stored origin is not moved.
+                // This shifts only the local offset used for the translation. The vertices
+                // already include the stored origin, which is not moved.
                 origin.X += dx;
 
                 origin.Y += dy;

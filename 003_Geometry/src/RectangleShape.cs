@@ -135,9 +135,9 @@ namespace Geometry
 					UpdateVertices();
 				}
 
-				// Point3D is a struct, so changing this copy moves only the drawn position. The
-				// stored origin stays the same.
-				Point3D corner = Points.Ⴈ();
+				// Only the offset is translated here; the vertices already include the stored
+				// origin, which stays the same.
+				Point3D corner = new Point3D(0, 0, 0);
 				corner.X = corner.X + deltaX;
 				corner.Y = corner.Y + deltaY;
 				Context.Device().ႤႰႠ();
