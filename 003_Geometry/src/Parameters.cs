@@ -140,11 +140,13 @@ namespace Geometry
             {
                 try
                 {
-                    FileStream fileStream = new FileStream(dataFile, FileMode.Open);
-                    BinaryReader reader = new BinaryReader(fileStream);
-                    ReadItems(reader);
-                    reader.Close();
-                    fileStream.Close();
+                    using (FileStream fileStream = new FileStream(dataFile, FileMode.Open))
+                    using (BinaryReader reader = new BinaryReader(fileStream))
+                    {
+                        ReadItems(reader);
+                        reader.Close();
+                        fileStream.Close();
+                    }
                 }
                 catch (Exception e)
                 {
