@@ -35,7 +35,10 @@ namespace Geometry
                 // field changes and the geometry is rebuilt on the new context.
                 this.ReleaseBuffers();
                 this.context = value;
-                this.BuildGeometry();
+                if (this.context != null)
+                {
+                    this.BuildGeometry();
+                }
             }
         }
 
@@ -151,13 +154,13 @@ namespace Geometry
                 // Dividing by count + 1 spaces the lines evenly and keeps them off the border.
                 // From X 0 to 10 with a count of 4, the step is 2 and the lines fall at 2, 4, 6
                 // and 8.
-                double stepX = Math.Abs((double) (this.startPoint.X - this.endPoint.X)) / (this.particleCount + 1);
+                double stepX = ((double) (this.endPoint.X - this.startPoint.X)) / (this.particleCount + 1);
                 for (int i = 0; i < this.particleCount; i++)
                 {
                     lines[num++] = new ColoredVertex(new Point3D(this.startPoint.X + ((i + 1) * stepX), this.startPoint.Y, this.startPoint.Z), this.lineColor);
                     lines[num++] = new ColoredVertex(new Point3D(this.startPoint.X + ((i + 1) * stepX), this.endPoint.Y, this.startPoint.Z), this.lineColor);
                 }
-                double stepY = Math.Abs((double) (this.startPoint.Y - this.endPoint.Y)) / (this.particleCount + 1);
+                double stepY = ((double) (this.endPoint.Y - this.startPoint.Y)) / (this.particleCount + 1);
                 for (int j = 0; j < this.particleCount; j++)
                 {
                     lines[num++] = new ColoredVertex(new Point3D(this.startPoint.X, this.startPoint.Y + ((j + 1) * stepY), this.startPoint.Z), this.lineColor);

@@ -45,7 +45,10 @@ namespace Geometry
 			{
 				ReleaseBuffers();
 				device = value;
-				BuildMesh();
+				if (device != null)
+				{
+					BuildMesh();
+				}
 			}
 		}
 
@@ -150,13 +153,13 @@ namespace Geometry
 				// Dividing by count + 1 keeps every line strictly inside the rectangle. For
 				// example, a width of 8 with a count of 3 gives a step of 2 and lines at 2, 4 and
 				// 6.
-				double stepX = ArcSegment.ApplyTrig(ScriptPanel2.ReadPointX(ref startPoint, 255, 218) - ScriptPanel2.ReadPointX(ref endPoint, 426, 399), 4, 80) / (segmentCount + 1);
+				double stepX = (ScriptPanel2.ReadPointX(ref endPoint, 426, 399) - ScriptPanel2.ReadPointX(ref startPoint, 255, 218)) / (segmentCount + 1);
 				for (int i = 0; i < segmentCount; i++)
 				{
 					lines[index++] = new ColoredVertex(new Point3D(ScriptPanel2.ReadPointX(ref startPoint, 445, 408) + (i + 1) * stepX, PropertyEditorWindow.ReadPointY(ref startPoint, 74, 122), PageSummaryComparer.GetZ(ref startPoint, 623, 514)), color);
 					lines[index++] = new ColoredVertex(new Point3D(ScriptPanel2.ReadPointX(ref startPoint, 202, 239) + (i + 1) * stepX, PropertyEditorWindow.ReadPointY(ref endPoint, 1023, 975), PageSummaryComparer.GetZ(ref startPoint, 699, 726)), color);
 				}
-				double stepY = ArcSegment.ApplyTrig(PropertyEditorWindow.ReadPointY(ref startPoint, 238, 222) - PropertyEditorWindow.ReadPointY(ref endPoint, 561, 513), 24, 76) / (segmentCount + 1);
+				double stepY = (PropertyEditorWindow.ReadPointY(ref endPoint, 561, 513) - PropertyEditorWindow.ReadPointY(ref startPoint, 238, 222)) / (segmentCount + 1);
 				for (int k = 0; k < segmentCount; k++)
 				{
 					// All grid lines lie at startPoint's Z.
