@@ -133,6 +133,7 @@ namespace Geometry
 		{
 			this.owner.RemoveMesh(this.markerMesh);
 			this.owner.RemoveMesh(this.leadOutMesh);
+			this.owner.RemoveMesh(this.boxMesh);
 			this.arcs.Dispose();
 			base.Dispose();
 		}
@@ -177,12 +178,13 @@ namespace Geometry
 				{
 					// Same order as Invalidate: lead-in rebuilds both point lists before lead-out
 					// reads them.
+					this.arcs.Dispose();
 					this.owner.SetIndexData(this.renderer, this.BuildLeadIn());
 					this.owner.SetIndexData(this.leadOutMesh, this.BuildLeadOut());
 					this.owner.SetIndexData(this.markerMesh, this.BuildMarker());
+					this.OnRefresh();
 					this.owner.SetIndexData(this.boxMesh, this.BuildBox());
 					base.Update();
-					this.OnRefresh();
 				}
 			}
 		}
@@ -652,7 +654,7 @@ namespace Geometry
 				// The picked edge is too short, so the walk continues to following edges, wrapping
 				// past the end, until half the overlap is reached.
 				Contour pieces = this.contour[i].SplitByLine(point);
-				double length = pieces[0].Length();
+				double length = pieces.GetLast().Length();
 				int j = i;
 				while (true)
 				{

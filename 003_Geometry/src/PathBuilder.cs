@@ -115,13 +115,14 @@ namespace Geometry
             myCreated = true;
         }
         /// <summary>
-        /// The frame mesh and the main path mesh are not released here, only the marker and return
-        /// meshes and the arrow.
+        /// The main path mesh is not released here, only the marker, return and frame meshes and
+        /// the arrow.
         /// </summary>
         public override void Dispose()
         {
             context.ReleaseMesh(myMarkerBuffer);
             context.ReleaseMesh(myReturnBuffer);
+            context.ReleaseMesh(myFrameBuffer);
             myArrow.Dispose();
             base.Dispose();
         }
@@ -162,12 +163,13 @@ namespace Geometry
                 return;
             if (!IsFinished())
                 return;
+            myArrow.Dispose();
             context.UploadIndexData(resources, BuildPathVertices());
             context.UploadIndexData(myReturnBuffer, BuildReturnVertices());
             context.UploadIndexData(myMarkerBuffer, BuildMarkerVertices());
+            OnInvalidated();
             context.UploadIndexData(myFrameBuffer, BuildFrameVertices());
             base.Refresh();
-            OnInvalidated();
         }
         protected override void OnInvalidated()
         {
@@ -458,7 +460,7 @@ namespace Geometry
                 // following segments are added, wrapping from the last segment to the first, until
                 // their sum reaches half.
                 Polygon2 rest = mySegments[index].SplitAtPoint(point);
-                double length = rest[0].GetLength();
+                double length = rest.Last().GetLength();
                 int current = index;
                 do
                 {

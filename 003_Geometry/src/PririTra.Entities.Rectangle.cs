@@ -103,6 +103,7 @@ namespace Geometry
         public override void Dispose()
         {
             Context.ReleaseSegment(markerSlot); Context.ReleaseSegment(leadOutSlot);
+            Context.ReleaseSegment(frameSlot);
             adorner.Dispose(); base.Dispose();
         }
         /// <summary>
@@ -144,13 +145,15 @@ namespace Geometry
             {
                 // Same order as in OnStateChanged: the lead-in build also refreshes the lead-out
                 // points.
+                adorner.Dispose();
                 Context.UploadNonEmpty<ColoredVertex>(Resources, BuildLeadIn());
 
                 Context.UploadNonEmpty<ColoredVertex>(leadOutSlot, BuildLeadOut());
                 Context.UploadNonEmpty<ColoredVertex>(markerSlot, BuildMarker());
+                this.OnInvalidated();
                 Context.UploadNonEmpty<ColoredVertex>(frameSlot, BuildFrame());
 
-                base.Refresh(); this.OnInvalidated();
+                base.Refresh();
             }
         }
         /// <summary>
@@ -476,7 +479,7 @@ namespace Geometry
                     // The point's segment is shorter than overlap/2, so the lengths of the
                     // following segments are added, wrapping from the last to the first, until
                     // they reach overlap/2.
-                    double covered = path[i].SplitAt(point)[0].Length;
+                    double covered = path[i].SplitAt(point).GetLast().Length;
                     int next = i;
                     do
                     {
