@@ -67,7 +67,7 @@ namespace Geometry {
 				}
 
 				case 5: {
-					double resolution = ArcSegment.ApplyTrig(ValueConverter.ToDouble(value, offsetX), 82, 6);
+					double resolution = ArcSegment.ApplyTrig(ValueConverter.ToDouble(value, Resolution), 82, 6);
 					// Zero is accepted, negatives are rejected, and an unchanged value is not
 					// reassigned.
 					if (resolution >= 0.0 && resolution != Resolution) {

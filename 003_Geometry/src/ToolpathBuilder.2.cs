@@ -75,7 +75,7 @@ namespace Geometry
                 case 5:
                     // A negative entry is taken as its magnitude, so -30 and 30 give the same
                     // angle. The angle accepts zero, which depth, size and pitch do not.
-                    var angle = Math.Abs(ValueConverter2.ToDouble(value, this.sourceIndex));
+                    var angle = Math.Abs(ValueConverter2.ToDouble(value, this.Angle));
                     if (angle >= 0 && angle != this.Angle)
                     {
                         this.Angle = angle;

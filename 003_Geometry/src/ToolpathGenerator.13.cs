@@ -82,7 +82,7 @@ namespace Geometry
 				break;
 			case 5:
 			{
-				double bias = DrillToolpath2.NormalizeValue(ValueConverter2.ToDouble(value, this.angleOffset), 724, 713);
+				double bias = DrillToolpath2.NormalizeValue(ValueConverter2.ToDouble(value, this.Bias), 724, 713);
 				// A negative bias is rejected and the old value kept; zero is accepted, unlike
 				// pitch, margin, offset and density, which must be strictly positive.
 				if (bias >= 0.0 && bias != this.Bias)
