@@ -84,6 +84,8 @@ namespace Geometry
                 return;
 
             this.Source = (MillTool)tool;
+            if (this.Source == null)
+                return;
             // A safe height of 8 gives an offset of 2.
             double offset = this.Source.GetSafeHeight() * 0.25;
             this.OffsetChanged = offset != this.PreviousOffset;

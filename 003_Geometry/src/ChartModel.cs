@@ -315,7 +315,7 @@ namespace Geometry
             if (this.operation != null)
             {
                 ToolOperation currentTool = this.operation.GetTool();
-                if ((object)this.tool != (object)currentTool)
+                if ((object)this.tool != (object)currentTool && currentTool != null)
                 {
                     this.tool = (MillTool)currentTool;
                     this.toolRadius = this.tool.GetSafeHeight() / 2;

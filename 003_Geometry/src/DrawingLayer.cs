@@ -378,7 +378,7 @@ namespace Geometry
 			if (project != null)
 			{
 				ToolOperation operation = project.CurrentTool();
-				if (tool != operation)
+				if (tool != operation && operation != null)
 				{
 					tool = (MillTool)operation;
 					leadLength = tool.Clone();

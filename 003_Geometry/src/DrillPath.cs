@@ -484,11 +484,11 @@ namespace Geometry
       if (this.Stroke != null)
       {
         CamOperation found = ToolLibrary.Instance.FindByName(this.Stroke.GetToolName());
-        if (this.tool != found)
+        if (this.tool != found && found != null)
         {
           this.tool = (MillTool)found;
           // Assumes the library entry for this name is a MillTool. The cast throws for any other
-          // operation type, and the dereference throws when no tool was found.
+          // operation type; when no tool is found the previous tool values are kept.
           this.patternHeight = this.tool.Speed;
           if (this.tool.Speed != 0d)
           {

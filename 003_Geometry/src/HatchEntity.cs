@@ -775,6 +775,9 @@ namespace Geometry
             // The active operation is cast to MillTool, so any other kind of operation throws
             // here.
             tool = (MillTool)operation;
+            if (tool == null) {
+                return;
+            }
             double step = tool.GetSafeHeight() * 0.25;
             settingsChanged = step != stepOver;
             stepOver = step;

@@ -308,6 +308,10 @@ namespace Geometry
                 if (this.Probe != tool)
                 {
                     this.Probe = (MillTool)tool;
+                    if (this.Probe == null)
+                    {
+                        return;
+                    }
                     // Thickness is a quarter of the safe height; isLocked is set only when that
                     // value changes, e.g. safe height 4 gives 1.
                     double num = this.Probe.GetSafeHeight() * 0.25;

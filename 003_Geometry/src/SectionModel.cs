@@ -364,7 +364,7 @@ namespace Geometry
 			if (Stroke != null)
 			{
 				CamOperation operation = ToolLibrary.Instance.FindByName(Stroke.GetToolName());
-				if (tool != operation)
+				if (tool != operation && operation != null)
 				{
 					tool = (MillTool)operation;
 					leadLength = tool.Speed;

@@ -410,7 +410,7 @@ namespace Geometry
 			if (Stroke != null)
 			{
 				CamOperation operation = ToolLibrary.Instance.FindByName(Stroke.ႨႨႼ());
-				if (!ReferenceEquals(tool, operation))
+				if (!ReferenceEquals(tool, operation) && operation != null)
 				{
 					tool = (MillTool)operation;
 					offset = tool.Diameter / 2.0;

@@ -292,8 +292,12 @@ namespace Geometry
                 return;
             }
             // The looked-up operation is cast to MillTool, so a lookup that returns another
-            // operation type or null fails at this cast or at the Diameter read below.
+            // operation type fails at this cast; a missing tool leaves the values unchanged.
             this.currentTool = (MillTool) tool;
+            if (this.currentTool == null)
+            {
+                return;
+            }
             // The step depth is a quarter of the diameter, so a 2 mm cutter gives 0.5;
             // boundsChanged flags whether that depth moved.
             double z = this.currentTool.Diameter * 0.25;
