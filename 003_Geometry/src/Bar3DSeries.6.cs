@@ -176,7 +176,7 @@ namespace Geometry
             {
                 return;
             }
-            while (level >= bottom)
+            while (step > 0 && level >= bottom)
             {
                 foreach (Contour contour in contourPoints)
                 {

@@ -148,7 +148,7 @@ namespace Geometry
                 return;
             }
 
-            while (depth >= finalDepth)
+            while (depthStep > 0d && depth >= finalDepth)
             {
                 foreach (Polygon2 vertex in vertices)
                 {

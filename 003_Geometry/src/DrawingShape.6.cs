@@ -199,7 +199,7 @@ namespace Geometry
 			if (OutputPaths == null)
 				return;
 
-			while (depth >= bottom)
+			while (step > 0 && depth >= bottom)
 			{
 				foreach (SegmentPath path in OutputPaths)
 				{

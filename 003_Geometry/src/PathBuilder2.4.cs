@@ -98,9 +98,9 @@ namespace Geometry {
 			double stepDown = this.depthSettings.GetStepDown();
 			double depth = (startDepth - stepDown);
 			bool reachedFinalDepth = false;
-			// If stepDown is zero or negative, depth never falls below finalDepth and this loop
-			// does not end.
-			while ((depth >= finalDepth)) {
+			// If stepDown is zero or negative, the stepped passes are skipped and only the
+			// final depth is cut.
+			while (((stepDown > 0D) && (depth >= finalDepth))) {
 				foreach (Geometry.Polygon2 entry in this.Entries) {
 					Geometry.Polygon2 layer = entry.Clone();
 					layer.TransformSegments(depth);

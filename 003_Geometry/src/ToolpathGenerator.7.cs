@@ -112,11 +112,11 @@ namespace Geometry
             var bottom = this.canvas.GetEndDepth();
             var step = this.canvas.GetStepDown();
             // First pass is one step below the top. Example: top 0, bottom -1, step 0.3 gives
-            // -0.3, -0.6, -0.9, then a final pass at -1. Step must be above zero or the loop never
-            // ends.
+            // -0.3, -0.6, -0.9, then a final pass at -1. A step of zero or less skips the stepped
+            // passes, so only the final pass is cut.
             var depth = top - step;
             var reachedBottom = false;
-            while (depth >= bottom)
+            while (step > 0 && depth >= bottom)
             {
                 foreach (var contour in this.Cells)
                 {
