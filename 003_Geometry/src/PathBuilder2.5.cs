@@ -76,7 +76,12 @@ namespace Geometry
                     }
                 }
 
-                // Throws when no facets were collected, since facets[0] is read before any check.
+                // A layer with no collected facets is skipped, since facets[0] seeds the bounds.
+                if (facets.Count == 0)
+                {
+                    continue;
+                }
+
                 Rect bounds = facets[0].GetBounds2D();
 
                 foreach (Facet facet in facets)
