@@ -156,7 +156,7 @@ namespace Geometry
                                 if (currentStep == coarseStep)
                                 {
                                     currentStep = fineStep;
-                                    x = last.X - currentStep;
+                                    y = last.Y - currentStep;
                                     refineLeft = refineSteps;
                                 }
                                 else

@@ -250,7 +250,7 @@ namespace Geometry
                                 if (currentStep == step)
                                 {
                                     currentStep = fineStep;
-                                    scanX = lastPoint.X - currentStep;
+                                    scanY = lastPoint.Y - currentStep;
                                     refineCount = refineLimit;
                                 }
                                 else
