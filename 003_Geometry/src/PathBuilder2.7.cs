@@ -46,8 +46,9 @@ namespace Geometry {
                     }
                 }
 
-                // This throws when no facets were gathered, for example when Quality selects
+                // The layer is skipped when no facets were gathered, for example when Quality selects
                 // neither outputs nor anchors, or when the segments yield none.
+                if (facets.Count == 0) continue;
                 Rect bounds = facets[0].GetBounds2D();
                 // The index bounds must cover every facet before the tree is built, so the union
                 // runs over the whole list first and inserts come later.
