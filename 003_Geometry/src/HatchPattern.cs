@@ -661,7 +661,7 @@ namespace Geometry
             {
                 UpdateOffset();
 
-                if (tool != null)
+                if (tool != null && project != null)
                 {
                     if (sources.Count > 0 && mode == CutModeKind.Offset)
                     {
@@ -708,6 +708,10 @@ namespace Geometry
             }
 
             tool = (MillTool)current;
+            if (tool == null)
+            {
+                return;
+            }
             // When the tool changes, close-paths is turned off whenever the tool's layout and
             // enabled flags disagree: a Standard layout with the tool enabled, or a Reversed
             // layout with it disabled.
@@ -1390,13 +1394,13 @@ namespace Geometry
                 try
                 {
                     columns = (int)(SortKeyComparer.GetRectEdge(ref bounds2D, 370, 356) / cellSize);
-                    if (SortKeyComparer.GetRectEdge(ref bounds2D, 293, 307) * cellSize > columns)
+                    if (SortKeyComparer.GetRectEdge(ref bounds2D, 293, 307) / cellSize > columns)
                     {
                         columns++;
                     }
 
                     rows = (int)(TimelineView.GetRectDimension(ref bounds2D, 1021, 970) / cellSize);
-                    if (TimelineView.GetRectDimension(ref bounds2D, 85, 98) * cellSize > rows)
+                    if (TimelineView.GetRectDimension(ref bounds2D, 85, 98) / cellSize > rows)
                     {
                         rows++;
                     }
@@ -1419,13 +1423,13 @@ namespace Geometry
                         cellSize += cellSize * 0.1;
 
                         columns = (int)(SortKeyComparer.GetRectEdge(ref bounds2D, 521, 543) / cellSize);
-                        if (SortKeyComparer.GetRectEdge(ref bounds2D, 298, 316) * cellSize > columns)
+                        if (SortKeyComparer.GetRectEdge(ref bounds2D, 298, 316) / cellSize > columns)
                         {
                             columns++;
                         }
 
                         rows = (int)(TimelineView.GetRectDimension(ref bounds2D, 33, 22) / cellSize);
-                        if (TimelineView.GetRectDimension(ref bounds2D, 593, 614) * cellSize > rows)
+                        if (TimelineView.GetRectDimension(ref bounds2D, 593, 614) / cellSize > rows)
                         {
                             rows++;
                         }

@@ -421,7 +421,7 @@ namespace Geometry
             if (this.project != null)
             {
                 ToolOperation current = this.project.CurrentTool();
-                if ((object)this.tool != (object)current)
+                if ((object)this.tool != (object)current && current != null)
                 {
                     this.tool = (MillTool)current;
                     // Tool-based defaults are applied only when the current tool changes, so

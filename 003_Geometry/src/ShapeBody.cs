@@ -948,6 +948,10 @@ namespace Geometry
 				return;
 			}
 			this.tool = (MillTool)current;
+			if (this.tool == null)
+			{
+				return;
+			}
 			// A new tool sets the step-over to a quarter of its safe height, for example 1.5 for a
 			// safe height of 6. boundsChanged is raised only when that value differs from the
 			// previous step-over.
