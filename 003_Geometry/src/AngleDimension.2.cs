@@ -295,7 +295,7 @@ namespace Geometry
 			// would leave them unset.
 			copy.firstAnchor = this.firstAnchor;
 			copy.secondAnchor = this.secondAnchor;
-			this.Points.Clear();
+			copy.Points.Clear();
 			return copy;
 		}
 
@@ -783,9 +783,8 @@ namespace Geometry
 		private void BuildDefault(bool recompute)
 		{
 			this.arrowHeads.Clear();
-			// The cast requires firstShape to be null or an AngledLine; any other attached type
-			// throws InvalidCastException.
-			AngledLine firstLine = (AngledLine)this.firstShape;
+			// This is null unless firstShape is an AngledLine.
+			AngledLine firstLine = this.firstShape as AngledLine;
 			if (recompute)
 			{
 				if (this.firstShape != null)

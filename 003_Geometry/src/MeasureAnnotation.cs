@@ -253,8 +253,8 @@ namespace Geometry
 			copy.vertical = vertical;
 			copy.firstAnchor = firstAnchor;
 			copy.secondAnchor = secondAnchor;
-			// This clears the source's Points, not the copy's.
-			Points.Clear();
+			// This clears the copy's Points, not the source's.
+			copy.Points.Clear();
 			return copy;
 		}
 
@@ -771,8 +771,8 @@ namespace Geometry
 			double distance;
 
 			arrowPolygons.Clear();
-			// This cast only succeeds when firstElement is null or a SweepShape.
-			SweepShape line = (SweepShape) firstElement;
+			// This is null unless firstElement is a SweepShape.
+			SweepShape line = firstElement as SweepShape;
 
 			if (reset)
 			{

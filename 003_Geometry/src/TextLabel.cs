@@ -269,7 +269,7 @@ namespace Geometry {
             copy.vertical = this.vertical;
             copy.startAnchor = this.startAnchor;
             copy.endAnchor = this.endAnchor;
-            base.Points.Clear();
+            ((DrawingItem)(copy)).Points.Clear();
             return copy;
         }
         
@@ -1122,6 +1122,7 @@ namespace Geometry {
                 TextLayer layer = null;
                 if ((this.textLayer != null)) {
                     this.Context.Context.ReleaseTextLayer(this.textLayer);
+                    this.textLayer = null;
                 }
                 if (this.useDefaultFont) {
                     layer = this.CreateBrush(1);
