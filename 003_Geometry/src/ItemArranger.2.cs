@@ -55,9 +55,9 @@ namespace Geometry
 					// The active layer's tint is the fallback colour when neither a material nor
 					// vertex colours supply one.
 					layer.Color = this.GetActiveLayer().GetTint();
-					if (meshIndex < materials.Length)
+					if (mesh.mMaterialIndex < materials.Length)
 					{
-						Color color = this.AverageMaterialColor(materials[meshIndex]);
+						Color color = this.AverageMaterialColor(materials[mesh.mMaterialIndex]);
 						layer.IsReady = false;
 						// A material whose averaged colour is pure black leaves the tint in place,
 						// but IsReady is still cleared.
