@@ -53,11 +53,20 @@ namespace Geometry
             Point3D start = prev.Points.Ⴄ();
             Point3D corner = prev.Points.Ⴈ();
             Point3D end = next.Points.Ⴈ();
-            // Both links are cleared here; the early exits below restore them and undo any flip.
+            // Both links are cleared here; the early exits below go through LeaveUnchanged, which
+            // restores them and undoes any flip.
             var prevAnchor = prev.Anchor;
             var nextParent = next.Parent;
             prev.Anchor = null;
             next.Parent = null;
+            List<DrawingItem> LeaveUnchanged()
+            {
+                prev.Anchor = prevAnchor;
+                next.Parent = nextParent;
+                if (flipped != null) flipped.Flip();
+                this.ႨႳ();
+                return new List<DrawingItem>();
+            }
 
             if (prev.Transform == ElementKind.Line && next.Transform == ElementKind.Line)
             {
@@ -65,11 +74,7 @@ namespace Geometry
                 // so no corner is filleted.
                 if (System.Math.Abs(VectorMath.Ⴓ(start, corner) - VectorMath.Ⴓ(corner, end)) < Tolerances.Epsilon)
                 {
-                    prev.Anchor = prevAnchor;
-                    next.Parent = nextParent;
-                    if (flipped != null) flipped.Flip();
-                    this.ႨႳ();
-                    return new List<DrawingItem>();
+                    return LeaveUnchanged();
                 }
                 Line2 prevLine = new Line2(start, corner);
                 Line2 nextLine = new Line2(corner, end);
@@ -138,11 +143,7 @@ namespace Geometry
                 double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴄ(), prev.Points.Ⴄ()), 50, 12), 98, 127);
                 if (turn < 91d && turn > 89d)
                 {
-                    prev.Anchor = prevAnchor;
-                    next.Parent = nextParent;
-                    if (flipped != null) flipped.Flip();
-                    this.ႨႳ();
-                    return new List<DrawingItem>();
+                    return LeaveUnchanged();
                 }
                 double offsetRadius = arc.Angle + radius;
                 Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.Ⴄ(), arc.Points.Ⴈ(), arc.Mirrored);
@@ -194,11 +195,7 @@ namespace Geometry
                 double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
                 if (turn < 91d && turn > 89d)
                 {
-                    prev.Anchor = prevAnchor;
-                    next.Parent = nextParent;
-                    if (flipped != null) flipped.Flip();
-                    this.ႨႳ();
-                    return new List<DrawingItem>();
+                    return LeaveUnchanged();
                 }
                 double offsetRadius = arc.Angle + radius;
                 Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.Ⴄ(), arc.Points.Ⴈ(), arc.Mirrored);
