@@ -428,7 +428,8 @@ namespace Geometry
         /// <summary>
         /// Regroups children into chains by following GetPendingParent from each unvisited child. A
         /// chain ends when it comes back to its first element, when a child has no parent, or when
-        /// every child is placed. The result keeps each connected run together.
+        /// it reaches a node that is not among the children left to place. The result keeps each
+        /// connected run together.
         /// </summary>
         private void FigureToRectangleContour()
         {
@@ -442,7 +443,7 @@ namespace Geometry
                 PathNode cur = first.GetPendingParent();
                 figures.Add(first);
 
-                while (cur != null && cur != first && temp.Count > 0 && temp.Contains(cur))
+                while (cur != null && cur != first && temp.Contains(cur))
                 {
                     figures.Add(cur);
                     temp.Remove(cur);
