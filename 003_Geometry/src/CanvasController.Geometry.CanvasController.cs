@@ -29,17 +29,15 @@ namespace Geometry
 			bool ctrl, shift;
 			ctrl = (CommandOptions.GetModifierKeys(375, 464) & ModifierKeys.Control) == ModifierKeys.Control;
 			shift = (CommandOptions.GetModifierKeys(380, 467) & ModifierKeys.Shift) == ModifierKeys.Shift;
-			// Without Shift the selection is rebuilt from scratch. The collected items are always
-			// cleared first and the model selection is cleared unless Shift is held, so an empty
-			// rectangle without Shift leaves nothing selected.
+			// The collected items are always cleared first.
 			isBusy2 = false;
 			collectedItems.Clear();
-			if (!shift)
-				canvasModel.ClearSelection();
-			// Without Shift, shapes inside the rectangle are added to the selection. With Shift,
-			// shapes inside it are removed.
+			// Without Shift the selection is rebuilt from scratch: the model selection is cleared
+			// and shapes inside the rectangle are added, so an empty rectangle leaves nothing
+			// selected. With Shift, shapes inside it are removed from the current selection.
 			if (!shift)
 			{
+				canvasModel.ClearSelection();
 				// The running operation is cancelled only for a plain drag that does not start
 				// over a hovered node.
 				if (!ctrl && hoverNode == null)
