@@ -637,14 +637,13 @@ namespace Geometry {
 			this.Source = null;
 			while (this.PendingEnd && !AppPaths.IsExiting()) {
 				BoundsMath.Pause();
+				// isClosed is true for the whole pass, so also while a state is being applied.
+				// ProcessPendingUpdates waits on it before ResetMotion, so motion is never
+				// reset halfway through an applied state.
 				this.isClosed = true;
 				System.Threading.Thread.MemoryBarrier();
 				if (this.isBusy || this.needsRefresh) {
 					if (this.Source != null) {
-						// isClosed stays true while a state is being applied.
-						// ProcessPendingUpdates waits on it before ResetMotion, so motion is never
-						// reset halfway through an applied state.
-						this.isClosed = true;
 						this.isSettling = false;
 						// Start and Restart states replace the positions outright and every other
 						// profile goes to ProcessMessage. Accelerations must hold at least three

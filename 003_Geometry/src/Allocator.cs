@@ -572,7 +572,6 @@ namespace Geometry {
 					// the position, last durations, bearings and status codes are updated from it,
 					// and any other profile goes to ProcessUpdate instead.
 					if (CurrentState != null) {
-						hasOffset = true;
 						isWaiting = false;
 						if (CurrentState.Profile == ႥႠႠ.Ⴃ || CurrentState.Profile == ႥႠႠ.ႳႷ) {
 							this.TryAllocate(CurrentState);
