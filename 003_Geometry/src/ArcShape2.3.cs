@@ -836,7 +836,7 @@ namespace Geometry
     ArcShape2 copy;
     double start = startAngle;
     copy = (ArcShape2)base.Duplicate(axis, keep);
-    copy.OpacityValue = 2d * (axis.IsVertical ? 90d : Math.Atan(axis.Slope) * 180d / Math.PI) - copy.OpacityValue;
+    copy.OpacityValue = 2d * (axis.IsVertical ? 90d : CurveMath.ToDegrees(Math.Atan(axis.Slope))) - copy.OpacityValue;
     copy.startAngle = 2 * Math.PI - this.sweepAngle;
     copy.sweepAngle = 2 * Math.PI - start;
     copy.Invalidate();

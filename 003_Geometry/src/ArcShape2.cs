@@ -800,7 +800,7 @@ namespace Geometry
 			double start = startAngle;
 			EllipseNode obj = (EllipseNode)base.CloneWithTransform(line, mirror);
 			// Mirroring reflects the rotation about the line's angle and the arc angles, swapping start and end.
-			obj.Angle = 2.0 * (line.IsDefined ? 90.0 : Math.Atan(line.Slope) * 180.0 / Math.PI) - obj.Angle;
+			obj.Angle = 2.0 * (line.IsDefined ? 90.0 : CurveGeometry.ToDegrees(Math.Atan(line.Slope))) - obj.Angle;
 			obj.startAngle = Math.PI * 2.0 - endAngle;
 			obj.endAngle = Math.PI * 2.0 - start;
 			obj.Invalidate();

@@ -674,7 +674,7 @@ namespace Geometry {
         public override DrawingItem Transformed(Line2 axis, bool copy) {
             double start = this.startAngle;
             ArcShape4 result = (ArcShape4)base.Transformed(axis, copy);
-            result.Weight = 2d * (axis.IsVertical ? 90d : Math.Atan(axis.Slope) * 180d / Math.PI) - result.Weight;
+            result.Weight = 2d * (axis.IsVertical ? 90d : Tolerances.ToDegrees(Math.Atan(axis.Slope))) - result.Weight;
             result.startAngle = 6.283185307179586 - this.endAngle;
             result.endAngle = 6.283185307179586 - start;
             result.Reset2();
