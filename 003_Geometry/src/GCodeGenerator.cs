@@ -660,7 +660,7 @@ namespace Geometry
             this.currentTool = this.toolLibrary.FindTool(toolpath.CatalogName);
             if (this.currentTool == null)
                 return;
-            if (toolChanged || (this.currentTool != null && this.currentTool.GetOrder() != this.currentOperationId))
+            if (toolChanged || this.currentTool.GetOrder() != this.currentOperationId)
             {
                 this.currentOperationId = this.currentTool.GetOrder();
                 this.AppendGCode(this.writer.FormatIntWithSuffix(this.currentOperationId, this.currentTool.GetLabel()), true);
