@@ -702,8 +702,9 @@ namespace Geometry
                     allRenderable = false;
                     continue;
                 }
-                shapeDepth = Math.Min(shapeDepth, shape.GetDepth());
-                if (shape.GetDepth() == double.MaxValue)
+                double depthOfShape = shape.GetDepth();
+                shapeDepth = Math.Min(shapeDepth, depthOfShape);
+                if (depthOfShape == double.MaxValue)
                     missingName = shape.GetName();
             }
 

@@ -777,8 +777,9 @@ namespace Geometry
                     {
                         if (element.IsClosed())
                         {
-                            extent = Math.Min(extent, element.GetExtent());
-                            if (element.GetExtent() == double.MaxValue)
+                            double elementExtent = element.GetExtent();
+                            extent = Math.Min(extent, elementExtent);
+                            if (elementExtent == double.MaxValue)
                             {
                                 openName = element.IsReady();
                             }
