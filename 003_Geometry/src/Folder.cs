@@ -161,7 +161,7 @@ namespace Geometry
 					}
 				}
 			}
-			if (!Directory.Exists(path))
+			else
 			{
 				return;
 			}

@@ -182,7 +182,7 @@ namespace Geometry
 					}
 				}
 			}
-			if (!Vector3Extensions.DirectoryExists(directory, 839, 777))
+			else
 			{
 				return;
 			}

@@ -137,7 +137,7 @@ namespace Geometry
                     }
                 }
             }
-            if (!Directory.Exists(directory))
+            else
             {
                 return;
             }
