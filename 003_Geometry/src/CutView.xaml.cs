@@ -224,9 +224,9 @@ namespace Geometry
 
         private void drawCodeLine(DrawingContext dc, string line)
         {
-            // i holds the start of a run not yet drawn, or -1 when there is none. drawText always
-            // returns -1 and records in _drawnTo how far the line has been drawn.
-            int i = -1;
+            // drawText records in _drawnTo how far the line has been drawn, so a pending run goes
+            // from _drawnTo to just before j. i is only the start of a run that a branch draws.
+            int i;
             this._drawnTo = 0;
             Brush brush = ColorPopup.GetStateBrush(454, 426);
             if (this._SyntaxHighlight)
@@ -238,62 +238,60 @@ namespace Geometry
                     // the comment brush.
                     if (ch == '(')
                     {
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         i = j;
                         brush = _CommentBrush;
                         while (j < line.Length && line[j] != ')') ++j;
-                        i = this.drawText(dc, line, i, Math.Min(j, line.Length - 1), brush);
+                        this.drawText(dc, line, i, Math.Min(j, line.Length - 1), brush);
                     }
                     else if (ch == 'G' || ch == 'g')
                     {
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
-                        i = j;
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         brush = _GCodeBrush;
                     }
                     else if (ch == 'M' || ch == 'm')
                     {
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
-                        i = j;
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         brush = _MCodeBrush;
                     }
                     else if (this.matches(ch, 'X', 'Y', 'Z', 'A', 'B', 'C', 'x', 'y', 'z', 'a', 'b', 'c'))
                     {
                         // Any pending run is drawn first. The axis letter is drawn alone, then the
                         // digits, signs, dots and spaces after it in the value brush.
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         this.drawText(dc, line, j, j, _AxisBrush);
                         i = j = j + 1;
                         while (j < line.Length && this.matches(line[j], ' ', '-', '+', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9')) ++j;
-                        i = this.drawText(dc, line, i, j - 1, _ValueBrush);
+                        this.drawText(dc, line, i, j - 1, _ValueBrush);
                         // This steps back one, because the for loop's ++j would otherwise skip the
                         // first character after the number.
                         --j;
                     }
                     else if (this.matches(ch, 'I', 'J', 'K', 'i', 'j', 'k'))
                     {
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         this.drawText(dc, line, j, j, _ArcBrush);
                         i = j = j + 1;
                         while (j < line.Length && this.matches(line[j], ' ', '-', '+', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9')) ++j;
-                        i = this.drawText(dc, line, i, j - 1, _ValueBrush);
+                        this.drawText(dc, line, i, j - 1, _ValueBrush);
                         --j;
                     }
                     else if (this.matches(ch, 'F'))
                     {
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                         // Unlike the axis words, the F letter belongs to the feed run itself, so
                         // "F120" is drawn as one piece. Signs do not count as part of the feed
                         // value.
                         i = j++;
                         while (j < line.Length && this.matches(line[j], ' ', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9')) ++j;
-                        i = this.drawText(dc, line, i, j - 1, _FeedBrush);
+                        this.drawText(dc, line, i, j - 1, _FeedBrush);
                         --j;
                     }
                     else if (ch == ')')
                     {
                         // A stray ')' only ends the pending run. The character itself is picked up
                         // by the next run or by the final drawing of the rest of the line.
-                        if (this._drawnTo < j) i = this.drawText(dc, line, this._drawnTo, j - 1, brush);
+                        if (this._drawnTo < j) this.drawText(dc, line, this._drawnTo, j - 1, brush);
                     }
                 }
             }
@@ -315,7 +313,7 @@ namespace Geometry
             return false;
         }
 
-        private int drawText(DrawingContext dc, string line, int start, int end, Brush brush)
+        private void drawText(DrawingContext dc, string line, int start, int end, Brush brush)
         {
             string text = line.Substring(start, end - start + 1);
             FormattedText formattedText = this.getFormattedText(text, brush, this._xpos);
@@ -327,7 +325,6 @@ namespace Geometry
             // runs.
             this._xpos += formattedText.Width + 1.0;
             this._drawnTo = end + 1;
-            return -1;
         }
         #endregion
     }
