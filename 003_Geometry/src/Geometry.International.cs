@@ -81,20 +81,19 @@ namespace Geometry
 				list.Add(contour);
 				return list;
 			}
+			// A pattern with no entry of any length gives no dashes.
+			if (Array.TrueForAll(pattern, entry => entry <= 0.0))
+			{
+				return list;
+			}
 			int patternIndex = 0;
 			int edgeIndex = 0;
 			bool draw = startWithDash;
-			int emptyEntries = 0;
 			while (edgeIndex < contour.Count)
 			{
 				double dashLength = pattern[patternIndex];
 				if (dashLength <= 0.0)
 				{
-					// A pattern with no entry of any length gives no dashes.
-					if (++emptyEntries >= pattern.Length)
-					{
-						break;
-					}
 					patternIndex++;
 					if (patternIndex == pattern.Length)
 					{
@@ -103,7 +102,6 @@ namespace Geometry
 					draw = !draw;
 					continue;
 				}
-				emptyEntries = 0;
 				double length = 0.0;
 				Contour dash = new Contour();
 				while (length < dashLength && edgeIndex < contour.Count)
