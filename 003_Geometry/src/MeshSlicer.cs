@@ -97,21 +97,17 @@ namespace Geometry
 				{
 					continue;
 				}
-				// Arcs with almost no sweep are converted to lines that keep their links and ordinal.
-				if (arc.SweepAngle < CurveGeometry.Tolerance)
+				// An arc with almost no sweep, or whose chord passes within tolerance of its
+				// midpoint, is treated as straight and replaced by a line that keeps its links and
+				// ordinal.
+				bool straight = arc.SweepAngle < CurveGeometry.Tolerance;
+				if (!straight)
 				{
-					ArcSegment flat = new ArcSegment(arc.GetStartPoint(), arc.GetEndPoint(), null);
-					flat.Previous = arc.Previous;
-					flat.Next = arc.Next;
-					flat.SetOrdinal(arc.GetOrdinal());
-					stroke[i] = flat;
-					continue;
+					bool intersects = false;
+					Point3D point = CurveGeometry.IntersectLineSegments(arc.GetStartPoint(), arc.GetEndPoint(), arc.GetMidpoint(), ref intersects);
+					straight = Point3DExtensions.DistanceSquared(point, arc.GetMidpoint()) < CurveGeometry.Tolerance;
 				}
-				bool intersects = false;
-				Point3D point = CurveGeometry.IntersectLineSegments(arc.GetStartPoint(), arc.GetEndPoint(), arc.GetMidpoint(), ref intersects);
-				// If the chord passes within tolerance of the arc midpoint, the arc is treated as
-				// straight and replaced by a line that keeps its links and ordinal.
-				if (Point3DExtensions.DistanceSquared(point, arc.GetMidpoint()) < CurveGeometry.Tolerance)
+				if (straight)
 				{
 					ArcSegment line = new ArcSegment(arc.GetStartPoint(), arc.GetEndPoint(), null);
 					line.Previous = arc.Previous;
