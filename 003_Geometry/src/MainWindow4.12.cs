@@ -86,7 +86,6 @@ namespace Geometry {
 				isDirty2 = false;
 			}
 			documentPane.Activate();
-			((DispatcherTimer)sender).Stop();
 		}
 		
 		private void OnOpenDocumentClick(object sender, RoutedEventArgs e) {
@@ -201,7 +200,6 @@ namespace Geometry {
 				isDrawingLocked = false;
 			}
 			documentPane.Activate();
-			((DispatcherTimer)sender).Stop();
 		}
 		
 		private void OnReloadDismissed(object sender, EventArgs e) {

@@ -91,7 +91,6 @@ namespace Geometry {
                 isBusy2 = false;
             }
             documentContent2.Activate();
-            ((System.Windows.Threading.DispatcherTimer)sender).Stop();
         }
         private void LoadDocumentFromFile(object sender, System.Windows.RoutedEventArgs e) {
             ScriptPage page;
@@ -212,7 +211,6 @@ namespace Geometry {
                 isCompiling = false;
             }
             documentContent2.Activate();
-            ((System.Windows.Threading.DispatcherTimer)sender).Stop();
         }
         /// <summary>
         /// These handlers reset the dirty flags so a closed or saved document raises no later
