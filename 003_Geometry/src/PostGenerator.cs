@@ -532,7 +532,7 @@ namespace Geometry
             currentOperation = OperationFactoryRef.FindByName(list.ToolName());
             if (currentOperation == null)
                 return;
-            if (toolChanged || (currentOperation != null && currentOperation.Width != CurrentOperationKind))
+            if (toolChanged || currentOperation.Width != CurrentOperationKind)
             {
                 CurrentOperationKind = currentOperation.Width;
                 Emit(Formatter.FormatToolChange(CurrentOperationKind, currentOperation.Offset));
