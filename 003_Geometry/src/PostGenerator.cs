@@ -566,8 +566,9 @@ namespace Geometry
                     allPrintable = false;
                     continue;
                 }
-                depth = Math.Min(depth, element.Weight());
-                if (element.Weight() == double.MaxValue)
+                double weight = element.Weight();
+                depth = Math.Min(depth, weight);
+                if (weight == double.MaxValue)
                     unnamed = element.Title();
             }
 
