@@ -679,14 +679,13 @@ namespace Geometry
 
 		private void BuildIndexBuffers()
 		{
-			int total = 0;
+			// The total is the vertex count, outline points and extra vertices. It is
+			// compared against the 16-bit limit below.
+			int total = vertexCount + combinedCoords.Length / 3;
 			for (int listIndex = 0; listIndex < contourLists.Count; listIndex++)
 			{
 				int[] contourInfo = contourLists[listIndex];
 				int[] indices = indexLists[listIndex];
-				// The total is the vertex count, outline points and extra vertices. It is
-				// compared against the 16-bit limit below.
-				total = vertexCount + combinedCoords.Length / 3;
 				// contourInfo holds pairs of values: an index count, then a primitive kind, where
 				// 0 is a fan, 1 is a strip and 2 is a triangle list. Example: {6,0,9,2} describes
 				// a fan of 6 indices followed by a list of 9 indices.

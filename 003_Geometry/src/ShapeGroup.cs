@@ -722,14 +722,13 @@ namespace Geometry
 
         private void BuildIndexBuffers()
         {
-            int total = 0;
+            int total = this.vertexCount + this.combinedVertices.Length / 3;
             // primitiveRuns holds pairs (index count, primitive kind), one array per outer group.
             // triangleIndices holds the indices those runs consume, in the same order.
             for (int run = 0; run < this.primitiveRuns.Count; run++)
             {
                 int[] runs = this.primitiveRuns[run];
                 int[] indices = this.triangleIndices[run];
-                total = this.vertexCount + this.combinedVertices.Length / 3;
                 for (int index = 0; index < runs.Length; index += 2)
                 {
                     int primitive = 0;

@@ -717,12 +717,11 @@ namespace Geometry
 
         private void CreateIndexBuffers()
         {
-            int total = 0;
+            int total = this.vertexCount + this.extraCoordinates.Length / 3;
             for (int b = 0; b < this.contourInfos.Count; b++)
             {
                 int[] contours = this.contourInfos[b];
                 int[] indices = this.triangleIndices[b];
-                total = this.vertexCount + this.extraCoordinates.Length / 3;
                 // Contour info holds pairs: element 0 is the index count and element 1 is the
                 // primitive kind (0 list, 1 strip, 2 fan).
                 for (int e = 0; e < contours.Length; e += 2)

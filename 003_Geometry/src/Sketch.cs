@@ -844,12 +844,11 @@ namespace Geometry
 
         private void BuildIndexBuffers()
         {
-            int total = 0;
+            int total = this.vertexCount + this.tessellatedCoords.Length / 3;
             for (int b = 0; b < this.primitiveCounts.Count; b++)
             {
                 int[] counts = this.primitiveCounts[b];
                 int[] indices = this.indexLists[b];
-                total = this.vertexCount + this.tessellatedCoords.Length / 3;
                 for (int e = 0; e < counts.Length; e += 2)
                 {
                     int type = 0;

@@ -373,12 +373,11 @@ namespace Geometry
 
         private void BuildFillBuffers()
         {
-            int total = 0;
+            int total = this.strokeVertexCount + this.combinedCoords.Length / 3;
             for (int i = 0; i < this.fillRanges.Count; i++)
             {
                 int[] ranges = this.fillRanges[i];
                 int[] indices = this.fillIndices[i];
-                total = this.strokeVertexCount + this.combinedCoords.Length / 3;
                 for (int j = 0; j < ranges.Length; j += 2)
                 {
                     int primitiveType = 0;

@@ -357,12 +357,11 @@ namespace Geometry
 
         private void BuildIndexBuffers()
         {
-            int total = 0;
+            int total = vertexCount + combinedCoords.Length / 3;
             for (int i = 0; i < contourIndexes.Count; i++)
             {
                 int[] descriptors = contourIndexes[i];
                 int[] polygonIndices = indices[i];
-                total = vertexCount + combinedCoords.Length / 3;
                 // Descriptors come in pairs: an index count, then a primitive kind where 0 is a
                 // fan, 1 a strip and 2 a list; any other kind leaves the type at 0.
                 for (int j = 0; j < descriptors.Length; j += 2)
