@@ -164,11 +164,12 @@ namespace Geometry
         /// </summary>
         protected override void ReadState(BinaryReader reader, string name, Document2 document)
         {
-            // These resets run on every call, once per stored name, so any Ids read by an earlier
-            // call are dropped unless the id array is the last item read.
+            // These resets run on every call, once per stored name; Ids is only created when
+            // missing, so ids read by an earlier call are kept.
             Segments = true;
             IsClosed2 = false;
-            Ids = new List<long>();
+            if (Ids == null)
+                Ids = new List<long>();
 
             if (name == StringDecoder.DecryptString(428062731)) IsRounded = reader.ReadBoolean();
             else if (name == StringDecoder.DecodeText(1401822948)) IsEnabled2 = reader.ReadBoolean();
