@@ -167,17 +167,17 @@ namespace Geometry
       }
       // This reversal pairs with the backward index above, so a backward pass also traces each
       // polygon backwards.
-      if ( !IsHidden && isAlternating )
+      if ( polygon != null && !IsHidden && isAlternating )
       {
         polygon.ReverseSegments( true );
       }
-      if ( IsHidden && !IsVisible )
+      if ( polygon != null && IsHidden && !IsVisible )
       {
         polygon.ReverseSegments( true );
       }
       // Only a polygon whose first start point matches its last end point gets its closed flag
       // set, and that flag is the inverse of IsVisible.
-      if ( polygon.Count > 1 && ChartModel.Point3DEquals( polygon[0].GetStartPoint(), polygon[polygon.Count - 1].GetEndPoint(), 143, 231 ) )
+      if ( polygon != null && polygon.Count > 1 && ChartModel.Point3DEquals( polygon[0].GetStartPoint(), polygon[polygon.Count - 1].GetEndPoint(), 143, 231 ) )
       {
         polygon.IsClosed2( !IsVisible );
       }
@@ -186,6 +186,10 @@ namespace Geometry
       if ( index == Entries.Count - 1 && progress == 0.0 )
       {
         isAlternating = !isAlternating;
+      }
+      if ( polygon == null )
+      {
+        return new List<Polygon2>();
       }
       List<Polygon2> result;
       if ( this.isActive )
