@@ -29,7 +29,7 @@ namespace Geometry
         public int GetLevel() { return level; }
         Dictionary<int, double> cachedValues;
 		IntPtr handle;
-        public PathGeometry() { cachedValues = new Dictionary<int, double>(); }
+        public PathGeometry() { Contours = new List<List<Point>>(); cachedValues = new Dictionary<int, double>(); }
         /// <summary>
         /// Keeps the first-loaded registry as the shared instance; later registries still load
         /// their own fonts but never replace it.

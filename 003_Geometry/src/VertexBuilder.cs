@@ -7,8 +7,7 @@ namespace Geometry
 {
     /// <summary>
     /// Holds strokes as flat point lists read four at a time, each group sharing its end point with
-    /// the next group's start. The parameterless constructor leaves strokes null, so only the full
-    /// constructor yields a usable builder.
+    /// the next group's start.
     /// </summary>
     public partial class StrokeBuilder
     {
@@ -82,6 +81,7 @@ namespace Geometry
         /// </summary>
         public StrokeBuilder()
         {
+            this.strokes = new List<List<Point>>();
             this.values = new Dictionary<int, double>();
         }
 
