@@ -50,7 +50,7 @@ namespace Geometry
             }
             // Start meets start: this item is flipped so its end faces the other item's start. The
             // end point is then snapped so the join is exact, not just within tolerance.
-            if (other.Anchor == null && VectorMath.Distance(Points.StartPoint(), other.Points.StartPoint()) <= tolerance)
+            if (other.Parent == null && VectorMath.Distance(Points.StartPoint(), other.Points.StartPoint()) <= tolerance)
             {
                 Flip();
                 if (Points.EndPoint() != other.Points.StartPoint())
@@ -69,7 +69,7 @@ namespace Geometry
                     current = current.Parent;
                 }
             }
-            else if (other.Parent == null && VectorMath.Distance(Points.EndPoint(), other.Points.EndPoint()) <= tolerance)
+            else if (other.Anchor == null && VectorMath.Distance(Points.EndPoint(), other.Points.EndPoint()) <= tolerance)
             {
                 Flip();
                 if (Points.StartPoint() != other.Points.EndPoint())

@@ -45,7 +45,7 @@ namespace Geometry {
                 return;
             // First ends touching means the two paths run in opposite directions, so this path is
             // reversed before the join; afterwards its last point meets the neighbour's first.
-            if (node.GetPendingParent() == null && Point3DExtensions.Distance3D(Points.First(), node.GetPointSet().First()) <= tolerance) {
+            if (node.GetParent() == null && Point3DExtensions.Distance3D(Points.First(), node.GetPointSet().First()) <= tolerance) {
                 SwapNeighbors();
                 if (ItemEditorWindow.PointsDiffer(Points.Last(), node.GetPointSet().First(), 900, 1008))
                     MovePoint(Points.Count - 1, node.GetPointSet().First());
@@ -56,7 +56,7 @@ namespace Geometry {
                 // path again, which keeps a closed ring from looping forever.
                 for (PathNode current = GetParent(); current != null && current != this; current = current.GetParent())
                     current.SwapNeighbors();
-            } else if (node.GetParent() == null && Point3DExtensions.Distance3D(Points.Last(), node.GetPointSet().Last()) <= tolerance) {
+            } else if (node.GetPendingParent() == null && Point3DExtensions.Distance3D(Points.Last(), node.GetPointSet().Last()) <= tolerance) {
                 SwapNeighbors();
                 if (ItemEditorWindow.PointsDiffer(Points.First(), node.GetPointSet().Last(), 955, 975))
                     MovePoint(0, node.GetPointSet().Last());

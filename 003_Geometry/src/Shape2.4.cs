@@ -72,7 +72,7 @@ namespace Geometry
 
             // Matches this shape's first point to the target's first point, so this shape is
             // flipped with SwapNeighbours before linking.
-            if (target.Sibling() == null && PointMath.Distance(Points.FirstPoint(), target.Points2().FirstPoint()) <= tolerance)
+            if (target.Parent() == null && PointMath.Distance(Points.FirstPoint(), target.Points2().FirstPoint()) <= tolerance)
             {
                 this.SwapNeighbours();
 
@@ -96,7 +96,7 @@ namespace Geometry
                     current = current.Parent();
                 }
             }
-            else if (target.Parent() == null && PointMath.Distance(Points.LastPoint(), target.Points2().LastPoint()) <= tolerance)
+            else if (target.Sibling() == null && PointMath.Distance(Points.LastPoint(), target.Points2().LastPoint()) <= tolerance)
             {
                 this.SwapNeighbours();
 
