@@ -647,7 +647,7 @@ namespace Geometry
 				{
 					foreach (BufferSlice slice in Annotations)
 					{
-						Style.ReleaseMesh(Key);
+						Style.ReleaseMesh(slice);
 					}
 				}
 			}
