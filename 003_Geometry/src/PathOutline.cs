@@ -76,6 +76,7 @@ namespace Geometry
         public override void Dispose()
         {
             Context.ReleaseSegment(shadeSlot);
+            Context.ReleaseSegment(handleSlot);
             base.Dispose();
         }
         /// <summary>
@@ -264,8 +265,12 @@ namespace Geometry
         }
         private void BuildOutline()
         {
-            // The arrow is anchored at the first point, so BuildOutline requires at least one
-            // point and a non-empty segment list; an anchor on no segment falls back to segment 0.
+            // The arrow is anchored at the first point, so BuildOutline builds nothing without at
+            // least one point and a non-empty segment list; an anchor on no segment falls back to segment 0.
+            if (Points.Count == 0 || segments.Count == 0)
+            {
+                return;
+            }
             Point3D anchor = Points[0];
             segmentIndex = segments.FindSegmentIndex(anchor);
             if (segmentIndex == -1)
