@@ -909,7 +909,7 @@ namespace Geometry
 
         private bool IsTooClose(List<PathSegment> path, List<PathSegment> original, double distance, bool arcPair)
         {
-            return this.IsTooClose(path, original, distance, arcPair, 0.05 * PathOffsetter.offset);
+            return this.IsTooClose(path, original, distance, arcPair, 0.05 * distance);
         }
 
         private bool IsTooClose(List<PathSegment> path, List<PathSegment> original, double distance, bool arcPair, double tolerance)

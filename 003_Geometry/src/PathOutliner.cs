@@ -1053,9 +1053,9 @@ namespace Geometry
 
 		private bool IsTooClose(List<Edge> run, List<Edge> others, double distance, bool checkArcs)
 		{
-			// The allowance is 5% of the current width, so a loop counts as too close only below
-			// width minus that margin.
-			return this.IsTooCloseWithin(run, others, distance, checkArcs, 0.05 * PathOutliner.currentWidth);
+			// The allowance is 5% of the given distance, so a loop counts as too close only below
+			// distance minus that margin.
+			return this.IsTooCloseWithin(run, others, distance, checkArcs, 0.05 * distance);
 		}
 
 		private bool IsTooCloseWithin(List<Edge> run, List<Edge> others, double distance, bool checkArcs, double tolerance)
@@ -1336,8 +1336,7 @@ namespace Geometry
 		private bool autoScale;
 
 		/// <summary>
-		/// Static, so concurrent outliners share the last width, which TessellateArc and IsTooClose
-		/// read.
+		/// Static, so concurrent outliners share the last width, which TessellateArc reads.
 		/// </summary>
 		private static double currentWidth;
 
