@@ -69,6 +69,7 @@ namespace Geometry
                 return;
             }
             this.bufferManager.ReleaseMesh(this.staticMesh);
+            this.staticMesh = default(BufferSlice);
             foreach (ArrowShape arrow in this.arrows)
             {
                 arrow.Dispose();
@@ -113,7 +114,7 @@ namespace Geometry
         {
             // Cleared first so Render draws nothing if there are no segments; the flag is set true
             // only after the vertex data has been uploaded.
-            this.isUploaded = false;
+            this.ClearModels();
             if (this.segments.Count > 0)
             {
                 // Color is read here before the loop because AddArrow passes this.color to each
@@ -129,13 +130,10 @@ namespace Geometry
                     array[index++] = new ColoredVertex(this.segments[i][0], this.color);
                     array[index++] = new ColoredVertex(this.segments[i][1], this.color);
 
-                    // Arrows are appended without clearing, so calling UploadSegments again
-                    // without ResetAll or Release leaves the previous arrows in the list and draws
-                    // them twice.
+                    // Previous arrows were cleared by ClearModels at the start of UploadSegments.
                     this.AddArrow(this.segments[i][0], this.segments[i][1]);
                 }
-                // The previous staticMesh is not released here; ClearModels is the only place that
-                // releases it.
+                // The previous staticMesh was released by ClearModels at the start of UploadSegments.
                 this.staticMesh = this.bufferManager.AllocateMesh(array.Length, this.bufferManager.Device2().GetVertexStride(), true);
                 this.bufferManager.UploadData<ColoredVertex>(this.staticMesh, array);
                 this.isUploaded = true;
