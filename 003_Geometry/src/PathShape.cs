@@ -595,6 +595,12 @@ namespace Geometry
                     Point3D cross = otherLine.IntersectWith(line);
                     if (HitTest(cross) && other.HitTest(cross)) result.Add(cross);
                 }
+                if (closed && Points.First() != Points.Last())
+                {
+                    SlopeLine line = new SlopeLine(Points.Last(), Points.First());
+                    Point3D cross = otherLine.IntersectWith(line);
+                    if (HitTest(cross) && other.HitTest(cross)) result.Add(cross);
+                }
             }
             else if (other.GetAnchor() == ShapeKind.Circle || other.GetAnchor() == ShapeKind.Arc)
             {
@@ -765,8 +771,8 @@ namespace Geometry
                     // end-point distance is used when the projection falls outside the edge.
                     if (CurveGeometry.ArePointsInOrder(Points[i], Points[i + 1], projection))
                         nearest = Math.Min(nearest, distance);
-                    nearest = Math.Min(Point3DExtensions.Distance3D(projection, Points[i]), nearest);
-                    nearest = Math.Min(Point3DExtensions.Distance3D(projection, Points[i + 1]), nearest);
+                    nearest = Math.Min(Point3DExtensions.Distance3D(point, Points[i]), nearest);
+                    nearest = Math.Min(Point3DExtensions.Distance3D(point, Points[i + 1]), nearest);
                     if (nearest < minDistance)
                     {
                         minDistance = nearest;

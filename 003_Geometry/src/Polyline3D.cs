@@ -629,12 +629,18 @@ namespace Geometry
             if (line.Transform == ElementKind.Line) {
                 // Only the first two points of the other item are used.
                 Line2 other = new Line2(line.Points[0], line.Points[1]);
-                // The closing segment of a closed polyline is not tested in this branch or in the
-                // two below.
+                // The closing segment of a closed polyline is tested only in this branch, not in
+                // the two below.
                 for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
                     Point3D crs = other.IntersectWith(new Line2(Points[cnt], Points[cnt + 1]));
                     // Line2 intersects infinite lines, so each crossing is kept only if it lies on
                     // both items.
+                    if (BinaryIO(crs) && line.BinaryIO(crs)) {
+                        result.Add(crs);
+                    }
+                }
+                if (closed && Points.First() != Points.Last()) {
+                    Point3D crs = other.IntersectWith(new Line2(Points.Last(), Points.First()));
                     if (BinaryIO(crs) && line.BinaryIO(crs)) {
                         result.Add(crs);
                     }
@@ -781,8 +787,8 @@ namespace Geometry
                     if (Tolerances.IsOnSegment(Points[cnt], Points[cnt + 1], projected)) {
                         best = PolygonShape.ComputeAngleOrMin(best, distance, 635, 608);
                     }
-                    best = PolygonShape.ComputeAngleOrMin(VectorMath.Distance(projected, Points[cnt]), best, 846, 853);
-                    best = PolygonShape.ComputeAngleOrMin(VectorMath.Distance(projected, Points[cnt + 1]), best, 644, 671);
+                    best = PolygonShape.ComputeAngleOrMin(VectorMath.Distance(point, Points[cnt]), best, 846, 853);
+                    best = PolygonShape.ComputeAngleOrMin(VectorMath.Distance(point, Points[cnt + 1]), best, 644, 671);
                     if (best < dist) {
                         dist = best;
                         splitPoint = projected;

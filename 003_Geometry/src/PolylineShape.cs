@@ -593,6 +593,12 @@ namespace Geometry
           if (this.Contains(intersection) && other.Contains(intersection))
             point3DList.Add(intersection);
         }
+        if (this.closed && this.Points[0] != this.Points[this.Points.Count - 1])
+        {
+          Point3D intersection = otherLine.Intersect(new Line2(this.Points[this.Points.Count - 1], this.Points[0]));
+          if (this.Contains(intersection) && other.Contains(intersection))
+            point3DList.Add(intersection);
+        }
       }
       else if (other.Layout() == ShapeKind.Circle || other.Layout() == ShapeKind.Arc)
       {
@@ -752,8 +758,8 @@ namespace Geometry
           double candidate = double.MaxValue;
           if (CurveMath.IsBetween(this.Points[index], this.Points[index + 1], projection))
             candidate = PanelExtensions.Atan2OrMin(candidate, distance, 483, 495);
-          candidate = PanelExtensions.Atan2OrMin(PointMath.Distance(projection, this.Points[index]), candidate, 932, 936);
-          candidate = PanelExtensions.Atan2OrMin(PointMath.Distance(projection, this.Points[index + 1]), candidate, 573, 561);
+          candidate = PanelExtensions.Atan2OrMin(PointMath.Distance(point, this.Points[index]), candidate, 932, 936);
+          candidate = PanelExtensions.Atan2OrMin(PointMath.Distance(point, this.Points[index + 1]), candidate, 573, 561);
           if (candidate < bestDistance)
           {
             bestDistance = candidate;
