@@ -65,6 +65,10 @@ namespace Geometry
     {
       // A large arc alone counts as drawable; otherwise the contour must end where it starts, and
       // Invalidate, Update, OnAttached and HitTest do nothing until it does.
+      if (this.tracks.Count <= 0)
+      {
+        return false;
+      }
       if (this.tracks.GetFirst().IsLargeArc)
       {
         return true;
@@ -114,9 +118,10 @@ namespace Geometry
     
     public override void Dispose()
     {
-      // Only the translucent mesh is removed here; the base Dispose is expected to release the
+      // The translucent and bounds meshes are removed here; the base Dispose is expected to release the
       // rest.
       this.owner.RemoveMesh(this.outlineHandle);
+      this.owner.RemoveMesh(this.boundsHandle);
       base.Dispose();
     }
     
