@@ -119,7 +119,12 @@ namespace Geometry
 
         public void SaveCount()
         {
-            initialCount = Count;
+            initialCount = 0;
+            foreach (GeometryLayer hl in this)
+            {
+                if (hl.IsChild) continue;
+                initialCount++;
+            }
         }
 
         public GeometryLayer FindOrCreate(int layerid, Color color)
