@@ -349,7 +349,7 @@ namespace Geometry
 					break;
 				}
 			}
-			if (items.Count == 0)
+			if (items.Count == 0 && canvas != null)
 			{
 				isModified = false;
 				base.GetCanvas().RemoveLayer(this);
@@ -427,7 +427,7 @@ namespace Geometry
 					}
 				}
 			}
-			if (items.Count == 0)
+			if (items.Count == 0 && canvas != null)
 			{
 				isModified = false;
 				base.GetCanvas().RemoveLayer(this);
@@ -1138,10 +1138,10 @@ namespace Geometry
 				MeshExtensions.WriteNamedElements(writer, StringDecoder.DecodeString6(224054106), contours);
 			}
 			// The lead count is always written. The lead settings and the lead shapes follow only
-			// when leadLength is positive. The reader takes the settings whenever the count is
+			// when that count is positive. The reader takes the settings whenever the count is
 			// above zero, so the two conditions need to agree.
 			BinaryHelper.WriteInt(writer, StringDecoder.DecodeString5(1434660588), leads.Count);
-			if (leadLength > 0.0)
+			if (leads.Count > 0)
 			{
 				Diagnostics2.WriteBool(writer, leadReversed, 907, 956);
 				SphereMeshBuilder.WriteDouble(writer, leadLength, 12, 13);
@@ -1157,9 +1157,9 @@ namespace Geometry
 				}
 			}
 			// The tab count is always written. The tab settings and the tab shapes follow only
-			// when tabCount is positive.
+			// when that count is positive.
 			BinaryHelper.WriteInt(writer, StringDecoder.Decrypt(957506226), tabs.Count);
-			if (tabCount > 0)
+			if (tabs.Count > 0)
 			{
 				PrioritizedPlacement.WriteInt(writer, tabCount, 58, 117);
 				SphereMeshBuilder.WriteDouble(writer, tabWidth, 598, 599);

@@ -303,7 +303,7 @@ namespace Geometry
 			}
 			// Once nothing is left to draw, auto refresh is turned off and the container is
 			// updated.
-			if (segments.Count == 0)
+			if (segments.Count == 0 && project != null)
 			{
 				autoRefresh = false;
 				base.GetContainer().Update(this);
@@ -355,7 +355,7 @@ namespace Geometry
 					}
 				}
 			}
-			if (segments.Count == 0)
+			if (segments.Count == 0 && project != null)
 			{
 				autoRefresh = false;
 				base.GetContainer().Update(this);
@@ -1001,7 +1001,7 @@ namespace Geometry
 				MeshExtensions.WriteNamedItems(writer, StringDecoder.DecodeString(1390533121), contours);
 			}
 			BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecryptString4(1188681694), leadBuilders.Count);
-			if (leadLength > 0.0)
+			if (leadBuilders.Count > 0)
 			{
 				MeasureInputWindow.WriteFlag(writer, leadFlag, 82, 25);
 				MeshSlicer.WriteDouble(writer, leadLength, 873, 789);
@@ -1014,7 +1014,7 @@ namespace Geometry
 				}
 			}
 			BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString4(978986781), tabShapes.Count);
-			if (tabCount > 0)
+			if (tabShapes.Count > 0)
 			{
 				IntWriter.WriteInt(writer, tabCount, 207, 245);
 				MeshSlicer.WriteDouble(writer, tabWidth, 80, 44);

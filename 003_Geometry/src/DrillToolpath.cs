@@ -1734,10 +1734,10 @@ namespace Geometry
 			BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString2(417595591), this.finishPassIndex);
 			BinaryExtensions.WriteNamedDouble(writer, StringDecoder.DecodeString(1390533173), this.allowance);
 			BinaryExtensions.WriteNamedDouble(writer, StringDecoder.DecryptString4(1188681524), this.finishAllowance);
-			// The written count comes from the list, but records are written only while leadLength
+			// The written count comes from the list, and records are written only while that count
 			// is positive. Readers rely on both agreeing.
 			BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecryptString3(871140350), this.leadIns.Count);
-			if (this.leadLength > 0.0)
+			if (this.leadIns.Count > 0)
 			{
 				MeshSlicer.WriteDouble(writer, this.leadLength, 215, 171);
 				MeasureInputWindow.WriteFlag(writer, this.leadReverse, 809, 866);
@@ -1749,7 +1749,7 @@ namespace Geometry
 				}
 			}
 			BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString3(1596659314), this.tabs.Count);
-			if (this.tabCount > 0)
+			if (this.tabs.Count > 0)
 			{
 				IntWriter.WriteInt32(writer, this.tabCount, 328, 370);
 				MeshSlicer.WriteDouble(writer, this.tabWidth, 859, 807);

@@ -333,9 +333,9 @@ namespace Geometry
                     }
                 }
             }
-            // This check runs even when nothing matched. If the element was already empty, or the
-            // project is null, ElementEmptied is still called here, unlike in OnShapesChanged.
-            if (this.segments.Count == 0)
+            // This check runs even when nothing matched. If the element was already empty,
+            // ElementEmptied is still called here when there is a project.
+            if (this.segments.Count == 0 && this.project != null)
             {
                 this.pendingUpdate = false;
                 this.project.ElementEmptied(this);
@@ -722,11 +722,11 @@ namespace Geometry
                 {
                     distance = this.passStepOver;
                 }
-                // The loop count is read again on each iteration while the front of the list is
-                // removed and results are added to the end. A pass can therefore process new loops
-                // created in the same pass, and it stops once the index reaches the shrinking
-                // count.
-                for (int i = 0; i < list2.Count; i++)
+                // The loop count is taken once before the loop while the front of the list is
+                // removed and results are added to the end. A pass therefore processes only the
+                // loops present when it started.
+                int loopCount = list2.Count;
+                for (int i = 0; i < loopCount; i++)
                 {
                     // Items are always taken from the front. This turns list2 into a queue of
                     // outlines waiting to be offset, and the index i only limits how many are
@@ -1367,10 +1367,10 @@ namespace Geometry
                 MeshExtensions.WriteNamedItems(writer, StringDecoder.DecryptString(428062964), this.offsetPaths);
             }
             BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString2(417595431), this.rampBuilders.Count);
-            // The ramp count is always written, but builder data is written only when the ramp
-            // length is above zero. Reading depends on the count being above zero, so the two
+            // The ramp count is always written, and builder data is written only when that count
+            // is above zero. Reading depends on the count being above zero, so the two
             // checks must agree.
-            if (this.rampLength > 0.0)
+            if (this.rampBuilders.Count > 0)
             {
                 MeshSlicer.WriteDouble(writer, this.rampLength, 496, 396);
                 MeasureInputWindow.WriteFlag(writer, this.rampReverse, 238, 165);
@@ -1385,9 +1385,9 @@ namespace Geometry
                 }
             }
             BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString3(1596659314), this.tabs.Count);
-            // The tab count written here is the number of tab shapes, but the body is written only
-            // when tabCount is above zero. Reading depends on that count, so the two must agree.
-            if (this.tabCount > 0)
+            // The tab count written here is the number of tab shapes, and the body is written only
+            // when that count is above zero. Reading depends on that count, so the two must agree.
+            if (this.tabs.Count > 0)
             {
                 IntWriter.WriteInt(writer, this.tabCount, 361, 339);
                 MeshSlicer.WriteDouble(writer, this.tabWidth, 851, 815);

@@ -286,7 +286,7 @@ namespace Geometry
 			}
 			// Once no handles are left, the element stops asking for a refresh and reports the
 			// change to its owner.
-			if (shapes.Count == 0)
+			if (shapes.Count == 0 && Stroke != null)
 			{
 				NeedsRefresh = false;
 				base.Stroke2().NotifyChanged(this);
@@ -342,7 +342,7 @@ namespace Geometry
 					}
 				}
 			}
-			if (shapes.Count == 0)
+			if (shapes.Count == 0 && Stroke != null)
 			{
 				NeedsRefresh = false;
 				base.Stroke2().NotifyChanged(this);
@@ -853,9 +853,8 @@ namespace Geometry
 			}
 			else if (name == StringDecoder.DecodeString(1266591317))
 			{
-				// The lead count is always written, but the settings and states that follow are
-				// written only when leadLength is positive. A count above zero therefore means the
-				// settings follow.
+				// The lead count is always written, and the settings and states that follow are
+				// written only when that count is positive.
 				int count = SmoothingFilter.ReadInt(reader, 522, 616);
 				if (count > 0)
 				{
@@ -928,7 +927,7 @@ namespace Geometry
 				PanelExtensions.WriteNamedPanels(writer, StringDecoder.DecodeString5(1122166760), paths);
 			}
 			PointSerializer.WriteInt(writer, StringDecoder.DecryptString(65597360), leads.Count);
-			if (leadLength > 0.0)
+			if (leads.Count > 0)
 			{
 				Segment3D.WriteFlag(writer, leadOutside, 460, 427);
 				ColorSchemeUpdater.WriteValue(writer, leadLength, 704, 719);
@@ -941,7 +940,7 @@ namespace Geometry
 				}
 			}
 			PointSerializer.WriteInt(writer, StringDecoder.ResolveString(1296866935), tabs.Count);
-			if (tabCount > 0)
+			if (tabs.Count > 0)
 			{
 				ItemListView.WriteValue(writer, tabCount, 610, 531);
 				ColorSchemeUpdater.WriteValue(writer, tabWidth, 328, 327);
