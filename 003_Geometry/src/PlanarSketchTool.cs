@@ -81,9 +81,9 @@ namespace Geometry
 			});
 			this.re = false;
 			this.mode = ScaleMode.CenterStartEnd;
-			// The constructor leaves rc at 2 even though mode is centre-start-end; SetState sets
-			// it to 3 for that mode.
-			this.rc = 2;
+			// The constructor sets rc to 3 to match the default centre-start-end mode, as SetState
+			// does for that mode.
+			this.rc = 3;
 			this.textRenderer = manager.Device().ႨႤႥ(new System.Drawing.Font(FontFactory.Api.Ⴓ(StringDecoder.ResolveString3(1195820024), StringDecoder.DecryptString(65597057)), FontFactory.Api.GetFloat(StringDecoder.ResolveString3(1195820027), 8f)));
 		}
 
