@@ -72,7 +72,7 @@ namespace Geometry
 				return 180;
 			}
 
-			double dist = point.Distance3D(other);
+			double dist = point.Distance2D(other);
 			double dy = Math.Abs(other.Y - point.Y);
 
 			double beta;

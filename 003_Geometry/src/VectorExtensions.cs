@@ -85,7 +85,7 @@ namespace Geometry
             }
             else
             {
-                distance = DistanceTo(from, to);
+                distance = DistanceTo(new Vector3(from.X, from.Y, 0), new Vector3(to.X, to.Y, 0));
                 dy = Math.Abs(to.Y - from.Y);
                 // The asin of |dy|/distance is the angle to the X axis in [0, 90]. The branches
                 // below map it into its quadrant. The case of X increasing and Y decreasing keeps
