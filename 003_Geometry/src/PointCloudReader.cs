@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using System.Windows.Media.Media3D;
 
 namespace Geometry
@@ -130,11 +131,11 @@ namespace Geometry
                     {
                         if (x == double.MinValue)
                         {
-                            x = Convert.ToDouble(token);
+                            x = Convert.ToDouble(token, CultureInfo.InvariantCulture);
                         }
                         else if (y == double.MinValue)
                         {
-                            y = Convert.ToDouble(token);
+                            y = Convert.ToDouble(token, CultureInfo.InvariantCulture);
                         }
                         token = StringDecoder.DecodeString4(877434034);
                     }
@@ -144,7 +145,7 @@ namespace Geometry
                     token = token + text[i];
                 }
             }
-            double z = Convert.ToDouble(token);
+            double z = Convert.ToDouble(token, CultureInfo.InvariantCulture);
 
             return new Point3D(x, y, z);
         }

@@ -388,7 +388,7 @@ temp = temp + PropertyEditorWindow.GetCharAt(text,k,714,680);
 }
 }
 
-z = System.Convert.ToDouble(temp);
+z = System.Convert.ToDouble(temp, System.Globalization.CultureInfo.InvariantCulture);
 
 Point3D vertex = new Point3D(x,y,z);
 
