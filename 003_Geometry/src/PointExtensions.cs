@@ -95,10 +95,10 @@ namespace Geometry
 
         public static Point RotateAround(this Point point, double angle, Point center)
         {
-            double currentAngle = point.AngleTo(center);
-            // The angle is measured from point toward center, and the offset starts at point
+            double currentAngle = center.AngleTo(point);
+            // The angle is measured from center toward point, and the offset starts at center
             // itself.
-            return point.OffsetPolar(-angle + currentAngle, point.Distance(center));
+            return center.OffsetPolar(-angle + currentAngle, center.Distance(point));
         }
 
         public static Point RotateAroundReverse(this Point point, double angle, Point center)
@@ -150,9 +150,9 @@ namespace Geometry
         {
             double firstAngle = vertex.AngleTo(other);
             double secondAngle = vertex.AngleTo(point);
-            // The two direction angles are summed and then wrapped once. Since each is below 360,
-            // one subtraction keeps the sum in [0, 360).
-            double angle = firstAngle + secondAngle;
+            // The two direction angles are averaged. Since each is below 360, the mean stays in
+            // [0, 360).
+            double angle = (firstAngle + secondAngle) / 2;
             if (angle >= 360)
             {
                 angle -= 360;
