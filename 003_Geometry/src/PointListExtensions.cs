@@ -94,6 +94,7 @@ namespace Geometry
 				if (Point3DExtensions.Distance3D(Contour[i], Contour[i + 1]) < toleranz)
 				{
 					Contour.RemoveAt(i + 1);
+					i--;
 				}
         }
 
