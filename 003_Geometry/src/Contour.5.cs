@@ -118,8 +118,8 @@ namespace Geometry
         {
             var result1 = new List<Contour>();
 
-            // With one edge or none the result is an empty list, not a one-edge contour.
-            if (this.Count > 1)
+            // With no edges the result is an empty list.
+            if (this.Count > 0)
             {
                 // Edges are taken out of this copy as they are linked, so this contour's list
                 // keeps all its entries.

@@ -111,8 +111,8 @@ namespace Geometry
 		public List<Polygon2> BuildChains()
 		{
 			List<Polygon2> list = new List<Polygon2>();
-			// With zero or one piece no chains are built and an empty list is returned.
-			if (base.Count > 1)
+			// With zero pieces no chains are built and an empty list is returned.
+			if (base.Count > 0)
 			{
 				Polygon2 remaining = new Polygon2(this);
 				while (remaining.Count > 0)

@@ -6,8 +6,8 @@ namespace Geometry
     {
         /// <summary>
         /// The pieces of this outline joined into connected chains (BuildChains); with
-        /// ItemFilter.Closed only the chains whose ends meet are kept. An outline of zero or one
-        /// piece gives no chains, and the callers then keep it as it is.
+        /// ItemFilter.Closed only the chains whose ends meet are kept. An outline of zero pieces
+        /// gives no chains, and the callers then keep it as it is.
         /// </summary>
         public List<Polygon2> SplitIntoPolygons(ItemFilter filter)
         {

@@ -1110,13 +1110,13 @@ namespace Geometry
         /// Groups the segments into connected chains, matching ends within CurveMath.Epsilon.
         /// Segments are flipped where needed so each chain runs in one direction. The segment
         /// objects themselves are reversed in place, so this path's own segments change too. A path
-        /// with zero or one segment yields an empty list.
+        /// with no segments yields an empty list.
         /// </summary>
         public List<SegmentPath> SplitIntoSubpaths()
         {
             List<SegmentPath> result = new List<SegmentPath>();
 
-            if (Count <= 1)
+            if (Count == 0)
                 return result;
 
             SegmentPath remaining = new SegmentPath(this);
