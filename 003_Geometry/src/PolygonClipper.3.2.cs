@@ -97,7 +97,7 @@ namespace Geometry
                     bool advanced = false;
                     // Each pair in the active set is tested at most once. Testing stops at the
                     // first change, because a split makes the node references stale.
-                    for (int i = 0; i < list2.Count && !advanced && !isClosed; i++)
+                    for (int i = 0; i < list2.Count && !advanced && !split && !isClosed; i++)
                     {
                         LinkedListNode<Arc2> linkedListNode4 = list2[i];
                         Arc2 value = linkedListNode4.Value;
@@ -143,13 +143,13 @@ namespace Geometry
                                 if (ScriptEditorControl.ArePointsEqual(value.StartPoint, value2.StartPoint, 535, 634))
                                 {
                                     value.StartPoint = value2.StartPoint;
-                                    if (linkedListNode4.Next != null)
+                                    if (linkedListNode4.Previous != null)
                                     {
-                                        linkedListNode4.Next.Value.EndPoint = value.StartPoint;
+                                        linkedListNode4.Previous.Value.EndPoint = value.StartPoint;
                                     }
                                     else
                                     {
-                                        chain.First.Value.EndPoint = value.StartPoint;
+                                        chain.Last.Value.EndPoint = value.StartPoint;
                                     }
                                 }
                                 List<ShapeChain> list4 = this.ExtractLoop(chain, linkedListNode4, linkedListNode5);
