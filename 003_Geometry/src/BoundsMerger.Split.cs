@@ -106,7 +106,7 @@ namespace Geometry
                         if (NodeComparer.GetRectX(ref bounds, 688, 642) <= yd)
                         {
                             System.Windows.Rect bounds2 = node.Value.Value.Bounds();
-                            if (yd < RectExtents.GetRight(ref bounds2, 103, 47))
+                            if (yd <= RectExtents.GetRight(ref bounds2, 103, 47))
                             {
                                 list3.Add(node.Value);
                             }
@@ -121,7 +121,7 @@ namespace Geometry
 
                     bool flag4 = false;
 
-                    for (int k = 0; k < list3.Count && !flag4 && !this.BypassChecks; k++)
+                    for (int k = 0; k < list3.Count && !flag4 && !flag3 && !this.BypassChecks; k++)
                     {
                         LinkedListNode<ArcEdge> node4 = list3[k];
                         ArcEdge gx = node4.Value;
@@ -173,13 +173,13 @@ namespace Geometry
                                 if (ItemEditorWindow.PointsDiffer(gx.StartPoint(), gy.StartPoint(), 111, 27))
                                 {
                                     gx.SetStartPoint(gy.StartPoint());
-                                    if (node4.Next != null)
+                                    if (node4.Previous != null)
                                     {
-                                        node4.Next.Value.EndPoint(gx.StartPoint());
+                                        node4.Previous.Value.EndPoint(gx.StartPoint());
                                     }
                                     else
                                     {
-                                        contour.First.Value.EndPoint(gx.StartPoint());
+                                        contour.Last.Value.EndPoint(gx.StartPoint());
                                     }
                                 }
 

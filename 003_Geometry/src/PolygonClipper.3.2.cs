@@ -78,7 +78,7 @@ namespace Geometry
                 while (sweeping && !isClosed)
                 {
                     // Collects the active set: segments whose start edge has been reached by the
-                    // sweep and whose right edge is still past it. The scan stops at the first
+                    // sweep and whose right edge it has not passed. The scan stops at the first
                     // segment not yet reached, which only holds because the list is sorted.
                     list2.Clear();
                     for (LinkedListNode<LinkedListNode<Arc2>> linkedListNode3 = linkedList.First; linkedListNode3 != null; linkedListNode3 = linkedListNode3.Next)
@@ -89,7 +89,7 @@ namespace Geometry
                             break;
                         }
                         Rect endBounds = linkedListNode3.Value.Value.Bounds;
-                        if (maxEdgePlane < RenderBatch.GetRightEdge(ref endBounds, 423, 488))
+                        if (maxEdgePlane <= RenderBatch.GetRightEdge(ref endBounds, 423, 488))
                         {
                             list2.Add(linkedListNode3.Value);
                         }

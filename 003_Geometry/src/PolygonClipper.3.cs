@@ -104,7 +104,7 @@ namespace Geometry
                         if (NodeComparer.GetRectX(ref bounds, 688, 642) <= yd)
                         {
                             System.Windows.Rect bounds2 = node.Value.Value.GetBounds();
-                            if (yd < RectExtents.GetRight(ref bounds2, 103, 47))
+                            if (yd <= RectExtents.GetRight(ref bounds2, 103, 47))
                             {
                                 list3.Add(node.Value);
                             }
@@ -119,7 +119,7 @@ namespace Geometry
 
                     bool flag4 = false;
 
-                    for (int k = 0; k < list3.Count && !flag4 && !this.CancelRequested; k++)
+                    for (int k = 0; k < list3.Count && !flag4 && !flag3 && !this.CancelRequested; k++)
                     {
                         LinkedListNode<ArcSegment> node4 = list3[k];
                         ArcSegment gx = node4.Value;
@@ -171,13 +171,13 @@ namespace Geometry
                                 if (ItemEditorWindow.PointsDiffer(gx.GetStartPoint(), gy.GetStartPoint(), 111, 27))
                                 {
                                     gx.SetStartPoint(gy.GetStartPoint());
-                                    if (node4.Next != null)
+                                    if (node4.Previous != null)
                                     {
-                                        node4.Next.Value.SetEndPoint(gx.GetStartPoint());
+                                        node4.Previous.Value.SetEndPoint(gx.GetStartPoint());
                                     }
                                     else
                                     {
-                                        contour.First.Value.SetEndPoint(gx.GetStartPoint());
+                                        contour.Last.Value.SetEndPoint(gx.GetStartPoint());
                                     }
                                 }
 
