@@ -168,7 +168,7 @@ rslt.AddRange(MeshExtensions.ProjectItems(collected));
         {
             List<Outline2> pending = new List<Outline2>(segments);
 
-            List<Outline2> rslt = new List<Outline2>();
+            List<Outline2> rslt = pending.Count > 1 ? new List<Outline2>() : pending;
 
             if (pending.Count > 1)
             {
