@@ -183,7 +183,7 @@ namespace Geometry
                         GraphNode target = walker.Value.Parent;
                         if (target.Segment.IsLargeArc)
                         {
-                            target = clipNodes.First.Value;
+                            target = (current != subjectNodes ? subjectNodes : clipNodes).First.Value;
                         }
                         walker = walker.Value.Parent.ListNode;
                         // Each crossing swaps which list is walked, so the trace alternates

@@ -143,10 +143,10 @@ namespace Geometry {
 
 					if (node.Value.IsAttached) {
 						Vertex2 partner = node.Value.Parent;
-						// When the partner's edge is closed, the walk resumes at the clip list's
-						// first vertex instead.
+						// When the partner's edge is closed, the walk resumes at the first vertex
+						// of the list it switches to instead.
 						if (partner.Node.IsClosed)
-							partner = clipList.First.Value;
+							partner = (ReferenceEquals(currentList, subjectList) ? clipList : subjectList).First.Value;
 						node = node.Value.Parent.ListNode;
 						if (!ReferenceEquals(currentList, subjectList))
 							currentList = subjectList;

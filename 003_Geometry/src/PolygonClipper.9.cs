@@ -234,11 +234,11 @@ namespace Geometry
                     {
                         // At a crossing the walk jumps to the partner node and carries on in the
                         // other list. If the partner's payload is a large arc, the walk goes to
-                        // the head of secondNodes instead.
+                        // the head of the list it switches to instead.
                         GraphNode target = node.Value.Parent;
                         if (target.Payload.IsLargeArc)
                         {
-                            target = secondNodes.First.Value;
+                            target = (currentList == firstNodes ? secondNodes : firstNodes).First.Value;
                         }
 
                         node = node.Value.Parent.ListNode;
