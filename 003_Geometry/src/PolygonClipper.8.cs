@@ -150,7 +150,7 @@ namespace Geometry {
             var result = new List<Outline2>();
 
             // add first element if there are any elements
-            if (outlineList.Count > 1) {
+            if (outlineList.Count > 0) {
                 var sorted = new List<Outline2>();
                 sorted.Add(outlineList[0]);
                 //---
@@ -234,7 +234,7 @@ namespace Geometry {
             var result = new List<Outline2>();
 
             // add first element if there are any elements
-            if (outlineList.Count > 1) {
+            if (outlineList.Count > 0) {
                 var sorted = new List<Outline2>();
                 sorted.Add(outlineList[0]);
                 //---
