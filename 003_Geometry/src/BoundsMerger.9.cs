@@ -209,11 +209,11 @@ namespace Geometry {
                         }
                     } else {
                         foreach (var child in children) {
-                            var inserted = nodes.AddAfter(node, child);
-                            // A straight segment is cut at the crossing. The child is tagged and
-                            // node moves on only when the cut gives exactly two parts.
-                            var parts = node.Value.Segment.SplitByLine(inserted.Value.Position);
+                            // A straight segment is cut at the crossing. The child is inserted,
+                            // tagged and node moves on only when the cut gives exactly two parts.
+                            var parts = node.Value.Segment.SplitByLine(child.Position);
                             if (parts.Count == 2) {
+                                var inserted = nodes.AddAfter(node, child);
                                 node.Value.Segment = parts[0];
                                 inserted.Value.Segment = parts[1];
                                 if (other.SplitAt(node.Value.Segment.Bounds2()))

@@ -293,13 +293,13 @@ namespace Geometry
 
                 foreach (GraphNode item in children)
                 {
-                    LinkedListNode<GraphNode> inserted = nodes.AddAfter(node, item);
                     // Each split uses the current node, which is the remainder after earlier cuts,
                     // because node advances to the inserted piece. If the split does not give two
-                    // parts, the child stays inserted without a new payload or tag.
-                    Polygon2 parts = node.Value.Payload.SplitAtPoint(inserted.Value.Position);
+                    // parts, the child is not inserted.
+                    Polygon2 parts = node.Value.Payload.SplitAtPoint(item.Position);
                     if (parts.Count == 2)
                     {
+                        LinkedListNode<GraphNode> inserted = nodes.AddAfter(node, item);
                         node.Value.Payload = parts[0];
                         inserted.Value.Payload = parts[1];
                         if (other.ContainsPoint(node.Value.Payload.GetMidpoint()))

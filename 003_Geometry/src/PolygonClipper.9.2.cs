@@ -201,10 +201,10 @@ circleNode.Value.Node = new Arc2(circleNode.Value.Node.EndPoint, circleNode.Valu
 }
 else {
 foreach(Vertex2 neighbor in neighbors) {
-LinkedListNode<Vertex2> inserted = list.AddAfter(node, neighbor);
-SegmentPath parts = node.Value.Node.SplitAt(inserted.Value.Position);
+SegmentPath parts = node.Value.Node.SplitAt(neighbor.Position);
 // A split that yields anything other than two parts leaves the arc unchanged.
 if (parts.Count == 2) {
+LinkedListNode<Vertex2> inserted = list.AddAfter(node, neighbor);
 node.Value.Node = parts[0];
 inserted.Value.Node = parts[1];
 if (shape.IsPointInside(node.Value.Node.ArcMidpoint)) {
