@@ -96,6 +96,7 @@ namespace Geometry
                         selectedCurves = new List<SegmentPath>();
                         firstRing = true;
                         List<SegmentPath> rings = new List<SegmentPath>();
+                        bool ringsFirstPass = firstPass;
                         // A circle smaller than the tool gives no rings, and the loop is then
                         // skipped.
                         while (radius >= toolDiameter / 2)
@@ -129,6 +130,7 @@ namespace Geometry
                             firstPass = false;
                             rings.Add(ring);
                         }
+                        firstPass = ringsFirstPass;
                         this.OnCurvesChanged(rings);
                         continue;
                     }
@@ -151,6 +153,8 @@ namespace Geometry
                         firstRing = true;
                         selectedCurves = new List<SegmentPath>();
                         List<SegmentPath> rings = new List<SegmentPath>();
+                        int resultStart = result.Count;
+                        bool ringsFirstPass = firstPass;
                         while (radius >= limit)
                         {
                             SegmentPath ring = new SegmentPath();
@@ -180,7 +184,7 @@ namespace Geometry
                         }
                         // When the last ring stayed outside the limit, a ring is added at the
                         // limit itself so no stock is left between passes.
-                        if (result.Count > 0 && result[result.Count - 1][0].Radius > limit)
+                        if (rings.Count > 0 && rings[rings.Count - 1][0].Radius > limit)
                         {
                             radius = limit;
                             SegmentPath ring = new SegmentPath();
@@ -192,7 +196,7 @@ namespace Geometry
                         }
                         // A final ring at island radius plus tool radius makes the tool run along
                         // the island edge.
-                        if (result.Count > 0 && result[result.Count - 1][0].Radius > inner.Radius + toolDiameter / 2)
+                        if ((rings.Count > 0 ? rings[rings.Count - 1][0].Radius : radius) > inner.Radius + toolDiameter / 2)
                         {
                             radius = inner.Radius + toolDiameter / 2;
                             SegmentPath ring = new SegmentPath();
@@ -204,11 +208,12 @@ namespace Geometry
                         }
                         // The innermost ring is moved from result to selectedCurves, so the
                         // island-edge pass is kept apart from the rest.
-                        if (result.Count > 0)
+                        if (result.Count > resultStart)
                         {
                             selectedCurves.Add(result[result.Count - 1]);
                             result.RemoveAt(result.Count - 1);
                         }
+                        firstPass = ringsFirstPass;
                         this.OnCurvesChanged(rings);
                         continue;
                     }
@@ -281,7 +286,7 @@ namespace Geometry
                         if (outline.Count > 0)
                         {
                             // A seam segment is added where the end point and the start point
-                            // count as equal within the given tolerances.
+                            // differ.
                             if (ScriptEditorControl.ArePointsEqual(outline.Last.Value.EndPoint, outline.First.Value.StartPoint, 817, 860))
                             {
                                 outline.AddLast(new Arc2(outline.Last.Value.EndPoint, outline.First.Value.StartPoint, null));
