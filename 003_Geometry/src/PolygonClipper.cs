@@ -258,10 +258,13 @@ namespace Geometry {
                         node = node.Next;
                     }
                 } else {
-                    // Every other segment, including long arcs that fail the flatness test, is
-                    // rebuilt as an Edge3D between the same end points.
-                    segment = new Edge3D(segment.GetStartPoint(), segment.GetEndPoint());
-                    node.Value = segment;
+                    // Lines and arcs that fail the flatness test are kept. Only a large arc left
+                    // alone is rebuilt as an Edge3D between the same end points.
+                    if (segment.IsLargeArc) {
+                        segment = new Edge3D(segment.GetStartPoint(), segment.GetEndPoint());
+                        node.Value = segment;
+                    }
+                    node = node.Next;
                 }
                 // If the previous end point no longer matches the current start, the previous end
                 // is moved onto it to keep the chain continuous after edits.
