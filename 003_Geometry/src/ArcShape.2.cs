@@ -74,8 +74,8 @@ namespace Geometry
 		{
 			// A single large-arc edge counts as closed even when its stored endpoints differ;
 			// otherwise the first start must equal the last end exactly.
-			return contour.GetFirst().IsLargeArc ||
-				contour.GetFirst().StartPoint() == contour.GetLast().EndPoint();
+			return contour.Count > 0 && (contour.GetFirst().IsLargeArc ||
+				contour.GetFirst().StartPoint() == contour.GetLast().EndPoint());
 		}
 
 		public void SetTag(object value)

@@ -63,6 +63,8 @@ namespace Geometry
         /// </summary>
         public bool IsFinished()
         {
+            if (mySegments.Count == 0)
+                return false;
             if (mySegments.First().IsLargeArc)
                 return true;
             return mySegments.First().GetStartPoint() == mySegments.Last().GetEndPoint();

@@ -45,6 +45,8 @@ namespace Geometry
         {
             // A large arc alone counts as a valid contour. Otherwise the contour is valid only
             // when it is closed, meaning the first start point equals the last end point.
+            if (contour.Count == 0)
+                return false;
             if (contour.GetFirst().IsLargeArc)
                 return true;
             return contour.GetFirst().StartPoint() == contour.GetLast().EndPoint();

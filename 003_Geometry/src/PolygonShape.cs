@@ -79,7 +79,8 @@ namespace Geometry
         /// </summary>
         public bool IsNearPoint()
         {
-            return segments.First().IsLargeArc || segments.First().GetStartPoint() == segments.Last().GetEndPoint();
+            return segments.Count > 0 &&
+                (segments.First().IsLargeArc || segments.First().GetStartPoint() == segments.Last().GetEndPoint());
         }
 
         public PolygonShape(BufferManager manager)
@@ -695,7 +696,7 @@ namespace Geometry
 
                 points[0] = nearest;
             }
-            // Buffers are rebuilt even when there are no segments, so callers always see a
+            // RaiseChanged runs even when there are no segments, so callers always see a
             // refresh.
             RaiseChanged();
         }
