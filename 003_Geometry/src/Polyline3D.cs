@@ -411,9 +411,7 @@ namespace Geometry
             blk = new RingMarker(pos, Context);
             blk.Tag(0);
             Handles.Add(blk);
-            // Point 0 gets two handles: the one above and the first one in this loop, both tagged
-            // 0.
-            for (int cnt = 0; cnt < Points.Count - 1; cnt++) {
+            for (int cnt = 1; cnt < Points.Count - 1; cnt++) {
                 blk = new RingMarker(Points[cnt], Context);
                 blk.Tag(cnt);
                 Handles.Add(blk);

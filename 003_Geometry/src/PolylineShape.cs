@@ -365,7 +365,7 @@ namespace Geometry
       ResizeAdorner handle1 = new ResizeAdorner(first, this.Context);
       handle1.SetTag((object) 0);
       this.Annotations.Add(handle1);
-      int index = 0;
+      int index = 1;
       while (index < this.Points.Count - 1)
       {
         ResizeAdorner handle2 = new ResizeAdorner(this.Points[index], this.Context);
