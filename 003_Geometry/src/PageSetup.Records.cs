@@ -24,7 +24,7 @@ namespace Geometry
 			switch (this.pageType) {
 				case PrintPageType.A0:
 					this.paperWidth = 841;
-					this.paperHeight = 1186;
+					this.paperHeight = 1189;
 					break;
 				case PrintPageType.A1:
 					this.paperWidth = 594;

@@ -227,7 +227,7 @@ namespace Geometry
             {
                 case PrintPageType.A0:
                     this.paperWidth = 841.0;
-                    this.paperHeight = 1186.0;
+                    this.paperHeight = 1189.0;
                     break;
 
                 case PrintPageType.A1:
