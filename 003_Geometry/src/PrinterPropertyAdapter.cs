@@ -30,9 +30,9 @@ namespace Geometry
             string selected = ((string[])value)[0];
             if (allocator.PatchCount > 0)
             {
-                // The replacement device is built only when the selection matches the existing
+                // The replacement device is built only when the selection differs from the existing
                 // first command's manufacturer-and-model text.
-                if (allocator.GetCommand(0).ReadManufacturer() + StringDecoder.ResolveString(1296866926) + allocator.GetCommand(0).ReadModel() == selected)
+                if (allocator.GetCommand(0).ReadManufacturer() + StringDecoder.ResolveString(1296866926) + allocator.GetCommand(0).ReadModel() != selected)
                 {
                     // The old command is removed before the new one is added, so slot 0 is freed
                     // for the replacement.
