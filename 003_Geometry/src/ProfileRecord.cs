@@ -935,10 +935,10 @@ namespace Geometry
 				}
 				ReadGroup( st );
 			}
-			// Each index consumes exactly two groups, read as 10/20/30 pairs with keys formed from
-			// the index. Groups beyond two per index fall to the trailing skip or the next index.
+			// Each index consumes exactly three groups, read as 10/20/30 triples with keys formed from
+			// the index. Groups beyond three per index fall to the trailing skip or the next index.
 			for ( int i = 0; i < count; i++ ) {
-				for ( int remaining = 2; remaining > 0; remaining-- ) {
+				for ( int remaining = 3; remaining > 0; remaining-- ) {
 					switch ( this.Version ) {
 						case 10:
 							data[ SplineShape.SelectString( StringDecoder.DecodeString5( 1434660398 ), i.ToString(), StringDecoder.DecodeString( 540081603 ), 488, 403 ) ] = Numeric.ParseDouble( LineText, 372, 313 );

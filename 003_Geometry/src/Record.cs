@@ -1160,9 +1160,7 @@ namespace Geometry
 
             for (int index = 0; index < count; index++)
             {
-                // This reads two pairs per point even though case 30 is handled, so a point with
-                // x, y and z spreads its third pair into the next iteration.
-                for (int remaining = 2; remaining > 0; remaining--)
+                for (int remaining = 3; remaining > 0; remaining--)
                 {
                     switch (this.LeadCode)
                     {
