@@ -182,14 +182,18 @@ namespace Geometry
 		private void LoadTree()
 		{
 			this.fileTree = FileTree.Instance;
+			this.fileTree.CurrentNodeChanged -= new EventHandler(this.OnCurrentNodeChanged);
 			this.fileTree.CurrentNodeChanged += new EventHandler(this.OnCurrentNodeChanged);
+			this.treeView.Items.Clear();
 			foreach (Folder current in this.fileTree.Children)
 			{
 				this.AddFolder(current, Face3D.GetItems(this.treeView, 407, 505));
 			}
 			this.treeView.ClearAllSelection();
 			this.fileTree.ResetCurrentNode();
+			this.fileTree.ItemAdded -= new NodeEventHandler(this.OnItemAdded);
 			this.fileTree.ItemAdded += new NodeEventHandler(this.OnItemAdded);
+			this.fileTree.NodeLoaded -= new NodeEventHandler(this.OnNodeLoaded);
 			this.fileTree.NodeLoaded += new NodeEventHandler(this.OnNodeLoaded);
 			foreach (TreeViewItem item in Face3D.GetItems(this.treeView, 617, 519))
 			{
