@@ -243,6 +243,8 @@ namespace Geometry
         public void Load()
         {
             AppPaths.AcquireSettingsLock(false);
+            try
+            {
             DocumentFile document = new DocumentFile();
             // The default file is copied only when no settings file exists yet; an existing
             // settings file is never overwritten by the defaults.
@@ -286,13 +288,18 @@ namespace Geometry
                     disposable.Dispose();
                 }
             }
-            // The lock is released only on the normal path; if Open, FindChild or an entry's Load
-            // throws, this line is skipped and the lock stays held.
-            AppPaths.ReleaseSettingsLock(false);
+            }
+            finally
+            {
+                // The lock is released even if Open, FindChild or an entry's Load throws.
+                AppPaths.ReleaseSettingsLock(false);
+            }
         }
         public void Save()
         {
             AppPaths.AcquireSettingsLock(false);
+            try
+            {
             DocumentFile document = new DocumentFile();
             document.Open(AppPaths.SettingsFilePath());
             MarkupNode section = document.FindChild(AppPaths.ApplicationName().ToLower()).FindChild(StringDecoder.DecodeString3(1596659220));
@@ -319,8 +326,12 @@ namespace Geometry
                 }
             }
             document.Save(AppPaths.SettingsFilePath());
-            // As in Load, an exception before this line leaves the settings lock held.
-            AppPaths.ReleaseSettingsLock(false);
+            }
+            finally
+            {
+                // As in Load, the settings lock is released even if an exception is thrown.
+                AppPaths.ReleaseSettingsLock(false);
+            }
         }
     }
 }
