@@ -412,6 +412,8 @@ namespace Geometry
             _suppressCommit = true;
             textBox.Hide();
             colorEditor.Hide();
+            dateEditor.Hide();
+            fontEditor.Hide();
             stringEditor.Hide();
             listEditor.Hide();
             // Resetting _index to -1 makes any commit that arrives late fail the range check in
@@ -622,13 +624,15 @@ namespace Geometry
 
         /// <summary>
         /// Invalidates the control and pumps TimerHelper until a paint has drawn a cell. If no row
-        /// is visible, nothing sets the flag and the loop does not end.
+        /// can be drawn, the loop does not run.
         /// </summary>
         public void RefreshIfNeeded()
         {
             _painted = false;
             Invalidate();
-            while (!_painted)
+            Form form = FindForm();
+            while (!_painted && IsHandleCreated && Visible && ClientSize.Width > 0 && ClientSize.Height > 0
+                && scrollBar.Value < items.Count && (form == null || form.WindowState != FormWindowState.Minimized))
                 TimerHelper.Launch();
         }
 
