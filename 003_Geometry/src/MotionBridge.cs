@@ -97,7 +97,7 @@ namespace Geometry
                         portNames[0] = SplineShape.SelectString(solver.Motions[0].GetManufacturer(), StringDecoder.DecodeString(540082119), solver.Motions[0].GetModel(), 259, 376);
                         solver.AddDevice(new MotionDevice(solver.CreateMotion(BeamSolver.GetObjectType(solver.Motions[0], 312, 284))));
                     }
-                    else
+                    else if (solver.ChannelCount > 0)
                     {
                         portNames[0] = SplineShape.SelectString(solver.GetDevice(0).GetManufacturer(), StringDecoder.DecodeString4(1467998739), solver.GetDevice(0).GetModel(), 291, 344);
                     }

@@ -80,7 +80,7 @@ namespace Geometry
                 names[0] = allocator.Motions[0].GetManufacturer() + StringDecoder.ResolveString2(2082973707) + allocator.Motions[0].GetModel();
                 allocator.AddCommand(new MotionDeviceBase(allocator.CreateMotion(allocator.Motions[0].GetType())));
             }
-            else
+            else if (allocator.PatchCount > 0)
             {
                 names[0] = allocator.GetCommand(0).ReadManufacturer() + StringDecoder.ResolveString3(1195819629) + allocator.GetCommand(0).ReadModel();
             }

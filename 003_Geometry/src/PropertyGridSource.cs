@@ -86,9 +86,9 @@ namespace Geometry
 
 					allocator.AttachRow(new MotionDevice(allocator.CreateMotion(MillTool.GetObjectType(allocator.GetMotions()[0], 399, 415))));
 				}
-				else
+				else if (allocator.GetRowCount() > 0)
 				{
-					// This branch also runs when rows and available controllers are both empty,
+					// This branch runs only when a row is attached,
 					// and then reads row 0.
 					array1[0] = ShapeBody.JoinThree(allocator.GetRow(0).GetManufacturerName(), StringDecoder.DecodeString4(0x3a5a27bd), allocator.GetRow(0).GetModelNumber(), 155, 227);
 				}
