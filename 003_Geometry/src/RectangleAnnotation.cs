@@ -53,7 +53,7 @@ namespace Geometry
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(267, 345)) });
             mRepeat = false;
             this.mMode = DisplayKind.Center;
-            mRequiredPoints = 2;
+            mRequiredPoints = 3;
         }
         public override void ApplyPoint(Point3D point, Shape2 shape)
         {
