@@ -84,7 +84,7 @@ namespace Geometry
 				PririTra.Script.Line.Ⴈ(591, 556).Credentials = DpiYReader.Ⴓ(210, 184);
 				HttpWebRequest request = (HttpWebRequest)DrillPath.CreateWebRequest(url, 787, 809);
 				ParticleSystem.SetRequestMethod(request, "POST", 847, 843);
-				SlopedProfile.SetContentType(request, "Content-Type", 823, 790);
+				SlopedProfile.SetContentType(request, "application/soap+xml; charset=utf-8", 823, 790);
 				if (retry)
 				{
 					// On the retry only, Expect: 100-continue is turned off for the service point,
@@ -155,7 +155,7 @@ namespace Geometry
 				PririTra.Script.Line.Ⴈ(216, 187).Credentials = DpiYReader.Ⴓ(741, 655);
 				HttpWebRequest request = (HttpWebRequest)DrillPath.CreateWebRequest(url, 355, 345);
 				ParticleSystem.SetRequestMethod(request, "POST", 494, 490);
-				SlopedProfile.SetContentType(request, "Content-Type", 140, 173);
+				SlopedProfile.SetContentType(request, "text/xml; charset=utf-8", 140, 173);
 				if (retry)
 				{
 					SplineCurve2.SetExpect100Continue(TextOverlay.GetServicePoint(request, 655, 707), false, 897, 947);
