@@ -133,6 +133,10 @@ namespace Geometry
                 // A parse error ends the loop; sections already added stay in Sections.
                 AppUtility.HandleException(ex);
             }
+            finally
+            {
+                reader.Dispose();
+            }
 
             // Guarantees Pages is never null after a load that got past opening the file, even
             // when no "$INFO" section was present.
