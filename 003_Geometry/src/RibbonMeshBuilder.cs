@@ -49,6 +49,7 @@ namespace Geometry
 			double sin1 = default(double);
 			bool first = default(bool);
 			int step = default(int);
+			int bandSize = default(int);
 			double longitude = default(double);
 			double x0 = default(double);
 			double z0 = default(double);
@@ -102,13 +103,19 @@ namespace Geometry
 					first = !first;
 					step++;
 				}
+				bandSize = 2 * (step - (int)this.stepCount / 2);
 				ring++;
 			}
 			ring = 0;
-			// Triangles are taken from the whole vertex list without breaking at band edges, so
-			// consecutive bands are joined. The last four vertices start no pair of faces.
+			// Triangles are taken from the whole vertex list, breaking at band edges, so
+			// consecutive bands are not joined. The last four vertices start no pair of faces.
 			while (ring < vertexList.Count - 4)
 			{
+				if ((ring + 2) % bandSize == 0)
+				{
+					ring += 2;
+					continue;
+				}
 				face = new GeometryBuffer2();
 				faces.Add(face);
 				face.Corner1 = vertexList[ring];

@@ -85,10 +85,13 @@ namespace Geometry
             }
 
             // Each step consumes one point pair and builds two triangles from it and the next
-            // pair; stopping at Count - 4 leaves the last pairs unused, and consecutive bands are
-            // joined across their boundary.
+            // pair; stopping at Count - 4 leaves the last pairs unused, and steps across the
+            // boundary of two bands are skipped.
+            int bandSize = 2 * ((int)columns - (int)columns / 2 + 1);
             for (int u = 0; u < points.Count - 4; u += 2)
             {
+                if ((u + 2) % bandSize == 0)
+                    continue;
                 var t = new GeometryBuffer();
                 triangles.Add(t);
                 t.Corner1 = points[u];
