@@ -105,6 +105,10 @@ namespace Geometry
                 this.angle = PointMath.AngleBetween(this.center, worldPoint);
                 if (this.previewShapes.Count != 0)
                 {
+                    foreach (Shape2 item in this.previewShapes)
+                    {
+                        item.Dispose();
+                    }
                     this.previewShapes.Clear();
                 }
                 // The preview is rebuilt from the untouched sources on every move, so rotations

@@ -132,10 +132,10 @@ namespace Geometry
 
                 angle = Point3DExtensions.Bearing(this.center, pos);
 
-                // Old preview copies are dropped without Dispose before being rebuilt on each
-                // move.
-                if (this.previewItems.Count != 0)
-                    this.previewItems.Clear();
+                // Old preview copies are disposed and dropped before being rebuilt on each move.
+                foreach (PathNode item in this.previewItems)
+                    item.Dispose();
+                this.previewItems.Clear();
 
                 foreach (PathNode source in this.sourceItems)
                 {
