@@ -550,6 +550,11 @@ namespace Geometry
 			{
 				this.Points[i] = StringExtensions.TransformPoint(this.Points[i], matrix, 98, 95);
 			}
+			Point3D center = this.Center;
+			// The new radius is the transformed distance from the centre to the point one radius
+			// to its right. Under a non-uniform scale this follows the X direction only. For
+			// example, scaling X by 2 turns radius 3 into 6.
+			this.radius = PointMath.Distance(StringExtensions.TransformPoint(center, matrix, 60, 1), StringExtensions.TransformPoint(new Point3D(center.X + this.radius, center.Y, 0.0), matrix, 280, 293));
 			// An outline with fewer than 10 points is rebuilt from scratch; a denser outline is
 			// transformed point by point.
 			if (this.outline.Count < 10)
@@ -563,11 +568,6 @@ namespace Geometry
 					this.outline[j] = StringExtensions.TransformPoint(this.outline[j], matrix, 611, 606);
 				}
 			}
-			Point3D center = this.Center;
-			// The new radius is the transformed distance from the centre to the point one radius
-			// to its right. Under a non-uniform scale this follows the X direction only. For
-			// example, scaling X by 2 turns radius 3 into 6.
-			this.radius = PointMath.Distance(StringExtensions.TransformPoint(center, matrix, 60, 1), StringExtensions.TransformPoint(new Point3D(center.X + this.radius, center.Y, 0.0), matrix, 280, 293));
 			if (Math.Abs(this.Points[0].X) < 1E-09)
 			{
 				this.Points[0] = new Point3D(0.0, this.Points[0].Y, 0.0);
