@@ -92,6 +92,7 @@ namespace Geometry
         {
             owner.RemoveMesh( markerMesh );
             owner.RemoveMesh( cornerMesh );
+            owner.RemoveMesh( frameMesh );
             base.Dispose();
         }
 
@@ -176,6 +177,7 @@ namespace Geometry
                 owner.SetIndexData(renderer, CreateOutlineVertices());
                 owner.SetIndexData(markerMesh, CreateMarkerVertices());
                 owner.SetIndexData(cornerMesh, CreateCornerVertices());
+                OnRefresh();
                 owner.SetIndexData(frameMesh, CreateFrameVertices());
                 base.Update();
                 OnRefresh();

@@ -216,6 +216,7 @@ namespace Geometry
                 context.UploadIndexData(resources, BuildOutlineVertices());
                 context.UploadIndexData(markerBuffer, BuildMarkerVertices());
                 context.UploadIndexData(fillBuffer, BuildFillVertices());
+                OnInvalidated();
                 context.UploadIndexData(boundsBuffer, BuildBoundsVertices());
                 base.Refresh();
                 OnInvalidated();

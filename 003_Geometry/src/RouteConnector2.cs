@@ -121,6 +121,7 @@ namespace Geometry
 		{
 			Context.ReleaseSegment(crossSlot);
 			Context.ReleaseSegment(fillSlot);
+			Context.ReleaseSegment(boxSlot);
 			base.Dispose();
 		}
 
@@ -189,6 +190,7 @@ namespace Geometry
 			Context.UploadNonEmpty(Resources, BuildOutlineVertices());
 			Context.UploadNonEmpty(crossSlot, BuildCrossVertices());
 			Context.UploadNonEmpty(fillSlot, BuildFillVertices());
+			OnInvalidated();
 			Context.UploadNonEmpty(boxSlot, BuildBoxVertices());
 			base.Refresh();
 			OnInvalidated();
