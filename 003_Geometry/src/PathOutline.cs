@@ -124,9 +124,9 @@ namespace Geometry
             {
                 Context.UploadNonEmpty(Resources, BuildOutlineVertices());
                 Context.UploadNonEmpty(shadeSlot, BuildShadeVertices());
+                OnInvalidated();
                 Context.UploadNonEmpty(handleSlot, BuildHandleVertices());
                 base.Refresh();
-                OnInvalidated();
             }
         }
         protected override void OnInvalidated()

@@ -44,10 +44,14 @@ namespace Geometry
 		}
 		
 		/// <summary>
-		/// Returns true if the route is closed or starts with a large arc
+		/// Returns true if an anchor exists and the route is closed or starts with a large arc
 		/// </summary>
 		public bool ValidateBounds()
 		{
+			if (route.Count == 0 || points.Count == 0)
+			{
+				return false;
+			}
 			if (!route.First().IsLargeArc)
 			{
 				return route.First().GetStartPoint() == route.Last().GetEndPoint();
@@ -156,9 +160,9 @@ namespace Geometry
 					// refresh arrowPoints.
 					context.UploadIndexData<ColoredVertex>(resources, BuildLineVertices());
 					context.UploadIndexData<ColoredVertex>(arrowMesh, BuildArrowVertices());
+					OnInvalidated();
 					context.UploadIndexData<ColoredVertex>(labelMesh, BuildLabelVertices());
 					base.Refresh();
-					OnInvalidated();
 				}
 			}
 		}
