@@ -45,9 +45,10 @@ namespace Geometry
 
         void CopyButton_Click(object sender, RoutedEventArgs e)
         {
-            // Opens the log file with whatever program the shell associates with it; throws if the
-            // file is absent.
-            Process.Start(Logger.GetLogFilePath());
+            // Opens the log file with whatever program the shell associates with it; nothing
+            // happens if the file is absent.
+            if (File.Exists(Logger.GetLogFilePath()))
+                Process.Start(Logger.GetLogFilePath());
         }
 
         void ClearButton_Click(object sender, RoutedEventArgs e)

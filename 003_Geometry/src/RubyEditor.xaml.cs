@@ -39,9 +39,11 @@ namespace Geometry {
         }
 
         private void OnOpenLogClick(object sender, RoutedEventArgs e) {
-            // Opens the file with its shell-associated program. This fails if the log file does
-            // not exist.
-            Process.Start(FileLogger.LogPath);
+            // Opens the file with its shell-associated program. Nothing happens if the log file
+            // does not exist.
+            if (File.Exists(FileLogger.LogPath)) {
+                Process.Start(FileLogger.LogPath);
+            }
         }
 
         private void OnDeleteLogClick(object sender, RoutedEventArgs e) {

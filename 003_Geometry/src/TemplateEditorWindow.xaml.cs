@@ -38,7 +38,9 @@ namespace Geometry {
         }
 
         void OnOpenClick(object sender, RoutedEventArgs e) {
-            Process.Start(Logger2.GetLogFilePath());
+            if (FileChecker.FileExists(Logger2.GetLogFilePath())) {
+                Process.Start(Logger2.GetLogFilePath());
+            }
         }
 
         /// <summary>
