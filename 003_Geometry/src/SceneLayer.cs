@@ -289,11 +289,16 @@ namespace Geometry
 				f.BuildVertices();
 			}
 			
-			// Adds new copies without clearing extrudedFaces first, so a second Finish call on the
-			// same faces appends a second set. CopyExtras clears before calling it.
+			// Existing copies are released and dropped first, so a second Finish call on the
+			// same faces replaces the set. CopyExtras also clears before calling it.
 			if(extrude)
 			{
 				FaceGroup face;
+				
+				foreach(FaceGroup f in extrudedFaces)
+					f.ResetBounds();
+				
+				extrudedFaces.Clear();
 				
 				foreach(FaceGroup f in faces)
 				{
@@ -415,8 +420,8 @@ namespace Geometry
 				if(isResetting) return;
 				
 				// Set after the early returns, so the flag is raised only for passes that actually
-				// draw. It is cleared at the end of the try block but not in the finally block, so
-				// an exception while drawing leaves it set.
+				// draw. It is cleared at the end of the try block and again in the finally block, so
+				// an exception while drawing does not leave it set.
 				isRendering = true;
 				
 				bool mask = false;
@@ -483,7 +488,10 @@ namespace Geometry
 			} finally
 			{
 				if(msRec)
+				{
+					isRendering = false;
 					Monitor.Exit(this);
+				}
 			}
 		}
 		#endregion
