@@ -57,7 +57,7 @@ namespace Geometry {
 		/// The old boxes and meshes are released before the full rebuild, so path meshes are not
 		/// uploaded twice.
 		/// </summary>
-		public BufferManager Renderer { set { if(renderer==value)return;renderer=value;FlushPendingShapes(); RebuildGeometry(true); } }
+		public BufferManager Renderer { set { if(renderer==value)return;FlushPendingShapes();renderer=value; RebuildGeometry(true); } }
 		public System.Collections.Generic.List<System.Collections.Generic.List<System.Collections.Generic.List<Polygon2>>> PathGroups { get {return pathGroups; } }
 		/// <summary>
 		/// Reads the split flag of the first facet only. An empty shape gives false.
