@@ -193,6 +193,7 @@ namespace Geometry
                 this.model.ReleaseResources();
                 this.Palette.DetachTemplate();
                 sectionPlane.Dispose();
+                sectionPlane = new ParticleSystem();
                 this.sectionBody.Dispose();
                 Logger.Write(StringDecoder.DecodeString5(1122166583));
             }
@@ -502,6 +503,11 @@ namespace Geometry
                 value.RemoveReloaded(new System.EventHandler(this.HandleReloaded));
             }
             this.model = value;
+            if (value == null)
+            {
+                this.items = null;
+                return;
+            }
             this.items = value.GetItems();
             value.AddChanged(new System.EventHandler(this.HandleContentChanged));
             value.AddInvalidated(new System.EventHandler(this.HandleInvalidated));
