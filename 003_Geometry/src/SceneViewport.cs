@@ -184,7 +184,7 @@ namespace Geometry
 			this.BackgroundBrush = view;
 			Surface.SetView(view);
 
-			BackgroundBrush.remove_LayoutChanged(new EventHandler(this.OnViewChanged));
+			BackgroundBrush.LayoutChanged += new EventHandler(this.OnViewChanged);
 			this.ColorScheme = new GradientBar(Surface);
 			this.ColorScheme.SetStartColor(SettingsStore2.FieldAccessor.GetColor(StringDecoder.DecodeString(540082085), Color.FromRgb(170, 170, 170)));
 			this.ColorScheme.SetEndColor(SettingsStore2.FieldAccessor.GetColor(StringDecoder.DecryptString(1890623738), Color.FromRgb(200, 200, 200)));
@@ -654,11 +654,11 @@ namespace Geometry
 		/// </summary>
 		private void AttachArranger ( ItemArranger value )
 		{
-			if (value != null)
+			if (arranger != null)
 			{
-				value.RemoveContentChanged(new EventHandler(this.OnContentChanged));
-				value.RemoveRedrawRequested(new EventHandler(this.OnRedrawRequested));
-				value.RemoveReloaded(new EventHandler(this.OnArrangerReloaded));
+				arranger.RemoveContentChanged(new EventHandler(this.OnContentChanged));
+				arranger.RemoveRedrawRequested(new EventHandler(this.OnRedrawRequested));
+				arranger.RemoveReloaded(new EventHandler(this.OnArrangerReloaded));
 			}
 
 			arranger = value;
@@ -699,10 +699,10 @@ namespace Geometry
 		
 		private void AttachDocument ( DocumentExporter value )
 		{
-			if (value != null)
+			if (document != null)
 			{
-				value.RemoveRefreshed(new EventHandler(this.OnContentChanged));
-				value.RemoveActivated(new EventHandler(this.OnRedrawRequested));
+				document.RemoveRefreshed(new EventHandler(this.OnContentChanged));
+				document.RemoveActivated(new EventHandler(this.OnRedrawRequested));
 			}
 			
 			document = value;

@@ -142,7 +142,7 @@ namespace Geometry
 
 			this.view = new ViewManipulator(this.host);
 			this.host.SetView(this.view);
-			this.view.LayoutChanged -= new System.EventHandler(this.UpdateLightDirection);
+			this.view.LayoutChanged += new System.EventHandler(this.UpdateLightDirection);
 			this.gradientBar = new GradientBar(this.host);
 
 			this.gradientBar.SetStartColor(SettingsStore2.FieldAccessor.Get("SelectBoxColor", System.Windows.Media.Color.FromRgb(170, 170, 170)));
