@@ -192,7 +192,7 @@ namespace Geometry
         }
         void OnFileCreated(object sender, FileSystemEventArgs e)
         {
-            if (e.Name.ToLower() != "py3doc" && e.FullPath.ToLower().EndsWith(".sln"))
+            if (e.Name.ToLower() != "py3doc.sln" && e.FullPath.ToLower().EndsWith(".sln"))
             {
                 ScriptHost2 script = new ScriptHost2(e.FullPath, this, this.python);
                 base.Add(script);
@@ -309,11 +309,11 @@ namespace Geometry
         void ScanDirectory(string path)
         {
             DirectoryInfo directoryInfo = new DirectoryInfo(path);
-            FileInfo[] files = directoryInfo.GetFiles("py3doc.sln");
+            FileInfo[] files = directoryInfo.GetFiles("*.sln");
             for (int i = 0; i < files.Length; i++)
             {
                 FileInfo file = files[i];
-                if (file.Name.ToLower() != "py3doc")
+                if (file.Name.ToLower() != "py3doc.sln")
                 {
                     ScriptHost2 script = new ScriptHost2(file.FullName, this, this.python);
                     base.Add(script);
