@@ -62,7 +62,7 @@ namespace Geometry {
 			if (this.pageList.SelectedItem != null) {
 				var b = (ScriptFunction)((ListBoxItem)this.pageList.SelectedItem).Tag;
 				if (sender == this.titleBox)
-					b.Signature = this.titleBox.Text;
+					b.Name = this.titleBox.Text;
 			}
 		}
 
