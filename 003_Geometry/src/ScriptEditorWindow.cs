@@ -79,7 +79,7 @@ namespace Geometry
 				if (sender == NameBox)
 				{
 					// The sender check limits the write to events raised by NameBox itself.
-					script.ႷႨ(NameBox.Text);
+					script.ႷႰ(NameBox.Text);
 				}
 			}
 		}
