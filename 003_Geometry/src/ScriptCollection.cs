@@ -192,7 +192,7 @@ namespace Geometry
         }
         void OnFileCreated(object sender, FileSystemEventArgs e)
         {
-            if (e.Name.ToLower() != "py3doc.sln" && e.FullPath.ToLower().EndsWith(".sln"))
+            if (System.IO.Path.GetFileName(e.Name).ToLower() != "py3doc.sln" && e.FullPath.ToLower().EndsWith(".sln"))
             {
                 ScriptHost2 script = new ScriptHost2(e.FullPath, this, this.python);
                 base.Add(script);
@@ -295,6 +295,7 @@ namespace Geometry
             }
             this.watcher = new FileSystemWatcher();
             this.watcher.Path = this.folderPath;
+            this.watcher.IncludeSubdirectories = true;
             // LastWrite and LastAccess also raise Changed, which is why OnFileChanged filters on
             // whether the script really changed.
             this.watcher.NotifyFilter = (NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess);

@@ -44,7 +44,7 @@ namespace Geometry
             {
         StringDecoder.ResolveString3(1195819996),
         separator, StringDecoder.ResolveString2(2082974132), separator, StringDecoder.DecodeString3(1419167543), applicationPath, StringDecoder.DecodeString2(673209661), separator, StringDecoder.Decode(1825513947),
-        AppPaths.GetModulePath(), StringDecoder.DecodeString(1266591560), separator, StringDecoder.ResolveString3(1195819999), separator, StringDecoder.ResolveString(1296867189), separator, StringDecoder.DecodeString5(1122166513),
+        AppPaths.GetModulePath().Replace('\\', '/'), StringDecoder.DecodeString(1266591560), separator, StringDecoder.ResolveString3(1195819999), separator, StringDecoder.ResolveString(1296867189), separator, StringDecoder.DecodeString5(1122166513),
         separator, StringDecoder.ResolveString2(2082974123), separator,  StringDecoder.DecodeString2(673209660), separator }, 355, 279), 439, 408);
 
             OffsetGenerator.SetHeader(python, CuboidModel.Concat(InlineEditor.GetScriptHeader(python, 456, 405), separator, 919, 1020), 80, 127);
@@ -145,7 +145,7 @@ namespace Geometry
         /// </summary>
         void OnFileCreated(object sender, FileSystemEventArgs e)
         {
-            if (Drill2.MatchesName(Encoder.Normalize(e.Name, 597, 521), StringDecoder.ResolveString(1296867188), 366, 329) &&
+            if (Drill2.MatchesName(Encoder.Normalize(System.IO.Path.GetFileName(e.Name), 597, 521), StringDecoder.ResolveString(1296867188), 366, 329) &&
                     Encoder.Normalize(e.FullPath, 36, 120).EndsWith(StringDecoder.DecodeString4(877434258)))
             {
                 ScriptRunner script = new ScriptRunner(e.FullPath, this, python);
@@ -204,8 +204,7 @@ namespace Geometry
 
         /// <summary>
         /// Creates the scripts folder if it is missing and gives up quietly if it still does not
-        /// exist. Each call loads the folder into the list again without clearing it first, so
-        /// calling this twice can leave duplicate entries.
+        /// exist. Each call loads the folder into the list again; files already listed are skipped.
         /// </summary>
         public void StartWatching(bool raiseCreated)
         {
@@ -238,6 +237,7 @@ namespace Geometry
             }
             watcher = new FileSystemWatcher();
             WatcherConfigurer.SetPath(watcher, this.scriptsPath, 865, 883);
+            watcher.IncludeSubdirectories = true;
             ScopeLookup.SetNotifyFilter(watcher, (NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess), 978, 906);
             watcher.Changed += this.OnFileChanged;
             watcher.Created += this.OnFileCreated;
@@ -259,6 +259,10 @@ namespace Geometry
             {
                 FileInfo file = files[i];
                 if (!Drill2.MatchesName(Encoder.Normalize(LicenseStore.SelectNamePart(file, 487, 475), 170, 246), StringDecoder.ResolveString(1296867188), 294, 257))
+                {
+                    continue;
+                }
+                if (this.Exists(item => item.Path == ScriptHost.GetFullPath(file, 371, 323)))
                 {
                     continue;
                 }

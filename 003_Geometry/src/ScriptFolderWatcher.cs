@@ -103,10 +103,10 @@ namespace Geometry
 			pythonScript.Header =
 				"import CadBase" + lineBreak +
 				"import CadScriptBase" + lineBreak +
-				"sys.path.append('" + eDriveMonitor + "')" + lineBreak +
-				"sys.path.append('" + AppInfo.GetStartupPath() + "')" + lineBreak +
-				"from CadBase import *" + lineBreak +
 				"import sys" + lineBreak +
+				"sys.path.append('" + eDriveMonitor + "')" + lineBreak +
+				"sys.path.append('" + AppInfo.GetStartupPath().Replace('\\', '/') + "')" + lineBreak +
+				"from CadBase import *" + lineBreak +
 				"import os" + lineBreak +
 				"import sip" + lineBreak +
 				"import CadApp" + lineBreak;
@@ -243,6 +243,7 @@ namespace Geometry
 
 			fsw = new FileSystemWatcher();
 			fsw.Path = StartupPath;
+			fsw.IncludeSubdirectories = true;
 			fsw.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastAccess;
 			fsw.Changed += OnChanged;
 			fsw.Created += OnCreated;
@@ -262,6 +263,9 @@ namespace Geometry
 			for(int i = 0; i < fileInfos.Length; i++)
 			{
 				if(fileInfos[i].Name.ToLower() == @"\Recycle.Bin")
+					continue;
+
+				if(Exists(item => item.Path == fileInfos[i].FullName))
 					continue;
 
 				ScriptDocument2 sbi = new ScriptDocument2(fileInfos[i].FullName, this, pythonScript);
