@@ -25,5 +25,14 @@ namespace Geometry.Tests
             Assert.False(script.Processed);
             Assert.True(script.Exception.Line > 0);
         }
+
+        // A parameter's formula in the script settings names its arguments in brackets.
+        [Fact]
+        public void AOneLetterArgumentOfAFormulaIsRead()
+        {
+            var command = new ScriptCommand();
+            command.Expression = "=f(x)";
+            Assert.Equal(new[] { "x" }, command.Arguments);
+        }
     }
 }

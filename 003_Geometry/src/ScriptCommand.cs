@@ -109,7 +109,7 @@ namespace Geometry
             }
             int num = this._value.IndexOf('(') + 1;
             int num1 = this._value.IndexOf(')') - 1;
-            if (num > 0 && num < this._value.Length && num1 > 0 && num1 < this._value.Length && num < num1)
+            if (num > 0 && num < this._value.Length && num1 > 0 && num1 < this._value.Length && num <= num1)
             {
                 string str = this._value.Substring(num, num1 - num + 1);
                 string[] strArrays1 = str.Split(new char[] { ',' });

@@ -113,9 +113,9 @@ namespace Geometry
 			{
 				start = SecondSampleEntries.IndexOfChar(this.signature, '(', 99, 108) + 1;
 				end = SecondSampleEntries.IndexOfChar(this.signature, ')', 222, 209) - 1;
-				// Both parentheses must exist and enclose at least two characters; otherwise the
+				// Both parentheses must exist and enclose at least one character; otherwise the
 				// previous arguments and values are kept unchanged.
-				if (start > 0 && start < SuggestionBox.GetLength(this.signature, 721, 756) && end > 0 && end < SuggestionBox.GetLength(this.signature, 8, 45) && start < end)
+				if (start > 0 && start < SuggestionBox.GetLength(this.signature, 721, 756) && end > 0 && end < SuggestionBox.GetLength(this.signature, 8, 45) && start <= end)
 				{
 					// The slice runs from just after '(' to just before ')'. For "f(a,b)", start
 					// is 2, end is 4 and the length is 3, giving "a,b".
