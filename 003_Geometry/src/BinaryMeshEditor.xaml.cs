@@ -219,7 +219,7 @@ namespace Geometry
                 bool unique = true;
                 foreach (PageSetup item in this.items)
                 {
-                    if (item.GetPageName() == dialog.GetInputText())
+                    if (item.GetPageName() == dialog.GetInputText().Trim())
                     {
                         unique = false;
                         break;
@@ -265,7 +265,7 @@ namespace Geometry
                 bool unique = true;
                 foreach (PageSetup item in this.items)
                 {
-                    if (item.GetPageName() == dialog.GetInputText())
+                    if (item.GetPageName() == dialog.GetInputText().Trim())
                     {
                         unique = false;
                         break;
@@ -353,7 +353,7 @@ namespace Geometry
                     // reported as a duplicate.
                     if (other == item)
                         continue;
-                    if (other.GetPageName() == dialog.GetInputText())
+                    if (other.GetPageName() == dialog.GetInputText().Trim())
                     {
                         unique = false;
                         break;

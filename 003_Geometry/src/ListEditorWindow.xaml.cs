@@ -286,11 +286,10 @@ namespace Geometry
             {
                 PrintSettings settings = null;
                 bool isUnique = true;
-                // The uniqueness check compares the untrimmed input, while the title stored below
-                // is trimmed.
+                // The uniqueness check compares the trimmed input, the form the title is stored in.
                 foreach (PrintSettings item in this.workingEntries)
                 {
-                    if (item.Title == dialog.GetValue())
+                    if (item.Title == dialog.GetValue().Trim())
                     {
                         isUnique = false;
                         break;
@@ -346,7 +345,7 @@ namespace Geometry
                 bool isUnique = true;
                 foreach (PrintSettings item in this.workingEntries)
                 {
-                    if (item.Title == dialog.GetValue())
+                    if (item.Title == dialog.GetValue().Trim())
                     {
                         isUnique = false;
                         break;
@@ -419,7 +418,7 @@ namespace Geometry
                     {
                         // The set being renamed is skipped, so keeping the current name counts as
                         // unique.
-                        if (item != settings && item.Title == dialog.GetValue())
+                        if (item != settings && item.Title == dialog.GetValue().Trim())
                         {
                             isUnique = false;
                             break;

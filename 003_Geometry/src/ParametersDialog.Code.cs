@@ -19,11 +19,11 @@ namespace Geometry
 			if (dialog.ShowDialog() != true)
 				return;
 
-			// The uniqueness check compares the untrimmed input, while the stored name is trimmed.
+			// The uniqueness check compares the trimmed input, the form the name is stored in.
 			bool unique = true;
 			foreach (ToolOperation tool in currentTools)
 			{
-				if (tool.GetProgramName() == dialog.GetInputText())
+				if (tool.GetProgramName() == dialog.GetInputText().Trim())
 				{
 					unique = false;
 					break;
@@ -75,7 +75,7 @@ namespace Geometry
 			bool unique = true;
 			foreach (ToolOperation tool in currentTools)
 			{
-				if (tool.GetProgramName() == dialog.GetInputText())
+				if (tool.GetProgramName() == dialog.GetInputText().Trim())
 				{
 					unique = false;
 					break;
@@ -149,7 +149,7 @@ namespace Geometry
 			{
 				if (other == tool)
 					continue;
-				if (other.GetProgramName() == dialog.GetInputText())
+				if (other.GetProgramName() == dialog.GetInputText().Trim())
 				{
 					unique = false;
 					break;
@@ -335,7 +335,7 @@ namespace Geometry
 				bool unique = true;
 				foreach (ToolLibrary entry in libraries)
 				{
-					if (entry.Description() == dialog.GetInputText())
+					if (entry.Description() == dialog.GetInputText().Trim())
 					{
 						unique = false;
 						break;
@@ -402,7 +402,7 @@ namespace Geometry
 				bool unique = true;
 				foreach (ToolLibrary entry in libraries)
 				{
-					if (entry.Description() == dialog.GetInputText())
+					if (entry.Description() == dialog.GetInputText().Trim())
 					{
 						unique = false;
 						break;
@@ -468,7 +468,7 @@ namespace Geometry
 			bool unique = true;
 			foreach (ToolLibrary entry in libraries)
 			{
-				if (entry.Description() == dialog.GetInputText())
+				if (entry.Description() == dialog.GetInputText().Trim())
 				{
 					unique = false;
 					break;

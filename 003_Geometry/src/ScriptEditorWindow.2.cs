@@ -138,10 +138,9 @@ namespace Geometry {
 			inputbox.SetCaption(Localizer.Creator.Translate("Title") + ":");
 			if (inputbox.ShowDialog() == true) {
 				var flag = true;
-				// The duplicate check compares the raw input, but the stored name is trimmed. "A "
-				// does not match an existing "A" here, yet it is then stored as "A".
+				// The duplicate check compares the trimmed input, the form the name is stored in.
 				foreach (ScriptFunction a in this.items)
-					if (a.Name == inputbox.GetValue()) {
+					if (a.Name == inputbox.GetValue().Trim()) {
 						flag = false;
 						break;
 					}
@@ -166,7 +165,7 @@ namespace Geometry {
 			if (inputbox.ShowDialog() == true) {
 				var flag = true;
 				foreach (ScriptFunction a in this.items)
-					if (a.Name == inputbox.GetValue()) {
+					if (a.Name == inputbox.GetValue().Trim()) {
 						flag = false;
 						break;
 					}
@@ -223,7 +222,7 @@ namespace Geometry {
 					foreach (ScriptFunction a in this.items)
 						if (a == itag)
 							continue;
-						else if (a.Name == inputbox.GetValue()) {
+						else if (a.Name == inputbox.GetValue().Trim()) {
 							flag = false;
 							break;
 						}

@@ -180,11 +180,11 @@ namespace Geometry
 				return;
 			}
 			bool flag = true;
-			// The duplicate check compares the untrimmed input with exact, case-sensitive string
-			// equality, but the name stored later is trimmed.
+			// The duplicate check compares the trimmed input with exact, case-sensitive string
+			// equality, the form the name is stored in.
 			foreach (ScriptSession current in scripts)
 			{
-				if (string.Equals(current.Name(), dialog.GetInputText()))
+				if (string.Equals(current.Name(), dialog.GetInputText().Trim()))
 				{
 					flag = false;
 					break;
@@ -223,7 +223,7 @@ namespace Geometry
 			bool flag = true;
 			foreach (ScriptSession current in scripts)
 			{
-				if (string.Equals(current.Name(), dialog.GetInputText()))
+				if (string.Equals(current.Name(), dialog.GetInputText().Trim()))
 				{
 					flag = false;
 					break;
@@ -302,7 +302,7 @@ namespace Geometry
 			{
 				// The script being renamed is skipped, so keeping its current name is not reported
 				// as a clash.
-				if (current != script && string.Equals(current.Name(), dialog.GetInputText()))
+				if (current != script && string.Equals(current.Name(), dialog.GetInputText().Trim()))
 				{
 					flag = false;
 					break;

@@ -208,7 +208,7 @@ namespace Geometry {
             if (result == true) {
                 bool unique = true;
                 foreach (CamOperation operation in this.entries) {
-                    if (string.Equals(operation.Offset, dialog.GetInputText())) {
+                    if (string.Equals(operation.Offset, dialog.GetInputText().Trim())) {
                         unique = false;
                         break;
                     }
@@ -237,7 +237,7 @@ namespace Geometry {
             if (result == true) {
                 bool unique = true;
                 foreach (CamOperation operation in this.entries) {
-                    if (string.Equals(operation.Offset, dialog.GetInputText())) {
+                    if (string.Equals(operation.Offset, dialog.GetInputText().Trim())) {
                         unique = false;
                         break;
                     }
@@ -297,7 +297,7 @@ namespace Geometry {
                     bool unique = true;
                     foreach (CamOperation other in this.entries) {
                         if (((object)(other) != ((object)(operation)))) {
-                            if (string.Equals(other.Offset, dialog.GetInputText())) {
+                            if (string.Equals(other.Offset, dialog.GetInputText().Trim())) {
                                 unique = false;
                                 break;
                             }

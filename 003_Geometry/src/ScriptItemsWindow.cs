@@ -227,13 +227,13 @@ namespace Geometry
             bool? result = dialog.ShowDialog();
             if (result == true)
             {
-                // Uniqueness is checked against the raw input, but the title is stored trimmed, so
-                // " A" passes the check when "A" already exists. The empty check comes after the
+                // Uniqueness is checked against the trimmed input, the same form the title is
+                // stored in. The empty check comes after the
                 // scan and rejects input that is only whitespace.
                 bool unique = true;
                 foreach (CameraState page in this.working)
                 {
-                    if (page.GetTitle() == dialog.GetInputText())
+                    if (page.GetTitle() == dialog.GetInputText().Trim())
                     {
                         unique = false;
                         break;
@@ -269,7 +269,7 @@ namespace Geometry
                 bool unique = true;
                 foreach (CameraState page in this.working)
                 {
-                    if (page.GetTitle() == dialog.GetInputText())
+                    if (page.GetTitle() == dialog.GetInputText().Trim())
                     {
                         unique = false;
                         break;
@@ -358,7 +358,7 @@ namespace Geometry
                         {
                             continue;
                         }
-                        if (other.GetTitle() == dialog.GetInputText())
+                        if (other.GetTitle() == dialog.GetInputText().Trim())
                         {
                             unique = false;
                             break;

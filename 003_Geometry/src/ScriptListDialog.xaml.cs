@@ -214,7 +214,7 @@ namespace Geometry
 				bool isValid = true;
 				foreach (PrintSettings si in this.cadScriptInterfaces)
 				{
-					if (si.PaperName == window.GetInputText())
+					if (si.PaperName == window.GetInputText().Trim())
 					{
 						isValid = false;
 						break;
@@ -263,7 +263,7 @@ namespace Geometry
                 bool isValid = true;
                 foreach (PrintSettings si in this.cadScriptInterfaces)
                 {
-                    if (si.PaperName == window.GetInputText())
+                    if (si.PaperName == window.GetInputText().Trim())
                     {
                         isValid = false;
                         break;
@@ -344,7 +344,7 @@ namespace Geometry
 					// counts as valid.
 					if (other == si)
 						continue;
-					if (other.PaperName == window.GetInputText())
+					if (other.PaperName == window.GetInputText().Trim())
 					{
 						isValid = false;
 						break;

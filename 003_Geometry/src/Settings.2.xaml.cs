@@ -158,11 +158,10 @@ namespace Geometry
             if (dialog.ShowDialog() != true)
                 return;
             bool valid = true;
-            // The duplicate check compares the raw input with existing names, while the stored
-            // name is trimmed; a name differing only by surrounding spaces passes this check.
+            // The duplicate check compares the trimmed input, the form the name is stored in.
             foreach (ScriptCommand tab in this._tabs)
             {
-                if (tab.Name == dialog.GetInputText())
+                if (tab.Name == dialog.GetInputText().Trim())
                 {
                     valid = false;
                     break;
@@ -199,7 +198,7 @@ namespace Geometry
             bool valid = true;
             foreach (ScriptCommand tab in this._tabs)
             {
-                if (tab.Name == dialog.GetInputText())
+                if (tab.Name == dialog.GetInputText().Trim())
                 {
                     valid = false;
                     break;
@@ -254,7 +253,7 @@ namespace Geometry
                 // reported as a duplicate.
                 if (other == tab)
                     continue;
-                if (other.Name == dialog.GetInputText())
+                if (other.Name == dialog.GetInputText().Trim())
                 {
                     valid = false;
                     break;

@@ -223,8 +223,8 @@ namespace Geometry
                 return;
             bool no_exception = true;
             foreach (CoolingProfile item in this.profiles) {
-                // The comparison is exact and case-sensitive, and it uses the untrimmed input.
-                if (item.Name == dialog.GetInputText())
+                // The comparison is exact and case-sensitive, and it uses the trimmed input.
+                if (item.Name == dialog.GetInputText().Trim())
                 {
                     no_exception = false;
                     break;
@@ -271,7 +271,7 @@ namespace Geometry
                 return;
             bool no_exception = true;
             foreach (CoolingProfile item in this.profiles) {
-                if (item.Name == dialog.GetInputText())
+                if (item.Name == dialog.GetInputText().Trim())
                 {
                     no_exception = false;
                     break;
@@ -365,7 +365,7 @@ namespace Geometry
                 // as a duplicate.
                 if (tag_item == profile)
                     continue;
-                if (tag_item.Name == dialog.GetInputText())
+                if (tag_item.Name == dialog.GetInputText().Trim())
                 {
                     no_exception = false;
                     break;
