@@ -203,6 +203,10 @@ namespace Geometry
                                                     y = ValueConverter2.Ⴗ(point_result[1], 0d);
                                                 }
                                                 rest = point_result[2];
+                                                if (string.IsNullOrEmpty(rest))
+                                                {
+                                                    current.AddCoordinates(x, y, 0d);
+                                                }
                                             }
 
                                             if (rest == null || SuggestionBox.GetLength(rest, 313, 284) <= 0)
@@ -381,7 +385,7 @@ namespace Geometry
                         var number = this.cutCount++;
                         var part = new PolylineItem(SyntaxColorizer.ConcatStrings(StringDecoder.DecryptString2(687115434), number.ToString(), 348, 324), this.setting, true);
                         part.Points.AddRange(item.Points.GetRange(0, SegmentList.SmallerOf(item.Points.Count, maxPoints - 1, 461, 422)));
-                        item.Points.RemoveRange(0, SegmentList.SmallerOf(item.Points.Count, maxPoints, 567, 604));
+                        item.Points.RemoveRange(0, (item.Points.Count <= maxPoints - 1) ? item.Points.Count : (maxPoints - 2));
                         part.Layer = layer;
                     }
                 }

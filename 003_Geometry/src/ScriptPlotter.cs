@@ -229,6 +229,10 @@ namespace Geometry
                                                 }
 
                                                 str2 = strArray[2];
+                                                if (string.IsNullOrEmpty(str2))
+                                                {
+                                                    polyline.AddCoordinate(num, num1, 0.0);
+                                                }
                                             }
                                         }
                                         while (str2 != null && RouteConnector2.GetTextLength(str2, 969, 900) > 0);
@@ -399,7 +403,8 @@ namespace Geometry
                 if (primitive is PolylineShape)
                 {
                     // The loop consumes the source from the front until it is empty. Each piece
-                    // takes at most num - 1 points.
+                    // takes at most num - 1 points; the last point of a piece stays as the first
+                    // point of the next, so the pieces join.
                     while (primitive.Points2().Count > 0)
                     {
                         string name = StringDecoder.DecodeString(1266591660);
@@ -411,7 +416,7 @@ namespace Geometry
 
                         piece.Points2().AddRange(primitive.Points2().GetRange(0, RecordListParser.Smallest(primitive.Points2().Count, num - 1, 693, 723)));
 
-                        primitive.Points2().RemoveRange(0, RecordListParser.Smallest(primitive.Points2().Count, num, 875, 781));
+                        primitive.Points2().RemoveRange(0, (primitive.Points2().Count <= num - 1) ? primitive.Points2().Count : (num - 2));
 
                         piece.Renderer(group);
                     }

@@ -268,6 +268,10 @@ namespace Geometry
                                                     }
 
                                                     body = values[2];
+                                                    if (string.IsNullOrEmpty(body))
+                                                    {
+                                                        path.AddCoordinates(x, y, 0d);
+                                                    }
                                                 }
 
                                                 if ((body == null) || (ViewportController.GetLength(body, 642, 720) <= 0))
