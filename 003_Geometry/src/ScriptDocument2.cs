@@ -25,6 +25,8 @@ namespace Geometry
 
 		private bool isLoaded;
 
+		private bool loadFailed;
+
 		private DateTime lastWriteTime;
 
 		private FileInfo fileInfo;
@@ -137,14 +139,15 @@ namespace Geometry
 						if (Gauge.NotEquals(text, source, 201, 161))
 						{
 							source = text;
+							loadFailed = false;
 							MotionBridge.ExecuteScript(script, source, 750, 730);
 							// An execution error is reported here, but the code still goes on to
-							// instantiate. Setting isLoaded to false has no effect, because it is
-							// set to true after the branch unless an exception escapes.
+							// instantiate. The document is not marked loaded afterwards.
 							if (SettingsStore2.HasError(script, 885, 875))
 							{
 								ReportError(SecondSampleEntries.GetException(script, 270, 269));
 								isLoaded = false;
+								loadFailed = true;
 							}
 							// Instantiation tries up to three type names in turn. It starts with
 							// the name from the path, then a second name chosen by the case of the
@@ -179,12 +182,12 @@ namespace Geometry
 									{
 										typeName = PathHelper2.GetTypeName(path);
 										ReportError(new Exception(SplineShape.SelectString(StringDecoder.DecodeString3(1540053064), typeName, StringDecoder.DecodeString(540081750), 781, 886)));
+										loadFailed = true;
+										return;
 									}
 								}
 							}
-							// These calls run even when every instantiation attempt failed. In
-							// that case instance keeps its previous value, or is null on the first
-							// load.
+							// These calls run only when an instantiation attempt succeeded.
 							CheckBoxEditor.InvokeScript(script, instance, StringDecoder.DecodeString5(1434660826), 641, 672);
 							CheckBoxEditor.InvokeScript(script, instance, StringDecoder.DecodeString6(224053838), 238, 207);
 							((TORVITRO.Script.Script)script).Method(instance, StringDecoder.DecryptString2(687115396), new object[1] { Localizer.Creator.GetCulture() });
@@ -197,7 +200,7 @@ namespace Geometry
 						{
 							flag = true;
 						}
-						isLoaded = true;
+						isLoaded = !loadFailed;
 					}
 					catch (Exception ex)
 					{

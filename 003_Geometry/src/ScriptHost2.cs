@@ -11,6 +11,7 @@ namespace Geometry
         string symbolName;
 
         bool loaded;
+        bool loadFailed;
 
         DateTime lastWriteTime;
         FileInfo fileInfo;
@@ -117,22 +118,23 @@ namespace Geometry
                     if (text != sourceCode)
                     {
                         sourceCode = text;
+                        loadFailed = false;
                         script.Execute(sourceCode);
 
                         // A script error is logged and loaded is cleared here. Execution still
-                        // continues, and loaded is set true further down unless a later call
-                        // throws.
+                        // continues, but loaded is not set true further down.
                         if (RenderBridge.HasScriptError(script, 27, 29))
                         {
                             ReportError(StrokeGeometry.GetScriptException(script, 246, 178));
                             loaded = false;
+                            loadFailed = true;
                         }
 
                         // Module lookup tries the name from the path first. If that throws, it
                         // flips the case of the first letter: Capitalize when it is lowercase,
                         // ToLower on the whole name otherwise. Then it tries the whole name in
                         // upper case. If all three fail, symbolName is restored from the path, the
-                        // failure is logged, and module keeps its previous value.
+                        // failure is logged, and the load stops.
                         try { module = script.GetSymbol(symbolName); }
                         catch
                         {
@@ -156,12 +158,14 @@ namespace Geometry
                                     symbolName = StringExtensions2.GetParent(filePath);
 
                                     ReportError(new Exception(StringDecoder.DecryptString4(1188681427) + symbolName + StringDecoder.DecodeText(1401823182)));
+                                    loadFailed = true;
+                                    return;
                                 }
                             }
                         }
 
-                        // These calls run on whatever module holds, including the previous module
-                        // or null when lookup failed. An exception here goes to the outer catch.
+                        // These calls run on the module just looked up. An exception here goes to
+                        // the outer catch.
                         script.Call(module, StringDecoder.DecryptString(428063033));
                         script.Call(module, StringDecoder.ResolveCachedString(1265196603));
                         script.Method(module, StringDecoder.DecryptString2(920046729), new object[] { DocumentManager.Instance.FilePath });
@@ -173,8 +177,8 @@ namespace Geometry
                         unchanged = true;
                     }
 
-                    // Reached only when no call above threw, even if a script error was logged.
-                    loaded = true;
+                    // Reached only when no call above threw; a logged script error keeps loaded false.
+                    loaded = !loadFailed;
                 }
                 catch (Exception e)
                 {

@@ -17,6 +17,7 @@ namespace Geometry
         private string dir;
         private string fname;
         private bool loaded = false;
+        private bool loadFailed = false;
         private DateTime updated;
         private FileInfo info;
         private TORVITRO.Script.PythonScript script;
@@ -132,6 +133,7 @@ namespace Geometry
                         if (text != def)
                         {
                             def = text;
+                            loadFailed = false;
                             // The script must run before its class can be fetched from the scope.
                             // A script error is reported but does not stop the lookup that
                             // follows.
@@ -140,6 +142,7 @@ namespace Geometry
                             {
                                 setInfo(ValueConverter2.GetScriptError(script, 623, 581));
                                 loaded = false;
+                                loadFailed = true;
                             }
                             try
                             {
@@ -173,12 +176,13 @@ namespace Geometry
                                     {
                                         fname = PathHelper.GetClassName(path);
                                         setInfo(new Exception("Error in " + fname + " recursion is too deep"));
+                                        loadFailed = true;
+                                        return;
                                     }
                                 }
                             }
-                            // These calls run in this order on every fresh load. They happen even
-                            // if every lookup failed, in which case obj still holds whatever the
-                            // previous load left there.
+                            // These calls run in this order on every fresh load. They are skipped
+                            // if every lookup failed.
                             ScopeLookup.CallMethod(script, obj, StringDecoder.DecryptString(65597110), 867, 886);
                             ScopeLookup.CallMethod(script, obj, StringDecoder.DecodeString5(1122166514), 837, 848);
                             args = new Object[1];
@@ -195,7 +199,7 @@ namespace Geometry
                         {
                             unchanged = true;
                         }
-                        loaded = true;
+                        loaded = !loadFailed;
                     }
                     catch (Exception e)
                     {
