@@ -134,9 +134,9 @@ namespace Geometry
 			{
 				return;
 			}
-			// A list of one character (start == end) is rejected as well as an empty one, so a
-			// single-letter argument is never read and the old names and values stay.
-			if (start >= end)
+			// An empty list (start > end) is rejected, and the old names and values stay. A list
+			// of one character (start == end) is read.
+			if (start > end)
 			{
 				return;
 			}
