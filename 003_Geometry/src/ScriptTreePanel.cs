@@ -165,8 +165,14 @@ namespace Geometry
 
         private void LoadTree()
         {
+            bool firstLoad = fileManager == null;
             fileManager = FileManager.Instance;
-            fileManager.AddChanged(OnFileManagerChanged);
+            if (firstLoad)
+            {
+                fileManager.AddChanged(OnFileManagerChanged);
+            }
+
+            treeView.Items.Clear();
             foreach (object folder in fileManager.GetItems())
             {
                 AddFolderNode((DocumentFolder)folder, treeView.Items);
@@ -176,10 +182,13 @@ namespace Geometry
             // until the user picks one.
             treeView.DeselectAll();
             fileManager.ResetCurrent();
-            fileManager.AddItemAdded(new ItemHandler(OnDocumentAdded));
-            // Item changes from the file manager are treated as folder additions and always add a
-            // new folder node.
-            fileManager.AddItemChanged(new ItemHandler(OnFolderAdded));
+            if (firstLoad)
+            {
+                fileManager.AddItemAdded(new ItemHandler(OnDocumentAdded));
+                // Item changes from the file manager are treated as folder additions and always add a
+                // new folder node.
+                fileManager.AddItemChanged(new ItemHandler(OnFolderAdded));
+            }
             foreach (TreeViewItem item in treeView.Items)
             {
                 SetExpanded(item, false);
