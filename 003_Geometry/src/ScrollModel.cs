@@ -325,10 +325,10 @@ namespace Geometry
         /// <param name="e"></param>
         private void HandleSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.maxTextWidth = Width - this.horizontalPadding;
+            this.maxTextWidth = e.NewSize.Width - this.horizontalPadding;
             // Truncates, so a partly visible last line is not counted. Height 100 with lineHeight
             // 16 gives 6.
-            this.visibleLines = (int)(Height / lineHeight);
+            this.visibleLines = (int)(e.NewSize.Height / lineHeight);
             InvalidateVisual();
         }
 
@@ -404,6 +404,7 @@ namespace Geometry
             // at the end.
             drawnUpTo = 0;
             Brush brush = BrushFactory2.GetTextBrush(444, 408);
+            Brush defaultBrush = brush;
 
             // With highlighting off, the loop is skipped and the tail step draws the whole line in
             // one piece with the default brush.
@@ -414,11 +415,11 @@ namespace Geometry
                     char current = text[i];
                     if (current == '(')
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
                             // Text before the bracket is drawn with the brush it was opened with,
                             // before the brush is switched.
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                         segmentStart = i;
                         brush = commentBrush;
@@ -434,9 +435,9 @@ namespace Geometry
                     }
                     else if (current == 'G' || current == 'g')
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                         // G and M open a segment that stays open until the next recognised
                         // character. That next character flushes it with this brush.
@@ -445,18 +446,18 @@ namespace Geometry
                     }
                     else if (current == 'M' || current == 'm')
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                         segmentStart = i;
                         brush = mCommandBrush;
                     }
                     else if (IsOneOf(current, 'X', 'Y', 'Z', 'A', 'B', 'C', 'x', 'y', 'z', 'a', 'b', 'c'))
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                         // The letter is drawn alone. The number after it is drawn in the value
                         // colour.
@@ -477,9 +478,9 @@ namespace Geometry
                     }
                     else if (IsOneOf(current, 'I', 'J', 'K', 'i', 'j', 'k'))
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                         DrawSegment(drawingContext, text, i, i, arcParameterBrush);
                         segmentStart = i = i + 1;
@@ -492,9 +493,9 @@ namespace Geometry
                     }
                     else if (IsOneOf(current, 'F'))
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                         // The F letter and its digits are drawn together in the feed colour.
                         segmentStart = i++;
@@ -507,9 +508,9 @@ namespace Geometry
                     }
                     else if (current == ')')
                     {
-                        if (segmentStart > -1)
+                        if (drawnUpTo < i)
                         {
-                            segmentStart = DrawSegment(drawingContext, text, segmentStart, i - 1, brush);
+                            segmentStart = DrawSegment(drawingContext, text, drawnUpTo, i - 1, segmentStart > -1 ? brush : defaultBrush);
                         }
                     }
                 }

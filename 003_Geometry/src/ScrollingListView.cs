@@ -158,9 +158,9 @@ namespace Geometry
 
 		private void OnSizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			this.availableWidth = base.Width - this.horizontalPadding;
+			this.availableWidth = e.NewSize.Width - this.horizontalPadding;
 			// Counts whole rows only: a height of 100 with a line height of 15 gives 6 rows.
-			this.visibleRowCount = (int)(base.Height / this.lineHeight);
+			this.visibleRowCount = (int)(e.NewSize.Height / this.lineHeight);
 			NamedValue.InvalidateElement(this, 931, 967);
 		}
 
@@ -214,6 +214,7 @@ namespace Geometry
 			int start = -1;
 			this.drawnUpTo = 0;
 			Brush brush = ColorPickerDialog.GetDefaultBrush(348, 360);
+			Brush defaultBrush = brush;
 			if (this.highlightSyntax)
 			{
 				for (int i = 0; i < line.Length; i++)
@@ -221,9 +222,9 @@ namespace Geometry
 					char ch = line[i];
 					if (ch == '(')
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 						start = i;
 						brush = this.commentBrush;
@@ -237,27 +238,27 @@ namespace Geometry
 					}
 					else if (ch == 'G' || ch == 'g')
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 						start = i;
 						brush = this.gCodeBrush;
 					}
 					else if (ch == 'M' || ch == 'm')
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 						start = i;
 						brush = this.mCodeBrush;
 					}
 					else if (this.ContainsChar(ch, 'X', 'Y', 'Z', 'A', 'B', 'C', 'x', 'y', 'z', 'a', 'b', 'c'))
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 						this.DrawSegment(drawingContext, line, i, i, this.axisBrush);
 						// The letter has already been drawn, so the number starts one character
@@ -275,9 +276,9 @@ namespace Geometry
 					}
 					else if (this.ContainsChar(ch, 'I', 'J', 'K', 'i', 'j', 'k'))
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 						this.DrawSegment(drawingContext, line, i, i, this.arcBrush);
 						start = i = i + 1;
@@ -290,9 +291,9 @@ namespace Geometry
 					}
 					else if (ch == 'F')
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 						// Only an upper-case 'F' starts a feed word, unlike the other letters, and
 						// its letter is drawn together with its digits.
@@ -306,9 +307,9 @@ namespace Geometry
 					}
 					else if (ch == ')')
 					{
-						if (start > -1)
+						if (this.drawnUpTo < i)
 						{
-							start = this.DrawSegment(drawingContext, line, start, i - 1, brush);
+							start = this.DrawSegment(drawingContext, line, this.drawnUpTo, i - 1, start > -1 ? brush : defaultBrush);
 						}
 					}
 				}
