@@ -340,7 +340,7 @@ namespace Geometry
         {
             if ((line >= 0) && (line < lines.Count))
             {
-                if (autoScroll)
+                if (autoScroll && (line < firstVisibleLine || line >= GetVisibleEnd()))
                 {
                     // Puts the line at the bottom of the window. For example, line 50 with 20
                     // visible lines gives 31, which shows lines 31 to 50. UpdateScrollPosition
@@ -349,8 +349,8 @@ namespace Geometry
                 }
                 else
                 {
-                    // Without autoScroll the position stays where the user left it. Only a repaint
-                    // is needed to show the new selection.
+                    // Without autoScroll, or with the line already in view, the position stays
+                    // where the user left it. Only a repaint is needed to show the new selection.
                     InvalidateVisual();
                 }
             }

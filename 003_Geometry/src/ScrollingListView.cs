@@ -170,7 +170,7 @@ namespace Geometry
 			{
 				return;
 			}
-			if (this.autoScroll)
+			if (this.autoScroll && (index < this.scrollOffset || index >= this.GetVisibleEnd()))
 			{
 				// Puts the row on the last visible row; ClampScrollOffset then keeps the offset
 				// between 0 and Count - VisibleRowCount, the clamping applying only with
@@ -179,6 +179,7 @@ namespace Geometry
 				return;
 			}
 			NamedValue.InvalidateElement(this, 427, 463);
+			this.OnSelectionChanged(EventArgs.Empty);
 		}
 
 		private void ClampScrollOffset()
