@@ -267,8 +267,9 @@ namespace Geometry
 						hasMarker = true;
 					}
 				}
-				// Intersections are searched only while at least one axis is still unsnapped.
-				if (!foundX || !foundY)
+				// Intersections are searched only while at least one axis is still unsnapped and
+				// no perpendicular snap was made.
+				if (!hasMarker && (!foundX || !foundY))
 				{
 					for (int first = 0; first < collectedItems.Count; first++)
 					{
@@ -317,18 +318,19 @@ namespace Geometry
 							}
 						}
 					}
-					// This overwrites any perpendicular result. A marker survives only if both X
-					// and Y were found, which marks a point-to-point or intersection hit.
+					// A marker is set only if both X and Y were found, which marks a point-to-point
+					// or intersection hit.
 					hasMarker = foundX && foundY;
 					if (hasMarker)
 					{
 						marker = new Point3D(snapX, snapY, 0.0);
 					}
 				}
-				// With a marker, point keeps its perpendicular or axis position. Only the marker
-				// is shown and no alignment lines are drawn.
+				// With a marker, point moves to the marker. Only the marker is shown and no
+				// alignment lines are drawn.
 				if (hasMarker)
 				{
+					point = new Point(marker.X, marker.Y);
 					leftMesh.SetOrigin(marker);
 					leftMesh.SetIsVisible(true);
 				}

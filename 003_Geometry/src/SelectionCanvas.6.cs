@@ -282,7 +282,7 @@ namespace Geometry
 
                 // Intersections are only computed when an axis is still unmatched, because this
                 // pass compares every pair of shapes.
-                if (!hasX || !hasY)
+                if (!hasBoth && (!hasX || !hasY))
                 {
                     for (int first = 0; first < NodeList.Count; first++)
                     {
@@ -343,6 +343,7 @@ namespace Geometry
                 // cursor.
                 if (hasBoth)
                 {
+                    point = new Point(snapPoint.X, snapPoint.Y);
                     StartHandle.ႠႨ(snapPoint);
                     StartHandle.Visible(true);
                 }
