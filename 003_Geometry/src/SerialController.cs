@@ -777,8 +777,8 @@ namespace Geometry {
 					catch (UnauthorizedAccessException ex)
 					{
 						Logger2.Ⴍ(new object[1] { MotionDevice.Ⴐ(ex, 502, 469) });
-						// An access failure still returns true, while a timeout returns false.
-						result = true;
+						// An access failure returns false, as a timeout does.
+						result = false;
 					}
 					catch (TimeoutException)
 					{
