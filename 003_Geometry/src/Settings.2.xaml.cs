@@ -66,9 +66,8 @@ namespace Geometry
             // handler returns whatever the sender.
             if (sender != this.NameTextBox)
                 return;
-            // The name box writes into Expression, the same field the code editor writes, so
-            // typing here replaces the entry's code text.
-            tab.Expression = this.NameTextBox.Text;
+            // The name box writes into the entry's name, leaving its code text untouched.
+            tab.Name = this.NameTextBox.Text;
         }
 
         private void EditCode_TextChanged(object sender, EventArgs e)
