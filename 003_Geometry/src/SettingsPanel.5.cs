@@ -135,6 +135,8 @@ namespace Geometry
                 this.ButtonFive.Visibility = Visibility.Visible;
             if (this.ContentStack.Visibility != Visibility.Visible)
                 this.ContentStack.Visibility = Visibility.Visible;
+            if (this.RightBorder.Visibility != Visibility.Visible)
+                this.RightBorder.Visibility = Visibility.Visible;
 
             // Collapsed, not Hidden, so the busy-only items take no space when idle.
             if (this.ItemHost.Visibility != Visibility.Collapsed)
@@ -153,6 +155,8 @@ namespace Geometry
                 this.BottomBorder.Visibility = Visibility.Collapsed;
             if (this.ActionButtonThree.Visibility != Visibility.Collapsed)
                 this.ActionButtonThree.Visibility = Visibility.Collapsed;
+            if (this.LeftBorder2.Visibility != Visibility.Collapsed)
+                this.LeftBorder2.Visibility = Visibility.Collapsed;
 
             // TitleText is shown only when idle; the busy branch collapses it.
             if (this.TitleText.Visibility != Visibility.Visible)
