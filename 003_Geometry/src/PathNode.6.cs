@@ -17,9 +17,9 @@ namespace Geometry {
             PathNode previous = null;
             foreach (Polyline3D segment in segments) {
                 PathNode node = null;
-                // A one-point segment becomes a sweep shape and one with more than two points a
-                // path shape. Each takes a copy of the owner's style.
-                if (segment.Count == 1) {
+                // A segment of one or two points becomes a sweep shape and one with more than two
+                // points a path shape. Each takes a copy of the owner's style.
+                if (segment.Count <= 2) {
                     node = new SweepShape(StringDecoder.DecryptString2(920046895), this.Style, true);
                 } else if (segment.Count > 2) {
                     node = new PathShape(StringDecoder.DecryptString2(920046895), this.Style, true);

@@ -28,12 +28,12 @@ namespace Geometry
 			foreach (PointList segment in segments)
 			{
 				Shape2 element = null;
-				if (segment.Count == 1)
+				if (segment.Count <= 2)
 					element = new AngledLine(StringDecoder.ResolveString(1296867048), Context, true);
 				else if (segment.Count > 2)
 					element = new PolylineShape(StringDecoder.ResolveString(1296867048), Context, true);
-				// Both branches leave element null for a two-point segment, so only single-point
-				// and three-or-more-point segments can reach this line without a null element.
+				// Segments of one or two points become lines and longer ones polylines, so every
+				// segment reaches this line with an element set.
 				element.Points2().AddRange(segment);
 				elements.Add(element);
 				// Each element is linked forward to the next with Sibling and backward to the one
