@@ -59,6 +59,10 @@ namespace Geometry
             // preview used, so the result matches what was shown. The shapes change in place, so
             // an empty list is returned.
             this.scene.RotateShapes(this.sourceShapes, this.center, -this.angle);
+            foreach (Shape2 item in this.previewShapes)
+            {
+                item.Dispose();
+            }
             this.previewShapes.Clear();
             return new List<Shape2>();
         }

@@ -126,6 +126,10 @@ namespace Geometry
         {
             scene.RotateAround(originals, center, -angle);
 
+            foreach (DrawingItem shape in preview)
+            {
+                shape.Dispose();
+            }
             preview.Clear();
 
             return new List<DrawingItem>();
@@ -176,6 +180,10 @@ namespace Geometry
 
             angle = VectorMath.GetAngle(center, S1);
 
+            foreach (DrawingItem shape in preview)
+            {
+                shape.Dispose();
+            }
             preview.Clear();
             foreach (DrawingItem shape in originals)
             {

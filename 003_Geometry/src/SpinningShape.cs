@@ -70,8 +70,8 @@ namespace Geometry
             // changed in place.
             Owner.RotateItems(this.sourceItems, center, -angle);
 
-            // The preview copies are dropped without Dispose here; Reset disposes only what is
-            // still in the list.
+            foreach (PathNode item in this.previewItems)
+                item.Dispose();
             this.previewItems.Clear();
 
             return new List<PathNode>();
