@@ -186,7 +186,7 @@ namespace Geometry
                                         while (rest != null && SuggestionBox.GetLength(rest, 728, 765) > 0)
                                         {
                                             point_result = this.SplitCoordinates(rest);
-                                            if (SuggestionBox.GetLength(point_result[0], 794, 831) < 2)
+                                            if (SuggestionBox.GetLength(point_result[0], 794, 831) < 1)
                                             {
                                                 rest = StringDecoder.ResolveString(1017064632);
                                             }

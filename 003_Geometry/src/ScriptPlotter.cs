@@ -211,7 +211,7 @@ namespace Geometry
                                             }
 
                                             strArray = this.SplitArguments(str2);
-                                            if (RouteConnector2.GetTextLength(strArray[0], 422, 491) < 2)
+                                            if (RouteConnector2.GetTextLength(strArray[0], 422, 491) < 1)
                                             {
                                                 str2 = StringDecoder.DecodeString4(877434034);
                                             }

@@ -250,7 +250,7 @@ namespace Geometry
                                                 }
 
                                                 values = this.SplitValues(body);
-                                                if (ViewportController.GetLength(values[0], 7, 85) < 2)
+                                                if (ViewportController.GetLength(values[0], 7, 85) < 1)
                                                 {
                                                     body = StringDecoder.DecodeString2(417595552);
                                                 }
@@ -302,7 +302,10 @@ namespace Geometry
             }
             finally
             {
-                reader.Close();
+                if (reader != null)
+                {
+                    reader.Close();
+                }
             }
 
             // 単位の換算
@@ -470,10 +473,10 @@ namespace Geometry
                         PathShape part = new PathShape(PageEnumerator.JoinText(name, number.ToString(), 278, 286), this.bufferManager, true);
                         // The copy is clamped with MinOf so the last, shorter piece does not ask
                         // GetRange for more points than remain.
-                        part.GetPointSet().AddRange(node.GetPointSet().GetRange(0, MarkerComparer.MinOf(node.GetPointSet().Count, maxCount - 1, 316, 322)));
+                        part.GetPointSet().AddRange(node.GetPointSet().GetRange(0, MarkerComparer.MinOf(node.GetPointSet().Count, maxCount, 316, 322)));
 
                         // 指令の削除
-                        node.GetPointSet().RemoveRange(0, MarkerComparer.MinOf(node.GetPointSet().Count, maxCount, 44, 82));
+                        node.GetPointSet().RemoveRange(0, (node.GetPointSet().Count <= maxCount) ? node.GetPointSet().Count : (maxCount - 1));
                         part.ApplyHostCanvas(layer);
                     }
                 }
