@@ -853,7 +853,7 @@ namespace Geometry
 
                     if (this.meshModels != null)
                     {
-                        for (int i = 0; i < this.route.Count; i++)
+                        for (int i = 0; i < this.route.Count && i < this.meshModels.Length; i++)
                         {
                             if (this.meshModels[i] != null)
                             {

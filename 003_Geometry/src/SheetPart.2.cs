@@ -552,7 +552,7 @@ namespace Geometry
 						Context.SetColor(slot, FillColor);
 					}
 					// Both this loop and the bounds loop index stroke slots by page entry.
-					for (int i = 0; i < page.Count; i++)
+					for (int i = 0; strokeSlots != null && i < page.Count && i < strokeSlots.Length; i++)
 					{
 						if (strokeSlots[i] == null)
 						{
@@ -790,6 +790,10 @@ namespace Geometry
 			}
 			for (int i = 0; i < strokePoints.Length; i++)
 			{
+				if (strokePoints[i] == null)
+				{
+					continue;
+				}
 				// Narrow strokes are drawn as pen lines with the width taken in millimetres; wider
 				// ones are stored as triangle lists and filled three points at a time.
 				if (page[i].GetWidth() < 0.7)

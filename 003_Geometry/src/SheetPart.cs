@@ -590,10 +590,9 @@ namespace Geometry
                     {
                         this.Context.FillColor(mesh, this.CurrentColor);
                     }
-                    // This loop is bounded by section.Count, but meshes was sized when it was last
-                    // released. A section changed without a release could leave the two sizes
-                    // different.
-                    for (int i = 0; i < this.section.Count; i++)
+                    // This loop is bounded by section.Count and by meshes, which was sized when it
+                    // was last released, so a section changed without a release is no problem.
+                    for (int i = 0; this.meshes != null && i < this.section.Count && i < this.meshes.Length; i++)
                     {
                         if (this.meshes[i] == null)
                         {
@@ -844,6 +843,10 @@ namespace Geometry
             }
             for (int i = 0; i < this.outlines.Length; i++)
             {
+                if (this.outlines[i] == null)
+                {
+                    continue;
+                }
                 // Passes narrower than 0.7 are drawn as polylines with a pen of the section width.
                 // Wider passes hold triangle lists, read three points at a time, and are filled.
                 if (this.section[i].GetWidth() < 0.7)
