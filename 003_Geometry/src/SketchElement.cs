@@ -353,7 +353,7 @@ namespace Geometry
             {
                 Stroke.Workspace().RequestFullRefresh();
             }
-            ProcessEdges();
+            UpdateLinks();
             if (Stroke != null)
             {
                 Stroke.Workspace().RequestSilentRefresh();
@@ -1101,9 +1101,9 @@ namespace Geometry
                     }
                 }
 
-                if (result.Count > 0)
+                if (descent.Count > 0)
                 {
-                    piece.SetStartCoordinate(result.GetLast().EndPoint.Z);
+                    piece.SetStartCoordinate(descent.GetLast().EndPoint.Z);
                 }
                 else
                 {
