@@ -1138,8 +1138,8 @@ namespace Geometry
 				MeshExtensions.WriteNamedElements(writer, StringDecoder.DecodeString6(224054106), contours);
 			}
 			// The lead count is always written. The lead settings and the lead shapes follow only
-			// when that count is positive. The reader takes the settings whenever the count is
-			// above zero, so the two conditions need to agree.
+			// when that count is positive, as the reader takes the settings whenever the count is
+			// above zero.
 			BinaryHelper.WriteInt(writer, StringDecoder.DecodeString5(1434660588), leads.Count);
 			if (leads.Count > 0)
 			{

@@ -1428,11 +1428,10 @@ namespace Geometry
             BinaryHelper.WriteInt(writer, StringDecoder.ResolveString(1017064671), firstLayer);
             BinaryHelper.WriteDouble(writer, StringDecoder.Decrypt(957506131), allowance);
             BinaryHelper.WriteDouble(writer, StringDecoder.DecodeString3(1540053413), secondaryAllowance);
-            // The reader loads the shape payload whenever the count is above zero, so arc shapes
-            // must exist here only while clearance is above zero. Otherwise the stream goes out of
-            // step.
+            // The reader loads the shape payload whenever the count is above zero, so the payload
+            // is written on the same test.
             BinaryHelper.WriteInt(writer, StringDecoder.DecryptString(1890623725), arcShapes.Count);
-            if (clearance > 0.0)
+            if (arcShapes.Count > 0)
             {
                 writer.Write(clearance);
                 writer.Write(hasCoolant);
@@ -1441,10 +1440,9 @@ namespace Geometry
                 foreach (LeadMarker shape in arcShapes)
                     shape.Save(writer);
             }
-            // The same pairing applies here: polygons may be present only while polygonCount is
-            // above zero.
+            // The same pairing applies to the polygons.
             BinaryHelper.WriteInt(writer, StringDecoder.DecodeString2(1906432747), polygons.Count);
-            if (polygonCount > 0)
+            if (polygons.Count > 0)
             {
                 writer.Write(polygonCount);
                 writer.Write(polygonSize);

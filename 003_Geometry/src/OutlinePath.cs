@@ -1022,10 +1022,10 @@ namespace Geometry {
    if (this.contours != null) {
     MeshExtensions.WriteNamedElements(writer, StringDecoder.DecodeString4(1467998875), this.contours);
    }
-   // The count is always written, but tab data follows only when height is positive. The reader
-   // stops at a zero count, so the two conditions must agree.
+   // The count is always written, and tab data follows only when that count is positive, as the
+   // reader stops at a zero count.
    BinaryHelper.WriteInt(writer, StringDecoder.DecodeString(540082006), this.tabs.Count);
-   if (this.tabHeight > 0.0) {
+   if (this.tabs.Count > 0) {
     SphereMeshBuilder.WriteDouble(writer, this.tabHeight, 32, 33);
     Diagnostics2.WriteBoolean(writer, this.tabOption, 376, 335);
     SphereMeshBuilder.WriteDouble(writer, this.tabWidth, 685, 684);
@@ -1035,7 +1035,7 @@ namespace Geometry {
     }
    }
    BinaryHelper.WriteInt(writer, StringDecoder.Decrypt(957506226), this.bridges.Count);
-   if (this.bridgeCount > 0) {
+   if (this.bridges.Count > 0) {
     PrioritizedPlacement.WriteInt(writer, this.bridgeCount, 416, 495);
     SphereMeshBuilder.WriteDouble(writer, this.bridgeSpacing, 265, 264);
     SphereMeshBuilder.WriteDouble(writer, this.bridgeDepth, 287, 286);

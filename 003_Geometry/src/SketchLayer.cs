@@ -1138,7 +1138,7 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// The attachment settings are written only when their feature is active, but the count is
+		/// The attachment settings are written only when their count is above zero, and the count is
 		/// always written, so a reader sees zero and skips the section. Shapes are saved by ZIndex
 		/// and resolved again through the catalog when loaded.
 		/// </summary>
@@ -1156,7 +1156,7 @@ namespace Geometry
 				PanelExtensions.WriteNamedPanels(writer, StringDecoder.ResolveString3(1195819750), paths);
 			}
 			PointSerializer.Ⴈ(writer, StringDecoder.ResolveString2(2082973857), arcPatterns.Count);
-			if (speed > 0.0)
+			if (arcPatterns.Count > 0)
 			{
 				ColorSchemeUpdater.WriteValue(writer, speed, 608, 623);
 				Segment3D.WriteFlag(writer, useCoolant, 801, 838);
@@ -1168,7 +1168,7 @@ namespace Geometry
 				}
 			}
 			PointSerializer.Ⴈ(writer, StringDecoder.ResolveString(1296866935), connectors.Count);
-			if (connectorCount > 0)
+			if (connectors.Count > 0)
 			{
 				ItemListView.WriteValue(writer, connectorCount, 840, 825);
 				ColorSchemeUpdater.WriteValue(writer, connectorLength, 332, 323);
