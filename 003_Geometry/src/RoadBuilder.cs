@@ -26,7 +26,7 @@ namespace Geometry
         [System.Runtime.CompilerServices.SpecialName]
         public override bool IsEmpty()
         {
-            return this.leftEdge.Count == 0;
+            return this.paths.Count == 0;
         }
 
         public override List<Outline2> BuildPaths(double x1, double y1, double x2, double y2)

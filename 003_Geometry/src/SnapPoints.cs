@@ -133,7 +133,7 @@ namespace Geometry
 		public double Width, Height;
 
 		public override bool HasThickness() { return Thickness > 0; }
-		public override bool IsEmpty() { return StartEdges.Count == 0; }
+		public override bool IsEmpty() { return Figures.Count == 0; }
 
 		public override List<Outline> BuildFigures(double x1, double y1, double x2, double y2)
 		{
