@@ -50,6 +50,7 @@ namespace Geometry
 			bool first = default(bool);
 			int step = default(int);
 			int bandSize = default(int);
+			bool odd = default(bool);
 			double longitude = default(double);
 			double x0 = default(double);
 			double z0 = default(double);
@@ -108,30 +109,33 @@ namespace Geometry
 			}
 			ring = 0;
 			// Triangles are taken from the whole vertex list, breaking at band edges, so
-			// consecutive bands are not joined. The last four vertices start no pair of faces.
-			while (ring < vertexList.Count - 4)
+			// consecutive bands are not joined. The last four vertices make the last quad.
+			while (ring <= vertexList.Count - 4)
 			{
 				if ((ring + 2) % bandSize == 0)
 				{
 					ring += 2;
 					continue;
 				}
+				// Odd quads within a band hold their vertices in reversed order, so they are
+				// read in reverse to keep one winding.
+				odd = ring % bandSize % 4 == 2;
 				face = new GeometryBuffer2();
 				faces.Add(face);
-				face.Corner1 = vertexList[ring];
-				face.Corner4 = normalList[ring];
-				face.Corner2 = vertexList[ring + 1];
-				face.Corner5 = normalList[ring + 1];
-				face.Corner3 = vertexList[ring + 2];
-				face.Corner6 = normalList[ring + 2];
+				face.Corner1 = vertexList[odd ? ring + 1 : ring];
+				face.Corner4 = normalList[odd ? ring + 1 : ring];
+				face.Corner2 = vertexList[odd ? ring : ring + 1];
+				face.Corner5 = normalList[odd ? ring : ring + 1];
+				face.Corner3 = vertexList[odd ? ring + 3 : ring + 2];
+				face.Corner6 = normalList[odd ? ring + 3 : ring + 2];
 				face = new GeometryBuffer2();
 				faces.Add(face);
-				face.Corner1 = vertexList[ring + 2];
-				face.Corner4 = normalList[ring + 2];
-				face.Corner2 = vertexList[ring + 3];
-				face.Corner5 = normalList[ring + 3];
-				face.Corner3 = vertexList[ring];
-				face.Corner6 = normalList[ring];
+				face.Corner1 = vertexList[odd ? ring + 3 : ring + 2];
+				face.Corner4 = normalList[odd ? ring + 3 : ring + 2];
+				face.Corner2 = vertexList[odd ? ring + 2 : ring + 3];
+				face.Corner5 = normalList[odd ? ring + 2 : ring + 3];
+				face.Corner3 = vertexList[odd ? ring + 1 : ring];
+				face.Corner6 = normalList[odd ? ring + 1 : ring];
 				ring += 2;
 			}
 			base.Initialize();

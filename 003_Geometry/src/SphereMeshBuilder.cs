@@ -61,8 +61,8 @@ namespace Geometry
                     var x2 = b * Math.Cos(gamma);
                     var z2 = b * Math.Sin(gamma);
 
-                    // Alternating the order of the lower and upper points flips the winding of
-                    // neighbouring strip quads.
+                    // The order of the lower and upper points alternates per column; the quad
+                    // loop below reads odd columns in reverse so every quad keeps one winding.
                     if (flag)
                     {
                         vectors.Add(new Vector3((float)x, (float)c, (float)z));
@@ -83,29 +83,42 @@ namespace Geometry
                     flag = !flag;
                 }
             }
-            // Each quad takes four consecutive points, so points are consumed two at a time. The
-            // last four are skipped, and strips run straight on across band boundaries.
-            for (var i = 0; i < plusPoints.Count - 4; i += 2)
+            // Each quad takes four consecutive points, so points are consumed two at a time.
+            // Quads never span from the end of one band to the start of the next.
+            var perBand = 2 * ((int)this.stacks - (int)this.stacks / 2 + 1);
+            for (var i = 0; i <= plusPoints.Count - 4; i += 2)
             {
+                if ((i + 2) % perBand == 0)
+                {
+                    continue;
+                }
+
+                // Odd quads within a band hold their points in reversed order.
+                var odd = i % perBand % 4 == 2;
+                var p0 = odd ? i + 1 : i;
+                var p1 = odd ? i : i + 1;
+                var p2 = odd ? i + 3 : i + 2;
+                var p3 = odd ? i + 2 : i + 3;
+
                 var f = new GeometryBundle();
                 this.Faces.Add(f);
-                f.Corner1 = plusPoints[i];
+                f.Corner1 = plusPoints[p0];
                 // Corner4 to Corner6 hold the unit normals of Corner1 to Corner3; on a sphere the
                 // normal equals the position divided by the radius.
-                f.Corner4 = vectors[i];
-                f.Corner2 = plusPoints[i + 1];
-                f.Corner5 = vectors[i + 1];
-                f.Corner3 = plusPoints[i + 2];
-                f.Corner6 = vectors[i + 2];
+                f.Corner4 = vectors[p0];
+                f.Corner2 = plusPoints[p1];
+                f.Corner5 = vectors[p1];
+                f.Corner3 = plusPoints[p2];
+                f.Corner6 = vectors[p2];
 
                 f = new GeometryBundle();
                 this.Faces.Add(f);
-                f.Corner1 = plusPoints[i + 2];
-                f.Corner4 = vectors[i + 2];
-                f.Corner2 = plusPoints[i + 3];
-                f.Corner5 = vectors[i + 3];
-                f.Corner3 = plusPoints[i];
-                f.Corner6 = vectors[i];
+                f.Corner1 = plusPoints[p2];
+                f.Corner4 = vectors[p2];
+                f.Corner2 = plusPoints[p3];
+                f.Corner5 = vectors[p3];
+                f.Corner3 = plusPoints[p0];
+                f.Corner6 = vectors[p0];
             }
 
             // Faces are rebuilt before the base call so it sees the new geometry.

@@ -63,7 +63,7 @@ namespace Geometry
                     double x1 = Zr1 * Math.Cos(Lng);
                     double y1 = Zr1 * Math.Sin(Lng);
                     // Each column pushes a pair of lower and upper points, swapping their order
-                    // every other column so the strip pattern used below alternates.
+                    // every other column; the quad loop below reads odd columns in reverse.
                     if (forward)
                     {
                         // Y and Z are swapped here so the poles lie on the Y axis; the unit-sphere
@@ -85,30 +85,39 @@ namespace Geometry
             }
 
             // Each step consumes one point pair and builds two triangles from it and the next
-            // pair; stopping at Count - 4 leaves the last pairs unused, and steps across the
-            // boundary of two bands are skipped.
-            int bandSize = 2 * ((int)columns - (int)columns / 2 + 1);
-            for (int u = 0; u < points.Count - 4; u += 2)
+            // pair; quads never span from the end of one band to the start of the next.
+            int perBand = 2 * ((int)columns - (int)columns / 2 + 1);
+            for (int u = 0; u <= points.Count - 4; u += 2)
             {
-                if ((u + 2) % bandSize == 0)
+                if ((u + 2) % perBand == 0)
+                {
                     continue;
+                }
+
+                // Odd quads within a band hold their points in reversed order.
+                bool odd = u % perBand % 4 == 2;
+                int p0 = odd ? u + 1 : u;
+                int p1 = odd ? u : u + 1;
+                int p2 = odd ? u + 3 : u + 2;
+                int p3 = odd ? u + 2 : u + 3;
+
                 var t = new GeometryBuffer();
                 triangles.Add(t);
-                t.Corner1 = points[u];
-                t.Corner4 = pointNormals[u];
-                t.Corner2 = points[u + 1];
-                t.Corner5 = pointNormals[u + 1];
-                t.Corner3 = points[u + 2];
-                t.Corner6 = pointNormals[u + 2];
+                t.Corner1 = points[p0];
+                t.Corner4 = pointNormals[p0];
+                t.Corner2 = points[p1];
+                t.Corner5 = pointNormals[p1];
+                t.Corner3 = points[p2];
+                t.Corner6 = pointNormals[p2];
 
                 t = new GeometryBuffer();
                 triangles.Add(t);
-                t.Corner1 = points[u + 2];
-                t.Corner4 = pointNormals[u + 2];
-                t.Corner2 = points[u + 3];
-                t.Corner5 = pointNormals[u + 3];
-                t.Corner3 = points[u];
-                t.Corner6 = pointNormals[u];
+                t.Corner1 = points[p2];
+                t.Corner4 = pointNormals[p2];
+                t.Corner2 = points[p3];
+                t.Corner5 = pointNormals[p3];
+                t.Corner3 = points[p0];
+                t.Corner6 = pointNormals[p0];
             }
 
             base.Initialize();
