@@ -144,7 +144,7 @@ namespace Geometry
 
         private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (!ScriptEditorWindow.IsInDesignMode(this, 309, 329))
+            if (ScriptEditorWindow.IsInDesignMode(this, 309, 329))
             {
                 return;
             }
