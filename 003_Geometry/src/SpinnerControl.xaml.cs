@@ -33,7 +33,7 @@ namespace Geometry
 		}
 
 		public static readonly DependencyProperty SpeedProperty =
-			DependencyProperty.Register("Magnitude", typeof(double), typeof(SpinnerControl),
+			DependencyProperty.Register("Speed", typeof(double), typeof(SpinnerControl),
 			new PropertyMetadata(60.0));
 
 		public double Speed
