@@ -354,6 +354,7 @@ public class SplineCurve : Shape2
                     num++;
                 }
 
+                Context.ReleaseSegment(controlSlot);
                 controlSlot = Context.CreateVertexSegment(num, Context.Device().BufferUsage(), true);
                 Context.UploadData(controlSlot, BuildControlVertices());
             }
