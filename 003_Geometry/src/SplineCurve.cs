@@ -313,6 +313,7 @@ namespace Geometry
                     // One more vertex is needed to draw the segment back to the first point.
                     if (this.isClosed)
                         ++count;
+                    this.Style.ReleaseMesh(this.controlPolygonBuffer);
                     this.controlPolygonBuffer = this.Style.AllocateMesh(count, this.Style.Device2().DefaultFormat(), true);
                     this.Style.UploadData(this.controlPolygonBuffer, this.BuildControlVertices());
                 }
