@@ -134,7 +134,7 @@ public class SplineCurve : Shape2
                 splineKind = ((SplineType[])value)[0];
                 break;
             case 1:
-                isClosed = (bool)value;
+                SetIsClosed((bool)value);
                 break;
             case 2:
                 // Returns early when the value is unchanged, so no render or change events fire.

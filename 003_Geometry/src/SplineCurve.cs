@@ -135,7 +135,7 @@ namespace Geometry
                     this.splineKind = (value as SplineType[])[0];
                     break;
                 case 1:
-                    this.isClosed = (bool)value;
+                    this.IsClosed = (bool)value;
                     break;
                 case 2:
                     // Returning false when nothing changes skips the dirty flag and the base

@@ -161,7 +161,7 @@ public class SplineShape : DrawingItem
 			this.splineType = (value as SplineType[])[0];
 			break;
 		case 1:
-			this.isClosed = (bool)value;
+			this.IsClosed = (bool)value;
 			break;
 		case 2:
 			if (base.HasCache == (bool)value)
@@ -365,6 +365,7 @@ public class SplineShape : DrawingItem
 				{
 					num++;
 				}
+				this.Context.RemoveMesh(this.controlPolygonHandle);
 				this.controlPolygonHandle = this.Context.CreatePointMesh(num, this.Context.Context.GetVertexFormat(), true);
 				this.Context.SetVertexData(this.controlPolygonHandle, this.BuildControlVertices());
 			}
