@@ -148,7 +148,10 @@ namespace Geometry
 					renderer = value;
 					// Redraws immediately so the new renderer's content shows without waiting for
 					// input.
-					device.RenderFrame();
+					if (device != null)
+					{
+						device.RenderFrame();
+					}
 					OnRefreshed(System.EventArgs.Empty);
 				}
 			}
@@ -402,7 +405,7 @@ namespace Geometry
 				device.Overlay[0].Bind(0);
 				if (!primaryTransform.IsEmpty)
 				{
-					secondaryBuffer.SetIndexData(primaryTransform, device.AddressU);
+					primaryBuffer.SetIndexData(primaryTransform, device.AddressU);
 				}
 				device.Overlay[0].Unbind(0);
 				if (renderer != null)
