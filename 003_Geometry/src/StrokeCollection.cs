@@ -24,14 +24,21 @@ namespace Geometry
 					count++;
 				}
 			}
-			// Only meshes that are not shared are counted here, while SaveCount stores the full
-			// Count, so any shared mesh makes this report a change.
+			// Only meshes that are not shared are counted here, matching what SaveCount stores.
 			return this.savedCount != count;
 		}
 
 		public void SaveCount()
 		{
-			this.savedCount = Count;
+			int count = 0;
+			foreach (ToolpathMesh mesh in this)
+			{
+				if (!mesh.IsShared())
+				{
+					count++;
+				}
+			}
+			this.savedCount = count;
 		}
 
 		/// <summary>
