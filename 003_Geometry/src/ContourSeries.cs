@@ -362,7 +362,10 @@ namespace Geometry
                     PanelExtensions.ScaleAll(sketch, z);
                     AddContourLayer(sketch);
                     PanelExtensions.ScaleAll(layout.GetOtherSegments(), z);
-                    AddFillLayer(layout.GetOtherSegments());
+                    if (this.fillLayers.Count < this.contourLayers.Count)
+                    {
+                        AddFillLayer(layout.GetOtherSegments());
+                    }
                     this.Material.Device().Invalidate();
                     // Pumps pending events between layers so that each slice can be drawn while
                     // generation runs.
@@ -419,7 +422,7 @@ namespace Geometry
             }
 
             // Empty paths get no buffer but are removed before the layer is stored. An empty list
-            // adds no layer, which shifts the pairing by index with the other list.
+            // is still stored, so fill layers stay paired by index with the contour layers.
             if (paths.Count > 0)
             {
                 for (int index = 0; index < paths.Count; index++)
@@ -429,8 +432,8 @@ namespace Geometry
                     if (paths[index].Count == 0)
                         paths.RemoveAt(index--);
                 }
-                fillLayers.Add(paths);
             }
+            fillLayers.Add(paths);
         }
         private void AddFillBuffer(SegmentPath path)
         {

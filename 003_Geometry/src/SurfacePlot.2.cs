@@ -430,7 +430,10 @@ namespace Geometry
 					MeshExtensions.ApplyScaleToAll(list, num);
 					AddOutlineLayer(list);
 					MeshExtensions.ApplyScaleToAll(generator.Queued(), num);
-					AddFillLayer(generator.Queued());
+					if (fillLayers.Count < outlineLayers.Count)
+					{
+						AddFillLayer(generator.Queued());
+					}
 					scene.Context.Refresh();
 					Diagnostics2.DoEvents();
 				}
@@ -494,8 +497,8 @@ namespace Geometry
 						contours.RemoveAt(num--);
 					}
 				}
-				fillLayers.Add(contours);
 			}
+			fillLayers.Add(contours);
 		}
 
 		private void AddFillMesh(Contour contour)
