@@ -43,7 +43,7 @@ namespace Geometry {
 
 
         //cache for scene elements
-        private List<object[]> samples;
+        private List<object[]> samples = new List<object[]>();
         private double minX, minY, minZ, maxX, maxY, maxZ;
 
         private EventHandler dataChanged;
@@ -341,6 +341,7 @@ namespace Geometry {
             segments.Clear();
             geometry.ReleaseSegment(cursorSlot);
             geometry.ReleaseSegment(pathSlot);
+            pathSlot = default(BufferSlot);
             segmentCount = 0;
             pendingCount = 0;
         }

@@ -31,7 +31,7 @@ namespace Geometry
         private bool isEnabled;
         private System.DateTime startTime;
         private System.Threading.Mutex bufferMutex;
-        private System.Collections.Generic.List<object[]> pendingPoints;
+        private System.Collections.Generic.List<object[]> pendingPoints = new System.Collections.Generic.List<object[]>();
         private double minX;
         private double minY;
         private double minZ;
@@ -373,6 +373,7 @@ namespace Geometry
             lineSlices.Clear();
             bufferManager.ReleaseMesh(this.crosshairSlice);
             bufferManager.ReleaseMesh(pathSlice);
+            pathSlice = default(BufferSlice);
             lineVertexCount = 0;
             lineSliceIndex = 0;
         }

@@ -256,7 +256,7 @@ namespace Geometry {
 			}
 		}
 
-		List<object[]> samples;
+		List<object[]> samples = new List<object[]>();
 
 		double minX, minY, minZ;
 		double maxX, maxY, maxZ;
@@ -348,6 +348,7 @@ namespace Geometry {
                 segments.Clear();
                 buffers.RemoveMesh(markerMesh);
                 buffers.RemoveMesh(pathMesh);
+                pathMesh=default(ResourceHandle);
                 uploadedSegments=0;
                 drawnSegments=0;
             }
