@@ -250,7 +250,7 @@ namespace Geometry
 					char digit = CircularArc.CharAt(text, i, 928, 913);
 					number = CuboidModel.Concat(number, digit.ToString(), 719, 676);
 				}
-				else if (i < RouteConnector2.GetTextLength(text, 1023, 946) - 2
+				else if (i < RouteConnector2.GetTextLength(text, 1023, 946) - 1
 					&& (CircularArc.CharAt(text, i, 524, 573) == 'e' || CircularArc.CharAt(text, i, 834, 883) == 'E')
 					&& Normalizer.IsAnyOf(CircularArc.CharAt(text, i + 1, 623, 606), NumberChars))
 				{
@@ -498,6 +498,9 @@ namespace Geometry
 							x = this.ParseLength(arguments);
 							y = 0d;
 						}
+						matrix = Matrix3D.Identity;
+						matrix.OffsetX = x;
+						matrix.OffsetY = y;
 						shape.ApplyTransform(matrix);
 					}
 					else if (MeshBuilder.StringEquals(name, StringDecoder.DecodeString(1266591656), 317, 278))
@@ -825,9 +828,10 @@ namespace Geometry
 					{
 						Point3D current = new Point3D(currentX, currentY, 0d);
 						// For a cubic the reference is point 2 of the shape as it was before this
-						// command. For a quadratic it is the control point saved when the last
-						// quadratic was converted.
-						Point3D reference = cubic ? previous.Points2()[2] : lastControl;
+						// command, or the control point saved when the last cubic was registered.
+						// For a quadratic it is the control point saved when the last quadratic
+						// was converted.
+						Point3D reference = cubic ? (previous.Points2().Count > 2 ? previous.Points2()[2] : lastControl) : lastControl;
 						control = PointMath.MoveAlong(current, PointMath.Direction(current, reference), -PointMath.Distance(current, reference));
 					}
 					else
@@ -868,7 +872,9 @@ namespace Geometry
 					index++;
 					if (!(shape is PolylineShape))
 					{
-						shape = new PolylineShape(StringDecoder.ResolveString2(2082973737), this.geometryManager, true);
+						PolylineShape polyline = new PolylineShape(StringDecoder.ResolveString2(2082973737), this.geometryManager, true);
+						polyline.Points2().AddRange(shape.Points2().ClonePoints());
+						shape = polyline;
 					}
 					if (command != 'H')
 					{
@@ -940,7 +946,7 @@ namespace Geometry
 					if (cubic || quadratic)
 					{
 						Point3D current = new Point3D(currentX, currentY, 0d);
-						Point3D reference = cubic ? previous.Points2()[2] : lastControl;
+						Point3D reference = cubic ? (previous.Points2().Count > 2 ? previous.Points2()[2] : lastControl) : lastControl;
 						control = PointMath.MoveAlong(current, PointMath.Direction(current, reference), -PointMath.Distance(current, reference));
 					}
 					else
@@ -953,7 +959,7 @@ namespace Geometry
 					y = this.ParseLength(tokens[index + 1]) + currentY;
 					shape.AddCoordinate(x, y, 0d);
 					pointCount++;
-					absolute = true;
+					absolute = false;
 					cubic = command == 's';
 					quadratic = command == 't';
 					break;
@@ -1038,6 +1044,7 @@ namespace Geometry
 					{
 						currentX = x;
 						currentY = y;
+						lastControl = PointMath.Copy(shape.Points2()[2]);
 						shape = this.Register(shape, pointCount - 1);
 						if (shape != null)
 						{

@@ -206,7 +206,7 @@ namespace Geometry
                 {
                     number = number + text[i].ToString();
                 }
-                else if (i < text.Length - 2
+                else if (i < text.Length - 1
                     && (text[i] == 'e' || text[i] == 'E')
                     && ConversionHelpers.MatchesAny(text[i + 1], NumberChars))
                 {
@@ -733,7 +733,7 @@ namespace Geometry
                             if (afterCubic || afterQuadratic)
                             {
                                 Point3D current = new Point3D(currentX, currentY, 0d);
-                                Point3D control = afterCubic ? previous.GetPointSet()[2] : savedControl;
+                                Point3D control = afterCubic ? (previous.GetPointSet().Count > 2 ? previous.GetPointSet()[2] : savedControl) : savedControl;
                                 // Mirrors the previous control point through the current point: it
                                 // keeps the bearing and negates the distance. For example, current
                                 // (5,5) and control (3,4) give (7,6). With no preceding curve, the
@@ -782,7 +782,11 @@ namespace Geometry
                         {
                             index++;
                             if (!(shape is PathShape))
-                                shape = new PathShape(StringDecoder.DecodeText(1401822842), style, true);
+                            {
+                                PathShape line = new PathShape(StringDecoder.DecodeText(1401822842), style, true);
+                                line.GetPointSet().AddRange(shape.GetPointSet().ToList());
+                                shape = line;
+                            }
                             if (command != 'H')
                             {
                                 nextX = currentX;
@@ -911,7 +915,7 @@ namespace Geometry
                             if (afterCubic || afterQuadratic)
                             {
                                 Point3D current = new Point3D(currentX, currentY, 0d);
-                                Point3D control = afterCubic ? previous.GetPointSet()[2] : savedControl;
+                                Point3D control = afterCubic ? (previous.GetPointSet().Count > 2 ? previous.GetPointSet()[2] : savedControl) : savedControl;
                                 reflected = Point3DExtensions.OffsetByPolar(current, Point3DExtensions.Bearing(current, control), -Point3DExtensions.Distance3D(current, control));
                             }
                             else
@@ -924,7 +928,7 @@ namespace Geometry
                             nextY = ParseLength(tokens[index + 1]) + currentY;
                             shape.AddCoordinates(nextX, nextY, 0d);
                             pointCount++;
-                            absolute = true;
+                            absolute = false;
                             afterCubic = command == 's';
                             afterQuadratic = command == 't';
                             break;
@@ -966,6 +970,7 @@ namespace Geometry
                                 {
                                     currentX = nextX;
                                     currentY = nextY;
+                                    savedControl = Point3DExtensions.Copy(shape.GetPointSet()[2]);
                                     shape = AddShape(shape, pointCount - 1);
                                     if (shape != null)
                                         result.Add(shape);
