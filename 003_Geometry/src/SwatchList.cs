@@ -24,14 +24,21 @@ namespace Geometry
 					num++;
 				}
 			}
-			// Only non-child renderers are counted here, but SaveCount stores the full Count, so
-			// any child renderer in the list makes this report a change.
+			// Only non-child renderers are counted here, matching the count that SaveCount stores.
 			return !((this.savedCount == num));
 		}
 
 		public void SaveCount()
 		{
-			this.savedCount = this.Count;
+			int num = 0;
+			foreach (GlyphRenderer renderer in this)
+			{
+				if (!renderer.IsChild)
+				{
+					num++;
+				}
+			}
+			this.savedCount = num;
 		}
 
 		/// <summary>
