@@ -121,9 +121,8 @@ namespace Geometry {
             double pixelWidthMm = (width/heightMap.Width);
             double pixelHeightMm = (height/heightMap.Height);
             // Maps the range minHeight..maxHeight onto 0..maxZ. For example, min 20, max 220 and
-            // maxZ 10 give 0.05 per grey level. A flat image makes the divisor zero and the scale
-            // infinite.
-            double pixelsPerHeight = maxZ/(maxHeight-minHeight);
+            // maxZ 10 give 0.05 per grey level. A flat image has no range, so its scale is zero.
+            double pixelsPerHeight = maxHeight > minHeight ? maxZ/(maxHeight-minHeight) : 0;
             // Step in pixels. For example, 100 mm over 500 px is 0.2 mm/px, so a resolution of 0.5
             // gives a step of 2.5 px.
             stepX = resolution/pixelWidthMm;
@@ -191,7 +190,7 @@ namespace Geometry {
             List<Facet> retVal = new List<Facet>();
             double pixelWidthMm = (width/heightMap.Width);
             double pixelHeightMm = (height/heightMap.Height);
-            double pixelsPerHeight = maxZ/(maxHeight-minHeight);
+            double pixelsPerHeight = maxHeight > minHeight ? maxZ/(maxHeight-minHeight) : 0;
             stepX = resolution/pixelWidthMm;
             stepY = resolution/pixelHeightMm;
             int pixelCount = heightMap.Width*heightMap.Height;
