@@ -108,7 +108,7 @@ namespace Geometry
                     {
                         // A top vertex still at maxZ is uncut and keeps the surface colour. Any
                         // lower vertex gets the cut colour.
-                        if (topVertices[i].GetPosition().Z != maxZ)
+                        if (topVertices[i].GetPosition().Z != (float)maxZ)
                         {
                             topVertices[i].SetColor(cutColor);
                         }
@@ -522,7 +522,7 @@ namespace Geometry
                     // Side walls are only touched when the hit lies exactly on the stock border.
                     // This equality holds because BuildGrid snaps the last coordinate to minX,
                     // maxX, minY or maxY instead of accumulating cellSize.
-                    if (hit[1] == this.minY)
+                    if (hit[1] == (float)this.minY)
                     {
                         // Side strips store bottom and top vertices in pairs. Index 2*i+1 is the
                         // top vertex, and it is lowered to the cut depth.
@@ -533,19 +533,19 @@ namespace Geometry
                         this.frontVertices[2 * column + 1].SetTexCoordV((float)(1.0 - (this.depth - (this.maxZ - hit[2])) / this.depth));
                         frontChanged = true;
                     }
-                    if (hit[1] == this.maxY)
+                    if (hit[1] == (float)this.maxY)
                     {
                         this.backVertices[2 * column + 1].ResourceDisposer(hit[2]);
                         this.backVertices[2 * column + 1].SetTexCoordV((float)((this.depth - (this.maxZ - hit[2])) / this.depth));
                         backChanged = true;
                     }
-                    if (hit[0] == this.minX)
+                    if (hit[0] == (float)this.minX)
                     {
                         this.leftVertices[2 * row + 1].ResourceDisposer(hit[2]);
                         this.leftVertices[2 * row + 1].SetTexCoordU((float)(1.0 - (this.depth - (this.maxZ - hit[2])) / this.depth));
                         leftChanged = true;
                     }
-                    if (hit[0] == this.maxX)
+                    if (hit[0] == (float)this.maxX)
                     {
                         this.rightVertices[2 * row + 1].ResourceDisposer(hit[2]);
                         this.rightVertices[2 * row + 1].SetTexCoordU((float)((this.depth - (this.maxZ - hit[2])) / this.depth));
@@ -566,11 +566,11 @@ namespace Geometry
                         {
                             continue;
                         }
-                        if (!(this.bottomVertices[this.GetIndex(column, row)].Position.Z <= this.topVertices[this.GetIndex(column, row)].Position.Z))
+                        if (!(this.topVertices[this.GetIndex(column, row)].Position.Z <= this.bottomVertices[this.GetIndex(column, row)].Position.Z))
                         {
                             continue;
                         }
-                        if (!(this.bottomVertices[this.GetIndex(column + 1, row + 1)].Position.Z <= this.topVertices[this.GetIndex(column + 1, row + 1)].Position.Z))
+                        if (!(this.topVertices[this.GetIndex(column + 1, row + 1)].Position.Z <= this.bottomVertices[this.GetIndex(column + 1, row + 1)].Position.Z))
                         {
                             continue;
                         }
@@ -579,7 +579,7 @@ namespace Geometry
                         // (1 * 4 + 2) * 6 = 36. Changing the loop order in BuildIndices breaks
                         // this.
                         int start = (column * (this.rows - 1) + row) * 6;
-                        if (this.bottomVertices[this.GetIndex(column, row + 1)].Position.Z <= this.topVertices[this.GetIndex(column, row + 1)].Position.Z)
+                        if (this.topVertices[this.GetIndex(column, row + 1)].Position.Z <= this.bottomVertices[this.GetIndex(column, row + 1)].Position.Z)
                         {
                             // The dirty range only widens, from the lowest to the highest changed
                             // index, so a single WriteRange in RenderContent covers every change
@@ -601,7 +601,7 @@ namespace Geometry
                             this.indices[start + 2] = 0;
                             cutThroughBottom = true;
                         }
-                        if (!(this.bottomVertices[this.GetIndex(column + 1, row)].Position.Z <= this.topVertices[this.GetIndex(column + 1, row)].Position.Z))
+                        if (!(this.topVertices[this.GetIndex(column + 1, row)].Position.Z <= this.bottomVertices[this.GetIndex(column + 1, row)].Position.Z))
                         {
                             continue;
                         }
@@ -657,10 +657,10 @@ namespace Geometry
 
             if (!this.shadedWireframe)
             {
-                // Marks the whole range, from 0 to topSlot.Offset - 1, for rewriting on the next
+                // Marks the whole range, from 0 to indexCount - 1, for rewriting on the next
                 // frame.
                 this.dirtyRange[0] = 0;
-                this.dirtyRange[1] = this.topSlot.Offset - 1;
+                this.dirtyRange[1] = this.indexCount - 1;
                 this.indicesDirty = true;
             }
             base.InvalidateContent();
