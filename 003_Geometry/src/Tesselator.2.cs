@@ -27,11 +27,11 @@ namespace Geometry
         static extern void addVertex(double[] v, int i);
 
         [DllImport("tesselator.dll")]
-        static extern void getIndices(out int pnt, out int size);
+        static extern void getIndices(out IntPtr pnt, out int size);
         [DllImport("tesselator.dll")]
-        static extern void getIndexes(out int pnt, out int size);
+        static extern void getIndexes(out IntPtr pnt, out int size);
         [DllImport("tesselator.dll")]
-        static extern void getCombined(out int pnt, out int size);
+        static extern void getCombined(out IntPtr pnt, out int size);
         [DllImport("tesselator.dll")]
         static extern void releaseIndices();
 
@@ -95,14 +95,13 @@ namespace Geometry
 
         public void ReadResults()
         {
-            // The native side returns the buffer address as an int, which only holds a full
-            // pointer in a 32-bit process.
-            int size, pointer; // holds the size and the address to pass back and copy
+            // The native side returns the buffer address as a pointer-sized value.
+            int size; IntPtr pointer; // holds the size and the address to pass back and copy
             IntPtr cPnt;
 
             getIndices(out pointer, out size);
             indices = new int[size];
-            cPnt = new IntPtr(pointer);
+            cPnt = pointer;
             // Marshal.Copy is skipped for zero size so an empty result yields an empty array
             // rather than reading the pointer.
             if (size > 0)
@@ -110,13 +109,13 @@ namespace Geometry
 
             getIndexes(out pointer, out size);
             indexes = new int[size];
-            cPnt = new IntPtr(pointer);
+            cPnt = pointer;
             if (size > 0)
                 Marshal.Copy(cPnt, indexes, 0, size);
 
             getCombined(out pointer, out size);
             combined = new double[size];
-            cPnt = new IntPtr(pointer);
+            cPnt = pointer;
             if (size > 0)
                 Marshal.Copy(cPnt, combined, 0, size);
 
