@@ -34,13 +34,13 @@ namespace Geometry
         private static extern void AddVertex(double[] coords, int index);
 
         [DllImport("tesselator.dll", EntryPoint = "getIndices")]
-        private static extern void GetIndices(out int pointer, out int count);
+        private static extern void GetIndices(out IntPtr pointer, out int count);
 
         [DllImport("tesselator.dll", EntryPoint = "getIndexes")]
-        private static extern void GetIndexes(out int pointer, out int count);
+        private static extern void GetIndexes(out IntPtr pointer, out int count);
 
         [DllImport("tesselator.dll", EntryPoint = "getCombined")]
-        private static extern void GetCombined(out int pointer, out int count);
+        private static extern void GetCombined(out IntPtr pointer, out int count);
 
         [DllImport("tesselator.dll", EntryPoint = "releaseIndices")]
         private static extern void ReleaseIndices();
@@ -118,27 +118,24 @@ namespace Geometry
         /// </summary>
         public void Tessellate()
         {
-            int num = 0;
             int num2 = 0;
-            GetIndices(out num, out num2);
+            IntPtr ptr;
+            GetIndices(out ptr, out num2);
             this.indices = new int[num2];
-            IntPtr ptr = InputDialog3.AllocateBuffer(num, 878, 769);
             // A count of zero leaves an empty array and skips the copy from a buffer that may be
             // absent.
             if (num2 > 0)
             {
                 PageLoadedEventArgs.CopyBuffer(ptr, this.indices, 0, num2, 895, 770);
             }
-            GetIndexes(out num, out num2);
+            GetIndexes(out ptr, out num2);
             this.indexes = new int[num2];
-            ptr = InputDialog3.AllocateBuffer(num, 49, 94);
             if (num2 > 0)
             {
                 PageLoadedEventArgs.CopyBuffer(ptr, this.indexes, 0, num2, 972, 945);
             }
-            GetCombined(out num, out num2);
+            GetCombined(out ptr, out num2);
             this.combinedCoords = new double[num2];
-            ptr = InputDialog3.AllocateBuffer(num, 312, 343);
             if (num2 > 0)
             {
                 Marshal.Copy(ptr, this.combinedCoords, 0, num2);
