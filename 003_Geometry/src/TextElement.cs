@@ -1227,7 +1227,7 @@ namespace Geometry
                 TextRendererBase.GetMatrixComponent(ref transform, 27, 17) == 0 &&
 
                 transform.M32 == 0 &&
-                transform.M33 == 0 &&
+                transform.M33 == 1 &&
                 transform.M34 == 0 &&
 
                 transform.OffsetX == 0 &&
