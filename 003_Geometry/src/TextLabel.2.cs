@@ -920,7 +920,7 @@ namespace Geometry
 			if (index == this.Points.Count - 1)
 			{
 				Line2 line = new Line2(this.Points.GetLast(), new Point3D(this.textPosition.X + 10.0, this.Points.GetLast().Y, 0.0));
-				this.textPosition = line.ProjectPoint(point);
+				this.textPosition = line.ProjectPoint(this.textPosition);
 			}
 			this.RefreshIfNeeded();
 			base.OnPointChanged(index, point);
