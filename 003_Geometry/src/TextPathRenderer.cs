@@ -8,7 +8,7 @@ namespace Geometry
     {
         D3DViewportBase viewport;
         System.Drawing.Font font;
-        string text;
+        string text = string.Empty;
         double spaceOffset;
         System.Windows.Rect textBounds;
         System.Windows.Media.Color color;

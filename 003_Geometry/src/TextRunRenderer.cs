@@ -8,7 +8,7 @@ namespace Geometry
     {
         private D3DFontHost host;
         private System.Drawing.Font font;
-        private string text;
+        private string text = string.Empty;
         private double spacing;
         private System.Windows.Rect bounds;
         private System.Windows.Media.Color color;
