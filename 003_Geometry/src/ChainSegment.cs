@@ -1650,7 +1650,7 @@ namespace Geometry
                 return false;
             if (matrix.M32 != 0d)
                 return false;
-            if (matrix.M33 != 0d)
+            if (matrix.M33 != 1d)
                 return false;
             if (matrix.M34 != 0d)
                 return false;

@@ -1660,7 +1660,7 @@ namespace Geometry
             {
                 return false;
             }
-            if (matrix.M33 != 0.0)
+            if (matrix.M33 != 1.0)
             {
                 return false;
             }

@@ -844,7 +844,7 @@ namespace Geometry
             {
                 return false;
             }
-            if (ItemSelectionWindow.GetMatrixTranslationX(ref matrix, 893, 809) != 0d || matrix.M32 != 0d || matrix.M33 != 0d)
+            if (ItemSelectionWindow.GetMatrixTranslationX(ref matrix, 893, 809) != 0d || matrix.M32 != 0d || matrix.M33 != 1d)
             {
                 return false;
             }
