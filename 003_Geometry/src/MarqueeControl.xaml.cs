@@ -153,7 +153,7 @@ namespace Geometry
             // with the current text.
             setMessage(LabelBlock.Text);
 
-            if (Visibility == Visibility.Visible && isActive)
+            if (IsVisible && isActive)
             {
                 timer.Start();
             }

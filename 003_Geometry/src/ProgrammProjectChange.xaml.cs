@@ -198,7 +198,7 @@ namespace Geometry
             // the sizing runs.
             this.set_tex(this.LabelBlock.Text);
 
-            if (this.Visibility == Visibility.Visible && this.running)
+            if (this.IsVisible && this.running)
             {
                 myDispatcherTimer.Start();
             }

@@ -150,7 +150,7 @@ namespace Geometry {
         
         private void OnIsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e) {
             this.ParseText(this.TickerText.Text);
-            if (((this.Visibility == Visibility.Visible) 
+            if (((this.IsVisible == true) 
                         && (this.isRunning == true))) {
                 this.timer.Start();
             }
