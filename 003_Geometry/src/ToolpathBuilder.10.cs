@@ -181,14 +181,14 @@ namespace Geometry {
 							} else if (MeshBuilder.AbsoluteValue(ArcShape3.ExtractZ(ref lastPoint, 33, 64) - ArcShape3.ExtractZ(ref hitPoint, 170, 203), 68, 94) > radius) {
 								if (stepY == step) {
 									stepY = fineStep;
-									posX = CoordinateReader.ReadX(ref lastPoint, 54, 81) - stepY;
+									posY = MainWindow.ReadPointY(ref lastPoint, 54, 81) - stepY;
 									refineLeft = refineCount;
 								} else {
 									path.Add(new Arc2(lastPoint, hitPoint, null));
 									lastPoint = hitPoint;
 								}
 							} else if (ScriptEditorControl.ArePointsEqual(lastPoint, hitPoint, 435, 478)) {
-								// After refineCount further equal points at the fine step, the
+								// After refineCount further distinct points at the fine step, the
 								// normal step is restored; the post-decrement means the check sees
 								// the value before counting down.
 								if (stepY == fineStep && refineLeft-- == 0d) stepY = step;
