@@ -88,10 +88,14 @@ namespace Geometry
         protected override void ReadFrom(BinaryReader reader, string key, DrawingDocument document)
         {
             // These resets run before the key check. A null or unknown key still marks the shape
-            // as loaded and clears the pending child ids.
+            // as loaded and leaves a pending child-id list; ids read by case 18 are kept by the
+            // later records.
             isLoaded = true;
             isDirty = false;
-            all = new List<long>();
+            if (all == null)
+            {
+                all = new List<long>();
+            }
             if (key == null)
             {
                 return;

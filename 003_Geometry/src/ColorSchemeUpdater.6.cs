@@ -98,11 +98,14 @@ namespace Geometry
         protected override void OnReadExtra(BinaryReader reader, string name, DrillDocument document)
         {
             int index;
-            // These fields are reset for every record, including a null or unknown name. A record
-            // therefore always leaves frameTicks as a fresh empty list unless it is case 18.
+            // These fields are reset for every record, including a null or unknown name. A list
+            // read by case 18 is kept by the later records.
             this.loaded = true;
             this.dirty = false;
-            this.frameTicks = new List<long>();
+            if (this.frameTicks == null)
+            {
+                this.frameTicks = new List<long>();
+            }
             if (name == null)
             {
                 return;

@@ -96,7 +96,10 @@ namespace Geometry
         {
             IsLoaded = true;
             IsDirty3 = false;
-            Timestamps = new List<long>();
+            if (Timestamps == null)
+            {
+                Timestamps = new List<long>();
+            }
             if (key == null)
             {
                 return;

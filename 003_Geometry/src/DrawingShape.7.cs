@@ -11,13 +11,14 @@ namespace Geometry
     {
         /// <summary>
         /// Resets the load state before reading any tag, so a null tag still leaves an initialized,
-        /// unchanged shape with an empty timestamp list.
+        /// unchanged shape with a timestamp list; timestamps read by an earlier tag are kept.
         /// </summary>
         protected override void OnReadExtra(BinaryReader br, string ss, DrillDocument ft)
         {
             IsInitialized3 = true;
             HasChanged = false;
-            frameTimestamps = new List<Int64>();
+            if (frameTimestamps == null)
+                frameTimestamps = new List<Int64>();
             if (ss == null)
                 return;
 

@@ -20,7 +20,10 @@ namespace Geometry
             // read.
             this.IsLocked2 = true;
             this.isDirty = false;
-            this.Offsets = new List<long>();
+            if (this.Offsets == null)
+            {
+                this.Offsets = new List<long>();
+            }
             // A null name carries no payload, so nothing may be read from the reader here.
             if (name == null)
             {
