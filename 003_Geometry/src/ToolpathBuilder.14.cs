@@ -45,8 +45,8 @@ namespace Geometry
             SegmentPath path = null;
             if (mode == EngraveMode.Direct)
             {
-                // Paths shallower than the stroke depth yield null here, and the later calls on
-                // path still run with that null.
+                // Paths shallower than the stroke depth yield null here, and no path is returned
+                // for them.
                 if (depth >= Stroke.GetDepth())
                 {
                     path = source.Clone();
@@ -56,11 +56,11 @@ namespace Geometry
             }
             else
                 path = this.SnapNodes(source.Clone(), depth);
-            if (IsDirty2 && !IsFilled2)
+            if (path != null && IsDirty2 && !IsFilled2)
                 path.ReverseSegments(true);
-            if (IsFilled2 && !IsClosed2)
+            if (path != null && IsFilled2 && !IsClosed2)
                 path.ReverseSegments(true);
-            if (path.Count > 1)
+            if (path != null && path.Count > 1)
             {
                 if (ScriptEditorControl.ArePointsEqual(path[0].GetStartPoint(), path[path.Count - 1].GetEndPoint(), 559, 579))
                     path.SetClockwise(!IsClosed2);
@@ -72,6 +72,8 @@ namespace Geometry
                 if (width == 0)
                     IsDirty2 = !IsDirty2;
             }
+            if (path == null)
+                return new List<SegmentPath>();
             // Selected items return an outline offset by a tenth of CurveMath.Unit and 1.5 times
             // Depth3 instead of the cut path.
             if (this.IsSelected2)
