@@ -28,17 +28,17 @@ namespace Geometry
                 }
             }
             else contour = ClampToDepth(source.Clone(), offset);
-            if (!IsMirrored && NeedsRebuild)
+            if (contour != null && !IsMirrored && NeedsRebuild)
             {
                 contour.ReverseDirection(true);
             }
-            if (IsMirrored && !IsInverted)
+            if (contour != null && IsMirrored && !IsInverted)
             {
                 contour.ReverseDirection(true);
             }
             // Orientation is forced only on closed paths of more than one segment, where the first
             // point meets the last.
-            if (contour.Count > 1)
+            if (contour != null && contour.Count > 1)
             {
                 if (PathBuilder2.PointsEqual(contour[0].GetFirst(), contour[contour.Count - 1].EndPoint(), 972, 944))
                 {
@@ -49,6 +49,7 @@ namespace Geometry
             {
                 if (step == 0) NeedsRebuild = !NeedsRebuild;
             }
+            if (contour == null) return new List<Contour>();
             List<Contour> result = null;
             if (hasCache)
             {
