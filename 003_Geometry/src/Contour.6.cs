@@ -547,7 +547,7 @@ namespace Geometry
                                 // used. The walk then returns to the contour it came from.
                                 if (current[index].Segment.Length() < Tolerances.Epsilon)
                                 {
-                                    Contour owner = current == firstInfos ? second : first;
+                                    Contour owner = second;
                                     if (owner.ContainsPoint(current[index].Segment.Bounds2()))
                                     {
                                         skipped = true;

@@ -524,7 +524,7 @@ namespace Geometry
 								// locked, and the walk returns to the previous list just after the
 								// saved index.
 								if (currentList[index].Item.GetLength() < CurveGeometry.Tolerance) {
-									Polygon2 otherPolygon = currentList == nodesA ? second : first;
+									Polygon2 otherPolygon = second;
 									if (otherPolygon.ContainsPoint(currentList[index].Item.GetMidpoint())) {
 										skipped = true;
 										currentList[index].IsLocked = true;
