@@ -251,6 +251,7 @@ namespace Geometry
             // Each segment is flipped first and then the list order is reversed. Both steps are
             // needed so that each segment still ends where the next one starts.
             Reverse();
+            points = null;
         }
 
         public void AppendPoints(List<System.Windows.Media.Media3D.Point3D> vertices, object segmentTag = null)
