@@ -161,7 +161,7 @@ namespace Geometry
                         }
                         // Adds a final ring touching the inner circle at the tool radius, so the
                         // hole edge is always followed.
-                        if (rings.Count > 0 && rings[rings.Count - 1][0].Radius > innerEdge.Radius + toolWidth / 2d)
+                        if ((rings.Count > 0 ? rings[rings.Count - 1][0].Radius : radius) > innerEdge.Radius + toolWidth / 2d)
                         {
                             radius = innerEdge.Radius + toolWidth / 2d;
                             Contour ring = new Contour();

@@ -216,7 +216,7 @@ namespace Geometry
 
 						// A final ring is added at island radius plus tool radius so the cutter
 						// runs along the island edge.
-						if ( rings.Count > 0 && rings[ rings.Count - 1 ][ 0 ].Radius > island.Radius + toolDiameter / 2 )
+						if ( ( rings.Count > 0 ? rings[ rings.Count - 1 ][ 0 ].Radius : radius ) > island.Radius + toolDiameter / 2 )
 						{
 							radius = island.Radius + toolDiameter / 2;
 
