@@ -302,7 +302,7 @@ namespace Geometry
                 // On circles and arcs the axis runs along the radius through the start point; on
                 // straight segments it is perpendicular to the segment.
                 if (contour[segmentIndex].IsClosed || contour[segmentIndex].IsCurved)
-                    angle = PointMath.Ⴐ(contour[segmentIndex].CenterPoint, startPoint);
+                    angle = PointMath.Ⴐ(contour[segmentIndex].CenterPoint, startPoint) - 90;
                 else
                     angle = PointMath.Ⴐ(contour[segmentIndex].StartPoint, contour[segmentIndex].EndPoint);
 
@@ -674,6 +674,12 @@ namespace Geometry
 
             SegmentPath result = new SegmentPath();
             SegmentPath parts;
+            if (firstIndex == secondIndex)
+            {
+                parts = path[firstIndex].SplitAt(firstHit);
+                Arc2 tail = parts.Count > 1 ? parts[1] : parts[0];
+                if (tail.ContainsPoint(secondHit)) { result.Add(tail.SplitAt(secondHit)[0]); return result; }
+            }
             // With firstIndex below secondIndex the piece runs forward from the first hit;
             // otherwise it wraps through the end of the path back to segment 0.
             if (firstIndex < secondIndex)

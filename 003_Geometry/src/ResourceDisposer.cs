@@ -439,11 +439,11 @@ namespace Geometry
             if (index != -1) {
                 double bearing = 0;
                 ArcSegment segment = this.contour[index];
-                // On an arc the direction used is the bearing from the arc center to the start
-                // point, which is radial, so the block stands at right angles to the arc as it
-                // does on a straight segment.
+                // On an arc the direction used is a quarter turn from the bearing from the arc
+                // center to the start point, which is tangential, so the block stands at right
+                // angles to the arc as it does on a straight segment.
                 if (segment.IsLargeArc || segment.IsArc) {
-                    bearing = Point3DExtensions.Bearing(segment.GetCenterPoint(), this.startPoint);
+                    bearing = Point3DExtensions.Bearing(segment.GetCenterPoint(), this.startPoint) - 90;
                 }
                 else {
                     bearing = Point3DExtensions.Bearing(segment.GetStartPoint(), segment.GetEndPoint());
@@ -824,6 +824,15 @@ namespace Geometry
 
             // Get the intersecting segments.
             Polygon2 result = new Polygon2();
+            if (firstIndex == secondIndex) {
+                Polygon2 pieces = path[firstIndex].SplitAtPoint(firstHit);
+                ArcSegment tail = pieces.Count > 1 ? pieces[1] : pieces[0];
+                if (tail.ContainsPoint(secondHit)) {
+                    result.Add(tail.SplitAtPoint(secondHit)[0]);
+                    return result;
+                }
+            }
+
             // When the first hit comes before the second, the result runs forward from the first
             // hit to the second hit.
             if (firstIndex < secondIndex) {
