@@ -511,9 +511,9 @@ namespace Geometry {
                         sent = true;
                     } catch (UnauthorizedAccessException ex) {
                         Logger.Log(new object[] { ex.Message });
-                        // An access failure during the write is logged and still reported as sent,
-                        // while a timeout is silently reported as not sent.
-                        sent = true;
+                        // An access failure during the write is logged and, like a timeout, reported
+                        // as not sent; a timeout is not logged.
+                        sent = false;
                     } catch (TimeoutException) {
                     }
                 } finally {
@@ -583,7 +583,7 @@ namespace Geometry {
                 }
             }
             } finally {
-            if (streamLog && writer != null) {
+            if (writer != null) {
                 writer.Close();
             }
             }

@@ -840,26 +840,32 @@ namespace Geometry {
 				{
 				}
 			}
-			while (port.IsOpen)
+			try
 			{
-				Delay.Ⴄ();
-				// Drains everything available before the outer loop waits again. The buffer is
-				// sized to the count read just before the read.
-				while (AppSettings.Ⴜ(port, 806, 770) > 0)
+				while (port.IsOpen)
 				{
-					int count = AppSettings.Ⴜ(port, 930, 902);
-					byte[] buffer = new byte[count];
-					PrioritizedPlacement.ReadPort(port, buffer, 0, count, 363, 308);
-					if (logToFile && writer != null)
-					{
-						ChartSeries3D.WriteValue(writer, buffer, 367, 297);
-					}
 					Delay.Ⴄ();
+					// Drains everything available before the outer loop waits again. The buffer is
+					// sized to the count read just before the read.
+					while (AppSettings.Ⴜ(port, 806, 770) > 0)
+					{
+						int count = AppSettings.Ⴜ(port, 930, 902);
+						byte[] buffer = new byte[count];
+						PrioritizedPlacement.ReadPort(port, buffer, 0, count, 363, 308);
+						if (logToFile && writer != null)
+						{
+							ChartSeries3D.WriteValue(writer, buffer, 367, 297);
+						}
+						Delay.Ⴄ();
+					}
 				}
 			}
-			if (logToFile && writer != null)
+			finally
 			{
-				writer.Close();
+				if (writer != null)
+				{
+					writer.Close();
+				}
 			}
 		}
 
