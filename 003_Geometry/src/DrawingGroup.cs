@@ -1075,6 +1075,7 @@ namespace Geometry
                     // to the next one, rather than ending the search.
                     foreach (ShapeGroup3 region in regions)
                     {
+                        inHole = false;
                         foreach (ShapeGroup3 hole in region.Children)
                         {
                             if (hole.SplitAt(new Point3D(x, y, 0.0)))
@@ -1122,6 +1123,7 @@ namespace Geometry
                     bool inHole = false;
                     foreach (ShapeGroup3 region in regions)
                     {
+                        inHole = false;
                         foreach (ShapeGroup3 hole in region.Children)
                         {
                             if (hole.SplitAt(new Point3D(x, y, 0.0)))

@@ -499,6 +499,7 @@ namespace Geometry
             if ((nullable.GetValueOrDefault() == true) && nullable.HasValue)
             {
                 this.imagePath = dialog.FileName;
+                this.isDirty = true;
                 this.RefreshIfNeeded();
             }
         }
@@ -975,6 +976,7 @@ namespace Geometry
                     // tested.
                     foreach (SceneNode region in this.fillRegions)
                     {
+                        inHole = false;
                         foreach (SceneNode hole in region.Children)
                         {
                             if (!hole.IsPointInside(new Point3D((double) x, (double) y, 0.0)))
@@ -1029,6 +1031,7 @@ namespace Geometry
                     bool inHole = false;
                     foreach (SceneNode region in this.fillRegions)
                     {
+                        inHole = false;
                         foreach (SceneNode hole in region.Children)
                         {
                             if (!hole.IsPointInside(new Point3D((double) j, (double) i, 0.0)))

@@ -647,6 +647,7 @@ namespace Geometry
             }
 
             this.imagePath = dialog.FileName;
+            this.dirty = true;
             this.UpdateLayout();
         }
 
@@ -1173,6 +1174,7 @@ namespace Geometry
                     bool inHole = false;
                     foreach (OutlineNode region in this.regions)
                     {
+                        inHole = false;
                         foreach (OutlineNode hole in region.Children)
                         {
                             if (hole.ContainsPoint(new Point3D(x, y, 0d)))
@@ -1222,6 +1224,7 @@ namespace Geometry
                     bool inHole = false;
                     foreach (OutlineNode region in this.regions)
                     {
+                        inHole = false;
                         foreach (OutlineNode hole in region.Children)
                         {
                             if (hole.ContainsPoint(new Point3D(x, y, 0d)))
