@@ -220,7 +220,7 @@ namespace Geometry
                     if (this.sources.Contains(e.GetShape()))
                     {
                         this.sources.Remove(e.GetShape());
-                        if (group.Count > 0)
+                        if (group.Count > 0 && !this.sources.Contains(group[0]))
                         {
                             this.sources.Add(group[0]);
                         }

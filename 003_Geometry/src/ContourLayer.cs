@@ -336,7 +336,7 @@ namespace Geometry
 					if (items.Contains(e.GetElement()))
 					{
 						items.Remove(e.GetElement());
-						if (current.Count > 0)
+						if (current.Count > 0 && !items.Contains(current[0]))
 						{
 							items.Add(current[0]);
 						}

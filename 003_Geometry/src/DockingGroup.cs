@@ -233,7 +233,7 @@ namespace Geometry
 						if (this.children.Contains(e.GetElement()))
 						{
 							this.children.Remove(e.GetElement());
-							if (chain.Count > 0)
+							if (chain.Count > 0 && !this.children.Contains(chain[0]))
 							{
 								this.children.Add(chain[0]);
 							}
@@ -305,7 +305,7 @@ namespace Geometry
 							if (this.children.Contains(element))
 							{
 								this.children.Remove(element);
-								if (chain.Count > 0)
+								if (chain.Count > 0 && !this.children.Contains(chain[0]))
 								{
 									this.children.Add(chain[0]);
 								}

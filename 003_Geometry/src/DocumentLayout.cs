@@ -231,7 +231,7 @@ namespace Geometry
 							// When the removed shape was one of the sources, the first remaining
 							// member of its group takes its place, so a group keeps a
 							// representative in the item list.
-							if (list.Count > 0)
+							if (list.Count > 0 && !this.items.Contains(list[0]))
 							{
 								this.items.Add(list[0]);
 							}
@@ -291,7 +291,7 @@ namespace Geometry
 							if (this.items.Contains(shape))
 							{
 								this.items.Remove(shape);
-								if (list.Count > 0)
+								if (list.Count > 0 && !this.items.Contains(list[0]))
 								{
 									this.items.Add(list[0]);
 								}

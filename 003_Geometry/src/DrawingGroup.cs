@@ -294,7 +294,7 @@ namespace Geometry
                     if (children.Contains(e.GetElement()))
                     {
                         children.Remove(e.GetElement());
-                        if (chain.Count > 0)
+                        if (chain.Count > 0 && !children.Contains(chain[0]))
                         {
                             children.Add(chain[0]);
                         }
@@ -361,7 +361,7 @@ namespace Geometry
                         if (children.Contains(element))
                         {
                             children.Remove(element);
-                            if (chain.Count > 0)
+                            if (chain.Count > 0 && !children.Contains(chain[0]))
                             {
                                 children.Add(chain[0]);
                             }

@@ -289,7 +289,7 @@ namespace Geometry
 				if (segments.Contains(e.GetShape()))
 				{
 					segments.Remove(e.GetShape());
-					if (group.Count > 0)
+					if (group.Count > 0 && !segments.Contains(group[0]))
 					{
 						segments.Add(group[0]);
 					}

@@ -194,7 +194,7 @@ namespace Geometry
 						if (this.handles.Contains(e.Target()))
 						{
 							this.handles.Remove(e.Target());
-							if (current.Count > 0)
+							if (current.Count > 0 && !this.handles.Contains(current[0]))
 							{
 								this.handles.Add(current[0]);
 							}
@@ -272,7 +272,7 @@ namespace Geometry
 								if (this.handles.Contains(entity))
 								{
 									this.handles.Remove(entity);
-									if (current.Count > 0)
+									if (current.Count > 0 && !this.handles.Contains(current[0]))
 									{
 										this.handles.Add(current[0]);
 									}

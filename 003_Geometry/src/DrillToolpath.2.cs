@@ -224,7 +224,7 @@ namespace Geometry
 					if (elements.Contains(e.GetElement()))
 					{
 						elements.Remove(e.GetElement());
-						if (item.Count > 0)
+						if (item.Count > 0 && !elements.Contains(item[0]))
 						{
 							elements.Add(item[0]);
 						}
@@ -293,7 +293,7 @@ namespace Geometry
 						if (elements.Contains(drawingItem))
 						{
 							elements.Remove(drawingItem);
-							if (item.Count > 0)
+							if (item.Count > 0 && !elements.Contains(item[0]))
 							{
 								elements.Add(item[0]);
 							}

@@ -209,7 +209,7 @@ namespace Geometry
                     if (sources.Contains(e.GetShape()))
                     {
                         sources.Remove(e.GetShape());
-                        if (group.Count > 0)
+                        if (group.Count > 0 && !this.sources.Contains(group[0]))
                         {
                             this.sources.Add(group[0]);
                         }
@@ -273,7 +273,7 @@ namespace Geometry
                         if (sources.Contains(shape))
                         {
                             sources.Remove(shape);
-                            if (group.Count > 0)
+                            if (group.Count > 0 && !this.sources.Contains(group[0]))
                             {
                                 this.sources.Add(group[0]);
                             }

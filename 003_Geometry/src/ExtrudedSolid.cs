@@ -245,7 +245,7 @@ namespace Geometry
 							items.Remove(e.GetElement());
 							// After a removed segment, the first remaining segment of its chain
 							// goes into items, so the chain stays referenced.
-							if (item.Count > 0)
+							if (item.Count > 0 && !items.Contains(item[0]))
 							{
 								items.Add(item[0]);
 							}

@@ -195,7 +195,7 @@ namespace Geometry {
 					if(this.edges.Contains(e.Target())) {
 						this.edges.Remove(e.Target());
 
-						if(group.Count > 0)
+						if(group.Count > 0 && !this.edges.Contains(group[0]))
 							this.edges.Add(group[0]);
 					}
 

@@ -391,7 +391,7 @@ namespace Geometry
                     {
                         this.children.Remove(e.GetShape());
 
-                        if (branch.Count > 0)
+                        if (branch.Count > 0 && !this.children.Contains(branch[0]))
                         {
                             this.children.Add(branch[0]);
                         }
@@ -477,7 +477,7 @@ namespace Geometry
                         {
                             this.children.Remove(shape);
 
-                            if (branch.Count > 0)
+                            if (branch.Count > 0 && !this.children.Contains(branch[0]))
                             {
                                 this.children.Add(branch[0]);
                             }

@@ -263,7 +263,7 @@ namespace Geometry {
        this.items.Remove(e.GetElement());
        // When a selected item is removed, the first remaining item of its chain takes its place,
        // so the chain stays represented in items.
-       if (chain.Count > 0) {
+       if (chain.Count > 0 && !this.items.Contains(chain[0])) {
         this.items.Add(chain[0]);
        }
       }

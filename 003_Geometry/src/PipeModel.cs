@@ -316,7 +316,7 @@ namespace Geometry
                         if (this.segments.Contains(e.GetShape()))
                         {
                             this.segments.Remove(e.GetShape());
-                            if (current.Count > 0)
+                            if (current.Count > 0 && !this.segments.Contains(current[0]))
                             {
                                 // The removed shape gives its place in the selection to the first
                                 // node still left in its chain, so a chain that still has nodes

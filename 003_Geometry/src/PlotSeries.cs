@@ -206,7 +206,7 @@ namespace Geometry
 				if (this.handles.Contains(e.Target()))
 				{
 					this.handles.Remove(e.Target());
-					if (chain.Count > 0)
+					if (chain.Count > 0 && !this.handles.Contains(chain[0]))
 					{
 						this.handles.Add(chain[0]);
 					}

@@ -272,7 +272,7 @@ namespace Geometry
 				if (shapes.Contains(e.Target()))
 				{
 					shapes.Remove(e.Target());
-					if (item.Count > 0)
+					if (item.Count > 0 && !shapes.Contains(item[0]))
 					{
 						shapes.Add(item[0]);
 					}

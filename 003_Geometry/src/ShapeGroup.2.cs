@@ -248,7 +248,7 @@ namespace Geometry
 							if (shapes.Contains(args.Target()))
 							{
 								shapes.Remove(args.Target());
-								if (chain.Count > 0)
+								if (chain.Count > 0 && !shapes.Contains(chain[0]))
 								{
 									shapes.Add(chain[0]);
 								}
@@ -323,7 +323,7 @@ namespace Geometry
 									if (shapes.Contains(removed))
 									{
 										shapes.Remove(removed);
-										if (chain.Count > 0)
+										if (chain.Count > 0 && !shapes.Contains(chain[0]))
 										{
 											shapes.Add(chain[0]);
 										}

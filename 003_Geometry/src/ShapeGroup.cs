@@ -278,7 +278,7 @@ namespace Geometry
                             if (this.items.Contains(e.GetElement()))
                             {
                                 this.items.Remove(e.GetElement());
-                                if (current.Count > 0)
+                                if (current.Count > 0 && !this.items.Contains(current[0]))
                                 {
                                     this.items.Add(current[0]);
                                 }
@@ -358,7 +358,7 @@ namespace Geometry
                                     if (this.items.Contains(item))
                                     {
                                         this.items.Remove(item);
-                                        if (current.Count > 0)
+                                        if (current.Count > 0 && !this.items.Contains(current[0]))
                                         {
                                             this.items.Add(current[0]);
                                         }

@@ -257,7 +257,7 @@ namespace Geometry
                     if (this.shapes.Contains(args.Target()))
                     {
                         this.shapes.Remove(args.Target());
-                        if (list.Count > 0)
+                        if (list.Count > 0 && !this.shapes.Contains(list[0]))
                         {
                             this.shapes.Add(list[0]);
                         }
@@ -329,7 +329,7 @@ namespace Geometry
                             if (this.shapes.Contains(removed))
                             {
                                 this.shapes.Remove(removed);
-                                if (list.Count > 0)
+                                if (list.Count > 0 && !this.shapes.Contains(list[0]))
                                 {
                                     this.shapes.Add(list[0]);
                                 }

@@ -237,7 +237,7 @@ namespace Geometry
 					if (children.Contains(args.GetShape()))
 					{
 						children.Remove(args.GetShape());
-						if (chain.Count > 0)
+						if (chain.Count > 0 && !children.Contains(chain[0]))
 						{
 							children.Add(chain[0]);
 						}
@@ -299,7 +299,7 @@ namespace Geometry
 						if (children.Contains(shape))
 						{
 							children.Remove(shape);
-							if (chain.Count > 0)
+							if (chain.Count > 0 && !children.Contains(chain[0]))
 							{
 								children.Add(chain[0]);
 							}

@@ -209,7 +209,7 @@ namespace Geometry
 					if (elements.Contains(e.Target()))
 					{
 						elements.Remove(e.Target());
-						if (chain.Count > 0)
+						if (chain.Count > 0 && !elements.Contains(chain[0]))
 						{
 							elements.Add(chain[0]);
 						}
@@ -276,7 +276,7 @@ namespace Geometry
 						if (elements.Contains(removed))
 						{
 							elements.Remove(removed);
-							if (chain.Count > 0)
+							if (chain.Count > 0 && !elements.Contains(chain[0]))
 							{
 								elements.Add(chain[0]);
 							}

@@ -222,7 +222,7 @@ namespace Geometry
                     if (boundaries.Contains(e.GetElement()))
                     {
                         boundaries.Remove(e.GetElement());
-                        if (group.Count > 0)
+                        if (group.Count > 0 && !boundaries.Contains(group[0]))
                         {
                             // The removed boundary is replaced by the first survivor of its chain,
                             // so the chain stays represented in boundaries.
@@ -290,7 +290,7 @@ namespace Geometry
                         if (boundaries.Contains(sorted))
                         {
                             boundaries.Remove(sorted);
-                            if (group.Count > 0)
+                            if (group.Count > 0 && !boundaries.Contains(group[0]))
                             {
                                 boundaries.Add(group[0]);
                             }

@@ -339,7 +339,7 @@ namespace Geometry
                     if (this.elements.Contains(e.GetShape()))
                     {
                         this.elements.Remove(e.GetShape());
-                        if (path.Count > 0)
+                        if (path.Count > 0 && !this.elements.Contains(path[0]))
                         {
                             this.elements.Add(path[0]);
                         }
@@ -427,7 +427,7 @@ namespace Geometry
                         if (this.elements.Contains(shape))
                         {
                             this.elements.Remove(shape);
-                            if (path.Count > 0)
+                            if (path.Count > 0 && !this.elements.Contains(path[0]))
                             {
                                 this.elements.Add(path[0]);
                             }

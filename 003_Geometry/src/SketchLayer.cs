@@ -298,7 +298,7 @@ namespace Geometry
 					if (shapes.Contains(e.Target()))
 					{
 						shapes.Remove(e.Target());
-						if (group.Count > 0)
+						if (group.Count > 0 && !shapes.Contains(group[0]))
 						{
 							shapes.Add(group[0]);
 						}

@@ -248,7 +248,7 @@ namespace Geometry
 				if (items.Contains(e.GetElement()))
 				{
 					items.Remove(e.GetElement());
-					if (item.Count > 0)
+					if (item.Count > 0 && !items.Contains(item[0]))
 					{
 						items.Add(item[0]);
 					}

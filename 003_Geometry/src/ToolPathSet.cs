@@ -206,7 +206,7 @@ namespace Geometry
 							if (this.shapes.Contains(e.Target()))
 							{
 								this.shapes.Remove(e.Target());
-								if (list.Count > 0)
+								if (list.Count > 0 && !this.shapes.Contains(list[0]))
 								{
 									this.shapes.Add(list[0]);
 								}
@@ -271,7 +271,7 @@ namespace Geometry
 							if (this.shapes.Contains(entity))
 							{
 								this.shapes.Remove(entity);
-								if (list.Count > 0)
+								if (list.Count > 0 && !this.shapes.Contains(list[0]))
 								{
 									this.shapes.Add(list[0]);
 								}
