@@ -727,8 +727,9 @@ namespace Geometry
                     FileInfoHelper.WritePoint(writer, current2);
                 }
             }
-            writer.Write(this.indexRanges.Count);
-            foreach (int[] current4 in this.indexRanges)
+            GeometryLayer owner = this.isChild ? this.parent : this;
+            writer.Write(owner.indexRanges.Count);
+            foreach (int[] current4 in owner.indexRanges)
             {
                 writer.Write(current4.Length);
                 foreach (int num in current4)
@@ -736,13 +737,13 @@ namespace Geometry
                     writer.Write(num);
                 }
             }
-            writer.Write(this.extraVertices.Length);
-            foreach (double num2 in this.extraVertices)
+            writer.Write(owner.extraVertices.Length);
+            foreach (double num2 in owner.extraVertices)
             {
                 writer.Write(num2);
             }
-            writer.Write(this.indexData.Count);
-            foreach (int[] current5 in this.indexData)
+            writer.Write(owner.indexData.Count);
+            foreach (int[] current5 in owner.indexData)
             {
                 writer.Write(current5.Length);
                 foreach (int num3 in current5)

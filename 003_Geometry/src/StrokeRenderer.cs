@@ -630,8 +630,9 @@ namespace Geometry
                     GdiCleanup.WritePoint(writer, point);
                 }
             }
-            writer.Write(this.fillRanges.Count);
-            foreach (int[] ranges in this.fillRanges)
+            GlyphRenderer owner = this.isChild ? this.parent : this;
+            writer.Write(owner.fillRanges.Count);
+            foreach (int[] ranges in owner.fillRanges)
             {
                 writer.Write(ranges.Length);
                 for (int i = 0; i < ranges.Length; i++)
@@ -641,13 +642,13 @@ namespace Geometry
             }
             // This writes the number of doubles, not vertices, and ReadState reads it back the
             // same way.
-            writer.Write(this.combinedCoords.Length);
-            for (int i = 0; i < this.combinedCoords.Length; i++)
+            writer.Write(owner.combinedCoords.Length);
+            for (int i = 0; i < owner.combinedCoords.Length; i++)
             {
-                writer.Write(this.combinedCoords[i]);
+                writer.Write(owner.combinedCoords[i]);
             }
-            writer.Write(this.fillIndices.Count);
-            foreach (int[] indices in this.fillIndices)
+            writer.Write(owner.fillIndices.Count);
+            foreach (int[] indices in owner.fillIndices)
             {
                 writer.Write(indices.Length);
                 for (int i = 0; i < indices.Length; i++)

@@ -595,8 +595,9 @@ namespace Geometry
                     GeometrySerializer.WritePoint(writer, point);
                 }
             }
-            writer.Write(contourIndexes.Count);
-            foreach (int[] array in contourIndexes)
+            ToolpathMesh owner = isShared ? source : this;
+            writer.Write(owner.contourIndexes.Count);
+            foreach (int[] array in owner.contourIndexes)
             {
                 writer.Write(array.Length);
                 for (int j = 0; j < array.Length; j++)
@@ -604,13 +605,13 @@ namespace Geometry
                     writer.Write(array[j]);
                 }
             }
-            writer.Write(combinedCoords.Length);
-            for (int i = 0; i < combinedCoords.Length; i++)
+            writer.Write(owner.combinedCoords.Length);
+            for (int i = 0; i < owner.combinedCoords.Length; i++)
             {
-                writer.Write(combinedCoords[i]);
+                writer.Write(owner.combinedCoords[i]);
             }
-            writer.Write(indices.Count);
-            foreach (int[] array in indices)
+            writer.Write(owner.indices.Count);
+            foreach (int[] array in owner.indices)
             {
                 writer.Write(array.Length);
                 for (int k = 0; k < array.Length; k++)
