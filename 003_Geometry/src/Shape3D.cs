@@ -1621,7 +1621,7 @@ namespace Geometry
             int secondIndex = firstIndex + 1;
             if (ThemeList.Instance.FindByName(this.nameKey) != null)
             {
-                secondIndex = offset + 1 + this.primaryValues.Length;
+                secondIndex = offset + 1 + (this.primaryValues != null ? this.primaryValues.Length : ThemeList.Instance.FindByName(this.nameKey).Arguments().Length);
             }
             if (index == firstIndex)
             {
@@ -1658,13 +1658,13 @@ namespace Geometry
                 return false;
             }
             firstIndex++;
-            if (ThemeList.Instance.FindByName(this.nameKey) != null && index < firstIndex + this.primaryValues.Length && this.primaryValues != null)
+            if (ThemeList.Instance.FindByName(this.nameKey) != null && this.primaryValues != null && index < firstIndex + this.primaryValues.Length)
             {
                 this.primaryValues[index - firstIndex] = value.ToString();
                 return false;
             }
             secondIndex++;
-            if (ThemeList.Instance.FindByName(this.nameKey2) != null && index < secondIndex + this.secondaryValues.Length && this.secondaryValues != null)
+            if (ThemeList.Instance.FindByName(this.nameKey2) != null && this.secondaryValues != null && index < secondIndex + this.secondaryValues.Length)
             {
                 this.secondaryValues[index - secondIndex] = value.ToString();
                 return false;

@@ -1686,7 +1686,7 @@ namespace Geometry
             int kindPosition = position + 1;
             if (ItemList.Instance.FindByName(ScriptName) != null)
             {
-                kindPosition = offset + 1 + ScriptValues.Length;
+                kindPosition = offset + 1 + (ScriptValues != null ? ScriptValues.Length : ItemList.Instance.FindByName(ScriptName).Arguments.Length);
             }
             if (index == position)
             {
@@ -1726,7 +1726,7 @@ namespace Geometry
             }
             position++;
             // Script values are stored as strings whatever type was passed in.
-            if (ItemList.Instance.FindByName(ScriptName) != null && index < position + ScriptValues.Length)
+            if (ItemList.Instance.FindByName(ScriptName) != null && ScriptValues != null && index < position + ScriptValues.Length)
             {
                 if (ScriptValues != null)
                 {
@@ -1735,7 +1735,7 @@ namespace Geometry
                 }
             }
             kindPosition++;
-            if (ItemList.Instance.FindByName(ScriptKind) != null && index < kindPosition + ParamDefaults.Length)
+            if (ItemList.Instance.FindByName(ScriptKind) != null && ParamDefaults != null && index < kindPosition + ParamDefaults.Length)
             {
                 if (ParamDefaults != null)
                 {

@@ -957,7 +957,7 @@ namespace Geometry
                         int secondarySlot = primarySlot + 1;
                         if (ThemeList.Instance.FindByName(primaryKey) != null)
                         {
-                            secondarySlot = primarySlot + 1 + primaryValues.Length;
+                            secondarySlot = primarySlot + 1 + (primaryValues != null ? primaryValues.Length : ThemeList.Instance.FindByName(primaryKey).Arguments().Length);
                         }
 
                         if (index == primarySlot)
@@ -1002,7 +1002,7 @@ namespace Geometry
                         }
 
                         int firstPrimary = primarySlot + 1;
-                        if (ThemeList.Instance.FindByName(primaryKey) != null && index < firstPrimary + primaryValues.Length && primaryValues != null)
+                        if (ThemeList.Instance.FindByName(primaryKey) != null && primaryValues != null && index < firstPrimary + primaryValues.Length)
                         {
                             // Argument values are kept as strings, whatever type the row supplied.
                             primaryValues[index - firstPrimary] = value.ToString();
@@ -1010,7 +1010,7 @@ namespace Geometry
                         }
 
                         int firstSecondary = secondarySlot + 1;
-                        if (ThemeList.Instance.FindByName(secondaryKey) != null && index < firstSecondary + secondaryValues.Length && secondaryValues != null)
+                        if (ThemeList.Instance.FindByName(secondaryKey) != null && secondaryValues != null && index < firstSecondary + secondaryValues.Length)
                         {
                             secondaryValues[index - firstSecondary] = value.ToString();
                             return false;
