@@ -328,7 +328,6 @@ namespace Geometry
             arc.ceq = matrix.Transform(arc.ceq);
             arc.cer = matrix.Transform(arc.cer);
             arc.ces = matrix.Transform(arc.ces);
-            arc.Ⴅ = matrix.Transform(arc.Ⴅ);
             if (matrix.Determinant < 0)
                 arc.cet = !arc.cet;
             arc.RecalculateArc();

@@ -364,7 +364,6 @@ namespace Geometry
             arc.startPoint = matrix.Transform(arc.startPoint);
             arc.endPoint = matrix.Transform(arc.endPoint);
             arc.pivot = matrix.Transform(arc.pivot);
-            arc.centerPoint = matrix.Transform(arc.centerPoint);
             if (matrix.Determinant < 0)
             {
                 arc.isFlipped = !arc.isFlipped;
