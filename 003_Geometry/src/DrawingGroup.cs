@@ -765,12 +765,11 @@ namespace Geometry
         /// </summary>
         private void CreateIndexBuffers()
         {
-            int total = 0;
+            int total = vertexCount + extraVertices.Length / 3;
             for (int b = 0; b < primitiveLists.Count; b++)
             {
                 int[] primitives = primitiveLists[b];
                 int[] indices = indexLists[b];
-                total = vertexCount + extraVertices.Length / 3;
                 for (int e = 0; e < primitives.Length; e += 2)
                 {
                     int type = 0;
