@@ -1069,12 +1069,11 @@ namespace Geometry
                         continue;
                     }
                     bool inside = false;
-                    bool inHole = false;
                     // A point inside any hole of a region skips that region entirely and moves on
                     // to the next one, rather than ending the search.
                     foreach (ShapeGroup3 region in regions)
                     {
-                        inHole = false;
+                        bool inHole = false;
                         foreach (ShapeGroup3 hole in region.Children)
                         {
                             if (hole.SplitAt(new Point3D(x, y, 0.0)))
@@ -1119,10 +1118,9 @@ namespace Geometry
                 for (int x = 0; x < target.Width; x++)
                 {
                     bool inside = false;
-                    bool inHole = false;
                     foreach (ShapeGroup3 region in regions)
                     {
-                        inHole = false;
+                        bool inHole = false;
                         foreach (ShapeGroup3 hole in region.Children)
                         {
                             if (hole.SplitAt(new Point3D(x, y, 0.0)))
