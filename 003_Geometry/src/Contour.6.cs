@@ -547,8 +547,7 @@ namespace Geometry
                                 // used. The walk then returns to the contour it came from.
                                 if (current[index].Segment.Length() < Tolerances.Epsilon)
                                 {
-                                    Contour owner = second;
-                                    if (owner.ContainsPoint(current[index].Segment.Bounds2()))
+                                    if (second.ContainsPoint(current[index].Segment.Bounds2()))
                                     {
                                         skipped = true;
                                         current[index].Selected = true;
