@@ -556,11 +556,10 @@ namespace Geometry {
 		/// 2 a fan. Each pair gets its own index buffer.
 		/// </summary>
 		private void BuildFillBuffers() {
-			int total = 0;
+			int total = this.vertexCount + this.combinedCoords.Length / 3;
 			for(int set = 0;set < this.fillContours.Count;set++) {
 				int[] contours = this.fillContours[set];
 				int[] indices = this.fillIndices[set];
-				total = this.vertexCount + this.combinedCoords.Length / 3;
 
 				for(int e = 0;e < contours.Length;e += 2) {
 					int type = 0;
