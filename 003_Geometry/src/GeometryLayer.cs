@@ -468,13 +468,12 @@ namespace Geometry
         /// </summary>
         private void BuildIndexBuffers()
         {
-            int filler = 0;
+            int filler = vertexCount + extraVertices.Length / 3;
 
             for (int index3 = 0; index3 < indexRanges.Count; index3++)
             {
                 int[] LineSegment = indexRanges[index3];
                 int[] indices = indexData[index3];
-                filler = vertexCount + extraVertices.Length / 3;
 
                 for (int index = 0; index < LineSegment.Length; index += 2)
                 {
