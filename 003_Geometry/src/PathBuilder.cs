@@ -169,9 +169,9 @@ namespace Geometry
             context.UploadIndexData(resources, BuildPathVertices());
             context.UploadIndexData(myReturnBuffer, BuildReturnVertices());
             context.UploadIndexData(myMarkerBuffer, BuildMarkerVertices());
-            OnInvalidated();
-            context.UploadIndexData(myFrameBuffer, BuildFrameVertices());
+            // base.Refresh ends in OnInvalidated, which sets myBbx before the frame is built.
             base.Refresh();
+            context.UploadIndexData(myFrameBuffer, BuildFrameVertices());
         }
         protected override void OnInvalidated()
         {
