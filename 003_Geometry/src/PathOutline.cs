@@ -124,9 +124,10 @@ namespace Geometry
             {
                 Context.UploadNonEmpty(Resources, BuildOutlineVertices());
                 Context.UploadNonEmpty(shadeSlot, BuildShadeVertices());
-                OnInvalidated();
-                Context.UploadNonEmpty(handleSlot, BuildHandleVertices());
+                // base.Refresh ends in OnInvalidated, which sets handleBounds before the handle is
+                // built.
                 base.Refresh();
+                Context.UploadNonEmpty(handleSlot, BuildHandleVertices());
             }
         }
         protected override void OnInvalidated()
