@@ -144,8 +144,6 @@ namespace Geometry
                     using (BinaryReader reader = new BinaryReader(fileStream))
                     {
                         ReadItems(reader);
-                        reader.Close();
-                        fileStream.Close();
                     }
                 }
                 catch (Exception e)
