@@ -168,9 +168,9 @@ rslt.AddRange(MeshExtensions.ProjectItems(collected));
         {
             List<Outline2> pending = new List<Outline2>(segments);
 
-            List<Outline2> rslt = pending.Count > 1 ? new List<Outline2>() : pending;
+            List<Outline2> rslt = new List<Outline2>();
 
-            if (pending.Count > 1)
+            if (pending.Count > 0)
             {
                 // The first path will always go into the (empty) result matrix
                 List<Outline2> resultMatrix = new List<Outline2>();
