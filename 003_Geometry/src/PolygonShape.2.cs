@@ -180,7 +180,6 @@ namespace Geometry
                 OnRefresh();
                 owner.SetIndexData(frameMesh, CreateFrameVertices());
                 base.Update();
-                OnRefresh();
             }
         }
         /// <summary>

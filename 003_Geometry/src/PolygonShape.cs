@@ -219,7 +219,6 @@ namespace Geometry
                 OnInvalidated();
                 context.UploadIndexData(boundsBuffer, BuildBoundsVertices());
                 base.Refresh();
-                OnInvalidated();
             }
         }
 

@@ -193,7 +193,6 @@ namespace Geometry
 			OnInvalidated();
 			Context.UploadNonEmpty(boxSlot, BuildBoxVertices());
 			base.Refresh();
-			OnInvalidated();
 		}
 
 		public override void Invalidate()
