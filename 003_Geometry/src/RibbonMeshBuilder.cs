@@ -51,6 +51,10 @@ namespace Geometry
 			int step = default(int);
 			int bandSize = default(int);
 			bool odd = default(bool);
+			int p0 = default(int);
+			int p1 = default(int);
+			int p2 = default(int);
+			int p3 = default(int);
 			double longitude = default(double);
 			double x0 = default(double);
 			double z0 = default(double);
@@ -120,22 +124,26 @@ namespace Geometry
 				// Odd quads within a band hold their vertices in reversed order, so they are
 				// read in reverse to keep one winding.
 				odd = ring % bandSize % 4 == 2;
+				p0 = odd ? ring + 1 : ring;
+				p1 = odd ? ring : ring + 1;
+				p2 = odd ? ring + 3 : ring + 2;
+				p3 = odd ? ring + 2 : ring + 3;
 				face = new GeometryBuffer2();
 				faces.Add(face);
-				face.Corner1 = vertexList[odd ? ring + 1 : ring];
-				face.Corner4 = normalList[odd ? ring + 1 : ring];
-				face.Corner2 = vertexList[odd ? ring : ring + 1];
-				face.Corner5 = normalList[odd ? ring : ring + 1];
-				face.Corner3 = vertexList[odd ? ring + 3 : ring + 2];
-				face.Corner6 = normalList[odd ? ring + 3 : ring + 2];
+				face.Corner1 = vertexList[p0];
+				face.Corner4 = normalList[p0];
+				face.Corner2 = vertexList[p1];
+				face.Corner5 = normalList[p1];
+				face.Corner3 = vertexList[p2];
+				face.Corner6 = normalList[p2];
 				face = new GeometryBuffer2();
 				faces.Add(face);
-				face.Corner1 = vertexList[odd ? ring + 3 : ring + 2];
-				face.Corner4 = normalList[odd ? ring + 3 : ring + 2];
-				face.Corner2 = vertexList[odd ? ring + 2 : ring + 3];
-				face.Corner5 = normalList[odd ? ring + 2 : ring + 3];
-				face.Corner3 = vertexList[odd ? ring + 1 : ring];
-				face.Corner6 = normalList[odd ? ring + 1 : ring];
+				face.Corner1 = vertexList[p2];
+				face.Corner4 = normalList[p2];
+				face.Corner2 = vertexList[p3];
+				face.Corner5 = normalList[p3];
+				face.Corner3 = vertexList[p0];
+				face.Corner6 = normalList[p0];
 				ring += 2;
 			}
 			base.Initialize();
