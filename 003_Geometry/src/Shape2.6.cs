@@ -30,7 +30,7 @@ namespace Geometry
 				Shape2 element = null;
 				if (segment.Count <= 2)
 					element = new AngledLine(StringDecoder.ResolveString(1296867048), Context, true);
-				else if (segment.Count > 2)
+				else
 					element = new PolylineShape(StringDecoder.ResolveString(1296867048), Context, true);
 				// Segments of one or two points become lines and longer ones polylines, so every
 				// segment reaches this line with an element set.
