@@ -512,8 +512,7 @@ namespace Geometry {
                     } catch (UnauthorizedAccessException ex) {
                         Logger.Log(new object[] { ex.Message });
                         // An access failure during the write is logged and, like a timeout, reported
-                        // as not sent; a timeout is not logged.
-                        sent = false;
+                        // as not sent, since sent is set only after the write. A timeout is not logged.
                     } catch (TimeoutException) {
                     }
                 } finally {

@@ -777,8 +777,8 @@ namespace Geometry {
 					catch (UnauthorizedAccessException ex)
 					{
 						Logger2.Ⴍ(new object[1] { MotionDevice.Ⴐ(ex, 502, 469) });
-						// An access failure returns false, as a timeout does.
-						result = false;
+						// An access failure returns false, as a timeout does: result is set only
+						// after the write.
 					}
 					catch (TimeoutException)
 					{
