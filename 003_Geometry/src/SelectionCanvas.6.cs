@@ -274,7 +274,6 @@ namespace Geometry
                         snapPoint = perpendicular.ProjectPoint(cursor);
                         if (VectorMath.Ⴅ(cursor, snapPoint) < tolerance)
                         {
-                            point = new Point(snapPoint.X, snapPoint.Y);
                             hasBoth = true;
                         }
                     }
