@@ -262,11 +262,12 @@ namespace Geometry
                 {
                     continue;
                 }
-                if (this.Exists(item => item.Path == ScriptHost.GetFullPath(file, 371, 323)))
+                string fullPath = ScriptHost.GetFullPath(file, 371, 323);
+                if (this.Exists(item => item.Path == fullPath))
                 {
                     continue;
                 }
-                ScriptRunner script = new ScriptRunner(ScriptHost.GetFullPath(file, 371, 323), this, python);
+                ScriptRunner script = new ScriptRunner(fullPath, this, python);
                 this.Add(script);
             }
             DirectoryInfo[] subdirectories = RecordListParser.GetSubdirectories(folder, 404, 507);
