@@ -1728,19 +1728,13 @@ namespace Geometry
             // Script values are stored as strings whatever type was passed in.
             if (ItemList.Instance.FindByName(ScriptName) != null && ScriptValues != null && index < position + ScriptValues.Length)
             {
-                if (ScriptValues != null)
-                {
-                    ScriptValues[index - position] = Convert.ToString(value);
-                    return false;
-                }
+                ScriptValues[index - position] = Convert.ToString(value);
+                return false;
             }
             kindPosition++;
             if (ItemList.Instance.FindByName(ScriptKind) != null && ParamDefaults != null && index < kindPosition + ParamDefaults.Length)
             {
-                if (ParamDefaults != null)
-                {
-                    ParamDefaults[index - kindPosition] = value.ToString();
-                }
+                ParamDefaults[index - kindPosition] = value.ToString();
             }
             return false;
         }
