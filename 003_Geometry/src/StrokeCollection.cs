@@ -14,7 +14,7 @@ namespace Geometry
 			graphics.DrawLine(pen, start, end);
 		}
 
-		public bool HasCountChanged()
+		private int CountUnshared()
 		{
 			int count = 0;
 			foreach (ToolpathMesh mesh in this)
@@ -24,21 +24,18 @@ namespace Geometry
 					count++;
 				}
 			}
+			return count;
+		}
+
+		public bool HasCountChanged()
+		{
 			// Only meshes that are not shared are counted here, matching what SaveCount stores.
-			return this.savedCount != count;
+			return this.savedCount != this.CountUnshared();
 		}
 
 		public void SaveCount()
 		{
-			int count = 0;
-			foreach (ToolpathMesh mesh in this)
-			{
-				if (!mesh.IsShared())
-				{
-					count++;
-				}
-			}
-			this.savedCount = count;
+			this.savedCount = this.CountUnshared();
 		}
 
 		/// <summary>

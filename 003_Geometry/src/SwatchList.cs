@@ -8,7 +8,7 @@ namespace Geometry
 	{
 		private int savedCount;
 
-		public bool HasChanged()
+		private int CountNonChild()
 		{
 			GlyphRenderer renderer = default(GlyphRenderer);
 			int num = 0;
@@ -24,21 +24,18 @@ namespace Geometry
 					num++;
 				}
 			}
+			return num;
+		}
+
+		public bool HasChanged()
+		{
 			// Only non-child renderers are counted here, matching the count that SaveCount stores.
-			return !((this.savedCount == num));
+			return !((this.savedCount == this.CountNonChild()));
 		}
 
 		public void SaveCount()
 		{
-			int num = 0;
-			foreach (GlyphRenderer renderer in this)
-			{
-				if (!renderer.IsChild)
-				{
-					num++;
-				}
-			}
-			this.savedCount = num;
+			this.savedCount = this.CountNonChild();
 		}
 
 		/// <summary>
