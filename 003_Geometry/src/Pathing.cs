@@ -100,31 +100,31 @@ namespace Geometry
     public class SegmentList : List<GeometryLayer>
     {
         int initialCount;
+
+        int CountNonChild()
+        {
+            int NewCount = 0;
+
+            // Child layers are left out of the comparison with the saved count.
+            foreach (GeometryLayer hl in this)
+            {
+                if (hl.IsChild) continue;
+                NewCount++;
+            }
+            return NewCount;
+        }
+
         public bool HasCountChanged
         {
             get
             {
-                int NewCount = 0;
-
-                // Child layers are left out of the comparison with the saved count.
-                foreach (GeometryLayer hl in this)
-                {
-                    if (hl.IsChild) continue;
-                    NewCount++;
-                }
-
-                return !(initialCount == NewCount);
+                return !(initialCount == CountNonChild());
             }
         }
 
         public void SaveCount()
         {
-            initialCount = 0;
-            foreach (GeometryLayer hl in this)
-            {
-                if (hl.IsChild) continue;
-                initialCount++;
-            }
+            initialCount = CountNonChild();
         }
 
         public GeometryLayer FindOrCreate(int layerid, Color color)
