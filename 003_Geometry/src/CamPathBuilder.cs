@@ -418,8 +418,8 @@ namespace Geometry
                     // move the last end point p.
                     if (!closed)
                     {
-                        // The first shape has no previous end. Gaps no larger than Epsilon count
-                        // as connected.
+                        // The first open shape of a group has no previous end. Gaps no larger
+                        // than Epsilon count as connected.
                         if (started && PointMath.Distance(s.MinPoint(), p) > CurveMath.Epsilon)
                         {
                             outList.Add(p);
@@ -427,9 +427,8 @@ namespace Geometry
                         }
 
                         p = s.MaxPoint();
+                        started = true;
                     }
-
-                    started = true;
                 }
 
                 if (group.Count > 1 &&

@@ -284,9 +284,8 @@ namespace Geometry
         {
             List<Point3D> points = new List<Point3D>();
 
-            // lastEnd is never reset between groups, so the first open element of a group is
-            // compared with the last open end of the group before it, or with the origin at the
-            // start.
+            // lastEnd is never reset between groups; hasPrevious is, so the first open element of
+            // a group is not compared with it.
             Point3D lastEnd = new Point3D();
             bool hasPrevious;
 
@@ -295,27 +294,24 @@ namespace Geometry
                 hasPrevious = false;
                 foreach (Shape2 element in group)
                 {
-                    // Closed kinds set hasPrevious but leave lastEnd alone. An open element after
-                    // them is still compared with the end of the last open element.
+                    // Closed kinds leave hasPrevious and lastEnd alone, so the first open element
+                    // of a group is never compared with the previous group's end.
                     if (element.Layout() == ShapeKind.Circle
                         || element.Layout() == ShapeKind.Ellipse
                         || element.Layout() == ShapeKind.Rectangle
                         || element.Layout() == ShapeKind.Drill
                         || element.Layout() == ShapeKind.None)
                     {
-                        hasPrevious = true;
                         continue;
                     }
 
                     if (element.Layout() == ShapeKind.Polyline && ((PolylineShape)element).IsClosed())
                     {
-                        hasPrevious = true;
                         continue;
                     }
 
                     if (element.Layout() == ShapeKind.Spline && ((SplineCurve)element).GetIsClosed())
                     {
-                        hasPrevious = true;
                         continue;
                     }
 

@@ -390,11 +390,10 @@ namespace Geometry
                         }
 
                         temphole = onehole.MaxCorner;
+                        // Set only after an open item, so the first open item of a path is never
+                        // compared with the previous path's end.
+                        startpointAdded = true;
                     }
-
-                    // This flag is set even for skipped items, so a skipped first item still lets
-                    // the next open item be compared against the default temphole (the origin).
-                    startpointAdded = true;
                 }
                 // Paths of zero or one item have no ends to compare, and indexing path[0] on an
                 // empty path would throw, so they are skipped here.

@@ -139,7 +139,7 @@ namespace Geometry
         {
             // AddMillOperation checks for the same kind. A pending PipeModel from either method is
             // therefore reused by the other and keeps the active flag it was created with.
-            if (currentCell == null || currentCell.ClearMarkers() != ChartState.STRUCT_ROUND_GROOVE)
+            if (currentCell == null || (currentCell.ClearMarkers() != ChartState.STRUCT_PKT_ON && currentCell.ClearMarkers() != ChartState.STRUCT_PKT_OFF))
             {
                 currentCell = new PipeModel(filter);
                 ((PipeModel)currentCell).SetActive(true);
@@ -153,7 +153,7 @@ namespace Geometry
 
         public void AddMillOperation(CurvePathBuilder pathBuilder, bool visible = true)
         {
-            if (currentCell == null || currentCell.ClearMarkers() != ChartState.STRUCT_ROUND_GROOVE)
+            if (currentCell == null || (currentCell.ClearMarkers() != ChartState.STRUCT_PKT_ON && currentCell.ClearMarkers() != ChartState.STRUCT_PKT_OFF))
             {
                 currentCell = new PipeModel(filter);
                 ((PipeModel)currentCell).SetActive(false);
@@ -180,7 +180,7 @@ namespace Geometry
 
         public void AddSlotOperation(CurvePathBuilder pathBuilder, bool visible = true)
         {
-            if (currentCell == null || currentCell.ClearMarkers() != ChartState.STRUCT_FOR_WARD_MILL)
+            if (currentCell == null || currentCell.ClearMarkers() != ChartState.STRUCT_MACHFEEDBACK)
             {
                 currentCell = new DrillToolpath2(filter);
             }
@@ -433,7 +433,6 @@ namespace Geometry
                         || (node.GetAnchor() == ShapeKind.Polyline && (node as PathShape).IsClosed())
                         || (node.GetAnchor() == ShapeKind.Spline && (node as SplineCurve).IsClosed))
                     {
-                        started = true;
                         continue;
                     }
                     // The check runs only after the first node of a group. The first open node of
