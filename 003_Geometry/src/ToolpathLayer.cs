@@ -234,10 +234,11 @@ namespace Geometry
           {
             // Slot 0 holds the current value and the remaining slots hold the choices. The editor
             // reads element 0 back in TrySetParam.
-            string[] modes = new string[3];
+            string[] modes = new string[4];
             modes[0] = GetModeLabel(mode);
             modes[1] = GetModeLabel(EngraveMode.Outline);
             modes[2] = GetModeLabel(EngraveMode.Contour);
+            modes[3] = GetModeLabel(EngraveMode.Surface);
             return modes;
           }
         case 1:
