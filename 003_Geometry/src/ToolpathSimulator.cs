@@ -655,6 +655,7 @@ namespace Geometry
             this.refreshTimer = new System.Windows.Threading.DispatcherTimer();
             this.refreshTimer.Tick += new System.EventHandler(this.OnRefreshTick);
             refreshTimer.Interval = System.TimeSpan.FromMilliseconds(100);
+            this.refreshTimer.Start();
         }
 
         public override void End()
@@ -1228,9 +1229,11 @@ namespace Geometry
             isWaiting = true;
             HighResolutionTimer waitTimer = new HighResolutionTimer();
             // The dwell is stretched by the feed override: seconds / (percent / 100) * 1e6 µs. For
-            // example, 2 s at 50 % spins for 4000000 µs. A feedPercent of zero makes the divisor
-            // zero.
-            waitTimer.SpinWait(seconds / (this.feedPercent / 100) * 1000000);
+            // example, 2 s at 50 % spins for 4000000 µs. A feedPercent of zero skips the wait.
+            if (this.feedPercent > 0)
+            {
+                waitTimer.SpinWait(seconds / (this.feedPercent / 100) * 1000000);
+            }
 
             isWaiting = false;
 
@@ -1438,15 +1441,15 @@ namespace Geometry
             // Each peck moves rapidly to the previous depth, feeds to the new depth, and retracts.
             // For example, with retract 2, peck 3 and target -7, the feeds go to 2, -1 and -4.
             // Then lastPeck triggers a final feed to -7.
-            while (depth >= this.targetDepth)
+            while (depth >= this.targetDepth && !lastPeck)
             {
                 this.BuildFromChars(new char[] { 'Z' }, new double[] { previousDepth });
                 this.BuildLabelChars(new char[] { 'Z' }, new double[] { depth });
                 this.BuildFromChars(new char[] { 'Z' }, new double[] { retract });
 
-                // This is true only when the next step would pass the target. In that case the
-                // loop ends, and the final block feeds to the exact target depth.
-                lastPeck = (depth - peck) < this.targetDepth;
+                // This is true when the next step would pass the target or the peck is zero. In
+                // that case the loop ends, and the final block feeds to the exact target depth.
+                lastPeck = (depth - peck) < this.targetDepth || peck <= 0;
                 previousDepth = depth;
                 depth = (depth - peck);
             }
