@@ -137,7 +137,6 @@ namespace Geometry
         {
             if (PointBuffer.Count > 0)
             {
-                this.Context.RemoveMesh(this.Options);
                 // Cleared before computing so that a Compute method that returns early (too few
                 // points, or duplicate points) leaves no stale arc. The count check below then
                 // skips creating the preview mesh.
@@ -154,6 +153,7 @@ namespace Geometry
 
                 if (this.arcPoints.Count > 1)
                 {
+                    this.Context.RemoveMesh(this.Options);
                     this.Options = this.Context.CreatePointMesh(this.arcPoints.Count, Context.Context.GetVertexFormat(), true);
                     var data = new ColoredVertex[this.arcPoints.Count];
                     for (int i = 0; i < this.arcPoints.Count; i++)

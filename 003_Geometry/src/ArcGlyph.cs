@@ -102,7 +102,6 @@ namespace Geometry
         {
             if (this.PointBuffer.Count <= 0)
                 return;
-            this.Context.RemoveMesh(this.Options);
             this.outline.Clear();
             this.PointBuffer.Add(point);
             switch (this.mode)
@@ -118,6 +117,7 @@ namespace Geometry
             // empty and no outline mesh is built.
             if (this.outline.Count >= 2)
             {
+                this.Context.RemoveMesh(this.Options);
                 this.Options = this.Context.CreatePointMesh(this.outline.Count, this.Context.Context.VertexFormat, true);
                 ColoredVertex[] vertices = new ColoredVertex[this.outline.Count];
                 for (int index = 0; index < this.outline.Count; ++index)

@@ -135,7 +135,6 @@ namespace Geometry
 		{
 			if (PointBuffer.Count > 0)
 			{
-				Context.RemoveMesh(Options);
 				outline.Clear();
 				PointBuffer.Add(point);
 				SplineKind kind = this.state;
@@ -163,6 +162,7 @@ namespace Geometry
 				// outline points.
 				if (outline.Count > 1)
 				{
+					Context.RemoveMesh(Options);
 					Options = Context.CreatePointMesh(outline.Count, Context.Context.GetVertexFormat(), true);
 					ColoredVertex[] array = new ColoredVertex[outline.Count];
 					for (int i = 0; i < outline.Count; i++)

@@ -134,7 +134,6 @@ namespace Geometry
       {
       if (this.Points.Count > 0)
         {
-        this.Manager.ReleaseSegment(this.PreviewSlot);
         this.previewPoints.Clear();
         // The cursor position is appended temporarily so the Update methods see the hover point as
         // the last pick; with one picked centre in CenterRadius mode, Points.Count becomes 2 and
@@ -152,10 +151,11 @@ namespace Geometry
             this.UpdateFixedRadius();
             break;
           }
-        // A line list needs at least two vertices; with fewer, no preview segment is recreated
-        // after the release above.
+        // A line list needs at least two vertices; with fewer, the previous preview segment is
+        // kept and no new one is created.
         if (this.previewPoints.Count > 1)
           {
+          this.Manager.ReleaseSegment(this.PreviewSlot);
           this.PreviewSlot = this.Manager.CreateVertexSegment(this.previewPoints.Count, this.Manager.Device().LineListTopology(), true);
           ColoredVertex[] vertices = new ColoredVertex[this.previewPoints.Count];
           for (int index = 0; index < this.previewPoints.Count; index++)

@@ -94,7 +94,6 @@ namespace Geometry
       {
         return;
       }
-      context.ReleaseMesh(options);
       outline.Clear();
       // The cursor point is appended temporarily so the update routines see it as the next click;
       // it is removed again at the end of this method.
@@ -110,6 +109,7 @@ namespace Geometry
       }
       if((outline.Count > 1))
       {
+        context.ReleaseMesh(options);
         options = context.AllocateMesh(outline.Count, context.Device2().VertexFormat(), true);
 
         ColoredVertex[] vertices = new ColoredVertex[outline.Count];

@@ -100,6 +100,11 @@ namespace Geometry
         public override void AddPoint(Point3D point, PathNode node)
         {
             base.AddPoint(point, node);
+            // In center-only mode the single pick is the center.
+            if (this.mode == CircleInputMode.CenterOnly)
+            {
+                this.UpdateFromCenter();
+            }
             if (pointCount == points.Count)
             {
                 isFinished = true;
@@ -135,7 +140,6 @@ namespace Geometry
         {
             if (points.Count > 0)
             {
-                this.context.ReleaseMesh(this.options);
                 this.outline.Clear();
                 points.Add(point);
                 switch (this.mode)
@@ -155,6 +159,7 @@ namespace Geometry
                 // uploads nothing.
                 if (outline.Count > 1)
                 {
+                    this.context.ReleaseMesh(this.options);
                     this.options = this.context.AllocateMesh(this.outline.Count, this.context.Device2().GetVertexFormat(), true);
                     ColoredVertex[] vertices = new ColoredVertex[outline.Count];
                     for (int index = 0; index < this.outline.Count; index++)
