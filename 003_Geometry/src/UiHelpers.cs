@@ -73,6 +73,7 @@ namespace Geometry
             var shown = text;
             var size = MeasureTextSize(graphics, font, text);
             var position = GetAlignedPosition(alignment, bounds, size);
+            if (alignment == HorizontalAlignment.Right) position.X -= 3;
 
             // Fits when the label starts at most one pixel left of the cell and its right edge
             // plus a two pixel margin stays inside the cell.
@@ -100,6 +101,7 @@ namespace Geometry
                 shown = text.Substring(0, text.Length - removed++) + "";
                 size = MeasureTextSize(graphics, font, shown);
                 position = GetAlignedPosition(alignment, bounds, size);
+                if (alignment == HorizontalAlignment.Right) position.X -= 3;
 
                 if (position.X + 1 >= bounds.Left && size.Width + position.X + 2f - bounds.Left <= bounds.Width)
                 {
