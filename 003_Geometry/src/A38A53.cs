@@ -211,7 +211,10 @@ namespace Geometry
 				return;
 			}
 			UndoEntry entry = this.PopUndo();
-			this.undoRequested(entry);
+			if (this.undoRequested != null)
+			{
+				this.undoRequested(entry);
+			}
 			entry = this.PopUndo();
 			// The first pop took the end marker pushed by EndGroup; this second pop reaches the
 			// group's entries, so a group with nothing between its markers stops here.
@@ -262,7 +265,10 @@ namespace Geometry
 			}
 			this.redoing = true;
 			UndoEntry entry = this.PopRedo();
-			this.redoRequested(entry);
+			if (this.redoRequested != null)
+			{
+				this.redoRequested(entry);
+			}
 			entry = this.PopRedo();
 			// Redo compares its second entry against the end marker value, whereas Undo compares
 			// against the begin marker value.

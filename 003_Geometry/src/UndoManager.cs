@@ -133,7 +133,10 @@ namespace Geometry
             // The first pop is the closing 555555556 entry of the newest batch; handlers receive
             // it before the batch contents.
             entry = this.PopUndo();
-            this.Undoing(entry);
+            if (this.Undoing != null)
+            {
+                this.Undoing(entry);
+            }
             entry = this.PopUndo();
             // An open marker directly under the closing one means an empty batch, so nothing is
             // replayed.
@@ -190,7 +193,10 @@ namespace Geometry
             // onto the undo stack.
             this.redoing = true;
             entry = this.PopRedo();
-            this.Redoing(entry);
+            if (this.Redoing != null)
+            {
+                this.Redoing(entry);
+            }
             entry = this.PopRedo();
             // Redo entries pushed by EndBatch have the closing code on top, so this check compares
             // against the opening code of an empty batch only when codes were written in reverse.

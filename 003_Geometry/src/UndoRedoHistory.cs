@@ -198,7 +198,10 @@ namespace Geometry
             // The top entry is normally a group's end marker, so the handler sees it before the
             // group's contents.
             entry = this.PopUndo();
-            undoHandler(entry);
+            if (undoHandler != null)
+            {
+                undoHandler(entry);
+            }
             entry = this.PopUndo();
             // A start marker right after the end marker means the group holds no entries, so
             // nothing is replayed and no new group is recorded.
@@ -252,7 +255,10 @@ namespace Geometry
             // stack.
             this.isRedoing = true;
             entry = this.PopRedo();
-            redoHandler(entry);
+            if (redoHandler != null)
+            {
+                redoHandler(entry);
+            }
             entry = this.PopRedo();
             // Unlike Undo, this test looks for the end-marker index, while the loop below stops on
             // the start-marker index.
