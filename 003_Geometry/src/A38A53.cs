@@ -338,6 +338,7 @@ namespace Geometry
 			}
 			if (state == null)
 			{
+				this.pending = new UndoEntry(null, action, data, index);
 				return;
 			}
 			// Shape2 states are copied through Clone2 rather than ICloneable.Clone.

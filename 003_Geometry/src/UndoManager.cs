@@ -273,6 +273,10 @@ namespace Geometry
                     this.pending = new PlacementInfo(source.Clone(), code, context, index);
                 }
             }
+            else if (this.recording)
+            {
+                this.pending = new PlacementInfo(null, code, context, index);
+            }
         }
 
         public void PushSnapshot(ICloneable snapshot)

@@ -335,6 +335,9 @@ namespace Geometry
                     }
 
                     this.pendingEntry = new RenderStateEntry(value.Clone(), index, tag, flags);
+                } else
+                {
+                    this.pendingEntry = new RenderStateEntry(null, index, tag, flags);
                 }
             }
         }
