@@ -114,10 +114,13 @@ namespace Geometry
                             UserNameBox.SelectionLength = 0;
                         }
                     }
-                    AppPaths.EndUpdate(false);
                 }
                 catch 
                   {
+                }
+                finally
+                {
+                    AppPaths.EndUpdate(false);
                 }
 			}
             // Return commits on key release. Tab is also handled in OnValueKeyDown, so
