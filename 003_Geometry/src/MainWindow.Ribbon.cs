@@ -25,7 +25,7 @@ namespace Geometry
 			string heightText = StringDecoder.DecodeString4(877434034);
 			// Size is shown only when the canvas controller is enabled and at least one item is
 			// selected; otherwise the width and height keep their default texts.
-			if ((layout.GetController() as CanvasController).IsEnabled && layout.GetSelection().Count > 0)
+			if (layout != null && (layout.GetController() as CanvasController).IsEnabled && layout.GetSelection().Count > 0)
 			{
 				// Width and height come from the combined bounds of the whole selection, not from
 				// any single item.

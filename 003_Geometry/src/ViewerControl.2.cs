@@ -324,7 +324,7 @@ namespace Geometry
             base.OnMouseMove(e);
             // The cast assumes the document is a LayoutState.
             LayoutState layout = (LayoutState)viewModel.GetDocument();
-            if (layout.GetStyles().Count > 0)
+            if (layout != null && layout.GetStyles().Count > 0)
                 ScriptItemsWindow.SetVisibility(smoothingToggle, Visibility.Visible, 134, 145);
             else
                 ScriptItemsWindow.SetVisibility(smoothingToggle, Visibility.Collapsed, 71, 80);
