@@ -64,7 +64,7 @@ namespace Geometry
 
             // An empty second box, or one ending in '.', means the number is still being typed.
             // Parsing it now would fail or drop the point.
-            if (!skipParse && this.InfoValueBox.Text.Length != 0)
+            if (!skipParse)
             {
                 if (this.InfoValueBox2.Text.Length <= 0)
                 {
@@ -87,9 +87,9 @@ namespace Geometry
                     AppInfo.BeginUpdate(false);
                     // Typed keys commit with the second argument false; Return commits again
                     // through RefreshTextFromValue with true.
-                    object value = Convert.ChangeType(this.InfoValueBox2.Text, this.pendingValue.GetType());
+                    object value = Convert.ChangeType(this.InfoValueBox2.Text, this.currentItem.GetType());
                     this.ColorModelField.CommitValue(value, false);
-                    if (value != this.pendingValue && value != null)
+                    if (value != this.currentItem && value != null)
                     {
                         this.InfoValueBox2.Text = value.ToString();
                         // The caret jumps to the end only for keys that are not navigation,
@@ -124,8 +124,7 @@ namespace Geometry
             try
             {
                 AppInfo.BeginUpdate(false);
-                // The target type here comes from currentItem, not pendingValue as in the per-key
-                // commit.
+                // The target type comes from currentItem, as in the per-key commit.
                 object value = Convert.ChangeType(this.InfoValueBox2.Text, this.currentItem.GetType());
                 this.ColorModelField.CommitValue(value, true);
                 if (value != this.currentItem && value != null)

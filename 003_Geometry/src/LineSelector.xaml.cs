@@ -57,11 +57,10 @@ namespace Geometry
                 && e.Key != Key.Decimal
                 && e.Key != Key.OemPeriod
                 && canEdit;
-            if (convert && UserNameBox.Text.Length != 0)
+            if (convert)
             {
-                // When UserNameBox has text, conversion also needs a non-empty EmailBox whose last
-                // character is not a period. This keeps a trailing decimal point while the
-                // fraction is still being typed.
+                // Conversion also needs a non-empty EmailBox whose last character is not a period.
+                // This keeps a trailing decimal point while the fraction is still being typed.
                 convert = EmailBox.Text.Length > 0 && EmailBox.Text[EmailBox.Text.Length - 1] != '.';
             }
 
@@ -75,12 +74,12 @@ namespace Geometry
                     // This is a live preview: UpdateOverlay gets false here, while CommitValue
                     // passes true on Return. Any conversion failure, for example "abc" into a
                     // double, is swallowed, and the text stays as typed.
-                    object value = Convert.ChangeType(EmailBox.Text, pendingValue.GetType());
+                    object value = Convert.ChangeType(EmailBox.Text, currentValue.GetType());
                     Player.UpdateOverlay(value, false);
                     // Because both operands are object, != compares references, and a freshly
                     // converted value is a new boxed object. So this branch runs whenever the
                     // conversion succeeds, not only when the number changed.
-                    if (value != pendingValue && value != null)
+                    if (value != currentValue && value != null)
                     {
                         EmailBox.Text = value.ToString();
                         // The caret moves to the end only for keys that add text. Arrow, delete,

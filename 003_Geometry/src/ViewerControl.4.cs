@@ -283,8 +283,8 @@ namespace Geometry
                     try
                     {
                         // BeginEdit and EndEdit bracket the change. If ConvertValue or UpdateRotation
-                        // throws, the catch below swallows the exception and EndEdit is skipped
-                        // for that keystroke.
+                        // throws, the catch below swallows the exception and the finally still
+                        // runs EndEdit.
                         AppPaths.BeginEdit(false);
                         // The target type comes from the selected item, so the same text can
                         // produce a different value type depending on the selection.
@@ -308,10 +308,13 @@ namespace Geometry
                                 this.InputTextBox.SelectionLength = 0;
                             }
                         }
-                        AppPaths.EndEdit(false);
                     }
                     catch
                     {
+                    }
+                    finally
+                    {
+                        AppPaths.EndEdit(false);
                     }
                 }
             }

@@ -449,7 +449,7 @@ namespace Geometry {
                 try {
                     EditGuard.Begin(false);
                     // The conversion uses the type of the value first shown in the panel and the
-                    // current culture. Text that does not parse throws and is ignored by the empty
+                    // current culture. Text that does not parse throws and is ignored by the
                     // catch. The box then keeps the typed text and nothing is applied.
                     object value = Convert.ChangeType(this.ValueTextBox.Text, this.originalValue.GetType());
                     // false applies the value as a live preview. CommitValue passes true for the
@@ -472,6 +472,7 @@ namespace Geometry {
                     EditGuard.End(false);
                 }
                 catch {
+                    EditGuard.End(false);
                 }
             }
 
@@ -496,8 +497,10 @@ namespace Geometry {
         }
 
         private void CommitValue() {
+            bool open = false;
             try {
                 EditGuard.Begin(false);
+                open = true;
                 object value = Convert.ChangeType(this.ValueTextBox.Text, this.originalValue.GetType());
                 this.controller.ApplyValue(value, true);
                 if (((value != this.originalValue) 
@@ -506,6 +509,7 @@ namespace Geometry {
                 }
 
                 EditGuard.End(false);
+                open = false;
                 this.Focus();
                 // After a commit, the detail box is selected whole so the next value can be typed
                 // straight over it.
@@ -516,6 +520,9 @@ namespace Geometry {
                 }
             }
             catch {
+                if (open) {
+                    EditGuard.End(false);
+                }
             }
         }
 

@@ -16,8 +16,7 @@ namespace Geometry
             {
                 AppPaths.SuspendRefresh(false);
                 // Conversion targets the runtime type of selectedItem; any parse or cast failure
-                // jumps to the empty catch, which skips everything after it, including the focus
-                // moves.
+                // jumps to the empty catch and skips the update, but the focus moves below run.
                 object value = Convert.ChangeType(InputTextBox.Text, selectedItem.GetType());
                 viewModel.UpdateRotation(value, true);
 
@@ -25,21 +24,24 @@ namespace Geometry
                 // comparison.
                 if (value != selectedItem && value != null)
                     InputTextBox.Text = value.ToString();
-
-                AppPaths.ResumeRefresh(false);
-                // Focus returns to the viewer first, then passes to ValueTextBox with its whole
-                // text selected, so the next keystroke replaces the scale value.
-                this.Focus();
-
-                if (ValueTextBox.Visibility == Visibility.Visible)
-                {
-                    ValueTextBox.SelectionStart = 0;
-                    ValueTextBox.SelectionLength = ValueTextBox.Text.Length;
-                    ValueTextBox.Focus();
-                }
             }
             catch
             {
+            }
+            finally
+            {
+                AppPaths.ResumeRefresh(false);
+            }
+
+            // Focus returns to the viewer first, then passes to ValueTextBox with its whole
+            // text selected, so the next keystroke replaces the scale value.
+            this.Focus();
+
+            if (ValueTextBox.Visibility == Visibility.Visible)
+            {
+                ValueTextBox.SelectionStart = 0;
+                ValueTextBox.SelectionLength = ValueTextBox.Text.Length;
+                ValueTextBox.Focus();
             }
         }
 
@@ -57,11 +59,13 @@ namespace Geometry
 
                 if (value != cachedValue && value != null)
                     ValueTextBox.Text = value.ToString();
-
-                AppPaths.ResumeRefresh(false);
             }
             catch
             {
+            }
+            finally
+            {
+                AppPaths.ResumeRefresh(false);
             }
 
             // Sits outside the try, so focus leaves the box even when conversion fails.
@@ -185,7 +189,7 @@ namespace Geometry
                          e.Key == Key.OemPeriod ||
                          !invertY;
 
-            if (!bSkip && InputTextBox.Text.Length != 0)
+            if (!bSkip)
             {
                 // A trailing '.' blocks the update because converting "2." and writing back the
                 // result would replace the text with "2" while the user is still typing.
@@ -198,12 +202,12 @@ namespace Geometry
                 try
                 {
                     AppPaths.SuspendRefresh(false);
-                    object value = Convert.ChangeType(ValueTextBox.Text, selectedItem.GetType());
+                    object value = Convert.ChangeType(ValueTextBox.Text, cachedValue.GetType());
                     // The live update passes false; Return calls CommitValue afterwards for the
                     // final update.
                     viewModel.UpdateScale(value, false);
 
-                    if (value != selectedItem && value != null)
+                    if (value != cachedValue && value != null)
                     {
                         ValueTextBox.Text = value.ToString();
 
@@ -219,11 +223,13 @@ namespace Geometry
                             ValueTextBox.SelectionLength = 0;
                         }
                     }
-
-                    AppPaths.ResumeRefresh(false);
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    AppPaths.ResumeRefresh(false);
                 }
             }
 

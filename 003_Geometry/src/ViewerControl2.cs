@@ -485,6 +485,7 @@ namespace Geometry
                     }
                     catch
                     {
+                        AppPaths.Ⴐ(false);
                     }
                 }
             }
@@ -513,9 +514,11 @@ namespace Geometry
         /// </summary>
         private void ApplyEditValue()
         {
+            bool open = false;
             try
             {
                 AppPaths.Ⴃ(false);
+                open = true;
                 object value = ScriptEditorWindow2.ConvertValue(ImageMeasureWindow.GetText(this.editBox, 839, 808), HatchEntity.GetObjectType(this.editValue, 806, 812), 520, 520);
                 this.viewport.UpdateCursor(value, true);
                 if (value != this.editValue && value != null)
@@ -523,6 +526,7 @@ namespace Geometry
                     GalleryWindow.SetText(this.editBox, ValueConverter.Ⴗ(value, 160, 252), 989, 929);
                 }
                 AppPaths.Ⴐ(false);
+                open = false;
                 this.Focus();
                 if (PageSelectionWindow.GetVisibility(this.nameBox, 568, 617) == Visibility.Visible)
                 {
@@ -533,6 +537,10 @@ namespace Geometry
             }
             catch
             {
+                if (open)
+                {
+                    AppPaths.Ⴐ(false);
+                }
             }
         }
 
