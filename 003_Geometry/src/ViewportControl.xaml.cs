@@ -456,7 +456,7 @@ namespace Geometry {
                 {
                     // Updates are suspended around the conversion and the text rewrite so that
                     // setting the text does not start another round. If an exception is thrown,
-                    // ResumeUpdates is never reached.
+                    // the catch below resumes updates.
                     AppInfo.SuspendUpdates(false);
                     // Converts to the runtime type of the value that opened the prompt.
                     // originalValue must be set, which happens when a request carries a Tag. If
@@ -485,6 +485,7 @@ namespace Geometry {
                 }
                 catch (System.Exception )
                 {
+                    AppInfo.ResumeUpdates(false);
                 }
             }
             // Return and Tab both commit. Escape just gives focus back to the control.
@@ -513,9 +514,11 @@ namespace Geometry {
         /// text is selected and it gets focus for the next entry.
         /// </summary>
         private void CommitValue() {
+            bool suspended = false;
             try
             {
                 AppInfo.SuspendUpdates(false);
+                suspended = true;
                 object value = System.Convert.ChangeType(this.valueBox.Text, this.originalValue.GetType());
                 this.sceneViewport.ApplyPendingMode(value, true);
                 if ((value != this.originalValue))
@@ -526,6 +529,7 @@ namespace Geometry {
                     }
                 }
                 AppInfo.ResumeUpdates(false);
+                suspended = false;
                 this.Focus();
                 if (this.secondaryBox.Visibility != Visibility.Visible)
                 {
@@ -538,6 +542,10 @@ namespace Geometry {
             }
             catch (System.Exception )
             {
+                if (suspended)
+                {
+                    AppInfo.ResumeUpdates(false);
+                }
             }
         }
         
