@@ -172,8 +172,8 @@ namespace Geometry
 		{
 			if (scene != value)
 			{
-				scene = value;
 				CommitPatches();
+				scene = value;
 				Rebuild(true);
 			}
 		}
@@ -385,7 +385,6 @@ namespace Geometry
 				catch (Exception ex)
 				{
 					Logger.Log(ex.Message);
-					item6.ComputeBounds2D();
 				}
 			}
 			if (num4 == 0.0)

@@ -1363,7 +1363,6 @@ namespace Geometry
                 catch (Exception ex)
                 {
                     FileLogger.Acknowledge(ex.Message);
-                    facet.ComputeBounds2D();
                 }
             }
 

@@ -1437,7 +1437,6 @@ namespace Geometry
         catch (Exception ex)
         {
           Logger.Debug(ex.Message);
-          face.ComputeBounds2D();
         }
       }
 
