@@ -46,8 +46,8 @@ namespace Geometry
                 paths.Add(tmp);
                 if (BarLength > 0) {
                     Point3D conA = new Point3D(x1 - Depth / 2, y1 - BarLength / 2, 0);
-                    Point3D conB = new Point3D(x2 + Depth / 2, y2 - BarLength / 2, 0);
-                    Point3D conC = new Point3D(x2 + Depth / 2, y1 + BarLength / 2, 0);
+                    Point3D conB = new Point3D(x2 + Depth / 2, y1 - BarLength / 2, 0);
+                    Point3D conC = new Point3D(x2 + Depth / 2, y2 + BarLength / 2, 0);
                     Point3D conD = new Point3D(x1 - Depth / 2, y2 + BarLength / 2, 0);
 
                     tmp.AddLast(new ArcSegment(conA, conB));
