@@ -16,13 +16,13 @@ namespace Win32Api
              ref MAT2 lpmat2);
 
         /// <summary>
-        /// The buffer is declared as an out array, so the runtime, not the caller, decides its
-        /// marshaling.
+        /// The buffer is declared as an [Out] array, so the caller allocates it and the native call
+        /// fills it in place.
         /// </summary>
-        [DllImport("gdi32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
+        [DllImport("gdi32.dll", CharSet = CharSet.Auto, ExactSpelling = false)]
         public static extern uint GetGlyphIndices(IntPtr hdc,
              string text, int size,
-             out short[] buffer,
+             [Out] short[] buffer,
               uint flag);
 
         [DllImport("gdi32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
@@ -31,7 +31,7 @@ namespace Win32Api
 
         [DllImport("gdi32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
         public static extern int GetKerningPairs(IntPtr hdc,
-            int cPairs, ref KERNINGPAIR[] lpkrnpair);
+            int cPairs, [In, Out] KERNINGPAIR[] lpkrnpair);
 
         [DllImport("gdi32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
         public static extern int GetKerningPairs(IntPtr hdc,
@@ -224,8 +224,8 @@ namespace Win32Api
         public FIXED y;
     }
     /// <summary>
-    /// Field order and sizes must match the native glyph metrics record, since GetGlyphOutlineW
-    /// writes into it directly.
+    /// Leading field order and sizes must match the native glyph metrics record, since
+    /// GetGlyphOutlineW writes into it directly.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct GLYPHMETRICS
@@ -235,9 +235,9 @@ namespace Win32Api
         public int gmBlackBoxY;
         [MarshalAs(UnmanagedType.Struct)]
         public POINT gmptGlyphOrigin;
-        [MarshalAs(UnmanagedType.Struct)]
-        public POINTFX fxgmptGlyphOrigin;
         public short gmCellIncX;
         public short gmCellIncY;
+        [MarshalAs(UnmanagedType.Struct)]
+        public POINTFX fxgmptGlyphOrigin;
     }
 }
