@@ -136,6 +136,7 @@ namespace Geometry
 			// The read timeout is set to 1 second per try, so the caller's timeout becomes a
 			// number of tries. Example: 3000 ms gives 4 tries to get the receiver's NAK or 'C'.
 			int timeout_count = timeout / 1000 + 1;
+			bool in_transfer = false;
 
 			while (timeout_count-- > 0)
 			{
@@ -152,6 +153,7 @@ namespace Geometry
 					// The receiver picks the check mode: 'C' asks for CRC, NAK asks for the
 					// one-byte checksum.
 					mode_crc = receiveMode == CRC;
+					in_transfer = true;
 					byte response;
 					blockNumber = 0;
 					int address = 0; // start address
@@ -161,6 +163,8 @@ namespace Geometry
 						if (aborted)
 						{
 							cancel_transfer();
+							port.ReadTimeout = timeout;
+							return false;
 						}
 						else
 						{
@@ -187,6 +191,7 @@ namespace Geometry
 					// This flag is set before the EOT tries, so if they all end in a read timeout
 					// the catch path finishes the loop and the method returns true rather than
 					// throwing.
+					in_transfer = false;
 					aborted = true;
 					int eot_count = 10;
 					do
@@ -201,8 +206,13 @@ namespace Geometry
 					}
 					while (eot_count-- > 0);
 				}
-				catch
+				catch (Exception e)
 				{
+					if (in_transfer || !(e is TimeoutException))
+					{
+						port.ReadTimeout = timeout;
+						throw;
+					}
 				}
 			}
 
@@ -248,6 +258,7 @@ namespace Geometry
 			timeout = port.ReadTimeout;
 			port.ReadTimeout = 1000;
 			int timeout_count = timeout / 1000 + 1;
+			bool in_transfer = false;
 
 			while (timeout_count-- > 0)
 			{
@@ -262,6 +273,7 @@ namespace Geometry
 						continue;
 
 					mode_crc = receiveMode == CRC;
+					in_transfer = true;
 					byte response;
 					blockNumber = 0;
 					int address = 0; // start address
@@ -271,6 +283,8 @@ namespace Geometry
 						if (aborted)
 						{
 							cancel_transfer();
+							port.ReadTimeout = timeout;
+							return false;
 						}
 						else
 						{
@@ -308,6 +322,7 @@ namespace Geometry
 						address += BIG_BLOCK_SIZE;
 					}
 
+					in_transfer = false;
 					aborted = true;
 					int eot_count = 10;
 					do
@@ -322,8 +337,13 @@ namespace Geometry
 					}
 					while (eot_count-- > 0);
 				}
-				catch
+				catch (Exception e)
 				{
+					if (in_transfer || !(e is TimeoutException))
+					{
+						port.ReadTimeout = timeout;
+						throw;
+					}
 				}
 			}
 
@@ -343,8 +363,11 @@ namespace Geometry
 			send_byte(number);
 			send_byte(complement);
 			send_bytes(block);
-			// This path always sends a CRC, even when the receiver started with NAK.
-			send_crc(calc_crc(block));
+			// Sends a CRC or a one-byte checksum, as the receiver asked at the start.
+			if (mode_crc)
+				send_crc(calc_crc(block));
+			else
+				send_byte(checksum(block));
 
 			int count = 10;
 			byte response;
