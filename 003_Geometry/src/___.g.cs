@@ -214,6 +214,7 @@ namespace Geometry {
 						break;
 					
 					case 5:
+						group = (ElementGroup)entry.GetParent();
 						node = group.FindElementById(entry.GetIndex(), true);
 						
 						if(node == null)
@@ -300,6 +301,7 @@ namespace Geometry {
 						break;
 					
 					case 5:
+						group = (ElementGroup)entry.GetParent();
 						node = group.FindElementById(entry.GetIndex(), true);
 						
 						if(node == null)
