@@ -47,6 +47,13 @@ namespace Geometry.Tests
         }
     
         [Fact]
+        public void TheFifthAxisIsWrittenThoughNoPositionIsKeptForIt()
+        {
+            driver.WriteAxe(4, 120);
+            Assert.Equal(new[] { "WC120;" }, Frames());
+        }
+
+        [Fact]
         public void OutputsAreNumberedFromOneAndSetAsABitMask()
         {
             driver.WritePort(0, 0);

@@ -1103,8 +1103,10 @@ namespace TORVITRO.Motion
                         Send("WC" + step);
                         break;
                 }
-                // The cached position is updated before the reply is read.
-                cur_pos[axe_num] = step;
+                // The cached position is updated before the reply is read. Axis 4 (WC) has no
+                // cached entry.
+                if (axe_num != 4)
+                    cur_pos[axe_num] = step;
                 read_string();
             }
             finally
