@@ -470,6 +470,7 @@ namespace Geometry {
         panel = (StackPanel)this.captionBorders[row].Child;
         ((TextBlock)panel.Children[1]).Text = this.visibleItems[i].GetCaption();
 
+        canvas = (Canvas)panel.Children[0];
         // Selection is stored as indices into items, not visibleItems, so the logical index of the
         // visible item is looked up before testing membership. If the item is not found,
         // logicIndex stays 0.
@@ -483,7 +484,6 @@ namespace Geometry {
           }
           if(this.selectedIndices.Contains(logicIndex)) {
             this.captionBorders[row].Background = this.selectedBackground;
-            canvas = (Canvas)panel.Children[0];
             // A copy of the selectionMarker polyline is added only to a canvas that is still
             // empty, and its points were fixed in the constructor.
             if(canvas.Children.Count == 0) {
@@ -492,11 +492,15 @@ namespace Geometry {
               marker.StrokeThickness = this.selectionMarker.StrokeThickness;
               marker.Points = this.selectionMarker.Points.Clone();
               canvas.Children.Add(marker);
-              canvas.Visibility = Visibility.Visible;
             }
+            canvas.Visibility = Visibility.Visible;
           } else {
             this.captionBorders[row].Background = this.itemBackground;
+            canvas.Visibility = Visibility.Collapsed;
           }
+        } else {
+          this.captionBorders[row].Background = this.itemBackground;
+          canvas.Visibility = Visibility.Collapsed;
         }
         row++;
       }

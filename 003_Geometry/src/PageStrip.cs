@@ -482,6 +482,11 @@ namespace Geometry
 							((Canvas)panel.Children[0]).Visibility = Visibility.Collapsed;
 					}
 				}
+				else
+				{
+					labelBorders[row].Background = fillBrush1;
+					((Canvas)panel.Children[0]).Visibility = Visibility.Collapsed;
+				}
 				row++;
 			}
 		}

@@ -549,7 +549,7 @@ namespace Geometry
 
 		public void SetItemBackground(int index, Brush brush)
 		{
-			items[index].Foreground = brush;
+			items[index].Background = brush;
 		}
 
 		public void RefreshAll()
@@ -593,8 +593,9 @@ namespace Geometry
 				var panel = (StackPanel)nameBorders[row].Child;
 				((TextBlock)panel.Children[1]).Text = item.GetTextFormat();
 
-				// Selection colours change only while at least one index is selected. Selected
+				// Selection colours and the marker follow the selected indices. Selected
 				// indices are positions in items, so the item's place there is looked up.
+				var markerCanvas = (Canvas)panel.Children[0];
 				if (selectedIndices.Count > 0)
 				{
 					var itemIndex = 0;
@@ -611,7 +612,6 @@ namespace Geometry
 					{
 						nameBorders[row].Background = selectedBrush;
 
-						var markerCanvas = (Canvas)panel.Children[0];
 						if (markerCanvas.Children.Count == 0)
 						{
 							var marker = new Polyline();
@@ -619,13 +619,19 @@ namespace Geometry
 							marker.StrokeThickness = selectionMarker.StrokeThickness;
 							marker.Points = selectionMarker.Points.Clone();
 							markerCanvas.Children.Add(marker);
-							markerCanvas.Visibility = Visibility.Visible;
 						}
+						markerCanvas.Visibility = Visibility.Visible;
 					}
 					else
 					{
 						nameBorders[row].Background = nameBackground;
+						markerCanvas.Visibility = Visibility.Collapsed;
 					}
+				}
+				else
+				{
+					nameBorders[row].Background = nameBackground;
+					markerCanvas.Visibility = Visibility.Collapsed;
 				}
 
 				row++;
@@ -757,6 +763,7 @@ namespace Geometry
 		void ScrollTo(int index)
 		{
 			firstVisibleIndex = index;
+			scrollBar.Value = index;
 			// LargeChange is cleared so that UpdateColumns runs with no page size until
 			// UpdateScrollBar sets it again.
 			scrollBar.LargeChange = 0;
