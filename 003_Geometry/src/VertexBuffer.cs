@@ -236,7 +236,7 @@ namespace Geometry
 
         public override void DrawRange(int type, int offset, int length)
         {
-            device.SetStreamSource(0, vertexBuffer, offset * Stride, length * Stride);
+            device.SetStreamSource(0, vertexBuffer, offset * Stride, Stride);
             device.VertexDeclaration = vertexDeclaration;
 
             device.DrawPrimitives((PrimitiveType)type, 0, length);
