@@ -76,7 +76,7 @@ namespace Geometry
                     return 180;
             }
 
-            float distance = new Vector3(from.X, from.Y, 0).DistanceTo(new Vector3(to.X, to.Y, 0));
+            float distance = Vector3Extensions.DistanceTo(new Vector3(from.X, from.Y, 0), new Vector3(to.X, to.Y, 0));
             float dy = ListEditorWindow.AbsoluteValue(to.Y - from.Y, 588, 620);
 
             float angle = (float)Tolerances.Ⴃ(Numeric.Ⴈ(dy / distance, 643, 753));
