@@ -82,7 +82,10 @@ namespace Geometry
 				}
 
 				this.tool = value;
-				this.host.Refresh();
+				if (this.host != null)
+				{
+					this.host.Refresh();
+				}
 				this.OnViewChanged(System.EventArgs.Empty);
 			}
 		}
@@ -277,12 +280,14 @@ namespace Geometry
 			// a suspension.
 			this.isSuspended = false;
 			this.ConfigureRenderStates();
+			this.RefreshLighting();
 		}
 		public void HandleReset(object sender, System.EventArgs e)
 		{
 			// Same as HandleFrameUpdate: states are reapplied and the suspension is cleared.
 			this.isSuspended = false;
 			this.ConfigureRenderStates();
+			this.RefreshLighting();
 		}
 		public void HandleRedraw(object sender, System.EventArgs e)
 		{

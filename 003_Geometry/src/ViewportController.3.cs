@@ -91,7 +91,10 @@ namespace Geometry
                     }
                     this.model = value;
                     // Locks the viewport so the new model is drawn, then raises StateChanged.
-                    this.viewport.Lock();
+                    if (this.viewport != null)
+                    {
+                        this.viewport.Lock();
+                    }
                     this.OnStateChanged(EventArgs.Empty);
                 }
             }
@@ -339,12 +342,14 @@ namespace Geometry
         {
             this.isDragging = false;
             this.ApplyRenderStates();
+            this.RefreshLighting();
         }
 
         public void HandleStop(object sender, EventArgs e)
         {
             this.isDragging = false;
             this.ApplyRenderStates();
+            this.RefreshLighting();
         }
 
         /// <summary>
