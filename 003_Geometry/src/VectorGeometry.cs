@@ -59,7 +59,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Gets whether the point lies on the left side of the line from start to end (XY plane).
+        /// Gets whether the point lies on the right side of the line from start to end (XY plane).
         /// </summary>
         public static bool ContainsPoint2D(this Vector3D point, Vector3D start, Vector3D end)
         {
