@@ -180,8 +180,8 @@ namespace Geometry
             Vector3D direction;
             direction = camera.Origin - camera.Center;
             direction.Normalize();
-            // The main light is turned to shine along the camera's view direction, from origin to
-            // center, each time the camera size changes.
+            // The main light is turned to shine from the camera's center toward its origin, each
+            // time the camera size changes.
             mainLight.Direction = new Vector3((float)direction.X, (float)direction.Y, (float)direction.Z);
             renderer.SetLight(0, mainLight);
         }
