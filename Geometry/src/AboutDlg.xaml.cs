@@ -156,7 +156,7 @@ namespace Geometry {
                         return value;
                 }
 
-            public void ႨႤႤ(double zoom) {
+            public void ApplyZoom(double zoom) {
                 SetZoom(zoom);
             }
         }

@@ -15,7 +15,7 @@ namespace Geometry
         Both,
         TopLeft,
         BottomRight,
-        ႨႷ,
+        None,
         Seams
     }
 }

@@ -27,8 +27,8 @@ namespace Geometry
 		Climb,
 		Conventional,
 		Mixed,
-		ႨႷ,
-		Ⴜ,
-		ႼႨ
+		ToolInside,
+		ToolOutside,
+		ToolOnLine
 	}
 }

@@ -317,7 +317,7 @@ namespace Geometry
                     break;
                 }
 
-                digits = BrushFactory.Ⴅ(digits, c, 131, 223);
+                digits = BrushFactory.AppendChar(digits, c, 131, 223);
                 index++;
             }
 
@@ -351,7 +351,7 @@ namespace Geometry
                     break;
                 }
 
-                digits = BrushFactory.Ⴅ(digits, c, 863, 771);
+                digits = BrushFactory.AppendChar(digits, c, 863, 771);
                 index++;
             }
 

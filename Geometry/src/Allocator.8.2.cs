@@ -40,7 +40,7 @@ namespace Geometry
                 int accelerateSteps = (int)AlternateItemSet.ApplyMathFunction(this.AccelerationDistance(stage.StartTime, stage.Timeout, acceleration), 279, 329);
 
                 // Acceleration is negated so the step count comes out positive when speed falls.
-                int decelerateSteps = (int)ControlFocusHelper.Ⴀ(this.AccelerationDistance(stage.Timeout, stage.StopTime, -acceleration), 290, 263);
+                int decelerateSteps = (int)ControlFocusHelper.Ceiling(this.AccelerationDistance(stage.Timeout, stage.StopTime, -acceleration), 290, 263);
 
                 int plateauSteps = stage.LastError - accelerateSteps - decelerateSteps;
 

@@ -20,7 +20,7 @@ namespace Geometry
             return Math.Round(value, digits);
         }
 
-        internal static double ႨႷ(double value, int digits, int key1, int key2)
+        internal static double RoundToDigits(double value, int digits, int key1, int key2)
         {
             return Math.Round(value, digits);
         }
@@ -30,7 +30,7 @@ namespace Geometry
             return Math.Max(first, second);
         }
 
-        internal static double ႷႭ(double first, double second, int key1, int key2)
+        internal static double MaxOf(double first, double second, int key1, int key2)
         {
             return Math.Max(first, second);
         }
@@ -51,7 +51,7 @@ namespace Geometry
         /// <summary>
         /// Radians to degrees, the unit a Quaternion takes.
         /// </summary>
-        public static double Ⴃ(double radians)
+        public static double ToDegrees(double radians)
         {
             return radians * 180.0 / Math.PI;
         }
@@ -61,7 +61,7 @@ namespace Geometry
             graphics.DrawPolygon(pen, points);
         }
 
-        internal static void ႷႨ(XGraphics graphics, XPen pen, XPoint[] points, int key1, int key2)
+        internal static void StrokePolygon(XGraphics graphics, XPen pen, XPoint[] points, int key1, int key2)
         {
             graphics.DrawPolygon(pen, points);
         }

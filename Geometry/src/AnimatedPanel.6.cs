@@ -142,7 +142,7 @@ namespace Geometry
                     isClosed = ElementList.ReadFlag(reader, 131, 171);
                     break;
                 case 1:
-                    origin = BinaryHelper.Ⴈ(reader);
+                    origin = BinaryHelper.ReadPoint3DValue(reader);
                     break;
                 case 2:
                     maximum = BinaryHelpers.ReadBinaryDouble(reader, 148, 232);
@@ -173,7 +173,7 @@ namespace Geometry
                     isEnabled = ElementList.ReadFlag(reader, 738, 714);
                     break;
                 case 11:
-                    baseColor = BinaryHelper.Ⴗ(reader);
+                    baseColor = BinaryHelper.ReadColorValue(reader);
                     break;
                 case 12:
                     alignment = (Alignment2)Polyline3D.ReadInteger(reader, 847, 859);
@@ -249,25 +249,25 @@ namespace Geometry
         /// </summary>
         protected override void WriteTo(BinaryWriter writer)
         {
-            BinaryHelper.Ⴃ(writer, StringDecoder.DecodeString4(1467998791), baseColor);
-            BinaryHelper.Ⴗ(writer, StringDecoder.DecodeString(540082113), isClosed);
-            BinaryHelper.Ⴀ(writer, StringDecoder.DecodeString2(1906432676), origin);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecryptString2(687115607), maximum);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString6(224054184), offsetY);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString5(1434660386), extent);
-            BinaryHelper.Ⴅ(writer, StringDecoder.ResolveString(1017064644), minimum);
-            BinaryHelper.Ⴅ(writer, StringDecoder.Decrypt(957506118), currentValue);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString3(1540053439), depth);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecryptString(1890623511), baseLevel);
-            BinaryHelper.Ⴗ(writer, StringDecoder.DecodeString4(1467998908), isEnabled);
-            BinaryHelper.Ⴄ(writer, StringDecoder.DecodeString(540082048), (int)alignment);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString2(1906432524), lineWidth);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecryptString2(687115709), depth2);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString6(224054103), elevation);
-            BinaryHelper.Ⴄ(writer, StringDecoder.DecodeString5(1434660589), (int)alignment2);
+            BinaryHelper.WriteNamedColor(writer, StringDecoder.DecodeString4(1467998791), baseColor);
+            BinaryHelper.WriteNamedBool(writer, StringDecoder.DecodeString(540082113), isClosed);
+            BinaryHelper.WriteNamedPoint3D(writer, StringDecoder.DecodeString2(1906432676), origin);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecryptString2(687115607), maximum);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString6(224054184), offsetY);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString5(1434660386), extent);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.ResolveString(1017064644), minimum);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.Decrypt(957506118), currentValue);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString3(1540053439), depth);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecryptString(1890623511), baseLevel);
+            BinaryHelper.WriteNamedBool(writer, StringDecoder.DecodeString4(1467998908), isEnabled);
+            BinaryHelper.WriteNamedInt32(writer, StringDecoder.DecodeString(540082048), (int)alignment);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString2(1906432524), lineWidth);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecryptString2(687115709), depth2);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString6(224054103), elevation);
+            BinaryHelper.WriteNamedInt32(writer, StringDecoder.DecodeString5(1434660589), (int)alignment2);
             // Only the count carries a key. The ZOrder values after it are written bare, so a
             // reader must take exactly that many ints.
-            BinaryHelper.Ⴄ(writer, StringDecoder.ResolveString(1017064646), attachedNodes.Count);
+            BinaryHelper.WriteNamedInt32(writer, StringDecoder.ResolveString(1017064646), attachedNodes.Count);
             using (List<DrawingItem>.Enumerator enumerator = attachedNodes.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -278,7 +278,7 @@ namespace Geometry
             }
             // Layers come last and use each mesher's own Write format, which has to match
             // GridMesher.Read in ReadFrom.
-            BinaryHelper.Ⴄ(writer, StringDecoder.DecryptString(1890623499), layers.Count);
+            BinaryHelper.WriteNamedInt32(writer, StringDecoder.DecryptString(1890623499), layers.Count);
             using (List<GridMesher>.Enumerator enumerator2 = layers.GetEnumerator())
             {
                 while (enumerator2.MoveNext())

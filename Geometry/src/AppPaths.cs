@@ -300,9 +300,9 @@ namespace Geometry
 		public static string PlugInPath() { return dataFolder; }
 		public static string CacheFolder() { return dataFolder; }
 		public static string GetCacheFolder() { return dataFolder; }
-		public static string Ⴄ() { return dataFolder; }
+		public static string CurrentDataFolder() { return dataFolder; }
 		/// <summary>The folder the dock layout is saved to at exit; the start reads it from GetDataDirectory.</summary>
-		public static string Ⴅ() { return dataFolder; }
+		public static string DataFolderPath() { return dataFolder; }
 		public static string GetLibraryFolder() { return dataFolder; }
 		public static string ImageFolder() { return dataFolder; }
 		public static string GetImagesPath() { return dataFolder; }
@@ -322,7 +322,7 @@ namespace Geometry
 			dataFolder = folder;
 		}
 
-		public static void Ⴅ(string folder)
+		public static void ChangeDataFolder(string folder)
 		{
 			dataFolder = folder;
 		}
@@ -402,7 +402,7 @@ namespace Geometry
 		public static string GetTempPath() { return tempFolder; }
 
 		/// <summary>A new file name in the temporary folder.</summary>
-		public static string Ⴀ()
+		public static string GetTempFileName()
 		{
 			return Path.Combine(tempFolder, Guid.NewGuid().ToString());
 		}
@@ -422,8 +422,8 @@ namespace Geometry
 		public static Encoding GetTextFileEncoding() { return Encoding.Default; }
 		public static Encoding FileEncoding() { return Encoding.Default; }
 		public static Encoding TextEncoding() { return Encoding.Default; }
-		public static Encoding ႨႠ() { return Encoding.Default; }
-		public static Encoding ႤႠ() { return Encoding.Default; }
+		public static Encoding AnsiEncoding() { return Encoding.Default; }
+		public static Encoding SystemEncoding() { return Encoding.Default; }
 
 		public static CultureInfo GetCulture()
 		{
@@ -446,7 +446,7 @@ namespace Geometry
 		public static bool IsExiting() { return ShutdownStarted(); }
 		public static bool IsStopRequested() { return ShutdownStarted(); }
 		public static bool IsSimplified() { return ShutdownStarted(); }
-		public static bool ႤႭ() { return ShutdownStarted(); }
+		public static bool HasShutdownStarted() { return ShutdownStarted(); }
 		public static bool IsProcessing() { return !ShutdownStarted(); }
 		public static bool IsClosing() { return ShutdownStarted(); }
 
@@ -494,9 +494,9 @@ namespace Geometry
 		public static void EndUpdate() { Leave(ref updateDepth); }
 		public static void BeginUpdate(bool wait) { Enter(ref updateDepth); }
 		public static void EndUpdate(bool wait) { Leave(ref updateDepth); }
-		public static void Ⴃ(bool wait) { Enter(ref stateDepth); }
-		public static void Ⴐ(bool wait) { Leave(ref stateDepth); }
-		public static void Ⴓ(bool wait) { Leave(ref stateDepth); }
+		public static void BeginState(bool wait) { Enter(ref stateDepth); }
+		public static void EndState(bool wait) { Leave(ref stateDepth); }
+		public static void FinishState(bool wait) { Leave(ref stateDepth); }
 		public static void BeginWait(bool wait) { Enter(ref waitDepth); }
 		public static void EndWait(bool wait) { Leave(ref waitDepth); }
 		public static void BeginEdit(bool wait) { Enter(ref editDepth); }

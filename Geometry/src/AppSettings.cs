@@ -74,7 +74,7 @@ namespace Geometry
             return Environment.CommandLine;
         }
 
-        public static string Ⴍ()
+        public static string GetCommandLine()
         {
             return Environment.CommandLine;
         }
@@ -84,7 +84,7 @@ namespace Geometry
             return Application.Current.MainWindow;
         }
 
-        internal static int Ⴜ(SerialPort port, int key1, int key2)
+        internal static int GetBytesToRead(SerialPort port, int key1, int key2)
         {
             return port.BytesToRead;
         }

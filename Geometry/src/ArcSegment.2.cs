@@ -113,7 +113,7 @@ namespace Geometry
         }
 
         /// <summary>The first point of the segment.</summary>
-        internal Point3D ႤႨႰ()
+        internal Point3D GetFirstPoint()
         {
             return StartPoint();
         }

@@ -58,8 +58,8 @@ namespace Geometry
 			// replaces the buffer rather than adding to it.
 			Context.ReleaseSegment(Resources);
 
-			Point3D corner1 = Context.Device().ႤႰႤ().ႨႠႭ();
-			Point3D corner2 = Context.Device().ႤႰႤ().ႨႠႳ();
+			Point3D corner1 = Context.Device().CurrentCamera().ႨႠႭ();
+			Point3D corner2 = Context.Device().CurrentCamera().ႨႠႳ();
 
 			// The anchor point is moved to the view corner each time, so the grid follows the view
 			// rather than the constructor origin.
@@ -71,29 +71,29 @@ namespace Geometry
 			// When a view corner is not finite, the width falls back to a value from the device.
 			if (double.IsNaN(width) || double.IsInfinity(width))
 			{
-				width = Context.Device().ႤႣႼ();
+				width = Context.Device().GetViewWidth();
 			}
 
 			if (double.IsNaN(height) || double.IsInfinity(height))
 			{
-				height = Context.Device().ႤႰႷ();
+				height = Context.Device().GetViewHeight();
 			}
 
-			if (!Resources.ႤႣႳ())
+			if (!Resources.HasNoVertices())
 			{
 				Context.ReleaseSegment(Resources);
-				Resources.ႤႣႠ();
+				Resources.ClearCount();
 			}
 
 			// A zero or negative spacing would make the grid loops never end, so nothing is built
 			// unless scale, width and height are all positive.
-			if (Resources.ႤႣႳ() && width > 0 && height > 0 && scale > 0)
+			if (Resources.HasNoVertices() && width > 0 && height > 0 && scale > 0)
 			{
 				double spacing = scale;
 
 				ColoredVertex[] vertices = BuildGrid(spacing);
 
-				Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().ႤႤႣ(), true);
+				Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().WriteOnlyUsage(), true);
 				Context.UploadData(Resources, vertices);
 			}
 		}
@@ -104,8 +104,8 @@ namespace Geometry
 
 		private ColoredVertex[] BuildGrid(double spacing)
 		{
-			Point3D corner1 = Context.Device().ႤႰႤ().ႨႠႭ();
-			Point3D corner2 = Context.Device().ႤႰႤ().ႨႠႳ();
+			Point3D corner1 = Context.Device().CurrentCamera().ႨႠႭ();
+			Point3D corner2 = Context.Device().CurrentCamera().ႨႠႳ();
 
 			List<ColoredVertex> vertices = new List<ColoredVertex>();
 

@@ -57,7 +57,7 @@ namespace Geometry
         }
 
         // The canvas clears the tool's points and curve picks under this name.
-        public void ႭႤ()
+        public void ClearPoints()
         {
             Reset();
         }

@@ -101,7 +101,7 @@ namespace Geometry
 			return title;
 		}
 
-		public Rect3D Ⴄ()
+		public Rect3D GetModelBounds()
 		{
 			return bounds;
 		}

@@ -87,7 +87,7 @@ namespace Geometry
 		public System.Double bex { get { return this.EntrySpeed; } }
 		public System.Double bew { get { return this.Feed; } }
 		public System.Boolean bfa { get { return this.Recalculate; } set { this.Recalculate = value; } }
-		public System.Int32 Ⴍ { get { return this.TickCount; } }
+		public System.Int32 NominalRate { get { return this.TickCount; } }
 		public System.Int32 MaxFeed { get { return this.TickCount; } }
 		public System.Int32 bfc { get { return this.InitialRate; } set { this.InitialRate = value; } }
 		public System.Int32 PlungeFeed { get { return this.InitialRate; } }
@@ -95,12 +95,12 @@ namespace Geometry
 		public System.Int32 RapidFeed { get { return this.FinalRate; } }
 		public System.Int32 bfe { get { return this.AccelerationSteps; } }
 		public System.Int32 RampFeed { get { return this.AccelerationSteps; } }
-		public System.Int32 Ⴃ { get { return this.AccelSteps; } set { this.AccelSteps = value; } }
-		public System.Int32 Ⴓ { get { return this.DecelStart; } set { this.DecelStart = value; } }
+		public System.Int32 AccelerateUntil { get { return this.AccelSteps; } set { this.AccelSteps = value; } }
+		public System.Int32 DecelerateAfter { get { return this.DecelStart; } set { this.DecelStart = value; } }
 		public AxisSettings bfg { get { return this.Kind; } }
 		public AxisSettings Command { get { return this.Kind; } }
 		public System.Double[] beu { get { return this.EndPositions; } }
-		public System.Int32[] Ⴈ { get { return this.TargetSteps; } }
+		public System.Int32[] TargetStepCounts { get { return this.TargetSteps; } }
 		public System.Int32 DeviceIndex { get { return this.Channel; } }
 
 		/// <summary>

@@ -95,7 +95,7 @@ namespace Geometry
 		/// <summary>
 		/// Empties the undo history, so undo cannot step back into a file being read.
 		/// </summary>
-		public virtual void ႤႼ()
+		public virtual void ClearHistory()
 		{
 			this.undoHistory.Clear();
 		}

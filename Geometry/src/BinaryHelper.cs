@@ -23,7 +23,7 @@ namespace Geometry {
 			writer.WriteNamedDouble(name, value );
 		}
 		
-		public static void Ⴅ (BinaryWriter writer, string name, double value) {
+		public static void WriteNamedDouble (BinaryWriter writer, string name, double value) {
 			writer.WriteNamedDouble(name, value );
 		}
 		
@@ -35,7 +35,7 @@ namespace Geometry {
 			writer.WriteNamedFloat(name, value );
 		}
 		
-		public static void Ⴍ (BinaryWriter writer, string name, float value) {
+		public static void WriteNamedFloat (BinaryWriter writer, string name, float value) {
 			writer.WriteNamedFloat(name, value );
 		}
 		
@@ -47,7 +47,7 @@ namespace Geometry {
 			writer.WriteNamedBool(name, value );
 		}
 		
-		public static void Ⴗ (BinaryWriter writer, string name, bool value) {
+		public static void WriteNamedBool (BinaryWriter writer, string name, bool value) {
 			writer.WriteNamedBool(name, value );
 		}
 		
@@ -91,11 +91,11 @@ namespace Geometry {
 			writer.WriteNamedInt(name, value );
 		}
 		
-		public static void Ⴈ (BinaryWriter writer, string name, int value) {
+		public static void WriteNamedInt (BinaryWriter writer, string name, int value) {
 			writer.WriteNamedInt(name, value );
 		}
 		
-		public static void Ⴄ (BinaryWriter writer, string name, int value) {
+		public static void WriteNamedInt32 (BinaryWriter writer, string name, int value) {
 			writer.WriteNamedInt(name, value );
 		}
 		
@@ -115,7 +115,7 @@ namespace Geometry {
 			writer.WriteNamedString(name, value );
 		}
 		
-		public static void Ⴓ (BinaryWriter writer, string name, string value) {
+		public static void WriteNamedString (BinaryWriter writer, string name, string value) {
 			writer.WriteNamedString(name, value );
 		}
 		
@@ -123,7 +123,7 @@ namespace Geometry {
 			writer.WriteNamedColor(name, value );
 		}
 		
-		public static void Ⴃ (BinaryWriter writer, string name, Color value) {
+		public static void WriteNamedColor (BinaryWriter writer, string name, Color value) {
 			writer.WriteNamedColor(name, value );
 		}
 		
@@ -139,7 +139,7 @@ namespace Geometry {
 			writer.WriteNamedPoint3D(name, value );
 		}
 		
-		public static void Ⴀ (BinaryWriter writer, string name, Point3D value) {
+		public static void WriteNamedPoint3D (BinaryWriter writer, string name, Point3D value) {
 			writer.WriteNamedPoint3D(name, value );
 		}
 		
@@ -159,7 +159,7 @@ namespace Geometry {
 			writer.WritePoint3D(point );
 		}
 		
-		public static void Ⴄ (BinaryWriter writer, Point3D point) {
+		public static void WritePoint3D (BinaryWriter writer, Point3D point) {
 			writer.WritePoint3D(point );
 		}
 		
@@ -175,11 +175,11 @@ namespace Geometry {
 			return reader.ReadPoint3D();
 		}
 		
-		public static Point3D Ⴄ (BinaryReader reader) {
+		public static Point3D ReadPointValue (BinaryReader reader) {
 			return reader.ReadPoint3D();
 		}
 		
-		public static Point3D Ⴈ (BinaryReader reader) {
+		public static Point3D ReadPoint3DValue (BinaryReader reader) {
 			return reader.ReadPoint3D();
 		}
 		
@@ -187,7 +187,7 @@ namespace Geometry {
 			return reader.ReadColor();
 		}
 		
-		public static Color Ⴗ (BinaryReader reader) {
+		public static Color ReadColorValue (BinaryReader reader) {
 			return reader.ReadColor();
 		}
 		
@@ -200,7 +200,7 @@ namespace Geometry {
 			column.Width = width;
 		}
 		
-		internal static void ႨႷ (ColumnDefinition column, GridLength width, int key1, int key2) {
+		internal static void ApplyColumnWidth (ColumnDefinition column, GridLength width, int key1, int key2) {
 			column.Width = width;
 		}
 		

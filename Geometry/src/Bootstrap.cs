@@ -56,7 +56,7 @@ namespace Geometry
       Initialize();
     }
 
-    internal static void Ⴄ()
+    internal static void EnsureInitialized()
     {
       Initialize();
     }

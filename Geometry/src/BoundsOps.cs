@@ -12,7 +12,7 @@ namespace Geometry
             return SlimDX.Matrix.RotationZ(angle);
         }
 
-        internal static void ႤႠ(SerialPort port, int baudRate, int key1, int key2)
+        internal static void SetBaudRate(SerialPort port, int baudRate, int key1, int key2)
         {
             port.BaudRate = baudRate;
         }

@@ -30,7 +30,7 @@ namespace Geometry
             return script.Instanciate(name);
         }
 
-        internal static string Ⴅ(string text, char character, int key1, int key2)
+        internal static string AppendChar(string text, char character, int key1, int key2)
         {
             return text + character;
         }
@@ -40,7 +40,7 @@ namespace Geometry
             return System.Windows.Media.Color.FromScRgb(alpha, red, green, blue);
         }
 
-        internal static System.Windows.Media.Color Ⴃ(float alpha, float red, float green, float blue, int key1, int key2)
+        internal static System.Windows.Media.Color ColorFromScRgb(float alpha, float red, float green, float blue, int key1, int key2)
         {
             return System.Windows.Media.Color.FromScRgb(alpha, red, green, blue);
         }

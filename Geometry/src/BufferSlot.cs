@@ -51,12 +51,12 @@ namespace Geometry
             return this.IsEmpty();
         }
 
-        public bool ႤႣႳ()
+        public bool HasNoVertices()
         {
             return this.IsEmpty();
         }
 
-        public void ႤႣႠ()
+        public void ClearCount()
         {
             this.Reset();
         }

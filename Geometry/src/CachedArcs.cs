@@ -32,7 +32,7 @@ namespace Geometry
 			CachedArcs.buffers.Clear();
 			CachedArcs.bufferZooms.Clear();
 		}
-		public static void ႤႠႨ()
+		public static void ResetCache()
 		{
 			CachedArcs.ClearCache();
 		}

@@ -1120,28 +1120,28 @@ namespace Geometry
 
 		public List<PathNode> GetSelected() { return selected; }
 
-		public List<PathNode> ႤႷ() { return selected; }
+		public List<PathNode> GetSelectedList() { return selected; }
 
 		public List<PathNode> GetQueuedItems() { return PendingItems; }
 
-		public Layer3 ႤႣ() { return ActiveChild; }
+		public Layer3 GetActiveChild() { return ActiveChild; }
 
-		public void ႷႳ() { ClearSelection(); }
+		public void DeselectAll() { ClearSelection(); }
 
-		public void ႷႷ(PathNode node) { SelectItem(node); }
+		public void SelectNode(PathNode node) { SelectItem(node); }
 
-		public void ႷႰ(PathNode node) { DeselectItem(node); }
+		public void DeselectNode(PathNode node) { DeselectItem(node); }
 
-		public void ႳႨ() { BeginDeferred(); }
+		public void BeginBatch() { BeginDeferred(); }
 
-		public void ႳႰ() { EndDeferred(); }
+		public void EndBatch() { EndDeferred(); }
 
 		/// <summary>
 		/// Busy while children are still being worked on in the background.
 		/// </summary>
 		public bool IsSuspended() { return PendingCount > 0; }
 
-		public bool Ⴜ() { return PendingCount > 0; }
+		public bool HasPendingChildren() { return PendingCount > 0; }
 
 		public void Update() { RequestRender(); }
 

@@ -164,28 +164,28 @@ namespace Geometry
 					values[StringDecoder.DecodeString4(877434125)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.ResolveString2(2082974173)] = Converter.Ⴄ(CurrentValue, 634, 615);
+					values[StringDecoder.ResolveString2(2082974173)] = Converter.ParseDouble(CurrentValue, 634, 615);
 					break;
 				case 11:
-					values[StringDecoder.DecryptString(65597179)] = Converter.Ⴄ(CurrentValue, 95, 66);
+					values[StringDecoder.DecryptString(65597179)] = Converter.ParseDouble(CurrentValue, 95, 66);
 					break;
 				case 20:
-					values[StringDecoder.DecodeString3(1419167648)] = Converter.Ⴄ(CurrentValue, 129, 156);
+					values[StringDecoder.DecodeString3(1419167648)] = Converter.ParseDouble(CurrentValue, 129, 156);
 					break;
 				case 21:
-					values[StringDecoder.ResolveString(1296867086)] = Converter.Ⴄ(CurrentValue, 177, 172);
+					values[StringDecoder.ResolveString(1296867086)] = Converter.ParseDouble(CurrentValue, 177, 172);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString(1266591504)] = Converter.Ⴄ(CurrentValue, 945, 940);
+					values[StringDecoder.DecodeString(1266591504)] = Converter.ParseDouble(CurrentValue, 945, 940);
 					break;
 				case 31:
 					values[StringDecoder.Decode(1825513902)] = double.Parse(CurrentValue);
 					break;
 				case 39:
-					values[StringDecoder.Decode(1825513903)] = Converter.Ⴄ(CurrentValue, 446, 419);
+					values[StringDecoder.Decode(1825513903)] = Converter.ParseDouble(CurrentValue, 446, 419);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString3(1195819961)] = Converter.Ⴄ(CurrentValue, 381, 352);
+					values[StringDecoder.ResolveString3(1195819961)] = Converter.ParseDouble(CurrentValue, 381, 352);
 					break;
 				case 62:
 					values[StringDecoder.ResolveString(1296867087)] = AssimpModel.ParseIntValue(CurrentValue, 358, 345);
@@ -213,19 +213,19 @@ namespace Geometry
 					values[StringDecoder.DecodeString(1266591519)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.Decode(1825513901)] = Converter.Ⴄ(CurrentValue, 847, 850);
+					values[StringDecoder.Decode(1825513901)] = Converter.ParseDouble(CurrentValue, 847, 850);
 					break;
 				case 20:
-					values[StringDecoder.ResolveString2(2082974172)] = Converter.Ⴄ(CurrentValue, 272, 269);
+					values[StringDecoder.ResolveString2(2082974172)] = Converter.ParseDouble(CurrentValue, 272, 269);
 					break;
 				case 30:
 					values[StringDecoder.DecodeString(1266591504)] = double.Parse(CurrentValue);
 					break;
 				case 39:
-					values[StringDecoder.DecodeString4(877434124)] = Converter.Ⴄ(CurrentValue, 639, 610);
+					values[StringDecoder.DecodeString4(877434124)] = Converter.ParseDouble(CurrentValue, 639, 610);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString(1296867085)] = Converter.Ⴄ(CurrentValue, 381, 352);
+					values[StringDecoder.ResolveString(1296867085)] = Converter.ParseDouble(CurrentValue, 381, 352);
 					break;
 				case 62:
 					values[StringDecoder.DecodeString5(1122166130)] = AssimpModel.ParseIntValue(CurrentValue, 370, 333);
@@ -253,22 +253,22 @@ namespace Geometry
 					values[StringDecoder.DecodeString(1266591519)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.DecodeString2(673209694)] = Converter.Ⴄ(CurrentValue, 139, 150);
+					values[StringDecoder.DecodeString2(673209694)] = Converter.ParseDouble(CurrentValue, 139, 150);
 					break;
 				case 20:
-					values[StringDecoder.ResolveString3(1195819960)] = Converter.Ⴄ(CurrentValue, 497, 492);
+					values[StringDecoder.ResolveString3(1195819960)] = Converter.ParseDouble(CurrentValue, 497, 492);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString3(1419167651)] = Converter.Ⴄ(CurrentValue, 822, 811);
+					values[StringDecoder.DecodeString3(1419167651)] = Converter.ParseDouble(CurrentValue, 822, 811);
 					break;
 				case 39:
-					values[StringDecoder.DecodeString4(877434124)] = Converter.Ⴄ(CurrentValue, 638, 611);
+					values[StringDecoder.DecodeString4(877434124)] = Converter.ParseDouble(CurrentValue, 638, 611);
 					break;
 				case 40:
 					values[StringDecoder.DecodeString5(1122166085)] = double.Parse(CurrentValue);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString(1296867085)] = Converter.Ⴄ(CurrentValue, 161, 188);
+					values[StringDecoder.ResolveString(1296867085)] = Converter.ParseDouble(CurrentValue, 161, 188);
 					break;
 				case 62:
 					values[StringDecoder.DecodeString5(1122166130)] = AssimpModel.ParseIntValue(CurrentValue, 473, 486);
@@ -296,28 +296,28 @@ namespace Geometry
 					values[StringDecoder.DecodeString4(877434125)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.ResolveString2(2082974163)] = Converter.Ⴄ(CurrentValue, 30, 3);
+					values[StringDecoder.ResolveString2(2082974163)] = Converter.ParseDouble(CurrentValue, 30, 3);
 					break;
 				case 11:
-					values[StringDecoder.DecodeString5(1122166086)] = Converter.Ⴄ(CurrentValue, 859, 838);
+					values[StringDecoder.DecodeString5(1122166086)] = Converter.ParseDouble(CurrentValue, 859, 838);
 					break;
 				case 20:
-					values[StringDecoder.DecodeString3(1419167650)] = Converter.Ⴄ(CurrentValue, 678, 699);
+					values[StringDecoder.DecodeString3(1419167650)] = Converter.ParseDouble(CurrentValue, 678, 699);
 					break;
 				case 21:
-					values[StringDecoder.DecryptString(65597177)] = Converter.Ⴄ(CurrentValue, 982, 971);
+					values[StringDecoder.DecryptString(65597177)] = Converter.ParseDouble(CurrentValue, 982, 971);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString(1266591518)] = Converter.Ⴄ(CurrentValue, 36, 57);
+					values[StringDecoder.DecodeString(1266591518)] = Converter.ParseDouble(CurrentValue, 36, 57);
 					break;
 				case 31:
-					values[StringDecoder.DecodeString4(877434115)] = Converter.Ⴄ(CurrentValue, 291, 318);
+					values[StringDecoder.DecodeString4(877434115)] = Converter.ParseDouble(CurrentValue, 291, 318);
 					break;
 				case 39:
-					values[StringDecoder.Decode(1825513903)] = Converter.Ⴄ(CurrentValue, 124, 97);
+					values[StringDecoder.Decode(1825513903)] = Converter.ParseDouble(CurrentValue, 124, 97);
 					break;
 				case 40:
-					values[StringDecoder.DecodeString2(673209689)] = Converter.Ⴄ(CurrentValue, 733, 704);
+					values[StringDecoder.DecodeString2(673209689)] = Converter.ParseDouble(CurrentValue, 733, 704);
 					break;
 				case 41:
 					values[StringDecoder.ResolveString3(1195819963)] = double.Parse(CurrentValue);
@@ -326,7 +326,7 @@ namespace Geometry
 					values[StringDecoder.DecodeString3(1419167260)] = double.Parse(CurrentValue);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString3(1195819961)] = Converter.Ⴄ(CurrentValue, 987, 966);
+					values[StringDecoder.ResolveString3(1195819961)] = Converter.ParseDouble(CurrentValue, 987, 966);
 					break;
 				case 62:
 					values[StringDecoder.ResolveString(1296867087)] = AssimpModel.ParseIntValue(CurrentValue, 910, 945);
@@ -363,34 +363,34 @@ namespace Geometry
 					values[StringDecoder.DecodeString2(673209691)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.DecodeString5(1122166087)] = Converter.Ⴄ(CurrentValue, 588, 593);
+					values[StringDecoder.DecodeString5(1122166087)] = Converter.ParseDouble(CurrentValue, 588, 593);
 					break;
 				case 11:
-					values[StringDecoder.Decode(1825513900)] = Converter.Ⴄ(CurrentValue, 308, 297);
+					values[StringDecoder.Decode(1825513900)] = Converter.ParseDouble(CurrentValue, 308, 297);
 					break;
 				case 20:
-					values[StringDecoder.DecryptString(65597126)] = Converter.Ⴄ(CurrentValue, 602, 583);
+					values[StringDecoder.DecryptString(65597126)] = Converter.ParseDouble(CurrentValue, 602, 583);
 					break;
 				case 21:
-					values[StringDecoder.ResolveString3(1195819965)] = Converter.Ⴄ(CurrentValue, 88, 69);
+					values[StringDecoder.ResolveString3(1195819965)] = Converter.ParseDouble(CurrentValue, 88, 69);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString4(877434114)] = Converter.Ⴄ(CurrentValue, 477, 448);
+					values[StringDecoder.DecodeString4(877434114)] = Converter.ParseDouble(CurrentValue, 477, 448);
 					break;
 				case 31:
-					values[StringDecoder.ResolveString2(2082974161)] = Converter.Ⴄ(CurrentValue, 651, 662);
+					values[StringDecoder.ResolveString2(2082974161)] = Converter.ParseDouble(CurrentValue, 651, 662);
 					break;
 				case 39:
-					values[StringDecoder.ResolveString2(2082974162)] = Converter.Ⴄ(CurrentValue, 844, 849);
+					values[StringDecoder.ResolveString2(2082974162)] = Converter.ParseDouble(CurrentValue, 844, 849);
 					break;
 				case 40:
-					values[StringDecoder.DecodeString(1266591516)] = Converter.Ⴄ(CurrentValue, 671, 642);
+					values[StringDecoder.DecodeString(1266591516)] = Converter.ParseDouble(CurrentValue, 671, 642);
 					break;
 				case 41:
 					values[StringDecoder.DecryptString(65597127)] = double.Parse(CurrentValue);
 					break;
 				case 48:
-					values[StringDecoder.DecodeString3(1419167677)] = Converter.Ⴄ(CurrentValue, 335, 338);
+					values[StringDecoder.DecodeString3(1419167677)] = Converter.ParseDouble(CurrentValue, 335, 338);
 					break;
 				case 50:
 					values[StringDecoder.ResolveString(1296867091)] = double.Parse(CurrentValue);
@@ -436,37 +436,37 @@ namespace Geometry
 					values[StringDecoder.DecodeString2(673209691)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.DecodeString5(1122166080)] = Converter.Ⴄ(CurrentValue, 580, 601);
+					values[StringDecoder.DecodeString5(1122166080)] = Converter.ParseDouble(CurrentValue, 580, 601);
 					break;
 				case 11:
-					values[StringDecoder.ResolveString3(1195819964)] = Converter.Ⴄ(CurrentValue, 532, 521);
+					values[StringDecoder.ResolveString3(1195819964)] = Converter.ParseDouble(CurrentValue, 532, 521);
 					break;
 				case 20:
-					values[StringDecoder.DecryptString(65597124)] = Converter.Ⴄ(CurrentValue, 518, 539);
+					values[StringDecoder.DecryptString(65597124)] = Converter.ParseDouble(CurrentValue, 518, 539);
 					break;
 				case 21:
-					values[StringDecoder.ResolveString2(2082974160)] = Converter.Ⴄ(CurrentValue, 153, 132);
+					values[StringDecoder.ResolveString2(2082974160)] = Converter.ParseDouble(CurrentValue, 153, 132);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString4(877434112)] = Converter.Ⴄ(CurrentValue, 99, 126);
+					values[StringDecoder.DecodeString4(877434112)] = Converter.ParseDouble(CurrentValue, 99, 126);
 					break;
 				case 31:
-					values[StringDecoder.DecodeString3(1419167676)] = Converter.Ⴄ(CurrentValue, 966, 987);
+					values[StringDecoder.DecodeString3(1419167676)] = Converter.ParseDouble(CurrentValue, 966, 987);
 					break;
 				case 39:
-					values[StringDecoder.ResolveString2(2082974162)] = Converter.Ⴄ(CurrentValue, 995, 1022);
+					values[StringDecoder.ResolveString2(2082974162)] = Converter.ParseDouble(CurrentValue, 995, 1022);
 					break;
 				case 40:
-					values[StringDecoder.DecodeString(1266591516)] = Converter.Ⴄ(CurrentValue, 858, 839);
+					values[StringDecoder.DecodeString(1266591516)] = Converter.ParseDouble(CurrentValue, 858, 839);
 					break;
 				case 41:
-					values[StringDecoder.DecodeString5(1122166081)] = Converter.Ⴄ(CurrentValue, 275, 270);
+					values[StringDecoder.DecodeString5(1122166081)] = Converter.ParseDouble(CurrentValue, 275, 270);
 					break;
 				case 44:
 					values[StringDecoder.DecodeString4(877434119)] = double.Parse(CurrentValue);
 					break;
 				case 48:
-					values[StringDecoder.DecodeString3(1419167677)] = Converter.Ⴄ(CurrentValue, 226, 255);
+					values[StringDecoder.DecodeString3(1419167677)] = Converter.ParseDouble(CurrentValue, 226, 255);
 					break;
 				case 50:
 					values[StringDecoder.DecodeString2(673209696)] = double.Parse(CurrentValue);
@@ -506,25 +506,25 @@ namespace Geometry
 					values[StringDecoder.DecodeString4(877434125)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.ResolveString2(2082974163)] = Converter.Ⴄ(CurrentValue, 598, 587);
+					values[StringDecoder.ResolveString2(2082974163)] = Converter.ParseDouble(CurrentValue, 598, 587);
 					break;
 				case 20:
-					values[StringDecoder.DecodeString3(1419167650)] = Converter.Ⴄ(CurrentValue, 294, 315);
+					values[StringDecoder.DecodeString3(1419167650)] = Converter.ParseDouble(CurrentValue, 294, 315);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString(1266591518)] = Converter.Ⴄ(CurrentValue, 986, 967);
+					values[StringDecoder.DecodeString(1266591518)] = Converter.ParseDouble(CurrentValue, 986, 967);
 					break;
 				case 39:
-					values[StringDecoder.Decode(1825513903)] = Converter.Ⴄ(CurrentValue, 416, 445);
+					values[StringDecoder.Decode(1825513903)] = Converter.ParseDouble(CurrentValue, 416, 445);
 					break;
 				case 40:
-					values[StringDecoder.DecryptString(65597125)] = Converter.Ⴄ(CurrentValue, 828, 801);
+					values[StringDecoder.DecryptString(65597125)] = Converter.ParseDouble(CurrentValue, 828, 801);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString3(1195819961)] = Converter.Ⴄ(CurrentValue, 727, 714);
+					values[StringDecoder.ResolveString3(1195819961)] = Converter.ParseDouble(CurrentValue, 727, 714);
 					break;
 				case 50:
-					values[StringDecoder.ResolveString(1296867089)] = Converter.Ⴄ(CurrentValue, 468, 457);
+					values[StringDecoder.ResolveString(1296867089)] = Converter.ParseDouble(CurrentValue, 468, 457);
 					break;
 				case 51:
 					values[StringDecoder.Decode(1825513897)] = double.Parse(CurrentValue);
@@ -555,46 +555,46 @@ namespace Geometry
 					values[StringDecoder.DecodeString2(673209691)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.DecodeString(1266591515)] = Converter.Ⴄ(CurrentValue, 259, 286);
+					values[StringDecoder.DecodeString(1266591515)] = Converter.ParseDouble(CurrentValue, 259, 286);
 					break;
 				case 11:
-					values[StringDecoder.DecodeString4(877434118)] = Converter.Ⴄ(CurrentValue, 636, 609);
+					values[StringDecoder.DecodeString4(877434118)] = Converter.ParseDouble(CurrentValue, 636, 609);
 					break;
 				case 12:
-					values[StringDecoder.Decode(1825513896)] = Converter.Ⴄ(CurrentValue, 409, 388);
+					values[StringDecoder.Decode(1825513896)] = Converter.ParseDouble(CurrentValue, 409, 388);
 					break;
 				case 13:
 					values[StringDecoder.DecodeString(1266591514)] = double.Parse(CurrentValue);
 					break;
 				case 20:
-					values[StringDecoder.DecodeString5(1122166082)] = Converter.Ⴄ(CurrentValue, 693, 680);
+					values[StringDecoder.DecodeString5(1122166082)] = Converter.ParseDouble(CurrentValue, 693, 680);
 					break;
 				case 21:
-					values[StringDecoder.ResolveString(1296867088)] = Converter.Ⴄ(CurrentValue, 187, 166);
+					values[StringDecoder.ResolveString(1296867088)] = Converter.ParseDouble(CurrentValue, 187, 166);
 					break;
 				case 22:
-					values[StringDecoder.ResolveString3(1195819967)] = Converter.Ⴄ(CurrentValue, 170, 183);
+					values[StringDecoder.ResolveString3(1195819967)] = Converter.ParseDouble(CurrentValue, 170, 183);
 					break;
 				case 23:
 					values[StringDecoder.DecryptString(65597123)] = double.Parse(CurrentValue);
 					break;
 				case 30:
-					values[StringDecoder.DecryptString(65597122)] = Converter.Ⴄ(CurrentValue, 1019, 998);
+					values[StringDecoder.DecryptString(65597122)] = Converter.ParseDouble(CurrentValue, 1019, 998);
 					break;
 				case 31:
-					values[StringDecoder.DecodeString2(673209684)] = Converter.Ⴄ(CurrentValue, 854, 843);
+					values[StringDecoder.DecodeString2(673209684)] = Converter.ParseDouble(CurrentValue, 854, 843);
 					break;
 				case 32:
-					values[StringDecoder.ResolveString2(2082974167)] = Converter.Ⴄ(CurrentValue, 239, 242);
+					values[StringDecoder.ResolveString2(2082974167)] = Converter.ParseDouble(CurrentValue, 239, 242);
 					break;
 				case 33:
 					values[StringDecoder.ResolveString(1296867095)] = double.Parse(CurrentValue);
 					break;
 				case 39:
-					values[StringDecoder.ResolveString2(2082974162)] = Converter.Ⴄ(CurrentValue, 819, 814);
+					values[StringDecoder.ResolveString2(2082974162)] = Converter.ParseDouble(CurrentValue, 819, 814);
 					break;
 				case 48:
-					values[StringDecoder.DecodeString3(1419167677)] = Converter.Ⴄ(CurrentValue, 45, 48);
+					values[StringDecoder.DecodeString3(1419167677)] = Converter.ParseDouble(CurrentValue, 45, 48);
 					break;
 				case 62:
 					values[StringDecoder.Decode(1825513711)] = AssimpModel.ParseIntValue(CurrentValue, 942, 913);
@@ -634,28 +634,28 @@ namespace Geometry
 					values[StringDecoder.DecodeString3(1419167657)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.DecodeString2(673209687)] = Converter.Ⴄ(CurrentValue, 98, 127);
+					values[StringDecoder.DecodeString2(673209687)] = Converter.ParseDouble(CurrentValue, 98, 127);
 					break;
 				case 20:
-					values[StringDecoder.Decode(1825513895)] = Converter.Ⴄ(CurrentValue, 541, 512);
+					values[StringDecoder.Decode(1825513895)] = Converter.ParseDouble(CurrentValue, 541, 512);
 					break;
 				case 30:
-					values[StringDecoder.ResolveString3(1195819966)] = Converter.Ⴄ(CurrentValue, 759, 746);
+					values[StringDecoder.ResolveString3(1195819966)] = Converter.ParseDouble(CurrentValue, 759, 746);
 					break;
 				case 39:
-					values[StringDecoder.DecodeString4(877434124)] = Converter.Ⴄ(CurrentValue, 1016, 997);
+					values[StringDecoder.DecodeString4(877434124)] = Converter.ParseDouble(CurrentValue, 1016, 997);
 					break;
 				case 41:
-					values[StringDecoder.ResolveString2(2082974165)] = Converter.Ⴄ(CurrentValue, 62, 35);
+					values[StringDecoder.ResolveString2(2082974165)] = Converter.ParseDouble(CurrentValue, 62, 35);
 					break;
 				case 42:
-					values[StringDecoder.DecodeString(1266591512)] = Converter.Ⴄ(CurrentValue, 683, 694);
+					values[StringDecoder.DecodeString(1266591512)] = Converter.ParseDouble(CurrentValue, 683, 694);
 					break;
 				case 43:
 					values[StringDecoder.DecryptString(65597135)] = double.Parse(CurrentValue);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString(1296867085)] = Converter.Ⴄ(CurrentValue, 828, 801);
+					values[StringDecoder.ResolveString(1296867085)] = Converter.ParseDouble(CurrentValue, 828, 801);
 					break;
 				case 50:
 					values[StringDecoder.ResolveString(1296867091)] = double.Parse(CurrentValue);
@@ -687,10 +687,10 @@ namespace Geometry
 					values[StringDecoder.DecryptString(65597168)] = CurrentValue;
 					break;
 				case 39:
-					values[StringDecoder.ResolveString3(1195819073)] = Converter.Ⴄ(CurrentValue, 944, 941);
+					values[StringDecoder.ResolveString3(1195819073)] = Converter.ParseDouble(CurrentValue, 944, 941);
 					break;
 				case 48:
-					values[StringDecoder.DecodeString3(1419167677)] = Converter.Ⴄ(CurrentValue, 690, 687);
+					values[StringDecoder.DecodeString3(1419167677)] = Converter.ParseDouble(CurrentValue, 690, 687);
 					break;
 				case 62:
 					values[StringDecoder.DecodeString4(877433921)] = AssimpModel.ParseIntValue(CurrentValue, 812, 787);
@@ -732,16 +732,16 @@ namespace Geometry
 						// Counted on every code 10, including a repeated one in the same section,
 						// which overwrites that section's single entry.
 						count++;
-						section.Values()[StringDecoder.DecodeString3(1419167679)] = Converter.Ⴄ(CurrentValue, 754, 751);
+						section.Values()[StringDecoder.DecodeString3(1419167679)] = Converter.ParseDouble(CurrentValue, 754, 751);
 						break;
 					case 20:
-						section.Values()[StringDecoder.DecodeString5(1122166092)] = Converter.Ⴄ(CurrentValue, 327, 346);
+						section.Values()[StringDecoder.DecodeString5(1122166092)] = Converter.ParseDouble(CurrentValue, 327, 346);
 						break;
 					case 30:
-						section.Values()[StringDecoder.DecodeString4(877434117)] = Converter.Ⴄ(CurrentValue, 82, 79);
+						section.Values()[StringDecoder.DecodeString4(877434117)] = Converter.ParseDouble(CurrentValue, 82, 79);
 						break;
 					case 42:
-						section.Values()[StringDecoder.ResolveString3(1195819959)] = Converter.Ⴄ(CurrentValue, 609, 636);
+						section.Values()[StringDecoder.ResolveString3(1195819959)] = Converter.ParseDouble(CurrentValue, 609, 636);
 						break;
 					}
 					ReadPair(reader);
@@ -773,10 +773,10 @@ namespace Geometry
 					values[StringDecoder.DecodeString4(877434125)] = CurrentValue;
 					break;
 				case 39:
-					values[StringDecoder.Decode(1825513903)] = Converter.Ⴄ(CurrentValue, 734, 707);
+					values[StringDecoder.Decode(1825513903)] = Converter.ParseDouble(CurrentValue, 734, 707);
 					break;
 				case 48:
-					values[StringDecoder.ResolveString2(2082974164)] = Converter.Ⴄ(CurrentValue, 818, 815);
+					values[StringDecoder.ResolveString2(2082974164)] = Converter.ParseDouble(CurrentValue, 818, 815);
 					break;
 				case 62:
 					values[StringDecoder.ResolveString(1296867087)] = AssimpModel.ParseIntValue(CurrentValue, 270, 305);
@@ -819,13 +819,13 @@ namespace Geometry
 						// a vertex without a code 20 keeps the previous vertex's y.
 						z = 0.0;
 					}
-					x = Converter.Ⴄ(CurrentValue, 671, 642);
+					x = Converter.ParseDouble(CurrentValue, 671, 642);
 					break;
 				case 20:
-					y = Converter.Ⴄ(CurrentValue, 52, 41);
+					y = Converter.ParseDouble(CurrentValue, 52, 41);
 					break;
 				case 42:
-					z = Converter.Ⴄ(CurrentValue, 431, 434);
+					z = Converter.ParseDouble(CurrentValue, 431, 434);
 					break;
 				}
 				ReadPair(reader);
@@ -867,22 +867,22 @@ namespace Geometry
 					values[StringDecoder.Decode(1825513872)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.ResolveString2(2082974153)] = Converter.Ⴄ(CurrentValue, 618, 631);
+					values[StringDecoder.ResolveString2(2082974153)] = Converter.ParseDouble(CurrentValue, 618, 631);
 					break;
 				case 20:
-					values[StringDecoder.DecodeString(1266591527)] = Converter.Ⴄ(CurrentValue, 267, 278);
+					values[StringDecoder.DecodeString(1266591527)] = Converter.ParseDouble(CurrentValue, 267, 278);
 					break;
 				case 30:
-					values[StringDecoder.DecryptString(65597128)] = Converter.Ⴄ(CurrentValue, 403, 398);
+					values[StringDecoder.DecryptString(65597128)] = Converter.ParseDouble(CurrentValue, 403, 398);
 					break;
 				case 39:
-					values[StringDecoder.DecodeString3(1419167678)] = Converter.Ⴄ(CurrentValue, 258, 287);
+					values[StringDecoder.DecodeString3(1419167678)] = Converter.ParseDouble(CurrentValue, 258, 287);
 					break;
 				case 41:
 					values[StringDecoder.Decode(1825513893)] = AssimpModel.ParseIntValue(CurrentValue, 795, 804);
 					break;
 				case 48:
-					values[StringDecoder.DecodeString(1266591656)] = Converter.Ⴄ(CurrentValue, 429, 432);
+					values[StringDecoder.DecodeString(1266591656)] = Converter.ParseDouble(CurrentValue, 429, 432);
 					break;
 				case 52:
 					values[StringDecoder.DecodeString2(673209686)] = AssimpModel.ParseIntValue(CurrentValue, 768, 831);
@@ -919,7 +919,7 @@ namespace Geometry
 					switch (CurrentCode)
 					{
 					case 10:
-						values[SyntaxColorizer.JoinThree(StringDecoder.DecodeString4(877434001), index.ToString(), StringDecoder.DecodeString3(1419167673), 629, 617)] = Converter.Ⴄ(CurrentValue, 56, 37);
+						values[SyntaxColorizer.JoinThree(StringDecoder.DecodeString4(877434001), index.ToString(), StringDecoder.DecodeString3(1419167673), 629, 617)] = Converter.ParseDouble(CurrentValue, 56, 37);
 						break;
 					case 20:
 						values[StringDecoder.Decode(1825513487) + index.ToString() + StringDecoder.DecryptString(65597129)] = double.Parse(CurrentValue);
@@ -956,10 +956,10 @@ namespace Geometry
 					values[StringDecoder.DecodeString5(1122166095)] = CurrentValue;
 					break;
 				case 39:
-					values[StringDecoder.ResolveString(1296867092)] = Converter.Ⴄ(CurrentValue, 924, 897);
+					values[StringDecoder.ResolveString(1296867092)] = Converter.ParseDouble(CurrentValue, 924, 897);
 					break;
 				case 48:
-					values[StringDecoder.Decode(1825513892)] = Converter.Ⴄ(CurrentValue, 144, 141);
+					values[StringDecoder.Decode(1825513892)] = Converter.ParseDouble(CurrentValue, 144, 141);
 					break;
 				case 62:
 					values[StringDecoder.DecryptString(65597142)] = AssimpModel.ParseIntValue(CurrentValue, 558, 529);
@@ -985,10 +985,10 @@ namespace Geometry
 					switch (CurrentCode)
 					{
 					case 10:
-						values[SyntaxColorizer.JoinThree(StringDecoder.DecryptString(65597298), index.ToString(), StringDecoder.ResolveString2(2082974158), 128, 156)] = Converter.Ⴄ(CurrentValue, 676, 697);
+						values[SyntaxColorizer.JoinThree(StringDecoder.DecryptString(65597298), index.ToString(), StringDecoder.ResolveString2(2082974158), 128, 156)] = Converter.ParseDouble(CurrentValue, 676, 697);
 						break;
 					case 20:
-						values[SyntaxColorizer.JoinThree(StringDecoder.DecodeString2(673209681), index.ToString(), StringDecoder.DecodeString5(1122166088), 529, 525)] = Converter.Ⴄ(CurrentValue, 366, 371);
+						values[SyntaxColorizer.JoinThree(StringDecoder.DecodeString2(673209681), index.ToString(), StringDecoder.DecodeString5(1122166088), 529, 525)] = Converter.ParseDouble(CurrentValue, 366, 371);
 						break;
 					case 30:
 						values[SyntaxColorizer.JoinThree(StringDecoder.ResolveString2(2082974095), index.ToString(), StringDecoder.ResolveString(1296867099), 937, 949)] = double.Parse(CurrentValue);
@@ -1030,37 +1030,37 @@ namespace Geometry
 					values[StringDecoder.DecryptString(65597168)] = CurrentValue;
 					break;
 				case 10:
-					values[StringDecoder.ResolveString3(1195819077)] = Converter.Ⴄ(CurrentValue, 614, 635);
+					values[StringDecoder.ResolveString3(1195819077)] = Converter.ParseDouble(CurrentValue, 614, 635);
 					break;
 				case 13:
-					values[StringDecoder.DecodeString(1266591524)] = Converter.Ⴄ(CurrentValue, 360, 373);
+					values[StringDecoder.DecodeString(1266591524)] = Converter.ParseDouble(CurrentValue, 360, 373);
 					break;
 				case 14:
-					values[StringDecoder.DecodeString4(877434233)] = Converter.Ⴄ(CurrentValue, 588, 593);
+					values[StringDecoder.DecodeString4(877434233)] = Converter.ParseDouble(CurrentValue, 588, 593);
 					break;
 				case 20:
-					values[StringDecoder.ResolveString2(2082974172)] = Converter.Ⴄ(CurrentValue, 506, 487);
+					values[StringDecoder.ResolveString2(2082974172)] = Converter.ParseDouble(CurrentValue, 506, 487);
 					break;
 				case 23:
-					values[StringDecoder.DecodeString5(1122166089)] = Converter.Ⴄ(CurrentValue, 963, 990);
+					values[StringDecoder.DecodeString5(1122166089)] = Converter.ParseDouble(CurrentValue, 963, 990);
 					break;
 				case 24:
-					values[StringDecoder.ResolveString(1296867097)] = Converter.Ⴄ(CurrentValue, 282, 263);
+					values[StringDecoder.ResolveString(1296867097)] = Converter.ParseDouble(CurrentValue, 282, 263);
 					break;
 				case 30:
-					values[StringDecoder.DecodeString3(1419167672)] = Converter.Ⴄ(CurrentValue, 396, 401);
+					values[StringDecoder.DecodeString3(1419167672)] = Converter.ParseDouble(CurrentValue, 396, 401);
 					break;
 				case 33:
-					values[StringDecoder.DecryptString(65597143)] = Converter.Ⴄ(CurrentValue, 396, 401);
+					values[StringDecoder.DecryptString(65597143)] = Converter.ParseDouble(CurrentValue, 396, 401);
 					break;
 				case 34:
-					values[StringDecoder.DecodeString2(673209683)] = Converter.Ⴄ(CurrentValue, 329, 340);
+					values[StringDecoder.DecodeString2(673209683)] = Converter.ParseDouble(CurrentValue, 329, 340);
 					break;
 				case 39:
-					values[StringDecoder.DecodeString2(673209680)] = Converter.Ⴄ(CurrentValue, 940, 945);
+					values[StringDecoder.DecodeString2(673209680)] = Converter.ParseDouble(CurrentValue, 940, 945);
 					break;
 				case 48:
-					values[StringDecoder.Decode(1825513892)] = Converter.Ⴄ(CurrentValue, 120, 101);
+					values[StringDecoder.Decode(1825513892)] = Converter.ParseDouble(CurrentValue, 120, 101);
 					break;
 				case 53:
 					values[StringDecoder.ResolveString3(1195819632)] = double.Parse(CurrentValue);
@@ -1096,7 +1096,7 @@ namespace Geometry
 					values[StringDecoder.ResolveString3(1195819076)] = CurrentValue;
 					break;
 				case 10:
-					values[SyntaxColorizer.JoinThree(StringDecoder.DecodeString(1266591389), index.ToString(), StringDecoder.Decode(1825513889), 677, 697)] = Converter.Ⴄ(CurrentValue, 259, 286);
+					values[SyntaxColorizer.JoinThree(StringDecoder.DecodeString(1266591389), index.ToString(), StringDecoder.Decode(1825513889), 677, 697)] = Converter.ParseDouble(CurrentValue, 259, 286);
 					break;
 				case 20:
 					values[StringDecoder.DecodeString4(877434001) + index.ToString() + StringDecoder.DecodeString3(1419167669)] = double.Parse(CurrentValue);
@@ -1106,19 +1106,19 @@ namespace Geometry
 					index++;
 					break;
 				case 39:
-					values[StringDecoder.DecodeString(1266591523)] = Converter.Ⴄ(CurrentValue, 689, 684);
+					values[StringDecoder.DecodeString(1266591523)] = Converter.ParseDouble(CurrentValue, 689, 684);
 					break;
 				case 42:
-					values[StringDecoder.ResolveString3(1195819079)] = Converter.Ⴄ(CurrentValue, 702, 675);
+					values[StringDecoder.ResolveString3(1195819079)] = Converter.ParseDouble(CurrentValue, 702, 675);
 					break;
 				case 43:
-					values[StringDecoder.ResolveString2(2082974157)] = Converter.Ⴄ(CurrentValue, 1020, 993);
+					values[StringDecoder.ResolveString2(2082974157)] = Converter.ParseDouble(CurrentValue, 1020, 993);
 					break;
 				case 44:
-					values[StringDecoder.DecodeString3(1419167674)] = Converter.Ⴄ(CurrentValue, 665, 644);
+					values[StringDecoder.DecodeString3(1419167674)] = Converter.ParseDouble(CurrentValue, 665, 644);
 					break;
 				case 48:
-					values[StringDecoder.DecodeString5(1122166138)] = Converter.Ⴄ(CurrentValue, 54, 43);
+					values[StringDecoder.DecodeString5(1122166138)] = Converter.ParseDouble(CurrentValue, 54, 43);
 					break;
 				case 62:
 					values[StringDecoder.ResolveString2(2082973978)] = AssimpModel.ParseIntValue(CurrentValue, 161, 158);

@@ -115,7 +115,7 @@ namespace Geometry
             panel.Background = brush;
         }
 
-        internal static void Ⴜ(System.Windows.Controls.Panel panel, System.Windows.Media.Brush brush, int key1, int key2)
+        internal static void SetPanelBackground(System.Windows.Controls.Panel panel, System.Windows.Media.Brush brush, int key1, int key2)
         {
             panel.Background = brush;
         }

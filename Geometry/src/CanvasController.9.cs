@@ -406,7 +406,7 @@ namespace Geometry
         /// After the layout has been loaded the view goes back to selecting, as SceneViewport's
         /// call of this name does.
         /// </summary>
-        public void ႨႼ()
+        public void EnterSelectMode()
         {
             this.ActivateSelectTool();
         }

@@ -44,7 +44,7 @@ namespace Geometry
 					}
 				}
 				// The view refresh runs after the lock is released, not while holding it.
-				this.scene.ႨႳႣ().ႨႭႨ();
+				this.scene.ႨႳႣ().RequestRefresh();
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace Geometry
 		private void ResetClock()
 		{
 			this.RebuildContours();
-			this.scene.ႨႳႣ().ႨႭႨ();
+			this.scene.ႨႳႣ().RequestRefresh();
 		}
 	}
 }

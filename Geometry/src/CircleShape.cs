@@ -89,7 +89,7 @@ namespace Geometry {
         /// Releases the meshes a view's render target holds, as the view tears its scene down
         /// before it disposes that target.
         /// </summary>
-        public static void ႠႥ(VertexBufferManager target) {
+        public static void ReleaseTargetBuffers(VertexBufferManager target) {
             target.ReleaseBuffers();
         }
     }

@@ -20,7 +20,7 @@ namespace Geometry
 			points.ReadPoints(reader);
 		}
 
-		public static void Ⴅ(List<Point3D> points, BinaryReader reader)
+		public static void LoadPoints(List<Point3D> points, BinaryReader reader)
 		{
 			points.ReadPoints(reader);
 		}
@@ -30,7 +30,7 @@ namespace Geometry
 			points.WritePoints(writer);
 		}
 
-		public static void Ⴃ(List<Point3D> points, BinaryWriter writer)
+		public static void SavePoints(List<Point3D> points, BinaryWriter writer)
 		{
 			points.WritePoints(writer);
 		}
@@ -48,7 +48,7 @@ namespace Geometry
 			return outline.ContainsAll(inner);
 		}
 
-		public static bool Ⴈ(List<Point3D> outline, List<Point3D> inner)
+		public static bool ContainsAll(List<Point3D> outline, List<Point3D> inner)
 		{
 			return outline.ContainsAll(inner);
 		}
@@ -78,7 +78,7 @@ namespace Geometry
 			points.EnsureClockwise();
 		}
 
-		public static void Ⴐ(List<Point3D> points)
+		public static void EnsureClockwise(List<Point3D> points)
 		{
 			points.EnsureClockwise();
 		}
@@ -98,7 +98,7 @@ namespace Geometry
 			points.EnsureCounterClockwise();
 		}
 
-		public static void Ⴍ(List<Point3D> points)
+		public static void EnsureCounterClockwise(List<Point3D> points)
 		{
 			points.EnsureCounterClockwise();
 		}
@@ -131,12 +131,12 @@ namespace Geometry
 			button.Click += handler;
 		}
 
-		internal static void Ⴀ(ButtonBase button, RoutedEventHandler handler, int key1, int key2)
+		internal static void SubscribeClick(ButtonBase button, RoutedEventHandler handler, int key1, int key2)
 		{
 			button.Click += handler;
 		}
 
-		internal static void ႨႷ(Control control, Thickness thickness, int key1, int key2)
+		internal static void ApplyBorderThickness(Control control, Thickness thickness, int key1, int key2)
 		{
 			control.BorderThickness = thickness;
 		}

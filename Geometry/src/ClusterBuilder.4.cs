@@ -275,7 +275,7 @@ namespace Geometry
             // The trimmed segments and the fillet are passed together so they can be clustered at
             // the current scale.
             this.ClusterByThreshold(toCluster, this.GetScale(), true);
-            this.ႣႨ();
+            this.DeselectAll();
             // The result is in path order, prev then fillet then next, whatever order the
             // arguments were given in.
             List<DrawingItem> result = new List<DrawingItem>();

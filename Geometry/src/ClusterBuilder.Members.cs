@@ -85,7 +85,7 @@ namespace Geometry
             return this.ႤႳ();
         }
 
-        public void ႨႰ()
+        public void RequestRedraw()
         {
             this.Refresh();
         }
@@ -194,7 +194,7 @@ namespace Geometry
             this.RefreshBounds();
         }
 
-        public void ႣႨ()
+        public void DeselectAll()
         {
             this.ClearSelection();
         }
@@ -221,7 +221,7 @@ namespace Geometry
         /// <summary>
         /// True while items are selected; the canvas then draws the selection's handles.
         /// </summary>
-        public bool ႤႼ()
+        public bool HasSelection()
         {
             return selectedItems.Count > 0;
         }
@@ -263,7 +263,7 @@ namespace Geometry
         /// every item of every layer is handed it and builds its meshes again, as
         /// LayoutBase.SetGeometry does for version A's shapes.
         /// </summary>
-        public void Ⴜ(VertexBufferManager manager)
+        public void SetVertexManager(VertexBufferManager manager)
         {
             vertexManager = manager;
             foreach (ShapeGroup2 layer in layers)

@@ -140,7 +140,7 @@ namespace Geometry
       return PickFromTable(key1, key2);
     }
 
-    internal static System.Windows.Media.Color Ⴅ(int key1, int key2)
+    internal static System.Windows.Media.Color ColorFromTable(int key1, int key2)
     {
       return PickFromTable(key1, key2);
     }

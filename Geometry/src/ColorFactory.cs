@@ -17,7 +17,7 @@ namespace Geometry
             return XColor.FromArgb(alpha, red, green, blue);
         }
 
-        internal static XColor Ⴃ(int alpha, int red, int green, int blue, int key1, int key2)
+        internal static XColor XColorFromArgb(int alpha, int red, int green, int blue, int key1, int key2)
         {
             return XColor.FromArgb(alpha, red, green, blue);
         }
@@ -27,7 +27,7 @@ namespace Geometry
             return System.Windows.Media.Color.FromRgb((byte)red, (byte)green, (byte)blue);
         }
 
-        internal static System.Windows.Media.Color ႤႣ(int red, int green, int blue, int key1, int key2)
+        internal static System.Windows.Media.Color ColorFromRgb(int red, int green, int blue, int key1, int key2)
         {
             return System.Windows.Media.Color.FromRgb((byte)red, (byte)green, (byte)blue);
         }
@@ -42,7 +42,7 @@ namespace Geometry
             return System.Windows.Media.Color.FromRgb((byte)red, (byte)green, (byte)blue);
         }
 
-        internal static void Ⴐ(Line line, Vector3[] points, Matrix transform, Color4 color, int key1, int key2)
+        internal static void DrawTransformed(Line line, Vector3[] points, Matrix transform, Color4 color, int key1, int key2)
         {
             line.DrawTransformed(points, transform, color);
         }

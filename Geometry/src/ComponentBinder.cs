@@ -14,7 +14,7 @@ namespace Geometry
             return SerialPort.GetPortNames();
         }
 
-        internal static void Ⴅ(SerialPort port, int key1, int key2)
+        internal static void ClosePort(SerialPort port, int key1, int key2)
         {
             port.Close();
         }

@@ -837,13 +837,13 @@ namespace Geometry
 
             if (key == "الأصل")
             {
-                this.rotationPoint = PointSerializer.Ⴄ(reader);
+                this.rotationPoint = PointSerializer.ReadPointValue(reader);
                 return;
             }
 
             if (key == "مجموع")
             {
-                ClickBinder2.Ⴅ((List<Point3D>)this.Points, reader);
+                ClickBinder2.LoadPoints((List<Point3D>)this.Points, reader);
             }
         }
 
@@ -858,11 +858,11 @@ namespace Geometry
                 child.Write(writer);
             }
 
-            PointSerializer.Ⴀ(writer, "الأصل", this.rotationPoint);
+            PointSerializer.WriteNamedPoint3D(writer, "الأصل", this.rotationPoint);
             // The point list follows the rotation point record under its own key. The point list
             // is saved with the group.
             writer.Write("مجموع");
-            ClickBinder2.Ⴃ((List<Point3D>)this.Points, writer);
+            ClickBinder2.SavePoints((List<Point3D>)this.Points, writer);
         }
 
         internal static object GetHeader(System.Windows.Controls.HeaderedContentControl control, int key1, int key2)

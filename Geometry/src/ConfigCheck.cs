@@ -15,7 +15,7 @@ namespace Geometry
             return text.Contains(part);
         }
 
-        internal static bool Ⴈ(string text, string part, int key1, int key2)
+        internal static bool HasSubstring(string text, string part, int key1, int key2)
         {
             return text.Contains(part);
         }

@@ -17,7 +17,7 @@ namespace Geometry
 			element.IsEnabled = enabled;
 		}
 
-		internal static void Ⴅ(UIElement element, bool enabled, int key1, int key2)
+		internal static void SetElementEnabled(UIElement element, bool enabled, int key1, int key2)
 		{
 			element.IsEnabled = enabled;
 		}

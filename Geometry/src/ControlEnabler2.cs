@@ -21,7 +21,7 @@ namespace Geometry
             return Brushes.DarkRed;
         }
 
-        internal static SolidColorBrush Ⴅ(int key1, int key2)
+        internal static SolidColorBrush GetNumberBrush(int key1, int key2)
         {
             return Brushes.DarkRed;
         }

@@ -143,7 +143,7 @@ namespace Geometry
             return reader.Name;
         }
 
-        internal static string Ⴍ(XmlTextReader reader, int key1, int key2)
+        internal static string GetNodeName(XmlTextReader reader, int key1, int key2)
         {
             return reader.Name;
         }
@@ -159,7 +159,7 @@ namespace Geometry
         }
 
         /// <summary>The value rounded up to a whole number, as a count of steps.</summary>
-        internal static double Ⴀ(double value, int key1, int key2)
+        internal static double Ceiling(double value, int key1, int key2)
         {
             return Math.Ceiling(value);
         }

@@ -33,7 +33,7 @@ namespace Geometry
             return error.Line;
         }
 
-        internal static int Ⴅ(SyntaxErrorException error, int key1, int key2)
+        internal static int GetLineOrColumn(SyntaxErrorException error, int key1, int key2)
         {
             return GetErrorPosition(error, key1, key2);
         }
@@ -51,7 +51,7 @@ namespace Geometry
             return vector.X;
         }
 
-        internal static double Ⴗ(ref Vector3D vector, int key1, int key2)
+        internal static double GetVectorX(ref Vector3D vector, int key1, int key2)
         {
             return vector.X;
         }

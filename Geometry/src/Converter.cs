@@ -14,7 +14,7 @@ namespace Geometry
     public static class Converter
     {
         /// <summary>A coordinate or other real value of a file record.</summary>
-        internal static double Ⴄ(string text, int key1, int key2)
+        internal static double ParseDouble(string text, int key1, int key2)
         {
             return double.Parse(text);
         }
@@ -113,7 +113,7 @@ namespace Geometry
         }
 
         /// <summary>The name of a document: its file name without folder and extension.</summary>
-        public static string Ⴅ(string path)
+        public static string GetDocumentName(string path)
         {
             return System.IO.Path.GetFileNameWithoutExtension(path);
         }
@@ -128,7 +128,7 @@ namespace Geometry
             Logger.Log(error.Message);
         }
 
-        internal static void Ⴐ(HttpWebRequest request, WebProxy proxy, int key1, int key2)
+        internal static void SetProxy(HttpWebRequest request, WebProxy proxy, int key1, int key2)
         {
             request.Proxy = proxy;
         }

@@ -24,7 +24,7 @@ namespace Geometry
             return point.X;
         }
 
-        internal static double Ⴈ(ref Point3D point, int key1, int key2)
+        internal static double GetXCoordinate(ref Point3D point, int key1, int key2)
         {
             return point.X;
         }

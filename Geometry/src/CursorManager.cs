@@ -15,7 +15,7 @@ namespace Geometry
 		/// Makes a cursor of the element as drawn at its desired size, with the hot spot at
 		/// (hotspotX, hotspotY). The picture is stored as PNG inside a one-image .cur file.
 		/// </summary>
-		internal static Cursor Ⴄ(FrameworkElement element, int hotspotX, int hotspotY)
+		internal static Cursor CreateCursor(FrameworkElement element, int hotspotX, int hotspotY)
 		{
 			element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 			element.Arrange(new Rect(element.DesiredSize));
@@ -52,7 +52,7 @@ namespace Geometry
 			return new Cursor(stream);
 		}
 
-		internal static void Ⴄ(Cursor cursor)
+		internal static void DisposeCursor(Cursor cursor)
 		{
 			cursor.Dispose();
 		}

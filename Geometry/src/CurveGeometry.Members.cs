@@ -240,7 +240,7 @@ namespace Geometry
             };
         }
 
-        public static Point3D[] Ⴓ(Point3D start, Point3D end, Point3D center, double radius)
+        public static Point3D[] SegmentCircleIntersections(Point3D start, Point3D end, Point3D center, double radius)
         {
             return IntersectSegmentWithCircle(start, end, center, radius);
         }

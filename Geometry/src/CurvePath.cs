@@ -44,7 +44,7 @@ namespace Geometry {
 			if (vertices.Length <= 1) {
 				return;
 			}
-			renderer = owner.CreatePointMesh (vertices.Length, owner.Context.ႨႥႤ (), true);
+			renderer = owner.CreatePointMesh (vertices.Length, owner.Context.WriteOnlyUsage (), true);
 			owner.SetVertexData (renderer, vertices);
 		}
 
@@ -61,7 +61,7 @@ namespace Geometry {
 		{
 			// Spacing is 8 divided by the zoom value, so it shrinks as that value grows; at 4 the
 			// dots sit 2 units apart.
-			this.stepLength = Color () / owner.Context.ႨႳႼ ().ႤႠႠ ();
+			this.stepLength = Color () / owner.Context.GetActiveView ().ႤႠႠ ();
 			var start = points.Ⴄ ();
 			pathPoints.Clear ();
 			var length = VectorMath.Ⴅ (start, points.Ⴈ ());
@@ -102,10 +102,10 @@ namespace Geometry {
 				return;
 			}
 			// Vertices are rebuilt only when the stored scale differs from the current zoom value.
-			if ((this.scale != owner.Context.ႨႳႼ ().ႤႠႠ ())) {
+			if ((this.scale != owner.Context.GetActiveView ().ႤႠႠ ())) {
 				Invalidate ();
 			}
-			owner.SetIndexRange (renderer, owner.Context.ႨႨႭ ());
+			owner.SetIndexRange (renderer, owner.Context.LineStripType ());
 		}
 
 		internal static double ExtractX (ref Point3D point, int key1, int key2)

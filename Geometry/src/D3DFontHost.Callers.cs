@@ -39,7 +39,7 @@ namespace Geometry
 			return this.GetView();
 		}
 
-		public ViewBase ႨႳႼ()
+		public ViewBase GetActiveView()
 		{
 			return this.GetView();
 		}
@@ -121,7 +121,7 @@ namespace Geometry
 			this.Refresh();
 		}
 
-		public void ႨႭႨ()
+		public void RequestRefresh()
 		{
 			this.Refresh();
 		}
@@ -151,27 +151,27 @@ namespace Geometry
 
 		// Render states the selection canvas sets up: lighting off, depth test on, the cull mode,
 		// alpha blending on and the source blend.
-		public void ႤႷႥ(bool value)
+		public void EnableLighting(bool value)
 		{
 			this.SetLightingEnabled(value);
 		}
 
-		public void ႤႷႣ(bool value)
+		public void EnableDepthTest(bool value)
 		{
 			this.SetDepthTestEnabled(value);
 		}
 
-		public void ႤႷႳ(BlendMode mode)
+		public void SetCulling(BlendMode mode)
 		{
 			this.SetCullMode(mode);
 		}
 
-		public void ႤႷႼ(bool value)
+		public void EnableAlphaBlend(bool value)
 		{
 			this.SetAlphaBlendEnabled(value);
 		}
 
-		public void ႤႤႷ(ChartOption option)
+		public void SetBlendSource(ChartOption option)
 		{
 			this.SetSourceBlend(option);
 		}
@@ -280,7 +280,7 @@ namespace Geometry
 			return this.GetWriteOnlyUsage();
 		}
 
-		public int ႨႥႤ()
+		public int WriteOnlyUsage()
 		{
 			return this.GetWriteOnlyUsage();
 		}
@@ -401,7 +401,7 @@ namespace Geometry
 			return this.GetLineStripType();
 		}
 
-		public int ႨႨႭ()
+		public int LineStripType()
 		{
 			return this.GetLineStripType();
 		}

@@ -100,7 +100,7 @@ namespace Geometry
 		{ return this.DirectXCapsQuery(); }
 		public int TriangleFanType()
 		{ return this.DirectXCapsQuery(); }
-		public int ႤႤႥ()
+		public int TriangleFanTopology()
 		{ return this.DirectXCapsQuery(); }
 
 		// Buffer usages
@@ -126,7 +126,7 @@ namespace Geometry
 		{ return this.LightCount(); }
 		public int GetFillLayer()
 		{ return this.LightCount(); }
-		public int ႤႤႣ()
+		public int WriteOnlyUsage()
 		{ return this.LightCount(); }
 		public int DynamicUsage()
 		{ return this.TextureLimit(); }
@@ -146,7 +146,7 @@ namespace Geometry
 		{ return this.Camera(); }
 		public ViewportBase GetFooter()
 		{ return this.Camera(); }
-		public ViewportBase ႤႰႤ()
+		public ViewportBase CurrentCamera()
 		{ return this.Camera(); }
 		public void SetViewport(ViewportBase camera)
 		{ this.SetCamera(camera); }
@@ -155,16 +155,16 @@ namespace Geometry
 		{ return this.ViewWidth; }
 		public int ViewportHeight()
 		{ return this.ViewHeight; }
-		public int ႤႣႼ()
+		public int GetViewWidth()
 		{ return this.ViewWidth; }
-		public int ႤႰႷ()
+		public int GetViewHeight()
 		{ return this.ViewHeight; }
 
 		// Transforms of a single shape: the current transform is pushed, rebuilt, applied, and
 		// popped back after drawing.
 		public void PushTransform()
 		{ this.PushMatrix(); }
-		public void ႤႰႠ()
+		public void PushCurrentTransform()
 		{ this.PushTransform(); }
 		public void BeginText()
 		{ this.PushTransform(); }
@@ -172,9 +172,9 @@ namespace Geometry
 		{ this.PushTransform(); }
 		public void ResetTransform()
 		{ this.LoadIdentity(); }
-		public void ႤႷႠ()
+		public void ResetToIdentity()
 		{ this.ResetTransform(); }
-		public void ႼႠ(Point3D offset)
+		public void TranslateBy(Point3D offset)
 		{ this.Translate(offset); }
 		public void ႨႥ(float x, float y, float z)
 		{ this.Translate(x, y, z); }

@@ -1278,28 +1278,28 @@ namespace Geometry
             {
                 if (key == StringDecoder.ResolveString2(2082974203))
                 {
-                    Point3D position = PointSerializer.Ⴄ(reader);
+                    Point3D position = PointSerializer.ReadPointValue(reader);
                     this._position = new Vector3((float)position.X, (float)position.Y, (float)position.Z);
                 }
                 else if (key == StringDecoder.ResolveString(1296867160))
                 {
-                    Point3D up = PointSerializer.Ⴄ(reader);
+                    Point3D up = PointSerializer.ReadPointValue(reader);
                     this._upVector = new Vector3((float)up.X, (float)up.Y, (float)up.Z);
                 }
                 else if (key == StringDecoder.DecodeString(1266591603))
                 {
-                    Point3D target = PointSerializer.Ⴄ(reader);
+                    Point3D target = PointSerializer.ReadPointValue(reader);
                     this._lookat = new Vector3((float)target.X, (float)target.Y, (float)target.Z);
                 }
                 else if (key == StringDecoder.Decode(1825513864))
                 {
                     // These entries are read and discarded only to keep the stream aligned with
                     // the next key.
-                    PointSerializer.Ⴄ(reader);
+                    PointSerializer.ReadPointValue(reader);
                 }
                 else if (key == StringDecoder.DecryptString(65597085))
                 {
-                    PointSerializer.Ⴄ(reader);
+                    PointSerializer.ReadPointValue(reader);
                 }
                 else if (key == StringDecoder.ResolveString2(2082974202))
                 {
@@ -1361,21 +1361,21 @@ namespace Geometry
         {
             // Each call writes a key followed by its value. Loading matches by key, so the order
             // can change, but the key strings must stay paired with LoadState.
-            PointSerializer.Ⴀ(writer, StringDecoder.DecodeString5(1122166491), this.Origin);
-            PointSerializer.Ⴀ(writer, StringDecoder.DecryptString(65597083), this.Target);
-            PointSerializer.Ⴍ(writer, StringDecoder.DecodeString4(877434167), this._distance);
-            PointSerializer.Ⴀ(writer, StringDecoder.ResolveString(1296867166), PointMath.Ⴓ(ComputeAngles()));
-            PointSerializer.Ⴀ(writer, StringDecoder.DecodeString(1266591600), this.Eye);
-            PointSerializer.Ⴍ(writer, StringDecoder.DecodeString5(1122166437), base.MinScale);
-            PointSerializer.Ⴍ(writer, StringDecoder.DecryptString(65597080), MaxScale);
-            PointSerializer.Ⴍ(writer, StringDecoder.DecodeString4(877434166), this._theta);
-            PointSerializer.Ⴍ(writer, StringDecoder.ResolveString(1296867165), this._phi);
-            PointSerializer.Ⴍ(writer, StringDecoder.DecodeString2(673209609), this._roll);
-            PointSerializer.Ⴍ(writer, StringDecoder.Decode(1825513861), this._fieldOfView);
-            PointSerializer.Ⴗ(writer, StringDecoder.ResolveString3(1195819924), this._perspective);
-            PointSerializer.Ⴈ(writer, StringDecoder.ResolveString2(2082974201), (int)this._mode);
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString3(1419167719), this._dirty);
-            PointSerializer.Ⴍ(writer, StringDecoder.DecodeString(1266591615), this._scale);
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecodeString5(1122166491), this.Origin);
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecryptString(65597083), this.Target);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString4(877434167), this._distance);
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.ResolveString(1296867166), PointMath.Ⴓ(ComputeAngles()));
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecodeString(1266591600), this.Eye);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString5(1122166437), base.MinScale);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.DecryptString(65597080), MaxScale);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString4(877434166), this._theta);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.ResolveString(1296867165), this._phi);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString2(673209609), this._roll);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.Decode(1825513861), this._fieldOfView);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString3(1195819924), this._perspective);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.ResolveString2(2082974201), (int)this._mode);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString3(1419167719), this._dirty);
+            PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString(1266591615), this._scale);
             // This closing string marks the end of the block that the LoadState loop stops on.
             writer.Write(StringDecoder.DecodeString5(1122166438));
         }

@@ -1072,20 +1072,20 @@ namespace Geometry
                     }
                     Logger.Ⴓ(StringDecoder.ResolveString3(1195819835));
                     Point3D lineStart = lineArc.StartPoint;
-                    double startX = CoordinateReader.Ⴈ(ref lineStart, 776, 879);
+                    double startX = CoordinateReader.GetXCoordinate(ref lineStart, 776, 879);
                     Point3D lineEnd = lineArc.EndPoint;
                     // A vertical line arc that overlaps a contour arc is shifted 2*hw in X, so the
                     // two cross at points instead of sharing a stretch.
-                    if (startX == CoordinateReader.Ⴈ(ref lineEnd, 149, 242))
+                    if (startX == CoordinateReader.GetXCoordinate(ref lineEnd, 149, 242))
                     {
                         Point3D startForX = lineArc.StartPoint;
-                        double shiftedStartX = CoordinateReader.Ⴈ(ref startForX, 1018, 925) + CurveMath.hw * 2.0;
+                        double shiftedStartX = CoordinateReader.GetXCoordinate(ref startForX, 1018, 925) + CurveMath.hw * 2.0;
                         Point3D startForY = lineArc.StartPoint;
                         double startY = MainWindow.ReadPointY(ref startForY, 288, 270);
                         Point3D startForZ = lineArc.StartPoint;
                         lineArc.StartPoint = new Point3D(shiftedStartX, startY, ArcShape3.ExtractZ(ref startForZ, 756, 661));
                         Point3D endForX = lineArc.EndPoint;
-                        double shiftedEndX = CoordinateReader.Ⴈ(ref endForX, 682, 717) + CurveMath.hw * 2.0;
+                        double shiftedEndX = CoordinateReader.GetXCoordinate(ref endForX, 682, 717) + CurveMath.hw * 2.0;
                         Point3D endForY = lineArc.EndPoint;
                         double endY = MainWindow.ReadPointY(ref endForY, 157, 179);
                         Point3D endForZ = lineArc.EndPoint;
@@ -1099,13 +1099,13 @@ namespace Geometry
                     if (currentStartY == MainWindow.ReadPointY(ref currentEnd, 339, 381))
                     {
                         Point3D startForX = lineArc.StartPoint;
-                        double startXValue = CoordinateReader.Ⴈ(ref startForX, 304, 343);
+                        double startXValue = CoordinateReader.GetXCoordinate(ref startForX, 304, 343);
                         Point3D startForY = lineArc.StartPoint;
                         double shiftedStartY = MainWindow.ReadPointY(ref startForY, 2, 44) + CurveMath.hw * 2.0;
                         Point3D startForZ = lineArc.StartPoint;
                         lineArc.StartPoint = new Point3D(startXValue, shiftedStartY, ArcShape3.ExtractZ(ref startForZ, 829, 860));
                         Point3D endForX = lineArc.EndPoint;
-                        double endXValue = CoordinateReader.Ⴈ(ref endForX, 704, 679);
+                        double endXValue = CoordinateReader.GetXCoordinate(ref endForX, 704, 679);
                         Point3D endForY = lineArc.EndPoint;
                         double shiftedEndY = MainWindow.ReadPointY(ref endForY, 915, 957) + CurveMath.hw * 2.0;
                         Point3D endForZ = lineArc.EndPoint;

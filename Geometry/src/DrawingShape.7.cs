@@ -25,7 +25,7 @@ namespace Geometry
             // Each tag reads only its own value. A tag that matches none of these branches reads
             // nothing from the stream.
             if (ss == StringDecoder.DecodeString(1266591418)) this.IsClosed3 = PririTra.Script.Drill.Ⴗ(br, 305, 332);
-            else if (ss == StringDecoder.Decode(1825513676)) this.origin = StreamWriterHelper.Ⴄ(br);
+            else if (ss == StringDecoder.Decode(1825513676)) this.origin = StreamWriterHelper.ReadPointValue(br);
             else if (ss == StringDecoder.DecryptString(65597272)) this.Width = PageSettings2.ReadDoubleValue(br, 576, 599);
             else if (ss == StringDecoder.ResolveString2(2082973769)) this.Height = PageSettings2.ReadDoubleValue(br, 601, 590);
             else if (ss == StringDecoder.ResolveString(1296866973)) this.OffsetY = PageSettings2.ReadDoubleValue(br, 380, 363);
@@ -36,7 +36,7 @@ namespace Geometry
             else if (ss == StringDecoder.ResolveString(1296866972)) this.currentMode = (EngraveMode)SmoothingFilter.ReadInt(br, 658, 752);
             else if (ss == StringDecoder.DecodeString4(877434066)) PririTra.Script.Drill.Ⴗ(br, 888, 773);
             else if (ss == StringDecoder.DecryptString(65597350)) this.IsEnabled = PririTra.Script.Drill.Ⴗ(br, 495, 402);
-            else if (ss == StringDecoder.DecodeString5(1122166551)) this.backgroundColor = StreamWriterHelper.Ⴗ(br);
+            else if (ss == StringDecoder.DecodeString5(1122166551)) this.backgroundColor = StreamWriterHelper.ReadColorValue(br);
             else if (ss == StringDecoder.DecodeString(1266591416)) this.alignment = (Alignment)SmoothingFilter.ReadInt(br, 600, 570);
             else if (ss == StringDecoder.DecodeString3(1419167292)) this.IsLocked3 = PririTra.Script.Drill.Ⴗ(br, 216, 165);
             else if (ss == StringDecoder.ResolveString2(2082973768)) this.Stroke3 = PageSettings2.ReadDoubleValue(br, 649, 670);
@@ -102,27 +102,27 @@ namespace Geometry
 
         protected override void OnWriteExtra(BinaryWriter bw)
         {
-            StreamWriterHelper.Ⴃ(bw, StringDecoder.ResolveString(1296866914), backgroundColor);
-            StreamWriterHelper.Ⴗ(bw, StringDecoder.DecodeString2(673209491), IsClosed3);
-            StreamWriterHelper.Ⴀ(bw, StringDecoder.Decode(1825513676), origin);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.ResolveString3(1195819571), Width);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.ResolveString2(2082973769), Height);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.DecodeString3(1419167295), OffsetY);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.DecodeString(1266591417), Depth4);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.DecodeString5(1122166545), thickness);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.DecryptString(65597273), Scale3);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.DecodeString4(877434064), Thickness);
-            StreamWriterHelper.Ⴈ(bw, StringDecoder.ResolveString(1296866972), (int)currentMode);
-            StreamWriterHelper.Ⴈ(bw, StringDecoder.DecodeString2(673209537), (int)alignment);
-            StreamWriterHelper.Ⴗ(bw, StringDecoder.Decode(1825513673), IsLocked3);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.ResolveString3(1195819570), Stroke3);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.ResolveString2(2082973775), Offset);
-            StreamWriterHelper.Ⴗ(bw, StringDecoder.DecodeString3(1419167294), IsEnabled);
-            StreamWriterHelper.Ⴅ(bw, StringDecoder.DecodeString(1266591302), lightIntensity);
-            StreamWriterHelper.Ⴈ(bw, StringDecoder.DecodeString5(1122166546), (int)anchor);
+            StreamWriterHelper.WriteNamedColor(bw, StringDecoder.ResolveString(1296866914), backgroundColor);
+            StreamWriterHelper.WriteNamedBool(bw, StringDecoder.DecodeString2(673209491), IsClosed3);
+            StreamWriterHelper.WriteNamedPoint3D(bw, StringDecoder.Decode(1825513676), origin);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.ResolveString3(1195819571), Width);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.ResolveString2(2082973769), Height);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.DecodeString3(1419167295), OffsetY);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.DecodeString(1266591417), Depth4);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.DecodeString5(1122166545), thickness);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.DecryptString(65597273), Scale3);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.DecodeString4(877434064), Thickness);
+            StreamWriterHelper.WriteNamedInt(bw, StringDecoder.ResolveString(1296866972), (int)currentMode);
+            StreamWriterHelper.WriteNamedInt(bw, StringDecoder.DecodeString2(673209537), (int)alignment);
+            StreamWriterHelper.WriteNamedBool(bw, StringDecoder.Decode(1825513673), IsLocked3);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.ResolveString3(1195819570), Stroke3);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.ResolveString2(2082973775), Offset);
+            StreamWriterHelper.WriteNamedBool(bw, StringDecoder.DecodeString3(1419167294), IsEnabled);
+            StreamWriterHelper.WriteNamedDouble(bw, StringDecoder.DecodeString(1266591302), lightIntensity);
+            StreamWriterHelper.WriteNamedInt(bw, StringDecoder.DecodeString5(1122166546), (int)anchor);
 
             // The count is written before the items so a reader knows how many values follow.
-            StreamWriterHelper.Ⴈ(bw, StringDecoder.DecryptString(65597265), Sections.Count);  // Count
+            StreamWriterHelper.WriteNamedInt(bw, StringDecoder.DecryptString(65597265), Sections.Count);  // Count
             foreach (var section in Sections)
                 ItemListView.WriteValue(bw, section.ZIndex(), 145, 224);
 
@@ -130,7 +130,7 @@ namespace Geometry
             // paths block is skipped entirely when OutputPaths is null.
             if (currentMode == EngraveMode.Relief)
             {
-                StreamWriterHelper.Ⴈ(bw, StringDecoder.DecryptString(65597348), Layers.Count);
+                StreamWriterHelper.WriteNamedInt(bw, StringDecoder.DecryptString(65597348), Layers.Count);
                 foreach (var placementList in Layers)
                 {
                     placementList.WriteState(bw);
@@ -253,7 +253,7 @@ namespace Geometry
         static DrawingShape()
         {
             // Runs once, before the type is first used.
-            Bootstrap.Ⴄ();
+            Bootstrap.EnsureInitialized();
         }
 
         internal static bool TryCloseContent(ManagedContent content, int first, int second)

@@ -425,10 +425,10 @@ namespace Geometry
 
                         // The low points are the corners dropped straight down to topZ minus
                         // depth; with topZ 0 and depth 5 they sit at Z = -5.
-                        Point3D lowEndLeft = new Point3D(CoordinateReader.Ⴈ(ref endLeft, 590, 553), MainWindow.ReadPointY(ref endLeft, 351, 369), topZ - depth);
-                        Point3D lowEndRight = new Point3D(CoordinateReader.Ⴈ(ref endRight, 808, 847), MainWindow.ReadPointY(ref endRight, 1005, 963), topZ - depth);
-                        Point3D lowFirst = new Point3D(CoordinateReader.Ⴈ(ref first, 197, 162), MainWindow.ReadPointY(ref first, 560, 542), topZ - depth);
-                        Point3D lowLast = new Point3D(CoordinateReader.Ⴈ(ref last, 139, 236), MainWindow.ReadPointY(ref last, 811, 773), topZ - depth);
+                        Point3D lowEndLeft = new Point3D(CoordinateReader.GetXCoordinate(ref endLeft, 590, 553), MainWindow.ReadPointY(ref endLeft, 351, 369), topZ - depth);
+                        Point3D lowEndRight = new Point3D(CoordinateReader.GetXCoordinate(ref endRight, 808, 847), MainWindow.ReadPointY(ref endRight, 1005, 963), topZ - depth);
+                        Point3D lowFirst = new Point3D(CoordinateReader.GetXCoordinate(ref first, 197, 162), MainWindow.ReadPointY(ref first, 560, 542), topZ - depth);
+                        Point3D lowLast = new Point3D(CoordinateReader.GetXCoordinate(ref last, 139, 236), MainWindow.ReadPointY(ref last, 811, 773), topZ - depth);
 
                         lock (primaryMesh)
                         {
@@ -485,10 +485,10 @@ namespace Geometry
                 }
                 else
                 {
-                    Point3D lowEndLeft = new Point3D(CoordinateReader.Ⴈ(ref endLeft, 20, 115), MainWindow.ReadPointY(ref endLeft, 976, 1022), topZ - depth);
-                    Point3D lowEndRight = new Point3D(CoordinateReader.Ⴈ(ref endRight, 573, 602), MainWindow.ReadPointY(ref endRight, 634, 596), topZ - depth);
-                    Point3D lowFirst = new Point3D(CoordinateReader.Ⴈ(ref first, 153, 254), MainWindow.ReadPointY(ref first, 935, 905), topZ - depth);
-                    Point3D lowLast = new Point3D(CoordinateReader.Ⴈ(ref last, 118, 17), MainWindow.ReadPointY(ref last, 276, 314), topZ - depth);
+                    Point3D lowEndLeft = new Point3D(CoordinateReader.GetXCoordinate(ref endLeft, 20, 115), MainWindow.ReadPointY(ref endLeft, 976, 1022), topZ - depth);
+                    Point3D lowEndRight = new Point3D(CoordinateReader.GetXCoordinate(ref endRight, 573, 602), MainWindow.ReadPointY(ref endRight, 634, 596), topZ - depth);
+                    Point3D lowFirst = new Point3D(CoordinateReader.GetXCoordinate(ref first, 153, 254), MainWindow.ReadPointY(ref first, 935, 905), topZ - depth);
+                    Point3D lowLast = new Point3D(CoordinateReader.GetXCoordinate(ref last, 118, 17), MainWindow.ReadPointY(ref last, 276, 314), topZ - depth);
 
                     lock (primaryMesh)
                     {
@@ -519,10 +519,10 @@ namespace Geometry
             // branches have already filled secondaryMesh.
             if (built)
             {
-                Point3D lowEndLeft = new Point3D(CoordinateReader.Ⴈ(ref endLeft, 637, 538), MainWindow.ReadPointY(ref endLeft, 246, 216), topZ - depth);
-                Point3D lowEndRight = new Point3D(CoordinateReader.Ⴈ(ref endRight, 429, 458), MainWindow.ReadPointY(ref endRight, 816, 798), topZ - depth);
-                Point3D lowFirst = new Point3D(CoordinateReader.Ⴈ(ref first, 783, 872), MainWindow.ReadPointY(ref first, 684, 642), topZ - depth);
-                Point3D lowLast = new Point3D(CoordinateReader.Ⴈ(ref last, 867, 772), MainWindow.ReadPointY(ref last, 233, 199), topZ - depth);
+                Point3D lowEndLeft = new Point3D(CoordinateReader.GetXCoordinate(ref endLeft, 637, 538), MainWindow.ReadPointY(ref endLeft, 246, 216), topZ - depth);
+                Point3D lowEndRight = new Point3D(CoordinateReader.GetXCoordinate(ref endRight, 429, 458), MainWindow.ReadPointY(ref endRight, 816, 798), topZ - depth);
+                Point3D lowFirst = new Point3D(CoordinateReader.GetXCoordinate(ref first, 783, 872), MainWindow.ReadPointY(ref first, 684, 642), topZ - depth);
+                Point3D lowLast = new Point3D(CoordinateReader.GetXCoordinate(ref last, 867, 772), MainWindow.ReadPointY(ref last, 233, 199), topZ - depth);
 
                 lock (secondaryMesh)
                 {
@@ -745,7 +745,7 @@ namespace Geometry
         {
             // The dragged point is kept in XY and moved to the Z of startPoint, so the search
             // below works in the slot's plane.
-            Point3D target = new Point3D(CoordinateReader.Ⴈ(ref point, 844, 811), MainWindow.ReadPointY(ref point, 714, 740), ArcShape3.ExtractZ(ref startPoint, 1004, 909));
+            Point3D target = new Point3D(CoordinateReader.GetXCoordinate(ref point, 844, 811), MainWindow.ReadPointY(ref point, 714, 740), ArcShape3.ExtractZ(ref startPoint, 1004, 909));
 
             if (contour.Count > 0)
             {
@@ -831,8 +831,8 @@ namespace Geometry
             // start to the new one.
             Vector3D direction = ArcHelper.az(startPoint, target, 510, 429);
             startPoint = target;
-            Point3D rayStart = new Point3D(CoordinateReader.Ⴈ(ref target, 947, 980), MainWindow.ReadPointY(ref target, 916, 954), ArcShape3.ExtractZ(ref startPoint, 381, 284));
-            Point3D rayEnd = endPoint + new Vector3D(ConvertHelper.Ⴗ(ref direction, 639, 517), RecordListParser.ReadVectorY(ref direction, 443, 490), startPoint.Z);
+            Point3D rayStart = new Point3D(CoordinateReader.GetXCoordinate(ref target, 947, 980), MainWindow.ReadPointY(ref target, 916, 954), ArcShape3.ExtractZ(ref startPoint, 381, 284));
+            Point3D rayEnd = endPoint + new Vector3D(ConvertHelper.GetVectorX(ref direction, 639, 517), RecordListParser.ReadVectorY(ref direction, 443, 490), startPoint.Z);
 
             List<Point3D> contourHits = contour.IntersectPoints(new Line2(rayStart, rayEnd));
             Point3D closest = default(Point3D);
@@ -887,22 +887,22 @@ namespace Geometry
             else if (key == StringDecoder.ResolveString2(2082973806)) { depth = PageSettings2.ReadDoubleValue(reader, 228, 243); }
             else if (key == StringDecoder.ResolveString(1296866948)) { length = PageSettings2.ReadDoubleValue(reader, 576, 599); }
             else if (key == StringDecoder.DecodeString(1266591393)) { topZ = PageSettings2.ReadDoubleValue(reader, 422, 433); }
-            else if (key == StringDecoder.Decode(1825513510)) { startPoint = PointSerializer.Ⴄ(reader); }
-            else if (key == StringDecoder.DecryptString(65597250)) { endPoint = PointSerializer.Ⴄ(reader); }
+            else if (key == StringDecoder.Decode(1825513510)) { startPoint = PointSerializer.ReadPointValue(reader); }
+            else if (key == StringDecoder.DecryptString(65597250)) { endPoint = PointSerializer.ReadPointValue(reader); }
             else if (key == StringDecoder.ResolveString2(2082973805)) { trimToContour = PririTra.Script.Drill.Ⴗ(reader, 421, 472); }
             else if (key == StringDecoder.ResolveString(1296866955)) { position = reader.ReadDouble(); }
             else if (key == StringDecoder.DecodeString(1266591392)) { contour = new SegmentPath(); contour.Read(reader); }
         }
         protected override void OnSave(BinaryWriter writer)
         {
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString4(877434103), diameter);
-            PointSerializer.Ⴅ(writer, StringDecoder.ResolveString(1296866954), depth);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString2(673209576), length);
-            PointSerializer.Ⴅ(writer, StringDecoder.Decode(1825513509), topZ);
-            PointSerializer.Ⴀ(writer, StringDecoder.ResolveString3(1195819545), startPoint);
-            PointSerializer.Ⴀ(writer, StringDecoder.ResolveString2(2082973804), endPoint);
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString3(1419167232), trimToContour);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString(1266591407), position);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString4(877434103), diameter);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString(1296866954), depth);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString2(673209576), length);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.Decode(1825513509), topZ);
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.ResolveString3(1195819545), startPoint);
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.ResolveString2(2082973804), endPoint);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString3(1419167232), trimToContour);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString(1266591407), position);
             // The contour goes last, after its key; ReadExtra reads it into a fresh SegmentPath.
             PageSettings2.WriteString(writer, StringDecoder.DecodeString5(1122166579), 364, 288);
             contour.Write(writer);

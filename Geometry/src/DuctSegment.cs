@@ -642,7 +642,7 @@ namespace Geometry
                         // A curve whose first and last PDF points match is drawn as closed, and
                         // any other curve as an open polyline.
                         if (DimensionAnnotation.ArePointsEqual(pdfPoints[0], pdfPoints[pdfPoints.Length - 1], 971, 952))
-                            AngleMath.ႷႨ(gfx, pen, pdfPoints, 206, 197);
+                            AngleMath.StrokePolygon(gfx, pen, pdfPoints, 206, 197);
                         else
                             BoolValueEditor.DrawPolyline(gfx, pen, pdfPoints, 911, 1012);
                     }

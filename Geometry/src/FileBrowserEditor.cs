@@ -31,7 +31,7 @@ namespace Geometry
             this.textBox = new TextBox();
             LayoutHelper.Ⴍ(this.textBox, Camera.PickAlertBrush(0x3b1, 0x3c8), 0x3db, 0x3e9);
             MarginHelper.Ⴅ(this.textBox, new Thickness(0.0), 0x3cf, 0x388);
-            ClickBinder2.ႨႷ(this.textBox, new Thickness(0.0), 0x309, 0x348);
+            ClickBinder2.ApplyBorderThickness(this.textBox, new Thickness(0.0), 0x309, 0x348);
             VoxelGrid.SetVerticalAlignment(this.textBox, VerticalAlignment.Center, 0x317, 0x333);
             ViewportControl.AddFocusHandler(this.textBox, new RoutedEventHandler(this.OnTextBoxGotFocus), 190, 0x89);
             DepthComparer.ToggleFocusHandler(this.textBox, new RoutedEventHandler(this.OnTextBoxLostFocus), 0x1ef, 0x18c);
@@ -41,7 +41,7 @@ namespace Geometry
             this.browseButton = new Button();
             Canvas icon = (Canvas) ScriptCommand.GetResourceValue(BoundsMath.Ⴄ(panel, 0x1d4, 0x192), StringDecoder.DecodeString4(877434163), 0x1df, 0x1dc);
             PageSelectionWindow.SetContent(this.browseButton, icon, 0x1be, 0x197);
-            ClickBinder2.Ⴀ(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonClick), 0x15a, 0x10d);
+            ClickBinder2.SubscribeClick(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonClick), 0x15a, 0x10d);
             ScriptItemsWindow.SetVisibility(this.browseButton, Visibility.Hidden, 0x51, 70);
             ViewportControl.AddFocusHandler(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonGotFocus), 0x12a, 0x11d);
             DepthComparer.ToggleFocusHandler(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonLostFocus), 0x17e, 0x11d);
@@ -218,7 +218,7 @@ namespace Geometry
         [SecuritySafeCritical]
         static FileBrowserEditor()
         {
-            Bootstrap.Ⴄ();
+            Bootstrap.EnsureInitialized();
         }
 
         internal static void SetFilterIndex(Microsoft.Win32.FileDialog dialog, int index, int key1, int key2)

@@ -26,7 +26,7 @@ namespace Geometry
             this.textBox = new TextBox();
             LayoutHelper.Ⴍ(this.textBox, Camera.PickAlertBrush(0x79, 0), 0x3d, 15);
             MarginHelper.Ⴅ(this.textBox, new Thickness(0.0), 0x27b, 0x23c);
-            ClickBinder2.ႨႷ(this.textBox, new Thickness(0.0), 0x181, 0x1c0);
+            ClickBinder2.ApplyBorderThickness(this.textBox, new Thickness(0.0), 0x181, 0x1c0);
             VoxelGrid.SetVerticalAlignment(this.textBox, VerticalAlignment.Center, 0x312, 0x336);
             ViewportControl.AddFocusHandler(this.textBox, new RoutedEventHandler(this.OnTextBoxGotFocus), 0x11b, 300);
             DepthComparer.ToggleFocusHandler(this.textBox, new RoutedEventHandler(this.OnTextBoxLostFocus), 0x17e, 0x11d);
@@ -38,7 +38,7 @@ namespace Geometry
             this.browseButton = new Button();
             Canvas icon = (Canvas) ScriptCommand.GetResourceValue(BoundsMath.Ⴄ(panel, 0x12f, 0x169), StringDecoder.DecodeString4(877434163), 0x2ae, 0x2ad);
             PageSelectionWindow.SetContent(this.browseButton, icon, 0x2fc, 0x2d5);
-            ClickBinder2.Ⴀ(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonClick), 0x1dd, 0x18a);
+            ClickBinder2.SubscribeClick(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonClick), 0x1dd, 0x18a);
             ScriptItemsWindow.SetVisibility(this.browseButton, Visibility.Hidden, 0x31d, 0x30a);
             ViewportControl.AddFocusHandler(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonGotFocus), 0x29a, 0x2ad);
             DepthComparer.ToggleFocusHandler(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonLostFocus), 0x19e, 0x1fd);
@@ -195,7 +195,7 @@ namespace Geometry
         [System.Security.SecuritySafeCritical]
         static FolderBrowserEditor()
         {
-            Bootstrap.Ⴄ();
+            Bootstrap.EnsureInitialized();
         }
 
         internal static void TranslateMatrix(ref Matrix3D matrix, Vector3D offset, int key1, int key2)

@@ -342,7 +342,7 @@ namespace Geometry
             // unions made while shapes were attached.
             Bounds = ik.ႨႳႠ();
 
-            this.ႨႰ().ႨႼ();
+            this.ႨႰ().EnterSelectMode();
             // The guard avoids indexing an empty ik when the file contributed no element groups.
             if (ik.Count > 0)
             {

@@ -11,7 +11,7 @@ namespace Geometry
         private void RestoreWorkspace()
         {
             int startIndex;
-            AppPaths.Ⴃ(false);
+            AppPaths.BeginState(false);
             GridColumnHelper.Ⴅ(this);
             this.cameraService.InitializeComponent2();
             if (this.documentPanel != null)
@@ -31,8 +31,8 @@ namespace Geometry
             this.appController.Ⴅ();
             // The docking layout is saved to a file in the data folder, where the start reads it
             // (OnWindowLoaded), so the panel arrangement returns at the next start.
-            this.dockingManager.SaveLayout(AppPaths.Ⴅ() + StringDecoder.ResolveString3(1195819779));
-            AppPaths.Ⴐ(false);
+            this.dockingManager.SaveLayout(AppPaths.DataFolderPath() + StringDecoder.ResolveString3(1195819779));
+            AppPaths.EndState(false);
         }
 
         private void OnOptionsRequested(object sender, RoutedEventArgs e)
@@ -170,7 +170,7 @@ namespace Geometry
             this.cameraService.headerBorder.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.ResolveString2(2082973967), 0.9), this.appController.Ⴃ(StringDecoder.DecodeString4(877434293), 0.9));
             this.cameraService.InputBorder.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.DecodeString5(1122166349), 0.9), this.appController.Ⴃ(StringDecoder.Decode(1825513847), 0.9));
             // The stored value is a fraction, so 0.9 becomes a column width of 90.
-            PointSerializer.ႨႷ(this.cameraService.mainColumn, new GridLength(this.appController.Ⴃ(StringDecoder.ResolveString(1296867236), 0.9) * 100d), 1005, 952);
+            PointSerializer.ApplyColumnWidth(this.cameraService.mainColumn, new GridLength(this.appController.Ⴃ(StringDecoder.ResolveString(1296867236), 0.9) * 100d), 1005, 952);
             this.cameraService.toolbarPanelA.Opacity = this.appController.Ⴃ(StringDecoder.DecryptString(65596950), 0.7);
             this.cameraService.panelE1.Opacity = this.appController.Ⴃ(StringDecoder.DecodeString2(673209739), 0.7);
             // The capture flag is set only when it differs from the stored setting, which avoids
@@ -192,14 +192,14 @@ namespace Geometry
             // the new path, the path is switched, and the window closes so the app restarts
             // against the new location; isDirty3 is set before Close so shutdown handling can tell
             // this close apart.
-            string dataPath = this.appController.Ⴓ(StringDecoder.DecryptString(65596951), (object)AppPaths.Ⴄ());
-            if (dataPath != AppPaths.Ⴄ())
+            string dataPath = this.appController.Ⴓ(StringDecoder.DecryptString(65596951), (object)AppPaths.CurrentDataFolder());
+            if (dataPath != AppPaths.CurrentDataFolder())
             {
                 // The active document is suspended around the copy and resumed after the path
                 // switch, so nothing writes into the old folder while it is being copied.
                 this.activeDocument.ႥႨ();
-                FileHelper.Ⴄ(AppPaths.Ⴄ(), dataPath, true);
-                AppPaths.Ⴅ(dataPath);
+                FileHelper.Ⴄ(AppPaths.CurrentDataFolder(), dataPath, true);
+                AppPaths.ChangeDataFolder(dataPath);
                 this.activeDocument.ႥႷ();
                 MessageBox.Show(this.documentManager.Ⴈ((object)StringDecoder.DecodeString3(1419167598)), this.applicationTitle);
                 this.isDirty3 = true;
@@ -238,7 +238,7 @@ namespace Geometry
                 if (!this.cameraService.rootGrid.Children.Contains(this.treeHost))
                 {
                     Text.Ⴗ(this.treeHost, this.FontSize - 2d, 513, 543);
-                    this.treeHost.ႨႤႤ(0.8);
+                    this.treeHost.ApplyZoom(0.8);
                     ValueConverter2.Ⴀ(this.cameraService.rootGrid.Children, this.treeHost, 663, 703);
                     Grid.SetColumn(this.treeHost, 0);
                     Grid.SetColumnSpan(this.treeHost, 2);
@@ -258,7 +258,7 @@ namespace Geometry
             }
             this.toolboxPanel.Content = this.treeHost;
             this.treeHost.FontSize = this.FontSize;
-            this.treeHost.ႨႤႤ(1d);
+            this.treeHost.ApplyZoom(1d);
         }
     }
 }

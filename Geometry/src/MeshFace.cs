@@ -688,19 +688,19 @@ namespace Geometry
 		/// </summary>
 		public void Read(BinaryReader reader)
 		{
-			_P1 = PointSerializer.Ⴄ(reader);
-			_P2 = PointSerializer.Ⴄ(reader);
-			_P3 = PointSerializer.Ⴄ(reader);
-			_P4 = PointSerializer.Ⴄ(reader);
+			_P1 = PointSerializer.ReadPointValue(reader);
+			_P2 = PointSerializer.ReadPointValue(reader);
+			_P3 = PointSerializer.ReadPointValue(reader);
+			_P4 = PointSerializer.ReadPointValue(reader);
 			_knorm = PointMath.Ⴍ(_P4);
 		}
 
 		public void Write(BinaryWriter writer)
 		{
-			PointSerializer.Ⴄ(writer, _P1);
-			PointSerializer.Ⴄ(writer, _P2);
-			PointSerializer.Ⴄ(writer, _P3);
-			PointSerializer.Ⴄ(writer, _P4);
+			PointSerializer.WritePoint3D(writer, _P1);
+			PointSerializer.WritePoint3D(writer, _P2);
+			PointSerializer.WritePoint3D(writer, _P3);
+			PointSerializer.WritePoint3D(writer, _P4);
 		}
 
 		public override string ToString()

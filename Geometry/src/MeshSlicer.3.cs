@@ -77,7 +77,7 @@ namespace Geometry {
                     }
                 }
                 else if (segment.IsArc && other.IsLine()) {
-                    var points = CurveGeometry.Ⴓ(other.GetStartPoint(), segment.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
+                    var points = CurveGeometry.SegmentCircleIntersections(other.GetStartPoint(), segment.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
                     foreach (var point in points) {
                         // Points outside the arc's sweep are ignored, so a line near the full
                         // circle but not near the drawn arc is not flagged.
@@ -85,32 +85,32 @@ namespace Geometry {
                         if (Point3DExtensions.DistanceSquared(other.GetStartPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(other.GetEndPoint(), segment.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(other.GetEndPoint(), segment.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
                     foreach (var point in points) {
                         if (!segment.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(other.GetEndPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(other.GetMidpoint(), segment.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(other.GetMidpoint(), segment.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
                     foreach (var point in points) {
                         if (!segment.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(other.GetMidpoint(), point) < maxX) return true;
                     }
                 }
                 else if (segment.IsLine() && other.IsArc) {
-                    var points = CurveGeometry.Ⴓ(segment.GetStartPoint(), other.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
+                    var points = CurveGeometry.SegmentCircleIntersections(segment.GetStartPoint(), other.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
                     foreach (var point in points) {
                         if (!other.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(segment.GetStartPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(segment.GetEndPoint(), other.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(segment.GetEndPoint(), other.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
                     foreach (var point in points) {
                         if (!other.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(segment.GetEndPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(segment.GetMidpoint(), other.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(segment.GetMidpoint(), other.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
                     foreach (var point in points) {
                         if (!other.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(segment.GetMidpoint(), point) < maxX) return true;
@@ -121,37 +121,37 @@ namespace Geometry {
                     // are probed against the other arc's range, then the other arc's points
                     // against this one. Dropping either half misses pairs where only one arc's
                     // points come close.
-                    var points = CurveGeometry.Ⴓ(segment.GetStartPoint(), segment.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
+                    var points = CurveGeometry.SegmentCircleIntersections(segment.GetStartPoint(), segment.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
                     foreach (var point in points) {
                         if (!other.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(segment.GetStartPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(segment.GetMidpoint(), segment.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(segment.GetMidpoint(), segment.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
                     foreach (var point in points) {
                         if (!other.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(segment.GetMidpoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(segment.GetEndPoint(), segment.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(segment.GetEndPoint(), segment.GetCenterPoint(), other.GetCenterPoint(), other.Radius);
                     foreach (var point in points) {
                         if (!other.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(segment.GetEndPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(other.GetStartPoint(), other.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(other.GetStartPoint(), other.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
                     foreach (var point in points) {
                         if (!segment.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(other.GetStartPoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(other.GetMidpoint(), other.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(other.GetMidpoint(), other.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
                     foreach (var point in points) {
                         if (!segment.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(other.GetMidpoint(), point) < maxX) return true;
                     }
 
-                    points = CurveGeometry.Ⴓ(other.GetEndPoint(), other.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
+                    points = CurveGeometry.SegmentCircleIntersections(other.GetEndPoint(), other.GetCenterPoint(), segment.GetCenterPoint(), segment.Radius);
                     foreach (var point in points) {
                         if (!segment.IsPointInArcRange(point)) continue;
                         if (Point3DExtensions.DistanceSquared(other.GetEndPoint(), point) < maxX) return true;

@@ -60,7 +60,7 @@ namespace Geometry
             this.InitializeComponent();
             this.showFullPoint = false;
             // The frame style is picked once here; Ctrl+Space can change it later.
-            if (ConfigCheck.Ⴈ(MotionScript.Ⴈ(AppSettings.Ⴍ(), 435, 386), "DefaultToolWindow", 195, 187))
+            if (ConfigCheck.HasSubstring(MotionScript.Ⴈ(AppSettings.GetCommandLine(), 435, 386), "DefaultToolWindow", 195, 187))
             {
                 WindowStyle = WindowStyle.ToolWindow;
             }
@@ -81,7 +81,7 @@ namespace Geometry
                         // about the same size.
                         this.Height += 20.0;
                     }
-                    else if (!ConfigCheck.Ⴈ(MotionScript.Ⴈ(AppSettings.Ⴍ(), 600, 617), "DefaultToolWindow", 663, 751))
+                    else if (!ConfigCheck.HasSubstring(MotionScript.Ⴈ(AppSettings.GetCommandLine(), 600, 617), "DefaultToolWindow", 663, 751))
                     {
                         WindowStyle = WindowStyle.None;
                         this.Height -= 20.0;

@@ -238,7 +238,7 @@ namespace Geometry
                 }
             }
             this.ClearSelection();
-            this.History.ႤႼ();
+            this.History.ClearHistory();
             this.OnChanged(EventArgs.Empty);
             this.Invalidate();
             // Minutes, seconds and milliseconds are logged as separate fields, so a load of an

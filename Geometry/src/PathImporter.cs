@@ -43,7 +43,7 @@ namespace Geometry
         /// </summary>
         public void Import(string val)
         {
-            AppInfo.Ⴃ(false);
+            AppInfo.BeginState(false);
             var exe = new TextFormatter();
             exe.Ⴄ();
 
@@ -52,7 +52,7 @@ namespace Geometry
             exe.Ⴈ();
             Logger2.Ⴐ((object)exe.Ⴅ());
 
-            AppInfo.Ⴓ(false);
+            AppInfo.FinishState(false);
         }
 
         void ParseFile(string source)

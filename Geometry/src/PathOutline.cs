@@ -41,7 +41,7 @@ namespace Geometry
         {
             this.outline = new PointList();
             IsLocked = true;
-            lastZoom = context.Device().ႤႰႤ().Zoom();
+            lastZoom = context.Device().CurrentCamera().Zoom();
         }
         public void Begin(Point3D point)
         {
@@ -88,7 +88,7 @@ namespace Geometry
         {
             ColoredVertex[] array = default(ColoredVertex[]);
             base.OnStateChanged();
-            lastZoom = Context.Device().ႤႰႤ().Zoom();
+            lastZoom = Context.Device().CurrentCamera().Zoom();
             Context.ReleaseSegment(Resources);
             Context.ReleaseSegment(shadeSlot);
             Context.ReleaseSegment(handleSlot);
@@ -97,20 +97,20 @@ namespace Geometry
             // released.
             if (array.Length > 1)
             {
-                Resources = Context.CreateVertexSegment(array.Length, Context.Device().ႤႤႣ(), false);
+                Resources = Context.CreateVertexSegment(array.Length, Context.Device().WriteOnlyUsage(), false);
                 Context.UploadData(Resources, array);
             }
             array = BuildShadeVertices();
             if (array.Length > 1)
             {
-                shadeSlot = Context.CreateVertexSegment(array.Length, Context.Device().ႤႤႣ(), false);
+                shadeSlot = Context.CreateVertexSegment(array.Length, Context.Device().WriteOnlyUsage(), false);
                 Context.UploadData(shadeSlot, array);
             }
             OnInvalidated();
             array = BuildHandleVertices();
             if (array.Length > 1)
             {
-                handleSlot = Context.CreateVertexSegment(array.Length, Context.Device().ႤႤႣ(), false);
+                handleSlot = Context.CreateVertexSegment(array.Length, Context.Device().WriteOnlyUsage(), false);
                 Context.UploadData(handleSlot, array);
             }
         }
@@ -142,13 +142,13 @@ namespace Geometry
                 foreach (Point3D item in outline)
                 {
                     Point3D point = item;
-                    if (CoordinateReader.Ⴈ(ref point, 140, 235) < minX)
+                    if (CoordinateReader.GetXCoordinate(ref point, 140, 235) < minX)
                     {
-                        minX = CoordinateReader.Ⴈ(ref point, 251, 156);
+                        minX = CoordinateReader.GetXCoordinate(ref point, 251, 156);
                     }
-                    if (CoordinateReader.Ⴈ(ref point, 964, 931) > maxX)
+                    if (CoordinateReader.GetXCoordinate(ref point, 964, 931) > maxX)
                     {
-                        maxX = CoordinateReader.Ⴈ(ref point, 490, 397);
+                        maxX = CoordinateReader.GetXCoordinate(ref point, 490, 397);
                     }
                     if (MainWindow.ReadPointY(ref point, 577, 623) < minY)
                     {
@@ -181,7 +181,7 @@ namespace Geometry
         {
             ColoredVertex[] array = default(ColoredVertex[]);
             // The shade uses the tint's colour at 0.2 alpha.
-            Color shade = BrushFactory.Ⴃ(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 97, 6), SpriteList.GetScaledGreen(ref Tint, 372, 319), SpriteList.GetScaledBlue(ref Tint, 620, 636), 275, 277);
+            Color shade = BrushFactory.ColorFromScRgb(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 97, 6), SpriteList.GetScaledGreen(ref Tint, 372, 319), SpriteList.GetScaledBlue(ref Tint, 620, 636), 275, 277);
             array = new ColoredVertex[this.outline.Count];
             for (int i = 0; i < this.outline.Count; i++)
             {
@@ -194,7 +194,7 @@ namespace Geometry
             // Vertices 0 to 3 are shaded corners used as a filled quad, and vertices 4 to 8 trace
             // a closed border in the tint colour, ending back at the top-left corner.
             ColoredVertex[] array = new ColoredVertex[9];
-            Color shade = BrushFactory.Ⴃ(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 801, 838), SpriteList.GetScaledGreen(ref Tint, 52, 127), SpriteList.GetScaledBlue(ref Tint, 227, 243), 87, 81);
+            Color shade = BrushFactory.ColorFromScRgb(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 801, 838), SpriteList.GetScaledGreen(ref Tint, 52, 127), SpriteList.GetScaledBlue(ref Tint, 227, 243), 87, 81);
             array[0] = new ColoredVertex(PointMath2.Ⴃ(GeometryBuffer2.GetTopLeft(ref handleBounds, 845, 804)), shade);
             array[1] = new ColoredVertex(PointMath2.Ⴃ(RectEdgeReader.Ⴅ(ref handleBounds, 493, 454)), shade);
             array[2] = new ColoredVertex(PointMath2.Ⴃ(EventRegistry.Ⴈ(ref handleBounds, 376, 316)), shade);
@@ -209,7 +209,7 @@ namespace Geometry
         protected override void OnUpdated()
         {
             // A zoom change alters arrowSize, so the geometry has to be rebuilt before drawing.
-            if (lastZoom != Context.Device().ႤႰႤ().Zoom())
+            if (lastZoom != Context.Device().CurrentCamera().Zoom())
             {
                 this.OnStateChanged();
             }
@@ -225,7 +225,7 @@ namespace Geometry
                 Context.SetOffsetRange(handleSlot, Context.Device().ႤႤႤ(), 0, 2);
                 Context.SetOffsetRange(handleSlot, Context.Device().ႤႤႷ(), 4, 4);
             }
-            ViewportBase viewport = Context.Device().ႤႰႤ();
+            ViewportBase viewport = Context.Device().CurrentCamera();
             Point topRight = RectEdgeReader.Ⴅ(ref Bounds, 476, 503);
             double x = Line2.GetPointX(ref topRight, 45, 46);
             Point corner = RectEdgeReader.Ⴅ(ref Bounds, 832, 875);
@@ -234,7 +234,7 @@ namespace Geometry
         public override bool HitTest(Point3D point)
         {
             // Hit testing sets IsActive as a side effect, and it uses X and Y only.
-            IsActive = handleBounds.Contains(CoordinateReader.Ⴈ(ref point, 486, 385), MainWindow.ReadPointY(ref point, 307, 285));
+            IsActive = handleBounds.Contains(CoordinateReader.GetXCoordinate(ref point, 486, 385), MainWindow.ReadPointY(ref point, 307, 285));
             return IsActive;
         }
         public override PointList CreatePoints()
@@ -246,7 +246,7 @@ namespace Geometry
                 {
                     // Only segments longer than ten screen units get snap points: the arc midpoint
                     // and the end point.
-                    if (item.Length > Context.Device().ႤႰႤ().UnitWidth * 10.0)
+                    if (item.Length > Context.Device().CurrentCamera().UnitWidth * 10.0)
                     {
                         points.Add(item.ArcMidpoint);
                         points.Add(item.EndPoint);
@@ -310,7 +310,7 @@ namespace Geometry
                 }
                 // The arrow size follows UnitWidth, so the arrow keeps the same on-screen size at
                 // any zoom; this is why OnUpdated rebuilds everything when the zoom changes.
-                arrowSize = Context.Device().ႤႰႤ().UnitWidth * 10.0;
+                arrowSize = Context.Device().CurrentCamera().UnitWidth * 10.0;
                 // The tail sits arrowSize behind the anchor and the tip arrowSize ahead; the two
                 // base corners lie half of arrowSize to either side of the tail, giving a triangle
                 // 2 * arrowSize long and arrowSize wide.
@@ -428,11 +428,11 @@ namespace Geometry
         {
             // Reading places the marker with Begin, which rebuilds its buffers. The stream holds
             // only the anchor point, so the segment path has to be set separately.
-            Begin(PointSerializer.Ⴄ(reader));
+            Begin(PointSerializer.ReadPointValue(reader));
         }
         public void WriteTo(BinaryWriter writer)
         {
-            PointSerializer.Ⴄ(writer, Points[0]);
+            PointSerializer.WritePoint3D(writer, Points[0]);
         }
         internal static Type ResolveType(RuntimeTypeHandle handle, int first, int second)
         {

@@ -43,16 +43,16 @@ namespace Geometry
 			{
 				// The vertices are sized from the device scale, so they are rebuilt whenever that
 				// value changes and the markers keep a constant size on screen.
-				if (this.scale != this.manager.Device().ႤႰႤ().ႨႠႨ())
+				if (this.scale != this.manager.Device().CurrentCamera().ႨႠႨ())
 				{
 					this.RebuildSegment();
 				}
 				foreach (Point3D point in this.points)
 				{
-					this.manager.Device().ႤႰႠ();
-					this.manager.Device().ႤႷႠ();
-					this.manager.Device().ႼႠ(point);
-					this.manager.Device().ႼႠ(this.manager.Device().ႤႰႤ().ႨႠႤ());
+					this.manager.Device().PushCurrentTransform();
+					this.manager.Device().ResetToIdentity();
+					this.manager.Device().TranslateBy(point);
+					this.manager.Device().TranslateBy(this.manager.Device().CurrentCamera().ႨႠႤ());
 					this.manager.Device().ႨႣ(this.scale, this.scale, 0.0);
 					this.manager.Device().ႤႨႨ();
 					this.manager.SetTopology(this.segment, this.manager.Device().ႤႤႷ());
@@ -68,13 +68,13 @@ namespace Geometry
 			// exists.
 			this.Dispose();
 			ColoredVertex[] vertices = this.BuildVertices();
-			this.segment = this.manager.CreateVertexSegment(vertices.Length, this.manager.Device().ႤႤႣ(), false);
+			this.segment = this.manager.CreateVertexSegment(vertices.Length, this.manager.Device().WriteOnlyUsage(), false);
 			this.manager.UploadData<ColoredVertex>(this.segment, vertices);
 		}
 
 		private ColoredVertex[] BuildVertices()
 		{
-			this.scale = this.manager.Device().ႤႰႤ().ႨႠႨ();
+			this.scale = this.manager.Device().CurrentCamera().ႨႠႨ();
 			// The radius shrinks as the scale grows. For example, a scale of 2.0 gives a radius of
 			// 5.0 and a scale of 0.5 gives 20.0.
 			double num = 10.0 / this.scale;

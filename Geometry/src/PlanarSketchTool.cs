@@ -21,7 +21,7 @@ namespace Geometry
 		[System.Security.SecuritySafeCritical]
 		static PlanarSketchTool()
 		{
-			Bootstrap.Ⴄ();
+			Bootstrap.EnsureInitialized();
 		}
 
 		public ScaleMode State()
@@ -66,13 +66,13 @@ namespace Geometry
 		public PlanarSketchTool(GeometryManager manager) : base(manager)
 		{
 			this.arcPoints = new PointList();
-			this.rb = manager.CreateVertexSegment(2, manager.Device().ႤႤႣ(), true);
+			this.rb = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), true);
 			manager.UploadData(this.rb, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(385, 467)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(81, 3))
 			});
-			this.guideSlot = manager.CreateVertexSegment(3, manager.Device().ႤႤႣ(), true);
+			this.guideSlot = manager.CreateVertexSegment(3, manager.Device().WriteOnlyUsage(), true);
 			manager.UploadData(this.guideSlot, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(953, 1003)),
@@ -116,7 +116,7 @@ namespace Geometry
 		protected override void RebuildLayers()
 		{
 			this.ra.ReleaseSegment(this.rb);
-			this.rb = this.ra.CreateVertexSegment(2, this.ra.Device().ႤႤႣ(), true);
+			this.rb = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
 			this.ra.UploadData(this.rb, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(819, 865)),
@@ -125,7 +125,7 @@ namespace Geometry
 			this.ra.ReleaseSegment(this.guideSlot);
 			// This rebuild makes the guide segment two vertices long; UpdatePreview recreates it
 			// at three when the shape has three points.
-			this.guideSlot = this.ra.CreateVertexSegment(2, this.ra.Device().ႤႤႣ(), true);
+			this.guideSlot = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
 			this.ra.UploadData(this.guideSlot, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(286, 332)),
@@ -161,7 +161,7 @@ namespace Geometry
 				}
 				if (this.arcPoints.Count > 1)
 				{
-					this.rb = this.ra.CreateVertexSegment(this.arcPoints.Count, this.ra.Device().ႤႤႣ(), true);
+					this.rb = this.ra.CreateVertexSegment(this.arcPoints.Count, this.ra.Device().WriteOnlyUsage(), true);
 					ColoredVertex[] array = new ColoredVertex[this.arcPoints.Count];
 					for (int i = 0; i < this.arcPoints.Count; i++)
 					{
@@ -176,7 +176,7 @@ namespace Geometry
 					if (this.qz.Count == 2)
 					{
 						this.ra.ReleaseSegment(this.guideSlot);
-						this.guideSlot = this.ra.CreateVertexSegment(2, this.ra.Device().ႤႤႣ(), true);
+						this.guideSlot = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
 						this.ra.UploadData(this.guideSlot, new ColoredVertex[]
 						{
 							new ColoredVertex(this.qz[0], Shape2.DefaultBackground),
@@ -189,7 +189,7 @@ namespace Geometry
 						if (this.qz.Count == 3)
 						{
 							this.ra.ReleaseSegment(this.guideSlot);
-							this.guideSlot = this.ra.CreateVertexSegment(3, this.ra.Device().ႤႤႣ(), true);
+							this.guideSlot = this.ra.CreateVertexSegment(3, this.ra.Device().WriteOnlyUsage(), true);
 							this.ra.UploadData(this.guideSlot, new ColoredVertex[]
 							{
 								new ColoredVertex(this.startPoint, Shape2.DefaultBackground),
@@ -214,13 +214,13 @@ namespace Geometry
 			this.UpdatePreview(point, color);
 			if (this.arcPoints.Count > 0)
 			{
-				SlimDX.Vector2 vector = this.ra.Device().ႤႰႤ().ႰႥ(CoordinateReader.Ⴈ(ref point, 16, 119), MainWindow.ReadPointY(ref point, 633, 599));
+				SlimDX.Vector2 vector = this.ra.Device().CurrentCamera().ႰႥ(CoordinateReader.GetXCoordinate(ref point, 16, 119), MainWindow.ReadPointY(ref point, 633, 599));
 				Point3D point3D = new Point3D(vector.X + 5f, vector.Y + 5f, 0.0);
 				// With one committed pick, the label shows the distance from the last pick to the
 				// cursor.
 				if (this.qz.Count == 1)
 				{
-					this.textRenderer.DrawText(AngleMath.ႨႷ(PointMath.Ⴅ(this.qz.Ⴈ(), point), 2, 114, 125).ToString(), FontFactory.Api.Ⴀ(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
+					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.Ⴅ(this.qz.Ⴈ(), point), 2, 114, 125).ToString(), FontFactory.Api.Ⴀ(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
 				}
 				else
 				{
@@ -228,7 +228,7 @@ namespace Geometry
 					// the radius.
 					if (!DrillOperationList.ႨႭ(this.radius, 159, 189))
 					{
-						this.textRenderer.DrawText(AngleMath.ႨႷ(this.radius, 2, 252, 243).ToString() + StringDecoder.DecodeString(1266591655) + AngleMath.ႨႷ(this.sweepAngle, 2, 407, 408).ToString() + StringDecoder.ResolveString2(2082974102), FontFactory.Api.Ⴀ(StringDecoder.DecodeString4(877434313), TerrainRenderer.PickNamedColor(320, 274)), point3D);
+						this.textRenderer.DrawText(AngleMath.RoundToDigits(this.radius, 2, 252, 243).ToString() + StringDecoder.DecodeString(1266591655) + AngleMath.RoundToDigits(this.sweepAngle, 2, 407, 408).ToString() + StringDecoder.ResolveString2(2082974102), FontFactory.Api.Ⴀ(StringDecoder.DecodeString4(877434313), TerrainRenderer.PickNamedColor(320, 274)), point3D);
 					}
 				}
 				this.ra.SetTopology(this.rb, this.ra.Device().ႤႤႷ());
@@ -313,12 +313,12 @@ namespace Geometry
 		private void BuildArcPoints()
 		{
 			System.Collections.Generic.List<double[]> collection = CurveMath.Ⴗ(
-				CoordinateReader.Ⴈ(ref this.startPoint, 630, 529),
+				CoordinateReader.GetXCoordinate(ref this.startPoint, 630, 529),
 				MainWindow.ReadPointY(ref this.startPoint, 860, 882),
 				ArcShape3.ExtractZ(ref this.startPoint, 562, 595),
-				CoordinateReader.Ⴈ(ref this.centerPoint, 129, 230),
+				CoordinateReader.GetXCoordinate(ref this.centerPoint, 129, 230),
 				MainWindow.ReadPointY(ref this.centerPoint, 829, 787),
-				CoordinateReader.Ⴈ(ref this.endPoint, 331, 300),
+				CoordinateReader.GetXCoordinate(ref this.endPoint, 331, 300),
 				MainWindow.ReadPointY(ref this.endPoint, 364, 322),
 				ArcShape3.ExtractZ(ref this.endPoint, 629, 532),
 				this.isFlipped,

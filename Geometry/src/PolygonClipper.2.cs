@@ -76,9 +76,9 @@ namespace Geometry {
             // The three thresholds scale with the tolerance. For example, with tolerance 1.0,
             // minLength and maxGap come out around 0.05 and minBulge around 0.01, assuming the
             // helper picks the scaled value.
-            double minLength = AngleMath.ႷႭ(CurveGeometry.Tolerance, (0.05 * tolerance), 546, 576);
-            double minBulge = AngleMath.ႷႭ(CurveGeometry.Tolerance, (0.01 * tolerance), 831, 861);
-            double maxGap = AngleMath.ႷႭ(CurveGeometry.Tolerance, (0.05 * tolerance), 56, 90);
+            double minLength = AngleMath.MaxOf(CurveGeometry.Tolerance, (0.05 * tolerance), 546, 576);
+            double minBulge = AngleMath.MaxOf(CurveGeometry.Tolerance, (0.01 * tolerance), 831, 861);
+            double maxGap = AngleMath.MaxOf(CurveGeometry.Tolerance, (0.05 * tolerance), 56, 90);
             System.Collections.Generic.LinkedListNode<ArcSegment> current = outline.First;
             System.Collections.Generic.LinkedListNode<ArcSegment> next = current.Next;
             try {

@@ -329,7 +329,7 @@ namespace Geometry
                 {
                     // Segments shorter than ten times the context tolerance are left out of the
                     // snap geometry.
-                    if (i.Length() > owner.Context.ႨႳႼ().PickTolerance()*10)
+                    if (i.Length() > owner.Context.GetActiveView().PickTolerance()*10)
                     {
                         c.Add(i.Bounds2());
                         c.Add(i.EndPoint());
@@ -564,9 +564,9 @@ namespace Geometry
                 outline = new PointList();
                 offset = reader.ReadDouble();
                 width = reader.ReadDouble();
-                AddPoint( BinaryHelper.Ⴈ( reader ) );
+                AddPoint( BinaryHelper.ReadPoint3DValue( reader ) );
                 index = reader.ReadInt32();
-                PathMath.Ⴅ( outline, reader );
+                PathMath.LoadPoints( outline, reader );
             }
             else
             {
@@ -578,27 +578,27 @@ namespace Geometry
                     else if (r == StringDecoder.DecodeString4(1467998725))
                         width = reader.ReadDouble();
                     else if (r == StringDecoder.DecryptString(1890623648))
-                        AddPoint( BinaryHelper.Ⴈ( reader ) );
+                        AddPoint( BinaryHelper.ReadPoint3DValue( reader ) );
                     else if (r == StringDecoder.DecodeString3(1540053474))
                         index = reader.ReadInt32();
                     else if (r == StringDecoder.Decrypt(957506058))
                         reader.ReadInt32();
                     else if (r == StringDecoder.ResolveString(1017064602))
-                        PathMath.Ⴅ( outline, reader );
+                        PathMath.LoadPoints( outline, reader );
                 }
             }
             created = true;
         }
         public void WriteTo(BinaryWriter writer)
         {
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString4(1467998766), offset);
-            BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString(540082113), width);
-            BinaryHelper.Ⴀ(writer, StringDecoder.DecodeString2(1906432674), points[0]);
-            BinaryHelper.Ⴄ(writer, StringDecoder.DecodeString(540082112), index);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString4(1467998766), offset);
+            BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString(540082113), width);
+            BinaryHelper.WriteNamedPoint3D(writer, StringDecoder.DecodeString2(1906432674), points[0]);
+            BinaryHelper.WriteNamedInt32(writer, StringDecoder.DecodeString(540082112), index);
             // The outline tag is written by hand because PathMath writes the points right after
             // it. The final string closes the tagged block that ReadFrom loops over.
             writer.Write(StringDecoder.DecodeString2(1906432701));
-            PathMath.Ⴃ( outline, writer );
+            PathMath.SavePoints( outline, writer );
 
             writer.Write(StringDecoder.DecodeString(540082127));
         }

@@ -54,7 +54,7 @@ namespace Geometry
                 RightMarker.ႨႤ();
             }
 
-            if (ActiveTool.ႤႼ())
+            if (ActiveTool.HasSelection())
             {
                 bool allowOverlap;
                 // A single tool element always allows overlap; several allow it only when Control
@@ -168,7 +168,7 @@ namespace Geometry
                 return;
 
             BackgroundBrush.IsEnabled = (IsDirty = true);
-            Surface.ႨႭႨ();
+            Surface.RequestRefresh();
             // Press position is kept to measure the release distance in OnRightButtonUp.
             LastPoint = MousePositionHelper.Ⴗ(e, sender as Control, 255, 128);
         }
@@ -210,7 +210,7 @@ namespace Geometry
                 // segment becomes SecondaryNode and the trigger is reset but kept for reuse.
                 if (ArmTrigger.CurrentStep == -1 && ArmTrigger.Points.Count > 1)
                 {
-                    ActiveTool.ႨႰ();
+                    ActiveTool.RequestRedraw();
                     List<DrawingItem> segments = ArmTrigger.QuerySegments(ActiveTool.ႤႳ());
                     SecondaryNode = segments.Last();
                     ArmTrigger.Reset();
@@ -243,14 +243,14 @@ namespace Geometry
 
             ActiveTool.ClearActiveEditor();
             DataSource.NextInstanceId();
-            TickerLabel.ႭႤ();
+            TickerLabel.ClearPoints();
 
             ShowTitle = false;
             ShowTicks = false;
 
             WireframeLayer.SetIsActive(false);
 
-            Surface.ႨႭႨ();
+            Surface.RequestRefresh();
         }
 
         public void OnMouseWheel(object sender, MouseWheelEventArgs e)
@@ -263,7 +263,7 @@ namespace Geometry
 
             // Wheel delta is applied to the unit scale, then the surface is redrawn.
             BackgroundBrush.RecalculateUnitScale(RecordCollection.GetWheelDelta(e, 517, 575), true);
-            Surface.ႨႭႨ();
+            Surface.RequestRefresh();
         }
     }
 }

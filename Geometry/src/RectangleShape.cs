@@ -47,7 +47,7 @@ namespace Geometry
 			Points.Ⴈ();
 			Context.ReleaseSegment(Resources);
 			// The segment has exactly 9 vertices, matching the array from BuildVertices.
-			Resources = Context.CreateVertexSegment(9, Context.Device().ႤႤႣ(), true);
+			Resources = Context.CreateVertexSegment(9, Context.Device().WriteOnlyUsage(), true);
 
 			Context.UploadData(Resources, BuildVertices());
 
@@ -80,7 +80,7 @@ namespace Geometry
 
 		private ColoredVertex[] BuildVertices()
 		{
-			Color frameColor = ColorConverter.Ⴅ(910, 1005);
+			Color frameColor = ColorConverter.ColorFromTable(910, 1005);
 
 			// Vertices 0 to 3 are the four corners of the fill in tinted colour. Vertices 4 to 8
 			// trace the frame outline and end back at the start corner, so the outline is closed.
@@ -140,12 +140,12 @@ namespace Geometry
 				Point3D corner = new Point3D(0, 0, 0);
 				corner.X = corner.X + deltaX;
 				corner.Y = corner.Y + deltaY;
-				Context.Device().ႤႰႠ();
-				Context.Device().ႤႷႠ();
-				Context.Device().ႼႠ(corner);
-				Context.Device().ႼႠ(Context.Device().ႤႰႤ().ႨႠႤ());
+				Context.Device().PushCurrentTransform();
+				Context.Device().ResetToIdentity();
+				Context.Device().TranslateBy(corner);
+				Context.Device().TranslateBy(Context.Device().CurrentCamera().ႨႠႤ());
 
-				Context.Device().ႨႣ(Context.Device().ႤႰႤ().ႨႠႨ(), Context.Device().ႤႰႤ().ႨႠႨ(), 0);
+				Context.Device().ႨႣ(Context.Device().CurrentCamera().ႨႠႨ(), Context.Device().CurrentCamera().ႨႠႨ(), 0);
 				Context.Device().ႤႨႨ();
 				Context.SetOffsetRange(Resources, Context.Device().ႤႤႤ(), 0, 2);
 

@@ -28,7 +28,7 @@ namespace Geometry
 		[SecuritySafeCritical]
 		static ReportClient()
 		{
-			Bootstrap.Ⴄ();
+			Bootstrap.EnsureInitialized();
 		}
 
 		public ReportClient()
@@ -102,7 +102,7 @@ namespace Geometry
 						if (MeshBuilder.StringEquals(FontFactory.Api.Ⴓ(StringDecoder.DecodeString2(673209411), StringDecoder.DecodeString(1266591437)), StringDecoder.DecodeString(1266591437), 613, 590))
 						{
 							TextEditor2.SetProxyCredentials(proxy, DpiYReader.Ⴓ(676, 718), 593, 630);
-							BrushFactory2.Ⴄ(proxy, true, 399, 444);
+							BrushFactory2.SetBypassProxyOnLocal(proxy, true, 399, 444);
 							Logger.Ⴍ(new object[] { StringDecoder.DecodeString4(877433945) });
 						}
 						else
@@ -112,7 +112,7 @@ namespace Geometry
 							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.Ⴓ("HTTP_PROXY_USERNAME", ""), FontFactory.Api.Ⴓ("HTTP_PROXY_PASSWORD", "")), 273, 310);
 							Logger.Ⴍ(new object[] { StringDecoder.ResolveString(1296867309) });
 						}
-						Converter.Ⴐ(request, proxy, 34, 125);
+						Converter.SetProxy(request, proxy, 34, 125);
 						Logger.Ⴍ(new object[] { CuboidModel.Concat(StringDecoder.ResolveString3(1195819844), address, 686, 709) });
 					}
 				}
@@ -169,7 +169,7 @@ namespace Geometry
 						if (MeshBuilder.StringEquals(FontFactory.Api.Ⴓ(StringDecoder.ResolveString2(2082973894), StringDecoder.DecodeString4(877434034)), StringDecoder.DecodeString4(877434034), 869, 846))
 						{
 							TextEditor2.SetProxyCredentials(proxy, DpiYReader.Ⴓ(988, 950), 390, 417);
-							BrushFactory2.Ⴄ(proxy, true, 785, 802);
+							BrushFactory2.SetBypassProxyOnLocal(proxy, true, 785, 802);
 							Logger.Ⴍ(new object[] { StringDecoder.Decode(1825513807) });
 						}
 						else
@@ -177,7 +177,7 @@ namespace Geometry
 							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.Ⴓ("HTTP_PROXY_USERNAME", ""), FontFactory.Api.Ⴓ("HTTP_PROXY_PASSWORD", "")), 330, 365);
 							Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819849) });
 						}
-						Converter.Ⴐ(request, proxy, 23, 72);
+						Converter.SetProxy(request, proxy, 23, 72);
 						Logger.Ⴍ(new object[] { CuboidModel.Concat(StringDecoder.DecodeString(1266591692), address, 1021, 918) });
 					}
 				}
@@ -293,7 +293,7 @@ namespace Geometry
 				{
 					continue;
 				}
-				if (MeshBuilder.StringEquals(ControlFocusHelper.Ⴍ(xmlTextReader, 112, 97), StringDecoder.DecryptString(65596964), 49, 26))
+				if (MeshBuilder.StringEquals(ControlFocusHelper.GetNodeName(xmlTextReader, 112, 97), StringDecoder.DecryptString(65596964), 49, 26))
 				{
 					this.markerFound = true;
 				}
@@ -303,7 +303,7 @@ namespace Geometry
 				{
 					continue;
 				}
-				if (!MeshBuilder.StringEquals(ControlFocusHelper.Ⴍ(xmlTextReader, 111, 126), "getCurrentPririTraVersionForRunningInstanceResponse", 404, 447))
+				if (!MeshBuilder.StringEquals(ControlFocusHelper.GetNodeName(xmlTextReader, 111, 126), "getCurrentPririTraVersionForRunningInstanceResponse", 404, 447))
 				{
 					continue;
 				}

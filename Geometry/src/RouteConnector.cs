@@ -29,7 +29,7 @@ namespace Geometry
 
         public RouteConnector(GeometryManager manager) : base(manager)
         {
-            rb = manager.CreateVertexSegment(2, manager.Device().ႤႤႣ(), false);
+            rb = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), false);
             manager.UploadData(rb, new ColoredVertex[]{
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(26, 72)),
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(336, 258)),
@@ -64,7 +64,7 @@ namespace Geometry
             qz.Clear();
             ra.ReleaseSegment(rb);
             ra.ReleaseSegment(labelSegment);
-            rb = ra.CreateVertexSegment(2, ra.Device().ႤႤႣ(), false);
+            rb = ra.CreateVertexSegment(2, ra.Device().WriteOnlyUsage(), false);
             ra.UploadData(rb, new ColoredVertex[]{
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(597, 519)),
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(179, 225)),
@@ -154,14 +154,14 @@ namespace Geometry
             ra.ReleaseSegment(rb);
             // Holds every placed point plus the live cursor point as the last vertex, so the
             // leader follows the mouse before the next click.
-            rb = ra.CreateVertexSegment(qz.Count + 1, ra.Device().ႤႤႣ(), false);
+            rb = ra.CreateVertexSegment(qz.Count + 1, ra.Device().WriteOnlyUsage(), false);
             vertices = new ColoredVertex[qz.Count + 1];
             for (int i = 0; i < qz.Count; i++)
                 vertices[i] = new ColoredVertex(qz[i], color);
             vertices[vertices.Length - 1] = new ColoredVertex(point, color);
             ra.UploadData(rb, vertices);
             ra.ReleaseSegment(labelSegment);
-            labelSegment = ra.CreateVertexSegment(2, ra.Device().ႤႤႣ(), false);
+            labelSegment = ra.CreateVertexSegment(2, ra.Device().WriteOnlyUsage(), false);
             ra.UploadData(labelSegment, BuildLabelBox(point, color));
 
             // With two or more placed points the arrowhead points from the first point toward the
@@ -169,7 +169,7 @@ namespace Geometry
             if (qz.Count > 1)
             {
                 ra.ReleaseSegment(arrowSegment);
-                arrowSegment = ra.CreateVertexSegment(6, ra.Device().ႤႤႣ(), false);
+                arrowSegment = ra.CreateVertexSegment(6, ra.Device().WriteOnlyUsage(), false);
                 ra.UploadData(arrowSegment, BuildArrow(qz[0], qz[1], color));
             }
         }
@@ -184,7 +184,7 @@ namespace Geometry
             labelBounds = textRenderer.MeasureText(labelText);
             // Measured text size comes back scaled by the view factor; dividing by it brings the
             // box into drawing units so it stays around the text at any zoom.
-            labelBounds.Scale(1.0 / ra.Device().ႤႰႤ().ႨႠႨ(), 1.0 / ra.Device().ႤႰႤ().ႨႠႨ());
+            labelBounds.Scale(1.0 / ra.Device().CurrentCamera().ႨႠႨ(), 1.0 / ra.Device().CurrentCamera().ႨႠႨ());
             // Centers the box horizontally on the anchor and puts its bottom edge at the anchor,
             // matching the offsets used when the text is drawn in Draw.
             transform.Translate(-labelBounds.Width / 2, -labelBounds.Height);
@@ -210,9 +210,9 @@ namespace Geometry
                 return;
             // The font is rebuilt only when the view scale changes, so text size follows the zoom
             // without making a new renderer every frame.
-            if (viewScale != ra.Device().ႤႰႤ().ႨႠႨ())
+            if (viewScale != ra.Device().CurrentCamera().ႨႠႨ())
             {
-                viewScale = ra.Device().ႤႰႤ().ႨႠႨ();
+                viewScale = ra.Device().CurrentCamera().ႨႠႨ();
                 textRenderer.Dispose();
                 textRenderer = ra.Device().ႨႤႥ(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
             }
@@ -223,7 +223,7 @@ namespace Geometry
             if (qz.Count == 1)
             {
                 ra.ReleaseSegment(arrowSegment);
-                arrowSegment = ra.CreateVertexSegment(6, ra.Device().ႤႤႣ(), false);
+                arrowSegment = ra.CreateVertexSegment(6, ra.Device().WriteOnlyUsage(), false);
                 ra.UploadData(arrowSegment, BuildArrow(qz[0], point, color));
             }
             ra.SetOffsetRange(arrowSegment, ra.Device().ႤႤႨ(), 0, 1);
@@ -233,7 +233,7 @@ namespace Geometry
             SlimDX.Vector2 screenPoint;
             Matrix3D textTransform;
             anchor = new Point3D(point.X, point.Y + CurveMath.ic, 0);
-            screenPoint = ra.Device().ႤႰႤ().ႰႥ(anchor.X, anchor.Y);
+            screenPoint = ra.Device().CurrentCamera().ႰႥ(anchor.X, anchor.Y);
             textTransform = Matrix3D.Identity;
             textTransform.Translate(new Vector3D(screenPoint.X, screenPoint.Y, 0));
             labelBounds = textRenderer.MeasureText(labelText);

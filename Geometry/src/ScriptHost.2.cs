@@ -144,11 +144,11 @@ namespace Geometry
                 // script that failed to run would throw less useful errors.
                 if (LineRenderer2.HasScriptError(this.script, 404, 428))
                 {
-                    object[] details = new object[] { StringDecoder.DecryptString(65597145), global::Geometry.ConvertHelper.Ⴅ(global::Geometry.ValueConverter2.Ⴓ(this.script, 965, 1007), 567, 572), StringDecoder.ResolveString(1296867004), global::Geometry.ConvertHelper.Ⴅ(global::Geometry.ValueConverter2.Ⴓ(this.script, 305, 283), 581, 585), StringDecoder.Decode(1825513905), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 23, 61), 391, 480) };
+                    object[] details = new object[] { StringDecoder.DecryptString(65597145), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 965, 1007), 567, 572), StringDecoder.ResolveString(1296867004), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 305, 283), 581, 585), StringDecoder.Decode(1825513905), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 23, 61), 391, 480) };
                     // The same error details are sent to both logger channels.
                     global::Geometry.Logger.Ⴓ(ShapeChain.JoinParts(details, 605, 564));
                     object[] message = new object[1];
-                    object[] parts = new object[] { "Unable to parse script file:\n", global::Geometry.ConvertHelper.Ⴅ(global::Geometry.ValueConverter2.Ⴓ(this.script, 838, 876), 731, 720), StringDecoder.ResolveString2(2082973761), global::Geometry.ConvertHelper.Ⴅ(global::Geometry.ValueConverter2.Ⴓ(this.script, 771, 809), 983, 987), StringDecoder.DecodeString(1266591547), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 345, 371), 164, 195) };
+                    object[] parts = new object[] { "Unable to parse script file:\n", global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 838, 876), 731, 720), StringDecoder.ResolveString2(2082973761), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 771, 809), 983, 987), StringDecoder.DecodeString(1266591547), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 345, 371), 164, 195) };
                     message[0] = ShapeChain.JoinParts(parts, 192, 169);
                     global::Geometry.Logger.Ⴍ((object[]) message);
                     this.isLoaded = false;
@@ -190,7 +190,7 @@ namespace Geometry
                     // treated as a numeric code page.
                     if (encodingName != null && global::Geometry.MeshBuilder.StringEquals(encodingName, "R8", 851, 888))
                     {
-                        this.encoding = global::Geometry.AppPaths.ႨႠ();
+                        this.encoding = global::Geometry.AppPaths.AnsiEncoding();
                     }
                     else if (encodingName != null && global::Geometry.MeshBuilder.StringEquals(encodingName, "RR", 394, 417))
                     {
@@ -233,7 +233,7 @@ namespace Geometry
                 {
                     object[] encodingArgs = new object[] { encodingError.Message };
                     global::Geometry.Logger.Ⴍ((object[]) encodingArgs);
-                    this.encoding = global::Geometry.AppPaths.ႨႠ();
+                    this.encoding = global::Geometry.AppPaths.AnsiEncoding();
                     this.isLoaded = false;
                 }
                 // The feature flags are optional. A missing member or a non-bool value is ignored,
@@ -282,7 +282,7 @@ namespace Geometry
         {
             // Paired with the call in finally, so it is undone on every path, including early
             // returns.
-            global::Geometry.AppPaths.Ⴃ(false);
+            global::Geometry.AppPaths.BeginState(false);
             try
             {
                 object values = ScopeLookup.Ⴗ(this.script, this.scriptObject, "view3dMinimumSize", 954, 943);
@@ -312,7 +312,7 @@ namespace Geometry
             }
             finally
             {
-                global::Geometry.AppPaths.Ⴐ(false);
+                global::Geometry.AppPaths.EndState(false);
             }
         }
 
@@ -321,7 +321,7 @@ namespace Geometry
         /// </summary>
         public virtual int[] GetColumnOffsets()
         {
-            global::Geometry.AppPaths.Ⴃ(false);
+            global::Geometry.AppPaths.BeginState(false);
             try
             {
                 object values = ScopeLookup.Ⴗ(this.script, this.scriptObject, "view3dViewArea", 898, 919);
@@ -349,7 +349,7 @@ namespace Geometry
             }
             finally
             {
-                global::Geometry.AppPaths.Ⴐ(false);
+                global::Geometry.AppPaths.EndState(false);
             }
         }
 
@@ -460,7 +460,7 @@ namespace Geometry
             string message = TextEditor2.GetMessage(error, 333, 298);
             if (error is Microsoft.Scripting.SyntaxErrorException)
             {
-                object[] args = new object[] { "Error in script file: ", this.title, "\n", global::Geometry.ConvertHelper.Ⴅ((Microsoft.Scripting.SyntaxErrorException) error, 197, 206), "\n", global::Geometry.ConvertHelper.Ⴅ((Microsoft.Scripting.SyntaxErrorException) error, 343, 347), "\n", TextEditor2.GetMessage(error, 606, 569) };
+                object[] args = new object[] { "Error in script file: ", this.title, "\n", global::Geometry.ConvertHelper.GetLineOrColumn((Microsoft.Scripting.SyntaxErrorException) error, 197, 206), "\n", global::Geometry.ConvertHelper.GetLineOrColumn((Microsoft.Scripting.SyntaxErrorException) error, 343, 347), "\n", TextEditor2.GetMessage(error, 606, 569) };
                 message = ShapeChain.JoinParts((object[]) args, 542, 631);
             }
             else

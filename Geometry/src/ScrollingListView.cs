@@ -93,7 +93,7 @@ namespace Geometry
 			this.lines = new List<string>();
 			this.selectedIndices = new List<int>();
 			this.commentBrush = SettingsPage.GetStatusBrush(642, 645);
-			this.numberBrush = ControlEnabler2.Ⴅ(964, 992);
+			this.numberBrush = ControlEnabler2.GetNumberBrush(964, 992);
 			this.axisBrush = ShapeExtensions.PickBrush(211, 141);
 			this.arcBrush = ShapeExtensions.PickBrush(899, 989);
 			this.gCodeBrush = BezierPath.GetDarkBlueBrush(296, 292);

@@ -84,7 +84,7 @@ namespace Geometry
 			}
 			rotationAxis.Normalize();
 			matrix = Matrix3D.Identity;
-			matrix.Rotate(new System.Windows.Media.Media3D.Quaternion(rotationAxis, AngleMath.Ⴃ(angle)));
+			matrix.Rotate(new System.Windows.Media.Media3D.Quaternion(rotationAxis, AngleMath.ToDegrees(angle)));
 			this.TransformGeometry(matrix);
 			using (List<GeometryBuffer2>.Enumerator enumerator = faces.GetEnumerator())
 			{
@@ -121,9 +121,9 @@ namespace Geometry
 				rotationAxis = new Vector3D(1.0, 0.0, 0.0);
 			}
 			rotationAxis.Normalize();
-			layout.ႤႰႤ().ႨႠႨ();
-			layout.ႤႰႠ();
-			layout.ႤႰႠ();
+			layout.CurrentCamera().ႨႠႨ();
+			layout.PushCurrentTransform();
+			layout.PushCurrentTransform();
 			// Z is negated here to match the mirrored Z of the geometry.
 			layout.ႨႥ((float)this.origin.X, (float)this.origin.Y, (float)(-this.origin.Z));
 			layout.ႨႨ((float)rotationAxis.X, (float)rotationAxis.Y, (float)rotationAxis.Z, (float)angle);

@@ -253,7 +253,7 @@ namespace Geometry
 			this.MainToolbar.SetDepth(SettingsStore2.FieldAccessor.Ⴈ(StringDecoder.DecryptString(1890623776), 2));
 			this.MainToolbar.SetWidth(SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString4(1467999115), 10.0));
 			this.MainToolbar.SetHeight(SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString5(1434660813), 10.0));
-			this.ColorScheme.SetStartColor(SettingsStore2.FieldAccessor.Ⴀ(StringDecoder.DecodeString4(1467999114), ColorFactory.ႤႣ(170, 170, 170, 913, 918)));
+			this.ColorScheme.SetStartColor(SettingsStore2.FieldAccessor.Ⴀ(StringDecoder.DecodeString4(1467999114), ColorFactory.ColorFromRgb(170, 170, 170, 913, 918)));
 			this.ColorScheme.SetEndColor(SettingsStore2.FieldAccessor.Ⴀ(StringDecoder.DecodeString3(1540053078), System.Windows.Media.Color.FromRgb(200, 200, 200)));
 			this.IsPinned = SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecodeString(540081754), true);
 			this.IsDirtyView = SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.Decrypt(957506552), true);
@@ -290,11 +290,11 @@ namespace Geometry
 		/// </summary>
 		private void ConfigureRenderer()
 		{
-			this.Surface.ႤႷႥ(false);
-			this.Surface.ႤႷႣ(true);
-			this.Surface.ႤႷႳ(BlendMode.Standard);
-			this.Surface.ႤႷႼ(true);
-			this.Surface.ႤႤႷ(ChartOption.InverseDestinationColor);
+			this.Surface.EnableLighting(false);
+			this.Surface.EnableDepthTest(true);
+			this.Surface.SetCulling(BlendMode.Standard);
+			this.Surface.EnableAlphaBlend(true);
+			this.Surface.SetBlendSource(ChartOption.InverseDestinationColor);
 			this.Surface.SetCachedState(ChartOption.DestinationAlpha);
 		}
 		/// <summary>
@@ -317,8 +317,8 @@ namespace Geometry
 			this.ColorScheme = new GradientBar(this.Surface);
 			// These colors are provisional. ApplyDefaults replaces them with the stored values, or
 			// with the same defaults when nothing is stored.
-			this.ColorScheme.SetStartColor(ColorFactory.ႤႣ(170, 170, 170, 924, 923));
-			this.ColorScheme.SetEndColor(ColorFactory.ႤႣ(200, 200, 200, 494, 489));
+			this.ColorScheme.SetStartColor(ColorFactory.ColorFromRgb(170, 170, 170, 924, 923));
+			this.ColorScheme.SetEndColor(ColorFactory.ColorFromRgb(200, 200, 200, 494, 489));
 			this.ColorScheme.Rebuild();
 			this.CaretPosition = this.Surface.CreateRenderTarget();
 			this.CaretPosition.BufferCapacity = 512;
@@ -337,7 +337,7 @@ namespace Geometry
 			}
 			if (this.ActiveTool != null)
 			{
-				this.ActiveTool.Ⴜ(this.CaretPosition);
+				this.ActiveTool.SetVertexManager(this.CaretPosition);
 			}
 			if (this.DataSource != null)
 			{
@@ -417,7 +417,7 @@ namespace Geometry
 			this.Surface.GetView().ScaleChanged -= new System.EventHandler(this.OnPanelUpdated);
 			this.Surface.GetView().PositionChanged -= new System.EventHandler(this.OnPanelClosed);
 			RingMarker.ႤႠႥ();
-			CachedArcs.ႤႠႨ();
+			CachedArcs.ResetCache();
 			ShapePiece.ResetHandlers();
 			LineEntity.ClearCaches();
 			DiamondMarker.ႤႠႨ();
@@ -448,7 +448,7 @@ namespace Geometry
 			this.MainToolbar.Dispose();
 			// This runs while CaretPosition is still alive, because the target is disposed and
 			// nulled a few lines below.
-			CircleShape.ႠႥ(this.CaretPosition);
+			CircleShape.ReleaseTargetBuffers(this.CaretPosition);
 			this.ItemList.Clear();
 			if (this.CaretPosition != null)
 			{
@@ -520,14 +520,14 @@ namespace Geometry
 				Diagnostics2.Ⴄ();
 				if (this.ActiveTool != null)
 				{
-					this.ActiveTool.Ⴜ(this.CaretPosition);
+					this.ActiveTool.SetVertexManager(this.CaretPosition);
 				}
 				if (this.DataSource != null)
 				{
 					this.DataSource.SetDataSource(this.SelectionRange);
 				}
 				RingMarker.ႤႠႥ();
-				CachedArcs.ႤႠႨ();
+				CachedArcs.ResetCache();
 				ShapePiece.ResetHandlers();
 				// Requires ActiveTool to be non-null, because the earlier null check does not
 				// guard this loop.

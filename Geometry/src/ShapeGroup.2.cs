@@ -600,13 +600,13 @@ namespace Geometry
 				// is assigned to a polygon.
 				for (int i = 1; i < remaining.Count; i++)
 				{
-					if (ClickBinder2.Ⴈ(outer, remaining[i]))
+					if (ClickBinder2.ContainsAll(outer, remaining[i]))
 					{
 						polygon.Add(remaining[i]);
 						remaining.RemoveAt(i);
 						i--;
 					}
-					else if (ClickBinder2.Ⴈ(remaining[i], outer))
+					else if (ClickBinder2.ContainsAll(remaining[i], outer))
 					{
 						polygon.Add(outer);
 						remaining.Remove(outer);
@@ -694,7 +694,7 @@ namespace Geometry
 					int primitive = 0;
 					if (contourInfo[entry + 1] == 0)
 					{
-						primitive = Context.Device().ႤႤႥ();
+						primitive = Context.Device().TriangleFanTopology();
 					}
 					else if (contourInfo[entry + 1] == 1)
 					{
@@ -754,7 +754,7 @@ namespace Geometry
 			{
 				return;
 			}
-			Brush = Context.CreateVertexSegment(total, Context.Device().ႤႤႣ(), true);
+			Brush = Context.CreateVertexSegment(total, Context.Device().WriteOnlyUsage(), true);
 			foreach (PointList contour in contours)
 			{
 				Context.UploadData<ColoredVertex>(Brush, ToVertices(contour));
@@ -829,7 +829,7 @@ namespace Geometry
 			{
 				return;
 			}
-			XSolidBrush brush = new XSolidBrush(ColorFactory.Ⴃ(EditorOptions.GetColorChannel(ref FillColor2, 389, 471), LogViewer.GetRedChannel(ref FillColor2, 735, 721), EditorOptions.GetColorChannel(ref FillColor2, 95, 12), RootFinder.GetBlue(ref FillColor2, 254, 151), 0, 71));
+			XSolidBrush brush = new XSolidBrush(ColorFactory.XColorFromArgb(EditorOptions.GetColorChannel(ref FillColor2, 389, 471), LogViewer.GetRedChannel(ref FillColor2, 735, 721), EditorOptions.GetColorChannel(ref FillColor2, 95, 12), RootFinder.GetBlue(ref FillColor2, 254, 151), 0, 71));
 			PointList points = new PointList();
 			foreach (PointList contour in contours)
 			{
@@ -943,8 +943,8 @@ namespace Geometry
 
 		protected override void OnSave(BinaryWriter writer)
 		{
-			PointSerializer.Ⴗ(writer, StringDecoder.DecryptString(65597291), isClosed);
-			PointSerializer.Ⴈ(writer, StringDecoder.DecodeString4(877433986), shapes.Count);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecryptString(65597291), isClosed);
+			PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString4(877433986), shapes.Count);
 			using (List<Shape2>.Enumerator enumerator = shapes.GetEnumerator())
 			{
 				while (enumerator.MoveNext())

@@ -1144,18 +1144,18 @@ namespace Geometry
 		/// </summary>
 		protected override void OnWriteExtra(BinaryWriter writer)
 		{
-			PointSerializer.Ⴗ(writer, StringDecoder.DecodeString2(673209490), outside);
-			PointSerializer.Ⴅ(writer, StringDecoder.Decode(1825513525), offset);
-			PointSerializer.Ⴗ(writer, StringDecoder.ResolveString3(1195819536), optionEnabled);
-			PointSerializer.Ⴗ(writer, StringDecoder.ResolveString2(2082973858), open);
-			PointSerializer.Ⴅ(writer, StringDecoder.DecodeString3(1419167250), speed);
-			PointSerializer.Ⴗ(writer, StringDecoder.DecodeString(1266591418), climbCut);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString2(673209490), outside);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.Decode(1825513525), offset);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString3(1195819536), optionEnabled);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString2(2082973858), open);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString3(1419167250), speed);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString(1266591418), climbCut);
 			ErrorReporter.Ⴄ(writer, StringDecoder.DecryptString(65597369), toolpaths);
 			if (paths != null)
 			{
 				PanelExtensions.WriteNamedPanels(writer, StringDecoder.ResolveString3(1195819750), paths);
 			}
-			PointSerializer.Ⴈ(writer, StringDecoder.ResolveString2(2082973857), arcPatterns.Count);
+			PointSerializer.WriteNamedInt(writer, StringDecoder.ResolveString2(2082973857), arcPatterns.Count);
 			if (arcPatterns.Count > 0)
 			{
 				ColorSchemeUpdater.WriteValue(writer, speed, 608, 623);
@@ -1167,7 +1167,7 @@ namespace Geometry
 					pattern.WriteState(writer);
 				}
 			}
-			PointSerializer.Ⴈ(writer, StringDecoder.ResolveString(1296866935), connectors.Count);
+			PointSerializer.WriteNamedInt(writer, StringDecoder.ResolveString(1296866935), connectors.Count);
 			if (connectors.Count > 0)
 			{
 				ItemListView.WriteValue(writer, connectorCount, 840, 825);
@@ -1178,7 +1178,7 @@ namespace Geometry
 					connector.WriteState(writer);
 				}
 			}
-			PointSerializer.Ⴈ(writer, StringDecoder.DecodeString(1266591316), outlines.Count);
+			PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString(1266591316), outlines.Count);
 			if (outlines.Count > 0)
 			{
 				foreach (PathOutline outline in outlines)
@@ -1186,7 +1186,7 @@ namespace Geometry
 					outline.WriteTo(writer);
 				}
 			}
-			PointSerializer.Ⴈ(writer, StringDecoder.DecodeString4(877434052), shapes.Count);
+			PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString4(877434052), shapes.Count);
 			foreach (Shape2 shape in shapes)
 			{
 				writer.Write(shape.ZIndex());
@@ -1234,10 +1234,10 @@ namespace Geometry
 						{
 							SegmentPath split = new SegmentPath();
 							Point3D startPoint = path[0].StartPoint;
-							Point3D opposite = new Point3D(CoordinateReader.Ⴈ(ref startPoint, 368, 279) - path[0].Radius * 2.0, MainWindow.ReadPointY(ref startPoint, 831, 785), ArcShape3.ExtractZ(ref startPoint, 556, 589));
+							Point3D opposite = new Point3D(CoordinateReader.GetXCoordinate(ref startPoint, 368, 279) - path[0].Radius * 2.0, MainWindow.ReadPointY(ref startPoint, 831, 785), ArcShape3.ExtractZ(ref startPoint, 556, 589));
 							split.Add(new Arc2(path[0].StartPoint, path[0].CenterPoint, opposite, clockwise, (object)null));
 							startPoint = path[0].StartPoint;
-							opposite = new Point3D(CoordinateReader.Ⴈ(ref startPoint, 801, 838) - path[0].Radius * 2.0, MainWindow.ReadPointY(ref startPoint, 344, 374), ArcShape3.ExtractZ(ref startPoint, 559, 590));
+							opposite = new Point3D(CoordinateReader.GetXCoordinate(ref startPoint, 801, 838) - path[0].Radius * 2.0, MainWindow.ReadPointY(ref startPoint, 344, 374), ArcShape3.ExtractZ(ref startPoint, 559, 590));
 							split.Add(new Arc2(opposite, path[0].CenterPoint, path[0].StartPoint, clockwise, (object)null));
 							path = split;
 						}
@@ -1250,7 +1250,7 @@ namespace Geometry
 								RouteConnector2 copy = new RouteConnector2(Material);
 								copy.SetSegments(path);
 								Point3D anchor = connector.GetAnchorPoint();
-								double anchorX = CoordinateReader.Ⴈ(ref anchor, 418, 453);
+								double anchorX = CoordinateReader.GetXCoordinate(ref anchor, 418, 453);
 								anchor = connector.GetAnchorPoint();
 								copy.Configure(new Point3D(anchorX, MainWindow.ReadPointY(ref anchor, 438, 408), z), connectorLength, toolDiameter);
 								placed.Add(copy);
@@ -1308,7 +1308,7 @@ namespace Geometry
 		[SecuritySafeCritical]
 		static SketchLayer()
 		{
-			Bootstrap.Ⴄ();
+			Bootstrap.EnsureInitialized();
 		}
 
 		internal static void SetWindowTop(Window window, double top, int key, int check)

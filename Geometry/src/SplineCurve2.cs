@@ -40,7 +40,7 @@ namespace Geometry
             // A single vertex cannot form a pair, so nothing is created or uploaded in that case.
             if (vertices.Length > 1)
             {
-                Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().ႤႤႣ(), true);
+                Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().WriteOnlyUsage(), true);
 
                 Context.UploadData<ColoredVertex>(Resources, vertices);
             }
@@ -59,7 +59,7 @@ namespace Geometry
             segmentPoints.Clear();
             // Spacing is a fixed 8 divided by the current view scale, so doubling the scale halves
             // the distance between points and doubles their number.
-            step = GetTint() / Context.Device().ႤႰႤ().ႨႠႨ();
+            step = GetTint() / Context.Device().CurrentCamera().ႨႠႨ();
             var start = Points.Ⴈ();
             var length = PointMath.Ⴅ(start, Points.Ⴄ());
             var direction = PointMath.Ⴐ(Points.Ⴈ(), Points.Ⴄ());
@@ -103,7 +103,7 @@ namespace Geometry
 
             Points.Add(start);
             Points.Add(end);
-            IsVisible = CoordinateReader.Ⴈ(ref start, 650, 749) != 0d || MainWindow.ReadPointY(ref start, 140, 162) != 0d || CoordinateReader.Ⴈ(ref end, 251, 156) != 0d || MainWindow.ReadPointY(ref end, 964, 1002) != 0d;
+            IsVisible = CoordinateReader.GetXCoordinate(ref start, 650, 749) != 0d || MainWindow.ReadPointY(ref start, 140, 162) != 0d || CoordinateReader.GetXCoordinate(ref end, 251, 156) != 0d || MainWindow.ReadPointY(ref end, 964, 1002) != 0d;
 
             this.OnStateChanged();
         }
@@ -116,7 +116,7 @@ namespace Geometry
                 {
                     // A change of view scale alters the spacing, so the vertices are rebuilt
                     // before the topology is set.
-                    if (lastScale != Context.Device().ႤႰႤ().ႨႠႨ())
+                    if (lastScale != Context.Device().CurrentCamera().ႨႠႨ())
                     {
                         this.OnStateChanged();
                     }

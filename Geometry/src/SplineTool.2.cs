@@ -49,9 +49,9 @@ namespace Geometry
             this.splineType = PririTra.SplineType.NaturalCubic;
             this.splinePoints = new PointList();
 
-            this.rb = manager.CreateVertexSegment(2, manager.Device().ႤႤႣ(), false);
+            this.rb = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), false);
             manager.UploadData(this.rb, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(549, 631)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(230, 180)) });
-            this.controlSegment = manager.CreateVertexSegment(2, manager.Device().ႤႤႣ(), true);
+            this.controlSegment = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), true);
             manager.UploadData(this.controlSegment, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(543, 589)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(954, 1000)) });
             this.re = false;
 
@@ -89,10 +89,10 @@ namespace Geometry
             // Each segment is released before being replaced with a two-vertex placeholder, so no
             // segment stays allocated twice.
             this.ra.ReleaseSegment(this.rb);
-            this.rb = this.ra.CreateVertexSegment(2, this.ra.Device().ႤႤႣ(), false);
+            this.rb = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), false);
             this.ra.UploadData(this.rb, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(938, 1016)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(356, 310)) });
             this.ra.ReleaseSegment(this.controlSegment);
-            this.controlSegment = this.ra.CreateVertexSegment(2, this.ra.Device().ႤႤႣ(), true);
+            this.controlSegment = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
             this.ra.UploadData(this.controlSegment, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(932, 1014)), new ColoredVertex(new Point3D(0, 0, 0), System.Windows.Media.Colors.Black) });
         }
 
@@ -147,7 +147,7 @@ namespace Geometry
                 // This removes the cursor point appended above, leaving qz with the same entries
                 // it had on entry. It must come after the Calculate call, which reads qz.
                 this.qz.RemoveAt(this.qz.Count-1);
-                this.rb = this.ra.CreateVertexSegment(this.splinePoints.Count, this.ra.Device().ႤႤႣ(), false);
+                this.rb = this.ra.CreateVertexSegment(this.splinePoints.Count, this.ra.Device().WriteOnlyUsage(), false);
                 ColoredVertex[] kart = new ColoredVertex[this.splinePoints.Count];
                 for (int i = 0; i < this.splinePoints.Count; ++i)
                 {
@@ -166,7 +166,7 @@ namespace Geometry
                 // built, then removed again.
                 this.qz.Add(point);
                 this.ra.ReleaseSegment(this.controlSegment);
-                this.controlSegment = this.ra.CreateVertexSegment(this.qz.Count,this.ra.Device().ႤႤႣ(), true);
+                this.controlSegment = this.ra.CreateVertexSegment(this.qz.Count,this.ra.Device().WriteOnlyUsage(), true);
                 this.ra.UploadData(this.controlSegment, this.BuildControlPointVertices());
                 this.qz.RemoveAt(this.qz.Count - 1);
             }

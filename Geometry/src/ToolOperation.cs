@@ -399,7 +399,7 @@ namespace Geometry
 				text = ValueConverter.ReplaceChar(text, invalidChar, '_', 618, 576);
 			}
 			text = ValueConverter.ReplaceChar(text, ' ', '_', 21, 63);
-			string text2 = SlideGroup.Concatenate(AppPaths.Ⴅ(), StringDecoder.DecryptString(428062755), text, StringDecoder.DecryptString2(920046995), 287, 272);
+			string text2 = SlideGroup.Concatenate(AppPaths.DataFolderPath(), StringDecoder.DecryptString(428062755), text, StringDecoder.DecryptString2(920046995), 287, 272);
 			if (File.Exists(text2))
 			{
 				this.OutputPath = text2;

@@ -11,7 +11,7 @@ namespace Geometry
 		[SecuritySafeCritical]
 		static ToolPathSet()
 		{
-			Bootstrap.Ⴄ();
+			Bootstrap.EnsureInitialized();
 		}
 
 		[SpecialName]
@@ -445,11 +445,11 @@ namespace Geometry
 				{
 					if (this.clockwise)
 					{
-						ClickBinder2.Ⴐ(path);
+						ClickBinder2.EnsureClockwise(path);
 					}
 					else
 					{
-						ClickBinder2.Ⴍ(path);
+						ClickBinder2.EnsureCounterClockwise(path);
 					}
 					// Single-point paths get no line buffer, though they are still offered to
 					// AddAdorners, which skips them.
@@ -603,11 +603,11 @@ namespace Geometry
 			{
 				if (this.clockwise)
 				{
-					ClickBinder2.Ⴐ(path);
+					ClickBinder2.EnsureClockwise(path);
 				}
 				else
 				{
-					ClickBinder2.Ⴍ(path);
+					ClickBinder2.EnsureCounterClockwise(path);
 				}
 				if (this.buffers == null)
 				{
@@ -946,26 +946,26 @@ namespace Geometry
 
 		protected override void OnWriteExtra(BinaryWriter writer)
 		{
-			PointSerializer.Ⴗ(writer, StringDecoder.DecodeString2(673209491), this.clockwise);
-			PointSerializer.Ⴅ(writer, StringDecoder.Decode(1825513600), this.stepOver);
-			PointSerializer.Ⴅ(writer, StringDecoder.ResolveString3(1195819658), this.toolRadius);
-			PointSerializer.Ⴗ(writer, StringDecoder.ResolveString2(2082973716), this.filled);
-			PointSerializer.Ⴗ(writer, StringDecoder.DecodeString3(1419167372), this.useToolSettings);
-			PointSerializer.Ⴗ(writer, StringDecoder.DecodeString(1266591387), this.layoutFloating);
-			PointSerializer.Ⴅ(writer, StringDecoder.DecodeString5(1122166695), this.workingRadius);
-			PointSerializer.Ⴅ(writer, StringDecoder.DecryptString(65597418), this.workingStepOver);
-			PointSerializer.Ⴅ(writer, StringDecoder.DecodeString4(877434048), this.percentage);
-			PointSerializer.Ⴗ(writer, StringDecoder.ResolveString(1296866866), this.fixedPercentage);
-			PointSerializer.Ⴗ(writer, StringDecoder.DecodeString2(673209463), this.layoutLocked);
-			PointSerializer.Ⴗ(writer, StringDecoder.Decode(1825513691), this.layoutDirty);
-			PointSerializer.Ⴗ(writer, StringDecoder.ResolveString3(1195819630), this.layoutVisible);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString2(673209491), this.clockwise);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.Decode(1825513600), this.stepOver);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString3(1195819658), this.toolRadius);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString2(2082973716), this.filled);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString3(1419167372), this.useToolSettings);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString(1266591387), this.layoutFloating);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString5(1122166695), this.workingRadius);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecryptString(65597418), this.workingStepOver);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString4(877434048), this.percentage);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString(1296866866), this.fixedPercentage);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString2(673209463), this.layoutLocked);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.Decode(1825513691), this.layoutDirty);
+			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString3(1195819630), this.layoutVisible);
 			ErrorReporter.Ⴄ(writer, StringDecoder.ResolveString2(2082973874), this.paths);
 			PanelExtensions.WriteNamedPanels(writer, StringDecoder.DecodeString3(1419167375), this.outlines);
 			PanelExtensions.WriteNamedPanels(writer, StringDecoder.DecodeString(1266591246), this.bandOutlines);
-			PointSerializer.Ⴅ(writer, StringDecoder.DecodeString5(1122166688), this.allowance);
-			PointSerializer.Ⴅ(writer, StringDecoder.DecryptString(65597421), this.secondaryAllowance);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString5(1122166688), this.allowance);
+			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecryptString(65597421), this.secondaryAllowance);
 			// Shapes are written by ZIndex only and resolved again through the catalog on load.
-			PointSerializer.Ⴈ(writer, StringDecoder.DecodeString4(877434052), this.shapes.Count);
+			PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString4(877434052), this.shapes.Count);
 			using (List<Shape2>.Enumerator enumerator = this.shapes.GetEnumerator())
 			{
 				while (enumerator.MoveNext())

@@ -361,26 +361,26 @@ namespace Geometry {
 
 		/// <summary>Saves the settings to the specified writer.</summary>
 		public void WriteTo(BinaryWriter writer) {
-			BinaryHelper.Ⴓ(writer, StringDecoder.Decrypt(957506095), this.label);
-			BinaryHelper.Ⴓ(writer, StringDecoder.DecodeString3(1540053358), this.description);
-			BinaryHelper.Ⴄ(writer, StringDecoder.DecryptString(1890623523), index);
-			BinaryHelper.Ⴓ(writer, StringDecoder.DecodeString4(1467998865), target);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString(540081989), flow);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString2(1906432556), pressure);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecryptString2(687115676), temperature);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString6(224054137), mass);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString5(1434660559), density);
-			BinaryHelper.Ⴅ(writer, StringDecoder.ResolveString(1017064494), speed);
-			BinaryHelper.Ⴗ(writer, StringDecoder.Decrypt(957506184), isActive);
-			BinaryHelper.Ⴄ(writer, StringDecoder.DecodeString3(1540053359), (int) cooling);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecryptString(1890623520), volume);
-			BinaryHelper.Ⴗ(writer, StringDecoder.DecodeString4(1467998893), isEnabled);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString(540081988), humidity);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString2(1906432559), angle);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecryptString2(687115679), offset);
-			BinaryHelper.Ⴅ(writer, StringDecoder.DecodeString6(224054136), depth);
-			BinaryHelper.Ⴓ(writer, StringDecoder.DecodeString5(1434660552), code);
-			BinaryHelper.Ⴓ(writer, StringDecoder.ResolveString(1017064465), tag);
+			BinaryHelper.WriteNamedString(writer, StringDecoder.Decrypt(957506095), this.label);
+			BinaryHelper.WriteNamedString(writer, StringDecoder.DecodeString3(1540053358), this.description);
+			BinaryHelper.WriteNamedInt32(writer, StringDecoder.DecryptString(1890623523), index);
+			BinaryHelper.WriteNamedString(writer, StringDecoder.DecodeString4(1467998865), target);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString(540081989), flow);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString2(1906432556), pressure);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecryptString2(687115676), temperature);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString6(224054137), mass);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString5(1434660559), density);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.ResolveString(1017064494), speed);
+			BinaryHelper.WriteNamedBool(writer, StringDecoder.Decrypt(957506184), isActive);
+			BinaryHelper.WriteNamedInt32(writer, StringDecoder.DecodeString3(1540053359), (int) cooling);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecryptString(1890623520), volume);
+			BinaryHelper.WriteNamedBool(writer, StringDecoder.DecodeString4(1467998893), isEnabled);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString(540081988), humidity);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString2(1906432559), angle);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecryptString2(687115679), offset);
+			BinaryHelper.WriteNamedDouble(writer, StringDecoder.DecodeString6(224054136), depth);
+			BinaryHelper.WriteNamedString(writer, StringDecoder.DecodeString5(1434660552), code);
+			BinaryHelper.WriteNamedString(writer, StringDecoder.ResolveString(1017064465), tag);
 			// The cutter record is written only when target names an item in the shared library.
 			// It is a key, the tool kind as an int, then the cutter's own binary, which is the
 			// order ReadFrom's cutter branch reads back.

@@ -207,7 +207,7 @@ namespace Geometry
 						if (SketchElement.IsInitialized)
 							break;
 						
-						TraceCutPath(CoordinateReader.Ⴈ(ref point, 987, 956), MainWindow.ReadPointY(ref point, 282, 308), bounds, grid, ref position, ArcShape3.ExtractZ(ref position, 158, 255), ref path, speed, ref lastTick, donePoints, totalPoints, interval, true);
+						TraceCutPath(CoordinateReader.GetXCoordinate(ref point, 987, 956), MainWindow.ReadPointY(ref point, 282, 308), bounds, grid, ref position, ArcShape3.ExtractZ(ref position, 158, 255), ref path, speed, ref lastTick, donePoints, totalPoints, interval, true);
 						
 						// Progress is reported at most once per interval ticks; with 50 of 200
 						// points done it shows 25.

@@ -51,7 +51,7 @@ namespace Geometry
             }
             else if (name == StringDecoder.DecodeString5(1122166764))
             {
-                this.origin = PointSerializer.Ⴄ(reader);
+                this.origin = PointSerializer.ReadPointValue(reader);
             }
             else if (name == StringDecoder.ResolveString3(1195819571))
             {
@@ -95,7 +95,7 @@ namespace Geometry
             }
             else if (name == StringDecoder.ResolveString2(2082973881))
             {
-                Tint = PointSerializer.Ⴗ(reader);
+                Tint = PointSerializer.ReadColorValue(reader);
             }
             else if (name == StringDecoder.ResolveString3(1195819723))
             {
@@ -188,34 +188,34 @@ namespace Geometry
 
         protected override void OnWriteExtra(BinaryWriter writer)
         {
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString2(673209395), HasBorder);
-            PointSerializer.Ⴗ(writer, StringDecoder.Decode(1825513691), IsHatched);
-            PointSerializer.Ⴗ(writer, StringDecoder.ResolveString3(1195819725), IsTwoSided);
-            PointSerializer.Ⴅ(writer, StringDecoder.ResolveString2(2082973887), Overlap);
-            PointSerializer.Ⴃ(writer, StringDecoder.DecodeString3(1419167431), Tint);
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString(1266591418), IsClosed2);
-            PointSerializer.Ⴀ(writer, StringDecoder.DecodeString5(1122166764), origin);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecryptString(65597272), Width);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString4(877434055), Height);
-            PointSerializer.Ⴅ(writer, StringDecoder.ResolveString(1296866973), Pitch);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString2(673209393), Depth3);
-            PointSerializer.Ⴅ(writer, StringDecoder.Decode(1825513675), Angle);
-            PointSerializer.Ⴅ(writer, StringDecoder.ResolveString3(1195819724), Margin);
-            PointSerializer.Ⴈ(writer, StringDecoder.ResolveString2(2082973772), (int)mode);
-            PointSerializer.Ⴈ(writer, StringDecoder.DecodeString3(1419167430), (int)engraveMethod);
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString(1266591306), IsFilled2);
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString5(1122166766), IsMirrored);
-            PointSerializer.Ⴈ(writer, StringDecoder.DecryptString(65597367), (int)Alignment);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString4(877434053), Tolerance);
-            PointSerializer.Ⴅ(writer, StringDecoder.ResolveString(1296866931), Feed);
-            PointSerializer.Ⴗ(writer, StringDecoder.DecodeString2(673209394), IsEnabled);
-            PointSerializer.Ⴈ(writer, StringDecoder.Decode(1825513690), Repeat);
-            PointSerializer.Ⴅ(writer, StringDecoder.ResolveString3(1195819583), Speed);
-            PointSerializer.Ⴈ(writer, StringDecoder.ResolveString2(2082973805), (int)Corner);
-            PointSerializer.Ⴅ(writer, StringDecoder.DecodeString3(1419167425), Scale2);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString2(673209395), HasBorder);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.Decode(1825513691), IsHatched);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString3(1195819725), IsTwoSided);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString2(2082973887), Overlap);
+            PointSerializer.WriteNamedColor(writer, StringDecoder.DecodeString3(1419167431), Tint);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString(1266591418), IsClosed2);
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecodeString5(1122166764), origin);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecryptString(65597272), Width);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString4(877434055), Height);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString(1296866973), Pitch);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString2(673209393), Depth3);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.Decode(1825513675), Angle);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString3(1195819724), Margin);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.ResolveString2(2082973772), (int)mode);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString3(1419167430), (int)engraveMethod);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString(1266591306), IsFilled2);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString5(1122166766), IsMirrored);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.DecryptString(65597367), (int)Alignment);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString4(877434053), Tolerance);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString(1296866931), Feed);
+            PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString2(673209394), IsEnabled);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.Decode(1825513690), Repeat);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.ResolveString3(1195819583), Speed);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.ResolveString2(2082973805), (int)Corner);
+            PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString3(1419167425), Scale2);
             // The shape count is written, then one ZIndex value per shape. The reader resolves
             // each of these values back to a shape.
-            PointSerializer.Ⴈ(writer, StringDecoder.DecodeString(1266591303), Layers.Count);
+            PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString(1266591303), Layers.Count);
             foreach (Shape2 shape in Layers)
             {
                 ItemListView.WriteValue(writer, shape.ZIndex(), 343, 294);
@@ -224,7 +224,7 @@ namespace Geometry
             // when there are no grids and PathPoints is not null.
             if (Layers2.Count > 0)
             {
-                PointSerializer.Ⴈ(writer, StringDecoder.DecodeString2(673209389), Layers2.Count);
+                PointSerializer.WriteNamedInt(writer, StringDecoder.DecodeString2(673209389), Layers2.Count);
                 foreach (VoxelGrid grid in Layers2)
                 {
                     grid.WriteState(writer);

@@ -99,7 +99,7 @@ namespace Geometry
                 {
                     this.Speed = FontFactory.Api.Ⴃ(StringDecoder.DecodeString2(673209396), 0.004);
                 }
-                this.Corner = AlignMode.ႨႷ;
+                this.Corner = AlignMode.None;
             }
         }
 
@@ -232,17 +232,17 @@ namespace Geometry
                     // mm cutter gives +3, -3 or 0 for Tolerance and Feed.
                     switch (this.Alignment)
                     {
-                        case Alignment.Ⴜ:
+                        case Alignment.ToolOutside:
                             this.Tolerance = this.currentTool.Diameter / 2.0;
                             this.Feed = this.currentTool.Diameter / 2.0;
                             break;
 
-                        case Alignment.ႨႷ:
+                        case Alignment.ToolInside:
                             this.Tolerance = -this.currentTool.Diameter / 2.0;
                             this.Feed = -this.currentTool.Diameter / 2.0;
                             break;
 
-                        case Alignment.ႼႨ:
+                        case Alignment.ToolOnLine:
                             this.Tolerance = 0.0;
                             this.Feed = 0.0;
                             break;
@@ -253,7 +253,7 @@ namespace Geometry
                     while (enumerator.MoveNext())
                     {
                         VoxelGrid grid = enumerator.Current;
-                        grid.SetOriginX(CoordinateReader.Ⴈ(ref this.origin, 821, 850));
+                        grid.SetOriginX(CoordinateReader.GetXCoordinate(ref this.origin, 821, 850));
                         grid.SetOriginY(MainWindow.ReadPointY(ref this.origin, 657, 703));
                         grid.SetOriginZ(ArcShape3.ExtractZ(ref this.origin, 24, 121));
                         grid.SetSizeX(this.Width);

@@ -320,7 +320,7 @@ namespace Geometry
             }
 
             // Called outside the lock so the scene update does not hold the generator lock.
-            scene.ႨႳႣ().ႨႭႨ();
+            scene.ႨႳႣ().RequestRefresh();
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Geometry {
         [global::System.Security.SecuritySafeCritical]
         static ViewerControl() {
             // Runs once, before the first use of any member of this type.
-            Bootstrap.Ⴄ();
+            Bootstrap.EnsureInitialized();
         }
         internal static void WriteFileBytes(string path, byte[] bytes, int key1, int key2) {
             // The key pair must XOR to 46, or this call never returns.

@@ -120,8 +120,8 @@ namespace Geometry
                     {
                         this.viewModel.SetReady(false);
                     }
-                    BorderHelper2.Ⴅ(this.InputBorder, false, 918, 1011);
-                    BorderHelper2.Ⴅ(this.headerBorder, false, 564, 593);
+                    BorderHelper2.SetElementEnabled(this.InputBorder, false, 918, 1011);
+                    BorderHelper2.SetElementEnabled(this.headerBorder, false, 564, 593);
                 }
                 else
                 {
@@ -149,7 +149,7 @@ namespace Geometry
                     {
                         // The AppPaths.Ⴃ and AppPaths.Ⴐ calls bracket the text assignment below.
                         // Keep them paired with the assignment in between.
-                        AppPaths.Ⴃ(false);
+                        AppPaths.BeginState(false);
                         // When the check passes, double, int and float payloads are formatted with
                         // CurveMath.hy. Any other type, or a failed check, falls back to
                         // ToString().
@@ -180,7 +180,7 @@ namespace Geometry
                             this.InputTextBox.Text = e.Payload.ToString();
                         }
                         this.InputTextBox.Visibility = System.Windows.Visibility.Visible;
-                        AppPaths.Ⴐ(false);
+                        AppPaths.EndState(false);
                         this.isDragging = true;
                         this.selectedItem = e.Payload;
                     }
@@ -192,7 +192,7 @@ namespace Geometry
                     // and cachedValue records that this box is active.
                     if (e.OldValue != null)
                     {
-                        AppPaths.Ⴃ(false);
+                        AppPaths.BeginState(false);
                         if (Normalizer.ႨႰ(e.OldValue))
                         {
                             if (e.OldValue is double)
@@ -218,7 +218,7 @@ namespace Geometry
                         {
                             this.ValueTextBox.Text = e.OldValue.ToString();
                         }
-                        AppPaths.Ⴐ(false);
+                        AppPaths.EndState(false);
                         this.ValueTextBox.Visibility = System.Windows.Visibility.Visible;
                         this.labelD2.Text = e.Description;
                         this.labelD2.Visibility = System.Windows.Visibility.Visible;
@@ -327,8 +327,8 @@ namespace Geometry
                 // This undoes the animated branch, which set the view model not ready and disabled
                 // both borders.
                 this.viewModel.SetReady(true);
-                BorderHelper2.Ⴅ(this.InputBorder, true, 330, 303);
-                BorderHelper2.Ⴅ(this.headerBorder, true, 294, 323);
+                BorderHelper2.SetElementEnabled(this.InputBorder, true, 330, 303);
+                BorderHelper2.SetElementEnabled(this.headerBorder, true, 294, 323);
             }
             // Runs even when viewModel is null.
             this.OnRefreshed();

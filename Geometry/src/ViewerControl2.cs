@@ -77,7 +77,7 @@ namespace Geometry
             this.renderer = new Direct3DRenderer();
             // The D3DImage is shown through an ImageBrush on the root grid, so the 3D scene paints
             // behind every overlay declared in XAML.
-            CamOperation.Ⴜ(this.rootGrid, new ImageBrush(this.d3dImage), 369, 298);
+            CamOperation.SetPanelBackground(this.rootGrid, new ImageBrush(this.d3dImage), 369, 298);
             // Registered so the labels are re-applied each time this handler is raised. The direct
             // call below fills them before the first notification.
             Localizer.ResourceLookup.Ⴅ(new EventHandler(this.ApplyTexts));
@@ -124,24 +124,24 @@ namespace Geometry
         private void UpdateBoundsDisplay(object sender, EventArgs e)
         {
             AssimpModel model = (AssimpModel)this.viewport.Target;
-            Rect3D boundsX = model.Ⴄ();
+            Rect3D boundsX = model.GetModelBounds();
             double valueX = BoundsMath.Ⴗ(ref boundsX, 726, 750);
             SplineCurve2.SetText(this.boundsXText, valueX.ToString(), 855, 847);
-            Rect3D boundsZ = model.Ⴄ();
+            Rect3D boundsZ = model.GetModelBounds();
             double valueZ = BoundsMath.Ⴗ(ref boundsZ, 436, 397);
             SplineCurve2.SetText(this.boundsZText, valueZ.ToString(), 2, 26);
-            Rect3D depthBounds = model.Ⴄ();
+            Rect3D depthBounds = model.GetModelBounds();
             double depth = StateChangedEventArgs.GetDepth(ref depthBounds, 177, 163);
             SplineCurve2.SetText(this.centerYText, depth.ToString(), 545, 569);
-            Rect3D originBounds = model.Ⴄ();
+            Rect3D originBounds = model.GetModelBounds();
             double originX = SmoothingFilter.ReadRectX(ref originBounds, 594, 623);
             SplineCurve2.SetText(this.centerZText, originX.ToString(), 864, 888);
-            Rect3D originYBounds = model.Ⴄ();
+            Rect3D originYBounds = model.GetModelBounds();
             // Rect3D.Y and Z are the corner position, not a size. For Rect3D.Empty they are
             // positive infinity, and the text then shows that.
             double originY = originYBounds.Y;
             this.maxText.Text = originY.ToString();
-            Rect3D originZBounds = model.Ⴄ();
+            Rect3D originZBounds = model.GetModelBounds();
             double originZ = originZBounds.Z;
             this.averageText.Text = originZ.ToString();
         }
@@ -466,7 +466,7 @@ namespace Geometry
                     // calls come in pairs around the update.
                     try
                     {
-                        AppPaths.Ⴃ(false);
+                        AppPaths.BeginState(false);
                         object value = ScriptEditorWindow2.ConvertValue(ImageMeasureWindow.GetText(this.editBox, 1000, 903), HatchEntity.GetObjectType(this.editValue, 803, 809), 668, 668);
                         // false marks a live preview. ApplyEditValue passes true to commit.
                         this.viewport.UpdateCursor(value, false);
@@ -481,11 +481,11 @@ namespace Geometry
                                 this.editBox.SelectionLength = 0;
                             }
                         }
-                        AppPaths.Ⴐ(false);
+                        AppPaths.EndState(false);
                     }
                     catch
                     {
-                        AppPaths.Ⴐ(false);
+                        AppPaths.EndState(false);
                     }
                 }
             }
@@ -517,7 +517,7 @@ namespace Geometry
             bool open = false;
             try
             {
-                AppPaths.Ⴃ(false);
+                AppPaths.BeginState(false);
                 open = true;
                 object value = ScriptEditorWindow2.ConvertValue(ImageMeasureWindow.GetText(this.editBox, 839, 808), HatchEntity.GetObjectType(this.editValue, 806, 812), 520, 520);
                 this.viewport.UpdateCursor(value, true);
@@ -525,7 +525,7 @@ namespace Geometry
                 {
                     GalleryWindow.SetText(this.editBox, ValueConverter.Ⴗ(value, 160, 252), 989, 929);
                 }
-                AppPaths.Ⴐ(false);
+                AppPaths.EndState(false);
                 open = false;
                 this.Focus();
                 if (PageSelectionWindow.GetVisibility(this.nameBox, 568, 617) == Visibility.Visible)
@@ -539,7 +539,7 @@ namespace Geometry
             {
                 if (open)
                 {
-                    AppPaths.Ⴐ(false);
+                    AppPaths.EndState(false);
                 }
             }
         }
@@ -683,10 +683,10 @@ namespace Geometry
             // in both key-up and commit.
             if (args.Payload != null)
             {
-                AppPaths.Ⴃ(false);
+                AppPaths.BeginState(false);
                 this.editBox.Text = args.Payload.ToString();
                 this.editBox.Visibility = Visibility.Visible;
-                AppPaths.Ⴐ(false);
+                AppPaths.EndState(false);
                 this.isEditing = true;
                 this.editValue = args.Payload;
             }
@@ -698,9 +698,9 @@ namespace Geometry
             // shows it beside the description label.
             if (args.OldValue != null)
             {
-                AppPaths.Ⴃ(false);
+                AppPaths.BeginState(false);
                 this.nameBox.Text = args.OldValue.ToString();
-                AppPaths.Ⴐ(false);
+                AppPaths.EndState(false);
                 this.nameBox.Visibility = Visibility.Visible;
                 this.errorLabel.Content = args.Description;
                 this.errorLabel.Visibility = Visibility.Visible;
@@ -748,10 +748,10 @@ namespace Geometry
         /// </summary>
         private void OnScrollSliderValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            AppPaths.Ⴃ(false);
+            AppPaths.BeginState(false);
             double value = MeshBuilder.GetDepth(ref this.modelBounds, 95, 41) + StateChangedEventArgs.GetDepth(ref this.modelBounds, 581, 599) * RootFinder.GetRangeValue(this.scrollSlider, 252, 137) / 100d;
             this.editBox.Text = value.ToString();
-            AppPaths.Ⴐ(false);
+            AppPaths.EndState(false);
             this.ApplyEditValue();
         }
 

@@ -109,10 +109,10 @@ namespace Geometry {
             // Written as 2000 so that Load treats the rest as tagged fields rather than the legacy
             // layout.
             ColorSchemeUpdater.WriteValue(binaryWriter, 2000d, 24, 23);
-            PointSerializer.Ⴅ(binaryWriter, StringDecoder.ResolveString3(1195819633), this._Zoom);
-            PointSerializer.Ⴅ(binaryWriter, StringDecoder.ResolveString2(2082973716), this._OffsetX);
-            PointSerializer.Ⴅ(binaryWriter, StringDecoder.DecodeString3(1419167338), this._OffsetY);
-            PointSerializer.Ⴅ(binaryWriter, StringDecoder.DecodeString(1266591476), this._Rotation);
+            PointSerializer.WriteNamedDouble(binaryWriter, StringDecoder.ResolveString3(1195819633), this._Zoom);
+            PointSerializer.WriteNamedDouble(binaryWriter, StringDecoder.ResolveString2(2082973716), this._OffsetX);
+            PointSerializer.WriteNamedDouble(binaryWriter, StringDecoder.DecodeString3(1419167338), this._OffsetY);
+            PointSerializer.WriteNamedDouble(binaryWriter, StringDecoder.DecodeString(1266591476), this._Rotation);
             PageSettings2.WriteString(binaryWriter, StringDecoder.DecodeString5(1122166614), 635, 567);
             // The transform must be set before saving; a camera built with the parameterless
             // constructor and never loaded has no transform here.

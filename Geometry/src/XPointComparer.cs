@@ -11,16 +11,16 @@ namespace Geometry
 		/// </summary>
 		public int Compare(Polygon2 triangle1, Polygon2 triangle2)
 		{
-			var position1 = triangle1[0].ႤႨႰ();
-			var position2 = triangle2[0].ႤႨႰ();
+			var position1 = triangle1[0].GetFirstPoint();
+			var position2 = triangle2[0].GetFirstPoint();
 
 			if (position1.X < position2.X)
 			{
 				return -1;
 			}
 
-			var position3 = triangle1[0].ႤႨႰ();
-			var position4 = triangle2[0].ႤႨႰ();
+			var position3 = triangle1[0].GetFirstPoint();
+			var position4 = triangle2[0].GetFirstPoint();
 
 			if (position3.X > position4.X)
 			{

@@ -10,16 +10,16 @@ namespace Geometry
 	{
 		public int Compare(Polygon2 faces1, Polygon2 faces2)
 		{
-			var point1 = faces1[0].ႤႨႰ();
-			var point2 = faces2[0].ႤႨႰ();
+			var point1 = faces1[0].GetFirstPoint();
+			var point2 = faces2[0].GetFirstPoint();
 
 			if (point1.Y < point2.Y)
 			{
 				return -1;
 			}
 
-			var point3 = faces1[0].ႤႨႰ();
-			var point4 = faces2[0].ႤႨႰ();
+			var point3 = faces1[0].GetFirstPoint();
+			var point4 = faces2[0].GetFirstPoint();
 
 			if (point3.Y > point4.Y)
 			{
