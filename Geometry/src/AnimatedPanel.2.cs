@@ -185,7 +185,7 @@ namespace Geometry
 			// a default of 0.1 for millimetres and 0.004 otherwise.
 			if (!this.isLoading || this.elevation == 0.0)
 			{
-				if (this.canvas.ႼႥ().ႨႰႳ() == TORVITRO.GraphicsUnit.Millimeter)
+				if (this.canvas.ႼႥ().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter)
 				{
 					this.elevation = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.ResolveString(1017064497), 0.1);
 				}
@@ -218,7 +218,7 @@ namespace Geometry
 			array[0] = SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), this.name, StringDecoder.DecodeString(540082148), 891, 768);
 			Logger2.Ⴍ(array);
 			System.DateTime startTime = CrossMarker.Ⴄ(465, 405);
-			this.canvas.ႼႣ().ႭႼ(this.name);
+			this.canvas.ႼႣ().StartProgress(this.name);
 			// This waits until the pause flag drops before the build starts.
 			while (this.isPaused)
 			{
@@ -226,7 +226,7 @@ namespace Geometry
 			}
 			if (this.canvas != null)
 			{
-				this.canvas.ႼႣ().ႰႣ();
+				this.canvas.ႼႣ().ClearProgressText();
 			}
 			bool flag = false;
 			try
@@ -253,7 +253,7 @@ namespace Geometry
 			{
 				if (flag)
 				{
-					FileInfoHelper.Ⴍ(this, 860, 885);
+					FileInfoHelper.ExitMonitor(this, 860, 885);
 				}
 			}
 			// Elapsed time is the difference between two timestamps, so it includes any time spent
@@ -272,7 +272,7 @@ namespace Geometry
 			array3[7] = timeSpan.Milliseconds;
 			array2[num] = string.Concat(array3);
 			Logger2.Ⴍ(array2);
-			this.canvas.ႼႣ().ႰႥ();
+			this.canvas.ႼႣ().EndProgress();
 		}
 
 		private void RecalculateBounds(bool resetOrigin)
@@ -284,7 +284,7 @@ namespace Geometry
 				this.bounds = this.colorSources[0].GetBounds3D();
 				for (int num = 1; num < this.colorSources.Count; num++)
 				{
-					DrillToolpath2.ႤႳ(ref this.bounds, this.colorSources[num].GetBounds3D(), 57, 36);
+					DrillToolpath2.ExpandBounds(ref this.bounds, this.colorSources[num].GetBounds3D(), 57, 36);
 				}
 				if (resetOrigin && !this.isLoading)
 				{

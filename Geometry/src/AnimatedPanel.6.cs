@@ -18,7 +18,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().ႭႼ(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Ⴄ((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
+            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Ⴄ((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
             // The dirty flag is cleared before the rebuild, not after it.
             isDirty = false;
             // Every existing layer is emptied and given baseLevel before the first one is
@@ -82,7 +82,7 @@ namespace Geometry
             // Rebuild runs only after origin, sizes and solids are all set, because it reads them.
             mesher.Rebuild(true);
             mesher.IsClosed(true);
-            canvas.ႼႣ().ႰႥ();
+            canvas.ႼႣ().EndProgress();
         }
 
         protected override void ReadFrom(BinaryReader reader, string key, DrawingDocument document)

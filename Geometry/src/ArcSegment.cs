@@ -178,7 +178,7 @@ namespace Geometry
             }
             #endregion
             // This runs after the center has been recomputed, so it uses the adjusted ces.
-            Ⴅ = PointMath.Ⴗ(ces, middleAngle, radius);
+            midPoint = PointMath.Ⴗ(ces, middleAngle, radius);
             cfa = CalculateLength();
             #endregion
         }
@@ -277,12 +277,12 @@ namespace Geometry
                 EdgeArc circlePart = new EdgeArc(point, new Point(ces.X, ces.Y + radius), ces, cet);
                 // The arc is kept only when ႨႭႼ does not exceed this sweep and the distance test
                 // against cfb * 2 passes. Otherwise a straight Edge joins the same two points.
-                if (circlePart.ႨႭႼ() <= ceu && PointMath.Ⴈ(circlePart.ႨႭႳ(), PointMath.Ⴓ(point, circlePart.ႨႭႥ())) >= cfb * 2)
+                if (circlePart.SweepAngle() <= ceu && PointMath.Ⴈ(circlePart.GetMidPoint(), PointMath.Ⴓ(point, circlePart.EndVertex())) >= cfb * 2)
                     return circlePart;
                 return new Edge(point, cer);
             }
             EdgeArc arcPart = new EdgeArc(point, cer, ces, cet);
-            if (arcPart.ႨႭႼ() <= ceu && PointMath.Ⴈ(arcPart.ႨႭႳ(), PointMath.Ⴓ(point, cer)) >= cfb * 2)
+            if (arcPart.SweepAngle() <= ceu && PointMath.Ⴈ(arcPart.GetMidPoint(), PointMath.Ⴓ(point, cer)) >= cfb * 2)
                 return arcPart;
             return new Edge(point, cer);
         }
@@ -295,13 +295,13 @@ namespace Geometry
                 // The part after the cut starts at the point above the center, mirroring
                 // CutBeforePoint.
                 EdgeArc circlePart = new EdgeArc(new Point(ces.X, ces.Y + radius), point, ces, cet);
-                if (circlePart.ႨႭႼ() <= ceu && PointMath.Ⴈ(circlePart.ႨႭႳ(), PointMath.Ⴓ(point, circlePart.ႨႭႨ())) >= cfb * 2)
+                if (circlePart.SweepAngle() <= ceu && PointMath.Ⴈ(circlePart.GetMidPoint(), PointMath.Ⴓ(point, circlePart.StartVertex())) >= cfb * 2)
                     return circlePart;
                 return new Edge(ceq, point);
             }
             EdgeArc arcPart = new EdgeArc(ceq, point, ces, cet);
             // The same acceptance test as CutBeforePoint, measured against the start point ceq.
-            if (arcPart.ႨႭႼ() <= ceu && PointMath.Ⴈ(arcPart.ႨႭႳ(), PointMath.Ⴓ(point, ceq)) >= cfb * 2)
+            if (arcPart.SweepAngle() <= ceu && PointMath.Ⴈ(arcPart.GetMidPoint(), PointMath.Ⴓ(point, ceq)) >= cfb * 2)
                 return arcPart;
             return new Edge(ceq, point);
         }
@@ -317,7 +317,7 @@ namespace Geometry
             arc.ceq = matrix.Transform(arc.ceq);
             arc.cer = matrix.Transform(arc.cer);
             arc.ces = matrix.Transform(arc.ces);
-            arc.Ⴅ = matrix.Transform(arc.Ⴅ);
+            arc.midPoint = matrix.Transform(arc.midPoint);
             return arc;
         }
 
@@ -341,7 +341,7 @@ namespace Geometry
         {
             if (!other.IsArc())
                 return other.IntersectWith(this);
-            Double centerDistance = PointMath.Ⴈ(ces, other.ႨႭႣ());
+            Double centerDistance = PointMath.Ⴈ(ces, other.GetCenter());
             Double radius1 = Radius();
             Double radius2 = other.Radius();
             // Circles farther apart than the sum of their radii cannot meet.
@@ -351,8 +351,8 @@ namespace Geometry
             if (centerDistance + Math.Min(radius1, radius2) < Math.Max(radius1, radius2))
                 return new Point[] { };
             #region Circle x circle.
-            Point otherCenter = other.ႨႭႣ();
-            Point center = ႨႭႣ();
+            Point otherCenter = other.GetCenter();
+            Point center = GetCenter();
             Double deltaX = otherCenter.X - center.X;
             Double deltaY = otherCenter.Y - center.Y;
             Double distance = Math.Sqrt(deltaX * deltaX + deltaY * deltaY);
@@ -445,9 +445,9 @@ namespace Geometry
             EdgeArc arc = new EdgeArc(start, end, center, clockwise);
             // Pieces sweeping under 1 degree or over 359 degrees become straight edges between the
             // same points.
-            if (arc.ႨႭႼ() < 1)
+            if (arc.SweepAngle() < 1)
                 return new Edge(start, end);
-            if (arc.ႨႭႼ() > 359)
+            if (arc.SweepAngle() > 359)
                 return new Edge(start, end);
             return arc;
         }

@@ -187,7 +187,7 @@ namespace Geometry
 				{
 					OnStateChanged();
 				}
-				Context.SetTopology(Resources, Context.Device().ႤႨႼ());
+				Context.SetTopology(Resources, Context.Device().LineStripPrimitive());
 			}
 		}
 

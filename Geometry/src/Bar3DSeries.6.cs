@@ -144,12 +144,12 @@ namespace Geometry
                 }
             }
             MeshExtensions.ReverseAndSetFlag(outlines, enabled);
-            contourBuilder.RunAsync(outlines, DrillToolpath2.ႤႠ(centerOffset, 864, 893), opacity, true);
+            contourBuilder.RunAsync(outlines, DrillToolpath2.GetAbsolute(centerOffset, 864, 893), opacity, true);
             // This blocks the calling thread until the background contour builder stops.
             // Diagnostics2.Ⴄ runs on every pass, and Shape3D.IsSuspended triggers a Flush of pending work.
             while (contourBuilder.IsEnabled())
             {
-                Diagnostics2.Ⴄ();
+                Diagnostics2.PumpMessages();
                 if (Shape3D.IsSuspended)
                 {
                     contourBuilder.Flush();
@@ -250,7 +250,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().ႭႼ(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Ⴄ(StringDecoder.DecodeString4(1467998795)), 771, 861));
+            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Ⴄ(StringDecoder.DecodeString4(1467998795)), 771, 861));
             isDirty = false;
             foreach (GridMesher segment in segments)
             {
@@ -311,7 +311,7 @@ namespace Geometry
                 }
             }
             mesher.Rebuild(true);
-            canvas.ႼႣ().ႰႥ();
+            canvas.ႼႣ().EndProgress();
         }
     }
 }

@@ -179,12 +179,12 @@ namespace Geometry
 				// its two end points.
 				if (point.Equals(points[num + 2]) && point2.Equals(points[num + 3]))
 				{
-					FigureBuilder.ႳႨ(list, points[num]);
-					FigureBuilder.ႳႨ(list, points[num + 3]);
+					FigureBuilder.AddUnique(list, points[num]);
+					FigureBuilder.AddUnique(list, points[num + 3]);
 				}
 				else
 				{
-					FigureBuilder.ႳႥ(list, BezierPath.FlattenBezier(points[num], points[num + 1], points[num + 2], points[num + 3]));
+					FigureBuilder.AddUniqueRange(list, BezierPath.FlattenBezier(points[num], points[num + 1], points[num + 2], points[num + 3]));
 				}
 				num += 3;
 			}

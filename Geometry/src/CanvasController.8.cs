@@ -158,12 +158,12 @@ namespace Geometry
         private void OnPageModelChanged(object sender, EventArgs e)
         {
             if (this.Display != null & this.IsInitialized)
-                this.Display.ႤႰႰ();
+                this.Display.RequestRedraw();
         }
         private void OnPageModelUpdated(object sender, EventArgs e)
         {
             if (this.Display != null & this.IsInitialized)
-                this.Display.ႤႰႰ();
+                this.Display.RequestRedraw();
         }
         /// <summary>
         /// Closing the page model resynchronizes the controller with it instead of redrawing.

@@ -206,7 +206,7 @@ namespace Geometry {
 			// A unit-based default is chosen only when isLoading is off or no ratio exists yet. Each key
 			// is read with a fallback value.
 			if (!isLoading || lastRatio == 0.0) {
-				if (canvas.ႼႥ().ႨႰႳ() == TORVITRO.GraphicsUnit.Millimeter) {
+				if (canvas.ႼႥ().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter) {
 					lastRatio = SettingsStore2.FieldAccessor.Ⴃ("1e-2", 0.1);
 				} else {
 					lastRatio = SettingsStore2.FieldAccessor.Ⴃ("1.0e-5", 0.004);
@@ -236,14 +236,14 @@ namespace Geometry {
 			
 			Logger2.Ⴍ(message);
 			DateTime start = DateTime.Now;
-			canvas.ႼႣ().ႭႼ(name);
+			canvas.ႼႣ().StartProgress(name);
 			
 			while (isClosing) {
 				ThreadHelper.Ⴄ();
 			}
 			
 			if (canvas != null) {
-				canvas.ႼႣ().ႰႣ();
+				canvas.ႼႣ().ClearProgressText();
 			}
 			
 			// The lock keeps contours and toolpath built from the same state.
@@ -267,7 +267,7 @@ namespace Geometry {
 			};
 			
 			Logger2.Ⴍ(timing);
-			canvas.ႼႣ().ႰႥ();
+			canvas.ႼႣ().EndProgress();
 		}
 
 		private void UpdateBounds(bool resetOrigin) {

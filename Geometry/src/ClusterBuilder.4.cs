@@ -82,7 +82,7 @@ namespace Geometry
                 double angleDelta = GeometryUtils.ArcAngleDelta(start, corner, end);
                 // The center sits on the bisector at radius / sin(half the turn angle). For a 90
                 // degree corner with radius 5 this is 5 / sin 45 ≈ 7.07 from the corner.
-                double centerDistance = DrillToolpath2.ႤႠ(radius / Sine.Ⴗ(Tolerances.Ⴅ(angleDelta) / 2d, 130, 227), 921, 900);
+                double centerDistance = DrillToolpath2.GetAbsolute(radius / Sine.Ⴗ(Tolerances.Ⴅ(angleDelta) / 2d, 130, 227), 921, 900);
                 center = VectorMath.Ⴃ(corner, midAngle, centerDistance);
                 // A foot of the perpendicular from the center to each line is a tangent point, and
                 // each line is trimmed back to it.
@@ -140,7 +140,7 @@ namespace Geometry
                 // The angle between the arc radius at the joint and the line is rounded to whole
                 // degrees. A value strictly between 89 and 91 means the line already meets the
                 // curve at a right angle, so no fillet is added.
-                double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴄ(), prev.Points.Ⴄ()), 50, 12), 98, 127);
+                double turn = (int)DrillToolpath2.GetAbsolute(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴄ(), prev.Points.Ⴄ()), 50, 12), 98, 127);
                 if (turn < 91d && turn > 89d)
                 {
                     return LeaveUnchanged();
@@ -192,7 +192,7 @@ namespace Geometry
             else if (prev.Transform == ElementKind.Arc && next.Transform == ElementKind.Line)
             {
                 ArcItem arc = (ArcItem)prev;
-                double turn = (int)DrillToolpath2.ႤႠ(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
+                double turn = (int)DrillToolpath2.GetAbsolute(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
                 if (turn < 91d && turn > 89d)
                 {
                     return LeaveUnchanged();

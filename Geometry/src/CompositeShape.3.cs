@@ -106,7 +106,7 @@ namespace Geometry
             : base(name, manager, initialize)
         {
             // Each new group takes its index from the device when it is created.
-            this.Index = manager.Device().ႤႨႼ();
+            this.Index = manager.Device().LineStripPrimitive();
             base.LayoutState = ShapeKind.Composite;
             base.HoveredFlag = false;
             this.children = new List<Shape2>();
@@ -181,11 +181,11 @@ namespace Geometry
                 case 1:
                     // A colour change is passed on to every member and redraws only when the
                     // colour is different.
-                    if (DelegateRemover.Ⴄ(value) != this.FillColor2)
+                    if (DelegateRemover.ConvertToColor(value) != this.FillColor2)
                     {
                         if (this.Enabled)
                             this.OnRendered();
-                        this.FillColor2 = DelegateRemover.Ⴄ(value);
+                        this.FillColor2 = DelegateRemover.ConvertToColor(value);
                         foreach (Shape2 child in this.children)
                         {
                             child.Color(this.FillColor2);

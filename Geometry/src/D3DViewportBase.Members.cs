@@ -63,9 +63,9 @@ namespace Geometry
 		{ return this.LineStripType(); }
 		public int GetOutlineLayer()
 		{ return this.LineStripType(); }
-		public int ႤႨႼ()
+		public int LineStripPrimitive()
 		{ return this.LineStripType(); }
-		public int ႤႤႷ()
+		public int LineStripPrimitiveType()
 		{ return this.LineStripType(); }
 
 		public int TriangleList()
@@ -80,7 +80,7 @@ namespace Geometry
 		{ return this.TriangleListType(); }
 		public int SecondaryStyle()
 		{ return this.TriangleListType(); }
-		public int ႤႤႨ()
+		public int TriangleListPrimitive()
 		{ return this.TriangleListType(); }
 		public int Topology()
 		{ return this.TriangleListType(); }
@@ -93,7 +93,7 @@ namespace Geometry
 		{ return this.TriangleStripType(); }
 		public int BackgroundTopology()
 		{ return this.TriangleStripType(); }
-		public int ႤႤႤ()
+		public int TriangleStripPrimitive()
 		{ return this.TriangleStripType(); }
 
 		public int TriangleFan()
@@ -176,15 +176,15 @@ namespace Geometry
 		{ this.ResetTransform(); }
 		public void TranslateBy(Point3D offset)
 		{ this.Translate(offset); }
-		public void ႨႥ(float x, float y, float z)
+		public void ApplyTranslation(float x, float y, float z)
 		{ this.Translate(x, y, z); }
 		public void ApplyScale(double x, double y, double z)
 		{ this.ScaleLocal(x, y, z); }
-		public void ႨႣ(double x, double y, double z)
+		public void ApplyLocalScale(double x, double y, double z)
 		{ this.ApplyScale(x, y, z); }
 		public void Rotate(double x, double y, double z, double angle)
 		{ this.RotateAxisAngle(x, y, z, angle); }
-		public void ႨႨ(float x, float y, float z, float angle)
+		public void ApplyRotation(float x, float y, float z, float angle)
 		{ this.RotateAxisAngle(x, y, z, angle); }
 		public void SetWorldTransform(Matrix3D matrix)
 		{ this.LoadMatrix(matrix); }
@@ -192,16 +192,16 @@ namespace Geometry
 		{ this.StoreWorldTransform(); }
 		public void ApplyMatrix()
 		{ this.ApplyTransform(); }
-		public void ႤႨႨ()
+		public void ApplyWorldTransform()
 		{ this.ApplyTransform(); }
-		public void ႤႨႷ()
+		public void RestoreMatrix()
 		{ this.PopMatrix(); }
 		public void PopTransform()
 		{
 			this.PopMatrix();
 			this.StoreWorldTransform();
 		}
-		public void ႤႭႨ()
+		public void RestoreTransform()
 		{ this.PopTransform(); }
 		public void EndText()
 		{ this.PopTransform(); }
@@ -241,7 +241,7 @@ namespace Geometry
 		{ this.Lock(); }
 		public void GetCurrentBody()
 		{ this.Lock(); }
-		public void ႤႰႰ()
+		public void RequestRedraw()
 		{ this.Lock(); }
 
 		// Render states
@@ -253,9 +253,9 @@ namespace Geometry
 		{ return this.LightingEnabled(); }
 		public void SetAutoRefresh(bool value)
 		{ this.LightingEnabled(value); }
-		public bool ႤႤႭ()
+		public bool GetLighting()
 		{ return this.LightingEnabled(); }
-		public void ႨႷႤ(bool value)
+		public void SetLighting(bool value)
 		{ this.LightingEnabled(value); }
 		public bool GetDepthTest()
 		{ return this.DepthEnabled(); }
@@ -308,7 +308,7 @@ namespace Geometry
 		{ return this.CreateTexture(); }
 		public BufferPool CreateBufferPool()
 		{ return this.CreateTexture(); }
-		public BufferPool ႤႣႰ()
+		public BufferPool AllocateBufferPool()
 		{ return this.CreateTexture(); }
 		public ImageCollection GetImageResources()
 		{ return this.Sprite2(); }
@@ -318,7 +318,7 @@ namespace Geometry
 		{ return this.CreateText(path); }
 		public void ReleaseRenderer(RenderableBase renderer)
 		{ this.DisposeSurface(renderer); }
-		public TextRenderer ႨႤႥ(System.Drawing.Font font)
+		public TextRenderer GetTextRenderer(System.Drawing.Font font)
 		{ return this.CreateTextRenderer(font); }
 		public double GetBaseline(string name, double size, bool italic, bool bold)
 		{ return this.GetDescent(name, size, italic, bold); }
@@ -330,7 +330,7 @@ namespace Geometry
 		{ this.Attach(image); }
 		public void SetImage(D3DImage image)
 		{ this.Attach(image); }
-		public void ႨႣႷ(D3DImage image)
+		public void AttachImage(D3DImage image)
 		{ this.Attach(image); }
 		public void SetController(ViewState state)
 		{ this.BindEvents(state); }
@@ -343,9 +343,9 @@ namespace Geometry
 		// buffer is dropped before a reset, Unloaded after the device is made or reset.
 		public void AddClosed(EventHandler handler)
 		{ this.Closed += handler; }
-		public void ႨႥႠ(EventHandler handler)
+		public void AddDeviceResetHandler(EventHandler handler)
 		{ this.Unloaded += handler; }
-		public void ႨႥႼ(EventHandler handler)
+		public void RemoveDeviceResetHandler(EventHandler handler)
 		{ this.Unloaded -= handler; }
 		public event EventHandler DeviceDisposing
 		{

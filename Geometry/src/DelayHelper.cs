@@ -30,7 +30,7 @@ namespace Geometry
             Thread.Sleep(milliseconds);
         }
 
-        public static void Ⴄ(int milliseconds)
+        public static void Delay(int milliseconds)
         {
             Thread.Sleep(milliseconds);
         }

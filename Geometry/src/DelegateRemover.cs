@@ -33,7 +33,7 @@ namespace Geometry
             return (Color)value;
         }
 
-        public static Color Ⴄ(object value)
+        public static Color ConvertToColor(object value)
         {
             return ToColor(value);
         }
@@ -58,7 +58,7 @@ namespace Geometry
             }
         }
 
-        public static Color Ⴈ(string text, Color fallback)
+        public static Color ParseColorOrDefault(string text, Color fallback)
         {
             return ParseColor(text, fallback);
         }
@@ -88,12 +88,12 @@ namespace Geometry
             return presetNames;
         }
 
-        public static Color[] Ⴈ()
+        public static Color[] GetPresetColors()
         {
             return PresetColors();
         }
 
-        public static string[] Ⴄ()
+        public static string[] GetPresetNames()
         {
             return PresetNames();
         }
@@ -140,9 +140,9 @@ namespace Geometry
         }
     }
 
-    public static class ႨႠ
+    public static class ColorConversion
     {
-        public static Color Ⴓ(object value)
+        public static Color ToColor(object value)
         {
             return DelegateRemover.ToColor(value);
         }

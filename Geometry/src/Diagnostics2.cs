@@ -65,7 +65,7 @@ namespace Geometry
 
         public static void ReportProgress() { Initializer.DoEvents(); }
 
-        public static void Ⴄ() { Initializer.DoEvents(); }
+        public static void PumpMessages() { Initializer.DoEvents(); }
 
         internal static void WriteBool(BinaryWriter writer, bool value, int key1, int key2)
         {
@@ -77,7 +77,7 @@ namespace Geometry
             writer.Write(value);
         }
 
-        internal static void Ⴈ(SerialPort port, int milliseconds, int key1, int key2)
+        internal static void SetReadTimeout(SerialPort port, int milliseconds, int key1, int key2)
         {
             port.ReadTimeout = milliseconds;
         }

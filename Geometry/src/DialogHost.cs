@@ -8,7 +8,7 @@ namespace Geometry
         /// <summary>
         /// key1 and key2 are ignored, as in the other moved helpers.
         /// </summary>
-        internal static void Ⴄ(FrameworkElement element, Cursor cursor, int key1, int key2)
+        internal static void SetCursor(FrameworkElement element, Cursor cursor, int key1, int key2)
         {
             element.Cursor = cursor;
         }

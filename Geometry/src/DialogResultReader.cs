@@ -28,7 +28,7 @@ namespace Geometry
             return Thread.CurrentThread;
         }
 
-        internal static System.Windows.Forms.DialogResult Ⴓ(System.Windows.Forms.FolderBrowserDialog dialog, int key1, int key2)
+        internal static System.Windows.Forms.DialogResult ShowFolderDialog(System.Windows.Forms.FolderBrowserDialog dialog, int key1, int key2)
         {
             return dialog.ShowDialog();
         }

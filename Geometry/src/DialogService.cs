@@ -96,7 +96,7 @@ namespace Geometry
 			this.SetSection(name);
 		}
 
-		public void Ⴗ(string name)
+		public void UseSection(string name)
 		{
 			this.SetSection(name);
 		}
@@ -117,12 +117,12 @@ namespace Geometry
 			return this.ReadString(key, defaultValue);
 		}
 
-		public string Ⴄ(string key, string defaultValue)
+		public string GetString(string key, string defaultValue)
 		{
 			return this.ReadString(key, defaultValue);
 		}
 
-		public string Ⴄ(string key)
+		public string GetString(string key)
 		{
 			return this.ReadString(key);
 		}
@@ -139,7 +139,7 @@ namespace Geometry
 			return double.TryParse(this.Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
 		}
 
-		public double Ⴅ(string key, double defaultValue)
+		public double GetDouble(string key, double defaultValue)
 		{
 			return this.ReadDouble(key, defaultValue);
 		}
@@ -150,7 +150,7 @@ namespace Geometry
 			return bool.TryParse(this.Get(key), out result) ? result : defaultValue;
 		}
 
-		public bool Ⴃ(string key, bool defaultValue)
+		public bool GetBoolean(string key, bool defaultValue)
 		{
 			return this.ReadBoolean(key, defaultValue);
 		}
@@ -160,7 +160,7 @@ namespace Geometry
 			this.Set(key, Convert.ToString(value, CultureInfo.InvariantCulture));
 		}
 
-		public void Ⴗ(string key, object value)
+		public void SetValue(string key, object value)
 		{
 			this.WriteValue(key, value);
 		}
@@ -187,7 +187,7 @@ namespace Geometry
 			File.WriteAllText(path, text.ToString());
 		}
 
-		public void Ⴈ()
+		public void WriteFile()
 		{
 			this.Save();
 		}
@@ -197,7 +197,7 @@ namespace Geometry
 			return MessageBox.Show(message, caption, buttons, image);
 		}
 
-		internal static MessageBoxResult Ⴓ(string message, string caption, MessageBoxButton buttons, MessageBoxImage image, int key1, int key2)
+		internal static MessageBoxResult ShowMessageBox(string message, string caption, MessageBoxButton buttons, MessageBoxImage image, int key1, int key2)
 		{
 			return MessageBox.Show(message, caption, buttons, image);
 		}
@@ -210,7 +210,7 @@ namespace Geometry
 		/// <summary>
 		/// The panel's own text brush, which its item labels take over.
 		/// </summary>
-		internal static Brush Ⴍ(NavigationPanel panel, int key1, int key2)
+		internal static Brush GetForeground(NavigationPanel panel, int key1, int key2)
 		{
 			return panel.Foreground;
 		}

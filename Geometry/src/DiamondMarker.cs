@@ -81,7 +81,7 @@ namespace Geometry
 		{
 			DiamondMarker.SharedBuffer.Reset();
 		}
-		public static void ႤႠႨ()
+		public static void ResetSharedBuffer()
 		{
 			DiamondMarker.ReleaseSharedBuffer();
 		}
@@ -89,7 +89,7 @@ namespace Geometry
 		{
 			this.SetPosition(position);
 		}
-		public void ႠႨ(System.Windows.Media.Media3D.Point3D position)
+		public void PlaceAt(System.Windows.Media.Media3D.Point3D position)
 		{
 			this.SetPosition(position);
 		}

@@ -60,7 +60,7 @@ namespace Geometry
         }
 
         /// <summary>Starts a new figure in the PDF path.</summary>
-        internal static void Ⴜ(PdfSharp.Drawing.XGraphicsPath path, int key1, int key2)
+        internal static void StartFigure(PdfSharp.Drawing.XGraphicsPath path, int key1, int key2)
         {
             path.StartFigure();
         }

@@ -22,7 +22,7 @@ namespace Geometry
             return directory.GetDirectories();
         }
 
-        internal static int Ⴃ(string text, string part, int key1, int key2)
+        internal static int IndexOfPart(string text, string part, int key1, int key2)
         {
             return text.IndexOf(part);
         }
@@ -75,7 +75,7 @@ namespace Geometry
             Y = y;
         }
 
-        public static void Ⴄ(double x, double y)
+        public static void SetPosition(double x, double y)
         {
             X = x;
             Y = y;

@@ -106,7 +106,7 @@ namespace Geometry
             get_UnitWidth();
             this._scale = 1f;
             this._defaultScale = 1f;
-            Host.ႨႥႠ(new EventHandler(OnHostChanged));
+            Host.AddDeviceResetHandler(new EventHandler(OnHostChanged));
             Validate();
         }
 
@@ -117,7 +117,7 @@ namespace Geometry
 
         public override void Initialize()
         {
-            Host.ႨႥႼ(new EventHandler(OnHostChanged));
+            Host.RemoveDeviceResetHandler(new EventHandler(OnHostChanged));
             Reset();
         }
 

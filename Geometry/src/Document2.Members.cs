@@ -699,9 +699,9 @@ public partial class Document2 {
 	public void ResetProgress() {
 		progressText = null;
 	}
-	public void ႭႼ(string text) { ShowProgress(text); }
-	public void ႰႣ() { ResetProgress(); }
-	public void ႰႥ() { HideProgress(); }
+	public void StartProgress(string text) { ShowProgress(text); }
+	public void ClearProgressText() { ResetProgress(); }
+	public void EndProgress() { HideProgress(); }
 	// The same under the names the surface and series operations call it by.
 	public void Begin(string text) { ShowProgress(text); }
 	public void ShowStatus(string text) { ShowProgress(text); }
@@ -714,13 +714,13 @@ public partial class Document2 {
 		return model;
 	}
 
-	public ModelBase ႭႠ() {
+	public ModelBase GetDocumentModel() {
 		return model;
 	}
 
 	// The names the canvas calls the document by: a frame's arrange pass, a refresh after the
 	// origin moves, and the change notice given when a drag begins.
-	public void ႰႰ() { Arrange(); }
+	public void ArrangeFrame() { Arrange(); }
 	public void Refresh() { ResetItems(); }
 	public void BeginEdit() { NotifyChange(); }
 }

@@ -229,7 +229,7 @@ namespace Geometry
 			return GetText(key);
 		}
 
-		public string Ⴄ(object key)
+		public string Localize(object key)
 		{
 			return GetText(key);
 		}

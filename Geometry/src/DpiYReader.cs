@@ -8,7 +8,7 @@ namespace Geometry
     /// </summary>
     public static class DpiYReader
     {
-        internal static ICredentials Ⴓ(int key1, int key2)
+        internal static ICredentials GetDefaultCredentials(int key1, int key2)
         {
             return CredentialCache.DefaultCredentials;
         }

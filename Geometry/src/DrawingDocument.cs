@@ -161,7 +161,7 @@ namespace Geometry
             return this.GetUnit();
         }
 
-        public TORVITRO.GraphicsUnit ႨႰႳ()
+        public TORVITRO.GraphicsUnit GetLengthUnit()
         {
             return this.GetUnit();
         }

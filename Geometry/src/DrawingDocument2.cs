@@ -60,7 +60,7 @@ namespace Geometry
         }
 
         // The canvas snaps while measuring only when the document has layers to snap to.
-        public List<ShapeGroup2> ႼႠ()
+        public List<ShapeGroup2> GetLayers()
         {
             return this.Layers;
         }

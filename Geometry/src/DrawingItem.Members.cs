@@ -132,7 +132,7 @@ namespace Geometry
 			get { return this.Style; }
 		}
 
-		public ElementKind ႭႣ()
+		public ElementKind GetElementKind()
 		{
 			return this.Style;
 		}
@@ -207,7 +207,7 @@ namespace Geometry
 			get { return this.CachedBounds; }
 		}
 
-		public VertexBufferManager Ⴗ
+		public VertexBufferManager VertexContext
 		{
 			get { return this.Context; }
 		}
@@ -496,7 +496,7 @@ namespace Geometry
 		{
 		}
 
-		public void ႨႠ()
+		public void DrawIfVisible()
 		{
 			this.Refresh2();
 		}

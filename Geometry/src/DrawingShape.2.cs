@@ -129,7 +129,7 @@ namespace Geometry
             // Once the last section is gone, the shape hands itself to Ⴍ on its stroke.
             if (this.Sections.Count == 0)
             {
-                base.Stroke2().ႭႠ(this);
+                base.Stroke2().DeleteElement(this);
             }
             this.UpdateGeometry();
         }
@@ -144,7 +144,7 @@ namespace Geometry
             {
                 return;
             }
-            base.Stroke2().ႭႠ(this);
+            base.Stroke2().DeleteElement(this);
         }
 
         private void OnGroupResized(object sender, EntityEventArgs e)
@@ -174,7 +174,7 @@ namespace Geometry
                 }
                 if (this.Sections.Count == 0)
                 {
-                    base.Stroke2().ႭႠ(this);
+                    base.Stroke2().DeleteElement(this);
                 }
                 this.UpdateGeometry();
             }
@@ -201,13 +201,13 @@ namespace Geometry
                     }
                     // The flag read here is turned off while the slots are written and then
                     // restored to its earlier value, not forced back to true.
-                    bool enabled = Material.ႤႣႳ().ႤႤႭ();
-                    Material.ႤႣႳ().ႨႷႤ(false);
+                    bool enabled = Material.ႤႣႳ().GetLighting();
+                    Material.ႤႣႳ().SetLighting(false);
                     foreach (BufferSlot slot in Segments)
                     {
-                        Material.ႭႤ(slot, Material.ႤႣႳ().ႤႤႷ());
+                        Material.ႭႤ(slot, Material.ႤႣႳ().LineStripPrimitiveType());
                     }
-                    Material.ႤႣႳ().ႨႷႤ(enabled);
+                    Material.ႤႣႳ().SetLighting(enabled);
                 }
             }
         }
@@ -280,13 +280,13 @@ namespace Geometry
             // fallback is 0.1 for millimetres and 0.004 otherwise.
             if (!IsLoading || lightIntensity == 0.0)
             {
-                if (Stroke.ႼႤ().ႤႭႠ() == GraphicsUnit.Millimeter)
+                if (Stroke.GetDrillDocument().GetLengthUnit() == GraphicsUnit.Millimeter)
                 {
-                    lightIntensity = FontFactory.Api.Ⴃ(StringDecoder.DecodeString2(673209546), 0.1);
+                    lightIntensity = FontFactory.Api.GetDoubleSetting(StringDecoder.DecodeString2(673209546), 0.1);
                 }
                 else
                 {
-                    lightIntensity = FontFactory.Api.Ⴃ(StringDecoder.DecodeString5(1122166548), 0.004);
+                    lightIntensity = FontFactory.Api.GetDoubleSetting(StringDecoder.DecodeString5(1122166548), 0.004);
                 }
                 anchor = AlignMode.Center;
             }
@@ -323,7 +323,7 @@ namespace Geometry
                 SyntaxColorizer.JoinThree(StringDecoder.DecryptString(65597279), Label, StringDecoder.DecodeString2(673209541), 132, 152)
             });
             DateTime start = RectangleShape.CurrentTime(116, 47);
-            Stroke.ႼႥ().ႭႼ(Label);
+            Stroke.GetWorkspace().ႭႼ(Label);
             // Busy-waits until isLocked clears, calling Initializer.Ⴈ on each turn; if nothing
             // clears the flag, this call never returns.
             while (isLocked)
@@ -336,7 +336,7 @@ namespace Geometry
             Inner.ClearAll();
             if (Stroke != null)
             {
-                Stroke.ႼႥ().ႳႥ();
+                Stroke.GetWorkspace().ႳႥ();
             }
             // Offset calculation, regeneration and the minimum-distance pass run under one lock on
             // this instance, so two passes on the same shape never interleave.
@@ -397,7 +397,7 @@ namespace Geometry
                     elapsed.Milliseconds
                 })
             });
-            Stroke.ႼႥ().ႳႤ();
+            Stroke.GetWorkspace().ႳႤ();
         }
 
         private void UpdateExtents(bool resetOrigin)

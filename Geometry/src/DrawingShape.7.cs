@@ -76,7 +76,7 @@ namespace Geometry
                     // only after the state is read.
                     VoxelGrid newGrid = new VoxelGrid();
                     newGrid.SetScene(Material);
-                    newGrid.SetBaseColor(Stroke.ႨႨႨ());
+                    newGrid.SetBaseColor(Stroke.GetBaseColor());
                     newGrid.SetHighlightColor(backgroundColor);
                     newGrid.ReadState(br);
                     Layers.Add(newGrid);
@@ -93,7 +93,7 @@ namespace Geometry
                 int rows = br.ReadInt32();
                 for (int i = 0; i < rows; i++)
                 {
-                    this.AddPart(Stroke.ႼႥ().ႭႳ().ႨႨ().ႠႣ(br.ReadInt32()));
+                    this.AddPart(Stroke.GetWorkspace().ႭႳ().ႨႨ().ႠႣ(br.ReadInt32()));
                 }
                 // Runs once, after every row has been applied.
                 this.AttachPartHandlers();
@@ -195,7 +195,7 @@ namespace Geometry
                     // In Contour mode a path is used only when the cutoff reaches this threshold.
                     // The copy is scaled before it is trimmed, and continue skips the depth test
                     // below.
-                    if (zDepthCutOff >= Stroke.ႨႷႤ())
+                    if (zDepthCutOff >= Stroke.TopZ())
                     {
                         // Make a copy of the path
                         SegmentPath suppliedObjCopy = suppliedObj.Clone();

@@ -201,7 +201,7 @@ namespace Geometry
             return drawingMode;
         }
 
-        public bool ႤႰႭ()
+        public bool IsDraftMode()
         {
             return drawingMode;
         }
@@ -371,7 +371,7 @@ namespace Geometry
             return unit;
         }
 
-        public TORVITRO.GraphicsUnit ႤႭႠ()
+        public TORVITRO.GraphicsUnit GetLengthUnit()
         {
             return unit;
         }
@@ -489,7 +489,7 @@ namespace Geometry
             return fileName;
         }
 
-        public string ႤႭႣ()
+        public string GetFileName()
         {
             return fileName;
         }

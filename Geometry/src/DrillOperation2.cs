@@ -155,7 +155,7 @@ namespace Geometry
         {
             switch (index)
             {
-                case 0: { trimToContour = (bool)value; RefreshIfNeeded(); Context.Device().ႤႰႰ(); break; }
+                case 0: { trimToContour = (bool)value; RefreshIfNeeded(); Context.Device().RequestRedraw(); break; }
                 case 1:
                     {
                         // The new diameter is taken as an absolute value, and nothing is rebuilt
@@ -170,7 +170,7 @@ namespace Geometry
                             IsNear(startPoint);
 
                             RefreshIfNeeded();
-                            Context.Device().ႤႰႰ();
+                            Context.Device().RequestRedraw();
                         }
 
                         break;
@@ -185,7 +185,7 @@ namespace Geometry
                             IsNear(startPoint);
 
                             RefreshIfNeeded();
-                            Context.Device().ႤႰႰ();
+                            Context.Device().RequestRedraw();
                         }
 
                         break;
@@ -200,7 +200,7 @@ namespace Geometry
                             IsNear(startPoint);
 
                             RefreshIfNeeded();
-                            Context.Device().ႤႰႰ();
+                            Context.Device().RequestRedraw();
                         }
 
                         break;
@@ -213,7 +213,7 @@ namespace Geometry
 
                         if (Enabled) { OnRendered(); }
                         IsSelected = (bool)value;
-                        if (Renderer() != null) { FillColor2 = Renderer().ႨႳႰ(); }
+                        if (Renderer() != null) { FillColor2 = Renderer().GetGroupColor(); }
 
                         if (Enabled) { OnChanged(EventArgs.Empty); RefreshIfNeeded(); }
 
@@ -221,10 +221,10 @@ namespace Geometry
                     }
                 case 5:
                     {
-                        if (Validator.Ⴗ(DelegateRemover.Ⴄ(value), FillColor2, 792, 775))
+                        if (Validator.Ⴗ(DelegateRemover.ConvertToColor(value), FillColor2, 792, 775))
                         {
                             if (Enabled) { OnRendered(); }
-                            FillColor2 = DelegateRemover.Ⴄ(value);
+                            FillColor2 = DelegateRemover.ConvertToColor(value);
                             if (Enabled) { OnChanged(EventArgs.Empty); RefreshIfNeeded(); }
                         }
 
@@ -721,12 +721,12 @@ namespace Geometry
             {
                 // Saves the device flag, turns it off while the bounds box and outline are
                 // refreshed, then puts the saved value back.
-                bool state = Context.Device().ႤႤႭ();
-                Context.Device().ႨႷႤ(false);
+                bool state = Context.Device().GetLighting();
+                Context.Device().SetLighting(false);
                 boundsModel.Refresh();
 
-                Context.SetTopology(outlineSlot, Context.Device().ႤႤႷ());
-                Context.Device().ႨႷႤ(state);
+                Context.SetTopology(outlineSlot, Context.Device().LineStripPrimitiveType());
+                Context.Device().SetLighting(state);
             }
             base.OnInvalidate();
         }

@@ -24,7 +24,7 @@ namespace Geometry
             return this.SpindleSpeed();
         }
 
-        public double ႨႷႤ()
+        public double TopZ()
         {
             return this.SpindleSpeed();
         }
@@ -64,7 +64,7 @@ namespace Geometry
             return this.FinalDepth();
         }
 
-        public double ႨႷႨ()
+        public double GetFinishingAllowance()
         {
             return this.FinalDepth();
         }
@@ -94,7 +94,7 @@ namespace Geometry
             return this.UseCoolant();
         }
 
-        public bool ႨႷႭ()
+        public bool GetSpindleDirection()
         {
             return this.UseCoolant();
         }
@@ -115,7 +115,7 @@ namespace Geometry
             return this.SelectedIndex();
         }
 
-        public int ႼႳ()
+        public int GetSelectedToolIndex()
         {
             return this.SelectedIndex();
         }
@@ -125,7 +125,7 @@ namespace Geometry
             return this.ToolName();
         }
 
-        public string ႨႨႼ()
+        public string CurrentToolName()
         {
             return this.ToolName();
         }
@@ -156,7 +156,7 @@ namespace Geometry
             return this.HighlightColor();
         }
 
-        public Color ႨႨႨ()
+        public Color GetBaseColor()
         {
             return this.HighlightColor();
         }
@@ -212,7 +212,7 @@ namespace Geometry
             return this.Workspace();
         }
 
-        public PageManager ႼႥ()
+        public PageManager GetWorkspace()
         {
             return this.Workspace();
         }
@@ -232,7 +232,7 @@ namespace Geometry
             return this.Settings();
         }
 
-        public DrillDocument ႼႤ()
+        public DrillDocument GetDrillDocument()
         {
             return this.Settings();
         }
@@ -247,7 +247,7 @@ namespace Geometry
             return this.Segments();
         }
 
-        public List<ViewBase2> ႨႨႤ()
+        public List<ViewBase2> GetSegments()
         {
             return this.Segments();
         }
@@ -278,12 +278,12 @@ namespace Geometry
             this.AddOperation(element);
         }
 
-        public void ႭႣ(SketchElement element)
+        public void NotifyElementUpdated(SketchElement element)
         {
             this.AddOperation(element);
         }
 
-        public void ႨႤႷ()
+        public void InvalidateWorkspace()
         {
             this.ResetOperations();
         }
@@ -304,7 +304,7 @@ namespace Geometry
             this.RemoveOperation(element);
         }
 
-        public void ႭႠ(SketchElement element)
+        public void DeleteElement(SketchElement element)
         {
             this.RemoveOperation(element);
         }
@@ -372,7 +372,7 @@ namespace Geometry
             return double.IsNaN(value);
         }
 
-        internal static bool ႨႭ(double value, int key1, int key2)
+        internal static bool IsNaNValue(double value, int key1, int key2)
         {
             return double.IsNaN(value);
         }

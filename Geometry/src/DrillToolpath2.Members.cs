@@ -62,7 +62,7 @@ namespace Geometry
             return Math.Abs(value);
         }
 
-        internal static double ႤႠ(double value, int key1, int key2)
+        internal static double GetAbsolute(double value, int key1, int key2)
         {
             return Math.Abs(value);
         }
@@ -93,7 +93,7 @@ namespace Geometry
             target.Union(other);
         }
 
-        internal static void ႤႳ(ref Rect3D target, Rect3D other, int key1, int key2)
+        internal static void ExpandBounds(ref Rect3D target, Rect3D other, int key1, int key2)
         {
             target.Union(other);
         }

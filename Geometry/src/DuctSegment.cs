@@ -32,7 +32,7 @@ namespace Geometry
             Index = style.Device2().ႳႥႠ();
             Anchor = ShapeKind.Duct;
             if (Name == StringDecoder.DecryptString4(1188681552))
-                Name = ShapeBody.JoinThree(DocumentManager.Catalog.Ⴄ(StringDecoder.DecodeString3(1596659281)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 918, 1006);
+                Name = ShapeBody.JoinThree(DocumentManager.Catalog.Localize(StringDecoder.DecodeString3(1596659281)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 918, 1006);
             CanHitTest = false;
             curves = new List<Polygon2>();
             arrowPolygons = new List<XPoint[]>();

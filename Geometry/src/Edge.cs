@@ -30,7 +30,7 @@ namespace Geometry
         protected Rect cez = Rect.Empty;
         protected double cfa;
         protected double cfb = DefaultTolerance;
-        protected Point Ⴅ;
+        protected Point midPoint;
         private int index = -1;
 
         public Edge(Point start, Point end)
@@ -95,7 +95,7 @@ namespace Geometry
         {
             cez = Rect.Empty;
             ces = new Point((ceq.X + cer.X) / 2, (ceq.Y + cer.Y) / 2);
-            Ⴅ = ces;
+            midPoint = ces;
             ceu = 0;
             cev = (cer - ceq).Length;
             cfa = cev;
@@ -142,7 +142,7 @@ namespace Geometry
 
         public Point MidPoint()
         {
-            return Ⴅ;
+            return midPoint;
         }
 
         public Point GetStartPoint()
@@ -177,28 +177,28 @@ namespace Geometry
             return (point - cer).Length <= cfb;
         }
 
-        internal Point ႨႭႨ()
+        internal Point StartVertex()
         {
             return ceq;
         }
 
-        internal Point ႨႭႥ()
+        internal Point EndVertex()
         {
             return cer;
         }
 
-        internal Point ႨႭႣ()
+        internal Point GetCenter()
         {
             return ces;
         }
 
-        internal Point ႨႭႳ()
+        internal Point GetMidPoint()
         {
-            return Ⴅ;
+            return midPoint;
         }
 
         /// <summary>The sweep of an arc in degrees; 0 for a straight segment.</summary>
-        internal double ႨႭႼ()
+        internal double SweepAngle()
         {
             return ceu;
         }

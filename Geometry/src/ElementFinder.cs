@@ -57,7 +57,7 @@ namespace Geometry
             return FindChildren(root, type);
         }
 
-        public static List<FrameworkElement> Ⴈ(DependencyObject root, Type type)
+        public static List<FrameworkElement> FindElementsOfType(DependencyObject root, Type type)
         {
             return FindChildren(root, type);
         }

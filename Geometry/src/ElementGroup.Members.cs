@@ -47,7 +47,7 @@ namespace Geometry
 			this.RemoveRemovedHandler(AsChangeHandler(handler));
 		}
 
-		public Color ႨႳႰ()
+		public Color GetGroupColor()
 		{
 			return this.GetColor();
 		}

@@ -30,7 +30,7 @@ namespace Geometry
 			this.UpdateItems();
 		}
 
-		public Rect ႤႨႨ()
+		public Rect GetExtent()
 		{
 			return this.GetBounds();
 		}

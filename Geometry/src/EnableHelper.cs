@@ -9,7 +9,7 @@ namespace Geometry
     public static class EnableHelper
     {
         /// <summary>Inverts the transform in place, so that undoing a transform applies its inverse.</summary>
-        internal static void Ⴃ(ref Matrix3D transform, int key1, int key2)
+        internal static void InvertMatrix(ref Matrix3D transform, int key1, int key2)
         {
             transform.Invert();
         }

@@ -28,7 +28,7 @@ namespace Geometry
             return text.ToLower(CultureInfo.InvariantCulture);
         }
 
-        internal static string Ⴗ(string text, int key1, int key2)
+        internal static string ToLowerInvariant(string text, int key1, int key2)
         {
             return text.ToLower(CultureInfo.InvariantCulture);
         }

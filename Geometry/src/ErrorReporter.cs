@@ -45,7 +45,7 @@ namespace Geometry
             ReadLists(lists, reader);
         }
 
-        public static void Ⴄ(List<PointList> lists, BinaryReader reader)
+        public static void ReadOutlines(List<PointList> lists, BinaryReader reader)
         {
             ReadLists(lists, reader);
         }
@@ -78,7 +78,7 @@ namespace Geometry
             WriteLists(writer, name, lists);
         }
 
-        public static void Ⴄ(BinaryWriter writer, string name, List<PointList> lists)
+        public static void WriteOutlines(BinaryWriter writer, string name, List<PointList> lists)
         {
             WriteLists(writer, name, lists);
         }
@@ -124,7 +124,7 @@ namespace Geometry
             return rect.IsEmpty;
         }
 
-        internal static bool Ⴀ(ref Rect rect, int key1, int key2)
+        internal static bool IsEmptyRect(ref Rect rect, int key1, int key2)
         {
             return rect.IsEmpty;
         }

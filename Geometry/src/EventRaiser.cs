@@ -58,7 +58,7 @@ namespace Geometry
             item.IsChecked = value;
         }
 
-        internal static int Ⴓ(ArrayList list, int key1, int key2)
+        internal static int GetCount(ArrayList list, int key1, int key2)
         {
             return list.Count;
         }

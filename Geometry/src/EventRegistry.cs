@@ -29,7 +29,7 @@ namespace Geometry
             timer.Tick += handler;
         }
 
-        internal static Point Ⴈ(ref Rect rect, int key1, int key2)
+        internal static Point GetBottomRight(ref Rect rect, int key1, int key2)
         {
             return rect.BottomRight;
         }

@@ -8,12 +8,12 @@ namespace Geometry
     /// </summary>
     public static class FigureBuilder
     {
-        public static void ႳႨ(List<Point> points, Point point)
+        public static void AddUnique(List<Point> points, Point point)
         {
             points.AddUnique(point);
         }
 
-        public static void ႳႥ(List<Point> points, List<Point> others)
+        public static void AddUniqueRange(List<Point> points, List<Point> others)
         {
             points.AddUniqueRange(others);
         }

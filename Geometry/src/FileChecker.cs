@@ -19,7 +19,7 @@ namespace Geometry
 			return File.Exists(path);
 		}
 
-		internal static bool ႤႷ(string path, int key1, int key2)
+		internal static bool IsExistingFile(string path, int key1, int key2)
 		{
 			return File.Exists(path);
 		}

@@ -40,7 +40,7 @@ namespace Geometry
             Directory.CreateDirectory(path);
         }
 
-        public static void Ⴈ(string path)
+        public static void CreateFolder(string path)
         {
             Directory.CreateDirectory(path);
         }
@@ -136,7 +136,7 @@ namespace Geometry
             FileUtilities.CopyDirectory(source, destination, recursive);
         }
 
-        public static void Ⴄ(string source, string destination, bool recursive)
+        public static void CopyFolder(string source, string destination, bool recursive)
         {
             FileUtilities.CopyDirectory(source, destination, recursive);
         }

@@ -42,7 +42,7 @@ namespace Geometry {
 			Monitor.Exit(target );
 		}
 		
-		internal static void Ⴍ (object target, int key1, int key2) {
+		internal static void ExitMonitor (object target, int key1, int key2) {
 			Monitor.Exit(target );
 		}
 		

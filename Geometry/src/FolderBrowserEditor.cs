@@ -173,7 +173,7 @@ namespace Geometry
             this.folderDialog = new System.Windows.Forms.FolderBrowserDialog();
             LayoutState.ConfigureFolderDialog(this.folderDialog, Localizer.ResourceLookup.Ⴈ(StringDecoder.ResolveString(1296867162)), 280, 0x12d);
             LayoutState.ConfigureFolderDialog(this.folderDialog, ImageMeasureWindow.GetText(this.textBox, 0x392, 0x3fd), 0x281, 0x2b7);
-            if (DialogResultReader.Ⴓ(this.folderDialog, 0x34e, 0x30e) == System.Windows.Forms.DialogResult.OK)
+            if (DialogResultReader.ShowFolderDialog(this.folderDialog, 0x34e, 0x30e) == System.Windows.Forms.DialogResult.OK)
             {
                 if (Drill2.MatchesName((string) bss, ScriptHost2.Ⴜ(this.folderDialog, 0x94, 0x90), 0x389, 0x3ae))
                 {

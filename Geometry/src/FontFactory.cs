@@ -143,12 +143,12 @@ namespace Geometry
 			return this.GetStringOrDefault(name, defaultValue);
 		}
 
-		public string Ⴓ(string name, object defaultValue)
+		public string GetStringSetting(string name, object defaultValue)
 		{
 			return this.GetStringOrDefault(name, defaultValue);
 		}
 
-		public string Ⴓ(string name)
+		public string GetStringSetting(string name)
 		{
 			return this.GetString(name);
 		}
@@ -183,7 +183,7 @@ namespace Geometry
 			return this.GetDoubleOrDefault(name, defaultValue);
 		}
 
-		public double Ⴃ(string name, double defaultValue)
+		public double GetDoubleSetting(string name, double defaultValue)
 		{
 			return this.GetDoubleOrDefault(name, defaultValue);
 		}

@@ -145,11 +145,11 @@ namespace Geometry
             // The index matched in the first array is reused to read the second array, so the two
             // must stay in the same order. If nothing matches, the text stays as the value's plain
             // string form.
-            for (i = 0; i < DelegateRemover.Ⴈ().Length; i++)
+            for (i = 0; i < DelegateRemover.GetPresetColors().Length; i++)
             {
-                if ((Color)bss == DelegateRemover.Ⴈ()[i])
+                if ((Color)bss == DelegateRemover.GetPresetColors()[i])
                 {
-                    textBox.Text = DelegateRemover.Ⴄ()[i];
+                    textBox.Text = DelegateRemover.GetPresetNames()[i];
                     return;
                 }
             }
@@ -198,7 +198,7 @@ namespace Geometry
                 if (bss.ToString() != this.textBox.Text)
                 {
                     this.text = this.textBox.Text;
-                    bss = DelegateRemover.Ⴈ(this.text, (Color)bss);
+                    bss = DelegateRemover.ParseColorOrDefault(this.text, (Color)bss);
                     this.colorSwatch.Background = new SolidColorBrush((Color)bss);
                     this.RaiseValueChanged(EventArgs.Empty);
                     // previousValue is updated after listeners are notified. It is what Escape

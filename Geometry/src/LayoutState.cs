@@ -24,7 +24,7 @@ namespace Geometry
         public override Rect3D ComputeBounds()
         {
             Rect3D bounds;
-            if (ErrorReporter.Ⴀ(ref this.Bounds, 99, 101))
+            if (ErrorReporter.IsEmptyRect(ref this.Bounds, 99, 101))
             {
                 // With empty bounds, a fixed empty box is returned instead of one built from
                 // Bounds.
@@ -324,15 +324,15 @@ namespace Geometry
             IsDirty = false;
             // Each extension test is independent, so a file whose extension matches more than one
             // decoded string would be loaded by each matching loader in turn.
-            if (MeshBuilder.StringEquals(Encoder.Ⴗ(PathHelper.Ⴍ(filename), 846, 786), StringDecoder.DecodeString2(673209638), 9, 34))
+            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.Ⴍ(filename), 846, 786), StringDecoder.DecodeString2(673209638), 9, 34))
             {
                 this.TraceLoad(filename);
             }
-            if (MeshBuilder.StringEquals(Encoder.Ⴗ(PathHelper.Ⴍ(filename), 685, 753), StringDecoder.DecodeString2(673209633), 589, 614))
+            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.Ⴍ(filename), 685, 753), StringDecoder.DecodeString2(673209633), 589, 614))
             {
                 this.TraceUpdate(filename);
             }
-            if (MeshBuilder.StringEquals(Encoder.Ⴗ(PathHelper.Ⴍ(filename), 415, 451), StringDecoder.DecodeString2(673209632), 380, 343))
+            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.Ⴍ(filename), 415, 451), StringDecoder.DecodeString2(673209632), 380, 343))
             {
                 this.TraceRender(filename);
             }

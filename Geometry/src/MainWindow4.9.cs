@@ -26,7 +26,7 @@ namespace Geometry
                 startIndex++;
             }
             this.appController.Ⴗ(StringDecoder.DecodeString5(1122166351), (object)this.detailsPanel.Ⴗ);
-            this.appController.Ⴗ(StringDecoder.ResolveString3(1195819776), this.changeTracker.ႤႭႣ());
+            this.appController.Ⴗ(StringDecoder.ResolveString3(1195819776), this.changeTracker.GetFileName());
             this.appController.Ⴗ(StringDecoder.ResolveString2(2082973955), (object)IsBorderless());
             this.appController.Ⴅ();
             // The docking layout is saved to a file in the data folder, where the start reads it
@@ -151,8 +151,8 @@ namespace Geometry
                     }
                 }
             }
-            PointMath.ႨႠ(this, new FontFamily(this.appController.Ⴓ(StringDecoder.DecodeString(1266591738), (object)StringDecoder.DecodeString2(673209736))), 700, 683);
-            double fontSize = this.appController.Ⴃ(StringDecoder.DecodeString4(877434292), 12d);
+            PointMath.ႨႠ(this, new FontFamily(this.appController.GetStringSetting(StringDecoder.DecodeString(1266591738), (object)StringDecoder.DecodeString2(673209736))), 700, 683);
+            double fontSize = this.appController.GetDoubleSetting(StringDecoder.DecodeString4(877434292), 12d);
             // A stored size of zero or below would make the text unreadable, so it falls back to
             // 12.
             if (fontSize <= 0d)
@@ -167,12 +167,12 @@ namespace Geometry
             Shape2.DefaultStroke = this.appController.Ⴀ(StringDecoder.DecodeString3(1419167597), PlotSeries.PickColor(844, 858));
             SketchElement.DefaultColor = this.appController.Ⴀ(StringDecoder.ResolveString3(1195819903), PlotSeries.PickColor(70, 80));
             // Both panel scales default to 0.9 on each axis when no value is stored.
-            this.cameraService.headerBorder.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.ResolveString2(2082973967), 0.9), this.appController.Ⴃ(StringDecoder.DecodeString4(877434293), 0.9));
-            this.cameraService.InputBorder.LayoutTransform = new ScaleTransform(this.appController.Ⴃ(StringDecoder.DecodeString5(1122166349), 0.9), this.appController.Ⴃ(StringDecoder.Decode(1825513847), 0.9));
+            this.cameraService.headerBorder.LayoutTransform = new ScaleTransform(this.appController.GetDoubleSetting(StringDecoder.ResolveString2(2082973967), 0.9), this.appController.GetDoubleSetting(StringDecoder.DecodeString4(877434293), 0.9));
+            this.cameraService.InputBorder.LayoutTransform = new ScaleTransform(this.appController.GetDoubleSetting(StringDecoder.DecodeString5(1122166349), 0.9), this.appController.GetDoubleSetting(StringDecoder.Decode(1825513847), 0.9));
             // The stored value is a fraction, so 0.9 becomes a column width of 90.
-            PointSerializer.ApplyColumnWidth(this.cameraService.mainColumn, new GridLength(this.appController.Ⴃ(StringDecoder.ResolveString(1296867236), 0.9) * 100d), 1005, 952);
-            this.cameraService.toolbarPanelA.Opacity = this.appController.Ⴃ(StringDecoder.DecryptString(65596950), 0.7);
-            this.cameraService.panelE1.Opacity = this.appController.Ⴃ(StringDecoder.DecodeString2(673209739), 0.7);
+            PointSerializer.ApplyColumnWidth(this.cameraService.mainColumn, new GridLength(this.appController.GetDoubleSetting(StringDecoder.ResolveString(1296867236), 0.9) * 100d), 1005, 952);
+            this.cameraService.toolbarPanelA.Opacity = this.appController.GetDoubleSetting(StringDecoder.DecryptString(65596950), 0.7);
+            this.cameraService.panelE1.Opacity = this.appController.GetDoubleSetting(StringDecoder.DecodeString2(673209739), 0.7);
             // The capture flag is set only when it differs from the stored setting, which avoids
             // rewriting an unchanged state.
             if (Connector2.ReadCaptureFlag() != this.appController.Ⴍ(StringDecoder.DecodeString(1266591737), true))
@@ -192,13 +192,13 @@ namespace Geometry
             // the new path, the path is switched, and the window closes so the app restarts
             // against the new location; isDirty3 is set before Close so shutdown handling can tell
             // this close apart.
-            string dataPath = this.appController.Ⴓ(StringDecoder.DecryptString(65596951), (object)AppPaths.CurrentDataFolder());
+            string dataPath = this.appController.GetStringSetting(StringDecoder.DecryptString(65596951), (object)AppPaths.CurrentDataFolder());
             if (dataPath != AppPaths.CurrentDataFolder())
             {
                 // The active document is suspended around the copy and resumed after the path
                 // switch, so nothing writes into the old folder while it is being copied.
                 this.activeDocument.ႥႨ();
-                FileHelper.Ⴄ(AppPaths.CurrentDataFolder(), dataPath, true);
+                FileHelper.CopyFolder(AppPaths.CurrentDataFolder(), dataPath, true);
                 AppPaths.ChangeDataFolder(dataPath);
                 this.activeDocument.ႥႷ();
                 MessageBox.Show(this.documentManager.Ⴈ((object)StringDecoder.DecodeString3(1419167598)), this.applicationTitle);
@@ -209,7 +209,7 @@ namespace Geometry
 
         private void OnFileSave(object sender, RoutedEventArgs e)
         {
-            FileHelper.Ⴈ(AppPaths.Ⴃ() + StringDecoder.DecryptString(65596948));
+            FileHelper.CreateFolder(AppPaths.Ⴃ() + StringDecoder.DecryptString(65596948));
             this.cameraService.GetController().Refresh();
             if (this.outlineProvider != null)
             {
@@ -228,7 +228,7 @@ namespace Geometry
             }
             // The tree is docked into the side grid only when the setting is on and the change
             // tracker allows it; otherwise it goes back into the toolbox panel.
-            if (this.appController.Ⴍ(StringDecoder.DecodeString5(1122166344), false) && this.changeTracker != null && this.changeTracker.ႤႰႭ())
+            if (this.appController.Ⴍ(StringDecoder.DecodeString5(1122166344), false) && this.changeTracker != null && this.changeTracker.IsDraftMode())
             {
                 // The toolbox content is cleared first because the tree cannot have two parents at
                 // once.

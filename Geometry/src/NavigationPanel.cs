@@ -189,7 +189,7 @@ namespace Geometry
             {
                 if (child is TextBlock)
                 {
-                    ((TextBlock)child).Foreground = DialogService.Ⴍ(this, 91, 127);
+                    ((TextBlock)child).Foreground = DialogService.GetForeground(this, 91, 127);
                 }
             }
             foreach (TreeViewItem subItem in item.Items)

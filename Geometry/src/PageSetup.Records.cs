@@ -434,7 +434,7 @@ namespace Geometry
 				case 4: {
 						// Only a positive value that differs from the current width is taken;
 						// zero, negative or equal input is ignored and true is returned.
-						double d = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, 0.0),
+						double d = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0.0),
 							618, 631);
 						if (d != paperWidth) {
 							if (d > 0) {
@@ -448,7 +448,7 @@ namespace Geometry
 					}
 					break;
 				case 5: {
-						double d = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, 0.0),
+						double d = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0.0),
 							969, 980);
 						// Same rules as the width: positive and different, otherwise ignored.
 						if (d != paperHeight) {

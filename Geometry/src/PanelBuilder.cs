@@ -266,7 +266,7 @@ namespace Geometry
             // that added parts reuses the current active child.
             if (this.Parts.Count == 0)
             {
-                this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Ⴄ((object) StringDecoder.DecodeString(1390533236)), StringDecoder.DecodeString(1390533128), 476, 468));
+                this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Localize((object) StringDecoder.DecodeString(1390533236)), StringDecoder.DecodeString(1390533128), 476, 468));
             }
         }
 
@@ -284,7 +284,7 @@ namespace Geometry
                 // to land on.
                 if (this.Parts.Count == 0)
                 {
-                    this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Ⴄ((object) StringDecoder.DecryptString2(920046969)), StringDecoder.DecryptString2(920046968), 878, 870));
+                    this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Localize((object) StringDecoder.DecryptString2(920046969)), StringDecoder.DecryptString2(920046968), 878, 870));
                 }
                 // Triangulate with SortByPType splits mixed meshes so each holds one primitive
                 // type, and polygons become triangles.

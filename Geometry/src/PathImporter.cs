@@ -57,7 +57,7 @@ namespace Geometry
 
         void ParseFile(string source)
         {
-            if (!FileChecker.ႤႷ(source, 245, 215))
+            if (!FileChecker.IsExistingFile(source, 245, 215))
             {
                 return;
             }
@@ -77,7 +77,7 @@ namespace Geometry
                 var statement = this.ReadStatement(reader);
                 while (statement != null)
                 {
-                    Diagnostics2.Ⴄ();
+                    Diagnostics2.PumpMessages();
                     // Commands are the first two characters. Shorter statements are ignored.
                     if (SuggestionBox.GetLength(statement, 980, 1009) >= 2)
                     {

@@ -197,7 +197,7 @@ namespace Geometry
             Color shade = BrushFactory.ColorFromScRgb(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 801, 838), SpriteList.GetScaledGreen(ref Tint, 52, 127), SpriteList.GetScaledBlue(ref Tint, 227, 243), 87, 81);
             array[0] = new ColoredVertex(PointMath2.Ⴃ(GeometryBuffer2.GetTopLeft(ref handleBounds, 845, 804)), shade);
             array[1] = new ColoredVertex(PointMath2.Ⴃ(RectEdgeReader.Ⴅ(ref handleBounds, 493, 454)), shade);
-            array[2] = new ColoredVertex(PointMath2.Ⴃ(EventRegistry.Ⴈ(ref handleBounds, 376, 316)), shade);
+            array[2] = new ColoredVertex(PointMath2.Ⴃ(EventRegistry.GetBottomRight(ref handleBounds, 376, 316)), shade);
             array[3] = new ColoredVertex(PointMath2.Ⴃ(HardwareInventory.GetBottomRight(ref handleBounds, 896, 989)), shade);
             array[4] = new ColoredVertex(PointMath2.Ⴃ(GeometryBuffer2.GetTopLeft(ref handleBounds, 104, 1)), Tint);
             array[5] = new ColoredVertex(PointMath2.Ⴃ(RectEdgeReader.Ⴅ(ref handleBounds, 200, 227)), Tint);
@@ -215,15 +215,15 @@ namespace Geometry
             }
             if (this.outline.Count > 1)
             {
-                Context.SetTopology(shadeSlot, Context.Device().ႤႤႤ());
-                Context.SetTopology(Resources, Context.Device().ႤႤႷ());
+                Context.SetTopology(shadeSlot, Context.Device().TriangleStripPrimitive());
+                Context.SetTopology(Resources, Context.Device().LineStripPrimitiveType());
             }
             if (IsActive || IsHighlighted)
             {
                 // The quad is drawn from offset 0 and the border from offset 4, and only while the
                 // marker is active or highlighted.
-                Context.SetOffsetRange(handleSlot, Context.Device().ႤႤႤ(), 0, 2);
-                Context.SetOffsetRange(handleSlot, Context.Device().ႤႤႷ(), 4, 4);
+                Context.SetOffsetRange(handleSlot, Context.Device().TriangleStripPrimitive(), 0, 2);
+                Context.SetOffsetRange(handleSlot, Context.Device().LineStripPrimitiveType(), 4, 4);
             }
             ViewportBase viewport = Context.Device().CurrentCamera();
             Point topRight = RectEdgeReader.Ⴅ(ref Bounds, 476, 503);

@@ -53,10 +53,10 @@ namespace Geometry
 					this.manager.Device().ResetToIdentity();
 					this.manager.Device().TranslateBy(point);
 					this.manager.Device().TranslateBy(this.manager.Device().CurrentCamera().ႨႠႤ());
-					this.manager.Device().ႨႣ(this.scale, this.scale, 0.0);
-					this.manager.Device().ႤႨႨ();
-					this.manager.SetTopology(this.segment, this.manager.Device().ႤႤႷ());
-					this.manager.Device().ႤႭႨ();
+					this.manager.Device().ApplyLocalScale(this.scale, this.scale, 0.0);
+					this.manager.Device().ApplyWorldTransform();
+					this.manager.SetTopology(this.segment, this.manager.Device().LineStripPrimitiveType());
+					this.manager.Device().RestoreTransform();
 				}
 			}
 		}

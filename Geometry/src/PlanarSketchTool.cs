@@ -84,7 +84,7 @@ namespace Geometry
 			// The constructor sets rc to 3 to match the default centre-start-end mode, as SetState
 			// does for that mode.
 			this.rc = 3;
-			this.textRenderer = manager.Device().ႨႤႥ(new System.Drawing.Font(FontFactory.Api.Ⴓ(StringDecoder.ResolveString3(1195820024), StringDecoder.DecryptString(65597057)), FontFactory.Api.GetFloat(StringDecoder.ResolveString3(1195820027), 8f)));
+			this.textRenderer = manager.Device().GetTextRenderer(new System.Drawing.Font(FontFactory.Api.GetStringSetting(StringDecoder.ResolveString3(1195820024), StringDecoder.DecryptString(65597057)), FontFactory.Api.GetFloat(StringDecoder.ResolveString3(1195820027), 8f)));
 		}
 
 		public override void Dispose()
@@ -226,16 +226,16 @@ namespace Geometry
 				{
 					// No radius and sweep label is drawn when DrillOperationList.ႨႭ is true for
 					// the radius.
-					if (!DrillOperationList.ႨႭ(this.radius, 159, 189))
+					if (!DrillOperationList.IsNaNValue(this.radius, 159, 189))
 					{
 						this.textRenderer.DrawText(AngleMath.RoundToDigits(this.radius, 2, 252, 243).ToString() + StringDecoder.DecodeString(1266591655) + AngleMath.RoundToDigits(this.sweepAngle, 2, 407, 408).ToString() + StringDecoder.ResolveString2(2082974102), FontFactory.Api.Ⴀ(StringDecoder.DecodeString4(877434313), TerrainRenderer.PickNamedColor(320, 274)), point3D);
 					}
 				}
-				this.ra.SetTopology(this.rb, this.ra.Device().ႤႤႷ());
+				this.ra.SetTopology(this.rb, this.ra.Device().LineStripPrimitiveType());
 			}
 			if (this.showGuides)
 			{
-				this.ra.SetTopology(this.guideSlot, this.ra.Device().ႤႤႷ());
+				this.ra.SetTopology(this.guideSlot, this.ra.Device().LineStripPrimitiveType());
 			}
 		}
 

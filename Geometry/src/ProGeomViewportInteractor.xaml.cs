@@ -80,7 +80,7 @@ namespace Geometry
             foreach (DrawingItem item in ItemList)
                 item.Refresh2();
 
-            DataSource.ႰႰ();
+            DataSource.ArrangeFrame();
 
             if (Selection != null)
                 Selection.Render();
@@ -99,11 +99,11 @@ namespace Geometry
             // ForegroundBrush is cast to ClusterBuilder unchecked; a different type throws
             // InvalidCastException here.
             ClusterBuilder builder = (ClusterBuilder)(object)ForegroundBrush;
-            if (builder.GetActiveChild() != null && builder.GetActiveChild().ႭႣ() == (ElementKind)13)
-                builder.GetActiveChild().ႨႠ();
+            if (builder.GetActiveChild() != null && builder.GetActiveChild().GetElementKind() == (ElementKind)13)
+                builder.GetActiveChild().DrawIfVisible();
 
-            if (builder.GetActiveChild() != null && builder.GetActiveChild().ႭႣ() == (ElementKind)18)
-                builder.GetActiveChild().ႨႠ();
+            if (builder.GetActiveChild() != null && builder.GetActiveChild().GetElementKind() == (ElementKind)18)
+                builder.GetActiveChild().DrawIfVisible();
 
             WireframeLayer.Draw();
             Hint.DrawStrokes();

@@ -121,8 +121,8 @@ namespace Geometry
 
 				// The update and resize paths draw the same two vertex ranges, and both must
 				// change if the layout of BuildVertices changes.
-				Context.SetOffsetRange(Resources, Context.Device().ႤႤႤ(), 0, 2);
-				Context.SetOffsetRange(Resources, Context.Device().ႤႤႷ(), 4, 4);
+				Context.SetOffsetRange(Resources, Context.Device().TriangleStripPrimitive(), 0, 2);
+				Context.SetOffsetRange(Resources, Context.Device().LineStripPrimitiveType(), 4, 4);
 			}
 		}
 
@@ -145,13 +145,13 @@ namespace Geometry
 				Context.Device().TranslateBy(corner);
 				Context.Device().TranslateBy(Context.Device().CurrentCamera().ႨႠႤ());
 
-				Context.Device().ႨႣ(Context.Device().CurrentCamera().ႨႠႨ(), Context.Device().CurrentCamera().ႨႠႨ(), 0);
-				Context.Device().ႤႨႨ();
-				Context.SetOffsetRange(Resources, Context.Device().ႤႤႤ(), 0, 2);
+				Context.Device().ApplyLocalScale(Context.Device().CurrentCamera().ႨႠႨ(), Context.Device().CurrentCamera().ႨႠႨ(), 0);
+				Context.Device().ApplyWorldTransform();
+				Context.SetOffsetRange(Resources, Context.Device().TriangleStripPrimitive(), 0, 2);
 
-				Context.SetOffsetRange(Resources, Context.Device().ႤႤႷ(), 4, 4);
+				Context.SetOffsetRange(Resources, Context.Device().LineStripPrimitiveType(), 4, 4);
 
-				Context.Device().ႤႭႨ();
+				Context.Device().RestoreTransform();
 			}
 		}
 

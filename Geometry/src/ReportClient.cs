@@ -81,7 +81,7 @@ namespace Geometry
 			string str;
 			try
 			{
-				PririTra.Script.Line.Ⴈ(591, 556).Credentials = DpiYReader.Ⴓ(210, 184);
+				PririTra.Script.Line.Ⴈ(591, 556).Credentials = DpiYReader.GetDefaultCredentials(210, 184);
 				HttpWebRequest request = (HttpWebRequest)DrillPath.CreateWebRequest(url, 787, 809);
 				ParticleSystem.SetRequestMethod(request, "POST", 847, 843);
 				SlopedProfile.SetContentType(request, "application/soap+xml; charset=utf-8", 823, 790);
@@ -93,15 +93,15 @@ namespace Geometry
 				}
 				if (FontFactory.Api.Ⴍ(StringDecoder.ResolveString3(1195819845), false))
 				{
-					string address = FontFactory.Api.Ⴓ("HTTP_PROXY", StringDecoder.DecodeString2(673209530));
+					string address = FontFactory.Api.GetStringSetting("HTTP_PROXY", StringDecoder.DecodeString2(673209530));
 					// The proxy is set up only when the configured address passes this check;
 					// otherwise the request goes out with default settings.
 					if (Drill2.MatchesName(address, "", 186, 157))
 					{
 						WebProxy proxy = new WebProxy(address, true);
-						if (MeshBuilder.StringEquals(FontFactory.Api.Ⴓ(StringDecoder.DecodeString2(673209411), StringDecoder.DecodeString(1266591437)), StringDecoder.DecodeString(1266591437), 613, 590))
+						if (MeshBuilder.StringEquals(FontFactory.Api.GetStringSetting(StringDecoder.DecodeString2(673209411), StringDecoder.DecodeString(1266591437)), StringDecoder.DecodeString(1266591437), 613, 590))
 						{
-							TextEditor2.SetProxyCredentials(proxy, DpiYReader.Ⴓ(676, 718), 593, 630);
+							TextEditor2.SetProxyCredentials(proxy, DpiYReader.GetDefaultCredentials(676, 718), 593, 630);
 							BrushFactory2.SetBypassProxyOnLocal(proxy, true, 399, 444);
 							Logger.Ⴍ(new object[] { StringDecoder.DecodeString4(877433945) });
 						}
@@ -109,7 +109,7 @@ namespace Geometry
 						{
 							// Empty strings are used when the username or password settings are
 							// absent.
-							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.Ⴓ("HTTP_PROXY_USERNAME", ""), FontFactory.Api.Ⴓ("HTTP_PROXY_PASSWORD", "")), 273, 310);
+							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.GetStringSetting("HTTP_PROXY_USERNAME", ""), FontFactory.Api.GetStringSetting("HTTP_PROXY_PASSWORD", "")), 273, 310);
 							Logger.Ⴍ(new object[] { StringDecoder.ResolveString(1296867309) });
 						}
 						Converter.SetProxy(request, proxy, 34, 125);
@@ -152,7 +152,7 @@ namespace Geometry
 			bool flag;
 			try
 			{
-				PririTra.Script.Line.Ⴈ(216, 187).Credentials = DpiYReader.Ⴓ(741, 655);
+				PririTra.Script.Line.Ⴈ(216, 187).Credentials = DpiYReader.GetDefaultCredentials(741, 655);
 				HttpWebRequest request = (HttpWebRequest)DrillPath.CreateWebRequest(url, 355, 345);
 				ParticleSystem.SetRequestMethod(request, "POST", 494, 490);
 				SlopedProfile.SetContentType(request, "text/xml; charset=utf-8", 140, 173);
@@ -162,19 +162,19 @@ namespace Geometry
 				}
 				if (FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591693), false))
 				{
-					string address = FontFactory.Api.Ⴓ("HTTP_PROXY", StringDecoder.ResolveString2(2082973737));
+					string address = FontFactory.Api.GetStringSetting("HTTP_PROXY", StringDecoder.ResolveString2(2082973737));
 					if (Drill2.MatchesName(address, "", 1016, 991))
 					{
 						WebProxy proxy = new WebProxy(address, true);
-						if (MeshBuilder.StringEquals(FontFactory.Api.Ⴓ(StringDecoder.ResolveString2(2082973894), StringDecoder.DecodeString4(877434034)), StringDecoder.DecodeString4(877434034), 869, 846))
+						if (MeshBuilder.StringEquals(FontFactory.Api.GetStringSetting(StringDecoder.ResolveString2(2082973894), StringDecoder.DecodeString4(877434034)), StringDecoder.DecodeString4(877434034), 869, 846))
 						{
-							TextEditor2.SetProxyCredentials(proxy, DpiYReader.Ⴓ(988, 950), 390, 417);
+							TextEditor2.SetProxyCredentials(proxy, DpiYReader.GetDefaultCredentials(988, 950), 390, 417);
 							BrushFactory2.SetBypassProxyOnLocal(proxy, true, 785, 802);
 							Logger.Ⴍ(new object[] { StringDecoder.Decode(1825513807) });
 						}
 						else
 						{
-							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.Ⴓ("HTTP_PROXY_USERNAME", ""), FontFactory.Api.Ⴓ("HTTP_PROXY_PASSWORD", "")), 330, 365);
+							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.GetStringSetting("HTTP_PROXY_USERNAME", ""), FontFactory.Api.GetStringSetting("HTTP_PROXY_PASSWORD", "")), 330, 365);
 							Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819849) });
 						}
 						Converter.SetProxy(request, proxy, 23, 72);

@@ -36,7 +36,7 @@ namespace Geometry
            });
             re = false;
             rc = -1;
-            textRenderer = manager.Device().ႨႤႥ(new System.Drawing.Font("Arial", 3.5f, System.Drawing.GraphicsUnit.Millimeter));
+            textRenderer = manager.Device().GetTextRenderer(new System.Drawing.Font("Arial", 3.5f, System.Drawing.GraphicsUnit.Millimeter));
         }
         /// <summary>
         /// Releases every segment this step created, as well as the text renderer.
@@ -214,20 +214,20 @@ namespace Geometry
             {
                 viewScale = ra.Device().CurrentCamera().ႨႠႨ();
                 textRenderer.Dispose();
-                textRenderer = ra.Device().ႨႤႥ(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
+                textRenderer = ra.Device().GetTextRenderer(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
             }
 
             textRenderer.SetIsEnabled(false);
             this.UpdateBuffers(point, color);
-            ra.SetTopology(rb, ra.Device().ႤႤႷ());
+            ra.SetTopology(rb, ra.Device().LineStripPrimitiveType());
             if (qz.Count == 1)
             {
                 ra.ReleaseSegment(arrowSegment);
                 arrowSegment = ra.CreateVertexSegment(6, ra.Device().WriteOnlyUsage(), false);
                 ra.UploadData(arrowSegment, BuildArrow(qz[0], point, color));
             }
-            ra.SetOffsetRange(arrowSegment, ra.Device().ႤႤႨ(), 0, 1);
-            ra.SetOffsetRange(labelSegment, ra.Device().ႤႨႼ(), 0, 1);
+            ra.SetOffsetRange(arrowSegment, ra.Device().TriangleListPrimitive(), 0, 1);
+            ra.SetOffsetRange(labelSegment, ra.Device().LineStripPrimitive(), 0, 1);
 
             Point3D anchor;
             SlimDX.Vector2 screenPoint;

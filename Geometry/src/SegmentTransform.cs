@@ -125,13 +125,13 @@ namespace Geometry
 			layout.PushCurrentTransform();
 			layout.PushCurrentTransform();
 			// Z is negated here to match the mirrored Z of the geometry.
-			layout.ႨႥ((float)this.origin.X, (float)this.origin.Y, (float)(-this.origin.Z));
-			layout.ႨႨ((float)rotationAxis.X, (float)rotationAxis.Y, (float)rotationAxis.Z, (float)angle);
-			layout.ႤႨႨ();
-			device.ႭႤ(bufferHandle, layout.ႤႤႨ());
-			layout.ႤႨႷ();
-			layout.ႤႨႨ();
-			layout.ႤႨႷ();
+			layout.ApplyTranslation((float)this.origin.X, (float)this.origin.Y, (float)(-this.origin.Z));
+			layout.ApplyRotation((float)rotationAxis.X, (float)rotationAxis.Y, (float)rotationAxis.Z, (float)angle);
+			layout.ApplyWorldTransform();
+			device.ႭႤ(bufferHandle, layout.TriangleListPrimitive());
+			layout.RestoreMatrix();
+			layout.ApplyWorldTransform();
+			layout.RestoreMatrix();
 			if (effect != null)
 			{
 				effect.ႼႰ(0);

@@ -34,7 +34,7 @@ namespace Geometry
             bool snapped = false;
 
             if (forceSnap
-                || (CurrentViewMode == ViewState.Measuring && ViewCamera.ႼႠ().Count > 0)
+                || (CurrentViewMode == ViewState.Measuring && ViewCamera.GetLayers().Count > 0)
                 || CurrentViewMode == ViewState.Drawing
                 || CurrentViewMode == ViewState.Editing
                 || DragTracker != null
@@ -215,7 +215,7 @@ namespace Geometry
                     }
                 }
                 else if (forceSnap
-                    || (CurrentViewMode == ViewState.Measuring && ViewCamera.ႼႠ().Count > 0)
+                    || (CurrentViewMode == ViewState.Measuring && ViewCamera.GetLayers().Count > 0)
                     || CurrentViewMode == ViewState.Drawing
                     || CurrentViewMode == ViewState.Editing
                     || ArmTrigger != null
@@ -371,7 +371,7 @@ namespace Geometry
                 // XAxis follows the final point whenever any point snap occurred.
                 if (hasX || hasY || hasBoth)
                 {
-                    XAxis.ႠႨ(PointMath.Ⴃ(point));
+                    XAxis.PlaceAt(PointMath.Ⴃ(point));
                     XAxis.Visible(true);
                 }
             }

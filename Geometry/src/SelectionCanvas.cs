@@ -420,7 +420,7 @@ namespace Geometry
 			CachedArcs.ResetCache();
 			ShapePiece.ResetHandlers();
 			LineEntity.ClearCaches();
-			DiamondMarker.ႤႠႨ();
+			DiamondMarker.ResetSharedBuffer();
 			this.LeftMarker.Visible();
 			this.RightMarker.Visible();
 			this.HudOverlay.Dispose();
@@ -517,7 +517,7 @@ namespace Geometry
 			if (!this.NeedsRefresh)
 			{
 				this.RequestText(Localizer.Creator.Ⴄ(StringDecoder.ResolveString(1017064742)));
-				Diagnostics2.Ⴄ();
+				Diagnostics2.PumpMessages();
 				if (this.ActiveTool != null)
 				{
 					this.ActiveTool.SetVertexManager(this.CaretPosition);

@@ -27,7 +27,7 @@ namespace Geometry
 						i = -1;
 						break;
 					}
-					Diagnostics2.Ⴄ();
+					Diagnostics2.PumpMessages();
 				}
 			}
 			foreach (ShapeGroup3 shape in shapes)

@@ -61,7 +61,7 @@ namespace Geometry
 		public ShapeGroup(string name, GeometryManager manager, bool attach = true)
 			: base(name, manager, attach)
 		{
-			Index = manager.Device().ႤႨႼ();
+			Index = manager.Device().LineStripPrimitive();
 			LayoutState = ShapeKind.Fill;
 			HoveredFlag = false;
 			if (Label == StringDecoder.DecodeString2(673209530))
@@ -77,7 +77,7 @@ namespace Geometry
 			indexBuffers = new List<BufferBase>();
 			indexLists = new List<int[]>();
 			contourLists = new List<int[]>();
-			bufferPool = manager.Device().ႤႣႰ();
+			bufferPool = manager.Device().AllocateBufferPool();
 		}
 
 		protected override object CreateInstance(bool attach = true)
@@ -487,7 +487,7 @@ namespace Geometry
 			for (num = 0; num < contours.Count; num++)
 			{
 				// The first non-empty contour seeds the bounds. Later contours are unioned in.
-				if (ErrorReporter.Ⴀ(ref Bounds, 924, 922) && contours[num].Count > 0)
+				if (ErrorReporter.IsEmptyRect(ref Bounds, 924, 922) && contours[num].Count > 0)
 				{
 					Rect3D first = PointMath.Ⴄ(contours[num]);
 					Bounds = new Rect(first.X, BoundsMath.Ⴗ(ref first, 19, 36), BoundsMath.Ⴗ(ref first, 993, 985), BoundsMath.Ⴗ(ref first, 287, 294));
@@ -698,11 +698,11 @@ namespace Geometry
 					}
 					else if (contourInfo[entry + 1] == 1)
 					{
-						primitive = Context.Device().ႤႤႤ();
+						primitive = Context.Device().TriangleStripPrimitive();
 					}
 					else if (contourInfo[entry + 1] == 2)
 					{
-						primitive = Context.Device().ႤႤႨ();
+						primitive = Context.Device().TriangleListPrimitive();
 					}
 					int offset = 0;
 					// The offset into indices is the sum of the counts of the earlier pairs.
@@ -807,7 +807,7 @@ namespace Geometry
 				{
 					foreach (BufferSlot slot in outlineSlots)
 					{
-						Context.SetTopology(slot, Context.Device().ႤႤႷ());
+						Context.SetTopology(slot, Context.Device().LineStripPrimitiveType());
 					}
 				}
 			}

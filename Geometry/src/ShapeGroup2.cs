@@ -47,7 +47,7 @@ namespace Geometry
 			CanHitTest = false;
 			if (PolylineVisual3D.StringEquals(Name, StringDecoder.DecryptString4(1188681552), 696, 722))
 			{
-				Name = ShapeBody.JoinThree(DocumentManager.Instance.Ⴄ((object)StringDecoder.DecodeString3(1596659243)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 340, 300);
+				Name = ShapeBody.JoinThree(DocumentManager.Instance.Localize((object)StringDecoder.DecodeString3(1596659243)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 340, 300);
 			}
 			children = new List<PathNode>();
 			chains = new List<List<PathNode>>();
@@ -828,7 +828,7 @@ namespace Geometry
 					}
 					PdfSharp.Drawing.XGraphicsPath path = new PdfSharp.Drawing.XGraphicsPath();
 					TextEditorControl.ႤႣ(path, PdfSharp.Drawing.XFillMode.Winding, 1001, 946);
-					DigitChecker.Ⴜ(path, 97, 74);
+					DigitChecker.StartFigure(path, 97, 74);
 					// Type 0 is expanded as a fan around the first vertex, type 1 as a strip of
 					// overlapping triples, and type 2 as independent triangles taken three at a
 					// time.

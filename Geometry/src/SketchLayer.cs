@@ -148,7 +148,7 @@ namespace Geometry
 		{
 			foreach (ArcPattern pattern in arcPatterns)
 			{
-				Stroke.ႨႨႤ().Remove(pattern);
+				Stroke.GetSegments().Remove(pattern);
 				pattern.Dispose();
 			}
 			arcPatterns.Clear();
@@ -158,7 +158,7 @@ namespace Geometry
 		{
 			foreach (RouteConnector2 connector in connectors)
 			{
-				Stroke.ႨႨႤ().Remove(connector);
+				Stroke.GetSegments().Remove(connector);
 				connector.Dispose();
 			}
 			connectors.Clear();
@@ -168,7 +168,7 @@ namespace Geometry
 		{
 			foreach (PathOutline outline in outlines)
 			{
-				Stroke.ႨႨႤ().Remove(outline);
+				Stroke.GetSegments().Remove(outline);
 				outline.Dispose();
 			}
 			outlines.Clear();
@@ -306,7 +306,7 @@ namespace Geometry
 					NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString3(1419167276), true);
 					if (Stroke != null)
 					{
-						Stroke.ႭႣ(this);
+						Stroke.NotifyElementUpdated(this);
 					}
 					break;
 				}
@@ -316,7 +316,7 @@ namespace Geometry
 			if (shapes.Count == 0)
 			{
 				NeedsRefresh = false;
-				Stroke.ႭႠ(this);
+				Stroke.DeleteElement(this);
 			}
 		}
 
@@ -339,7 +339,7 @@ namespace Geometry
 						NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591413), true);
 						if (Stroke != null)
 						{
-							Stroke.ႭႣ(this);
+							Stroke.NotifyElementUpdated(this);
 						}
 						break;
 					}
@@ -370,14 +370,14 @@ namespace Geometry
 					NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.ResolveString3(1195819738), true);
 					if (Stroke != null)
 					{
-						Stroke.ႭႣ(this);
+						Stroke.NotifyElementUpdated(this);
 					}
 				}
 			}
 			if (shapes.Count == 0 && Stroke != null)
 			{
 				NeedsRefresh = false;
-				Stroke.ႭႠ(this);
+				Stroke.DeleteElement(this);
 			}
 		}
 
@@ -409,7 +409,7 @@ namespace Geometry
 		{
 			if (Stroke != null)
 			{
-				CamOperation operation = ToolLibrary.Instance.FindByName(Stroke.ႨႨႼ());
+				CamOperation operation = ToolLibrary.Instance.FindByName(Stroke.CurrentToolName());
 				if (!ReferenceEquals(tool, operation) && operation != null)
 				{
 					tool = (MillTool)operation;
@@ -442,7 +442,7 @@ namespace Geometry
 			IsLocked = true;
 			foreach (BufferSlot slot in buffers)
 			{
-				Material.SetTopology(slot, Material.Device().ႤႤႷ());
+				Material.SetTopology(slot, Material.Device().LineStripPrimitiveType());
 			}
 			IsLocked = false;
 			foreach (ArcPattern pattern in arcPatterns)
@@ -487,7 +487,7 @@ namespace Geometry
 			DateTime started = RectangleShape.CurrentTime(899, 984);
 			if (!IsLoading)
 			{
-				Stroke.ႼႥ().RequestNamedRefresh(Label);
+				Stroke.GetWorkspace().RequestNamedRefresh(Label);
 			}
 			RebuildGroups();
 			if (shapeGroups.Count > 0 && IsDirty)
@@ -520,7 +520,7 @@ namespace Geometry
 			}) });
 			if (!IsLoading)
 			{
-				Stroke.ႼႥ().RequestSilentRefresh();
+				Stroke.GetWorkspace().RequestSilentRefresh();
 			}
 			base.UpdateLinks();
 		}
@@ -692,7 +692,7 @@ namespace Geometry
 					{
 						clockwise = !clockwise;
 					}
-					if (!Stroke.ႨႷႭ())
+					if (!Stroke.GetSpindleDirection())
 					{
 						clockwise = !clockwise;
 					}
@@ -703,7 +703,7 @@ namespace Geometry
 					{
 						clockwise = !clockwise;
 					}
-					if (!Stroke.ႨႷႭ())
+					if (!Stroke.GetSpindleDirection())
 					{
 						clockwise = !clockwise;
 					}
@@ -801,7 +801,7 @@ namespace Geometry
 			UpdateArcPatterns();
 			UpdateOutlines();
 			UpdateConnectors();
-			(Stroke.ႼႥ() as CamPathBuilder).GetCatalog();
+			(Stroke.GetWorkspace() as CamPathBuilder).GetCatalog();
 		}
 
 		/// <summary>
@@ -924,7 +924,7 @@ namespace Geometry
 				UpdateLinks();
 				if (Stroke != null)
 				{
-					Stroke.ႭႣ(this);
+					Stroke.NotifyElementUpdated(this);
 				}
 				return true;
 			case 2:
@@ -1060,20 +1060,20 @@ namespace Geometry
 			else if (name == StringDecoder.DecryptString(65597300))
 			{
 				int id = SmoothingFilter.ReadInt(reader, 225, 131);
-				AddItem(Stroke.ႼႥ().GetCatalog().ႨႨ().ႠႣ(id));
+				AddItem(Stroke.GetWorkspace().GetCatalog().ႨႨ().ႠႣ(id));
 			}
 			else if (name == StringDecoder.ResolveString2(2082973866))
 			{
 				int count = SmoothingFilter.ReadInt(reader, 255, 157);
 				for (int i = 0; i < count; i++)
 				{
-					AddItem(Stroke.ႼႥ().GetCatalog().ႨႨ().ႠႣ(SmoothingFilter.ReadInt(reader, 854, 820)));
+					AddItem(Stroke.GetWorkspace().GetCatalog().ႨႨ().ႠႣ(SmoothingFilter.ReadInt(reader, 854, 820)));
 				}
 			}
 			else if (name == StringDecoder.ResolveString(1296866960))
 			{
 				toolpaths = new List<PointList>();
-				ErrorReporter.Ⴄ(toolpaths, reader);
+				ErrorReporter.ReadOutlines(toolpaths, reader);
 			}
 			else if (name == StringDecoder.DecodeString(1266591407))
 			{
@@ -1098,7 +1098,7 @@ namespace Geometry
 					pattern.ReadState(reader);
 					arcPatterns.Add(pattern);
 					pattern.SetTag(this);
-					Stroke.ႨႨႤ().Add(pattern);
+					Stroke.GetSegments().Add(pattern);
 				}
 			}
 			else if (name == StringDecoder.ResolveString2(2082973859))
@@ -1119,7 +1119,7 @@ namespace Geometry
 					connectors.Add(connector);
 					connector.SetTag(this);
 					connector.RefreshHandles();
-					Stroke.ႨႨႤ().Add(connector);
+					Stroke.GetSegments().Add(connector);
 				}
 			}
 			else if (name == StringDecoder.ResolveString3(1195819751))
@@ -1132,7 +1132,7 @@ namespace Geometry
 					outline.ReadFrom(reader);
 					outlines.Add(outline);
 					outline.SetTag(this);
-					Stroke.ႨႨႤ().Add(outline);
+					Stroke.GetSegments().Add(outline);
 				}
 			}
 		}
@@ -1150,7 +1150,7 @@ namespace Geometry
 			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString2(2082973858), open);
 			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString3(1419167250), speed);
 			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString(1266591418), climbCut);
-			ErrorReporter.Ⴄ(writer, StringDecoder.DecryptString(65597369), toolpaths);
+			ErrorReporter.WriteOutlines(writer, StringDecoder.DecryptString(65597369), toolpaths);
 			if (paths != null)
 			{
 				PanelExtensions.WriteNamedPanels(writer, StringDecoder.ResolveString3(1195819750), paths);
@@ -1219,9 +1219,9 @@ namespace Geometry
 						slicedCache.Add(outline.GetIsClosed().SplitAt(outline.GetIsVisible(), outline.GetTag()));
 					}
 				}
-				if (connectorCount > 0 && z < Stroke.ႨႷႤ() + connectorHeight)
+				if (connectorCount > 0 && z < Stroke.TopZ() + connectorHeight)
 				{
-					double connectorDepth = Stroke.ႨႷႤ() + connectorHeight;
+					double connectorDepth = Stroke.TopZ() + connectorHeight;
 					for (int i = 0; i < paths.Count; i++)
 					{
 						SegmentPath path = slicedCache[i].Clone();

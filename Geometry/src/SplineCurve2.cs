@@ -121,7 +121,7 @@ namespace Geometry
                         this.OnStateChanged();
                     }
 
-                    Context.SetTopology(Resources, Context.Device().ႤႨႼ());
+                    Context.SetTopology(Resources, Context.Device().LineStripPrimitive());
                 }
             }
         }

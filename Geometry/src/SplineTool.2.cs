@@ -177,7 +177,7 @@ namespace Geometry
             if (this.qz.Count > 0)
             {
                 this.DrawControlPolygon(point);
-                this.ra.SetTopology(this.controlSegment, this.ra.Device().ႤႤႷ());
+                this.ra.SetTopology(this.controlSegment, this.ra.Device().LineStripPrimitiveType());
             }
 
             // This is checked again after drawing the control polygon, since the preview and the
@@ -185,7 +185,7 @@ namespace Geometry
             if (this.qz.Count > this.minimumPoints)
             {
                 this.DrawSplinePreview(point, color);
-                this.ra.SetTopology(this.rb, this.ra.Device().ႤႤႷ());
+                this.ra.SetTopology(this.rb, this.ra.Device().LineStripPrimitiveType());
             }
         }
 

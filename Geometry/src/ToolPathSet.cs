@@ -214,7 +214,7 @@ namespace Geometry
 							this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.ResolveString2(2082973779), true);
 							if (this.Stroke != null)
 							{
-								this.Stroke.ႭႣ(this);
+								this.Stroke.NotifyElementUpdated(this);
 							}
 							break;
 						}
@@ -226,7 +226,7 @@ namespace Geometry
 			if (this.shapes.Count == 0)
 			{
 				this.NeedsRefresh = false;
-				this.Stroke2().ႭႠ(this);
+				this.Stroke2().DeleteElement(this);
 			}
 		}
 
@@ -246,7 +246,7 @@ namespace Geometry
 						this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString3(1419167276), true);
 						if (this.Stroke != null)
 						{
-							this.Stroke.ႭႣ(this);
+							this.Stroke.NotifyElementUpdated(this);
 						}
 						break;
 					}
@@ -279,7 +279,7 @@ namespace Geometry
 							this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591413), true);
 							if (this.Stroke != null)
 							{
-								this.Stroke.ႭႣ(this);
+								this.Stroke.NotifyElementUpdated(this);
 							}
 							break;
 						}
@@ -289,7 +289,7 @@ namespace Geometry
 			if (this.shapes.Count == 0)
 			{
 				this.NeedsRefresh = false;
-				this.Stroke2().ႭႠ(this);
+				this.Stroke2().DeleteElement(this);
 			}
 		}
 
@@ -306,9 +306,9 @@ namespace Geometry
 		{
 			if (ToolLibrary.Instance.HasTools())
 			{
-				this.tool = (MillTool)ToolLibrary.Instance[this.Stroke.ႼႳ()];
+				this.tool = (MillTool)ToolLibrary.Instance[this.Stroke.GetSelectedToolIndex()];
 				this.toolRadius = this.tool.Diameter / 2.0;
-				this.allowance = this.Stroke.ႨႷႨ();
+				this.allowance = this.Stroke.GetFinishingAllowance();
 				this.secondaryAllowance = this.Stroke.ႨႷႷ();
 			}
 			base.RefreshState();
@@ -319,10 +319,10 @@ namespace Geometry
 			bool changed = false;
 			// A reload does not count as a change; paths are rebuilt only when the allowance
 			// really differs from the stroke's current value.
-			if (!this.IsLoading && this.allowance != this.Stroke.ႨႷႨ())
+			if (!this.IsLoading && this.allowance != this.Stroke.GetFinishingAllowance())
 			{
-				changed = this.allowance != this.Stroke.ႨႷႨ();
-				this.allowance = this.Stroke.ႨႷႨ();
+				changed = this.allowance != this.Stroke.GetFinishingAllowance();
+				this.allowance = this.Stroke.GetFinishingAllowance();
 				this.secondaryAllowance = this.Stroke.ႨႷႷ();
 				if (changed && FontFactory.Api.Ⴍ(StringDecoder.ResolveString2(2082973779), true))
 				{
@@ -341,7 +341,7 @@ namespace Geometry
 			this.IsLocked = true;
 			foreach (BufferSlot slot in this.buffers)
 			{
-				this.Material.SetTopology(slot, this.Material.Device().ႤႤႷ());
+				this.Material.SetTopology(slot, this.Material.Device().LineStripPrimitiveType());
 			}
 			this.IsLocked = false;
 		}
@@ -376,7 +376,7 @@ namespace Geometry
 			DateTime now = RectangleShape.CurrentTime(683, 752);
 			if (!this.IsLoading)
 			{
-				this.Stroke.ႼႥ().RequestNamedRefresh(this.Label);
+				this.Stroke.GetWorkspace().RequestNamedRefresh(this.Label);
 			}
 			this.IsSelected = false;
 			this.UnsubscribeAll();
@@ -404,7 +404,7 @@ namespace Geometry
 			Logger.Ⴍ(array2);
 			if (!this.IsLoading)
 			{
-				this.Stroke.ႼႥ().RequestSilentRefresh();
+				this.Stroke.GetWorkspace().RequestSilentRefresh();
 			}
 		}
 
@@ -503,9 +503,9 @@ namespace Geometry
 
 		private void NormalizeToolSettings()
 		{
-			if (this.useToolSettings && this.Stroke != null && ToolLibrary.Instance.HasTools() && this.Stroke.ႼႳ() >= 0 && this.Stroke.ႼႳ() < ToolLibrary.Instance.Count)
+			if (this.useToolSettings && this.Stroke != null && ToolLibrary.Instance.HasTools() && this.Stroke.GetSelectedToolIndex() >= 0 && this.Stroke.GetSelectedToolIndex() < ToolLibrary.Instance.Count)
 			{
-				this.tool = (MillTool)ToolLibrary.Instance[this.Stroke.ႼႳ()];
+				this.tool = (MillTool)ToolLibrary.Instance[this.Stroke.GetSelectedToolIndex()];
 				this.workingRadius = this.tool.Diameter / 2.0;
 				this.workingStepOver = this.tool.get_Feed();
 				// The stepover is capped at the full diameter: a 3.0 mm tool with a feed of 5.0
@@ -539,7 +539,7 @@ namespace Geometry
 		{
 			if (this.Stroke != null)
 			{
-				this.Stroke.ႼႥ().RequestFullRefresh();
+				this.Stroke.GetWorkspace().RequestFullRefresh();
 			}
 			// The working values start from the stored settings and are overridden from the tool
 			// library only when NormalizeToolSettings finds a valid tool.
@@ -617,7 +617,7 @@ namespace Geometry
 				this.AddAdorners(path);
 			}
 			Initializer.Ⴈ();
-			this.Stroke.ႨႤႷ();
+			this.Stroke.InvalidateWorkspace();
 			this.paths.AddRange(list);
 		}
 
@@ -912,7 +912,7 @@ namespace Geometry
 						break;
 					case 15:
 						this.paths = new List<PointList>();
-						ErrorReporter.Ⴄ(this.paths, reader);
+						ErrorReporter.ReadOutlines(this.paths, reader);
 						break;
 					case 16:
 						this.outlines = new List<SegmentPath>();
@@ -930,7 +930,7 @@ namespace Geometry
 						for (int i = 0; i < count; i++)
 						{
 							int id = reader.ReadInt32();
-							this.AddSegment(this.Stroke.ႼႥ().GetCatalog().ႨႨ().ႠႣ(id));
+							this.AddSegment(this.Stroke.GetWorkspace().GetCatalog().ႨႨ().ႠႣ(id));
 						}
 						break;
 					}
@@ -959,7 +959,7 @@ namespace Geometry
 			PointSerializer.WriteNamedBool(writer, StringDecoder.DecodeString2(673209463), this.layoutLocked);
 			PointSerializer.WriteNamedBool(writer, StringDecoder.Decode(1825513691), this.layoutDirty);
 			PointSerializer.WriteNamedBool(writer, StringDecoder.ResolveString3(1195819630), this.layoutVisible);
-			ErrorReporter.Ⴄ(writer, StringDecoder.ResolveString2(2082973874), this.paths);
+			ErrorReporter.WriteOutlines(writer, StringDecoder.ResolveString2(2082973874), this.paths);
 			PanelExtensions.WriteNamedPanels(writer, StringDecoder.DecodeString3(1419167375), this.outlines);
 			PanelExtensions.WriteNamedPanels(writer, StringDecoder.DecodeString(1266591246), this.bandOutlines);
 			PointSerializer.WriteNamedDouble(writer, StringDecoder.DecodeString5(1122166688), this.allowance);

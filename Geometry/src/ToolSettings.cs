@@ -167,17 +167,17 @@ namespace Geometry {
 					isActive = ((CamOperation) cutter).GetEnabled();
 					break;
 				}
-				case 2: flow = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, 0d), 934, 955); break;
-				case 3: temperature = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, 0d), 593, 588); break;
+				case 2: flow = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 934, 955); break;
+				case 3: temperature = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 593, 588); break;
 				// Offset and depth pass their current value to ValueConverter2.Ⴗ as the second
 				// argument, where the other fields pass 0.
-				case 4: offset = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, offset), 952, 933); break;
-				case 5: depth = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, depth), 823, 810); break;
-				case 6: mass = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, 0d), 758, 747); break;
+				case 4: offset = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, offset), 952, 933); break;
+				case 5: depth = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, depth), 823, 810); break;
+				case 6: mass = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 758, 747); break;
 				case 7: pressure = ValueConverter2.Ⴗ(value, 0d); break;
 				case 8: density = ValueConverter2.Ⴗ(value, 0d); break;
 				case 9: humidity = ValueConverter2.Ⴗ(value, 0d); break;
-				case 10: speed = DrillToolpath2.ႤႠ(ValueConverter2.Ⴗ(value, 0d), 496, 493); break;
+				case 10: speed = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 496, 493); break;
 				case 11: isActive = ValueConverter2.Ⴓ(value, false); break;
 				case 12: {
 					string text = (string) ((Array) value).GetValue(0);
@@ -397,30 +397,30 @@ namespace Geometry {
 		/// <summary>Loads the settings from a settings file.</summary>
 		public void LoadFromElement(string path, int version) {
 			DialogService settings = new DialogService(path);
-			settings.Ⴗ(StringDecoder.DecodeString(540081985));
-			this.label = settings.Ⴄ(StringDecoder.Decrypt(957506187));
-			this.description = settings.Ⴄ(StringDecoder.DecodeString3(1540053352), StringDecoder.DecryptString2(687115555));
-			flow = settings.Ⴅ(StringDecoder.DecodeString6(224054135), 0d);
-			pressure = settings.Ⴅ(StringDecoder.DecodeString2(1906432558), 0d);
-			temperature = settings.Ⴅ(StringDecoder.DecodeString4(1467998864), 0d);
-			mass = settings.Ⴅ(StringDecoder.DecodeString3(1540053353), 0d);
-			density = settings.Ⴅ(StringDecoder.ResolveString(1017064464), 0d);
-			speed = settings.Ⴅ(StringDecoder.DecodeString6(224054134), 0d);
-			isActive = settings.Ⴃ(StringDecoder.DecodeString2(1906432553), true);
+			settings.UseSection(StringDecoder.DecodeString(540081985));
+			this.label = settings.GetString(StringDecoder.Decrypt(957506187));
+			this.description = settings.GetString(StringDecoder.DecodeString3(1540053352), StringDecoder.DecryptString2(687115555));
+			flow = settings.GetDouble(StringDecoder.DecodeString6(224054135), 0d);
+			pressure = settings.GetDouble(StringDecoder.DecodeString2(1906432558), 0d);
+			temperature = settings.GetDouble(StringDecoder.DecodeString4(1467998864), 0d);
+			mass = settings.GetDouble(StringDecoder.DecodeString3(1540053353), 0d);
+			density = settings.GetDouble(StringDecoder.ResolveString(1017064464), 0d);
+			speed = settings.GetDouble(StringDecoder.DecodeString6(224054134), 0d);
+			isActive = settings.GetBoolean(StringDecoder.DecodeString2(1906432553), true);
 			// Two stored texts map to Mist and Flood; any other or absent value gives None.
-			string coolingText = TextFormatter.Ⴓ(settings.Ⴄ(StringDecoder.DecryptString2(687115678), StringDecoder.DecodeString3(1540053354)), 484, 434);
+			string coolingText = TextFormatter.Ⴓ(settings.GetString(StringDecoder.DecryptString2(687115678), StringDecoder.DecodeString3(1540053354)), 484, 434);
 			if (coolingText == StringDecoder.DecodeString6(224054133)) cooling = CoolingType.Mist;
 			else if (coolingText == StringDecoder.DecryptString2(687115665)) cooling = CoolingType.Flood;
 			else cooling = CoolingType.None;
-			volume = settings.Ⴅ(StringDecoder.ResolveString(1017064467), 0d);
-			isEnabled = settings.Ⴃ(StringDecoder.DecodeString6(224054132), true);
-			humidity = settings.Ⴅ(StringDecoder.DecodeString3(1540053355), 0d);
-			angle = settings.Ⴅ(StringDecoder.ResolveString(1017064466), 0d);
-			offset = settings.Ⴅ(StringDecoder.DecodeString6(224054131), 0d);
-			depth = settings.Ⴅ(StringDecoder.DecodeString2(1906432552), 0d);
-			angle = settings.Ⴅ(StringDecoder.DecodeString4(1467998863), 0d);
-			code = settings.Ⴄ(StringDecoder.DecodeString3(1540053348), StringDecoder.DecryptString2(687115555));
-			tag = settings.Ⴄ(StringDecoder.DecodeString6(224054130), StringDecoder.DecryptString(1890623625));
+			volume = settings.GetDouble(StringDecoder.ResolveString(1017064467), 0d);
+			isEnabled = settings.GetBoolean(StringDecoder.DecodeString6(224054132), true);
+			humidity = settings.GetDouble(StringDecoder.DecodeString3(1540053355), 0d);
+			angle = settings.GetDouble(StringDecoder.ResolveString(1017064466), 0d);
+			offset = settings.GetDouble(StringDecoder.DecodeString6(224054131), 0d);
+			depth = settings.GetDouble(StringDecoder.DecodeString2(1906432552), 0d);
+			angle = settings.GetDouble(StringDecoder.DecodeString4(1467998863), 0d);
+			code = settings.GetString(StringDecoder.DecodeString3(1540053348), StringDecoder.DecryptString2(687115555));
+			tag = settings.GetString(StringDecoder.DecodeString6(224054130), StringDecoder.DecryptString(1890623625));
 			// The cutter is read from the same file. A null label or the fixed label tested below
 			// means no cutter is linked, and target and index keep their previous values.
 			MillCutter cutter = new MillCutter();
@@ -437,31 +437,31 @@ namespace Geometry {
 		/// <summary>Saves the settings to a settings file.</summary>
 		public void SaveToElement(string path) {
 			DialogService settings = new DialogService(path);
-			settings.Ⴗ(StringDecoder.DecodeString6(224054129));
-			settings.Ⴗ(StringDecoder.Decrypt(957506187), (object) this.label);
-			settings.Ⴗ(StringDecoder.DecodeString3(1540053352), (object) this.description);
-			settings.Ⴗ(StringDecoder.DecryptString(1890623521), flow);
-			settings.Ⴗ(StringDecoder.DecodeString5(1434660553), pressure);
-			settings.Ⴗ(StringDecoder.DecodeString(540081984), temperature);
-			settings.Ⴗ(StringDecoder.Decrypt(957506186), mass);
-			settings.Ⴗ(StringDecoder.DecryptString2(687115664), density);
-			settings.Ⴗ(StringDecoder.DecryptString(1890623582), speed);
-			settings.Ⴗ(StringDecoder.DecodeString5(1434660554), isActive);
+			settings.UseSection(StringDecoder.DecodeString6(224054129));
+			settings.SetValue(StringDecoder.Decrypt(957506187), (object) this.label);
+			settings.SetValue(StringDecoder.DecodeString3(1540053352), (object) this.description);
+			settings.SetValue(StringDecoder.DecryptString(1890623521), flow);
+			settings.SetValue(StringDecoder.DecodeString5(1434660553), pressure);
+			settings.SetValue(StringDecoder.DecodeString(540081984), temperature);
+			settings.SetValue(StringDecoder.Decrypt(957506186), mass);
+			settings.SetValue(StringDecoder.DecryptString2(687115664), density);
+			settings.SetValue(StringDecoder.DecryptString(1890623582), speed);
+			settings.SetValue(StringDecoder.DecodeString5(1434660554), isActive);
 			// Cooling is saved as one of three fixed texts, which LoadFromElement maps back.
 			switch (cooling) {
-				case CoolingType.Flood: settings.Ⴗ(StringDecoder.DecodeString4(1467998862), (object) StringDecoder.DecodeString5(1434660555)); break;
-				case CoolingType.Mist: settings.Ⴗ(StringDecoder.ResolveString(1017064469), (object) StringDecoder.DecodeString(540081999)); break;
-				default: settings.Ⴗ(StringDecoder.DecodeString6(224054128), (object) StringDecoder.DecryptString(1890623583)); break;
+				case CoolingType.Flood: settings.SetValue(StringDecoder.DecodeString4(1467998862), (object) StringDecoder.DecodeString5(1434660555)); break;
+				case CoolingType.Mist: settings.SetValue(StringDecoder.ResolveString(1017064469), (object) StringDecoder.DecodeString(540081999)); break;
+				default: settings.SetValue(StringDecoder.DecodeString6(224054128), (object) StringDecoder.DecryptString(1890623583)); break;
 			}
-			settings.Ⴗ(StringDecoder.DecodeString2(1906432555), volume);
-			settings.Ⴗ(StringDecoder.DecodeString3(1540053349), isEnabled);
-			settings.Ⴗ(StringDecoder.DecodeString6(224054127), humidity);
-			settings.Ⴗ(StringDecoder.DecodeString4(1467998863), angle);
-			settings.Ⴗ(StringDecoder.ResolveString(1017064468), offset);
-			settings.Ⴗ(StringDecoder.DecodeString2(1906432552), depth);
-			settings.Ⴗ(StringDecoder.DecodeString3(1540053348), (object) code);
-			settings.Ⴗ(StringDecoder.DecryptString(1890623580), (object) tag);
-			settings.Ⴈ();
+			settings.SetValue(StringDecoder.DecodeString2(1906432555), volume);
+			settings.SetValue(StringDecoder.DecodeString3(1540053349), isEnabled);
+			settings.SetValue(StringDecoder.DecodeString6(224054127), humidity);
+			settings.SetValue(StringDecoder.DecodeString4(1467998863), angle);
+			settings.SetValue(StringDecoder.ResolveString(1017064468), offset);
+			settings.SetValue(StringDecoder.DecodeString2(1906432552), depth);
+			settings.SetValue(StringDecoder.DecodeString3(1540053348), (object) code);
+			settings.SetValue(StringDecoder.DecryptString(1890623580), (object) tag);
+			settings.WriteFile();
 			// The linked cutter writes its own settings into the same file once these are saved,
 			// only when target is set and names a library item (LoadFromText reads them back).
 			if (target != null)

@@ -26,10 +26,10 @@ namespace Geometry
 			
 			foreach (VoxelGrid grid in Layers2)
 			{
-				Stroke.ႼႥ().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecryptString(65597359), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.DecodeString2(673209583)), 3, 119));
+				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecryptString(65597359), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.DecodeString2(673209583)), 3, 119));
 				
 				grid.SetDrawOutline(false);
-				DelayHelper.Ⴄ(250);
+				DelayHelper.Delay(250);
 				grid.ClearFragmentsAndGroups();
 				
 				double speed = Speed;
@@ -56,7 +56,7 @@ namespace Geometry
 				grid.SetBaseColor(FillColor);
 				grid.ClearFragmentsAndGroups();
 				
-				Stroke.ႼႥ().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.ResolveString2(2082973770)), 476, 424));
+				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.ResolveString2(2082973770)), 476, 424));
 				
 				BoundsMath.Ⴈ();
 				
@@ -154,7 +154,7 @@ namespace Geometry
 				
 				double totalPoints = 0d, donePoints = 0d;
 				
-				PageManager pages = Stroke.ႼႥ();
+				PageManager pages = Stroke.GetWorkspace();
 				pages.RequestNamedRefresh(PathHelper.ႨႨ(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
 				
 				var polylines = new List<List<Point3D>>();
@@ -213,7 +213,7 @@ namespace Geometry
 						// points done it shows 25.
 						if (TerrainRenderer.ReadTickCount(211, 129) - lastTick > interval)
 						{
-							PageManager progressPages = Stroke.ႼႥ();
+							PageManager progressPages = Stroke.GetWorkspace();
 							progressPages.RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167434), (int)(donePoints / totalPoints * 100d), StringDecoder.DecodeString5(1122166754) }, 300, 325));
 							BoundsMath.Ⴈ();
 							lastTick = TerrainRenderer.ReadTickCount(534, 580);
@@ -280,7 +280,7 @@ namespace Geometry
 			// The busy and dirty flags clear only after every layer has been processed.
 			isBusy = false;
 			isDirty = false;
-			Stroke.ႼႥ().RequestSilentRefresh();
+			Stroke.GetWorkspace().RequestSilentRefresh();
 		}
 	}
 }

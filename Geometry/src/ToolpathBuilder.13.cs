@@ -149,7 +149,7 @@ namespace Geometry
                 {
                     VoxelGrid grid = new VoxelGrid();
                     grid.SetScene(this.Material);
-                    grid.SetBaseColor(this.Stroke.ႨႨႨ());
+                    grid.SetBaseColor(this.Stroke.GetBaseColor());
                     grid.SetHighlightColor(this.Tint);
                     grid.ReadState(reader);
                     // The grid is added before RebuildSurfaces, so it is already in Layers2 while
@@ -179,7 +179,7 @@ namespace Geometry
                 int count = reader.ReadInt32();
                 for (int index = 0; index < count; index++)
                 {
-                    AddShapeTree(Stroke.ႼႥ().ႭႳ().ႨႨ().ႠႣ(reader.ReadInt32()));
+                    AddShapeTree(Stroke.GetWorkspace().ႭႳ().ႨႨ().ႠႣ(reader.ReadInt32()));
                 }
                 // Handles are rebuilt once, after all shape trees have been added.
                 RebuildHandles();

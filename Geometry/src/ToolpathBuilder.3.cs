@@ -89,15 +89,15 @@ namespace Geometry
             // settings with a default chosen by unit.
             if (!this.IsLoading || this.Speed == 0.0)
             {
-                if (this.Stroke.ႼႤ().ႤႭႠ() == GraphicsUnit.Millimeter)
+                if (this.Stroke.GetDrillDocument().GetLengthUnit() == GraphicsUnit.Millimeter)
                 {
                     // The millimetre default of 0.1 and the other unit's 0.004 differ because they
                     // are in different length units.
-                    this.Speed = FontFactory.Api.Ⴃ(StringDecoder.DecodeString3(1419167435), 0.1);
+                    this.Speed = FontFactory.Api.GetDoubleSetting(StringDecoder.DecodeString3(1419167435), 0.1);
                 }
                 else
                 {
-                    this.Speed = FontFactory.Api.Ⴃ(StringDecoder.DecodeString2(673209396), 0.004);
+                    this.Speed = FontFactory.Api.GetDoubleSetting(StringDecoder.DecodeString2(673209396), 0.004);
                 }
                 this.Corner = AlignMode.None;
             }
@@ -129,7 +129,7 @@ namespace Geometry
             }
             Logger.Ⴍ(new object[] { SyntaxColorizer.JoinThree(StringDecoder.ResolveString2(2082973764), this.Label, StringDecoder.DecodeString5(1122166753), 206, 210) });
             DateTime now = RectangleShape.CurrentTime(344, 259);
-            this.Stroke.ႼႥ().ႭႼ(this.Label);
+            this.Stroke.GetWorkspace().ႭႼ(this.Label);
             // This waits until UpdateBounds releases isLocked, so paths are never built while the
             // grids are being recoloured.
             while (this.isLocked)
@@ -139,7 +139,7 @@ namespace Geometry
             this.offsetter.ClearAll();
             if (this.Stroke != null)
             {
-                this.Stroke.ႼႥ().ႳႥ();
+                this.Stroke.GetWorkspace().ႳႥ();
             }
             // Offsets and path generation run under the same lock as UpdateBounds, so the layers
             // are not changed midway.
@@ -192,7 +192,7 @@ namespace Geometry
             // build.
             TimeSpan span = TimeMath.Ⴄ(RectangleShape.CurrentTime(668, 711), now, 401, 425);
             Logger.Ⴍ(new object[] { string.Concat(new object[] { StringDecoder.ResolveString3(1195819719), Document3.GetTimeSpanHours(ref span, 915, 935), StringDecoder.DecryptString(65597192), PanelExtensions.GetMinutes(ref span, 318, 345), StringDecoder.ResolveString3(1195819718), span.Seconds, StringDecoder.DecryptString(65597192), span.Milliseconds }) });
-            this.Stroke.ႼႥ().ႳႤ();
+            this.Stroke.GetWorkspace().ႳႤ();
         }
 
         private void ComputeBounds(bool updateOrigin)
@@ -284,7 +284,7 @@ namespace Geometry
             {
                 return;
             }
-            CamOperation tool = ToolLibrary.Instance.FindByName(this.Stroke.ႨႨႼ());
+            CamOperation tool = ToolLibrary.Instance.FindByName(this.Stroke.CurrentToolName());
             // Nothing changes while the stroke's tool is the one already chosen, so repeated calls
             // are cheap.
             if (this.currentTool == tool)
@@ -361,7 +361,7 @@ namespace Geometry
                 }
                 this.isLocked = false;
             }
-            this.Material.ႤႣႳ().ႤႰႰ();
+            this.Material.ႤႣႳ().RequestRedraw();
         }
     }
 }

@@ -80,7 +80,7 @@ namespace Geometry {
 						parts[5] = (int)(done / total * 100d);
 						parts[6] = StringDecoder.DecodeString(540082038);
 						canvas.ႼႣ().NotifyNamedChange(PririTra.Script.Dot.Ⴅ(parts, 535, 556));
-						Diagnostics2.Ⴄ();
+						Diagnostics2.PumpMessages();
 						lastTick = Win32Api.Gdi.Ⴄ(812, 816);
 					}
 					if (hit && flat)

@@ -61,7 +61,7 @@ namespace Geometry
             // millimetre units and 0.004 otherwise, which is roughly the same length in inches.
             if (!isLoading || tolerance == 0)
             {
-                if (canvas.ႼႥ().ႨႰႳ() == GraphicsUnit.Millimeter)
+                if (canvas.ႼႥ().GetLengthUnit() == GraphicsUnit.Millimeter)
                     tolerance = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString5(1434660354), 0.1);
                 else
                     tolerance = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString(540082044), 0.004);
@@ -95,14 +95,14 @@ namespace Geometry
 
             Logger2.Ⴍ(new object[] { SplineShape.SelectString(StringDecoder.DecodeString6(224054101), name, StringDecoder.Decrypt(957506099), 32, 91) });
             started = CrossMarker.Ⴄ(151, 211);
-            canvas.ႼႣ().ႭႼ(name);
+            canvas.ႼႣ().StartProgress(name);
             // Waits until StopAnimation clears isDirty, so paths are not regenerated while the
             // meshers are still being rebuilt.
             while (isDirty)
                 ThreadHelper.Ⴄ();
             planner.ClearAll();
             if (canvas != null)
-                canvas.ႼႣ().ႰႣ();
+                canvas.ႼႣ().ClearProgressText();
 
             // Offsets and paths are computed under the same lock StopAnimation takes, so the
             // meshers are not changed halfway through generation.
@@ -160,7 +160,7 @@ namespace Geometry
                     elapsed.Milliseconds
                 })
             });
-            canvas.ႼႣ().ႰႥ();
+            canvas.ႼႣ().EndProgress();
         }
 
         private void RebuildBounds(bool resetOrigin)
@@ -178,7 +178,7 @@ namespace Geometry
             bounds = lights[0].GetBounds3D();
             for (var i = 1; (i < lights.Count); i++)
             {
-                DrillToolpath2.ႤႳ(ref bounds, lights[i].GetBounds3D(), 670, 643);
+                DrillToolpath2.ExpandBounds(ref bounds, lights[i].GetBounds3D(), 670, 643);
             }
             // The origin and sizes are taken from the faces only when asked and when isLoading is not
             // set, so a stock placed by hand is kept.

@@ -85,7 +85,7 @@ namespace Geometry
             this.toolButtons = new List<FrameworkElement>();
             // OnToolClick iterates this list as ToggleButton, so only ToggleButtons may be added
             // here. Any other element type would throw InvalidCastException there.
-            this.toolButtons.AddRange((IEnumerable<FrameworkElement>)ElementFinder.Ⴈ(this.footerBorder, PathOutline.ResolveType(typeof(ToggleButton).TypeHandle, 477, 488)));
+            this.toolButtons.AddRange((IEnumerable<FrameworkElement>)ElementFinder.FindElementsOfType(this.footerBorder, PathOutline.ResolveType(typeof(ToggleButton).TypeHandle, 477, 488)));
             this.zoomSlider.Visibility = Visibility.Collapsed;
             this.scrollSlider.Visibility = Visibility.Collapsed;
         }
@@ -156,8 +156,8 @@ namespace Geometry
             // Spins until the size checks pass and both sizes are nonzero, calling Initializer.Ⴈ
             // on every pass. It gives up once the elapsed value passes 25, so the renderer may
             // still be sized 0.
-            while (DrillOperationList.ႨႭ(TrailVisual.GetElementSize(this, 517, 609), 118, 84)
-                || DrillOperationList.ႨႭ(TrailVisual.GetElementSize(this, 313, 346), 264, 298)
+            while (DrillOperationList.IsNaNValue(TrailVisual.GetElementSize(this, 517, 609), 118, 84)
+                || DrillOperationList.IsNaNValue(TrailVisual.GetElementSize(this, 313, 346), 264, 298)
                 || TrailVisual.GetElementSize(this, 932, 967) == 0d
                 || TrailVisual.GetElementSize(this, 889, 797) == 0d)
             {
@@ -172,7 +172,7 @@ namespace Geometry
             // events are bound and before the image is attached.
             this.renderer.SetViewSize((int)TrailVisual.GetElementSize(this, 798, 890), (int)TrailVisual.GetElementSize(this, 669, 766));
             this.renderer.BindEvents(this.viewport);
-            this.renderer.ႨႣႷ(this.d3dImage);
+            this.renderer.AttachImage(this.d3dImage);
             this.MouseRightButtonDown += new MouseButtonEventHandler(this.viewport.HandleLeftButtonDown);
             this.MouseLeftButtonDown += new MouseButtonEventHandler(this.viewport.HandleClickSelect);
             this.MouseRightButtonUp += new MouseButtonEventHandler(this.viewport.DistanceMath);
@@ -803,7 +803,7 @@ namespace Geometry
                 && OverlayLayer.GetFocusedElement(138, 250) != this.zoomSlider
                 && OverlayLayer.GetFocusedElement(506, 394) != this.scrollSlider)
             {
-                DirectoryHelper.Ⴄ(0d, 0d);
+                DirectoryHelper.SetPosition(0d, 0d);
             }
         }
 
