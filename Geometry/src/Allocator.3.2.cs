@@ -469,7 +469,7 @@ namespace Geometry
             // The step count is passed on only while PendingEnd is set.
             if (PendingEnd)
             {
-                Entries[index].Context.ႣႣ(index, Entries[index].Steps);
+                Entries[index].Context.WriteAxisTarget(index, Entries[index].Steps);
             }
         }// EoM SetEntryValue
     }// EoC Allocator

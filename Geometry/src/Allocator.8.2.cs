@@ -66,7 +66,7 @@ namespace Geometry
             }
             catch
             {
-                Logger.Ⴅ();
+                Logger.LogCaller();
             }
         }
 
@@ -95,7 +95,7 @@ namespace Geometry
 
             if (current == null)
             {
-                Logger.Ⴅ();
+                Logger.LogCaller();
 
                 return;
             }

@@ -216,13 +216,13 @@ namespace Geometry
 			}
 			object[] array = new object[1];
 			array[0] = SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), this.name, StringDecoder.DecodeString(540082148), 891, 768);
-			Logger2.Ⴍ(array);
-			System.DateTime startTime = CrossMarker.Ⴄ(465, 405);
+			Logger2.WriteLog(array);
+			System.DateTime startTime = CrossMarker.CurrentTime(465, 405);
 			this.canvas.ႼႣ().StartProgress(this.name);
 			// This waits until the pause flag drops before the build starts.
 			while (this.isPaused)
 			{
-				ThreadHelper.Ⴄ();
+				ThreadHelper.ProcessQueuedEvents();
 			}
 			if (this.canvas != null)
 			{
@@ -258,7 +258,7 @@ namespace Geometry
 			}
 			// Elapsed time is the difference between two timestamps, so it includes any time spent
 			// waiting on the pause or the lock.
-			System.TimeSpan timeSpan = PathHelper.Ⴈ(CrossMarker.Ⴄ(689, 757), startTime, 491, 445);
+			System.TimeSpan timeSpan = PathHelper.Ⴈ(CrossMarker.CurrentTime(689, 757), startTime, 491, 445);
 			object[] array2 = new object[1];
 			int num = 0;
 			object[] array3 = new object[8];
@@ -271,7 +271,7 @@ namespace Geometry
 			array3[6] = StringDecoder.DecryptString(1890623501);
 			array3[7] = timeSpan.Milliseconds;
 			array2[num] = string.Concat(array3);
-			Logger2.Ⴍ(array2);
+			Logger2.WriteLog(array2);
 			this.canvas.ႼႣ().EndProgress();
 		}
 

@@ -18,7 +18,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Ⴄ((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
+            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
             // The dirty flag is cleared before the rebuild, not after it.
             isDirty = false;
             // Every existing layer is emptied and given baseLevel before the first one is
@@ -39,7 +39,7 @@ namespace Geometry
             }
             if (step == 0.0)
             {
-                Rect3D bounds = canvas.ႼႣ().GetDocument().Ⴈ();
+                Rect3D bounds = canvas.ႼႣ().GetDocument().GetBoundingBox3D();
                 step = Win32Api.Gdi.Ⴃ(ref bounds, 468, 440);
             }
             if (step == 0.0)
@@ -76,7 +76,7 @@ namespace Geometry
             {
                 foreach (Edge2 edge in group)
                 {
-                    edge.ႣႳ(false);
+                    edge.SetIsSplit(false);
                 }
             }
             // Rebuild runs only after origin, sizes and solids are all set, because it reads them.

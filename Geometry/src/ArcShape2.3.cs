@@ -459,7 +459,7 @@ namespace Geometry
     angle = startAngle;
     while (angle <= endAngle)
     {
-     point = new Point3D(CoordinateReader.GetX(ref center, 476, 443) + radiusX * ScriptPlotter.CosOrSqrt(angle, 23, 123), MainWindow.ReadPointY(ref center, 508, 466) + radiusY * PririTra.Script.Layer.Ⴄ(angle, 596, 599), 0d);
+     point = new Point3D(CoordinateReader.GetX(ref center, 476, 443) + radiusX * ScriptPlotter.CosOrSqrt(angle, 23, 123), MainWindow.ReadPointY(ref center, 508, 466) + radiusY * PririTra.Script.Layer.SineOf(angle, 596, 599), 0d);
      if (OpacityValue != 0d)
      {
       points.Add(PointMath.Rotate(center, OpacityValue, point));
@@ -481,7 +481,7 @@ namespace Geometry
     }
     // The last point is always placed exactly at sweepAngle, so the outline ends on the requested
     // angle whatever step size was used.
-    point = new Point3D(CoordinateReader.GetX(ref center, 814, 841) + radiusX * ScriptPlotter.CosOrSqrt(this.sweepAngle, 295, 331), MainWindow.ReadPointY(ref center, 329, 359) + radiusY * PririTra.Script.Layer.Ⴄ(this.sweepAngle, 239, 236), 0d);
+    point = new Point3D(CoordinateReader.GetX(ref center, 814, 841) + radiusX * ScriptPlotter.CosOrSqrt(this.sweepAngle, 295, 331), MainWindow.ReadPointY(ref center, 329, 359) + radiusY * PririTra.Script.Layer.SineOf(this.sweepAngle, 239, 236), 0d);
     points.Add(PointMath.Rotate(center, OpacityValue, point));
     // A full ellipse gets its first point repeated so the polyline closes. DrawFallback relies on
     // that to draw it as a polygon.

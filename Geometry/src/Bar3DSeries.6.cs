@@ -250,7 +250,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.Ⴄ(StringDecoder.DecodeString4(1467998795)), 771, 861));
+            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998795)), 771, 861));
             isDirty = false;
             foreach (GridMesher segment in segments)
             {
@@ -272,7 +272,7 @@ namespace Geometry
             }
             if (r == 0)
             {
-                Rect3D extent = canvas.ႼႣ().GetDocument().Ⴈ();
+                Rect3D extent = canvas.ႼႣ().GetDocument().GetBoundingBox3D();
                 r = Win32Api.Gdi.Ⴃ(ref extent, 869, 777);
             }
             if (r == 0)
@@ -307,7 +307,7 @@ namespace Geometry
             {
                 foreach (Edge2 edge in face)
                 {
-                    edge.ႣႳ(false);
+                    edge.SetIsSplit(false);
                 }
             }
             mesher.Rebuild(true);

@@ -137,7 +137,7 @@ namespace Geometry
 		/// </summary>
 		private void ReadPair(StreamReader reader)
 		{
-			CurrentCode = Normalizer.Ⴍ(EditorOptions.ReadTextLine(reader, 399, 477), 0);
+			CurrentCode = Normalizer.ParseIntOrDefault(EditorOptions.ReadTextLine(reader, 399, 477), 0);
 			CurrentValue = reader.ReadLine();
 		}
 

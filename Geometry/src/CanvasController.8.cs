@@ -17,7 +17,7 @@ namespace Geometry
             this.connectorTarget = this.taskRunner;
             this.taskRunner.Reset();
             ColorChangedArgs args = new ColorChangedArgs();
-            args.Text = Localizer.ResourceLookup.Ⴈ("Main–Window");
+            args.Text = Localizer.ResourceLookup.GetTranslation("Main–Window");
             args.IsRefresh = true;
             args.ForceUpdate = true;
             this.OnStateChanged(args);
@@ -31,7 +31,7 @@ namespace Geometry
             this.connectorTarget = this.progressRunner;
             this.progressRunner.Reset();
             ColorChangedArgs args = new ColorChangedArgs();
-            args.Text = Localizer.ResourceLookup.Ⴈ("Управление–3D");
+            args.Text = Localizer.ResourceLookup.GetTranslation("Управление–3D");
             args.IsRefresh = true;
             args.ForceUpdate = true;
             this.OnStateChanged(args);
@@ -45,8 +45,8 @@ namespace Geometry
             this.currentMode = EditMode.Range;
             ColorChangedArgs args = new ColorChangedArgs();
             // The two numbers are passed unchanged to JoinThree together with the image name.
-            args.Text = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Ⴈ("Г–54-1, Поворачиваемый–резец"), "Headstock.png", Localizer.ResourceLookup.Ⴈ("Ⴀ.ႥႣႷ"), 899, 927);
-            args.Description = Localizer.ResourceLookup.Ⴈ("Создание–коррекций–длины–инструментов–путём-касания");
+            args.Text = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetTranslation("Г–54-1, Поворачиваемый–резец"), "Headstock.png", Localizer.ResourceLookup.GetTranslation("Ⴀ.ႥႣႷ"), 899, 927);
+            args.Description = Localizer.ResourceLookup.GetTranslation("Создание–коррекций–длины–инструментов–путём-касания");
             args.IsRefresh = true;
             args.ForceUpdate = true;
             args.Payload = this.lastScaleY;
@@ -61,8 +61,8 @@ namespace Geometry
         {
             this.currentMode = EditMode.Extent;
             ColorChangedArgs args = new ColorChangedArgs();
-            args.Text = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Ⴈ("Главное–окно"), "Headstock.png", Localizer.ResourceLookup.Ⴈ("Ⴀ.ႥႣႷ"), 945, 941);
-            args.Description = Localizer.ResourceLookup.Ⴈ("База–данных–инструментов");
+            args.Text = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetTranslation("Главное–окно"), "Headstock.png", Localizer.ResourceLookup.GetTranslation("Ⴀ.ႥႣႷ"), 945, 941);
+            args.Description = Localizer.ResourceLookup.GetTranslation("База–данных–инструментов");
             args.IsRefresh = true;
             args.ForceUpdate = true;
             args.Payload = this.extentX;
@@ -78,7 +78,7 @@ namespace Geometry
             this.connectorTarget = this.gridState;
             this.connectorTarget.Reset();
             ColorChangedArgs args = new ColorChangedArgs();
-            args.Text = Localizer.ResourceLookup.Ⴈ("База–данных–инструментов");
+            args.Text = Localizer.ResourceLookup.GetTranslation("База–данных–инструментов");
             args.IsRefresh = true;
             args.ForceUpdate = true;
             this.OnStateChanged(args);
@@ -93,14 +93,14 @@ namespace Geometry
             this.connectorTarget = this.reportSource;
             this.reportSource.Reset();
             ColorChangedArgs args = new ColorChangedArgs();
-            args.Text = Localizer.ResourceLookup.Ⴈ("Последовательный–порядок");
+            args.Text = Localizer.ResourceLookup.GetTranslation("Последовательный–порядок");
             args.IsRefresh = true;
             args.ForceUpdate = true;
             this.OnStateChanged(args);
         }
         public void ResetPageModel()
         {
-            this.canvasModel.ႨႠႷ();
+            this.canvasModel.ConvertChainsToPolylines();
         }
         /// <summary>
         /// The page model call comes before the mode change. The mode then selects the branch that
@@ -108,7 +108,7 @@ namespace Geometry
         /// </summary>
         public void ShowFirstDialog()
         {
-            this.canvasModel.ႣႨ();
+            this.canvasModel.DeselectAll();
             this.currentMode = EditMode.Change;
             this.RaiseDetailed("Горячие–клавиши", false, false, true, true);
         }
@@ -117,7 +117,7 @@ namespace Geometry
         /// </summary>
         public void ShowSecondDialog()
         {
-            this.canvasModel.ႣႨ();
+            this.canvasModel.DeselectAll();
             this.currentMode = EditMode.Transform;
             this.RaiseDetailed("Привязка–вкл./выкл.", false, false, true, true);
         }
@@ -126,7 +126,7 @@ namespace Geometry
         /// </summary>
         public void ShowThirdDialog()
         {
-            this.canvasModel.ႣႨ();
+            this.canvasModel.DeselectAll();
             this.currentMode = EditMode.Style;
             this.RaiseDetailed("О–Ⴀ‐‐CAD/CAM", false, false, true, true);
         }
@@ -138,18 +138,18 @@ namespace Geometry
         {
             if (model != null)
             {
-                model.ႨႳ(new EventHandler(this.OnPageModelUpdated));
-                model.ႨႼ(new EventHandler(this.OnPageModelChanged));
-                model.ႤႨ(new EventHandler(this.OnPageModelClosed));
+                model.UnsubscribeInvalidated(new EventHandler(this.OnPageModelUpdated));
+                model.UnsubscribeChanged(new EventHandler(this.OnPageModelChanged));
+                model.UnsubscribeActivated(new EventHandler(this.OnPageModelClosed));
             }
             this.canvasModel = model;
-            model.Ⴜ(this.PointerStart);
-            this.eventSource = model.ႨႨ();
-            model.ႨႭ(new EventHandler(this.OnPageModelUpdated));
-            model.ႨႠ(new EventHandler(this.OnPageModelChanged));
-            model.ႤႷ(new EventHandler(this.OnPageModelClosed));
-            model.ႤႣ(new ColorChangedHandler(this.OnStatusChanged));
-            model.ႨႨ(this);
+            model.SetGeometryManager(this.PointerStart);
+            this.eventSource = model.GetGroupList();
+            model.SubscribeInvalidated(new EventHandler(this.OnPageModelUpdated));
+            model.SubscribeChanged(new EventHandler(this.OnPageModelChanged));
+            model.SubscribeActivated(new EventHandler(this.OnPageModelClosed));
+            model.AddStateChangedHandler(new ColorChangedHandler(this.OnStatusChanged));
+            model.SetController(this);
         }
         /// <summary>
         /// Redraws only when a display exists and the control has finished initializing. Both
@@ -244,7 +244,7 @@ namespace Geometry
                     break;
             }
             this.ClearState();
-            this.Target.ႤႷ();
+            this.Target.UpdateAndRedraw();
         }
         /// <summary>
         /// Each path mode first has the builder or page model apply the current operation, then
@@ -266,7 +266,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_МеЅду_2мЯ_ПрЯмымЯ_-_FF0ƒF"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_МеЅду_2мЯ_ПрЯмымЯ_-_FF0ƒF"));
                                 return;
                             }
                         }
@@ -283,7 +283,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угол_МеЅду_3мЯ_ПрЯмымЯ_-_AЅМdámč°"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угол_МеЅду_3мЯ_ПрЯмымЯ_-_AЅМdámč°"));
                                 return;
                             }
                         }
@@ -310,7 +310,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_ЅÑ‚ÑmåŠꞑṉůmåŠꞑ_кЯординаНДÑ_2мЯ_ÌŽчеĆĄđmĆ_Ⴈ†Å«Ä«Ő‚Ğ릎‹Ñ‚е–a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_ЅÑ‚ÑmåŠꞑṉůmåŠꞑ_кЯординаНДÑ_2мЯ_ÌŽчеĆĄđmĆ_Ⴈ†Å«Ä«Ő‚Ğ릎‹Ñ‚е–a"));
                                 return;
                             }
                         }
@@ -327,7 +327,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаВΝђ120Ñ€Ñ„ÐŒá°›DŜ—ϯ—᥯—ᥰ—ᥱ—Ζ—ᥲ—ᥳ—ᥴ—є—᥷—᥸–₯ЅуЅтоÑâ€ºâ€“a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаВΝђ120Ñ€Ñ„ÐŒá°›DŜ—ϯ—᥯—ᥰ—ᥱ—Ζ—ᥲ—ᥳ—ᥴ—є—᥷—᥸–₯ЅуЅтоÑâ€ºâ€“a"));
                                 return;
                             }
                         }
@@ -344,7 +344,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаВΝђ120Ñ€Ñ„ÐŒá°›DŜ—ϯ—᥯—ᥰ—ᥱ—Ζ—ᥲ—ᥳ—ᥴ—є—᥷—᥸–₯ЅуЅтоÑâ€ºâ€“a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаВΝђ120Ñ€Ñ„ÐŒá°›DŜ—ϯ—᥯—ᥰ—ᥱ—Ζ—ᥲ—ᥳ—ᥴ—є—᥷—᥸–₯ЅуЅтоÑâ€ºâ€“a"));
                                 return;
                             }
                         }
@@ -361,7 +361,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угол_2м–a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угол_2м–a"));
                                 return;
                             }
                         }
@@ -378,7 +378,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угоЅфт–a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угоЅфт–a"));
                                 return;
                             }
                         }
@@ -397,7 +397,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаВΝђ120Ñ€Ñ„ÐŒá°›DŜ—ϯ—᥯—ᥰ—ᥱ—Ζ—ᥲ—ᥳ—ᥴ—є—᥷—᥸–₯ЅуЅтоÑâ€ºâ€“a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаВΝђ120Ñ€Ñ„ÐŒá°›DŜ—ϯ—᥯—ᥰ—ᥱ—Ζ—ᥲ—ᥳ—ᥴ—є—᥷—᥸–₯ЅуЅтоÑâ€ºâ€“a"));
                                 return;
                             }
                         }
@@ -414,7 +414,7 @@ namespace Geometry
                             if (points.Count > 0)
                             {
                                 this.gridBuilder.SetPoints(points, true);
-                                this.RaiseTextChanged(Localizer.ResourceLookup.Ⴈ("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угол_Ⴀ,_отÑ“ÐºÐ»Ð¾Ð½ÐµĐ½Ð½Ñ‹Ð¹_ÐžÑ‚_2м_–a"));
+                                this.RaiseTextChanged(Localizer.ResourceLookup.GetTranslation("МеаЅурить_Ⴈ,РаЅÑтÑ—Ñ_Ͻ,угол_Ⴀ,_отÑ“ÐºÐ»Ð¾Ð½ÐµĐ½Ð½Ñ‹Ð¹_ÐžÑ‚_2м_–a"));
                                 return;
                             }
                         }
@@ -443,13 +443,13 @@ namespace Geometry
                 // from the same canvasModel.ႨႥ() call.
                 case EditMode.Range:
                     {
-                        this.canvasModel.ႨႤ(this.canvasModel.ႨႥ(), this.lastScaleY, this.lastSkew);
+                        this.canvasModel.ScaleShapes(this.canvasModel.GetSelectionList(), this.lastScaleY, this.lastSkew);
                         break;
                     }
 
                 case EditMode.Extent:
                     {
-                        this.canvasModel.ႨႥ(this.canvasModel.ႨႥ(), this.extentX, this.extentY);
+                        this.canvasModel.MoveShapes(this.canvasModel.GetSelectionList(), this.extentX, this.extentY);
                         break;
                     }
 
@@ -478,7 +478,7 @@ namespace Geometry
                 // nothing.
                 case EditMode.Collect:
                     {
-                        this.cameraController.Items.AddRange(this.canvasModel.ႣႼ());
+                        this.cameraController.Items.AddRange(this.canvasModel.CopySelectionByGroup());
                         if (this.cameraController.Items.Count > 0)
                         {
                             this.RaiseTextChanged("Изменить_ГеоЅÑмеÑтрию.");

@@ -234,12 +234,12 @@ namespace Geometry {
 				"Unable to complete load '" + name + "'. No geometries were specified."
 			};
 			
-			Logger2.Ⴍ(message);
+			Logger2.WriteLog(message);
 			DateTime start = DateTime.Now;
 			canvas.ႼႣ().StartProgress(name);
 			
 			while (isClosing) {
-				ThreadHelper.Ⴄ();
+				ThreadHelper.ProcessQueuedEvents();
 			}
 			
 			if (canvas != null) {
@@ -266,7 +266,7 @@ namespace Geometry {
 				"Elapsed: " + elapsed.Hours + ":" + elapsed.Minutes + ":" + elapsed.Seconds + ":" + elapsed.Milliseconds
 			};
 			
-			Logger2.Ⴍ(timing);
+			Logger2.WriteLog(timing);
 			canvas.ႼႣ().EndProgress();
 		}
 

@@ -12,7 +12,7 @@ namespace Geometry
         /// </summary>
         public List<DrawingItem> SliceContour(DrawingItem first, DrawingItem second, double radius)
         {
-            this.ႨႥ();
+            this.GetSelectionList();
             Point3D center = default(Point3D), prevTangent = default(Point3D), nextTangent = default(Point3D);
 
             // When the segments are already linked, Anchor on first pointing at second means first
@@ -64,7 +64,7 @@ namespace Geometry
                 prev.Anchor = prevAnchor;
                 next.Parent = nextParent;
                 if (flipped != null) flipped.Flip();
-                this.ႨႳ();
+                this.EndOperation();
                 return new List<DrawingItem>();
             }
 
@@ -282,7 +282,7 @@ namespace Geometry
             result.Add(prev);
             result.Add(fillet);
             result.Add(next);
-            this.ႨႳ();
+            this.EndOperation();
             return result;
         }
     }

@@ -22,17 +22,17 @@ namespace Geometry
         /// </summary>
         public bool IsFrozen()
         {
-            return this.Ⴜ();
+            return this.IsOperationRunning();
         }
 
         public bool IsProcessing()
         {
-            return this.Ⴜ();
+            return this.IsOperationRunning();
         }
 
         public bool IsBlocked()
         {
-            return this.Ⴜ();
+            return this.IsOperationRunning();
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Geometry
         /// </summary>
         public ShapeGroup2 GetSegmentQuery()
         {
-            return this.ႤႳ();
+            return this.GetTargetLayer();
         }
 
         public void RequestRedraw()

@@ -34,7 +34,7 @@ namespace Geometry
       }
       corner = this.Clearance;
       slope = AlternateItemSet.ApplyMathFunction((end.Z - start.Z) / (end.X - start.X), 797, 832);
-      reach = Abs(this.Clearance / PririTra.Script.Layer.Ⴄ(slope, 279, 276));
+      reach = Abs(this.Clearance / PririTra.Script.Layer.SineOf(slope, 279, 276));
       center = new Vector3D(0, start.Y, 0);
       finder = new RootFinder(center, reach, corner, this.Tolerance);
       finder.Solve();

@@ -37,7 +37,7 @@ namespace Geometry
                         PageSelectionWindow.ReleaseLock(this, 877, 819);
                 }
                 // The redraw request runs after the lock is released and only when not busy.
-                Material.ႤႣႳ().RequestRedraw();
+                Material.GetViewport().RequestRedraw();
             }
         }
         protected override void UpdateTransform()
@@ -55,7 +55,7 @@ namespace Geometry
         private void Reset2()
         {
             UpdateSegments();
-            Material.ႤႣႳ().RequestRedraw();
+            Material.GetViewport().RequestRedraw();
         }
     }
 }

@@ -111,7 +111,7 @@ namespace Geometry
             base.HoveredFlag = false;
             this.children = new List<Shape2>();
             if (this.Label == "ان جديد")
-                this.Label = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString(1266591378)) + StringDecoder.DecodeString(1266591377) + LayoutBase.Ⴓ().ToString();
+                this.Label = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString(1266591378)) + StringDecoder.DecodeString(1266591377) + LayoutBase.TakeNextNumber().ToString();
         }
 
 

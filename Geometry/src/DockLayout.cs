@@ -1070,7 +1070,7 @@ namespace Geometry
                     {
                         continue;
                     }
-                    Logger.Ⴓ(StringDecoder.ResolveString3(1195819835));
+                    Logger.LogMessage(StringDecoder.ResolveString3(1195819835));
                     Point3D lineStart = lineArc.StartPoint;
                     double startX = CoordinateReader.GetXCoordinate(ref lineStart, 776, 879);
                     Point3D lineEnd = lineArc.EndPoint;

@@ -201,13 +201,13 @@ namespace Geometry
                     }
                     // The flag read here is turned off while the slots are written and then
                     // restored to its earlier value, not forced back to true.
-                    bool enabled = Material.ႤႣႳ().GetLighting();
-                    Material.ႤႣႳ().SetLighting(false);
+                    bool enabled = Material.GetViewport().GetLighting();
+                    Material.GetViewport().SetLighting(false);
                     foreach (BufferSlot slot in Segments)
                     {
-                        Material.ႭႤ(slot, Material.ႤႣႳ().LineStripPrimitiveType());
+                        Material.SetSlotTopology(slot, Material.GetViewport().LineStripPrimitiveType());
                     }
-                    Material.ႤႣႳ().SetLighting(enabled);
+                    Material.GetViewport().SetLighting(enabled);
                 }
             }
         }
@@ -237,13 +237,13 @@ namespace Geometry
 
         public override void OnBoundsChanged(Rect3D bounds)
         {
-            if (BoundsMath.Ⴗ(ref bounds, 324, 380) > 0.0)
+            if (BoundsMath.SelectRectComponent(ref bounds, 324, 380) > 0.0)
             {
                 ElementGroup.SetPointX(ref origin, SmoothingFilter.ReadRectX(ref bounds, 775, 826), 895, 838);
             }
-            if (BoundsMath.Ⴗ(ref bounds, 72, 113) > 0.0)
+            if (BoundsMath.SelectRectComponent(ref bounds, 72, 113) > 0.0)
             {
-                StateTracker.SetY(ref origin, BoundsMath.Ⴗ(ref bounds, 281, 302), 547, 625);
+                StateTracker.SetY(ref origin, BoundsMath.SelectRectComponent(ref bounds, 281, 302), 547, 625);
             }
             if (StateChangedEventArgs.GetDepth(ref bounds, 552, 570) > 0.0)
             {
@@ -251,7 +251,7 @@ namespace Geometry
             }
             // Each size is taken only when positive, so zero or negative components of the new
             // bounds keep the current values.
-            if (BoundsMath.Ⴗ(ref bounds, 492, 468) > 0.0)
+            if (BoundsMath.SelectRectComponent(ref bounds, 492, 468) > 0.0)
             {
                 Width = bounds.SizeX;
             }
@@ -318,7 +318,7 @@ namespace Geometry
                 UpdateBounds();
                 return;
             }
-            Logger.Ⴍ(new object[]
+            Logger.WriteLog(new object[]
             {
                 SyntaxColorizer.JoinThree(StringDecoder.DecryptString(65597279), Label, StringDecoder.DecodeString2(673209541), 132, 152)
             });
@@ -328,7 +328,7 @@ namespace Geometry
             // clears the flag, this call never returns.
             while (isLocked)
             {
-                Initializer.Ⴈ();
+                Initializer.PumpMessages();
             }
             // Outer and Inner are emptied before the locked rebuild, so whatever reads them in the
             // meantime sees no paths until the pass ends.
@@ -383,7 +383,7 @@ namespace Geometry
             // Elapsed time covers the waits, the clearing and the locked rebuild together, not the
             // path generation alone.
             TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(152, 195), start, 201, 241);
-            Logger.Ⴍ(new object[]
+            Logger.WriteLog(new object[]
             {
                 string.Concat(new object[]
                 {

@@ -63,7 +63,7 @@ namespace Geometry
                 PanelExtensions.ReadPanels(OutputPaths, br);
                 foreach (SegmentPath k in OutputPaths)
                 {
-                    Segments.Add(Material.ႰႠ(k.ႨႠႷ(), FillColor));
+                    Segments.Add(Material.CreateSegment(k.ႨႠႷ(), FillColor));
                 }
             }
             else if (ss == StringDecoder.DecodeString5(1122166544))
@@ -93,7 +93,7 @@ namespace Geometry
                 int rows = br.ReadInt32();
                 for (int i = 0; i < rows; i++)
                 {
-                    this.AddPart(Stroke.GetWorkspace().ႭႳ().ႨႨ().ႠႣ(br.ReadInt32()));
+                    this.AddPart(Stroke.GetWorkspace().ႭႳ().GetGroupList().FindShapeById(br.ReadInt32()));
                 }
                 // Runs once, after every row has been applied.
                 this.AttachPartHandlers();

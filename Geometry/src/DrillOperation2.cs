@@ -49,7 +49,7 @@ namespace Geometry
             secondaryMesh.Attach(manager, pool);
 
             if (Label == StringDecoder.DecodeString5(1122166639))
-                Label = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString2(673209582)) + StringDecoder.DecodeString2(673209475) + LayoutBase.Ⴓ().ToString();
+                Label = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString2(673209582)) + StringDecoder.DecodeString2(673209475) + LayoutBase.TakeNextNumber().ToString();
         }
 
         public override void Dispose()
@@ -564,7 +564,7 @@ namespace Geometry
         protected override void ComputeBounds()
         {
             if (boundsModel != null) { boundsModel.Dispose(); }
-            boundsModel = CuboidModel.BuildCuboid(Context, Bounds3D, RenderMode.Wireframe, LayerRegistry.Ⴄ(Shape2.DefaultStroke));
+            boundsModel = CuboidModel.BuildCuboid(Context, Bounds3D, RenderMode.Wireframe, LayerRegistry.PackArgb(Shape2.DefaultStroke));
         }
         /// <summary>
         /// Returns the contour hit nearest to end on the line from start to end, and sets found

@@ -615,7 +615,7 @@ namespace Geometry
         {
             // The point list is written under a property name followed by the points, then each
             // leader point as a named Point3D. ReadCustomProperty matches on these names.
-            ResourceDisposer.Ⴍ(writer, StringDecoder.DecodeString(1390533145), 534, 547);
+            ResourceDisposer.WritePropertyName(writer, StringDecoder.DecodeString(1390533145), 534, 547);
             PointListExtensions.WritePoints(this.Points, writer);
             BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecodeString2(417595628), startTail);
             BinaryExtensions.WriteNamedPoint3D(writer, StringDecoder.DecodeString(1390533132), startTip);

@@ -29,8 +29,8 @@ namespace Geometry
         public FileBrowserEditor(OutlinePanel panel) : base(panel)
         {
             this.textBox = new TextBox();
-            LayoutHelper.Ⴍ(this.textBox, Camera.PickAlertBrush(0x3b1, 0x3c8), 0x3db, 0x3e9);
-            MarginHelper.Ⴅ(this.textBox, new Thickness(0.0), 0x3cf, 0x388);
+            LayoutHelper.SetControlBackground(this.textBox, Camera.PickAlertBrush(0x3b1, 0x3c8), 0x3db, 0x3e9);
+            MarginHelper.SetMargin(this.textBox, new Thickness(0.0), 0x3cf, 0x388);
             ClickBinder2.ApplyBorderThickness(this.textBox, new Thickness(0.0), 0x309, 0x348);
             VoxelGrid.SetVerticalAlignment(this.textBox, VerticalAlignment.Center, 0x317, 0x333);
             ViewportControl.AddFocusHandler(this.textBox, new RoutedEventHandler(this.OnTextBoxGotFocus), 190, 0x89);
@@ -39,7 +39,7 @@ namespace Geometry
             ScriptCommand.SetTextWrapping(this.textBox, TextWrapping.NoWrap, 30, 0x74);
             StrokeBuilder.SetGridColumnSpan(this.textBox, 2, 0x33, 0x66);
             this.browseButton = new Button();
-            Canvas icon = (Canvas) ScriptCommand.GetResourceValue(BoundsMath.Ⴄ(panel, 0x1d4, 0x192), StringDecoder.DecodeString4(877434163), 0x1df, 0x1dc);
+            Canvas icon = (Canvas) ScriptCommand.GetResourceValue(BoundsMath.GetResources(panel, 0x1d4, 0x192), StringDecoder.DecodeString4(877434163), 0x1df, 0x1dc);
             PageSelectionWindow.SetContent(this.browseButton, icon, 0x1be, 0x197);
             ClickBinder2.SubscribeClick(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonClick), 0x15a, 0x10d);
             ScriptItemsWindow.SetVisibility(this.browseButton, Visibility.Hidden, 0x51, 70);
@@ -65,7 +65,7 @@ namespace Geometry
             // Column 0 gets the panel's second column width minus the button width and 4 more
             // units, given to the helper together with 1.0, so a narrow panel can't drive the
             // width negative. Example: 200 - 10 - 4 = 186.
-            GridColumnHelper.Ⴈ(ViewerControl2.GetColumns(this.layoutGrid, 0x31f, 0x345), 0, 0x29e, 0x2d1).Width = new GridLength(Interpolator.Ⴗ(1.0, (viewContext.GetSecondColumnWidth() - ModelView.GetWidth(this.browseButton, 0x2d2, 0x2d1)) - 4.0, 0x2fd, 0x2f3));
+            GridColumnHelper.GetColumnAt(ViewerControl2.GetColumns(this.layoutGrid, 0x31f, 0x345), 0, 0x29e, 0x2d1).Width = new GridLength(Interpolator.GreaterOf(1.0, (viewContext.GetSecondColumnWidth() - ModelView.GetWidth(this.browseButton, 0x2d2, 0x2d1)) - 4.0, 0x2fd, 0x2f3));
             this.layoutGrid.ColumnDefinitions[1].Width = new GridLength(this.browseButton.Width);
         }
 
@@ -128,7 +128,7 @@ namespace Geometry
             if (!this.selectAllDone)
             {
                 this.selectAllDone = true;
-                Localizer.Ⴍ(this.textBox, 0, 0x343, 0x361);
+                Localizer.SetSelectionStart(this.textBox, 0, 0x343, 0x361);
                 this.textBox.SelectionLength = RouteConnector2.GetTextLength(ImageMeasureWindow.GetText(this.textBox, 0xcb, 0xa4), 210, 0x9f);
             }
             // Shows the button on focus only when enabled is false; ApplyEnabled uses the same

@@ -24,8 +24,8 @@ namespace Geometry
         public FolderBrowserEditor(OutlinePanel panel) : base(panel)
         {
             this.textBox = new TextBox();
-            LayoutHelper.Ⴍ(this.textBox, Camera.PickAlertBrush(0x79, 0), 0x3d, 15);
-            MarginHelper.Ⴅ(this.textBox, new Thickness(0.0), 0x27b, 0x23c);
+            LayoutHelper.SetControlBackground(this.textBox, Camera.PickAlertBrush(0x79, 0), 0x3d, 15);
+            MarginHelper.SetMargin(this.textBox, new Thickness(0.0), 0x27b, 0x23c);
             ClickBinder2.ApplyBorderThickness(this.textBox, new Thickness(0.0), 0x181, 0x1c0);
             VoxelGrid.SetVerticalAlignment(this.textBox, VerticalAlignment.Center, 0x312, 0x336);
             ViewportControl.AddFocusHandler(this.textBox, new RoutedEventHandler(this.OnTextBoxGotFocus), 0x11b, 300);
@@ -36,7 +36,7 @@ namespace Geometry
             // right end.
             StrokeBuilder.SetGridColumnSpan(this.textBox, 2, 0x1ed, 0x1b8);
             this.browseButton = new Button();
-            Canvas icon = (Canvas) ScriptCommand.GetResourceValue(BoundsMath.Ⴄ(panel, 0x12f, 0x169), StringDecoder.DecodeString4(877434163), 0x2ae, 0x2ad);
+            Canvas icon = (Canvas) ScriptCommand.GetResourceValue(BoundsMath.GetResources(panel, 0x12f, 0x169), StringDecoder.DecodeString4(877434163), 0x2ae, 0x2ad);
             PageSelectionWindow.SetContent(this.browseButton, icon, 0x2fc, 0x2d5);
             ClickBinder2.SubscribeClick(this.browseButton, new RoutedEventHandler(this.OnBrowseButtonClick), 0x1dd, 0x18a);
             ScriptItemsWindow.SetVisibility(this.browseButton, Visibility.Hidden, 0x31d, 0x30a);
@@ -59,7 +59,7 @@ namespace Geometry
             CylinderMeshBuilder.AlignElement(this.textBox, HorizontalAlignment.Stretch, 0x1df, 0x1a8);
             // Column 0 gets the panel's second column width minus the button width and a 4-unit
             // gap, given to the helper together with 1.0 so it can't go below it.
-            GridColumnHelper.Ⴈ(ViewerControl2.GetColumns(this.layoutGrid, 0x27a, 0x220), 0, 0x2a1, 750).Width = new GridLength(Interpolator.Ⴗ(1.0, (viewContext.GetSecondColumnWidth() - ModelView.GetWidth(this.browseButton, 0x34c, 0x34f)) - 4.0, 0x169, 0x167));
+            GridColumnHelper.GetColumnAt(ViewerControl2.GetColumns(this.layoutGrid, 0x27a, 0x220), 0, 0x2a1, 750).Width = new GridLength(Interpolator.GreaterOf(1.0, (viewContext.GetSecondColumnWidth() - ModelView.GetWidth(this.browseButton, 0x34c, 0x34f)) - 4.0, 0x169, 0x167));
             this.layoutGrid.ColumnDefinitions[1].Width = new GridLength(this.browseButton.Width);
         }
 
@@ -111,7 +111,7 @@ namespace Geometry
             if (!this.selectAllDone)
             {
                 this.selectAllDone = true;
-                Localizer.Ⴍ(this.textBox, 0, 0x183, 0x1a1);
+                Localizer.SetSelectionStart(this.textBox, 0, 0x183, 0x1a1);
                 this.textBox.SelectionLength = RouteConnector2.GetTextLength(ImageMeasureWindow.GetText(this.textBox, 0xa8, 0xc7), 0x29a, 0x2d7);
             }
             // enabled has an inverted meaning here: false shows the button.
@@ -171,7 +171,7 @@ namespace Geometry
         private void OnBrowseButtonClick(object sender, RoutedEventArgs e)
         {
             this.folderDialog = new System.Windows.Forms.FolderBrowserDialog();
-            LayoutState.ConfigureFolderDialog(this.folderDialog, Localizer.ResourceLookup.Ⴈ(StringDecoder.ResolveString(1296867162)), 280, 0x12d);
+            LayoutState.ConfigureFolderDialog(this.folderDialog, Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString(1296867162)), 280, 0x12d);
             LayoutState.ConfigureFolderDialog(this.folderDialog, ImageMeasureWindow.GetText(this.textBox, 0x392, 0x3fd), 0x281, 0x2b7);
             if (DialogResultReader.ShowFolderDialog(this.folderDialog, 0x34e, 0x30e) == System.Windows.Forms.DialogResult.OK)
             {

@@ -68,27 +68,27 @@ namespace Geometry
 			this.Changed -= handler;
 		}
 
-		public void Ⴅ()
+		public void SaveSettings()
 		{
 			this.Save();
 		}
 
-		public int Ⴈ()
+		public int GetEntryCount()
 		{
 			return this.Count;
 		}
 
-		public string ႨႨ(int index)
+		public string GetNameAt(int index)
 		{
 			return this.NameAt(index);
 		}
 
-		public object ႨႰ(int index)
+		public object GetValueAt(int index)
 		{
 			return this.ValueAt(index);
 		}
 
-		public void Ⴗ(string name, object value)
+		public void StoreValue(string name, object value)
 		{
 			this.SetValue(name, value);
 		}
@@ -191,7 +191,7 @@ namespace Geometry
 		/// <summary>
 		/// The main window reads its grid and snap values with this after the options dialog.
 		/// </summary>
-		public double ႨႷ(string name)
+		public double ReadDouble(string name)
 		{
 			return this.GetDouble(name);
 		}
@@ -216,7 +216,7 @@ namespace Geometry
 			return this.GetBoolOrDefault(name, defaultValue);
 		}
 
-		public bool Ⴍ(string name, bool defaultValue)
+		public bool GetBoolSetting(string name, bool defaultValue)
 		{
 			return this.GetBoolOrDefault(name, defaultValue);
 		}
@@ -236,7 +236,7 @@ namespace Geometry
 			return this.GetIntOrDefault(name, defaultValue);
 		}
 
-		public int Ⴄ(string name, int defaultValue)
+		public int GetIntSetting(string name, int defaultValue)
 		{
 			return this.GetIntOrDefault(name, defaultValue);
 		}
@@ -251,7 +251,7 @@ namespace Geometry
 			return this.GetColorOrDefault(name, defaultValue);
 		}
 
-		public Color Ⴀ(string name, Color defaultValue)
+		public Color GetColorSetting(string name, Color defaultValue)
 		{
 			return this.GetColorOrDefault(name, defaultValue);
 		}

@@ -326,7 +326,7 @@ namespace Geometry
             writer.Write(value);
         }
 
-        internal static void Ⴅ(System.IO.BinaryWriter writer, int value, int key1, int key2)
+        internal static void WriteInt32(System.IO.BinaryWriter writer, int value, int key1, int key2)
         {
             writer.Write(value);
         }

@@ -20,7 +20,7 @@ namespace Geometry
 			return Context;
 		}
 
-		public D3DViewportBase ႤႣႳ ()
+		public D3DViewportBase GetViewport ()
 		{
 			return Context;
 		}
@@ -35,7 +35,7 @@ namespace Geometry
 			return CreateColoredSegment (points, color);
 		}
 
-		public BufferSlot ႰႠ (List<Point3D> points, Color color)
+		public BufferSlot CreateSegment (List<Point3D> points, Color color)
 		{
 			return CreateColoredSegment (points, color);
 		}
@@ -50,12 +50,12 @@ namespace Geometry
 			SetColor (slot, color);
 		}
 
-		public void ႭႨ (BufferSlot slot, Color color)
+		public void SetSlotColor (BufferSlot slot, Color color)
 		{
 			SetColor (slot, color);
 		}
 
-		public void ႭႤ (BufferSlot slot, int topology)
+		public void SetSlotTopology (BufferSlot slot, int topology)
 		{
 			SetTopology (slot, topology);
 		}

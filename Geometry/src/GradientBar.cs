@@ -111,7 +111,7 @@ namespace Geometry
         /// <summary>
         /// Builds the lines again, as after the view was reset.
         /// </summary>
-        public void ႷႰ()
+        public void RebuildLines()
         {
             Rebuild();
         }

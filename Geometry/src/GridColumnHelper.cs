@@ -32,7 +32,7 @@ namespace Geometry
             return columns[index];
         }
 
-        internal static ColumnDefinition Ⴈ(ColumnDefinitionCollection columns, int index, int key1, int key2)
+        internal static ColumnDefinition GetColumnAt(ColumnDefinitionCollection columns, int index, int key1, int key2)
         {
             return columns[index];
         }
@@ -53,7 +53,7 @@ namespace Geometry
         /// <summary>
         /// Brings the window's layout up to date before its state is stored.
         /// </summary>
-        public static void Ⴅ(System.Windows.Window window)
+        public static void UpdateWindowLayout(System.Windows.Window window)
         {
             window.UpdateLayout();
         }

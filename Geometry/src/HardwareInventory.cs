@@ -45,7 +45,7 @@ namespace Geometry
 			// The constructor does not return while the worker is busy, so the entry is normally
 			// present by the time GetEntries is called.
 			while (worker.IsBusy)
-				BoundsMath.Ⴈ();
+				BoundsMath.PumpMessages();
 		}
 		
 		private void OnDoWork(object sender, DoWorkEventArgs e)

@@ -147,7 +147,7 @@ namespace Geometry
 
     public partial class CrossMarker
     {
-        internal static DateTime Ⴄ(int key1, int key2)
+        internal static DateTime CurrentTime(int key1, int key2)
         {
             return DateTime.Now;
         }
@@ -210,7 +210,7 @@ namespace PririTra.Script
             return Math.Sin(angle);
         }
 
-        internal static double Ⴄ(double angle, int key1, int key2)
+        internal static double SineOf(double angle, int key1, int key2)
         {
             return Math.Sin(angle);
         }

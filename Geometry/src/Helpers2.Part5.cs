@@ -37,7 +37,7 @@ namespace Geometry
             writer.Write(text);
         }
 
-        internal static void Ⴍ(BinaryWriter writer, string text, int key1, int key2)
+        internal static void WritePropertyName(BinaryWriter writer, string text, int key1, int key2)
         {
             writer.Write(text);
         }

@@ -133,7 +133,7 @@ namespace Geometry
 
         public bool Ⴃ { get; set; }
 
-        internal static double ႤႥ(ref Matrix3D matrix, int key1, int key2)
+        internal static double GetM14(ref Matrix3D matrix, int key1, int key2)
         {
             return matrix.M14;
         }

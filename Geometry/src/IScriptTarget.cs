@@ -5,6 +5,6 @@ namespace Geometry
     /// </summary>
     public interface IScriptTarget
     {
-        string ႨႳႥ();
+        string GetDescription();
     }
 }

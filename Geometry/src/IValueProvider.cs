@@ -15,12 +15,12 @@ namespace Geometry
     /// </summary>
     public static class ValueProviderChecks
     {
-        public static bool ႥႭ(this IValueProvider provider, int index)
+        public static bool IsEntryHidden(this IValueProvider provider, int index)
         {
             return provider.IsHidden(index);
         }
 
-        public static bool ႥႳ(this IValueProvider provider, int index)
+        public static bool IsEntryReadOnly(this IValueProvider provider, int index)
         {
             return provider.IsReadOnly(index);
         }

@@ -71,9 +71,9 @@ namespace Geometry
 
         public static void CheckAbort() { DoEvents(); }
 
-        public static void Ⴈ() { DoEvents(); }
+        public static void PumpMessages() { DoEvents(); }
 
-        public static void Ⴄ() { DoEvents(); }
+        public static void ProcessQueuedEvents() { DoEvents(); }
 
         /// <summary>
         /// The value is shown by the device classes that override OnProgress; here the window
@@ -87,7 +87,7 @@ namespace Geometry
 
         public static void Pause(int milliseconds) { Thread.Sleep(milliseconds); }
 
-        public static void Ⴅ(int milliseconds) { Thread.Sleep(milliseconds); }
+        public static void SleepMilliseconds(int milliseconds) { Thread.Sleep(milliseconds); }
 
         /// <summary>
         /// A short busy wait of the given number of iterations, not milliseconds.
@@ -99,7 +99,7 @@ namespace Geometry
         /// One component of the box, chosen by the key pair as the callers pass it: key1 XOR key2
         /// of 55 gives Y, 57 gives SizeY and any other (56) SizeX.
         /// </summary>
-        internal static double Ⴗ(ref Rect3D rect, int key1, int key2)
+        internal static double SelectRectComponent(ref Rect3D rect, int key1, int key2)
         {
             switch (key1 ^ key2)
             {
@@ -114,18 +114,18 @@ namespace Geometry
 
         internal static double ReadComponent(ref Rect3D rect, int key1, int key2)
         {
-            return Ⴗ(ref rect, key1, key2);
+            return SelectRectComponent(ref rect, key1, key2);
         }
 
         internal static double GetWidth(ref Rect3D rect, int key1, int key2)
         {
-            return Ⴗ(ref rect, key1, key2);
+            return SelectRectComponent(ref rect, key1, key2);
         }
 
         /// <summary>
         /// key1 and key2 are ignored.
         /// </summary>
-        internal static ResourceDictionary Ⴄ(FrameworkElement element, int key1, int key2)
+        internal static ResourceDictionary GetResources(FrameworkElement element, int key1, int key2)
         {
             return element.Resources;
         }

@@ -44,7 +44,7 @@ namespace Geometry
             return Math.Max(first, second);
         }
 
-        internal static double Ⴗ(double first, double second, int key1, int key2)
+        internal static double GreaterOf(double first, double second, int key1, int key2)
         {
             return Math.Max(first, second);
         }

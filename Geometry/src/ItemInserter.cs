@@ -6,7 +6,7 @@ namespace Geometry
 {
     internal static class ItemInserter
     {
-        internal static string Ⴗ(TextReader reader)
+        internal static string ReadNextLine(TextReader reader)
         {
             return reader.ReadLine();
         }

@@ -15,7 +15,7 @@ namespace Geometry
         Outside = 2,
         Sharp = 2,
         Miter = 3,
-        Ⴛ = 1,
-        ႨႷႣ = 2
+        Rounded = 1,
+        Chamfered = 2
     }
 }

@@ -14,7 +14,7 @@ namespace Geometry
             return ShapeColor;
         }
 
-        public Color ႭႥ()
+        public Color GetShapeColor()
         {
             return ShapeColor;
         }

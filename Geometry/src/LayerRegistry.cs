@@ -13,7 +13,7 @@ namespace Geometry
 			return (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
 		}
 
-		internal static int Ⴄ(Color color)
+		internal static int PackArgb(Color color)
 		{
 			return ToArgb(color);
 		}

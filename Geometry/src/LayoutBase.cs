@@ -51,7 +51,7 @@ namespace Geometry
             return ++lastNumber;
         }
 
-        public static int Ⴓ()
+        public static int TakeNextNumber()
         {
             return ++lastNumber;
         }
@@ -205,7 +205,7 @@ namespace Geometry
         /// </summary>
         public class GroupList : ItemCollection2
         {
-            public Rect ႨႳႠ()
+            public Rect GetBounds2D()
             {
                 return Bounds();
             }
@@ -296,7 +296,7 @@ namespace Geometry
             }
 
             /// <summary>The shape saved under this id (its ZIndex), or null.</summary>
-            public Shape2 ႠႣ(int id)
+            public Shape2 FindShapeById(int id)
             {
                 return FindElementByKey(id);
             }
@@ -422,7 +422,7 @@ namespace Geometry
         /// </summary>
         public void Activate()
         {
-            ႥႨ();
+            RaiseActivated();
         }
 
         public GeometryManager GetGeometryManager()
@@ -565,7 +565,7 @@ namespace Geometry
             return ik;
         }
 
-        public GroupList ႨႨ()
+        public GroupList GetGroupList()
         {
             return ik;
         }
@@ -1016,7 +1016,7 @@ namespace Geometry
             return io;
         }
 
-        public List<Shape2> ႨႥ()
+        public List<Shape2> GetSelectionList()
         {
             return io;
         }
@@ -1067,7 +1067,7 @@ namespace Geometry
         /// <summary>
         /// Makes shapes the selection.
         /// </summary>
-        public void ႣႰ(List<Shape2> shapes)
+        public void SetSelection(List<Shape2> shapes)
         {
             Unmark();
             Select(shapes);
@@ -1472,17 +1472,17 @@ namespace Geometry
             }
         }
 
-        public void ႥႨ()
+        public void RaiseActivated()
         {
             Raise(activated);
         }
 
-        public void ႥႷ()
+        public void RedrawAll()
         {
             Redraw();
         }
 
-        public void ႤႷ()
+        public void UpdateAndRedraw()
         {
             RefreshLayout();
         }
@@ -1676,7 +1676,7 @@ namespace Geometry
 
         // The current group, which new shapes go to
 
-        public ElementGroup ႨႣ()
+        public ElementGroup GetDrawingGroup()
         {
             return ActiveOrDefault();
         }
@@ -1717,7 +1717,7 @@ namespace Geometry
             OnChanged();
         }
 
-        public void ႥႤ(EventArgs e)
+        public void NotifyChanged(EventArgs e)
         {
             OnChanged();
         }
@@ -1732,9 +1732,9 @@ namespace Geometry
             OnChanged();
         }
 
-        public void ႥႨ(EventArgs e)
+        public void RaiseActivated(EventArgs e)
         {
-            ႥႨ();
+            RaiseActivated();
         }
 
         protected void OnSelectionChanged(EventArgs e)
@@ -1777,22 +1777,22 @@ namespace Geometry
         // Subscriptions under the names the controller uses: the redraws (Invalidate and the
         // selection), the content (changed) and the document being loaded again (activated).
 
-        public void ႨႳ(EventHandler handler) { invalidated -= handler; }
+        public void UnsubscribeInvalidated(EventHandler handler) { invalidated -= handler; }
 
-        public void ႨႭ(EventHandler handler) { invalidated += handler; }
+        public void SubscribeInvalidated(EventHandler handler) { invalidated += handler; }
 
-        public void ႨႼ(EventHandler handler) { RemoveChangedHandler(handler); }
+        public void UnsubscribeChanged(EventHandler handler) { RemoveChangedHandler(handler); }
 
-        public void ႨႠ(EventHandler handler) { AddChangedHandler(handler); }
+        public void SubscribeChanged(EventHandler handler) { AddChangedHandler(handler); }
 
-        public void ႤႨ(EventHandler handler) { RemoveActivatedHandler(handler); }
+        public void UnsubscribeActivated(EventHandler handler) { RemoveActivatedHandler(handler); }
 
-        public void ႤႷ(EventHandler handler) { AddActivatedHandler(handler); }
+        public void SubscribeActivated(EventHandler handler) { AddActivatedHandler(handler); }
 
         /// <summary>
         /// The geometry manager new shapes are made with.
         /// </summary>
-        public void Ⴜ(GeometryManager manager)
+        public void SetGeometryManager(GeometryManager manager)
         {
             SetGeometry(manager);
         }

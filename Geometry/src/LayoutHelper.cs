@@ -8,7 +8,7 @@ namespace Geometry
 {
 	internal static class LayoutHelper
 	{
-		internal static void Ⴍ(Control control, Brush brush, int key1, int key2)
+		internal static void SetControlBackground(Control control, Brush brush, int key1, int key2)
 		{
 			control.Background = brush;
 		}

@@ -62,7 +62,7 @@ namespace Geometry
                 }
             // Bounds are recomputed from the loaded groups rather than read, so they always match
             // the shapes that were actually loaded.
-            Bounds = Groups().ႨႳႠ();
+            Bounds = Groups().GetBounds2D();
         }
         /// <summary>
         /// Recounts shapes, commits plain shapes and finds the highest z-index so new shapes can be
@@ -124,7 +124,7 @@ namespace Geometry
                 if (pending.Layout() == ShapeKind.Image)
                     pending.Commit();
             }
-            Bounds = Groups().ႨႳႠ();
+            Bounds = Groups().GetBounds2D();
         }
         /// <summary>
         /// Sections are written in the order view, groups, pages, mode, followed by a closing name.

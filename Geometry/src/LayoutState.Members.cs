@@ -22,7 +22,7 @@ namespace Geometry
 		/// </summary>
 		private string fileName;
 
-		public void ႣႷ(string name)
+		public void SetFileName(string name)
 		{
 			fileName = name;
 		}
@@ -130,7 +130,7 @@ namespace Geometry
 		/// </summary>
 		private void SetItems(List<Shape2> shapes)
 		{
-			ႣႰ(shapes);
+			SetSelection(shapes);
 		}
 
 		/// <summary>
@@ -201,7 +201,7 @@ namespace Geometry
 		/// </summary>
 		private CanvasController ViewHost;
 
-		public void ႨႨ(CanvasController host)
+		public void SetController(CanvasController host)
 		{
 			ViewHost = host;
 			SetViewer(host);
@@ -248,7 +248,7 @@ namespace Geometry
 		/// <summary>
 		/// The controller showing the layout, which is told to clear its state after a load.
 		/// </summary>
-		public CanvasController ႨႰ()
+		public CanvasController GetViewHost()
 		{
 			return GetController();
 		}
@@ -319,12 +319,12 @@ namespace Geometry
 		/// <summary>
 		/// The selected chains are closed into polylines.
 		/// </summary>
-		public void ႨႠႷ()
+		public void ConvertChainsToPolylines()
 		{
 			ExtractShapes();
 		}
 
-		public void ႣႨ()
+		public void DeselectAll()
 		{
 			ClearSelection();
 		}
@@ -332,7 +332,7 @@ namespace Geometry
 		/// <summary>
 		/// Status messages of the layout go to the handler.
 		/// </summary>
-		public void ႤႣ(ColorChangedHandler handler)
+		public void AddStateChangedHandler(ColorChangedHandler handler)
 		{
 			AddStateChanged(handler);
 		}
@@ -340,7 +340,7 @@ namespace Geometry
 		/// <summary>
 		/// Scales the shapes by the two factors.
 		/// </summary>
-		public void ႨႤ(List<Shape2> items, double scaleX, double scaleY)
+		public void ScaleShapes(List<Shape2> items, double scaleX, double scaleY)
 		{
 			TranslateItems(items, scaleX, scaleY);
 		}
@@ -348,7 +348,7 @@ namespace Geometry
 		/// <summary>
 		/// Moves the shapes by the two offsets.
 		/// </summary>
-		public void ႨႥ(List<Shape2> items, double dx, double dy)
+		public void MoveShapes(List<Shape2> items, double dx, double dy)
 		{
 			MoveItems(items, dx, dy);
 		}
@@ -357,7 +357,7 @@ namespace Geometry
 		/// Copies of the selected shapes, in copies of the groups they stand in, for a library
 		/// entry.
 		/// </summary>
-		public List<ElementGroup> ႣႼ()
+		public List<ElementGroup> CopySelectionByGroup()
 		{
 			List<ElementGroup> result = new List<ElementGroup>();
 			foreach (Shape2 shape in io)

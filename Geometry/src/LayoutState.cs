@@ -89,7 +89,7 @@ namespace Geometry
         /// </summary>
         protected override void UpdateBounds()
         {
-            Bounds = ik.ႨႳႠ();
+            Bounds = ik.GetBounds2D();
         }
         /// <summary>
         /// Create a new line
@@ -109,7 +109,7 @@ namespace Geometry
             line.AddCoordinate(x1, y1, 0d);
             line.Commit();
 
-            line.Renderer(this.ႨႣ());
+            line.Renderer(this.GetDrawingGroup());
             return line;
         }
         /// <summary>
@@ -148,7 +148,7 @@ namespace Geometry
             handle.Radius = radius;
             handle.Commit();
 
-            handle.Renderer(this.ႨႣ());
+            handle.Renderer(this.GetDrawingGroup());
             return handle;
         }
         /// <summary>
@@ -170,7 +170,7 @@ namespace Geometry
             arc.IsFlipped = flipped;
             arc.Commit();
 
-            arc.Renderer(this.ႨႣ());
+            arc.Renderer(this.GetDrawingGroup());
             return arc;
         }
         /// <summary>
@@ -191,7 +191,7 @@ namespace Geometry
             }
 
             shape.Commit();
-            shape.Renderer(this.ႨႣ());
+            shape.Renderer(this.GetDrawingGroup());
             return shape;
         }
 
@@ -237,7 +237,7 @@ namespace Geometry
             e.Target().AddRendered(new EventHandler(this.OnChildChanged));
 
             this.ReleaseNode(e.Target());
-            this.ႥႤ(EventArgs.Empty);
+            this.NotifyChanged(EventArgs.Empty);
         }
         /// <summary>
         /// Override when the document fires an event
@@ -253,7 +253,7 @@ namespace Geometry
             if (node.Renderer() != null)
                 node.Renderer().OnElementRemoved(node);
             else
-                this.ႨႣ().OnElementRemoved(node);
+                this.GetDrawingGroup().OnElementRemoved(node);
         }
         /// <summary>
         /// Override when the document fires an event
@@ -281,7 +281,7 @@ namespace Geometry
             e.Target().RemoveChanged(new EventHandler(this.OnNodeChanged));
             e.Target().RemoveRendered(new EventHandler(this.OnChildChanged));
 
-            this.ႥႤ(EventArgs.Empty);
+            this.NotifyChanged(EventArgs.Empty);
         }
         /// <summary>
         /// Override when the document fires an event
@@ -299,16 +299,16 @@ namespace Geometry
                 Shape2 node = (Shape2)sender;
                 if (node.NeedsRedraw())
                 {
-                    Bounds = ik.ႨႳႠ();
+                    Bounds = ik.GetBounds2D();
                     this.ReleaseNode(node);
                 }
 
-                this.ႥႤ(EventArgs.Empty);
+                this.NotifyChanged(EventArgs.Empty);
 
                 if (node.Renderer() != null)
                     node.Renderer().OnElementMoved(node);
                 else
-                    this.ႨႣ().OnElementMoved(node);
+                    this.GetDrawingGroup().OnElementMoved(node);
             }
         }
         /// <summary>
@@ -317,8 +317,8 @@ namespace Geometry
         /// <param name="filename"></param>
         public override void LoadFrom(string filename)
         {
-            this.ႣႷ(PathHelper.Ⴓ(filename));
-            this.ႥႨ(EventArgs.Empty);
+            this.SetFileName(PathHelper.Ⴓ(filename));
+            this.RaiseActivated(EventArgs.Empty);
             // IsDirty is cleared before the loaders run and set to WasDirty afterwards, so shapes
             // attached during loading do not leave the document in their own state.
             IsDirty = false;
@@ -340,15 +340,15 @@ namespace Geometry
             IsDirty = WasDirty;
             // Bounds is recomputed in one pass after loading instead of trusting the per-shape
             // unions made while shapes were attached.
-            Bounds = ik.ႨႳႠ();
+            Bounds = ik.GetBounds2D();
 
-            this.ႨႰ().EnterSelectMode();
+            this.GetViewHost().EnterSelectMode();
             // The guard avoids indexing an empty ik when the file contributed no element groups.
             if (ik.Count > 0)
             {
                 iq = ik[0];
             }
-            this.ႥႷ();
+            this.RedrawAll();
         }
         /// <summary>
         /// Import a file and log the elapsed time
@@ -367,7 +367,7 @@ namespace Geometry
             // minutes 1, then the seconds part, then Milliseconds 345, which is always in the
             // range 0 to 999.
             TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(37, 126), start, 433, 393);
-            Logger.Ⴍ(new object[] {
+            Logger.WriteLog(new object[] {
                 string.Concat(new object[] {
                     StringDecoder.Decode(1825513952),
                     PanelExtensions.GetMinutes(ref elapsed, 353, 262),
@@ -388,7 +388,7 @@ namespace Geometry
             sFilename = sFilename.Replace('/', '\\');
             plotter.RunScript(sFilename);
             TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(935, 1020), start, 536, 544);
-            Logger.Ⴍ(new object[] {
+            Logger.WriteLog(new object[] {
                 string.Concat(new object[] {
                     StringDecoder.ResolveString2(2082974105),
                     PanelExtensions.GetMinutes(ref elapsed, 909, 1002),
@@ -408,7 +408,7 @@ namespace Geometry
             sFilename = sFilename.Replace('/', '\\');
             reader.Import(sFilename);
             TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(120, 35), start, 946, 906);
-            Logger.Ⴍ(new object[] {
+            Logger.WriteLog(new object[] {
                 string.Concat(new object[] {
                     StringDecoder.DecodeString5(1122166479),
                     PanelExtensions.GetMinutes(ref elapsed, 662, 753),

@@ -216,12 +216,12 @@ namespace Geometry
             return this.Translate(key);
         }
 
-        public string Ⴈ(object key)
+        public string GetTranslation(object key)
         {
             return this.Translate(key);
         }
 
-        public string Ⴄ(object key)
+        public string LocalizeText(object key)
         {
             return this.Translate(key);
         }
@@ -274,7 +274,7 @@ namespace Geometry
             this.languageChanged += handler;
         }
 
-        public void Ⴅ(EventHandler handler)
+        public void SubscribeLanguageChanged(EventHandler handler)
         {
             this.languageChanged += handler;
         }
@@ -282,7 +282,7 @@ namespace Geometry
         /// <summary>
         /// key1 and key2 are ignored, as in the other moved helpers.
         /// </summary>
-        internal static void Ⴍ(TextBox textBox, int start, int key1, int key2)
+        internal static void SetSelectionStart(TextBox textBox, int start, int key1, int key2)
         {
             textBox.SelectionStart = start;
         }

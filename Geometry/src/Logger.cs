@@ -51,7 +51,7 @@ namespace Geometry
         }
 
         public static void Write(params object[] parts) { Log(parts); }
-        public static void Ⴍ(params object[] parts) { Log(parts); }
+        public static void WriteLog(params object[] parts) { Log(parts); }
         public static void Error(params object[] parts) { Log(parts); }
         public static void Warning(params object[] parts) { Log(parts); }
         public static void Debug(params object[] parts) { Log(parts); }
@@ -63,8 +63,8 @@ namespace Geometry
         public static void Print(params object[] parts) { Log(parts); }
         public static void Report(params object[] parts) { Log(parts); }
         public static void LogError(string message) { Log(message); }
-        public static void Ⴓ(object message) { Log(message); }
-        public static void Ⴐ(object message) { Log(message); }
+        public static void LogMessage(object message) { Log(message); }
+        public static void WriteMessage(object message) { Log(message); }
 
         /// <summary>
         /// Writes the parts without the date in front.
@@ -82,7 +82,7 @@ namespace Geometry
             Log(Caller());
         }
 
-        public static void Ⴅ()
+        public static void LogCaller()
         {
             Log(Caller());
         }
@@ -105,7 +105,7 @@ namespace Geometry
         /// <summary>
         /// Deletes an old log file before a new log is started in its place.
         /// </summary>
-        internal static void ႤႷ(string path, int key1, int key2)
+        internal static void DeleteLogFile(string path, int key1, int key2)
         {
             File.Delete(path);
         }

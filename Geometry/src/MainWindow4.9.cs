@@ -12,7 +12,7 @@ namespace Geometry
         {
             int startIndex;
             AppPaths.BeginState(false);
-            GridColumnHelper.Ⴅ(this);
+            GridColumnHelper.UpdateWindowLayout(this);
             this.cameraService.InitializeComponent2();
             if (this.documentPanel != null)
             {
@@ -22,13 +22,13 @@ namespace Geometry
             // Recent files are stored under numbered keys starting at 0, in list order.
             foreach (string str in this.recentFiles2)
             {
-                this.appController.Ⴗ(StringDecoder.ResolveString3(1195819777) + startIndex.ToString(), str);
+                this.appController.StoreValue(StringDecoder.ResolveString3(1195819777) + startIndex.ToString(), str);
                 startIndex++;
             }
-            this.appController.Ⴗ(StringDecoder.DecodeString5(1122166351), (object)this.detailsPanel.Ⴗ);
-            this.appController.Ⴗ(StringDecoder.ResolveString3(1195819776), this.changeTracker.GetFileName());
-            this.appController.Ⴗ(StringDecoder.ResolveString2(2082973955), (object)IsBorderless());
-            this.appController.Ⴅ();
+            this.appController.StoreValue(StringDecoder.DecodeString5(1122166351), (object)this.detailsPanel.Ⴗ);
+            this.appController.StoreValue(StringDecoder.ResolveString3(1195819776), this.changeTracker.GetFileName());
+            this.appController.StoreValue(StringDecoder.ResolveString2(2082973955), (object)IsBorderless());
+            this.appController.SaveSettings();
             // The docking layout is saved to a file in the data folder, where the start reads it
             // (OnWindowLoaded), so the panel arrangement returns at the next start.
             this.dockingManager.SaveLayout(AppPaths.DataFolderPath() + StringDecoder.ResolveString3(1195819779));
@@ -41,41 +41,41 @@ namespace Geometry
             List<string> items = new List<string>();
             PageSetupProvider pageSetup = new PageSetupProvider();
             list.Add(pageSetup);
-            items.Add(this.documentManager.Ⴈ((object)StringDecoder.DecodeString(1266591739)));
+            items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString(1266591739)));
             AlternateItemSet alternate = new AlternateItemSet();
             list.Add(alternate);
-            items.Add(this.documentManager.Ⴈ((object)StringDecoder.DecodeString2(673209737)));
+            items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString2(673209737)));
             DefaultItemSet defaults = new DefaultItemSet();
             // Page index 14 leaves out the defaults, scene and viewer pages; the same test guards
             // applying them, so a page that was never shown is never read back.
             if (this.pageIndex != 14)
             {
                 list.Add(defaults);
-                items.Add(this.documentManager.Ⴈ((object)StringDecoder.Decode(1825513844)));
+                items.Add(this.documentManager.GetTranslation((object)StringDecoder.Decode(1825513844)));
             }
             EditorOptions editorOptions = new EditorOptions();
             list.Add(editorOptions);
-            items.Add(this.documentManager.Ⴈ((object)StringDecoder.ResolveString3(1195819778)));
+            items.Add(this.documentManager.GetTranslation((object)StringDecoder.ResolveString3(1195819778)));
             ReportPage reportPage = new ReportPage();
             // The report page is offered only for page index 16, and its entries are applied under
             // the same condition.
             if (this.pageIndex == 16)
             {
                 list.Add(reportPage);
-                items.Add(this.documentManager.Ⴈ((object)StringDecoder.ResolveString2(2082973954)));
+                items.Add(this.documentManager.GetTranslation((object)StringDecoder.ResolveString2(2082973954)));
             }
             SceneSettings sceneSettings = new SceneSettings();
             if (this.pageIndex != 14)
             {
                 sceneSettings.SetIndex(this.pageIndex);
                 list.Add(sceneSettings);
-                items.Add(this.documentManager.Ⴈ((object)StringDecoder.ResolveString2(2082973953)));
+                items.Add(this.documentManager.GetTranslation((object)StringDecoder.ResolveString2(2082973953)));
             }
             ViewerSettings viewerSettings = new ViewerSettings();
             if (this.pageIndex != 14)
             {
                 list.Add(viewerSettings);
-                items.Add(this.documentManager.Ⴈ((object)StringDecoder.DecodeString3(1419167599)));
+                items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString3(1419167599)));
             }
             SelectionWindow dialog = new SelectionWindow(list, items);
             dialog.Title = ValueConverter.Ⴗ(this.aboutItem.Header, 65, 29);
@@ -88,28 +88,28 @@ namespace Geometry
             {
                 // Each page exposes a count and paired key/value accessors; every pair is written
                 // into the shared settings store before the commands below read from it.
-                for (int i = 0; i < pageSetup.Ⴈ(); i++)
+                for (int i = 0; i < pageSetup.GetEntryCount(); i++)
                 {
-                    FontFactory.Api.Ⴗ(pageSetup.ႨႨ(i), pageSetup.ႨႰ(i));
+                    FontFactory.Api.StoreValue(pageSetup.GetNameAt(i), pageSetup.GetValueAt(i));
                 }
-                for (int i = 0; i < editorOptions.Ⴈ(); i++)
+                for (int i = 0; i < editorOptions.GetEntryCount(); i++)
                 {
-                    FontFactory.Api.Ⴗ(editorOptions.ႨႨ(i), editorOptions.ႨႰ(i));
+                    FontFactory.Api.StoreValue(editorOptions.GetNameAt(i), editorOptions.GetValueAt(i));
                 }
                 if (this.pageIndex == 16)
                 {
-                    for (int i = 0; i < reportPage.Ⴈ(); i++)
+                    for (int i = 0; i < reportPage.GetEntryCount(); i++)
                     {
-                        FontFactory.Api.Ⴗ(reportPage.ႨႨ(i), reportPage.ႨႰ(i));
+                        FontFactory.Api.StoreValue(reportPage.GetNameAt(i), reportPage.GetValueAt(i));
                     }
                 }
-                for (int i = 0; i < sceneSettings.Ⴈ(); i++)
+                for (int i = 0; i < sceneSettings.GetEntryCount(); i++)
                 {
-                    FontFactory.Api.Ⴗ(sceneSettings.ႨႨ(i), sceneSettings.ႨႰ(i));
+                    FontFactory.Api.StoreValue(sceneSettings.GetNameAt(i), sceneSettings.GetValueAt(i));
                 }
-                for (int i = 0; i < viewerSettings.Ⴈ(); i++)
+                for (int i = 0; i < viewerSettings.GetEntryCount(); i++)
                 {
-                    FontFactory.Api.Ⴗ(viewerSettings.ႨႨ(i), viewerSettings.ႨႰ(i));
+                    FontFactory.Api.StoreValue(viewerSettings.GetNameAt(i), viewerSettings.GetValueAt(i));
                 }
                 this.commandRouter.SetShowGrid(FontFactory.Api.GetBool(StringDecoder.ResolveString2(2082973952)));
                 this.commandRouter.CurrentColor = FontFactory.Api.GetColor(StringDecoder.Decode(1825513843));
@@ -133,7 +133,7 @@ namespace Geometry
             this.ApplyUnits();
             // Angle dimensions, labels and text shapes are refreshed one by one because their
             // display depends on the font and unit settings just changed.
-            foreach (ElementGroup group in this.activeDocument.ႨႨ())
+            foreach (ElementGroup group in this.activeDocument.GetGroupList())
             {
                 foreach (Shape2 shape in group)
                 {
@@ -163,9 +163,9 @@ namespace Geometry
             // The details panel uses a font 1.5 smaller than the main window, so it follows the
             // size just applied.
             Text.Ⴗ(this.detailsPanel, this.FontSize - 1.5, 168, 182);
-            Shape2.DefaultFill = this.appController.Ⴀ(StringDecoder.DecodeString5(1122166348), PageCache.ColorFor(996, 967));
-            Shape2.DefaultStroke = this.appController.Ⴀ(StringDecoder.DecodeString3(1419167597), PlotSeries.PickColor(844, 858));
-            SketchElement.DefaultColor = this.appController.Ⴀ(StringDecoder.ResolveString3(1195819903), PlotSeries.PickColor(70, 80));
+            Shape2.DefaultFill = this.appController.GetColorSetting(StringDecoder.DecodeString5(1122166348), PageCache.ColorFor(996, 967));
+            Shape2.DefaultStroke = this.appController.GetColorSetting(StringDecoder.DecodeString3(1419167597), PlotSeries.PickColor(844, 858));
+            SketchElement.DefaultColor = this.appController.GetColorSetting(StringDecoder.ResolveString3(1195819903), PlotSeries.PickColor(70, 80));
             // Both panel scales default to 0.9 on each axis when no value is stored.
             this.cameraService.headerBorder.LayoutTransform = new ScaleTransform(this.appController.GetDoubleSetting(StringDecoder.ResolveString2(2082973967), 0.9), this.appController.GetDoubleSetting(StringDecoder.DecodeString4(877434293), 0.9));
             this.cameraService.InputBorder.LayoutTransform = new ScaleTransform(this.appController.GetDoubleSetting(StringDecoder.DecodeString5(1122166349), 0.9), this.appController.GetDoubleSetting(StringDecoder.Decode(1825513847), 0.9));
@@ -175,19 +175,19 @@ namespace Geometry
             this.cameraService.panelE1.Opacity = this.appController.GetDoubleSetting(StringDecoder.DecodeString2(673209739), 0.7);
             // The capture flag is set only when it differs from the stored setting, which avoids
             // rewriting an unchanged state.
-            if (Connector2.ReadCaptureFlag() != this.appController.Ⴍ(StringDecoder.DecodeString(1266591737), true))
+            if (Connector2.ReadCaptureFlag() != this.appController.GetBoolSetting(StringDecoder.DecodeString(1266591737), true))
             {
-                Connector2.SetCaptureFlag(this.appController.Ⴍ(StringDecoder.ResolveString3(1195819781), true));
+                Connector2.SetCaptureFlag(this.appController.GetBoolSetting(StringDecoder.ResolveString3(1195819781), true));
             }
-            this.cameraService.headerBorder.HorizontalAlignment = (HorizontalAlignment)this.appController.Ⴄ(StringDecoder.Decode(1825513840), 1);
+            this.cameraService.headerBorder.HorizontalAlignment = (HorizontalAlignment)this.appController.GetIntSetting(StringDecoder.Decode(1825513840), 1);
             if (this.pageIndex != 14)
             {
-                SetPreviewVisibility(this.appController.Ⴍ(StringDecoder.DecodeString2(673209738), true));
+                SetPreviewVisibility(this.appController.GetBoolSetting(StringDecoder.DecodeString2(673209738), true));
             }
             this.SyncPageContent();
             // Settings are saved before the data-folder check, so the new path is stored even when
             // the window then closes.
-            this.appController.Ⴅ();
+            this.appController.SaveSettings();
             // If the configured data folder differs from the current one, the folder is copied to
             // the new path, the path is switched, and the window closes so the app restarts
             // against the new location; isDirty3 is set before Close so shutdown handling can tell
@@ -197,11 +197,11 @@ namespace Geometry
             {
                 // The active document is suspended around the copy and resumed after the path
                 // switch, so nothing writes into the old folder while it is being copied.
-                this.activeDocument.ႥႨ();
+                this.activeDocument.RaiseActivated();
                 FileHelper.CopyFolder(AppPaths.CurrentDataFolder(), dataPath, true);
                 AppPaths.ChangeDataFolder(dataPath);
-                this.activeDocument.ႥႷ();
-                MessageBox.Show(this.documentManager.Ⴈ((object)StringDecoder.DecodeString3(1419167598)), this.applicationTitle);
+                this.activeDocument.RedrawAll();
+                MessageBox.Show(this.documentManager.GetTranslation((object)StringDecoder.DecodeString3(1419167598)), this.applicationTitle);
                 this.isDirty3 = true;
                 this.Close();
             }
@@ -215,7 +215,7 @@ namespace Geometry
             {
                 this.outlineProvider.getChartModel().Refresh();
             }
-            Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819780) });
+            Logger.WriteLog(new object[] { StringDecoder.ResolveString3(1195819780) });
         }
 
         private void SyncPageContent()
@@ -228,7 +228,7 @@ namespace Geometry
             }
             // The tree is docked into the side grid only when the setting is on and the change
             // tracker allows it; otherwise it goes back into the toolbox panel.
-            if (this.appController.Ⴍ(StringDecoder.DecodeString5(1122166344), false) && this.changeTracker != null && this.changeTracker.IsDraftMode())
+            if (this.appController.GetBoolSetting(StringDecoder.DecodeString5(1122166344), false) && this.changeTracker != null && this.changeTracker.IsDraftMode())
             {
                 // The toolbox content is cleared first because the tree cannot have two parents at
                 // once.
@@ -246,7 +246,7 @@ namespace Geometry
                 }
                 if (this.toolboxPanel != null)
                 {
-                    Line.Ⴄ(this.toolboxPanel, 594, 533);
+                    Line.HidePane(this.toolboxPanel, 594, 533);
                 }
                 return;
             }

@@ -7,7 +7,7 @@ namespace Geometry
         /// <summary>
         /// key1 and key2 are ignored, as in the other moved helpers.
         /// </summary>
-        internal static void Ⴅ(FrameworkElement element, Thickness margin, int key1, int key2)
+        internal static void SetMargin(FrameworkElement element, Thickness margin, int key1, int key2)
         {
             element.Margin = margin;
         }

@@ -11,11 +11,11 @@ namespace Geometry
 	/// </summary>
 	public partial class MeshFace
 	{
-		public Point3D ႭႥ() { return _P1; }
+		public Point3D GetVertexA() { return _P1; }
 
-		public Point3D ႭႣ() { return _P2; }
+		public Point3D GetVertexB() { return _P2; }
 
-		public Point3D ႭႳ() { return _P3; }
+		public Point3D GetVertexC() { return _P3; }
 
 		public Point3D GetPoint1() { return _P1; }
 
@@ -41,11 +41,11 @@ namespace Geometry
 
 		public Point3D GetNormal() { return _P4; }
 
-		public void ႣႷ(Point3D point) { this.VertexA = point; }
+		public void SetVertexA(Point3D point) { this.VertexA = point; }
 
-		public void ႣႤ(Point3D point) { this.VertexB = point; }
+		public void SetVertexB(Point3D point) { this.VertexB = point; }
 
-		public void ႣႨ(Point3D point) { this.VertexC = point; }
+		public void SetVertexC(Point3D point) { this.VertexC = point; }
 
 		public void SetPoint1(Point3D point) { this.VertexA = point; }
 
@@ -92,15 +92,15 @@ namespace Geometry
 
 		public Point3D[] IntersectPlane(Point3D origin, Vector3D normal, double offset, bool split) { return this.Subdivide(origin, normal, offset, split); }
 
-		public Point3D[] Ⴄ(Point3D origin, Vector3D normal, double offset, bool split) { return this.Subdivide(origin, normal, offset, split); }
+		public Point3D[] SplitByPlane(Point3D origin, Vector3D normal, double offset, bool split) { return this.Subdivide(origin, normal, offset, split); }
 
-		public MeshFace[] ႰႷ() { return _subFacesA; }
+		public MeshFace[] GetSubFacesA() { return _subFacesA; }
 
 		public MeshFace[] GetHits() { return _subFacesA; }
 
 		public MeshFace[] Extent() { return _subFacesA; }
 
-		public MeshFace[] ႰႤ() { return _tri2; }
+		public MeshFace[] GetSubFacesB() { return _tri2; }
 
 		public void OnViewTransformation(Matrix3D matrix) { this.Transform(matrix); }
 
@@ -110,15 +110,15 @@ namespace Geometry
 
 		public void RemovePoint(Point3D point) { this.ClipY(point); }
 
-		public bool ႭႰ() { return _isHilighted; }
+		public bool IsMarked() { return _isHilighted; }
 
 		public bool IsChecked() { return _isHilighted; }
 
 		public bool IsVisited() { return _isHilighted; }
 
-		public void ႣႣ(bool value) { _isHilighted = value; }
+		public void SetMarked(bool value) { _isHilighted = value; }
 
-		public void ႣႳ(bool value) { _isHilighted = value; }
+		public void SetIsSplit(bool value) { _isHilighted = value; }
 
 		public void SetChecked(bool value) { _isHilighted = value; }
 

@@ -26,7 +26,7 @@ namespace Geometry
             return Environment.OSVersion.ServicePack;
         }
 
-        public static string Ⴅ()
+        public static string GetVersionString()
         {
             return Environment.OSVersion.VersionString;
         }

@@ -193,7 +193,7 @@ namespace Geometry
             return targetLayer;
         }
 
-        public ShapeGroup2 ႤႳ()
+        public ShapeGroup2 GetTargetLayer()
         {
             return targetLayer;
         }
@@ -245,7 +245,7 @@ namespace Geometry
             return layers;
         }
 
-        public ElementCollection ႤႨ()
+        public ElementCollection GetItemLayers()
         {
             return layers;
         }
@@ -340,7 +340,7 @@ namespace Geometry
         /// <summary>
         /// The items selected in the view.
         /// </summary>
-        public List<DrawingItem> ႤႣ()
+        public List<DrawingItem> GetSelectedDrawingItems()
         {
             return selectedItems;
         }
@@ -373,7 +373,7 @@ namespace Geometry
         /// <summary>
         /// Ends an operation, also one broken off early.
         /// </summary>
-        public void ႨႳ()
+        public void EndOperation()
         {
             if (operationDepth > 0)
                 operationDepth--;
@@ -383,7 +383,7 @@ namespace Geometry
         /// <summary>
         /// True while an operation runs; the view then leaves the mouse alone.
         /// </summary>
-        public bool Ⴜ()
+        public bool IsOperationRunning()
         {
             return operationDepth > 0;
         }
@@ -587,7 +587,7 @@ namespace Geometry
             return layers.GetBounds3D();
         }
 
-        public Rect3D Ⴈ()
+        public Rect3D GetBoundingBox3D()
         {
             return this.GetBounds3D();
         }

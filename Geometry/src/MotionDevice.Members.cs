@@ -94,12 +94,12 @@ namespace Geometry
 			return this.PollIntervalMs;
 		}
 
-		public void ႤႣႨ()
+		public void ClearAxisPositions()
 		{
 			this.ResetAxisPositions();
 		}
 
-		public void ႤႣႥ()
+		public void RequestStop()
 		{
 			this.MarkStopping();
 		}
@@ -119,7 +119,7 @@ namespace Geometry
 			return ex.Message;
 		}
 
-		internal static string Ⴐ(Exception ex, int key1, int key2)
+		internal static string GetErrorMessage(Exception ex, int key1, int key2)
 		{
 			return ex.Message;
 		}
@@ -129,7 +129,7 @@ namespace Geometry
 			return point.X;
 		}
 
-		internal static double ႤႷ(ref Point point, int key1, int key2)
+		internal static double ReadPointX(ref Point point, int key1, int key2)
 		{
 			return point.X;
 		}

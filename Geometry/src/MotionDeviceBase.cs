@@ -232,7 +232,7 @@ namespace Geometry
 			this.axisTargets[axis] = value;
 			return ;
 		}
-		public void ႣႣ(System.Int32 axis, System.Int32 value)
+		public void WriteAxisTarget(System.Int32 axis, System.Int32 value)
 		{
 			this.WriteAxis(axis, value);
 		}

@@ -10,7 +10,7 @@ namespace Geometry
             return e.GetPosition(relativeTo);
         }
 
-        internal static Point Ⴗ(MouseEventArgs e, IInputElement relativeTo, int key1, int key2)
+        internal static Point GetMousePosition(MouseEventArgs e, IInputElement relativeTo, int key1, int key2)
         {
             return e.GetPosition(relativeTo);
         }

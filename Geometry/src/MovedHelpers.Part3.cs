@@ -71,7 +71,7 @@ namespace PririTra.Script
 
 	public partial class Line
 	{
-		internal static System.Net.IWebProxy Ⴈ(int key1, int key2)
+		internal static System.Net.IWebProxy GetDefaultWebProxy(int key1, int key2)
 		{
 			return System.Net.WebRequest.DefaultWebProxy;
 		}
@@ -79,7 +79,7 @@ namespace PririTra.Script
 		/// <summary>
 		/// Hides a docked pane (the main window's tree panel when the tree moves into the viewer).
 		/// </summary>
-		internal static void Ⴄ(AvalonDock.ManagedContent content, int key1, int key2)
+		internal static void HidePane(AvalonDock.ManagedContent content, int key1, int key2)
 		{
 			content.Hide();
 		}

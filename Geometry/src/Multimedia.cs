@@ -213,11 +213,11 @@ namespace Geometry
         {
             this.DrawWithoutTexture(index);
         }
-        public void ႼႣ(int index)
+        public void BindTexture(int index)
         {
             this.Draw(index);
         }
-        public void ႼႰ(int index)
+        public void UnbindTexture(int index)
         {
             this.DrawWithoutTexture(index);
         }

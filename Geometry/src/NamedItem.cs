@@ -61,7 +61,7 @@ namespace Geometry
             return this.Value;
         }
 
-        public string ႤႠႠ()
+        public string GetValue()
         {
             return this.Value;
         }

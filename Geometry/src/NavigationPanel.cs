@@ -90,20 +90,20 @@ namespace Geometry
         public NavigationPanel()
         {
             InitializeComponent();
-            Localizer.Creator.Ⴅ(new EventHandler(this.OnLanguageChanged));
+            Localizer.Creator.SubscribeLanguageChanged(new EventHandler(this.OnLanguageChanged));
             this.NavigationTree.SelectionChanged += new EventHandler(this.OnTreeSelectionChanged);
         }
 
         private void OnLanguageChanged(object sender, EventArgs e)
         {
-            this.NavigateButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.DecodeString4(1467999212));
-            this.CollapseButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.DecodeString3(1540053276));
-            this.ExpandButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.ResolveString(1017064735));
-            this.SelectButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.DecodeString6(224053862));
-            this.OpenButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.DecodeString2(1906432810));
-            this.CloseButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.DecodeString4(1467999211));
-            this.RefreshButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.DecodeString3(1540053110));
-            this.DismissButton.ToolTip = Localizer.Creator.Ⴄ(StringDecoder.ResolveString(1017064734));
+            this.NavigateButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467999212));
+            this.CollapseButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.DecodeString3(1540053276));
+            this.ExpandButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.ResolveString(1017064735));
+            this.SelectButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.DecodeString6(224053862));
+            this.OpenButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432810));
+            this.CloseButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467999211));
+            this.RefreshButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.DecodeString3(1540053110));
+            this.DismissButton.ToolTip = Localizer.Creator.LocalizeText(StringDecoder.ResolveString(1017064734));
         }
 
         public void ApplyTheme(string theme)

@@ -26,7 +26,7 @@ namespace Geometry
         /// <summary>
         /// The text as an int; fallback when it is missing or no number.
         /// </summary>
-        public static int Ⴍ(string text, int fallback)
+        public static int ParseIntOrDefault(string text, int fallback)
         {
             int value;
             if (text != null && int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
@@ -34,12 +34,12 @@ namespace Geometry
             return fallback;
         }
 
-        public static int Ⴜ(string text)
+        public static int ParseInt(string text)
         {
             return int.Parse(text.Trim(), CultureInfo.InvariantCulture);
         }
 
-        public static float ႨႷ(string text)
+        public static float ParseFloat(string text)
         {
             return float.Parse(text.Trim(), CultureInfo.InvariantCulture);
         }
@@ -53,7 +53,7 @@ namespace Geometry
         /// <summary>
         /// True for a double, int or float.
         /// </summary>
-        public static bool ႨႰ(object value)
+        public static bool IsNumeric(object value)
         {
             return value is double || value is int || value is float;
         }

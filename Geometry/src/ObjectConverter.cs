@@ -51,7 +51,7 @@ namespace Geometry
 			return ToColor(value);
 		}
 
-		internal static Color Ⴓ(object value)
+		internal static Color AsColor(object value)
 		{
 			return ToColor(value);
 		}
@@ -138,7 +138,7 @@ namespace Geometry
 		/// <summary>
 		/// Turns received bytes into text with the system's default code page.
 		/// </summary>
-		internal static string Ⴓ(byte[] data, int key1, int key2)
+		internal static string DecodeBytes(byte[] data, int key1, int key2)
 		{
 			return Encoding.Default.GetString(data);
 		}

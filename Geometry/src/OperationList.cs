@@ -23,7 +23,7 @@ namespace Geometry
             return reader.ReadString();
         }
 
-        internal static string ႳႷ(BinaryReader reader, int key1, int key2)
+        internal static string ReadText(BinaryReader reader, int key1, int key2)
         {
             return reader.ReadString();
         }
@@ -48,7 +48,7 @@ namespace Geometry
             return color.ScG;
         }
 
-        internal static Color ႳႥ(int key1, int key2) { return Colors.Red; }
+        internal static Color GetRedColor(int key1, int key2) { return Colors.Red; }
 
         internal static Color GetColor(int key1, int key2) { return Colors.Red; }
 

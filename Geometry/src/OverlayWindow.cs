@@ -94,8 +94,8 @@ namespace Geometry
 
         private void LocalizeButtons()
         {
-            this.OkButton.Content = Localizer.ResourceLookup.Ⴈ("+");
-            this.CancelButton.Content = Localizer.ResourceLookup.Ⴈ("Clear");
+            this.OkButton.Content = Localizer.ResourceLookup.GetTranslation("+");
+            this.CancelButton.Content = Localizer.ResourceLookup.GetTranslation("Clear");
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)
@@ -148,7 +148,7 @@ namespace Geometry
                 this.PageView.SetSelectedIndices(this.source.GetFaceIndices());
                 if (this.source is IScriptTarget)
                 {
-                    string text = (this.source as IScriptTarget).ႨႳႥ();
+                    string text = (this.source as IScriptTarget).GetDescription();
                     if (text != null && Drill2.MatchesName(text, "2d", 693, 658))
                     {
                         this.StatusLabel.Content = text;
@@ -182,17 +182,17 @@ namespace Geometry
             }
             else
             {
-                text2 = TextFormatter.Ⴈ(Localizer.ResourceLookup.Ⴈ(text), ". ", index.ToString(), 886, 798);
+                text2 = TextFormatter.Ⴈ(Localizer.ResourceLookup.GetTranslation(text), ". ", index.ToString(), 886, 798);
             }
             string text3 = text2;
             IValueProvider provider = this.source as IValueProvider;
             // The provider checks come first, so they take precedence over the value's runtime
             // type.
-            if (provider != null && provider.ႥႭ(index))
+            if (provider != null && provider.IsEntryHidden(index))
             {
                 this.PageView.AddColorProperty(text3, obj, index);
             }
-            else if (provider != null && provider.ႥႳ(index))
+            else if (provider != null && provider.IsEntryReadOnly(index))
             {
                 this.PageView.AddDateProperty(text3, obj, index);
             }

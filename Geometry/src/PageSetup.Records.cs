@@ -399,7 +399,7 @@ namespace Geometry
 						string s = (string)((Array)value).GetValue(0);
 						// Choosing the custom entry only changes the type, so the current width
 						// and height are kept as the custom size.
-						if (s == Localizer.Creator.Ⴄ(StringDecoder.DecodeString5(1434660422))) {
+						if (s == Localizer.Creator.LocalizeText(StringDecoder.DecodeString5(1434660422))) {
 							this.pageType = PririTra.PrintPageType.Custom;
 						} else {
 							// A name that does not parse leaves the page type and size unchanged,
@@ -418,7 +418,7 @@ namespace Geometry
 						string s = (string)((Array)value).GetValue(0);
 						// Only the exact horizontal label selects Horizontal; any other text,
 						// including an unknown one, selects Vertical.
-						if (s == Localizer.Creator.Ⴄ(StringDecoder.DecodeString5(1434660423) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.Horizontal.ToString(), 269, 347))) {
+						if (s == Localizer.Creator.LocalizeText(StringDecoder.DecodeString5(1434660423) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.Horizontal.ToString(), 269, 347))) {
 							this.orientation = PririTra.PrintPageOrientation.Horizontal;
 						} else {
 							this.orientation = PririTra.PrintPageOrientation.Vertical;
@@ -488,18 +488,18 @@ namespace Geometry
 						// Custom is shown by the same localized label that TrySetValue index 0
 						// compares against, so the two must stay in step.
 						if (pageType == PririTra.PrintPageType.Custom) {
-							t[0] = Localizer.Creator.Ⴄ(StringDecoder.DecodeString5(1434660422));
+							t[0] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString5(1434660422));
 						}
-						t[1] = Localizer.Creator.Ⴄ(StringDecoder.DecryptString(1890623649));
+						t[1] = Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623649));
 						return t;
 					}
 				case 1:
 					// First element is the current orientation, followed by the two choices,
 					// matching the array shape TrySetValue reads.
-					return new string[] {  Localizer.Creator.Ⴄ(StringDecoder.DecodeString4(1467998724) + TextFormatter.Ⴓ(orientation.ToString(), 190, 232)),
-													Localizer.Creator.Ⴄ(StringDecoder.DecodeString2(1906432700) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.
+					return new string[] {  Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998724) + TextFormatter.Ⴓ(orientation.ToString(), 190, 232)),
+													Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432700) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.
 														Horizontal.ToString(), 878, 824)),
-													Localizer.Creator.Ⴄ(StringDecoder.DecryptString(1890623710) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.
+													Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623710) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.
 														Vertical.ToString(), 507, 429))
 					};
 				case 2:

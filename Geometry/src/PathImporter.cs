@@ -30,7 +30,7 @@ namespace Geometry
         /// </summary>
         public PathImporter(ClusterBuilder graph, VertexBufferManager setting)
         {
-            this.elements = graph.ႤႨ();
+            this.elements = graph.GetItemLayers();
             this.setting = setting;
             this.graph = graph;
             this.color = SubmitEventArgs.GetColor(260, 374);
@@ -50,7 +50,7 @@ namespace Geometry
             this.ParseFile(val);
 
             exe.Ⴈ();
-            Logger2.Ⴐ((object)exe.Ⴅ());
+            Logger2.WriteMessage((object)exe.Ⴅ());
 
             AppInfo.FinishState(false);
         }
@@ -232,7 +232,7 @@ namespace Geometry
             }
             catch (Exception e)
             {
-                Logger2.Ⴐ(e.ToString());
+                Logger2.WriteMessage(e.ToString());
             }
             finally
             {
@@ -254,13 +254,13 @@ namespace Geometry
             double scale = factor;
 
             // Every group in the graph is scaled, not just the newly imported items.
-            foreach (var group in this.graph.ႤႨ())
+            foreach (var group in this.graph.GetItemLayers())
             {
                 this.graph.MoveBy(group.ToList(), scale, scale);
             }
 
             // Finish runs only after scaling, so it sees final coordinates.
-            foreach (var group in this.graph.ႤႨ())
+            foreach (var group in this.graph.GetItemLayers())
             {
                 foreach (var item in group)
                 {
@@ -364,7 +364,7 @@ namespace Geometry
         void AddItem(DrawingItem item, int mode)
         {
             var maxPoints = VertexBufferManager.MaxVertexCount / 4;
-            var layer = this.graph.ႤႳ();
+            var layer = this.graph.GetTargetLayer();
 
             if (item.Points.Count <= 0)
             {

@@ -220,7 +220,7 @@ namespace Geometry
 				// cursor.
 				if (this.qz.Count == 1)
 				{
-					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.Ⴅ(this.qz.Ⴈ(), point), 2, 114, 125).ToString(), FontFactory.Api.Ⴀ(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
+					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.Ⴅ(this.qz.Ⴈ(), point), 2, 114, 125).ToString(), FontFactory.Api.GetColorSetting(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
 				}
 				else
 				{
@@ -228,7 +228,7 @@ namespace Geometry
 					// the radius.
 					if (!DrillOperationList.IsNaNValue(this.radius, 159, 189))
 					{
-						this.textRenderer.DrawText(AngleMath.RoundToDigits(this.radius, 2, 252, 243).ToString() + StringDecoder.DecodeString(1266591655) + AngleMath.RoundToDigits(this.sweepAngle, 2, 407, 408).ToString() + StringDecoder.ResolveString2(2082974102), FontFactory.Api.Ⴀ(StringDecoder.DecodeString4(877434313), TerrainRenderer.PickNamedColor(320, 274)), point3D);
+						this.textRenderer.DrawText(AngleMath.RoundToDigits(this.radius, 2, 252, 243).ToString() + StringDecoder.DecodeString(1266591655) + AngleMath.RoundToDigits(this.sweepAngle, 2, 407, 408).ToString() + StringDecoder.ResolveString2(2082974102), FontFactory.Api.GetColorSetting(StringDecoder.DecodeString4(877434313), TerrainRenderer.PickNamedColor(320, 274)), point3D);
 					}
 				}
 				this.ra.SetTopology(this.rb, this.ra.Device().LineStripPrimitiveType());
@@ -264,7 +264,7 @@ namespace Geometry
 				{
 					return new ColorChangedArgs
 					{
-						Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString(1266591591)),
+						Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString(1266591591)),
 						IsRefresh = true,
 						Payload = 0
 					};
@@ -275,15 +275,15 @@ namespace Geometry
 				ColorChangedArgs args = new ColorChangedArgs();
 				if (this.qz.Count == 0)
 				{
-					args.Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.ResolveString3(1195820026));
+					args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195820026));
 				}
 				if (this.qz.Count == 1)
 				{
-					args.Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecryptString(65597070));
+					args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecryptString(65597070));
 				}
 				if (this.qz.Count == 2)
 				{
-					args.Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.ResolveString3(1195820029));
+					args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195820029));
 				}
 				args.IsRefresh = true;
 				return args;
@@ -297,7 +297,7 @@ namespace Geometry
 			{
 				return new ColorChangedArgs
 				{
-					Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString4(877434312)),
+					Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString4(877434312)),
 					IsRefresh = true,
 					Payload = PointMath.Ⴅ(this.qz[0], this.centerPoint)
 				};

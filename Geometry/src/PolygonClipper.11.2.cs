@@ -53,7 +53,7 @@ namespace Geometry
                         continue;
                     }
 
-                    Logger.Ⴓ(StringDecoder.DecodeString4(877434252));
+                    Logger.LogMessage(StringDecoder.DecodeString4(877434252));
                     Point3D start = arc.StartPoint;
                     Point3D end = arc.EndPoint;
                     // Equal X at both ends means a vertical piece, so it is shifted sideways along

@@ -261,9 +261,9 @@ namespace Geometry
                                 // into its index.
                                 list.RemoveAt(k--);
                             }
-                            BoundsMath.Ⴈ();
+                            BoundsMath.PumpMessages();
                         }
-                        BoundsMath.Ⴈ();
+                        BoundsMath.PumpMessages();
                     }
                 }
                 list2.AddRange(list);

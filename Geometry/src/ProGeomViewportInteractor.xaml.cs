@@ -27,7 +27,7 @@ namespace Geometry
             BackgroundBrush.Reset();
 
             if (ColorScheme != null)
-                ColorScheme.ႷႰ();
+                ColorScheme.RebuildLines();
 
             if (IsPinned)
             {
@@ -35,7 +35,7 @@ namespace Geometry
                 {
                     settings.Canvas = SceneCanvas;
                     if (CurrentViewMode == (ViewState)23)
-                        settings.Translate(MotionDevice.ႤႷ(ref box, 704, 676), Utilities.GetY(ref box, 749, 685));
+                        settings.Translate(MotionDevice.ReadPointX(ref box, 704, 676), Utilities.GetY(ref box, 749, 685));
                     else
                         settings.ClearDrawing();
                 }
@@ -59,19 +59,19 @@ namespace Geometry
                 bool allowOverlap;
                 // A single tool element always allows overlap; several allow it only when Control
                 // is held and the control is loaded.
-                if (ActiveTool.ႤႣ().Count == 1)
+                if (ActiveTool.GetSelectedDrawingItems().Count == 1)
                     allowOverlap = true;
-                else if (ActiveTool.ႤႣ().Count > 1 && (ZigzagPattern.ReadModifierKeys(192, 194) & ModifierKeys.Control) == ModifierKeys.Control)
+                else if (ActiveTool.GetSelectedDrawingItems().Count > 1 && (ZigzagPattern.ReadModifierKeys(192, 194) & ModifierKeys.Control) == ModifierKeys.Control)
                     allowOverlap = IsLoaded;
                 else
                     allowOverlap = false;
 
                 DrawingItem.AllowOverlap = allowOverlap;
-                ActiveTool.ႤႨ().ArrangeAll();
+                ActiveTool.GetItemLayers().ArrangeAll();
                 // The second call runs only after AllowOverlap has been set above, so it sees this
                 // pass's value.
                 if (DrawingItem.AllowOverlap)
-                    ActiveTool.ႤႨ().ResetAll();
+                    ActiveTool.GetItemLayers().ResetAll();
             }
 
             if (RootItem != null)
@@ -94,7 +94,7 @@ namespace Geometry
                 ActiveOverlay.ႨႤ();
 
             if (ArmTrigger != null)
-                ArmTrigger.PaintPoint(CameraTarget, ActiveTool.ႤႳ().ႤႠႨ(), RootNode);
+                ArmTrigger.PaintPoint(CameraTarget, ActiveTool.GetTargetLayer().ႤႠႨ(), RootNode);
 
             // ForegroundBrush is cast to ClusterBuilder unchecked; a different type throws
             // InvalidCastException here.
@@ -137,7 +137,7 @@ namespace Geometry
             if (!isBusy)
                 return;
 
-            if (ForegroundBrush.Ⴜ())
+            if (ForegroundBrush.IsOperationRunning())
                 return;
 
             // Both flags come from the live button states in the event, so a press of either
@@ -151,7 +151,7 @@ namespace Geometry
             if (!isBusy)
                 return;
 
-            if (ForegroundBrush.Ⴜ())
+            if (ForegroundBrush.IsOperationRunning())
                 return;
 
             BackgroundBrush.IsCapturing = (IsDragging = (AngleMeasureTool.GetLeftButtonState(e, 128, 141) == MouseButtonState.Pressed));
@@ -164,13 +164,13 @@ namespace Geometry
             if (!isBusy)
                 return;
 
-            if (ForegroundBrush.Ⴜ())
+            if (ForegroundBrush.IsOperationRunning())
                 return;
 
             BackgroundBrush.IsEnabled = (IsDirty = true);
             Surface.RequestRefresh();
             // Press position is kept to measure the release distance in OnRightButtonUp.
-            LastPoint = MousePositionHelper.Ⴗ(e, sender as Control, 255, 128);
+            LastPoint = MousePositionHelper.GetMousePosition(e, sender as Control, 255, 128);
         }
 
 
@@ -179,7 +179,7 @@ namespace Geometry
             if (!isBusy)
                 return;
 
-            if (ForegroundBrush.Ⴜ())
+            if (ForegroundBrush.IsOperationRunning())
                 return;
 
             BackgroundBrush.IsEnabled = (IsDirty = false);
@@ -188,7 +188,7 @@ namespace Geometry
             // Right-button release within 10 units of where the right button went down counts as a
             // click, not a drag, and clears pending state; farther releases keep state so a
             // right-drag view move is not undone.
-            double distance = PointMath.Ⴈ(MousePositionHelper.Ⴗ(e, sender as Control, 594, 557), LastPoint);
+            double distance = PointMath.Ⴈ(MousePositionHelper.GetMousePosition(e, sender as Control, 594, 557), LastPoint);
             if (distance < 10d)
                 ClearState();
         }
@@ -211,7 +211,7 @@ namespace Geometry
                 if (ArmTrigger.CurrentStep == -1 && ArmTrigger.Points.Count > 1)
                 {
                     ActiveTool.RequestRedraw();
-                    List<DrawingItem> segments = ArmTrigger.QuerySegments(ActiveTool.ႤႳ());
+                    List<DrawingItem> segments = ArmTrigger.QuerySegments(ActiveTool.GetTargetLayer());
                     SecondaryNode = segments.Last();
                     ArmTrigger.Reset();
                 }
@@ -258,7 +258,7 @@ namespace Geometry
             if (!isBusy)
                 return;
 
-            if (ActiveTool.Ⴜ())
+            if (ActiveTool.IsOperationRunning())
                 return;
 
             // Wheel delta is applied to the unit scale, then the surface is redrawn.

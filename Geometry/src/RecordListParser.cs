@@ -72,21 +72,21 @@ namespace Geometry
                         entries[StringDecoder.DecodeString(1266591522)] = CurrentLine;
                         break;
                     case 40:
-                        entries[StringDecoder.DecodeString5(1122166091)] = Normalizer.ႨႷ(CurrentLine);
+                        entries[StringDecoder.DecodeString5(1122166091)] = Normalizer.ParseFloat(CurrentLine);
                         break;
                     // Code 49 may repeat, so each value is appended to the list rather than stored
                     // in the table, where a later one would overwrite an earlier one.
                     case 49:
-                        floats.Add(Normalizer.ႨႷ(CurrentLine));
+                        floats.Add(Normalizer.ParseFloat(CurrentLine));
                         break;
                     case 62:
                         entries[StringDecoder.DecodeString2(673209381)] = AssimpModel.ParseIntValue(CurrentLine, 58, 5);
                         break;
                     case 70:
-                        entries[StringDecoder.ResolveString3(1195819075)] = Normalizer.Ⴜ(CurrentLine);
+                        entries[StringDecoder.ResolveString3(1195819075)] = Normalizer.ParseInt(CurrentLine);
                         break;
                     case 73:
-                        entries[StringDecoder.DecodeString3(1419167670)] = Normalizer.Ⴜ(CurrentLine);
+                        entries[StringDecoder.DecodeString3(1419167670)] = Normalizer.ParseInt(CurrentLine);
                         break;
                 }
 
@@ -100,7 +100,7 @@ namespace Geometry
         {
             // An unparsable code or end of stream becomes 0 and ends the loop, so a cut-off file
             // does not loop forever.
-            Level = Normalizer.Ⴍ(EditorOptions.ReadTextLine(reader, 123, 41), 0);
+            Level = Normalizer.ParseIntOrDefault(EditorOptions.ReadTextLine(reader, 123, 41), 0);
             // The value line is read for every code, including the ending 0.
             CurrentLine = reader.ReadLine();
         }

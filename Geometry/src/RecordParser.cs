@@ -67,7 +67,7 @@ namespace Geometry
                         entries[StringDecoder.DecodeString5(1122166130)] = AssimpModel.ParseIntValue(CurrentLine, 511, 448);
                         break;
                     case 70:
-                        entries[StringDecoder.DecodeString4(877434238)] = Normalizer.Ⴜ(CurrentLine);
+                        entries[StringDecoder.DecodeString4(877434238)] = Normalizer.ParseInt(CurrentLine);
                         break;
                     case 370:
                         entries[StringDecoder.DecodeString2(673209677)] = CurrentLine;
@@ -84,7 +84,7 @@ namespace Geometry
         {
             // The code line is parsed with a default of 0, so an unparsable code line or end of
             // stream also ends the record loop.
-            Level = Normalizer.Ⴍ(EditorOptions.ReadTextLine(reader, 510, 428), 0);
+            Level = Normalizer.ParseIntOrDefault(EditorOptions.ReadTextLine(reader, 510, 428), 0);
             // The value line is read even when the code is 0; it is what ReadRecord returns.
             CurrentLine = reader.ReadLine();
         }

@@ -78,15 +78,15 @@ namespace Geometry
 						{
 							proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
 							proxy.UseDefaultCredentials = true;
-							Logger2.Ⴍ(new object[] { StringDecoder.ResolveString(1017064515) });
+							Logger2.WriteLog(new object[] { StringDecoder.ResolveString(1017064515) });
 						}
 						else
 						{
 							proxy.Credentials = new System.Net.NetworkCredential(SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecryptString(1890623883), StringDecoder.DecodeString6(224054228)), SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecryptString(1890623880), StringDecoder.DecodeString6(224054228)));
-							Logger2.Ⴍ(new object[] { StringDecoder.Decrypt(957506333) });
+							Logger2.WriteLog(new object[] { StringDecoder.Decrypt(957506333) });
 						}
 						request.Proxy = proxy;
-						Logger2.Ⴍ(new object[] { StringDecoder.DecodeString4(1467999029) + proxyAddress });
+						Logger2.WriteLog(new object[] { StringDecoder.DecodeString4(1467999029) + proxyAddress });
 					}
 				}
 				WriteDownloadRequest(request);
@@ -109,7 +109,7 @@ namespace Geometry
 				{
 					return DownloadText(url, true);
 				}
-				Logger2.Ⴍ(new object[] { StringDecoder.DecodeString4(1467999028) + ex.Message });
+				Logger2.WriteLog(new object[] { StringDecoder.DecodeString4(1467999028) + ex.Message });
 			}
 			return StringDecoder.DecodeString5(1434660460);
 		}
@@ -139,15 +139,15 @@ namespace Geometry
 						{
 							proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
 							proxy.UseDefaultCredentials = true;
-							Logger2.Ⴍ(new object[] { StringDecoder.DecryptString(1890623881) });
+							Logger2.WriteLog(new object[] { StringDecoder.DecryptString(1890623881) });
 						}
 						else
 						{
 							proxy.Credentials = new System.Net.NetworkCredential(SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecodeString2(1906432631), StringDecoder.Decrypt(957506102)), SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecodeString2(1906432630), StringDecoder.Decrypt(957506102)));
-							Logger2.Ⴍ(new object[] { StringDecoder.DecodeString4(1467999026) });
+							Logger2.WriteLog(new object[] { StringDecoder.DecodeString4(1467999026) });
 						}
 						request.Proxy = proxy;
-						Logger2.Ⴍ(new object[] { StringDecoder.DecryptString2(687115273) + proxyAddress });
+						Logger2.WriteLog(new object[] { StringDecoder.DecryptString2(687115273) + proxyAddress });
 					}
 				}
 				WriteVersionRequest(request);
@@ -166,7 +166,7 @@ namespace Geometry
 				{
 					return PostVersionRequest(url, true);
 				}
-				Logger2.Ⴍ(new object[] { StringDecoder.DecryptString(1890623878) + ex.Message });
+				Logger2.WriteLog(new object[] { StringDecoder.DecryptString(1890623878) + ex.Message });
 				return false;
 			}
 		}

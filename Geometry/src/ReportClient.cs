@@ -81,7 +81,7 @@ namespace Geometry
 			string str;
 			try
 			{
-				PririTra.Script.Line.Ⴈ(591, 556).Credentials = DpiYReader.GetDefaultCredentials(210, 184);
+				PririTra.Script.Line.GetDefaultWebProxy(591, 556).Credentials = DpiYReader.GetDefaultCredentials(210, 184);
 				HttpWebRequest request = (HttpWebRequest)DrillPath.CreateWebRequest(url, 787, 809);
 				ParticleSystem.SetRequestMethod(request, "POST", 847, 843);
 				SlopedProfile.SetContentType(request, "application/soap+xml; charset=utf-8", 823, 790);
@@ -91,7 +91,7 @@ namespace Geometry
 					// so the body is sent without waiting for an interim reply.
 					SplineCurve2.SetExpect100Continue(TextOverlay.GetServicePoint(request, 951, 1019), false, 520, 570);
 				}
-				if (FontFactory.Api.Ⴍ(StringDecoder.ResolveString3(1195819845), false))
+				if (FontFactory.Api.GetBoolSetting(StringDecoder.ResolveString3(1195819845), false))
 				{
 					string address = FontFactory.Api.GetStringSetting("HTTP_PROXY", StringDecoder.DecodeString2(673209530));
 					// The proxy is set up only when the configured address passes this check;
@@ -103,17 +103,17 @@ namespace Geometry
 						{
 							TextEditor2.SetProxyCredentials(proxy, DpiYReader.GetDefaultCredentials(676, 718), 593, 630);
 							BrushFactory2.SetBypassProxyOnLocal(proxy, true, 399, 444);
-							Logger.Ⴍ(new object[] { StringDecoder.DecodeString4(877433945) });
+							Logger.WriteLog(new object[] { StringDecoder.DecodeString4(877433945) });
 						}
 						else
 						{
 							// Empty strings are used when the username or password settings are
 							// absent.
 							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.GetStringSetting("HTTP_PROXY_USERNAME", ""), FontFactory.Api.GetStringSetting("HTTP_PROXY_PASSWORD", "")), 273, 310);
-							Logger.Ⴍ(new object[] { StringDecoder.ResolveString(1296867309) });
+							Logger.WriteLog(new object[] { StringDecoder.ResolveString(1296867309) });
 						}
 						Converter.SetProxy(request, proxy, 34, 125);
-						Logger.Ⴍ(new object[] { CuboidModel.Concat(StringDecoder.ResolveString3(1195819844), address, 686, 709) });
+						Logger.WriteLog(new object[] { CuboidModel.Concat(StringDecoder.ResolveString3(1195819844), address, 686, 709) });
 					}
 				}
 				// The body must be fully written and its stream closed before the response is
@@ -140,7 +140,7 @@ namespace Geometry
 				}
 				else
 				{
-					Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819847) + exception.Message });
+					Logger.WriteLog(new object[] { StringDecoder.ResolveString3(1195819847) + exception.Message });
 					str = StringDecoder.DecryptString(65597238);
 				}
 			}
@@ -152,7 +152,7 @@ namespace Geometry
 			bool flag;
 			try
 			{
-				PririTra.Script.Line.Ⴈ(216, 187).Credentials = DpiYReader.GetDefaultCredentials(741, 655);
+				PririTra.Script.Line.GetDefaultWebProxy(216, 187).Credentials = DpiYReader.GetDefaultCredentials(741, 655);
 				HttpWebRequest request = (HttpWebRequest)DrillPath.CreateWebRequest(url, 355, 345);
 				ParticleSystem.SetRequestMethod(request, "POST", 494, 490);
 				SlopedProfile.SetContentType(request, "text/xml; charset=utf-8", 140, 173);
@@ -160,7 +160,7 @@ namespace Geometry
 				{
 					SplineCurve2.SetExpect100Continue(TextOverlay.GetServicePoint(request, 655, 707), false, 897, 947);
 				}
-				if (FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591693), false))
+				if (FontFactory.Api.GetBoolSetting(StringDecoder.DecodeString(1266591693), false))
 				{
 					string address = FontFactory.Api.GetStringSetting("HTTP_PROXY", StringDecoder.ResolveString2(2082973737));
 					if (Drill2.MatchesName(address, "", 1016, 991))
@@ -170,15 +170,15 @@ namespace Geometry
 						{
 							TextEditor2.SetProxyCredentials(proxy, DpiYReader.GetDefaultCredentials(988, 950), 390, 417);
 							BrushFactory2.SetBypassProxyOnLocal(proxy, true, 785, 802);
-							Logger.Ⴍ(new object[] { StringDecoder.Decode(1825513807) });
+							Logger.WriteLog(new object[] { StringDecoder.Decode(1825513807) });
 						}
 						else
 						{
 							TextEditor2.SetProxyCredentials(proxy, new NetworkCredential(FontFactory.Api.GetStringSetting("HTTP_PROXY_USERNAME", ""), FontFactory.Api.GetStringSetting("HTTP_PROXY_PASSWORD", "")), 330, 365);
-							Logger.Ⴍ(new object[] { StringDecoder.ResolveString3(1195819849) });
+							Logger.WriteLog(new object[] { StringDecoder.ResolveString3(1195819849) });
 						}
 						Converter.SetProxy(request, proxy, 23, 72);
-						Logger.Ⴍ(new object[] { CuboidModel.Concat(StringDecoder.DecodeString(1266591692), address, 1021, 918) });
+						Logger.WriteLog(new object[] { CuboidModel.Concat(StringDecoder.DecodeString(1266591692), address, 1021, 918) });
 					}
 				}
 				this.WriteVersionRequest(request);
@@ -199,7 +199,7 @@ namespace Geometry
 				}
 				else
 				{
-					Logger.Ⴍ(new object[] { StringDecoder.Decode(1825513806) + exception.Message });
+					Logger.WriteLog(new object[] { StringDecoder.Decode(1825513806) + exception.Message });
 					flag = false;
 				}
 			}

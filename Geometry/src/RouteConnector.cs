@@ -52,7 +52,7 @@ namespace Geometry
         {
             ColorChangedArgs options;
             options = new ColorChangedArgs();
-            options.Text = Localizer.ResourceLookup.Ⴈ("Synchronize to filled area");
+            options.Text = Localizer.ResourceLookup.GetTranslation("Synchronize to filled area");
             options.IsRefresh = true;
             return options;
         }

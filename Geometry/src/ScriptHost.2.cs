@@ -121,7 +121,7 @@ namespace Geometry
             this.isLoaded = true;
             // Subscribes to resource changes so the script's title can be refreshed. The handler
             // uses scriptObject, so it relies on Execute having run first.
-            global::Geometry.Localizer.ResourceLookup.Ⴅ(new EventHandler(this.OnResourcesChanged));
+            global::Geometry.Localizer.ResourceLookup.SubscribeLanguageChanged(new EventHandler(this.OnResourcesChanged));
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace Geometry
                 // Reset up front so that a reload after an earlier failure can succeed.
                 this.isLoaded = true;
                 object[] loading = new object[] { SyntaxColorizer.JoinThree("Loading parameter file ", PathHelper.Ⴓ(this.sourcePath), ". -110 (889x32)", 849, 845) };
-                global::Geometry.Logger.Ⴍ((object[]) loading);
+                global::Geometry.Logger.WriteLog((object[]) loading);
                 this.source = SplashWindow.ReadFileText(this.sourcePath, 555, 516);
                 Document2.RunScript(this.script, this.source, 160, 147);
                 // A parse error is checked before any global is read. Looking up members of a
@@ -146,11 +146,11 @@ namespace Geometry
                 {
                     object[] details = new object[] { StringDecoder.DecryptString(65597145), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 965, 1007), 567, 572), StringDecoder.ResolveString(1296867004), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 305, 283), 581, 585), StringDecoder.Decode(1825513905), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 23, 61), 391, 480) };
                     // The same error details are sent to both logger channels.
-                    global::Geometry.Logger.Ⴓ(ShapeChain.JoinParts(details, 605, 564));
+                    global::Geometry.Logger.LogMessage(ShapeChain.JoinParts(details, 605, 564));
                     object[] message = new object[1];
                     object[] parts = new object[] { "Unable to parse script file:\n", global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 838, 876), 731, 720), StringDecoder.ResolveString2(2082973761), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 771, 809), 983, 987), StringDecoder.DecodeString(1266591547), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 345, 371), 164, 195) };
                     message[0] = ShapeChain.JoinParts(parts, 192, 169);
-                    global::Geometry.Logger.Ⴍ((object[]) message);
+                    global::Geometry.Logger.WriteLog((object[]) message);
                     this.isLoaded = false;
                     return false;
                 }
@@ -180,7 +180,7 @@ namespace Geometry
                 catch (Exception extensionError)
                 {
                     object[] extensionArgs = new object[] { TextEditor2.GetMessage(extensionError, 300, 331) };
-                    global::Geometry.Logger.Ⴍ((object[]) extensionArgs);
+                    global::Geometry.Logger.WriteLog((object[]) extensionArgs);
                     this.extension = StringDecoder.ResolveString2(2082974072);
                 }
                 try
@@ -222,7 +222,7 @@ namespace Geometry
                         catch
                         {
                             object[] warning = new object[] { "Unable to parse read-encoding R" + encodingName + " -11 (38x21)" };
-                            global::Geometry.Logger.Ⴍ((object[]) warning);
+                            global::Geometry.Logger.WriteLog((object[]) warning);
                         }
                         // GetEncoding throws for a code page the platform does not know. The outer
                         // catch then takes over.
@@ -232,7 +232,7 @@ namespace Geometry
                 catch (Exception encodingError)
                 {
                     object[] encodingArgs = new object[] { encodingError.Message };
-                    global::Geometry.Logger.Ⴍ((object[]) encodingArgs);
+                    global::Geometry.Logger.WriteLog((object[]) encodingArgs);
                     this.encoding = global::Geometry.AppPaths.AnsiEncoding();
                     this.isLoaded = false;
                 }
@@ -255,9 +255,9 @@ namespace Geometry
             }
             catch (Exception error)
             {
-                global::Geometry.Logger.Ⴓ(error.Message);
+                global::Geometry.Logger.LogMessage(error.Message);
                 object[] errorArgs = new object[] { error.Message };
-                global::Geometry.Logger.Ⴍ((object[]) errorArgs);
+                global::Geometry.Logger.WriteLog((object[]) errorArgs);
                 this.isLoaded = false;
                 return false;
             }
@@ -369,9 +369,9 @@ namespace Geometry
                 {
                     return (bool) result;
                 }
-                global::Geometry.Logger.Ⴓ(result);
+                global::Geometry.Logger.LogMessage(result);
                 object[] args = new object[] { result };
-                global::Geometry.Logger.Ⴍ((object[]) args);
+                global::Geometry.Logger.WriteLog((object[]) args);
                 return false;
             }
             catch (Exception error)
@@ -467,9 +467,9 @@ namespace Geometry
             {
                 message = "Error in script file: " + this.title + "\n" + error.Message;
             }
-            global::Geometry.Logger.Ⴓ(message);
+            global::Geometry.Logger.LogMessage(message);
             object[] logArgs = new object[] { message };
-            global::Geometry.Logger.Ⴍ((object[]) logArgs);
+            global::Geometry.Logger.WriteLog((object[]) logArgs);
         }
 
         /// <summary>
@@ -1153,7 +1153,7 @@ namespace Geometry
             int index = 0;
             while (index < count)
             {
-                FontFactory.Api.Ⴗ(SyntaxColorizer.JoinThree(this.name, "ScriptFileArray[", index.ToString(), 425, 437), this.GetValue(index));
+                FontFactory.Api.StoreValue(SyntaxColorizer.JoinThree(this.name, "ScriptFileArray[", index.ToString(), 425, 437), this.GetValue(index));
                 index++;
             }
         }

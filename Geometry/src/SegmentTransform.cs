@@ -109,7 +109,7 @@ namespace Geometry
 			Vector3D rotationAxis = default(Vector3D);
 			if (effect != null)
 			{
-				effect.ႼႣ(0);
+				effect.BindTexture(0);
 			}
 			// Same -Z reference as UpdateAngle, so the axis and angle describe one rotation.
 			reference = new Vector3D(0.0, 0.0, -1.0);
@@ -128,13 +128,13 @@ namespace Geometry
 			layout.ApplyTranslation((float)this.origin.X, (float)this.origin.Y, (float)(-this.origin.Z));
 			layout.ApplyRotation((float)rotationAxis.X, (float)rotationAxis.Y, (float)rotationAxis.Z, (float)angle);
 			layout.ApplyWorldTransform();
-			device.ႭႤ(bufferHandle, layout.TriangleListPrimitive());
+			device.SetSlotTopology(bufferHandle, layout.TriangleListPrimitive());
 			layout.RestoreMatrix();
 			layout.ApplyWorldTransform();
 			layout.RestoreMatrix();
 			if (effect != null)
 			{
-				effect.ႼႰ(0);
+				effect.UnbindTexture(0);
 			}
 		}
 	}

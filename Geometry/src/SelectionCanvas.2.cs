@@ -116,9 +116,9 @@ namespace Geometry
 					}
 					// Grabbing a node of the only selected item comes first. ItemCount holds the
 					// node index, and PrimaryNode becomes the item being moved.
-					if (this.ActiveTool.ႤႣ().Count == 1 && this.ActiveTool.ႤႣ()[0].FindNearestIndex(this.CameraTarget) > -1)
+					if (this.ActiveTool.GetSelectedDrawingItems().Count == 1 && this.ActiveTool.GetSelectedDrawingItems()[0].FindNearestIndex(this.CameraTarget) > -1)
 					{
-						DrawingItem item = this.ActiveTool.ႤႣ()[0];
+						DrawingItem item = this.ActiveTool.GetSelectedDrawingItems()[0];
 						this.ItemCount = item.FindNearestIndex(this.CameraTarget);
 						this.PrimaryNode = item;
 						this.SecondaryNode = null;
@@ -135,7 +135,7 @@ namespace Geometry
 								this.IsAnimating = false;
 								this.ActiveOverlay.BuildPoints(new System.Windows.Rect(this.ViewportOrigin, this.SelectionCorner));
 							}
-							else if (this.ActiveTool.ႤႣ().Count != 1)
+							else if (this.ActiveTool.GetSelectedDrawingItems().Count != 1)
 							{
 								this.ActiveTool.ClearSelection();
 								this.IsLocked = true;
@@ -144,7 +144,7 @@ namespace Geometry
 							}
 							else
 							{
-								DrawingItem item = this.ActiveTool.ႤႣ()[0];
+								DrawingItem item = this.ActiveTool.GetSelectedDrawingItems()[0];
 								int index = item.FindNearestIndex(this.CameraTarget);
 								if (index != -1)
 								{
@@ -187,7 +187,7 @@ namespace Geometry
 							this.SecondaryNode = null;
 							// Clicking the item that is already the sole selection leaves the
 							// selection as it is. Any other case replaces it.
-							if (this.ActiveTool.ႤႣ().Count != 1 || !object.ReferenceEquals(this.ActiveTool.ႤႣ()[0], this.RootNode))
+							if (this.ActiveTool.GetSelectedDrawingItems().Count != 1 || !object.ReferenceEquals(this.ActiveTool.GetSelectedDrawingItems()[0], this.RootNode))
 							{
 								this.ActiveTool.ClearSelection();
 							}

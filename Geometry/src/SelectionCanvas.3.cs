@@ -52,7 +52,7 @@ namespace Geometry
                 // Updates are suspended so the batch of deselect and refresh calls is applied
                 // together when they resume.
                 ForegroundBrush.SuspendUpdates();
-                foreach (DrawingItem item in ActiveTool.ႤႣ())
+                foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
                 {
                     item.OnDeselected();
                     item.Refresh3();
@@ -91,7 +91,7 @@ namespace Geometry
                     case ViewState.SplitByRatio:
                         // These operations need exactly two selected items. With any other count
                         // nothing happens and no transaction is opened.
-                        if (ActiveTool.ႤႣ().Count == 2)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 2)
                         {
                             // Begin and commit bracket the edit so it is recorded as one change.
                             ForegroundBrush.BeginTransaction();
@@ -100,7 +100,7 @@ namespace Geometry
                         }
                         break;
                     case ViewState.Route:
-                        if (ActiveTool.ႤႣ().Count == 2)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 2)
                         {
                             ForegroundBrush.BeginTransaction();
                             ActiveTool.GetRoute(Opacity);
@@ -108,7 +108,7 @@ namespace Geometry
                         }
                         break;
                     case ViewState.SmoothClosed:
-                        if (ActiveTool.ႤႣ().Count == 2)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 2)
                         {
                             ForegroundBrush.BeginTransaction();
                             ActiveTool.SmoothPoints(Padding, true);
@@ -116,7 +116,7 @@ namespace Geometry
                         }
                         break;
                     case ViewState.SmoothOpen:
-                        if (ActiveTool.ႤႣ().Count == 2)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 2)
                         {
                             ForegroundBrush.BeginTransaction();
                             ActiveTool.SmoothPoints(Padding, false);
@@ -126,7 +126,7 @@ namespace Geometry
                     case ViewState.FindClosest:
                         // Finding the closest node and splitting edges need exactly one selected
                         // item.
-                        if (ActiveTool.ႤႣ().Count == 1)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 1)
                         {
                             ForegroundBrush.BeginTransaction();
                             SetFocusedNode(ActiveTool.FindClosestNode(RootNode, CameraTarget, true));
@@ -134,7 +134,7 @@ namespace Geometry
                         }
                         break;
                     case ViewState.SplitEdges:
-                        if (ActiveTool.ႤႣ().Count == 1)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 1)
                         {
                             ForegroundBrush.BeginTransaction();
                             ActiveTool.SplitEdges(CameraTarget);
@@ -188,7 +188,7 @@ namespace Geometry
                     case ViewState.Slice:
                         // Slicing runs only when items are selected and ItemList already holds
                         // entries.
-                        if (ActiveTool.ႤႣ().Count > 0 && ItemList.Count > 0)
+                        if (ActiveTool.GetSelectedDrawingItems().Count > 0 && ItemList.Count > 0)
                         {
                             // The first pass uses true and its result is applied. ItemList is then
                             // recomputed with false.
@@ -234,12 +234,12 @@ namespace Geometry
                     case ViewState.Operations:
                         // With nothing selected, the rectangle selects items first and the
                         // operations are applied only if that found something.
-                        if (ActiveTool.ႤႣ().Count > 0)
+                        if (ActiveTool.GetSelectedDrawingItems().Count > 0)
                             DataSource.ApplyOperations(ActiveTool, CurrentViewMode == ViewState.OperationsExclusive);
                         else
                         {
                             SelectInRect(selectionRect);
-                            if (ActiveTool.ႤႣ().Count > 0)
+                            if (ActiveTool.GetSelectedDrawingItems().Count > 0)
                                 DataSource.ApplyOperations(ActiveTool, CurrentViewMode == ViewState.OperationsExclusive);
                         }
                         break;
@@ -255,12 +255,12 @@ namespace Geometry
                         SelectInRect(selectionRect);
                         break;
                     case ViewState.Merge:
-                        if (ActiveTool.ႤႣ().Count == 2)
+                        if (ActiveTool.GetSelectedDrawingItems().Count == 2)
                         {
                             ActiveTool.MergeFirstPair();
                             // The second selected item is held here so it can be selected again
                             // after ClearState empties the selection.
-                            DrawingItem remaining = ActiveTool.ႤႣ()[1];
+                            DrawingItem remaining = ActiveTool.GetSelectedDrawingItems()[1];
                             ClearState();
                             ActiveTool.SelectItem(remaining);
                         }

@@ -197,7 +197,7 @@ namespace Geometry
           }
         }
 
-        foreach (DrawingItem item in ActiveTool.ႤႣ())
+        foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
         {
           IsFrozen |= item.FindNearestIndex(cursor) != -1;
         }
@@ -212,7 +212,7 @@ namespace Geometry
             SetFocusedNode(ActiveTool.InsertAt(RootNode, new Point3D(MotionDevice.GetX(ref box, 781, 873), Utilities.GetY(ref box, 47, 111), 0), false));
             break;
           case ViewState.Fillet:
-            if (ActiveTool.ႤႣ().Count == 1)
+            if (ActiveTool.GetSelectedDrawingItems().Count == 1)
             {
               ItemList = ActiveTool.CreateOffset(Margin, new Point3D(MotionDevice.GetX(ref box, 592, 564), Utilities.GetY(ref box, 589, 525), 0), false);
             }
@@ -257,9 +257,9 @@ namespace Geometry
 
             if (DragTracker == null && (ZigzagPattern.ReadModifierKeys(251, 249) & ModifierKeys.Control) != ModifierKeys.Control)
             {
-              if (ActiveTool.ႤႣ().Count == 1)
+              if (ActiveTool.GetSelectedDrawingItems().Count == 1)
               {
-                DrawingItem single = ActiveTool.ႤႣ()[0];
+                DrawingItem single = ActiveTool.GetSelectedDrawingItems()[0];
                 if (!single.Layer.GetEnabled())
                 {
                   int index = single.FindNearestIndex(cursor);
@@ -337,7 +337,7 @@ namespace Geometry
             {
               int nearest = -1;
               offset = new Point3D(double.MinValue, double.MinValue, 0);
-              foreach (DrawingItem item in ActiveTool.ႤႣ())
+              foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
               {
                 nearest = item.FindNearestIndex(previous);
                 if (nearest > -1)
@@ -352,9 +352,9 @@ namespace Geometry
 
               // Offset starts at double.MinValue; this branch replaces it when no handle was found
               // and something is selected.
-              if (nearest == -1 && ActiveTool.ႤႣ().Count > 0)
+              if (nearest == -1 && ActiveTool.GetSelectedDrawingItems().Count > 0)
               {
-                previous = ActiveTool.ႤႣ()[0].GetHandlePoint(0);
+                previous = ActiveTool.GetSelectedDrawingItems()[0].GetHandlePoint(0);
                 previous = new Point3D(CurvePath.ExtractX(ref previous, 45, 72) + CurvePath.ExtractX(ref offset, 793, 892), ImageLibrary.GetY(ref previous, 58, 109) + ImageLibrary.GetY(ref offset, 868, 819), 0);
                 PropertyEditorWindow2.SetPointX(ref anchor, (int)(CurvePath.ExtractX(ref previous, 304, 341) / GetScale()) * GetScale(), 665, 640);
                 ScriptFileList.SetPointY(ref anchor, (int)(ImageLibrary.GetY(ref previous, 943, 1016) / GetScale()) * GetScale(), 808, 840);
@@ -384,12 +384,12 @@ namespace Geometry
                 }
 
                 XAxis.MoveTo(new Point3D(MotionDevice.GetX(ref anchor, 737, 645), Utilities.GetY(ref anchor, 716, 652), 0));
-                previous = ActiveTool.ႤႣ()[0].GetHandlePoint(0);
+                previous = ActiveTool.GetSelectedDrawingItems()[0].GetHandlePoint(0);
                 offset = new Point3D(MotionDevice.GetX(ref anchor, 600, 572) - CurvePath.ExtractX(ref previous, 845, 808), Utilities.GetY(ref anchor, 818, 882) - ImageLibrary.GetY(ref previous, 521, 606), 0);
               }
 
               Point3D target = new Point3D(MotionDevice.GetX(ref anchor, 278, 370), anchor.Y, 0);
-              foreach (DrawingItem item in ActiveTool.ႤႣ())
+              foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
               {
                 // Items on enabled layers are never moved by a drag.
                 if (item.Layer.GetEnabled())
@@ -405,7 +405,7 @@ namespace Geometry
             // Without grid snap the offset comes from the handle nearest to the previous point.
             // Failing that, it comes from the projection of the previous point onto an item under
             // it.
-            foreach (DrawingItem item in ActiveTool.ႤႣ())
+            foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
             {
               int index = item.FindNearestIndex(previous);
               if (index > -1)
@@ -419,7 +419,7 @@ namespace Geometry
 
             if (!IsFrozen)
             {
-              foreach (DrawingItem item in ActiveTool.ႤႣ())
+              foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
               {
                 if (item.HitTest(previous))
                 {
@@ -431,7 +431,7 @@ namespace Geometry
             }
 
             Point3D destination = new Point3D(anchor.X, anchor.Y, 0);
-            foreach (DrawingItem item in ActiveTool.ႤႣ())
+            foreach (DrawingItem item in ActiveTool.GetSelectedDrawingItems())
             {
               if (item.Layer.GetEnabled())
               {

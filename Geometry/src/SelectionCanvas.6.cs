@@ -227,7 +227,7 @@ namespace Geometry
                     {
                         // While highlighted, items in the ForegroundBrush set are skipped.
                         // RootNode is also skipped when there is no Selection.
-                        if (IsHighlighted && ((ReferenceEquals(item, RootNode) && Selection == null) || ForegroundBrush.ႤႣ().Contains(item)))
+                        if (IsHighlighted && ((ReferenceEquals(item, RootNode) && Selection == null) || ForegroundBrush.GetSelectedDrawingItems().Contains(item)))
                         {
                             continue;
                         }

@@ -87,7 +87,7 @@ namespace Geometry
 						this.ActiveTool.BeginMove();
 						this.ActiveTool.SaveUndoState();
 					}
-					this.ActiveTool.CutContours(this.ActiveTool.ႤႣ(), new Point3D(value, 0.0, 0.0), true);
+					this.ActiveTool.CutContours(this.ActiveTool.GetSelectedDrawingItems(), new Point3D(value, 0.0, 0.0), true);
 					this.RequestRefresh();
 					e.Handled = true;
 				}
@@ -99,7 +99,7 @@ namespace Geometry
 						this.ActiveTool.BeginMove();
 						this.ActiveTool.SaveUndoState();
 					}
-					this.ActiveTool.CutContours(this.ActiveTool.ႤႣ(), new Point3D(-value, 0.0, 0.0), true);
+					this.ActiveTool.CutContours(this.ActiveTool.GetSelectedDrawingItems(), new Point3D(-value, 0.0, 0.0), true);
 					this.RequestRefresh();
 					e.Handled = true;
 				}
@@ -111,7 +111,7 @@ namespace Geometry
 						this.ActiveTool.BeginMove();
 						this.ActiveTool.SaveUndoState();
 					}
-					this.ActiveTool.CutContours(this.ActiveTool.ႤႣ(), new Point3D(0.0, value, 0.0), true);
+					this.ActiveTool.CutContours(this.ActiveTool.GetSelectedDrawingItems(), new Point3D(0.0, value, 0.0), true);
 					this.RequestRefresh();
 					e.Handled = true;
 				}
@@ -123,7 +123,7 @@ namespace Geometry
 						this.ActiveTool.BeginMove();
 						this.ActiveTool.SaveUndoState();
 					}
-					this.ActiveTool.CutContours(this.ActiveTool.ႤႣ(), new Point3D(0.0, -value, 0.0), true);
+					this.ActiveTool.CutContours(this.ActiveTool.GetSelectedDrawingItems(), new Point3D(0.0, -value, 0.0), true);
 					this.RequestRefresh();
 					e.Handled = true;
 				}
@@ -379,7 +379,7 @@ namespace Geometry
 		/// </summary>
 		private void UpdatePathPreview()
 		{
-			if (this.ActiveTool.ႤႣ().Count > 0)
+			if (this.ActiveTool.GetSelectedDrawingItems().Count > 0)
 			{
 				this.IsSnapped = true;
 				this.CurrentViewMode = ViewState.Previewing;
@@ -388,10 +388,10 @@ namespace Geometry
 				this.Selection.Begin();
 				// The first item's bounds seed the union, so the loop starts at index 1. For
 				// example, (0,0,2,2) joined with (4,4,2,2) gives a centre of (3,3).
-				Rect bounds = this.ActiveTool.ႤႣ()[0].ComputeBounds2();
-				for (int i = 1; i < this.ActiveTool.ႤႣ().Count; i++)
+				Rect bounds = this.ActiveTool.GetSelectedDrawingItems()[0].ComputeBounds2();
+				for (int i = 1; i < this.ActiveTool.GetSelectedDrawingItems().Count; i++)
 				{
-					bounds.Union(this.ActiveTool.ႤႣ()[i].ComputeBounds2());
+					bounds.Union(this.ActiveTool.GetSelectedDrawingItems()[i].ComputeBounds2());
 				}
 				ViewportOrigin = new Point(bounds.X + bounds.Width / 2.0, bounds.Y + bounds.Height / 2.0);
 				this.Selection.TryStart(new Point3D(bounds.X + bounds.Width / 2.0, bounds.Y + bounds.Height / 2.0, 0.0));

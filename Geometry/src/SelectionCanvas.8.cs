@@ -506,11 +506,11 @@ namespace Geometry
         /// </summary>
         public void CommitSelection()
         {
-            if (this.ActiveTool.ႤႣ().Count == 1)
+            if (this.ActiveTool.GetSelectedDrawingItems().Count == 1)
             {
-                if (this.ActiveTool.ႤႣ()[0].Transform == ElementKind.Chain)
+                if (this.ActiveTool.GetSelectedDrawingItems()[0].Transform == ElementKind.Chain)
                 {
-                    (this.ActiveTool.ႤႣ()[0] as ChainSegment).SetParent(null);
+                    (this.ActiveTool.GetSelectedDrawingItems()[0] as ChainSegment).SetParent(null);
                     this.ClearState();
                 }
             }

@@ -379,7 +379,7 @@ namespace Geometry
 			this.WireframeLayer = new TrailRenderer2(this.SceneCanvas);
 			// Arms ReleaseResources. Until this is true, teardown does nothing.
 			this.isVisible = true;
-			Logger2.Ⴐ(StringDecoder.Decrypt(957506549));
+			Logger2.WriteMessage(StringDecoder.Decrypt(957506549));
 			this.SetFocusedNode(null);
 			this.ApplyDefaults();
 			// Uses the CurrentScale that ApplyDefaults just loaded, which defaults to 1.0.
@@ -472,7 +472,7 @@ namespace Geometry
 			{
 				item.DisposeDrawing();
 			}
-			Logger2.Ⴐ(StringDecoder.DecodeString5(1434660809));
+			Logger2.WriteMessage(StringDecoder.DecodeString5(1434660809));
 			this.Hint.Reset();
 		}
 		/// <summary>
@@ -516,7 +516,7 @@ namespace Geometry
 		{
 			if (!this.NeedsRefresh)
 			{
-				this.RequestText(Localizer.Creator.Ⴄ(StringDecoder.ResolveString(1017064742)));
+				this.RequestText(Localizer.Creator.LocalizeText(StringDecoder.ResolveString(1017064742)));
 				Diagnostics2.PumpMessages();
 				if (this.ActiveTool != null)
 				{

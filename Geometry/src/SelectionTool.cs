@@ -40,7 +40,7 @@ namespace Geometry
 
             Line2 localCenter = new Line2(GeoData.MinCorner, GeoData.MaxCorner);
 
-            foreach (DrawingItem shape in scene.ႤႣ())
+            foreach (DrawingItem shape in scene.GetSelectedDrawingItems())
             {
                 items.Add(shape.Transformed(localCenter, false));
             }

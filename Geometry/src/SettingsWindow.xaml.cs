@@ -208,9 +208,9 @@ namespace Geometry
 			IValueProvider provider = _currentSection as IValueProvider;
 			// The provider checks run before any type test, so a section can force the colour or
 			// date editor whatever the value's runtime type is.
-			if (provider != null && provider.ႥႭ(index)) {
+			if (provider != null && provider.IsEntryHidden(index)) {
 				Layout.AddColorProperty(label, value, index);
-			} else if (provider != null && provider.ႥႳ(index)) {
+			} else if (provider != null && provider.IsEntryReadOnly(index)) {
 				Layout.AddDateProperty(label, value, index);
 			} else if (value is bool) {
 				Layout.AddTextProperty(label, value, index);

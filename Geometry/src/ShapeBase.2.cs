@@ -219,7 +219,7 @@ namespace Geometry
         public override void Begin()
         {
             base.Begin();
-            originals.AddRange(scene.ႤႣ());
+            originals.AddRange(scene.GetSelectedDrawingItems());
         }
 
         public override EditRequestArgs GetCursor()

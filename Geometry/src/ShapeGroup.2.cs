@@ -66,7 +66,7 @@ namespace Geometry
 			HoveredFlag = false;
 			if (Label == StringDecoder.DecodeString2(673209530))
 			{
-				Label = Localizer.ResourceLookup.Ⴈ((object)StringDecoder.DecodeString3(1419167330)) + StringDecoder.DecodeString3(1419167315) + LayoutBase.Ⴓ().ToString();
+				Label = Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString3(1419167330)) + StringDecoder.DecodeString3(1419167315) + LayoutBase.TakeNextNumber().ToString();
 			}
 			shapes = new List<Shape2>();
 			shapeChains = new List<List<Shape2>>();
@@ -490,7 +490,7 @@ namespace Geometry
 				if (ErrorReporter.IsEmptyRect(ref Bounds, 924, 922) && contours[num].Count > 0)
 				{
 					Rect3D first = PointMath.Ⴄ(contours[num]);
-					Bounds = new Rect(first.X, BoundsMath.Ⴗ(ref first, 19, 36), BoundsMath.Ⴗ(ref first, 993, 985), BoundsMath.Ⴗ(ref first, 287, 294));
+					Bounds = new Rect(first.X, BoundsMath.SelectRectComponent(ref first, 19, 36), BoundsMath.SelectRectComponent(ref first, 993, 985), BoundsMath.SelectRectComponent(ref first, 287, 294));
 				}
 				Rect3D box = PointMath.Ⴄ(contours[num]);
 				Bounds = Rect.Union(Bounds, new Rect(box.X, box.Y, box.SizeX, box.SizeY));

@@ -373,7 +373,7 @@ namespace Geometry
 					}
 					return false;
 				case 1:
-					if (!ChartModel.ColorsDiffer(AlignmentHelper.Ⴓ(value), FillColor, 6, 110))
+					if (!ChartModel.ColorsDiffer(AlignmentHelper.AsColor(value), FillColor, 6, 110))
 					{
 						return false;
 					}
@@ -381,7 +381,7 @@ namespace Geometry
 					{
 						NotifyRedrawn();
 					}
-					FillColor = AlignmentHelper.Ⴓ(value);
+					FillColor = AlignmentHelper.AsColor(value);
 					if (Initialized)
 					{
 						OnChanged(EventArgs.Empty);
@@ -912,7 +912,7 @@ namespace Geometry
 			BinaryExtensions.WriteNamedInt(writer, StringDecoder.DecodeString2(417595541), children.Count);
 			foreach (PathNode child in children)
 			{
-				IntWriter.Ⴅ(writer, child.GetZOrder(), 968, 1010);
+				IntWriter.WriteInt32(writer, child.GetZOrder(), 968, 1010);
 			}
 		}
 		/// <summary>

@@ -87,7 +87,7 @@ namespace Geometry
 		public SketchLayer(GeometryManager manager) : base(manager)
 		{
 			Kind = OperationKind.Profile;
-			climbCut = FontFactory.Api.Ⴍ(StringDecoder.Decode(1825513532), true);
+			climbCut = FontFactory.Api.GetBoolSetting(StringDecoder.Decode(1825513532), true);
 			shapes = new List<Shape2>();
 			shapeGroups = new List<List<Shape2>>();
 			groups = new List<ElementGroup>();
@@ -105,7 +105,7 @@ namespace Geometry
 			connectors = new List<RouteConnector2>();
 			outlines = new List<PathOutline>();
 			optionEnabled = true;
-			Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Ⴈ((object)StringDecoder.ResolveString3(1195819749)), StringDecoder.ResolveString3(1195819547), PageManager.NextId().ToString(), 526, 530);
+			Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString3(1195819749)), StringDecoder.ResolveString3(1195819547), PageManager.NextId().ToString(), 526, 530);
 		}
 
 		/// <summary>
@@ -303,7 +303,7 @@ namespace Geometry
 							shapes.Add(group[0]);
 						}
 					}
-					NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString3(1419167276), true);
+					NeedsRefresh = FontFactory.Api.GetBoolSetting(StringDecoder.DecodeString3(1419167276), true);
 					if (Stroke != null)
 					{
 						Stroke.NotifyElementUpdated(this);
@@ -336,7 +336,7 @@ namespace Geometry
 				{
 					if (shape.ZIndex() == e.Target().ZIndex())
 					{
-						NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591413), true);
+						NeedsRefresh = FontFactory.Api.GetBoolSetting(StringDecoder.DecodeString(1266591413), true);
 						if (Stroke != null)
 						{
 							Stroke.NotifyElementUpdated(this);
@@ -367,7 +367,7 @@ namespace Geometry
 					{
 						shapes.Remove(entity);
 					}
-					NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.ResolveString3(1195819738), true);
+					NeedsRefresh = FontFactory.Api.GetBoolSetting(StringDecoder.ResolveString3(1195819738), true);
 					if (Stroke != null)
 					{
 						Stroke.NotifyElementUpdated(this);
@@ -483,7 +483,7 @@ namespace Geometry
 		/// </summary>
 		public override void UpdateLinks()
 		{
-			Logger.Ⴍ(new object[] { SyntaxColorizer.JoinThree(StringDecoder.ResolveString3(1195819748), Label, StringDecoder.DecodeString(1266591322), 759, 747) });
+			Logger.WriteLog(new object[] { SyntaxColorizer.JoinThree(StringDecoder.ResolveString3(1195819748), Label, StringDecoder.DecodeString(1266591322), 759, 747) });
 			DateTime started = RectangleShape.CurrentTime(899, 984);
 			if (!IsLoading)
 			{
@@ -507,7 +507,7 @@ namespace Geometry
 				}
 			}
 			TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(261, 350), started, 505, 449);
-			Logger.Ⴍ(new object[] { string.Concat(new object[]
+			Logger.WriteLog(new object[] { string.Concat(new object[]
 			{
 				StringDecoder.DecodeString5(1122166777),
 				Document3.GetTimeSpanHours(ref elapsed, 43, 31),
@@ -1060,14 +1060,14 @@ namespace Geometry
 			else if (name == StringDecoder.DecryptString(65597300))
 			{
 				int id = SmoothingFilter.ReadInt(reader, 225, 131);
-				AddItem(Stroke.GetWorkspace().GetCatalog().ႨႨ().ႠႣ(id));
+				AddItem(Stroke.GetWorkspace().GetCatalog().GetGroupList().FindShapeById(id));
 			}
 			else if (name == StringDecoder.ResolveString2(2082973866))
 			{
 				int count = SmoothingFilter.ReadInt(reader, 255, 157);
 				for (int i = 0; i < count; i++)
 				{
-					AddItem(Stroke.GetWorkspace().GetCatalog().ႨႨ().ႠႣ(SmoothingFilter.ReadInt(reader, 854, 820)));
+					AddItem(Stroke.GetWorkspace().GetCatalog().GetGroupList().FindShapeById(SmoothingFilter.ReadInt(reader, 854, 820)));
 				}
 			}
 			else if (name == StringDecoder.ResolveString(1296866960))

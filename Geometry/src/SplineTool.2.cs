@@ -62,7 +62,7 @@ namespace Geometry
         public override ColorChangedArgs CreateDescriptor()
         {
             ColorChangedArgs tart = new ColorChangedArgs();
-            tart.Text = Localizer.ResourceLookup.Ⴈ("Developed to draw any type of spline");
+            tart.Text = Localizer.ResourceLookup.GetTranslation("Developed to draw any type of spline");
             tart.IsRefresh = true;
             return tart;
         }

@@ -528,7 +528,7 @@ namespace Geometry
 						matrix = ArcShape3.GetIdentityMatrix(271, 364);
 						GalleryWindow.SetMatrixElement(ref matrix, ScriptPlotter.CosOrSqrt(Normalizer.ToRadians(angle), 587, 551), 734, 757);
 						matrix.M12 = (double)(-CurveMath.Sine(Normalizer.ToRadians(angle)));
-						GalleryWindow.SetMatrixElement(ref matrix, PririTra.Script.Layer.Ⴄ(Normalizer.ToRadians(angle), 479, 476), 218, 247);
+						GalleryWindow.SetMatrixElement(ref matrix, PririTra.Script.Layer.SineOf(Normalizer.ToRadians(angle), 479, 476), 218, 247);
 						matrix.M22 = Math.Cos(Normalizer.ToRadians(angle));
 						matrix.M33 = 1d;
 						shape.ApplyTransform(matrix);
@@ -1613,7 +1613,7 @@ namespace Geometry
 			double toRadians = 0.017453292519943295;
 			this.arcRadiusX = MeshBuilder.AbsoluteValue(radiusX, 689, 683);
 			this.arcRadiusY = MeshBuilder.AbsoluteValue(radiusY, 306, 296);
-			this.arcSin = PririTra.Script.Layer.Ⴄ(rotation * toRadians, 530, 529);
+			this.arcSin = PririTra.Script.Layer.SineOf(rotation * toRadians, 530, 529);
 			this.arcCos = ScriptPlotter.CosOrSqrt(rotation * toRadians, 137, 229);
 			// Endpoint-to-centre conversion: (dx, dy) is half the chord from end to start, rotated
 			// into the ellipse's own axes. Example: with no rotation, start (0,0) and end (10,0)
@@ -1667,7 +1667,7 @@ namespace Geometry
 			this.arcAngleStep = sweepAngle / this.arcSegmentCount;
 			// 2.666… is 8/3. The factor depends only on the step angle and scales the tangent
 			// vectors in NextArcSegment into control-point offsets.
-			this.arcControlFactor = 2.6666666666666665 * PririTra.Script.Layer.Ⴄ(this.arcAngleStep / 4d, 876, 879) * PririTra.Script.Layer.Ⴄ(this.arcAngleStep / 4d, 78, 77) / PririTra.Script.Layer.Ⴄ(this.arcAngleStep / 2d, 625, 626);
+			this.arcControlFactor = 2.6666666666666665 * PririTra.Script.Layer.SineOf(this.arcAngleStep / 4d, 876, 879) * PririTra.Script.Layer.SineOf(this.arcAngleStep / 4d, 78, 77) / PririTra.Script.Layer.SineOf(this.arcAngleStep / 2d, 625, 626);
 			// NextArcSegment reads and advances these fields, so they must be set before the loop.
 			// It also means AddArc cannot run twice at the same time on one importer.
 			this.arcLastX = startX;
@@ -1719,10 +1719,10 @@ namespace Geometry
 				return false;
 			}
 			double cos1 = ScriptPlotter.CosOrSqrt(this.arcAngle, 104, 4);
-			double sin1 = PririTra.Script.Layer.Ⴄ(this.arcAngle, 213, 214);
+			double sin1 = PririTra.Script.Layer.SineOf(this.arcAngle, 213, 214);
 			double nextAngle = this.arcAngle + this.arcAngleStep;
 			double cos2 = ScriptPlotter.CosOrSqrt(nextAngle, 269, 353);
-			double sin2 = PririTra.Script.Layer.Ⴄ(nextAngle, 553, 554);
+			double sin2 = PririTra.Script.Layer.SineOf(nextAngle, 553, 554);
 			endX = this.arcCos * this.arcRadiusX * cos2 - this.arcSin * this.arcRadiusY * sin2 + this.arcCenterX;
 			endY = this.arcSin * this.arcRadiusX * cos2 + this.arcCos * this.arcRadiusY * sin2 + this.arcCenterY;
 			control1X = this.arcLastX + this.arcControlFactor * (-this.arcCos * this.arcRadiusX * sin1 - this.arcSin * this.arcRadiusY * cos1);

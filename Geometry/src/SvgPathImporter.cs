@@ -27,7 +27,7 @@ namespace Geometry
             XmlDocument document = new XmlDocument();
             document.XmlResolver = null;
             document.Load(path);
-            var layer = this.graph.ႤႳ();
+            var layer = this.graph.GetTargetLayer();
             foreach (XmlElement element in document.GetElementsByTagName("*"))
             {
                 string data = null;
@@ -61,7 +61,7 @@ namespace Geometry
                     item.Layer = layer;
                 }
             }
-            foreach (var group in this.graph.ႤႨ())
+            foreach (var group in this.graph.GetItemLayers())
             {
                 foreach (var item in group)
                 {

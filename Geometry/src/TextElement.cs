@@ -1103,7 +1103,7 @@ namespace Geometry
                     break;
 
                 case 1:
-                    fontFamily = OperationList.ႳႷ(reader, 940, 975);
+                    fontFamily = OperationList.ReadText(reader, 940, 975);
                     break;
 
                 case 2:
@@ -1125,7 +1125,7 @@ namespace Geometry
                     break;
 
                 case 5:
-                    text = OperationList.ႳႷ(reader, 744, 651);
+                    text = OperationList.ReadText(reader, 744, 651);
                     break;
                 case 6:
                     Angle = ValueChangedArgs.ReadDoubleValue(reader, 354, 280);
@@ -1219,7 +1219,7 @@ namespace Geometry
                 ExportOptions.GetMatrixComponent(ref transform, 4, 87) == 0 &&
 
                 ControlHelpers.GetM13(ref transform, 325, 320) == 0 &&
-                Hit.ႤႥ(ref transform, 216, 222) == 0 &&
+                Hit.GetM14(ref transform, 216, 222) == 0 &&
                 MeasureRecord.PickMatrixValue(ref transform, 788, 863) == 0 &&
 
                 TextRendererBase.GetMatrixComponent(ref transform, 170, 163) == 0 &&

@@ -41,7 +41,7 @@ namespace Geometry
 		public ToolPathSet(GeometryManager manager) : base(manager)
 		{
 			this.Kind = OperationKind.ToolPathSet;
-			this.clockwise = FontFactory.Api.Ⴍ(StringDecoder.ResolveString3(1195819558), true);
+			this.clockwise = FontFactory.Api.GetBoolSetting(StringDecoder.ResolveString3(1195819558), true);
 			this.groups = new List<List<Shape2>>();
 			this.paths = new List<PointList>();
 			this.buffers = new List<BufferSlot>();
@@ -55,7 +55,7 @@ namespace Geometry
 			this.layoutFloating = true;
 			this.outlines = new List<SegmentPath>();
 			this.bandOutlines = new List<SegmentPath>();
-			this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Ⴈ(StringDecoder.DecryptString(65597422)), StringDecoder.DecryptString(65597236), PageManager.NextId().ToString(), 633, 613);
+			this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetTranslation(StringDecoder.DecryptString(65597422)), StringDecoder.DecryptString(65597236), PageManager.NextId().ToString(), 633, 613);
 			this.shapes = new List<Shape2>();
 			this.renderers = new List<ElementGroup>();
 		}
@@ -211,7 +211,7 @@ namespace Geometry
 									this.shapes.Add(list[0]);
 								}
 							}
-							this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.ResolveString2(2082973779), true);
+							this.NeedsRefresh = FontFactory.Api.GetBoolSetting(StringDecoder.ResolveString2(2082973779), true);
 							if (this.Stroke != null)
 							{
 								this.Stroke.NotifyElementUpdated(this);
@@ -243,7 +243,7 @@ namespace Geometry
 				{
 					if (shape.ZIndex() == e.Target().ZIndex())
 					{
-						this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString3(1419167276), true);
+						this.NeedsRefresh = FontFactory.Api.GetBoolSetting(StringDecoder.DecodeString3(1419167276), true);
 						if (this.Stroke != null)
 						{
 							this.Stroke.NotifyElementUpdated(this);
@@ -276,7 +276,7 @@ namespace Geometry
 									this.shapes.Add(list[0]);
 								}
 							}
-							this.NeedsRefresh = FontFactory.Api.Ⴍ(StringDecoder.DecodeString(1266591413), true);
+							this.NeedsRefresh = FontFactory.Api.GetBoolSetting(StringDecoder.DecodeString(1266591413), true);
 							if (this.Stroke != null)
 							{
 								this.Stroke.NotifyElementUpdated(this);
@@ -324,7 +324,7 @@ namespace Geometry
 				changed = this.allowance != this.Stroke.GetFinishingAllowance();
 				this.allowance = this.Stroke.GetFinishingAllowance();
 				this.secondaryAllowance = this.Stroke.ႨႷႷ();
-				if (changed && FontFactory.Api.Ⴍ(StringDecoder.ResolveString2(2082973779), true))
+				if (changed && FontFactory.Api.GetBoolSetting(StringDecoder.ResolveString2(2082973779), true))
 				{
 					this.UpdateLinks();
 				}
@@ -372,7 +372,7 @@ namespace Geometry
 			}
 			object[] array = new object[1];
 			array[0] = SyntaxColorizer.JoinThree(StringDecoder.DecodeString2(673209552), this.Label, StringDecoder.ResolveString2(2082973736), 890, 870);
-			Logger.Ⴍ(array);
+			Logger.WriteLog(array);
 			DateTime now = RectangleShape.CurrentTime(683, 752);
 			if (!this.IsLoading)
 			{
@@ -401,7 +401,7 @@ namespace Geometry
 			TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(935, 1020), now, 815, 791);
 			object[] array2 = new object[1];
 			array2[0] = StringDecoder.DecodeString2(673209375) + Document3.GetTimeSpanHours(ref elapsed, 864, 852) + StringDecoder.DecodeString(1266591400) + PanelExtensions.GetMinutes(ref elapsed, 740, 643) + StringDecoder.DecodeString2(673209539) + PointMath2.Ⴀ(ref elapsed, 402, 447) + StringDecoder.DecodeString(1266591400) + elapsed.Milliseconds;
-			Logger.Ⴍ(array2);
+			Logger.WriteLog(array2);
 			if (!this.IsLoading)
 			{
 				this.Stroke.GetWorkspace().RequestSilentRefresh();
@@ -616,7 +616,7 @@ namespace Geometry
 				this.buffers.Add(this.Material.CreateColoredSegment(path, this.IsSelected ? SketchElement.DefaultColor : this.FillColor));
 				this.AddAdorners(path);
 			}
-			Initializer.Ⴈ();
+			Initializer.PumpMessages();
 			this.Stroke.InvalidateWorkspace();
 			this.paths.AddRange(list);
 		}
@@ -930,7 +930,7 @@ namespace Geometry
 						for (int i = 0; i < count; i++)
 						{
 							int id = reader.ReadInt32();
-							this.AddSegment(this.Stroke.GetWorkspace().GetCatalog().ႨႨ().ႠႣ(id));
+							this.AddSegment(this.Stroke.GetWorkspace().GetCatalog().GetGroupList().FindShapeById(id));
 						}
 						break;
 					}

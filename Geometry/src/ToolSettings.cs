@@ -182,10 +182,10 @@ namespace Geometry {
 				case 12: {
 					string text = (string) ((Array) value).GetValue(0);
 					// Text matching none of the three choices leaves cooling unchanged.
-					if (text == Localizer.Creator.Ⴄ(StringDecoder.DecryptString2(687115655) + TextFormatter.Ⴓ(CoolingType.None.ToString(), 927, 969))) cooling = CoolingType.None;
+					if (text == Localizer.Creator.LocalizeText(StringDecoder.DecryptString2(687115655) + TextFormatter.Ⴓ(CoolingType.None.ToString(), 927, 969))) cooling = CoolingType.None;
 					else {
-						if (text == Localizer.Creator.Ⴄ(StringDecoder.ResolveString(1017064492) + TextFormatter.Ⴓ(CoolingType.Mist.ToString(), 847, 793))) cooling = CoolingType.Mist;
-						if (text == Localizer.Creator.Ⴄ(StringDecoder.DecryptString(1890623531) + TextFormatter.Ⴓ(CoolingType.Flood.ToString(), 163, 245))) cooling = CoolingType.Flood;
+						if (text == Localizer.Creator.LocalizeText(StringDecoder.ResolveString(1017064492) + TextFormatter.Ⴓ(CoolingType.Mist.ToString(), 847, 793))) cooling = CoolingType.Mist;
+						if (text == Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623531) + TextFormatter.Ⴓ(CoolingType.Flood.ToString(), 163, 245))) cooling = CoolingType.Flood;
 					}
 					break;
 				}
@@ -236,10 +236,10 @@ namespace Geometry {
 					// Element 0 is the current cooling, then the three choices. SetValueAt(12)
 					// matches element 0 against the same localized texts.
 					string[] items = new string[4];
-					items[0] = Localizer.Creator.Ⴄ(StringDecoder.Decrypt(957506195) + TextFormatter.Ⴓ(cooling.ToString(), 647, 721));
-					items[1] = Localizer.Creator.Ⴄ(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.None.ToString(), 845, 795));
-					items[2] = Localizer.Creator.Ⴄ(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.Mist.ToString(), 1018, 940));
-					items[3] = Localizer.Creator.Ⴄ(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.Flood.ToString(), 460, 410));
+					items[0] = Localizer.Creator.LocalizeText(StringDecoder.Decrypt(957506195) + TextFormatter.Ⴓ(cooling.ToString(), 647, 721));
+					items[1] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.None.ToString(), 845, 795));
+					items[2] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.Mist.ToString(), 1018, 940));
+					items[3] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.Flood.ToString(), 460, 410));
 					return items;
 				}
 				case 13: return volume;

@@ -26,7 +26,7 @@ namespace Geometry
 			
 			foreach (VoxelGrid grid in Layers2)
 			{
-				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecryptString(65597359), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.DecodeString2(673209583)), 3, 119));
+				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecryptString(65597359), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString2(673209583)), 3, 119));
 				
 				grid.SetDrawOutline(false);
 				DelayHelper.Delay(250);
@@ -56,9 +56,9 @@ namespace Geometry
 				grid.SetBaseColor(FillColor);
 				grid.ClearFragmentsAndGroups();
 				
-				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.ResolveString2(2082973770)), 476, 424));
+				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString2(2082973770)), 476, 424));
 				
-				BoundsMath.Ⴈ();
+				BoundsMath.PumpMessages();
 				
 				SegmentPath path = null;
 				var position = new Point3D(ViewItem.ReadRectEdge(ref bounds2, 774, 895), ViewItem.ReadRectEdge(ref bounds2, 500, 398), MeshBuilder.GetDepth(ref bounds3D, 159, 233) + StateChangedEventArgs.GetDepth(ref bounds3D, 512, 530) + 1d);
@@ -155,7 +155,7 @@ namespace Geometry
 				double totalPoints = 0d, donePoints = 0d;
 				
 				PageManager pages = Stroke.GetWorkspace();
-				pages.RequestNamedRefresh(PathHelper.ႨႨ(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
+				pages.RequestNamedRefresh(PathHelper.ႨႨ(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
 				
 				var polylines = new List<List<Point3D>>();
 				foreach (SegmentPath segment in segments)
@@ -178,14 +178,14 @@ namespace Geometry
 					for (int index = 1; index < segments.Count; index++)
 						GeometryBuffer2.UnionRect(ref segmentBounds, segments[index].GetBounds(), 899, 930);
 					
-					double left = Interpolator.Ⴗ(FolderNode.ReadRectEdge(ref bounds, 787, 849), FolderNode.ReadRectEdge(ref segmentBounds, 594, 528), 606, 592);
-					double top = Interpolator.Ⴗ(ScriptHost2.Ⴅ(ref bounds, 389, 434), ScriptHost2.Ⴅ(ref segmentBounds, 941, 922), 907, 901);
+					double left = Interpolator.GreaterOf(FolderNode.ReadRectEdge(ref bounds, 787, 849), FolderNode.ReadRectEdge(ref segmentBounds, 594, 528), 606, 592);
+					double top = Interpolator.GreaterOf(ScriptHost2.Ⴅ(ref bounds, 389, 434), ScriptHost2.Ⴅ(ref segmentBounds, 941, 922), 907, 901);
 					double width = PanelExtensions.Atan2OrMin(RenderBatch.GetRightEdge(ref bounds, 487, 424), RenderBatch.GetRightEdge(ref segmentBounds, 100, 43), 989, 977) - left;
 					double height = PanelExtensions.Atan2OrMin(ViewItem.ReadRectEdge(ref bounds, 158, 228), ViewItem.ReadRectEdge(ref segmentBounds, 993, 923), 704, 716) - top;
 					bounds = new Rect(left, top, width, height);
 				}
 				
-				BoundsMath.Ⴈ();
+				BoundsMath.PumpMessages();
 				
 				foreach (List<Point3D> polyline in polylines)
 				{
@@ -214,8 +214,8 @@ namespace Geometry
 						if (TerrainRenderer.ReadTickCount(211, 129) - lastTick > interval)
 						{
 							PageManager progressPages = Stroke.GetWorkspace();
-							progressPages.RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Ⴈ((object)StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167434), (int)(donePoints / totalPoints * 100d), StringDecoder.DecodeString5(1122166754) }, 300, 325));
-							BoundsMath.Ⴈ();
+							progressPages.RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167434), (int)(donePoints / totalPoints * 100d), StringDecoder.DecodeString5(1122166754) }, 300, 325));
+							BoundsMath.PumpMessages();
 							lastTick = TerrainRenderer.ReadTickCount(534, 580);
 						}
 					}
@@ -256,7 +256,7 @@ namespace Geometry
 					// entry per polyline.
 					if (path.Count > 0)
 						grid.AddPoint(path);
-					Initializer.Ⴈ();
+					Initializer.PumpMessages();
 				}
 				
 				grid.ClearCellData();

@@ -169,7 +169,7 @@ namespace Geometry
                 PanelExtensions.ReadPanels(this.PathPoints, reader);
                 foreach (SegmentPath path in this.PathPoints)
                 {
-                    this.Annotations.Add(this.Material.ႰႠ(path.ႨႠႷ(), this.FillColor));
+                    this.Annotations.Add(this.Material.CreateSegment(path.ႨႠႷ(), this.FillColor));
                 }
             }
             else if (name == StringDecoder.Decode(1825513523))
@@ -179,7 +179,7 @@ namespace Geometry
                 int count = reader.ReadInt32();
                 for (int index = 0; index < count; index++)
                 {
-                    AddShapeTree(Stroke.GetWorkspace().ႭႳ().ႨႨ().ႠႣ(reader.ReadInt32()));
+                    AddShapeTree(Stroke.GetWorkspace().ႭႳ().GetGroupList().FindShapeById(reader.ReadInt32()));
                 }
                 // Handles are rebuilt once, after all shape trees have been added.
                 RebuildHandles();

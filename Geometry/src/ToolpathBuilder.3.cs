@@ -41,19 +41,19 @@ namespace Geometry
         /// </summary>
         public override void OnBoundsChanged(Rect3D rect)
         {
-            if (BoundsMath.Ⴗ(ref rect, 321, 377) > 0.0)
+            if (BoundsMath.SelectRectComponent(ref rect, 321, 377) > 0.0)
             {
                 ElementGroup.SetPointX(ref this.origin, SmoothingFilter.ReadRectX(ref rect, 520, 565), 577, 632);
             }
-            if (BoundsMath.Ⴗ(ref rect, 885, 844) > 0.0)
+            if (BoundsMath.SelectRectComponent(ref rect, 885, 844) > 0.0)
             {
-                StateTracker.SetY(ref this.origin, BoundsMath.Ⴗ(ref rect, 906, 957), 843, 793);
+                StateTracker.SetY(ref this.origin, BoundsMath.SelectRectComponent(ref rect, 906, 957), 843, 793);
             }
             if (StateChangedEventArgs.GetDepth(ref rect, 217, 203) > 0.0)
             {
                 ItemListView.SetDepth(ref this.origin, MeshBuilder.GetDepth(ref rect, 322, 308), 869, 853);
             }
-            if (BoundsMath.Ⴗ(ref rect, 768, 824) > 0.0)
+            if (BoundsMath.SelectRectComponent(ref rect, 768, 824) > 0.0)
             {
                 // Width, Height and Pitch take the rect's X, Y and Z extents; Pitch is the Z depth
                 // of the work area.
@@ -127,14 +127,14 @@ namespace Geometry
                 this.UpdateBounds();
                 return;
             }
-            Logger.Ⴍ(new object[] { SyntaxColorizer.JoinThree(StringDecoder.ResolveString2(2082973764), this.Label, StringDecoder.DecodeString5(1122166753), 206, 210) });
+            Logger.WriteLog(new object[] { SyntaxColorizer.JoinThree(StringDecoder.ResolveString2(2082973764), this.Label, StringDecoder.DecodeString5(1122166753), 206, 210) });
             DateTime now = RectangleShape.CurrentTime(344, 259);
             this.Stroke.GetWorkspace().ႭႼ(this.Label);
             // This waits until UpdateBounds releases isLocked, so paths are never built while the
             // grids are being recoloured.
             while (this.isLocked)
             {
-                Initializer.Ⴈ();
+                Initializer.PumpMessages();
             }
             this.offsetter.ClearAll();
             if (this.Stroke != null)
@@ -191,7 +191,7 @@ namespace Geometry
             // Elapsed time is logged as hours, minutes, seconds and milliseconds of the whole
             // build.
             TimeSpan span = TimeMath.Ⴄ(RectangleShape.CurrentTime(668, 711), now, 401, 425);
-            Logger.Ⴍ(new object[] { string.Concat(new object[] { StringDecoder.ResolveString3(1195819719), Document3.GetTimeSpanHours(ref span, 915, 935), StringDecoder.DecryptString(65597192), PanelExtensions.GetMinutes(ref span, 318, 345), StringDecoder.ResolveString3(1195819718), span.Seconds, StringDecoder.DecryptString(65597192), span.Milliseconds }) });
+            Logger.WriteLog(new object[] { string.Concat(new object[] { StringDecoder.ResolveString3(1195819719), Document3.GetTimeSpanHours(ref span, 915, 935), StringDecoder.DecryptString(65597192), PanelExtensions.GetMinutes(ref span, 318, 345), StringDecoder.ResolveString3(1195819718), span.Seconds, StringDecoder.DecryptString(65597192), span.Milliseconds }) });
             this.Stroke.GetWorkspace().ႳႤ();
         }
 
@@ -210,8 +210,8 @@ namespace Geometry
                 }
                 if (updateOrigin && !this.IsLoading)
                 {
-                    this.origin = new Point3D(SmoothingFilter.ReadRectX(ref this.bounds, 996, 985), BoundsMath.Ⴗ(ref this.bounds, 857, 878), MeshBuilder.GetDepth(ref this.bounds, 231, 145));
-                    this.Width = BoundsMath.Ⴗ(ref this.bounds, 858, 866);
+                    this.origin = new Point3D(SmoothingFilter.ReadRectX(ref this.bounds, 996, 985), BoundsMath.SelectRectComponent(ref this.bounds, 857, 878), MeshBuilder.GetDepth(ref this.bounds, 231, 145));
+                    this.Width = BoundsMath.SelectRectComponent(ref this.bounds, 858, 866);
                     this.Height = this.bounds.SizeY;
                     this.Pitch = this.bounds.SizeZ;
                 }
@@ -311,7 +311,7 @@ namespace Geometry
                     this.IsClosed2 = false;
                 }
             }
-            else if (this.currentTool.Corner == JoinStyle.ႨႷႣ && !((CamOperation)this.currentTool).Thickness)
+            else if (this.currentTool.Corner == JoinStyle.Chamfered && !((CamOperation)this.currentTool).Thickness)
             {
                 this.IsClosed2 = false;
             }
@@ -356,12 +356,12 @@ namespace Geometry
                 {
                     while (enumerator2.MoveNext())
                     {
-                        this.Material.ႭႨ(enumerator2.Current, this.LastColor);
+                        this.Material.SetSlotColor(enumerator2.Current, this.LastColor);
                     }
                 }
                 this.isLocked = false;
             }
-            this.Material.ႤႣႳ().RequestRedraw();
+            this.Material.GetViewport().RequestRedraw();
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Geometry {
 					// The first pass clears each edge's visited mark, so an edge shared by several
 					// cells is tested once in the second pass.
 					foreach (var edge in gridCells[col][row]) {
-						edge.ႣႣ(false);
+						edge.SetMarked(false);
 					}
 				}
 			}
@@ -54,18 +54,18 @@ namespace Geometry {
 				for (int row = minY; row < maxY; row++) {
 					if (gridCells[col] != null && gridCells[col][row] != null) {
 						foreach (var edge in gridCells[col][row]) {
-							if (edge.ႭႰ())
+							if (edge.IsMarked())
 								continue;
 							if (cutter.GetShape().ႣႷ(ref tool, edge)) {
 								hit = true;
 								// For a flat cutter the first contact settles the height, so both
 								// loops stop at once.
 								if (flat) {
-									tool.WriteX(edge.ႭႥ().Z);
+									tool.WriteX(edge.GetVertexA().Z);
 									break;
 								}
 							}
-							edge.ႣႣ(true);
+							edge.SetMarked(true);
 						}
 					}
 					// Progress is posted only after the interval has passed, and never when total
@@ -75,7 +75,7 @@ namespace Geometry {
 						parts[0] = StringDecoder.DecodeString3(1540053436);
 						parts[1] = name;
 						parts[2] = StringDecoder.DecodeString5(1434660363);
-						parts[3] = global::Geometry.Localizer.Creator.Ⴄ((object)StringDecoder.Decrypt(957506231));
+						parts[3] = global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.Decrypt(957506231));
 						parts[4] = StringDecoder.DecryptString(1890623622);
 						parts[5] = (int)(done / total * 100d);
 						parts[6] = StringDecoder.DecodeString(540082038);
@@ -120,7 +120,7 @@ namespace Geometry {
 			if (lights == null) {
 				return;
 			}
-			canvas.ႼႣ().NotifyNamedChange(PathBuilder.ႣႭ(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.Ⴄ((object)StringDecoder.DecodeString(540082050)), 747, 693));
+			canvas.ႼႣ().NotifyNamedChange(PathBuilder.ႣႭ(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString(540082050)), 747, 693));
 			IsEnabled = false;
 			foreach (var w in Strokes) {
 				w.ClearPatches();
@@ -136,7 +136,7 @@ namespace Geometry {
 				size = Density;
 			}
 			if (size == 0) {
-				Rect3D extent = canvas.ႼႣ().GetDocument().Ⴈ();
+				Rect3D extent = canvas.ႼႣ().GetDocument().GetBoundingBox3D();
 				size = Win32Api.Gdi.Ⴃ(ref extent, 960, 940);
 			}
 			if (size == 0) {

@@ -93,13 +93,13 @@ namespace Geometry
                 return;
             }
 
-            Logger2.Ⴍ(new object[] { SplineShape.SelectString(StringDecoder.DecodeString6(224054101), name, StringDecoder.Decrypt(957506099), 32, 91) });
-            started = CrossMarker.Ⴄ(151, 211);
+            Logger2.WriteLog(new object[] { SplineShape.SelectString(StringDecoder.DecodeString6(224054101), name, StringDecoder.Decrypt(957506099), 32, 91) });
+            started = CrossMarker.CurrentTime(151, 211);
             canvas.ႼႣ().StartProgress(name);
             // Waits until StopAnimation clears isDirty, so paths are not regenerated while the
             // meshers are still being rebuilt.
             while (isDirty)
-                ThreadHelper.Ⴄ();
+                ThreadHelper.ProcessQueuedEvents();
             planner.ClearAll();
             if (canvas != null)
                 canvas.ႼႣ().ClearProgressText();
@@ -145,8 +145,8 @@ namespace Geometry
                 }
             }
 
-            elapsed = PathHelper.Ⴈ(CrossMarker.Ⴄ(737, 677), started, 689, 743);
-            Logger2.Ⴍ(new object[]
+            elapsed = PathHelper.Ⴈ(CrossMarker.CurrentTime(737, 677), started, 689, 743);
+            Logger2.WriteLog(new object[]
             {
                 string.Concat(new object[]
                 {

@@ -89,7 +89,7 @@ namespace Geometry
                     // Interactivity is enabled only while isInteractive is false and either
                     // fullscreen is set or Redo is showing.
                     ScriptEditorControl.SetInteractive(this, (this.isFullscreen || PageSelectionWindow.GetVisibility(this.RedoButton, 868, 821) == System.Windows.Visibility.Visible) && !this.isInteractive, 431, 416);
-                    Initializer.Ⴈ();
+                    Initializer.PumpMessages();
                     this.OnActivated();
                 }
                 else if (e.UseAnimation)
@@ -110,7 +110,7 @@ namespace Geometry
                     {
                         ScriptItemsWindow.SetVisibility(this.contentHost, System.Windows.Visibility.Visible, 663, 640);
                         this.contentHost.SetText(e.Label);
-                        Initializer.Ⴈ();
+                        Initializer.PumpMessages();
                         this.OnActivated();
                     }
                     ScriptEditorControl.SetInteractive(this, !this.isInteractive, 529, 542);
@@ -153,7 +153,7 @@ namespace Geometry
                         // When the check passes, double, int and float payloads are formatted with
                         // CurveMath.hy. Any other type, or a failed check, falls back to
                         // ToString().
-                        if (Normalizer.ႨႰ(e.Payload))
+                        if (Normalizer.IsNumeric(e.Payload))
                         {
                             if (e.Payload is double)
                             {
@@ -193,7 +193,7 @@ namespace Geometry
                     if (e.OldValue != null)
                     {
                         AppPaths.BeginState(false);
-                        if (Normalizer.ႨႰ(e.OldValue))
+                        if (Normalizer.IsNumeric(e.OldValue))
                         {
                             if (e.OldValue is double)
                             {
@@ -367,7 +367,7 @@ namespace Geometry
             // method stops. The grid stays open and selection stays off.
             if (mode != null && Drill2.MatchesName(mode, StringDecoder.DecryptString(65597238), 37, 2))
             {
-                SplineCurve2.SetText(this.labelD1, Localizer.ResourceLookup.Ⴈ((object)mode), 702, 678);
+                SplineCurve2.SetText(this.labelD1, Localizer.ResourceLookup.GetTranslation((object)mode), 702, 678);
                 this.labelD1.Visibility = System.Windows.Visibility.Visible;
                 this.contentGrid.Visibility = System.Windows.Visibility.Visible;
                 return;

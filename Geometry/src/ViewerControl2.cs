@@ -80,7 +80,7 @@ namespace Geometry
             CamOperation.SetPanelBackground(this.rootGrid, new ImageBrush(this.d3dImage), 369, 298);
             // Registered so the labels are re-applied each time this handler is raised. The direct
             // call below fills them before the first notification.
-            Localizer.ResourceLookup.Ⴅ(new EventHandler(this.ApplyTexts));
+            Localizer.ResourceLookup.SubscribeLanguageChanged(new EventHandler(this.ApplyTexts));
             this.ApplyTexts(null, null);
             this.toolButtons = new List<FrameworkElement>();
             // OnToolClick iterates this list as ToggleButton, so only ToggleButtons may be added
@@ -96,13 +96,13 @@ namespace Geometry
         /// </summary>
         private void ApplyTexts(object sender, EventArgs e)
         {
-            PageSelectionWindow.SetContent((Label)this.okButton.Content, Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString5(1122166273)), 877, 836);
-            PageSelectionWindow.SetContent((Label)this.cancelButton.Content, Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString3(1419167514)), 827, 786);
-            PageSelectionWindow.SetContent((Label)this.deleteButton.Content, Localizer.ResourceLookup.Ⴈ(StringDecoder.ResolveString3(1195819631)), 218, 243);
-            PageSelectionWindow.SetContent((Label)this.applyButton.Content, Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString2(673209503)), 815, 774);
-            ((Label)this.resetButton.Content).Content = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString4(877434255));
-            this.titleText.Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString5(1122166274));
-            this.statusText.Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.DecodeString3(1419167273));
+            PageSelectionWindow.SetContent((Label)this.okButton.Content, Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString5(1122166273)), 877, 836);
+            PageSelectionWindow.SetContent((Label)this.cancelButton.Content, Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString3(1419167514)), 827, 786);
+            PageSelectionWindow.SetContent((Label)this.deleteButton.Content, Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195819631)), 218, 243);
+            PageSelectionWindow.SetContent((Label)this.applyButton.Content, Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString2(673209503)), 815, 774);
+            ((Label)this.resetButton.Content).Content = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString4(877434255));
+            this.titleText.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString5(1122166274));
+            this.statusText.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString3(1419167273));
         }
 
         /// <summary>
@@ -125,10 +125,10 @@ namespace Geometry
         {
             AssimpModel model = (AssimpModel)this.viewport.Target;
             Rect3D boundsX = model.GetModelBounds();
-            double valueX = BoundsMath.Ⴗ(ref boundsX, 726, 750);
+            double valueX = BoundsMath.SelectRectComponent(ref boundsX, 726, 750);
             SplineCurve2.SetText(this.boundsXText, valueX.ToString(), 855, 847);
             Rect3D boundsZ = model.GetModelBounds();
-            double valueZ = BoundsMath.Ⴗ(ref boundsZ, 436, 397);
+            double valueZ = BoundsMath.SelectRectComponent(ref boundsZ, 436, 397);
             SplineCurve2.SetText(this.boundsZText, valueZ.ToString(), 2, 26);
             Rect3D depthBounds = model.GetModelBounds();
             double depth = StateChangedEventArgs.GetDepth(ref depthBounds, 177, 163);
@@ -161,7 +161,7 @@ namespace Geometry
                 || TrailVisual.GetElementSize(this, 932, 967) == 0d
                 || TrailVisual.GetElementSize(this, 889, 797) == 0d)
             {
-                Initializer.Ⴈ();
+                Initializer.PumpMessages();
                 TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(194, 153), start, 573, 517);
                 if (TimeMath.Ⴐ(ref elapsed, 879, 794) > 25d)
                 {
@@ -231,7 +231,7 @@ namespace Geometry
 
         public void NotifyPinChanged()
         {
-            FontFactory.Api.Ⴗ(StringDecoder.DecodeString4(877434254), this.isPinned);
+            FontFactory.Api.StoreValue(StringDecoder.DecodeString4(877434254), this.isPinned);
         }
 
         private void ClearHints()
@@ -321,7 +321,7 @@ namespace Geometry
         private void AlignSelection()
         {
             bool hasModel = false;
-            foreach (Shape2 current in this.viewport.Target.ႨႥ())
+            foreach (Shape2 current in this.viewport.Target.GetSelectionList())
             {
                 if (current.Layout() == ShapeKind.Model)
                 {
@@ -338,7 +338,7 @@ namespace Geometry
             // IsRefresh routes this message past the hide-editor branch of OnViewportMessage.
             // ForceUpdate makes the delete button visible there.
             args.ForceUpdate = true;
-            args.Text = Localizer.ResourceLookup.Ⴈ(StringDecoder.ResolveString(1296867213));
+            args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString(1296867213));
             args.IsRefresh = true;
             this.OnViewportMessage(this, args);
         }
@@ -354,7 +354,7 @@ namespace Geometry
             // Bounds are recalculated before being read so modelBounds reflects the current
             // target.
             this.viewport.RecalculateBounds();
-            this.modelBounds = ((AssimpModel)this.viewport.Target).ComputeBounds(((AssimpModel)this.viewport.Target).ႨႥ());
+            this.modelBounds = ((AssimpModel)this.viewport.Target).ComputeBounds(((AssimpModel)this.viewport.Target).GetSelectionList());
             Document3.SetRangeMaximum(this.scrollSlider, 100d, 597, 533);
             ႥႤ.Ⴜ(this.scrollSlider, 0d, 433, 432);
             ႥႤ.Ⴜ(this.scrollSlider, 100d, 539, 539);
@@ -379,7 +379,7 @@ namespace Geometry
             ScriptItemsWindow.SetVisibility(this.nameBox, Visibility.Collapsed, 1021, 1002);
             if (hint != null && Drill2.MatchesName(hint, StringDecoder.ResolveString(1296867048), 982, 1009))
             {
-                PageSelectionWindow.SetContent(this.resultLabel, Localizer.ResourceLookup.Ⴈ(hint), 348, 373);
+                PageSelectionWindow.SetContent(this.resultLabel, Localizer.ResourceLookup.GetTranslation(hint), 348, 373);
                 ScriptItemsWindow.SetVisibility(this.resultLabel, Visibility.Visible, 720, 711);
                 ScriptItemsWindow.SetVisibility(this.resultGrid, Visibility.Visible, 158, 137);
                 this.resultBorder.Visibility = Visibility.Visible;
@@ -555,11 +555,11 @@ namespace Geometry
         private void OnCancelClick(object sender, RoutedEventArgs e)
         {
             ViewerMode mode = this.viewport.Mode();
-            List<Shape2> selection = new List<Shape2>(this.viewport.Target.ႨႥ());
+            List<Shape2> selection = new List<Shape2>(this.viewport.Target.GetSelectionList());
             this.viewport.CommitEdit();
             if (mode == ViewerMode.Edit)
             {
-                this.viewport.Target.ႣႰ(selection);
+                this.viewport.Target.SetSelection(selection);
                 this.ShowScrollRange();
             }
         }
@@ -641,7 +641,7 @@ namespace Geometry
             {
                 ScriptItemsWindow.SetVisibility(this.listHost, Visibility.Visible, 15, 24);
                 this.listHost.SetText(args.Label);
-                Initializer.Ⴈ();
+                Initializer.PumpMessages();
                 // Raises Refreshed after the list host text changes.
                 this.OnStateChanged();
                 return;
@@ -661,7 +661,7 @@ namespace Geometry
                 {
                     ScriptItemsWindow.SetVisibility(this.listHost, Visibility.Visible, 549, 562);
                     this.listHost.SetText(args.Label);
-                    Initializer.Ⴈ();
+                    Initializer.PumpMessages();
                     this.OnStateChanged();
                 }
                 return;

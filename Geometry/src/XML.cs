@@ -128,7 +128,7 @@ namespace Geometry {
         /// the caller can keep parsing from it; returns null at end of file.
         /// </summary>
         public string ReadField(System.IO.TextReader textReader) {
-            string line = ItemInserter.Ⴗ(textReader);
+            string line = ItemInserter.ReadNextLine(textReader);
             // A fresh transform is created up front so the locked flag and value lines can be
             // applied to it in any order.
             this._Transform = new Section2();
@@ -166,7 +166,7 @@ namespace Geometry {
                         }
                     }
                 }
-                line = ItemInserter.Ⴗ(textReader);
+                line = ItemInserter.ReadNextLine(textReader);
             }
             return line;
         }
@@ -298,7 +298,7 @@ namespace Geometry {
             try {
                 try {
                     textReader = new StreamReader(fileName);
-                    string line = ItemInserter.Ⴗ(textReader);
+                    string line = ItemInserter.ReadNextLine(textReader);
                     while (line != null) {
                         line = TextFormatter.Ⴈ(line, StringDecoder.DecodeString3(1419167340), StringDecoder.ResolveString(1296867048), 35, 75);
                         line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.Ⴗ(line, StringDecoder.DecodeString(1266591475)), 520, 589);
@@ -312,7 +312,7 @@ namespace Geometry {
                             // The next line is read only after a key/value line; a camera section
                             // instead hands back the line where ReadField stopped, which is then
                             // parsed again without being skipped.
-                            line = ItemInserter.Ⴗ(textReader);
+                            line = ItemInserter.ReadNextLine(textReader);
                         }
                         else if (MeshBuilder.StringEquals(TORVITRO.Motion.MotionScript.Ⴈ(line, 24, 41), StringDecoder.DecodeString3(1419167332), 635, 592)) {
                             Camera camera = new Camera();
@@ -320,12 +320,12 @@ namespace Geometry {
                             Add(camera);
                         }
                         else {
-                            line = ItemInserter.Ⴗ(textReader);
+                            line = ItemInserter.ReadNextLine(textReader);
                         }
                     }
                 }
                 catch (Exception ex) {
-                    Logger.Ⴍ(new object[] {
+                    Logger.WriteLog(new object[] {
                         string.Concat(new string[] {
                             StringDecoder.DecodeString5(1122166608),
                             this._Title,
