@@ -205,7 +205,7 @@ namespace Geometry {
 		
 		protected void OnPositionsChanged(double[] values) {
 			if (this.PositionsChanged != null) {
-				this.PositionsChanged(this, (double[])PririTra.Script.Face3D.Ⴗ(values, 109, 70));
+				this.PositionsChanged(this, (double[])PririTra.Script.Face3D.CopyArray(values, 109, 70));
 			}
 		}
 
@@ -656,8 +656,8 @@ namespace Geometry {
 							ElementGroup.SetPointX(ref this.position, this.Source.Accelerations[0], 838, 895);
 							StateTracker.SetY(ref this.position, this.Source.Accelerations[1], 144, 194);
 							ItemListView.SetDepth(ref this.position, this.Source.Accelerations[2], 0, 48);
-							this.offsets = (double[])PririTra.Script.Face3D.Ⴗ(this.Source.Accelerations, 237, 198);
-							this.connectivity = (int[])PririTra.Script.Face3D.Ⴗ(this.Source.Directions, 589, 614);
+							this.offsets = (double[])PririTra.Script.Face3D.CopyArray(this.Source.Accelerations, 237, 198);
+							this.connectivity = (int[])PririTra.Script.Face3D.CopyArray(this.Source.Directions, 589, 614);
 							this.OnPositionsChanged(this.offsets);
 						} else {
 							this.ProcessMessage(this.Source);

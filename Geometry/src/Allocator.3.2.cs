@@ -365,7 +365,7 @@ namespace Geometry
 
         double[] ScaleValues(double[] values)
         {
-            double[] a = (double[])PririTra.Script.Face3D.Ⴗ(values, 317, 278);
+            double[] a = (double[])PririTra.Script.Face3D.CopyArray(values, 317, 278);
 
             // Scaling comes before the relative offset, so the offset is added in stored units.
             // For example, 2 in relative from 10 gives 2 × 25.4 + 10 = 60.8. IsInches holds what

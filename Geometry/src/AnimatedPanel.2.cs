@@ -187,11 +187,11 @@ namespace Geometry
 			{
 				if (this.canvas.ႼႥ().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter)
 				{
-					this.elevation = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.ResolveString(1017064497), 0.1);
+					this.elevation = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.ResolveString(1017064497), 0.1);
 				}
 				else
 				{
-					this.elevation = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString2(1906432754), 0.004);
+					this.elevation = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString2(1906432754), 0.004);
 				}
 				this.alignment2 = Alignment.Raised;
 			}
@@ -258,7 +258,7 @@ namespace Geometry
 			}
 			// Elapsed time is the difference between two timestamps, so it includes any time spent
 			// waiting on the pause or the lock.
-			System.TimeSpan timeSpan = PathHelper.Ⴈ(CrossMarker.CurrentTime(689, 757), startTime, 491, 445);
+			System.TimeSpan timeSpan = PathHelper.ElapsedSince(CrossMarker.CurrentTime(689, 757), startTime, 491, 445);
 			object[] array2 = new object[1];
 			int num = 0;
 			object[] array3 = new object[8];

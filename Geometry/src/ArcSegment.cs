@@ -69,11 +69,11 @@ namespace Geometry
             // recalculated geometry.
             cez = Rect.Empty;
             #region Calculate radius.
-            radius = PointMath.Ⴈ(ces, ceq);
+            radius = PointMath.DistanceBetween(ces, ceq);
             #endregion
             #region Calculate angle.
-            double startAngle = PointMath.Ⴃ(ces, ceq);
-            double endAngle = PointMath.Ⴃ(ces, cer);
+            double startAngle = PointMath.BearingTo(ces, ceq);
+            double endAngle = PointMath.BearingTo(ces, cer);
             // Equal start and end angles count as a full circle, so a segment whose start and end
             // coincide sweeps 360 degrees.
             if (startAngle == endAngle)
@@ -117,13 +117,13 @@ namespace Geometry
             // consistent with radius and sweep. A full circle keeps the center it was given.
             if (ceu != 360)
             {
-                Point middle = PointMath.Ⴓ(ceq, cer);
-                double angle = PointMath.Ⴃ(middle, cer);
+                Point middle = PointMath.Halfway(ceq, cer);
+                double angle = PointMath.BearingTo(middle, cer);
                 if (cet)
                     angle += 90;
                 else
                     angle -= 90;
-                double distance = PointMath.Ⴈ(ceq, middle);
+                double distance = PointMath.DistanceBetween(ceq, middle);
                 if (angle >= 360)
                     angle -= 360;
                 // When distance exceeds radius the square root below would be NaN, so the given
@@ -135,9 +135,9 @@ namespace Geometry
                     // Sweeps under 180 degrees place the center on one side of the chord and
                     // larger sweeps on the other. Flipping this test swaps minor and major arcs.
                     if (ceu < 180)
-                        ces = PointMath.Ⴗ(middle, angle, offset);
+                        ces = PointMath.PolarOffset(middle, angle, offset);
                     else
-                        ces = PointMath.Ⴗ(middle, angle, -offset);
+                        ces = PointMath.PolarOffset(middle, angle, -offset);
                     #endregion
                 }
             }
@@ -178,7 +178,7 @@ namespace Geometry
             }
             #endregion
             // This runs after the center has been recomputed, so it uses the adjusted ces.
-            midPoint = PointMath.Ⴗ(ces, middleAngle, radius);
+            midPoint = PointMath.PolarOffset(ces, middleAngle, radius);
             cfa = CalculateLength();
             #endregion
         }
@@ -277,12 +277,12 @@ namespace Geometry
                 EdgeArc circlePart = new EdgeArc(point, new Point(ces.X, ces.Y + radius), ces, cet);
                 // The arc is kept only when ႨႭႼ does not exceed this sweep and the distance test
                 // against cfb * 2 passes. Otherwise a straight Edge joins the same two points.
-                if (circlePart.SweepAngle() <= ceu && PointMath.Ⴈ(circlePart.GetMidPoint(), PointMath.Ⴓ(point, circlePart.EndVertex())) >= cfb * 2)
+                if (circlePart.SweepAngle() <= ceu && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.EndVertex())) >= cfb * 2)
                     return circlePart;
                 return new Edge(point, cer);
             }
             EdgeArc arcPart = new EdgeArc(point, cer, ces, cet);
-            if (arcPart.SweepAngle() <= ceu && PointMath.Ⴈ(arcPart.GetMidPoint(), PointMath.Ⴓ(point, cer)) >= cfb * 2)
+            if (arcPart.SweepAngle() <= ceu && PointMath.DistanceBetween(arcPart.GetMidPoint(), PointMath.Halfway(point, cer)) >= cfb * 2)
                 return arcPart;
             return new Edge(point, cer);
         }
@@ -295,13 +295,13 @@ namespace Geometry
                 // The part after the cut starts at the point above the center, mirroring
                 // CutBeforePoint.
                 EdgeArc circlePart = new EdgeArc(new Point(ces.X, ces.Y + radius), point, ces, cet);
-                if (circlePart.SweepAngle() <= ceu && PointMath.Ⴈ(circlePart.GetMidPoint(), PointMath.Ⴓ(point, circlePart.StartVertex())) >= cfb * 2)
+                if (circlePart.SweepAngle() <= ceu && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.StartVertex())) >= cfb * 2)
                     return circlePart;
                 return new Edge(ceq, point);
             }
             EdgeArc arcPart = new EdgeArc(ceq, point, ces, cet);
             // The same acceptance test as CutBeforePoint, measured against the start point ceq.
-            if (arcPart.SweepAngle() <= ceu && PointMath.Ⴈ(arcPart.GetMidPoint(), PointMath.Ⴓ(point, ceq)) >= cfb * 2)
+            if (arcPart.SweepAngle() <= ceu && PointMath.DistanceBetween(arcPart.GetMidPoint(), PointMath.Halfway(point, ceq)) >= cfb * 2)
                 return arcPart;
             return new Edge(ceq, point);
         }
@@ -341,7 +341,7 @@ namespace Geometry
         {
             if (!other.IsArc())
                 return other.IntersectWith(this);
-            Double centerDistance = PointMath.Ⴈ(ces, other.GetCenter());
+            Double centerDistance = PointMath.DistanceBetween(ces, other.GetCenter());
             Double radius1 = Radius();
             Double radius2 = other.Radius();
             // Circles farther apart than the sum of their radii cannot meet.
@@ -387,14 +387,14 @@ namespace Geometry
                 return true;
             if (ceu == 360)
             {
-                Double distance = PointMath.Ⴈ(point, ces);
+                Double distance = PointMath.DistanceBetween(point, ces);
                 if (distance >= radius + cfb)
                     return true;
                 return distance <= radius + cfb;
             }
-            Double angle = PointMath.Ⴃ(ces, point);
-            Double startAngle = PointMath.Ⴃ(ces, ceq);
-            Double endAngle = PointMath.Ⴃ(ces, cer);
+            Double angle = PointMath.BearingTo(ces, point);
+            Double startAngle = PointMath.BearingTo(ces, ceq);
+            Double endAngle = PointMath.BearingTo(ces, cer);
             if (cet)
             {
                 if (startAngle < endAngle)

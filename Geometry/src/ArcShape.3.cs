@@ -117,7 +117,7 @@ namespace Geometry
 
 			// This loop walks down from two spacings to the left edge. With spacing 10 and left
 			// edge -25, lines are drawn at 10, 0, -10, -20 and -30.
-			while (position > Points.Ⴈ().X)
+			while (position > Points.FirstVertex().X)
 			{
 				position -= spacing;
 
@@ -128,7 +128,7 @@ namespace Geometry
 			position = 0;
 			// This loop walks up from zero to the right edge. Its first line repeats the one at
 			// the spacing value.
-			while (position < Points.Ⴈ().X + width)
+			while (position < Points.FirstVertex().X + width)
 			{
 				position += spacing;
 
@@ -141,7 +141,7 @@ namespace Geometry
 			#region second
 
 			position = spacing;
-			while (position > Points.Ⴈ().Y)
+			while (position > Points.FirstVertex().Y)
 			{
 				position -= spacing;
 
@@ -150,7 +150,7 @@ namespace Geometry
 			}
 
 			position = 0;
-			while (position < Points.Ⴈ().Y + height)
+			while (position < Points.FirstVertex().Y + height)
 			{
 				position += spacing;
 

@@ -981,7 +981,7 @@ namespace Geometry
     {
      origin = Points[0];
      pageSize = PrinterPropertyAdapter.ComputePageSize(graphics, 80, 14);
-     center = new Point3D(CoordinateReader.GetX(ref origin, 49, 86), FromPoints(PririTra.Script.GGScriptInterface.Ⴄ(ref pageSize, 379, 296) / scale, unit) - MainWindow.ReadPointY(ref origin, 180, 154), 0d);
+     center = new Point3D(CoordinateReader.GetX(ref origin, 49, 86), FromPoints(PririTra.Script.GGScriptInterface.HeightOf(ref pageSize, 379, 296) / scale, unit) - MainWindow.ReadPointY(ref origin, 180, 154), 0d);
      GraphicsHelper.SaveGraphicsState(graphics, 3, 95);
      ReportPage.RotateElement(graphics, -OpacityValue, ToPagePoint(CoordinateReader.GetX(ref origin, 648, 751), MainWindow.ReadPointY(ref origin, 986, 1012), unit, scale), 650, 647);
      GeometrySerializer.DrawEllipse(graphics, pen, ToPoints(CoordinateReader.GetX(ref center, 467, 436) - sizeY / 2d, unit), ToPoints(MainWindow.ReadPointY(ref center, 136, 166) - sizeX / 2d, unit), ToPoints(sizeY, unit), ToPoints(sizeX, unit), 276, 277);

@@ -74,9 +74,9 @@ namespace Geometry
 
                         foreach (var face in batch)
                         {
-                            var insideA = Outline.Ⴄ(ref slab, face.VertexA, 431, 491);
-                            var insideB = Outline.Ⴄ(ref slab, face.VertexB, 255, 187);
-                            var insideC = Outline.Ⴄ(ref slab, face.VertexC, 87, 19);
+                            var insideA = Outline.BoxContains(ref slab, face.VertexA, 431, 491);
+                            var insideB = Outline.BoxContains(ref slab, face.VertexB, 255, 187);
+                            var insideC = Outline.BoxContains(ref slab, face.VertexC, 87, 19);
 
                             if (insideA && insideB && insideC)
                             {
@@ -122,9 +122,9 @@ namespace Geometry
                             if (Math.Abs(face.VertexC.Z - lowerA.Z) < tolerance)
                                 face.VertexC = new Point3D(face.VertexC.X, face.VertexC.Y, lowerA.Z);
 
-                            var insideA = Outline.Ⴄ(ref slab, face.VertexA, 885, 817);
-                            var insideB = Outline.Ⴄ(ref slab, face.VertexB, 15, 75);
-                            var insideC = Outline.Ⴄ(ref slab, face.VertexC, 322, 262);
+                            var insideA = Outline.BoxContains(ref slab, face.VertexA, 885, 817);
+                            var insideB = Outline.BoxContains(ref slab, face.VertexB, 15, 75);
+                            var insideC = Outline.BoxContains(ref slab, face.VertexC, 322, 262);
 
                             if (insideA && insideB && insideC)
                             {

@@ -250,7 +250,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().StartProgress(PathBuilder.ႣႭ(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998795)), 771, 861));
+            canvas.ႼႣ().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998795)), 771, 861));
             isDirty = false;
             foreach (GridMesher segment in segments)
             {

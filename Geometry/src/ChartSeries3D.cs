@@ -207,9 +207,9 @@ namespace Geometry {
 			// is read with a fallback value.
 			if (!isLoading || lastRatio == 0.0) {
 				if (canvas.ႼႥ().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter) {
-					lastRatio = SettingsStore2.FieldAccessor.Ⴃ("1e-2", 0.1);
+					lastRatio = SettingsStore2.FieldAccessor.GetNumber("1e-2", 0.1);
 				} else {
-					lastRatio = SettingsStore2.FieldAccessor.Ⴃ("1.0e-5", 0.004);
+					lastRatio = SettingsStore2.FieldAccessor.GetNumber("1.0e-5", 0.004);
 				}
 				
 				endStyle = Alignment.Center;

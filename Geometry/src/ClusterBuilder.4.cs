@@ -50,9 +50,9 @@ namespace Geometry
 
             // start is the far end of prev, corner the shared point and end the far end of next;
             // every later nearest-hit choice is measured against corner.
-            Point3D start = prev.Points.Ⴄ();
-            Point3D corner = prev.Points.Ⴈ();
-            Point3D end = next.Points.Ⴈ();
+            Point3D start = prev.Points.LastVertex();
+            Point3D corner = prev.Points.FirstVertex();
+            Point3D end = next.Points.FirstVertex();
             // Both links are cleared here; the early exits below go through LeaveUnchanged, which
             // restores them and undoes any flip.
             var prevAnchor = prev.Anchor;
@@ -140,14 +140,14 @@ namespace Geometry
                 // The angle between the arc radius at the joint and the line is rounded to whole
                 // degrees. A value strictly between 89 and 91 means the line already meets the
                 // curve at a right angle, so no fillet is added.
-                double turn = (int)DrillToolpath2.GetAbsolute(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴄ(), prev.Points.Ⴄ()), 50, 12), 98, 127);
+                double turn = (int)DrillToolpath2.GetAbsolute(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.LastVertex(), prev.Points.LastVertex()), 50, 12), 98, 127);
                 if (turn < 91d && turn > 89d)
                 {
                     return LeaveUnchanged();
                 }
                 double offsetRadius = arc.Angle + radius;
-                Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.Ⴄ(), arc.Points.Ⴈ(), arc.Mirrored);
-                double offsetAngle = VectorMath.Ⴓ(prev.Points.Ⴄ(), prev.Points.Ⴈ());
+                Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.LastVertex(), arc.Points.FirstVertex(), arc.Mirrored);
+                double offsetAngle = VectorMath.Ⴓ(prev.Points.LastVertex(), prev.Points.FirstVertex());
                 // The line is offset by radius toward whichever side lies nearer the arc midpoint,
                 // which keeps the fillet on the inside of the corner.
                 if (VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle - 90d, radius), arcMid))
@@ -166,7 +166,7 @@ namespace Geometry
                 else if (hits.Length == 2)
                     center = VectorMath.Ⴅ(hits[0], arcMid) + VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], arcMid) + VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
 
-                Line2 prevLine = new Line2(prev.Points.Ⴄ(), prev.Points.Ⴈ());
+                Line2 prevLine = new Line2(prev.Points.LastVertex(), prev.Points.FirstVertex());
                 hits = prevLine.IntersectCircle(center, radius);
                 if (hits.Length == 1)
                     prevTangent = hits[0];
@@ -192,14 +192,14 @@ namespace Geometry
             else if (prev.Transform == ElementKind.Arc && next.Transform == ElementKind.Line)
             {
                 ArcItem arc = (ArcItem)prev;
-                double turn = (int)DrillToolpath2.GetAbsolute(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.Ⴈ(), next.Points.Ⴈ()), 339, 365), 117, 104);
+                double turn = (int)DrillToolpath2.GetAbsolute(DrawingEntry.Transform(GeometryUtils.ArcAngleDelta(arc.Center, arc.Points.FirstVertex(), next.Points.FirstVertex()), 339, 365), 117, 104);
                 if (turn < 91d && turn > 89d)
                 {
                     return LeaveUnchanged();
                 }
                 double offsetRadius = arc.Angle + radius;
-                Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.Ⴄ(), arc.Points.Ⴈ(), arc.Mirrored);
-                double offsetAngle = VectorMath.Ⴓ(next.Points.Ⴄ(), next.Points.Ⴈ());
+                Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.LastVertex(), arc.Points.FirstVertex(), arc.Mirrored);
+                double offsetAngle = VectorMath.Ⴓ(next.Points.LastVertex(), next.Points.FirstVertex());
                 if (VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle - 90d, radius), arcMid))
                     offsetAngle += 90d;
                 else
@@ -214,7 +214,7 @@ namespace Geometry
                 else if (hits.Length == 2)
                     center = VectorMath.Ⴅ(hits[0], arcMid) + VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], arcMid) + VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
 
-                Line2 nextLine = new Line2(next.Points.Ⴄ(), next.Points.Ⴈ());
+                Line2 nextLine = new Line2(next.Points.LastVertex(), next.Points.FirstVertex());
                 hits = nextLine.IntersectCircle(center, radius);
                 if (hits.Length == 1)
                     nextTangent = hits[0];

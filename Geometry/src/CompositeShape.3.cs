@@ -805,7 +805,7 @@ namespace Geometry
                         {
                             current.AddRange(polyline);
                         }
-                        else if (polyline.Count > 0 && polyline[0].ႤႰႰ() == current[current.Count - 1].ႤႰႭ())
+                        else if (polyline.Count > 0 && polyline[0].StartPosition() == current[current.Count - 1].EndPosition())
                         {
                             current.AddRange(polyline);
                         }

@@ -20,17 +20,17 @@ namespace Geometry
         {
             // The cached bounds start from this value; ComputeBounds and ComputeBounds3D only
             // rebuild them while the cache is empty.
-            this.bounds = PririTra.Script.Face3D.Ⴗ(886, 851);
+            this.bounds = PririTra.Script.Face3D.EmptyRectangle(886, 851);
         }
 
         public Contour(List<ArcEdge> edges) : base(edges)
         {
-            this.bounds = PririTra.Script.Face3D.Ⴗ(435, 406);
+            this.bounds = PririTra.Script.Face3D.EmptyRectangle(435, 406);
         }
 
         public Contour(int capacity) : base(capacity)
         {
-            this.bounds = PririTra.Script.Face3D.Ⴗ(357, 320);
+            this.bounds = PririTra.Script.Face3D.EmptyRectangle(357, 320);
         }
 
         public Contour(List<System.Windows.Media.Media3D.Point3D> points)
@@ -42,7 +42,7 @@ namespace Geometry
                     base.Add(new ArcEdge(points[i], points[i + 1], null));
                 }
             }
-            this.bounds = PririTra.Script.Face3D.Ⴗ(226, 199);
+            this.bounds = PririTra.Script.Face3D.EmptyRectangle(226, 199);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Geometry
 		public override void Update()
 		{
 			base.Update();
-			this.bounds = Face3D.Ⴗ(707, 742);
+			this.bounds = Face3D.EmptyRectangle(707, 742);
 		}
 		protected override void OnRefresh()
 		{

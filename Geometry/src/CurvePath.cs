@@ -18,7 +18,7 @@ namespace Geometry {
 
 		public Point3D IsActive ()
 		{
-			return points.Ⴄ ();
+			return points.LastVertex ();
 		}
 
 		public CurvePath (VertexBufferManager manager)
@@ -62,10 +62,10 @@ namespace Geometry {
 			// Spacing is 8 divided by the zoom value, so it shrinks as that value grows; at 4 the
 			// dots sit 2 units apart.
 			this.stepLength = Color () / owner.Context.GetActiveView ().ႤႠႠ ();
-			var start = points.Ⴄ ();
+			var start = points.LastVertex ();
 			pathPoints.Clear ();
-			var length = VectorMath.Ⴅ (start, points.Ⴈ ());
-			var direction = VectorMath.Ⴓ (points.Ⴄ (), points.Ⴈ ());
+			var length = VectorMath.Ⴅ (start, points.FirstVertex ());
+			var direction = VectorMath.Ⴓ (points.LastVertex (), points.FirstVertex ());
 			pathPoints.Add (start);
 			var current = VectorMath.Ⴃ (start, direction, stepLength);
 			// Dots are placed while their distance from the start is below the segment length, so
@@ -98,7 +98,7 @@ namespace Geometry {
 			if (pathPoints.Count <= 1) {
 				return;
 			}
-			if (!PathTrace.PointsDiffer (this.points.Ⴄ (), this.points.Ⴈ (), 767, 667)) {
+			if (!PathTrace.PointsDiffer (this.points.LastVertex (), this.points.FirstVertex (), 767, 667)) {
 				return;
 			}
 			// Vertices are rebuilt only when the stored scale differs from the current zoom value.

@@ -56,7 +56,7 @@ namespace Geometry
 		public override void Update()
 		{
 			base.Update();
-			this.bounds = Face3D.Ⴗ(707, 742);
+			this.bounds = Face3D.EmptyRectangle(707, 742);
 		}
 		protected override void OnRefresh()
 		{

@@ -1364,7 +1364,7 @@ namespace Geometry
             PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecodeString5(1122166491), this.Origin);
             PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecryptString(65597083), this.Target);
             PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString4(877434167), this._distance);
-            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.ResolveString(1296867166), PointMath.Ⴓ(ComputeAngles()));
+            PointSerializer.WriteNamedPoint3D(writer, StringDecoder.ResolveString(1296867166), PointMath.AsPoint3D(ComputeAngles()));
             PointSerializer.WriteNamedPoint3D(writer, StringDecoder.DecodeString(1266591600), this.Eye);
             PointSerializer.WriteNamedFloat(writer, StringDecoder.DecodeString5(1122166437), base.MinScale);
             PointSerializer.WriteNamedFloat(writer, StringDecoder.DecryptString(65597080), MaxScale);

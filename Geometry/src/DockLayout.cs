@@ -509,7 +509,7 @@ namespace Geometry
                 {
                     for (int i = 1; i < rowHits.Count - 1; i++)
                     {
-                        if (PointMath.Ⴅ(rowHits[i].Target.EndPoint, rowHits[i + 1].Target.StartPoint) <= tolerance)
+                        if (PointMath.DistanceBetween(rowHits[i].Target.EndPoint, rowHits[i + 1].Target.StartPoint) <= tolerance)
                         {
                             rowHits.RemoveAt(i + 1);
                             rowHits.RemoveAt(i);
@@ -794,7 +794,7 @@ namespace Geometry
             double tolerance = CurveMath.hw * 5.0;
             foreach (ViewportNode hit in hits)
             {
-                if (PointMath.Ⴅ(hit.Target.EndPoint, point) >= tolerance)
+                if (PointMath.DistanceBetween(hit.Target.EndPoint, point) >= tolerance)
                 {
                     index++;
                     continue;
@@ -813,7 +813,7 @@ namespace Geometry
             double tolerance = CurveMath.hw * 5.0;
             foreach (ViewportNode hit in hits)
             {
-                if (PointMath.Ⴅ(hit.Target.StartPoint, point) >= tolerance)
+                if (PointMath.DistanceBetween(hit.Target.StartPoint, point) >= tolerance)
                 {
                     index++;
                     continue;
@@ -1007,7 +1007,7 @@ namespace Geometry
             index = 0;
             foreach (ViewportNode segment in segments)
             {
-                if (PointMath.Ⴅ(segment.Target.EndPoint, point) > tolerance)
+                if (PointMath.DistanceBetween(segment.Target.EndPoint, point) > tolerance)
                 {
                     index++;
                     continue;
@@ -1023,7 +1023,7 @@ namespace Geometry
             index = 0;
             foreach (ViewportNode segment in segments)
             {
-                if (PointMath.Ⴅ(segment.Target.StartPoint, point) > tolerance)
+                if (PointMath.DistanceBetween(segment.Target.StartPoint, point) > tolerance)
                 {
                     index++;
                     continue;

@@ -323,7 +323,7 @@ namespace Geometry
                 SyntaxColorizer.JoinThree(StringDecoder.DecryptString(65597279), Label, StringDecoder.DecodeString2(673209541), 132, 152)
             });
             DateTime start = RectangleShape.CurrentTime(116, 47);
-            Stroke.GetWorkspace().ႭႼ(Label);
+            Stroke.GetWorkspace().ShowTaskLabel(Label);
             // Busy-waits until isLocked clears, calling Initializer.Ⴈ on each turn; if nothing
             // clears the flag, this call never returns.
             while (isLocked)
@@ -336,7 +336,7 @@ namespace Geometry
             Inner.ClearAll();
             if (Stroke != null)
             {
-                Stroke.GetWorkspace().ႳႥ();
+                Stroke.GetWorkspace().AnimateRefresh();
             }
             // Offset calculation, regeneration and the minimum-distance pass run under one lock on
             // this instance, so two passes on the same shape never interleave.
@@ -397,7 +397,7 @@ namespace Geometry
                     elapsed.Milliseconds
                 })
             });
-            Stroke.GetWorkspace().ႳႤ();
+            Stroke.GetWorkspace().FinishTask();
         }
 
         private void UpdateExtents(bool resetOrigin)

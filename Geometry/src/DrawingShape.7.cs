@@ -24,7 +24,7 @@ namespace Geometry
 
             // Each tag reads only its own value. A tag that matches none of these branches reads
             // nothing from the stream.
-            if (ss == StringDecoder.DecodeString(1266591418)) this.IsClosed3 = PririTra.Script.Drill.Ⴗ(br, 305, 332);
+            if (ss == StringDecoder.DecodeString(1266591418)) this.IsClosed3 = PririTra.Script.Drill.ReadBoolValue(br, 305, 332);
             else if (ss == StringDecoder.Decode(1825513676)) this.origin = StreamWriterHelper.ReadPointValue(br);
             else if (ss == StringDecoder.DecryptString(65597272)) this.Width = PageSettings2.ReadDoubleValue(br, 576, 599);
             else if (ss == StringDecoder.ResolveString2(2082973769)) this.Height = PageSettings2.ReadDoubleValue(br, 601, 590);
@@ -34,11 +34,11 @@ namespace Geometry
             else if (ss == StringDecoder.DecryptString(65597273)) this.Scale3 = PageSettings2.ReadDoubleValue(br, 1021, 1002);
             else if (ss == StringDecoder.ResolveString2(2082973698)) this.Thickness = PageSettings2.ReadDoubleValue(br, 169, 190);
             else if (ss == StringDecoder.ResolveString(1296866972)) this.currentMode = (EngraveMode)SmoothingFilter.ReadInt(br, 658, 752);
-            else if (ss == StringDecoder.DecodeString4(877434066)) PririTra.Script.Drill.Ⴗ(br, 888, 773);
-            else if (ss == StringDecoder.DecryptString(65597350)) this.IsEnabled = PririTra.Script.Drill.Ⴗ(br, 495, 402);
+            else if (ss == StringDecoder.DecodeString4(877434066)) PririTra.Script.Drill.ReadBoolValue(br, 888, 773);
+            else if (ss == StringDecoder.DecryptString(65597350)) this.IsEnabled = PririTra.Script.Drill.ReadBoolValue(br, 495, 402);
             else if (ss == StringDecoder.DecodeString5(1122166551)) this.backgroundColor = StreamWriterHelper.ReadColorValue(br);
             else if (ss == StringDecoder.DecodeString(1266591416)) this.alignment = (Alignment)SmoothingFilter.ReadInt(br, 600, 570);
-            else if (ss == StringDecoder.DecodeString3(1419167292)) this.IsLocked3 = PririTra.Script.Drill.Ⴗ(br, 216, 165);
+            else if (ss == StringDecoder.DecodeString3(1419167292)) this.IsLocked3 = PririTra.Script.Drill.ReadBoolValue(br, 216, 165);
             else if (ss == StringDecoder.ResolveString2(2082973768)) this.Stroke3 = PageSettings2.ReadDoubleValue(br, 649, 670);
             else if (ss == StringDecoder.ResolveString3(1195819568)) PageSettings2.ReadDoubleValue(br, 422, 433);
             else if (ss == StringDecoder.Decode(1825513674)) this.lightIntensity = PageSettings2.ReadDoubleValue(br, 525, 538);
@@ -63,7 +63,7 @@ namespace Geometry
                 PanelExtensions.ReadPanels(OutputPaths, br);
                 foreach (SegmentPath k in OutputPaths)
                 {
-                    Segments.Add(Material.CreateSegment(k.ႨႠႷ(), FillColor));
+                    Segments.Add(Material.CreateSegment(k.AsPointList(), FillColor));
                 }
             }
             else if (ss == StringDecoder.DecodeString5(1122166544))
@@ -93,7 +93,7 @@ namespace Geometry
                 int rows = br.ReadInt32();
                 for (int i = 0; i < rows; i++)
                 {
-                    this.AddPart(Stroke.GetWorkspace().ႭႳ().GetGroupList().FindShapeById(br.ReadInt32()));
+                    this.AddPart(Stroke.GetWorkspace().GetLayoutCatalog().GetGroupList().FindShapeById(br.ReadInt32()));
                 }
                 // Runs once, after every row has been applied.
                 this.AttachPartHandlers();

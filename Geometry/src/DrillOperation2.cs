@@ -302,19 +302,19 @@ namespace Geometry
                 // On circles and arcs the axis runs along the radius through the start point; on
                 // straight segments it is perpendicular to the segment.
                 if (contour[segmentIndex].IsClosed || contour[segmentIndex].IsCurved)
-                    angle = PointMath.Ⴐ(contour[segmentIndex].CenterPoint, startPoint) - 90;
+                    angle = PointMath.BearingTo(contour[segmentIndex].CenterPoint, startPoint) - 90;
                 else
-                    angle = PointMath.Ⴐ(contour[segmentIndex].StartPoint, contour[segmentIndex].EndPoint);
+                    angle = PointMath.BearingTo(contour[segmentIndex].StartPoint, contour[segmentIndex].EndPoint);
 
-                endPoint = PointMath.Ⴃ(startPoint, angle + 90, length);
+                endPoint = PointMath.PolarOffset(startPoint, angle + 90, length);
                 // A probe a tenth of the length along that direction tests which side of the
                 // contour it falls on; if it falls inside, the opposite side is used, unless that
                 // side is inside too.
-                Point3D probe = PointMath.Ⴃ(startPoint, angle + 90, length / 10);
-                if (contour.ႠႰ(probe))
+                Point3D probe = PointMath.PolarOffset(startPoint, angle + 90, length / 10);
+                if (contour.Surrounds(probe))
                 {
-                    Point3D opposite = PointMath.Ⴃ(startPoint, angle - 90, length);
-                    if (!contour.ႠႰ(opposite)) { endPoint = opposite; }
+                    Point3D opposite = PointMath.PolarOffset(startPoint, angle - 90, length);
+                    if (!contour.Surrounds(opposite)) { endPoint = opposite; }
                 }
 
                 // endPoint gets the Z of startPoint, so the axis lies level.
@@ -353,16 +353,16 @@ namespace Geometry
             // The slot's axis runs from startPoint to endPoint; the four corners are offset half
             // the diameter to each side of that axis, so a diameter of 10 puts each side 5 units
             // off the axis.
-            double angle = PointMath.Ⴐ(startPoint, endPoint);
+            double angle = PointMath.BearingTo(startPoint, endPoint);
 
             // Folds the axis angle below 360 so the plus and minus 90 degree offsets stay in the
             // usual range; an angle of 450 becomes 90.
             while (angle >= 360) { angle -= 360; }
 
-            Point3D endLeft = PointMath.Ⴃ(endPoint, angle + 90, diameter / 2);
-            Point3D startLeft = PointMath.Ⴃ(startPoint, angle + 90, diameter / 2);
-            Point3D endRight = PointMath.Ⴃ(endPoint, angle - 90, diameter / 2);
-            Point3D startRight = PointMath.Ⴃ(startPoint, angle - 90, diameter / 2);
+            Point3D endLeft = PointMath.PolarOffset(endPoint, angle + 90, diameter / 2);
+            Point3D startLeft = PointMath.PolarOffset(startPoint, angle + 90, diameter / 2);
+            Point3D endRight = PointMath.PolarOffset(endPoint, angle - 90, diameter / 2);
+            Point3D startRight = PointMath.PolarOffset(startPoint, angle - 90, diameter / 2);
 
             // All four corners are lifted to topZ, the top face of the slot, whatever height the
             // axis points carry.
@@ -408,7 +408,7 @@ namespace Geometry
                             // Every triangle of the trimmed top face is given an upward normal (0,
                             // 0, 1).
                             foreach (Point3D[] triangle in triangles) { primaryMesh.Add(new MeshFace(triangle[0], triangle[1], triangle[2], new Point3D(0, 0, 1))); }
-                            primaryMesh.ႣႷ(FillColor2);
+                            primaryMesh.ApplyColor(FillColor2);
                             primaryMesh.RebuildBuffers();
                         }
                         // built tells the block after the branches to rebuild secondaryMesh as the
@@ -438,7 +438,7 @@ namespace Geometry
                             primaryMesh.Add(new MeshFace(lowEndLeft, startPoint, lowFirst));
                             primaryMesh.Add(new MeshFace(startPoint, endPoint, lowEndRight));
                             primaryMesh.Add(new MeshFace(lowEndRight, lowLast, startPoint));
-                            primaryMesh.ႣႷ(FillColor2);
+                            primaryMesh.ApplyColor(FillColor2);
                             primaryMesh.RebuildBuffers();
                         }
 
@@ -450,7 +450,7 @@ namespace Geometry
                             secondaryMesh.Add(new MeshFace(lowFirst, lowLast, lowEndLeft, new Point3D(0, 0, -1)));
                             secondaryMesh.Add(new MeshFace(lowLast, lowEndLeft, lowEndRight, new Point3D(0, 0, -1)));
                             secondaryMesh.Add(new MeshFace(endPoint, lowEndLeft, lowEndRight));
-                            secondaryMesh.ႣႷ(FillColor2);
+                            secondaryMesh.ApplyColor(FillColor2);
                             // secondaryMesh is bound to the context again only here, in the
                             // untrimmed branch when not active.
                             secondaryMesh.Attach(Context, StyleContext);
@@ -478,7 +478,7 @@ namespace Geometry
                         primaryMesh.Clear();
                         primaryMesh.Add(new MeshFace(first, last, endLeft, new Point3D(0, 0, 1)));
                         primaryMesh.Add(new MeshFace(last, endLeft, endRight, new Point3D(0, 0, 1)));
-                        primaryMesh.ႣႷ(FillColor2);
+                        primaryMesh.ApplyColor(FillColor2);
                         primaryMesh.RebuildBuffers();
                     }
                     built = true;
@@ -498,7 +498,7 @@ namespace Geometry
                         primaryMesh.Add(new MeshFace(lowEndLeft, startPoint, lowFirst));
                         primaryMesh.Add(new MeshFace(startPoint, endPoint, lowEndRight));
                         primaryMesh.Add(new MeshFace(lowEndRight, lowLast, startPoint));
-                        primaryMesh.ႣႷ(FillColor2);
+                        primaryMesh.ApplyColor(FillColor2);
                         primaryMesh.RebuildBuffers();
                     }
 
@@ -509,7 +509,7 @@ namespace Geometry
                         secondaryMesh.Add(new MeshFace(lowFirst, lowLast, lowEndLeft, new Point3D(0, 0, -1)));
                         secondaryMesh.Add(new MeshFace(lowLast, lowEndLeft, lowEndRight, new Point3D(0, 0, -1)));
                         secondaryMesh.Add(new MeshFace(endPoint, lowEndLeft, lowEndRight));
-                        secondaryMesh.ႣႷ(FillColor2);
+                        secondaryMesh.ApplyColor(FillColor2);
                         secondaryMesh.RebuildBuffers();
                     }
                 }
@@ -538,7 +538,7 @@ namespace Geometry
                     secondaryMesh.Add(new MeshFace(lowEndLeft, first, lowFirst));
                     secondaryMesh.Add(new MeshFace(endRight, lowLast, last));
                     secondaryMesh.Add(new MeshFace(lowLast, endRight, lowEndRight));
-                    secondaryMesh.ႣႷ(FillColor2);
+                    secondaryMesh.ApplyColor(FillColor2);
                     secondaryMesh.RebuildBuffers();
                 }
             }
@@ -554,7 +554,7 @@ namespace Geometry
             // color, so each refresh keeps a single outline buffer.
             if (contour.Count > 0)
             {
-                PointList outlinePoints = contour.ႨႠႷ();
+                PointList outlinePoints = contour.AsPointList();
                 Context.ReleaseSegment(outlineSlot);
                 outlineSlot = Context.CreateColoredSegment(outlinePoints, FillColor2);
             }
@@ -585,14 +585,14 @@ namespace Geometry
             {
                 int previous = 0;
                 result = hits[previous];
-                double nearestDistance = PointMath.Ⴅ(result, end);
+                double nearestDistance = PointMath.DistanceBetween(result, end);
                 for (int i = 1; i < hits.Count; i++)
                 {
                     // A hit is only a candidate when it lies more than CurveMath.hw from the
                     // current best hit, so near-duplicate points where segments meet are skipped.
-                    if (PointMath.Ⴅ(hits[previous], hits[i]) > CurveMath.hw)
+                    if (PointMath.DistanceBetween(hits[previous], hits[i]) > CurveMath.hw)
                     {
-                        double distance = PointMath.Ⴅ(end, hits[i]);
+                        double distance = PointMath.DistanceBetween(end, hits[i]);
                         if (distance < nearestDistance)
                         {
                             nearestDistance = distance;
@@ -629,10 +629,10 @@ namespace Geometry
             {
                 firstHit = hits[0];
                 firstIndex = firstIndices[0];
-                double nearestDistance = PointMath.Ⴅ(firstHit, firstEnd);
+                double nearestDistance = PointMath.DistanceBetween(firstHit, firstEnd);
                 for (int i = 1; i < hits.Count; i++)
                 {
-                    double distance = PointMath.Ⴅ(firstEnd, hits[i]);
+                    double distance = PointMath.DistanceBetween(firstEnd, hits[i]);
                     if (distance < nearestDistance)
                     {
                         nearestDistance = distance;
@@ -653,10 +653,10 @@ namespace Geometry
             {
                 secondHit = hits[0];
                 secondIndex = secondIndices[0];
-                double nearestDistance = PointMath.Ⴅ(secondHit, secondEnd);
+                double nearestDistance = PointMath.DistanceBetween(secondHit, secondEnd);
                 for (int i = 1; i < hits.Count; i++)
                 {
-                    double distance = PointMath.Ⴅ(secondEnd, hits[i]);
+                    double distance = PointMath.DistanceBetween(secondEnd, hits[i]);
                     if (distance < nearestDistance)
                     {
                         nearestDistance = distance;
@@ -738,7 +738,7 @@ namespace Geometry
             distance = Double.MaxValue;
             bool hit = false;
             Point3D point = new Point3D();
-            foreach (MeshFace face in primaryMesh) { if (face.IntersectRay(start, end, ref point)) { hit = true; double current = PointMath.Ⴅ(start, point); if (current < distance) { distance = current; } } }
+            foreach (MeshFace face in primaryMesh) { if (face.IntersectRay(start, end, ref point)) { hit = true; double current = PointMath.DistanceBetween(start, point); if (current < distance) { distance = current; } } }
             return hit;
         }
         protected override bool CanAddPoint(Point3D point)
@@ -770,7 +770,7 @@ namespace Geometry
                         {
                             ItemListView.SetDepth(ref hits[0], ArcShape3.ExtractZ(ref target, 205, 172), 818, 770); ItemListView.SetDepth(ref hits[1], ArcShape3.ExtractZ(ref target, 595, 562), 135, 183);
 
-                            if (PointMath.Ⴅ(hits[0], target) < PointMath.Ⴅ(hits[1], target)) { candidate = hits[0]; found = true; }
+                            if (PointMath.DistanceBetween(hits[0], target) < PointMath.DistanceBetween(hits[1], target)) { candidate = hits[0]; found = true; }
                             else { candidate = hits[1]; found = true; }
                         }
                     }
@@ -799,7 +799,7 @@ namespace Geometry
                             }
                             else if (inside.Count == 2)
                             {
-                                if (PointMath.Ⴅ(inside[0], target) < PointMath.Ⴅ(inside[1], target)) { candidate = inside[0]; found = true; }
+                                if (PointMath.DistanceBetween(inside[0], target) < PointMath.DistanceBetween(inside[1], target)) { candidate = inside[0]; found = true; }
                                 else { candidate = inside[1]; found = true; }
                             }
                         }
@@ -815,7 +815,7 @@ namespace Geometry
 
                     if (found)
                     {
-                        double distance = PointMath.Ⴅ(candidate, target);
+                        double distance = PointMath.DistanceBetween(candidate, target);
 
                         if (distance < nearestDistance)
                         { nearest = candidate; nearestDistance = distance; }
@@ -839,10 +839,10 @@ namespace Geometry
             if (contourHits.Count > 0)
             {
                 closest = contourHits[0];
-                double closestDistance = PointMath.Ⴅ(closest, rayStart);
+                double closestDistance = PointMath.DistanceBetween(closest, rayStart);
                 for (int i = 1; i < contourHits.Count; i++)
                 {
-                    double distance = PointMath.Ⴅ(contourHits[i], rayStart);
+                    double distance = PointMath.DistanceBetween(contourHits[i], rayStart);
                     if (distance < closestDistance)
                     {
                         closestDistance = distance;
@@ -889,7 +889,7 @@ namespace Geometry
             else if (key == StringDecoder.DecodeString(1266591393)) { topZ = PageSettings2.ReadDoubleValue(reader, 422, 433); }
             else if (key == StringDecoder.Decode(1825513510)) { startPoint = PointSerializer.ReadPointValue(reader); }
             else if (key == StringDecoder.DecryptString(65597250)) { endPoint = PointSerializer.ReadPointValue(reader); }
-            else if (key == StringDecoder.ResolveString2(2082973805)) { trimToContour = PririTra.Script.Drill.Ⴗ(reader, 421, 472); }
+            else if (key == StringDecoder.ResolveString2(2082973805)) { trimToContour = PririTra.Script.Drill.ReadBoolValue(reader, 421, 472); }
             else if (key == StringDecoder.ResolveString(1296866955)) { position = reader.ReadDouble(); }
             else if (key == StringDecoder.DecodeString(1266591392)) { contour = new SegmentPath(); contour.Read(reader); }
         }

@@ -29,7 +29,7 @@ namespace Geometry
             :
             base(name, style, attach)
         {
-            Index = style.Device2().ႳႥႠ();
+            Index = style.Device2().LineStripCode();
             Anchor = ShapeKind.Duct;
             if (Name == StringDecoder.DecryptString4(1188681552))
                 Name = ShapeBody.JoinThree(DocumentManager.Catalog.Localize(StringDecoder.DecodeString3(1596659281)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 918, 1006);
@@ -148,7 +148,7 @@ namespace Geometry
 
         protected override void RefreshGeometry()
         {
-            Key = Style.AllocateMesh(Points.Count, Style.Device2().ႳႥႷ(), false);
+            Key = Style.AllocateMesh(Points.Count, Style.Device2().BufferUsageCode(), false);
             Style.UploadData<ColoredVertex>(Key, this.BuildVertices());
             // Opacity is used here to hold the total polyline length, the sum of the segment
             // lengths.
@@ -192,7 +192,7 @@ namespace Geometry
                 this.BuildCurves();
                 // The zoom value is stored so that Render and OnReset can tell when the scale has
                 // changed and the screen geometry needs rebuilding.
-                Scale = Style.Device2().ႳႭႳ().ႤႼႤ();
+                Scale = Style.Device2().CurrentCamera().ႤႼႤ();
             }
             base.UpdateLayout();
         }
@@ -221,7 +221,7 @@ namespace Geometry
             ColoredVertex[] data = vertices.ToArray();
             if (markerBuffer.IsEmpty)
             {
-                markerBuffer = Style.AllocateMesh(data.Length, Style.Device2().ႳႥႷ(), false);
+                markerBuffer = Style.AllocateMesh(data.Length, Style.Device2().BufferUsageCode(), false);
                 Style.UploadData<ColoredVertex>(markerBuffer, data);
             }
             else
@@ -303,7 +303,7 @@ namespace Geometry
             }
             ColoredVertex[] data;
             StrokeGeometry stroke = new StrokeGeometry();
-            stroke.SetScale(Style.Device2().ႳႭႳ().ႳႤႣ());
+            stroke.SetScale(Style.Device2().CurrentCamera().ႳႤႣ());
             // The outline is stroked at a width of 2.0 with the current view scale, so the curves
             // are rebuilt whenever the zoom changes.
             stroke.SetFlipped(true);
@@ -315,7 +315,7 @@ namespace Geometry
             }
             data = vertices.ToArray();
             Style.ReleaseMesh(curveBuffer);
-            curveBuffer = Style.AllocateMesh(data.Length, Style.Device2().ႳႥႷ(), false);
+            curveBuffer = Style.AllocateMesh(data.Length, Style.Device2().BufferUsageCode(), false);
             Style.UploadData<ColoredVertex>(curveBuffer, data);
         }
 
@@ -344,8 +344,8 @@ namespace Geometry
                 return;
             }
             // Later calls only refresh the existing markers, and only when the zoom has changed.
-            if (Scale == Style.Device2().ႳႭႳ().ႤႼႤ()) return;
-            Scale = Style.Device2().ႳႭႳ().ႤႼႤ();
+            if (Scale == Style.Device2().CurrentCamera().ႤႼႤ()) return;
+            Scale = Style.Device2().CurrentCamera().ႤႼႤ();
             foreach (ShapeMarker marker in Children) marker.Refresh();
         }
 
@@ -368,7 +368,7 @@ namespace Geometry
             // A zero-sized bounds box, such as one for a straight horizontal or vertical run, is
             // inflated so it still has an area.
             if (SortKeyComparer.GetRectEdge(ref Bounds, 33, 55) == 0 || Bounds.Height == 0)
-                Bounds.Inflate(Style.Device2().ႳႭႳ().ႳႤႣ(), Style.Device2().ႳႭႳ().ႳႤႣ());
+                Bounds.Inflate(Style.Device2().CurrentCamera().ႳႤႣ(), Style.Device2().CurrentCamera().ႳႤႣ());
             ClipBounds = Rect.Empty;
             UpdateBounds();
         }
@@ -376,13 +376,13 @@ namespace Geometry
         public override void Render()
         {
             base.Render();
-            if (Scale != Style.Device2().ႳႭႳ().ႤႼႤ())
+            if (Scale != Style.Device2().CurrentCamera().ႤႼႤ())
                 UpdateLayout();
-            Style.SetIndexData(curveBuffer, Style.Device2().ႳႥႤ());
+            Style.SetIndexData(curveBuffer, Style.Device2().TriangleListCode());
             // Vertex ranges follow the order used in BuildMarkers: the first draw starts at vertex
             // 0, the second at vertex 4.
-            Style.SetVertexRange(markerBuffer, Style.Device2().ႳႳႼ(), 0, 2);
-            Style.SetVertexRange(markerBuffer, Style.Device2().ႳႥႤ(), 4, 2);
+            Style.SetVertexRange(markerBuffer, Style.Device2().LineListCode(), 0, 2);
+            Style.SetVertexRange(markerBuffer, Style.Device2().TriangleListCode(), 4, 2);
         }
 
         public override bool ContainsPoint(Point3D point)

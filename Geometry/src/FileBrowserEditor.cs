@@ -72,7 +72,7 @@ namespace Geometry
         public override void AttachBorder(Border border)
         {
             base.AttachBorder(border);
-            global::PririTra.Script.Text.Ⴈ(border, this.layoutGrid, 0xd9, 0xd2);
+            global::PririTra.Script.Text.SetChild(border, this.layoutGrid, 0xd9, 0xd2);
         }
 
         private void OnBrowseButtonLostFocus(object sender, RoutedEventArgs e)

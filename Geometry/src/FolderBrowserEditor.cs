@@ -66,7 +66,7 @@ namespace Geometry
         public override void AttachBorder(Border border)
         {
             base.AttachBorder(border);
-            global::PririTra.Script.Text.Ⴈ(border, this.layoutGrid, 0x1cd, 0x1c6);
+            global::PririTra.Script.Text.SetChild(border, this.layoutGrid, 0x1cd, 0x1c6);
         }
 
         private void OnBrowseButtonLostFocus(object sender, RoutedEventArgs e)
@@ -175,7 +175,7 @@ namespace Geometry
             LayoutState.ConfigureFolderDialog(this.folderDialog, ImageMeasureWindow.GetText(this.textBox, 0x392, 0x3fd), 0x281, 0x2b7);
             if (DialogResultReader.ShowFolderDialog(this.folderDialog, 0x34e, 0x30e) == System.Windows.Forms.DialogResult.OK)
             {
-                if (Drill2.MatchesName((string) bss, ScriptHost2.Ⴜ(this.folderDialog, 0x94, 0x90), 0x389, 0x3ae))
+                if (Drill2.MatchesName((string) bss, ScriptHost2.GetSelectedPath(this.folderDialog, 0x94, 0x90), 0x389, 0x3ae))
                 {
                     // Like the typed commits, the picked folder becomes the Escape target after
                     // the event.

@@ -50,7 +50,7 @@ namespace Geometry {
 		}
 		public override void Update() {
 			base.Update();
-			bounds = Face3D.Ⴗ(903, 930);
+			bounds = Face3D.EmptyRectangle(903, 930);
         }
 		protected override void OnRefresh() {
 		}

@@ -34,7 +34,7 @@ namespace Geometry
             {
                 // The box is flat: Z and depth are both zero, and X, Y, width and height come from
                 // the 2D Bounds.
-                bounds = new Rect3D(FolderNode.ReadRectEdge(ref this.Bounds, 220, 158), ScriptHost2.Ⴅ(ref this.Bounds, 794, 813), 0, this.Bounds.Width, this.Bounds.Height, 0);
+                bounds = new Rect3D(FolderNode.ReadRectEdge(ref this.Bounds, 220, 158), ScriptHost2.GetRectY(ref this.Bounds, 794, 813), 0, this.Bounds.Width, this.Bounds.Height, 0);
             }
             return bounds;
         }
@@ -317,22 +317,22 @@ namespace Geometry
         /// <param name="filename"></param>
         public override void LoadFrom(string filename)
         {
-            this.SetFileName(PathHelper.Ⴓ(filename));
+            this.SetFileName(PathHelper.GetNameWithExtension(filename));
             this.RaiseActivated(EventArgs.Empty);
             // IsDirty is cleared before the loaders run and set to WasDirty afterwards, so shapes
             // attached during loading do not leave the document in their own state.
             IsDirty = false;
             // Each extension test is independent, so a file whose extension matches more than one
             // decoded string would be loaded by each matching loader in turn.
-            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.Ⴍ(filename), 846, 786), StringDecoder.DecodeString2(673209638), 9, 34))
+            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.GetFileExtension(filename), 846, 786), StringDecoder.DecodeString2(673209638), 9, 34))
             {
                 this.TraceLoad(filename);
             }
-            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.Ⴍ(filename), 685, 753), StringDecoder.DecodeString2(673209633), 589, 614))
+            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.GetFileExtension(filename), 685, 753), StringDecoder.DecodeString2(673209633), 589, 614))
             {
                 this.TraceUpdate(filename);
             }
-            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.Ⴍ(filename), 415, 451), StringDecoder.DecodeString2(673209632), 380, 343))
+            if (MeshBuilder.StringEquals(Encoder.ToLowerInvariant(PathHelper.GetFileExtension(filename), 415, 451), StringDecoder.DecodeString2(673209632), 380, 343))
             {
                 this.TraceRender(filename);
             }
@@ -372,7 +372,7 @@ namespace Geometry
                     StringDecoder.Decode(1825513952),
                     PanelExtensions.GetMinutes(ref elapsed, 353, 262),
                     StringDecoder.DecodeString5(1122166645),
-                    PointMath2.Ⴀ(ref elapsed, 442, 407),
+                    PointMath2.SecondsOf(ref elapsed, 442, 407),
                     StringDecoder.Decode(1825513679),
                     elapsed.Milliseconds }) });
         }
@@ -393,7 +393,7 @@ namespace Geometry
                     StringDecoder.ResolveString2(2082974105),
                     PanelExtensions.GetMinutes(ref elapsed, 909, 1002),
                     StringDecoder.DecodeString4(877434108),
-                    PointMath2.Ⴀ(ref elapsed, 384, 429),
+                    PointMath2.SecondsOf(ref elapsed, 384, 429),
                     StringDecoder.ResolveString2(2082973761),
                     elapsed.Milliseconds }) });
         }
@@ -413,7 +413,7 @@ namespace Geometry
                     StringDecoder.DecodeString5(1122166479),
                     PanelExtensions.GetMinutes(ref elapsed, 662, 753),
                     StringDecoder.Decode(1825513679),
-                    PointMath2.Ⴀ(ref elapsed, 178, 159),
+                    PointMath2.SecondsOf(ref elapsed, 178, 159),
                     StringDecoder.DecodeString5(1122166645),
                     elapsed.Milliseconds }) });
         }

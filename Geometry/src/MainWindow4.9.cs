@@ -25,7 +25,7 @@ namespace Geometry
                 this.appController.StoreValue(StringDecoder.ResolveString3(1195819777) + startIndex.ToString(), str);
                 startIndex++;
             }
-            this.appController.StoreValue(StringDecoder.DecodeString5(1122166351), (object)this.detailsPanel.Ⴗ);
+            this.appController.StoreValue(StringDecoder.DecodeString5(1122166351), (object)this.detailsPanel.CaptionWidth);
             this.appController.StoreValue(StringDecoder.ResolveString3(1195819776), this.changeTracker.GetFileName());
             this.appController.StoreValue(StringDecoder.ResolveString2(2082973955), (object)IsBorderless());
             this.appController.SaveSettings();
@@ -151,7 +151,7 @@ namespace Geometry
                     }
                 }
             }
-            PointMath.ႨႠ(this, new FontFamily(this.appController.GetStringSetting(StringDecoder.DecodeString(1266591738), (object)StringDecoder.DecodeString2(673209736))), 700, 683);
+            PointMath.SetFontFamily(this, new FontFamily(this.appController.GetStringSetting(StringDecoder.DecodeString(1266591738), (object)StringDecoder.DecodeString2(673209736))), 700, 683);
             double fontSize = this.appController.GetDoubleSetting(StringDecoder.DecodeString4(877434292), 12d);
             // A stored size of zero or below would make the text unreadable, so it falls back to
             // 12.
@@ -159,10 +159,10 @@ namespace Geometry
             {
                 fontSize = 12d;
             }
-            Text.Ⴗ(this, fontSize, 910, 913);
+            Text.ApplyFontSize(this, fontSize, 910, 913);
             // The details panel uses a font 1.5 smaller than the main window, so it follows the
             // size just applied.
-            Text.Ⴗ(this.detailsPanel, this.FontSize - 1.5, 168, 182);
+            Text.ApplyFontSize(this.detailsPanel, this.FontSize - 1.5, 168, 182);
             Shape2.DefaultFill = this.appController.GetColorSetting(StringDecoder.DecodeString5(1122166348), PageCache.ColorFor(996, 967));
             Shape2.DefaultStroke = this.appController.GetColorSetting(StringDecoder.DecodeString3(1419167597), PlotSeries.PickColor(844, 858));
             SketchElement.DefaultColor = this.appController.GetColorSetting(StringDecoder.ResolveString3(1195819903), PlotSeries.PickColor(70, 80));
@@ -237,7 +237,7 @@ namespace Geometry
                 // runs repeatedly.
                 if (!this.cameraService.rootGrid.Children.Contains(this.treeHost))
                 {
-                    Text.Ⴗ(this.treeHost, this.FontSize - 2d, 513, 543);
+                    Text.ApplyFontSize(this.treeHost, this.FontSize - 2d, 513, 543);
                     this.treeHost.ApplyZoom(0.8);
                     ValueConverter2.Ⴀ(this.cameraService.rootGrid.Children, this.treeHost, 663, 703);
                     Grid.SetColumn(this.treeHost, 0);

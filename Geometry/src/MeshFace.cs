@@ -105,7 +105,7 @@ namespace Geometry
 			set
 			{
 				_P4 = value;
-				_knorm = PointMath.Ⴍ(_P4);
+				_knorm = PointMath.AsVector(_P4);
 			}
 		}
 
@@ -216,7 +216,7 @@ namespace Geometry
 			this._P2 = _P2;
 			this._P3 = _P3;
 			this._P4 = _P4;
-			_knorm = PointMath.Ⴍ(_P4);
+			_knorm = PointMath.AsVector(_P4);
 			_rect3D = Rect3D.Empty;
 			_rect = Rect.Empty;
 			_hasBoundingBoxes = false;
@@ -232,7 +232,7 @@ namespace Geometry
 			this._P2 = new Point3D(_P2.X, _P2.Y, _P2.Z);
 			this._P3 = new Point3D(_P3.X, _P3.Y, _P3.Z);
 			this._P4 = new Point3D(_P4.X, _P4.Y, _P4.Z);
-			_knorm = PointMath.Ⴍ(this._P4);
+			_knorm = PointMath.AsVector(this._P4);
 			_rect3D = Rect3D.Empty;
 			_rect = Rect.Empty;
 			_hasBoundingBoxes = false;
@@ -265,7 +265,7 @@ namespace Geometry
 			Vector3D vector3D2 = _P3 - _P1;
 			_knorm = Vector3D.CrossProduct(vector3D, vector3D2);
 			_knorm.Normalize();
-			_P4 = PointMath.Ⴓ(_knorm);
+			_P4 = PointMath.AsPoint3D(_knorm);
 			return _P4;
 		}
 
@@ -315,11 +315,11 @@ namespace Geometry
 			{
 				return false;
 			}
-			Vector3D vector3D3 = PointMath.Ⴍ(_P1) + direction * num8;
+			Vector3D vector3D3 = PointMath.AsVector(_P1) + direction * num8;
 			intersection.X = vector3D3.X;
 			intersection.Y = vector3D3.Y;
 			intersection.Z = vector3D3.Z;
-			Vector3D p = vector3D3 - PointMath.Ⴍ(this._P1);
+			Vector3D p = vector3D3 - PointMath.AsVector(this._P1);
 			double num3 = Vector3D.DotProduct(p, _u);
 			double num4 = Vector3D.DotProduct(p, _v);
 			// This is the shared denominator of the barycentric solve. It is zero only when the
@@ -449,7 +449,7 @@ namespace Geometry
 			// Each corner is sorted by side using the offset from PointMath.Ⴜ(normal), not the
 			// caller's offset. Each side gets either one corner, which makes one triangle, or two
 			// corners, which make a quad split into two triangles.
-			if (CurveGeometry.ProjectedDistance(_P1, origin, normal, PointMath.Ⴜ(normal)) < 0.0)
+			if (CurveGeometry.ProjectedDistance(_P1, origin, normal, PointMath.LengthOf(normal)) < 0.0)
 			{
 				list.Add(_P1);
 			}
@@ -457,7 +457,7 @@ namespace Geometry
 			{
 				list2.Add(_P1);
 			}
-			if (CurveGeometry.ProjectedDistance(_P2, origin, normal, PointMath.Ⴜ(normal)) < 0.0)
+			if (CurveGeometry.ProjectedDistance(_P2, origin, normal, PointMath.LengthOf(normal)) < 0.0)
 			{
 				list.Add(_P2);
 			}
@@ -465,7 +465,7 @@ namespace Geometry
 			{
 				list2.Add(_P2);
 			}
-			if (CurveGeometry.ProjectedDistance(_P3, origin, normal, PointMath.Ⴜ(normal)) < 0.0)
+			if (CurveGeometry.ProjectedDistance(_P3, origin, normal, PointMath.LengthOf(normal)) < 0.0)
 			{
 				list.Add(_P3);
 			}
@@ -692,7 +692,7 @@ namespace Geometry
 			_P2 = PointSerializer.ReadPointValue(reader);
 			_P3 = PointSerializer.ReadPointValue(reader);
 			_P4 = PointSerializer.ReadPointValue(reader);
-			_knorm = PointMath.Ⴍ(_P4);
+			_knorm = PointMath.AsVector(_P4);
 		}
 
 		public void Write(BinaryWriter writer)

@@ -183,7 +183,7 @@ namespace Geometry
         {
             Border border = (Border)item.Header;
             border.BorderThickness = new Thickness(0);
-            PathBuilder.ႳႤ(border, null, 996, 992);
+            PathBuilder.SetBorderBrush(border, null, 996, 992);
             WrapPanel panel = (WrapPanel)border.Child;
             foreach (UIElement child in panel.Children)
             {

@@ -336,7 +336,7 @@ namespace Geometry
         /// <summary>
         /// The slab cutter asks whether a corner lies in the slab box, faces included.
         /// </summary>
-        internal static bool Ⴄ(ref Rect3D box, Point3D point, int key1, int key2)
+        internal static bool BoxContains(ref Rect3D box, Point3D point, int key1, int key2)
         {
             return box.Contains(point);
         }

@@ -14,7 +14,7 @@ namespace Geometry
 			set { ColumnSplit = value; }
 		}
 
-		public double Ⴗ
+		public double CaptionWidth
 		{
 			get { return ColumnSplit; }
 		}

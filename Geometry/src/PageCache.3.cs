@@ -236,7 +236,7 @@ namespace Geometry
             return GetColor(key1, key2);
         }
 
-        internal static System.Windows.Media.Color Ⴓ(int key1, int key2)
+        internal static System.Windows.Media.Color ColorByKey(int key1, int key2)
         {
             return GetColor(key1, key2);
         }

@@ -7,7 +7,7 @@ namespace Geometry
 /// </summary>
 public partial class PageManager
 {
-    public void ႭႼ(string label) { RequestNamedRefresh(label); }
+    public void ShowTaskLabel(string label) { RequestNamedRefresh(label); }
 
     public void SetStatus(string label) { RequestNamedRefresh(label); }
 
@@ -17,13 +17,13 @@ public partial class PageManager
 
     public void ShowMessage(string text) { RequestNamedRefresh(text); }
 
-    public void ႳႥ() { RequestFullRefresh(); }
+    public void AnimateRefresh() { RequestFullRefresh(); }
 
     public void BeginWait() { RequestFullRefresh(); }
 
     public void ShowProgress() { RequestFullRefresh(); }
 
-    public void ႳႤ() { RequestSilentRefresh(); }
+    public void FinishTask() { RequestSilentRefresh(); }
 
     public void EndWait() { RequestSilentRefresh(); }
 
@@ -39,7 +39,7 @@ public partial class PageManager
 
     public LayoutBase GetModel() { return Catalog; }
 
-    public LayoutBase ႭႳ() { return Catalog; }
+    public LayoutBase GetLayoutCatalog() { return Catalog; }
 
     public ItemCollection3 GetOperationLists() { return Pages; }
 }

@@ -873,7 +873,7 @@ public partial class PageManager
 
     public void SetCurrentItem(DrillOperationList value) { SetSelectedPage(value); }
 
-    public SketchElement ႭႼ() { return SelectedElement; }
+    public SketchElement CurrentElement() { return SelectedElement; }
 
     public void Release() { Dispose(); }
 

@@ -405,7 +405,7 @@ namespace Geometry
 							// A name that does not parse leaves the page type and size unchanged,
 							// but false is still returned below.
 							try {
-								this.pageType = (PririTra.PrintPageType)PointList.Ⴗ(typeof(PririTra.PrintPageType), s, 589, 597);
+								this.pageType = (PririTra.PrintPageType)PointList.ParseEnum(typeof(PririTra.PrintPageType), s, 589, 597);
 								SetPaperSize();
 							} catch {                                
 							}

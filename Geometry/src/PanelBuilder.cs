@@ -112,9 +112,9 @@ namespace Geometry
             Color greenSource = OperationList.GetRedColor(55, 72);
             Color blueSource = OperationList.GetRedColor(524, 627);
             Color color = PageSummaryComparer.MakeColor(0x80, ColorBrushList.GetColorChannel(ref redSource, 403, 467), SurfaceModel.GetGreen(ref greenSource, 720, 721), ColorBrushList.GetColorChannel(ref blueSource, 387, 450), 2, 45);
-            Color redSource2 = PageCache.Ⴓ(813, 775);
-            Color greenSource2 = PageCache.Ⴓ(628, 606);
-            Color blueSource2 = PageCache.Ⴓ(673, 651);
+            Color redSource2 = PageCache.ColorByKey(813, 775);
+            Color greenSource2 = PageCache.ColorByKey(628, 606);
+            Color blueSource2 = PageCache.ColorByKey(673, 651);
             Color color2 = PageSummaryComparer.MakeColor(0x80, ColorBrushList.GetColorChannel(ref redSource2, 404, 468), SurfaceModel.GetGreen(ref greenSource2, 943, 942), ColorBrushList.GetColorChannel(ref blueSource2, 713, 648), 824, 791);
             Color redSource3 = StrokeRenderer.SelectNamedColor(673, 666);
             Color greenSource3 = StrokeRenderer.SelectNamedColor(766, 709);
@@ -123,7 +123,7 @@ namespace Geometry
             // Each axis is two line segments: the negative half from -100000 to the origin in a
             // half-alpha colour (alpha 0x80), the positive half from the origin to +100000 in a
             // full colour.
-            ColoredVertex[] vertices = new ColoredVertex[] { new ColoredVertex(new Point3D(-100000.0, 0.0, 0.0), color), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), color), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), OperationList.GetRedColor(246, 137)), new ColoredVertex(new Point3D(100000.0, 0.0, 0.0), OperationList.GetRedColor(109, 18)), new ColoredVertex(new Point3D(0.0, -100000.0, 0.0), color2), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), color2), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), PageCache.Ⴓ(732, 758)), new ColoredVertex(new Point3D(0.0, 100000.0, 0.0), System.Windows.Media.Colors.Green), new ColoredVertex(new Point3D(0.0, 0.0, -100000.0), color3), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), color3), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), System.Windows.Media.Colors.Blue), new ColoredVertex(new Point3D(0.0, 0.0, 100000.0), System.Windows.Media.Colors.Blue) };
+            ColoredVertex[] vertices = new ColoredVertex[] { new ColoredVertex(new Point3D(-100000.0, 0.0, 0.0), color), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), color), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), OperationList.GetRedColor(246, 137)), new ColoredVertex(new Point3D(100000.0, 0.0, 0.0), OperationList.GetRedColor(109, 18)), new ColoredVertex(new Point3D(0.0, -100000.0, 0.0), color2), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), color2), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), PageCache.ColorByKey(732, 758)), new ColoredVertex(new Point3D(0.0, 100000.0, 0.0), System.Windows.Media.Colors.Green), new ColoredVertex(new Point3D(0.0, 0.0, -100000.0), color3), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), color3), new ColoredVertex(new Point3D(0.0, 0.0, 0.0), System.Windows.Media.Colors.Blue), new ColoredVertex(new Point3D(0.0, 0.0, 100000.0), System.Windows.Media.Colors.Blue) };
             // Twelve vertices give six line segments, three axes with two halves each.
             this.axisHandle = this.axisBuffer.AllocateMesh(vertices.Length, this.sceneContext.SourceBlend, false);
             this.axisBuffer.UploadData(this.axisHandle, vertices);

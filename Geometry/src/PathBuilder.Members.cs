@@ -7,12 +7,12 @@ namespace Geometry
             return first + second + third + fourth;
         }
 
-        internal static string ႣႭ(string first, string second, string third, string fourth, int key1, int key2)
+        internal static string JoinFour(string first, string second, string third, string fourth, int key1, int key2)
         {
             return Concat(first, second, third, fourth, key1, key2);
         }
 
-        internal static void ႳႤ(System.Windows.Controls.Border border, System.Windows.Media.Brush brush, int key1, int key2)
+        internal static void SetBorderBrush(System.Windows.Controls.Border border, System.Windows.Media.Brush brush, int key1, int key2)
         {
             border.BorderBrush = brush;
         }
@@ -22,7 +22,7 @@ namespace Geometry
             element.Width = width;
         }
 
-        internal static void ႳႷ(System.Windows.FrameworkElement element, double width, int key1, int key2)
+        internal static void SetElementWidth(System.Windows.FrameworkElement element, double width, int key1, int key2)
         {
             element.Width = width;
         }

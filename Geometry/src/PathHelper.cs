@@ -16,7 +16,7 @@ namespace Geometry
             return Path.GetFileName(path);
         }
 
-        internal static string Ⴓ(string path)
+        internal static string GetNameWithExtension(string path)
         {
             return Path.GetFileName(path);
         }
@@ -26,7 +26,7 @@ namespace Geometry
             return Path.GetExtension(path);
         }
 
-        internal static string Ⴍ(string path)
+        internal static string GetFileExtension(string path)
         {
             return Path.GetExtension(path);
         }
@@ -97,7 +97,7 @@ namespace Geometry
             return index < 0 ? text : text.Substring(0, index);
         }
 
-        internal static string[] Ⴓ(string text, string separator)
+        internal static string[] SplitOn(string text, string separator)
         {
             return text.Split(new string[] { separator }, StringSplitOptions.None);
         }
@@ -129,7 +129,7 @@ namespace Geometry
             return string.Concat(parts);
         }
 
-        internal static string ႨႨ(string[] parts, int key1, int key2)
+        internal static string JoinParts(string[] parts, int key1, int key2)
         {
             return string.Concat(parts);
         }
@@ -144,12 +144,12 @@ namespace Geometry
             return now - start;
         }
 
-        internal static TimeSpan Ⴈ(DateTime now, DateTime start, int key1, int key2)
+        internal static TimeSpan ElapsedSince(DateTime now, DateTime start, int key1, int key2)
         {
             return now - start;
         }
 
-        internal static Cursor Ⴃ(int key1, int key2)
+        internal static Cursor GetArrowCursor(int key1, int key2)
         {
             return Cursors.Arrow;
         }
@@ -204,7 +204,7 @@ namespace Geometry
         /// <summary>
         /// The text after the last separator.
         /// </summary>
-        internal static string Ⴅ(string path, string separator)
+        internal static string AfterLast(string path, string separator)
         {
             return TrimBefore(path, separator);
         }
@@ -212,7 +212,7 @@ namespace Geometry
         /// <summary>
         /// The text before the first marker, the rest of the line dropped.
         /// </summary>
-        internal static string Ⴗ(string text, string marker)
+        internal static string BeforeFirst(string text, string marker)
         {
             return TrimPart(text, marker);
         }

@@ -34,7 +34,7 @@ namespace Geometry
             this.setting = setting;
             this.graph = graph;
             this.color = SubmitEventArgs.GetColor(260, 374);
-            this.unit = (GraphicsUnit)SettingsStore2.FieldAccessor.Ⴈ(StringDecoder.DecodeString5(1434660861), 1);
+            this.unit = (GraphicsUnit)SettingsStore2.FieldAccessor.GetIntValue(StringDecoder.DecodeString5(1434660861), 1);
             this.cutCount = 0;
         }
 
@@ -401,7 +401,7 @@ namespace Geometry
             {
                 var line = new LineEntity(item.Name, this.setting, true);
                 line.Color = item.Color;
-                line.AddPoint(item.Points.Ⴄ());
+                line.AddPoint(item.Points.LastVertex());
                 line.Layer = layer;
             }
             else

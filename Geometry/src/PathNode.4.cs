@@ -187,7 +187,7 @@ namespace Geometry {
                 // inflated to stay visible and hittable.
                 if (!Bounds.IsEmpty)
                     if (Bounds.Width == 0 || Bounds.Height == 0)
-                        Bounds.Inflate(Style.Device2().ႳႭႳ().ႳႤႣ(), Style.Device2().ႳႭႳ().ႳႤႣ());
+                        Bounds.Inflate(Style.Device2().CurrentCamera().ႳႤႣ(), Style.Device2().CurrentCamera().ႳႤႣ());
             } catch {
                 Bounds = new Rect(minX, minY, Math.Abs(maxX - minX), Math.Abs(maxY - minY));
             }
@@ -211,7 +211,7 @@ namespace Geometry {
                 }
                 Bounds = new Rect(minX, minY, ArcSegment.ApplyTrig(maxX - minX, 41, 125), ArcSegment.ApplyTrig(maxY - minY, 797, 841));
                 if (Bounds.Width == 0 || Bounds.Height == 0)
-                    Bounds.Inflate(Style.Device2().ႳႭႳ().ႳႤႣ(), Style.Device2().ႳႭႳ().ႳႤႣ());
+                    Bounds.Inflate(Style.Device2().CurrentCamera().ႳႤႣ(), Style.Device2().CurrentCamera().ႳႤႣ());
             } else
                 Bounds = Rect.Empty;
             UpdateBounds();
@@ -255,7 +255,7 @@ namespace Geometry {
                 Contours.Clear();
             foreach (Polyline3D segment in this.GetSegments()) {
                 StrokeGeometry stroke = new StrokeGeometry();
-                stroke.SetScale(Style.Device2().ႳႭႳ().ႳႤႣ());
+                stroke.SetScale(Style.Device2().CurrentCamera().ႳႤႣ());
                 stroke.SetFlipped(true);
                 List<Polygon2> dashes = null;
                 // With no outline an empty pattern is passed, so each segment is drawn as a single
@@ -269,7 +269,7 @@ namespace Geometry {
                     ColoredVertex[] vertices = this.CreateControlPoints(outline);
                     // Dashes with fewer than two vertices are dropped and never get a mesh.
                     if (vertices.Length > 1) {
-                        BufferSlice slice = Style.AllocateMesh(vertices.Length, Style.Device2().ႳႥႷ(), false);
+                        BufferSlice slice = Style.AllocateMesh(vertices.Length, Style.Device2().BufferUsageCode(), false);
                         Style.UploadData<ColoredVertex>(slice, vertices);
                         Annotations.Add(slice);
                         Contours.Add(outline);

@@ -195,15 +195,15 @@ namespace Geometry
             // a closed border in the tint colour, ending back at the top-left corner.
             ColoredVertex[] array = new ColoredVertex[9];
             Color shade = BrushFactory.ColorFromScRgb(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 801, 838), SpriteList.GetScaledGreen(ref Tint, 52, 127), SpriteList.GetScaledBlue(ref Tint, 227, 243), 87, 81);
-            array[0] = new ColoredVertex(PointMath2.Ⴃ(GeometryBuffer2.GetTopLeft(ref handleBounds, 845, 804)), shade);
-            array[1] = new ColoredVertex(PointMath2.Ⴃ(RectEdgeReader.Ⴅ(ref handleBounds, 493, 454)), shade);
-            array[2] = new ColoredVertex(PointMath2.Ⴃ(EventRegistry.GetBottomRight(ref handleBounds, 376, 316)), shade);
-            array[3] = new ColoredVertex(PointMath2.Ⴃ(HardwareInventory.GetBottomRight(ref handleBounds, 896, 989)), shade);
-            array[4] = new ColoredVertex(PointMath2.Ⴃ(GeometryBuffer2.GetTopLeft(ref handleBounds, 104, 1)), Tint);
-            array[5] = new ColoredVertex(PointMath2.Ⴃ(RectEdgeReader.Ⴅ(ref handleBounds, 200, 227)), Tint);
-            array[6] = new ColoredVertex(PointMath2.Ⴃ(handleBounds.BottomRight), Tint);
-            array[7] = new ColoredVertex(PointMath2.Ⴃ(handleBounds.BottomLeft), Tint);
-            array[8] = new ColoredVertex(PointMath2.Ⴃ(handleBounds.TopLeft), Tint);
+            array[0] = new ColoredVertex(PointMath2.AsPoint3D(GeometryBuffer2.GetTopLeft(ref handleBounds, 845, 804)), shade);
+            array[1] = new ColoredVertex(PointMath2.AsPoint3D(RectEdgeReader.GetTopRight(ref handleBounds, 493, 454)), shade);
+            array[2] = new ColoredVertex(PointMath2.AsPoint3D(EventRegistry.GetBottomRight(ref handleBounds, 376, 316)), shade);
+            array[3] = new ColoredVertex(PointMath2.AsPoint3D(HardwareInventory.GetBottomRight(ref handleBounds, 896, 989)), shade);
+            array[4] = new ColoredVertex(PointMath2.AsPoint3D(GeometryBuffer2.GetTopLeft(ref handleBounds, 104, 1)), Tint);
+            array[5] = new ColoredVertex(PointMath2.AsPoint3D(RectEdgeReader.GetTopRight(ref handleBounds, 200, 227)), Tint);
+            array[6] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.BottomRight), Tint);
+            array[7] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.BottomLeft), Tint);
+            array[8] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.TopLeft), Tint);
             return array;
         }
         protected override void OnUpdated()
@@ -226,9 +226,9 @@ namespace Geometry
                 Context.SetOffsetRange(handleSlot, Context.Device().LineStripPrimitiveType(), 4, 4);
             }
             ViewportBase viewport = Context.Device().CurrentCamera();
-            Point topRight = RectEdgeReader.Ⴅ(ref Bounds, 476, 503);
+            Point topRight = RectEdgeReader.GetTopRight(ref Bounds, 476, 503);
             double x = Line2.GetPointX(ref topRight, 45, 46);
-            Point corner = RectEdgeReader.Ⴅ(ref Bounds, 832, 875);
+            Point corner = RectEdgeReader.GetTopRight(ref Bounds, 832, 875);
             viewport.ToWorld(x, corner.Y);
         }
         public override bool HitTest(Point3D point)
@@ -288,7 +288,7 @@ namespace Geometry
                     // tangent; counter-clockwise arcs point the opposite way, so 180 is added. For
                     // example, a radius angle of 300 on a counter-clockwise arc gives 300 + 90 +
                     // 180 = 570, and the single wrap below brings it to 210.
-                    angle = PointMath.Ⴐ(segments[segmentIndex].CenterPoint, anchor) + 90.0;
+                    angle = PointMath.BearingTo(segments[segmentIndex].CenterPoint, anchor) + 90.0;
                     if (!segments[segmentIndex].IsClockwise)
                     {
                         angle += 180.0;
@@ -302,11 +302,11 @@ namespace Geometry
                 }
                 else if (ScriptEditorControl.ArePointsEqual(segments[segmentIndex].StartPoint, anchor, 115, 30))
                 {
-                    angle = PointMath.Ⴐ(segments[segmentIndex].StartPoint, anchor);
+                    angle = PointMath.BearingTo(segments[segmentIndex].StartPoint, anchor);
                 }
                 else
                 {
-                    angle = PointMath.Ⴐ(anchor, segments[segmentIndex].EndPoint);
+                    angle = PointMath.BearingTo(anchor, segments[segmentIndex].EndPoint);
                 }
                 // The arrow size follows UnitWidth, so the arrow keeps the same on-screen size at
                 // any zoom; this is why OnUpdated rebuilds everything when the zoom changes.
@@ -314,13 +314,13 @@ namespace Geometry
                 // The tail sits arrowSize behind the anchor and the tip arrowSize ahead; the two
                 // base corners lie half of arrowSize to either side of the tail, giving a triangle
                 // 2 * arrowSize long and arrowSize wide.
-                Point3D tail = PointMath.Ⴃ(anchor, angle, 0.0 - arrowSize);
-                this.outline.Add(PointMath.Ⴃ(anchor, angle, arrowSize));
-                this.outline.Add(PointMath.Ⴃ(tail, angle + 90.0, arrowSize / 2.0));
-                this.outline.Add(PointMath.Ⴃ(tail, angle - 90.0, arrowSize / 2.0));
+                Point3D tail = PointMath.PolarOffset(anchor, angle, 0.0 - arrowSize);
+                this.outline.Add(PointMath.PolarOffset(anchor, angle, arrowSize));
+                this.outline.Add(PointMath.PolarOffset(tail, angle + 90.0, arrowSize / 2.0));
+                this.outline.Add(PointMath.PolarOffset(tail, angle - 90.0, arrowSize / 2.0));
                 // The tip is added again so the four points close the triangle when drawn as a
                 // connected strip.
-                this.outline.Add(PointMath.Ⴃ(anchor, angle, arrowSize));
+                this.outline.Add(PointMath.PolarOffset(anchor, angle, arrowSize));
             }
         }
         public override void OnPointerMove(Point3D point)
@@ -330,8 +330,8 @@ namespace Geometry
             {
                 // The search starts from the current marker position, so the marker only moves
                 // when some segment offers a strictly closer valid point.
-                Point3D nearest = Points.Ⴈ();
-                double nearestDistance = PointMath.Ⴅ(nearest, target);
+                Point3D nearest = Points.FirstVertex();
+                double nearestDistance = PointMath.DistanceBetween(nearest, target);
                 for (int i = 0; i < segments.Count; i++)
                 {
                     Point3D candidate = default(Point3D);
@@ -349,7 +349,7 @@ namespace Geometry
                         }
                         else if (hits.Length == 2)
                         {
-                            if (PointMath.Ⴅ(hits[0], target) < PointMath.Ⴅ(hits[1], target))
+                            if (PointMath.DistanceBetween(hits[0], target) < PointMath.DistanceBetween(hits[1], target))
                             {
                                 candidate = hits[0];
                             }
@@ -389,7 +389,7 @@ namespace Geometry
                             }
                             else if (onArc.Count == 2)
                             {
-                                if (PointMath.Ⴅ(onArc[0], target) < PointMath.Ⴅ(onArc[1], target))
+                                if (PointMath.DistanceBetween(onArc[0], target) < PointMath.DistanceBetween(onArc[1], target))
                                 {
                                     candidate = onArc[0];
                                 }
@@ -410,7 +410,7 @@ namespace Geometry
                     }
                     // The distance is computed even when nothing was found, but it is used only
                     // when found is set.
-                    double distance = PointMath.Ⴅ(candidate, target);
+                    double distance = PointMath.DistanceBetween(candidate, target);
                     if (found)
                     {
                         if (distance < nearestDistance)

@@ -95,12 +95,12 @@ namespace Geometry
             return (midPoint - new Point((start.X + end.X) / 2, (start.Y + end.Y) / 2)).Length;
         }
 
-        internal Point ႤႰႰ()
+        internal Point StartPosition()
         {
             return start;
         }
 
-        internal Point ႤႰႭ()
+        internal Point EndPosition()
         {
             return end;
         }

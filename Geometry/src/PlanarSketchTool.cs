@@ -220,7 +220,7 @@ namespace Geometry
 				// cursor.
 				if (this.qz.Count == 1)
 				{
-					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.Ⴅ(this.qz.Ⴈ(), point), 2, 114, 125).ToString(), FontFactory.Api.GetColorSetting(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
+					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.DistanceBetween(this.qz.FirstVertex(), point), 2, 114, 125).ToString(), FontFactory.Api.GetColorSetting(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
 				}
 				else
 				{
@@ -299,7 +299,7 @@ namespace Geometry
 				{
 					Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString4(877434312)),
 					IsRefresh = true,
-					Payload = PointMath.Ⴅ(this.qz[0], this.centerPoint)
+					Payload = PointMath.DistanceBetween(this.qz[0], this.centerPoint)
 				};
 			}
 			return null;
@@ -344,11 +344,11 @@ namespace Geometry
 			{
 				this.centerPoint = this.qz[0];
 				this.startPoint = this.qz[1];
-				this.radius = PointMath.Ⴅ(this.centerPoint, this.startPoint);
+				this.radius = PointMath.DistanceBetween(this.centerPoint, this.startPoint);
 				// The third pick only sets the direction of the end point; its distance is
 				// replaced by the start radius, so the end always lies on the circle through
 				// start.
-				this.endPoint = PointMath.Ⴃ(this.centerPoint, PointMath.Ⴐ(this.centerPoint, this.qz[2]), this.radius);
+				this.endPoint = PointMath.PolarOffset(this.centerPoint, PointMath.BearingTo(this.centerPoint, this.qz[2]), this.radius);
 				// Holding Control while picking makes the arc take the other way round from start
 				// to end.
 				this.isFlipped = this.IsControlPressed();
@@ -364,11 +364,11 @@ namespace Geometry
 			}
 			this.startPoint = this.qz[0];
 			this.endPoint = this.qz[1];
-			Point3D middle = PointMath.Ⴀ(this.startPoint, this.endPoint);
+			Point3D middle = PointMath.Halfway(this.startPoint, this.endPoint);
 			// Builds a second point 10 units along the direction at +90 degrees to
 			// middle-to-start, so the line through middle and through is perpendicular to the
 			// chord.
-			Point3D through = PointMath.Ⴃ(middle, PointMath.Ⴐ(middle, this.startPoint) + 90.0, 10.0);
+			Point3D through = PointMath.PolarOffset(middle, PointMath.BearingTo(middle, this.startPoint) + 90.0, 10.0);
 			// Intersects that perpendicular with the circle of the current radius around the start
 			// point; a returned point is at radius from start, and the loop below keeps one also
 			// within CurveMath.hw of radius from end.
@@ -388,7 +388,7 @@ namespace Geometry
 						// The signed difference is compared, so any candidate whose distance to
 						// end is not more than radius plus CurveMath.hw is accepted, and the first
 						// such candidate wins.
-						if (PointMath.Ⴅ(this.endPoint, candidate) - this.radius < CurveMath.hw)
+						if (PointMath.DistanceBetween(this.endPoint, candidate) - this.radius < CurveMath.hw)
 						{
 							this.centerPoint = candidate;
 							break;
@@ -414,10 +414,10 @@ namespace Geometry
 			this.startPoint = this.qz[0];
 			this.endPoint = this.qz[1];
 			this.centerPoint = CurveMath.Ⴅ(this.qz[0], this.qz[1], this.qz[2]);
-			this.radius = PointMath.Ⴅ(this.centerPoint, this.startPoint);
-			double startAngle = PointMath.Ⴐ(this.centerPoint, this.startPoint);
-			double endAngle = PointMath.Ⴐ(this.centerPoint, this.endPoint);
-			double throughAngle = PointMath.Ⴐ(this.centerPoint, this.qz[2]);
+			this.radius = PointMath.DistanceBetween(this.centerPoint, this.startPoint);
+			double startAngle = PointMath.BearingTo(this.centerPoint, this.startPoint);
+			double endAngle = PointMath.BearingTo(this.centerPoint, this.endPoint);
+			double throughAngle = PointMath.BearingTo(this.centerPoint, this.qz[2]);
 			// These three orderings of start, end and through angles mark the through point as
 			// lying on the sweep taken with isFlipped false; every other ordering sets isFlipped
 			// so the arc still passes through the third pick.

@@ -56,7 +56,7 @@ namespace Geometry
             return this[0];
         }
 
-        public Point3D Ⴈ()
+        public Point3D FirstVertex()
         {
             return this[0];
         }
@@ -91,7 +91,7 @@ namespace Geometry
             return this[Count - 1];
         }
 
-        public Point3D Ⴄ()
+        public Point3D LastVertex()
         {
             return this[Count - 1];
         }
@@ -164,7 +164,7 @@ namespace Geometry
             target.Dispose();
         }
 
-        internal static object Ⴗ(Type enumType, string value, int key1, int key2)
+        internal static object ParseEnum(Type enumType, string value, int key1, int key2)
         {
             return Enum.Parse(enumType, value);
         }

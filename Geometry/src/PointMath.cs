@@ -41,17 +41,17 @@ namespace Geometry
 			return point.DistanceSquared(other);
 		}
 
-		public static double Ⴅ(Point3D point, Point3D other)
+		public static double DistanceBetween(Point3D point, Point3D other)
 		{
 			return point.Distance3D(other);
 		}
 
-		public static Rect Ⴅ(List<List<System.Windows.Point>> paths)
+		public static Rect TotalBounds(List<List<System.Windows.Point>> paths)
 		{
 			return paths.GetTotalBounds();
 		}
 
-		public static double Ⴈ(System.Windows.Point point, System.Windows.Point other)
+		public static double DistanceBetween(System.Windows.Point point, System.Windows.Point other)
 		{
 			return point.Distance(other);
 		}
@@ -76,12 +76,12 @@ namespace Geometry
 			return point.Bearing(other);
 		}
 
-		public static double Ⴐ(Point3D point, Point3D other)
+		public static double BearingTo(Point3D point, Point3D other)
 		{
 			return point.Bearing(other);
 		}
 
-		public static double Ⴃ(System.Windows.Point point, System.Windows.Point other)
+		public static double BearingTo(System.Windows.Point point, System.Windows.Point other)
 		{
 			return point.AngleTo(other);
 		}
@@ -124,12 +124,12 @@ namespace Geometry
 			return point.OffsetByPolar(angle, distance);
 		}
 
-		public static Point3D Ⴃ(Point3D point, double angle, double distance)
+		public static Point3D PolarOffset(Point3D point, double angle, double distance)
 		{
 			return point.OffsetByPolar(angle, distance);
 		}
 
-		public static System.Windows.Point Ⴗ(System.Windows.Point point, double angle, double distance)
+		public static System.Windows.Point PolarOffset(System.Windows.Point point, double angle, double distance)
 		{
 			return point.OffsetPolar(angle, distance);
 		}
@@ -154,7 +154,7 @@ namespace Geometry
 			return point.OffsetTowards(target, distance);
 		}
 
-		public static Point3D Ⴐ(Point3D point, Point3D target, double distance)
+		public static Point3D OffsetToward(Point3D point, Point3D target, double distance)
 		{
 			return point.OffsetTowards(target, distance);
 		}
@@ -212,12 +212,12 @@ namespace Geometry
 			return point.Midpoint(other);
 		}
 
-		public static System.Windows.Point Ⴓ(System.Windows.Point point, System.Windows.Point other)
+		public static System.Windows.Point Halfway(System.Windows.Point point, System.Windows.Point other)
 		{
 			return point.Midpoint(other);
 		}
 
-		public static Point3D Ⴀ(Point3D point, Point3D other)
+		public static Point3D Halfway(Point3D point, Point3D other)
 		{
 			return point.Midpoint(other);
 		}
@@ -255,7 +255,7 @@ namespace Geometry
 			return point.ToPoint3D();
 		}
 
-		public static Point3D Ⴃ(System.Windows.Point point)
+		public static Point3D AsPoint3D(System.Windows.Point point)
 		{
 			return point.ToPoint3D();
 		}
@@ -270,7 +270,7 @@ namespace Geometry
 			return vector.VectorToPoint();
 		}
 
-		public static Point3D Ⴓ(Vector3D vector)
+		public static Point3D AsPoint3D(Vector3D vector)
 		{
 			return vector.VectorToPoint();
 		}
@@ -295,7 +295,7 @@ namespace Geometry
 			return point.ToVector();
 		}
 
-		public static Vector3D Ⴍ(Point3D point)
+		public static Vector3D AsVector(Point3D point)
 		{
 			return point.ToVector();
 		}
@@ -310,7 +310,7 @@ namespace Geometry
 			return vector.VectorLength();
 		}
 
-		public static double Ⴜ(Vector3D vector)
+		public static double LengthOf(Vector3D vector)
 		{
 			return vector.VectorLength();
 		}
@@ -345,7 +345,7 @@ namespace Geometry
 			return points.BoundingBox();
 		}
 
-		public static Rect3D Ⴄ(List<Point3D> points)
+		public static Rect3D BoundsOf(List<Point3D> points)
 		{
 			return points.BoundingBox();
 		}
@@ -370,7 +370,7 @@ namespace Geometry
 			editor.TextChanged += handler;
 		}
 
-		internal static void ႨႠ(Window window, FontFamily fontFamily, int key1, int key2)
+		internal static void SetFontFamily(Window window, FontFamily fontFamily, int key1, int key2)
 		{
 			window.FontFamily = fontFamily;
 		}

@@ -53,7 +53,7 @@ namespace Geometry
 			return point.ToPoint3D();
 		}
 
-		public static Point3D Ⴃ(Point point)
+		public static Point3D AsPoint3D(Point point)
 		{
 			return point.ToPoint3D();
 		}
@@ -63,7 +63,7 @@ namespace Geometry
 			return span.Seconds;
 		}
 
-		internal static int Ⴀ(ref TimeSpan span, int key1, int key2)
+		internal static int SecondsOf(ref TimeSpan span, int key1, int key2)
 		{
 			return span.Seconds;
 		}

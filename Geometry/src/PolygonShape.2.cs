@@ -264,15 +264,15 @@ namespace Geometry
             // Vertices 0 to 3 are a translucent fill in strip order at 0.2 alpha. Vertices 4 to 8
             // are the opaque border, closed by repeating TopLeft. OnAttached draws them as the
             // ranges (0, 2) and (4, 4).
-            r[ 0 ] = new ColoredVertex( PointMath.Ⴃ( frame.TopLeft ), fill );
-            r[ 1 ] = new ColoredVertex( PointMath.Ⴃ( frame.TopRight ), fill );
-            r[ 2 ] = new ColoredVertex( PointMath.Ⴃ( frame.BottomLeft ), fill );
-            r[ 3 ] = new ColoredVertex( PointMath.Ⴃ( frame.BottomRight ), fill );
-            r[ 4 ] = new ColoredVertex( PointMath.Ⴃ( frame.TopLeft ), color );
-            r[ 5 ] = new ColoredVertex( PointMath.Ⴃ( frame.TopRight ), color );
-            r[ 6 ] = new ColoredVertex( PointMath.Ⴃ( frame.BottomRight ), color );
-            r[ 7 ] = new ColoredVertex( PointMath.Ⴃ( frame.BottomLeft ), color );
-            r[ 8 ] = new ColoredVertex( PointMath.Ⴃ( frame.TopLeft ), color );
+            r[ 0 ] = new ColoredVertex( PointMath.AsPoint3D( frame.TopLeft ), fill );
+            r[ 1 ] = new ColoredVertex( PointMath.AsPoint3D( frame.TopRight ), fill );
+            r[ 2 ] = new ColoredVertex( PointMath.AsPoint3D( frame.BottomLeft ), fill );
+            r[ 3 ] = new ColoredVertex( PointMath.AsPoint3D( frame.BottomRight ), fill );
+            r[ 4 ] = new ColoredVertex( PointMath.AsPoint3D( frame.TopLeft ), color );
+            r[ 5 ] = new ColoredVertex( PointMath.AsPoint3D( frame.TopRight ), color );
+            r[ 6 ] = new ColoredVertex( PointMath.AsPoint3D( frame.BottomRight ), color );
+            r[ 7 ] = new ColoredVertex( PointMath.AsPoint3D( frame.BottomLeft ), color );
+            r[ 8 ] = new ColoredVertex( PointMath.AsPoint3D( frame.TopLeft ), color );
             return r;
         }
         private ColoredVertex[] CreateCornerVertices()
@@ -460,7 +460,7 @@ namespace Geometry
             {
                 // The starting best is the element's own point, so the anchor moves only if an
                 // edge point lies closer to the click than that.
-                Point3D best = points.Ⴄ();
+                Point3D best = points.LastVertex();
                 double bestDistance = VectorMath.Ⴅ( best, target );
                 for (var j2 = 0;
                     j2 < contour.Count;

@@ -28,7 +28,7 @@ namespace Geometry
             return this.First();
         }
 
-        public System.Windows.Media.Media3D.Point3D Ⴓ()
+        public System.Windows.Media.Media3D.Point3D FirstVertex()
         {
             return this.First();
         }

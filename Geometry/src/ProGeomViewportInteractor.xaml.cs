@@ -188,7 +188,7 @@ namespace Geometry
             // Right-button release within 10 units of where the right button went down counts as a
             // click, not a drag, and clears pending state; farther releases keep state so a
             // right-drag view move is not undone.
-            double distance = PointMath.Ⴈ(MousePositionHelper.GetMousePosition(e, sender as Control, 594, 557), LastPoint);
+            double distance = PointMath.DistanceBetween(MousePositionHelper.GetMousePosition(e, sender as Control, 594, 557), LastPoint);
             if (distance < 10d)
                 ClearState();
         }

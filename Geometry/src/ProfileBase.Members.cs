@@ -7,7 +7,7 @@ namespace Geometry {
 			return this.StepCandidate(ref box, face);
 		}
 
-		public bool ႣႷ(ref Box3D box, MeshFace face) {
+		public bool TouchesFace(ref Box3D box, MeshFace face) {
 			return this.StepCandidate(ref box, face);
 		}
 	}

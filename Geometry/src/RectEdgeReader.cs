@@ -4,7 +4,7 @@ namespace Geometry
 {
     public static class RectEdgeReader
     {
-        internal static Point Ⴅ(ref Rect rect, int key1, int key2)
+        internal static Point GetTopRight(ref Rect rect, int key1, int key2)
         {
             return rect.TopRight;
         }

@@ -12,7 +12,7 @@ namespace Geometry
             return rect.Right;
         }
 
-        internal static bool Ⴀ(ref Rect rect, Rect other, int key1, int key2)
+        internal static bool Overlaps(ref Rect rect, Rect other, int key1, int key2)
         {
             return rect.IntersectsWith(other);
         }

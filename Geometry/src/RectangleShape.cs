@@ -44,7 +44,7 @@ namespace Geometry
 
 		protected override void OnStateChanged()
 		{
-			Points.Ⴈ();
+			Points.FirstVertex();
 			Context.ReleaseSegment(Resources);
 			// The segment has exactly 9 vertices, matching the array from BuildVertices.
 			Resources = Context.CreateVertexSegment(9, Context.Device().WriteOnlyUsage(), true);
@@ -86,22 +86,22 @@ namespace Geometry
 			// trace the frame outline and end back at the start corner, so the outline is closed.
 			ColoredVertex[] vertices = new ColoredVertex[9];
 
-			vertices[0] = new ColoredVertex(new Point3D(Points.Ⴈ().X, Points.Ⴈ().Y + height, 0), Tint);
+			vertices[0] = new ColoredVertex(new Point3D(Points.FirstVertex().X, Points.FirstVertex().Y + height, 0), Tint);
 
-			vertices[1] = new ColoredVertex(new Point3D(Points.Ⴈ().X, Points.Ⴈ().Y, 0), Tint);
+			vertices[1] = new ColoredVertex(new Point3D(Points.FirstVertex().X, Points.FirstVertex().Y, 0), Tint);
 
-			vertices[2] = new ColoredVertex(new Point3D(Points.Ⴈ().X + width, Points.Ⴈ().Y + height, 0), Tint);
+			vertices[2] = new ColoredVertex(new Point3D(Points.FirstVertex().X + width, Points.FirstVertex().Y + height, 0), Tint);
 
-			vertices[3] = new ColoredVertex(new Point3D(Points.Ⴈ().X + width, Points.Ⴈ().Y, 0), Tint);
+			vertices[3] = new ColoredVertex(new Point3D(Points.FirstVertex().X + width, Points.FirstVertex().Y, 0), Tint);
 
-			vertices[4] = new ColoredVertex(new Point3D(Points.Ⴈ().X, Points.Ⴈ().Y, 0), frameColor);
-			vertices[5] = new ColoredVertex(new Point3D(Points.Ⴈ().X, Points.Ⴈ().Y + height, 0), frameColor);
+			vertices[4] = new ColoredVertex(new Point3D(Points.FirstVertex().X, Points.FirstVertex().Y, 0), frameColor);
+			vertices[5] = new ColoredVertex(new Point3D(Points.FirstVertex().X, Points.FirstVertex().Y + height, 0), frameColor);
 
-			vertices[6] = new ColoredVertex(new Point3D(Points.Ⴈ().X + width, Points.Ⴈ().Y + height, 0), frameColor);
+			vertices[6] = new ColoredVertex(new Point3D(Points.FirstVertex().X + width, Points.FirstVertex().Y + height, 0), frameColor);
 
-			vertices[7] = new ColoredVertex(new Point3D((Points.Ⴈ().X + width), Points.Ⴈ().Y, 0), frameColor);
+			vertices[7] = new ColoredVertex(new Point3D((Points.FirstVertex().X + width), Points.FirstVertex().Y, 0), frameColor);
 
-			vertices[8] = new ColoredVertex(new Point3D((Points.Ⴈ().X), Points.Ⴈ().Y, 0), frameColor);
+			vertices[8] = new ColoredVertex(new Point3D((Points.FirstVertex().X), Points.FirstVertex().Y, 0), frameColor);
 
 			return vertices;
 		}

@@ -65,7 +65,7 @@ namespace Geometry
 				}
 				if(SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecodeString4(1467999030), false))
 				{
-					string proxyAddress = SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecryptString2(687115316), StringDecoder.DecodeString3(1540053451));
+					string proxyAddress = SettingsStore2.FieldAccessor.GetText(StringDecoder.DecryptString2(687115316), StringDecoder.DecodeString3(1540053451));
 					// A proxy is built only when the stored address differs from the default
 					// value; otherwise the request keeps the system default proxy.
 					if(proxyAddress != StringDecoder.DecodeString6(224054228))
@@ -74,7 +74,7 @@ namespace Geometry
 						// When the stored credential mode equals its own default, the logged-on
 						// Windows credentials are used. Any other value uses the stored user name
 						// and password.
-						if(SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecodeString3(1540053298), StringDecoder.DecryptString2(687115555)) == StringDecoder.DecryptString2(687115555))
+						if(SettingsStore2.FieldAccessor.GetText(StringDecoder.DecodeString3(1540053298), StringDecoder.DecryptString2(687115555)) == StringDecoder.DecryptString2(687115555))
 						{
 							proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
 							proxy.UseDefaultCredentials = true;
@@ -82,7 +82,7 @@ namespace Geometry
 						}
 						else
 						{
-							proxy.Credentials = new System.Net.NetworkCredential(SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecryptString(1890623883), StringDecoder.DecodeString6(224054228)), SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecryptString(1890623880), StringDecoder.DecodeString6(224054228)));
+							proxy.Credentials = new System.Net.NetworkCredential(SettingsStore2.FieldAccessor.GetText(StringDecoder.DecryptString(1890623883), StringDecoder.DecodeString6(224054228)), SettingsStore2.FieldAccessor.GetText(StringDecoder.DecryptString(1890623880), StringDecoder.DecodeString6(224054228)));
 							Logger2.WriteLog(new object[] { StringDecoder.Decrypt(957506333) });
 						}
 						request.Proxy = proxy;
@@ -131,11 +131,11 @@ namespace Geometry
 				}
 				if(SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecryptString2(687115318), false))
 				{
-					string proxyAddress = SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.ResolveString(1017064514), StringDecoder.DecodeString(540082149));
+					string proxyAddress = SettingsStore2.FieldAccessor.GetText(StringDecoder.ResolveString(1017064514), StringDecoder.DecodeString(540082149));
 					if(proxyAddress != StringDecoder.Decrypt(957506102))
 					{
 						var proxy = new System.Net.WebProxy(proxyAddress, true);
-						if(SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecodeString(540081894), StringDecoder.ResolveString(1017064632)) == StringDecoder.ResolveString(1017064632))
+						if(SettingsStore2.FieldAccessor.GetText(StringDecoder.DecodeString(540081894), StringDecoder.ResolveString(1017064632)) == StringDecoder.ResolveString(1017064632))
 						{
 							proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
 							proxy.UseDefaultCredentials = true;
@@ -143,7 +143,7 @@ namespace Geometry
 						}
 						else
 						{
-							proxy.Credentials = new System.Net.NetworkCredential(SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecodeString2(1906432631), StringDecoder.Decrypt(957506102)), SettingsStore2.FieldAccessor.Ⴐ(StringDecoder.DecodeString2(1906432630), StringDecoder.Decrypt(957506102)));
+							proxy.Credentials = new System.Net.NetworkCredential(SettingsStore2.FieldAccessor.GetText(StringDecoder.DecodeString2(1906432631), StringDecoder.Decrypt(957506102)), SettingsStore2.FieldAccessor.GetText(StringDecoder.DecodeString2(1906432630), StringDecoder.Decrypt(957506102)));
 							Logger2.WriteLog(new object[] { StringDecoder.DecodeString4(1467999026) });
 						}
 						request.Proxy = proxy;

@@ -83,7 +83,7 @@ namespace Geometry
             Attach(manager, pool);
         }
 
-        public void ႣႷ(Color value)
+        public void ApplyColor(Color value)
         {
             SetColor(value);
         }

@@ -66,11 +66,11 @@ namespace Geometry
 		{
 			this.SetPosition(position);
 		}
-		public void ႠႨ(System.Windows.Media.Media3D.Point3D position)
+		public void PlaceAt(System.Windows.Media.Media3D.Point3D position)
 		{
 			this.SetPosition(position);
 		}
-		public static void ႤႠႥ()
+		public static void FreeSharedBuffer()
 		{
 			RingMarker.ReleaseSharedBuffer();
 		}

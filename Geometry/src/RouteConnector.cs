@@ -89,7 +89,7 @@ namespace Geometry
                         // Of the two points where the line from the center through the pick point
                         // crosses the circle, the nearer one is kept, so the leader starts on the
                         // rim on the side the user picked.
-                        if (PointMath.Ⴅ(point, hits[0]) < PointMath.Ⴅ(point, hits[1]))
+                        if (PointMath.DistanceBetween(point, hits[0]) < PointMath.DistanceBetween(point, hits[1]))
                             point = hits[0];
                         else
                             point = hits[1];
@@ -102,7 +102,7 @@ namespace Geometry
                         // Same snapping as for circles, measured from the arc's pivot; the label
                         // text is the radius, not the diameter.
                         hits = new Line2(arc.Pivot, point).IntersectCircle(arc.Pivot, arc.Radius);
-                        if (PointMath.Ⴅ(point, hits[0]) < PointMath.Ⴅ(point, hits[1]))
+                        if (PointMath.DistanceBetween(point, hits[0]) < PointMath.DistanceBetween(point, hits[1]))
                             point = hits[0];
                         else
                             point = hits[1];
@@ -139,13 +139,13 @@ namespace Geometry
             double length;
             vertices = new ColoredVertex[3];
             length = 3.0 * CurveMath.ic;
-            angle = PointMath.Ⴐ(tip, tail);
+            angle = PointMath.BearingTo(tip, tail);
             // The arrow base lies 3 units back from the tip toward the tail, and the two side
             // corners sit 1.5 units to each side of it, so the head is 3 long and 3 wide.
-            basePoint = PointMath.Ⴐ(tip, tail, length);
+            basePoint = PointMath.OffsetToward(tip, tail, length);
             vertices[0] = new ColoredVertex(tip, color);
-            vertices[1] = new ColoredVertex(PointMath.Ⴃ(basePoint, angle + 90, 1.5 * CurveMath.ic), color);
-            vertices[2] = new ColoredVertex(PointMath.Ⴃ(basePoint, angle - 90, 1.5 * CurveMath.ic), color);
+            vertices[1] = new ColoredVertex(PointMath.PolarOffset(basePoint, angle + 90, 1.5 * CurveMath.ic), color);
+            vertices[2] = new ColoredVertex(PointMath.PolarOffset(basePoint, angle - 90, 1.5 * CurveMath.ic), color);
             return vertices;
         }
         void UpdateBuffers(Point3D point, Color color)
@@ -190,8 +190,8 @@ namespace Geometry
             transform.Translate(-labelBounds.Width / 2, -labelBounds.Height);
             transform.Translate(anchor.X, anchor.Y);
             labelBounds.Transform(transform);
-            topLeft = PointMath2.Ⴃ(labelBounds.TopLeft);
-            bottomRight = PointMath2.Ⴃ(labelBounds.BottomRight);
+            topLeft = PointMath2.AsPoint3D(labelBounds.TopLeft);
+            bottomRight = PointMath2.AsPoint3D(labelBounds.BottomRight);
             // Widens the frame to reach the leader end point and shifts it down by one unit, the
             // same unit the anchor was raised by.
             topLeft = new Point3D(Math.Min(topLeft.X, point.X), topLeft.Y - CurveMath.ic, 0);

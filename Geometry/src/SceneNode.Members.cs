@@ -20,7 +20,7 @@ namespace Geometry
             return ToVertexList();
         }
 
-        public SegmentPath ႨႳႣ()
+        public SegmentPath AsSegmentPath()
         {
             return ToVertexList();
         }

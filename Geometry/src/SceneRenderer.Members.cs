@@ -120,32 +120,32 @@ namespace Geometry
 			SetRotationAxis(x, y, z, angle);
 		}
 
-		public void ႳႭႨ()
+		public void SaveTransform()
 		{
 			PushMatrix();
 		}
 
-		public void ႳႤႨ()
+		public void ResetTransform()
 		{
 			LoadIdentity();
 		}
 
-		public void ႤႠႳ(Point3D point)
+		public void TranslateTo(Point3D point)
 		{
 			SetPosition(point);
 		}
 
-		public void ႤႷ(double x, double y, double z)
+		public void ScaleBy(double x, double y, double z)
 		{
 			Scale(x, y, z);
 		}
 
-		public void ႳႳႤ()
+		public void CommitTransform()
 		{
 			ApplyTransform();
 		}
 
-		public void ႳႰႤ()
+		public void RestoreTransform()
 		{
 			PopMatrix();
 		}
@@ -181,7 +181,7 @@ namespace Geometry
 			return Camera;
 		}
 
-		public ViewportBase ႳႭႳ()
+		public ViewportBase CurrentCamera()
 		{
 			return Camera;
 		}
@@ -272,7 +272,7 @@ namespace Geometry
 			return GetTextRenderer(name, size, italic, bold);
 		}
 
-		public TextRendererBase ႤႰ(string name, double size, bool italic, bool bold)
+		public TextRendererBase AcquireTextRenderer(string name, double size, bool italic, bool bold)
 		{
 			return GetTextRenderer(name, size, italic, bold);
 		}
@@ -282,17 +282,17 @@ namespace Geometry
 			ReleaseFont(renderer);
 		}
 
-		public void ႤႣႣ(TextRendererBase renderer)
+		public void FreeTextRenderer(TextRendererBase renderer)
 		{
 			ReleaseFont(renderer);
 		}
 
-		public double ႳႠ(string name, double size, bool italic, bool bold)
+		public double GetBaseline(string name, double size, bool italic, bool bold)
 		{
 			return GetTextDescent(name, size, italic, bold);
 		}
 
-		public double ႤႼ(string name, double size, bool italic, bool bold)
+		public double TextBaseline(string name, double size, bool italic, bool bold)
 		{
 			return GetTextDescent(name, size, italic, bold);
 		}
@@ -417,7 +417,7 @@ namespace Geometry
 		public int GetBufferUsage() { return SourceBlend; }
 		public int ColoredVertexSize() { return SourceBlend; }
 		public int DefaultFormat() { return SourceBlend; }
-		public int ႳႥႷ() { return SourceBlend; }
+		public int BufferUsageCode() { return SourceBlend; }
 
 		// Point list.
 		public int PointListType() { return MinFilter; }
@@ -430,7 +430,7 @@ namespace Geometry
 		public int GetLineTopology() { return MagFilter; }
 		public int LinePrimitive() { return MagFilter; }
 		public int CurrentMode() { return MagFilter; }
-		public int ႳႳႼ() { return MagFilter; }
+		public int LineListCode() { return MagFilter; }
 
 		// Line strip.
 		public int LineStrip() { return MipFilter; }
@@ -451,7 +451,7 @@ namespace Geometry
 		public int NextIndex() { return MipFilter; }
 		public int GetColor() { return MipFilter; }
 		public int GetLineMode() { return MipFilter; }
-		public int ႳႥႠ() { return MipFilter; }
+		public int LineStripCode() { return MipFilter; }
 
 		// Triangle list.
 		public int TriangleList() { return AddressU; }
@@ -464,16 +464,16 @@ namespace Geometry
 		public int FillTechnique() { return AddressU; }
 		public int TubeTechnique() { return AddressU; }
 		public int GetThickLineMode() { return AddressU; }
-		public int ႳႥႤ() { return AddressU; }
+		public int TriangleListCode() { return AddressU; }
 
 		// Triangle strip.
 		public int TriangleStrip() { return AddressV; }
 		public int GetTriangleStrip() { return AddressV; }
 		public int TriangleStripType() { return AddressV; }
-		public int ႳႥႳ() { return AddressV; }
+		public int TriangleStripCode() { return AddressV; }
 
 		// Triangle fan.
 		public int TriangleFanType() { return AddressW; }
-		public int ႳႥႥ() { return AddressW; }
+		public int TriangleFanCode() { return AddressW; }
 	}
 }

@@ -7,27 +7,27 @@ namespace Geometry
     /// </summary>
     public partial class SceneViewport
     {
-        public void ႨႥ(EventHandler handler)
+        public void AddColorChangedHandler(EventHandler handler)
         {
             this.ColorChanged += handler;
         }
 
-        public void ႨႣ(EventHandler handler)
+        public void AddDismissedHandler(EventHandler handler)
         {
             this.Dismissed += handler;
         }
 
-        public void ႨႭ(ColorChangedHandler handler)
+        public void AddStateChangedHandler(ColorChangedHandler handler)
         {
             this.StateChanged += handler;
         }
 
-        public void ႨႼ()
+        public void EnterSelectMode()
         {
             this.SetModeSelect();
         }
 
-        public void ႤႥ(bool force)
+        public void RefreshView(bool force)
         {
             this.RefreshDisplay(force);
         }

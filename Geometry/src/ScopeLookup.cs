@@ -17,7 +17,7 @@ namespace Geometry
         /// <summary>
         /// The result of calling the named method on the script object.
         /// </summary>
-        internal static object Ⴗ(TORVITRO.Script.Script script, object instance, string name, int key1, int key2)
+        internal static object InvokeScriptMethod(TORVITRO.Script.Script script, object instance, string name, int key1, int key2)
         {
             return script.Method(instance, name);
         }

@@ -314,7 +314,7 @@ namespace Geometry
 		}
 
 		// The settings lists show each function under this name.
-		public string ႼႳ()
+		public string GetDisplayName()
 		{
 			return this.DisplayName();
 		}

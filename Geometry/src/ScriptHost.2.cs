@@ -136,7 +136,7 @@ namespace Geometry
             {
                 // Reset up front so that a reload after an earlier failure can succeed.
                 this.isLoaded = true;
-                object[] loading = new object[] { SyntaxColorizer.JoinThree("Loading parameter file ", PathHelper.Ⴓ(this.sourcePath), ". -110 (889x32)", 849, 845) };
+                object[] loading = new object[] { SyntaxColorizer.JoinThree("Loading parameter file ", PathHelper.GetNameWithExtension(this.sourcePath), ". -110 (889x32)", 849, 845) };
                 global::Geometry.Logger.WriteLog((object[]) loading);
                 this.source = SplashWindow.ReadFileText(this.sourcePath, 555, 516);
                 Document2.RunScript(this.script, this.source, 160, 147);
@@ -159,13 +159,13 @@ namespace Geometry
                 this.scriptObject = global::Geometry.ႣႥ.Ⴍ(this.script, StringDecoder.DecodeString3(1419166785), 386, 430);
                 // name must be set before RestoreSettings, because it prefixes every stored
                 // setting key.
-                this.name = PathHelper.Ⴗ(PathHelper.Ⴅ(this.sourcePath, StringDecoder.DecodeString2(673209526)), "ends");
-                ScopeLookup.Ⴗ(this.script, this.scriptObject, "comMap", 680, 701);
+                this.name = PathHelper.BeforeFirst(PathHelper.AfterLast(this.sourcePath, StringDecoder.DecodeString2(673209526)), "ends");
+                ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "comMap", 680, 701);
                 // The current resource value is passed to the script before title is read, so the
                 // title reflects it.
                 RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString2(673210041), new object[] { global::Geometry.Localizer.ResourceLookup.GetLanguage() }, 1011, 941);
-                this.title = ValueConverter.Ⴗ(ScopeLookup.Ⴗ(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166784), 300, 313), 326, 282);
-                this.header = ValueConverter.Ⴗ(ScopeLookup.Ⴗ(this.script, this.scriptObject, "fileFilter", 752, 741), 458, 406);
+                this.title = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166784), 300, 313), 326, 282);
+                this.header = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "fileFilter", 752, 741), 458, 406);
                 // Falls back to 6 when the script does not provide the value.
                 this.tabSize = this.GetTabWidth();
                 // Restoring here, after scriptObject and name exist, lets saved values be pushed
@@ -175,7 +175,7 @@ namespace Geometry
                 // loading continues.
                 try
                 {
-                    this.extension = ValueConverter.Ⴗ(ScopeLookup.Ⴗ(this.script, this.scriptObject, "extensions", 58, 47), 187, 231);
+                    this.extension = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "extensions", 58, 47), 187, 231);
                 }
                 catch (Exception extensionError)
                 {
@@ -185,7 +185,7 @@ namespace Geometry
                 }
                 try
                 {
-                    string encodingName = ValueConverter.Ⴗ(ScopeLookup.Ⴗ(this.script, this.scriptObject, "encoding", 587, 606), 492, 432);
+                    string encodingName = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "encoding", 587, 606), 492, 432);
                     // Names are matched in order. Anything that is not one of these names is
                     // treated as a numeric code page.
                     if (encodingName != null && global::Geometry.MeshBuilder.StringEquals(encodingName, "R8", 851, 888))
@@ -272,7 +272,7 @@ namespace Geometry
         {
             object[] args = new object[] { global::Geometry.Localizer.ResourceLookup.GetLanguage() };
             RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166786), args, 446, 480);
-            this.title = ScopeLookup.Ⴗ(this.script, this.scriptObject, StringDecoder.ResolveString(1296866542), 496, 485).ToString();
+            this.title = ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, StringDecoder.ResolveString(1296866542), 496, 485).ToString();
         }
 
         /// <summary>
@@ -285,7 +285,7 @@ namespace Geometry
             global::Geometry.AppPaths.BeginState(false);
             try
             {
-                object values = ScopeLookup.Ⴗ(this.script, this.scriptObject, "view3dMinimumSize", 954, 943);
+                object values = ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "view3dMinimumSize", 954, 943);
                 try
                 {
                     System.Collections.IList list = (System.Collections.IList) values;
@@ -324,7 +324,7 @@ namespace Geometry
             global::Geometry.AppPaths.BeginState(false);
             try
             {
-                object values = ScopeLookup.Ⴗ(this.script, this.scriptObject, "view3dViewArea", 898, 919);
+                object values = ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "view3dViewArea", 898, 919);
                 try
                 {
                     System.Collections.IList list = (System.Collections.IList) values;
@@ -417,7 +417,7 @@ namespace Geometry
         {
             try
             {
-                return (int) ScopeLookup.Ⴗ(this.script, this.scriptObject, "numV", 131, 150);
+                return (int) ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "numV", 131, 150);
             }
             catch (Exception error)
             {
@@ -433,7 +433,7 @@ namespace Geometry
         {
             try
             {
-                return (int) ScopeLookup.Ⴗ(this.script, this.scriptObject, "dictionaryFileIndex", 216, 205);
+                return (int) ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "dictionaryFileIndex", 216, 205);
             }
             catch (Exception)
             {
@@ -479,7 +479,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "flagDouble", 643, 662);
+                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "flagDouble", 643, 662);
                 return value == null ? "0" : ValueConverter.Ⴗ(value, 676, 760);
             }
             catch (Exception error)
@@ -496,7 +496,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeStartTime", 803, 822);
+                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeStartTime", 803, 822);
                 return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 808, 884);
             }
             catch (Exception error)
@@ -529,7 +529,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeDataPoints", 229, 240);
+                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDataPoints", 229, 240);
                 return value == null ? "-1" : ValueConverter.Ⴗ(value, 432, 492);
             }
             catch (Exception error)
@@ -543,7 +543,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "oCheck", 970, 991);
+                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "oCheck", 970, 991);
                 return value == null ? "-1" : ValueConverter.Ⴗ(value, 906, 982);
             }
             catch (Exception error)
@@ -557,7 +557,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeTabletCheck", 379, 366);
+                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeTabletCheck", 379, 366);
                 return value == null ? "0" : ValueConverter.Ⴗ(value, 5, 89);
             }
             catch (Exception error)
@@ -694,7 +694,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "handleNameStr", 536, 525);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "handleNameStr", 536, 525);
                 return value == null ? StringDecoder.DecodeString4(877434034) : ValueConverter.Ⴗ(value, 124, 32);
             }
             catch (Exception error)
@@ -708,7 +708,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "strOut", 885, 864);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strOut", 885, 864);
                 return value == null ? StringDecoder.Decode(1825513560) : ValueConverter.Ⴗ(value, 867, 831);
             }
             catch (Exception error)
@@ -722,7 +722,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "include3dPointGroup", 718, 731);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include3dPointGroup", 718, 731);
                 return value == null ? StringDecoder.DecodeString3(1419167300) : ValueConverter.Ⴗ(value, 45, 113);
             }
             catch (Exception error)
@@ -750,7 +750,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "image2", 614, 627);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "image2", 614, 627);
                 return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.Ⴗ(value, 548, 632);
             }
             catch (Exception error)
@@ -764,7 +764,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "findPathStr", 5, 16);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "findPathStr", 5, 16);
                 return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 426, 502);
             }
             catch (Exception error)
@@ -778,7 +778,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "include2dPointGroups", 612, 625);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include2dPointGroups", 612, 625);
                 return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 14, 82);
             }
             catch (Exception error)
@@ -792,7 +792,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "strErr", 549, 560);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strErr", 549, 560);
                 return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 47, 115);
             }
             catch (Exception error)
@@ -806,7 +806,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "include3dString", 518, 531);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include3dString", 518, 531);
                 return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 349, 257);
             }
             catch (Exception error)
@@ -820,7 +820,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeDeltaArcs", 694, 675);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDeltaArcs", 694, 675);
                 return value == null ? StringDecoder.DecodeString(1266591437) : ValueConverter.Ⴗ(value, 61, 97);
             }
             catch (Exception error)
@@ -834,7 +834,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "table2", 590, 603);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "table2", 590, 603);
                 return value == null ? StringDecoder.DecodeString4(877434034) : ValueConverter.Ⴗ(value, 4, 88);
             }
             catch (Exception error)
@@ -848,7 +848,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "include2dString", 852, 833);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include2dString", 852, 833);
                 return value == null ? StringDecoder.Decode(1825513560) : ValueConverter.Ⴗ(value, 735, 643);
             }
             catch (Exception error)
@@ -862,7 +862,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeArrays", 546, 567);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeArrays", 546, 567);
                 return value == null ? StringDecoder.DecodeString3(1419167300) : ValueConverter.Ⴗ(value, 464, 396);
             }
             catch (Exception error)
@@ -876,7 +876,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeTapeMeasure", 643, 662);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeTapeMeasure", 643, 662);
                 return value == null ? StringDecoder.DecryptString(65597238) : ValueConverter.Ⴗ(value, 975, 915);
             }
             catch (Exception error)
@@ -890,7 +890,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "sketch2d", 414, 395);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "sketch2d", 414, 395);
                 return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.Ⴗ(value, 290, 382);
             }
             catch (Exception error)
@@ -904,7 +904,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "useDXForArcs", 483, 502);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "useDXForArcs", 483, 502);
                 return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 941, 1009);
             }
             catch (Exception error)
@@ -918,7 +918,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "strResHtml", 864, 885);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strResHtml", 864, 885);
                 return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 34, 126);
             }
             catch (Exception error)
@@ -946,7 +946,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "dictionariesFile", 21, 0);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "dictionariesFile", 21, 0);
                 return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 536, 580);
             }
             catch (Exception error)
@@ -960,7 +960,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeDynamicArcs", 311, 290);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDynamicArcs", 311, 290);
                 return value == null ? StringDecoder.DecodeString(1266591437) : ValueConverter.Ⴗ(value, 972, 912);
             }
             catch (Exception error)
@@ -1030,7 +1030,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "strArrow", 142, 155);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strArrow", 142, 155);
                 return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.Ⴗ(value, 214, 138);
             }
             catch (Exception error)
@@ -1044,7 +1044,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "strAbout", 1018, 1007);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strAbout", 1018, 1007);
                 return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 999, 955);
             }
             catch (Exception error)
@@ -1058,7 +1058,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeDrips", 652, 665);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDrips", 652, 665);
                 return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 646, 730);
             }
             catch (Exception error)
@@ -1072,7 +1072,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "table3d", 627, 614);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "table3d", 627, 614);
                 return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 532, 584);
             }
             catch (Exception error)
@@ -1086,7 +1086,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "includeUnsaved", 296, 317);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeUnsaved", 296, 317);
                 return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 150, 202);
             }
             catch (Exception error)
@@ -1104,7 +1104,7 @@ namespace Geometry
         {
             try
             {
-                object value = global::Geometry.ScopeLookup.Ⴗ(this.script, this.scriptObject, "friction", 320, 341);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "friction", 320, 341);
                 return value == null ? true : ((bool) value);
             }
             catch (Exception error)

@@ -34,12 +34,12 @@ namespace Geometry
             return rect.Top;
         }
 
-        internal static double Ⴅ(ref Rect rect, int key1, int key2)
+        internal static double GetRectY(ref Rect rect, int key1, int key2)
         {
             return rect.Y;
         }
 
-        internal static string Ⴜ(System.Windows.Forms.FolderBrowserDialog dialog, int key1, int key2)
+        internal static string GetSelectedPath(System.Windows.Forms.FolderBrowserDialog dialog, int key1, int key2)
         {
             return dialog.SelectedPath;
         }

@@ -751,7 +751,7 @@ namespace Geometry
 
         bool IValueProvider.IsReadOnly(int index) { return this.EvaluateCondition(index); }
 
-        string IScriptTarget.ႨႳႥ() { return this.GetDisplayText(); }
+        string IScriptTarget.GetDescription() { return this.GetDisplayText(); }
 
         string DocumentPane2.Path() { return this.Path; }
 

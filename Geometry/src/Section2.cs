@@ -107,11 +107,11 @@ namespace Geometry
         {
           if (tag == StringDecoder.DecryptString(65597200))
           {
-            this.locked = PririTra.Script.Drill.Ⴗ(reader, 577, 572);
+            this.locked = PririTra.Script.Drill.ReadBoolValue(reader, 577, 572);
           }
           else if (tag == StringDecoder.DecodeString5(1122166621))
           {
-            this.option = PririTra.Script.Drill.Ⴗ(reader, 772, 889);
+            this.option = PririTra.Script.Drill.ReadBoolValue(reader, 772, 889);
           }
           else if (tag == StringDecoder.DecodeString(1266591485))
           {

@@ -19,7 +19,7 @@ namespace Geometry
             return this.ToPointList();
         }
 
-        public PointList ႨႠႷ()
+        public PointList AsPointList()
         {
             return this.ToPointList();
         }
@@ -29,12 +29,12 @@ namespace Geometry
             return this.ContainsPoint(point);
         }
 
-        public bool ႠႰ(Point3D point)
+        public bool Surrounds(Point3D point)
         {
             return this.ContainsPoint(point);
         }
 
-        public double ႨႳႣ()
+        public double TotalLength()
         {
             return this.Length();
         }

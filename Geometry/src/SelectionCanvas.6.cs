@@ -64,24 +64,24 @@ namespace Geometry
                     // sequence, so a later match replaces an earlier one. The horizontal, vertical
                     // and axis checks below run after them and override the matching coordinate,
                     // so alignment wins over the diagonal.
-                    if (Math.Abs(PointMath.Ⴃ(reference, box) - 45d) < 5d)
+                    if (Math.Abs(PointMath.BearingTo(reference, box) - 45d) < 5d)
                     {
-                        point = PointMath.Ⴗ(reference, 45d, PointMath.Ⴈ(reference, box));
+                        point = PointMath.PolarOffset(reference, 45d, PointMath.DistanceBetween(reference, box));
                         snapped = true;
                     }
-                    if (Math.Abs(PointMath.Ⴃ(reference, box) - 135d) < 5d)
+                    if (Math.Abs(PointMath.BearingTo(reference, box) - 135d) < 5d)
                     {
-                        point = PointMath.Ⴗ(reference, 135d, PointMath.Ⴈ(reference, box));
+                        point = PointMath.PolarOffset(reference, 135d, PointMath.DistanceBetween(reference, box));
                         snapped = true;
                     }
-                    if (Math.Abs(PointMath.Ⴃ(reference, box) - 225d) < 5d)
+                    if (Math.Abs(PointMath.BearingTo(reference, box) - 225d) < 5d)
                     {
-                        point = PointMath.Ⴗ(reference, 225d, PointMath.Ⴈ(reference, box));
+                        point = PointMath.PolarOffset(reference, 225d, PointMath.DistanceBetween(reference, box));
                         snapped = true;
                     }
-                    if (Math.Abs(PointMath.Ⴃ(reference, box) - 315d) < 5d)
+                    if (Math.Abs(PointMath.BearingTo(reference, box) - 315d) < 5d)
                     {
-                        point = PointMath.Ⴗ(reference, 315d, PointMath.Ⴈ(reference, box));
+                        point = PointMath.PolarOffset(reference, 315d, PointMath.DistanceBetween(reference, box));
                         snapped = true;
                     }
                     if (Math.Abs(box.Y - reference.Y) < tolerance)
@@ -114,12 +114,12 @@ namespace Geometry
                 // appears for the axis snap.
                 if (point.X == 0d)
                 {
-                    StartHandle.ႠႨ(PointMath.Ⴃ(point));
+                    StartHandle.PlaceAt(PointMath.AsPoint3D(point));
                     StartHandle.Visible(true);
                 }
                 if (point.Y == 0d && !StartHandle.Visible())
                 {
-                    EndHandle.ႠႨ(PointMath.Ⴃ(point));
+                    EndHandle.PlaceAt(PointMath.AsPoint3D(point));
                     EndHandle.Visible(true);
                 }
             }
@@ -343,7 +343,7 @@ namespace Geometry
                 if (hasBoth)
                 {
                     point = new Point(snapPoint.X, snapPoint.Y);
-                    StartHandle.ႠႨ(snapPoint);
+                    StartHandle.PlaceAt(snapPoint);
                     StartHandle.Visible(true);
                 }
                 else
@@ -353,17 +353,17 @@ namespace Geometry
                         // X is applied before Y, so the Y marker ends at the point that already
                         // has its X snapped.
                         point = new Point(snapX, point.Y);
-                        LeftMarker.SetEndpoints(xSource, PointMath.Ⴃ(point));
+                        LeftMarker.SetEndpoints(xSource, PointMath.AsPoint3D(point));
                         LeftMarker.Visible(true);
-                        StartHandle.ႠႨ(xSource);
+                        StartHandle.PlaceAt(xSource);
                         StartHandle.Visible(true);
                     }
                     if (hasY)
                     {
                         point = new Point(point.X, snapY);
-                        RightMarker.SetEndpoints(ySource, PointMath.Ⴃ(point));
+                        RightMarker.SetEndpoints(ySource, PointMath.AsPoint3D(point));
                         RightMarker.Visible(true);
-                        EndHandle.ႠႨ(ySource);
+                        EndHandle.PlaceAt(ySource);
                         EndHandle.Visible(true);
                     }
                 }
@@ -371,7 +371,7 @@ namespace Geometry
                 // XAxis follows the final point whenever any point snap occurred.
                 if (hasX || hasY || hasBoth)
                 {
-                    XAxis.PlaceAt(PointMath.Ⴃ(point));
+                    XAxis.PlaceAt(PointMath.AsPoint3D(point));
                     XAxis.Visible(true);
                 }
             }

@@ -229,15 +229,15 @@ namespace Geometry
 			System.Windows.Media.Color color;
 			System.Windows.Media.Color color2;
 			System.Windows.Media.Color color3;
-			this.CurrentScale = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623787), 1.0);
-			this.StrokeWidth = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623784), 10.0);
-			this.Opacity = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623785), 10.0);
-			this.Padding = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623782), 10.0);
-			this.Margin = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623783), 5.0);
-			this.Offset = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623780), 2.0);
-			this.RowSpacing = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623781), 2.0);
-			this.ColumnSpacing = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623778), 5.0);
-			this.Tolerance = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecryptString(1890623779), 5.0);
+			this.CurrentScale = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623787), 1.0);
+			this.StrokeWidth = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623784), 10.0);
+			this.Opacity = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623785), 10.0);
+			this.Padding = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623782), 10.0);
+			this.Margin = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623783), 5.0);
+			this.Offset = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623780), 2.0);
+			this.RowSpacing = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623781), 2.0);
+			this.ColumnSpacing = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623778), 5.0);
+			this.Tolerance = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecryptString(1890623779), 5.0);
 			this.ActiveOverlay.Color(MotionBridge.ResolveColor(770, 885));
 			GradientSeries overlay = this.ActiveOverlay;
 			float alpha = 0.7f;
@@ -248,13 +248,13 @@ namespace Geometry
 			color3 = MotionBridge.ResolveColor(1006, 921);
 			// The overlay fill has alpha 0.7 over color channels taken from the resolved colors.
 			overlay.SetFillColor(EditorControl.CreateColor(alpha, red, green, ItemTreePanel.ReadScaledBlue(ref color3, 464, 406), 60, 68));
-			this.ColumnCount = SettingsStore2.FieldAccessor.Ⴈ(StringDecoder.Decrypt(957506553), 4);
-			this.MainToolbar.SetOrder(SettingsStore2.FieldAccessor.Ⴈ(StringDecoder.DecodeString3(1540053077), 2));
-			this.MainToolbar.SetDepth(SettingsStore2.FieldAccessor.Ⴈ(StringDecoder.DecryptString(1890623776), 2));
-			this.MainToolbar.SetWidth(SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString4(1467999115), 10.0));
-			this.MainToolbar.SetHeight(SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString5(1434660813), 10.0));
-			this.ColorScheme.SetStartColor(SettingsStore2.FieldAccessor.Ⴀ(StringDecoder.DecodeString4(1467999114), ColorFactory.ColorFromRgb(170, 170, 170, 913, 918)));
-			this.ColorScheme.SetEndColor(SettingsStore2.FieldAccessor.Ⴀ(StringDecoder.DecodeString3(1540053078), System.Windows.Media.Color.FromRgb(200, 200, 200)));
+			this.ColumnCount = SettingsStore2.FieldAccessor.GetIntValue(StringDecoder.Decrypt(957506553), 4);
+			this.MainToolbar.SetOrder(SettingsStore2.FieldAccessor.GetIntValue(StringDecoder.DecodeString3(1540053077), 2));
+			this.MainToolbar.SetDepth(SettingsStore2.FieldAccessor.GetIntValue(StringDecoder.DecryptString(1890623776), 2));
+			this.MainToolbar.SetWidth(SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString4(1467999115), 10.0));
+			this.MainToolbar.SetHeight(SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString5(1434660813), 10.0));
+			this.ColorScheme.SetStartColor(SettingsStore2.FieldAccessor.GetColorValue(StringDecoder.DecodeString4(1467999114), ColorFactory.ColorFromRgb(170, 170, 170, 913, 918)));
+			this.ColorScheme.SetEndColor(SettingsStore2.FieldAccessor.GetColorValue(StringDecoder.DecodeString3(1540053078), System.Windows.Media.Color.FromRgb(200, 200, 200)));
 			this.IsPinned = SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecodeString(540081754), true);
 			this.IsDirtyView = SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.Decrypt(957506552), true);
 		}
@@ -264,25 +264,25 @@ namespace Geometry
 		/// </summary>
 		private void SaveSettings()
 		{
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecryptString(1890623787), this.CurrentScale);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.Decrypt(957506555), this.StrokeWidth);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString5(1434660814), this.Opacity);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecryptString2(687115420), this.Padding);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString(540081753), this.Margin);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecryptString(1890623780), this.Offset);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.Decrypt(957506554), this.RowSpacing);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString5(1434660815), this.ColumnSpacing);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecryptString2(687115423), this.Tolerance);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString(540081752), this.ActiveOverlay.Color());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString6(224053884), this.ColumnCount);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString2(1906432769), this.MainToolbar.IsReady());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString5(1434660808), this.MainToolbar.IsPending());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString3(1540053079), this.MainToolbar.GetWidth());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString(540081735), this.MainToolbar.GetHeight());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString6(224053883), this.ColorScheme.GetStartColor());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.Decrypt(957506456), this.ColorScheme.GetEndColor());
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString4(1467999113), this.IsPinned);
-			SettingsStore2.FieldAccessor.Ⴗ(StringDecoder.DecodeString3(1540053072), this.IsDirtyView);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecryptString(1890623787), this.CurrentScale);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.Decrypt(957506555), this.StrokeWidth);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString5(1434660814), this.Opacity);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecryptString2(687115420), this.Padding);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString(540081753), this.Margin);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecryptString(1890623780), this.Offset);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.Decrypt(957506554), this.RowSpacing);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString5(1434660815), this.ColumnSpacing);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecryptString2(687115423), this.Tolerance);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString(540081752), this.ActiveOverlay.Color());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString6(224053884), this.ColumnCount);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString2(1906432769), this.MainToolbar.IsReady());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString5(1434660808), this.MainToolbar.IsPending());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString3(1540053079), this.MainToolbar.GetWidth());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString(540081735), this.MainToolbar.GetHeight());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString6(224053883), this.ColorScheme.GetStartColor());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.Decrypt(957506456), this.ColorScheme.GetEndColor());
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString4(1467999113), this.IsPinned);
+			SettingsStore2.FieldAccessor.Put(StringDecoder.DecodeString3(1540053072), this.IsDirtyView);
 		}
 		/// <summary>
 		/// Sets the fixed render states. It runs at scene setup and again after every update or
@@ -416,7 +416,7 @@ namespace Geometry
 			// method. Without this, the old view would keep calling into a torn-down canvas.
 			this.Surface.GetView().ScaleChanged -= new System.EventHandler(this.OnPanelUpdated);
 			this.Surface.GetView().PositionChanged -= new System.EventHandler(this.OnPanelClosed);
-			RingMarker.ႤႠႥ();
+			RingMarker.FreeSharedBuffer();
 			CachedArcs.ResetCache();
 			ShapePiece.ResetHandlers();
 			LineEntity.ClearCaches();
@@ -526,7 +526,7 @@ namespace Geometry
 				{
 					this.DataSource.SetDataSource(this.SelectionRange);
 				}
-				RingMarker.ႤႠႥ();
+				RingMarker.FreeSharedBuffer();
 				CachedArcs.ResetCache();
 				ShapePiece.ResetHandlers();
 				// Requires ActiveTool to be non-null, because the earlier null check does not

@@ -95,17 +95,17 @@ namespace Geometry
 			remove { TxEvent -= value; }
 		}
 
-		public int Ⴄ()
+		public int PendingBytes()
 		{
 			return Retries();
 		}
 
-		public void Ⴈ(byte[] data)
+		public void SendBytes(byte[] data)
 		{
 			WriteBuffer(data);
 		}
 
-		public void Ⴈ()
+		public void DiscardAndClose()
 		{
 			Stop();
 		}

@@ -38,7 +38,7 @@ namespace Geometry
             this.SetValue(name, value);
         }
 
-        public void Ⴗ(string name, object value)
+        public void Put(string name, object value)
         {
             this.SetValue(name, value);
         }
@@ -112,7 +112,7 @@ namespace Geometry
             return this.GetIntOrDefault(name, defaultValue);
         }
 
-        public int Ⴈ(string name, int defaultValue)
+        public int GetIntValue(string name, int defaultValue)
         {
             return this.GetIntOrDefault(name, defaultValue);
         }
@@ -142,7 +142,7 @@ namespace Geometry
             return this.GetDoubleOrDefault(name, defaultValue);
         }
 
-        public double Ⴃ(string name, double defaultValue)
+        public double GetNumber(string name, double defaultValue)
         {
             return this.GetDoubleOrDefault(name, defaultValue);
         }
@@ -172,7 +172,7 @@ namespace Geometry
             return this.GetStringOrDefault(name, defaultValue);
         }
 
-        public string Ⴐ(string name, object defaultValue)
+        public string GetText(string name, object defaultValue)
         {
             return this.GetStringOrDefault(name, defaultValue);
         }
@@ -197,7 +197,7 @@ namespace Geometry
             return this.GetColorOrDefault(name, defaultValue);
         }
 
-        public Color Ⴀ(string name, Color defaultValue)
+        public Color GetColorValue(string name, Color defaultValue)
         {
             return this.GetColorOrDefault(name, defaultValue);
         }

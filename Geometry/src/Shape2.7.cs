@@ -78,26 +78,26 @@ namespace Geometry
                     continue;
                 }
 
-                Point3D first = candidate.Points2().Ⴈ();
-                Point3D last = candidate.Points2().Ⴄ();
-                Point3D tailEnd = tail.Points2().Ⴄ();
-                Point3D headStart = head.Points2().Ⴈ();
+                Point3D first = candidate.Points2().FirstVertex();
+                Point3D last = candidate.Points2().LastVertex();
+                Point3D tailEnd = tail.Points2().LastVertex();
+                Point3D headStart = head.Points2().FirstVertex();
                 // Arc ends are read from the first entry of GetSegments rather than from Points2.
                 if (candidate is ArcShape2)
                 {
                     PointList segment = (candidate as ArcShape2).GetSegments()[0];
-                    first = segment.Ⴈ();
-                    last = segment.Ⴄ();
+                    first = segment.FirstVertex();
+                    last = segment.LastVertex();
                 }
                 if (tail is ArcShape2)
                 {
                     PointList tailSegment = (tail as ArcShape2).GetSegments()[0];
-                    tailEnd = tailSegment.Ⴄ();
+                    tailEnd = tailSegment.LastVertex();
                 }
                 if (head is ArcShape2)
                 {
                     PointList headSegment = (head as ArcShape2).GetSegments()[0];
-                    headStart = headSegment.Ⴈ();
+                    headStart = headSegment.FirstVertex();
                 }
 
                 // A piece with at most one point is removed as degenerate, unless it is an arc
@@ -112,7 +112,7 @@ namespace Geometry
 
                 // Ends count as touching when closer than CurveMath.hw; the tail is tried before
                 // the head, and first ends before last.
-                if (PointMath.Ⴅ(first, tailEnd) < CurveMath.hw)
+                if (PointMath.DistanceBetween(first, tailEnd) < CurveMath.hw)
                 {
                     if (clone)
                     {
@@ -123,7 +123,7 @@ namespace Geometry
                     candidates.RemoveAt(i);
                     i = -1;
                 }
-                else if (PointMath.Ⴅ(last, tailEnd) < CurveMath.hw)
+                else if (PointMath.DistanceBetween(last, tailEnd) < CurveMath.hw)
                 {
                     if (clone)
                     {
@@ -137,7 +137,7 @@ namespace Geometry
                     candidates.RemoveAt(i);
                     i = -1;
                 }
-                else if (PointMath.Ⴅ(first, headStart) < CurveMath.hw)
+                else if (PointMath.DistanceBetween(first, headStart) < CurveMath.hw)
                 {
                     if (clone)
                     {
@@ -151,7 +151,7 @@ namespace Geometry
                     candidates.RemoveAt(i);
                     i = -1;
                 }
-                else if (PointMath.Ⴅ(last, headStart) < CurveMath.hw)
+                else if (PointMath.DistanceBetween(last, headStart) < CurveMath.hw)
                 {
                     if (clone)
                     {

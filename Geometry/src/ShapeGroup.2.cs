@@ -489,10 +489,10 @@ namespace Geometry
 				// The first non-empty contour seeds the bounds. Later contours are unioned in.
 				if (ErrorReporter.IsEmptyRect(ref Bounds, 924, 922) && contours[num].Count > 0)
 				{
-					Rect3D first = PointMath.Ⴄ(contours[num]);
+					Rect3D first = PointMath.BoundsOf(contours[num]);
 					Bounds = new Rect(first.X, BoundsMath.SelectRectComponent(ref first, 19, 36), BoundsMath.SelectRectComponent(ref first, 993, 985), BoundsMath.SelectRectComponent(ref first, 287, 294));
 				}
-				Rect3D box = PointMath.Ⴄ(contours[num]);
+				Rect3D box = PointMath.BoundsOf(contours[num]);
 				Bounds = Rect.Union(Bounds, new Rect(box.X, box.Y, box.SizeX, box.SizeY));
 			}
 		}
@@ -871,7 +871,7 @@ namespace Geometry
 							triangle[0] = center;
 							triangle[1] = ToPagePoint(points[part[i]].X, points[part[i]].Y, unit, scale);
 							triangle[2] = ToPagePoint(points[part[i + 1]].X, points[part[i + 1]].Y, unit, scale);
-							PririTra.Script.CamScriptInterface.Ⴗ(path, triangle, 273, 258);
+							PririTra.Script.CamScriptInterface.AddPolygon(path, triangle, 273, 258);
 						}
 					}
 					else if (contourInfo[entry + 1] == 1)
@@ -884,7 +884,7 @@ namespace Geometry
 							triangle[0] = ToPagePoint(points[part[i - 2]].X, points[part[i - 2]].Y, unit, scale);
 							triangle[1] = ToPagePoint(points[part[i - 1]].X, points[part[i - 1]].Y, unit, scale);
 							triangle[2] = ToPagePoint(points[part[i]].X, points[part[i]].Y, unit, scale);
-							PririTra.Script.CamScriptInterface.Ⴗ(path, triangle, 805, 822);
+							PririTra.Script.CamScriptInterface.AddPolygon(path, triangle, 805, 822);
 						}
 					}
 					else if (contourInfo[entry + 1] == 2)
@@ -912,7 +912,7 @@ namespace Geometry
 			{
 				if (key == StringDecoder.ResolveString(1296866984))
 				{
-					isClosed = PririTra.Script.Drill.Ⴗ(reader, 547, 606);
+					isClosed = PririTra.Script.Drill.ReadBoolValue(reader, 547, 606);
 				}
 				else if (key == StringDecoder.DecodeString4(877433986))
 				{

@@ -42,7 +42,7 @@ namespace Geometry
 		public PathGroup(string name, BufferManager style, bool register = true)
 			: base(name, style, register)
 		{
-			Index = style.Device2().ႳႳႼ();
+			Index = style.Device2().LineListCode();
 			Anchor = ShapeKind.FillGroup;
 			CanHitTest = false;
 			if (PolylineVisual3D.StringEquals(Name, StringDecoder.DecryptString4(1188681552), 696, 722))
@@ -662,15 +662,15 @@ namespace Geometry
 					int primitiveType = 0;
 					if (primitives[e + 1] == 0)
 					{
-						primitiveType = Style.Device2().ႳႥႥ();
+						primitiveType = Style.Device2().TriangleFanCode();
 					}
 					if (primitives[e + 1] == 1)
 					{
-						primitiveType = Style.Device2().ႳႥႳ();
+						primitiveType = Style.Device2().TriangleStripCode();
 					}
 					if (primitives[e + 1] == 2)
 					{
-						primitiveType = Style.Device2().ႳႥႤ();
+						primitiveType = Style.Device2().TriangleListCode();
 					}
 					// Short indices are used only while the vertex count stays below 32767. Above
 					// that, 32-bit indices are used so that values above the short range are not
@@ -724,7 +724,7 @@ namespace Geometry
 			{
 				return;
 			}
-			Key = Style.AllocateMesh(count, Style.Device2().ႳႥႷ(), true);
+			Key = Style.AllocateMesh(count, Style.Device2().BufferUsageCode(), true);
 			foreach (Polyline3D outline in outlines)
 			{
 				Style.UploadData<ColoredVertex>(Key, ToVertices(outline));
@@ -762,7 +762,7 @@ namespace Geometry
 			Rect view = PathNode.DefaultBounds;
 			lock (this)
 			{
-				if (Initialized && (Route.RectContains(ref view, Bounds, 14, 3) || RectHelper.Ⴀ(ref view, Bounds, 837, 782)))
+				if (Initialized && (Route.RectContains(ref view, Bounds, 14, 3) || RectHelper.Overlaps(ref view, Bounds, 837, 782)))
 				{
 					foreach (BufferBase buffer in indexBuffers)
 					{
@@ -774,7 +774,7 @@ namespace Geometry
 				{
 					foreach (BufferSlice mesh in outlineMeshes)
 					{
-						Style.SetIndexData(mesh, Style.Device2().ႳႥႠ());
+						Style.SetIndexData(mesh, Style.Device2().LineStripCode());
 					}
 				}
 			}
@@ -793,7 +793,7 @@ namespace Geometry
 			// Nothing is drawn unless the bounds are contained in or intersect the view.
 			if (!Route.RectContains(ref view, Bounds, 286, 275))
 			{
-				if (!RectHelper.Ⴀ(ref view, Bounds, 600, 531))
+				if (!RectHelper.Overlaps(ref view, Bounds, 600, 531))
 				{
 					return;
 				}

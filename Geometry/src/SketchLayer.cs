@@ -514,7 +514,7 @@ namespace Geometry
 				StringDecoder.Decode(1825513679),
 				PanelExtensions.GetMinutes(ref elapsed, 831, 856),
 				StringDecoder.DecodeString5(1122166645),
-				PointMath2.Ⴀ(ref elapsed, 725, 760),
+				PointMath2.SecondsOf(ref elapsed, 725, 760),
 				StringDecoder.Decode(1825513679),
 				elapsed.Milliseconds
 			}) });
@@ -628,7 +628,7 @@ namespace Geometry
 				start--;
 			}
 			end = start + 1;
-			adorners.Add(new LineAdorner(PointMath.Ⴀ(points[start], points[end]), points[end], IsSelected ? SketchElement.DefaultColor : FillColor, Material));
+			adorners.Add(new LineAdorner(PointMath.Halfway(points[start], points[end]), points[end], IsSelected ? SketchElement.DefaultColor : FillColor, Material));
 		}
 
 		/// <summary>
@@ -663,20 +663,20 @@ namespace Geometry
 			{
 				if (alternate)
 				{
-					result.AddRange(node.ႨႳႣ().Subdivide(distance));
+					result.AddRange(node.AsSegmentPath().Subdivide(distance));
 				}
 				else
 				{
-					result.AddRange(node.ႨႳႣ().OffsetOutline(distance));
+					result.AddRange(node.AsSegmentPath().OffsetOutline(distance));
 				}
 			}
 			else if (alternate)
 			{
-				result.AddRange(node.ႨႳႣ().OffsetOutline(distance));
+				result.AddRange(node.AsSegmentPath().OffsetOutline(distance));
 			}
 			else
 			{
-				result.AddRange(node.ႨႳႣ().Subdivide(distance));
+				result.AddRange(node.AsSegmentPath().Subdivide(distance));
 			}
 			// Direction defaults to climbCut; with a tool it starts from outside (Climb) or
 			// !outside (Conventional) and is inverted once for an odd nesting level and once more
@@ -1035,7 +1035,7 @@ namespace Geometry
 			}
 			if (name == StringDecoder.Decode(1825513707))
 			{
-				outside = PririTra.Script.Drill.Ⴗ(reader, 961, 956);
+				outside = PririTra.Script.Drill.ReadBoolValue(reader, 961, 956);
 			}
 			else if (name == StringDecoder.DecryptString(65597208))
 			{
@@ -1043,11 +1043,11 @@ namespace Geometry
 			}
 			else if (name == StringDecoder.ResolveString2(2082973716))
 			{
-				optionEnabled = PririTra.Script.Drill.Ⴗ(reader, 133, 248);
+				optionEnabled = PririTra.Script.Drill.ReadBoolValue(reader, 133, 248);
 			}
 			else if (name == StringDecoder.ResolveString(1296866880))
 			{
-				open = PririTra.Script.Drill.Ⴗ(reader, 203, 182);
+				open = PririTra.Script.Drill.ReadBoolValue(reader, 203, 182);
 			}
 			else if (name == StringDecoder.DecodeString(1266591335))
 			{
@@ -1055,7 +1055,7 @@ namespace Geometry
 			}
 			else if (name == StringDecoder.Decode(1825513489))
 			{
-				climbCut = PririTra.Script.Drill.Ⴗ(reader, 16, 109);
+				climbCut = PririTra.Script.Drill.ReadBoolValue(reader, 16, 109);
 			}
 			else if (name == StringDecoder.DecryptString(65597300))
 			{
@@ -1088,7 +1088,7 @@ namespace Geometry
 					return;
 				}
 				speed = PageSettings2.ReadDoubleValue(reader, 552, 575);
-				useCoolant = PririTra.Script.Drill.Ⴗ(reader, 811, 854);
+				useCoolant = PririTra.Script.Drill.ReadBoolValue(reader, 811, 854);
 				plunge = PageSettings2.ReadDoubleValue(reader, 897, 918);
 				toolDiameter = PageSettings2.ReadDoubleValue(reader, 156, 139);
 				for (int i = 0; i < count; i++)

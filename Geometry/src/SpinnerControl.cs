@@ -93,7 +93,7 @@ namespace Geometry{
             this.Stop();
         }
         private void OnVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
-            if (PririTra.Script.Polygon.Ⴗ(this, 980, 963)) return;
+            if (PririTra.Script.Polygon.IsInDesignMode(this, 980, 963)) return;
             bool isVisible = (bool)e.NewValue;
             if (isVisible) {
                 this.Start();

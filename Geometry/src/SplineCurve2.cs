@@ -14,7 +14,7 @@ namespace Geometry
     public class SplineCurve2 : ViewBase2
     {
         public static int GetTint() { return 8; }
-        public System.Windows.Media.Media3D.Point3D GetIsClosed() { return Points.Ⴈ(); }
+        public System.Windows.Media.Media3D.Point3D GetIsClosed() { return Points.FirstVertex(); }
 
         public SplineCurve2(GeometryManager manager)
             : base(manager)
@@ -60,21 +60,21 @@ namespace Geometry
             // Spacing is a fixed 8 divided by the current view scale, so doubling the scale halves
             // the distance between points and doubles their number.
             step = GetTint() / Context.Device().CurrentCamera().ႨႠႨ();
-            var start = Points.Ⴈ();
-            var length = PointMath.Ⴅ(start, Points.Ⴄ());
-            var direction = PointMath.Ⴐ(Points.Ⴈ(), Points.Ⴄ());
+            var start = Points.FirstVertex();
+            var length = PointMath.DistanceBetween(start, Points.LastVertex());
+            var direction = PointMath.BearingTo(Points.FirstVertex(), Points.LastVertex());
 
             segmentPoints.Add(start);
 
             Point3D
-                current = PointMath.Ⴃ(start, direction, step);
+                current = PointMath.PolarOffset(start, direction, step);
 
             // Points are added while their distance from the start is below the length, so the end
             // point itself is never added and a zero-length line yields only the start.
-            while (PointMath.Ⴅ(start, current) < length)
+            while (PointMath.DistanceBetween(start, current) < length)
             {
                 segmentPoints.Add(current);
-                current = PointMath.Ⴃ(current, direction, step);
+                current = PointMath.PolarOffset(current, direction, step);
             }
 
             // An odd count would leave the last point without a partner; duplicating it closes the
@@ -112,7 +112,7 @@ namespace Geometry
             // Topology is only set once at least one pair of points exists.
             if (segmentPoints.Count > 1)
             {
-                if (ScriptEditorControl.ArePointsEqual(Points.Ⴈ(), Points.Ⴄ(), 490, 391))
+                if (ScriptEditorControl.ArePointsEqual(Points.FirstVertex(), Points.LastVertex(), 490, 391))
                 {
                     // A change of view scale alters the spacing, so the vertices are rebuilt
                     // before the topology is set.

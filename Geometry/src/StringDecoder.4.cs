@@ -118,7 +118,7 @@ namespace Geometry
             // columnIndex keep their previous values.
             if (this.figures.Count > 0)
             {
-                Rect rect = PointMath.Ⴅ(this.figures);
+                Rect rect = PointMath.TotalBounds(this.figures);
                 this.rowIndex = (int)KeyboardToolWindow.GetRectWidth(ref rect, 875, 796);
                 this.columnIndex = (int)PolygonShape.RectValue(ref rect, 97, 64);
             }

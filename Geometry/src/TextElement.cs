@@ -319,7 +319,7 @@ namespace Geometry
         {
             // A renderer is created for the new owner's device at the current scale and starts
             // disabled; Render rebuilds it whenever the scale changes.
-            textRenderer = owner.Device2().ႤႰ(fontFamily, fontSize * Scale, italic, bold);
+            textRenderer = owner.Device2().AcquireTextRenderer(fontFamily, fontSize * Scale, italic, bold);
             textRenderer.IsEnabled = false;
 
             base.SetStyle(owner);
@@ -337,10 +337,10 @@ namespace Geometry
             // renderers do not pile up on the device.
             if (textRenderer != null)
             {
-                owner.Device2().ႤႣႣ(textRenderer);
+                owner.Device2().FreeTextRenderer(textRenderer);
             }
 
-            textRenderer = owner.Device2().ႤႰ(fontFamily, fontSize * Scale, italic, bold);
+            textRenderer = owner.Device2().AcquireTextRenderer(fontFamily, fontSize * Scale, italic, bold);
             textRenderer.IsEnabled = false;
         }
 
@@ -423,7 +423,7 @@ namespace Geometry
             // text baseline instead of a box edge.
             if (verticalAlignment == System.Windows.VerticalAlignment.Stretch)
             {
-                baseline = Style.Device2().ႳႠ(fontFamily, fontSize * Scale, italic, bold) / Scale;
+                baseline = Style.Device2().GetBaseline(fontFamily, fontSize * Scale, italic, bold) / Scale;
 
                 transform.Translate(0, baseline);
             }
@@ -453,12 +453,12 @@ namespace Geometry
             }
 
             // The marker is refreshed only when the view scale has changed since the last reset.
-            if (Scale == Style.Device2().ႳႭႳ().Scale())
+            if (Scale == Style.Device2().CurrentCamera().Scale())
             {
                 return;
             }
 
-            Scale = Style.Device2().ႳႭႳ().Scale();
+            Scale = Style.Device2().CurrentCamera().Scale();
 
             Children[0].Refresh();
         }
@@ -478,13 +478,13 @@ namespace Geometry
             // The text renderer is rebuilt when the view scale changes, when a rebuild is
             // requested, or when none exists yet, and the old renderer is released back to the
             // device first.
-            if (Scale != Style.Device2().ႳႭႳ().Scale() || needsRebuild || textRenderer == null)
+            if (Scale != Style.Device2().CurrentCamera().Scale() || needsRebuild || textRenderer == null)
             {
-                Scale = Style.Device2().ႳႭႳ().Scale();
+                Scale = Style.Device2().CurrentCamera().Scale();
 
                 if (textRenderer != null)
                 {
-                    Style.Device2().ႤႣႣ(textRenderer);
+                    Style.Device2().FreeTextRenderer(textRenderer);
                 }
 
                 if (useDefaultFont)
@@ -493,7 +493,7 @@ namespace Geometry
                 }
                 else
                 {
-                    textRenderer = Style.Device2().ႤႰ(fontFamily, fontSize * Scale, italic, bold);
+                    textRenderer = Style.Device2().AcquireTextRenderer(fontFamily, fontSize * Scale, italic, bold);
                 }
 
                 ComputeBounds2();
@@ -524,7 +524,7 @@ namespace Geometry
                 return;
             }
 
-            viewport = Style.Device2().ႳႭႳ();
+            viewport = Style.Device2().CurrentCamera();
             origin = Points[0];
             screenPosition = viewport.ToDevice(ScriptPanel2.ReadPointX(ref origin, 605, 632), PropertyEditorWindow.ReadPointY(ref origin, 843, 891));
 
@@ -557,7 +557,7 @@ namespace Geometry
 
             if (verticalAlignment == System.Windows.VerticalAlignment.Stretch)
             {
-                baseline = Style.Device2().ႤႼ(fontFamily, fontSize * Scale, italic, bold);
+                baseline = Style.Device2().TextBaseline(fontFamily, fontSize * Scale, italic, bold);
                 transform.Translate(new Vector3D(0, -textBounds.Height + baseline, 0));
             }
 

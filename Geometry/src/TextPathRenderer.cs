@@ -56,9 +56,9 @@ namespace Geometry
             viewport = tr;
             font = DefaultFont;
             textBounds = PointCloudReader.CreateEmptyRect(111, 50);
-            spaceOffset = (double)PririTra.Script.Polygon3D.Ⴗ(DefaultFont, 565, 614) * 0.2;
+            spaceOffset = (double)PririTra.Script.Polygon3D.FontSizeOf(DefaultFont, 565, 614) * 0.2;
             color = TerrainRenderer.PickNamedColor(155, 201);
-            spaceWidth = (double)PririTra.Script.Polygon3D.Ⴗ(DefaultFont, 884, 807) * 0.90;
+            spaceWidth = (double)PririTra.Script.Polygon3D.FontSizeOf(DefaultFont, 884, 807) * 0.90;
             // One scale factor is used for glyph advance and kerning alike. spaceWidth and
             // spaceOffset are not multiplied by it.
             Scale = DefaultFont.Size / 300.0 * 1.0;
@@ -84,7 +84,7 @@ namespace Geometry
         public virtual void DrawFilled(SlimDX.Matrix m)
         {
             var x = (double)0f;
-            var y = -(double)PririTra.Script.Polygon3D.Ⴗ(font, 569, 618);
+            var y = -(double)PririTra.Script.Polygon3D.FontSizeOf(font, 569, 618);
 
             viewport.RefreshScene();
             // Each drawn character advances the pen by its kerning against the previous character,
@@ -139,7 +139,7 @@ namespace Geometry
         public virtual void DrawOutlined(SlimDX.Matrix m)
         {
             var x = (double)0f;
-            var y = -(double)PririTra.Script.Polygon3D.Ⴗ(font, 348, 271);
+            var y = -(double)PririTra.Script.Polygon3D.FontSizeOf(font, 348, 271);
 
             viewport.RefreshScene();
             for (var i = 0; i < text.Length; i += 1)
@@ -189,7 +189,7 @@ namespace Geometry
         public virtual void DrawAll(SlimDX.Matrix[] m, bool outlined, bool letterspace = true)
         {
             mX = 0d;
-            mY = -(double)PririTra.Script.Polygon3D.Ⴗ(font, 792, 843);
+            mY = -(double)PririTra.Script.Polygon3D.FontSizeOf(font, 792, 843);
             // letterOffset is zero when letterspace is off, so characters advance by glyph width
             // and kerning only.
             letterOffset = letterspace ? spaceOffset : 0d;

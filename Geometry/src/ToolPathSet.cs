@@ -400,7 +400,7 @@ namespace Geometry
 			}
 			TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(935, 1020), now, 815, 791);
 			object[] array2 = new object[1];
-			array2[0] = StringDecoder.DecodeString2(673209375) + Document3.GetTimeSpanHours(ref elapsed, 864, 852) + StringDecoder.DecodeString(1266591400) + PanelExtensions.GetMinutes(ref elapsed, 740, 643) + StringDecoder.DecodeString2(673209539) + PointMath2.Ⴀ(ref elapsed, 402, 447) + StringDecoder.DecodeString(1266591400) + elapsed.Milliseconds;
+			array2[0] = StringDecoder.DecodeString2(673209375) + Document3.GetTimeSpanHours(ref elapsed, 864, 852) + StringDecoder.DecodeString(1266591400) + PanelExtensions.GetMinutes(ref elapsed, 740, 643) + StringDecoder.DecodeString2(673209539) + PointMath2.SecondsOf(ref elapsed, 402, 447) + StringDecoder.DecodeString(1266591400) + elapsed.Milliseconds;
 			Logger.WriteLog(array2);
 			if (!this.IsLoading)
 			{
@@ -498,7 +498,7 @@ namespace Geometry
 				num--;
 			}
 			num2 = num + 1;
-			this.adorners.Add(new LineAdorner(PointMath.Ⴀ(path[num], path[num2]), path[num2], this.IsSelected ? SketchElement.DefaultColor : this.FillColor, this.Material));
+			this.adorners.Add(new LineAdorner(PointMath.Halfway(path[num], path[num2]), path[num2], this.IsSelected ? SketchElement.DefaultColor : this.FillColor, this.Material));
 		}
 
 		private void NormalizeToolSettings()
@@ -866,7 +866,7 @@ namespace Geometry
 					switch (key)
 					{
 					case 0:
-						this.clockwise = PririTra.Script.Drill.Ⴗ(reader, 737, 668);
+						this.clockwise = PririTra.Script.Drill.ReadBoolValue(reader, 737, 668);
 						break;
 					case 1:
 						this.stepOver = PageSettings2.ReadDoubleValue(reader, 531, 516);
@@ -875,13 +875,13 @@ namespace Geometry
 						this.toolRadius = PageSettings2.ReadDoubleValue(reader, 509, 490);
 						break;
 					case 3:
-						this.filled = PririTra.Script.Drill.Ⴗ(reader, 883, 782);
+						this.filled = PririTra.Script.Drill.ReadBoolValue(reader, 883, 782);
 						break;
 					case 4:
-						this.useToolSettings = PririTra.Script.Drill.Ⴗ(reader, 863, 802);
+						this.useToolSettings = PririTra.Script.Drill.ReadBoolValue(reader, 863, 802);
 						break;
 					case 5:
-						this.layoutFloating = PririTra.Script.Drill.Ⴗ(reader, 127, 2);
+						this.layoutFloating = PririTra.Script.Drill.ReadBoolValue(reader, 127, 2);
 						break;
 					case 6:
 						this.workingRadius = PageSettings2.ReadDoubleValue(reader, 277, 258);
@@ -893,16 +893,16 @@ namespace Geometry
 						this.percentage = PageSettings2.ReadDoubleValue(reader, 175, 184);
 						break;
 					case 9:
-						this.layoutLocked = PririTra.Script.Drill.Ⴗ(reader, 905, 1012);
+						this.layoutLocked = PririTra.Script.Drill.ReadBoolValue(reader, 905, 1012);
 						break;
 					case 10:
-						this.fixedPercentage = PririTra.Script.Drill.Ⴗ(reader, 910, 1011);
+						this.fixedPercentage = PririTra.Script.Drill.ReadBoolValue(reader, 910, 1011);
 						break;
 					case 11:
-						this.layoutDirty = PririTra.Script.Drill.Ⴗ(reader, 763, 646);
+						this.layoutDirty = PririTra.Script.Drill.ReadBoolValue(reader, 763, 646);
 						break;
 					case 12:
-						this.layoutVisible = PririTra.Script.Drill.Ⴗ(reader, 34, 95);
+						this.layoutVisible = PririTra.Script.Drill.ReadBoolValue(reader, 34, 95);
 						break;
 					case 13:
 						this.allowance = PageSettings2.ReadDoubleValue(reader, 162, 181);

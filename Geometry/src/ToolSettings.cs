@@ -249,14 +249,14 @@ namespace Geometry {
 					// Element 0 is the current code, element 1 a fixed entry, then one per
 					// ThemeList item: 4 items give 6 strings. SetValueAt(16) reads element 0.
 					string[] items = new string[ThemeList.Instance.Count + 2];
-					for (int i = 0; i < items.Length - 2; ++i) items[i + 2] = ThemeList.Instance[i].ႼႳ();
+					for (int i = 0; i < items.Length - 2; ++i) items[i + 2] = ThemeList.Instance[i].GetDisplayName();
 					items[1] = StringDecoder.ResolveString(1017064632);
 					items[0] = code;
 					return items;
 				}
 				case 17: {
 					string[] items = new string[ThemeList.Instance.Count + 2];
-					for (int i = 0; i < items.Length - 2; ++i) items[i + 2] = ThemeList.Instance[i].ႼႳ();
+					for (int i = 0; i < items.Length - 2; ++i) items[i + 2] = ThemeList.Instance[i].GetDisplayName();
 					items[1] = StringDecoder.DecodeString3(1540053451);
 					items[0] = tag;
 					return items;

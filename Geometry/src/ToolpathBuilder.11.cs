@@ -90,9 +90,9 @@ namespace Geometry
 					var outlines = new List<SegmentPath>();
 					foreach (SceneNode node in nodes)
 					{
-						outlines.Add(node.ႨႳႣ());
+						outlines.Add(node.AsSegmentPath());
 						foreach (SceneNode child in node.Children)
-							holes.Add(child.ႨႳႣ());
+							holes.Add(child.AsSegmentPath());
 					}
 					
 					foreach (SegmentPath outline in outlines)
@@ -155,12 +155,12 @@ namespace Geometry
 				double totalPoints = 0d, donePoints = 0d;
 				
 				PageManager pages = Stroke.GetWorkspace();
-				pages.RequestNamedRefresh(PathHelper.ႨႨ(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
+				pages.RequestNamedRefresh(PathHelper.JoinParts(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
 				
 				var polylines = new List<List<Point3D>>();
 				foreach (SegmentPath segment in segments)
 				{
-					List<Point3D> points = segment.ႨႠႷ();
+					List<Point3D> points = segment.AsPointList();
 					points = ResamplePolyline(points, speed);
 					if (points.Count > 0)
 						polylines.Add(points);
@@ -179,7 +179,7 @@ namespace Geometry
 						GeometryBuffer2.UnionRect(ref segmentBounds, segments[index].GetBounds(), 899, 930);
 					
 					double left = Interpolator.GreaterOf(FolderNode.ReadRectEdge(ref bounds, 787, 849), FolderNode.ReadRectEdge(ref segmentBounds, 594, 528), 606, 592);
-					double top = Interpolator.GreaterOf(ScriptHost2.Ⴅ(ref bounds, 389, 434), ScriptHost2.Ⴅ(ref segmentBounds, 941, 922), 907, 901);
+					double top = Interpolator.GreaterOf(ScriptHost2.GetRectY(ref bounds, 389, 434), ScriptHost2.GetRectY(ref segmentBounds, 941, 922), 907, 901);
 					double width = PanelExtensions.Atan2OrMin(RenderBatch.GetRightEdge(ref bounds, 487, 424), RenderBatch.GetRightEdge(ref segmentBounds, 100, 43), 989, 977) - left;
 					double height = PanelExtensions.Atan2OrMin(ViewItem.ReadRectEdge(ref bounds, 158, 228), ViewItem.ReadRectEdge(ref segmentBounds, 993, 923), 704, 716) - top;
 					bounds = new Rect(left, top, width, height);

@@ -31,15 +31,15 @@ namespace Geometry
             }
             if (name == StringDecoder.DecodeString5(1122166755))
             {
-                HasBorder = PririTra.Script.Drill.Ⴗ(reader, 200, 181);
+                HasBorder = PririTra.Script.Drill.ReadBoolValue(reader, 200, 181);
             }
             else if (name == StringDecoder.ResolveString3(1195819720))
             {
-                this.IsHatched = PririTra.Script.Drill.Ⴗ(reader, 648, 757);
+                this.IsHatched = PririTra.Script.Drill.ReadBoolValue(reader, 648, 757);
             }
             else if (name == StringDecoder.DecodeString4(877434048))
             {
-                IsTwoSided = PririTra.Script.Drill.Ⴗ(reader, 109, 16);
+                IsTwoSided = PririTra.Script.Drill.ReadBoolValue(reader, 109, 16);
             }
             else if (name == StringDecoder.DecodeString3(1419167429))
             {
@@ -47,7 +47,7 @@ namespace Geometry
             }
             else if (name == StringDecoder.DecodeString2(673209491))
             {
-                IsClosed2 = PririTra.Script.Drill.Ⴗ(reader, 920, 997);
+                IsClosed2 = PririTra.Script.Drill.ReadBoolValue(reader, 920, 997);
             }
             else if (name == StringDecoder.DecodeString5(1122166764))
             {
@@ -87,11 +87,11 @@ namespace Geometry
             }
             else if (name == StringDecoder.DecodeString(1266591306))
             {
-                IsFilled2 = PririTra.Script.Drill.Ⴗ(reader, 150, 235);
+                IsFilled2 = PririTra.Script.Drill.ReadBoolValue(reader, 150, 235);
             }
             else if (name == StringDecoder.DecodeString3(1419167294))
             {
-                IsMirrored = PririTra.Script.Drill.Ⴗ(reader, 439, 458);
+                IsMirrored = PririTra.Script.Drill.ReadBoolValue(reader, 439, 458);
             }
             else if (name == StringDecoder.ResolveString2(2082973881))
             {
@@ -111,7 +111,7 @@ namespace Geometry
             }
             else if (name == StringDecoder.ResolveString(1296866924))
             {
-                IsEnabled = PririTra.Script.Drill.Ⴗ(reader, 999, 922);
+                IsEnabled = PririTra.Script.Drill.ReadBoolValue(reader, 999, 922);
             }
             else if (name == StringDecoder.DecodeString4(877434064))
             {
@@ -169,7 +169,7 @@ namespace Geometry
                 PanelExtensions.ReadPanels(this.PathPoints, reader);
                 foreach (SegmentPath path in this.PathPoints)
                 {
-                    this.Annotations.Add(this.Material.CreateSegment(path.ႨႠႷ(), this.FillColor));
+                    this.Annotations.Add(this.Material.CreateSegment(path.AsPointList(), this.FillColor));
                 }
             }
             else if (name == StringDecoder.Decode(1825513523))
@@ -179,7 +179,7 @@ namespace Geometry
                 int count = reader.ReadInt32();
                 for (int index = 0; index < count; index++)
                 {
-                    AddShapeTree(Stroke.GetWorkspace().ႭႳ().GetGroupList().FindShapeById(reader.ReadInt32()));
+                    AddShapeTree(Stroke.GetWorkspace().GetLayoutCatalog().GetGroupList().FindShapeById(reader.ReadInt32()));
                 }
                 // Handles are rebuilt once, after all shape trees have been added.
                 RebuildHandles();

@@ -129,7 +129,7 @@ namespace Geometry
             }
             Logger.WriteLog(new object[] { SyntaxColorizer.JoinThree(StringDecoder.ResolveString2(2082973764), this.Label, StringDecoder.DecodeString5(1122166753), 206, 210) });
             DateTime now = RectangleShape.CurrentTime(344, 259);
-            this.Stroke.GetWorkspace().ႭႼ(this.Label);
+            this.Stroke.GetWorkspace().ShowTaskLabel(this.Label);
             // This waits until UpdateBounds releases isLocked, so paths are never built while the
             // grids are being recoloured.
             while (this.isLocked)
@@ -139,7 +139,7 @@ namespace Geometry
             this.offsetter.ClearAll();
             if (this.Stroke != null)
             {
-                this.Stroke.GetWorkspace().ႳႥ();
+                this.Stroke.GetWorkspace().AnimateRefresh();
             }
             // Offsets and path generation run under the same lock as UpdateBounds, so the layers
             // are not changed midway.
@@ -192,7 +192,7 @@ namespace Geometry
             // build.
             TimeSpan span = TimeMath.Ⴄ(RectangleShape.CurrentTime(668, 711), now, 401, 425);
             Logger.WriteLog(new object[] { string.Concat(new object[] { StringDecoder.ResolveString3(1195819719), Document3.GetTimeSpanHours(ref span, 915, 935), StringDecoder.DecryptString(65597192), PanelExtensions.GetMinutes(ref span, 318, 345), StringDecoder.ResolveString3(1195819718), span.Seconds, StringDecoder.DecryptString(65597192), span.Milliseconds }) });
-            this.Stroke.GetWorkspace().ႳႤ();
+            this.Stroke.GetWorkspace().FinishTask();
         }
 
         private void ComputeBounds(bool updateOrigin)

@@ -56,7 +56,7 @@ namespace Geometry {
 						foreach (var edge in gridCells[col][row]) {
 							if (edge.IsMarked())
 								continue;
-							if (cutter.GetShape().ႣႷ(ref tool, edge)) {
+							if (cutter.GetShape().TouchesFace(ref tool, edge)) {
 								hit = true;
 								// For a flat cutter the first contact settles the height, so both
 								// loops stop at once.
@@ -79,7 +79,7 @@ namespace Geometry {
 						parts[4] = StringDecoder.DecryptString(1890623622);
 						parts[5] = (int)(done / total * 100d);
 						parts[6] = StringDecoder.DecodeString(540082038);
-						canvas.ႼႣ().NotifyNamedChange(PririTra.Script.Dot.Ⴅ(parts, 535, 556));
+						canvas.ႼႣ().NotifyNamedChange(PririTra.Script.Dot.JoinParts(parts, 535, 556));
 						Diagnostics2.PumpMessages();
 						lastTick = Win32Api.Gdi.Ⴄ(812, 816);
 					}
@@ -120,7 +120,7 @@ namespace Geometry {
 			if (lights == null) {
 				return;
 			}
-			canvas.ႼႣ().NotifyNamedChange(PathBuilder.ႣႭ(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString(540082050)), 747, 693));
+			canvas.ႼႣ().NotifyNamedChange(PathBuilder.JoinFour(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString(540082050)), 747, 693));
 			IsEnabled = false;
 			foreach (var w in Strokes) {
 				w.ClearPatches();

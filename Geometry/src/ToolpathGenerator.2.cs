@@ -62,9 +62,9 @@ namespace Geometry
             if (!isLoading || tolerance == 0)
             {
                 if (canvas.ႼႥ().GetLengthUnit() == GraphicsUnit.Millimeter)
-                    tolerance = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString5(1434660354), 0.1);
+                    tolerance = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString5(1434660354), 0.1);
                 else
-                    tolerance = SettingsStore2.FieldAccessor.Ⴃ(StringDecoder.DecodeString(540082044), 0.004);
+                    tolerance = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString(540082044), 0.004);
 
                 Travel = CutMode.Climb;
             }
@@ -145,7 +145,7 @@ namespace Geometry
                 }
             }
 
-            elapsed = PathHelper.Ⴈ(CrossMarker.CurrentTime(737, 677), started, 689, 743);
+            elapsed = PathHelper.ElapsedSince(CrossMarker.CurrentTime(737, 677), started, 689, 743);
             Logger2.WriteLog(new object[]
             {
                 string.Concat(new object[]

@@ -215,7 +215,7 @@ namespace Geometry
                         // and may also move it.
                         if (Win32Api.Gdi.GetTickCount(112, 108) - lastReport > reportInterval)
                         {
-                            canvas.GetDocument().NotifyNamedChange(Dot.Ⴅ(new object[]
+                            canvas.GetDocument().NotifyNamedChange(Dot.JoinParts(new object[]
                             {
                                 StringDecoder.Decrypt(957506117),
                                 name,

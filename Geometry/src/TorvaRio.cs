@@ -167,29 +167,29 @@ namespace Geometry {
 			// value passed as the fallback, so a missing key leaves the value unchanged. Set
 			// LookupName before calling this, or every field reads from the same keys for all
 			// devices.
-			this.Scale = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081891), 851, 808), this.Scale)));
-			this.ResetScale = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999020), 209, 170), this.ResetScale)));
-			this.MaxScale = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623876), 989, 934), this.MaxScale)));
-			this.OffsetX = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053198), 849, 810), this.OffsetX)));
-			this.OffsetY = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506331), 875, 784), this.OffsetY)));
-			this.Skew = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.DecryptString2(687115277), this.LookupName, StringDecoder.ResolveString(1017064519), 138, 241), this.Skew)));
-			this.XDirection = SettingsStore2.FieldAccessor.Ⴈ(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660713), 60, 71), this.XDirection);
-			this.XStep = SettingsStore2.FieldAccessor.Ⴈ(SplineShape.SelectString(StringDecoder.DecodeString(540081890), this.LookupName, StringDecoder.DecodeString6(224053971), 713, 690), this.XStep);
-			this.Tolerance = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115276), 215, 172), this.Tolerance)));
-			this.Ticks = SettingsStore2.FieldAccessor.Ⴈ(SplineShape.SelectString(StringDecoder.DecryptString(1890623877), this.LookupName, StringDecoder.DecodeString2(1906432627), 365, 278), this.Ticks);
-			this.YDirection = SettingsStore2.FieldAccessor.Ⴈ(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081889), 163, 216), this.YDirection);
-			this.YStep = SettingsStore2.FieldAccessor.Ⴈ(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999018), 522, 625), this.YStep);
-			this.Modifier = SettingsStore2.FieldAccessor.Ⴈ(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623874), 416, 475), this.Modifier);
-			this.Opacity = ((double)(SettingsStore2.FieldAccessor.Ⴃ(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053199), 248, 131), this.Opacity)));
+			this.Scale = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081891), 851, 808), this.Scale)));
+			this.ResetScale = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999020), 209, 170), this.ResetScale)));
+			this.MaxScale = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623876), 989, 934), this.MaxScale)));
+			this.OffsetX = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053198), 849, 810), this.OffsetX)));
+			this.OffsetY = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506331), 875, 784), this.OffsetY)));
+			this.Skew = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecryptString2(687115277), this.LookupName, StringDecoder.ResolveString(1017064519), 138, 241), this.Skew)));
+			this.XDirection = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660713), 60, 71), this.XDirection);
+			this.XStep = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecodeString(540081890), this.LookupName, StringDecoder.DecodeString6(224053971), 713, 690), this.XStep);
+			this.Tolerance = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115276), 215, 172), this.Tolerance)));
+			this.Ticks = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecryptString(1890623877), this.LookupName, StringDecoder.DecodeString2(1906432627), 365, 278), this.Ticks);
+			this.YDirection = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081889), 163, 216), this.YDirection);
+			this.YStep = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999018), 522, 625), this.YStep);
+			this.Modifier = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623874), 416, 475), this.Modifier);
+			this.Opacity = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053199), 248, 131), this.Opacity)));
 			// The last three keys are joined by plain string concatenation rather than
 			// SelectString; the enable flag is read as a bool and the two hotkeys as ints.
 			this.IsEnabled = SettingsStore2.FieldAccessor.Ⴍ(((StringDecoder.DecodeString6(224053972) + this.LookupName) 
 						+ StringDecoder.Decrypt(957506330)), this.IsEnabled);
 			// Keys are stored as their integer enum value and cast back, so a stored number
 			// outside the Key enum still loads as an unnamed Key value.
-			this.PrimaryKey = ((System.Windows.Input.Key)(SettingsStore2.FieldAccessor.Ⴈ(((StringDecoder.DecryptString2(687115277) + this.LookupName) 
+			this.PrimaryKey = ((System.Windows.Input.Key)(SettingsStore2.FieldAccessor.GetIntValue(((StringDecoder.DecryptString2(687115277) + this.LookupName) 
 							+ StringDecoder.ResolveString(1017064518)), ((int)(this.PrimaryKey)))));
-			this.SecondaryKey = ((System.Windows.Input.Key)(SettingsStore2.FieldAccessor.Ⴈ(((StringDecoder.DecodeString2(1906432624) + this.LookupName) 
+			this.SecondaryKey = ((System.Windows.Input.Key)(SettingsStore2.FieldAccessor.GetIntValue(((StringDecoder.DecodeString2(1906432624) + this.LookupName) 
 							+ StringDecoder.DecodeString5(1434660714)), ((int)(this.SecondaryKey)))));
 			// ScaleSquared is never read from the store, so it is recomputed from the freshly
 			// loaded Scale; it must stay after the Scale read or it would keep the old square.
@@ -201,26 +201,26 @@ namespace Geometry {
 		/// LookupName. ScaleSquared is not written because it is always derived from Scale.
 		/// </summary>
 		public void WriteSettings() {
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081891), 438, 461), this.Scale);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506325), 249, 130), this.ResetScale);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115279), 247, 140), this.MaxScale);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623875), 108, 23), this.OffsetX);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660715), 181, 206), this.OffsetY);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081888), 736, 667), this.Skew);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506324), 853, 814), this.XDirection);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115278), 404, 495), this.XStep);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623872), 756, 655), this.Tolerance);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660708), 163, 216), this.Ticks);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081889), 345, 290), this.YDirection);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506327), 241, 138), this.YStep);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115265), 1012, 911), this.Modifier);
-			SettingsStore2.FieldAccessor.Ⴗ(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623873), 1009, 906), this.Opacity);
-			SettingsStore2.FieldAccessor.Ⴗ(((StringDecoder.DecodeString2(1906432624) + this.LookupName) 
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081891), 438, 461), this.Scale);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506325), 249, 130), this.ResetScale);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115279), 247, 140), this.MaxScale);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623875), 108, 23), this.OffsetX);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660715), 181, 206), this.OffsetY);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081888), 736, 667), this.Skew);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506324), 853, 814), this.XDirection);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115278), 404, 495), this.XStep);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623872), 756, 655), this.Tolerance);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660708), 163, 216), this.Ticks);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081889), 345, 290), this.YDirection);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506327), 241, 138), this.YStep);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115265), 1012, 911), this.Modifier);
+			SettingsStore2.FieldAccessor.Put(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623873), 1009, 906), this.Opacity);
+			SettingsStore2.FieldAccessor.Put(((StringDecoder.DecodeString2(1906432624) + this.LookupName) 
 						+ StringDecoder.DecodeString5(1434660709)), this.IsEnabled);
 			// Hotkeys are saved as their int enum value so ReadSettings can cast them back to Key.
-			SettingsStore2.FieldAccessor.Ⴗ(((StringDecoder.DecodeString3(1540053197) + this.LookupName) 
+			SettingsStore2.FieldAccessor.Put(((StringDecoder.DecodeString3(1540053197) + this.LookupName) 
 						+ StringDecoder.DecodeString(540081903)), ((int)(this.PrimaryKey)));
-			SettingsStore2.FieldAccessor.Ⴗ(((StringDecoder.DecodeString6(224053972) + this.LookupName) 
+			SettingsStore2.FieldAccessor.Put(((StringDecoder.DecodeString6(224053972) + this.LookupName) 
 						+ StringDecoder.Decrypt(957506326)), ((int)(this.SecondaryKey)));
 		}
 	}

@@ -315,9 +315,9 @@ namespace Geometry
             if (this.viewModel != null)
             {
                 SketchElement element = null;
-                if (this.viewModel.Palette != null && this.viewModel.Palette.ႭႼ() != null)
+                if (this.viewModel.Palette != null && this.viewModel.Palette.CurrentElement() != null)
                 {
-                    element = this.viewModel.Palette.ႭႼ();
+                    element = this.viewModel.Palette.CurrentElement();
                 }
                 this.viewModel.ExecuteStateMachine();
                 if (element != null)

@@ -183,9 +183,9 @@ namespace Geometry
             this.MouseMove += new MouseEventHandler(this.viewport.HandleMouseDrag);
             this.KeyDown += new KeyEventHandler(this.viewport.HandleKeyDown);
             this.KeyUp += new KeyEventHandler(this.viewport.HandleKeyUp);
-            this.viewport.ႨႥ(new EventHandler(this.OnViewportRendered));
-            this.viewport.ႨႣ(new EventHandler(this.OnViewportIdle));
-            this.viewport.ႨႭ(new ColorChangedHandler(this.OnViewportMessage));
+            this.viewport.AddColorChangedHandler(new EventHandler(this.OnViewportRendered));
+            this.viewport.AddDismissedHandler(new EventHandler(this.OnViewportIdle));
+            this.viewport.AddStateChangedHandler(new ColorChangedHandler(this.OnViewportMessage));
         }
 
         public void RefreshChart()
@@ -254,7 +254,7 @@ namespace Geometry
             // decides which operation runs.
             if (sender == this.selectButton)
             {
-                this.viewport.ႨႼ();
+                this.viewport.EnterSelectMode();
             }
             else if (sender == this.barToggle)
             {
@@ -570,9 +570,9 @@ namespace Geometry
 
         private void OnApplyClick(object sender, RoutedEventArgs e)
         {
-            if (this.viewport != null && this.viewport.Palette != null && this.viewport.Palette.ႭႼ() != null)
+            if (this.viewport != null && this.viewport.Palette != null && this.viewport.Palette.CurrentElement() != null)
             {
-                this.viewport.Palette.ႭႼ().Initialize();
+                this.viewport.Palette.CurrentElement().Initialize();
             }
             // Raises Updated once the palette action has run.
             this.OnClosed();
@@ -725,7 +725,7 @@ namespace Geometry
             {
                 this.activeDrill = (DrillOperation2)shape;
                 ႥႤ.Ⴜ(this.zoomSlider, 0d, 813, 812);
-                Document3.SetRangeMaximum(this.zoomSlider, this.activeDrill.Points2().ႨႳႣ(), 936, 1000);
+                Document3.SetRangeMaximum(this.zoomSlider, this.activeDrill.Points2().TotalLength(), 936, 1000);
                 // Steps scale with the range. For a maximum of 80, SmallChange is 2 and
                 // LargeChange is 8.
                 ViewerSettings.SetSmallChange(this.zoomSlider, TreeEditorView.GetMaximum(this.zoomSlider, 869, 885) / 40d, 755, 709);
@@ -765,7 +765,7 @@ namespace Geometry
             {
                 this.zoomValue = RootFinder.GetRangeValue(this.zoomSlider, 308, 321);
                 this.activeDrill.SetAngle(RootFinder.GetRangeValue(this.zoomSlider, 917, 992));
-                this.viewport.ႤႥ(false);
+                this.viewport.RefreshView(false);
             }
         }
 
@@ -789,7 +789,7 @@ namespace Geometry
                 // The angle is set once more after deactivation so the final value is applied
                 // outside the drag state.
                 this.activeDrill.SetAngle(RootFinder.GetRangeValue(this.zoomSlider, 118, 3));
-                this.viewport.ႤႥ(false);
+                this.viewport.RefreshView(false);
             }
         }
 

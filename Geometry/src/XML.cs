@@ -134,8 +134,8 @@ namespace Geometry {
             this._Transform = new Section2();
             while (line != null && line.ToUpper() != StringDecoder.Decode(1825513591)) {
                 line = TextFormatter.Ⴈ(line, StringDecoder.ResolveString(1296867022), StringDecoder.DecodeString3(1419167300), 804, 844);
-                line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.Ⴗ(line, StringDecoder.DecodeString2(673209502)), 126, 59);
-                string[] parts = PathHelper.Ⴓ(line, StringDecoder.Decode(1825513562));
+                line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.BeforeFirst(line, StringDecoder.DecodeString2(673209502)), 126, 59);
+                string[] parts = PathHelper.SplitOn(line, StringDecoder.Decode(1825513562));
                 // Lines that do not split into exactly one key and one value are ignored.
                 if (parts.Length == 2 && parts[0] != null) {
                     string childNodeName = parts[0];
@@ -301,7 +301,7 @@ namespace Geometry {
                     string line = ItemInserter.ReadNextLine(textReader);
                     while (line != null) {
                         line = TextFormatter.Ⴈ(line, StringDecoder.DecodeString3(1419167340), StringDecoder.ResolveString(1296867048), 35, 75);
-                        line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.Ⴗ(line, StringDecoder.DecodeString(1266591475)), 520, 589);
+                        line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.BeforeFirst(line, StringDecoder.DecodeString(1266591475)), 520, 589);
                         string[] parts = ShapeState.SplitText(line, new char[] { '=' }, 539, 637);
                         if (parts.Length == 2) {
                             parts[0] = PririTra.Script.CadScriptInterface.Ⴀ(parts[0], 162, 231);

@@ -112,7 +112,7 @@ namespace Geometry {
 			base.Update();
 			// Bounds are replaced on every update, so Invalidate only runs when the anchor X is
 			// finite.
-			bounds = Face3D.Ⴗ(921, 956);
+			bounds = Face3D.EmptyRectangle(921, 956);
 			built = false;
 			if (points.Count > 0 && !double.IsInfinity(points[0].X) && !double.IsNaN(points[0].X))
 				Invalidate();

@@ -36,12 +36,12 @@ namespace PririTra.Script
             writer.WriteStartDocument();
         }
 
-        internal static string Ⴅ(ref byte value, string format, int key1, int key2)
+        internal static string FormatByte(ref byte value, string format, int key1, int key2)
         {
             return value.ToString(format);
         }
 
-        internal static void Ⴗ(PdfSharp.Drawing.XGraphicsPath path, PdfSharp.Drawing.XPoint[] points, int key1, int key2)
+        internal static void AddPolygon(PdfSharp.Drawing.XGraphicsPath path, PdfSharp.Drawing.XPoint[] points, int key1, int key2)
         {
             path.AddPolygon(points);
         }

@@ -24,7 +24,7 @@ namespace PririTra.Script
             return reader.ReadBoolean();
         }
 
-        internal static bool Ⴗ(System.IO.BinaryReader reader, int key1, int key2)
+        internal static bool ReadBoolValue(System.IO.BinaryReader reader, int key1, int key2)
         {
             return reader.ReadBoolean();
         }

@@ -9,7 +9,7 @@ namespace PririTra.Script
     /// </summary>
     public partial class Face3D
     {
-        internal static Rect Ⴗ(int key1, int key2)
+        internal static Rect EmptyRectangle(int key1, int key2)
         {
             return Rect.Empty;
         }
@@ -29,7 +29,7 @@ namespace PririTra.Script
             return Rect.Empty;
         }
 
-        internal static object Ⴗ(System.Array array, int key1, int key2)
+        internal static object CopyArray(System.Array array, int key1, int key2)
         {
             return array.Clone();
         }

@@ -7,7 +7,7 @@ namespace PririTra.Script
             return size.Height;
         }
 
-        internal static double Ⴄ(ref PdfSharp.Drawing.XSize size, int key1, int key2)
+        internal static double HeightOf(ref PdfSharp.Drawing.XSize size, int key1, int key2)
         {
             return size.Height;
         }

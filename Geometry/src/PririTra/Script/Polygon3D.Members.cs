@@ -14,7 +14,7 @@ namespace PririTra.Script
         /// <summary>
         /// The step counts of the motion planner are rounded to the nearest whole step.
         /// </summary>
-        internal static double Ⴅ(double value, int key1, int key2)
+        internal static double RoundStep(double value, int key1, int key2)
         {
             return System.Math.Round(value);
         }
@@ -24,7 +24,7 @@ namespace PririTra.Script
             return color.B;
         }
 
-        internal static float Ⴗ(System.Drawing.Font font, int key1, int key2)
+        internal static float FontSizeOf(System.Drawing.Font font, int key1, int key2)
         {
             return font.Size;
         }

@@ -6,7 +6,7 @@ namespace PririTra.Script
     /// </summary>
     public partial class Shape
     {
-        internal static System.Type[] Ⴄ(System.Reflection.Assembly assembly, int key1, int key2)
+        internal static System.Type[] GetAssemblyTypes(System.Reflection.Assembly assembly, int key1, int key2)
         {
             return assembly.GetTypes();
         }
@@ -42,7 +42,7 @@ namespace PririTra.Script
             stream.Dispose();
         }
 
-        internal static string Ⴅ(object[] parts, int key1, int key2)
+        internal static string JoinParts(object[] parts, int key1, int key2)
         {
             return string.Concat(parts);
         }
@@ -86,7 +86,7 @@ namespace PririTra.Script
         /// <summary>
         /// A loaded type matches when it is the asked-for type or derives from it.
         /// </summary>
-        internal static bool Ⴗ(System.Type candidate, System.Type type, int key1, int key2)
+        internal static bool IsOfType(System.Type candidate, System.Type type, int key1, int key2)
         {
             return type.IsAssignableFrom(candidate);
         }

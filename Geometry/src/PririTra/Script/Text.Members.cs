@@ -6,7 +6,7 @@ namespace PririTra.Script
 	/// </summary>
 	public partial class Text
 	{
-		internal static void Ⴈ(System.Windows.Controls.Border border, System.Windows.UIElement child, int key1, int key2)
+		internal static void SetChild(System.Windows.Controls.Border border, System.Windows.UIElement child, int key1, int key2)
 		{
 			border.Child = child;
 		}
@@ -16,7 +16,7 @@ namespace PririTra.Script
 			control.FontSize = size;
 		}
 
-		internal static void Ⴗ(System.Windows.Controls.Control control, double size, int key1, int key2)
+		internal static void ApplyFontSize(System.Windows.Controls.Control control, double size, int key1, int key2)
 		{
 			control.FontSize = size;
 		}
