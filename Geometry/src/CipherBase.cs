@@ -1,2 +1,2 @@
-// CipherBase is IInputEventHandler (Geometry.3.cs) under another name.
+// CipherBase is IInputEventHandler (SharedTypes.cs) under another name.
 global using CipherBase = Geometry.IInputEventHandler;
