@@ -124,7 +124,7 @@ namespace Geometry
 		LINE_TG = Circle,
 
 		// Other names of one kind: where each shape sets its kind, and where the readers, the
-		// tests with a cast next to them and the lowercase names of LayoutState.5 name it. The
+		// tests with a cast next to them and the lowercase names of LayoutState.FilletExtend name it. The
 		// point marker is Point in some files and None in others, in the same snap, closed-outline
 		// and drill-target tests.
 		Point = Connector,
