@@ -8,7 +8,7 @@ namespace Geometry
     /// with a post script. PostGenerator asks it under the names of the G-code steps below, which
     /// hand on to the members the script host overrides. The pairing follows the G-code writer of
     /// the other document version (GCodeWriter), whose calls stand in the same places and whose
-    /// script host (ScriptHost.cs) declares its members in the same order as ScriptHost.2.cs.
+    /// script host (ScriptHost.cs) declares its members in the same order as ScriptHost.PostProcessor.cs.
     /// </summary>
     public abstract class KeyEventUnbinder
     {
