@@ -7,7 +7,7 @@ using System.IO;
 
 namespace Geometry
 {
-    // SpinningShape and PromptShape stood in RO_IntProperty.cs beside the other version's ShapeGroup tool,
+    // SpinningShape and PromptShape stood in ShapeGroup.Tool.cs beside the other version's ShapeGroup tool,
     // which clashes with version A's ShapeGroup and stays out of the build; these two are used by the
     // kept CameraController and helpers, so they stand here.
     /// <summary>選択図形を中心点の周りに回転させる操作を扱うクラス。</summary>
