@@ -11,7 +11,7 @@ namespace Geometry
         FolderNode node;
         Document3 item;
 
-        // The other piece of this class (GcodeParser.cs) declares a constructor with arguments,
+        // The other piece of this class (EntryStore.cs) declares a constructor with arguments,
         // so the parameterless one the tree's events use is declared here.
         public ItemEventArgs() { }
 
