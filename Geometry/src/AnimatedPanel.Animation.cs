@@ -46,7 +46,7 @@ namespace Geometry
 				}
 			}
 			// The scene refresh runs after the lock is released.
-			scene.ႨႳႣ().RequestRefresh();
+			scene.GetDevice().RequestRefresh();
 		}
 
 		protected override void StartAnimation()
@@ -72,7 +72,7 @@ namespace Geometry
 		private new void Refresh4()
 		{
 			SyncLayers();
-			scene.ႨႳႣ().RequestRefresh();
+			scene.GetDevice().RequestRefresh();
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace Geometry
 				// are rebuilt.
 				if (this.attachedNodes.Count == 0)
 				{
-					base.GetCanvas().ႭႠ(this);
+					base.GetCanvas().DeleteShape(this);
 				}
 				this.BuildSlices();
 			}
@@ -97,7 +97,7 @@ namespace Geometry
 					}
 					if (this.attachedNodes.Count == 0)
 					{
-						base.GetCanvas().ႭႠ(this);
+						base.GetCanvas().DeleteShape(this);
 					}
 					this.BuildSlices();
 				}
@@ -185,7 +185,7 @@ namespace Geometry
 			// a default of 0.1 for millimetres and 0.004 otherwise.
 			if (!this.isLoading || this.elevation == 0.0)
 			{
-				if (this.canvas.ႼႥ().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter)
+				if (this.canvas.GetMachine().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter)
 				{
 					this.elevation = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.ResolveString(1017064497), 0.1);
 				}
@@ -218,7 +218,7 @@ namespace Geometry
 			array[0] = SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), this.name, StringDecoder.DecodeString(540082148), 891, 768);
 			Logger2.WriteLog(array);
 			System.DateTime startTime = CrossMarker.CurrentTime(465, 405);
-			this.canvas.ႼႣ().StartProgress(this.name);
+			this.canvas.GetProjectDocument().StartProgress(this.name);
 			// This waits until the pause flag drops before the build starts.
 			while (this.isPaused)
 			{
@@ -226,7 +226,7 @@ namespace Geometry
 			}
 			if (this.canvas != null)
 			{
-				this.canvas.ႼႣ().ClearProgressText();
+				this.canvas.GetProjectDocument().ClearProgressText();
 			}
 			bool flag = false;
 			try
@@ -272,7 +272,7 @@ namespace Geometry
 			array3[7] = timeSpan.Milliseconds;
 			array2[num] = string.Concat(array3);
 			Logger2.WriteLog(array2);
-			this.canvas.ႼႣ().EndProgress();
+			this.canvas.GetProjectDocument().EndProgress();
 		}
 
 		private void RecalculateBounds(bool resetOrigin)
@@ -344,7 +344,7 @@ namespace Geometry
 		{
 			if (this.canvas != null)
 			{
-				CamOperation operation = ItemCollection2.Instance.ႳႣ(this.canvas.ႤႨႷ());
+				CamOperation operation = ItemCollection2.Instance.ToolAt(this.canvas.GetCatalogIndex());
 				// Cutter-derived state is recomputed only when the current operation differs from
 				// the cached one.
 				if ((object)this.theme != operation)

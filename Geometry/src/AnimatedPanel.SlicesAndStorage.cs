@@ -18,7 +18,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
+            canvas.GetProjectDocument().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
             // The dirty flag is cleared before the rebuild, not after it.
             isDirty = false;
             // Every existing layer is emptied and given baseLevel before the first one is
@@ -39,7 +39,7 @@ namespace Geometry
             }
             if (step == 0.0)
             {
-                Rect3D bounds = canvas.ႼႣ().GetDocument().GetBoundingBox3D();
+                Rect3D bounds = canvas.GetProjectDocument().GetDocument().GetBoundingBox3D();
                 step = Win32Api.Gdi.Ⴃ(ref bounds, 468, 440);
             }
             if (step == 0.0)
@@ -62,7 +62,7 @@ namespace Geometry
             }
             mesher.Tessellator(scene);
             mesher.FillColor(color);
-            mesher.EdgeColor(canvas.ႤႤႨ());
+            mesher.EdgeColor(canvas.GetPathColor());
             mesher.OriginX(CurvePath.ExtractX(ref origin, 970, 943));
             mesher.OriginY(ImageLibrary.GetY(ref origin, 173, 250));
             mesher.OriginZ(PrintSettings.GetPointZ(ref origin, 555, 536));
@@ -82,7 +82,7 @@ namespace Geometry
             // Rebuild runs only after origin, sizes and solids are all set, because it reads them.
             mesher.Rebuild(true);
             mesher.IsClosed(true);
-            canvas.ႼႣ().EndProgress();
+            canvas.GetProjectDocument().EndProgress();
         }
 
         protected override void ReadFrom(BinaryReader reader, string key, DrawingDocument document)
@@ -216,7 +216,7 @@ namespace Geometry
                             // the last layer read.
                             GridMesher mesher = new GridMesher();
                             mesher.Tessellator(scene);
-                            mesher.FillColor(canvas.ႤႤႨ());
+                            mesher.FillColor(canvas.GetPathColor());
                             mesher.EdgeColor(baseColor);
                             mesher.Read(reader);
                             layers.Add(mesher);
@@ -234,7 +234,7 @@ namespace Geometry
                         for (int i = 0; i < count; i++)
                         {
                             int id = reader.ReadInt32();
-                            AddChild(canvas.ႼႣ().GetDocument().DefaultLayer().FindItemById(id));
+                            AddChild(canvas.GetProjectDocument().GetDocument().DefaultLayer().FindItemById(id));
                         }
                         AttachAllNodes();
                         break;

@@ -58,8 +58,8 @@ namespace Geometry
 			// replaces the buffer rather than adding to it.
 			Context.ReleaseSegment(Resources);
 
-			Point3D corner1 = Context.Device().CurrentCamera().ႨႠႭ();
-			Point3D corner2 = Context.Device().CurrentCamera().ႨႠႳ();
+			Point3D corner1 = Context.Device().CurrentCamera().GetViewTopLeft();
+			Point3D corner2 = Context.Device().CurrentCamera().GetViewBottomRight();
 
 			// The anchor point is moved to the view corner each time, so the grid follows the view
 			// rather than the constructor origin.
@@ -104,8 +104,8 @@ namespace Geometry
 
 		private ColoredVertex[] BuildGrid(double spacing)
 		{
-			Point3D corner1 = Context.Device().CurrentCamera().ႨႠႭ();
-			Point3D corner2 = Context.Device().CurrentCamera().ႨႠႳ();
+			Point3D corner1 = Context.Device().CurrentCamera().GetViewTopLeft();
+			Point3D corner2 = Context.Device().CurrentCamera().GetViewBottomRight();
 
 			List<ColoredVertex> vertices = new List<ColoredVertex>();
 

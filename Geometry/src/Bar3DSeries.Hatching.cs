@@ -25,7 +25,7 @@ namespace Geometry
             while (index < points.Count)
             {
                 Point3D current = points[index];
-                if (VectorMath.Ⴅ(previous, current) <= tolerance)
+                if (VectorMath.DistanceBetween(previous, current) <= tolerance)
                 {
                     previous = current;
                     result.Add(previous);
@@ -36,7 +36,7 @@ namespace Geometry
                 start = new double[3] { CurvePath.ExtractX(ref previous, 715, 686), ImageLibrary.GetY(ref previous, 97, 54), PrintSettings.GetPointZ(ref previous, 356, 343) };
                 double[] end;
                 end = new double[3] { CurvePath.ExtractX(ref current, 24, 125), ImageLibrary.GetY(ref current, 759, 672), PrintSettings.GetPointZ(ref current, 514, 561) };
-                foreach (double[] coordinates in Tolerances.Ⴅ(start, end, tolerance))
+                foreach (double[] coordinates in Tolerances.DivideLine(start, end, tolerance))
                 {
                     result.Add(new Point3D(coordinates[0], coordinates[1], coordinates[2]));
                 }
@@ -48,7 +48,7 @@ namespace Geometry
             // tolerance, the last point is appended again and no closing points are added.
             previous = points[points.Count - 1];
             Point3D first = points[0];
-            if (VectorMath.Ⴅ(previous, first) <= tolerance)
+            if (VectorMath.DistanceBetween(previous, first) <= tolerance)
             {
                 result.Add(previous);
                 return result;
@@ -57,7 +57,7 @@ namespace Geometry
             closingStart = new double[3] { CurvePath.ExtractX(ref previous, 443, 478), ImageLibrary.GetY(ref previous, 700, 747), PrintSettings.GetPointZ(ref previous, 6, 53) };
             double[] closingEnd;
             closingEnd = new double[3] { CurvePath.ExtractX(ref first, 759, 658), ImageLibrary.GetY(ref first, 373, 290), PrintSettings.GetPointZ(ref first, 928, 915) };
-            foreach (double[] coordinates in Tolerances.Ⴅ(closingStart, closingEnd, tolerance))
+            foreach (double[] coordinates in Tolerances.DivideLine(closingStart, closingEnd, tolerance))
             {
                 result.Add(new Point3D(coordinates[0], coordinates[1], coordinates[2]));
             }
@@ -102,13 +102,13 @@ namespace Geometry
                 List<Contour> boundaries = new List<Contour>();
                 foreach (ShapeGroup3 group in groups)
                 {
-                    boundaries.Add(group.ႤႠႤ());
+                    boundaries.Add(group.AsContour());
                     // Each top-level group's outline is treated as an outer boundary and each
                     // child group's outline as a hole, so the two lists can be offset in opposite
                     // directions below.
                     foreach (ShapeGroup3 child in group.Children)
                     {
-                        holes.Add(child.ႤႠႤ());
+                        holes.Add(child.AsContour());
                     }
                 }
                 outlines.Clear();
@@ -165,9 +165,9 @@ namespace Geometry
         private void BuildHatchLines()
         {
             this.ClearSections();
-            double top = canvas.ႤႷႳ();
-            double bottom = canvas.ႤႷႥ();
-            double step = canvas.ႤႷႣ();
+            double top = canvas.GetTopHeight();
+            double bottom = canvas.GetBottomHeight();
+            double step = canvas.GetStepOver();
             // The first section is one step below the top. For example, top 10, step 2 and bottom
             // 3 give levels 8, 6 and 4, and then a final section at 3 is added after the loop.
             double level = top - step;
@@ -227,7 +227,7 @@ namespace Geometry
             {
                 reversed = !enabled;
             }
-            if (!canvas.ႤႷႰ())
+            if (!canvas.GetAutoRetract())
             {
                 reversed = !reversed;
             }
@@ -250,7 +250,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.ႼႣ().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998795)), 771, 861));
+            canvas.GetProjectDocument().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998795)), 771, 861));
             isDirty = false;
             foreach (GridMesher segment in segments)
             {
@@ -272,7 +272,7 @@ namespace Geometry
             }
             if (r == 0)
             {
-                Rect3D extent = canvas.ႼႣ().GetDocument().GetBoundingBox3D();
+                Rect3D extent = canvas.GetProjectDocument().GetDocument().GetBoundingBox3D();
                 r = Win32Api.Gdi.Ⴃ(ref extent, 869, 777);
             }
             if (r == 0)
@@ -293,7 +293,7 @@ namespace Geometry
             }
             mesher.Tessellator(scene);
             mesher.FillColor(base.color);
-            mesher.EdgeColor(canvas.ႤႤႨ());
+            mesher.EdgeColor(canvas.GetPathColor());
             mesher.OriginX(CurvePath.ExtractX(ref origin, 330, 303));
             mesher.OriginY(ImageLibrary.GetY(ref origin, 596, 515));
             mesher.OriginZ(PrintSettings.GetPointZ(ref origin, 388, 439));
@@ -311,7 +311,7 @@ namespace Geometry
                 }
             }
             mesher.Rebuild(true);
-            canvas.ႼႣ().EndProgress();
+            canvas.GetProjectDocument().EndProgress();
         }
     }
 }

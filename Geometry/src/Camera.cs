@@ -133,27 +133,27 @@ namespace Geometry {
             // applied to it in any order.
             this._Transform = new Section2();
             while (line != null && line.ToUpper() != StringDecoder.Decode(1825513591)) {
-                line = TextFormatter.Ⴈ(line, StringDecoder.ResolveString(1296867022), StringDecoder.DecodeString3(1419167300), 804, 844);
-                line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.BeforeFirst(line, StringDecoder.DecodeString2(673209502)), 126, 59);
+                line = TextFormatter.ReplacePlaceholder(line, StringDecoder.ResolveString(1296867022), StringDecoder.DecodeString3(1419167300), 804, 844);
+                line = PririTra.Script.CadScriptInterface.TrimText(PathHelper.BeforeFirst(line, StringDecoder.DecodeString2(673209502)), 126, 59);
                 string[] parts = PathHelper.SplitOn(line, StringDecoder.Decode(1825513562));
                 // Lines that do not split into exactly one key and one value are ignored.
                 if (parts.Length == 2 && parts[0] != null) {
                     string childNodeName = parts[0];
                     if (MeshBuilder.StringEquals(childNodeName, StringDecoder.DecodeString2(673209497), 828, 791)) {
                         // An unparseable number falls back to zero for zoom, offsets and rotation.
-                        this._Zoom = ValueConverter2.Ⴗ(parts[1], 0d);
+                        this._Zoom = ValueConverter2.ConvertToDouble(parts[1], 0d);
                     }
                     else if (MeshBuilder.StringEquals(childNodeName, StringDecoder.ResolveString3(1195819632), 251, 208)) {
-                        this._OffsetX = ValueConverter2.Ⴗ(parts[1], 0d);
+                        this._OffsetX = ValueConverter2.ConvertToDouble(parts[1], 0d);
                     }
                     else if (MeshBuilder.StringEquals(childNodeName, StringDecoder.DecodeString3(1419167333), 902, 941)) {
-                        this._OffsetY = ValueConverter2.Ⴗ(parts[1], 0d);
+                        this._OffsetY = ValueConverter2.ConvertToDouble(parts[1], 0d);
                     }
                     else if (MeshBuilder.StringEquals(childNodeName, StringDecoder.DecodeString5(1122166615), 11, 32)) {
-                        this._Rotation = ValueConverter2.Ⴗ(parts[1], 0d);
+                        this._Rotation = ValueConverter2.ConvertToDouble(parts[1], 0d);
                     }
                     else if (MeshBuilder.StringEquals(childNodeName, StringDecoder.DecodeString4(877434015), 207, 228)) {
-                        this._Transform.SetLocked(ValueConverter2.Ⴐ(parts[1], false));
+                        this._Transform.SetLocked(ValueConverter2.ParseBoolean(parts[1], false));
                     }
                     else if (MeshBuilder.StringEquals(childNodeName, StringDecoder.ResolveString(1296867021), 755, 728)) {
                         // Transform values are space-separated; the array is resized to match the
@@ -162,7 +162,7 @@ namespace Geometry {
                         string[] values = ShapeState.SplitText(parts[1], new char[] { ' ' }, 240, 150);
                         this._Transform.SetValues(new double[values.Length]);
                         for (int i = 0; i < values.Length; i++) {
-                            this._Transform.Values()[i] = ValueConverter2.Ⴗ(values[i], 1d);
+                            this._Transform.Values()[i] = ValueConverter2.ConvertToDouble(values[i], 1d);
                         }
                     }
                 }
@@ -300,12 +300,12 @@ namespace Geometry {
                     textReader = new StreamReader(fileName);
                     string line = ItemInserter.ReadNextLine(textReader);
                     while (line != null) {
-                        line = TextFormatter.Ⴈ(line, StringDecoder.DecodeString3(1419167340), StringDecoder.ResolveString(1296867048), 35, 75);
-                        line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.BeforeFirst(line, StringDecoder.DecodeString(1266591475)), 520, 589);
+                        line = TextFormatter.ReplacePlaceholder(line, StringDecoder.DecodeString3(1419167340), StringDecoder.ResolveString(1296867048), 35, 75);
+                        line = PririTra.Script.CadScriptInterface.TrimText(PathHelper.BeforeFirst(line, StringDecoder.DecodeString(1266591475)), 520, 589);
                         string[] parts = ShapeState.SplitText(line, new char[] { '=' }, 539, 637);
                         if (parts.Length == 2) {
-                            parts[0] = PririTra.Script.CadScriptInterface.Ⴀ(parts[0], 162, 231);
-                            parts[1] = PririTra.Script.CadScriptInterface.Ⴀ(parts[1], 701, 760);
+                            parts[0] = PririTra.Script.CadScriptInterface.TrimText(parts[0], 162, 231);
+                            parts[1] = PririTra.Script.CadScriptInterface.TrimText(parts[1], 701, 760);
                             if (parts[0] != null && MeshBuilder.StringEquals(parts[0], StringDecoder.DecodeString5(1122166633), 59, 16)) {
                                 this._Title = parts[1];
                             }
@@ -314,7 +314,7 @@ namespace Geometry {
                             // parsed again without being skipped.
                             line = ItemInserter.ReadNextLine(textReader);
                         }
-                        else if (MeshBuilder.StringEquals(TORVITRO.Motion.MotionScript.Ⴈ(line, 24, 41), StringDecoder.DecodeString3(1419167332), 635, 592)) {
+                        else if (MeshBuilder.StringEquals(TORVITRO.Motion.MotionScript.ToUpperCase(line, 24, 41), StringDecoder.DecodeString3(1419167332), 635, 592)) {
                             Camera camera = new Camera();
                             line = camera.ReadField(textReader);
                             Add(camera);

@@ -44,7 +44,7 @@ namespace Geometry
 					}
 				}
 				// The view refresh runs after the lock is released, not while holding it.
-				this.scene.ႨႳႣ().RequestRefresh();
+				this.scene.GetDevice().RequestRefresh();
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace Geometry
 		private void ResetClock()
 		{
 			this.RebuildContours();
-			this.scene.ႨႳႣ().RequestRefresh();
+			this.scene.GetDevice().RequestRefresh();
 		}
 	}
 }

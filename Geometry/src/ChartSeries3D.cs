@@ -77,7 +77,7 @@ namespace Geometry {
 
 			// When the last feature is gone, this object passes itself to the canvas.
 			if (this.features.Count == 0) {
-				base.GetCanvas().ႭႠ(this);
+				base.GetCanvas().DeleteShape(this);
 			}
 			
 			this.RebuildFaces();
@@ -123,7 +123,7 @@ namespace Geometry {
 			}
 
 			if (this.features.Count == 0) {
-				base.GetCanvas().ႭႠ(this);
+				base.GetCanvas().DeleteShape(this);
 			}
 			
 			this.RebuildFaces();
@@ -206,7 +206,7 @@ namespace Geometry {
 			// A unit-based default is chosen only when isLoading is off or no ratio exists yet. Each key
 			// is read with a fallback value.
 			if (!isLoading || lastRatio == 0.0) {
-				if (canvas.ႼႥ().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter) {
+				if (canvas.GetMachine().GetLengthUnit() == TORVITRO.GraphicsUnit.Millimeter) {
 					lastRatio = SettingsStore2.FieldAccessor.GetNumber("1e-2", 0.1);
 				} else {
 					lastRatio = SettingsStore2.FieldAccessor.GetNumber("1.0e-5", 0.004);
@@ -236,14 +236,14 @@ namespace Geometry {
 			
 			Logger2.WriteLog(message);
 			DateTime start = DateTime.Now;
-			canvas.ႼႣ().StartProgress(name);
+			canvas.GetProjectDocument().StartProgress(name);
 			
 			while (isClosing) {
 				ThreadHelper.ProcessQueuedEvents();
 			}
 			
 			if (canvas != null) {
-				canvas.ႼႣ().ClearProgressText();
+				canvas.GetProjectDocument().ClearProgressText();
 			}
 			
 			// The lock keeps contours and toolpath built from the same state.
@@ -267,7 +267,7 @@ namespace Geometry {
 			};
 			
 			Logger2.WriteLog(timing);
-			canvas.ႼႣ().EndProgress();
+			canvas.GetProjectDocument().EndProgress();
 		}
 
 		private void UpdateBounds(bool resetOrigin) {
@@ -346,7 +346,7 @@ namespace Geometry {
 				return;
 			}
 			
-			operation = ItemCollection2.Instance.ႳႣ(canvas.ႤႨႷ());
+			operation = ItemCollection2.Instance.ToolAt(canvas.GetCatalogIndex());
 			
 			// Reference comparison, so reselecting the same operation does no work.
 			if (seriesStyle == operation) {

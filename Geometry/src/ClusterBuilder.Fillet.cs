@@ -25,23 +25,23 @@ namespace Geometry
             DrawingItem flipped = null;
             if (first.Anchor != second && first.Parent != second)
             {
-                if (VectorMath.Ⴅ(first.MaxCorner, second.MaxCorner) < Tolerances.Epsilon)
+                if (VectorMath.DistanceBetween(first.MaxCorner, second.MaxCorner) < Tolerances.Epsilon)
                 {
                     second.Flip();
                     flipped = second;
                 }
-                else if (VectorMath.Ⴅ(first.MinCorner, second.MinCorner) < Tolerances.Epsilon)
+                else if (VectorMath.DistanceBetween(first.MinCorner, second.MinCorner) < Tolerances.Epsilon)
                 {
                     first.Flip();
                     flipped = first;
                 }
 
-                if (VectorMath.Ⴅ(first.MaxCorner, second.MinCorner) < Tolerances.Epsilon)
+                if (VectorMath.DistanceBetween(first.MaxCorner, second.MinCorner) < Tolerances.Epsilon)
                 {
                     prev = first;
                     next = second;
                 }
-                else if (VectorMath.Ⴅ(first.MinCorner, second.MaxCorner) < Tolerances.Epsilon)
+                else if (VectorMath.DistanceBetween(first.MinCorner, second.MaxCorner) < Tolerances.Epsilon)
                 {
                     prev = second;
                     next = first;
@@ -72,7 +72,7 @@ namespace Geometry
             {
                 // Direction angles equal within Tolerances.Epsilon mean the lines are collinear,
                 // so no corner is filleted.
-                if (System.Math.Abs(VectorMath.Ⴓ(start, corner) - VectorMath.Ⴓ(corner, end)) < Tolerances.Epsilon)
+                if (System.Math.Abs(VectorMath.BearingTo(start, corner) - VectorMath.BearingTo(corner, end)) < Tolerances.Epsilon)
                 {
                     return LeaveUnchanged();
                 }
@@ -82,8 +82,8 @@ namespace Geometry
                 double angleDelta = GeometryUtils.ArcAngleDelta(start, corner, end);
                 // The center sits on the bisector at radius / sin(half the turn angle). For a 90
                 // degree corner with radius 5 this is 5 / sin 45 ≈ 7.07 from the corner.
-                double centerDistance = DrillToolpath2.GetAbsolute(radius / Sine.Ⴗ(Tolerances.Ⴅ(angleDelta) / 2d, 130, 227), 921, 900);
-                center = VectorMath.Ⴃ(corner, midAngle, centerDistance);
+                double centerDistance = DrillToolpath2.GetAbsolute(radius / Sine.EvaluateRadians(Tolerances.DegreesToRadians(angleDelta) / 2d, 130, 227), 921, 900);
+                center = VectorMath.OffsetByAngle(corner, midAngle, centerDistance);
                 // A foot of the perpendicular from the center to each line is a tangent point, and
                 // each line is trimmed back to it.
                 prevTangent = prevLine.IntersectWith(prevLine.PerpendicularThrough(center));
@@ -103,25 +103,25 @@ namespace Geometry
                 if (hits.Length == 1)
                     center = hits[0];
                 else if (hits.Length == 2)
-                    center = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    center = VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 hits = GeometryUtils.CircleCircleIntersection(prevArc.Center, prevArc.Angle, center, radius);
                 // When no intersection exists, the tangent point falls back to the point at radius
                 // from the center along the direction returned for (center, arc center).
                 if (hits.Length == 0)
-                    prevTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, prevArc.Center), radius);
+                    prevTangent = VectorMath.OffsetByAngle(center, VectorMath.BearingTo(center, prevArc.Center), radius);
                 else if (hits.Length == 1)
                     prevTangent = hits[0];
                 else if (hits.Length == 2)
-                    prevTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    prevTangent = VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 hits = GeometryUtils.CircleCircleIntersection(nextArc.Center, nextArc.Angle, center, radius);
                 if (hits.Length == 0)
-                    nextTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, nextArc.Center), radius);
+                    nextTangent = VectorMath.OffsetByAngle(center, VectorMath.BearingTo(center, nextArc.Center), radius);
                 else if (hits.Length == 1)
                     nextTangent = hits[0];
                 else if (hits.Length == 2)
-                    nextTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    nextTangent = VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 // Locked is set around MovePoint and Reset2 and cleared after, so the trimmed
                 // endpoint and the recomputed arc are applied as one update.
@@ -147,15 +147,15 @@ namespace Geometry
                 }
                 double offsetRadius = arc.Angle + radius;
                 Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.LastVertex(), arc.Points.FirstVertex(), arc.Mirrored);
-                double offsetAngle = VectorMath.Ⴓ(prev.Points.LastVertex(), prev.Points.FirstVertex());
+                double offsetAngle = VectorMath.BearingTo(prev.Points.LastVertex(), prev.Points.FirstVertex());
                 // The line is offset by radius toward whichever side lies nearer the arc midpoint,
                 // which keeps the fillet on the inside of the corner.
-                if (VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle - 90d, radius), arcMid))
+                if (VectorMath.DistanceBetween(VectorMath.OffsetByAngle(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.DistanceBetween(VectorMath.OffsetByAngle(corner, offsetAngle - 90d, radius), arcMid))
                     offsetAngle += 90d;
                 else
                     offsetAngle -= 90d;
 
-                Line2 offsetLine = new Line2(VectorMath.Ⴃ(start, offsetAngle, radius), VectorMath.Ⴃ(corner, offsetAngle, radius));
+                Line2 offsetLine = new Line2(VectorMath.OffsetByAngle(start, offsetAngle, radius), VectorMath.OffsetByAngle(corner, offsetAngle, radius));
                 Point3D[] hits = offsetLine.IntersectCircle(arc.Center, offsetRadius);
                 // With no hit, center is taken as the point on the offset line nearest the arc
                 // center.
@@ -164,22 +164,22 @@ namespace Geometry
                 else if (hits.Length == 1)
                     center = hits[0];
                 else if (hits.Length == 2)
-                    center = VectorMath.Ⴅ(hits[0], arcMid) + VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], arcMid) + VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    center = VectorMath.DistanceBetween(hits[0], arcMid) + VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], arcMid) + VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 Line2 prevLine = new Line2(prev.Points.LastVertex(), prev.Points.FirstVertex());
                 hits = prevLine.IntersectCircle(center, radius);
                 if (hits.Length == 1)
                     prevTangent = hits[0];
                 else if (hits.Length == 2)
-                    prevTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    prevTangent = VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 hits = GeometryUtils.CircleCircleIntersection(arc.Center, arc.Angle, center, radius);
                 if (hits.Length == 0)
-                    nextTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                    nextTangent = VectorMath.OffsetByAngle(center, VectorMath.BearingTo(center, arc.Center), radius);
                 else if (hits.Length == 1)
                     nextTangent = hits[0];
                 else if (hits.Length == 2)
-                    nextTangent = VectorMath.Ⴅ(hits[0], arcMid) < VectorMath.Ⴅ(hits[1], arcMid) ? hits[0] : hits[1];
+                    nextTangent = VectorMath.DistanceBetween(hits[0], arcMid) < VectorMath.DistanceBetween(hits[1], arcMid) ? hits[0] : hits[1];
 
                 arc.Locked = true;
                 // Index 0 is the arc's start point. Index 2 is used for the arc's end in the arc
@@ -199,35 +199,35 @@ namespace Geometry
                 }
                 double offsetRadius = arc.Angle + radius;
                 Point3D arcMid = GeometryUtils.ArcMidpoint(arc.Center, arc.Points.LastVertex(), arc.Points.FirstVertex(), arc.Mirrored);
-                double offsetAngle = VectorMath.Ⴓ(next.Points.LastVertex(), next.Points.FirstVertex());
-                if (VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.Ⴅ(VectorMath.Ⴃ(corner, offsetAngle - 90d, radius), arcMid))
+                double offsetAngle = VectorMath.BearingTo(next.Points.LastVertex(), next.Points.FirstVertex());
+                if (VectorMath.DistanceBetween(VectorMath.OffsetByAngle(corner, offsetAngle + 90d, radius), arcMid) < VectorMath.DistanceBetween(VectorMath.OffsetByAngle(corner, offsetAngle - 90d, radius), arcMid))
                     offsetAngle += 90d;
                 else
                     offsetAngle -= 90d;
 
-                Line2 offsetLine = new Line2(VectorMath.Ⴃ(corner, offsetAngle, radius), VectorMath.Ⴃ(end, offsetAngle, radius));
+                Line2 offsetLine = new Line2(VectorMath.OffsetByAngle(corner, offsetAngle, radius), VectorMath.OffsetByAngle(end, offsetAngle, radius));
                 Point3D[] hits = offsetLine.IntersectCircle(arc.Center, offsetRadius);
                 if (hits.Length == 0)
                     center = offsetLine.IntersectWith(offsetLine.PerpendicularThrough(arc.Center));
                 else if (hits.Length == 1)
                     center = hits[0];
                 else if (hits.Length == 2)
-                    center = VectorMath.Ⴅ(hits[0], arcMid) + VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], arcMid) + VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    center = VectorMath.DistanceBetween(hits[0], arcMid) + VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], arcMid) + VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 Line2 nextLine = new Line2(next.Points.LastVertex(), next.Points.FirstVertex());
                 hits = nextLine.IntersectCircle(center, radius);
                 if (hits.Length == 1)
                     nextTangent = hits[0];
                 else if (hits.Length == 2)
-                    nextTangent = VectorMath.Ⴅ(hits[0], corner) < VectorMath.Ⴅ(hits[1], corner) ? hits[0] : hits[1];
+                    nextTangent = VectorMath.DistanceBetween(hits[0], corner) < VectorMath.DistanceBetween(hits[1], corner) ? hits[0] : hits[1];
 
                 hits = GeometryUtils.CircleCircleIntersection(arc.Center, arc.Angle, center, radius);
                 if (hits.Length == 0)
-                    prevTangent = VectorMath.Ⴃ(center, VectorMath.Ⴓ(center, arc.Center), radius);
+                    prevTangent = VectorMath.OffsetByAngle(center, VectorMath.BearingTo(center, arc.Center), radius);
                 else if (hits.Length == 1)
                     prevTangent = hits[0];
                 else if (hits.Length == 2)
-                    prevTangent = VectorMath.Ⴅ(hits[0], arcMid) < VectorMath.Ⴅ(hits[1], arcMid) ? hits[0] : hits[1];
+                    prevTangent = VectorMath.DistanceBetween(hits[0], arcMid) < VectorMath.DistanceBetween(hits[1], arcMid) ? hits[0] : hits[1];
 
                 arc.Locked = true;
                 arc.MovePoint(2, prevTangent);
@@ -254,9 +254,9 @@ namespace Geometry
             }
             else
             {
-                double angleToPrev = VectorMath.Ⴓ(corner, prevTangent);
-                double angleToNext = VectorMath.Ⴓ(corner, nextTangent);
-                double angleToCenter = VectorMath.Ⴓ(corner, center);
+                double angleToPrev = VectorMath.BearingTo(corner, prevTangent);
+                double angleToNext = VectorMath.BearingTo(corner, nextTangent);
+                double angleToCenter = VectorMath.BearingTo(corner, center);
                 if ((angleToPrev > angleToNext && angleToPrev > angleToCenter && angleToNext < angleToCenter)
                     || (angleToPrev < angleToNext && angleToPrev > angleToCenter && angleToNext > angleToCenter)
                     || (angleToPrev > angleToNext && angleToPrev > angleToCenter && angleToNext < angleToCenter)

@@ -14,7 +14,7 @@ namespace Geometry
                 {
                     // The flag set here lets the finally block release only a lock that was
                     // actually taken, so an exception before acquisition never triggers a release.
-                    SyncHelper.Ⴈ(this, ref lockTaken, 938, 1012);
+                    SyncHelper.Enter(this, ref lockTaken, 938, 1012);
                     isEnabled = true;
                     UpdateSegments();
                     if (baseEdges != null)
@@ -24,7 +24,7 @@ namespace Geometry
                     // Colours are written only to grids the check selects, so grids it passes over
                     // keep their current base colour.
                     foreach (VoxelGrid lineObj in segments)
-                        if (Validator.Ⴗ(lineObj.GetBaseColor(), LastColor, 917, 906))
+                        if (Validator.IsDifferentColor(lineObj.GetBaseColor(), LastColor, 917, 906))
                             lineObj.SetBaseColor(LastColor);
 
                     if (dirty)
@@ -47,7 +47,7 @@ namespace Geometry
                     color = baseEdges[0].Color();
 
             foreach (VoxelGrid lineObj in segments)
-                if (Validator.Ⴗ(lineObj.GetBaseColor(), LastColor, 258, 285))
+                if (Validator.IsDifferentColor(lineObj.GetBaseColor(), LastColor, 258, 285))
                     lineObj.SetBaseColor(LastColor);
 
             base.UpdateTransform();

@@ -61,18 +61,18 @@ namespace Geometry {
 		{
 			// Spacing is 8 divided by the zoom value, so it shrinks as that value grows; at 4 the
 			// dots sit 2 units apart.
-			this.stepLength = Color () / owner.Context.GetActiveView ().ႤႠႠ ();
+			this.stepLength = Color () / owner.Context.GetActiveView ().GetDefaultScale ();
 			var start = points.LastVertex ();
 			pathPoints.Clear ();
-			var length = VectorMath.Ⴅ (start, points.FirstVertex ());
-			var direction = VectorMath.Ⴓ (points.LastVertex (), points.FirstVertex ());
+			var length = VectorMath.DistanceBetween (start, points.FirstVertex ());
+			var direction = VectorMath.BearingTo (points.LastVertex (), points.FirstVertex ());
 			pathPoints.Add (start);
-			var current = VectorMath.Ⴃ (start, direction, stepLength);
+			var current = VectorMath.OffsetByAngle (start, direction, stepLength);
 			// Dots are placed while their distance from the start is below the segment length, so
 			// the end point itself is never added.
-			while (VectorMath.Ⴅ (start, current) < length) {
+			while (VectorMath.DistanceBetween (start, current) < length) {
 				pathPoints.Add (current);
-				current = VectorMath.Ⴃ (current, direction, stepLength);
+				current = VectorMath.OffsetByAngle (current, direction, stepLength);
 			}
 			// An odd point count gets the last point repeated so the mesh always holds an even
 			// number of vertices; an even count is left alone.
@@ -102,7 +102,7 @@ namespace Geometry {
 				return;
 			}
 			// Vertices are rebuilt only when the stored scale differs from the current zoom value.
-			if ((this.scale != owner.Context.GetActiveView ().ႤႠႠ ())) {
+			if ((this.scale != owner.Context.GetActiveView ().GetDefaultScale ())) {
 				Invalidate ();
 			}
 			owner.SetIndexRange (renderer, owner.Context.LineStripType ());

@@ -383,7 +383,7 @@ namespace Geometry
             // side of the viewport is stretched by the aspect ratio, so the shorter side always
             // spans ±halfSize. For example, at 800×400 the bounds are left = −2·halfSize, right =
             // 2·halfSize, bottom = −halfSize and top = halfSize.
-            float halfSize = (float)CurveMath.Ⴓ(CurveMath.Ⴅ((double)(this._fieldOfView / 2f))) * distance;
+            float halfSize = (float)CurveMath.Tangent(CurveMath.DegreesToRadians((double)(this._fieldOfView / 2f))) * distance;
             if (Host.Width() > Host.Height())
             {
                 this._left = -halfSize * Host.Width() / Host.Height();
@@ -513,30 +513,30 @@ namespace Geometry
             // is mirrored to 180 − value. This keeps orbiting continuous past the vertical.
             if (this._upVector.Z >= 0f)
             {
-                this._theta = (float)CurveMath.Ⴀ(-dz / this._distance);
+                this._theta = (float)CurveMath.ArcSineDegrees(-dz / this._distance);
             }
             else
             {
-                this._theta = 180f - (float)CurveMath.Ⴀ(-dz / this._distance);
+                this._theta = 180f - (float)CurveMath.ArcSineDegrees(-dz / this._distance);
             }
 
             // At exactly ±90 the eye looks straight along Z, so dx and dy are zero and give no
             // heading. The heading is taken from the up vector instead.
             if (this._theta == 90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)(-this._upVector.X), (double)(-this._upVector.Y));
+                this._phi = (float)CurveMath.Atan2InDegrees((double)(-this._upVector.X), (double)(-this._upVector.Y));
             }
             else if (this._theta == -90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)this._upVector.X, (double)this._upVector.Y);
+                this._phi = (float)CurveMath.Atan2InDegrees((double)this._upVector.X, (double)this._upVector.Y);
             }
             else if (this._theta < 90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)(-dx), (double)(-dy));
+                this._phi = (float)CurveMath.Atan2InDegrees((double)(-dx), (double)(-dy));
             }
             else
             {
-                this._phi = (float)CurveMath.Ⴈ((double)dx, (double)dy);
+                this._phi = (float)CurveMath.Atan2InDegrees((double)dx, (double)dy);
             }
         }
 
@@ -545,8 +545,8 @@ namespace Geometry
             Matrix rotation = new Matrix();
             Matrix pitch = Matrix.Identity;
             Matrix yaw = Matrix.Identity;
-            pitch = pitch * Matrix.RotationX((float)CurveMath.Ⴅ((double)(-this._theta)));
-            yaw = yaw * Matrix.RotationZ((float)CurveMath.Ⴅ((double)this._phi));
+            pitch = pitch * Matrix.RotationX((float)CurveMath.DegreesToRadians((double)(-this._theta)));
+            yaw = yaw * Matrix.RotationZ((float)CurveMath.DegreesToRadians((double)this._phi));
             rotation = yaw * pitch;
 
             // The up vector is reset to +Z before it is rotated. Rotating the previous up vector
@@ -628,28 +628,28 @@ namespace Geometry
 
             if (this._upVector.Z >= 0f)
             {
-                this._theta = (float)CurveMath.Ⴀ(-dz / this._distance);
+                this._theta = (float)CurveMath.ArcSineDegrees(-dz / this._distance);
             }
             else
             {
-                this._theta = 180f - (float)CurveMath.Ⴀ(-dz / this._distance);
+                this._theta = 180f - (float)CurveMath.ArcSineDegrees(-dz / this._distance);
             }
 
             if (this._theta == 90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)(-this._upVector.X), (double)(-this._upVector.Y));
+                this._phi = (float)CurveMath.Atan2InDegrees((double)(-this._upVector.X), (double)(-this._upVector.Y));
             }
             else if (this._theta == -90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)this._upVector.X, (double)this._upVector.Y);
+                this._phi = (float)CurveMath.Atan2InDegrees((double)this._upVector.X, (double)this._upVector.Y);
             }
             else if (this._theta < 90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)(-dx), (double)(-dy));
+                this._phi = (float)CurveMath.Atan2InDegrees((double)(-dx), (double)(-dy));
             }
             else
             {
-                this._phi = (float)CurveMath.Ⴈ((double)dx, (double)dy);
+                this._phi = (float)CurveMath.Atan2InDegrees((double)dx, (double)dy);
             }
             return new Vector3D(this._theta, this._roll, this._phi);
         }
@@ -665,8 +665,8 @@ namespace Geometry
             Matrix pitch = Matrix.Identity;
             Matrix yaw = Matrix.Identity;
             Vector3 offset = new Vector3();
-            pitch = pitch * Matrix.RotationX((float)CurveMath.Ⴅ((double)(-theta)));
-            yaw = yaw * Matrix.RotationZ((float)CurveMath.Ⴅ((double)phi));
+            pitch = pitch * Matrix.RotationX((float)CurveMath.DegreesToRadians((double)(-theta)));
+            yaw = yaw * Matrix.RotationZ((float)CurveMath.DegreesToRadians((double)phi));
             rotation = yaw * pitch;
 
             offset.X = 0f;
@@ -732,28 +732,28 @@ namespace Geometry
 
             if (this._upVector.Z >= 0f)
             {
-                this._theta = (float)CurveMath.Ⴀ(-dz / this._distance);
+                this._theta = (float)CurveMath.ArcSineDegrees(-dz / this._distance);
             }
             else
             {
-                this._theta = 180f - (float)CurveMath.Ⴀ(-dz / this._distance);
+                this._theta = 180f - (float)CurveMath.ArcSineDegrees(-dz / this._distance);
             }
 
             if (this._theta == 90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)(-this._upVector.X), (double)(-this._upVector.Y));
+                this._phi = (float)CurveMath.Atan2InDegrees((double)(-this._upVector.X), (double)(-this._upVector.Y));
             }
             else if (this._theta == -90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)this._upVector.X, (double)this._upVector.Y);
+                this._phi = (float)CurveMath.Atan2InDegrees((double)this._upVector.X, (double)this._upVector.Y);
             }
             else if (this._theta < 90f)
             {
-                this._phi = (float)CurveMath.Ⴈ((double)(-dx), (double)(-dy));
+                this._phi = (float)CurveMath.Atan2InDegrees((double)(-dx), (double)(-dy));
             }
             else
             {
-                this._phi = (float)CurveMath.Ⴈ((double)dx, (double)dy);
+                this._phi = (float)CurveMath.Atan2InDegrees((double)dx, (double)dy);
             }
             return new Vector3D(this._theta, this._roll, this._phi);
         }
@@ -769,8 +769,8 @@ namespace Geometry
             Matrix pitch = Matrix.Identity;
             Matrix yaw = Matrix.Identity;
             Vector3 offset = new Vector3();
-            pitch = pitch * Matrix.RotationX((float)CurveMath.Ⴅ((double)(-theta)));
-            yaw = yaw * Matrix.RotationZ((float)CurveMath.Ⴅ((double)phi));
+            pitch = pitch * Matrix.RotationX((float)CurveMath.DegreesToRadians((double)(-theta)));
+            yaw = yaw * Matrix.RotationZ((float)CurveMath.DegreesToRadians((double)phi));
             rotation = yaw * pitch;
 
             offset.X = 0f;
@@ -855,7 +855,7 @@ namespace Geometry
             nearest.Weight = 0d;
             farthest.Weight = 0d;
 
-            tangent = (float)CurveMath.Ⴓ((double)(this._fieldOfView / 2f));
+            tangent = (float)CurveMath.Tangent((double)(this._fieldOfView / 2f));
             angles = ComputeAngles();
             // The box is re-expressed as half-extents around its center. The corners then describe
             // the box relative to the point the camera will aim at. For example, min (0,0,0) and
@@ -1028,13 +1028,13 @@ namespace Geometry
             {
                 if (Host.Width() > Host.Height())
                 {
-                    width = (float)(nearest.Position.X / CurveMath.Ⴓ((double)(this._fieldOfView / 2f)) / this._aspect);
-                    height = (float)(nearest.Position.Y / CurveMath.Ⴓ((double)(this._fieldOfView / 2f)));
+                    width = (float)(nearest.Position.X / CurveMath.Tangent((double)(this._fieldOfView / 2f)) / this._aspect);
+                    height = (float)(nearest.Position.Y / CurveMath.Tangent((double)(this._fieldOfView / 2f)));
                 }
                 else
                 {
-                    width = (float)(nearest.Position.X / CurveMath.Ⴓ((double)(this._fieldOfView / 2f)));
-                    height = (float)(nearest.Position.Y / CurveMath.Ⴓ((double)(this._fieldOfView / 2f)) / ((float)Host.Height() / (float)Host.Width()));
+                    width = (float)(nearest.Position.X / CurveMath.Tangent((double)(this._fieldOfView / 2f)));
+                    height = (float)(nearest.Position.Y / CurveMath.Tangent((double)(this._fieldOfView / 2f)) / ((float)Host.Height() / (float)Host.Width()));
                 }
                 // In orthographic mode the fit is done through the scale factor, because the
                 // distance does not change the visible size.
@@ -1070,7 +1070,7 @@ namespace Geometry
             // ComposeTransformReversed uses the opposite order and serves as its counterpart when
             // mapping offsets back to world space.
             offset = offset * Matrix.Translation(new Vector3(offsetX, offsetY, offsetZ));
-            rotation *= Matrix.RotationYawPitchRoll((float)CurveMath.Ⴅ((double)yaw), (float)CurveMath.Ⴅ((double)pitch), (float)CurveMath.Ⴅ((double)roll));
+            rotation *= Matrix.RotationYawPitchRoll((float)CurveMath.DegreesToRadians((double)yaw), (float)CurveMath.DegreesToRadians((double)pitch), (float)CurveMath.DegreesToRadians((double)roll));
             rotation *= Matrix.Translation(new Vector3(x, y, z));
             result = offset * identity * rotation;
             return result;
@@ -1083,7 +1083,7 @@ namespace Geometry
             Matrix rotation = Matrix.Identity;
             Matrix result = Matrix.Identity;
             translation = translation * Matrix.Translation(new Vector3(x, y, z));
-            rotation *= Matrix.RotationYawPitchRoll((float)CurveMath.Ⴅ((double)yaw), (float)CurveMath.Ⴅ((double)pitch), (float)CurveMath.Ⴅ((double)roll));
+            rotation *= Matrix.RotationYawPitchRoll((float)CurveMath.DegreesToRadians((double)yaw), (float)CurveMath.DegreesToRadians((double)pitch), (float)CurveMath.DegreesToRadians((double)roll));
             offset *= Matrix.Translation(new Vector3(offsetX, offsetY, offsetZ));
             result = translation * rotation * offset;
             return result;

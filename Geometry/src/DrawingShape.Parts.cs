@@ -382,7 +382,7 @@ namespace Geometry
             }
             // Elapsed time covers the waits, the clearing and the locked rebuild together, not the
             // path generation alone.
-            TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(152, 195), start, 201, 241);
+            TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(152, 195), start, 201, 241);
             Logger.WriteLog(new object[]
             {
                 string.Concat(new object[]

@@ -160,7 +160,7 @@ namespace Geometry
                     {
                         // The new diameter is taken as an absolute value, and nothing is rebuilt
                         // unless it differs from the current one.
-                        double newDiameter = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, diameter), 467, 457);
+                        double newDiameter = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, diameter), 467, 457);
 
                         if (newDiameter != diameter)
                         {
@@ -177,7 +177,7 @@ namespace Geometry
                     }
                 case 2:
                     {
-                        double newLength = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, length), 381, 359);
+                        double newLength = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, length), 381, 359);
 
                         if (newLength != length)
                         {
@@ -192,7 +192,7 @@ namespace Geometry
                     }
                 case 3:
                     {
-                        double newDepth = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, depth), 853, 847);
+                        double newDepth = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, depth), 853, 847);
 
                         if (newDepth != depth)
                         {
@@ -221,7 +221,7 @@ namespace Geometry
                     }
                 case 5:
                     {
-                        if (Validator.Ⴗ(DelegateRemover.ConvertToColor(value), FillColor2, 792, 775))
+                        if (Validator.IsDifferentColor(DelegateRemover.ConvertToColor(value), FillColor2, 792, 775))
                         {
                             if (Enabled) { OnRendered(); }
                             FillColor2 = DelegateRemover.ConvertToColor(value);

@@ -192,7 +192,7 @@ namespace Geometry
                 this.BuildCurves();
                 // The zoom value is stored so that Render and OnReset can tell when the scale has
                 // changed and the screen geometry needs rebuilding.
-                Scale = Style.Device2().CurrentCamera().ႤႼႤ();
+                Scale = Style.Device2().CurrentCamera().GetZoomFactor();
             }
             base.UpdateLayout();
         }
@@ -303,7 +303,7 @@ namespace Geometry
             }
             ColoredVertex[] data;
             StrokeGeometry stroke = new StrokeGeometry();
-            stroke.SetScale(Style.Device2().CurrentCamera().ႳႤႣ());
+            stroke.SetScale(Style.Device2().CurrentCamera().GetPixelSize());
             // The outline is stroked at a width of 2.0 with the current view scale, so the curves
             // are rebuilt whenever the zoom changes.
             stroke.SetFlipped(true);
@@ -344,8 +344,8 @@ namespace Geometry
                 return;
             }
             // Later calls only refresh the existing markers, and only when the zoom has changed.
-            if (Scale == Style.Device2().CurrentCamera().ႤႼႤ()) return;
-            Scale = Style.Device2().CurrentCamera().ႤႼႤ();
+            if (Scale == Style.Device2().CurrentCamera().GetZoomFactor()) return;
+            Scale = Style.Device2().CurrentCamera().GetZoomFactor();
             foreach (ShapeMarker marker in Children) marker.Refresh();
         }
 
@@ -368,7 +368,7 @@ namespace Geometry
             // A zero-sized bounds box, such as one for a straight horizontal or vertical run, is
             // inflated so it still has an area.
             if (SortKeyComparer.GetRectEdge(ref Bounds, 33, 55) == 0 || Bounds.Height == 0)
-                Bounds.Inflate(Style.Device2().CurrentCamera().ႳႤႣ(), Style.Device2().CurrentCamera().ႳႤႣ());
+                Bounds.Inflate(Style.Device2().CurrentCamera().GetPixelSize(), Style.Device2().CurrentCamera().GetPixelSize());
             ClipBounds = Rect.Empty;
             UpdateBounds();
         }
@@ -376,7 +376,7 @@ namespace Geometry
         public override void Render()
         {
             base.Render();
-            if (Scale != Style.Device2().CurrentCamera().ႤႼႤ())
+            if (Scale != Style.Device2().CurrentCamera().GetZoomFactor())
                 UpdateLayout();
             Style.SetIndexData(curveBuffer, Style.Device2().TriangleListCode());
             // Vertex ranges follow the order used in BuildMarkers: the first draw starts at vertex
@@ -625,7 +625,7 @@ namespace Geometry
 
         protected override void OnDraw(XGraphics gfx, double zoom, GraphicsUnit unit, double scale, Rect area)
         {
-            if (Route.RectContains(ref area, Bounds, 334, 323) || ႨႥ.Ⴀ(ref area, Bounds, 31, 84))
+            if (Route.RectContains(ref area, Bounds, 334, 323) || RectOverlap.Intersects(ref area, Bounds, 31, 84))
             {
                 PdfSharp.Drawing.XPen pen = new PdfSharp.Drawing.XPen(
                     MarkupNode.CreateColor(VectorExtensions.GetAlpha(ref FillColor, 28, 13), ColorBrushList.GetColorChannel(ref FillColor, 62, 126), SurfaceModel.GetGreen(ref FillColor, 602, 603), ColorBrushList.GetColorChannel(ref FillColor, 441, 504), 884, 851),

@@ -32,7 +32,7 @@ namespace Geometry
             // of segment.
             if (x.Segment.IsLine())
             {
-                if (VectorMath.Ⴅ(x.Segment.StartPoint(), x.Position) > VectorMath.Ⴅ(y.Segment.StartPoint(), y.Position))
+                if (VectorMath.DistanceBetween(x.Segment.StartPoint(), x.Position) > VectorMath.DistanceBetween(y.Segment.StartPoint(), y.Position))
                 {
                     return 1;
                 }

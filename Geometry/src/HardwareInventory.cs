@@ -40,7 +40,7 @@ namespace Geometry
 			
             worker = new BackgroundWorker();
             SlopedProfile.AttachWorkHandler(worker, OnDoWork, 709, 728);
-            ValueConverter.Ⴐ(worker, 826, 849);
+            ValueConverter.StartWorker(worker, 826, 849);
         
 			// The constructor does not return while the worker is busy, so the entry is normally
 			// present by the time GetEntries is called.

@@ -48,7 +48,7 @@ namespace Geometry
 		/// </summary>
 		public virtual void Load(string path)
 		{
-			if (ViewportController.ႤႳ(path, 482, 432))
+			if (ViewportController.DoesFileExist(path, 482, 432))
 			{
 				CultureInfo culture = PanelBuilder.ResolveCulture(347, 375);
 				ShapeSketch.ApplyCulture(new CultureInfo(StringDecoder.DecryptString4(1188681032)), 1004, 976);

@@ -366,7 +366,7 @@ namespace Geometry
             // The elapsed time is logged as separate pieces. For example, 62.345 s is logged as
             // minutes 1, then the seconds part, then Milliseconds 345, which is always in the
             // range 0 to 999.
-            TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(37, 126), start, 433, 393);
+            TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(37, 126), start, 433, 393);
             Logger.WriteLog(new object[] {
                 string.Concat(new object[] {
                     StringDecoder.Decode(1825513952),
@@ -387,7 +387,7 @@ namespace Geometry
             ScriptPlotter plotter = new ScriptPlotter(this, il);
             sFilename = sFilename.Replace('/', '\\');
             plotter.RunScript(sFilename);
-            TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(935, 1020), start, 536, 544);
+            TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(935, 1020), start, 536, 544);
             Logger.WriteLog(new object[] {
                 string.Concat(new object[] {
                     StringDecoder.ResolveString2(2082974105),
@@ -404,10 +404,10 @@ namespace Geometry
         private void TraceRender(string sFilename)
         {
             DateTime start = RectangleShape.CurrentTime(140, 215);
-            ႥႤႥ reader = new ႥႤႥ(this, il);
+            SvgReader reader = new SvgReader(this, il);
             sFilename = sFilename.Replace('/', '\\');
             reader.Import(sFilename);
-            TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(120, 35), start, 946, 906);
+            TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(120, 35), start, 946, 906);
             Logger.WriteLog(new object[] {
                 string.Concat(new object[] {
                     StringDecoder.DecodeString5(1122166479),

@@ -78,7 +78,7 @@ namespace Geometry
                 items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString3(1419167599)));
             }
             SelectionWindow dialog = new SelectionWindow(list, items);
-            dialog.Title = ValueConverter.Ⴗ(this.aboutItem.Header, 65, 29);
+            dialog.Title = ValueConverter.ValueToString(this.aboutItem.Header, 65, 29);
             dialog.SubscribeAll();
             dialog.ShowDialog();
             bool? dialogResult = dialog.DialogResult;
@@ -239,7 +239,7 @@ namespace Geometry
                 {
                     Text.ApplyFontSize(this.treeHost, this.FontSize - 2d, 513, 543);
                     this.treeHost.ApplyZoom(0.8);
-                    ValueConverter2.Ⴀ(this.cameraService.rootGrid.Children, this.treeHost, 663, 703);
+                    ValueConverter2.AppendChild(this.cameraService.rootGrid.Children, this.treeHost, 663, 703);
                     Grid.SetColumn(this.treeHost, 0);
                     Grid.SetColumnSpan(this.treeHost, 2);
                     Block.SetRow(this.treeHost, 2, 102, 87);

@@ -60,7 +60,7 @@ namespace Geometry
             this.InitializeComponent();
             this.showFullPoint = false;
             // The frame style is picked once here; Ctrl+Space can change it later.
-            if (ConfigCheck.HasSubstring(MotionScript.Ⴈ(AppSettings.GetCommandLine(), 435, 386), "DefaultToolWindow", 195, 187))
+            if (ConfigCheck.HasSubstring(MotionScript.ToUpperCase(AppSettings.GetCommandLine(), 435, 386), "DefaultToolWindow", 195, 187))
             {
                 WindowStyle = WindowStyle.ToolWindow;
             }
@@ -81,7 +81,7 @@ namespace Geometry
                         // about the same size.
                         this.Height += 20.0;
                     }
-                    else if (!ConfigCheck.HasSubstring(MotionScript.Ⴈ(AppSettings.GetCommandLine(), 600, 617), "DefaultToolWindow", 663, 751))
+                    else if (!ConfigCheck.HasSubstring(MotionScript.ToUpperCase(AppSettings.GetCommandLine(), 600, 617), "DefaultToolWindow", 663, 751))
                     {
                         WindowStyle = WindowStyle.None;
                         this.Height -= 20.0;
@@ -182,7 +182,7 @@ namespace Geometry
             }
             else
             {
-                text2 = TextFormatter.Ⴈ(Localizer.ResourceLookup.GetTranslation(text), ". ", index.ToString(), 886, 798);
+                text2 = TextFormatter.ReplacePlaceholder(Localizer.ResourceLookup.GetTranslation(text), ". ", index.ToString(), 886, 798);
             }
             string text3 = text2;
             IValueProvider provider = this.source as IValueProvider;
@@ -214,7 +214,7 @@ namespace Geometry
             }
             else if (obj is Point3D)
             {
-                string text4 = ValueConverter.Ⴗ(obj, 816, 876);
+                string text4 = ValueConverter.ValueToString(obj, 816, 876);
                 if (!this.showFullPoint)
                 {
                     text4 = text4.Remove(text4.LastIndexOf(text4.Contains(";") ? ';' : ','));
@@ -223,7 +223,7 @@ namespace Geometry
             }
             else if (obj != null)
             {
-                this.PageView.AddChoiceProperty(text3, ValueConverter.Ⴗ(obj, 256, 348), index);
+                this.PageView.AddChoiceProperty(text3, ValueConverter.ValueToString(obj, 256, 348), index);
             }
             if (this.source.HasFill())
             {

@@ -418,7 +418,7 @@ namespace Geometry
 						string s = (string)((Array)value).GetValue(0);
 						// Only the exact horizontal label selects Horizontal; any other text,
 						// including an unknown one, selects Vertical.
-						if (s == Localizer.Creator.LocalizeText(StringDecoder.DecodeString5(1434660423) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.Horizontal.ToString(), 269, 347))) {
+						if (s == Localizer.Creator.LocalizeText(StringDecoder.DecodeString5(1434660423) + TextFormatter.ToUpperText(PririTra.PrintPageOrientation.Horizontal.ToString(), 269, 347))) {
 							this.orientation = PririTra.PrintPageOrientation.Horizontal;
 						} else {
 							this.orientation = PririTra.PrintPageOrientation.Vertical;
@@ -426,15 +426,15 @@ namespace Geometry
 					}
 					break;
 				case 2:
-					this.originX = ValueConverter2.Ⴗ(value, 0.0);
+					this.originX = ValueConverter2.ConvertToDouble(value, 0.0);
 					break;
 				case 3:
-					this.originY = ValueConverter2.Ⴗ(value, 0.0);
+					this.originY = ValueConverter2.ConvertToDouble(value, 0.0);
 					break;
 				case 4: {
 						// Only a positive value that differs from the current width is taken;
 						// zero, negative or equal input is ignored and true is returned.
-						double d = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0.0),
+						double d = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0.0),
 							618, 631);
 						if (d != paperWidth) {
 							if (d > 0) {
@@ -448,7 +448,7 @@ namespace Geometry
 					}
 					break;
 				case 5: {
-						double d = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0.0),
+						double d = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0.0),
 							969, 980);
 						// Same rules as the width: positive and different, otherwise ignored.
 						if (d != paperHeight) {
@@ -466,8 +466,8 @@ namespace Geometry
 				case 7:
 					// Scale is stored as a magnitude and zero is ignored, so it stays positive; -2
 					// is kept as 2.
-					if (Math.Abs(ValueConverter2.Ⴗ(value, 0.0)) > 0)
-						scale = Math.Abs(ValueConverter2.Ⴗ(value, 0.0));
+					if (Math.Abs(ValueConverter2.ConvertToDouble(value, 0.0)) > 0)
+						scale = Math.Abs(ValueConverter2.ConvertToDouble(value, 0.0));
 					break;
 			}
 			return true;
@@ -496,10 +496,10 @@ namespace Geometry
 				case 1:
 					// First element is the current orientation, followed by the two choices,
 					// matching the array shape TrySetValue reads.
-					return new string[] {  Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998724) + TextFormatter.Ⴓ(orientation.ToString(), 190, 232)),
-													Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432700) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.
+					return new string[] {  Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998724) + TextFormatter.ToUpperText(orientation.ToString(), 190, 232)),
+													Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432700) + TextFormatter.ToUpperText(PririTra.PrintPageOrientation.
 														Horizontal.ToString(), 878, 824)),
-													Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623710) + TextFormatter.Ⴓ(PririTra.PrintPageOrientation.
+													Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623710) + TextFormatter.ToUpperText(PririTra.PrintPageOrientation.
 														Vertical.ToString(), 507, 429))
 					};
 				case 2:

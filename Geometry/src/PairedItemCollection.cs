@@ -32,7 +32,7 @@ namespace Geometry
 			{
 				// Count is taken from the key list, which is kept the same length as the value
 				// list.
-				return ViewportController.ႤႠ(this.keyList, 105, 59);
+				return ViewportController.CountOf(this.keyList, 105, 59);
 			}
 		}
 
@@ -44,7 +44,7 @@ namespace Geometry
 			{
 				return null;
 			}
-			if (index >= ViewportController.ႤႠ(this.valueList, 156, 206))
+			if (index >= ViewportController.CountOf(this.valueList, 156, 206))
 			{
 				return null;
 			}
@@ -127,7 +127,7 @@ namespace Geometry
 			{
 				return null;
 			}
-			if (index >= ViewportController.ႤႠ(this.valueList, 57, 107))
+			if (index >= ViewportController.CountOf(this.valueList, 57, 107))
 			{
 				return null;
 			}

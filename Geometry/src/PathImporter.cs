@@ -45,12 +45,12 @@ namespace Geometry
         {
             AppInfo.BeginState(false);
             var exe = new TextFormatter();
-            exe.Ⴄ();
+            exe.StartTimer();
 
             this.ParseFile(val);
 
-            exe.Ⴈ();
-            Logger2.WriteMessage((object)exe.Ⴅ());
+            exe.StopTimer();
+            Logger2.WriteMessage((object)exe.GetElapsedTime());
 
             AppInfo.FinishState(false);
         }
@@ -81,7 +81,7 @@ namespace Geometry
                     // Commands are the first two characters. Shorter statements are ignored.
                     if (SuggestionBox.GetLength(statement, 980, 1009) >= 2)
                     {
-                        var command = TextFormatter.Ⴓ(SubmitEventArgs.Slice(statement, 0, 2, 696, 702), 670, 712);
+                        var command = TextFormatter.ToUpperText(SubmitEventArgs.Slice(statement, 0, 2, 696, 702), 670, 712);
                         var arguments = ViewportControl.ParseText(ArcEventArgs.SubstringFrom(statement, 2, 570, 614), 815, 881);
                         if (command != null)
                         {
@@ -140,8 +140,8 @@ namespace Geometry
                                 var point_result = this.SplitCoordinates(arguments);
                                 if (point_result.Length >= 2)
                                 {
-                                    x = ValueConverter2.Ⴗ(point_result[0], 0d);
-                                    y = ValueConverter2.Ⴗ(point_result[1], 0d);
+                                    x = ValueConverter2.ConvertToDouble(point_result[0], 0d);
+                                    y = ValueConverter2.ConvertToDouble(point_result[1], 0d);
                                 }
                                 penUp = true;
                             }
@@ -166,13 +166,13 @@ namespace Geometry
                                     // set it.
                                     if (ArcSegment.StringsEqual(command, StringDecoder.DecryptString2(687115435), 924, 1006))
                                     {
-                                        x += ValueConverter2.Ⴗ(point_result[0], 0d);
-                                        y += ValueConverter2.Ⴗ(point_result[1], 0d);
+                                        x += ValueConverter2.ConvertToDouble(point_result[0], 0d);
+                                        y += ValueConverter2.ConvertToDouble(point_result[1], 0d);
                                     }
                                     else
                                     {
-                                        x = ValueConverter2.Ⴗ(point_result[0], 0d);
-                                        y = ValueConverter2.Ⴗ(point_result[1], 0d);
+                                        x = ValueConverter2.ConvertToDouble(point_result[0], 0d);
+                                        y = ValueConverter2.ConvertToDouble(point_result[1], 0d);
                                     }
 
                                     // Only a pen-down run records points. After a move, x and y
@@ -194,13 +194,13 @@ namespace Geometry
                                             {
                                                 if (ArcSegment.StringsEqual(command, StringDecoder.DecodeString4(1467999041), 734, 684))
                                                 {
-                                                    x += ValueConverter2.Ⴗ(point_result[0], 0d);
-                                                    y += ValueConverter2.Ⴗ(point_result[1], 0d);
+                                                    x += ValueConverter2.ConvertToDouble(point_result[0], 0d);
+                                                    y += ValueConverter2.ConvertToDouble(point_result[1], 0d);
                                                 }
                                                 else
                                                 {
-                                                    x = ValueConverter2.Ⴗ(point_result[0], 0d);
-                                                    y = ValueConverter2.Ⴗ(point_result[1], 0d);
+                                                    x = ValueConverter2.ConvertToDouble(point_result[0], 0d);
+                                                    y = ValueConverter2.ConvertToDouble(point_result[1], 0d);
                                                 }
                                                 rest = point_result[2];
                                                 if (string.IsNullOrEmpty(rest))

@@ -187,7 +187,7 @@ namespace Geometry {
                 // inflated to stay visible and hittable.
                 if (!Bounds.IsEmpty)
                     if (Bounds.Width == 0 || Bounds.Height == 0)
-                        Bounds.Inflate(Style.Device2().CurrentCamera().ႳႤႣ(), Style.Device2().CurrentCamera().ႳႤႣ());
+                        Bounds.Inflate(Style.Device2().CurrentCamera().GetPixelSize(), Style.Device2().CurrentCamera().GetPixelSize());
             } catch {
                 Bounds = new Rect(minX, minY, Math.Abs(maxX - minX), Math.Abs(maxY - minY));
             }
@@ -211,7 +211,7 @@ namespace Geometry {
                 }
                 Bounds = new Rect(minX, minY, ArcSegment.ApplyTrig(maxX - minX, 41, 125), ArcSegment.ApplyTrig(maxY - minY, 797, 841));
                 if (Bounds.Width == 0 || Bounds.Height == 0)
-                    Bounds.Inflate(Style.Device2().CurrentCamera().ႳႤႣ(), Style.Device2().CurrentCamera().ႳႤႣ());
+                    Bounds.Inflate(Style.Device2().CurrentCamera().GetPixelSize(), Style.Device2().CurrentCamera().GetPixelSize());
             } else
                 Bounds = Rect.Empty;
             UpdateBounds();
@@ -255,7 +255,7 @@ namespace Geometry {
                 Contours.Clear();
             foreach (Polyline3D segment in this.GetSegments()) {
                 StrokeGeometry stroke = new StrokeGeometry();
-                stroke.SetScale(Style.Device2().CurrentCamera().ႳႤႣ());
+                stroke.SetScale(Style.Device2().CurrentCamera().GetPixelSize());
                 stroke.SetFlipped(true);
                 List<Polygon2> dashes = null;
                 // With no outline an empty pattern is passed, so each segment is drawn as a single

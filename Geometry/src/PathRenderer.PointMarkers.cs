@@ -43,7 +43,7 @@ namespace Geometry
 			{
 				// The vertices are sized from the device scale, so they are rebuilt whenever that
 				// value changes and the markers keep a constant size on screen.
-				if (this.scale != this.manager.Device().CurrentCamera().ႨႠႨ())
+				if (this.scale != this.manager.Device().CurrentCamera().GetZoomLevel())
 				{
 					this.RebuildSegment();
 				}
@@ -52,7 +52,7 @@ namespace Geometry
 					this.manager.Device().PushCurrentTransform();
 					this.manager.Device().ResetToIdentity();
 					this.manager.Device().TranslateBy(point);
-					this.manager.Device().TranslateBy(this.manager.Device().CurrentCamera().ႨႠႤ());
+					this.manager.Device().TranslateBy(this.manager.Device().CurrentCamera().GetViewOrigin());
 					this.manager.Device().ApplyLocalScale(this.scale, this.scale, 0.0);
 					this.manager.Device().ApplyWorldTransform();
 					this.manager.SetTopology(this.segment, this.manager.Device().LineStripPrimitiveType());
@@ -74,11 +74,11 @@ namespace Geometry
 
 		private ColoredVertex[] BuildVertices()
 		{
-			this.scale = this.manager.Device().CurrentCamera().ႨႠႨ();
+			this.scale = this.manager.Device().CurrentCamera().GetZoomLevel();
 			// The radius shrinks as the scale grows. For example, a scale of 2.0 gives a radius of
 			// 5.0 and a scale of 0.5 gives 20.0.
 			double num = 10.0 / this.scale;
-			List<double[]> outline = CurveMath.Ⴄ(0.0, 0.0, num, 0.5);
+			List<double[]> outline = CurveMath.CircleToPoints(0.0, 0.0, num, 0.5);
 			ColoredVertex[] array = new ColoredVertex[outline.Count];
 			for (int i = 0; i < outline.Count; i++)
 			{

@@ -214,7 +214,7 @@ namespace Geometry
 			this.UpdatePreview(point, color);
 			if (this.arcPoints.Count > 0)
 			{
-				SlimDX.Vector2 vector = this.ra.Device().CurrentCamera().ႰႥ(CoordinateReader.GetXCoordinate(ref point, 16, 119), MainWindow.ReadPointY(ref point, 633, 599));
+				SlimDX.Vector2 vector = this.ra.Device().CurrentCamera().DrawingToScreen(CoordinateReader.GetXCoordinate(ref point, 16, 119), MainWindow.ReadPointY(ref point, 633, 599));
 				Point3D point3D = new Point3D(vector.X + 5f, vector.Y + 5f, 0.0);
 				// With one committed pick, the label shows the distance from the last pick to the
 				// cursor.
@@ -312,7 +312,7 @@ namespace Geometry
 
 		private void BuildArcPoints()
 		{
-			System.Collections.Generic.List<double[]> collection = CurveMath.Ⴗ(
+			System.Collections.Generic.List<double[]> collection = CurveMath.TessellateArc(
 				CoordinateReader.GetXCoordinate(ref this.startPoint, 630, 529),
 				MainWindow.ReadPointY(ref this.startPoint, 860, 882),
 				ArcShape3.ExtractZ(ref this.startPoint, 562, 595),
@@ -413,7 +413,7 @@ namespace Geometry
 			}
 			this.startPoint = this.qz[0];
 			this.endPoint = this.qz[1];
-			this.centerPoint = CurveMath.Ⴅ(this.qz[0], this.qz[1], this.qz[2]);
+			this.centerPoint = CurveMath.Circumcenter(this.qz[0], this.qz[1], this.qz[2]);
 			this.radius = PointMath.DistanceBetween(this.centerPoint, this.startPoint);
 			double startAngle = PointMath.BearingTo(this.centerPoint, this.startPoint);
 			double endAngle = PointMath.BearingTo(this.centerPoint, this.endPoint);

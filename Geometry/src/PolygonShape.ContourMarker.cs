@@ -358,11 +358,11 @@ namespace Geometry
             // The band is a rectangle built around the chord from startPoint to endPoint, pushed
             // out by offset + width on both sides of the chord direction. The fifth point repeats
             // the first to close the loop.
-            double nangle = VectorMath.Ⴓ( startPoint, endPoint );
-            var p = VectorMath.Ⴃ( startPoint, nangle + 90, offset + width );
-            var ps = VectorMath.Ⴃ( startPoint, nangle - 90, offset + width );
-            var pss = VectorMath.Ⴃ( endPoint, nangle - 90, offset + width );
-            var psss = VectorMath.Ⴃ( endPoint, nangle + 90, offset + width );
+            double nangle = VectorMath.BearingTo( startPoint, endPoint );
+            var p = VectorMath.OffsetByAngle( startPoint, nangle + 90, offset + width );
+            var ps = VectorMath.OffsetByAngle( startPoint, nangle - 90, offset + width );
+            var pss = VectorMath.OffsetByAngle( endPoint, nangle - 90, offset + width );
+            var psss = VectorMath.OffsetByAngle( endPoint, nangle + 90, offset + width );
             outline.Add( p );
             outline.Add( ps );
             outline.Add( pss );
@@ -461,7 +461,7 @@ namespace Geometry
                 // The starting best is the element's own point, so the anchor moves only if an
                 // edge point lies closer to the click than that.
                 Point3D best = points.LastVertex();
-                double bestDistance = VectorMath.Ⴅ( best, target );
+                double bestDistance = VectorMath.DistanceBetween( best, target );
                 for (var j2 = 0;
                     j2 < contour.Count;
                     ++j2
@@ -483,7 +483,7 @@ namespace Geometry
                         }
                         else if (hits.Length == 2)
                         {
-                            if (VectorMath.Ⴅ( hits[ 0 ], target ) < VectorMath.Ⴅ( hits[ 1 ], target ))
+                            if (VectorMath.DistanceBetween( hits[ 0 ], target ) < VectorMath.DistanceBetween( hits[ 1 ], target ))
                             {
                                 candidate = hits[ 0 ];
                             }
@@ -523,7 +523,7 @@ namespace Geometry
                             }
                             else if (onEdge.Count == 2)
                             {
-                                if (VectorMath.Ⴅ( onEdge[ 0 ], target ) < VectorMath.Ⴅ( onEdge[ 1 ], target ))
+                                if (VectorMath.DistanceBetween( onEdge[ 0 ], target ) < VectorMath.DistanceBetween( onEdge[ 1 ], target ))
                                 {
                                     candidate = onEdge[ 0 ];
                                 }
@@ -542,7 +542,7 @@ namespace Geometry
                         candidate = new Line2( edge.StartPoint(), edge.EndPoint() ).ProjectPoint( target );
                         found = edge.ContainsPoint( candidate );
                     }
-                    var distance = VectorMath.Ⴅ( candidate, target );
+                    var distance = VectorMath.DistanceBetween( candidate, target );
                     if (found && distance < bestDistance)
                     {
                         best = candidate;

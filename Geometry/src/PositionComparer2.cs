@@ -11,11 +11,11 @@ namespace Geometry
 			// segment.
 			if (segment.IsLine())
 			{
-				if (VectorMath.Ⴅ(segment.StartPoint(), x.Position) < VectorMath.Ⴅ(segment.StartPoint(), y.Position))
+				if (VectorMath.DistanceBetween(segment.StartPoint(), x.Position) < VectorMath.DistanceBetween(segment.StartPoint(), y.Position))
 				{
 					return -1;
 				}
-				if (VectorMath.Ⴅ(segment.StartPoint(), x.Position) > VectorMath.Ⴅ(segment.StartPoint(), y.Position))
+				if (VectorMath.DistanceBetween(segment.StartPoint(), x.Position) > VectorMath.DistanceBetween(segment.StartPoint(), y.Position))
 				{
 					return 1;
 				}

@@ -42,16 +42,16 @@ namespace Geometry
             }
 
             if (SidePanel != null)
-                SidePanel.ႨႤ();
+                SidePanel.Redraw();
 
-            HudOverlay.ႨႤ();
+            HudOverlay.Redraw();
 
             // Markers are refreshed only while a path trigger exists or the pointer hovers, and
             // never in view mode 1.
             if ((ArmTrigger != null || IsHovering) && CurrentViewMode != (ViewState)1)
             {
-                LeftMarker.ႨႤ();
-                RightMarker.ႨႤ();
+                LeftMarker.Redraw();
+                RightMarker.Redraw();
             }
 
             if (ActiveTool.HasSelection())
@@ -85,16 +85,16 @@ namespace Geometry
             if (Selection != null)
                 Selection.Render();
 
-            XAxis.ႨႤ();
-            YAxis.ႨႤ();
-            StartHandle.ႨႤ();
-            EndHandle.ႨႤ();
+            XAxis.Redraw();
+            YAxis.Redraw();
+            StartHandle.Redraw();
+            EndHandle.Redraw();
 
             if ((IsEnabledState || IsLocked) && !IsAnimating)
-                ActiveOverlay.ႨႤ();
+                ActiveOverlay.Redraw();
 
             if (ArmTrigger != null)
-                ArmTrigger.PaintPoint(CameraTarget, ActiveTool.GetTargetLayer().ႤႠႨ(), RootNode);
+                ArmTrigger.PaintPoint(CameraTarget, ActiveTool.GetTargetLayer().GetLayerColor(), RootNode);
 
             // ForegroundBrush is cast to ClusterBuilder unchecked; a different type throws
             // InvalidCastException here.

@@ -43,7 +43,7 @@ namespace Geometry
         {
             entries = new Dictionary<string, object>();
             Entries()[StringDecoder.DecodeString4(877434237)] = StringDecoder.ResolveString2(2082973737);
-            Entries()[StringDecoder.Decode(1825513711)] = TextFormatter.Ⴅ(939, 932);
+            Entries()[StringDecoder.Decode(1825513711)] = TextFormatter.ByLayerColorIndex(939, 932);
             floats = new List<float>();
         }
 

@@ -35,7 +35,7 @@ namespace Geometry
         {
             entries = new Dictionary<string, object>();
             Entries()[StringDecoder.DecodeString(1266591586)] = StringDecoder.DecodeString2(673209530);
-            Entries()[StringDecoder.DecodeString4(877433921)] = TextFormatter.Ⴅ(970, 965);
+            Entries()[StringDecoder.DecodeString4(877433921)] = TextFormatter.ByLayerColorIndex(970, 965);
         }
 
         /// <summary>

@@ -143,9 +143,9 @@ namespace Geometry
 				Context.Device().PushCurrentTransform();
 				Context.Device().ResetToIdentity();
 				Context.Device().TranslateBy(corner);
-				Context.Device().TranslateBy(Context.Device().CurrentCamera().ႨႠႤ());
+				Context.Device().TranslateBy(Context.Device().CurrentCamera().GetViewOrigin());
 
-				Context.Device().ApplyLocalScale(Context.Device().CurrentCamera().ႨႠႨ(), Context.Device().CurrentCamera().ႨႠႨ(), 0);
+				Context.Device().ApplyLocalScale(Context.Device().CurrentCamera().GetZoomLevel(), Context.Device().CurrentCamera().GetZoomLevel(), 0);
 				Context.Device().ApplyWorldTransform();
 				Context.SetOffsetRange(Resources, Context.Device().TriangleStripPrimitive(), 0, 2);
 

@@ -63,7 +63,7 @@ namespace Geometry
 				{
 					request.ServicePoint.Expect100Continue = false;
 				}
-				if(SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecodeString4(1467999030), false))
+				if(SettingsStore2.FieldAccessor.GetBoolean(StringDecoder.DecodeString4(1467999030), false))
 				{
 					string proxyAddress = SettingsStore2.FieldAccessor.GetText(StringDecoder.DecryptString2(687115316), StringDecoder.DecodeString3(1540053451));
 					// A proxy is built only when the stored address differs from the default
@@ -129,7 +129,7 @@ namespace Geometry
 				{
 					request.ServicePoint.Expect100Continue = false;
 				}
-				if(SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecryptString2(687115318), false))
+				if(SettingsStore2.FieldAccessor.GetBoolean(StringDecoder.DecryptString2(687115318), false))
 				{
 					string proxyAddress = SettingsStore2.FieldAccessor.GetText(StringDecoder.ResolveString(1017064514), StringDecoder.DecodeString(540082149));
 					if(proxyAddress != StringDecoder.Decrypt(957506102))

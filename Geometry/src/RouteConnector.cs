@@ -184,7 +184,7 @@ namespace Geometry
             labelBounds = textRenderer.MeasureText(labelText);
             // Measured text size comes back scaled by the view factor; dividing by it brings the
             // box into drawing units so it stays around the text at any zoom.
-            labelBounds.Scale(1.0 / ra.Device().CurrentCamera().ႨႠႨ(), 1.0 / ra.Device().CurrentCamera().ႨႠႨ());
+            labelBounds.Scale(1.0 / ra.Device().CurrentCamera().GetZoomLevel(), 1.0 / ra.Device().CurrentCamera().GetZoomLevel());
             // Centers the box horizontally on the anchor and puts its bottom edge at the anchor,
             // matching the offsets used when the text is drawn in Draw.
             transform.Translate(-labelBounds.Width / 2, -labelBounds.Height);
@@ -210,9 +210,9 @@ namespace Geometry
                 return;
             // The font is rebuilt only when the view scale changes, so text size follows the zoom
             // without making a new renderer every frame.
-            if (viewScale != ra.Device().CurrentCamera().ႨႠႨ())
+            if (viewScale != ra.Device().CurrentCamera().GetZoomLevel())
             {
-                viewScale = ra.Device().CurrentCamera().ႨႠႨ();
+                viewScale = ra.Device().CurrentCamera().GetZoomLevel();
                 textRenderer.Dispose();
                 textRenderer = ra.Device().GetTextRenderer(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
             }
@@ -233,7 +233,7 @@ namespace Geometry
             SlimDX.Vector2 screenPoint;
             Matrix3D textTransform;
             anchor = new Point3D(point.X, point.Y + CurveMath.ic, 0);
-            screenPoint = ra.Device().CurrentCamera().ႰႥ(anchor.X, anchor.Y);
+            screenPoint = ra.Device().CurrentCamera().DrawingToScreen(anchor.X, anchor.Y);
             textTransform = Matrix3D.Identity;
             textTransform.Translate(new Vector3D(screenPoint.X, screenPoint.Y, 0));
             labelBounds = textRenderer.MeasureText(labelText);

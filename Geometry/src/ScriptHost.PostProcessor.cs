@@ -144,11 +144,11 @@ namespace Geometry
                 // script that failed to run would throw less useful errors.
                 if (LineRenderer2.HasScriptError(this.script, 404, 428))
                 {
-                    object[] details = new object[] { StringDecoder.DecryptString(65597145), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 965, 1007), 567, 572), StringDecoder.ResolveString(1296867004), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 305, 283), 581, 585), StringDecoder.Decode(1825513905), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 23, 61), 391, 480) };
+                    object[] details = new object[] { StringDecoder.DecryptString(65597145), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 965, 1007), 567, 572), StringDecoder.ResolveString(1296867004), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 305, 283), 581, 585), StringDecoder.Decode(1825513905), TextEditor2.GetMessage(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 23, 61), 391, 480) };
                     // The same error details are sent to both logger channels.
                     global::Geometry.Logger.LogMessage(ShapeChain.JoinParts(details, 605, 564));
                     object[] message = new object[1];
-                    object[] parts = new object[] { "Unable to parse script file:\n", global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 838, 876), 731, 720), StringDecoder.ResolveString2(2082973761), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.Ⴓ(this.script, 771, 809), 983, 987), StringDecoder.DecodeString(1266591547), TextEditor2.GetMessage(global::Geometry.ValueConverter2.Ⴓ(this.script, 345, 371), 164, 195) };
+                    object[] parts = new object[] { "Unable to parse script file:\n", global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 838, 876), 731, 720), StringDecoder.ResolveString2(2082973761), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 771, 809), 983, 987), StringDecoder.DecodeString(1266591547), TextEditor2.GetMessage(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 345, 371), 164, 195) };
                     message[0] = ShapeChain.JoinParts(parts, 192, 169);
                     global::Geometry.Logger.WriteLog((object[]) message);
                     this.isLoaded = false;
@@ -156,7 +156,7 @@ namespace Geometry
                 }
                 // Every later lookup and call is made against this object, so it must be resolved
                 // before name, title or settings.
-                this.scriptObject = global::Geometry.ႣႥ.Ⴍ(this.script, StringDecoder.DecodeString3(1419166785), 386, 430);
+                this.scriptObject = global::Geometry.ScriptFactory.Instantiate(this.script, StringDecoder.DecodeString3(1419166785), 386, 430);
                 // name must be set before RestoreSettings, because it prefixes every stored
                 // setting key.
                 this.name = PathHelper.BeforeFirst(PathHelper.AfterLast(this.sourcePath, StringDecoder.DecodeString2(673209526)), "ends");
@@ -164,8 +164,8 @@ namespace Geometry
                 // The current resource value is passed to the script before title is read, so the
                 // title reflects it.
                 RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString2(673210041), new object[] { global::Geometry.Localizer.ResourceLookup.GetLanguage() }, 1011, 941);
-                this.title = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166784), 300, 313), 326, 282);
-                this.header = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "fileFilter", 752, 741), 458, 406);
+                this.title = ValueConverter.ValueToString(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, StringDecoder.DecodeString3(1419166784), 300, 313), 326, 282);
+                this.header = ValueConverter.ValueToString(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "fileFilter", 752, 741), 458, 406);
                 // Falls back to 6 when the script does not provide the value.
                 this.tabSize = this.GetTabWidth();
                 // Restoring here, after scriptObject and name exist, lets saved values be pushed
@@ -175,7 +175,7 @@ namespace Geometry
                 // loading continues.
                 try
                 {
-                    this.extension = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "extensions", 58, 47), 187, 231);
+                    this.extension = ValueConverter.ValueToString(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "extensions", 58, 47), 187, 231);
                 }
                 catch (Exception extensionError)
                 {
@@ -185,7 +185,7 @@ namespace Geometry
                 }
                 try
                 {
-                    string encodingName = ValueConverter.Ⴗ(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "encoding", 587, 606), 492, 432);
+                    string encodingName = ValueConverter.ValueToString(ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "encoding", 587, 606), 492, 432);
                     // Names are matched in order. Anything that is not one of these names is
                     // treated as a numeric code page.
                     if (encodingName != null && global::Geometry.MeshBuilder.StringEquals(encodingName, "R8", 851, 888))
@@ -480,7 +480,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "flagDouble", 643, 662);
-                return value == null ? "0" : ValueConverter.Ⴗ(value, 676, 760);
+                return value == null ? "0" : ValueConverter.ValueToString(value, 676, 760);
             }
             catch (Exception error)
             {
@@ -497,7 +497,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeStartTime", 803, 822);
-                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 808, 884);
+                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.ValueToString(value, 808, 884);
             }
             catch (Exception error)
             {
@@ -516,7 +516,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "comVFileNum", new object[] { text }, 240, 174);
-                return value == null ? "-1" : ValueConverter.Ⴗ(value, 548, 632);
+                return value == null ? "-1" : ValueConverter.ValueToString(value, 548, 632);
             }
             catch (Exception error)
             {
@@ -530,7 +530,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDataPoints", 229, 240);
-                return value == null ? "-1" : ValueConverter.Ⴗ(value, 432, 492);
+                return value == null ? "-1" : ValueConverter.ValueToString(value, 432, 492);
             }
             catch (Exception error)
             {
@@ -544,7 +544,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "oCheck", 970, 991);
-                return value == null ? "-1" : ValueConverter.Ⴗ(value, 906, 982);
+                return value == null ? "-1" : ValueConverter.ValueToString(value, 906, 982);
             }
             catch (Exception error)
             {
@@ -558,7 +558,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeTabletCheck", 379, 366);
-                return value == null ? "0" : ValueConverter.Ⴗ(value, 5, 89);
+                return value == null ? "0" : ValueConverter.ValueToString(value, 5, 89);
             }
             catch (Exception error)
             {
@@ -576,7 +576,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitTypeStringEx", new object[] { number }, 1017, 935);
-                return value == null ? "UN" : ValueConverter.Ⴗ(value, 555, 631);
+                return value == null ? "UN" : ValueConverter.ValueToString(value, 555, 631);
             }
             catch (Exception error)
             {
@@ -590,7 +590,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString", new object[] { codes, values }, 564, 618);
-                return value == null ? "UN" : ValueConverter.Ⴗ(value, 211, 143);
+                return value == null ? "UN" : ValueConverter.ValueToString(value, 211, 143);
             }
             catch (Exception error)
             {
@@ -604,7 +604,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString2", new object[] { codes, values }, 505, 423);
-                return value == null ? "UN" : ValueConverter.Ⴗ(value, 486, 442);
+                return value == null ? "UN" : ValueConverter.ValueToString(value, 486, 442);
             }
             catch (Exception error)
             {
@@ -618,7 +618,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString3", new object[] { codes, values }, 820, 874);
-                return value == null ? "UN" : ValueConverter.Ⴗ(value, 141, 209);
+                return value == null ? "UN" : ValueConverter.ValueToString(value, 141, 209);
             }
             catch (Exception error)
             {
@@ -632,7 +632,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitPropString", new object[] { codes, values }, 922, 964);
-                return value == null ? "UN" : ValueConverter.Ⴗ(value, 692, 744);
+                return value == null ? "UN" : ValueConverter.ValueToString(value, 692, 744);
             }
             catch (Exception error)
             {
@@ -646,7 +646,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitPoint", new object[] { number }, 261, 347);
-                return value == null ? "" : ValueConverter.Ⴗ(value, 512, 604);
+                return value == null ? "" : ValueConverter.ValueToString(value, 512, 604);
             }
             catch (Exception error)
             {
@@ -663,7 +663,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getImageData", new object[] { index }, 325, 283);
-                return value == null ? "" : ValueConverter.Ⴗ(value, 323, 287);
+                return value == null ? "" : ValueConverter.ValueToString(value, 323, 287);
             }
             catch (Exception error)
             {
@@ -677,7 +677,7 @@ namespace Geometry
             try
             {
                 object value = (object) RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitLength", new object[] { number }, 708, 666);
-                return value == null ? "" : ValueConverter.Ⴗ(value, 194, 158);
+                return value == null ? "" : ValueConverter.ValueToString(value, 194, 158);
             }
             catch (Exception error)
             {
@@ -695,7 +695,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "handleNameStr", 536, 525);
-                return value == null ? StringDecoder.DecodeString4(877434034) : ValueConverter.Ⴗ(value, 124, 32);
+                return value == null ? StringDecoder.DecodeString4(877434034) : ValueConverter.ValueToString(value, 124, 32);
             }
             catch (Exception error)
             {
@@ -709,7 +709,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strOut", 885, 864);
-                return value == null ? StringDecoder.Decode(1825513560) : ValueConverter.Ⴗ(value, 867, 831);
+                return value == null ? StringDecoder.Decode(1825513560) : ValueConverter.ValueToString(value, 867, 831);
             }
             catch (Exception error)
             {
@@ -723,7 +723,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include3dPointGroup", 718, 731);
-                return value == null ? StringDecoder.DecodeString3(1419167300) : ValueConverter.Ⴗ(value, 45, 113);
+                return value == null ? StringDecoder.DecodeString3(1419167300) : ValueConverter.ValueToString(value, 45, 113);
             }
             catch (Exception error)
             {
@@ -737,7 +737,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitLength", new object[] { number }, 872, 822);
-                return value == null ? "" : ValueConverter.Ⴗ(value, 174, 242);
+                return value == null ? "" : ValueConverter.ValueToString(value, 174, 242);
             }
             catch (Exception error)
             {
@@ -751,7 +751,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "image2", 614, 627);
-                return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.Ⴗ(value, 548, 632);
+                return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.ValueToString(value, 548, 632);
             }
             catch (Exception error)
             {
@@ -765,7 +765,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "findPathStr", 5, 16);
-                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 426, 502);
+                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.ValueToString(value, 426, 502);
             }
             catch (Exception error)
             {
@@ -779,7 +779,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include2dPointGroups", 612, 625);
-                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 14, 82);
+                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.ValueToString(value, 14, 82);
             }
             catch (Exception error)
             {
@@ -793,7 +793,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strErr", 549, 560);
-                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 47, 115);
+                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.ValueToString(value, 47, 115);
             }
             catch (Exception error)
             {
@@ -807,7 +807,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include3dString", 518, 531);
-                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 349, 257);
+                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.ValueToString(value, 349, 257);
             }
             catch (Exception error)
             {
@@ -821,7 +821,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDeltaArcs", 694, 675);
-                return value == null ? StringDecoder.DecodeString(1266591437) : ValueConverter.Ⴗ(value, 61, 97);
+                return value == null ? StringDecoder.DecodeString(1266591437) : ValueConverter.ValueToString(value, 61, 97);
             }
             catch (Exception error)
             {
@@ -835,7 +835,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "table2", 590, 603);
-                return value == null ? StringDecoder.DecodeString4(877434034) : ValueConverter.Ⴗ(value, 4, 88);
+                return value == null ? StringDecoder.DecodeString4(877434034) : ValueConverter.ValueToString(value, 4, 88);
             }
             catch (Exception error)
             {
@@ -849,7 +849,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "include2dString", 852, 833);
-                return value == null ? StringDecoder.Decode(1825513560) : ValueConverter.Ⴗ(value, 735, 643);
+                return value == null ? StringDecoder.Decode(1825513560) : ValueConverter.ValueToString(value, 735, 643);
             }
             catch (Exception error)
             {
@@ -863,7 +863,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeArrays", 546, 567);
-                return value == null ? StringDecoder.DecodeString3(1419167300) : ValueConverter.Ⴗ(value, 464, 396);
+                return value == null ? StringDecoder.DecodeString3(1419167300) : ValueConverter.ValueToString(value, 464, 396);
             }
             catch (Exception error)
             {
@@ -877,7 +877,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeTapeMeasure", 643, 662);
-                return value == null ? StringDecoder.DecryptString(65597238) : ValueConverter.Ⴗ(value, 975, 915);
+                return value == null ? StringDecoder.DecryptString(65597238) : ValueConverter.ValueToString(value, 975, 915);
             }
             catch (Exception error)
             {
@@ -891,7 +891,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "sketch2d", 414, 395);
-                return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.Ⴗ(value, 290, 382);
+                return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.ValueToString(value, 290, 382);
             }
             catch (Exception error)
             {
@@ -905,7 +905,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "useDXForArcs", 483, 502);
-                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 941, 1009);
+                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.ValueToString(value, 941, 1009);
             }
             catch (Exception error)
             {
@@ -919,7 +919,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strResHtml", 864, 885);
-                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 34, 126);
+                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.ValueToString(value, 34, 126);
             }
             catch (Exception error)
             {
@@ -933,7 +933,7 @@ namespace Geometry
             try
             {
                 object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getComMap", new object[] { first, second }, 919, 969);
-                return value == null ? "" : ValueConverter.Ⴗ(value, 845, 785);
+                return value == null ? "" : ValueConverter.ValueToString(value, 845, 785);
             }
             catch (Exception error)
             {
@@ -947,7 +947,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "dictionariesFile", 21, 0);
-                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 536, 580);
+                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.ValueToString(value, 536, 580);
             }
             catch (Exception error)
             {
@@ -961,7 +961,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDynamicArcs", 311, 290);
-                return value == null ? StringDecoder.DecodeString(1266591437) : ValueConverter.Ⴗ(value, 972, 912);
+                return value == null ? StringDecoder.DecodeString(1266591437) : ValueConverter.ValueToString(value, 972, 912);
             }
             catch (Exception error)
             {
@@ -975,7 +975,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.ResolveString(1296866545), new object[] { codes, values, first, second }, 706, 668);
-                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 390, 474);
+                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.ValueToString(value, 390, 474);
             }
             catch (Exception error)
             {
@@ -989,7 +989,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.ResolveString3(1195819107), new object[] { codes, values, first, second }, 620, 562);
-                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 980, 904);
+                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.ValueToString(value, 980, 904);
             }
             catch (Exception error)
             {
@@ -1003,7 +1003,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString(1266590915), new object[] { codes, values, first }, 480, 446);
-                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 394, 470);
+                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.ValueToString(value, 394, 470);
             }
             catch (Exception error)
             {
@@ -1017,7 +1017,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, StringDecoder.DecodeString4(877434214), new object[] { codes, values, first, second }, 552, 630);
-                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 908, 976);
+                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.ValueToString(value, 908, 976);
             }
             catch (Exception error)
             {
@@ -1031,7 +1031,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strArrow", 142, 155);
-                return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.Ⴗ(value, 214, 138);
+                return value == null ? StringDecoder.DecodeString2(673209530) : ValueConverter.ValueToString(value, 214, 138);
             }
             catch (Exception error)
             {
@@ -1045,7 +1045,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "strAbout", 1018, 1007);
-                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.Ⴗ(value, 999, 955);
+                return value == null ? StringDecoder.ResolveString2(2082973737) : ValueConverter.ValueToString(value, 999, 955);
             }
             catch (Exception error)
             {
@@ -1059,7 +1059,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDrips", 652, 665);
-                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.Ⴗ(value, 646, 730);
+                return value == null ? StringDecoder.DecodeString5(1122166639) : ValueConverter.ValueToString(value, 646, 730);
             }
             catch (Exception error)
             {
@@ -1073,7 +1073,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "table3d", 627, 614);
-                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.Ⴗ(value, 532, 584);
+                return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.ValueToString(value, 532, 584);
             }
             catch (Exception error)
             {
@@ -1087,7 +1087,7 @@ namespace Geometry
             try
             {
                 object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeUnsaved", 296, 317);
-                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.Ⴗ(value, 150, 202);
+                return value == null ? StringDecoder.ResolveString3(1195819591) : ValueConverter.ValueToString(value, 150, 202);
             }
             catch (Exception error)
             {

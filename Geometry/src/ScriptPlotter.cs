@@ -95,8 +95,8 @@ namespace Geometry
                     // are the command and the rest are its arguments.
                     if (RouteConnector2.GetTextLength(str, 424, 485) >= 2)
                     {
-                        str1 = TORVITRO.Motion.MotionScript.Ⴈ(PathOutline.SliceText(str, 0, 2, 551, 530), 650, 699);
-                        str2 = PririTra.Script.CadScriptInterface.Ⴀ(VectorGeometry.SkipChars(str, 2, 376, 296), 396, 457);
+                        str1 = TORVITRO.Motion.MotionScript.ToUpperCase(PathOutline.SliceText(str, 0, 2, 551, 530), 650, 699);
+                        str2 = PririTra.Script.CadScriptInterface.TrimText(VectorGeometry.SkipChars(str, 2, 376, 296), 396, 457);
 
                         if (str1 != null)
                         {

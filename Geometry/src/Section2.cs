@@ -156,12 +156,12 @@ namespace Geometry
         while ((line = ItemInserter.ReadLine((TextReader) streamReader)) != null)
         {
           line = TextFormatter.Replace(line, StringDecoder.ResolveString(1296867022), StringDecoder.DecodeString3(1419167300), 448, 424);
-          line = PririTra.Script.CadScriptInterface.Ⴀ(PathHelper.Strip(line, StringDecoder.DecodeString2(673209502)), 824, 893);
+          line = PririTra.Script.CadScriptInterface.TrimText(PathHelper.Strip(line, StringDecoder.DecodeString2(673209502)), 824, 893);
           string[] fields = ShapeState.SplitText(line, new char[1]{ '=' }, 97, 7);
           if (fields.Length != 2)
             continue;
-          fields[0] = PririTra.Script.CadScriptInterface.Ⴀ(fields[0], 921, 988);
-          fields[1] = PririTra.Script.CadScriptInterface.Ⴀ(fields[1], 928, 997);
+          fields[0] = PririTra.Script.CadScriptInterface.TrimText(fields[0], 921, 988);
+          fields[1] = PririTra.Script.CadScriptInterface.TrimText(fields[1], 928, 997);
           string key;
           if ((key = fields[0]) != null)
           {

@@ -121,7 +121,7 @@ namespace Geometry
 				rotationAxis = new Vector3D(1.0, 0.0, 0.0);
 			}
 			rotationAxis.Normalize();
-			layout.CurrentCamera().ႨႠႨ();
+			layout.CurrentCamera().GetZoomLevel();
 			layout.PushCurrentTransform();
 			layout.PushCurrentTransform();
 			// Z is negated here to match the mirrored Z of the geometry.

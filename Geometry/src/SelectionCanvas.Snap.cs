@@ -19,18 +19,18 @@ namespace Geometry
                 // At ItemCount 0, handle 1 is used, because ItemCount - 1 would be -1.
                 if (ItemCount == 0)
                 {
-                    reference = VectorMath.Ⴓ(PrimaryNode.GetHandlePoint(1));
+                    reference = VectorMath.ToPointXY(PrimaryNode.GetHandlePoint(1));
                 }
                 else
                 {
-                    reference = VectorMath.Ⴓ(PrimaryNode.GetHandlePoint(ItemCount - 1));
+                    reference = VectorMath.ToPointXY(PrimaryNode.GetHandlePoint(ItemCount - 1));
                 }
             }
 
             // The snap radius is 10 divided by the value from BackgroundBrush, so it stays the
             // same on screen as that value changes. With a value of 2, candidates within 5 units
             // qualify; with 0.5, within 20 units.
-            double tolerance = 10d / BackgroundBrush.ႤႠႠ();
+            double tolerance = 10d / BackgroundBrush.GetDefaultScale();
             bool snapped = false;
 
             if (forceSnap
@@ -45,7 +45,7 @@ namespace Geometry
             {
                 // When ArmTrigger reports 0, only the two axes are tried and the 45-degree guides
                 // from the reference are skipped.
-                if (ArmTrigger != null && ArmTrigger.ႳႠ() == 0)
+                if (ArmTrigger != null && ArmTrigger.GetCurrentStep() == 0)
                 {
                     if (Math.Abs(box.X) < tolerance)
                     {
@@ -140,7 +140,7 @@ namespace Geometry
 
                 if (ArmTrigger != null)
                 {
-                    foreach (Point3D candidate in ArmTrigger.ႳႣ())
+                    foreach (Point3D candidate in ArmTrigger.GetSamplePoints())
                     {
                         // X is taken from the candidate that is within tolerance in X and nearest
                         // in Y, and bestY holds that Y distance. Y mirrors this with bestX. The
@@ -196,7 +196,7 @@ namespace Geometry
                 // here if it is closer.
                 if (DragTracker != null)
                 {
-                    foreach (Point3D candidate in DragTracker.ႤႨ())
+                    foreach (Point3D candidate in DragTracker.GetPoints())
                     {
                         if (Math.Abs(candidate.X - box.X) < tolerance && Math.Abs(candidate.Y - box.Y) < bestY)
                         {
@@ -259,7 +259,7 @@ namespace Geometry
                 // first ArmTrigger point perpendicular to the shape's corner diagonal. It is
                 // accepted only within tolerance.
                 if (!hasX && !hasY && ReferenceEquals(ArmTrigger, TickerLabel) && SecondaryNode != null
-                    && SecondaryNode is LineItem && ArmTrigger.ႳႰ().Count > 0)
+                    && SecondaryNode is LineItem && ArmTrigger.GetPoints().Count > 0)
                 {
                     double width = SecondaryNode.Width;
                     // The perpendicular is not used for widths at multiples of 45 degrees other
@@ -267,12 +267,12 @@ namespace Geometry
                     if (width != 0d && width != 45d && width != 90d && width != 135d
                         && width != 225d && width != 270d && width != 315d && width != 360d)
                     {
-                        Point3D origin = ArmTrigger.ႳႰ()[0];
+                        Point3D origin = ArmTrigger.GetPoints()[0];
                         Line2 edge = new Line2(SecondaryNode.MinCorner, SecondaryNode.MaxCorner);
                         Line2 perpendicular = edge.PerpendicularThrough(origin);
                         Point3D cursor = new Point3D(point.X, point.Y, 0d);
                         snapPoint = perpendicular.ProjectPoint(cursor);
-                        if (VectorMath.Ⴅ(cursor, snapPoint) < tolerance)
+                        if (VectorMath.DistanceBetween(cursor, snapPoint) < tolerance)
                         {
                             hasBoth = true;
                         }

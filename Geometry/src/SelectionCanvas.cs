@@ -242,7 +242,7 @@ namespace Geometry
 			GradientSeries overlay = this.ActiveOverlay;
 			float alpha = 0.7f;
 			color = MotionBridge.ResolveColor(13, 122);
-			float red = Sine.Ⴄ(ref color, 763, 689);
+			float red = Sine.GetScR(ref color, 763, 689);
 			color2 = MotionBridge.ResolveColor(260, 371);
 			float green = MultiSelectTreeView.GetScaledGreen(ref color2, 114, 83);
 			color3 = MotionBridge.ResolveColor(1006, 921);
@@ -255,8 +255,8 @@ namespace Geometry
 			this.MainToolbar.SetHeight(SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString5(1434660813), 10.0));
 			this.ColorScheme.SetStartColor(SettingsStore2.FieldAccessor.GetColorValue(StringDecoder.DecodeString4(1467999114), ColorFactory.ColorFromRgb(170, 170, 170, 913, 918)));
 			this.ColorScheme.SetEndColor(SettingsStore2.FieldAccessor.GetColorValue(StringDecoder.DecodeString3(1540053078), System.Windows.Media.Color.FromRgb(200, 200, 200)));
-			this.IsPinned = SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.DecodeString(540081754), true);
-			this.IsDirtyView = SettingsStore2.FieldAccessor.Ⴍ(StringDecoder.Decrypt(957506552), true);
+			this.IsPinned = SettingsStore2.FieldAccessor.GetBoolean(StringDecoder.DecodeString(540081754), true);
+			this.IsDirtyView = SettingsStore2.FieldAccessor.GetBoolean(StringDecoder.Decrypt(957506552), true);
 		}
 		/// <summary>
 		/// Writes back the values read in ApplyDefaults, plus the overlay color. It must run before
@@ -372,8 +372,8 @@ namespace Geometry
 			this.EndHandle = new RingMarker(this.SceneCanvas);
 			this.StartHandle.Visible(false);
 			this.EndHandle.Visible(false);
-			this.StartHandle.ႠႥ(false);
-			this.EndHandle.ႠႥ(false);
+			this.StartHandle.SetSelected(false);
+			this.EndHandle.SetSelected(false);
 			this.StartHandle.AddPoint(new System.Windows.Media.Media3D.Point3D(0.0, 0.0, 0.0));
 			this.EndHandle.AddPoint(new System.Windows.Media.Media3D.Point3D(0.0, 0.0, 0.0));
 			this.WireframeLayer = new TrailRenderer2(this.SceneCanvas);

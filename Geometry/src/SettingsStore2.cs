@@ -87,7 +87,7 @@ namespace Geometry
             return this.GetBoolOrDefault(name, defaultValue);
         }
 
-        public bool Ⴍ(string name, bool defaultValue)
+        public bool GetBoolean(string name, bool defaultValue)
         {
             return this.GetBoolOrDefault(name, defaultValue);
         }

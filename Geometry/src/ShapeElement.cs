@@ -58,7 +58,7 @@ namespace Geometry
 
 		public static bool RefreshRequested { get { return cancelRequested; } }
 
-		public static bool Ⴈ { get { return cancelRequested; } }
+		public static bool CancelPending { get { return cancelRequested; } }
 
 		/// <summary>
 		/// Clears the request before a new run over the operations.
@@ -330,7 +330,7 @@ namespace Geometry
 			return this.HasNoSegments();
 		}
 
-		public void ႼႼ()
+		public void MarkForUpdate()
 		{
 			this.Invalidate();
 		}

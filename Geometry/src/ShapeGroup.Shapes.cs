@@ -401,13 +401,13 @@ namespace Geometry
 				}
 				return false;
 			case 1:
-				if (Validator.Ⴗ(ႠႷ.Ⴄ(value), FillColor2, 785, 782))
+				if (Validator.IsDifferentColor(BoxedColor.Unbox(value), FillColor2, 785, 782))
 				{
 					if (Enabled)
 					{
 						OnRendered();
 					}
-					FillColor2 = ႠႷ.Ⴄ(value);
+					FillColor2 = BoxedColor.Unbox(value);
 					if (Enabled)
 					{
 						OnChanged(EventArgs.Empty);

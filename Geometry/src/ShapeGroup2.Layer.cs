@@ -687,7 +687,7 @@ namespace Geometry {
             return this.GetTint();
         }
 
-        public System.Windows.Media.Color ႤႠႨ() {
+        public System.Windows.Media.Color GetLayerColor() {
             return this.GetTint();
         }
 

@@ -827,7 +827,7 @@ namespace Geometry
 						vertexIndices[p] = indices[offset + p];
 					}
 					PdfSharp.Drawing.XGraphicsPath path = new PdfSharp.Drawing.XGraphicsPath();
-					TextEditorControl.ႤႣ(path, PdfSharp.Drawing.XFillMode.Winding, 1001, 946);
+					TextEditorControl.SetFillMode(path, PdfSharp.Drawing.XFillMode.Winding, 1001, 946);
 					DigitChecker.StartFigure(path, 97, 74);
 					// Type 0 is expanded as a fan around the first vertex, type 1 as a strip of
 					// overlapping triples, and type 2 as independent triangles taken three at a

@@ -60,7 +60,7 @@ namespace Geometry
 			return ToContour();
 		}
 
-		public Contour ႤႠႤ()
+		public Contour AsContour()
 		{
 			return ToContour();
 		}

@@ -16,12 +16,12 @@ namespace Geometry
         /// <summary>
         /// The sine of an angle in radians.
         /// </summary>
-        internal static double Ⴗ(double radians, int key1, int key2)
+        internal static double EvaluateRadians(double radians, int key1, int key2)
         {
             return Math.Sin(radians);
         }
 
-        internal static float Ⴄ(ref Color color, int key1, int key2)
+        internal static float GetScR(ref Color color, int key1, int key2)
         {
             return color.ScR;
         }

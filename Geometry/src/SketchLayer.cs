@@ -506,7 +506,7 @@ namespace Geometry
 					UpdateAttachments();
 				}
 			}
-			TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(261, 350), started, 505, 449);
+			TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(261, 350), started, 505, 449);
 			Logger.WriteLog(new object[] { string.Concat(new object[]
 			{
 				StringDecoder.DecodeString5(1122166777),
@@ -931,7 +931,7 @@ namespace Geometry
 			{
 				// Speed is stored as an absolute value. When it first leaves zero with a
 				// zero-speed tool, plunge is reset to the tool diameter.
-				double newSpeed = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, speed), 690, 680);
+				double newSpeed = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, speed), 690, 680);
 				if (newSpeed != speed)
 				{
 					if (speed == 0.0 && tool.Speed == 0.0)
@@ -950,7 +950,7 @@ namespace Geometry
 				return true;
 			case 4:
 			{
-				double newPlunge = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, plunge), 294, 316);
+				double newPlunge = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, plunge), 294, 316);
 				if (newPlunge != plunge)
 				{
 					plunge = newPlunge;
@@ -964,7 +964,7 @@ namespace Geometry
 			{
 				// A count of zero clears the connectors in Regenerate; a zero length or height is
 				// first replaced by a default from the tool diameter.
-				int count = StateTracker.AbsOrSign(ValueConverter2.Ⴄ(value, connectorCount), 469, 503);
+				int count = StateTracker.AbsOrSign(ValueConverter2.ParseInt(value, connectorCount), 469, 503);
 				if (count != connectorCount)
 				{
 					connectorCount = count;
@@ -983,7 +983,7 @@ namespace Geometry
 			}
 			case 6:
 			{
-				double length = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, connectorLength), 564, 558);
+				double length = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, connectorLength), 564, 558);
 				if (length != connectorLength)
 				{
 					connectorLength = length;
@@ -995,7 +995,7 @@ namespace Geometry
 			}
 			case 7:
 			{
-				double height = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, connectorHeight), 150, 140);
+				double height = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, connectorHeight), 150, 140);
 				// A zero height is ignored, so the height stays above zero once it has been set.
 				if (height != connectorHeight && height > 0.0)
 				{
@@ -1009,7 +1009,7 @@ namespace Geometry
 				return false;
 			case 9:
 			{
-				double newOffset = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, offset), 989, 967);
+				double newOffset = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, offset), 989, 967);
 				if (newOffset != offset)
 				{
 					offset = newOffset;

@@ -64,20 +64,20 @@ namespace Geometry
 
     private string expression;
 
-    private ႰႠ valueChanged;
+    private ContentEventHandler valueChanged;
 
-    public event ႰႠ ValueChanged
+    public event ContentEventHandler ValueChanged
     {
       add
       {
         // Lock-free subscribe: combine against a snapshot and retry if another thread changed the
         // field in between, so no concurrent handler is lost.
-        ႰႠ current = this.valueChanged;
-        ႰႠ previous;
+        ContentEventHandler current = this.valueChanged;
+        ContentEventHandler previous;
         do
         {
           previous = current;
-          ႰႠ combined = (ႰႠ)System.Delegate.Combine(previous, value);
+          ContentEventHandler combined = (ContentEventHandler)System.Delegate.Combine(previous, value);
           current = System.Threading.Interlocked.CompareExchange(ref this.valueChanged, combined,
             previous);
         } while (current != previous);
@@ -85,12 +85,12 @@ namespace Geometry
       remove
       {
         // Same compare-and-retry loop as add, so concurrent removals do not overwrite each other.
-        ႰႠ current = this.valueChanged;
-        ႰႠ previous;
+        ContentEventHandler current = this.valueChanged;
+        ContentEventHandler previous;
         do
         {
           previous = current;
-          ႰႠ combined = (ႰႠ)System.Delegate.Remove(previous, value);
+          ContentEventHandler combined = (ContentEventHandler)System.Delegate.Remove(previous, value);
           current = System.Threading.Interlocked.CompareExchange(ref this.valueChanged, combined,
             previous);
         } while (current != previous);

@@ -197,14 +197,14 @@ namespace Geometry
 				Point3D start = new Point3D(x1, y1, 0);
 				Point3D end = new Point3D(x2, y2, 0);
 
-				var angle = VectorMath.Ⴓ(start, end);
+				var angle = VectorMath.BearingTo(start, end);
 
 				// Each endpoint is offset by half the thickness on both sides; for Thickness 4 the
 				// capsule is 4 wide.
-				var startLeft = VectorMath.Ⴃ(start, angle + 90, Thickness / 2);
-				var startRight = VectorMath.Ⴃ(start, angle - 90, Thickness / 2);
-				var endLeft = VectorMath.Ⴃ(end, angle + 90, Thickness / 2);
-				var endRight = VectorMath.Ⴃ(end, angle - 90, Thickness / 2);
+				var startLeft = VectorMath.OffsetByAngle(start, angle + 90, Thickness / 2);
+				var startRight = VectorMath.OffsetByAngle(start, angle - 90, Thickness / 2);
+				var endLeft = VectorMath.OffsetByAngle(end, angle + 90, Thickness / 2);
+				var endRight = VectorMath.OffsetByAngle(end, angle - 90, Thickness / 2);
 
 				var capsule = new Outline();
 

@@ -59,7 +59,7 @@ namespace Geometry
             segmentPoints.Clear();
             // Spacing is a fixed 8 divided by the current view scale, so doubling the scale halves
             // the distance between points and doubles their number.
-            step = GetTint() / Context.Device().CurrentCamera().ႨႠႨ();
+            step = GetTint() / Context.Device().CurrentCamera().GetZoomLevel();
             var start = Points.FirstVertex();
             var length = PointMath.DistanceBetween(start, Points.LastVertex());
             var direction = PointMath.BearingTo(Points.FirstVertex(), Points.LastVertex());
@@ -116,7 +116,7 @@ namespace Geometry
                 {
                     // A change of view scale alters the spacing, so the vertices are rebuilt
                     // before the topology is set.
-                    if (lastScale != Context.Device().CurrentCamera().ႨႠႨ())
+                    if (lastScale != Context.Device().CurrentCamera().GetZoomLevel())
                     {
                         this.OnStateChanged();
                     }

@@ -210,27 +210,27 @@ namespace Geometry
 
         private void CalculateBezier()
         {
-            this.splinePoints.AddRange(CurveMath.ႨႤ(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateBezier(this.qz));
         }
 
         private void CalculateBSpline()
         {
-            this.splinePoints.AddRange(CurveMath.ႨႥ(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateBSpline(this.qz));
         }
 
         private void CalculateCatmullRom()
         {
-            this.splinePoints.AddRange(CurveMath.ႨႣ(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateCatmullRom(this.qz));
         }
 
         private void CalculateLagrange()
         {
-            this.splinePoints.AddRange(CurveMath.ႨႰ(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateLagrange(this.qz));
         }
 
         private void CalculateNaturalCubic()
         {
-            this.splinePoints.AddRange(CurveMath.ႨႭ(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateNaturalCubic(this.qz));
         }
 
         internal static void BindSelectionChanged(System.Windows.Forms.ListBox listBox, EventHandler handler, int key1, int key2)

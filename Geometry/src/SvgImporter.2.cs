@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace Geometry
 {
-	public class ႥႤႥ
+	public class SvgReader
 	{
 		private static readonly object[] NumberChars = new object[] { '-', '.', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
 
@@ -68,7 +68,7 @@ namespace Geometry
 
 		private double minY;
 
-		public ႥႤႥ(LayoutState layout, GeometryManager geometryManager)
+		public SvgReader(LayoutState layout, GeometryManager geometryManager)
 		{
 			this.items = layout.GetGroups();
 			this.geometryManager = geometryManager;
@@ -439,12 +439,12 @@ namespace Geometry
 		private NaNHelper ParseTransform(string text)
 		{
 			NaNHelper transforms = new NaNHelper();
-			text = PririTra.Script.CadScriptInterface.Ⴀ(text, 335, 266);
+			text = PririTra.Script.CadScriptInterface.TrimText(text, 335, 266);
 			while (text.Length > 0)
 			{
-				string name = PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.BeforeFirst(text, StringDecoder.ResolveString3(1195819549)), 91, 30);
+				string name = PririTra.Script.CadScriptInterface.TrimText(StringExtensions.BeforeFirst(text, StringDecoder.ResolveString3(1195819549)), 91, 30);
 				text = StringExtensions.AfterSeparator(text, StringDecoder.ResolveString2(2082974025));
-				string arguments = TextFormatter.Replace(PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.BeforeFirst(text, StringDecoder.ResolveString3(1195819969)), 696, 765), StringDecoder.DecryptString(65597236), StringDecoder.ResolveString3(1195819684), 87, 63);
+				string arguments = TextFormatter.Replace(PririTra.Script.CadScriptInterface.TrimText(StringExtensions.BeforeFirst(text, StringDecoder.ResolveString3(1195819969)), 696, 765), StringDecoder.DecryptString(65597236), StringDecoder.ResolveString3(1195819684), 87, 63);
 				transforms.Add(name, arguments);
 				text = StringExtensions.AfterSeparator(text, StringDecoder.ResolveString3(1195819969)).Trim();
 			}
@@ -610,7 +610,7 @@ namespace Geometry
 		/// </summary>
 		private List<string> TokenizePath(string data)
 		{
-			string rest = PririTra.Script.CadScriptInterface.Ⴀ(
+			string rest = PririTra.Script.CadScriptInterface.TrimText(
 				TextFormatter.Replace(
 					TextFormatter.Replace(
 						TextFormatter.Replace(data, StringDecoder.DecodeString5(1122166294), StringDecoder.Decode(1825513527), 770, 874),
@@ -638,9 +638,9 @@ namespace Geometry
 					}
 					number = BrushFactory.Append(number, CircularArc.CharAt(rest, index++, 227, 210), 232, 180);
 				}
-				if (RouteConnector2.GetTextLength(PririTra.Script.CadScriptInterface.Ⴀ(number, 376, 317), 147, 222) > 0)
+				if (RouteConnector2.GetTextLength(PririTra.Script.CadScriptInterface.TrimText(number, 376, 317), 147, 222) > 0)
 				{
-					tokens.Add(PririTra.Script.CadScriptInterface.Ⴀ(number, 505, 444));
+					tokens.Add(PririTra.Script.CadScriptInterface.TrimText(number, 505, 444));
 				}
 				// Returns once the last number has used up the rest of the text, which keeps the
 				// Skip below within range.
@@ -648,7 +648,7 @@ namespace Geometry
 				{
 					return tokens;
 				}
-				rest = PririTra.Script.CadScriptInterface.Ⴀ(StringExtensions.Skip(rest, RouteConnector2.GetTextLength(number, 102, 43)), 304, 373);
+				rest = PririTra.Script.CadScriptInterface.TrimText(StringExtensions.Skip(rest, RouteConnector2.GetTextLength(number, 102, 43)), 304, 373);
 				// Only one letter is taken as a command per step. Numbers that follow with no
 				// letter are handled later as implicit repeats.
 				if (RouteConnector2.GetTextLength(rest, 558, 611) > 0 && !Normalizer.IsAnyOf(CircularArc.CharAt(rest, 0, 881, 832), PathNumberChars))

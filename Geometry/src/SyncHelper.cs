@@ -8,7 +8,7 @@ namespace Geometry
     /// </summary>
     public static class SyncHelper
     {
-        internal static void Ⴈ(object target, ref bool lockTaken, int key1, int key2)
+        internal static void Enter(object target, ref bool lockTaken, int key1, int key2)
         {
             Monitor.Enter(target, ref lockTaken);
         }

@@ -2,7 +2,7 @@ namespace Geometry
 {
     public partial class TextEditorControl
     {
-        internal static void ႤႣ(PdfSharp.Drawing.XGraphicsPath path, PdfSharp.Drawing.XFillMode fillMode, int key1, int key2)
+        internal static void SetFillMode(PdfSharp.Drawing.XGraphicsPath path, PdfSharp.Drawing.XFillMode fillMode, int key1, int key2)
         {
             path.FillMode = fillMode;
         }

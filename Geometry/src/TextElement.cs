@@ -66,7 +66,7 @@ namespace Geometry
             // string, so it need not equal the value passed in.
             if (CrossShape.IsDifferent(fontFamily, value, 582, 544))
             {
-                fontFamily = Geometry.Ⴀ.Ⴄ(value, StringDecoder.DecryptString(428062884));
+                fontFamily = Geometry.StringFallback.Coalesce(value, StringDecoder.DecryptString(428062884));
                 IsDirty = true;
             }
         }
@@ -505,7 +505,7 @@ namespace Geometry
 
             // Text whose bounds neither lie inside nor touch the visible area is not drawn, and
             // nothing is drawn before the object is initialized.
-            if (!(Initialized & (Route.RectContains(ref visibleArea, Bounds, 884, 889) || ႨႥ.Ⴀ(ref visibleArea, Bounds, 403, 472))))
+            if (!(Initialized & (Route.RectContains(ref visibleArea, Bounds, 884, 889) || RectOverlap.Intersects(ref visibleArea, Bounds, 403, 472))))
             {
                 return;
             }
@@ -1259,7 +1259,7 @@ namespace Geometry
 
             // Skips text whose bounds neither lie inside nor touch the clip area, which keeps
             // off-page labels out of the output.
-            if (Route.RectContains(ref clip, Bounds, 276, 281) == false && ႨႥ.Ⴀ(ref clip, Bounds, 443, 496) == false)
+            if (Route.RectContains(ref clip, Bounds, 276, 281) == false && RectOverlap.Intersects(ref clip, Bounds, 443, 496) == false)
             {
                 return;
             }

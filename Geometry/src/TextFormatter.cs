@@ -28,17 +28,17 @@ namespace Geometry
 			return stopwatch.Elapsed;
 		}
 
-		public void Ⴄ()
+		public void StartTimer()
 		{
 			Start();
 		}
 
-		public void Ⴈ()
+		public void StopTimer()
 		{
 			Stop();
 		}
 
-		public TimeSpan Ⴅ()
+		public TimeSpan GetElapsedTime()
 		{
 			return GetElapsed();
 		}
@@ -66,7 +66,7 @@ namespace Geometry
 			return text.Replace(placeholder, value);
 		}
 
-		internal static string Ⴈ(string text, string placeholder, string value, int key1, int key2)
+		internal static string ReplacePlaceholder(string text, string placeholder, string value, int key1, int key2)
 		{
 			return text.Replace(placeholder, value);
 		}
@@ -96,7 +96,7 @@ namespace Geometry
 			return text.ToUpper();
 		}
 
-		internal static string Ⴓ(string text, int key1, int key2)
+		internal static string ToUpperText(string text, int key1, int key2)
 		{
 			return text.ToUpper();
 		}
@@ -144,7 +144,7 @@ namespace Geometry
 		/// <summary>
 		/// The colour number a drawing record gets when it names none: 256, "by layer".
 		/// </summary>
-		internal static int Ⴅ(int key1, int key2)
+		internal static int ByLayerColorIndex(int key1, int key2)
 		{
 			return 256;
 		}

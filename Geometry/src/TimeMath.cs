@@ -7,7 +7,7 @@ namespace Geometry
         /// <summary>
         /// The time from start to now. key1 and key2 are ignored, as in the other moved helpers.
         /// </summary>
-        internal static TimeSpan Ⴄ(DateTime now, DateTime start, int key1, int key2)
+        internal static TimeSpan Elapsed(DateTime now, DateTime start, int key1, int key2)
         {
             return now - start;
         }
@@ -35,7 +35,7 @@ namespace Geometry
             return span.TotalMilliseconds;
         }
 
-        internal static double Ⴐ(ref TimeSpan span, int key1, int key2)
+        internal static double TotalMilliseconds(ref TimeSpan span, int key1, int key2)
         {
             return span.TotalMilliseconds;
         }

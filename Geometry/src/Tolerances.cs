@@ -162,7 +162,7 @@ namespace Geometry
 			return degrees * Math.PI / 180.0;
 		}
 
-		public static double Ⴅ(double degrees)
+		public static double DegreesToRadians(double degrees)
 		{
 			return ToRadians(degrees);
 		}
@@ -172,7 +172,7 @@ namespace Geometry
 			return radians * 180.0 / Math.PI;
 		}
 
-		public static double Ⴃ(double radians)
+		public static double RadiansToDegrees(double radians)
 		{
 			return ToDegrees(radians);
 		}
@@ -210,7 +210,7 @@ namespace Geometry
 			return Math.Tan(radians);
 		}
 
-		public static double Ⴓ(double radians)
+		public static double Tangent(double radians)
 		{
 			return Math.Tan(radians);
 		}
@@ -256,7 +256,7 @@ namespace Geometry
 			return ToDegrees(Math.Atan2(y, x));
 		}
 
-		public static double Ⴈ(double y, double x)
+		public static double Atan2InDegrees(double y, double x)
 		{
 			return Atan2Degrees(y, x);
 		}
@@ -266,7 +266,7 @@ namespace Geometry
 			return ToDegrees(Math.Asin(value));
 		}
 
-		public static double Ⴀ(double value)
+		public static double ArcSineDegrees(double value)
 		{
 			return AsinDegrees(value);
 		}
@@ -376,7 +376,7 @@ namespace Geometry
 			return ArcPoints(x1, y1, z1, centerX, centerY, x2, y2, z2, counterClockwise, step);
 		}
 
-		public static List<double[]> Ⴗ(double x1, double y1, double z1, double centerX, double centerY, double x2, double y2, double z2, bool counterClockwise, double step)
+		public static List<double[]> TessellateArc(double x1, double y1, double z1, double centerX, double centerY, double x2, double y2, double z2, bool counterClockwise, double step)
 		{
 			return ArcPoints(x1, y1, z1, centerX, centerY, x2, y2, z2, counterClockwise, step);
 		}
@@ -408,7 +408,7 @@ namespace Geometry
 			return CirclePoints(centerX, centerY, radius, step);
 		}
 
-		public static List<double[]> Ⴄ(double centerX, double centerY, double radius, double step)
+		public static List<double[]> CircleToPoints(double centerX, double centerY, double radius, double step)
 		{
 			return CirclePoints(centerX, centerY, radius, step);
 		}
@@ -463,7 +463,7 @@ namespace Geometry
 			return Subdivide(start, end, step);
 		}
 
-		public static List<double[]> Ⴅ(double[] start, double[] end, double step)
+		public static List<double[]> DivideLine(double[] start, double[] end, double step)
 		{
 			return Subdivide(start, end, step);
 		}
@@ -526,7 +526,7 @@ namespace Geometry
 			return new Point3D(x, y, first.Z);
 		}
 
-		public static Point3D Ⴅ(Point3D first, Point3D second, Point3D third)
+		public static Point3D Circumcenter(Point3D first, Point3D second, Point3D third)
 		{
 			return CircleCenter(first, second, third);
 		}
@@ -849,14 +849,14 @@ namespace Geometry
 
 		public static List<Point3D> ComputeNaturalCubic(IEnumerable<Point3D> controlPoints) { return NaturalCubic(controlPoints); }
 
-		public static List<Point3D> ႨႤ(IEnumerable<Point3D> controlPoints) { return Bezier(controlPoints); }
+		public static List<Point3D> EvaluateBezier(IEnumerable<Point3D> controlPoints) { return Bezier(controlPoints); }
 
-		public static List<Point3D> ႨႥ(IEnumerable<Point3D> controlPoints) { return BSpline(controlPoints); }
+		public static List<Point3D> EvaluateBSpline(IEnumerable<Point3D> controlPoints) { return BSpline(controlPoints); }
 
-		public static List<Point3D> ႨႣ(IEnumerable<Point3D> controlPoints) { return CatmullRom(controlPoints); }
+		public static List<Point3D> EvaluateCatmullRom(IEnumerable<Point3D> controlPoints) { return CatmullRom(controlPoints); }
 
-		public static List<Point3D> ႨႰ(IEnumerable<Point3D> controlPoints) { return Lagrange(controlPoints); }
+		public static List<Point3D> EvaluateLagrange(IEnumerable<Point3D> controlPoints) { return Lagrange(controlPoints); }
 
-		public static List<Point3D> ႨႭ(IEnumerable<Point3D> controlPoints) { return NaturalCubic(controlPoints); }
+		public static List<Point3D> EvaluateNaturalCubic(IEnumerable<Point3D> controlPoints) { return NaturalCubic(controlPoints); }
 	}
 }

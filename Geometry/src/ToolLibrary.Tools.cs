@@ -46,7 +46,7 @@ namespace Geometry
             return this[index];
         }
 
-        public CamOperation ႳႣ(int index)
+        public CamOperation ToolAt(int index)
         {
             return this[index];
         }
@@ -56,7 +56,7 @@ namespace Geometry
             return this.FindById(index);
         }
 
-        public CamOperation ႳႣ(string name)
+        public CamOperation FindTool(string name)
         {
             return this.FindByName(name);
         }

@@ -87,7 +87,7 @@ namespace Geometry
       this.ResetStepCounter();
     }
 
-    public void ႭႤ()
+    public void Restart()
     {
       this.Reset();
     }
@@ -104,17 +104,17 @@ namespace Geometry
 
     // The canvas reaches the step, the snap samples, the placed points and the point handler
     // under these names.
-    public int ႳႠ()
+    public int GetCurrentStep()
     {
       return this.CurrentStep;
     }
 
-    public List<Point3D> ႳႣ()
+    public List<Point3D> GetSamplePoints()
     {
       return this.GetPointSamples();
     }
 
-    public PointList ႳႰ()
+    public PointList GetPoints()
     {
       return this.Points;
     }

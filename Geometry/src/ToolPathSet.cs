@@ -398,7 +398,7 @@ namespace Geometry
 				// Subscriptions are renewed only when at least one group exists.
 				this.SubscribeAll();
 			}
-			TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(935, 1020), now, 815, 791);
+			TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(935, 1020), now, 815, 791);
 			object[] array2 = new object[1];
 			array2[0] = StringDecoder.DecodeString2(673209375) + Document3.GetTimeSpanHours(ref elapsed, 864, 852) + StringDecoder.DecodeString(1266591400) + PanelExtensions.GetMinutes(ref elapsed, 740, 643) + StringDecoder.DecodeString2(673209539) + PointMath2.SecondsOf(ref elapsed, 402, 447) + StringDecoder.DecodeString(1266591400) + elapsed.Milliseconds;
 			Logger.WriteLog(array2);
@@ -785,7 +785,7 @@ namespace Geometry
 				return false;
 			case 6:
 			{
-				double newPercentage = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, this.percentage), 488, 498);
+				double newPercentage = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, this.percentage), 488, 498);
 				// Percentages outside (0, 100] are ignored and the old value is kept, yet the
 				// paths are still rebuilt.
 				if (newPercentage > 0.0 && newPercentage <= 100.0)
@@ -807,7 +807,7 @@ namespace Geometry
 				return false;
 			case 8:
 			{
-				double newRadius = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, this.toolRadius), 553, 563);
+				double newRadius = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, this.toolRadius), 553, 563);
 				if (newRadius != this.toolRadius)
 				{
 					this.toolRadius = newRadius;
@@ -817,7 +817,7 @@ namespace Geometry
 			}
 			case 9:
 			{
-				double newStepOver = MeshBuilder.AbsoluteValue(ValueConverter2.Ⴗ(value, this.stepOver), 755, 745);
+				double newStepOver = MeshBuilder.AbsoluteValue(ValueConverter2.ConvertToDouble(value, this.stepOver), 755, 745);
 				// Zero is rejected so the layout never receives a zero stepover.
 				if (newStepOver != this.stepOver && newStepOver > 0.0)
 				{

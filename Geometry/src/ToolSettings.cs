@@ -167,37 +167,37 @@ namespace Geometry {
 					isActive = ((CamOperation) cutter).GetEnabled();
 					break;
 				}
-				case 2: flow = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 934, 955); break;
-				case 3: temperature = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 593, 588); break;
+				case 2: flow = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 934, 955); break;
+				case 3: temperature = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 593, 588); break;
 				// Offset and depth pass their current value to ValueConverter2.Ⴗ as the second
 				// argument, where the other fields pass 0.
-				case 4: offset = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, offset), 952, 933); break;
-				case 5: depth = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, depth), 823, 810); break;
-				case 6: mass = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 758, 747); break;
-				case 7: pressure = ValueConverter2.Ⴗ(value, 0d); break;
-				case 8: density = ValueConverter2.Ⴗ(value, 0d); break;
-				case 9: humidity = ValueConverter2.Ⴗ(value, 0d); break;
-				case 10: speed = DrillToolpath2.GetAbsolute(ValueConverter2.Ⴗ(value, 0d), 496, 493); break;
-				case 11: isActive = ValueConverter2.Ⴓ(value, false); break;
+				case 4: offset = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, offset), 952, 933); break;
+				case 5: depth = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, depth), 823, 810); break;
+				case 6: mass = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 758, 747); break;
+				case 7: pressure = ValueConverter2.ConvertToDouble(value, 0d); break;
+				case 8: density = ValueConverter2.ConvertToDouble(value, 0d); break;
+				case 9: humidity = ValueConverter2.ConvertToDouble(value, 0d); break;
+				case 10: speed = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 496, 493); break;
+				case 11: isActive = ValueConverter2.ConvertToBoolean(value, false); break;
 				case 12: {
 					string text = (string) ((Array) value).GetValue(0);
 					// Text matching none of the three choices leaves cooling unchanged.
-					if (text == Localizer.Creator.LocalizeText(StringDecoder.DecryptString2(687115655) + TextFormatter.Ⴓ(CoolingType.None.ToString(), 927, 969))) cooling = CoolingType.None;
+					if (text == Localizer.Creator.LocalizeText(StringDecoder.DecryptString2(687115655) + TextFormatter.ToUpperText(CoolingType.None.ToString(), 927, 969))) cooling = CoolingType.None;
 					else {
-						if (text == Localizer.Creator.LocalizeText(StringDecoder.ResolveString(1017064492) + TextFormatter.Ⴓ(CoolingType.Mist.ToString(), 847, 793))) cooling = CoolingType.Mist;
-						if (text == Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623531) + TextFormatter.Ⴓ(CoolingType.Flood.ToString(), 163, 245))) cooling = CoolingType.Flood;
+						if (text == Localizer.Creator.LocalizeText(StringDecoder.ResolveString(1017064492) + TextFormatter.ToUpperText(CoolingType.Mist.ToString(), 847, 793))) cooling = CoolingType.Mist;
+						if (text == Localizer.Creator.LocalizeText(StringDecoder.DecryptString(1890623531) + TextFormatter.ToUpperText(CoolingType.Flood.ToString(), 163, 245))) cooling = CoolingType.Flood;
 					}
 					break;
 				}
 				// Volume is stored as a magnitude: -2.5 becomes 2.5.
-				case 13: volume = Math.Abs(ValueConverter2.Ⴗ(value, 0d)); break;
-				case 14: isEnabled = ValueConverter2.Ⴓ(value, false); break;
+				case 13: volume = Math.Abs(ValueConverter2.ConvertToDouble(value, 0d)); break;
+				case 14: isEnabled = ValueConverter2.ConvertToBoolean(value, false); break;
 				case 15: {
 					// Angle is accepted only in [0, 90). For example, 45 is stored, while 90 or -1
 					// is ignored and the previous angle stays.
-					if (ValueConverter2.Ⴗ(value, 0d) < 0) break;
-					if (ValueConverter2.Ⴗ(value, 0d) >= 90) break;
-					angle = ValueConverter2.Ⴗ(value, 0d);
+					if (ValueConverter2.ConvertToDouble(value, 0d) < 0) break;
+					if (ValueConverter2.ConvertToDouble(value, 0d) >= 90) break;
+					angle = ValueConverter2.ConvertToDouble(value, 0d);
 					break;
 				}
 				case 16: code = (string) ((Array) value).GetValue(0); break;
@@ -236,10 +236,10 @@ namespace Geometry {
 					// Element 0 is the current cooling, then the three choices. SetValueAt(12)
 					// matches element 0 against the same localized texts.
 					string[] items = new string[4];
-					items[0] = Localizer.Creator.LocalizeText(StringDecoder.Decrypt(957506195) + TextFormatter.Ⴓ(cooling.ToString(), 647, 721));
-					items[1] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.None.ToString(), 845, 795));
-					items[2] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.Mist.ToString(), 1018, 940));
-					items[3] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.Ⴓ(CoolingType.Flood.ToString(), 460, 410));
+					items[0] = Localizer.Creator.LocalizeText(StringDecoder.Decrypt(957506195) + TextFormatter.ToUpperText(cooling.ToString(), 647, 721));
+					items[1] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.ToUpperText(CoolingType.None.ToString(), 845, 795));
+					items[2] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.ToUpperText(CoolingType.Mist.ToString(), 1018, 940));
+					items[3] = Localizer.Creator.LocalizeText(StringDecoder.DecodeString2(1906432530) + TextFormatter.ToUpperText(CoolingType.Flood.ToString(), 460, 410));
 					return items;
 				}
 				case 13: return volume;
@@ -352,7 +352,7 @@ namespace Geometry {
 					if (toolType == ToolType.Mill) {
 						MillCutter cutter = new MillCutter();
 						cutter.ReadBinary(reader);
-						if (ItemCollection2.Instance.ႳႣ(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);
+						if (ItemCollection2.Instance.FindTool(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);
 					}
 				}
 				key = reader.ReadString();
@@ -384,10 +384,10 @@ namespace Geometry {
 			// The cutter record is written only when target names an item in the shared library.
 			// It is a key, the tool kind as an int, then the cutter's own binary, which is the
 			// order ReadFrom's cutter branch reads back.
-			if (ItemCollection2.Instance.ႳႣ(target) != null) {
+			if (ItemCollection2.Instance.FindTool(target) != null) {
 				writer.Write(StringDecoder.DecodeString(540081987));
-				writer.Write((int) ItemCollection2.Instance.ႳႣ(target).GetToolKind());
-				ItemCollection2.Instance.ႳႣ(target).Save(writer);
+				writer.Write((int) ItemCollection2.Instance.FindTool(target).GetToolKind());
+				ItemCollection2.Instance.FindTool(target).Save(writer);
 			}
 			// Terminator key that ends the loop in ReadFrom; leaving it out makes the reader run
 			// on into whatever follows this record.
@@ -408,7 +408,7 @@ namespace Geometry {
 			speed = settings.GetDouble(StringDecoder.DecodeString6(224054134), 0d);
 			isActive = settings.GetBoolean(StringDecoder.DecodeString2(1906432553), true);
 			// Two stored texts map to Mist and Flood; any other or absent value gives None.
-			string coolingText = TextFormatter.Ⴓ(settings.GetString(StringDecoder.DecryptString2(687115678), StringDecoder.DecodeString3(1540053354)), 484, 434);
+			string coolingText = TextFormatter.ToUpperText(settings.GetString(StringDecoder.DecryptString2(687115678), StringDecoder.DecodeString3(1540053354)), 484, 434);
 			if (coolingText == StringDecoder.DecodeString6(224054133)) cooling = CoolingType.Mist;
 			else if (coolingText == StringDecoder.DecryptString2(687115665)) cooling = CoolingType.Flood;
 			else cooling = CoolingType.None;
@@ -427,7 +427,7 @@ namespace Geometry {
 			cutter.LoadFromText(path);
 			if (((CamOperation) cutter).GetLabel() == null) return;
 			if (((CamOperation) cutter).GetLabel() == StringDecoder.DecodeString5(1434660460)) return;
-			if (ItemCollection2.Instance.ႳႣ(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);
+			if (ItemCollection2.Instance.FindTool(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);
 			// Here index takes the cutter's order, and the cutter joins the shared library only if
 			// its label is not there yet.
 			this.target = ((CamOperation) cutter).GetLabel();
@@ -466,8 +466,8 @@ namespace Geometry {
 			// only when target is set and names a library item (LoadFromText reads them back).
 			if (target != null)
 				if (target != StringDecoder.DecryptString(1890623625))
-					if (ItemCollection2.Instance.ႳႣ(target) != null)
-						ItemCollection2.Instance.ႳႣ(target).SaveToFile(path);
+					if (ItemCollection2.Instance.FindTool(target) != null)
+						ItemCollection2.Instance.FindTool(target).SaveToFile(path);
 		}
 
 		/// <summary>Compares these settings with the ones supplied and returns true if they are identical.</summary>

@@ -19,11 +19,11 @@ namespace Geometry
         public Document2 GetModel() { return project; }
         public Document2 GetProgress() { return project; }
         public Document2 GetView() { return project; }
-        public Document2 ႼႣ() { return project; }
+        public Document2 GetProjectDocument() { return project; }
 
         public DrawingDocument GetProject() { return machine; }
         public DrawingDocument GetSettings() { return machine; }
-        public DrawingDocument ႼႥ() { return machine; }
+        public DrawingDocument GetMachine() { return machine; }
 
         public List<ViewElement> GetViewElements() { return points; }
         public List<ViewElement> GetOverlays() { return points; }
@@ -32,22 +32,22 @@ namespace Geometry
         public int GetToolId() { return catalogIndex; }
         public int GetCurrentTool() { return catalogIndex; }
         public int GetOperationKey() { return catalogIndex; }
-        public int ႤႨႷ() { return catalogIndex; }
+        public int GetCatalogIndex() { return catalogIndex; }
 
         public Color GetColor() { return color; }
         public Color GetDefaultColor() { return color; }
         public Color GetFillColor() { return color; }
         public Color GetLayerColor() { return color; }
-        public Color ႤႤႨ() { return color; }
+        public Color GetPathColor() { return color; }
 
         public double GetStartDepth() { return topHeight; }
         public double GetStockTop() { return topHeight; }
         public double GetSurfaceZ() { return topHeight; }
-        public double ႤႷႳ() { return topHeight; }
+        public double GetTopHeight() { return topHeight; }
         public double GetEndDepth() { return bottomHeight; }
-        public double ႤႷႥ() { return bottomHeight; }
+        public double GetBottomHeight() { return bottomHeight; }
         public double GetStepDown() { return stepOver; }
-        public double ႤႷႣ() { return stepOver; }
+        public double GetStepOver() { return stepOver; }
         public double GetAllowance() { return offset; }
         public double GetToolRadius() { return offset; }
         public double GetMinimumOffset() { return offset; }
@@ -59,14 +59,14 @@ namespace Geometry
 
         public bool IsSpindleClockwise() { return autoRetract; }
         public bool IsInverted() { return autoRetract; }
-        public bool ႤႷႰ() { return autoRetract; }
+        public bool GetAutoRetract() { return autoRetract; }
 
         // An operation that has lost its last input takes itself off its toolpath.
         public void RemoveShape(Shape3D item) { DeleteItem(item); }
         public void RemoveLayer(Shape3D item) { DeleteItem(item); }
         public void RemoveItem(Shape3D item) { DeleteItem(item); }
         public void RemoveOperation(Shape3D item) { DeleteItem(item); }
-        public void ႭႠ(Shape3D item) { DeleteItem(item); }
+        public void DeleteShape(Shape3D item) { DeleteItem(item); }
 
         public void NotifyChanged(Shape3D item) { NotifyItemChanged(item); }
         public void MarkModified(Shape3D item) { NotifyItemChanged(item); }

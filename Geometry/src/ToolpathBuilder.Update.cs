@@ -190,7 +190,7 @@ namespace Geometry
             }
             // Elapsed time is logged as hours, minutes, seconds and milliseconds of the whole
             // build.
-            TimeSpan span = TimeMath.Ⴄ(RectangleShape.CurrentTime(668, 711), now, 401, 425);
+            TimeSpan span = TimeMath.Elapsed(RectangleShape.CurrentTime(668, 711), now, 401, 425);
             Logger.WriteLog(new object[] { string.Concat(new object[] { StringDecoder.ResolveString3(1195819719), Document3.GetTimeSpanHours(ref span, 915, 935), StringDecoder.DecryptString(65597192), PanelExtensions.GetMinutes(ref span, 318, 345), StringDecoder.ResolveString3(1195819718), span.Seconds, StringDecoder.DecryptString(65597192), span.Milliseconds }) });
             this.Stroke.GetWorkspace().FinishTask();
         }
@@ -342,7 +342,7 @@ namespace Geometry
                         VoxelGrid grid = enumerator.Current;
                         // A grid's base colour is rewritten only when the check against LastColor
                         // passes, so unchanged grids are left as they are.
-                        if (Validator.Ⴗ(grid.GetBaseColor(), this.LastColor, 283, 260))
+                        if (Validator.IsDifferentColor(grid.GetBaseColor(), this.LastColor, 283, 260))
                         {
                             grid.SetBaseColor(this.LastColor);
                         }

@@ -70,7 +70,7 @@ namespace Geometry {
 					}
 					// Progress is posted only after the interval has passed, and never when total
 					// is zero, which avoids a division by zero.
-					if (Win32Api.Gdi.Ⴄ(67, 95) - lastTick > interval && total > 0) {
+					if (Win32Api.Gdi.CurrentTickCount(67, 95) - lastTick > interval && total > 0) {
 						object[] parts = new object[7];
 						parts[0] = StringDecoder.DecodeString3(1540053436);
 						parts[1] = name;
@@ -79,9 +79,9 @@ namespace Geometry {
 						parts[4] = StringDecoder.DecryptString(1890623622);
 						parts[5] = (int)(done / total * 100d);
 						parts[6] = StringDecoder.DecodeString(540082038);
-						canvas.ႼႣ().NotifyNamedChange(PririTra.Script.Dot.JoinParts(parts, 535, 556));
+						canvas.GetProjectDocument().NotifyNamedChange(PririTra.Script.Dot.JoinParts(parts, 535, 556));
 						Diagnostics2.PumpMessages();
-						lastTick = Win32Api.Gdi.Ⴄ(812, 816);
+						lastTick = Win32Api.Gdi.CurrentTickCount(812, 816);
 					}
 					if (hit && flat)
 						break;
@@ -90,7 +90,7 @@ namespace Geometry {
 					break;
 			}
 			if (hit) {
-				Point3D target = global::Geometry.VectorMath.Ⴐ(tool.GetVector());
+				Point3D target = global::Geometry.VectorMath.AsPoint3D(tool.GetVector());
 				// The first point of a contour is added as a zero-length edge, and later points
 				// join on from the previous point.
 				if (contour.Count != 0) {
@@ -120,7 +120,7 @@ namespace Geometry {
 			if (lights == null) {
 				return;
 			}
-			canvas.ႼႣ().NotifyNamedChange(PathBuilder.JoinFour(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString(540082050)), 747, 693));
+			canvas.GetProjectDocument().NotifyNamedChange(PathBuilder.JoinFour(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString(540082050)), 747, 693));
 			IsEnabled = false;
 			foreach (var w in Strokes) {
 				w.ClearPatches();
@@ -136,7 +136,7 @@ namespace Geometry {
 				size = Density;
 			}
 			if (size == 0) {
-				Rect3D extent = canvas.ႼႣ().GetDocument().GetBoundingBox3D();
+				Rect3D extent = canvas.GetProjectDocument().GetDocument().GetBoundingBox3D();
 				size = Win32Api.Gdi.Ⴃ(ref extent, 960, 940);
 			}
 			if (size == 0) {
@@ -154,7 +154,7 @@ namespace Geometry {
 			}
 			mesher.Tessellator(scene);
 			mesher.FillColor(base.color);
-			mesher.EdgeColor(canvas.ႤႤႨ());
+			mesher.EdgeColor(canvas.GetPathColor());
 			mesher.OriginX(origin.X);
 			mesher.OriginY(origin.Y);
 			mesher.OriginZ(origin.Z);
@@ -163,7 +163,7 @@ namespace Geometry {
 			mesher.SizeZ(size);
 			mesher.Solids().AddRange(lights);
 			mesher.Rebuild(true);
-			canvas.ႼႣ().NotifyChange();
+			canvas.GetProjectDocument().NotifyChange();
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace Geometry
             // millimetre units and 0.004 otherwise, which is roughly the same length in inches.
             if (!isLoading || tolerance == 0)
             {
-                if (canvas.ႼႥ().GetLengthUnit() == GraphicsUnit.Millimeter)
+                if (canvas.GetMachine().GetLengthUnit() == GraphicsUnit.Millimeter)
                     tolerance = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString5(1434660354), 0.1);
                 else
                     tolerance = SettingsStore2.FieldAccessor.GetNumber(StringDecoder.DecodeString(540082044), 0.004);
@@ -95,14 +95,14 @@ namespace Geometry
 
             Logger2.WriteLog(new object[] { SplineShape.SelectString(StringDecoder.DecodeString6(224054101), name, StringDecoder.Decrypt(957506099), 32, 91) });
             started = CrossMarker.CurrentTime(151, 211);
-            canvas.ႼႣ().StartProgress(name);
+            canvas.GetProjectDocument().StartProgress(name);
             // Waits until StopAnimation clears isDirty, so paths are not regenerated while the
             // meshers are still being rebuilt.
             while (isDirty)
                 ThreadHelper.ProcessQueuedEvents();
             planner.ClearAll();
             if (canvas != null)
-                canvas.ႼႣ().ClearProgressText();
+                canvas.GetProjectDocument().ClearProgressText();
 
             // Offsets and paths are computed under the same lock StopAnimation takes, so the
             // meshers are not changed halfway through generation.
@@ -160,7 +160,7 @@ namespace Geometry
                     elapsed.Milliseconds
                 })
             });
-            canvas.ႼႣ().EndProgress();
+            canvas.GetProjectDocument().EndProgress();
         }
 
         private void RebuildBounds(bool resetOrigin)
@@ -251,7 +251,7 @@ namespace Geometry
             {
                 return;
             }
-            operation = ItemCollection2.Instance.ႳႣ(canvas.ႤႨႷ());
+            operation = ItemCollection2.Instance.ToolAt(canvas.GetCatalogIndex());
             // The cutter state is updated only when the active operation is a different object
             // from the current cutter.
             if (!ReferenceEquals(cutter, operation))
@@ -313,14 +313,14 @@ namespace Geometry
 
                 foreach (ResourceHandle fragment in Fragments)
                 {
-                    scene.ႭႨ(fragment, displayColor);
+                    scene.Recolor(fragment, displayColor);
                 }
 
                 isDirty = false;
             }
 
             // Called outside the lock so the scene update does not hold the generator lock.
-            scene.ႨႳႣ().RequestRefresh();
+            scene.GetDevice().RequestRefresh();
         }
     }
 }

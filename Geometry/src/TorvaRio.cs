@@ -183,7 +183,7 @@ namespace Geometry {
 			this.Opacity = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053199), 248, 131), this.Opacity)));
 			// The last three keys are joined by plain string concatenation rather than
 			// SelectString; the enable flag is read as a bool and the two hotkeys as ints.
-			this.IsEnabled = SettingsStore2.FieldAccessor.Ⴍ(((StringDecoder.DecodeString6(224053972) + this.LookupName) 
+			this.IsEnabled = SettingsStore2.FieldAccessor.GetBoolean(((StringDecoder.DecodeString6(224053972) + this.LookupName) 
 						+ StringDecoder.Decrypt(957506330)), this.IsEnabled);
 			// Keys are stored as their integer enum value and cast back, so a stored number
 			// outside the Key enum still loads as an unnamed Key value.

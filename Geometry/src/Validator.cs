@@ -33,7 +33,7 @@ namespace Geometry
 			return first != second;
 		}
 
-		internal static bool Ⴗ(Color first, Color second, int key1, int key2)
+		internal static bool IsDifferentColor(Color first, Color second, int key1, int key2)
 		{
 			return first != second;
 		}

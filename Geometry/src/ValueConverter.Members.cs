@@ -46,7 +46,7 @@ namespace Geometry
          return value.ToString();
       }
 
-      internal static string Ⴗ(object value, int key1, int key2)
+      internal static string ValueToString(object value, int key1, int key2)
       {
          return value.ToString();
       }
@@ -81,7 +81,7 @@ namespace Geometry
          parameters.DeviceWindowHandle = handle;
       }
 
-      internal static void Ⴐ(BackgroundWorker worker, int key1, int key2)
+      internal static void StartWorker(BackgroundWorker worker, int key1, int key2)
       {
          worker.RunWorkerAsync();
       }

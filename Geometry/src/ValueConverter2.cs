@@ -17,7 +17,7 @@ namespace Geometry
             return ValueConverter.ToDouble(value, defaultValue);
         }
 
-        public static double Ⴗ(object value, double defaultValue)
+        public static double ConvertToDouble(object value, double defaultValue)
         {
             return ValueConverter.ToDouble(value, defaultValue);
         }
@@ -67,12 +67,12 @@ namespace Geometry
             return ValueConverter.ToInt32(value, defaultValue);
         }
 
-        public static int Ⴈ(object value, int defaultValue)
+        public static int ConvertToInt(object value, int defaultValue)
         {
             return ValueConverter.ToInt32(value, defaultValue);
         }
 
-        public static int Ⴄ(object value, int defaultValue)
+        public static int ParseInt(object value, int defaultValue)
         {
             return ValueConverter.ToInt32(value, defaultValue);
         }
@@ -87,12 +87,12 @@ namespace Geometry
             return ValueConverter.ToBoolean(value, defaultValue);
         }
 
-        public static bool Ⴓ(object value, bool defaultValue)
+        public static bool ConvertToBoolean(object value, bool defaultValue)
         {
             return ValueConverter.ToBoolean(value, defaultValue);
         }
 
-        public static bool Ⴐ(string text, bool defaultValue)
+        public static bool ParseBoolean(string text, bool defaultValue)
         {
             return ValueConverter.ToBoolean(text, defaultValue);
         }
@@ -132,7 +132,7 @@ namespace Geometry
             return ValueConverter.FormatDouble(value);
         }
 
-        internal static Microsoft.Scripting.SyntaxErrorException Ⴓ(TORVITRO.Script.Script script, int key1, int key2)
+        internal static Microsoft.Scripting.SyntaxErrorException GetSyntaxError(TORVITRO.Script.Script script, int key1, int key2)
         {
             return script.Exception;
         }
@@ -157,7 +157,7 @@ namespace Geometry
             children.Add(child);
         }
 
-        internal static void Ⴀ(UIElementCollection children, UIElement child, int key1, int key2)
+        internal static void AppendChild(UIElementCollection children, UIElement child, int key1, int key2)
         {
             children.Add(child);
         }

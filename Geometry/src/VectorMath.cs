@@ -22,7 +22,7 @@ namespace Geometry
 			return point.Distance3D(other);
 		}
 
-		public static double Ⴅ(Point3D point, Point3D other)
+		public static double DistanceBetween(Point3D point, Point3D other)
 		{
 			return point.Distance3D(other);
 		}
@@ -70,7 +70,7 @@ namespace Geometry
 			return point.Bearing(other);
 		}
 
-		public static double Ⴓ(Point3D point, Point3D other)
+		public static double BearingTo(Point3D point, Point3D other)
 		{
 			return point.Bearing(other);
 		}
@@ -118,7 +118,7 @@ namespace Geometry
 			return point.OffsetByPolar(angle, distance);
 		}
 
-		public static Point3D Ⴃ(Point3D point, double angle, double distance)
+		public static Point3D OffsetByAngle(Point3D point, double angle, double distance)
 		{
 			return point.OffsetByPolar(angle, distance);
 		}
@@ -233,7 +233,7 @@ namespace Geometry
 			return point.ToPoint();
 		}
 
-		public static System.Windows.Point Ⴓ(Point3D point)
+		public static System.Windows.Point ToPointXY(Point3D point)
 		{
 			return point.ToPoint();
 		}
@@ -248,7 +248,7 @@ namespace Geometry
 			return vector.VectorToPoint();
 		}
 
-		public static Point3D Ⴐ(Vector3D vector)
+		public static Point3D AsPoint3D(Vector3D vector)
 		{
 			return vector.VectorToPoint();
 		}
@@ -278,7 +278,7 @@ namespace Geometry
 			return vector.VectorLength();
 		}
 
-		public static double Ⴜ(Vector3D vector)
+		public static double LengthOf(Vector3D vector)
 		{
 			return vector.VectorLength();
 		}
@@ -292,7 +292,7 @@ namespace Geometry
 			return Vector3D.CrossProduct(first - origin, second - origin);
 		}
 
-		public static Vector3D Ⴜ(Point3D origin, Point3D first, Point3D second)
+		public static Vector3D PlaneNormal(Point3D origin, Point3D first, Point3D second)
 		{
 			return Vector3D.CrossProduct(first - origin, second - origin);
 		}
@@ -303,7 +303,7 @@ namespace Geometry
 			return vector;
 		}
 
-		public static Vector3D Ⴍ(Vector3D vector)
+		public static Vector3D UnitVector(Vector3D vector)
 		{
 			vector.Normalize();
 			return vector;

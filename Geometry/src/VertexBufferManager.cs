@@ -259,7 +259,7 @@ namespace Geometry
 			this.FillColor(mesh, col);
 		}
 
-		public void ႭႨ(ResourceHandle mesh, Color col)
+		public void Recolor(ResourceHandle mesh, Color col)
 		{
 			this.FillColor(mesh, col);
 		}
@@ -272,7 +272,7 @@ namespace Geometry
 			return this.Device;
 		}
 
-		public D3DFontHost ႨႳႣ()
+		public D3DFontHost GetDevice()
 		{
 			return this.Device;
 		}

@@ -16,7 +16,7 @@ namespace Geometry
 			return this.DefaultScale;
 		}
 
-		public double ႤႠႠ()
+		public double GetDefaultScale()
 		{
 			return this.DefaultScale;
 		}
@@ -41,7 +41,7 @@ namespace Geometry
 			return this.UnitScale;
 		}
 
-		public double ႨႤႨ()
+		public double GetUnitScale()
 		{
 			return this.UnitScale;
 		}

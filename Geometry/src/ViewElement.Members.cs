@@ -178,7 +178,7 @@ namespace Geometry {
 
         // The callers' names: the draw pass (CheckBounds draws a visible element that is dirty or
         // in view), the colour, the points the element stands on (snap candidates), the selection.
-        public void ႨႤ() {
+        public void Redraw() {
             this.CheckBounds();
         }
 
@@ -194,11 +194,11 @@ namespace Geometry {
             this.Color(value);
         }
 
-        public PointList ႤႨ() {
+        public PointList GetPoints() {
             return points;
         }
 
-        public void ႠႥ(bool value) {
+        public void SetSelected(bool value) {
             this.Selected = value;
         }
     }

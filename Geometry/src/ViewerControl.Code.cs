@@ -256,9 +256,9 @@ namespace Geometry
 
     private void UpdateLabels(object sender, System.EventArgs e)
     {
-      PageSelectionWindow.SetContent(((System.Windows.Controls.Label)PririTra.Script.CadScriptInterface.Ⴓ(this.OkButton, 181, 169)), Localizer.ResourceLookup.GetString(StringDecoder.DecodeString(1266591610)), 684, 645);
-      PageSelectionWindow.SetContent(((System.Windows.Controls.Label)PririTra.Script.CadScriptInterface.Ⴓ(this.CancelButton, 659, 655)), Localizer.ResourceLookup.GetString(StringDecoder.ResolveString2(2082974194)), 35, 10);
-      PageSelectionWindow.SetContent(((System.Windows.Controls.Label)PririTra.Script.CadScriptInterface.Ⴓ(this.UndoButton, 371, 367)), Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513628)), 828, 789);
+      PageSelectionWindow.SetContent(((System.Windows.Controls.Label)PririTra.Script.CadScriptInterface.GetContent(this.OkButton, 181, 169)), Localizer.ResourceLookup.GetString(StringDecoder.DecodeString(1266591610)), 684, 645);
+      PageSelectionWindow.SetContent(((System.Windows.Controls.Label)PririTra.Script.CadScriptInterface.GetContent(this.CancelButton, 659, 655)), Localizer.ResourceLookup.GetString(StringDecoder.ResolveString2(2082974194)), 35, 10);
+      PageSelectionWindow.SetContent(((System.Windows.Controls.Label)PririTra.Script.CadScriptInterface.GetContent(this.UndoButton, 371, 367)), Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513628)), 828, 789);
       ((System.Windows.Controls.Label)this.RedoButton.Content).Content = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866870));
       ((System.Windows.Controls.Label)this.ClearButton.Content).Content = Localizer.ResourceLookup.GetString(StringDecoder.DecryptString(65597159));
     }

@@ -162,8 +162,8 @@ namespace Geometry
                 || TrailVisual.GetElementSize(this, 889, 797) == 0d)
             {
                 Initializer.PumpMessages();
-                TimeSpan elapsed = TimeMath.Ⴄ(RectangleShape.CurrentTime(194, 153), start, 573, 517);
-                if (TimeMath.Ⴐ(ref elapsed, 879, 794) > 25d)
+                TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(194, 153), start, 573, 517);
+                if (TimeMath.TotalMilliseconds(ref elapsed, 879, 794) > 25d)
                 {
                     break;
                 }
@@ -356,8 +356,8 @@ namespace Geometry
             this.viewport.RecalculateBounds();
             this.modelBounds = ((AssimpModel)this.viewport.Target).ComputeBounds(((AssimpModel)this.viewport.Target).GetSelectionList());
             Document3.SetRangeMaximum(this.scrollSlider, 100d, 597, 533);
-            ႥႤ.Ⴜ(this.scrollSlider, 0d, 433, 432);
-            ႥႤ.Ⴜ(this.scrollSlider, 100d, 539, 539);
+            RangeBaseHelper.Ⴜ(this.scrollSlider, 0d, 433, 432);
+            RangeBaseHelper.Ⴜ(this.scrollSlider, 100d, 539, 539);
             this.scrollSlider.Interval = 1;
             this.scrollSlider.Visibility = Visibility.Visible;
         }
@@ -523,7 +523,7 @@ namespace Geometry
                 this.viewport.UpdateCursor(value, true);
                 if (value != this.editValue && value != null)
                 {
-                    GalleryWindow.SetText(this.editBox, ValueConverter.Ⴗ(value, 160, 252), 989, 929);
+                    GalleryWindow.SetText(this.editBox, ValueConverter.ValueToString(value, 160, 252), 989, 929);
                 }
                 AppPaths.EndState(false);
                 open = false;
@@ -724,7 +724,7 @@ namespace Geometry
             if (shape.Layout() == ShapeKind.DrillOperation)
             {
                 this.activeDrill = (DrillOperation2)shape;
-                ႥႤ.Ⴜ(this.zoomSlider, 0d, 813, 812);
+                RangeBaseHelper.Ⴜ(this.zoomSlider, 0d, 813, 812);
                 Document3.SetRangeMaximum(this.zoomSlider, this.activeDrill.Points2().TotalLength(), 936, 1000);
                 // Steps scale with the range. For a maximum of 80, SmallChange is 2 and
                 // LargeChange is 8.

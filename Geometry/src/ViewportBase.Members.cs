@@ -78,12 +78,12 @@ namespace Geometry
 			return this.Zoom();
 		}
 
-		public double ႨႠႨ()
+		public double GetZoomLevel()
 		{
 			return this.Zoom();
 		}
 
-		public double ႤႼႤ()
+		public double GetZoomFactor()
 		{
 			return this.Zoom();
 		}
@@ -129,7 +129,7 @@ namespace Geometry
 			return this.UnitWidth;
 		}
 
-		public double ႳႤႣ()
+		public double GetPixelSize()
 		{
 			return this.UnitWidth;
 		}
@@ -163,17 +163,17 @@ namespace Geometry
 			return this.Center();
 		}
 
-		public Point3D ႨႠႤ()
+		public Point3D GetViewOrigin()
 		{
 			return this.Center();
 		}
 
-		public Point3D ႨႠႭ()
+		public Point3D GetViewTopLeft()
 		{
 			return this.Center();
 		}
 
-		public Point3D ႨႠႳ()
+		public Point3D GetViewBottomRight()
 		{
 			return this.Pivot;
 		}
@@ -204,7 +204,7 @@ namespace Geometry
 			return this.ToWorld(x, y);
 		}
 
-		public Vector2 ႰႥ(double x, double y)
+		public Vector2 DrawingToScreen(double x, double y)
 		{
 			return this.ToWorld(x, y);
 		}

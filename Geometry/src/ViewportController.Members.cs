@@ -2,7 +2,7 @@ namespace Geometry
 {
     public partial class ViewportController
     {
-        internal static int ႤႥ(string text, int key1, int key2)
+        internal static int StringLength(string text, int key1, int key2)
         {
             return text.Length;
         }
@@ -22,12 +22,12 @@ namespace Geometry
             return System.IO.File.Exists(path);
         }
 
-        internal static int ႤႠ(System.Collections.ICollection list, int key1, int key2)
+        internal static int CountOf(System.Collections.ICollection list, int key1, int key2)
         {
             return list.Count;
         }
 
-        internal static bool ႤႳ(string path, int key1, int key2)
+        internal static bool DoesFileExist(string path, int key1, int key2)
         {
             return System.IO.File.Exists(path);
         }

@@ -1,11 +1,11 @@
 namespace Geometry
 {
-	internal static class Ⴀ
+	internal static class StringFallback
 	{
 		/// <summary>
 		/// The value, or the fallback when the value is null.
 		/// </summary>
-		internal static string Ⴄ(string value, string fallback)
+		internal static string Coalesce(string value, string fallback)
 		{
 			return value ?? fallback;
 		}

@@ -5,9 +5,9 @@ namespace Geometry
     /// <summary>
     /// Helper moved here by the obfuscator: unboxes a colour value.
     /// </summary>
-    public static class ႠႷ
+    public static class BoxedColor
     {
-        internal static Color Ⴄ(object value)
+        internal static Color Unbox(object value)
         {
             return (Color)value;
         }

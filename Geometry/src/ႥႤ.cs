@@ -2,7 +2,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Geometry
 {
-	internal static class ႥႤ
+	internal static class RangeBaseHelper
 	{
 		/// <summary>
 		/// The slider's minimum for key XOR 1, its value for 0: the viewer sets the minimum to 0

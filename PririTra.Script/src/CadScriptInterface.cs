@@ -49,12 +49,12 @@ namespace PririTra.Script
             count = 0;
         }
 
-        internal static string Ⴀ(string text, int key1, int key2)
+        internal static string TrimText(string text, int key1, int key2)
         {
             return text.Trim();
         }
 
-        internal static object Ⴓ(Button button, int key1, int key2)
+        internal static object GetContent(Button button, int key1, int key2)
         {
             return button.Content;
         }
@@ -79,7 +79,7 @@ namespace PririTra.Script
             frame.Continue = value;
         }
 
-        internal static void Ⴄ(SerialPort port, StopBits stopBits, int key1, int key2)
+        internal static void SetStopBits(SerialPort port, StopBits stopBits, int key1, int key2)
         {
             port.StopBits = stopBits;
         }

@@ -29,7 +29,7 @@ namespace PririTra.Script
 		/// <summary>
 		/// The angle, in radians, whose sine is the given value.
 		/// </summary>
-		internal static double Ⴈ(double value, int key1, int key2)
+		internal static double Asin(double value, int key1, int key2)
 		{
 			return Math.Asin(value);
 		}

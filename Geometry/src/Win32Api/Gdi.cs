@@ -52,7 +52,7 @@ namespace Win32Api
             return Environment.TickCount;
         }
 
-        internal static int Ⴄ(int key1, int key2)
+        internal static int CurrentTickCount(int key1, int key2)
         {
             return Environment.TickCount;
         }
@@ -77,7 +77,7 @@ namespace Win32Api
             stream.Write(buffer, offset, count);
         }
 
-        internal static void Ⴓ(SlimDX.Direct3D9.Line line, int key1, int key2)
+        internal static void DisposeLine(SlimDX.Direct3D9.Line line, int key1, int key2)
         {
             line.Dispose();
         }

@@ -258,12 +258,12 @@ namespace TORVITRO.Motion
             return text.ToUpper();
         }
 
-        internal static string Ⴈ(string text, int key1, int key2)
+        internal static string ToUpperCase(string text, int key1, int key2)
         {
             return text.ToUpper();
         }
 
-        internal static string Ⴈ(object value, int key1, int key2)
+        internal static string ValueToString(object value, int key1, int key2)
         {
             return value.ToString();
         }
