@@ -3,7 +3,7 @@ global using CutMode = Geometry.Alignment;
 namespace Geometry
 {
 	/// <summary>
-	/// Placement or offset side of a cut, text or view; the three obfuscated members are written as their callers name them.
+	/// Placement or offset side of a cut, text or view.
 	/// </summary>
 	public enum Alignment
 	{

@@ -3,8 +3,7 @@ using System.Windows.Input;
 namespace Geometry {
     /// <summary>
     /// One axis column's settings (name, scale, offset, steps, jog keys), kept in a shared store
-    /// under keys that include Name. The decompiled code named it ViewState like the viewport
-    /// controllers' interface; it stands here under its own name.
+    /// under keys that include Name.
     /// </summary>
     public class AxisSetup {
         public int Slot = 0;

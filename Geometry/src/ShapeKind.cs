@@ -117,7 +117,7 @@ namespace Geometry
 		Polyline3D,
 		Component,
 
-		// Names the first commit gives a kind in one file only: the angle dimension tool's
+		// Names a kind has in one file only: the angle dimension tool's
 		// arms (Segment) and the dimension's single line (LINE_PG) and circle (LINE_TG) layouts.
 		Segment = Line,
 		LINE_PG = Line,

@@ -1,7 +1,7 @@
 // Stand-ins for the decoder methods that StringDecoder's callers use and no file holds.
 // Each returns one opaque token made from the number it is given, "_" and its digits: a valid WPF
 // element name, file or folder name, key and caption. No table, no key, nothing is decoded.
-// The decoders the first commit holds (DecodeString, ResolveCachedString) are not these.
+// StringDecoder's own decoders (DecodeString, ResolveCachedString) are not these.
 namespace Geometry
 {
 	public partial class StringDecoder
