@@ -656,7 +656,7 @@ namespace Geometry {
         /// the DrawingItem slots it inherits from ArcEventArgs.
         /// </summary>
         private static EntityEventArgs ItemArgs(ShapeGroup2 layer, DrawingItem item) {
-            EntityEventArgs e = new EntityEventArgs((ElementGroup)null, (Shape2)null, false);
+            EntityEventArgs e = new EntityEventArgs(null, null, false);
             e.SetContext(layer);
             e.SetElement(item);
             return e;
