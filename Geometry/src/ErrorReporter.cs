@@ -88,10 +88,10 @@ namespace Geometry
         /// </summary>
         public static Rect3D GetBounds(List<PointList> lists)
         {
-            Rect3D bounds = ((List<Point3D>)lists[0]).BoundingBox();
+            Rect3D bounds = lists[0].BoundingBox();
             for (int i = 1; i < lists.Count; i++)
             {
-                bounds.Union(((List<Point3D>)lists[i]).BoundingBox());
+                bounds.Union(lists[i].BoundingBox());
             }
             return bounds;
         }
