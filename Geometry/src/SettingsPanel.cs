@@ -15,7 +15,7 @@ namespace Geometry
             // The resize and loading flags are set before the base layout runs, so the renderer
             // sees them when it handles the new host size.
             this.controller.SetResizing(true);
-            ((ViewBase)this.controller.Model).IsLoading = true;
+            this.controller.Model.IsLoading = true;
             base.OnRenderSizeChanged(sizeInfo);
             this.renderer.OnHostSizeChanged(sizeInfo);
         }
@@ -267,7 +267,7 @@ namespace Geometry
         {
             if (this.controller.Model != null)
             {
-                ViewBase view = (ViewBase)this.controller.Model;
+                ViewBase view = this.controller.Model;
                 bool? isChecked = this.ItemToggleFour.IsChecked;
                 view.IsCapturing = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -280,7 +280,7 @@ namespace Geometry
         {
             if (this.controller.Model != null)
             {
-                ViewBase view = (ViewBase)this.controller.Model;
+                ViewBase view = this.controller.Model;
                 bool? isChecked = this.ItemToggleFive.IsChecked;
                 view.IsPaused = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -293,7 +293,7 @@ namespace Geometry
         {
             if (this.controller.Model != null)
             {
-                ViewBase view = (ViewBase)this.controller.Model;
+                ViewBase view = this.controller.Model;
                 bool? isChecked = this.ItemToggleSix.IsChecked;
                 view.IsEnabled = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -306,7 +306,7 @@ namespace Geometry
         {
             if (this.controller.Model != null)
             {
-                ViewBase view = (ViewBase)this.controller.Model;
+                ViewBase view = this.controller.Model;
                 bool? isChecked = this.colorToggle4.IsChecked;
                 view.IsHitTestVisible = isChecked.GetValueOrDefault() && isChecked.HasValue;
             }
@@ -350,9 +350,9 @@ namespace Geometry
             FontFactory.Api.SetValue(StringDecoder.ResolveString(1296867119), ((GalleryWindow)sender).SelectedIndex);
             if (this.controller.Model != null)
             {
-                ((ViewBase)this.controller.Model).Priority = ((GalleryWindow)sender).SelectedIndex;
-                ((ViewBase)this.controller.Model).ApplyTheme();
-                ((ViewBase)this.controller.Model).UpdateLayoutState();
+                this.controller.Model.Priority = ((GalleryWindow)sender).SelectedIndex;
+                this.controller.Model.ApplyTheme();
+                this.controller.Model.UpdateLayoutState();
                 this.renderer.Invalidate();
             }
         }
@@ -382,17 +382,17 @@ namespace Geometry
 
             // IsRefreshing is on only when the slider is at its maximum; exact equality is enough
             // because the value is set directly.
-            ((ViewBase)this.controller.Model).IsRefreshing = this.ItemHost.Value == this.ItemHost.Maximum;
+            this.controller.Model.IsRefreshing = this.ItemHost.Value == this.ItemHost.Maximum;
             // Slider positions below 9 map to zoom = (v + 1) * 10, so 0 gives 10 and 8 gives 90.
             // Positions from 9 upward map to (v - 8) * 100, so 9 gives 100 and 12 gives 400. The
             // result is a percentage-like factor.
             if (this.ItemHost.Value < 9.0)
             {
-                ((ViewBase)this.controller.Model).Zoom = (this.ItemHost.Value + 1.0) * 10.0;
+                this.controller.Model.Zoom = (this.ItemHost.Value + 1.0) * 10.0;
                 return;
             }
 
-            ((ViewBase)this.controller.Model).Zoom = (this.ItemHost.Value - 10.0 + 2.0) * 100.0;
+            this.controller.Model.Zoom = (this.ItemHost.Value - 10.0 + 2.0) * 100.0;
         }
 
         private void OnProgressReported(object sender, ProgressArgs args)
