@@ -3,7 +3,7 @@ global using CutMode = Geometry.Alignment;
 namespace Geometry
 {
 	/// <summary>
-	/// Placement or offset side of a cut, text or view.
+	/// Placement or offset side of a cut, text or view; ToolInside, ToolOutside and ToolOnLine offset the cutter inward, outward or not at all by half its diameter.
 	/// </summary>
 	public enum Alignment
 	{

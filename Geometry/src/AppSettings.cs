@@ -9,7 +9,7 @@ namespace Geometry
     /// know (whether to show in the task bar, to run as a tool window, and so on); the text is the
     /// program's command line. Initialize keeps the caption, template path and document name
     /// the program starts with. Version A's windows called the same members on ScriptHost2.
-    /// Ⴜ is a helper the obfuscator moved here; its two trailing ints are ignored.
+    /// GetBytesToRead is a helper the obfuscator moved here; its two trailing ints are ignored.
     /// </summary>
     public static class AppSettings
     {

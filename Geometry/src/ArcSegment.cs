@@ -275,7 +275,7 @@ namespace Geometry
                 // A full circle has no natural end, so the point directly above the center
                 // (center.Y + radius) serves as the end of the kept part.
                 EdgeArc circlePart = new EdgeArc(point, new Point(ces.X, ces.Y + radius), ces, cet);
-                // The arc is kept only when ႨႭႼ does not exceed this sweep and the distance test
+                // The arc is kept only when SweepAngle does not exceed this sweep and the distance test
                 // against cfb * 2 passes. Otherwise a straight Edge joins the same two points.
                 if (circlePart.SweepAngle() <= ceu && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.EndVertex())) >= cfb * 2)
                     return circlePart;

@@ -8,7 +8,7 @@ namespace Geometry
     {
         /// <summary>
         /// This returns a closed path: between any two neighbours farther apart than tolerance,
-        /// intermediate points from Tolerances.Ⴅ are inserted. Points is expected to be non-empty,
+        /// intermediate points from Tolerances.DivideLine are inserted. Points is expected to be non-empty,
         /// since points[0] is read unconditionally.
         /// </summary>
         private List<Point3D> FlattenPath(List<Point3D> points, double tolerance)
@@ -146,7 +146,7 @@ namespace Geometry
             MeshExtensions.ReverseAndSetFlag(outlines, enabled);
             contourBuilder.RunAsync(outlines, DrillToolpath2.GetAbsolute(centerOffset, 864, 893), opacity, true);
             // This blocks the calling thread until the background contour builder stops.
-            // Diagnostics2.Ⴄ runs on every pass, and Shape3D.IsSuspended triggers a Flush of pending work.
+            // Diagnostics2.PumpMessages runs on every pass, and Shape3D.IsSuspended triggers a Flush of pending work.
             while (contourBuilder.IsEnabled())
             {
                 Diagnostics2.PumpMessages();
@@ -215,7 +215,7 @@ namespace Geometry
                 return result;
             }
             // The reverse flag starts from the cut direction relative to enabled. It is then
-            // inverted again when canvas.ႤႷႰ is false, so the two conditions combine as an
+            // inverted again when canvas.GetAutoRetract is false, so the two conditions combine as an
             // exclusive-or.
             bool reversed = false;
             List<ShapeGroup3> groups = BoundsMerger.WrapItems(source);

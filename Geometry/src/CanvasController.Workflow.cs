@@ -440,7 +440,7 @@ namespace Geometry
 
                 // Range and Extent replay the values that StartRangeTask and StartExtentTask put
                 // into the status args as Payload and OldValue. Both read their first argument
-                // from the same canvasModel.ႨႥ() call.
+                // from the same canvasModel.GetSelectionList() call.
                 case EditMode.Range:
                     {
                         this.canvasModel.ScaleShapes(this.canvasModel.GetSelectionList(), this.lastScaleY, this.lastSkew);

@@ -5,7 +5,7 @@ namespace Geometry
 {
     /// <summary>
     /// Helpers the obfuscator moved here. The two trailing ints of each call are ignored. Reset,
-    /// ClearHighlight and Ⴄ put back the position the viewers keep here when focus leaves them.
+    /// ClearHighlight and SetPosition put back the position the viewers keep here when focus leaves them.
     /// </summary>
     public static class DirectoryHelper
     {

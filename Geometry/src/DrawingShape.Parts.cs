@@ -126,7 +126,7 @@ namespace Geometry
             {
                 this.BuildSegments(part.GetEdges());
             }
-            // Once the last section is gone, the shape hands itself to Ⴍ on its stroke.
+            // Once the last section is gone, the shape hands itself to DeleteElement on its stroke.
             if (this.Sections.Count == 0)
             {
                 base.Stroke2().DeleteElement(this);
@@ -324,7 +324,7 @@ namespace Geometry
             });
             DateTime start = RectangleShape.CurrentTime(116, 47);
             Stroke.GetWorkspace().ShowTaskLabel(Label);
-            // Busy-waits until isLocked clears, calling Initializer.Ⴈ on each turn; if nothing
+            // Busy-waits until isLocked clears, calling Initializer.PumpMessages on each turn; if nothing
             // clears the flag, this call never returns.
             while (isLocked)
             {

@@ -10,7 +10,7 @@ namespace Geometry
     /// A straight 2-D segment between two points, and the base of ArcSegment, which overrides the
     /// virtual members for a circular arc. The fields keep the names ArcSegment reaches them by:
     /// ceq start, cer end, ces centre, cet clockwise, ceu sweep in degrees, cev and cfa length,
-    /// cez cached bounds, cfb tolerance and Ⴅ the middle point. Angles are in degrees, from 0 to
+    /// cez cached bounds, cfb tolerance and midPoint the middle point. Angles are in degrees, from 0 to
     /// 360, measured counterclockwise from the positive X axis. PathSegment is the same segment
     /// in the copy CircularArc belongs to; the two stay apart because ArcSegment and CircularArc
     /// override the same slots under other names (IsArc/IsCurved, FlipDirection/ReverseDirection,

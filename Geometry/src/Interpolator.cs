@@ -53,7 +53,7 @@ namespace Geometry
         /// The larger of the two: Min and MinOf are called only with key XOR 78, which gives the
         /// larger in Max's callers too. Their callers clip the cut area to the routes' bounds with
         /// the smaller right and bottom edges (PolygonShape.ComputeAngleOrMin), as version A's copy
-        /// of that code does with Ⴗ and PanelExtensions.Atan2OrMin (ToolpathBuilder.MeshCut.cs).
+        /// of that code does with GreaterOf and PanelExtensions.Atan2OrMin (ToolpathBuilder.MeshCut.cs).
         /// </summary>
         internal static double Min(double first, double second, int key1, int key2)
         {

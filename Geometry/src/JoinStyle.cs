@@ -3,7 +3,7 @@ namespace Geometry
     /// <summary>
     /// How corners are joined. Files store it as its int value.
     /// A MillTool's Corner holds one of three values (None, Round, Chamfer: 0, 1, 2); the
-    /// toolpath builders name the two set values Round/Inside/Ⴛ and Chamfer/Bevel/Sharp/Outside/ႨႷႣ.
+    /// toolpath builders name the two set values Round/Inside/Rounded and Chamfer/Bevel/Sharp/Outside/Chamfered.
     /// </summary>
     public enum JoinStyle
     {

@@ -248,7 +248,7 @@ namespace Geometry
         {
             base.OnChildChanged(sender, e);
             Shape2 node = (Shape2)sender;
-            // A node without its own renderer is reported to the renderer returned by ႨႣ, the same
+            // A node without its own renderer is reported to the renderer returned by GetDrawingGroup, the same
             // one new shapes receive.
             if (node.Renderer() != null)
                 node.Renderer().OnElementRemoved(node);

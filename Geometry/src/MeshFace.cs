@@ -446,7 +446,7 @@ namespace Geometry
 			}
 			List<Point3D> list = new List<Point3D>();
 			List<Point3D> list2 = new List<Point3D>();
-			// Each corner is sorted by side using the offset from PointMath.Ⴜ(normal), not the
+			// Each corner is sorted by side using the offset from PointMath.LengthOf(normal), not the
 			// caller's offset. Each side gets either one corner, which makes one triangle, or two
 			// corners, which make a quad split into two triangles.
 			if (CurveGeometry.ProjectedDistance(_P1, origin, normal, PointMath.LengthOf(normal)) < 0.0)

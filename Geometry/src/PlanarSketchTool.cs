@@ -224,7 +224,7 @@ namespace Geometry
 				}
 				else
 				{
-					// No radius and sweep label is drawn when DrillOperationList.ႨႭ is true for
+					// No radius and sweep label is drawn when DrillOperationList.IsNaNValue is true for
 					// the radius.
 					if (!DrillOperationList.IsNaNValue(this.radius, 159, 189))
 					{

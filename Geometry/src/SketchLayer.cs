@@ -311,7 +311,7 @@ namespace Geometry
 					break;
 				}
 			}
-			// With no shapes left the refresh flag is cleared before Stroke.ႭႠ is called; unlike
+			// With no shapes left the refresh flag is cleared before Stroke.DeleteElement is called; unlike
 			// OnGroupResized, Stroke is not checked for null here.
 			if (shapes.Count == 0)
 			{
@@ -680,7 +680,7 @@ namespace Geometry
 			}
 			// Direction defaults to climbCut; with a tool it starts from outside (Climb) or
 			// !outside (Conventional) and is inverted once for an odd nesting level and once more
-			// when Stroke.ႨႷႭ() is false, so two inversions cancel.
+			// when Stroke.GetSpindleDirection() is false, so two inversions cancel.
 			bool clockwise = climbCut;
 			if (tool != null)
 			{

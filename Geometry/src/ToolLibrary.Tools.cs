@@ -35,7 +35,7 @@ namespace Geometry
         }
 
         // The names the operations read the library by: HasItems, the tool at a catalog index
-        // (FindById, Find(int), ႳႣ(int)) and the tool with a name (ႳႣ(string)).
+        // (FindById, Find(int), ToolAt(int)) and the tool with a name (FindTool(string)).
         public bool HasItems()
         {
             return this.HasTools();

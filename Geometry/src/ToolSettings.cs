@@ -169,7 +169,7 @@ namespace Geometry {
 				}
 				case 2: flow = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 934, 955); break;
 				case 3: temperature = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 593, 588); break;
-				// Offset and depth pass their current value to ValueConverter2.Ⴗ as the second
+				// Offset and depth pass their current value to ValueConverter2.ConvertToDouble as the second
 				// argument, where the other fields pass 0.
 				case 4: offset = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, offset), 952, 933); break;
 				case 5: depth = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, depth), 823, 810); break;

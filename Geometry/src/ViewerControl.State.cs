@@ -147,7 +147,7 @@ namespace Geometry
                     // before isDragging and selectedItem record it, so it can be read back later.
                     if (e.Payload != null)
                     {
-                        // The AppPaths.Ⴃ and AppPaths.Ⴐ calls bracket the text assignment below.
+                        // The AppPaths.BeginState and AppPaths.EndState calls bracket the text assignment below.
                         // Keep them paired with the assignment in between.
                         AppPaths.BeginState(false);
                         // When the check passes, double, int and float payloads are formatted with
@@ -308,7 +308,7 @@ namespace Geometry
         
         /// <summary>
         /// The palette element is captured before ExecuteStateMachine, then initialised after it.
-        /// Without this, the state machine could replace the element that Palette.ႭႼ returns.
+        /// Without this, the state machine could replace the element that Palette.CurrentElement returns.
         /// </summary>
         private void OnSelectionChanged(object sender, System.Windows.RoutedEventArgs e)
         {
