@@ -208,7 +208,7 @@ namespace Geometry {
 
 		public ႥႠႣ PositionChanged;
 
-		public ႥႠႭ SpeedChanged;
+		public SpeedChangedHandler SpeedChanged;
 
 		public EventHandler Completed;
 
