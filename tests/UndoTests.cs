@@ -7,7 +7,7 @@ namespace Geometry.Tests
     {
         // The main window's undo history: an edit's batch is opened on the document's Changed and
         // closed on its Updated, each change inside records itself in a group of its own, and a
-        // replayed change records its reverse on the other stack the same way (___.g.cs).
+        // replayed change records its reverse on the other stack the same way (MainWindow4.SceneTree.cs).
         [Fact]
         public void UndoAndRedoReplayTheLastBatchOnly()
         {
