@@ -328,7 +328,7 @@ namespace Geometry
             // clears the flag, this call never returns.
             while (isLocked)
             {
-                Initializer.PumpMessages();
+                Initializer.Ⴈ();
             }
             // Outer and Inner are emptied before the locked rebuild, so whatever reads them in the
             // meantime sees no paths until the pass ends.

@@ -40,12 +40,12 @@ namespace Geometry
 			
             worker = new BackgroundWorker();
             SlopedProfile.AttachWorkHandler(worker, OnDoWork, 709, 728);
-            ValueConverter.StartWorker(worker, 826, 849);
+            ValueConverter.Ⴐ(worker, 826, 849);
         
 			// The constructor does not return while the worker is busy, so the entry is normally
 			// present by the time GetEntries is called.
 			while (worker.IsBusy)
-				BoundsMath.PumpMessages();
+				BoundsMath.Ⴈ();
 		}
 		
 		private void OnDoWork(object sender, DoWorkEventArgs e)

@@ -71,7 +71,7 @@ namespace Geometry
 
         public static void CheckAbort() { DoEvents(); }
 
-        public static void PumpMessages() { DoEvents(); }
+        public static void Ⴈ() { DoEvents(); }
 
         public static void ProcessQueuedEvents() { DoEvents(); }
 

@@ -261,9 +261,9 @@ namespace Geometry
                                 // into its index.
                                 list.RemoveAt(k--);
                             }
-                            BoundsMath.PumpMessages();
+                            BoundsMath.Ⴈ();
                         }
-                        BoundsMath.PumpMessages();
+                        BoundsMath.Ⴈ();
                     }
                 }
                 list2.AddRange(list);

@@ -616,7 +616,7 @@ namespace Geometry
 				this.buffers.Add(this.Material.CreateColoredSegment(path, this.IsSelected ? SketchElement.DefaultColor : this.FillColor));
 				this.AddAdorners(path);
 			}
-			Initializer.PumpMessages();
+			Initializer.Ⴈ();
 			this.Stroke.InvalidateWorkspace();
 			this.paths.AddRange(list);
 		}

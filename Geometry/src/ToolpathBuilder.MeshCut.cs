@@ -58,7 +58,7 @@ namespace Geometry
 				
 				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString2(2082973770)), 476, 424));
 				
-				BoundsMath.PumpMessages();
+				BoundsMath.Ⴈ();
 				
 				SegmentPath path = null;
 				var position = new Point3D(ViewItem.ReadRectEdge(ref bounds2, 774, 895), ViewItem.ReadRectEdge(ref bounds2, 500, 398), MeshBuilder.GetDepth(ref bounds3D, 159, 233) + StateChangedEventArgs.GetDepth(ref bounds3D, 512, 530) + 1d);
@@ -185,7 +185,7 @@ namespace Geometry
 					bounds = new Rect(left, top, width, height);
 				}
 				
-				BoundsMath.PumpMessages();
+				BoundsMath.Ⴈ();
 				
 				foreach (List<Point3D> polyline in polylines)
 				{
@@ -215,7 +215,7 @@ namespace Geometry
 						{
 							PageManager progressPages = Stroke.GetWorkspace();
 							progressPages.RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167434), (int)(donePoints / totalPoints * 100d), StringDecoder.DecodeString5(1122166754) }, 300, 325));
-							BoundsMath.PumpMessages();
+							BoundsMath.Ⴈ();
 							lastTick = TerrainRenderer.ReadTickCount(534, 580);
 						}
 					}
@@ -256,7 +256,7 @@ namespace Geometry
 					// entry per polyline.
 					if (path.Count > 0)
 						grid.AddPoint(path);
-					Initializer.PumpMessages();
+					Initializer.Ⴈ();
 				}
 				
 				grid.ClearCellData();

@@ -134,7 +134,7 @@ namespace Geometry
             // grids are being recoloured.
             while (this.isLocked)
             {
-                Initializer.PumpMessages();
+                Initializer.Ⴈ();
             }
             this.offsetter.ClearAll();
             if (this.Stroke != null)

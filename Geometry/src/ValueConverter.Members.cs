@@ -81,7 +81,7 @@ namespace Geometry
          parameters.DeviceWindowHandle = handle;
       }
 
-      internal static void StartWorker(BackgroundWorker worker, int key1, int key2)
+      internal static void Ⴐ(BackgroundWorker worker, int key1, int key2)
       {
          worker.RunWorkerAsync();
       }

@@ -89,7 +89,7 @@ namespace Geometry
                     // Interactivity is enabled only while isInteractive is false and either
                     // fullscreen is set or Redo is showing.
                     ScriptEditorControl.SetInteractive(this, (this.isFullscreen || PageSelectionWindow.GetVisibility(this.RedoButton, 868, 821) == System.Windows.Visibility.Visible) && !this.isInteractive, 431, 416);
-                    Initializer.PumpMessages();
+                    Initializer.Ⴈ();
                     this.OnActivated();
                 }
                 else if (e.UseAnimation)
@@ -110,7 +110,7 @@ namespace Geometry
                     {
                         ScriptItemsWindow.SetVisibility(this.contentHost, System.Windows.Visibility.Visible, 663, 640);
                         this.contentHost.SetText(e.Label);
-                        Initializer.PumpMessages();
+                        Initializer.Ⴈ();
                         this.OnActivated();
                     }
                     ScriptEditorControl.SetInteractive(this, !this.isInteractive, 529, 542);

@@ -161,7 +161,7 @@ namespace Geometry
                 || TrailVisual.GetElementSize(this, 932, 967) == 0d
                 || TrailVisual.GetElementSize(this, 889, 797) == 0d)
             {
-                Initializer.PumpMessages();
+                Initializer.Ⴈ();
                 TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(194, 153), start, 573, 517);
                 if (TimeMath.TotalMilliseconds(ref elapsed, 879, 794) > 25d)
                 {
@@ -641,7 +641,7 @@ namespace Geometry
             {
                 ScriptItemsWindow.SetVisibility(this.listHost, Visibility.Visible, 15, 24);
                 this.listHost.SetText(args.Label);
-                Initializer.PumpMessages();
+                Initializer.Ⴈ();
                 // Raises Refreshed after the list host text changes.
                 this.OnStateChanged();
                 return;
@@ -661,7 +661,7 @@ namespace Geometry
                 {
                     ScriptItemsWindow.SetVisibility(this.listHost, Visibility.Visible, 549, 562);
                     this.listHost.SetText(args.Label);
-                    Initializer.PumpMessages();
+                    Initializer.Ⴈ();
                     this.OnStateChanged();
                 }
                 return;
