@@ -171,12 +171,12 @@ namespace Geometry
             // on a visible one.
             if (this.EntryIndex < this.slots.Length)
             {
-                bool flag = false;
-                while (!flag && this.EntryIndex < this.slots.Length && !AppPaths.IsStopRequested())
+                bool enqueued = false;
+                while (!enqueued && this.EntryIndex < this.slots.Length && !AppPaths.IsStopRequested())
                 {
                     if (this.slots[this.EntryIndex].IsVisible)
                     {
-                        flag = this.EnqueueCommand(this.slots[this.EntryIndex].Label, this.EntryIndex, false);
+                        enqueued = this.EnqueueCommand(this.slots[this.EntryIndex].Label, this.EntryIndex, false);
                     }
                     this.EntryIndex++;
                 }

@@ -1908,13 +1908,13 @@ namespace Geometry
 			case 7:
 			{
 				string[] array = new string[Fonts.SystemFontFamilies.Count + 1];
-				int num = 1;
+				int slotIndex = 1;
 				using (IEnumerator<FontFamily> enumerator = Fonts.SystemFontFamilies.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						FontFamily fontFamily = enumerator.Current;
-						array[num++] = GridRenderer.GetFontSource(fontFamily, 546, 630);
+						array[slotIndex++] = GridRenderer.GetFontSource(fontFamily, 546, 630);
 					}
 				}
 				// Slot 0 is still null here. List<string>.Sort with the default comparer orders
@@ -1922,13 +1922,13 @@ namespace Geometry
 				// below. Result: current font, then every system font in sorted order.
 				List<string> list = new List<string>(array);
 				list.Sort();
-				num = 0;
+				slotIndex = 0;
 				using (List<string>.Enumerator enumerator2 = list.GetEnumerator())
 				{
 					while (enumerator2.MoveNext())
 					{
 						string name = enumerator2.Current;
-						array[num++] = name;
+						array[slotIndex++] = name;
 					}
 				}
 				array[0] = this.fontName;
@@ -2134,11 +2134,11 @@ namespace Geometry
 						}
 					};
 				}
-				int num;
+				int fieldIndex;
 				// Names not in the table read nothing here.
-				if (EnumCache.ReadKeys.TryGetValue(key, out num))
+				if (EnumCache.ReadKeys.TryGetValue(key, out fieldIndex))
 				{
-					switch (num)
+					switch (fieldIndex)
 					{
 					case 0:
 						this.arrowsInside = PririTra.Script.Drill.ReadBoolean(reader, 180, 201);
@@ -2243,13 +2243,13 @@ namespace Geometry
 			PointSerializer.WriteString(writer, StringDecoder.DecodeString3(1419167349), this.prefix);
 			PointSerializer.WritePoint(writer, StringDecoder.DecodeString(1266591371), this.textPosition);
 			// When no id is written, the reader keeps -1 and the dimension stays free.
-			bool flag = this.firstShape != null;
-			if (flag)
+			bool hasFirstShape = this.firstShape != null;
+			if (hasFirstShape)
 			{
 				PointSerializer.WriteInt(writer, StringDecoder.DecodeString2(673209476), this.firstShape.ZIndex());
 			}
-			bool flag2 = this.secondShape != null;
-			if (flag2)
+			bool hasSecondShape = this.secondShape != null;
+			if (hasSecondShape)
 			{
 				PointSerializer.WriteInt(writer, StringDecoder.DecodeString2(673209479), this.secondShape.ZIndex());
 			}

@@ -350,8 +350,8 @@ namespace Geometry
 
 		protected override void RefreshIfNeeded()
 		{
-			bool flag = this.Enabled;
-			if (flag)
+			bool isEnabled = this.Enabled;
+			if (isEnabled)
 			{
 				this.RotationAngle = PointMath.Distance(this.Points.GetFirst(), this.Points.GetLast());
 				this.OpacityValue = PointMath.Angle(this.Points.GetFirst(), this.Points.GetLast());
@@ -373,8 +373,8 @@ namespace Geometry
 		{
 			// The colour is pushed only when a buffer holds vertices, so a line that was never
 			// drawn skips it.
-			bool flag = this.Brush.Count > 0;
-			if (flag)
+			bool hasVertices = this.Brush.Count > 0;
+			if (hasVertices)
 			{
 				this.Context.SetColor(this.Brush, this.FillColor);
 			}
@@ -397,16 +397,16 @@ namespace Geometry
 		{
 			// Two handles are made on first use, one per endpoint; after that they refresh only
 			// when the camera zoom differs from the cached ScaleFactor.
-			bool flag = this.Annotations.Count == 0;
-			if (flag)
+			bool noAnnotations = this.Annotations.Count == 0;
+			if (noAnnotations)
 			{
 				this.Annotations.Add(new ResizeAdorner(this.Points.GetFirst(), this.Context));
 				this.Annotations.Add(new ResizeAdorner(this.Points.GetLast(), this.Context));
 			}
 			else
 			{
-				bool flag2 = this.ScaleFactor != this.Context.Device().GetCamera().GetZoom();
-				if (flag2)
+				bool zoomChanged = this.ScaleFactor != this.Context.Device().GetCamera().GetZoom();
+				if (zoomChanged)
 				{
 					this.ScaleFactor = this.Context.Device().GetCamera().GetZoom();
 					this.Annotations[0].Refresh();

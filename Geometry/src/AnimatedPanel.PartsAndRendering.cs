@@ -76,7 +76,7 @@ namespace Geometry
 		{
 			if (e.GetElements() != null)
 			{
-				bool flag = false;
+				bool removedAny = false;
 				foreach (DrawingItem item in e.GetElements())
 				{
 					if (this.attachedNodes.Contains(item))
@@ -85,10 +85,10 @@ namespace Geometry
 						// if at least one of them was attached here.
 						item.Changed -= new System.EventHandler(this.OnNodeUpdated);
 						this.attachedNodes.Remove(item);
-						flag = true;
+						removedAny = true;
 					}
 				}
-				if (flag)
+				if (removedAny)
 				{
 					this.colorSources.Clear();
 					foreach (DrawingItem node in this.attachedNodes)
@@ -115,13 +115,13 @@ namespace Geometry
 			{
 				if (this.isBuilt)
 				{
-					double num = 0.0;
+					double layerZ = 0.0;
 					foreach (GridMesher item in this.layers)
 					{
 						// Layers stack upward along Z; each starts where the one below ended, so
 						// two layers of height 5 sit at Z = 0 and Z = 5.
-						item.Generate(0.0, 0.0, num);
-						num += item.SizeZ();
+						item.Generate(0.0, 0.0, layerZ);
+						layerZ += item.SizeZ();
 					}
 				}
 			}
@@ -228,12 +228,12 @@ namespace Geometry
 			{
 				this.canvas.GetProjectDocument().ClearProgressText();
 			}
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
 				// The lock is released in the finally block only if it was actually taken, which
 				// keeps an exception before entry from releasing a lock the panel does not hold.
-				DrawingGroup.EnterLock(this, ref flag, 441, 392);
+				DrawingGroup.EnterLock(this, ref lockTaken, 441, 392);
 				this.SyncLayers();
 				if (this.isBuilt && this.colorSources.Count > 0 && this.theme != null)
 				{
@@ -251,7 +251,7 @@ namespace Geometry
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					FileInfoHelper.ExitMonitor(this, 860, 885);
 				}
@@ -282,9 +282,9 @@ namespace Geometry
 				// The union is seeded from the first group and then grown by each later one, so an
 				// empty list leaves the previous bounds untouched.
 				this.bounds = this.colorSources[0].GetBounds3D();
-				for (int num = 1; num < this.colorSources.Count; num++)
+				for (int sourceIndex = 1; sourceIndex < this.colorSources.Count; sourceIndex++)
 				{
-					DrillToolpath2.ExpandBounds(ref this.bounds, this.colorSources[num].GetBounds3D(), 57, 36);
+					DrillToolpath2.ExpandBounds(ref this.bounds, this.colorSources[sourceIndex].GetBounds3D(), 57, 36);
 				}
 				if (resetOrigin && !this.isLoading)
 				{
@@ -352,9 +352,9 @@ namespace Geometry
 					this.theme = (MillCutter)operation;
 					// A quarter of the tolerance, so 0.4 gives 0.1; hasChanged is raised only when
 					// this value moves.
-					double num = this.theme.GetTolerance() * 0.25;
-					this.hasChanged = (num != this.minimum);
-					this.minimum = num;
+					double quarterTolerance = this.theme.GetTolerance() * 0.25;
+					this.hasChanged = (quarterTolerance != this.minimum);
+					this.minimum = quarterTolerance;
 					if (this.theme.GetExtraSize() == CutterShape.Conical && this.theme.GetEnabled())
 					{
 						this.isClosed = false;

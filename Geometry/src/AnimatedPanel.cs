@@ -365,14 +365,14 @@ namespace Geometry
 					{
 						// Converted using ratio as the fallback, not currentValue. Zero is
 						// accepted here, while the other normalized fields reject zero too.
-						double num = DrillToolpath2.NormalizeValue(ValueConverter2.ConvertValue(value, this.ratio), 765, 736);
-						if (num < 0.0)
+						double newCurrentValue = DrillToolpath2.NormalizeValue(ValueConverter2.ConvertValue(value, this.ratio), 765, 736);
+						if (newCurrentValue < 0.0)
 						{
 							return false;
 						}
-						if (num != this.currentValue)
+						if (newCurrentValue != this.currentValue)
 						{
-							this.currentValue = num;
+							this.currentValue = newCurrentValue;
 						}
 						return false;
 					}
@@ -380,14 +380,14 @@ namespace Geometry
 					{
 						// Must be strictly positive. Unlike the other length fields, a change does
 						// not set the change flags or refresh.
-						double num = DrillToolpath2.NormalizeValue(ValueConverter2.ConvertValue(value, this.minimum), 962, 991);
-						if (num <= 0.0)
+						double newMinimum = DrillToolpath2.NormalizeValue(ValueConverter2.ConvertValue(value, this.minimum), 962, 991);
+						if (newMinimum <= 0.0)
 						{
 							return false;
 						}
-						if (num != this.minimum)
+						if (newMinimum != this.minimum)
 						{
-							this.minimum = num;
+							this.minimum = newMinimum;
 						}
 						return false;
 					}
@@ -396,14 +396,14 @@ namespace Geometry
 						// Maximum, offsetY and extent share one rule: values at or below zero are
 						// dropped, and only a real change marks the shape changed and dirty and
 						// refreshes it.
-						double num = DrillToolpath2.NormalizeValue(ModelBase.ConvertLength(value, this.maximum), 854, 843);
-						if (num <= 0.0)
+						double newMaximum = DrillToolpath2.NormalizeValue(ModelBase.ConvertLength(value, this.maximum), 854, 843);
+						if (newMaximum <= 0.0)
 						{
 							return false;
 						}
-						if (num != this.maximum)
+						if (newMaximum != this.maximum)
 						{
-							this.maximum = num;
+							this.maximum = newMaximum;
 							this.hasChanged = true;
 							this.isDirty = true;
 							this.Refresh4();
@@ -412,14 +412,14 @@ namespace Geometry
 					}
 				case 5:
 					{
-						double num = DrillToolpath2.NormalizeValue(ModelBase.ConvertLength(value, this.offsetY), 3, 30);
-						if (num <= 0.0)
+						double newOffsetY = DrillToolpath2.NormalizeValue(ModelBase.ConvertLength(value, this.offsetY), 3, 30);
+						if (newOffsetY <= 0.0)
 						{
 							return false;
 						}
-						if (num != this.offsetY)
+						if (newOffsetY != this.offsetY)
 						{
-							this.offsetY = num;
+							this.offsetY = newOffsetY;
 							this.hasChanged = true;
 							this.isDirty = true;
 							this.Refresh4();
@@ -428,14 +428,14 @@ namespace Geometry
 					}
 				case 6:
 					{
-						double num = DrillToolpath2.NormalizeValue(ModelBase.ConvertLength(value, this.extent), 648, 661);
-						if (num <= 0.0)
+						double newExtent = DrillToolpath2.NormalizeValue(ModelBase.ConvertLength(value, this.extent), 648, 661);
+						if (newExtent <= 0.0)
 						{
 							return false;
 						}
-						if (num != this.extent)
+						if (newExtent != this.extent)
 						{
-							this.extent = num;
+							this.extent = newExtent;
 							this.hasChanged = true;
 							this.isDirty = true;
 							this.Refresh4();
@@ -501,10 +501,10 @@ namespace Geometry
 					}
 				case 11:
 					{
-						double num = ModelBase.ConvertLength(value, this.lineWidth);
-						if (num != this.lineWidth)
+						double newLineWidth = ModelBase.ConvertLength(value, this.lineWidth);
+						if (newLineWidth != this.lineWidth)
 						{
-							this.lineWidth = num;
+							this.lineWidth = newLineWidth;
 							this.hasChanged = true;
 							this.isDirty = true;
 							this.Refresh4();
@@ -513,10 +513,10 @@ namespace Geometry
 					}
 				case 12:
 					{
-						double num = ModelBase.ConvertLength(value, this.labelSize);
-						if (num != this.labelSize)
+						double newLabelSize = ModelBase.ConvertLength(value, this.labelSize);
+						if (newLabelSize != this.labelSize)
 						{
-							this.labelSize = num;
+							this.labelSize = newLabelSize;
 							this.hasChanged = true;
 							this.isDirty = true;
 							// Label size and base level also set isLoaded, which the other
@@ -528,10 +528,10 @@ namespace Geometry
 					}
 				case 13:
 					{
-						double num = ModelBase.ConvertLength(value, this.baseLevel);
-						if (num != this.baseLevel)
+						double newBaseLevel = ModelBase.ConvertLength(value, this.baseLevel);
+						if (newBaseLevel != this.baseLevel)
 						{
-							this.baseLevel = num;
+							this.baseLevel = newBaseLevel;
 							this.hasChanged = true;
 							this.isDirty = true;
 							this.isLoaded = true;
@@ -543,12 +543,12 @@ namespace Geometry
 					{
 						// Elevation must be positive. It is assigned even when unchanged and
 						// triggers no flags or refresh.
-						double num = DrillToolpath2.NormalizeValue(ValueConverter2.ConvertValue(value, this.elevation), 479, 450);
-						if (num <= 0.0)
+						double newElevation = DrillToolpath2.NormalizeValue(ValueConverter2.ConvertValue(value, this.elevation), 479, 450);
+						if (newElevation <= 0.0)
 						{
 							return false;
 						}
-						this.elevation = num;
+						this.elevation = newElevation;
 						return false;
 					}
 				case 15:

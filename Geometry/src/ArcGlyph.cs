@@ -195,16 +195,16 @@ namespace Geometry
             this.outline.Clear();
             if (this.width > 0.0 && this.height > 0.0)
             {
-                double num1 = this.height / 2.0;
-                double num2 = this.width / 2.0;
+                double halfHeight = this.height / 2.0;
+                double halfWidth = this.width / 2.0;
                 // The step is in radians, as Math.Cos and Math.Sin expect. With DefaultScale 1, a
                 // step of 0.2 yields 32 samples, from 6.283 down to 0.083.
-                double num3 = DrawingItem.DefaultScale * 0.2;
-                for (double Degree = 6.283185307179586; Degree >= 0.0; Degree -= num3)
+                double angleStep = DrawingItem.DefaultScale * 0.2;
+                for (double Degree = 6.283185307179586; Degree >= 0.0; Degree -= angleStep)
                 {
                     // Height runs along the cosine term and width along the sine term, both before
                     // rotation.
-                    Point3D point = new Point3D(this.center.X + num1 * Math.Cos(Degree), this.center.Y + num2 * Math.Sin(Degree), 0.0);
+                    Point3D point = new Point3D(this.center.X + halfHeight * Math.Cos(Degree), this.center.Y + halfWidth * Math.Sin(Degree), 0.0);
                     this.outline.Add(VectorMath.RotatePoint(this.center, this.rotation, point));
                 }
                 // The loop seldom lands exactly on 0, so the first point is repeated to close the

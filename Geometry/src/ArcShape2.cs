@@ -201,21 +201,21 @@ namespace Geometry
 			}
 			case 3:
 			{
-				double num = CadObject.EvaluateOrDefault(value, Angle);
+				double newAngle = CadObject.EvaluateOrDefault(value, Angle);
 				// Values above 360 are wrapped down and exactly 360 becomes 0. Negative values are
 				// left as they are.
-				while (num > 360.0)
+				while (newAngle > 360.0)
 				{
-					num -= 360.0;
+					newAngle -= 360.0;
 				}
-				if (num == 360.0)
+				if (newAngle == 360.0)
 				{
-					num = 0.0;
+					newAngle = 0.0;
 				}
-				if (Angle != num)
+				if (Angle != newAngle)
 				{
 					NotifyRedrawn();
-					Angle = num;
+					Angle = newAngle;
 					NotifyChanged();
 					IsDirty = true;
 					UpdateLayout();
@@ -224,25 +224,25 @@ namespace Geometry
 			}
 			case 4:
 			{
-				double num = CadObject.EvaluateOrDefault(value, CurveGeometry.ToDegrees(startAngle));
+				double newStartAngle = CadObject.EvaluateOrDefault(value, CurveGeometry.ToDegrees(startAngle));
 				// The user enters degrees, but the field holds radians.
-				num = CurveGeometry.ToRadians(num);
-				if (num != startAngle)
+				newStartAngle = CurveGeometry.ToRadians(newStartAngle);
+				if (newStartAngle != startAngle)
 				{
 					NotifyRedrawn();
-					startAngle = num;
+					startAngle = newStartAngle;
 					NotifyChanged();
 				}
 				break;
 			}
 			case 5:
 			{
-				double num = CadObject.EvaluateOrDefault(value, CurveGeometry.ToDegrees(endAngle));
-				num = CurveGeometry.ToRadians(num);
-				if (num != endAngle)
+				double newEndAngle = CadObject.EvaluateOrDefault(value, CurveGeometry.ToDegrees(endAngle));
+				newEndAngle = CurveGeometry.ToRadians(newEndAngle);
+				if (newEndAngle != endAngle)
 				{
 					NotifyRedrawn();
-					endAngle = num;
+					endAngle = newEndAngle;
 					NotifyChanged();
 				}
 				break;
@@ -610,14 +610,14 @@ namespace Geometry
 		public override List<Point3D> GetPoints(int index)
 		{
 			List<Point3D> list = new List<Point3D>();
-			int num = 0;
+			int childIndex = 0;
 			foreach (ShapeMarker current in Children)
 			{
-				if (num != index)
+				if (childIndex != index)
 				{
 					list.Add(current.GetPosition());
 				}
-				num++;
+				childIndex++;
 			}
 			return list;
 		}
@@ -640,25 +640,25 @@ namespace Geometry
 				// to the centre, and the radius is doubled because radii are stored as full
 				// lengths.
 				Point3D vector = Point3DExtensions.Add(Children[index].GetPosition(), point);
-				double num = Point3DExtensions.Bearing(Points.First(), vector);
-				double num2 = Point3DExtensions.Distance3D(Points.First(), vector);
+				double bearing = Point3DExtensions.Bearing(Points.First(), vector);
+				double centerDistance = Point3DExtensions.Distance3D(Points.First(), vector);
 				switch (kind)
 				{
 				case 0:
-					Angle = 0.0 - num;
-					radiusY = 2.0 * num2;
+					Angle = 0.0 - bearing;
+					radiusY = 2.0 * centerDistance;
 					break;
 				case 1:
-					Angle = 0.0 - num + 90.0;
-					radiusX = 2.0 * num2;
+					Angle = 0.0 - bearing + 90.0;
+					radiusX = 2.0 * centerDistance;
 					break;
 				case 2:
-					Angle = 0.0 - num + 180.0;
-					radiusY = 2.0 * num2;
+					Angle = 0.0 - bearing + 180.0;
+					radiusY = 2.0 * centerDistance;
 					break;
 				case 3:
-					Angle = 0.0 - num + 270.0;
-					radiusX = 2.0 * num2;
+					Angle = 0.0 - bearing + 270.0;
+					radiusX = 2.0 * centerDistance;
 					break;
 				}
 			}
@@ -928,10 +928,10 @@ namespace Geometry
 			foreach (Polyline3D item in segments)
 			{
 				XPoint[] array = new XPoint[item.Count];
-				int num = 0;
+				int pointIndex = 0;
 				foreach (Point3D current in item)
 				{
-					array[num++] = ToPdfPointFromXY(current.X, current.Y, unit, scale);
+					array[pointIndex++] = ToPdfPointFromXY(current.X, current.Y, unit, scale);
 				}
 				// A closed polyline is drawn as a polygon and an open arc as lines.
 				if (array[0] == array[array.Length - 1])

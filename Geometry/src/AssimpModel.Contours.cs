@@ -13,16 +13,16 @@ public partial class AssimpModel : LayoutBase
     /// </summary>
     public List<SegmentPath> Slice(List<Shape2> shapes, Point3D origin, Point3D direction)
     {
-        var obj = new List<RenderBatch>();
+        var holes = new List<RenderBatch>();
         var list = new List<MeshFace>();
         Rect3D bounds = default(Rect3D);
         foreach (Shape2 objectMakers in shapes)
         {
-            obj = objectMakers.GetHoles();
-            if (obj == null || obj.Count <= 0)
+            holes = objectMakers.GetHoles();
+            if (holes == null || holes.Count <= 0)
                 continue;
-            bounds = obj[0].ComputeBounds();
-            foreach (RenderBatch i in obj)
+            bounds = holes[0].ComputeBounds();
+            foreach (RenderBatch i in holes)
             {
                 list.AddRange(i);
                 TrueTypeInterop.UnionInto(ref bounds, i.ComputeBounds(), 771, 840);

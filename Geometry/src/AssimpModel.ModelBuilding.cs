@@ -7,7 +7,7 @@ namespace Geometry
 	{
 		public List<Shape2> SliceContours(List<Shape2> shapes, double offset)
 		{
-			int num;
+			int pathIndex;
 			List<SegmentPath> list = new List<SegmentPath>();
 			foreach (Shape2 shape in shapes)
 			{
@@ -16,13 +16,13 @@ namespace Geometry
 					list.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
 				}
 			}
-			for (num = 0; num < list.Count; num++)
+			for (pathIndex = 0; pathIndex < list.Count; pathIndex++)
 			{
-				if (list[num].Count == 0)
+				if (list[pathIndex].Count == 0)
 				{
 					// Decrementing after RemoveAt keeps the index on the element that shifted into
 					// this slot, so consecutive empty paths are all removed.
-					list.RemoveAt(num--);
+					list.RemoveAt(pathIndex--);
 				}
 			}
 			if (list.Count == 0)
@@ -32,14 +32,14 @@ namespace Geometry
 				return new List<Shape2>();
 			}
 			Point3D firstPoint = list[0].GetFirst().GetPoint();
-			double num1 = ArcShape3.ExtractZ(ref firstPoint, 707, 674);
-			for (num = 1; num < list.Count; num++)
+			double averageZ = ArcShape3.ExtractZ(ref firstPoint, 707, 674);
+			for (pathIndex = 1; pathIndex < list.Count; pathIndex++)
 			{
-				Point3D point = list[num].GetFirst().GetPoint();
+				Point3D point = list[pathIndex].GetFirst().GetPoint();
 				// This is a running pairwise average rather than an arithmetic mean, so later
 				// paths weigh more. For start Z values 0, 4 and 8 it gives (0+4)/2 = 2, then
 				// (2+8)/2 = 5, where the mean would be 4.
-				num1 = (num1 + ArcShape3.ExtractZ(ref point, 53, 84)) / 2;
+				averageZ = (averageZ + ArcShape3.ExtractZ(ref point, 53, 84)) / 2;
 			}
 			foreach (SegmentPath path in list)
 			{
@@ -70,7 +70,7 @@ namespace Geometry
 			}
 			foreach (SegmentPath path in results)
 			{
-				path.ScaleSegments(num1);
+				path.ScaleSegments(averageZ);
 			}
 			List<Shape2> shapesResult = new List<Shape2>();
 			foreach (SegmentPath path in results)
@@ -105,7 +105,7 @@ namespace Geometry
 
 		public Shape2 BuildModel(List<Shape2> shapes)
 		{
-			int num;
+			int pathIndex;
 			List<SegmentPath> list = new List<SegmentPath>();
 			foreach (Shape2 shape in shapes)
 			{
@@ -114,11 +114,11 @@ namespace Geometry
 					list.AddRange(PanelExtensions.CopyPanels(((MeshBody)shape).Points2()));
 				}
 			}
-			for (num = 0; num < list.Count; num++)
+			for (pathIndex = 0; pathIndex < list.Count; pathIndex++)
 			{
-				if (list[num].Count == 0)
+				if (list[pathIndex].Count == 0)
 				{
-					list.RemoveAt(num--);
+					list.RemoveAt(pathIndex--);
 				}
 			}
 			if (list.Count == 0)
@@ -126,11 +126,11 @@ namespace Geometry
 				return null;
 			}
 			Point3D firstPoint = list[0].GetFirst().GetPoint();
-			double num1 = ArcShape3.ExtractZ(ref firstPoint, 735, 702);
-			for (num = 1; num < list.Count; num++)
+			double averageZ = ArcShape3.ExtractZ(ref firstPoint, 735, 702);
+			for (pathIndex = 1; pathIndex < list.Count; pathIndex++)
 			{
-				Point3D point = list[num].GetFirst().GetPoint();
-				num1 = (num1 + ArcShape3.ExtractZ(ref point, 615, 518)) / 2;
+				Point3D point = list[pathIndex].GetFirst().GetPoint();
+				averageZ = (averageZ + ArcShape3.ExtractZ(ref point, 615, 518)) / 2;
 			}
 			new PolygonClipper();
 			List<List<Point3D[]>> polylines = new List<List<Point3D[]>>();
@@ -208,9 +208,9 @@ namespace Geometry
 		public List<Shape2> CreateSliceRibbons(double z, int count, double diameter, double depth, double radius)
 		{
 			SegmentPath path;
-			double num;
-			double num1;
-			int num2;
+			double spacing;
+			double drillPosition;
+			int drillIndex;
 			List<Shape2> shapes = new List<Shape2>();
 			// The cutting plane passes through height z with its normal along +Z.
 			List<SegmentPath> list = this.Slice(this.Shapes, new Point3D(0, 0, z), new Point3D(0, 0, 1));
@@ -220,10 +220,10 @@ namespace Geometry
 				// Spacing is the contour length divided by count, minus one, and the first drill
 				// sits at half a spacing. For length 100 and count 4 the spacing is 24 and drills
 				// go at 12, 36, 60 and 84.
-				num = (path.Length() / count) - 1;
-				num1 = num / 2;
-				num2 = 0;
-				while (num2 < count)
+				spacing = (path.Length() / count) - 1;
+				drillPosition = spacing / 2;
+				drillIndex = 0;
+				while (drillIndex < count)
 				{
 					DrillOperation2 drill = new DrillOperation2(StringDecoder.DecodeString5(0x42e2e76f), this.GraphicsContext, this.Texture, true);
 					shapes.Add(drill);
@@ -232,10 +232,10 @@ namespace Geometry
 					drill.SetDiameter(diameter);
 					drill.SetArcRadius(radius);
 					drill.SetDepth(depth);
-					drill.UpdateAngle(num1);
+					drill.UpdateAngle(drillPosition);
 					drill.Renderer(this.GetRenderer());
-					num1 = num1 + num;
-					num2++;
+					drillPosition = drillPosition + spacing;
+					drillIndex++;
 				}
 			}
 			return shapes;

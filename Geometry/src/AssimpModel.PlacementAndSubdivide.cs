@@ -134,7 +134,7 @@ namespace Geometry
             List<Shape2> list2 = new List<Shape2>();
             List<Shape2> list3 = new List<Shape2>();
             List<SegmentPath> list4 = new List<SegmentPath>();
-            double num = 0.0;
+            double contourZ = 0.0;
             foreach (Shape2 current in items)
             {
                 if (current.Layout() != ShapeKind.Mesh)
@@ -153,14 +153,14 @@ namespace Geometry
             // The Z of the first contour's first point is used as the height for all results. This
             // assumes the contours of all selected bodies share one plane.
             Point3D point3D = list4[0][0].GetStart();
-            num = point3D.Z;
+            contourZ = point3D.Z;
             // Contours are flattened to Z = 0 for 2D clipping and then raised back to the saved
             // height for each result.
             PanelExtensions.ScaleAll(list4, 0.0);
             list4 = PolygonClipper.BuildGroups(list4);
             foreach (SegmentPath current2 in list4)
             {
-                current2.ScaleSegments(num);
+                current2.ScaleSegments(contourZ);
                 MeshBody meshBody = new MeshBody(StringDecoder.ResolveString3(1195819591), this.document, true);
                 meshBody.Points2().Add(current2);
                 meshBody.Color(GetGroup().GetColor());
@@ -183,7 +183,7 @@ namespace Geometry
             List<Shape2> list3 = new List<Shape2>();
             List<SegmentPath> list4 = new List<SegmentPath>();
             List<SegmentPath> list5 = new List<SegmentPath>();
-            double num = 0.0;
+            double contourZ = 0.0;
             foreach (Shape2 current in items)
             {
                 if (current.Layout() != ShapeKind.Mesh)
@@ -198,7 +198,7 @@ namespace Geometry
                 return list3;
             }
             Point3D point3D = list4[0][0].GetStart();
-            num = point3D.Z;
+            contourZ = point3D.Z;
             PanelExtensions.ScaleAll(list4, 0.0);
             // The first contour is the subject and all the others are the clip set, so the union
             // covers every selected contour.
@@ -207,7 +207,7 @@ namespace Geometry
             list4 = PolygonClipper.UnionShapes(list5, list4);
             foreach (SegmentPath current2 in list4)
             {
-                current2.ScaleSegments(num);
+                current2.ScaleSegments(contourZ);
                 MeshBody meshBody = new MeshBody(StringDecoder.DecodeString(1266591437), this.document, true);
                 meshBody.Points2().Add(current2);
                 meshBody.Color(GetGroup().GetColor());
@@ -227,7 +227,7 @@ namespace Geometry
             List<Shape2> list2 = new List<Shape2>();
             List<Shape2> list3 = new List<Shape2>();
             List<SegmentPath> list4 = new List<SegmentPath>();
-            double num = 0.0;
+            double contourZ = 0.0;
             foreach (Shape2 current in items)
             {
                 if (current.Layout() != ShapeKind.Mesh)
@@ -242,14 +242,14 @@ namespace Geometry
                 return list3;
             }
             Point3D point3D = list4[0][0].GetStart();
-            num = point3D.Z;
+            contourZ = point3D.Z;
             PanelExtensions.ScaleAll(list4, 0.0);
             // Contours are simplified rather than grouped or united, and the output is lifted back
             // to the same saved height.
             list4 = PolygonClipper.SimplifyShapes(list4);
             foreach (SegmentPath current2 in list4)
             {
-                current2.ScaleSegments(num);
+                current2.ScaleSegments(contourZ);
                 MeshBody meshBody = new MeshBody(StringDecoder.DecodeString4(877434034), this.document, true);
                 meshBody.Points2().Add(current2);
                 meshBody.Color(GetGroup().GetColor());

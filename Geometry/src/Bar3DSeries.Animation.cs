@@ -57,11 +57,11 @@ namespace Geometry
                 return;
 
             clipSettings = (MillCutter)operation;
-            double num = clipSettings.GetTolerance() * 0.25;
+            double quarterTolerance = clipSettings.GetTolerance() * 0.25;
             // Flags a bounds change only when the quarter tolerance differs from the stored value;
             // for a tolerance of 2.0, num is 0.5.
-            boundsChanged = !(num == opacity);
-            opacity = num;
+            boundsChanged = !(quarterTolerance == opacity);
+            opacity = quarterTolerance;
 
             // A flat cutter while GetEnabled is true, or a ball cutter while it is false, disables
             // the series; other cases leave enabled unchanged.

@@ -84,9 +84,9 @@ namespace Geometry
                 {
                     // The field holds an Int32 count followed by that many Int64 ids. A count of
                     // zero leaves an empty list.
-                    int num2 = reader.ReadInt32();
+                    int idCount = reader.ReadInt32();
                     this.elementIds = new List<long>();
-                    for (int i = 0; i < num2; i++)
+                    for (int i = 0; i < idCount; i++)
                     {
                         this.elementIds.Add(reader.ReadInt64());
                     }
@@ -111,8 +111,8 @@ namespace Geometry
                 }
                 case "dotsperunit":
                 {
-                    int num3 = Polyline3D.ReadInteger(reader, 90, 78);
-                    for (int j = 0; j < num3; j++)
+                    int mesherCount = Polyline3D.ReadInteger(reader, 90, 78);
+                    for (int j = 0; j < mesherCount; j++)
                     {
                         // Each mesher gets its scene, colours and edge colour before Read, so
                         // Rebuild works on configured state. chunkGroups is overwritten on every
@@ -132,8 +132,8 @@ namespace Geometry
                 {
                     // Items are looked up by id in the owning document and added one at a time.
                     // Tracking starts only after all of them are added.
-                    int num4 = reader.ReadInt32();
-                    for (int k = 0; k < num4; k++)
+                    int itemCount = reader.ReadInt32();
+                    for (int k = 0; k < itemCount; k++)
                     {
                         int id = reader.ReadInt32();
                         this.AddItem(this.canvas.GetWorkspace().GetDocument().DefaultLayer().FindItemById(id));
@@ -182,8 +182,8 @@ namespace Geometry
             // In hatch mode the meshers are written and the contour list is not. In other modes
             // the contours are written only when the list exists, so a shape with no contours
             // writes no "normal" field.
-            bool flag = this.mode == FillStyle.Hatch;
-            if (flag)
+            bool isHatch = this.mode == FillStyle.Hatch;
+            if (isHatch)
             {
                 BinaryHelper.WriteInt(writer, "dotsperunit", this.segments.Count);
                 using (List<GridMesher>.Enumerator enumerator2 = this.segments.GetEnumerator())
@@ -197,8 +197,8 @@ namespace Geometry
             }
             else
             {
-                bool flag2 = this.contourPoints != null;
-                if (flag2)
+                bool hasContours = this.contourPoints != null;
+                if (hasContours)
                 {
                     RouteGenerator.WriteLabel(writer, "normal", 782, 770);
                     MeshExtensions.WriteElements(this.contourPoints, writer);
@@ -213,8 +213,8 @@ namespace Geometry
         /// </summary>
         public override void FlattenFacets()
         {
-            bool flag = this.mode == FillStyle.Hatch;
-            if (flag)
+            bool isHatch = this.mode == FillStyle.Hatch;
+            if (isHatch)
             {
                 this.contourPoints = new List<Contour>();
                 List<List<Contour>> list = new List<List<Contour>>();
@@ -257,13 +257,13 @@ namespace Geometry
                 while (enumerator.MoveNext())
                 {
                     Contour current = enumerator.Current;
-                    bool flag = this.mode == FillStyle.Outline;
-                    if (flag)
+                    bool isOutline = this.mode == FillStyle.Outline;
+                    if (isOutline)
                     {
                         // In outline mode, an offset below the canvas minimum drops every contour,
                         // so the result is empty.
-                        bool flag2 = offset >= this.canvas.GetMinimumOffset();
-                        if (flag2)
+                        bool offsetAllowed = offset >= this.canvas.GetMinimumOffset();
+                        if (offsetAllowed)
                         {
                             Contour contour = current.Clone();
                             contour.OffsetAll(offset);
@@ -277,27 +277,27 @@ namespace Geometry
                         // at or below zLevel. For example, with zLevel = -2, a contour with points
                         // at z = 0 and z = -3 is kept. An empty contour would throw at the
                         // last-edge lookup.
-                        bool flag3 = false;
+                        bool reachesLevel = false;
                         using (List<ArcEdge>.Enumerator enumerator2 = current.GetEnumerator())
                         {
                             while (enumerator2.MoveNext())
                             {
                                 ArcEdge edge = enumerator2.Current;
                                 Point3D start = edge.StartPoint();
-                                bool flag4 = PrintSettings.GetPointZ(ref start, 160, 147) <= zLevel;
-                                if (flag4)
+                                bool startReachesLevel = PrintSettings.GetPointZ(ref start, 160, 147) <= zLevel;
+                                if (startReachesLevel)
                                 {
-                                    flag3 = true;
+                                    reachesLevel = true;
                                 }
                             }
                         }
                         Point3D end = current[current.Count - 1].EndPoint();
-                        bool flag5 = PrintSettings.GetPointZ(ref end, 354, 337) <= zLevel;
-                        if (flag5)
+                        bool endReachesLevel = PrintSettings.GetPointZ(ref end, 354, 337) <= zLevel;
+                        if (endReachesLevel)
                         {
-                            flag3 = true;
+                            reachesLevel = true;
                         }
-                        if (flag3)
+                        if (reachesLevel)
                         {
                             Contour contour2 = current.Clone();
                             // The clone is oriented to match the enabled flag before it is offset,

@@ -462,27 +462,27 @@ namespace Geometry
                         // The fallback passed to the converter is depth (0.5 from the
                         // constructor), not the current SubdivideSegment, so an unconvertible
                         // value sets 0.5.
-                        double num2 = DrillToolpath2.Normalize(ValueConverter2.ToDouble(value, depth), 983, 970);
-                        if (num2 < 0.0)
+                        double newSubdivideSegment = DrillToolpath2.Normalize(ValueConverter2.ToDouble(value, depth), 983, 970);
+                        if (newSubdivideSegment < 0.0)
                         {
                             break;
                         }
-                        if (num2 != SubdivideSegment)
+                        if (newSubdivideSegment != SubdivideSegment)
                         {
-                            SubdivideSegment = num2;
+                            SubdivideSegment = newSubdivideSegment;
                         }
                         break;
                     }
                 case 4:
                     {
-                        double num = DrillToolpath2.Normalize(ValueConverter2.ToDouble(value, opacity), 128, 157);
-                        if (num <= 0.0)
+                        double newOpacity = DrillToolpath2.Normalize(ValueConverter2.ToDouble(value, opacity), 128, 157);
+                        if (newOpacity <= 0.0)
                         {
                             break;
                         }
-                        if (num != opacity)
+                        if (newOpacity != opacity)
                         {
-                            opacity = num;
+                            opacity = newOpacity;
                         }
                         break;
                     }
@@ -490,14 +490,14 @@ namespace Geometry
                 // and recomputed; an equal or non-positive value leaves everything untouched.
                 case 5:
                     {
-                        double num3 = DrillToolpath2.Normalize(ModelBase.ParseDouble(value, height), 715, 726);
-                        if (num3 <= 0.0)
+                        double newHeight = DrillToolpath2.Normalize(ModelBase.ParseDouble(value, height), 715, 726);
+                        if (newHeight <= 0.0)
                         {
                             break;
                         }
-                        if (num3 != height)
+                        if (newHeight != height)
                         {
-                            height = num3;
+                            height = newHeight;
                             boundsChanged = true;
                             isDirty = true;
                             ResetLayout();
@@ -507,12 +507,12 @@ namespace Geometry
                 // Index 6 edits only the Z component of origin; X and Y are kept as they are.
                 case 6:
                     {
-                        double num4 = ModelBase.ParseDouble(value, PrintSettings.GetPointZ(ref origin, 48, 3));
-                        if (num4 == PrintSettings.GetPointZ(ref origin, 885, 838))
+                        double newOriginZ = ModelBase.ParseDouble(value, PrintSettings.GetPointZ(ref origin, 48, 3));
+                        if (newOriginZ == PrintSettings.GetPointZ(ref origin, 885, 838))
                         {
                             break;
                         }
-                        GradientSeries.SetPointZ(ref origin, num4, 797, 867);
+                        GradientSeries.SetPointZ(ref origin, newOriginZ, 797, 867);
                         boundsChanged = true;
                         isDirty = true;
                         ResetLayout();
@@ -556,12 +556,12 @@ namespace Geometry
                 // Custom, yet it is stored here regardless of the current alignment.
                 case 9:
                     {
-                        double num5 = ModelBase.ParseDouble(value, centerOffset);
-                        if (num5 == centerOffset)
+                        double newCenterOffset = ModelBase.ParseDouble(value, centerOffset);
+                        if (newCenterOffset == centerOffset)
                         {
                             break;
                         }
-                        centerOffset = num5;
+                        centerOffset = newCenterOffset;
                         boundsChanged = true;
                         isDirty = true;
                         ResetLayout();
@@ -571,24 +571,24 @@ namespace Geometry
                 // shows after some other change triggers a rebuild.
                 case 10:
                     {
-                        double num6 = DrillToolpath2.Normalize(ValueConverter2.ToDouble(value, thickness), 831, 802);
-                        if (num6 <= 0.0)
+                        double newThickness = DrillToolpath2.Normalize(ValueConverter2.ToDouble(value, thickness), 831, 802);
+                        if (newThickness <= 0.0)
                         {
                             break;
                         }
-                        thickness = num6;
+                        thickness = newThickness;
                         return false;
                     }
                 // Text matching neither the Right nor the Left label falls back to Center, so any
                 // unrecognised selection resets this alignment.
                 case 11:
                     {
-                        string text2 = ImageAsset.ObjectToString(SplashWindow.GetElement((Array)value, 0, 830, 780), 553, 588);
-                        if (text2 == Localizer.Creator.Translate(StringDecoder.DecryptString(1890623514)))
+                        string alignmentLabel = ImageAsset.ObjectToString(SplashWindow.GetElement((Array)value, 0, 830, 780), 553, 588);
+                        if (alignmentLabel == Localizer.Creator.Translate(StringDecoder.DecryptString(1890623514)))
                         {
                             alignment2 = Alignment.Right;
                         }
-                        else if (text2 == Localizer.Creator.Translate(StringDecoder.DecodeString3(1540053411)))
+                        else if (alignmentLabel == Localizer.Creator.Translate(StringDecoder.DecodeString3(1540053411)))
                         {
                             alignment2 = Alignment.Left;
                         }

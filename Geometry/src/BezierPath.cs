@@ -168,25 +168,25 @@ namespace Geometry
 		private List<Point> FlattenFigure(List<Point> points)
 		{
 			List<Point> list = new List<Point>();
-			int num = 0;
+			int segmentStart = 0;
 			// Each step takes four points and moves on by three, so neighbouring segments share an
 			// end point; leftover points that do not make a full segment are ignored.
-			while (num < points.Count - 3)
+			while (segmentStart < points.Count - 3)
 			{
-				Point point = points[num];
-				Point point2 = points[num + 1];
+				Point point = points[segmentStart];
+				Point point2 = points[segmentStart + 1];
 				// A segment laid out as a, b, a, b is treated as a straight line and sent on as
 				// its two end points.
-				if (point.Equals(points[num + 2]) && point2.Equals(points[num + 3]))
+				if (point.Equals(points[segmentStart + 2]) && point2.Equals(points[segmentStart + 3]))
 				{
-					FigureBuilder.AddUnique(list, points[num]);
-					FigureBuilder.AddUnique(list, points[num + 3]);
+					FigureBuilder.AddUnique(list, points[segmentStart]);
+					FigureBuilder.AddUnique(list, points[segmentStart + 3]);
 				}
 				else
 				{
-					FigureBuilder.AddUniqueRange(list, BezierPath.FlattenBezier(points[num], points[num + 1], points[num + 2], points[num + 3]));
+					FigureBuilder.AddUniqueRange(list, BezierPath.FlattenBezier(points[segmentStart], points[segmentStart + 1], points[segmentStart + 2], points[segmentStart + 3]));
 				}
-				num += 3;
+				segmentStart += 3;
 			}
 			return list;
 		}
@@ -199,29 +199,29 @@ namespace Geometry
 		private static List<Point> FlattenBezier(Point start, Point control1, Point control2, Point end)
 		{
 			List<Point> list = new List<Point>();
-			double num = 8.0;
-			double num2 = 0.0;
-			double num3 = 1.0 / num;
-			double num4 = 3.0 * (control1.X - start.X);
-			double num5 = 3.0 * (control2.X - control1.X) - num4;
-			double num6 = 3.0 * (control1.Y - start.Y);
-			double num7 = 3.0 * (control2.Y - control1.Y) - num6;
-			double num8 = end.X - start.X - num4 - num5;
-			double num9 = end.Y - start.Y - num6 - num7;
-			int num10 = 0;
-			while (num10 < num)
+			double sampleCount = 8.0;
+			double t = 0.0;
+			double step = 1.0 / sampleCount;
+			double linearX = 3.0 * (control1.X - start.X);
+			double quadraticX = 3.0 * (control2.X - control1.X) - linearX;
+			double linearY = 3.0 * (control1.Y - start.Y);
+			double quadraticY = 3.0 * (control2.Y - control1.Y) - linearY;
+			double cubicX = end.X - start.X - linearX - quadraticX;
+			double cubicY = end.Y - start.Y - linearY - quadraticY;
+			int sampleIndex = 0;
+			while (sampleIndex < sampleCount)
 			{
-				double num11 = num2 * num2;
-				double num12 = num11 * num2;
-				Point point = new Point(num8 * num12 + num5 * num11 + num4 * num2 + start.X, num9 * num12 + num7 * num11 + num6 * num2 + start.Y);
+				double tSquared = t * t;
+				double tCubed = tSquared * t;
+				Point point = new Point(cubicX * tCubed + quadraticX * tSquared + linearX * t + start.X, cubicY * tCubed + quadraticY * tSquared + linearY * t + start.Y);
 				// Skips a point equal to the one before it, so a flat segment adds no repeated
 				// points.
 				if (list.Count == 0 || !list[list.Count - 1].Equals(point))
 				{
 					list.Add(point);
 				}
-				num2 += num3;
-				num10++;
+				t += step;
+				sampleIndex++;
 			}
 			return list;
 		}

@@ -19,7 +19,7 @@ namespace Geometry
             Outline outline = new Outline();
             if (current.Count != 0)
             {
-                int num = 0;
+                int edgeIndex = 0;
                 foreach (ArcEdge edge in current)
                 {
                     // A full-circle edge keeps its shape: start and end coincide, and only the
@@ -32,14 +32,14 @@ namespace Geometry
                             double shrunk = edge.Radius - Tolerances.Adjust(offset);
                             if (shrunk <= 0.0)
                             {
-                                num++;
+                                edgeIndex++;
                                 continue;
                             }
                             point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), shrunk);
                         }
                         else
                             point = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), edge.Radius + Tolerances.Adjust(offset));
-                        outline.AddLast(new PrioritizedPlacement(point, edge.Center(), point, edge.IsClockwise, num++));
+                        outline.AddLast(new PrioritizedPlacement(point, edge.Center(), point, edge.IsClockwise, edgeIndex++));
                     }
                     else if (edge.IsArc)
                     {
@@ -49,7 +49,7 @@ namespace Geometry
                         double radius = edge.IsClockwise ? edge.Radius - offset : edge.Radius + offset;
                         Point3D start = VectorMath.PointAtDistance(edge.Center(), edge.StartPoint(), radius);
                         Point3D end = VectorMath.PointAtDistance(edge.Center(), edge.EndPoint(), radius);
-                        PrioritizedPlacement arc = new PrioritizedPlacement(start, edge.Center(), end, edge.IsClockwise, num++);
+                        PrioritizedPlacement arc = new PrioritizedPlacement(start, edge.Center(), end, edge.IsClockwise, edgeIndex++);
                         // An offset larger than a clockwise arc's radius collapses it, so arcs
                         // with no positive radius are dropped (arc.Radius is a distance, never
                         // negative). The index counter still advances, so later priorities stay
@@ -64,7 +64,7 @@ namespace Geometry
                         double angle = edge.SweepAngle + 90.0;
                         if (angle >= 360.0)
                             angle -= 360.0;
-                        PrioritizedPlacement line = new PrioritizedPlacement(VectorMath.PolarPoint(edge.StartPoint(), angle, offset), VectorMath.PolarPoint(edge.EndPoint(), angle, offset), num++);
+                        PrioritizedPlacement line = new PrioritizedPlacement(VectorMath.PolarPoint(edge.StartPoint(), angle, offset), VectorMath.PolarPoint(edge.EndPoint(), angle, offset), edgeIndex++);
                         outline.AddLast(line);
                     }
                 }
@@ -93,16 +93,16 @@ namespace Geometry
             LinkedListNode<ArcEdge> linkedListNode2 = linkedListNode1.Next;
             try
             {
-                bool flag1 = true;
-                bool flag2 = true;
-                bool flag3 = true;
+                bool advancePair = true;
+                bool beforeWrap = true;
+                bool keepLooping = true;
                 // flag3 lags flag2 by one step. After the list wraps to the last/first pair, that
                 // pair is handled once more before the loop exits.
-                while (flag3 && !BypassChecks)
+                while (keepLooping && !BypassChecks)
                 {
                     // flag1 false means the pair was merged and the current node must be compared
                     // again with its new neighbour.
-                    flag1 = true;
+                    advancePair = true;
                     PrioritizedPlacement first = (PrioritizedPlacement)linkedListNode1.Value;
                     PrioritizedPlacement second = (PrioritizedPlacement)linkedListNode2.Value;
                     double gap = VectorMath.Distance(first.EndPoint(), second.StartPoint());
@@ -118,7 +118,7 @@ namespace Geometry
                                 first.EndPoint(second.EndPoint());
                                 outline.Remove(linkedListNode2);
                                 linkedListNode2 = linkedListNode1.Next;
-                                flag1 = false;
+                                advancePair = false;
                             }
                             else
                             {
@@ -165,7 +165,7 @@ namespace Geometry
                             first.EndPoint(second.EndPoint());
                             outline.Remove(linkedListNode2);
                             linkedListNode2 = linkedListNode1.Next;
-                            flag1 = false;
+                            advancePair = false;
                         }
                         else
                         {
@@ -223,19 +223,19 @@ namespace Geometry
                     }
                     // The pair only advances when nothing was merged. Inserting a bridge makes the
                     // bridge the next first edge.
-                    if (flag1)
+                    if (advancePair)
                     {
                         linkedListNode1 = linkedListNode2;
                         linkedListNode2 = linkedListNode2.Next;
                     }
-                    flag3 = flag2;
+                    keepLooping = beforeWrap;
                     // At the end of the list, processing wraps to the last/first pair to close the
                     // contour, and flag2 is cleared so that wrap happens once.
                     if (linkedListNode2 == null)
                     {
                         linkedListNode1 = outline.Last;
                         linkedListNode2 = outline.First;
-                        flag2 = false;
+                        beforeWrap = false;
                     }
                 }
             }

@@ -58,7 +58,7 @@ namespace Geometry
                 while (item != null)
                 {
                     LinkedListNode<LinkedListNode<ArcEdge>> node = list2.First;
-                    bool flag = false;
+                    bool insertedBefore = false;
 
                     while (node != null)
                     {
@@ -69,7 +69,7 @@ namespace Geometry
                         // past the scan line.
                         if (NodeComparer.GetRectX(ref nodeBounds, 340, 358) > NodeComparer.GetRectX(ref itemBounds, 247, 197))
                         {
-                            flag = true;
+                            insertedBefore = true;
                             list2.AddBefore(node, item);
                             // Setting the cursor to the last node makes the following node.Next
                             // null, which ends the scan once the item has been inserted, so each
@@ -80,7 +80,7 @@ namespace Geometry
                         node = node.Next;
                     }
 
-                    if (!flag)
+                    if (!insertedBefore)
                     {
                         list2.AddLast(item);
                     }
@@ -89,12 +89,12 @@ namespace Geometry
                 }
 
                 ControlHelpers.Initialize();
-                bool flag2 = true;
+                bool keepSweeping = true;
                 double yd = TimelineView.GetRectDimension(ref rect, 456, 510);
                 List<LinkedListNode<ArcEdge>> list3 = new List<LinkedListNode<ArcEdge>>();
-                bool flag3 = false;
+                bool wasSplit = false;
 
-                while (flag2 && !this.BypassChecks)
+                while (keepSweeping && !this.BypassChecks)
                 {
                     list3.Clear();
 
@@ -119,14 +119,14 @@ namespace Geometry
                         }
                     }
 
-                    bool flag4 = false;
+                    bool madeProgress = false;
 
-                    for (int k = 0; k < list3.Count && !flag4 && !flag3 && !this.BypassChecks; k++)
+                    for (int k = 0; k < list3.Count && !madeProgress && !wasSplit && !this.BypassChecks; k++)
                     {
                         LinkedListNode<ArcEdge> node4 = list3[k];
                         ArcEdge gx = node4.Value;
 
-                        for (int m = k + 1; m < list3.Count && !flag4 && !this.BypassChecks; m++)
+                        for (int m = k + 1; m < list3.Count && !madeProgress && !this.BypassChecks; m++)
                         {
                             LinkedListNode<ArcEdge> node5 = list3[m];
                             ArcEdge gy = node5.Value;
@@ -164,7 +164,7 @@ namespace Geometry
                                     foreach (var part in contour_potential)
                                         stack.Push(part);
 
-                                    flag3 = true;
+                                    wasSplit = true;
                                     break;
                                 }
                             }
@@ -189,7 +189,7 @@ namespace Geometry
                                     foreach (var part in contour_potential)
                                         stack.Push(part);
 
-                                    flag3 = true;
+                                    wasSplit = true;
                                     break;
                                 }
                             }
@@ -225,7 +225,7 @@ namespace Geometry
                                     {
                                         // flag4 stops both pair loops, so after a cut no further
                                         // pairs are tested against the changed list.
-                                        flag4 = true;
+                                        madeProgress = true;
 
                                         List<Outline> merged_potential = this.MergeContours(contour, node4, node5, firstParts, secondParts);
 
@@ -234,7 +234,7 @@ namespace Geometry
                                             foreach (var part in merged_potential)
                                                 stack.Push(part);
 
-                                            flag3 = true;
+                                            wasSplit = true;
                                             break;
                                         }
                                     }
@@ -246,7 +246,7 @@ namespace Geometry
                     // When nothing was cut in this pass, the scan line moves to the X value of the
                     // first segment beyond it. If no such segment exists, flag4 stays false and
                     // the sweep ends.
-                    if (!flag4)
+                    if (!madeProgress)
                     {
                         for (LinkedListNode<LinkedListNode<ArcEdge>> node = list2.First; node != null; node = node.Next)
                         {
@@ -255,7 +255,7 @@ namespace Geometry
                             {
                                 System.Windows.Rect nextBounds = node.Value.Value.Bounds();
                                 yd = NodeComparer.GetRectX(ref nextBounds, 448, 498);
-                                flag4 = true;
+                                madeProgress = true;
                                 break;
                             }
                         }
@@ -263,12 +263,12 @@ namespace Geometry
 
                     // The sweep repeats while the scan line advanced or a cut was tried, but it
                     // ends as soon as the contour has been split.
-                    flag2 = flag4 && !flag3;
+                    keepSweeping = madeProgress && !wasSplit;
                 }
 
                 // Only a contour that was never split is final output. Split contours survive only
                 // through their pieces on the stack.
-                if (!flag3)
+                if (!wasSplit)
                 {
                     list.Add(contour);
                 }

@@ -232,13 +232,13 @@ namespace Geometry {
 		/// </summary>
 		private void onRadioButton_Checked(object sender, EventArgs e) {
 			ValueEditor valueEditor = sender as ValueEditor;
-			int num = this.Inspector.IndexOfItem(valueEditor);
+			int rowIndex = this.Inspector.IndexOfItem(valueEditor);
 
-			if (num == 0)
+			if (rowIndex == 0)
 				PropertyBag2.Instance.SetValue(StringDecoder.DecryptString4(1188681663), (object) (Color) valueEditor.Value());
-			if (num == 1)
+			if (rowIndex == 1)
 				PropertyBag2.Instance.SetValue(StringDecoder.DecryptString2(920046628), (object) (Color) valueEditor.Value());
-			if (num == 2)
+			if (rowIndex == 2)
 				PropertyBag2.Instance.SetValue("Title", (object) (bool) valueEditor.Value());
 			this.OnChanged(EventArgs.Empty);
 		}

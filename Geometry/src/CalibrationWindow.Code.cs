@@ -284,10 +284,10 @@ namespace Geometry
             SplineShape.SelectString(this.heightInput.Text, StringDecoder.ResolveString(1017064544), StringDecoder.DecodeString(540081945), 864, 796);
             if (!this.isUpdating && this.lockWidthBox.IsChecked == true)
             {
-                double num = this.previewImage.Source.Width / this.previewImage.Source.Height;
+                double widthPerHeight = this.previewImage.Source.Width / this.previewImage.Source.Height;
                 AppInfo.BeginUpdate(false);
                 this.isUpdating = true;
-                this.widthInput.Text = (num * this.ReadHeight()).ToString();
+                this.widthInput.Text = (widthPerHeight * this.ReadHeight()).ToString();
                 this.isUpdating = false;
                 AppInfo.EndUpdate(false);
             }
@@ -299,10 +299,10 @@ namespace Geometry
             SplineShape.SelectString(this.widthInput.Text, StringDecoder.DecryptString(1890623597), StringDecoder.DecodeString6(224054221), 699, 711);
             if (!this.isUpdating && this.lockWidthBox.IsChecked == true)
             {
-                double num = this.previewImage.Source.Height / this.previewImage.Source.Width;
+                double heightPerWidth = this.previewImage.Source.Height / this.previewImage.Source.Width;
                 AppInfo.BeginUpdate(false);
                 this.isUpdating = true;
-                this.heightInput.Text = (num * this.ReadWidth()).ToString();
+                this.heightInput.Text = (heightPerWidth * this.ReadWidth()).ToString();
                 this.isUpdating = false;
                 AppInfo.EndUpdate(false);
             }
@@ -318,26 +318,26 @@ namespace Geometry
             this.isCalculating = true;
             if (this.previewImage != null && this.previewImage.Source != null && this.ReadPixelSize() > 0.0 && this.ReadWidth() > 0.0 && this.ReadHeight() > 0.0)
             {
-                int num = 500001;
+                int pixelCount = 500001;
                 try
                 {
-                    bool flag = false;
-                    while (num > 500000)
+                    bool warnUser = false;
+                    while (pixelCount > 500000)
                     {
-                        double num2 = this.ReadWidth() / this.previewImage.Source.Width;
-                        double num3 = this.ReadHeight() / this.previewImage.Source.Height;
-                        double horizontalStep = this.ReadPixelSize() / num2;
-                        double verticalStep = this.ReadPixelSize() / num3;
-                        num = (int)Math.Min(this.previewImage.Source.Width / horizontalStep * (this.previewImage.Source.Height / verticalStep), int.MaxValue);
-                        if (num > 500000)
+                        double horizontalScale = this.ReadWidth() / this.previewImage.Source.Width;
+                        double verticalScale = this.ReadHeight() / this.previewImage.Source.Height;
+                        double horizontalStep = this.ReadPixelSize() / horizontalScale;
+                        double verticalStep = this.ReadPixelSize() / verticalScale;
+                        pixelCount = (int)Math.Min(this.previewImage.Source.Width / horizontalStep * (this.previewImage.Source.Height / verticalStep), int.MaxValue);
+                        if (pixelCount > 500000)
                         {
                             AppInfo.BeginUpdate(false);
                             this.pixelSizeInput.Text = (this.ReadPixelSize() * 1.001).ToString();
-                            flag = !silent;
+                            warnUser = !silent;
                             AppInfo.EndUpdate(false);
                         }
                     }
-                    if (flag)
+                    if (warnUser)
                     {
                         MessageBox.Show(Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998941)), Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660506)), MessageBoxButton.OK, MessageBoxImage.Hand);
                     }
@@ -345,7 +345,7 @@ namespace Geometry
                 catch
                 {
                 }
-                this.resultLabel.Content = Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998940)).Replace(StringDecoder.DecodeString4(1467998954), num.ToString());
+                this.resultLabel.Content = Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998940)).Replace(StringDecoder.DecodeString4(1467998954), pixelCount.ToString());
             }
             this.isCalculating = false;
         }

@@ -900,14 +900,14 @@ namespace Geometry
                 return;
             }
             Context.Context.BeginText();
-            for (int b = 0; b < glyphs.Count; b++)
+            for (int glyphIndex = 0; glyphIndex < glyphs.Count; glyphIndex++)
             {
                 // The transform is reset before each glyph so it is not combined with the previous
                 // glyph's transform.
                 Context.Context.ResetTransform();
-                Context.Context.SetTransform(glyphTransforms[b]);
+                Context.Context.SetTransform(glyphTransforms[glyphIndex]);
                 Context.Context.ApplyTransform();
-                GeometryLayer glyph = glyphs[b];
+                GeometryLayer glyph = glyphs[glyphIndex];
                 if (glyph == null)
                     continue;
                 // Filled text registers the glyph's fill buffers; otherwise only the outline
@@ -1144,16 +1144,16 @@ namespace Geometry
                         // null in the array sorts first and is overwritten by the loop, so the
                         // current font shows first and the list stays sorted.
                         string[] names = new string[Fonts.SystemFontFamilies.Count + ItemRegistry.Instance.Count + 1];
-                        int b = 1;
+                        int slotIndex = 1;
                         foreach (FontFamily family in Fonts.SystemFontFamilies)
-                            names[b++] = family.Source;
+                            names[slotIndex++] = family.Source;
                         foreach (TurtleDocument font in ItemRegistry.Instance)
-                            names[b++] = StringDecoder.DecodeString2(1906432809) + font.GetName();
+                            names[slotIndex++] = StringDecoder.DecodeString2(1906432809) + font.GetName();
                         List<string> sorted = new List<string>(names);
                         sorted.Sort();
-                        b = 0;
+                        slotIndex = 0;
                         foreach (string name in sorted)
-                            names[b++] = name;
+                            names[slotIndex++] = name;
                         names[0] = fontName;
                         return names;
                     }

@@ -114,8 +114,8 @@ namespace Geometry
             {
                 return;
             }
-            double num = 0.0;
-            double num2 = 0.0;
+            double width = 0.0;
+            double height = 0.0;
             Rect rect = default(Rect);
             Point3D point3D = default(Point3D);
             Point3D point3D2 = default(Point3D);
@@ -135,10 +135,10 @@ namespace Geometry
                 });
                 // The corner shares the first point's Y and the pointer's X. So num is the width
                 // and num2 is the height, for example first (0,0) and pointer (3,4) give 3 and 4.
-                num = PointMath.Distance(first, corner);
-                num2 = PointMath.Distance(point, corner);
+                width = PointMath.Distance(first, corner);
+                height = PointMath.Distance(point, corner);
                 // This text size is measured once and used to place both labels.
-                rect = this.textRenderer.MeasureText(num.ToString());
+                rect = this.textRenderer.MeasureText(width.ToString());
                 point3D = PointMath.Midpoint(first, corner);
                 point3D2 = PointMath.Midpoint(point, corner);
                 Vector2 vector = this.manager.Device().GetCamera().Project(point3D.X, point3D.Y);
@@ -149,8 +149,8 @@ namespace Geometry
                 // The height label sits 5 to the right of the vertical edge's midpoint and is
                 // centred on it vertically.
                 point3D2 = new Point3D((double)(vector.X + 5f), (double)vector.Y - rect.Height / 2.0, 0.0);
-                this.textRenderer.DrawText(num.ToString(CurveMath.DecimalFormat), FontFactory.Api.GetColor(StringDecoder.DecodeString3(1419167725), System.Windows.Media.Colors.Black), point3D);
-                this.textRenderer.DrawText(num2.ToString(CurveMath.DecimalFormat), FontFactory.Api.GetColor(StringDecoder.DecodeString5(1122166481), System.Windows.Media.Colors.Black), point3D2);
+                this.textRenderer.DrawText(width.ToString(CurveMath.DecimalFormat), FontFactory.Api.GetColor(StringDecoder.DecodeString3(1419167725), System.Windows.Media.Colors.Black), point3D);
+                this.textRenderer.DrawText(height.ToString(CurveMath.DecimalFormat), FontFactory.Api.GetColor(StringDecoder.DecodeString5(1122166481), System.Windows.Media.Colors.Black), point3D2);
             }
             this.manager.SetTopology(this.buffer, this.manager.Device().GetLineStripTopology());
             // CreateSegments reads this to choose the direction, so Draw must run at least once
@@ -167,15 +167,15 @@ namespace Geometry
         /// </summary>
         public override List<Shape2> CreateSegments(ElementGroup group)
         {
-            double num = this.offsetX;
-            double num2 = -this.offsetY;
+            double signedWidth = this.offsetX;
+            double signedHeight = -this.offsetY;
             if (base.points.First().X > this.lastPoint.X)
             {
-                num = -this.offsetX;
+                signedWidth = -this.offsetX;
             }
             if (base.points.First().Y < this.lastPoint.Y)
             {
-                num2 = this.offsetY;
+                signedHeight = this.offsetY;
             }
             // The four lines are added between BeginUpdate and EndUpdate, so the layout state sees
             // them as one batch.
@@ -183,10 +183,10 @@ namespace Geometry
             List<Shape2> list = new List<Shape2>();
             // The edges run in order: along X, then along Y, then back along X, then back to the
             // start. Each edge ends where the next one begins, so the outline is closed.
-            list.Add(this.CreateLine(base.points.First(), new Point3D(base.points.First().X + num, base.points.First().Y, 0.0), group));
-            list.Add(this.CreateLine(new Point3D(base.points.First().X + num, base.points.First().Y, 0.0), new Point3D(base.points.First().X + num, base.points.First().Y + num2, 0.0), group));
-            list.Add(this.CreateLine(new Point3D(base.points.First().X + num, base.points.First().Y + num2, 0.0), new Point3D(base.points.First().X, base.points.First().Y + num2, 0.0), group));
-            list.Add(this.CreateLine(new Point3D(base.points.First().X, base.points.First().Y + num2, 0.0), base.points.First(), group));
+            list.Add(this.CreateLine(base.points.First(), new Point3D(base.points.First().X + signedWidth, base.points.First().Y, 0.0), group));
+            list.Add(this.CreateLine(new Point3D(base.points.First().X + signedWidth, base.points.First().Y, 0.0), new Point3D(base.points.First().X + signedWidth, base.points.First().Y + signedHeight, 0.0), group));
+            list.Add(this.CreateLine(new Point3D(base.points.First().X + signedWidth, base.points.First().Y + signedHeight, 0.0), new Point3D(base.points.First().X, base.points.First().Y + signedHeight, 0.0), group));
+            list.Add(this.CreateLine(new Point3D(base.points.First().X, base.points.First().Y + signedHeight, 0.0), base.points.First(), group));
             this.layoutState.EndUpdate();
             return list;
         }

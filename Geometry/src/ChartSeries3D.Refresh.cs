@@ -10,12 +10,12 @@ namespace Geometry
 			// and the view refresh.
 			if (!this.cancelRequested)
 			{
-				bool flag = false;
+				bool lockTaken = false;
 				try
 				{
 					// The lock taken flag lets the finally block release the monitor only if Enter
 					// actually acquired it.
-					Monitor.Enter(this, ref flag);
+					Monitor.Enter(this, ref lockTaken);
 					this.isClosing = true;
 					this.RebuildContours();
 					// An empty segment list leaves baseColor unchanged.
@@ -38,7 +38,7 @@ namespace Geometry
 				}
 				finally
 				{
-					if (flag)
+					if (lockTaken)
 					{
 						Monitor.Exit(this);
 					}

@@ -36,29 +36,29 @@ namespace Geometry {
                             if (enumerator.Current.Points.Count != q.Points.Count) {
                                 continue;
                             }
-                            var flag = true;
+                            var pointsMatch = true;
                             var i = 0;
                             while (i < enumerator.Current.Points.Count) {
                                 if (VectorMath.Distance(enumerator.Current.Points[i], q.Points[i]) > Tolerances.Epsilon) {
-                                    flag = false;
+                                    pointsMatch = false;
                                     break;
                                 }
                                 i++;
                             }
                             // If the forward comparison fails, the points are compared in reverse
                             // order, so a line drawn A→B matches one drawn B→A.
-                            if (!flag) {
-                                flag = true;
+                            if (!pointsMatch) {
+                                pointsMatch = true;
                                 var j = 0;
                                 while (j < enumerator.Current.Points.Count) {
                                     if (VectorMath.Distance(enumerator.Current.Points[j], q.Points[q.Points.Count - j - 1]) > Tolerances.Epsilon) {
-                                        flag = false;
+                                        pointsMatch = false;
                                         break;
                                     }
                                     j++;
                                 }
                             }
-                            if (!flag) {
+                            if (!pointsMatch) {
                                 continue;
                             }
                             // Circles with matching points still need the same radius. This is an
@@ -290,27 +290,27 @@ namespace Geometry {
             List<Point3D> list = null;
             if (activeChild != null) {
                 // The flag stays true unless the part reports that it needs a redraw.
-                var flag = true;
+                var noRedrawNeeded = true;
                 SaveUndoState();
                 if (activeChild.Transform == ElementKind.SheetPart) {
                     ((HatchItem)activeChild).SetMirrored(false);
-                    flag = !((HatchItem)activeChild).NeedsRedraw;
+                    noRedrawNeeded = !((HatchItem)activeChild).NeedsRedraw;
                     list = CollectEndpoints(((HatchItem)activeChild).Anchor);
                 }
                 if (activeChild.Transform == ElementKind.ShapeGroup) {
                     ((FillRegion)activeChild).SetMirrored(false);
-                    flag = !((FillRegion)activeChild).NeedsRedraw;
+                    noRedrawNeeded = !((FillRegion)activeChild).NeedsRedraw;
                     list = CollectEndpoints(((FillRegion)activeChild).get_Anchor());
                 }
                 if (activeChild.Transform == ElementKind.DrawingGroup) {
                     ((DrawingGroup)activeChild).SetClosed(false);
-                    flag = !((DrawingGroup)activeChild).NeedsRedraw;
+                    noRedrawNeeded = !((DrawingGroup)activeChild).NeedsRedraw;
                     list = CollectEndpoints(((DrawingGroup)activeChild).get_Anchor());
                 }
                 // The composite is finished and put on the current layer only when it needs no
                 // redraw and no endpoints were collected. The returned list gives the caller the
                 // endpoints that blocked finishing.
-                if (flag && list != null && list.Count == 0) {
+                if (noRedrawNeeded && list != null && list.Count == 0) {
                     activeChild.Layer = GetCurrentLayer();
                     if (activeChild.Transform == ElementKind.DrawingGroup) {
                         (activeChild as DrawingGroup).get_Points();

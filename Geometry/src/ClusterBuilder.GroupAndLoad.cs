@@ -11,34 +11,34 @@ namespace Geometry
         public List<Point3D> BuildPointList()
         {
             List<Point3D> list = null;
-            bool b = false;
+            bool noRedrawNeeded = false;
 
             if (activeChild != null)
             {
-                b = true;
+                noRedrawNeeded = true;
                 BeginUpdate();
                 if (activeChild.Transform == ElementKind.SheetPart)
                 {
                     ((HatchItem)activeChild).SetMirrored(true);
-                    b = !((HatchItem)activeChild).NeedsRedraw;
+                    noRedrawNeeded = !((HatchItem)activeChild).NeedsRedraw;
                     list = CollectEndpoints(((HatchItem)activeChild).Anchor);
                 }
                 else if (activeChild.Transform == ElementKind.ShapeGroup)
                 {
                     ((FillRegion)activeChild).SetMirrored(true);
-                    b = !((FillRegion)activeChild).NeedsRedraw;
+                    noRedrawNeeded = !((FillRegion)activeChild).NeedsRedraw;
                     list = CollectEndpoints(((FillRegion)activeChild).get_Anchor());
                 }
                 else if (activeChild.Transform == ElementKind.DrawingGroup)
                 {
                     ((DrawingGroup)activeChild).SetClosed(true);
-                    b = !((DrawingGroup)activeChild).NeedsRedraw;
+                    noRedrawNeeded = !((DrawingGroup)activeChild).NeedsRedraw;
                     list = CollectEndpoints(((DrawingGroup)activeChild).get_Anchor());
                 }
 
                 // The shape is finished only if it reports no pending redraw and no endpoint gaps;
                 // otherwise it is dropped without being finished.
-                if (b)
+                if (noRedrawNeeded)
                 {
                     // If no branch above matched, list is still null here and nothing is finished.
                     if (list != null && list.Count == 0)

@@ -80,7 +80,7 @@ namespace Geometry
             // A count of 0 divides to infinity and a count of 1 copies nothing; with count 4, each
             // step turns by 90 degrees.
             double r2 = 360d / count;
-            var b = items;
+            var previousRing = items;
             List<DrawingItem> clons = new List<DrawingItem>();
             var m = Matrix3D.Identity;
             Quaternion qu2 = new Quaternion(new Vector3D(0, 0, 1), r2);
@@ -92,7 +92,7 @@ namespace Geometry
             for (int i = 0; i < count - 1; i++)
             {
                 clons.Clear();
-                foreach (var ib in b)
+                foreach (var ib in previousRing)
                 {
                     var ic = ib;
                     var cl = (DrawingItem)ic.CreateCopy(false);
@@ -105,8 +105,8 @@ namespace Geometry
                 ClusterByThreshold(clons, GetScale(), true);
                 // This clears the caller's list, which aliases b; when the call returns, the list
                 // holds only the last ring of copies, not the originals.
-                b.Clear();
-                b.AddRange(clons);
+                previousRing.Clear();
+                previousRing.AddRange(clons);
             }
             StopUndoRecord();
         }

@@ -237,17 +237,17 @@ namespace Geometry
                     }
                 case 17:
                     {
-                        double num = PageSettings2.ReadDoubleValue(reader, 415, 392);
-                        this.lastSizeZ = num;
+                        double readLastSizeZ = PageSettings2.ReadDoubleValue(reader, 415, 392);
+                        this.lastSizeZ = readLastSizeZ;
                         return;
                     }
                 case 18:
                     {
                         // The count comes first, then that many packed longs. A count of zero or
                         // less leaves frameTicks empty.
-                        int num2 = SmoothingFilter.ReadInt(reader, 584, 554);
+                        int tickCount = SmoothingFilter.ReadInt(reader, 584, 554);
                         this.frameTicks = new List<long>();
-                        for (int num3 = 0; num3 < num2; num3++)
+                        for (int tickIndex = 0; tickIndex < tickCount; tickIndex++)
                         {
                             this.frameTicks.Add(Connector.ReadPackedLong(reader, 938, 914));
                         }
@@ -255,12 +255,12 @@ namespace Geometry
                     }
                 case 19:
                     {
-                        int num4 = SmoothingFilter.ReadInt(reader, 635, 537);
+                        int gridCount = SmoothingFilter.ReadInt(reader, 635, 537);
                         // Grids are appended to segments, not replacing them. Each grid takes its
                         // highlight colour from this.color, so a colour record read earlier in the
                         // stream is used here. gridVertices ends up holding the point groups of
                         // the last grid read.
-                        for (int num5 = 0; num5 < num4; num5++)
+                        for (int gridIndex = 0; gridIndex < gridCount; gridIndex++)
                         {
                             VoxelGrid grid = new VoxelGrid();
                             grid.SetScene(this.Material);

@@ -109,16 +109,16 @@ namespace Geometry
         {
             if (e.Entities() != null)
             {
-                bool flag = false;
+                bool removedAny = false;
                 foreach (Shape2 current in e.Entities())
                 {
                     if (this.segments2.Contains(current))
                     {
                         this.segments2.Remove(current);
-                        flag = true;
+                        removedAny = true;
                     }
                 }
-                if (!flag)
+                if (!removedAny)
                 {
                     return;
                 }
@@ -146,11 +146,11 @@ namespace Geometry
             // height 2 and 3 start at 0 and 2.
             if (base.IsVisible && base.IsDirty)
             {
-                double num = 0.0;
+                double gridZ = 0.0;
                 foreach (VoxelGrid current in this.segments)
                 {
-                    current.UpdateView(0.0, 0.0, num);
-                    num += current.GetSizeZ();
+                    current.UpdateView(0.0, 0.0, gridZ);
+                    gridZ += current.GetSizeZ();
                 }
             }
         }
@@ -396,9 +396,9 @@ namespace Geometry
                     }
                     // depthScale is a quarter of the diameter, so 8 gives 2; the element is marked
                     // dirty only if that value changed.
-                    double num = this.cutter.Diameter * 0.25;
-                    this.isDirty = (num != this.depthScale);
-                    this.depthScale = num;
+                    double quarterDiameter = this.cutter.Diameter * 0.25;
+                    this.isDirty = (quarterDiameter != this.depthScale);
+                    this.depthScale = quarterDiameter;
                     if (this.cutter.Corner == JoinStyle.Round)
                     {
                         if (((CamOperation)this.cutter).Thickness)

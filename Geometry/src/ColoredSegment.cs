@@ -60,11 +60,11 @@ namespace Geometry
 			vector.Z = 0f - (float)end.Z;
 			this.end = vector;
 			// Packs colour as 0xAARRGGBB, e.g. A=255, R=16, G=32, B=48 gives 0xFF102030.
-			int b = color.A & 0xFF;
-			b <<= 24;
-			b += (color.R & 0xFF) << 16;
-			b += (color.G & 0xFF) << 8;
-			argb = b + (color.B & 0xFF);
+			int packedColor = color.A & 0xFF;
+			packedColor <<= 24;
+			packedColor += (color.R & 0xFF) << 16;
+			packedColor += (color.G & 0xFF) << 8;
+			argb = packedColor + (color.B & 0xFF);
 		}
 
 		/// <summary>
@@ -80,11 +80,11 @@ namespace Geometry
 			vector.Y = start.Y;
 			vector.Z = (float)z;
 			this.start = vector;
-			double num = -end.Z;
+			double endZ = -end.Z;
 			Vector3 vector2 = default(Vector3);
 			vector2.X = end.X;
 			vector2.Y = end.Y;
-			vector2.Z = (float)num;
+			vector2.Z = (float)endZ;
 			this.end = vector2;
 			this.argb = argb;
 		}

@@ -263,13 +263,13 @@ namespace Geometry
 			// Cross half-length in model units; dividing by zoom keeps it OffsetScale units long
 			// on screen after Render scales by zoom. With OffsetScale 5 and zoom 2 the arms reach
 			// ±2.5, drawn as ±5.
-			double num = this.OffsetScale / this.Style.Device2().Camera.Zoom();
+			double armLength = this.OffsetScale / this.Style.Device2().Camera.Zoom();
 			return new ColoredVertex[4]
 			{
-				new ColoredVertex(new Point3D(0.0 - num, 0.0, 0.0), this.ActiveColor),
-				new ColoredVertex(new Point3D(num, 0.0, 0.0), this.ActiveColor),
-				new ColoredVertex(new Point3D(0.0, num, 0.0), this.ActiveColor),
-				new ColoredVertex(new Point3D(0.0, 0.0 - num, 0.0), this.ActiveColor)
+				new ColoredVertex(new Point3D(0.0 - armLength, 0.0, 0.0), this.ActiveColor),
+				new ColoredVertex(new Point3D(armLength, 0.0, 0.0), this.ActiveColor),
+				new ColoredVertex(new Point3D(0.0, armLength, 0.0), this.ActiveColor),
+				new ColoredVertex(new Point3D(0.0, 0.0 - armLength, 0.0), this.ActiveColor)
 			};
 		}
 
@@ -286,9 +286,9 @@ namespace Geometry
 
 		private void UpdateVertexBuffer()
 		{
-			int num = global::Geometry.ConnectorShape.bufferColors.IndexOf(this.ActiveColor);
-			this.Key = global::Geometry.ConnectorShape.sharedBuffers[num];
-			global::Geometry.ConnectorShape.bufferScales[num] = this.Style.Device2().Camera.Zoom();
+			int bufferIndex = global::Geometry.ConnectorShape.bufferColors.IndexOf(this.ActiveColor);
+			this.Key = global::Geometry.ConnectorShape.sharedBuffers[bufferIndex];
+			global::Geometry.ConnectorShape.bufferScales[bufferIndex] = this.Style.Device2().Camera.Zoom();
 			this.Style.UploadIndexData(this.Key, this.BuildVertices());
 		}
 
@@ -296,19 +296,19 @@ namespace Geometry
 		{
 			// The three static lists are parallel: the same index gives the buffer, colour and
 			// zoom of one shared mesh, so they must always grow and clear together.
-			int num = global::Geometry.ConnectorShape.bufferColors.IndexOf(this.ActiveColor);
-			if (num == -1)
+			int bufferIndex = global::Geometry.ConnectorShape.bufferColors.IndexOf(this.ActiveColor);
+			if (bufferIndex == -1)
 			{
 				this.RefreshGeometry();
 				return;
 			}
 			// The cached buffer was built at another zoom, so its cross size is stale and must be
 			// rebuilt before drawing.
-			if (global::Geometry.ConnectorShape.bufferScales[num] != this.Style.Device2().Camera.Zoom())
+			if (global::Geometry.ConnectorShape.bufferScales[bufferIndex] != this.Style.Device2().Camera.Zoom())
 			{
 				this.UpdateVertexBuffer();
 			}
-			this.Key = global::Geometry.ConnectorShape.sharedBuffers[num];
+			this.Key = global::Geometry.ConnectorShape.sharedBuffers[bufferIndex];
 			Point3D point3D = this.Points.First();
 			this.Style.Device2().PushTransform();
 			this.Style.Device2().LoadIdentity();
@@ -438,13 +438,13 @@ namespace Geometry
 			Point3D point3D = this.Points[0];
 			// The PDF mark is a horizontal line of length width/2 centred on the point; a width of
 			// 4 gives ±1 about X.
-			double num = point3D.X - width / 4.0;
+			double leftX = point3D.X - width / 4.0;
 			Point3D point3D2 = this.Points[0];
-			XPoint p = this.ToPdfPointFromXY(num, point3D2.Y, unit, scale);
+			XPoint p = this.ToPdfPointFromXY(leftX, point3D2.Y, unit, scale);
 			Point3D point3D3 = this.Points[0];
-			double num2 = point3D3.X + width / 4.0;
+			double rightX = point3D3.X + width / 4.0;
 			Point3D point3D4 = this.Points[0];
-			XPoint p2 = this.ToPdfPointFromXY(num2, point3D4.Y, unit, scale);
+			XPoint p2 = this.ToPdfPointFromXY(rightX, point3D4.Y, unit, scale);
 			graphics.DrawLine(pen, p, p2);
 		}
 	}

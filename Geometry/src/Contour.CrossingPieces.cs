@@ -44,10 +44,10 @@ namespace Geometry
 			// The walk below assumes markers in outline order, since each marker fills edges up to
 			// the next one's Index.
 			infos.Sort(new EntryComparer());
-			bool flag = false;
+			bool extendLastTail = false;
 			for (int l = 0; l < infos.Count; l++)
 			{
-				bool flag2 = false;
+				bool wasSplit = false;
 				if (infos[l].Locked || infos[l].Dirty)
 				{
 					list.Add(infos[l]);
@@ -68,7 +68,7 @@ namespace Geometry
 					}
 					// A previous split on this same edge left its tail piece last; that piece is
 					// shortened to end here instead of adding a new head.
-					if (flag)
+					if (extendLastTail)
 					{
 						info = list[list.Count - 1];
 						info.Segment.AssignEnd(infos[l].Position);
@@ -91,23 +91,23 @@ namespace Geometry
 					info.Frozen = true;
 					info.Position = info.Segment.StartPoint();
 					list.Add(info);
-					flag2 = true;
-					flag = true;
+					wasSplit = true;
+					extendLastTail = true;
 				}
-				int num3 = infos[l].Index;
-				int num4 = (l == infos.Count - 1) ? infos[0].Index : infos[l + 1].Index;
+				int markerEdge = infos[l].Index;
+				int nextMarkerEdge = (l == infos.Count - 1) ? infos[0].Index : infos[l + 1].Index;
 
 				// Another marker falls on the same edge, so the following edges are filled in only
 				// after the last split on it.
-				if (flag2 && l != infos.Count - 1 && infos[l].Index == infos[l + 1].Index)
+				if (wasSplit && l != infos.Count - 1 && infos[l].Index == infos[l + 1].Index)
 				{
 					continue;
 				}
 
-				flag = false;
-				if (num3 + 1 <= num4)
+				extendLastTail = false;
+				if (markerEdge + 1 <= nextMarkerEdge)
 				{
-					for (int p = num3 + 1; p < num4; p++)
+					for (int p = markerEdge + 1; p < nextMarkerEdge; p++)
 					{
 						Contour.ContourInfo r = new Contour.ContourInfo();
 						r.Segment = contour[p];
@@ -120,7 +120,7 @@ namespace Geometry
 				{
 					// The next marker's Index is not greater than this one's, so the fill wraps
 					// past the outline's end to edge zero.
-					for (int p = num3 + 1; p < contour.Count; p++)
+					for (int p = markerEdge + 1; p < contour.Count; p++)
 					{
 						Contour.ContourInfo r = new Contour.ContourInfo();
 						r.Segment = contour[p];
@@ -129,7 +129,7 @@ namespace Geometry
 						list.Add(r);
 					}
 					int s = 0;
-					while (s < num4)
+					while (s < nextMarkerEdge)
 					{
 						Contour.ContourInfo t = new Contour.ContourInfo();
 						t.Segment = contour[s];
@@ -163,9 +163,9 @@ namespace Geometry
 				}
 				u++;
 			}
-			for (int num6 = 0; num6 < list.Count; num6++)
+			for (int pieceIndex = 0; pieceIndex < list.Count; pieceIndex++)
 			{
-				list[num6].Index = num6;
+				list[pieceIndex].Index = pieceIndex;
 			}
 			return list;
 		}

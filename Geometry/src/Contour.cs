@@ -190,7 +190,7 @@ namespace Geometry
                 // positive, whatever the direction.
                 return ((base[0].Radius * base[0].Radius) * 3.1415926535897931);
             }
-            double num = 0.0;
+            double doubledArea = 0.0;
             List<System.Windows.Media.Media3D.Point3D> list = new List<System.Windows.Media.Media3D.Point3D>();
             list.Add(base[0].StartPoint());
             foreach (ArcEdge edge in this)
@@ -206,10 +206,10 @@ namespace Geometry
             int index = 0;
             while (index < (list.Count - 1))
             {
-                num += ((list[index].X * list[index + 1].Y) - (list[index + 1].X * list[index].Y));
+                doubledArea += ((list[index].X * list[index + 1].Y) - (list[index + 1].X * list[index].Y));
                 index++;
             }
-            return (num / 2.0);
+            return (doubledArea / 2.0);
         }
 
         public PointList ToPoints()
