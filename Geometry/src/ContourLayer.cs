@@ -890,8 +890,8 @@ namespace Geometry
 				return true;
 			case 1:
 			{
-				double num = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, leadLength), 765, 736);
-				if (num != leadLength)
+				double newLeadLength = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, leadLength), 765, 736);
+				if (newLeadLength != leadLength)
 				{
 					// When a lead is first turned on with a zero-clearance tool, the lead radius
 					// starts from the tool tolerance.
@@ -899,7 +899,7 @@ namespace Geometry
 					{
 						leadRadius = cutter.GetTolerance();
 					}
-					leadLength = num;
+					leadLength = newLeadLength;
 					IsInitialized();
 					StopAnimation();
 					RebuildDecorations();
@@ -913,10 +913,10 @@ namespace Geometry
 				return true;
 			case 3:
 			{
-				double num2 = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, leadRadius), 962, 991);
-				if (num2 != leadRadius)
+				double newLeadRadius = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, leadRadius), 962, 991);
+				if (newLeadRadius != leadRadius)
 				{
-					leadRadius = num2;
+					leadRadius = newLeadRadius;
 					IsInitialized();
 					StopAnimation();
 					RebuildDecorations();
@@ -929,10 +929,10 @@ namespace Geometry
 				return true;
 			case 5:
 			{
-				int num3 = LineBundle.AbsoluteValueByMask(ValueConverter2.ToInt32(value, tabCount), 854, 772);
-				if (num3 != tabCount)
+				int newTabCount = LineBundle.AbsoluteValueByMask(ValueConverter2.ToInt32(value, tabCount), 854, 772);
+				if (newTabCount != tabCount)
 				{
-					tabCount = num3;
+					tabCount = newTabCount;
 					// A zero tab width or tab height falls back to a size derived from toolRadius
 					// when tabs are first added.
 					if (tabWidth == 0.0)
@@ -950,10 +950,10 @@ namespace Geometry
 			}
 			case 6:
 			{
-				double num4 = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, tabWidth), 3, 30);
-				if (num4 != tabWidth)
+				double newTabWidth = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, tabWidth), 3, 30);
+				if (newTabWidth != tabWidth)
 				{
-					tabWidth = num4;
+					tabWidth = newTabWidth;
 					GetModel();
 					StopAnimation();
 					RebuildDecorations();
@@ -962,11 +962,11 @@ namespace Geometry
 			}
 			case 7:
 			{
-				double num5 = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, tabHeight), 648, 661);
+				double newTabHeight = DrillToolpath2.AbsoluteValue(ValueConverter2.ToDouble(value, tabHeight), 648, 661);
 				// A tab height that comes out as zero is ignored, and the old height is kept.
-				if (num5 != tabHeight && num5 > 0.0)
+				if (newTabHeight != tabHeight && newTabHeight > 0.0)
 				{
-					tabHeight = num5;
+					tabHeight = newTabHeight;
 				}
 				return true;
 			}
@@ -1044,8 +1044,8 @@ namespace Geometry
 			}
 			case 2:
 			{
-				int num = Polyline3D.ReadInteger(reader, 43, 63);
-				for (int i = 0; i < num; i++)
+				int idCount = Polyline3D.ReadInteger(reader, 43, 63);
+				for (int i = 0; i < idCount; i++)
 				{
 					AddContour(canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(Polyline3D.ReadInteger(reader, 724, 704)));
 				}
@@ -1061,10 +1061,10 @@ namespace Geometry
 				break;
 			case 5:
 			{
-				int num2 = Polyline3D.ReadInteger(reader, 610, 630);
+				int leadCount = Polyline3D.ReadInteger(reader, 610, 630);
 				// The lead settings follow the lead count only when that count is positive. This
 				// must stay in step with WriteTo, which writes the same fields in this order.
-				if (num2 > 0)
+				if (leadCount > 0)
 				{
 					leadReversed = ElementList.ReadFlag(reader, 151, 191);
 					leadLength = BinaryHelpers.ReadBinaryDouble(reader, 233, 149);
@@ -1072,7 +1072,7 @@ namespace Geometry
 					leadRadius = BinaryHelpers.ReadBinaryDouble(reader, 258, 382);
 					toolRadius = BinaryHelpers.ReadBinaryDouble(reader, 621, 529);
 				}
-				for (int j = 0; j < num2; j++)
+				for (int j = 0; j < leadCount; j++)
 				{
 					LeadMarker lead = new LeadMarker(scene);
 					// The j-th saved lead belongs to the j-th contour.
@@ -1086,14 +1086,14 @@ namespace Geometry
 			}
 			case 6:
 			{
-				int num3 = Polyline3D.ReadInteger(reader, 577, 597);
-				if (num3 > 0)
+				int savedTabCount = Polyline3D.ReadInteger(reader, 577, 597);
+				if (savedTabCount > 0)
 				{
 					tabCount = Polyline3D.ReadInteger(reader, 479, 459);
 					tabWidth = BinaryHelpers.ReadBinaryDouble(reader, 620, 528);
 					tabHeight = BinaryHelpers.ReadBinaryDouble(reader, 583, 571);
 				}
-				for (int i = 0; i < num3; i++)
+				for (int i = 0; i < savedTabCount; i++)
 				{
 					PolygonShape tab = new PolygonShape(scene);
 					tab.ReadFrom(reader);
@@ -1111,8 +1111,8 @@ namespace Geometry
 			{
 				// The trace count is read as a raw Int32, and the i-th trace belongs to the i-th
 				// contour.
-				int num4 = reader.ReadInt32();
-				for (int i = 0; i < num4; i++)
+				int traceCount = reader.ReadInt32();
+				for (int i = 0; i < traceCount; i++)
 				{
 					PathTrace trace = new PathTrace(scene);
 					trace.Tracks(contours[i]);
@@ -1268,7 +1268,7 @@ namespace Geometry
 				// around the tabs.
 				if (tabCount > 0 && depth < canvas.GetStockTop() + tabHeight)
 				{
-					double num = canvas.GetStockTop() + tabHeight;
+					double tabTop = canvas.GetStockTop() + tabHeight;
 					// passCache is indexed with the contour index. This expects exactly one trace
 					// per contour, in the same order.
 					for (int i = 0; i < contours.Count; i++)
@@ -1307,7 +1307,7 @@ namespace Geometry
 						}
 						if (list3.Count > 0)
 						{
-							list.AddRange(SplitAtPolygons(list3, contour, depth, num));
+							list.AddRange(SplitAtPolygons(list3, contour, depth, tabTop));
 							foreach (PolygonShape item2 in list3)
 							{
 								item2.Dispose();
@@ -1322,17 +1322,17 @@ namespace Geometry
 					// pass retracts only to the tab top (stock top plus tab height), so the tool
 					// clears the tabs between passes.
 					List<Contour> list4 = new List<Contour>();
-					bool flag = true;
+					bool isFirstPass = true;
 					foreach (Contour item3 in list)
 					{
-						if (flag)
+						if (isFirstPass)
 						{
 							list4.Add(AddRamp(item3, retractHeight, depth, feedRate, plungeRate));
-							flag = false;
+							isFirstPass = false;
 						}
 						else
 						{
-							list4.Add(AddRamp(item3, num, depth, feedRate, plungeRate));
+							list4.Add(AddRamp(item3, tabTop, depth, feedRate, plungeRate));
 						}
 					}
 					return list4;

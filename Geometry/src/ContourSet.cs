@@ -72,11 +72,11 @@ namespace Geometry {
 				// match.
 				if (list.Count > 1) {
 					TVertex[] vertices = new TVertex[list.Count];
-					int num = 0;
+					int vertexIndex = 0;
 					foreach (TLine tline in list) {
 						// Z is negated when converting to vertices, so the drawn vertex list and
 						// the stored contour points differ in the sign of Z.
-						vertices[num++] = new TVertex((float)tline.X, (float)tline.Y, (float)(-tline.Z));
+						vertices[vertexIndex++] = new TVertex((float)tline.X, (float)tline.Y, (float)(-tline.Z));
 					}
 
 					rebuilt.Add(vertices);
@@ -116,9 +116,9 @@ namespace Geometry {
 			List<TLine> list = contour.ToPoints();
 			if (list.Count > 1) {
 				TVertex[] vertices = new TVertex[list.Count];
-				int num = 0;
+				int vertexIndex = 0;
 				foreach (TLine tline in list) {
-					vertices[num++] = new TVertex((float)tline.X, (float)tline.Y, (float)(-tline.Z));
+					vertices[vertexIndex++] = new TVertex((float)tline.X, (float)tline.Y, (float)(-tline.Z));
 				}
 
 				// Only the vertex list is locked; Update reads it under the same lock while

@@ -88,28 +88,28 @@ namespace Geometry
         /// </summary>
         private bool CheckSymmetry()
         {
-            double num = Math.Abs(this.EvaluatePoint(this.root));
+            double rootResidual = Math.Abs(this.EvaluatePoint(this.root));
             this.mirror.X = this.root.X;
             this.mirror.Y = -this.root.Y;
-            if (Math.Abs(this.EvaluatePoint(this.mirror)) < num + 1E-10 && (Math.Abs(this.mirror.X - this.root.X) > 1E-08 || Math.Abs(this.mirror.Y - this.root.Y) > 1E-08))
+            if (Math.Abs(this.EvaluatePoint(this.mirror)) < rootResidual + 1E-10 && (Math.Abs(this.mirror.X - this.root.X) > 1E-08 || Math.Abs(this.mirror.Y - this.root.Y) > 1E-08))
             {
                 return true;
             }
             this.mirror.X = -this.root.X;
             this.mirror.Y = this.root.Y;
-            if (Math.Abs(this.EvaluatePoint(this.mirror)) < num + 1E-10 && (Math.Abs(this.mirror.X - this.root.X) > 1E-08 || Math.Abs(this.mirror.Y - this.root.Y) > 1E-08))
+            if (Math.Abs(this.EvaluatePoint(this.mirror)) < rootResidual + 1E-10 && (Math.Abs(this.mirror.X - this.root.X) > 1E-08 || Math.Abs(this.mirror.Y - this.root.Y) > 1E-08))
             {
                 return true;
             }
             this.mirror.X = -this.root.X;
             this.mirror.Y = -this.root.Y;
-            if (Math.Abs(this.EvaluatePoint(this.mirror)) < num + 1E-10 && (Math.Abs(this.mirror.X - this.root.X) > 1E-08 || Math.Abs(this.mirror.Y - this.root.Y) > 1E-08))
+            if (Math.Abs(this.EvaluatePoint(this.mirror)) < rootResidual + 1E-10 && (Math.Abs(this.mirror.X - this.root.X) > 1E-08 || Math.Abs(this.mirror.Y - this.root.Y) > 1E-08))
             {
                 return true;
             }
             this.mirror.X = this.root.X;
             this.mirror.Y = this.root.Y;
-            return Math.Abs(this.EvaluatePoint(this.mirror)) < num + 1E-10;
+            return Math.Abs(this.EvaluatePoint(this.mirror)) < rootResidual + 1E-10;
         }
 
         private double FindRoot(double lower, double upper, double epsilon, double tolerance, CurveIntersector evaluator)
@@ -226,9 +226,9 @@ namespace Geometry
         public Vector3D Interpolate(Vector3D start, Vector3D end, int axis)
         {
             Vector3D a = ((axis != 1) ? this.MirrorPoint() : this.RootPoint());
-            double num = -a.X;
-            double num2 = (this.Position.X + num - start.X) / (end.X - start.X);
-            return start + num2 * (end - start);
+            double negatedPointX = -a.X;
+            double fraction = (this.Position.X + negatedPointX - start.X) / (end.X - start.X);
+            return start + fraction * (end - start);
         }
 
         public Vector3D GetResultPosition()
@@ -244,8 +244,8 @@ namespace Geometry
         {
             Vector3D vector3D = this.Interpolate(start, end, 1);
             Vector3D vector3D2 = this.Interpolate(start, end, 2);
-            bool flag = vector3D.Z >= vector3D2.Z;
-            if (flag)
+            bool rootIsHigher = vector3D.Z >= vector3D2.Z;
+            if (rootIsHigher)
             {
                 this.result = this.root.Clone();
             }

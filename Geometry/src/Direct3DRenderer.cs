@@ -966,40 +966,40 @@ namespace Geometry
 		/// </summary>
 		public override void SetQuality(int index)
 		{
-			uint num = (uint)EnumCache.GetRenderState(Width(), D3DRenderState.ClipPlaneEnable, 17, 61);
-			uint num2 = 0u;
+			uint currentMask = (uint)EnumCache.GetRenderState(Width(), D3DRenderState.ClipPlaneEnable, 17, 61);
+			uint planeBit = 0u;
 			switch (index)
 			{
 			case 0:
-				num2 = 1u;
+				planeBit = 1u;
 				break;
 			case 1:
-				num2 = 2u;
+				planeBit = 2u;
 				break;
 			case 3:
-				num2 = 8u;
+				planeBit = 8u;
 				break;
 			case 4:
-				num2 = 16u;
+				planeBit = 16u;
 				break;
 			case 5:
-				num2 = 32u;
+				planeBit = 32u;
 				break;
 			case 6:
-				num2 = 64u;
+				planeBit = 64u;
 				break;
 			case 7:
-				num2 = 128u;
+				planeBit = 128u;
 				break;
 			case 8:
-				num2 = 256u;
+				planeBit = 256u;
 				break;
 			case 2:
-				num2 = 4u;
+				planeBit = 4u;
 				break;
 			}
-			uint num3 = num | num2;
-			Width().SetRenderState(D3DRenderState.ClipPlaneEnable, (int)num3);
+			uint newMask = currentMask | planeBit;
+			Width().SetRenderState(D3DRenderState.ClipPlaneEnable, (int)newMask);
 		}
 
 		/// <summary>
@@ -1009,40 +1009,40 @@ namespace Geometry
 		/// </summary>
 		public override void SetZoom(int index)
 		{
-			uint num = (uint)EnumCache.GetRenderState(Width(), D3DRenderState.ClipPlaneEnable, 581, 617);
-			uint num2 = 0u;
+			uint currentMask = (uint)EnumCache.GetRenderState(Width(), D3DRenderState.ClipPlaneEnable, 581, 617);
+			uint keepMask = 0u;
 			switch (index)
 			{
 			case 0:
-				num2 = 4294967294u;
+				keepMask = 4294967294u;
 				break;
 			case 1:
-				num2 = 4294967292u;
+				keepMask = 4294967292u;
 				break;
 			case 2:
-				num2 = 4294967288u;
+				keepMask = 4294967288u;
 				break;
 			case 3:
-				num2 = 4294967280u;
+				keepMask = 4294967280u;
 				break;
 			case 4:
-				num2 = 4294967264u;
+				keepMask = 4294967264u;
 				break;
 			case 5:
-				num2 = 4294967232u;
+				keepMask = 4294967232u;
 				break;
 			case 6:
-				num2 = 4294967168u;
+				keepMask = 4294967168u;
 				break;
 			case 7:
-				num2 = 4294967040u;
+				keepMask = 4294967040u;
 				break;
 			case 8:
-				num2 = 4294966784u;
+				keepMask = 4294966784u;
 				break;
 			}
-			uint num3 = num & num2;
-			Width().SetRenderState(D3DRenderState.ClipPlaneEnable, (int)num3);
+			uint newMask = currentMask & keepMask;
+			Width().SetRenderState(D3DRenderState.ClipPlaneEnable, (int)newMask);
 		}
 
 		/// <summary>

@@ -115,45 +115,45 @@ namespace Geometry
 				text = PageEnumerator.JoinText(StringDecoder.DecodeString2(417595531), ConversionHelpers.GetAfterMarkerOrOriginal(text, StringDecoder.ResolveCachedString(1265196991)), 51, 59);
 				text = TorusMeshBuilder.DecodeText(ToolTipSlider.GetUtf8Encoding(194, 177), ExportOptions.EncodeText(CompositeSegment.GetEncoding(193, 241), text, 301, 257), 713, 754);
 			}
-			string text2 = ColorTextBox.SubstringOrRemove(text, 1, YPointComparer.IndexOfSubstring(text, StringDecoder.DecodeString(1390533243), 919, 965) - 1, 886, 814);
-			int num = YPointComparer.IndexOfSubstring(text, StringDecoder.ResolveCachedString(1265196985), 836, 790);
-			int num2 = 0;
-			string text3 = StringDecoder.DecryptString2(920046851);
+			string header = ColorTextBox.SubstringOrRemove(text, 1, YPointComparer.IndexOfSubstring(text, StringDecoder.DecodeString(1390533243), 919, 965) - 1, 886, 814);
+			int valueStart = YPointComparer.IndexOfSubstring(text, StringDecoder.ResolveCachedString(1265196985), 836, 790);
+			int valueLength = 0;
+			string encodingName = StringDecoder.DecryptString2(920046851);
 			// A position of 0 or -1 means there is no encoding entry after the start, so the
 			// default text3 and the current encoding are kept.
-			if (num > 0)
+			if (valueStart > 0)
 			{
 				// Skips the fixed ten characters of the marker before the value. The end is then
 				// searched with a second delimiter as a fallback.
-				num += 10;
-				num2 = ArcShape2.IndexOfText(text2, StringDecoder.ResolveCachedString(1265196988), num, 954, 930);
-				if (num2 == -1)
+				valueStart += 10;
+				valueLength = ArcShape2.IndexOfText(header, StringDecoder.ResolveCachedString(1265196988), valueStart, 954, 930);
+				if (valueLength == -1)
 				{
-					num2 = ArcShape2.IndexOfText(text2, StringDecoder.DecryptString(428062890), num, 674, 698);
+					valueLength = ArcShape2.IndexOfText(header, StringDecoder.DecryptString(428062890), valueStart, 674, 698);
 				}
-				num2 = num2 - num + 1;
-				text3 = ColorTextBox.SubstringOrRemove(text, num, num2, 824, 864);
+				valueLength = valueLength - valueStart + 1;
+				encodingName = ColorTextBox.SubstringOrRemove(text, valueStart, valueLength, 824, 864);
 			}
 			// The encoding is replaced only when the upper-cased header value differs from the
 			// compared constant.
-			if (CrossShape.IsDifferent(Facet.ToUpperText(text3, 666, 767), StringDecoder.DecodeString4(978986942), 10, 108))
+			if (CrossShape.IsDifferent(Facet.ToUpperText(encodingName, 666, 767), StringDecoder.DecodeString4(978986942), 10, 108))
 			{
-				encoding = PathBuilder3.ResolveEncoding(text3, 422, 395);
+				encoding = PathBuilder3.ResolveEncoding(encodingName, 422, 395);
 			}
 			// The version value starts nine characters past its marker. It ends at whichever of
 			// the two closing delimiters the first test selects.
-			num = YPointComparer.IndexOfSubstring(text, StringDecoder.DecryptString4(1188681555), 1012, 934) + 9;
-			int num3;
-			if (ArcShape2.IndexOfText(text, StringDecoder.DecryptString2(920046850), num, 395, 403) - num > 0)
+			valueStart = YPointComparer.IndexOfSubstring(text, StringDecoder.DecryptString4(1188681555), 1012, 934) + 9;
+			int versionLength;
+			if (ArcShape2.IndexOfText(text, StringDecoder.DecryptString2(920046850), valueStart, 395, 403) - valueStart > 0)
 			{
-				num3 = text.IndexOf(StringDecoder.DecodeString3(1596659259), num) - num;
+				versionLength = text.IndexOf(StringDecoder.DecodeString3(1596659259), valueStart) - valueStart;
 			}
 			else
 			{
-				num3 = text.IndexOf(StringDecoder.ResolveCachedString(1265196989), num) - num;
+				versionLength = text.IndexOf(StringDecoder.ResolveCachedString(1265196989), valueStart) - valueStart;
 			}
-			num2 = num3;
-			version = text.Substring(num, num2);
+			valueLength = versionLength;
+			version = text.Substring(valueStart, valueLength);
 			MarkupNode declaration = Children.AddNamed(StringDecoder.ResolveCachedString(1265196978), SectionKind.ProcessingInstruction);
 			// The version attribute is written only when a value was found. The encoding name is
 			// always written.

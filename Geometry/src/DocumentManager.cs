@@ -68,10 +68,10 @@ namespace Geometry
 			string result;
 			if (currentPage != null)
 			{
-				int num = currentPage.IndexOfKey(key);
-				if (num > -1)
+				int keyIndex = currentPage.IndexOfKey(key);
+				if (keyIndex > -1)
 				{
-					result = currentPage.GetItem(num);
+					result = currentPage.GetItem(keyIndex);
 					return result;
 				}
 				result = key.ToString();

@@ -766,10 +766,10 @@ namespace Geometry
         private void CreateIndexBuffers()
         {
             int total = vertexCount + extraVertices.Length / 3;
-            for (int b = 0; b < primitiveLists.Count; b++)
+            for (int listIndex = 0; listIndex < primitiveLists.Count; listIndex++)
             {
-                int[] primitives = primitiveLists[b];
-                int[] indices = indexLists[b];
+                int[] primitives = primitiveLists[listIndex];
+                int[] indices = indexLists[listIndex];
                 for (int e = 0; e < primitives.Length; e += 2)
                 {
                     int type = 0;
@@ -830,16 +830,16 @@ namespace Geometry
             // Bounds must be current before texture coordinates are computed, because every
             // coordinate is relative to Bounds.
             this.ComputeBounds();
-            int num = vertexCount;
+            int meshSize = vertexCount;
             if (extraVertices != null)
             {
-                num += extraVertices.Length;
+                meshSize += extraVertices.Length;
             }
-            if (num <= 0)
+            if (meshSize <= 0)
             {
                 return;
             }
-            Layers = Context.CreateLineMesh(num, Context.Context.TexturedVertexFormat(), true);
+            Layers = Context.CreateLineMesh(meshSize, Context.Context.TexturedVertexFormat(), true);
             foreach (PointList outline in outlines)
             {
                 Context.SetVertexData<PositionTextureLayout>(Layers, this.BuildVertices(outline));

@@ -91,12 +91,12 @@ namespace Geometry
             if (this.IsBusy2)
                 return;
 
-            bool flag = false;
+            bool lockTaken = false;
             try
             {
                 // The lock is taken with the ref flag so that the finally block releases it only
                 // if it was actually acquired.
-                Monitor.Enter(this, ref flag);
+                Monitor.Enter(this, ref lockTaken);
                 this.isLocked = true;
                 this.ComputeOffset();
 
@@ -128,7 +128,7 @@ namespace Geometry
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(this);
                 }

@@ -331,7 +331,7 @@ namespace Geometry
         public override bool TrySetParam(int index, object value)
         {
             EngraveMode a;
-            double b;
+            double newThickness;
             double c;
             double d;
             double e;
@@ -371,14 +371,14 @@ namespace Geometry
                 case 3:
                     // The value is passed through AbsoluteValue. A result below zero is ignored,
                     // and an unchanged value returns before assignment.
-                    b = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(value, this.smoothing), 11, 17);
-                    if ((b >= 0))
+                    newThickness = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(value, this.smoothing), 11, 17);
+                    if ((newThickness >= 0))
                     {
-                        if ((b == this.thickness))
+                        if ((newThickness == this.thickness))
                         {
                             return false;
                         }
-                        this.thickness = b;
+                        this.thickness = newThickness;
                     }
                     return false;
                 case 4:

@@ -546,22 +546,22 @@ namespace Geometry
 				return;
 			}
 			SegmentPath segmentPath = path;
-			double num = this.spacing;
+			double holeSpacing = this.spacing;
 			if (this.evenSpacing)
 			{
 				// Even spacing rounds the hole count down and stretches the gap to fill the path
 				// exactly. With length 47 and spacing 10 the ratio is 4.7, the count becomes 4 and
 				// the gap becomes 11.75.
-				double num2 = segmentPath.Length() / num;
+				double spacingRatio = segmentPath.Length() / holeSpacing;
 				// An exact multiple keeps the given spacing unchanged. A path shorter than one
 				// spacing truncates to 0, so the division below then yields an infinite gap.
-				if (num2 - (int)num2 > 0.0)
+				if (spacingRatio - (int)spacingRatio > 0.0)
 				{
-					double num3 = (double)((int)num2);
-					num = segmentPath.Length() / num3;
+					double stepCount = (double)((int)spacingRatio);
+					holeSpacing = segmentPath.Length() / stepCount;
 				}
 			}
-			List<System.Windows.Media.Media3D.Point3D> collection = segmentPath.Sample(num);
+			List<System.Windows.Media.Media3D.Point3D> collection = segmentPath.Sample(holeSpacing);
 			this.points.AddRange(collection);
 			foreach (System.Windows.Media.Media3D.Point3D current in collection)
 			{
@@ -789,10 +789,10 @@ namespace Geometry
 				return false;
 			case 5:
 				{
-					double num = ValueConverter2.ToDouble(value, 0.0);
-					if (num > 0.0)
+					double newSpacing = ValueConverter2.ToDouble(value, 0.0);
+					if (newSpacing > 0.0)
 					{
-						this.spacing = num;
+						this.spacing = newSpacing;
 						this.UpdateLinks();
 					}
 					return false;
@@ -828,10 +828,10 @@ namespace Geometry
 					dictionary.Add(StringDecoder.ResolveString3(1195819743), 10);
 					EnumCache.ReadKeys = dictionary;
 				}
-				int num;
-				if (EnumCache.ReadKeys.TryGetValue(a, out num))
+				int fieldIndex;
+				if (EnumCache.ReadKeys.TryGetValue(a, out fieldIndex))
 				{
-					switch (num)
+					switch (fieldIndex)
 					{
 					case 0:
 						this.operation = (DrillOperation)SmoothingFilter.ReadInt(reader, 379, 281);

@@ -282,9 +282,9 @@ namespace Geometry
 				for (int i = 0; i < e.GetElements().Count; i++)
 				{
 					DrawingItem drawingItem = e.GetElements()[i];
-					for (int num = 0; num < item.Count; num++)
+					for (int itemIndex = 0; itemIndex < item.Count; itemIndex++)
 					{
-						DrawingItem drawingItem2 = item[num];
+						DrawingItem drawingItem2 = item[itemIndex];
 						if (drawingItem2.ZOrder != drawingItem.ZOrder)
 						{
 							continue;
@@ -543,20 +543,20 @@ namespace Geometry
 			// steps. Example: length 105 with spacing 10 gives 10.5 steps, so the step becomes 105
 			// / 10 = 10.5. When the length already divides evenly, the step stays as it is.
 			Contour contour2 = contour;
-			double num = spacing;
+			double holeSpacing = spacing;
 			if (evenSpacing)
 			{
-				double num2 = contour2.TotalLength() / num;
+				double spacingRatio = contour2.TotalLength() / holeSpacing;
 				// The step is only changed when there is a fractional remainder. A contour shorter
 				// than one spacing truncates to zero steps, and the division then gives infinity
 				// rather than throwing.
-				if (num2 - (int)num2 > 0.0)
+				if (spacingRatio - (int)spacingRatio > 0.0)
 				{
-					double num3 = (int)num2;
-					num = contour2.TotalLength() / num3;
+					double stepCount = (int)spacingRatio;
+					holeSpacing = contour2.TotalLength() / stepCount;
 				}
 			}
-			List<Point3D> list = contour2.Flatten(num);
+			List<Point3D> list = contour2.Flatten(holeSpacing);
 			drillPoints.AddRange(list);
 			foreach (Point3D item in list)
 			{
@@ -601,11 +601,11 @@ namespace Geometry
 			list2.Add(list);
 			// If no row tolerance has been set, the epsilon is used, so only points with
 			// practically equal Y share a row.
-			double num = (rowTolerance > 0.0) ? rowTolerance : Tolerances.Epsilon;
+			double yTolerance = (rowTolerance > 0.0) ? rowTolerance : Tolerances.Epsilon;
 			foreach (Point3D item in drillPoints)
 			{
 				Point3D point = item;
-				if (DrillToolpath2.Abs(ImageLibrary.GetY(ref point, 18, 69) - lastY, 909, 912) < num)
+				if (DrillToolpath2.Abs(ImageLibrary.GetY(ref point, 18, 69) - lastY, 909, 912) < yTolerance)
 				{
 					list.Add(point);
 					continue;
@@ -617,11 +617,11 @@ namespace Geometry
 			}
 			// Rows alternate direction: the first is sorted with one comparer, the next with the
 			// reverse comparer, and so on. This gives a back-and-forth visiting order.
-			bool flag = false;
+			bool reverseRow = false;
 			drillPoints.Clear();
 			foreach (List<Point3D> item2 in list2)
 			{
-				if (flag)
+				if (reverseRow)
 				{
 					item2.Sort(new ReversePointComparer());
 				}
@@ -629,7 +629,7 @@ namespace Geometry
 				{
 					item2.Sort(new NavigationHelper());
 				}
-				flag = !flag;
+				reverseRow = !reverseRow;
 				drillPoints.AddRange(item2);
 			}
 		}
@@ -766,10 +766,10 @@ namespace Geometry
 			{
 				// Values that are not positive, or that cannot be converted, are ignored and leave
 				// the spacing unchanged.
-				double num = ValueConverter2.ToDouble(value, 0.0);
-				if (num > 0.0)
+				double newSpacing = ValueConverter2.ToDouble(value, 0.0);
+				if (newSpacing > 0.0)
 				{
-					spacing = num;
+					spacing = newSpacing;
 					UpdateLayout();
 				}
 				return false;
@@ -819,8 +819,8 @@ namespace Geometry
 			}
 			else if (key == StringDecoder.DecodeString(540082029))
 			{
-				int num = Polyline3D.ReadInteger(reader, 906, 926);
-				for (int i = 0; i < num; i++)
+				int idCount = Polyline3D.ReadInteger(reader, 906, 926);
+				for (int i = 0; i < idCount; i++)
 				{
 					int id = Polyline3D.ReadInteger(reader, 68, 80);
 					// Elements are looked up by id, and WriteTo saves ZOrder as that id. This

@@ -311,8 +311,8 @@ namespace Geometry
 			}
 			// The count read here pairs with the writer.Write(Count) in WriteTo, so layers must be
 			// read back in the same order and format they were written.
-			int num = MainWindow2.ReadInt(reader, 500, 478);
-			for (int i = 0; i < num; i++)
+			int layerCount = MainWindow2.ReadInt(reader, 500, 478);
+			for (int i = 0; i < layerCount; i++)
 			{
 				Layer3 layer = new Layer3(owner, StringDecoder.DecryptString2(920046895));
 				// Created handlers run before ReadFrom, so they see a layer still carrying only

@@ -183,33 +183,33 @@ namespace Geometry {
 				string[] array2 = array;
 				foreach (string text in array2)
 				{
-					string text2 = text.Trim();
-					if (text2.StartsWith(StringDecoder.DecryptString(428062869)))
+					string trimmedLine = text.Trim();
+					if (trimmedLine.StartsWith(StringDecoder.DecryptString(428062869)))
 					{
 						if (currentGroup == null)
 						{
-							headerLines.Add(text2);
+							headerLines.Add(trimmedLine);
 							continue;
 						}
 						// Once inside a group, a comment line is kept as an Entry with null Key
 						// and Value, so Entry.ToString returns null for it and Save drops it.
-						currentGroup.Add(new Entry((string)null, (string)null, text2));
+						currentGroup.Add(new Entry((string)null, (string)null, trimmedLine));
 						continue;
 					}
-					if (text2.StartsWith(StringDecoder.DecodeText(1401822840)))
+					if (trimmedLine.StartsWith(StringDecoder.DecodeText(1401822840)))
 					{
-						text2 = StringExtensions2.TrimLastChar(StringExtensions2.TrimFirstChar(text2));
+						trimmedLine = StringExtensions2.TrimLastChar(StringExtensions2.TrimFirstChar(trimmedLine));
 						currentGroup = new List<Entry>();
-						groups[text2] = currentGroup;
+						groups[trimmedLine] = currentGroup;
 						continue;
 					}
-					if (!text2.Contains(StringDecoder.DecryptString3(871140252)))
+					if (!trimmedLine.Contains(StringDecoder.DecryptString3(871140252)))
 					{
 						continue;
 					}
 					// Splitting on both '=' and '#' means a value containing either character is
 					// cut short, and a trailing comment lands in the third piece.
-					string[] array3 = text2.Split(new char[2]
+					string[] array3 = trimmedLine.Split(new char[2]
 					{
 						'=',
 						'#'
@@ -250,15 +250,15 @@ namespace Geometry {
 					File.Delete(filePath);
 				}
 				List<string> list = new List<string>(headerLines);
-				bool flag = false;
+				bool needsSeparator = false;
 				foreach (KeyValuePair<string, List<Entry>> item in groups)
 				{
-					if (flag)
+					if (needsSeparator)
 					{
 						list.Add(StringDecoder.DecryptString3(871140242));
 						list.Add(StringDecoder.DecodeString3(1596659218));
 					}
-					flag = true;
+					needsSeparator = true;
 					list.Add(StringDecoder.DecodeText(1401822840) + item.Key + StringDecoder.DecodeString(1390533200));
 					list.Add(StringDecoder.DecryptString(428062858));
 					foreach (Entry item2 in item.Value)

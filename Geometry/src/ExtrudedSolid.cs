@@ -608,9 +608,9 @@ namespace Geometry
 					Tesselator.Instance.StartContour();
 					// The last point of each contour is skipped because it repeats the first point
 					// of the closed ring.
-					for (int num = 0; num < list3[i].Count - 1; num++)
+					for (int pointIndex = 0; pointIndex < list3[i].Count - 1; pointIndex++)
 					{
-						Point3D point3D = list3[i][num];
+						Point3D point3D = list3[i][pointIndex];
 						Tesselator.Instance.AppendVertex(new double[3]
 						{
 							CurvePath.ExtractX(ref point3D, 559, 586),
@@ -643,56 +643,56 @@ namespace Geometry
 
 		void CreateIndexBuffers()
 		{
-			int num = 0;
+			int indexTotal = 0;
 			for (int i = 0; i < primitiveLists.Count; i++)
 			{
 				int[] array = primitiveLists[i];
 				int[] array2 = indexLists[i];
-				num += array.Length;
+				indexTotal += array.Length;
 				// Each primitive is a pair: a vertex count, then a type code, where 0 is a list, 1
 				// is a strip and 2 is a fan. num3 is the start of the primitive within this
 				// polygon's index array.
 				for (int j = 0; j < array.Length; j += 2)
 				{
-					int num2 = 0;
+					int primitiveType = 0;
 					if (array[j + 1] == 0)
 					{
-						num2 = scene.Context.TriangleListType();
+						primitiveType = scene.Context.TriangleListType();
 					}
 					else if (array[j + 1] == 1)
 					{
-						num2 = scene.Context.TriangleStripType();
+						primitiveType = scene.Context.TriangleStripType();
 					}
 					else if (array[j + 1] == 2)
 					{
-						num2 = scene.Context.TriangleFanType();
+						primitiveType = scene.Context.TriangleFanType();
 					}
-					int num3 = 0;
+					int primitiveStart = 0;
 					for (int k = 0; k < j; k += 2)
 					{
-						num3 += array[k];
+						primitiveStart += array[k];
 					}
 					// Once the running index total or the fill mesh vertex count reaches 32767,
 					// buffers use 32-bit indices. Below that, they use 16-bit shorts. The total
 					// grows across polygons, so earlier polygons may still get short buffers.
-					if (num >= 32767 || vertexCount + (extraVertices != null ? extraVertices.Length / 3 : 0) >= 32767)
+					if (indexTotal >= 32767 || vertexCount + (extraVertices != null ? extraVertices.Length / 3 : 0) >= 32767)
 					{
-						BufferBase buffer2 = bufferManager.CreateBuffer(array[j], num2, false);
+						BufferBase buffer2 = bufferManager.CreateBuffer(array[j], primitiveType, false);
 						int[] array4 = new int[array[j]];
 						for (int m = 0; m < array4.Length; m++)
 						{
-							array4[m] = array2[num3 + m];
+							array4[m] = array2[primitiveStart + m];
 						}
 						buffer2.SetData(array4);
 						indexBuffers.Add(buffer2);
 					}
 					else
 					{
-						BufferBase buffer = bufferManager.CreateBuffer(array[j], num2, true);
+						BufferBase buffer = bufferManager.CreateBuffer(array[j], primitiveType, true);
 						short[] array3 = new short[array[j]];
 						for (int k = 0; k < array3.Length; k++)
 						{
-							array3[k] = (short)array2[num3 + k];
+							array3[k] = (short)array2[primitiveStart + k];
 						}
 						buffer.SetData(array3);
 						indexBuffers.Add(buffer);
@@ -703,18 +703,18 @@ namespace Geometry
 
 		void CreateVertexBuffer()
 		{
-			int num = vertexCount;
+			int meshSize = vertexCount;
 			scene.RemoveMesh(fillMesh);
 			// The mesh size is the number of contour points plus the length of extraVertices.
 			// Contour points are written first and the extra data after them, which is the layout
 			// TessellateFill indexes into.
 			if (extraVertices != null)
 			{
-				num += extraVertices.Length;
+				meshSize += extraVertices.Length;
 			}
-			if (num > 0)
+			if (meshSize > 0)
 			{
-				fillMesh = scene.CreatePointMesh(num, scene.Context.GetVertexFormat(), true);
+				fillMesh = scene.CreatePointMesh(meshSize, scene.Context.GetVertexFormat(), true);
 				foreach (PointList item in contours)
 				{
 					scene.SetVertexData(fillMesh, ToColoredVertices(item));
@@ -775,21 +775,21 @@ namespace Geometry
 				// drop is that run scaled by stepDown/depth. For example, angle 45, depth 1 and
 				// stepDown 0.1 give a run of 1 and a drop of 0.1 per layer, so the list holds
 				// -0.1, -0.2 and so on down to -1.
-				double num = D3dLineRenderer.Tangent(Tolerances.ToRadians(angle), 662, 709) * depth;
-				double num2 = stepDown / depth * num;
-				double num3 = -num2;
-				double num4 = 0.0;
+				double taperRun = D3dLineRenderer.Tangent(Tolerances.ToRadians(angle), 662, 709) * depth;
+				double layerDrop = stepDown / depth * taperRun;
+				double layerLevel = -layerDrop;
+				double depthReached = 0.0;
 				// The loop adds stepDown in floating point, so whether the last layer at exactly
 				// depth is included depends on rounding.
-				while (num4 <= depth)
+				while (depthReached <= depth)
 				{
-					list.Add(num3);
-					num3 -= num2;
-					num4 += stepDown;
+					list.Add(layerLevel);
+					layerLevel -= layerDrop;
+					depthReached += stepDown;
 				}
 				// This drops any trailing layer below the full taper run, so the taper never goes
 				// deeper than tan(angle) times depth.
-				while (list.Count > 0 && list[list.Count - 1] < -num)
+				while (list.Count > 0 && list[list.Count - 1] < -taperRun)
 				{
 					list.RemoveAt(list.Count - 1);
 				}
@@ -804,28 +804,28 @@ namespace Geometry
 			}
 			else
 			{
-				double num6 = -stepDown;
-				double num7 = 0.0;
-				while (num7 <= depth)
+				double depthOffset = -stepDown;
+				double depthCovered = 0.0;
+				while (depthCovered <= depth)
 				{
 					// The ratio falls from (depth - stepDown)/depth toward 0 and then grows again
 					// once the loop runs past depth. It is taken as an absolute value so it never
 					// goes negative.
-					double num8 = DrillToolpath2.Absolute((depth + num6) / depth, 158, 128);
-					double num9 = depth * Sine.Evaluate(num8, 943, 974);
+					double depthRatio = DrillToolpath2.Absolute((depth + depthOffset) / depth, 158, 128);
+					double layerHeight = depth * Sine.Evaluate(depthRatio, 943, 974);
 					if (rounded)
 					{
 						// With rounded set, the layer height is measured from the bottom, giving a
 						// convex edge. Without it, the height is measured from the top, giving a
 						// concave edge.
-						list.Add(-(depth - num9));
+						list.Add(-(depth - layerHeight));
 					}
 					else
 					{
-						list.Add(-num9);
+						list.Add(-layerHeight);
 					}
-					num6 -= stepDown;
-					num7 += stepDown;
+					depthOffset -= stepDown;
+					depthCovered += stepDown;
 				}
 				// This sorts ascending, so the deepest layer comes first, and then clamps every
 				// value to no lower than -depth.
@@ -867,17 +867,17 @@ namespace Geometry
 				item.OffsetAll(list[0]);
 			}
 			paths.AddRange(list3);
-			int num10 = 1;
+			int layerIndex = 1;
 			// The loop stops at whichever comes first, depth or the end of the layer list. An
 			// offset that collapses to nothing simply adds no paths for that layer.
-			for (double num11 = stepDown; num11 <= depth && num10 < list.Count; num11 += stepDown)
+			for (double ringDepth = stepDown; ringDepth <= depth && layerIndex < list.Count; ringDepth += stepDown)
 			{
-				double num12 = list[num10++];
+				double layerZ = list[layerIndex++];
 				list3 = OffsetContours(list2, stepDown);
 				list2 = MeshExtensions.ToAlternateList(list3);
 				foreach (Contour item2 in list3)
 				{
-					item2.OffsetAll(num12);
+					item2.OffsetAll(layerZ);
 				}
 				paths.AddRange(list3);
 			}
@@ -963,10 +963,10 @@ namespace Geometry
 				case 0:
 					{
 						string text = (string)SplashWindow.GetElement((Array)value, 0, 880, 834);
-						bool flag = ArcSegment.StringsEqual(text, Localizer.Creator.Translate(StringDecoder.DecryptString2(687115608)), 651, 761);
-						if (flag != roundProfile)
+						bool isRoundProfile = ArcSegment.StringsEqual(text, Localizer.Creator.Translate(StringDecoder.DecryptString2(687115608)), 651, 761);
+						if (isRoundProfile != roundProfile)
 						{
-							roundProfile = flag;
+							roundProfile = isRoundProfile;
 							BuildLayers();
 							scene.Context.Invalidate();
 						}
@@ -988,30 +988,30 @@ namespace Geometry
 					{
 						// The absolute value is taken, so a negative step becomes positive. Zero
 						// is rejected and the old step is kept.
-						double num = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, stepDown), 390, 411);
-						if (num != stepDown)
+						double newStepDown = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, stepDown), 390, 411);
+						if (newStepDown != stepDown)
 						{
-							if (!(num > 0.0))
+							if (!(newStepDown > 0.0))
 							{
 								return false;
 							}
-							stepDown = num;
+							stepDown = newStepDown;
 							BuildLayers();
 						}
 						return true;
 					}
 				case 5:
 					{
-						double num = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, depth), 847, 850);
-						if (num == depth)
+						double newDepth = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, depth), 847, 850);
+						if (newDepth == depth)
 						{
 							return true;
 						}
-						if (roundProfile && !(num >= 0.0 && num <= 360.0))
+						if (roundProfile && !(newDepth >= 0.0 && newDepth <= 360.0))
 						{
 							return false;
 						}
-						depth = num;
+						depth = newDepth;
 						UpdateLayout();
 						return true;
 					}
@@ -1026,10 +1026,10 @@ namespace Geometry
 					{
 						// The angle is stored as an absolute value, and the layers are rebuilt
 						// only when it actually changes.
-						double num = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, angle), 230, 251);
-						if (num != angle)
+						double newAngle = DrillToolpath2.Absolute(ValueConverter2.ToDouble(value, angle), 230, 251);
+						if (newAngle != angle)
 						{
-							angle = num;
+							angle = newAngle;
 							BuildLayers();
 						}
 						return true;
@@ -1116,8 +1116,8 @@ namespace Geometry
 					// id.
 					case 13:
 						{
-							int num = reader.ReadInt32();
-							for (int i = 0; i < num; i++)
+							int idCount = reader.ReadInt32();
+							for (int i = 0; i < idCount; i++)
 							{
 								AddSegment(canvas.GetOwner().GetDocument().DefaultLayer().FindItemById(reader.ReadInt32()));
 							}
@@ -1179,7 +1179,7 @@ namespace Geometry
 			}
 			// Contours that start at or above top are dropped. Contours that start below bottom
 			// are flattened onto bottom. Contours that start in between are kept as they are.
-			bool flag = false;
+			bool anyFlattened = false;
 			for (int i = 0; i < list.Count; i++)
 			{
 				Contour contour = list[i];
@@ -1194,7 +1194,7 @@ namespace Geometry
 				{
 					continue;
 				}
-				flag = true;
+				anyFlattened = true;
 				foreach (ArcEdge item3 in contour)
 				{
 					item3.SetElevation(bottom);
@@ -1203,7 +1203,7 @@ namespace Geometry
 			// When any contour was flattened, a single-point contour at top is appended above the
 			// start of the first contour. The list can't be empty here, because the flag is only
 			// set by a contour that was kept.
-			if (flag)
+			if (anyFlattened)
 			{
 				Contour contour2 = new Contour();
 				Point3D first = list[0].GetFirst().StartPoint();

@@ -364,13 +364,13 @@ namespace Geometry
 			this.crossesACSecond = false;
 			this.crossesCB = false;
 			Point3D[] points = new Point3D[0];
-			double num = ArcGeometry.ParameterAlongAxis(this.vertexA, planePoint, planeNormal, offset);
-			double num2 = ArcGeometry.ParameterAlongAxis(this.vertexB, planePoint, planeNormal, offset);
-			double num3 = ArcGeometry.ParameterAlongAxis(this.vertexC, planePoint, planeNormal, offset);
-			bool flag = false;
+			double sideA = ArcGeometry.ParameterAlongAxis(this.vertexA, planePoint, planeNormal, offset);
+			double sideB = ArcGeometry.ParameterAlongAxis(this.vertexB, planePoint, planeNormal, offset);
+			double sideC = ArcGeometry.ParameterAlongAxis(this.vertexC, planePoint, planeNormal, offset);
+			bool crossedAB = false;
 			// A sign change between two corners means the plane passes between them along that
 			// edge.
-			if (Math.Sign(num) != Math.Sign(num2))
+			if (Math.Sign(sideA) != Math.Sign(sideB))
 			{
 				points = new Point3D[2];
 				if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexB, ref points[0]) != ArcGeometry.LineIntersection.True)
@@ -378,13 +378,13 @@ namespace Geometry
 					return new Point3D[0];
 				}
 				this.crossesAB = true;
-				flag = true;
+				crossedAB = true;
 			}
-			if (Math.Sign(num) != Math.Sign(num3))
+			if (Math.Sign(sideA) != Math.Sign(sideC))
 			{
 				// When AB was already cut, the AC crossing becomes the second point. Otherwise it
 				// becomes the first.
-				if (flag)
+				if (crossedAB)
 				{
 					if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexA, this.vertexC, ref points[1]) != ArcGeometry.LineIntersection.True)
 					{
@@ -402,7 +402,7 @@ namespace Geometry
 					this.crossesACFirst = true;
 				}
 			}
-			if (Math.Sign(num3) != Math.Sign(num2))
+			if (Math.Sign(sideC) != Math.Sign(sideB))
 			{
 				if (ArcGeometry.IntersectLineSegment(planePoint, planeNormal, this.vertexC, this.vertexB, ref points[1]) != ArcGeometry.LineIntersection.True)
 				{

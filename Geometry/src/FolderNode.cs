@@ -409,17 +409,17 @@ namespace Geometry
 				// Slot 0 is reserved for the current font, so after sorting the full list is
 				// copied back and slot 0 overwritten with fontName.
 				string[] families = new string[Fonts.SystemFontFamilies.Count + 1];
-				int num = 1;
+				int familyIndex = 1;
 				foreach (FontFamily family in Fonts.SystemFontFamilies)
 				{
-					families[num++] = CompareWindow.GetFontSource(family, 381, 330);
+					families[familyIndex++] = CompareWindow.GetFontSource(family, 381, 330);
 				}
 				List<string> list = new List<string>(families);
 				list.Sort();
-				num = 0;
+				familyIndex = 0;
 				foreach (string family in list)
 				{
-					families[num++] = family;
+					families[familyIndex++] = family;
 				}
 				families[0] = fontName;
 				return families;
@@ -607,8 +607,8 @@ namespace Geometry
 		{
 			ComputeBounds2();
 			IsDirty = false;
-			int num = Points.Count;
-			ColoredVertex[] array = new ColoredVertex[num];
+			int pointCount = Points.Count;
+			ColoredVertex[] array = new ColoredVertex[pointCount];
 			for (int i = 0; i < Points.Count; i++)
 			{
 				array[i] = new ColoredVertex(Points[i], ActiveColor);
@@ -632,7 +632,7 @@ namespace Geometry
 			}
 			// Minimum screen-independent spacing between markers: 2.5 marker radii divided by
 			// zoom, e.g. radius 4 at zoom 2 gives 5 world units.
-			double num = 1.0 / Scale * ShapeMarker.BaseRadius() * 2.5;
+			double markerSpacing = 1.0 / Scale * ShapeMarker.BaseRadius() * 2.5;
 			Point3D p = Points.First();
 			ShapeMarker item = new ShapeMarker(p, Style);
 			item.SetTag(0);
@@ -641,7 +641,7 @@ namespace Geometry
 			// the first and last points always get one.
 			for (int i = 0; i < Points.Count - 1; i++)
 			{
-				if (Point3DExtensions.Distance3D(Points[i], p) < num)
+				if (Point3DExtensions.Distance3D(Points[i], p) < markerSpacing)
 				{
 					continue;
 				}
@@ -659,9 +659,9 @@ namespace Geometry
 		{
 			// The head is 3 units long and 2 units wide at its base, with its tip on the from
 			// point, which is the point on the shape.
-			double num = 3.0 * CurveGeometry.UnitScale;
+			double headLength = 3.0 * CurveGeometry.UnitScale;
 			double angle = Point3DExtensions.Bearing(from, to);
-			Point3D basePoint = Point3DExtensions.OffsetTowards(from, to, num);
+			Point3D basePoint = Point3DExtensions.OffsetTowards(from, to, headLength);
 			arrowHeads.Add(new XPoint[3]
 			{
 				ToXPoint(from),
@@ -727,32 +727,32 @@ namespace Geometry
 			PageSummaryComparer.TranslateMatrix(ref matrix, -SortKeyComparer.GetRectEdge(ref textBounds, 630, 608) / 2.0, 0.0, 531, 588);
 			PageSummaryComparer.TranslateMatrix(ref matrix, point.X, point.Y, 629, 554);
 			PointXComparer.TransformRect(ref textBounds, matrix, 995, 1003);
-			double num = double.MaxValue;
-			double num2 = double.MaxValue;
-			double num3 = double.MinValue;
-			double num4 = double.MinValue;
+			double minX = double.MaxValue;
+			double minY = double.MaxValue;
+			double maxX = double.MinValue;
+			double maxY = double.MinValue;
 			foreach (Point3D item in Points)
 			{
-				if (item.X < num)
+				if (item.X < minX)
 				{
-					num = item.X;
+					minX = item.X;
 				}
-				if (item.X > num3)
+				if (item.X > maxX)
 				{
-					num3 = item.X;
+					maxX = item.X;
 				}
-				if (item.Y < num2)
+				if (item.Y < minY)
 				{
-					num2 = item.Y;
+					minY = item.Y;
 				}
-				if (item.Y > num4)
+				if (item.Y > maxY)
 				{
-					num4 = item.Y;
+					maxY = item.Y;
 				}
 			}
 			try
 			{
-				Bounds = new Rect(num, num2, num3 - num, num4 - num2);
+				Bounds = new Rect(minX, minY, maxX - minX, maxY - minY);
 				// A horizontal or vertical leader gives a zero-area box, so it is inflated by the
 				// pick tolerance to stay selectable.
 				if (Bounds.Width == 0.0 || Bounds.Height == 0.0)
@@ -865,14 +865,14 @@ namespace Geometry
 		public override void OnPointChanged(int index, Point3D delta)
 		{
 			base.OnPointChanged(index, delta);
-			int num = (int)Children[index].GetTag();
-			Point3D point = Points[num];
+			int pointIndex = (int)Children[index].GetTag();
+			Point3D point = Points[pointIndex];
 			SpinningShape.SetX(ref point, point.X + delta.X, 947, 946);
 			PririTra.Script.Layer.SetPointY(ref point, point.Y + delta.Y, 997, 1015);
-			Points[num] = point;
+			Points[pointIndex] = point;
 			Children[index].SetPosition(point);
 			// Moving the last point keeps the label on the horizontal through that point.
-			if (num == Points.Count - 1)
+			if (pointIndex == Points.Count - 1)
 			{
 				// The second point only sets a horizontal direction; the 10.0 offset is arbitrary
 				// as long as it is non-zero.
@@ -909,14 +909,14 @@ namespace Geometry
 				OnReset();
 			}
 			List<Point3D> list = new List<Point3D>();
-			int num = 0;
+			int markerIndex = 0;
 			foreach (ShapeMarker item in Children)
 			{
-				if (num != index)
+				if (markerIndex != index)
 				{
 					list.Add(item.GetPosition());
 				}
-				num++;
+				markerIndex++;
 			}
 			return list;
 		}
@@ -1127,10 +1127,10 @@ namespace Geometry
 				foreach (Polyline3D item in list)
 				{
 					XPoint[] array = new XPoint[item.Count];
-					int num = 0;
+					int pointIndex = 0;
 					foreach (Point3D point in item)
 					{
-						array[num++] = ToPdfPointFromXY(point.X, point.Y, unit, scale);
+						array[pointIndex++] = ToPdfPointFromXY(point.X, point.Y, unit, scale);
 					}
 					// A closed leader is drawn as one polygon, an open one as separate segments.
 					if (DimensionAnnotation.ArePointsEqual(array[0], array[array.Length - 1], 105, 26))

@@ -584,28 +584,28 @@ namespace Geometry
             this.color = FileInfoHelper.ReadColor(reader);
             this.isTessellated = reader.ReadBoolean();
             this.elementCount = reader.ReadInt32();
-            int num = 0;
-            for (int num2 = reader.ReadInt32(); num2 > 0; num2--)
+            int totalPointCount = 0;
+            for (int remainingPolylines = reader.ReadInt32(); remainingPolylines > 0; remainingPolylines--)
             {
                 var List = new List<Point>();
                 // Each point takes more than one byte, so an element size of 1 is only a lower
                 // bound on the bytes needed. It still rejects counts that the remaining stream
                 // could never hold.
-                int num6 = ReadCount(reader, 1);
-                num += num6;
-                for (int num3 = 0; num3 < num6; num3++)
+                int pointCount = ReadCount(reader, 1);
+                totalPointCount += pointCount;
+                for (int pointIndex = 0; pointIndex < pointCount; pointIndex++)
                 {
                     List.Add(FileInfoHelper.ReadPoint(reader));
                 }
                 this.polylines.Add(List);
             }
-            for (int num4 = reader.ReadInt32(); num4 > 0; num4--)
+            for (int remainingRanges = reader.ReadInt32(); remainingRanges > 0; remainingRanges--)
             {
-                int num5 = ReadCount(reader, sizeof(int));
-                int[] array = new int[num5];
-                for (int num6 = 0; num6 < num5; num6++)
+                int rangeLength = ReadCount(reader, sizeof(int));
+                int[] array = new int[rangeLength];
+                for (int entryIndex = 0; entryIndex < rangeLength; entryIndex++)
                 {
-                    array[num6] = reader.ReadInt32();
+                    array[entryIndex] = reader.ReadInt32();
                 }
                 this.indexRanges.Add(array);
             }
@@ -614,19 +614,19 @@ namespace Geometry
             {
                 extraVertices[i] = reader.ReadDouble();
             }
-            int num7 = reader.ReadInt32();
-            for (int num4 = 0; num4 < num7; num4++)
+            int indexDataCount = reader.ReadInt32();
+            for (int dataIndex = 0; dataIndex < indexDataCount; dataIndex++)
             {
-                int num5 = ReadCount(reader, sizeof(int));
-                int[] array = new int[num5];
-                for (int num6 = 0; num6 < num5; num6++)
+                int dataLength = ReadCount(reader, sizeof(int));
+                int[] array = new int[dataLength];
+                for (int entryIndex = 0; entryIndex < dataLength; entryIndex++)
                 {
-                    array[num6] = reader.ReadInt32();
+                    array[entryIndex] = reader.ReadInt32();
                 }
                 this.indexData.Add(array);
             }
             // Sized from the point counts read above plus the extra vertices, which follow the outline points.
-            this.mesh = this.vertexBuffers.CreatePointMesh(num + extraVertices.Length, this.vertexBuffers.Context.VertexFormat, true);
+            this.mesh = this.vertexBuffers.CreatePointMesh(totalPointCount + extraVertices.Length, this.vertexBuffers.Context.VertexFormat, true);
             foreach (List<Point> current in this.polylines)
             {
                 this.vertexBuffers.SetVertexData(this.mesh, this.ToVertices(current));
@@ -731,23 +731,23 @@ namespace Geometry
             foreach (int[] current4 in owner.indexRanges)
             {
                 writer.Write(current4.Length);
-                foreach (int num in current4)
+                foreach (int rangeValue in current4)
                 {
-                    writer.Write(num);
+                    writer.Write(rangeValue);
                 }
             }
             writer.Write(owner.extraVertices.Length);
-            foreach (double num2 in owner.extraVertices)
+            foreach (double coordinate in owner.extraVertices)
             {
-                writer.Write(num2);
+                writer.Write(coordinate);
             }
             writer.Write(owner.indexData.Count);
             foreach (int[] current5 in owner.indexData)
             {
                 writer.Write(current5.Length);
-                foreach (int num3 in current5)
+                foreach (int dataValue in current5)
                 {
-                    writer.Write(num3);
+                    writer.Write(dataValue);
                 }
             }
         }

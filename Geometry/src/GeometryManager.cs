@@ -199,8 +199,8 @@ namespace Geometry
 				buffer = this.GetBuffer (slot);
 				// Packs the color as ARGB, one byte each, high to low. For example, A=255, R=16,
 				// G=32, B=48 gives 0xFF102030.
-				int num = (color.A & 255) << 24 | (color.R & 255) << 16 | (color.G & 255) << 8 | (color.B & 255);
-				buffer.Load (slot, num);
+				int argb = (color.A & 255) << 24 | (color.R & 255) << 16 | (color.G & 255) << 8 | (color.B & 255);
+				buffer.Load (slot, argb);
 			}
 		}
 
@@ -212,49 +212,49 @@ namespace Geometry
 			if (slot.Offset == buffer.GetCount () && buffer.GetCursor () == buffer.GetCount ()) {
 				buffer.Draw (topology);
 			} else {
-				int num;
+				int vertexCount;
 				// This clamps the vertex count to what has been written so far. For example, Index
 				// 10, Offset 8 and cursor 15 give 5 vertices, not 8.
 				if (slot.Offset + slot.Index > buffer.GetCursor ()) {
-					num = buffer.GetCursor () - slot.Index;
+					vertexCount = buffer.GetCursor () - slot.Index;
 				} else {
-					num = slot.Offset;
+					vertexCount = slot.Offset;
 				}
 				if (topology == this.Context.PointList ()) {
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
-						num
+						vertexCount
 					});
 				} else if (topology == this.Context.LineList ()) {
 					// The second value is derived from the vertex count. Line lists use num / 2,
 					// so 7 vertices give 3 lines and the spare vertex is ignored.
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
-						num / 2
+						vertexCount / 2
 					});
 				} else if (topology == this.Context.LineStrip () && buffer.GetCursor () > 1) {
 					// A strip of n vertices has n - 1 segments. This branch needs the cursor past
 					// 1.
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
-						num - 1
+						vertexCount - 1
 					});
 				} else if (topology == this.Context.TriangleList ()) {
 					// A triangle list uses num / 3, so 10 vertices give 3 triangles.
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
-						num / 3
+						vertexCount / 3
 					});
 				} else if (topology == this.Context.TriangleStrip ()) {
 					// A strip of n vertices has n - 2 triangles, so 5 vertices give 3.
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
-						num - 2
+						vertexCount - 2
 					});
 				} else if (topology == this.Context.DirectXCapsQuery ()) {
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
-						num - 2
+						vertexCount - 2
 					});
 				}
 			}

@@ -340,8 +340,8 @@ namespace Geometry
 		public double ComputeCutHeight(double size, double depth, Alignment mode)
 		{
 			layoutDepth = depth;
-			int num = 1000;
-			int num2 = 1000;
+			int facesUntilTick = 1000;
+			int tickInterval = 1000;
 			List<Edge2> list = new List<Edge2>();
 			foreach (FaceGroup item in solids)
 			{
@@ -372,8 +372,8 @@ namespace Geometry
 			bounds2D = list[0].ComputeBounds2D();
 			// Cell size starts at a tenth of size; for size 50 that is 5.0. Zero falls back to a
 			// tenth of CurveMath.DefaultLength.
-			double num3 = size / 10.0;
-			double num4 = num3;
+			double tenthOfSize = size / 10.0;
+			double initialCellSize = tenthOfSize;
 			foreach (Edge2 item6 in list)
 			{
 				// A face whose 2D bounds throw is logged and left out of the union instead of
@@ -387,21 +387,21 @@ namespace Geometry
 					Logger.Log(ex.Message);
 				}
 			}
-			if (num4 == 0.0)
+			if (initialCellSize == 0.0)
 			{
-				num4 = CurveMath.DefaultLength * 0.1;
+				initialCellSize = CurveMath.DefaultLength * 0.1;
 			}
-			if (num3 == 0.0)
+			if (tenthOfSize == 0.0)
 			{
-				num3 = CurveMath.DefaultLength * 0.1;
+				tenthOfSize = CurveMath.DefaultLength * 0.1;
 			}
-			cellSize = Math.Min(num4, num3);
-			bool flag = true;
+			cellSize = Math.Min(initialCellSize, tenthOfSize);
+			bool keepSizing = true;
 			ulong maxCells = 1000000uL;
 			// Loops until the grid has at least one column and row and at most a million cells.
 			// Each failed attempt grows the cell by 10%, so a 1000 x 2000 grid of 1.0 cells
 			// becomes 1.1 cells, about 910 x 1819.
-			while (flag)
+			while (keepSizing)
 			{
 				bool failed;
 				try
@@ -444,7 +444,7 @@ namespace Geometry
 						}
 						if ((ulong)((long)columnCount * (long)rowCount) <= maxCells)
 						{
-							flag = false;
+							keepSizing = false;
 						}
 					}
 				}
@@ -457,7 +457,7 @@ namespace Geometry
 				{
 					if (!failed && columnCount > 0 && rowCount > 0 && (ulong)((long)columnCount * (long)rowCount) <= maxCells)
 					{
-						flag = false;
+						keepSizing = false;
 					}
 				}
 				catch
@@ -488,13 +488,13 @@ namespace Geometry
 					Rect rect = current.ComputeBounds2D();
 					// The cell range is clamped to the grid and its upper ends are exclusive, so a
 					// face touching the bounds edge stays in range.
-					int num5 = Math.Max(0, (int)((rect.X - bounds2D.X) / cellSize));
-					int num6 = Math.Max(0, (int)((rect.Y - bounds2D.Y) / cellSize));
-					int num7 = Math.Min(columnCount, (int)((rect.Right - bounds2D.X) / cellSize) + 1);
-					int num8 = Math.Min(rowCount, (int)((rect.Bottom - bounds2D.Y) / cellSize) + 1);
-					for (int i = num5; i < num7; i++)
+					int firstColumn = Math.Max(0, (int)((rect.X - bounds2D.X) / cellSize));
+					int firstRow = Math.Max(0, (int)((rect.Y - bounds2D.Y) / cellSize));
+					int endColumn = Math.Min(columnCount, (int)((rect.Right - bounds2D.X) / cellSize) + 1);
+					int endRow = Math.Min(rowCount, (int)((rect.Bottom - bounds2D.Y) / cellSize) + 1);
+					for (int i = firstColumn; i < endColumn; i++)
 					{
-						for (int j = num6; j < num8; j++)
+						for (int j = firstRow; j < endRow; j++)
 						{
 							if (cellLists[i] == null)
 							{
@@ -513,10 +513,10 @@ namespace Geometry
 						}
 					}
 					// Every 1000 indexed faces BoundsMath.Tick is called once.
-					if (num-- == 0)
+					if (facesUntilTick-- == 0)
 					{
 						BoundsMath.Tick();
-						num = num2;
+						facesUntilTick = tickInterval;
 					}
 				}
 			}
@@ -553,18 +553,18 @@ namespace Geometry
 				return true;
 			}
 			LinkedListNode<Edge2> linkedListNode = cell.First;
-			double num = linkedListNode.Value.VertexA.Z;
+			double firstZ = linkedListNode.Value.VertexA.Z;
 			while (true)
 			{
-				if (linkedListNode.Value.VertexA.Z != num)
+				if (linkedListNode.Value.VertexA.Z != firstZ)
 				{
 					return false;
 				}
-				if (linkedListNode.Value.VertexB.Z != num)
+				if (linkedListNode.Value.VertexB.Z != firstZ)
 				{
 					return false;
 				}
-				if (linkedListNode.Value.VertexC.Z == num)
+				if (linkedListNode.Value.VertexC.Z == firstZ)
 				{
 					linkedListNode = linkedListNode.Next;
 					if (linkedListNode == null)
@@ -740,9 +740,9 @@ namespace Geometry
 				{
 					// The solid list is replaced wholesale; a count of zero leaves it empty and
 					// solids[0] then throws.
-					int num = reader.ReadInt32();
+					int solidCount = reader.ReadInt32();
 					solids.Clear();
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < solidCount; i++)
 					{
 						FaceGroup group = new FaceGroup();
 						group.ReadFrom(reader);

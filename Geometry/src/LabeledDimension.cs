@@ -675,7 +675,7 @@ namespace Geometry
 			}
 			// Minimum screen-independent spacing between intermediate handles: at zoom 2 and a
 			// marker size of 4 this is 0.5 * 4 * 2.5 = 5 units.
-			double num = 1.0 / Zoom * RingMarker.DefaultSize() * 2.5;
+			double markerSpacing = 1.0 / Zoom * RingMarker.DefaultSize() * 2.5;
 			var point = Points.FirstPoint();
 			var marker = new RingMarker(point, Context);
 			marker.Tag(0);
@@ -684,7 +684,7 @@ namespace Geometry
 			// it is at least num away from the last point that got one.
 			for (var i = 0; i < Points.Count - 1; i++)
 			{
-				if (VectorMath.Distance(Points[i], point) >= num)
+				if (VectorMath.Distance(Points[i], point) >= markerSpacing)
 				{
 					marker = new RingMarker(Points[i], Context);
 					marker.Tag(i);
@@ -919,15 +919,15 @@ namespace Geometry
 			base.OnPointChanged(index, delta);
 			// Handles are thinned out, so the handle index differs from the point index; the
 			// handle tag holds the real point index.
-			int num = (int)Handles[index].Tag();
-			Point3D point = Points[num];
+			int pointIndex = (int)Handles[index].Tag();
+			Point3D point = Points[pointIndex];
 			point.X = point.X + delta.X;
 			point.Y = point.Y + delta.Y;
-			Points[num] = point;
+			Points[pointIndex] = point;
 			Handles[index].MoveTo(point);
 			// Moving the last point keeps the text on the horizontal line through that point, so
 			// the label stays level with the leader end.
-			if (num == Points.Count - 1)
+			if (pointIndex == Points.Count - 1)
 			{
 				Line2 line = new Line2(Points.LastPoint(), new Point3D(this.textPosition.X + 10.0, Points.LastPoint().Y, 0.0));
 				this.textPosition = line.ProjectPoint(this.textPosition);
@@ -965,14 +965,14 @@ namespace Geometry
 				this.OnChildrenChanged();
 			}
 			var list = new List<Point3D>();
-			int num = 0;
+			int handleIndex = 0;
 			foreach (RingMarker marker in Handles)
 			{
-				if (num != index)
+				if (handleIndex != index)
 				{
 					list.Add(marker.Position());
 				}
-				num++;
+				handleIndex++;
 			}
 			return list;
 		}
@@ -1014,14 +1014,14 @@ namespace Geometry
 			textPosition = new Point3D(textPosition.X + delta.X, textPosition.Y + delta.Y, 0.0);
 			underlineStart = new Point3D(underlineStart.X + delta.X, underlineStart.Y + delta.Y, 0.0);
 			underlineEnd = new Point3D(underlineEnd.X + delta.X, underlineEnd.Y + delta.Y, 0.0);
-			int num = 0;
+			int pointIndex = 0;
 			int count = Points.Count;
-			while (num < count)
+			while (pointIndex < count)
 			{
-				Point3D point3D = Points[num];
+				Point3D point3D = Points[pointIndex];
 				var item = new Point3D(point3D.X + delta.X, point3D.Y + delta.Y, point3D.Z + delta.Z);
-				Points[num] = item;
-				num++;
+				Points[pointIndex] = item;
+				pointIndex++;
 			}
 			this.IsDirty = false;
 			this.NeedsUpdate = true;
@@ -1128,10 +1128,10 @@ namespace Geometry
 				foreach (PointList stroke in list)
 				{
 					XPoint[] array = new XPoint[stroke.Count];
-					int num = 0;
+					int pointIndex = 0;
 					foreach (Point3D point in stroke)
 					{
-						array[num++] = this.ToPageCoords(point.X, point.Y, unit, scale);
+						array[pointIndex++] = this.ToPageCoords(point.X, point.Y, unit, scale);
 					}
 					// A stroke whose first and last points coincide is drawn as a closed outline;
 					// an empty stroke would fail here.
@@ -1141,9 +1141,9 @@ namespace Geometry
 					}
 					else
 					{
-						for (num = 0; num < array.Length - 1; num++)
+						for (pointIndex = 0; pointIndex < array.Length - 1; pointIndex++)
 						{
-							graphics.DrawLine(pen, array[num], array[num + 1]);
+							graphics.DrawLine(pen, array[pointIndex], array[pointIndex + 1]);
 						}
 					}
 				}
@@ -1156,14 +1156,14 @@ namespace Geometry
 			}
 			foreach (XPoint[] array2 in this.arrowPolygons)
 			{
-				var array3 = new XPoint[array2.Length];
-				int num2 = 0;
-				while (num2 < array3.Length)
+				var pagePolygon = new XPoint[array2.Length];
+				int vertexIndex = 0;
+				while (vertexIndex < pagePolygon.Length)
 				{
-					array3[num2] = this.ToPageOffset(array2[num2], unit, scale);
-					num2++;
+					pagePolygon[vertexIndex] = this.ToPageOffset(array2[vertexIndex], unit, scale);
+					vertexIndex++;
 				}
-				graphics.DrawPolygon(brush, array3, XFillMode.Winding);
+				graphics.DrawPolygon(brush, pagePolygon, XFillMode.Winding);
 			}
 			if (text == null)
 			{

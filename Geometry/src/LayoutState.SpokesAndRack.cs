@@ -27,18 +27,18 @@ namespace Geometry
                 this.EndUpdate();
                 return list;
             }
-            double num = width;
+            double spokeWidth = width;
             // The inner circle's radius is 1.5 * width, so the spoke edges, which sit width / 2
             // from the axis, always cross it.
-            double num2 = width / 2.0 + num;
-            double num3 = radius;
+            double innerRadius = width / 2.0 + spokeWidth;
+            double outerRadius = radius;
             double angle = 360.0 / count;
-            Line2 line = new Line2(new Point3D(0.0, num / 2.0, 0.0), new Point3D(10.0, num / 2.0, 0.0));
-            Point3D[] array = line.IntersectCircle(point3D, num2);
-            Point3D[] array2 = line.IntersectCircle(point3D, num3);
-            Line2 line2 = new Line2(new Point3D(0.0, 0.0 - num / 2.0, 0.0), new Point3D(10.0, 0.0 - num / 2.0, 0.0));
-            Point3D[] array3 = line2.IntersectCircle(point3D, num2);
-            Point3D[] array4 = line2.IntersectCircle(point3D, num3);
+            Line2 line = new Line2(new Point3D(0.0, spokeWidth / 2.0, 0.0), new Point3D(10.0, spokeWidth / 2.0, 0.0));
+            Point3D[] array = line.IntersectCircle(point3D, innerRadius);
+            Point3D[] array2 = line.IntersectCircle(point3D, outerRadius);
+            Line2 line2 = new Line2(new Point3D(0.0, 0.0 - spokeWidth / 2.0, 0.0), new Point3D(10.0, 0.0 - spokeWidth / 2.0, 0.0));
+            Point3D[] array3 = line2.IntersectCircle(point3D, innerRadius);
+            Point3D[] array4 = line2.IntersectCircle(point3D, outerRadius);
             // Both edge lines must cross both circles twice. Otherwise nothing is drawn and the
             // list is empty.
             if (array.Length != 2 || array2.Length != 2)
@@ -86,29 +86,29 @@ namespace Geometry
         /// </summary>
         public Shape2 BuildPetals(double module, int teethCount, double angle, double heightFactor, double offset)
         {
-            double num = 0.01;
-            double num2 = module;
+            double angleStepUnit = 0.01;
+            double toothModule = module;
             // Tooth height above the 2 * module base line is (heightFactor - 1) * module.
-            double num3 = heightFactor - 1.0;
+            double tipHeightFactor = heightFactor - 1.0;
             Point3D origin = default(Point3D);
-            Point3D point3D = PointMath.Polar(origin, angle - 90.0, 2.0 * num2);
-            Line2 line = new Line2(new Point3D(0.0, 2.0 * num2, 0.0), new Point3D(10.0, 2.0 * num2, 0.0));
+            Point3D point3D = PointMath.Polar(origin, angle - 90.0, 2.0 * toothModule);
+            Line2 line = new Line2(new Point3D(0.0, 2.0 * toothModule, 0.0), new Point3D(10.0, 2.0 * toothModule, 0.0));
             Line2 flankLine = new Line2(origin, point3D);
             point3D = line.Intersect(flankLine);
-            Point3D point3D2 = PointMath.Polar(PointMath.Midpoint(origin, point3D), 0.0, Math.PI * num2 / 4.0);
+            Point3D point3D2 = PointMath.Polar(PointMath.Midpoint(origin, point3D), 0.0, Math.PI * toothModule / 4.0);
             Point3D point3D3 = new Point3D(CoordinateReader.ReadPointX(ref point3D2, 521, 622), MainWindow.ReadPointY(ref point3D2, 835, 877) + 10.0, 0.0);
             Line2 line2 = new Line2(point3D2, point3D3);
             // This is the tooth tip line, at 2 * module + (heightFactor - 1) * module.
-            Line2 line3 = new Line2(new Point3D(0.0, 2.0 * num2 + num3 * num2, 0.0), new Point3D(10.0, 2.0 * num2 + num3 * num2, 0.0));
+            Line2 line3 = new Line2(new Point3D(0.0, 2.0 * toothModule + tipHeightFactor * toothModule, 0.0), new Point3D(10.0, 2.0 * toothModule + tipHeightFactor * toothModule, 0.0));
             point3D = line3.Intersect(flankLine);
             // The mirror line is vertical, so reflecting the tip and origin gives the opposite
             // flank of a symmetric tooth.
             Point3D point3D4 = line2.Reflect(point3D);
             Point3D point3D5 = line2.Reflect(origin);
-            Line2 pitchLine = new Line2(new Point3D(0.0, num2, 0.0), new Point3D(10.0, num2, 0.0));
+            Line2 pitchLine = new Line2(new Point3D(0.0, toothModule, 0.0), new Point3D(10.0, toothModule, 0.0));
             pitchLine.Intersect(flankLine);
             Point3D point3D6 = pitchLine.Intersect(new Line2(point3D4, point3D5));
-            Point3D point3D7 = PointMath.Polar(point3D6, 0.0, Math.PI * num2 / 4.0);
+            Point3D point3D7 = PointMath.Polar(point3D6, 0.0, Math.PI * toothModule / 4.0);
             Point3D point3D8 = new Point3D(CoordinateReader.ReadPointX(ref point3D7, 702, 729) + CoordinateReader.ReadPointX(ref point3D7, 4, 99) - CoordinateReader.ReadPointX(ref point3D5, 517, 610), 0.0, 0.0);
             List<Point3D> list = new List<Point3D>();
             list.Add(origin);
@@ -119,22 +119,22 @@ namespace Geometry
             Point3D point3D10 = point3D8;
             Point3D point3D11 = PointMath.Midpoint(point3D9, point3D10);
             point3D11 = new Line2(point3D4, point3D5).PerpendicularThrough(point3D5).Intersect(new Line2(point3D11, new Point3D(CoordinateReader.ReadPointX(ref point3D11, 602, 573), MainWindow.ReadPointY(ref point3D11, 188, 146) + 10.0, 0.0)));
-            double num4 = CurveMath.ToRadians(360.0 - PointMath.Angle(point3D11, point3D9));
-            double num5 = CurveMath.ToRadians(360.0 - PointMath.Angle(point3D11, point3D10));
+            double sampleAngle = CurveMath.ToRadians(360.0 - PointMath.Angle(point3D11, point3D9));
+            double endAngle = CurveMath.ToRadians(360.0 - PointMath.Angle(point3D11, point3D10));
             // The arc is sampled in steps of 0.01 * 20 = 0.2 radians. At least one point is always
             // added, and the last sample can stop short of the end angle before point3D8 closes
             // the arc.
             while (true)
             {
-                list.Add(new Point3D(PointMath.Distance(point3D11, point3D9) * ScriptPlotter.CosOrSqrt(num4, 75, 39) + CoordinateReader.ReadPointX(ref point3D11, 913, 1014), PointMath.Distance(point3D11, point3D9) * Layer.Sine(num4, 401, 402) + MainWindow.ReadPointY(ref point3D11, 752, 734), 0.0));
-                num4 += num * 20.0;
-                if (num4 >= num5)
+                list.Add(new Point3D(PointMath.Distance(point3D11, point3D9) * ScriptPlotter.CosOrSqrt(sampleAngle, 75, 39) + CoordinateReader.ReadPointX(ref point3D11, 913, 1014), PointMath.Distance(point3D11, point3D9) * Layer.Sine(sampleAngle, 401, 402) + MainWindow.ReadPointY(ref point3D11, 752, 734), 0.0));
+                sampleAngle += angleStepUnit * 20.0;
+                if (sampleAngle >= endAngle)
                 {
                     break;
                 }
             }
             list.Add(point3D8);
-            double num6 = (double)Math.PI * num2;
+            double pitch = (double)Math.PI * toothModule;
             List<Point3D> list2 = new List<Point3D>();
             // Copies are taken from the single-tooth list before the copies are appended, so each
             // copy is shifted only once.
@@ -143,7 +143,7 @@ namespace Geometry
                 foreach (Point3D item in list)
                 {
                     Point3D point = item;
-                    list2.Add(new Point3D(CoordinateReader.ReadPointX(ref point, 27, 124) + (double)i * num6, MainWindow.ReadPointY(ref point, 48, 30), 0.0));
+                    list2.Add(new Point3D(CoordinateReader.ReadPointX(ref point, 27, 124) + (double)i * pitch, MainWindow.ReadPointY(ref point, 48, 30), 0.0));
                 }
             }
             list.AddRange(list2);
@@ -151,10 +151,10 @@ namespace Geometry
             // the first point. Otherwise the polyline stays open at the base.
             if (offset > 0.0)
             {
-                for (int num7 = 0; num7 < list.Count; num7++)
+                for (int pointIndex = 0; pointIndex < list.Count; pointIndex++)
                 {
-                    Point3D point3D12 = list[num7];
-                    list[num7] = new Point3D(CoordinateReader.ReadPointX(ref point3D12, 921, 1022), MainWindow.ReadPointY(ref point3D12, 780, 802) + offset, 0.0);
+                    Point3D point3D12 = list[pointIndex];
+                    list[pointIndex] = new Point3D(CoordinateReader.ReadPointX(ref point3D12, 921, 1022), MainWindow.ReadPointY(ref point3D12, 780, 802) + offset, 0.0);
                 }
                 list.Add(new Point3D(list[list.Count - 1].X, 0.0, 0.0));
                 list.Add(new Point3D(0.0, 0.0, 0.0));
