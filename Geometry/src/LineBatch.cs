@@ -98,14 +98,14 @@ namespace Geometry
 			// Two vertices per stored pair, so 3 pairs give a 6-entry array, written in pair order
 			// as start then end.
 			ColoredVertex[] array = new ColoredVertex[this.pointPairs.Count * 2];
-			int num2 = 0;
-			for (int num3 = 0; num3 < this.pointPairs.Count; num3++)
+			int vertexIndex = 0;
+			for (int pairIndex = 0; pairIndex < this.pointPairs.Count; pairIndex++)
 			{
-				array[num2++] = new ColoredVertex(this.pointPairs[num3][0], this.color);
-				array[num2++] = new ColoredVertex(this.pointPairs[num3][1], this.color);
+				array[vertexIndex++] = new ColoredVertex(this.pointPairs[pairIndex][0], this.color);
+				array[vertexIndex++] = new ColoredVertex(this.pointPairs[pairIndex][1], this.color);
 				// Only pairs whose points differ get a CachedArcs entry, so arcs can be shorter
 				// than pointPairs.
-				this.AddSegment(this.pointPairs[num3][0], this.pointPairs[num3][1]);
+				this.AddSegment(this.pointPairs[pairIndex][0], this.pointPairs[pairIndex][1]);
 			}
 			this.mesh = this.manager.CreatePointMesh(array.Length, this.manager.Context.VertexFormat, true);
 			this.manager.SetVertexData<ColoredVertex>(this.mesh, array);

@@ -62,12 +62,12 @@ namespace Geometry
 			// Angle is flipped to 360 minus the math angle, so the edited value runs the other way
 			// round; a result of exactly 360 is folded to 0 so a horizontal segment shows 0, not
 			// 360.
-			double num = 360.0 - VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint());
-			if (num.Equals(360.0))
+			double angle = 360.0 - VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint());
+			if (angle.Equals(360.0))
 			{
-				num = 0.0;
+				angle = 0.0;
 			}
-			return num;
+			return angle;
 		}
 
 		private double GetLength()
@@ -81,12 +81,12 @@ namespace Geometry
 			{
 			case 0:
 			{
-				double num = ModelBase.ToDouble(value, this.Points[0].X);
-				if (num != this.Points[0].X)
+				double startX = ModelBase.ToDouble(value, this.Points[0].X);
+				if (startX != this.Points[0].X)
 				{
 					// Editing one coordinate sets Z to 0, so a segment edited here always lies in
 					// the XY plane.
-					Point3D point = new Point3D(num, this.Points[0].Y, 0.0);
+					Point3D point = new Point3D(startX, this.Points[0].Y, 0.0);
 					if (!point.Equals(this.Points[0]))
 					{
 						// OnInvalidated runs before the point changes and OnChanged runs after it,
@@ -101,10 +101,10 @@ namespace Geometry
 			}
 			case 1:
 			{
-				double num = ModelBase.ToDouble(value, this.Points[0].Y);
-				if (num != this.Points[0].Y)
+				double startY = ModelBase.ToDouble(value, this.Points[0].Y);
+				if (startY != this.Points[0].Y)
 				{
-					Point3D point = new Point3D(this.Points[0].X, num, 0.0);
+					Point3D point = new Point3D(this.Points[0].X, startY, 0.0);
 					if (!point.Equals(this.Points[0]))
 					{
 						this.OnInvalidated();
@@ -116,10 +116,10 @@ namespace Geometry
 			}
 			case 2:
 			{
-				double num = ModelBase.ToDouble(value, this.Points[1].X);
-				if (num != this.Points[1].X)
+				double endX = ModelBase.ToDouble(value, this.Points[1].X);
+				if (endX != this.Points[1].X)
 				{
-					Point3D point = new Point3D(num, this.Points[1].Y, 0.0);
+					Point3D point = new Point3D(endX, this.Points[1].Y, 0.0);
 					if (!point.Equals(this.Points[1]))
 					{
 						this.OnInvalidated();
@@ -131,10 +131,10 @@ namespace Geometry
 			}
 			case 3:
 			{
-				double num = ModelBase.ToDouble(value, this.Points[1].Y);
-				if (num != this.Points[1].Y)
+				double endY = ModelBase.ToDouble(value, this.Points[1].Y);
+				if (endY != this.Points[1].Y)
 				{
-					Point3D point = new Point3D(this.Points[1].X, num, 0.0);
+					Point3D point = new Point3D(this.Points[1].X, endY, 0.0);
 					if (!point.Equals(this.Points[1]))
 					{
 						this.OnInvalidated();
@@ -146,13 +146,13 @@ namespace Geometry
 			}
 			case 4:
 			{
-				double num = ModelBase.ToDouble(value, this.GetLength());
-				if (this.GetLength() != num)
+				double length = ModelBase.ToDouble(value, this.GetLength());
+				if (this.GetLength() != length)
 				{
 					// Changing the length keeps the start point and the current direction and
 					// moves only the end point. For example, a segment from (0,0) to (3,4) with
 					// length 10 ends at (6,8).
-					Point3D point2 = VectorMath.PolarPoint(this.Points.StartPoint(), VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint()), num);
+					Point3D point2 = VectorMath.PolarPoint(this.Points.StartPoint(), VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint()), length);
 					if (!point2.Equals(this.Points[1]))
 					{
 						this.OnInvalidated();
@@ -164,16 +164,16 @@ namespace Geometry
 			}
 			case 5:
 			{
-				double num = ModelBase.ToDouble(value, this.GetAngle());
-				if (num != this.GetAngle())
+				double angle = ModelBase.ToDouble(value, this.GetAngle());
+				if (angle != this.GetAngle())
 				{
 					// An entry of 360 is stored as 0 so it matches what GetAngle reports and does
 					// not count as a new value on the next edit.
-					num = ((num == 360.0) ? 0.0 : num);
+					angle = ((angle == 360.0) ? 0.0 : angle);
 					// The inverse of GetAngle: the entered angle is turned back with 360 minus num
 					// and the current length is kept, so only the end point moves and the start
 					// point stays fixed.
-					Point3D point2 = VectorMath.PolarPoint(this.Points.StartPoint(), 360.0 - num, VectorMath.Distance(this.Points.StartPoint(), this.Points.EndPoint()));
+					Point3D point2 = VectorMath.PolarPoint(this.Points.StartPoint(), 360.0 - angle, VectorMath.Distance(this.Points.StartPoint(), this.Points.EndPoint()));
 					if (!point2.Equals(this.Points[1]))
 					{
 						this.OnInvalidated();
@@ -258,12 +258,12 @@ namespace Geometry
 			case 5:
 			{
 				// Same sum as GetAngle, so the shown angle and the edited angle agree.
-				double num = 360.0 - VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint());
-				if (num.Equals(360.0))
+				double angle = 360.0 - VectorMath.Angle(this.Points.StartPoint(), this.Points.EndPoint());
+				if (angle.Equals(360.0))
 				{
-					num = 0.0;
+					angle = 0.0;
 				}
-				return num;
+				return angle;
 			}
 			case 8:
 				return this.HasCache;

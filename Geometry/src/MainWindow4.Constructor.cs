@@ -140,14 +140,14 @@ namespace Geometry
                 {
                     try
                     {
-                        int num;
+                        int waitProcessId;
                         // The argument after this option is read as a process id; the constructor
                         // then blocks until no process with that id is found, so a still-running
                         // earlier instance holds up start-up. A value of -1 skips the wait, and a
                         // parse failure is swallowed by the empty catch.
-                        if ((num = AssimpModel.ParseIntValue(this.DrawingHost[++i], 222, 225)) != -1)
+                        if ((waitProcessId = AssimpModel.ParseIntValue(this.DrawingHost[++i], 222, 225)) != -1)
                         {
-                            while (AlternateItemSet.FindProcessById(num, 976, 1017) != null)
+                            while (AlternateItemSet.FindProcessById(waitProcessId, 976, 1017) != null)
                             {
                                 BoundsMath.Wait();
                             }

@@ -35,17 +35,17 @@ namespace Geometry
                 // is true; otherwise the file is streamed one line at a time.
                 if (this.idleTimer.HasPendingBytes())
                 {
-                    bool flag = true;
+                    bool keepSending = true;
                     string[] lines = ElementFinder.ReadAllLines(path, this.idleTimer.Encoding(), 850, 876);
                     List<byte> byteList = new List<byte>();
                     int lineIndex = 0;
                     int packetNumber = 0;
-                    while (lineIndex < lines.Length && flag)
+                    while (lineIndex < lines.Length && keepSending)
                     {
                         packetNumber++;
                         // Each packet is closed by the size check below, which compares against
                         // the full PendingCount, or by reaching the end of the lines.
-                        while (flag)
+                        while (keepSending)
                         {
                             if (lineIndex >= lines.Length)
                             {
@@ -81,7 +81,7 @@ namespace Geometry
                                         DelayHelper.Sleep(250);
                                 }
                                 if (lastResult == MessageBoxResult.Cancel)
-                                    flag = false;
+                                    keepSending = false;
                                 Initializer.DoEvents();
                                 // The break ends the inner loop, and the outer loop then stops too
                                 // because every line has been consumed.
@@ -115,7 +115,7 @@ namespace Geometry
                                 if (messageBoxResult == MessageBoxResult.Yes)
                                     this.LogResult(buffer, packetNumber);
                                 if (messageBoxResult == MessageBoxResult.Cancel)
-                                    flag = false;
+                                    keepSending = false;
                                 Initializer.DoEvents();
                                 break;
                             }

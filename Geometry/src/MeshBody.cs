@@ -106,12 +106,12 @@ namespace Geometry
 					continue;
 				}
 				Vector3[] array = new Vector3[list.Count];
-				int num = 0;
+				int pointIndex = 0;
 				foreach (Point3D point3D in list)
 				{
 					// Z is negated when moving into the drawing space, e.g. a point (1, 2, 5)
 					// becomes (1, 2, -5).
-					array[num++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
+					array[pointIndex++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
 				}
 				rebuilt.Add(array);
 			}
@@ -155,10 +155,10 @@ namespace Geometry
 				return;
 			}
 			Vector3[] array = new Vector3[list.Count];
-			int num = 0;
+			int pointIndex = 0;
 			foreach (Point3D point3D in list)
 			{
-				array[num++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
+				array[pointIndex++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
 			}
 			// The strip list is locked because drawing iterates it under the same lock.
 			lock (this)

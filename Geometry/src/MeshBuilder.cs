@@ -77,30 +77,30 @@ namespace Geometry
             {
                 // The color is converted once and stamped on every vertex, so the whole mesh takes
                 // a single flat color.
-                int num = RectComparer.ToArgb(this.color);
+                int argb = RectComparer.ToArgb(this.color);
                 // Three vertices per triangle, no index sharing; checked makes a huge triangle
                 // count throw instead of wrapping to a small size. An empty list asks for zero
                 // vertices.
                 this.vertexBuffer = this.device.AllocateSharedMesh(checked(this.triangles.Count * 3), this.format.SourceBlend, false);
                 int index = 0;
-                var array = new Face2[checked(this.triangles.Count * 3)];
+                var vertices = new Face2[checked(this.triangles.Count * 3)];
                 using (List<GeometryBuffer2>.Enumerator enumerator = this.triangles.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
                         GeometryBuffer2 current = enumerator.Current;
-                        array[index++] = new Face2(current.Corner1, current.Corner4, num);
-                        array[index++] = new Face2(current.Corner2, current.Corner5, num);
-                        array[index++] = new Face2(current.Corner3, current.Corner6, num);
+                        vertices[index++] = new Face2(current.Corner1, current.Corner4, argb);
+                        vertices[index++] = new Face2(current.Corner2, current.Corner5, argb);
+                        vertices[index++] = new Face2(current.Corner3, current.Corner6, argb);
                     }
                 }
-                this.device.UploadData<Face2>(this.vertexBuffer, array);
+                this.device.UploadData<Face2>(this.vertexBuffer, vertices);
             }
             else
             {
                 this.vertexBuffer = this.device.AllocateStaticMesh(checked(this.triangles.Count * 3), this.format.SourceBlend, false);
                 int index = 0;
-                var array = new Triangle2[checked(this.triangles.Count * 3)];
+                var vertices = new Triangle2[checked(this.triangles.Count * 3)];
                 using (List<GeometryBuffer2>.Enumerator enumerator2 = this.triangles.GetEnumerator())
                 {
                     while (enumerator2.MoveNext())
@@ -108,12 +108,12 @@ namespace Geometry
                         GeometryBuffer2 current2 = enumerator2.Current;
                         // Each triangle supplies its own texture coordinates per corner, paired
                         // with position and normal in the same order as the colored path.
-                        array[index++] = new Triangle2(current2.Corner1, current2.Corner4, current2.TexCoordA);
-                        array[index++] = new Triangle2(current2.Corner2, current2.Corner5, current2.TexCoordB);
-                        array[index++] = new Triangle2(current2.Corner3, current2.Corner6, current2.TexCoordC);
+                        vertices[index++] = new Triangle2(current2.Corner1, current2.Corner4, current2.TexCoordA);
+                        vertices[index++] = new Triangle2(current2.Corner2, current2.Corner5, current2.TexCoordB);
+                        vertices[index++] = new Triangle2(current2.Corner3, current2.Corner6, current2.TexCoordC);
                     }
                 }
-                this.device.UploadData<Triangle2>(this.vertexBuffer, array);
+                this.device.UploadData<Triangle2>(this.vertexBuffer, vertices);
             }
             this.isBuilt = true;
         }

@@ -59,8 +59,8 @@ namespace Geometry
 		/// </summary>
 		public virtual void Dispose()
 		{
-			bool flag = Building;
-			if (!flag)
+			bool disposeStarted = Building;
+			if (!disposeStarted)
 			{
 				// Building is set before the wait so that a Refresh starting now skips its
 				// dispatch loop and no new traversal begins while buffers are released.
@@ -78,8 +78,8 @@ namespace Geometry
 				foreach (ItemPresenter item in Parts)
 				{
 					Target.RemoveMesh(item.Model);
-					bool flag2 = item.Target != null;
-					if (flag2)
+					bool hasTarget = item.Target != null;
+					if (hasTarget)
 					{
 						Batch.ReleaseBuffer(item.Target);
 					}
@@ -94,8 +94,8 @@ namespace Geometry
 		/// </summary>
 		public void Refresh()
 		{
-			bool flag = Building;
-			if (!flag)
+			bool disposeStarted = Building;
+			if (!disposeStarted)
 			{
 				this.Traversing = true;
 				foreach (ItemPresenter item in Parts)
@@ -115,8 +115,8 @@ namespace Geometry
 		public static MeshBuilder2 Build(VertexBufferManager manager, Rect3D bounds, MeshPart shape, int color = -13158601)
 		{
 			MeshBuilder2 builder = new MeshBuilder2(manager, shape);
-			bool flag = shape == MeshPart.Wireframe;
-			if (flag)
+			bool isWireframe = shape == MeshPart.Wireframe;
+			if (isWireframe)
 			{
 				{
 					ItemPresenter item = new ItemPresenter(manager);
@@ -166,8 +166,8 @@ namespace Geometry
 			}
 			// This check is not else-linked to the Flat check, but one shape value can match only
 			// one branch.
-			bool flag2 = shape == MeshPart.Shaded;
-			if (flag2)
+			bool isShaded = shape == MeshPart.Shaded;
+			if (isShaded)
 			{
 				ItemPresenter item2 = new ItemPresenter(manager);
 				builder.GetParts().Add(item2);
@@ -221,8 +221,8 @@ namespace Geometry
 				item2.Model = builder.Target.CreateFanMesh(array2.Length, manager.Context.VertexFormat, true);
 				builder.Target.SetVertexData<ColoredLine>(item2.Model, array2);
 			}
-			bool flag3 = shape == MeshPart.Flat;
-			if (flag3)
+			bool isFlat = shape == MeshPart.Flat;
+			if (isFlat)
 			{
 				ItemPresenter item3 = new ItemPresenter(manager);
 				builder.GetParts().Add(item3);

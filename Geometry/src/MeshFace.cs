@@ -296,44 +296,44 @@ namespace Geometry
 			Vector3D vector3D = _P1 - this._P1;
 			// num is the signed distance to the plane scaled by the normal length, and num2 is how
 			// far the segment moves along the normal. Their ratio is the segment parameter t.
-			double num = -Vector3D.DotProduct(_knorm, vector3D);
-			double num2 = Vector3D.DotProduct(_knorm, direction);
+			double planeDistance = -Vector3D.DotProduct(_knorm, vector3D);
+			double normalStep = Vector3D.DotProduct(_knorm, direction);
 			// A segment parallel to the plane, within CurveMath.hw, has no single crossing point
 			// and is treated as a miss.
-			if (Math.Abs(num2) < CurveMath.hw)
+			if (Math.Abs(normalStep) < CurveMath.hw)
 			{
 				return false;
 			}
-			double num8 = num / num2;
+			double segmentParameter = planeDistance / normalStep;
 			// Only t in [0, 1] lies between the two end points. For example, num = 3 and num2 = 4
 			// give t = 0.75.
-			if (num8 < 0.0)
+			if (segmentParameter < 0.0)
 			{
 				return false;
 			}
-			if (num8 > 1.0)
+			if (segmentParameter > 1.0)
 			{
 				return false;
 			}
-			Vector3D vector3D3 = PointMath.AsVector(_P1) + direction * num8;
+			Vector3D vector3D3 = PointMath.AsVector(_P1) + direction * segmentParameter;
 			intersection.X = vector3D3.X;
 			intersection.Y = vector3D3.Y;
 			intersection.Z = vector3D3.Z;
 			Vector3D p = vector3D3 - PointMath.AsVector(this._P1);
-			double num3 = Vector3D.DotProduct(p, _u);
-			double num4 = Vector3D.DotProduct(p, _v);
+			double pointDotU = Vector3D.DotProduct(p, _u);
+			double pointDotV = Vector3D.DotProduct(p, _v);
 			// This is the shared denominator of the barycentric solve. It is zero only when the
 			// edges are parallel, which the zero-normal check above already excludes.
-			double num5 = _uv * _uv - _uu * _vv;
-			double num6 = (_uv * num4 - _vv * num3) / num5;
+			double denominator = _uv * _uv - _uu * _vv;
+			double weightU = (_uv * pointDotV - _vv * pointDotU) / denominator;
 			// num6 and num7 are the weights along _u and _v. The point is inside the triangle when
 			// both are at least 0 and their sum is at most 1. Points on an edge count as hits.
-			if (num6 < 0.0 || num6 > 1.0)
+			if (weightU < 0.0 || weightU > 1.0)
 			{
 				return false;
 			}
-			double num7 = (_uv * num3 - _uu * num4) / num5;
-			if (num7 < 0.0 || num6 + num7 > 1.0)
+			double weightV = (_uv * pointDotU - _uu * pointDotV) / denominator;
+			if (weightV < 0.0 || weightU + weightV > 1.0)
 			{
 				return false;
 			}
@@ -348,13 +348,13 @@ namespace Geometry
 		{
 			if (_rect3D.IsEmpty)
 			{
-				double num = Math.Min(Math.Min(_P1.X, _P2.X), _P3.X);
-				double num2 = Math.Min(Math.Min(_P1.Y, _P2.Y), _P3.Y);
-				double num3 = Math.Min(Math.Min(_P1.Z, _P2.Z), _P3.Z);
-				double num4 = Math.Max(Math.Max(_P1.X, _P2.X), _P3.X);
-				double num5 = Math.Max(Math.Max(_P1.Y, _P2.Y), _P3.Y);
-				double num6 = Math.Max(Math.Max(_P1.Z, _P2.Z), _P3.Z);
-				_rect3D = new Rect3D(num, num2, num3, num4 - num, num5 - num2, num6 - num3);
+				double minX = Math.Min(Math.Min(_P1.X, _P2.X), _P3.X);
+				double minY = Math.Min(Math.Min(_P1.Y, _P2.Y), _P3.Y);
+				double minZ = Math.Min(Math.Min(_P1.Z, _P2.Z), _P3.Z);
+				double maxX = Math.Max(Math.Max(_P1.X, _P2.X), _P3.X);
+				double maxY = Math.Max(Math.Max(_P1.Y, _P2.Y), _P3.Y);
+				double maxZ = Math.Max(Math.Max(_P1.Z, _P2.Z), _P3.Z);
+				_rect3D = new Rect3D(minX, minY, minZ, maxX - minX, maxY - minY, maxZ - minZ);
 			}
 			return _rect3D;
 		}
@@ -390,13 +390,13 @@ namespace Geometry
 			_hasSecondCut = false;
 			_hasPlane = false;
 			Point3D[] array = new Point3D[0];
-			double num = CurveGeometry.ProjectedDistance(_P1, origin, normal, offset);
-			double num2 = CurveGeometry.ProjectedDistance(_P2, origin, normal, offset);
-			double num3 = CurveGeometry.ProjectedDistance(_P3, origin, normal, offset);
-			bool flag = false;
+			double distanceP1 = CurveGeometry.ProjectedDistance(_P1, origin, normal, offset);
+			double distanceP2 = CurveGeometry.ProjectedDistance(_P2, origin, normal, offset);
+			double distanceP3 = CurveGeometry.ProjectedDistance(_P3, origin, normal, offset);
+			bool firstCutFound = false;
 			// Math.Sign returns 0 for a corner lying exactly on the plane, so such a corner counts
 			// as a side of its own and can mark an edge as cut.
-			if (Math.Sign(num) != Math.Sign(num2))
+			if (Math.Sign(distanceP1) != Math.Sign(distanceP2))
 			{
 				array = new Point3D[2];
 				if (CurveGeometry.IntersectLines(origin, normal, _P1, _P2, ref array[0]) != CurveGeometry.IntersectionKind.Intersection)
@@ -404,11 +404,11 @@ namespace Geometry
 					return new Point3D[0];
 				}
 				_hasBoundingBoxes = true;
-				flag = true;
+				firstCutFound = true;
 			}
-			if (Math.Sign(num) != Math.Sign(num3))
+			if (Math.Sign(distanceP1) != Math.Sign(distanceP3))
 			{
-				if (flag)
+				if (firstCutFound)
 				{
 					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[1]) != CurveGeometry.IntersectionKind.Intersection)
 					{
@@ -426,7 +426,7 @@ namespace Geometry
 					_hasBoundingRectangles = true;
 				}
 			}
-			if (Math.Sign(num3) != Math.Sign(num2))
+			if (Math.Sign(distanceP3) != Math.Sign(distanceP2))
 			{
 				if (CurveGeometry.IntersectLines(origin, normal, _P3, _P2, ref array[1]) != CurveGeometry.IntersectionKind.Intersection)
 				{

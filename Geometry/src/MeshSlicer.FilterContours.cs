@@ -55,7 +55,7 @@ namespace Geometry
         local.ResetCache();
       // The minimum area is a tenth of a tool-radius circle. For example, radius 2 gives 0.1 × π ×
       // 4 ≈ 1.257, so any contour whose bounding box is smaller than that is dropped.
-      double num = this.radius * this.radius * Math.PI * 0.1;
+      double areaLimit = this.radius * this.radius * Math.PI * 0.1;
       for (int index = 0; index < contours.Count; ++index)
       {
         // Contours with one segment or none are never removed by the area tests.
@@ -65,7 +65,7 @@ namespace Geometry
           double width = SortKeyComparer.GetRectEdge(ref rect1, 698, 684);
           Rect rect2 = contours[index].ComputeBounds();
           double height = TimelineView.GetRectDimension(ref rect2, 141, 186);
-          if (width * height < num)
+          if (width * height < areaLimit)
             contours.RemoveAt(index--);
         }
       }
@@ -77,7 +77,7 @@ namespace Geometry
         double height1 = TimelineView.GetRectDimension(ref rect3, 104, 95);
         // With inversion on, a contour whose bounding box exceeds the outer contour's box by more
         // than 5% is dropped.
-        num = width1 * height1 * 1.05;
+        areaLimit = width1 * height1 * 1.05;
         for (int index = 0; index < contours.Count; ++index)
         {
           if (contours[index].Count > 1)
@@ -86,7 +86,7 @@ namespace Geometry
             double width = SortKeyComparer.GetRectEdge(ref rect1, 225, 247);
             Rect rect4 = contours[index].ComputeBounds();
             double height = TimelineView.GetRectDimension(ref rect4, 812, 795);
-            if (width * height > num)
+            if (width * height > areaLimit)
               contours.RemoveAt(index--);
           }
         }
@@ -166,25 +166,25 @@ namespace Geometry
     private bool AreParallel(ArcSegment first, ArcSegment second)
     {
       Point3D point3D1 = first.GetEndPoint();
-      double num1 = ScriptPanel2.ReadPointX(ref point3D1, 459, 494);
+      double firstEndX = ScriptPanel2.ReadPointX(ref point3D1, 459, 494);
       Point3D point3D2 = first.GetStartPoint();
-      double num2 = num1 - ScriptPanel2.ReadPointX(ref point3D2, 348, 377);
+      double firstDeltaX = firstEndX - ScriptPanel2.ReadPointX(ref point3D2, 348, 377);
       Point3D point3D3 = first.GetEndPoint();
-      double num3 = PropertyEditorWindow.ReadPointY(ref point3D3, 305, 257);
+      double firstEndY = PropertyEditorWindow.ReadPointY(ref point3D3, 305, 257);
       Point3D point3D4 = first.GetStartPoint();
-      double num4 = num3 - PropertyEditorWindow.ReadPointY(ref point3D4, 476, 492);
+      double firstDeltaY = firstEndY - PropertyEditorWindow.ReadPointY(ref point3D4, 476, 492);
       Point3D point3D5 = second.GetEndPoint();
-      double num5 = ScriptPanel2.ReadPointX(ref point3D5, 56, 29);
+      double secondEndX = ScriptPanel2.ReadPointX(ref point3D5, 56, 29);
       Point3D point3D6 = second.GetStartPoint();
-      double num6 = num5 - ScriptPanel2.ReadPointX(ref point3D6, 715, 750);
+      double secondDeltaX = secondEndX - ScriptPanel2.ReadPointX(ref point3D6, 715, 750);
       Point3D point3D7 = second.GetEndPoint();
-      double num7 = PropertyEditorWindow.ReadPointY(ref point3D7, 819, 771);
+      double secondEndY = PropertyEditorWindow.ReadPointY(ref point3D7, 819, 771);
       Point3D point3D8 = second.GetStartPoint();
-      double num8 = point3D8.Y;
-      double num9 = num7 - num8;
+      double secondStartY = point3D8.Y;
+      double secondDeltaY = secondEndY - secondStartY;
       // This is the 2D cross product of the two direction vectors; Z is ignored. Zero means
       // parallel, and BaseCost is the tolerance.
-      return System.Math.Abs(num2 * num9 - num6 * num4) < this.BaseCost;
+      return System.Math.Abs(firstDeltaX * secondDeltaY - secondDeltaX * firstDeltaY) < this.BaseCost;
     }
 
     private bool IsLeftOf(ArcSegment first, ArcSegment second)
@@ -200,11 +200,11 @@ namespace Geometry
 
     private bool IsInsideTriangle(Point3D first, Point3D second, Point3D point)
     {
-      double num1 = ArcSegment.ApplyTrig(ScriptPanel2.ReadPointX(ref first, 564, 529) - ScriptPanel2.ReadPointX(ref second, 969, 1004), 222, 138);
-      double num2 = ArcSegment.ApplyTrig(PropertyEditorWindow.ReadPointY(ref first, 368, 320) - PropertyEditorWindow.ReadPointY(ref second, 908, 956), 696, 748);
+      double spanX = ArcSegment.ApplyTrig(ScriptPanel2.ReadPointX(ref first, 564, 529) - ScriptPanel2.ReadPointX(ref second, 969, 1004), 222, 138);
+      double spanY = ArcSegment.ApplyTrig(PropertyEditorWindow.ReadPointY(ref first, 368, 320) - PropertyEditorWindow.ReadPointY(ref second, 908, 956), 696, 748);
       // The test runs on whichever axis the two points span more widely. Either order of first and
       // second is accepted, and bounds are inclusive.
-      if (num1 > num2)
+      if (spanX > spanY)
       {
         if (ScriptPanel2.ReadPointX(ref first, 280, 317) <= ScriptPanel2.ReadPointX(ref point, 306, 279) && ScriptPanel2.ReadPointX(ref point, 106, 79) <= ScriptPanel2.ReadPointX(ref second, 829, 792))
           return true;

@@ -18,8 +18,8 @@ namespace Geometry {
 			if (polygon.Count < 2) {
 				return polygon;
 			}
-			bool flag = offset >= 0;
-			double num = 1.5707963267948966 - CurveGeometry.Tolerance;
+			bool keepDirection = offset >= 0;
+			double angleTolerance = 1.5707963267948966 - CurveGeometry.Tolerance;
 			if (this.hasLoop) {
 				if (ItemEditorWindow.PointsDiffer(polygon.Last().GetStartPoint(), polygon.First().GetStartPoint(), 30, 0x6a)
 					|| ItemEditorWindow.PointsDiffer(polygon.Last().GetEndPoint(), polygon.First().GetEndPoint(), 0x182, 0x1f6)) {
@@ -29,24 +29,24 @@ namespace Geometry {
 				}
 			}
 			Polygon2 item = new Polygon2();
-			int num2 = 1;
-			while (num2 < polygon.Count) {
-				ArcSegment previous = polygon[num2 - 1];
-				ArcSegment current = polygon[num2];
-				this.BuildSegments(previous, current, this.contour[previous.GetOrdinal()].GetEndPoint(), num, flag, item);
+			int segmentIndex = 1;
+			while (segmentIndex < polygon.Count) {
+				ArcSegment previous = polygon[segmentIndex - 1];
+				ArcSegment current = polygon[segmentIndex];
+				this.BuildSegments(previous, current, this.contour[previous.GetOrdinal()].GetEndPoint(), angleTolerance, keepDirection, item);
 				this.ThrottleUpdate();
-				num2++;
+				segmentIndex++;
 			}
 			if (!this.hasLoop) {
 				// An open path gets no pair beyond the last segment, so it is copied in unchanged.
 				item.Add(polygon.Last().Clone());
 			}
-			int num6 = 1;
-			while (num6 < item.Count) {
+			int joinedIndex = 1;
+			while (joinedIndex < item.Count) {
 				// Chain each segment's start to the previous segment's end so the rebuilt path has
 				// no gaps; index 0 is skipped because it has no predecessor.
-				item[num6].InitStartPoint(item[num6 - 1].GetEndPoint());
-				num6++;
+				item[joinedIndex].InitStartPoint(item[joinedIndex - 1].GetEndPoint());
+				joinedIndex++;
 			}
 			if (this.hasLoop) {
 				item[0].InitStartPoint(item.Last().GetEndPoint());

@@ -66,7 +66,7 @@ namespace Geometry
 			{
 				return;
 			}
-			bool flag = stroke.IsClosedLoop();
+			bool wasClosed = stroke.IsClosedLoop();
 			ArcSegment previous = stroke[0];
 			for (int i = 1; i < stroke.Count; i++)
 			{
@@ -85,7 +85,7 @@ namespace Geometry
 			}
 			// On a closed loop the last and first segments meet at the seam, so a parallel pair
 			// there is merged the same way and the first segment removed.
-			if (stroke.Count > 1 && flag && stroke.Last().IsLine() && stroke.First().IsLine() && AreParallel(stroke.Last(), stroke.First()))
+			if (stroke.Count > 1 && wasClosed && stroke.Last().IsLine() && stroke.First().IsLine() && AreParallel(stroke.Last(), stroke.First()))
 			{
 				stroke.Last().InitEndPoint(stroke.First().GetEndPoint());
 				stroke.RemoveAt(0);
@@ -132,7 +132,7 @@ namespace Geometry
 			}
 			// Removing pieces can open a closed loop: a real gap is bridged with a new line, a
 			// negligible one is closed by moving the first start point.
-			if (stroke.Count > 1 && flag && !stroke.IsClosedLoop())
+			if (stroke.Count > 1 && wasClosed && !stroke.IsClosedLoop())
 			{
 				ArcSegment gap = new ArcSegment(stroke.Last().GetEndPoint(), stroke.First().GetStartPoint(), null);
 				if (gap.GetLength() > CurveGeometry.Tolerance)
@@ -152,22 +152,22 @@ namespace Geometry
 			{
 				MergeSegments(item);
 			}
-			int num = 0;
-			while (num < paths.Count)
+			int pathIndex = 0;
+			while (pathIndex < paths.Count)
 			{
-				if (paths[num].Count == 0)
+				if (paths[pathIndex].Count == 0)
 				{
 					// num-- cancels the following num++, so the index stays on the element that
 					// moved into this slot.
-					paths.RemoveAt(num--);
+					paths.RemoveAt(pathIndex--);
 				}
-				num++;
+				pathIndex++;
 			}
 		}
 
 		private void MergeSegments(Polygon2 chain)
 		{
-			double num = CurveGeometry.Tolerance * 100.0;
+			double minLength = CurveGeometry.Tolerance * 100.0;
 			for (int i = 0; i < chain.Count; i++)
 			{
 				ArcSegment segment = chain[i];
@@ -188,11 +188,11 @@ namespace Geometry
 					}
 				}
 			}
-			bool flag = chain.IsClosedLoop();
+			bool wasClosed = chain.IsClosedLoop();
 			int j = 0;
 			while (j < chain.Count)
 			{
-				if (chain[j].GetLength() < num)
+				if (chain[j].GetLength() < minLength)
 				{
 					if (j < chain.Count - 1)
 					{
@@ -204,7 +204,7 @@ namespace Geometry
 			}
 			// Unlike NormalizeStroke, a seam opened here is always closed by snapping the first
 			// start point, never by adding a line.
-			if (chain.Count > 1 && flag && !chain.IsClosedLoop())
+			if (chain.Count > 1 && wasClosed && !chain.IsClosedLoop())
 			{
 				chain.First().SetStartPoint(chain.Last().GetEndPoint());
 			}
@@ -213,12 +213,12 @@ namespace Geometry
 		private QuadRectNode<ArcSegment> BuildPointIndex(Polygon2 chain)
 		{
 			QuadRectNode<ArcSegment> index = new QuadRectNode<ArcSegment>(chain.ComputeBounds(), 0);
-			int num = 0;
+			int ordinal = 0;
 			foreach (ArcSegment item in chain)
 			{
-				item.SetOrdinal(num);
+				item.SetOrdinal(ordinal);
 				index.Insert(item, item.GetBounds());
-				num++;
+				ordinal++;
 			}
 			return index;
 		}

@@ -130,10 +130,10 @@ namespace Geometry
 			{
 				text = global::Geometry.ArcSegment.JoinParts(text, "{0}, {1:N0}", this.Targets[i], 491, 418);
 			}
-			string text2 = this.Positions[0].ToString();
+			string positionsText = this.Positions[0].ToString();
 			for (int j = 1; j < this.Positions.Length; j++)
 			{
-				text2 = global::Geometry.ArcSegment.JoinParts(text2, "{0}, {1:N3}", this.Positions[j], 764, 693);
+				positionsText = global::Geometry.ArcSegment.JoinParts(positionsText, "{0}, {1:N3}", this.Positions[j], 764, 693);
 			}
 			// The frame counters are divided by 60.0 before printing. For example, 120 AccelFrames
 			// prints as 2.
@@ -151,7 +151,7 @@ namespace Geometry
 				this.StepCount,
 				this.CurrentStep,
 				(double)this.RemainingFrames / 60.0,
-				text2,
+				positionsText,
 				this.Cycles
 			});
 		}
@@ -467,8 +467,8 @@ namespace Geometry
 		/// </summary>
 		public bool MoveAxesTo(int axisCount, int[] axes, int speed)
 		{
-			bool flag = this.Motion.MoveAxes(axisCount, axes, speed);
-			if (flag)
+			bool moved = this.Motion.MoveAxes(axisCount, axes, speed);
+			if (moved)
 			{
 				if (this.UsesAbsolutePositioning())
 				{
@@ -490,7 +490,7 @@ namespace Geometry
 					this.LastMoveDistance = (double)speed;
 				}
 			}
-			return flag;
+			return moved;
 		}
 
 		public void FlushBuffers()

@@ -56,7 +56,7 @@ namespace Geometry
                 while (item != null)
                 {
                     LinkedListNode<LinkedListNode<ArcSegment>> node = list2.First;
-                    bool flag = false;
+                    bool inserted = false;
 
                     while (node != null)
                     {
@@ -67,7 +67,7 @@ namespace Geometry
                         // past the scan line.
                         if (NodeComparer.GetRectX(ref nodeBounds, 340, 358) > NodeComparer.GetRectX(ref itemBounds, 247, 197))
                         {
-                            flag = true;
+                            inserted = true;
                             list2.AddBefore(node, item);
                             // Setting the cursor to the last node makes the following node.Next
                             // null, which ends the scan once the item has been inserted, so each
@@ -78,7 +78,7 @@ namespace Geometry
                         node = node.Next;
                     }
 
-                    if (!flag)
+                    if (!inserted)
                     {
                         list2.AddLast(item);
                     }
@@ -87,12 +87,12 @@ namespace Geometry
                 }
 
                 ControlHelpers.Initialize();
-                bool flag2 = true;
+                bool keepSweeping = true;
                 double yd = TimelineView.GetRectDimension(ref rect, 456, 510);
                 List<LinkedListNode<ArcSegment>> list3 = new List<LinkedListNode<ArcSegment>>();
-                bool flag3 = false;
+                bool contourSplit = false;
 
-                while (flag2 && !this.CancelRequested)
+                while (keepSweeping && !this.CancelRequested)
                 {
                     list3.Clear();
 
@@ -117,14 +117,14 @@ namespace Geometry
                         }
                     }
 
-                    bool flag4 = false;
+                    bool madeProgress = false;
 
-                    for (int k = 0; k < list3.Count && !flag4 && !flag3 && !this.CancelRequested; k++)
+                    for (int k = 0; k < list3.Count && !madeProgress && !contourSplit && !this.CancelRequested; k++)
                     {
                         LinkedListNode<ArcSegment> node4 = list3[k];
                         ArcSegment gx = node4.Value;
 
-                        for (int m = k + 1; m < list3.Count && !flag4 && !this.CancelRequested; m++)
+                        for (int m = k + 1; m < list3.Count && !madeProgress && !this.CancelRequested; m++)
                         {
                             LinkedListNode<ArcSegment> node5 = list3[m];
                             ArcSegment gy = node5.Value;
@@ -162,7 +162,7 @@ namespace Geometry
                                     foreach (var part in contour_potential)
                                         stack.Push(part);
 
-                                    flag3 = true;
+                                    contourSplit = true;
                                     break;
                                 }
                             }
@@ -187,7 +187,7 @@ namespace Geometry
                                     foreach (var part in contour_potential)
                                         stack.Push(part);
 
-                                    flag3 = true;
+                                    contourSplit = true;
                                     break;
                                 }
                             }
@@ -223,7 +223,7 @@ namespace Geometry
                                     {
                                         // flag4 stops both pair loops, so after a cut no further
                                         // pairs are tested against the changed list.
-                                        flag4 = true;
+                                        madeProgress = true;
 
                                         List<Outline2> merged_potential = this.MergeContours(contour, node4, node5, firstParts, secondParts);
 
@@ -232,7 +232,7 @@ namespace Geometry
                                             foreach (var part in merged_potential)
                                                 stack.Push(part);
 
-                                            flag3 = true;
+                                            contourSplit = true;
                                             break;
                                         }
                                     }
@@ -244,7 +244,7 @@ namespace Geometry
                     // When nothing was cut in this pass, the scan line moves to the X value of the
                     // first segment beyond it. If no such segment exists, flag4 stays false and
                     // the sweep ends.
-                    if (!flag4)
+                    if (!madeProgress)
                     {
                         for (LinkedListNode<LinkedListNode<ArcSegment>> node = list2.First; node != null; node = node.Next)
                         {
@@ -253,7 +253,7 @@ namespace Geometry
                             {
                                 System.Windows.Rect nextBounds = node.Value.Value.GetBounds();
                                 yd = NodeComparer.GetRectX(ref nextBounds, 448, 498);
-                                flag4 = true;
+                                madeProgress = true;
                                 break;
                             }
                         }
@@ -261,12 +261,12 @@ namespace Geometry
 
                     // The sweep repeats while the scan line advanced or a cut was tried, but it
                     // ends as soon as the contour has been split.
-                    flag2 = flag4 && !flag3;
+                    keepSweeping = madeProgress && !contourSplit;
                 }
 
                 // Only a contour that was never split is final output. Split contours survive only
                 // through their pieces on the stack.
-                if (!flag3)
+                if (!contourSplit)
                 {
                     list.Add(contour);
                 }

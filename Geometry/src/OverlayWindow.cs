@@ -168,62 +168,62 @@ namespace Geometry
 
         private void AddRow(int index)
         {
-            object obj = this.source.GetAttribute(index);
+            object attributeValue = this.source.GetAttribute(index);
             string text = this.source.GetLabel(index);
             // A null label skips the row entirely, so this index gets no editor.
             if (text == null)
             {
                 return;
             }
-            string text2;
+            string shownLabel;
             if (!this.showIndex)
             {
-                text2 = text;
+                shownLabel = text;
             }
             else
             {
-                text2 = TextFormatter.ReplacePlaceholder(Localizer.ResourceLookup.GetTranslation(text), ". ", index.ToString(), 886, 798);
+                shownLabel = TextFormatter.ReplacePlaceholder(Localizer.ResourceLookup.GetTranslation(text), ". ", index.ToString(), 886, 798);
             }
-            string text3 = text2;
+            string rowLabel = shownLabel;
             IValueProvider provider = this.source as IValueProvider;
             // The provider checks come first, so they take precedence over the value's runtime
             // type.
             if (provider != null && provider.IsEntryHidden(index))
             {
-                this.PageView.AddColorProperty(text3, obj, index);
+                this.PageView.AddColorProperty(rowLabel, attributeValue, index);
             }
             else if (provider != null && provider.IsEntryReadOnly(index))
             {
-                this.PageView.AddDateProperty(text3, obj, index);
+                this.PageView.AddDateProperty(rowLabel, attributeValue, index);
             }
-            else if (obj is bool)
+            else if (attributeValue is bool)
             {
-                this.PageView.AddTextProperty(text3, obj, index);
+                this.PageView.AddTextProperty(rowLabel, attributeValue, index);
             }
-            else if (obj is string)
+            else if (attributeValue is string)
             {
-                this.PageView.AddChoiceProperty(text3, obj, index);
+                this.PageView.AddChoiceProperty(rowLabel, attributeValue, index);
             }
-            else if (obj is Color)
+            else if (attributeValue is Color)
             {
-                this.PageView.AddNumberProperty(text3, obj, index);
+                this.PageView.AddNumberProperty(rowLabel, attributeValue, index);
             }
-            else if (obj is Array)
+            else if (attributeValue is Array)
             {
-                this.PageView.AddGroupProperty(text3, obj, index);
+                this.PageView.AddGroupProperty(rowLabel, attributeValue, index);
             }
-            else if (obj is Point3D)
+            else if (attributeValue is Point3D)
             {
-                string text4 = ValueConverter.ValueToString(obj, 816, 876);
+                string pointText = ValueConverter.ValueToString(attributeValue, 816, 876);
                 if (!this.showFullPoint)
                 {
-                    text4 = text4.Remove(text4.LastIndexOf(text4.Contains(";") ? ';' : ','));
+                    pointText = pointText.Remove(pointText.LastIndexOf(pointText.Contains(";") ? ';' : ','));
                 }
-                this.PageView.AddChoiceProperty(text3, text4, index);
+                this.PageView.AddChoiceProperty(rowLabel, pointText, index);
             }
-            else if (obj != null)
+            else if (attributeValue != null)
             {
-                this.PageView.AddChoiceProperty(text3, ValueConverter.ValueToString(obj, 256, 348), index);
+                this.PageView.AddChoiceProperty(rowLabel, ValueConverter.ValueToString(attributeValue, 256, 348), index);
             }
             if (this.source.HasFill())
             {
@@ -282,10 +282,10 @@ namespace Geometry
             this.lastVisibleCount = this.PageView.GetVisibleCount();
             // Chrome is the element size minus the grid's star row, i.e. everything outside the
             // row list.
-            double num = TrailVisual.GetElementSize(this, 1001, 906) - this.RootGrid.RowDefinitions[1].ActualHeight;
-            int num2 = Math.Max(2, Math.Min(this.PageView.GetVisibleCount(), this.maxRows));
-            double num3 = num + (double)this.PageView.GetRowHeight() * (double)num2 + this.PageView.Margin.Top + this.PageView.Margin.Bottom + 1.0;
-            this.Height = num3;
+            double chromeHeight = TrailVisual.GetElementSize(this, 1001, 906) - this.RootGrid.RowDefinitions[1].ActualHeight;
+            int rowCount = Math.Max(2, Math.Min(this.PageView.GetVisibleCount(), this.maxRows));
+            double windowHeight = chromeHeight + (double)this.PageView.GetRowHeight() * (double)rowCount + this.PageView.Margin.Top + this.PageView.Margin.Bottom + 1.0;
+            this.Height = windowHeight;
             this.PageView.RefreshLayout();
         }
 

@@ -33,8 +33,8 @@ namespace Geometry
 		/// </summary>
 		public bool MoveNext()
 		{
-			int num = index;
-			index = num + 1;
+			int previousIndex = index;
+			index = previousIndex + 1;
 			return index < owner.Count;
 		}
 	}

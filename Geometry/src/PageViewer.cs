@@ -139,14 +139,14 @@ namespace Geometry {
             // Usable width is the grid size minus the bar thickness, and the bar is counted only
             // when it is visible. A negative result is skipped so the list never gets a negative
             // size.
-            double num1 = RectDialog.GetElementDimension(this.contentGrid, 123, 75) - ((this.VerticalBarVisibility() == Visibility.Visible) ? BindingHelper.GetScrollBarWidth(this.horizontalScrollBar, 550, 541) : 0);
-            if (num1 >= 0) {
-                PathBuilder.SetWidth(this.listView, num1, 400, 508);
+            double listWidth = RectDialog.GetElementDimension(this.contentGrid, 123, 75) - ((this.VerticalBarVisibility() == Visibility.Visible) ? BindingHelper.GetScrollBarWidth(this.horizontalScrollBar, 550, 541) : 0);
+            if (listWidth >= 0) {
+                PathBuilder.SetWidth(this.listView, listWidth, 400, 508);
             }
             // Height follows the same rule, using the bar that sits in row 1.
-            double num2 = RectDialog.GetElementDimension(this.contentGrid, 683, 666) - ((this.HorizontalBarVisibility() == Visibility.Visible) ? BinaryHelper.GetScrollBarHeight(this.verticalScrollBar, 851, 883) : 0);
-            if (num2 >= 0) {
-                this.listView.Height = num2;
+            double listHeight = RectDialog.GetElementDimension(this.contentGrid, 683, 666) - ((this.HorizontalBarVisibility() == Visibility.Visible) ? BinaryHelper.GetScrollBarHeight(this.verticalScrollBar, 851, 883) : 0);
+            if (listHeight >= 0) {
+                this.listView.Height = listHeight;
             }
             this.UpdateLineNumbers();
         }
@@ -160,12 +160,12 @@ namespace Geometry {
         
         private void UpdateLineNumbers() {
             int ctrlLine = this.listView.ScrollOffset;
-            int num = this.listView.GetVisibleEnd();
+            int endLine = this.listView.GetVisibleEnd();
             // Start and end lines are written only when one of them differs. The margin is redrawn
             // on every call either way.
-            if (ctrlLine != this.lineNumberMargin.StartLine || num != this.lineNumberMargin.EndLine) {
+            if (ctrlLine != this.lineNumberMargin.StartLine || endLine != this.lineNumberMargin.EndLine) {
                 this.lineNumberMargin.StartLine = ctrlLine;
-                this.lineNumberMargin.EndLine = num;
+                this.lineNumberMargin.EndLine = endLine;
             }
             RenderHost.InvalidateElement(this.lineNumberMargin, 817, 845);
         }

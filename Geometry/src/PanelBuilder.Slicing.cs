@@ -15,28 +15,28 @@ namespace Geometry
             List<PathNode> list = new List<PathNode>();
             List<PathNode> list2 = new List<PathNode>();
             this.InvalidateMessage(DocumentManager.Catalog.GetString(StringDecoder.DecryptString4(1188681487)));
-            int num = 1000;
-            int num2 = 1000;
+            int facetsUntilYield = 1000;
+            int yieldInterval = 1000;
             Rect3D bounds = this.GetBounds(nodes);
             // Slab count is the Z extent over sliceHeight, rounded up below. Example: extent 10
             // with sliceHeight 3 gives 3, raised to 4 because 3 < 3.33. A sliceHeight of zero
             // makes the division infinite or NaN.
-            int num3 = (int)(PririTra.Script.Shape.GetSizeZ(ref bounds, 306, 315) / sliceHeight);
-            if (num3 < PririTra.Script.Shape.GetSizeZ(ref bounds, 846, 839) / sliceHeight)
+            int sliceCount = (int)(PririTra.Script.Shape.GetSizeZ(ref bounds, 306, 315) / sliceHeight);
+            if (sliceCount < PririTra.Script.Shape.GetSizeZ(ref bounds, 846, 839) / sliceHeight)
             {
-                num3++;
+                sliceCount++;
             }
-            double num4 = ChartPanel.SelectAxis(ref bounds, 650, 692);
+            double sliceBottomZ = ChartPanel.SelectAxis(ref bounds, 650, 692);
             // When not aligned to the bottom, the stack is shifted so the last slab ends at the
             // top of the bounds, and any partial slab falls at the bottom. Example: extent 10,
             // sliceHeight 3, four slabs span 12, so the first slab starts 2 below the minimum Z.
             if (!alignToBottom)
             {
-                num4 = ChartPanel.SelectAxis(ref bounds, 560, 526) + PririTra.Script.Shape.GetSizeZ(ref bounds, 884, 893) - num3 * sliceHeight;
+                sliceBottomZ = ChartPanel.SelectAxis(ref bounds, 560, 526) + PririTra.Script.Shape.GetSizeZ(ref bounds, 884, 893) - sliceCount * sliceHeight;
             }
-            for (int i = 0; i < num3; i++)
+            for (int i = 0; i < sliceCount; i++)
             {
-                Rect3D rect = new Rect3D(new Point3D(ChartPanel.SelectAxis(ref bounds, 280, 292), ChartPanel.SelectAxis(ref bounds, 120, 69), num4), new Size3D(ValueConverter.GetSizeX(ref bounds, 665, 657), ScriptWindow.GetSizeY(ref bounds, 420, 500), sliceHeight));
+                Rect3D rect = new Rect3D(new Point3D(ChartPanel.SelectAxis(ref bounds, 280, 292), ChartPanel.SelectAxis(ref bounds, 120, 69), sliceBottomZ), new Size3D(ValueConverter.GetSizeX(ref bounds, 665, 657), ScriptWindow.GetSizeY(ref bounds, 420, 500), sliceHeight));
                 foreach (PathNode node in this.Selected)
                 {
                     List<Layer2> outputs = node.GetOutputs();
@@ -48,7 +48,7 @@ namespace Geometry
                             // Vertices within this distance of the bottom plane are snapped onto
                             // it, so split points land exactly on the plane before the containment
                             // test.
-                            double num5 = 1E-12;
+                            double snapTolerance = 1E-12;
                             Polygon2 polygon = new Polygon2();
                             Polygon2 polygon2 = new Polygon2();
                             // A new shape is made for every slab even if no facet falls inside it,
@@ -58,10 +58,10 @@ namespace Geometry
                             // Three points at the slab's bottom height only fix a horizontal plane
                             // and its normal. The X and Y values 10 and 20 have no other role, and
                             // point3D3 lifts the same plane to the slab top.
-                            Point3D point3D2 = new Point3D(10.0, 10.0, num4);
-                            Point3D a = new Point3D(10.0, 20.0, num4);
-                            Point3D b = new Point3D(20.0, 10.0, num4);
-                            Point3D point3D3 = new Point3D(10.0, 10.0, num4 + sliceHeight);
+                            Point3D point3D2 = new Point3D(10.0, 10.0, sliceBottomZ);
+                            Point3D a = new Point3D(10.0, 20.0, sliceBottomZ);
+                            Point3D b = new Point3D(20.0, 10.0, sliceBottomZ);
+                            Point3D point3D3 = new Point3D(10.0, 10.0, sliceBottomZ + sliceHeight);
                             Vector3D v = Point3DExtensions.ToVector(Point3DExtensions.UnitNormal(point3D2, a, b));
                             foreach (Layer2 layer in outputs)
                             {
@@ -70,13 +70,13 @@ namespace Geometry
                                 Layer2 layer4 = new Layer2();
                                 foreach (Facet facet in layer)
                                 {
-                                    bool flag = GlyphCache.Rect3DContains(ref rect, facet.GetVertexA(), 139, 165);
-                                    bool flag2 = GlyphCache.Rect3DContains(ref rect, facet.GetVertexB(), 550, 520);
-                                    bool flag3 = GlyphCache.Rect3DContains(ref rect, facet.GetVertexC(), 763, 725);
+                                    bool vertexAInside = GlyphCache.Rect3DContains(ref rect, facet.GetVertexA(), 139, 165);
+                                    bool vertexBInside = GlyphCache.Rect3DContains(ref rect, facet.GetVertexB(), 550, 520);
+                                    bool vertexCInside = GlyphCache.Rect3DContains(ref rect, facet.GetVertexC(), 763, 725);
                                     // Facets wholly inside the slab are kept as they are. Any
                                     // other facet is split on the bottom plane first and on the
                                     // top plane in the second pass.
-                                    if (flag && flag2 && flag3)
+                                    if (vertexAInside && vertexBInside && vertexCInside)
                                     {
                                         layer3.Add(facet);
                                     }
@@ -107,10 +107,10 @@ namespace Geometry
                                     }
                                     // Every num2 facets (1000), ControlHelpers.Initialize is
                                     // called. The counter is shared by both passes and all shapes.
-                                    if (num-- == 0)
+                                    if (facetsUntilYield-- == 0)
                                     {
                                         ControlHelpers.Initialize();
-                                        num = num2;
+                                        facetsUntilYield = yieldInterval;
                                     }
                                 }
                                 // Second pass: snap to the bottom plane, test containment again,
@@ -118,7 +118,7 @@ namespace Geometry
                                 foreach (Facet facet2 in layer4)
                                 {
                                     Point3D vertex = facet2.GetVertexA();
-                                    if (ArcSegment.ApplyTrig(PageSummaryComparer.GetZ(ref vertex, 604, 561) - PageSummaryComparer.GetZ(ref point3D2, 892, 785), 458, 414) < num5)
+                                    if (ArcSegment.ApplyTrig(PageSummaryComparer.GetZ(ref vertex, 604, 561) - PageSummaryComparer.GetZ(ref point3D2, 892, 785), 458, 414) < snapTolerance)
                                     {
                                         vertex = facet2.GetVertexA();
                                         double x = ScriptPanel2.ReadPointX(ref vertex, 317, 280);
@@ -126,7 +126,7 @@ namespace Geometry
                                         facet2.SetVertexA(new Point3D(x, PropertyEditorWindow.ReadPointY(ref vertex, 13, 61), PageSummaryComparer.GetZ(ref point3D2, 911, 994)));
                                     }
                                     vertex = facet2.GetVertexB();
-                                    if (ArcSegment.ApplyTrig(PageSummaryComparer.GetZ(ref vertex, 806, 843) - PageSummaryComparer.GetZ(ref point3D2, 386, 495), 704, 660) < num5)
+                                    if (ArcSegment.ApplyTrig(PageSummaryComparer.GetZ(ref vertex, 806, 843) - PageSummaryComparer.GetZ(ref point3D2, 386, 495), 704, 660) < snapTolerance)
                                     {
                                         vertex = facet2.GetVertexB();
                                         double x = ScriptPanel2.ReadPointX(ref vertex, 143, 170);
@@ -134,17 +134,17 @@ namespace Geometry
                                         facet2.SetVertexB(new Point3D(x, PropertyEditorWindow.ReadPointY(ref vertex, 850, 866), PageSummaryComparer.GetZ(ref point3D2, 132, 233)));
                                     }
                                     vertex = facet2.GetVertexC();
-                                    if (ArcSegment.ApplyTrig(PageSummaryComparer.GetZ(ref vertex, 367, 258) - PageSummaryComparer.GetZ(ref point3D2, 97, 12), 727, 643) < num5)
+                                    if (ArcSegment.ApplyTrig(PageSummaryComparer.GetZ(ref vertex, 367, 258) - PageSummaryComparer.GetZ(ref point3D2, 97, 12), 727, 643) < snapTolerance)
                                     {
                                         vertex = facet2.GetVertexC();
                                         double x = ScriptPanel2.ReadPointX(ref vertex, 267, 302);
                                         vertex = facet2.GetVertexC();
                                         facet2.SetVertexC(new Point3D(x, PropertyEditorWindow.ReadPointY(ref vertex, 878, 862), PageSummaryComparer.GetZ(ref point3D2, 174, 195)));
                                     }
-                                    bool flag4 = GlyphCache.Rect3DContains(ref rect, facet2.GetVertexA(), 109, 67);
-                                    bool flag5 = GlyphCache.Rect3DContains(ref rect, facet2.GetVertexB(), 376, 342);
-                                    bool flag6 = GlyphCache.Rect3DContains(ref rect, facet2.GetVertexC(), 490, 452);
-                                    if (flag4 && flag5 && flag6)
+                                    bool snappedAInside = GlyphCache.Rect3DContains(ref rect, facet2.GetVertexA(), 109, 67);
+                                    bool snappedBInside = GlyphCache.Rect3DContains(ref rect, facet2.GetVertexB(), 376, 342);
+                                    bool snappedCInside = GlyphCache.Rect3DContains(ref rect, facet2.GetVertexC(), 490, 452);
+                                    if (snappedAInside && snappedBInside && snappedCInside)
                                     {
                                         layer3.Add(facet2);
                                     }
@@ -163,10 +163,10 @@ namespace Geometry
                                             }
                                         }
                                     }
-                                    if (num-- == 0)
+                                    if (facetsUntilYield-- == 0)
                                     {
                                         ControlHelpers.Initialize();
-                                        num = num2;
+                                        facetsUntilYield = yieldInterval;
                                     }
                                 }
                             }
@@ -210,7 +210,7 @@ namespace Geometry
                         }
                     }
                 }
-                num4 += sliceHeight;
+                sliceBottomZ += sliceHeight;
             }
             // The source shapes are removed only after all slabs are built, because the loop reads
             // this.Selected on every slab. A shape is added to list2 once per slab, so it can

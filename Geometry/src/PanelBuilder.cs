@@ -98,10 +98,10 @@ namespace Geometry
             {
                 // Depth testing is switched off only while the axes are drawn, so they stay
                 // visible through scene geometry; the caller's setting is restored afterwards.
-                bool flag = this.sceneContext.ZEnable;
+                bool depthTestWasEnabled = this.sceneContext.ZEnable;
                 this.sceneContext.ZEnable = false;
                 this.axisBuffer.SetIndexData(this.axisHandle, this.sceneContext.MagFilter);
-                this.sceneContext.ZEnable = flag;
+                this.sceneContext.ZEnable = depthTestWasEnabled;
             }
         }
 

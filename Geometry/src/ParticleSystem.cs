@@ -142,29 +142,29 @@ namespace Geometry
                 // The array holds 8 border vertices (four edges, two vertices each) plus 2 per
                 // line in each of the two grid directions. A count of 10 gives 8 + 40 = 48.
                 ColoredVertex[] lines = new ColoredVertex[8 + (this.particleCount * 4)];
-                int num = 0;
-                lines[num++] = new ColoredVertex(this.startPoint, this.lineColor);
-                lines[num++] = new ColoredVertex(point, this.lineColor);
-                lines[num++] = new ColoredVertex(point, this.lineColor);
-                lines[num++] = new ColoredVertex(this.endPoint, this.lineColor);
-                lines[num++] = new ColoredVertex(this.endPoint, this.lineColor);
-                lines[num++] = new ColoredVertex(point2, this.lineColor);
-                lines[num++] = new ColoredVertex(point2, this.lineColor);
-                lines[num++] = new ColoredVertex(this.startPoint, this.lineColor);
+                int vertexIndex = 0;
+                lines[vertexIndex++] = new ColoredVertex(this.startPoint, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(point, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(point, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(this.endPoint, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(this.endPoint, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(point2, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(point2, this.lineColor);
+                lines[vertexIndex++] = new ColoredVertex(this.startPoint, this.lineColor);
                 // Dividing by count + 1 spaces the lines evenly and keeps them off the border.
                 // From X 0 to 10 with a count of 4, the step is 2 and the lines fall at 2, 4, 6
                 // and 8.
                 double stepX = ((double) (this.endPoint.X - this.startPoint.X)) / (this.particleCount + 1);
                 for (int i = 0; i < this.particleCount; i++)
                 {
-                    lines[num++] = new ColoredVertex(new Point3D(this.startPoint.X + ((i + 1) * stepX), this.startPoint.Y, this.startPoint.Z), this.lineColor);
-                    lines[num++] = new ColoredVertex(new Point3D(this.startPoint.X + ((i + 1) * stepX), this.endPoint.Y, this.startPoint.Z), this.lineColor);
+                    lines[vertexIndex++] = new ColoredVertex(new Point3D(this.startPoint.X + ((i + 1) * stepX), this.startPoint.Y, this.startPoint.Z), this.lineColor);
+                    lines[vertexIndex++] = new ColoredVertex(new Point3D(this.startPoint.X + ((i + 1) * stepX), this.endPoint.Y, this.startPoint.Z), this.lineColor);
                 }
                 double stepY = ((double) (this.endPoint.Y - this.startPoint.Y)) / (this.particleCount + 1);
                 for (int j = 0; j < this.particleCount; j++)
                 {
-                    lines[num++] = new ColoredVertex(new Point3D(this.startPoint.X, this.startPoint.Y + ((j + 1) * stepY), this.startPoint.Z), this.lineColor);
-                    lines[num++] = new ColoredVertex(new Point3D(this.endPoint.X, this.startPoint.Y + ((j + 1) * stepY), this.startPoint.Z), this.lineColor);
+                    lines[vertexIndex++] = new ColoredVertex(new Point3D(this.startPoint.X, this.startPoint.Y + ((j + 1) * stepY), this.startPoint.Z), this.lineColor);
+                    lines[vertexIndex++] = new ColoredVertex(new Point3D(this.endPoint.X, this.startPoint.Y + ((j + 1) * stepY), this.startPoint.Z), this.lineColor);
                 }
                 this.lineSlot = this.context.CreateVertexSegment(lines.Length, this.context.Device().VertexPool(), false);
                 this.context.UploadData<ColoredVertex>(this.lineSlot, lines);

@@ -106,8 +106,8 @@ namespace Geometry
         {
             List<CurveSegment> list = new List<CurveSegment>();
             // A count prefix precedes the edges; a count of zero yields an empty list.
-            int num = MainWindow2.ReadInt(reader, 398, 420);
-            for (int i = 0; i < num; i++)
+            int edgeCount = MainWindow2.ReadInt(reader, 398, 420);
+            for (int i = 0; i < edgeCount; i++)
             {
                 list.Add(reader.ReadEdge());
             }
@@ -117,8 +117,8 @@ namespace Geometry
         public static List<List<CurveSegment>> ReadEdgeGroups(this BinaryReader reader)
         {
             List<List<CurveSegment>> list = new List<List<CurveSegment>>();
-            int num = MainWindow2.ReadInt(reader, 437, 415);
-            for (int i = 0; i < num; i++)
+            int groupCount = MainWindow2.ReadInt(reader, 437, 415);
+            for (int i = 0; i < groupCount; i++)
             {
                 list.Add(reader.ReadEdges());
             }

@@ -229,14 +229,14 @@ namespace Geometry
 				Scale = zoom;
 				this.UpdateLayout();
 			}
-			int b = Style.Device2().GetLineMode();
+			int lineMode = Style.Device2().GetLineMode();
 			if (Scale2 > 1.0)
 			{
-				b = Style.Device2().GetThickLineMode();
+				lineMode = Style.Device2().GetThickLineMode();
 			}
 			foreach (BufferSlice item in Annotations)
 			{
-				Style.SetIndexData(item, b);
+				Style.SetIndexData(item, lineMode);
 			}
 		}
 
@@ -295,13 +295,13 @@ namespace Geometry
 			double pf = PathNode.DefaultScale;
 			try
 			{
-				double num = Bounds.Width + 2.0 * pf;
-				double num2 = Bounds.Height + 2.0 * pf;
-				if (num > 0.0 && num2 > 0.0)
+				double clipWidth = Bounds.Width + 2.0 * pf;
+				double clipHeight = Bounds.Height + 2.0 * pf;
+				if (clipWidth > 0.0 && clipHeight > 0.0)
 				{
 					// The clip rectangle is Bounds grown by DefaultScale on every side; with pf
 					// 0.5 a 10 by 4 box becomes 11 by 5.
-					ClipBounds = new Rect(Bounds.X - pf, Bounds.Y - pf, num, num2);
+					ClipBounds = new Rect(Bounds.X - pf, Bounds.Y - pf, clipWidth, clipHeight);
 				}
 			}
 			catch

@@ -121,47 +121,47 @@ namespace Geometry
 				this.leftContours.Add(this.CloneSegments(this.segments));
 				return;
 			}
-			double num = width;
-			bool flag = false;
+			double distance = width;
+			bool scaled = false;
 			// When autoScale is set and the width is below LimitFactor, everything is scaled up by
 			// SampleScale, worked on, and scaled back. With width 0.5, the offset becomes 50 and
 			// the inputs grow a hundredfold.
 			if (this.autoScale)
 			{
-				if (num < PathOutliner.LimitFactor)
+				if (distance < PathOutliner.LimitFactor)
 				{
 					// Finish scales the segments and any contours in place, so the caller's
 					// segments stay scaled by SampleScale after this call returns.
 					this.Finish();
-					num = width * PathOutliner.SampleScale;
-					flag = true;
+					distance = width * PathOutliner.SampleScale;
+					scaled = true;
 				}
 			}
 			List<Edge> right = null;
 			List<Edge> left = null;
 			// PrepareSegments must run before the offsets because it rewrites the segments and
 			// sets clockwise and bounds, which the offset and join steps read.
-			bool flag2 = this.PrepareSegments(num);
+			bool hasRoom = this.PrepareSegments(distance);
 			// The offset sign follows the winding, so the right side keeps the same meaning for
 			// clockwise and counter-clockwise input.
 			if (this.clockwise)
 			{
-				right = this.OffsetSegments(this.segments, num, true);
-				left = this.OffsetSegments(this.segments, -num, false);
+				right = this.OffsetSegments(this.segments, distance, true);
+				left = this.OffsetSegments(this.segments, -distance, false);
 			}
 			else
 			{
-				right = this.OffsetSegments(this.segments, -num, true);
-				left = this.OffsetSegments(this.segments, num, false);
+				right = this.OffsetSegments(this.segments, -distance, true);
+				left = this.OffsetSegments(this.segments, distance, false);
 			}
 			// The right contour is only built when the bounds are at least twice the offset in
 			// both directions; a narrower shape gets only the left contour.
-			if (flag2)
+			if (hasRoom)
 			{
-				this.rightContours.AddRange(this.FilterLoops(this.JoinOffsetSegments(right, true, num), num, true));
+				this.rightContours.AddRange(this.FilterLoops(this.JoinOffsetSegments(right, true, distance), distance, true));
 			}
-			this.leftContours.AddRange(this.FilterLoops(this.JoinOffsetSegments(left, false, num), num, false));
-			if (flag)
+			this.leftContours.AddRange(this.FilterLoops(this.JoinOffsetSegments(left, false, distance), distance, false));
+			if (scaled)
 			{
 				// Unscaling comes before CloseLoops, so closing edges are added at the caller's
 				// scale.
@@ -207,7 +207,7 @@ namespace Geometry
 			{
 				return list;
 			}
-			int num = 0;
+			int pieceIndex = 0;
 			foreach (Edge edge in source)
 			{
 				if (edge.IsArc())
@@ -225,13 +225,13 @@ namespace Geometry
 						{
 							point2 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() + Tolerances.Abs(offset));
 						}
-						list.Add(new EdgeArc(point2, point2, edge.Center(), edge.IsClockwise(), num++));
+						list.Add(new EdgeArc(point2, point2, edge.Center(), edge.IsClockwise(), pieceIndex++));
 					}
 					else if (edge.IsClockwise())
 					{
 						Point point4 = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() - offset);
 						Point point5 = PointMath.PointOnRadius(edge.Center(), edge.End(), edge.Radius() - offset);
-						EdgeArc arc2 = new EdgeArc(point4, point5, edge.Center(), edge.IsClockwise(), num++);
+						EdgeArc arc2 = new EdgeArc(point4, point5, edge.Center(), edge.IsClockwise(), pieceIndex++);
 						// An arc whose radius shrinks to zero or below is dropped. This happens
 						// when the offset is at least the radius.
 						if (arc2.Radius() > 0.0)
@@ -243,7 +243,7 @@ namespace Geometry
 					{
 						Point point = PointMath.PointOnRadius(edge.Center(), edge.Start(), edge.Radius() + offset);
 						Point point3 = PointMath.PointOnRadius(edge.Center(), edge.End(), edge.Radius() + offset);
-						EdgeArc arc = new EdgeArc(point, point3, edge.Center(), edge.IsClockwise(), num++);
+						EdgeArc arc = new EdgeArc(point, point3, edge.Center(), edge.IsClockwise(), pieceIndex++);
 						if (arc.Radius() > 0.0)
 						{
 							list.Add(arc);
@@ -255,30 +255,30 @@ namespace Geometry
 					// Lines are shifted perpendicular to their direction. When the direction angle
 					// is NaN, the axis-aligned cases are resolved by comparing coordinates rounded
 					// to PassCount decimals.
-					double num2 = edge.DirectionAngle(90.0);
-					if (double.IsNaN(num2))
+					double normalAngle = edge.DirectionAngle(90.0);
+					if (double.IsNaN(normalAngle))
 					{
 						Logger2.Log(StringDecoder.DecryptString2(687115463));
 						if (Math.Round(edge.Start().X, PathOutliner.PassCount) == Math.Round(edge.End().X, PathOutliner.PassCount) && edge.Start().Y < edge.End().Y)
 						{
-							num2 = 0.0;
+							normalAngle = 0.0;
 						}
 						if (Math.Round(edge.Start().X, PathOutliner.PassCount) == Math.Round(edge.End().X, PathOutliner.PassCount) && edge.Start().Y > edge.End().Y)
 						{
-							num2 = 180.0;
+							normalAngle = 180.0;
 						}
 						if (Math.Round(edge.Start().Y, PathOutliner.PassCount) == Math.Round(edge.End().Y, PathOutliner.PassCount) && edge.Start().X < edge.End().X)
 						{
-							num2 = 90.0;
+							normalAngle = 90.0;
 						}
 						if (Math.Round(edge.Start().Y, PathOutliner.PassCount) == Math.Round(edge.End().Y, PathOutliner.PassCount) && edge.Start().X > edge.End().X)
 						{
-							num2 = 270.0;
+							normalAngle = 270.0;
 						}
 					}
-					Point point6 = PointMath2.Polar(edge.Start(), num2, offset);
-					Point point7 = PointMath2.Polar(edge.End(), num2, offset);
-					Edge line = new Edge(point6, point7, num++);
+					Point point6 = PointMath2.Polar(edge.Start(), normalAngle, offset);
+					Point point7 = PointMath2.Polar(edge.End(), normalAngle, offset);
+					Edge line = new Edge(point6, point7, pieceIndex++);
 					// Lines shorter than Epsilon after the offset are dropped.
 					if (line.Length() > PathOutliner.Epsilon)
 					{
@@ -303,15 +303,15 @@ namespace Geometry
 			List<Edge> list = new List<Edge>();
 			Point[] array = null;
 			Point point = default(Point);
-			bool flag = this.clockwise;
+			bool cornerClockwise = this.clockwise;
 			if (right)
 			{
-				flag = !this.clockwise;
+				cornerClockwise = !this.clockwise;
 			}
 			// A corner arc is only used when the intersection lies farther from the original
 			// vertex than the diagonal of a width-sized square plus 0.01. For width 1, that is
 			// about 1.424.
-			double num = Math.Sqrt(2.0 * width * width) + 0.01;
+			double cornerLimit = Math.Sqrt(2.0 * width * width) + 0.01;
 			// A single offset edge is kept only when the first original segment is a full circle;
 			// otherwise the result is empty.
 			if (source.Count == 1)
@@ -376,13 +376,13 @@ namespace Geometry
 					}
 					else
 					{
-						bool flag2 = edge.ContainsPoint(point);
-						bool flag3 = next.ContainsPoint(point);
-						if (flag2 && flag3)
+						bool onEdge = edge.ContainsPoint(point);
+						bool onNext = next.ContainsPoint(point);
+						if (onEdge && onNext)
 						{
 							list.Add(new Edge(edge.Start(), point));
 						}
-						else if (flag2 || flag3)
+						else if (onEdge || onNext)
 						{
 							list.Add(edge.Clone());
 							list.Add(new Edge(edge.End(), next.Start()));
@@ -391,10 +391,10 @@ namespace Geometry
 						{
 							// this.segments[edge.Index()] assumes offset indices still line up
 							// with the cleaned source segments.
-							if (PointMath.Distance(point, this.segments[edge.Index()].End()) > num)
+							if (PointMath.Distance(point, this.segments[edge.Index()].End()) > cornerLimit)
 							{
 								list.Add(edge.Clone());
-								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), this.CornerDirection(edge, next, this.segments[edge.Index()].End(), flag), width, right));
+								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), this.CornerDirection(edge, next, this.segments[edge.Index()].End(), cornerClockwise), width, right));
 							}
 							else
 							{
@@ -404,9 +404,9 @@ namespace Geometry
 						else
 						{
 							list.Add(edge.Clone());
-							if (PointMath.Distance(point, this.segments[edge.Index()].End()) > num)
+							if (PointMath.Distance(point, this.segments[edge.Index()].End()) > cornerLimit)
 							{
-								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), this.CornerDirection(edge, next, this.segments[edge.Index()].End(), flag), width, right));
+								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), this.CornerDirection(edge, next, this.segments[edge.Index()].End(), cornerClockwise), width, right));
 							}
 							else
 							{
@@ -426,18 +426,18 @@ namespace Geometry
 						}
 						else
 						{
-							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), cornerClockwise, width, right));
 						}
 					}
 					else
 					{
-						bool flag2 = edge.ContainsPoint(point);
-						bool flag3 = next.ContainsPoint(point);
-						if (flag2)
+						bool onEdge = edge.ContainsPoint(point);
+						bool onNext = next.ContainsPoint(point);
+						if (onEdge)
 						{
 							list.Add(new Edge(edge.Start(), point));
 						}
-						else if (flag3)
+						else if (onNext)
 						{
 							if (edge.IsStartPoint(point))
 							{
@@ -458,7 +458,7 @@ namespace Geometry
 							}
 							else
 							{
-								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+								list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), cornerClockwise, width, right));
 							}
 						}
 					}
@@ -478,18 +478,18 @@ namespace Geometry
 						}
 						if (Tolerances.Abs(angle - next.Angle()) > 1.0)
 						{
-							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), cornerClockwise, width, right));
 						}
 					}
 					else
 					{
-						bool flag2 = edge.ContainsPoint(point);
-						bool flag3 = next.ContainsPoint(point);
-						if (flag2 && flag3)
+						bool onEdge = edge.ContainsPoint(point);
+						bool onNext = next.ContainsPoint(point);
+						if (onEdge && onNext)
 						{
 							list.AddRange(this.CreateCorner(edge.Start(), point, edge.Center(), edge.IsClockwise(), width, right));
 						}
-						else if (flag2)
+						else if (onEdge)
 						{
 							list.Add(edge.Clone());
 							if (next.IsStartPoint(point))
@@ -501,7 +501,7 @@ namespace Geometry
 								list.Add(new Edge(edge.End(), point));
 							}
 						}
-						else if (flag3)
+						else if (onNext)
 						{
 							list.Add(edge.Clone());
 							list.Add(new Edge(edge.End(), point));
@@ -509,7 +509,7 @@ namespace Geometry
 						else
 						{
 							list.Add(edge.Clone());
-							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), cornerClockwise, width, right));
 						}
 					}
 				}
@@ -518,20 +518,20 @@ namespace Geometry
 					if (noIntersection)
 					{
 						list.Add(edge.Clone());
-						list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+						list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), cornerClockwise, width, right));
 					}
 					else
 					{
-						bool flag2 = edge.ContainsPoint(point);
-						bool flag3 = next.ContainsPoint(point);
-						if (flag2 == flag3)
+						bool onEdge = edge.ContainsPoint(point);
+						bool onNext = next.ContainsPoint(point);
+						if (onEdge == onNext)
 						{
 							list.AddRange(this.CreateCorner(edge.Start(), point, edge.Center(), edge.IsClockwise(), width, right));
 						}
 						else
 						{
 							list.Add(edge.Clone());
-							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), flag, width, right));
+							list.AddRange(this.CreateCorner(edge.End(), next.Start(), this.segments[edge.Index()].End(), cornerClockwise, width, right));
 						}
 					}
 				}
@@ -589,74 +589,74 @@ namespace Geometry
 		private List<Edge> TessellateArc(EdgeArc arc)
 		{
 			List<Edge> list = new List<Edge>();
-			double num = PointMath.Angle(arc.Center(), ((Edge)arc).Start());
-			double num2 = PointMath.Angle(arc.Center(), arc.End());
+			double startAngle = PointMath.Angle(arc.Center(), ((Edge)arc).Start());
+			double endAngle = PointMath.Angle(arc.Center(), arc.End());
 			double radius = arc.Radius();
-			double num3 = Tolerances.ToDegrees(PathOutliner.currentWidth / (double)(this.coarseArcs ? 2 : 5) / radius);
+			double stepAngle = Tolerances.ToDegrees(PathOutliner.currentWidth / (double)(this.coarseArcs ? 2 : 5) / radius);
 			if (arc.IsClockwise())
 			{
-				if (num < num2)
+				if (startAngle < endAngle)
 				{
-					double from = num;
-					double to = num + num3;
-					while (to < num2)
+					double from = startAngle;
+					double to = startAngle + stepAngle;
+					while (to < endAngle)
 					{
 						list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
 						from = to;
-						to += num3;
+						to += stepAngle;
 					}
-					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, endAngle)));
 				}
 				else
 				{
-					double from = num;
-					double to = num + num3;
+					double from = startAngle;
+					double to = startAngle + stepAngle;
 					while (to < 360.0)
 					{
 						list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
 						from = to;
-						to += num3;
+						to += stepAngle;
 					}
 					to = 0.0;
-					while (to < num2)
+					while (to < endAngle)
 					{
 						list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
 						from = to;
-						to += num3;
+						to += stepAngle;
 					}
-					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, endAngle)));
 				}
 			}
-			else if (num > num2)
+			else if (startAngle > endAngle)
 			{
-				double from = num;
-				double to = num - num3;
-				while (to > num2)
+				double from = startAngle;
+				double to = startAngle - stepAngle;
+				while (to > endAngle)
 				{
 					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
 					from = to;
-					to -= num3;
+					to -= stepAngle;
 				}
-				list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+				list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, endAngle)));
 			}
 			else
 			{
-				double from = num;
-				double to = num - num3;
+				double from = startAngle;
+				double to = startAngle - stepAngle;
 				while (to > 0.0)
 				{
 					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
 					from = to;
-					to -= num3;
+					to -= stepAngle;
 				}
 				to = 360.0;
-				while (to > num2)
+				while (to > endAngle)
 				{
 					list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, to)));
 					from = to;
-					to -= num3;
+					to -= stepAngle;
 				}
-				list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, num2)));
+				list.Add(new Edge(this.PolarPoint(radius, from), this.PolarPoint(radius, endAngle)));
 			}
 			for (int i = 0; i < list.Count; i++)
 			{
@@ -711,26 +711,26 @@ namespace Geometry
 		/// </summary>
 		private List<Edge> CleanSegments(List<Edge> run, double width)
 		{
-			double num = Math.Min(width / 2.0, 0.05);
+			double minimumLength = Math.Min(width / 2.0, 0.05);
 			for (int i = 0; i < run.Count; i++)
 			{
-				int num2 = i + 1;
+				int nextIndex = i + 1;
 				if (i == run.Count - 1)
 				{
-					num2 = 0;
+					nextIndex = 0;
 				}
-				run[i].SetEnd(run[num2].Start());
+				run[i].SetEnd(run[nextIndex].Start());
 				if (run[i].IsReversed())
 				{
 					if (Tolerances.Abs(run[i].End().Y - run[i].Start().Y) < 0.01)
 					{
 						run[i].SetEnd(new Point(run[i].End().X, run[i].Start().Y));
-						run[num2].SetStart(new Point(run[num2].Start().X, run[i].Start().Y));
+						run[nextIndex].SetStart(new Point(run[nextIndex].Start().X, run[i].Start().Y));
 					}
 					else if (Tolerances.Abs(run[i].End().X - run[i].Start().X) < 0.01)
 					{
 						run[i].SetEnd(new Point(run[i].Start().X, run[i].End().Y));
-						run[num2].SetStart(new Point(run[i].Start().X, run[num2].Start().Y));
+						run[nextIndex].SetStart(new Point(run[i].Start().X, run[nextIndex].Start().Y));
 					}
 				}
 				if (run[i].IsArc())
@@ -753,64 +753,64 @@ namespace Geometry
 							i--;
 							if (i == run.Count - 1)
 							{
-								num2 = 0;
+								nextIndex = 0;
 							}
 							else
 							{
-								num2 = i + 1;
+								nextIndex = i + 1;
 							}
 						}
 					}
 				}
 				if (i > -1 && i < run.Count)
 				{
-					if (!run[i].IsFullCircle() && !run[num2].IsFullCircle() && run[i].IsArc() && run[num2].IsArc())
+					if (!run[i].IsFullCircle() && !run[nextIndex].IsFullCircle() && run[i].IsArc() && run[nextIndex].IsArc())
 					{
-						if (PointMath.Distance(run[i].Center(), run[num2].Center()) < Tolerances.Epsilon)
+						if (PointMath.Distance(run[i].Center(), run[nextIndex].Center()) < Tolerances.Epsilon)
 						{
-							run[num2].SetStart(run[i].Start());
+							run[nextIndex].SetStart(run[i].Start());
 							run.RemoveAt(i);
 							i--;
 						}
 					}
 				}
-				if (i > -1 && i < run.Count && num2 < run.Count)
+				if (i > -1 && i < run.Count && nextIndex < run.Count)
 				{
-					if (!run[i].IsArc() && !run[num2].IsArc())
+					if (!run[i].IsArc() && !run[nextIndex].IsArc())
 					{
 						bool merge = false;
-						if (this.NearlyEqual(run[i].Start().X, run[i].End().X) && this.NearlyEqual(run[i].Start().X, run[num2].End().X))
+						if (this.NearlyEqual(run[i].Start().X, run[i].End().X) && this.NearlyEqual(run[i].Start().X, run[nextIndex].End().X))
 						{
 							merge = true;
 						}
-						else if (this.NearlyEqual(run[i].Start().Y, run[i].End().Y) && this.NearlyEqual(run[i].Start().Y, run[num2].End().Y))
+						else if (this.NearlyEqual(run[i].Start().Y, run[i].End().Y) && this.NearlyEqual(run[i].Start().Y, run[nextIndex].End().Y))
 						{
 							merge = true;
 						}
 						else
 						{
-							double num3 = run[i].Angle();
-							double num4 = run[num2].Angle();
-							double num5 = Tolerances.Abs(num3 - num4);
+							double currentAngle = run[i].Angle();
+							double nextAngle = run[nextIndex].Angle();
+							double angleDifference = Tolerances.Abs(currentAngle - nextAngle);
 							// Lines whose angles differ by under 1 degree, or are within 1 degree
 							// of opposite, count as collinear. An exact difference of 0 is caught
 							// only by the axis checks above.
-							if ((num5 > 0.0 && num5 < 1.0) || (num5 > 359.0 && num5 < 360.0) || (num5 > 179.0 && num5 < 181.0))
+							if ((angleDifference > 0.0 && angleDifference < 1.0) || (angleDifference > 359.0 && angleDifference < 360.0) || (angleDifference > 179.0 && angleDifference < 181.0))
 							{
 								merge = true;
 							}
 						}
 						if (merge)
 						{
-							run[num2].SetStart(run[i].Start());
+							run[nextIndex].SetStart(run[i].Start());
 							run.RemoveAt(i);
 							i--;
 						}
 					}
 				}
-				if (i > -1 && i < run.Count && run[i].Length() < num)
+				if (i > -1 && i < run.Count && run[i].Length() < minimumLength)
 				{
-					run[num2].SetStart(run[i].Start());
+					run[nextIndex].SetStart(run[i].Start());
 					run.RemoveAt(i);
 					i--;
 				}
@@ -837,9 +837,9 @@ namespace Geometry
 		{
 			DateTime now = DateTime.Now;
 			List<List<Edge>> list = new List<List<Edge>>();
-			bool flag = false;
-			int num = -1;
-			int num2 = -1;
+			bool splitFound = false;
+			int splitStart = -1;
+			int splitEnd = -1;
 			List<List<Edge>> list2 = new List<List<Edge>>();
 			List<Edge> list3 = new List<Edge>(run);
 			list2.Add(list3);
@@ -854,21 +854,21 @@ namespace Geometry
 			while (list2.Count > 0)
 			{
 				ThreadHelper.CheckCancel();
-				flag = false;
-				num = (num2 = -1);
+				splitFound = false;
+				splitStart = (splitEnd = -1);
 				List<Edge> list5 = list2[0];
 				list2.RemoveAt(0);
-				for (int i = 0; i < list5.Count - 1 && !flag; i++)
+				for (int i = 0; i < list5.Count - 1 && !splitFound; i++)
 				{
 					Edge edge = list5[i];
-					for (int j = 0; j < list5.Count && !flag; j++)
+					for (int j = 0; j < list5.Count && !splitFound; j++)
 					{
-						bool flag2 = false;
+						bool alreadyChecked = false;
 						if (edge.HasIndex())
 						{
-							flag2 = array[edge.Index()];
+							alreadyChecked = array[edge.Index()];
 						}
-						if (i != j && !flag2)
+						if (i != j && !alreadyChecked)
 						{
 							Edge edge2 = list5[j];
 							if (edge.GetBounds().IntersectsWith(edge2.GetBounds()))
@@ -895,32 +895,32 @@ namespace Geometry
 											}
 											if (atEnd)
 											{
-												num = i;
+												splitStart = i;
 												Edge[] parts = edge2.SplitAtPoint(point);
 												list5.RemoveAt(j);
 												list5.InsertRange(j, parts);
-												num2 = j;
+												splitEnd = j;
 											}
 											else if (atEnd2)
 											{
-												num = i + 1;
+												splitStart = i + 1;
 												Edge[] parts = edge.SplitAtPoint(point);
 												list5.RemoveAt(i);
 												list5.InsertRange(i, parts);
-												num2 = j + 1;
+												splitEnd = j + 1;
 											}
 											else
 											{
 												Edge[] parts = edge.SplitAtPoint(point);
 												list5.RemoveAt(i);
 												list5.InsertRange(i, parts);
-												num = i + 1;
+												splitStart = i + 1;
 												parts = edge2.SplitAtPoint(point);
 												list5.RemoveAt(j + 1);
 												list5.InsertRange(j + 1, parts);
-												num2 = j + 1;
+												splitEnd = j + 1;
 											}
-											flag = true;
+											splitFound = true;
 											break;
 										}
 									}
@@ -932,52 +932,52 @@ namespace Geometry
 									{
 										if (edge.ContainsPoint(point) && edge2.ContainsPoint(point))
 										{
-											flag = true;
+											splitFound = true;
 											int k = j;
 											Edge[] parts = edge.SplitAtPoint(point);
 											list5.RemoveAt(i);
 											list5.InsertRange(i, parts);
-											num = i + 1;
+											splitStart = i + 1;
 											k++;
 											parts = edge2.SplitAtPoint(point);
 											list5.RemoveAt(k);
 											list5.InsertRange(k, parts);
-											num2 = k;
+											splitEnd = k;
 											break;
 										}
 									}
 								}
 							}
 						}
-						if (j == list5.Count - 1 && !flag)
+						if (j == list5.Count - 1 && !splitFound)
 						{
 							array[edge.Index()] = true;
 						}
 					}
 				}
-				if (num == -1)
+				if (splitStart == -1)
 				{
 					list.Add(list5);
 				}
 				else
 				{
-					if (num2 < num)
+					if (splitEnd < splitStart)
 					{
-						int swap = num;
-						num = num2;
-						num2 = swap;
+						int swap = splitStart;
+						splitStart = splitEnd;
+						splitEnd = swap;
 					}
 					List<Edge> list6 = new List<Edge>();
-					list6.AddRange(list5.GetRange(num, num2 - num + 1));
+					list6.AddRange(list5.GetRange(splitStart, splitEnd - splitStart + 1));
 					list2.Add(list6);
 					list6 = new List<Edge>();
-					if (num2 < list5.Count - 1)
+					if (splitEnd < list5.Count - 1)
 					{
-						list6.AddRange(list5.GetRange(num2 + 1, list5.Count - num2 - 1));
+						list6.AddRange(list5.GetRange(splitEnd + 1, list5.Count - splitEnd - 1));
 					}
-					if (num > 0)
+					if (splitStart > 0)
 					{
-						list6.AddRange(list5.GetRange(0, num));
+						list6.AddRange(list5.GetRange(0, splitStart));
 					}
 					list2.Add(list6);
 				}
@@ -1003,11 +1003,11 @@ namespace Geometry
 			{
 				return list;
 			}
-			double num = width * width * 3.141592653589793 / 2.0;
+			double minimumArea = width * width * 3.141592653589793 / 2.0;
 			for (int i = 0; i < list.Count; i++)
 			{
 				Rect rect = this.ComputeBounds(list[i]);
-				if (rect.Width * rect.Height < num)
+				if (rect.Width * rect.Height < minimumArea)
 				{
 					list.RemoveAt(i);
 					i--;
@@ -1033,8 +1033,8 @@ namespace Geometry
 			{
 				for (int i = 0; i < list.Count; i++)
 				{
-					bool flag = list[i].Count == 2 && list[i][0].IsArc() && list[i][1].IsArc();
-					if (this.IsTooClose(list[i], this.segments, width, flag))
+					bool arcPair = list[i].Count == 2 && list[i][0].IsArc() && list[i][1].IsArc();
+					if (this.IsTooClose(list[i], this.segments, width, arcPair))
 					{
 						list.RemoveAt(i);
 						i--;
@@ -1084,89 +1084,89 @@ namespace Geometry
 		private bool SegmentTooClose(Edge segment, List<Edge> others, double distance, bool checkArcs, double tolerance)
 		{
 			List<Point> list = new List<Point>();
-			double num = tolerance;
+			double allowance = tolerance;
 			ThreadHelper.CheckCancel();
 			foreach (Edge edge in others)
 			{
 				list.Clear();
 				if (!segment.IsArc() && !edge.IsArc())
 				{
-					double num2 = edge.DistanceTo(segment.Start());
-					double num3 = edge.DistanceTo(segment.End());
-					double num4 = segment.DistanceTo(edge.Start());
-					double num5 = segment.DistanceTo(edge.End());
-					double num6 = Math.Min(Math.Min(Math.Min(num2, num3), num4), num5);
-					if (num6 < distance - num)
+					double startToEdge = edge.DistanceTo(segment.Start());
+					double endToEdge = edge.DistanceTo(segment.End());
+					double edgeStartToSegment = segment.DistanceTo(edge.Start());
+					double edgeEndToSegment = segment.DistanceTo(edge.End());
+					double nearestLineDistance = Math.Min(Math.Min(Math.Min(startToEdge, endToEdge), edgeStartToSegment), edgeEndToSegment);
+					if (nearestLineDistance < distance - allowance)
 					{
 						return true;
 					}
 				}
 				else if (segment is EdgeArc && !(edge is EdgeArc))
 				{
-					if (PointMath.Distance(segment.Start(), edge.Start()) < distance - num)
+					if (PointMath.Distance(segment.Start(), edge.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.Start(), edge.End()) < distance - num)
+					if (PointMath.Distance(segment.Start(), edge.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.End(), edge.Start()) < distance - num)
+					if (PointMath.Distance(segment.End(), edge.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.End(), edge.End()) < distance - num)
+					if (PointMath.Distance(segment.End(), edge.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.MidPoint(), edge.Start()) < distance - num)
+					if (PointMath.Distance(segment.MidPoint(), edge.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.MidPoint(), edge.End()) < distance - num)
+					if (PointMath.Distance(segment.MidPoint(), edge.End()) < distance - allowance)
 					{
 						return true;
 					}
-					double num7 = edge.DistanceTo(segment.Start());
-					double num8 = edge.DistanceTo(segment.End());
-					double num9 = edge.DistanceTo(segment.MidPoint());
-					double num10 = Math.Min(num7, Math.Min(num8, num9));
-					if (num10 < distance - num)
+					double arcStartToEdge = edge.DistanceTo(segment.Start());
+					double arcEndToEdge = edge.DistanceTo(segment.End());
+					double arcMidToEdge = edge.DistanceTo(segment.MidPoint());
+					double nearestArcDistance = Math.Min(arcStartToEdge, Math.Min(arcEndToEdge, arcMidToEdge));
+					if (nearestArcDistance < distance - allowance)
 					{
 						return true;
 					}
 				}
 				else if (!(segment is EdgeArc) && edge is EdgeArc)
 				{
-					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - num)
+					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.Start(), segment.End()) < distance - num)
+					if (PointMath.Distance(edge.Start(), segment.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.End(), segment.Start()) < distance - num)
+					if (PointMath.Distance(edge.End(), segment.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.End(), segment.End()) < distance - num)
+					if (PointMath.Distance(edge.End(), segment.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.MidPoint(), segment.Start()) < distance - num)
+					if (PointMath.Distance(edge.MidPoint(), segment.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.MidPoint(), segment.End()) < distance - num)
+					if (PointMath.Distance(edge.MidPoint(), segment.End()) < distance - allowance)
 					{
 						return true;
 					}
-					double num11 = segment.DistanceTo(edge.Start());
-					double num12 = segment.DistanceTo(edge.End());
-					double num13 = segment.DistanceTo(edge.MidPoint());
-					double num14 = Math.Min(num11, Math.Min(num12, num13));
-					if (num14 < distance - num)
+					double edgeArcStartToSegment = segment.DistanceTo(edge.Start());
+					double edgeArcEndToSegment = segment.DistanceTo(edge.End());
+					double edgeArcMidToSegment = segment.DistanceTo(edge.MidPoint());
+					double nearestEdgeArcDistance = Math.Min(edgeArcStartToSegment, Math.Min(edgeArcEndToSegment, edgeArcMidToSegment));
+					if (nearestEdgeArcDistance < distance - allowance)
 					{
 						return true;
 					}
@@ -1180,7 +1180,7 @@ namespace Geometry
 							// gap is the distance between the circles outside each other. A hit
 							// also needs the line between the centers to cross both arcs.
 							double gap = PointMath.Distance(segment.Center(), edge.Center()) - (segment.Radius() + edge.Radius());
-							if (gap >= 0.0 && gap < distance - num)
+							if (gap >= 0.0 && gap < distance - allowance)
 							{
 								Edge link = new Edge(segment.Center(), edge.Center());
 								Point[] array = link.IntersectWith(segment);
@@ -1201,35 +1201,35 @@ namespace Geometry
 							}
 						}
 					}
-					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - num)
+					if (PointMath.Distance(edge.Start(), segment.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.Start(), segment.End()) < distance - num)
+					if (PointMath.Distance(edge.Start(), segment.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.End(), segment.Start()) < distance - num)
+					if (PointMath.Distance(edge.End(), segment.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.End(), segment.End()) < distance - num)
+					if (PointMath.Distance(edge.End(), segment.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.MidPoint(), segment.Start()) < distance - num)
+					if (PointMath.Distance(edge.MidPoint(), segment.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(edge.MidPoint(), segment.End()) < distance - num)
+					if (PointMath.Distance(edge.MidPoint(), segment.End()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.MidPoint(), edge.Start()) < distance - num)
+					if (PointMath.Distance(segment.MidPoint(), edge.Start()) < distance - allowance)
 					{
 						return true;
 					}
-					if (PointMath.Distance(segment.MidPoint(), edge.End()) < distance - num)
+					if (PointMath.Distance(segment.MidPoint(), edge.End()) < distance - allowance)
 					{
 						return true;
 					}
@@ -1264,15 +1264,15 @@ namespace Geometry
 
 		private double SignedArea(List<Edge> run)
 		{
-			double num = 0.0;
+			double shoelaceSum = 0.0;
 			int i = 0;
 			while (i < run.Count)
 			{
-				num += run[i].Start().X * run[i].End().Y;
-				num -= run[i].End().X * run[i].Start().Y;
+				shoelaceSum += run[i].Start().X * run[i].End().Y;
+				shoelaceSum -= run[i].End().X * run[i].Start().Y;
 				i++;
 			}
-			return num / 2.0;
+			return shoelaceSum / 2.0;
 		}
 
 		/// <summary>
