@@ -77,14 +77,14 @@ namespace Geometry
 			this.scale = this.manager.Device().CurrentCamera().GetZoomLevel();
 			// The radius shrinks as the scale grows. For example, a scale of 2.0 gives a radius of
 			// 5.0 and a scale of 0.5 gives 20.0.
-			double num = 10.0 / this.scale;
-			List<double[]> outline = CurveMath.CircleToPoints(0.0, 0.0, num, 0.5);
-			ColoredVertex[] array = new ColoredVertex[outline.Count];
+			double radius = 10.0 / this.scale;
+			List<double[]> outline = CurveMath.CircleToPoints(0.0, 0.0, radius, 0.5);
+			ColoredVertex[] vertices = new ColoredVertex[outline.Count];
 			for (int i = 0; i < outline.Count; i++)
 			{
-				array[i] = new ColoredVertex(new Point3D(outline[i][0], outline[i][1], 0.0), this.color);
+				vertices[i] = new ColoredVertex(new Point3D(outline[i][0], outline[i][1], 0.0), this.color);
 			}
-			return array;
+			return vertices;
 		}
 
 		private List<Point3D> points;

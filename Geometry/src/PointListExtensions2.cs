@@ -15,12 +15,12 @@ namespace Geometry {
         /// equality stops the add.
         /// </summary>
         public static void AddUnique(this List<Point> points, Point point) {
-            int num = 0;
-            while (num < points.Count) {
-                if (((point.X == points[num].X) && (point.Y == points[num].Y))) {
+            int index = 0;
+            while (index < points.Count) {
+                if (((point.X == points[index].X) && (point.Y == points[index].Y))) {
                     return;
                 }
-                num++;
+                index++;
             }
             points.Add(point);
         }

@@ -9,11 +9,11 @@ namespace Geometry
 	{
 		public void StitchSegments()
 		{
-			int num = 0;
-			while (num < base.Count - 1)
+			int index = 0;
+			while (index < base.Count - 1)
 			{
-				ArcSegment item = base[num];
-				ArcSegment next = base[num + 1];
+				ArcSegment item = base[index];
+				ArcSegment next = base[index + 1];
 				Point3D start = item.GetStartPoint();
 				Point3D end = item.GetEndPoint();
 				Point3D nextEnd = next.GetEndPoint();
@@ -22,22 +22,22 @@ namespace Geometry
 				bool sameZ = start.Z == end.Z && end.Z == nextEnd.Z;
 				// Merges only when the three points share at least two of their three coordinates
 				// exactly; the next piece's start point is not checked.
-				bool flag = (sameX && (sameY || sameZ)) || (sameY && sameZ);
-				if (flag)
+				bool canMerge = (sameX && (sameY || sameZ)) || (sameY && sameZ);
+				if (canMerge)
 				{
 					item.SetEndPoint(next.GetEndPoint());
-					base.RemoveAt(num + 1);
+					base.RemoveAt(index + 1);
 					// Stepping back keeps the same piece in place, so it can absorb several
 					// following pieces in a row.
-					num--;
+					index--;
 				}
-				num++;
+				index++;
 			}
 		}
 
 		public void SortSegmentLoops()
 		{
-			int num = Environment.TickCount;
+			int lastTick = Environment.TickCount;
 			// Throws on an empty list because it reads the first piece before any count check.
 			Vector3D direction = Point3DExtensions.ToVector(base[0].GetStartPoint()) - Point3DExtensions.ToVector(base[0].GetEndPoint());
 			// Leading zero-length pieces are dropped, but one piece is always kept even if it is
@@ -51,15 +51,15 @@ namespace Geometry
 				}
 			}
 			direction.Normalize();
-			int num2 = 0;
-			while (num2 < base.Count - 1)
+			int index = 0;
+			while (index < base.Count - 1)
 			{
-				ArcSegment current = base[num2];
-				ArcSegment next = base[num2 + 1];
+				ArcSegment current = base[index];
+				ArcSegment next = base[index + 1];
 				if (next.GetLength() == 0.0)
 				{
-					base.RemoveAt(num2 + 1);
-					num2--;
+					base.RemoveAt(index + 1);
+					index--;
 				}
 				else if (current.IsLine() && next.IsLine())
 				{
@@ -67,13 +67,13 @@ namespace Geometry
 					nextDirection.Normalize();
 					// Only an exact result of 1.0 counts as the same direction, so nearly parallel
 					// lines stay as separate pieces.
-					double num3 = ArcSegment.ApplyTrig((direction.X * nextDirection.X) + (direction.Y * nextDirection.Y) + (direction.Z * nextDirection.Z), 525, 601);
-					if (num3 == 1.0)
+					double absoluteCosine = ArcSegment.ApplyTrig((direction.X * nextDirection.X) + (direction.Y * nextDirection.Y) + (direction.Z * nextDirection.Z), 525, 601);
+					if (absoluteCosine == 1.0)
 					{
 						next.SetStartPoint(current.GetStartPoint());
 						// The post-decrement removes the current piece and steps the index back,
 						// so the merged piece is compared with the piece after it.
-						base.RemoveAt(num2--);
+						base.RemoveAt(index--);
 						direction = Point3DExtensions.ToVector(next.GetStartPoint()) - Point3DExtensions.ToVector(next.GetEndPoint());
 						direction.Normalize();
 					}
@@ -89,7 +89,7 @@ namespace Geometry
 						&& current.Clockwise == next.Clockwise)
 					{
 						next.SetStartPoint(current.GetStartPoint());
-						base.RemoveAt(num2--);
+						base.RemoveAt(index--);
 					}
 				}
 				else if (next.IsLine())
@@ -99,12 +99,12 @@ namespace Geometry
 				}
 				// Runs at most about every 250 ms of work; the stamp is reset after each call so
 				// long loops do not call it on every piece.
-				if (Environment.TickCount - num > 250)
+				if (Environment.TickCount - lastTick > 250)
 				{
 					ControlHelpers.Initialize();
-					num = Environment.TickCount;
+					lastTick = Environment.TickCount;
 				}
-				num2++;
+				index++;
 			}
 		}
 

@@ -198,16 +198,16 @@ namespace Geometry
             // Throws on an empty outline. The first segment's bounds seed the result, and the flag
             // skips it in the loop so it is not united twice.
             Rect result = this[0].GetBounds();
-            bool flag = false;
+            bool pastFirst = false;
             foreach (ArcSegment item in this)
             {
-                if (flag)
+                if (pastFirst)
                 {
                     result.Union(item.GetBoundingBox());
                 }
                 else
                 {
-                    flag = true;
+                    pastFirst = true;
                 }
             }
             return result;

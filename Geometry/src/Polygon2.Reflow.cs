@@ -35,7 +35,7 @@ namespace Geometry {
 				}
 			}
 			nodes.Sort(new SortKeyComparer());
-			bool flag = false;
+			bool previousWasSplit = false;
 			for (int index = 0; index < nodes.Count; index++) {
 				bool split = false;
 				if (nodes[index].IsActive || nodes[index].IsHidden) {
@@ -52,7 +52,7 @@ namespace Geometry {
 					}
 					// A second split in the same segment shortens the previous tail piece to end
 					// at this split point instead of adding a new head.
-					if (flag) {
+					if (previousWasSplit) {
 						node = list[list.Count - 1];
 						node.Item.InitEndPoint(nodes[index].Position);
 						node.IsEnabled = true;
@@ -74,7 +74,7 @@ namespace Geometry {
 					node.Position = node.Item.GetStartPoint();
 					list.Add(node);
 					split = true;
-					flag = true;
+					previousWasSplit = true;
 				}
 				int depth = nodes[index].Depth;
 				int nextDepth;
@@ -88,7 +88,7 @@ namespace Geometry {
 				if (split && index != nodes.Count - 1 && nodes[index].Depth == nodes[index + 1].Depth) {
 					continue;
 				}
-				flag = false;
+				previousWasSplit = false;
 				if (depth + 1 <= nextDepth) {
 					for (int i = depth + 1; i < nextDepth; i++) {
 						Node2 item = new Node2 {

@@ -193,15 +193,15 @@ namespace Geometry
                 }
             }
             list = Consolidate(list);
-            List<SegmentPath> list2 = new List<SegmentPath>();
+            List<SegmentPath> consolidatedPaths = new List<SegmentPath>();
             foreach (ShapeChain sm in list)
             {
                 if (sm.Count > 0)
                 {
-                    list2.Add(sm.ToVertexList());
+                    consolidatedPaths.Add(sm.ToVertexList());
                 }
             }
-            return list2;
+            return consolidatedPaths;
         }
 
         /// <summary>
@@ -211,51 +211,51 @@ namespace Geometry
         public static List<ShapeChain> Consolidate(List<ShapeChain> chains)
         {
             List<ShapeChain> list = new List<ShapeChain>(chains);
-            List<ShapeChain> list2 = new List<ShapeChain>();
+            List<ShapeChain> result = new List<ShapeChain>();
             if (list.Count > 1)
             {
-                List<ShapeChain> list3 = new List<ShapeChain>();
-                list3.Add(list[0]);
+                List<ShapeChain> sortedChains = new List<ShapeChain>();
+                sortedChains.Add(list[0]);
                 for (int i = 1; i < list.Count; i++)
                 {
                     ShapeChain rd = list[i];
-                    bool flag = true;
-                    for (int num = 0; num < list3.Count; num++)
+                    bool appendToEnd = true;
+                    for (int sortedIndex = 0; sortedIndex < sortedChains.Count; sortedIndex++)
                     {
                         Rect bounds = rd.Bounds;
                         double edge = FolderNode.ReadRectEdge(ref bounds, 120, 58);
-                        Rect otherBounds = list3[num].Bounds;
+                        Rect otherBounds = sortedChains[sortedIndex].Bounds;
                         if (edge < FolderNode.ReadRectEdge(ref otherBounds, 223, 157))
                         {
                             // Inserting at the first position with a larger edge value keeps list3
                             // in ascending order of that edge.
-                            list3.Insert(num, rd);
-                            flag = false;
+                            sortedChains.Insert(sortedIndex, rd);
+                            appendToEnd = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (appendToEnd)
                     {
-                        list3.Add(rd);
+                        sortedChains.Add(rd);
                     }
                 }
-                list = new List<ShapeChain>(list3);
+                list = new List<ShapeChain>(sortedChains);
                 for (int j = 0; j < list.Count - 1; j++)
                 {
                     for (int k = j + 1; k < list.Count; k++)
                     {
                         if (list[j].IsSameAs(list[k]))
                         {
-                            List<ShapeChain> list5 = PairEdges(list[j], list[k]);
-                            if (list5 != null && list5.Count > 0)
+                            List<ShapeChain> pairedChains = PairEdges(list[j], list[k]);
+                            if (pairedChains != null && pairedChains.Count > 0)
                             {
                                 // The first clip result replaces chain j and the rest are
                                 // appended, so appended chains are also compared later in the
                                 // loop.
-                                list[j] = list5[0];
-                                for (int x = 1; x < list5.Count; x++)
+                                list[j] = pairedChains[0];
+                                for (int x = 1; x < pairedChains.Count; x++)
                                 {
-                                    list.Add(list5[x]);
+                                    list.Add(pairedChains[x]);
                                 }
                                 // k is decremented because removing chain k shifts the next chain
                                 // into its index.
@@ -266,13 +266,13 @@ namespace Geometry
                         BoundsMath.Ⴈ();
                     }
                 }
-                list2.AddRange(list);
+                result.AddRange(list);
             }
             else
             {
-                list2.AddRange(list);
+                result.AddRange(list);
             }
-            return list2;
+            return result;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace Geometry
                 linkedList.AddLast(chain.First);
                 for (LinkedListNode<Arc2> linkedListNode = chain.First.Next; linkedListNode != null; linkedListNode = linkedListNode.Next)
                 {
-                    bool flag = false;
+                    bool inserted = false;
                     for (LinkedListNode<LinkedListNode<Arc2>> linkedListNode2 = linkedList.First; linkedListNode2 != null; linkedListNode2 = linkedListNode2.Next)
                     {
                         Rect sortedBounds = linkedListNode2.Value.Value.Bounds;
@@ -58,12 +58,12 @@ namespace Geometry
                         Rect nodeBounds = linkedListNode.Value.Bounds;
                         if (sortedEdge > FolderNode.ReadRectEdge(ref nodeBounds, 850, 784))
                         {
-                            flag = true;
+                            inserted = true;
                             linkedList.AddBefore(linkedListNode2, linkedListNode);
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!inserted)
                     {
                         linkedList.AddLast(linkedListNode);
                     }
@@ -73,14 +73,14 @@ namespace Geometry
                 // The sweep position starts from the bounds of the whole chain, taken before any
                 // segment is visited.
                 double maxEdgePlane = ViewItem.ReadRectEdge(ref bounds, 826, 835);
-                List<LinkedListNode<Arc2>> list2 = new List<LinkedListNode<Arc2>>();
+                List<LinkedListNode<Arc2>> activeSegments = new List<LinkedListNode<Arc2>>();
                 bool split = false;
                 while (sweeping && !isClosed)
                 {
                     // Collects the active set: segments whose start edge has been reached by the
                     // sweep and whose right edge it has not passed. The scan stops at the first
                     // segment not yet reached, which only holds because the list is sorted.
-                    list2.Clear();
+                    activeSegments.Clear();
                     for (LinkedListNode<LinkedListNode<Arc2>> linkedListNode3 = linkedList.First; linkedListNode3 != null; linkedListNode3 = linkedListNode3.Next)
                     {
                         Rect startBounds = linkedListNode3.Value.Value.Bounds;
@@ -91,19 +91,19 @@ namespace Geometry
                         Rect endBounds = linkedListNode3.Value.Value.Bounds;
                         if (maxEdgePlane <= RenderBatch.GetRightEdge(ref endBounds, 423, 488))
                         {
-                            list2.Add(linkedListNode3.Value);
+                            activeSegments.Add(linkedListNode3.Value);
                         }
                     }
                     bool advanced = false;
                     // Each pair in the active set is tested at most once. Testing stops at the
                     // first change, because a split makes the node references stale.
-                    for (int i = 0; i < list2.Count && !advanced && !split && !isClosed; i++)
+                    for (int i = 0; i < activeSegments.Count && !advanced && !split && !isClosed; i++)
                     {
-                        LinkedListNode<Arc2> linkedListNode4 = list2[i];
+                        LinkedListNode<Arc2> linkedListNode4 = activeSegments[i];
                         Arc2 value = linkedListNode4.Value;
-                        for (int j = i + 1; j < list2.Count && !advanced && !isClosed; j++)
+                        for (int j = i + 1; j < activeSegments.Count && !advanced && !isClosed; j++)
                         {
-                            LinkedListNode<Arc2> linkedListNode5 = list2[j];
+                            LinkedListNode<Arc2> linkedListNode5 = activeSegments[j];
                             Arc2 value2 = linkedListNode5.Value;
                             // End points are tested before start points, and both before a real
                             // crossing, so a shared vertex is split on directly and not found
@@ -127,10 +127,10 @@ namespace Geometry
                                 }
                                 // Only a split into exactly two non-empty pieces counts. Otherwise
                                 // the pair is ignored and the sweep goes on.
-                                List<ShapeChain> list3 = this.ExtractSubLoop(chain, linkedListNode4, linkedListNode5);
-                                if (list3.Count == 2)
+                                List<ShapeChain> subLoopPieces = this.ExtractSubLoop(chain, linkedListNode4, linkedListNode5);
+                                if (subLoopPieces.Count == 2)
                                 {
-                                    foreach (ShapeChain item in list3)
+                                    foreach (ShapeChain item in subLoopPieces)
                                     {
                                         stack.Push(item);
                                     }
@@ -152,10 +152,10 @@ namespace Geometry
                                         chain.Last.Value.EndPoint = value.StartPoint;
                                     }
                                 }
-                                List<ShapeChain> list4 = this.ExtractLoop(chain, linkedListNode4, linkedListNode5);
-                                if (list4.Count == 2)
+                                List<ShapeChain> loopPieces = this.ExtractLoop(chain, linkedListNode4, linkedListNode5);
+                                if (loopPieces.Count == 2)
                                 {
-                                    foreach (ShapeChain item2 in list4)
+                                    foreach (ShapeChain item2 in loopPieces)
                                     {
                                         stack.Push(item2);
                                     }
@@ -183,11 +183,11 @@ namespace Geometry
                                     {
                                         continue;
                                     }
-                                    SegmentPath list5 = value.SplitAt(pos);
-                                    SegmentPath list6 = value2.SplitAt(pos);
+                                    SegmentPath firstPieces = value.SplitAt(pos);
+                                    SegmentPath secondPieces = value2.SplitAt(pos);
                                     // If neither segment really divides at the point, it lies on
                                     // an end of both, so there is nothing to split.
-                                    if (list5.Count <= 1 && list6.Count <= 1)
+                                    if (firstPieces.Count <= 1 && secondPieces.Count <= 1)
                                     {
                                         continue;
                                     }
@@ -195,10 +195,10 @@ namespace Geometry
                                     // this pass. That pass then neither moves the sweep nor exits
                                     // through split.
                                     advanced = true;
-                                    List<ShapeChain> list7 = this.SplitAtIntersection(chain, linkedListNode4, linkedListNode5, list5, list6);
-                                    if (list7.Count == 2)
+                                    List<ShapeChain> crossingPieces = this.SplitAtIntersection(chain, linkedListNode4, linkedListNode5, firstPieces, secondPieces);
+                                    if (crossingPieces.Count == 2)
                                     {
-                                        foreach (ShapeChain item3 in list7)
+                                        foreach (ShapeChain item3 in crossingPieces)
                                         {
                                             stack.Push(item3);
                                         }

@@ -62,18 +62,18 @@ namespace Geometry
 		/// </summary>
 		public bool SendReport(int id, string version)
 		{
-			bool flag;
+			bool querySucceeded;
 			this.runningVersion = version;
 			this.instanceId = id.ToString();
 			// Cleared so a value left from an earlier call is never compared or sent again if the
 			// new response carries no version.
 			this.currentVersion = "";
-			flag = this.QueryVersion("http://www.versionservice.example/api/getCurrentPririTraVersionForRunningInstance.gg", false);
-			if (flag && !this.IsUpdateAvailable())
+			querySucceeded = this.QueryVersion("http://www.versionservice.example/api/getCurrentPririTraVersionForRunningInstance.gg", false);
+			if (querySucceeded && !this.IsUpdateAvailable())
 			{
 				this.responseBody = this.DownloadText(StringDecoder.DecodeString3(1419167420), false);
 			}
-			return flag;
+			return querySucceeded;
 		}
 
 		public string DownloadText(string url, bool retry = false)
@@ -149,7 +149,7 @@ namespace Geometry
 
 		private bool QueryVersion(string url, bool retry = false)
 		{
-			bool flag;
+			bool succeeded;
 			try
 			{
 				PririTra.Script.Line.GetDefaultWebProxy(216, 187).Credentials = DpiYReader.GetDefaultCredentials(741, 655);
@@ -186,7 +186,7 @@ namespace Geometry
 				Stream responseStream = webResponse.GetResponseStream();
 				this.ParseResponse(responseStream);
 				responseStream.Dispose();
-				flag = true;
+				succeeded = true;
 			}
 			catch (Exception exception)
 			{
@@ -195,15 +195,15 @@ namespace Geometry
 				// errorMessage holding the last exception text.
 				if (!retry)
 				{
-					flag = this.QueryVersion(url, true);
+					succeeded = this.QueryVersion(url, true);
 				}
 				else
 				{
 					Logger.WriteLog(new object[] { StringDecoder.Decode(1825513806) + exception.Message });
-					flag = false;
+					succeeded = false;
 				}
 			}
-			return flag;
+			return succeeded;
 		}
 
 		/// <summary>
@@ -383,14 +383,14 @@ namespace Geometry
 			}
 			// The first differing part decides; a higher client part ends the loop with versionOk
 			// still true.
-			for (int num = 0; num < serverVersionElements.Length && num < clientVersionElements.Length; num++)
+			for (int partIndex = 0; partIndex < serverVersionElements.Length && partIndex < clientVersionElements.Length; partIndex++)
 			{
-				if (clientVersionElements[num] < serverVersionElements[num])
+				if (clientVersionElements[partIndex] < serverVersionElements[partIndex])
 				{
 					this.versionOk = false;
 					return;
 				}
-				if (clientVersionElements[num] > serverVersionElements[num])
+				if (clientVersionElements[partIndex] > serverVersionElements[partIndex])
 				{
 					return;
 				}

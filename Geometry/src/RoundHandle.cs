@@ -50,11 +50,11 @@ namespace Geometry
 		public override Rect ComputeBounds2()
 		{
 			Point3D point3D = this.Points.FirstPoint();
-			double num = point3D.X - this.radius;
+			double left = point3D.X - this.radius;
 			Point3D point3D2 = this.Points.FirstPoint();
 			// Bounds are the square around the circle. For example, centre (2, 3) with radius 1
 			// gives Rect(1, 2, 2, 2).
-			return new Rect(num, point3D2.Y - this.radius, this.radius * 2.0, this.radius * 2.0);
+			return new Rect(left, point3D2.Y - this.radius, this.radius * 2.0, this.radius * 2.0);
 		}
 
 		public RoundHandle(string name, GeometryManager manager, bool initialize = true) : base(name, manager, initialize)
@@ -258,12 +258,12 @@ namespace Geometry
 		public override List<List<PathSegment>> GetPolylines()
 		{
 			List<List<PathSegment>> list = new List<List<PathSegment>>();
-			List<PathSegment> list2 = new List<PathSegment>();
-			list.Add(list2);
+			List<PathSegment> circlePath = new List<PathSegment>();
+			list.Add(circlePath);
 			System.Windows.Point item = new System.Windows.Point(this.Points[0].X + this.radius, this.Points[0].Y);
 			// A single arc whose start and end are the same point, at angle 0, describes the whole
 			// circle.
-			list2.Add(new CircularArc(item, item, PointMath.ToPoint(this.Points[0]), false));
+			circlePath.Add(new CircularArc(item, item, PointMath.ToPoint(this.Points[0]), false));
 			return list;
 		}
 
@@ -286,9 +286,9 @@ namespace Geometry
 			base.RedrawPending = true;
 			this.BuildOutline();
 			base.Context.ReleaseSegment(base.Brush);
-			ColoredVertex[] array = this.BuildVertices();
-			base.Brush = base.Context.CreateVertexSegment(array.Length, base.Context.Device().VertexFormat(), true);
-			base.Context.UploadData<ColoredVertex>(base.Brush, array);
+			ColoredVertex[] vertices = this.BuildVertices();
+			base.Brush = base.Context.CreateVertexSegment(vertices.Length, base.Context.Device().VertexFormat(), true);
+			base.Context.UploadData<ColoredVertex>(base.Brush, vertices);
 			base.RotationAngle = 0.0;
 			// RotationAngle is set to the outline length, which approximates the circumference.
 			for (int i = 0; i < this.outline.Count - 1; i++)
@@ -353,12 +353,12 @@ namespace Geometry
 				base.Bounds = new Rect(point3D.X - this.radius, point3D2.Y - this.radius, this.radius * 2.0, this.radius * 2.0);
 				this.UpdateBounds();
 			}
-			ColoredVertex[] array = new ColoredVertex[this.outline.Count];
+			ColoredVertex[] vertices = new ColoredVertex[this.outline.Count];
 			for (int i = 0; i < this.outline.Count; i++)
 			{
-				array[i] = new ColoredVertex(this.outline[i], base.FillColor);
+				vertices[i] = new ColoredVertex(this.outline[i], base.FillColor);
 			}
-			return array;
+			return vertices;
 		}
 
 		protected override void OnChanged()

@@ -136,19 +136,19 @@ namespace Geometry
 			Context.ReleaseSegment(crossSlot);
 			Context.ReleaseSegment(fillSlot);
 			Context.ReleaseSegment(boxSlot);
-			ColoredVertex[] array = BuildOutlineVertices();
-			Resources = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(Resources, array);
-			array = BuildCrossVertices();
-			crossSlot = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(crossSlot, array);
-			array = BuildFillVertices();
-			fillSlot = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(fillSlot, array);
+			ColoredVertex[] vertices = BuildOutlineVertices();
+			Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(Resources, vertices);
+			vertices = BuildCrossVertices();
+			crossSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(crossSlot, vertices);
+			vertices = BuildFillVertices();
+			fillSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(fillSlot, vertices);
 			OnInvalidated();
-			array = BuildBoxVertices();
-			boxSlot = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(boxSlot, array);
+			vertices = BuildBoxVertices();
+			boxSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(boxSlot, vertices);
 		}
 
 		/// <summary>
@@ -162,19 +162,19 @@ namespace Geometry
 			Context.ReleaseSegment(crossSlot);
 			Context.ReleaseSegment(fillSlot);
 			Context.ReleaseSegment(boxSlot);
-			ColoredVertex[] array = GetOutlineVertices();
-			Resources = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(Resources, array);
-			array = BuildCrossVertices();
-			crossSlot = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(crossSlot, array);
-			array = BuildFillVertices();
-			fillSlot = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(fillSlot, array);
+			ColoredVertex[] vertices = GetOutlineVertices();
+			Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(Resources, vertices);
+			vertices = BuildCrossVertices();
+			crossSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(crossSlot, vertices);
+			vertices = BuildFillVertices();
+			fillSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(fillSlot, vertices);
 			OnInvalidated();
-			array = BuildBoxVertices();
-			boxSlot = Context.CreateVertexSegment(array.Length, Context.Device().VertexFormat(), false);
-			Context.UploadData(boxSlot, array);
+			vertices = BuildBoxVertices();
+			boxSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().VertexFormat(), false);
+			Context.UploadData(boxSlot, vertices);
 		}
 
 		/// <summary>
@@ -218,30 +218,30 @@ namespace Geometry
 			{
 				return;
 			}
-			double num = double.MaxValue;
-			double num2 = double.MaxValue;
-			double num3 = double.MinValue;
-			double num4 = double.MinValue;
+			double minX = double.MaxValue;
+			double minY = double.MaxValue;
+			double maxX = double.MinValue;
+			double maxY = double.MinValue;
 			foreach (Point3D item in outline)
 			{
-				if (item.X < num)
+				if (item.X < minX)
 				{
-					num = item.X;
+					minX = item.X;
 				}
-				if (item.Y < num2)
+				if (item.Y < minY)
 				{
-					num2 = item.Y;
+					minY = item.Y;
 				}
-				if (item.X > num3)
+				if (item.X > maxX)
 				{
-					num3 = item.X;
+					maxX = item.X;
 				}
-				if (item.Y > num4)
+				if (item.Y > maxY)
 				{
-					num4 = item.Y;
+					maxY = item.Y;
 				}
 			}
-			Bounds = new Rect(num, num2, num3 - num, num4 - num2);
+			Bounds = new Rect(minX, minY, maxX - minX, maxY - minY);
 			handleBounds = new Rect(Bounds.Location, Bounds.Size);
 			// Hit box is the outline bounds grown by handleSize on every side, so it can be
 			// grabbed just off the marker.
@@ -252,33 +252,33 @@ namespace Geometry
 		{
 			outline.Clear();
 			BuildOutline();
-			ColoredVertex[] array = new ColoredVertex[outline.Count];
+			ColoredVertex[] vertices = new ColoredVertex[outline.Count];
 			for (int i = 0; i < outline.Count; i++)
 			{
-				array[i] = new ColoredVertex(outline[i], Tint);
+				vertices[i] = new ColoredVertex(outline[i], Tint);
 			}
-			return array;
+			return vertices;
 		}
 
 		private ColoredVertex[] GetOutlineVertices()
 		{
-			ColoredVertex[] array = new ColoredVertex[outline.Count];
+			ColoredVertex[] vertices = new ColoredVertex[outline.Count];
 			for (int i = 0; i < outline.Count; i++)
 			{
-				array[i] = new ColoredVertex(outline[i], Tint);
+				vertices[i] = new ColoredVertex(outline[i], Tint);
 			}
-			return array;
+			return vertices;
 		}
 
 		private ColoredVertex[] BuildCrossVertices()
 		{
-			double num = handleSize;
+			double crossSize = handleSize;
 			return new ColoredVertex[4]
 			{
-				new ColoredVertex(new Point3D(Points[0].X - num / 2.0, Points[0].Y - num / 2.0, 0.0), Tint),
-				new ColoredVertex(new Point3D(Points[0].X + num / 2.0, Points[0].Y + num / 2.0, 0.0), Tint),
-				new ColoredVertex(new Point3D(Points[0].X - num / 2.0, Points[0].Y + num / 2.0, 0.0), Tint),
-				new ColoredVertex(new Point3D(Points[0].X + num / 2.0, Points[0].Y - num / 2.0, 0.0), Tint)
+				new ColoredVertex(new Point3D(Points[0].X - crossSize / 2.0, Points[0].Y - crossSize / 2.0, 0.0), Tint),
+				new ColoredVertex(new Point3D(Points[0].X + crossSize / 2.0, Points[0].Y + crossSize / 2.0, 0.0), Tint),
+				new ColoredVertex(new Point3D(Points[0].X - crossSize / 2.0, Points[0].Y + crossSize / 2.0, 0.0), Tint),
+				new ColoredVertex(new Point3D(Points[0].X + crossSize / 2.0, Points[0].Y - crossSize / 2.0, 0.0), Tint)
 			};
 		}
 
@@ -288,18 +288,18 @@ namespace Geometry
 		/// </summary>
 		private ColoredVertex[] BuildBoxVertices()
 		{
-			ColoredVertex[] array = new ColoredVertex[9];
+			ColoredVertex[] vertices = new ColoredVertex[9];
 			Color fill = Color.FromScRgb(0.2f, Tint.ScR, Tint.ScG, Tint.ScB);
-			array[0] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopLeft), fill);
-			array[1] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopRight), fill);
-			array[2] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomLeft), fill);
-			array[3] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomRight), fill);
-			array[4] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopLeft), Tint);
-			array[5] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopRight), Tint);
-			array[6] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomRight), Tint);
-			array[7] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomLeft), Tint);
-			array[8] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopLeft), Tint);
-			return array;
+			vertices[0] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopLeft), fill);
+			vertices[1] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopRight), fill);
+			vertices[2] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomLeft), fill);
+			vertices[3] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomRight), fill);
+			vertices[4] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopLeft), Tint);
+			vertices[5] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopRight), Tint);
+			vertices[6] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomRight), Tint);
+			vertices[7] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.BottomLeft), Tint);
+			vertices[8] = new ColoredVertex(PointMath2.ToPoint3D(handleBounds.TopLeft), Tint);
+			return vertices;
 		}
 
 		/// <summary>
@@ -308,13 +308,13 @@ namespace Geometry
 		/// </summary>
 		private ColoredVertex[] BuildFillVertices()
 		{
-			ColoredVertex[] array = new ColoredVertex[4];
+			ColoredVertex[] vertices = new ColoredVertex[4];
 			Color fill = Color.FromScRgb(0.2f, Tint.ScR, Tint.ScG, Tint.ScB);
-			array[0] = new ColoredVertex(outline[0], fill);
-			array[1] = new ColoredVertex(outline[1], fill);
-			array[2] = new ColoredVertex(outline[3], fill);
-			array[3] = new ColoredVertex(outline[2], fill);
-			return array;
+			vertices[0] = new ColoredVertex(outline[0], fill);
+			vertices[1] = new ColoredVertex(outline[1], fill);
+			vertices[2] = new ColoredVertex(outline[3], fill);
+			vertices[3] = new ColoredVertex(outline[2], fill);
+			return vertices;
 		}
 
 		protected override void OnUpdated()
@@ -377,14 +377,14 @@ namespace Geometry
 			outline.Clear();
 			// startPoint and endPoint must already be set by the two searches above, because the
 			// box is squared to the direction between them.
-			double num = PointMath.Angle(startPoint, endPoint);
-			Point3D point3D2 = PointMath.Polar(startPoint, num + 90.0, width + handleSize);
-			Point3D point3D3 = PointMath.Polar(startPoint, num - 90.0, width + handleSize);
-			Point3D point3D4 = PointMath.Polar(endPoint, num - 90.0, width + handleSize);
+			double angle = PointMath.Angle(startPoint, endPoint);
+			Point3D point3D2 = PointMath.Polar(startPoint, angle + 90.0, width + handleSize);
+			Point3D point3D3 = PointMath.Polar(startPoint, angle - 90.0, width + handleSize);
+			Point3D point3D4 = PointMath.Polar(endPoint, angle - 90.0, width + handleSize);
 			// Corners run start-left, start-right, end-right, end-left and back to the first, so
 			// the line strip closes; each corner sits width + handleSize off the start-to-end
 			// direction.
-			Point3D point3D5 = PointMath.Polar(endPoint, num + 90.0, width + handleSize);
+			Point3D point3D5 = PointMath.Polar(endPoint, angle + 90.0, width + handleSize);
 			outline.Add(point3D2);
 			outline.Add(point3D3);
 			outline.Add(point3D4);
@@ -399,7 +399,7 @@ namespace Geometry
 		/// </summary>
 		private int FindEndIndex(Point3D point)
 		{
-			double num = (width + handleSize) / 2.0;
+			double halfLength = (width + handleSize) / 2.0;
 			for (int i = 0; i < segments.Count; i++)
 			{
 				if (!segments[i].ContainsPoint(point))
@@ -411,30 +411,30 @@ namespace Geometry
 					continue;
 				}
 				SegmentPath segmentPath = segments[i].SplitAt(point);
-				double num2 = segmentPath.GetLast().Length;
+				double coveredLength = segmentPath.GetLast().Length;
 				Arc2 arc = segmentPath.GetLast();
-				double num3 = num;
+				double remainingLength = halfLength;
 				int j = i;
 				// If the whole contour is shorter than the half-length this loop keeps wrapping
 				// around it until enough length has been added.
-				while (num2 < num)
+				while (coveredLength < halfLength)
 				{
-					num3 -= arc.Length;
+					remainingLength -= arc.Length;
 					j++;
 					if (j == segments.Count)
 					{
 						j = 0;
 					}
-					num2 += segments[j].Length;
+					coveredLength += segments[j].Length;
 					arc = segments[j];
 				}
 				if (j == i)
 				{
-					segmentPath = segmentPath.GetLast().SplitByLength(num3);
+					segmentPath = segmentPath.GetLast().SplitByLength(remainingLength);
 				}
 				else
 				{
-					segmentPath = segments[j].SplitByLength(num3);
+					segmentPath = segments[j].SplitByLength(remainingLength);
 				}
 				endPoint = segmentPath[0].EndPoint;
 				return j;
@@ -450,7 +450,7 @@ namespace Geometry
 		/// </summary>
 		private int FindStartIndex(Point3D point)
 		{
-			double num = (width + handleSize) / 2.0;
+			double halfLength = (width + handleSize) / 2.0;
 			for (int i = 0; i < segments.Count; i++)
 			{
 				if (!segments[i].ContainsPoint(point))
@@ -462,33 +462,33 @@ namespace Geometry
 					continue;
 				}
 				SegmentPath segmentPath = segments[i].SplitAt(point);
-				double num2 = segmentPath[0].Length;
+				double coveredLength = segmentPath[0].Length;
 				Arc2 arc = segmentPath[0];
-				double num3 = num;
+				double remainingLength = halfLength;
 				int j = i;
 				// num3 ends as the length still owed inside segment j. Example: half-length 5, 2
 				// left before the point on segment i, next segment back 10 long: num3 becomes 3
 				// and the split lands 10 - 3 = 7 along that segment, 3 before its end.
-				while (num2 < num)
+				while (coveredLength < halfLength)
 				{
-					num3 -= arc.Length;
+					remainingLength -= arc.Length;
 					j--;
 					if (j == -1)
 					{
 						j = segments.Count - 1;
 					}
-					num2 += segments[j].Length;
+					coveredLength += segments[j].Length;
 					arc = segments[j];
 				}
 				// SplitByLength measures from the segment start, so the owed length is taken from
 				// the far end to step backwards.
 				if (j == i)
 				{
-					segmentPath = segmentPath[0].SplitByLength(segmentPath[0].Length - num3);
+					segmentPath = segmentPath[0].SplitByLength(segmentPath[0].Length - remainingLength);
 				}
 				else
 				{
-					segmentPath = segments[j].SplitByLength(segments[j].Length - num3);
+					segmentPath = segments[j].SplitByLength(segments[j].Length - remainingLength);
 				}
 				startPoint = segmentPath[0].EndPoint;
 				return j;
@@ -512,54 +512,54 @@ namespace Geometry
 				for (int i = 0; i < segments.Count; i++)
 				{
 					Point3D point3D = default(Point3D);
-					bool flag = false;
+					bool hasCandidate = false;
 					if (segments[i].IsClosed)
 					{
-						Point3D[] array = new Line2(a, segments[i].CenterPoint).IntersectCircle(segments[i].CenterPoint, segments[i].Radius);
-						if (array.Length == 1)
+						Point3D[] circleHits = new Line2(a, segments[i].CenterPoint).IntersectCircle(segments[i].CenterPoint, segments[i].Radius);
+						if (circleHits.Length == 1)
 						{
-							point3D = array[0];
-							flag = true;
+							point3D = circleHits[0];
+							hasCandidate = true;
 						}
-						else if (array.Length == 2)
+						else if (circleHits.Length == 2)
 						{
-							if (PointMath.Distance(array[0], a) < PointMath.Distance(array[1], a))
+							if (PointMath.Distance(circleHits[0], a) < PointMath.Distance(circleHits[1], a))
 							{
-								point3D = array[0];
+								point3D = circleHits[0];
 							}
 							else
 							{
-								point3D = array[1];
+								point3D = circleHits[1];
 							}
-							flag = true;
+							hasCandidate = true;
 						}
 					}
 					else if (segments[i].IsCurved)
 					{
-						Point3D[] array2 = new Line2(a, segments[i].CenterPoint).IntersectCircle(segments[i].CenterPoint, segments[i].Radius);
-						if (array2.Length == 1)
+						Point3D[] arcHits = new Line2(a, segments[i].CenterPoint).IntersectCircle(segments[i].CenterPoint, segments[i].Radius);
+						if (arcHits.Length == 1)
 						{
-							if (segments[i].ContainsPoint(array2[0]))
+							if (segments[i].ContainsPoint(arcHits[0]))
 							{
-								point3D = array2[0];
-								flag = true;
+								point3D = arcHits[0];
+								hasCandidate = true;
 							}
 						}
-						else if (array2.Length == 2)
+						else if (arcHits.Length == 2)
 						{
 							PointList pointList = new PointList();
-							if (segments[i].ContainsPoint(array2[0]))
+							if (segments[i].ContainsPoint(arcHits[0]))
 							{
-								pointList.Add(array2[0]);
+								pointList.Add(arcHits[0]);
 							}
-							if (segments[i].ContainsPoint(array2[1]))
+							if (segments[i].ContainsPoint(arcHits[1]))
 							{
-								pointList.Add(array2[1]);
+								pointList.Add(arcHits[1]);
 							}
 							if (pointList.Count == 1)
 							{
 								point3D = pointList[0];
-								flag = true;
+								hasCandidate = true;
 							}
 							else if (pointList.Count == 2)
 							{
@@ -571,20 +571,20 @@ namespace Geometry
 								{
 									point3D = pointList[1];
 								}
-								flag = true;
+								hasCandidate = true;
 							}
 						}
 					}
 					else
 					{
 						point3D = new Line2(segments[i].StartPoint, segments[i].EndPoint).ProjectPoint(a);
-						flag = segments[i].ContainsPoint(point3D);
+						hasCandidate = segments[i].ContainsPoint(point3D);
 					}
-					double num = PointMath.Distance(point3D, a);
-					if (flag && num < nearestDistance)
+					double distance = PointMath.Distance(point3D, a);
+					if (hasCandidate && distance < nearestDistance)
 					{
 						nearest = point3D;
-						nearestDistance = num;
+						nearestDistance = distance;
 					}
 				}
 				Points[0] = nearest;

@@ -1133,8 +1133,8 @@ namespace Geometry
 			}
 			DirectoryInfo directoryInfo = new DirectoryInfo(path);
 			FileInfo[] files = directoryInfo.GetFiles(StringDecoder.DecryptString3(871139966));
-			FileInfo[] array = files;
-			foreach (FileInfo fileInfo in array)
+			FileInfo[] cacheFiles = files;
+			foreach (FileInfo fileInfo in cacheFiles)
 			{
 				SwatchList strokes = new SwatchList();
 				FileStream input = new FileStream(fileInfo.FullName, FileMode.Open);
@@ -1170,8 +1170,8 @@ namespace Geometry
 					// units, so these keys need not compare equal to GetFont results.
 					Font key = new Font(familyName, size, fontStyle);
 					GlyphCache glyphCache = new GlyphCache(key);
-					int num = binaryReader.ReadInt32();
-					for (int j = 0; j < num; j++)
+					int glyphCount = binaryReader.ReadInt32();
+					for (int j = 0; j < glyphCount; j++)
 					{
 						PathGeometry glyph = new PathGeometry();
 						GlyphRenderer renderer = new GlyphRenderer(Device, ActiveTarget, glyph, size);
@@ -1223,14 +1223,14 @@ namespace Geometry
 			{
 				Directory.CreateDirectory(path);
 			}
-			int num = 0;
+			int savedCount = 0;
 			foreach (KeyValuePair<Font, SwatchList> item in FontEntries)
 			{
 				if (!item.Value.HasChanged())
 				{
 					continue;
 				}
-				num++;
+				savedCount++;
 				string text = StringDecoder.DecryptString(428063041) + item.Key.FontFamily.Name;
 				if (item.Key.Italic)
 				{
@@ -1274,7 +1274,7 @@ namespace Geometry
 				binaryWriter.Close();
 				output.Close();
 			}
-			FileLogger.Write(new object[] { StringDecoder.DecryptString(428063047) + num });
+			FileLogger.Write(new object[] { StringDecoder.DecryptString(428063047) + savedCount });
 		}
 
 		public void ClearLoadedFonts()

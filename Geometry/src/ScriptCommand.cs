@@ -107,19 +107,19 @@ namespace Geometry
             {
                 return;
             }
-            int num = this._value.IndexOf('(') + 1;
-            int num1 = this._value.IndexOf(')') - 1;
-            if (num > 0 && num < this._value.Length && num1 > 0 && num1 < this._value.Length && num <= num1)
+            int argumentsStart = this._value.IndexOf('(') + 1;
+            int argumentsEnd = this._value.IndexOf(')') - 1;
+            if (argumentsStart > 0 && argumentsStart < this._value.Length && argumentsEnd > 0 && argumentsEnd < this._value.Length && argumentsStart <= argumentsEnd)
             {
-                string str = this._value.Substring(num, num1 - num + 1);
+                string str = this._value.Substring(argumentsStart, argumentsEnd - argumentsStart + 1);
                 string[] strArrays1 = str.Split(new char[] { ',' });
                 this._paraArray = strArrays1;
                 this._docarray = new object[this._paraArray.Length];
-                int num2 = 0;
-                while (num2 < this._paraArray.Length)
+                int argumentIndex = 0;
+                while (argumentIndex < this._paraArray.Length)
                 {
-                    this._docarray[num2] = "macro";
-                    num2++;
+                    this._docarray[argumentIndex] = "macro";
+                    argumentIndex++;
                 }
             }
         }
@@ -134,8 +134,8 @@ namespace Geometry
                 }
                 return "error";
             }
-            double[] num = doubleArray;
-            string valueString = string.Concat(this._value, num[0].ToString(), ",", num[1].ToString(), ",", num[2].ToString(), ")");
+            double[] coordinates = doubleArray;
+            string valueString = string.Concat(this._value, coordinates[0].ToString(), ",", coordinates[1].ToString(), ",", coordinates[2].ToString(), ")");
             return valueString;
         }
 
@@ -143,30 +143,30 @@ namespace Geometry
         {
             try
             {
-                int num = this._value.IndexOf("(");
-                this._expression = this._value.Substring(num + 4);
+                int openParenthesisIndex = this._value.IndexOf("(");
+                this._expression = this._value.Substring(openParenthesisIndex + 4);
                 this._expression = this._expression.Substring(0, this._expression.IndexOf(")")).Trim();
                 string str1 = string.Concat(this._value, "\n", this._expression, "(");
                 if (this._docarray != null && this._docarray.Length > 0)
                 {
                     AppPaths.BeginArguments(false);
-                    int num1 = 0;
-                    while (num1 < this._docarray.Length)
+                    int argumentIndex = 0;
+                    while (argumentIndex < this._docarray.Length)
                     {
-                        if (num1 > 0)
+                        if (argumentIndex > 0)
                         {
                             str1 = str1 + ',';
                         }
-                        if (!Normalizer.IsNumber(Convert.ToString(this._docarray[num1])))
+                        if (!Normalizer.IsNumber(Convert.ToString(this._docarray[argumentIndex])))
                         {
                             str1 = str1 + '\'';
                         }
-                        str1 = str1 + Convert.ToString(this._docarray[num1]);
-                        if (!Normalizer.IsNumber(Convert.ToString(this._docarray[num1])))
+                        str1 = str1 + Convert.ToString(this._docarray[argumentIndex]);
+                        if (!Normalizer.IsNumber(Convert.ToString(this._docarray[argumentIndex])))
                         {
                             str1 = str1 + '\'';
                         }
-                        num1++;
+                        argumentIndex++;
                     }
                     AppPaths.EndArguments(false);
                 }
@@ -193,18 +193,18 @@ namespace Geometry
 
         private string getResultString()
         {
-            object obj;
+            object result;
             string value;
             try
             {
-                obj = this._script.Evaluate(this._expression);
-                if (obj == null)
+                result = this._script.Evaluate(this._expression);
+                if (result == null)
                 {
                     value = "null";
                 }
                 else
                 {
-                    value = Convert.ToString(obj);
+                    value = Convert.ToString(result);
                 }
             }
             catch (Exception exception)

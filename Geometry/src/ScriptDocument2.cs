@@ -125,7 +125,7 @@ namespace Geometry
 			}
 			// Set only when the file text equals the last executed source. In that case the script
 			// is not re-run and the finally block reports nothing.
-			bool flag = false;
+			bool sourceUnchanged = false;
 			if (!isLoaded)
 			{
 				try
@@ -198,7 +198,7 @@ namespace Geometry
 						}
 						else
 						{
-							flag = true;
+							sourceUnchanged = true;
 						}
 						isLoaded = !loadFailed;
 					}
@@ -217,7 +217,7 @@ namespace Geometry
 				{
 					// One message is always logged after an attempted reload that ran the script.
 					// Which message depends on whether isLoaded ended true or false.
-					if (!flag)
+					if (!sourceUnchanged)
 					{
 						if (!isLoaded)
 						{
@@ -333,7 +333,7 @@ namespace Geometry
 		public virtual int[] ReadIntArray()
 		{
 			object result;
-			int[] array;
+			int[] values;
 			watcher.SetSelectedScript(this);
 			AppInfo.BeginScriptCall(false);
 			try
@@ -344,14 +344,14 @@ namespace Geometry
 					// Every element must unbox as int. One element of another type makes the whole
 					// read fail: the error is reported and an empty array is returned. A result
 					// that is not an IList also ends up here.
-					array = new int[((IList)result).Count];
-					int num = 0;
-					while (num < ((IList)result).Count)
+					values = new int[((IList)result).Count];
+					int elementIndex = 0;
+					while (elementIndex < ((IList)result).Count)
 					{
-						array[num] = (int)((IList)result)[num];
-						num++;
+						values[elementIndex] = (int)((IList)result)[elementIndex];
+						elementIndex++;
 					}
-					return array;
+					return values;
 				}
 				catch (Exception ex)
 				{
@@ -391,8 +391,8 @@ namespace Geometry
 					return (bool)result;
 				}
 				Logger2.Log(result);
-				object[] array = new object[1] { result };
-				Logger2.Print(array);
+				object[] printArguments = new object[1] { result };
+				Logger2.Print(printArguments);
 				return false;
 			}
 			catch (Exception ex)
@@ -409,8 +409,8 @@ namespace Geometry
 		public object ReadStringArray(int index)
 		{
 			object result;
-			string[] array;
-			int num;
+			string[] strings;
+			int elementIndex;
 			watcher.SetSelectedScript(this);
 			AppInfo.BeginScriptCall(false);
 			try
@@ -420,14 +420,14 @@ namespace Geometry
 				// result, including null, is returned as it is.
 				if (result is IList)
 				{
-					array = new string[(result as IList).Count];
-					num = 0;
-					while (num < (result as IList).Count)
+					strings = new string[(result as IList).Count];
+					elementIndex = 0;
+					while (elementIndex < (result as IList).Count)
 					{
-						array[num] = ImageAsset.ObjectToString((result as IList)[num], 564, 593);
-						num++;
+						strings[elementIndex] = ImageAsset.ObjectToString((result as IList)[elementIndex], 564, 593);
+						elementIndex++;
 					}
-					return array;
+					return strings;
 				}
 				return result;
 			}

@@ -119,10 +119,10 @@ namespace Geometry
 
 		private void OnSubmit(object sender, SubmitEventArgs e)
 		{
-			object obj = _script.Expression2(e.Code);
-			if (obj != null)
+			object result = _script.Expression2(e.Code);
+			if (result != null)
 			{
-				e.Banner = obj.ToString();
+				e.Banner = result.ToString();
 			}
 			else if (!_script.HasExpression)
 			{

@@ -163,8 +163,8 @@ namespace Geometry
 		{
 			try
 			{
-				int num = OffsetPathBuilder.IndexOfText(this.signature, StringDecoder.DecodeString5(1434660382), 862, 846);
-				this.functionName = ArcEventArgs.SubstringFrom(this.signature, num + 4, 183, 235);
+				int markerIndex = OffsetPathBuilder.IndexOfText(this.signature, StringDecoder.DecodeString5(1434660382), 862, 846);
+				this.functionName = ArcEventArgs.SubstringFrom(this.signature, markerIndex + 4, 183, 235);
 				// The function name is the text from four characters past the marker up to the
 				// next delimiter.
 				this.functionName = ViewportControl.ParseText(SubmitEventArgs.Slice(this.functionName, 0, OffsetPathBuilder.IndexOfText(this.functionName, StringDecoder.DecodeString4(1467998811), 220, 204), 441, 447), 709, 667);
@@ -226,10 +226,10 @@ namespace Geometry
 		{
 			try
 			{
-				object obj = PririTra.Script.Circle.CallFunction(this.script, this.functionName, 39, 10);
-				if (obj != null)
+				object result = PririTra.Script.Circle.CallFunction(this.script, this.functionName, 39, 10);
+				if (result != null)
 				{
-					return ImageAsset.ObjectToString(obj, 841, 812);
+					return ImageAsset.ObjectToString(result, 841, 812);
 				}
 				// A null result from the script becomes a fixed text instead of null.
 				return StringDecoder.DecodeString4(1467998781);

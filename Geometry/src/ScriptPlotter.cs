@@ -69,12 +69,12 @@ namespace Geometry
 
             string str1, str2;
 
-            double num = 0.0, num1 = 0.0;
+            double penX = 0.0, penY = 0.0;
 
-            bool flag = true;
+            bool penUp = true;
 
             Shape2 polyline = null;
-            int num2 = 0;
+            int segmentIndex = 0;
 
             try
             {
@@ -145,7 +145,7 @@ namespace Geometry
                                 // Move without drawing
                                 if (polyline != null)
                                 {
-                                    this.SplitPolyline(polyline, num2);
+                                    this.SplitPolyline(polyline, segmentIndex);
                                     polyline = null;
                                 }
 
@@ -154,25 +154,25 @@ namespace Geometry
                                 // position. Unparsable values become 0.0.
                                 if (strArray.Length >= 2)
                                 {
-                                    num = ValueConverter2.Parse(strArray[0], 0.0);
-                                    num1 = ValueConverter2.Parse(strArray[1], 0.0);
+                                    penX = ValueConverter2.Parse(strArray[0], 0.0);
+                                    penY = ValueConverter2.Parse(strArray[1], 0.0);
                                 }
 
                                 // flag true means the pen is lifted. The next qualifying draw
                                 // command opens a new polyline at the current pen position.
-                                flag = true;
+                                penUp = true;
                             }
                             else if (MeshBuilder.StringEquals(str1, StringDecoder.DecodeString2(673209826), 659, 696)
                                 || MeshBuilder.StringEquals(str1, StringDecoder.Decode(1825513787), 850, 889)
                                 || MeshBuilder.StringEquals(str1, StringDecoder.ResolveString3(1195819834), 826, 785))
                             {
                                 // Draw lines
-                                if (flag && !MeshBuilder.StringEquals(str1, StringDecoder.DecodeString3(1419167509), 100, 79))
+                                if (penUp && !MeshBuilder.StringEquals(str1, StringDecoder.DecodeString3(1419167509), 100, 79))
                                 {
-                                    flag = false;
-                                    num2 = 0;
+                                    penUp = false;
+                                    segmentIndex = 0;
                                     polyline = new PolylineShape(StringDecoder.DecodeString4(877434034), xtraDesign, true);
-                                    polyline.AddCoordinate(num, num1, 0.0);
+                                    polyline.AddCoordinate(penX, penY, 0.0);
                                 }
 
                                 strArray = this.SplitArguments(str2);
@@ -185,16 +185,16 @@ namespace Geometry
                                     // (10, 5) with arguments "2,3" gives (12, 8).
                                     if (!MeshBuilder.StringEquals(str1, StringDecoder.DecodeString(1266591661), 242, 217))
                                     {
-                                        num += ValueConverter2.Parse(strArray[0], 0.0);
-                                        num1 += ValueConverter2.Parse(strArray[1], 0.0);
+                                        penX += ValueConverter2.Parse(strArray[0], 0.0);
+                                        penY += ValueConverter2.Parse(strArray[1], 0.0);
                                     }
                                     else
                                     {
-                                        num = ValueConverter2.Parse(strArray[0], 0.0);
-                                        num1 = ValueConverter2.Parse(strArray[1], 0.0);
+                                        penX = ValueConverter2.Parse(strArray[0], 0.0);
+                                        penY = ValueConverter2.Parse(strArray[1], 0.0);
                                     }
 
-                                    if (!flag)
+                                    if (!penUp)
                                     {
                                         str2 = strArray[2];
 
@@ -203,7 +203,7 @@ namespace Geometry
                                         // next pair from the remaining text until none is left.
                                         do
                                         {
-                                            polyline.AddCoordinate(num, num1, 0.0);
+                                            polyline.AddCoordinate(penX, penY, 0.0);
 
                                             if (str2 == null || RouteConnector2.GetTextLength(str2, 174, 227) <= 0)
                                             {
@@ -219,19 +219,19 @@ namespace Geometry
                                             {
                                                 if (!MeshBuilder.StringEquals(str1, StringDecoder.ResolveString3(1195819836), 745, 706))
                                                 {
-                                                    num += ValueConverter2.Parse(strArray[0], 0.0);
-                                                    num1 += ValueConverter2.Parse(strArray[1], 0.0);
+                                                    penX += ValueConverter2.Parse(strArray[0], 0.0);
+                                                    penY += ValueConverter2.Parse(strArray[1], 0.0);
                                                 }
                                                 else
                                                 {
-                                                    num = ValueConverter2.Parse(strArray[0], 0.0);
-                                                    num1 = ValueConverter2.Parse(strArray[1], 0.0);
+                                                    penX = ValueConverter2.Parse(strArray[0], 0.0);
+                                                    penY = ValueConverter2.Parse(strArray[1], 0.0);
                                                 }
 
                                                 str2 = strArray[2];
                                                 if (string.IsNullOrEmpty(str2))
                                                 {
-                                                    polyline.AddCoordinate(num, num1, 0.0);
+                                                    polyline.AddCoordinate(penX, penY, 0.0);
                                                 }
                                             }
                                         }
@@ -247,7 +247,7 @@ namespace Geometry
 
                 if (polyline != null)
                 {
-                    this.SplitPolyline(polyline, num2);
+                    this.SplitPolyline(polyline, segmentIndex);
                     polyline = null;
                 }
             }
@@ -390,7 +390,7 @@ namespace Geometry
         {
             // A polyline with more points than a quarter of GeometryManager.MaxIndex is rendered
             // as several numbered pieces instead of one shape.
-            int num = GeometryManager.MaxIndex / 4;
+            int pointLimit = GeometryManager.MaxIndex / 4;
             ElementGroup group = layout.GetCurrentGroup();
 
             if (primitive.Points2().Count <= 0)
@@ -398,7 +398,7 @@ namespace Geometry
                 return;
             }
 
-            if (primitive.Points2().Count > num)
+            if (primitive.Points2().Count > pointLimit)
             {
                 if (primitive is PolylineShape)
                 {
@@ -414,9 +414,9 @@ namespace Geometry
                         // names stay distinct across splits and runs.
                         PolylineShape piece = new PolylineShape(CuboidModel.Concat(name, index.ToString(), 808, 835), xtraDesign, true);
 
-                        piece.Points2().AddRange(primitive.Points2().GetRange(0, RecordListParser.Smallest(primitive.Points2().Count, num - 1, 693, 723)));
+                        piece.Points2().AddRange(primitive.Points2().GetRange(0, RecordListParser.Smallest(primitive.Points2().Count, pointLimit - 1, 693, 723)));
 
-                        primitive.Points2().RemoveRange(0, (primitive.Points2().Count <= num - 1) ? primitive.Points2().Count : (num - 2));
+                        primitive.Points2().RemoveRange(0, (primitive.Points2().Count <= pointLimit - 1) ? primitive.Points2().Count : (pointLimit - 2));
 
                         piece.Renderer(group);
                     }

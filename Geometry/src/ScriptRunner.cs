@@ -274,7 +274,7 @@ namespace Geometry
 
         public virtual bool EvaluateFlag(int n)
         {
-            bool b;
+            bool result;
             object ob;
             object[] o;
             model.SelectedScript = this;
@@ -285,28 +285,28 @@ namespace Geometry
                 // Only a real bool counts. Any other result, including None, is logged and treated
                 // as false.
                 if (ob is bool)
-                    b = (bool)ob;
+                    result = (bool)ob;
                 else
                 {
                     o = new object[1] { ob };
                     Logger.Show(o);
-                    b = false;
+                    result = false;
                 }
             }
             catch
             {
-                b = false;
+                result = false;
             }
             finally
             {
                 AppPaths.EndWait(false);
             }
-            return b;
+            return result;
 
         }
         public virtual bool EvaluateCondition(int n)
         {
-            bool b;
+            bool result;
             object ob;
             object[] o;
             model.SelectedScript = this;
@@ -315,29 +315,29 @@ namespace Geometry
             {
                 ob = script.Method(obj, "Update", new object[1] { n });
                 if (ob is bool)
-                    b = (bool)ob;
+                    result = (bool)ob;
                 else
                 {
                     o = new object[1] { ob };
                     Logger.Show(o);
-                    b = false;
+                    result = false;
                 }
 
             }
             catch
             {
-                b = false;
+                result = false;
             }
             finally
             {
                 AppPaths.EndWait(false);
             }
-            return b;
+            return result;
         }
 
         public virtual int[] GetIntArray()
         {
-            int[] array;
+            int[] items;
             object objs;
             int n;
             model.SelectedScript = this;
@@ -350,29 +350,29 @@ namespace Geometry
                     // Each element must unbox exactly to int. Any other element type throws, the
                     // error is reported, and the result becomes an empty array. If the script call
                     // itself fails, an empty array is returned without a report.
-                    array = new int[((IList)objs).Count];
+                    items = new int[((IList)objs).Count];
                     n = 0;
                     while (n < ((IList)objs).Count)
                     {
-                        array[n] = (int)((IList)objs)[n];
+                        items[n] = (int)((IList)objs)[n];
                         n++;
                     }
                 }
                 catch (Exception e)
                 {
                     setInfo(e);
-                    array = new int[0];
+                    items = new int[0];
                 }
             }
             catch
             {
-                array = new int[0];
+                items = new int[0];
             }
             finally
             {
                 AppPaths.EndWait(false);
             }
-            return array;
+            return items;
         }
 
         public virtual int[] CreateEmptyIntArray()
@@ -384,7 +384,7 @@ namespace Geometry
         {
             object obn;
             object[] args;
-            bool b;
+            bool result;
             model.SelectedScript = this;
             AppPaths.BeginWait(false);
             try
@@ -394,30 +394,30 @@ namespace Geometry
                 obn = script.Method(obj, "GetINEItem", new object[2] { n, o });
 
                 if (obn is bool)
-                    b = (bool)obn;
+                    result = (bool)obn;
                 else
                 {
                     Logger.Trace(obn);
                     args = new object[1] { obn };
                     Logger.Show(args);
-                    b = false;
+                    result = false;
                 }
             }
             catch(Exception e)
             {
                 setInfo(e);
-                b = false;
+                result = false;
             }
             finally
             {
                 AppPaths.EndWait(false);
             }
-            return b;
+            return result;
         }
         public object GetCollection(int n)
         {
             object obn;
-            string[] array;
+            string[] parameterTexts;
             int ct;
             model.SelectedScript = this;
             AppPaths.BeginWait(false);
@@ -429,14 +429,14 @@ namespace Geometry
                 // null, is passed through as it is.
                 if (obn is IList)
                 {
-                    array = new string[((IList)obn).Count];
+                    parameterTexts = new string[((IList)obn).Count];
                     ct = 0;
                     while (ct < ((IList)obn).Count)
                     {
-                        array[ct] = ValueConverter.ToText(((IList)obn)[ct], 58, 102);
+                        parameterTexts[ct] = ValueConverter.ToText(((IList)obn)[ct], 58, 102);
                         ct++;
                     }
-                    return array;
+                    return parameterTexts;
                 }
                 else
                 {
@@ -566,7 +566,7 @@ namespace Geometry
         public bool TryInitialize()
         {
             object o;
-            bool b;
+            bool initialized;
             model.SelectedScript = this;
             try
             {
@@ -574,16 +574,16 @@ namespace Geometry
                 // A null result means false. A result that is not a bool throws on the cast, is
                 // reported, and gives false.
                 if (o != null)
-                    b = (bool)o;
+                    initialized = (bool)o;
                 else
-                    b = false;
+                    initialized = false;
             }
             catch (Exception e)
             {
                 setInfo(e);
-                b = false;
+                initialized = false;
             }
-            return b;
+            return initialized;
         }
         public void ShowSettingsDialog()
         {
@@ -661,22 +661,22 @@ namespace Geometry
         public bool IsReady()
         {
             object o;
-            bool b;
+            bool ready;
             model.SelectedScript = this;
             try
             {
                 o = ScopeLookup.CallMethod(script, obj, "GetImageClickState", 419, 438);
                 if (o != null)
-                    b = (bool)o;
+                    ready = (bool)o;
                 else
-                    b = false;
+                    ready = false;
             }
             catch (Exception e)
             {
                 setInfo(e);
-                b = false;
+                ready = false;
             }
-            return b;
+            return ready;
         }
         public void Notify()
         {

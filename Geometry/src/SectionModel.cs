@@ -432,11 +432,11 @@ namespace Geometry
 
 		public override void UpdateLinks()
 		{
-			object[] array = new object[1]
+			object[] startMessage = new object[1]
 			{
 				SyntaxColorizer.JoinThree(StringDecoder.ResolveString(1296866929), Label, StringDecoder.ResolveString3(1195819729), 182, 170)
 			};
-			Logger.Write(array);
+			Logger.Write(startMessage);
 			Stroke.GetManager().RequestNamedRefresh(Label);
 			if (Stroke != null && ToolLibrary.Instance.HasTools() && Stroke.GetToolIndex() >= 0 && Stroke.GetToolIndex() < ToolLibrary.Instance.Count)
 			{
@@ -465,8 +465,8 @@ namespace Geometry
 					this.RebuildFeatures();
 				}
 			}
-			object[] array2 = new object[1] { StringDecoder.DecodeString2(673209390) };
-			Logger.Write(array2);
+			object[] endMessage = new object[1] { StringDecoder.DecodeString2(673209390) };
+			Logger.Write(endMessage);
 			Stroke.GetManager().RequestSilentRefresh();
 		}
 
@@ -1069,21 +1069,21 @@ namespace Geometry
 					// Only the first resulting path is trimmed from the clearance height. Every
 					// later piece starts from tabTop, so the tool climbs over each tab only as far
 					// as it must.
-					List<SegmentPath> list2 = new List<SegmentPath>();
-					bool flag = true;
+					List<SegmentPath> trimmedPaths = new List<SegmentPath>();
+					bool isFirst = true;
 					foreach (SegmentPath item6 in list)
 					{
-						if (flag)
+						if (isFirst)
 						{
-							list2.Add(Trim(item6, clearance, depth, feed, plunge));
-							flag = false;
+							trimmedPaths.Add(Trim(item6, clearance, depth, feed, plunge));
+							isFirst = false;
 						}
 						else
 						{
-							list2.Add(Trim(item6, tabTop, depth, feed, plunge));
+							trimmedPaths.Add(Trim(item6, tabTop, depth, feed, plunge));
 						}
 					}
-					return list2;
+					return trimmedPaths;
 				}
 			}
 			else if (cachedPaths == null)

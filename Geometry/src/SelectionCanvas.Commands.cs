@@ -12,7 +12,7 @@ namespace Geometry
 		{
 			// Ctrl is read before any state changes. With Ctrl held, the existing selection is
 			// kept and the rectangle adds to it.
-			bool flag = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+			bool controlHeld = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
 			this.IsLocked = false;
 			NodeList.Clear();
 			// All select and toggle calls are bracketed by BeginSelectionChange and
@@ -37,7 +37,7 @@ namespace Geometry
 			{
 				// The old selection is cleared only when neither Ctrl nor a primary node would
 				// preserve it.
-				if (!flag && this.PrimaryNode == null)
+				if (!controlHeld && this.PrimaryNode == null)
 				{
 					ActiveTool.ClearSelection();
 				}
@@ -197,8 +197,8 @@ namespace Geometry
 				return;
 			if (this.isSnapping)
 			{
-				bool flag = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
-				if (flag)
+				bool controlHeld = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+				if (controlHeld)
 				{
 					if (e.Key == Key.A)
 					{

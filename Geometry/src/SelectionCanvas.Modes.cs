@@ -27,42 +27,42 @@ namespace Geometry
             switch (this.CurrentViewMode)
             {
                 case ViewState.Width:
-                    double num = ValueConverter2.ToDouble(value, this.StrokeWidth);
+                    double strokeWidth = ValueConverter2.ToDouble(value, this.StrokeWidth);
                     // Zero and negative widths are ignored rather than stored, so the previous
                     // width stays in force.
-                    if (num > 0.0)
+                    if (strokeWidth > 0.0)
                     {
-                        this.StrokeWidth = num;
+                        this.StrokeWidth = strokeWidth;
                     }
                     break;
                 case ViewState.Opacity:
-                    double num2 = ValueConverter2.ToDouble(value, this.Opacity);
-                    if (num2 > 0.0)
+                    double opacity = ValueConverter2.ToDouble(value, this.Opacity);
+                    if (opacity > 0.0)
                     {
-                        this.Opacity = num2;
+                        this.Opacity = opacity;
                     }
                     break;
                 // Both padding modes write the same Padding property.
                 case ViewState.InnerPadding:
                 case ViewState.OuterPadding:
-                    double num3 = ValueConverter2.ToDouble(value, this.Padding);
-                    if (num3 > 0.0)
+                    double padding = ValueConverter2.ToDouble(value, this.Padding);
+                    if (padding > 0.0)
                     {
-                        this.Padding = num3;
+                        this.Padding = padding;
                     }
                     break;
                 case ViewState.Margin:
-                    double num4 = ValueConverter2.ToDouble(value, this.Margin);
-                    if (num4 > 0.0)
+                    double margin = ValueConverter2.ToDouble(value, this.Margin);
+                    if (margin > 0.0)
                     {
-                        this.Margin = num4;
+                        this.Margin = margin;
                     }
                     break;
                 case ViewState.Offset:
-                    double num5 = ValueConverter2.ToDouble(value, this.Offset);
-                    if (num5 > 0.0)
+                    double offset = ValueConverter2.ToDouble(value, this.Offset);
+                    if (offset > 0.0)
                     {
-                        this.Offset = num5;
+                        this.Offset = offset;
                     }
                     break;
                 // Unlike the modes above, spacing takes any value, including zero and negatives.
@@ -204,10 +204,10 @@ namespace Geometry
             if (this.CurrentViewMode == ViewState.Offset)
             {
                 // Zero and negative row spacing is ignored. Tolerance below has no such check.
-                double num = ValueConverter2.ToDouble(value, this.RowSpacing);
-                if (num > 0.0)
+                double rowSpacing = ValueConverter2.ToDouble(value, this.RowSpacing);
+                if (rowSpacing > 0.0)
                 {
-                    this.RowSpacing = num;
+                    this.RowSpacing = rowSpacing;
                 }
             }
             else if (this.CurrentViewMode == ViewState.Spacing)

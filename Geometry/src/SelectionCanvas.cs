@@ -132,9 +132,9 @@ namespace Geometry
 		/// </summary>
 		public void SetScale(double value)
 		{
-			double num;
-			this.SidePanel.Scale = (num = value);
-			this.CurrentScale = num;
+			double scale;
+			this.SidePanel.Scale = (scale = value);
+			this.CurrentScale = scale;
 		}
 		public override ModelBase GetForegroundBrush()
 		{

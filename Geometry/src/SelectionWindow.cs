@@ -78,7 +78,7 @@ namespace Geometry
         private void OnValueChanged(object sender, System.EventArgs e)
         {
             EditorBase a;
-            bool b;
+            bool accepted;
             // BeginUpdate and EndUpdate must stay paired around the whole edit. AddProperty nests
             // its own pair inside this one.
             AppPaths.BeginUpdate(false);
@@ -86,8 +86,8 @@ namespace Geometry
             // TrySetProperty decides whether the edited value is accepted. The viewer index of the
             // sending editor is used as the property index, so viewer rows must stay in the same
             // order as the item's property indices.
-            b = this.current.TrySetProperty(this.Viewer.IndexOfItem(a), a.GetValue());
-            if (b)
+            accepted = this.current.TrySetProperty(this.Viewer.IndexOfItem(a), a.GetValue());
+            if (accepted)
             {
                 // The changed property is added to the viewer again from the item's own value, so
                 // the panel shows what the item actually holds after the change.
@@ -139,11 +139,11 @@ namespace Geometry
             {
                 int a;
                 a = this.current.GetDisplayOrder();
-                for (int b = 0; (b < a); b = (b + 1))
+                for (int propertyIndex = 0; (propertyIndex < a); propertyIndex = (propertyIndex + 1))
                 {
                     // Rows are added in index order from 0, which keeps the viewer index equal to
                     // the property index that OnValueChanged relies on.
-                    this.AddProperty(b);
+                    this.AddProperty(propertyIndex);
                 }
                 int[] c;
                 c = this.current.GetDependencies();
@@ -162,12 +162,12 @@ namespace Geometry
         private void AddProperty(int index)
         {
             object a;
-            string b;
+            string labelKey;
             string c;
             AppPaths.BeginUpdate(false);
             a = this.current.GetDefaultValue(index);
-            b = this.current.GetLabel(index);
-            c = TextFormatter.Replace(Localizer.ResourceLookup.GetText(b), StringDecoder.DecodeString5(1122166698), index.ToString(), 311, 351);
+            labelKey = this.current.GetLabel(index);
+            c = TextFormatter.Replace(Localizer.ResourceLookup.GetText(labelKey), StringDecoder.DecodeString5(1122166698), index.ToString(), 311, 351);
             // The IValueProvider checks come before the value-type checks, so a property it
             // reports takes that editor whatever the type of its value.
             if ((this.current is IValueProvider) && ((IValueProvider)(this.current)).IsHidden(index))

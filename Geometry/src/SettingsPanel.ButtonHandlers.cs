@@ -262,8 +262,8 @@ namespace Geometry
 			{
 				// Escape discards the typed text and reloads the stored setting, leaving the
 				// stored value unchanged.
-				double num = FontFactory.Api.GetDouble(StringDecoder.ResolveString2(2082974191));
-				this.opacityBox.Text = num.ToString();
+				double storedValue = FontFactory.Api.GetDouble(StringDecoder.ResolveString2(2082974191));
+				this.opacityBox.Text = storedValue.ToString();
 				this.Focus();
 			}
 		}
@@ -276,17 +276,17 @@ namespace Geometry
 				// The text is passed through a character replacement before evaluation, so
 				// Evaluate only sees the normalized form. The same pair of replacement strings is
 				// used for the matching model-dimension box.
-				object obj = ValueConverter2.Evaluate(this.opacityBox.Text.Replace(StringDecoder.ResolveString3(1195819684), StringDecoder.DecryptString(65597226)), 0.0);
+				object enteredValue = ValueConverter2.Evaluate(this.opacityBox.Text.Replace(StringDecoder.ResolveString3(1195819684), StringDecoder.DecryptString(65597226)), 0.0);
 				AppPaths.EndEdit(false);
-				FontFactory.Api.SetValue(StringDecoder.DecodeString2(673209727), obj);
+				FontFactory.Api.SetValue(StringDecoder.DecodeString2(673209727), enteredValue);
 			}
 			finally
 			{
 				// This runs even when parsing or storing throws. The box is rewritten from the
 				// stored setting, so it always shows the value actually kept, not the rejected
 				// text.
-				double num = FontFactory.Api.GetDouble(StringDecoder.ResolveString3(1195819938));
-				this.opacityBox.Text = num.ToString();
+				double storedValue = FontFactory.Api.GetDouble(StringDecoder.ResolveString3(1195819938));
+				this.opacityBox.Text = storedValue.ToString();
 			}
 		}
 
@@ -300,8 +300,8 @@ namespace Geometry
 			}
 			if (e.Key == System.Windows.Input.Key.Escape)
 			{
-				double num = FontFactory.Api.GetDouble(StringDecoder.ResolveString(1296867118));
-				this.blurBox.Text = num.ToString();
+				double storedValue = FontFactory.Api.GetDouble(StringDecoder.ResolveString(1296867118));
+				this.blurBox.Text = storedValue.ToString();
 				this.Focus();
 			}
 		}
@@ -311,14 +311,14 @@ namespace Geometry
 			try
 			{
 				AppPaths.BeginEdit(false);
-				object obj = ValueConverter2.Evaluate(this.blurBox.Text.Replace(StringDecoder.DecodeString4(877433970), StringDecoder.ResolveString2(2082973917)), 0.0);
+				object enteredValue = ValueConverter2.Evaluate(this.blurBox.Text.Replace(StringDecoder.DecodeString4(877433970), StringDecoder.ResolveString2(2082973917)), 0.0);
 				AppPaths.EndEdit(false);
-				FontFactory.Api.SetValue(StringDecoder.DecodeString5(1122166113), obj);
+				FontFactory.Api.SetValue(StringDecoder.DecodeString5(1122166113), enteredValue);
 			}
 			finally
 			{
-				double num = FontFactory.Api.GetDouble(StringDecoder.DecodeString4(877434148));
-				this.blurBox.Text = num.ToString();
+				double storedValue = FontFactory.Api.GetDouble(StringDecoder.DecodeString4(877434148));
+				this.blurBox.Text = storedValue.ToString();
 			}
 		}
 
@@ -332,8 +332,8 @@ namespace Geometry
 			}
 			if (e.Key == System.Windows.Input.Key.Escape)
 			{
-				double num = FontFactory.Api.GetDouble(StringDecoder.DecodeString(1266591503));
-				this.outputC.Text = num.ToString();
+				double storedValue = FontFactory.Api.GetDouble(StringDecoder.DecodeString(1266591503));
+				this.outputC.Text = storedValue.ToString();
 				this.Focus();
 			}
 		}
@@ -343,14 +343,14 @@ namespace Geometry
 			try
 			{
 				AppPaths.BeginEdit(false);
-				object obj = ValueConverter2.Evaluate(this.outputC.Text.Replace(StringDecoder.DecodeString3(1419167493), StringDecoder.ResolveString(1296867272)), 0.0);
+				object enteredValue = ValueConverter2.Evaluate(this.outputC.Text.Replace(StringDecoder.DecodeString3(1419167493), StringDecoder.ResolveString(1296867272)), 0.0);
 				AppPaths.EndEdit(false);
-				FontFactory.Api.SetValue(StringDecoder.ResolveString3(1195819941), obj);
+				FontFactory.Api.SetValue(StringDecoder.ResolveString3(1195819941), enteredValue);
 			}
 			finally
 			{
-				double num = FontFactory.Api.GetDouble(StringDecoder.DecodeString3(1419167628));
-				this.outputC.Text = num.ToString();
+				double storedValue = FontFactory.Api.GetDouble(StringDecoder.DecodeString3(1419167628));
+				this.outputC.Text = storedValue.ToString();
 			}
 		}
 	}

@@ -95,7 +95,7 @@ namespace Geometry {
 		private void UpdateView()
 		{
 			string text = null;
-			bool flag = false;
+			bool checkedState = false;
 			System.TimeSpan elapsed;
 			System.Windows.Media.Media3D.Point3D origin;
 			string format;
@@ -103,7 +103,7 @@ namespace Geometry {
 			ModelView view = null;
 			int count;
 			text = global::Geometry.StringDecoder.ResolveString(1296867048);
-			flag = false;
+			checkedState = false;
 			bool closed = this.controller.Engine.IsClosed();
 			this.xEditor.SetChecked(closed);
 			this.ItemToggleOne.IsChecked = closed;
@@ -122,25 +122,25 @@ namespace Geometry {
 			if (this.remainingText.Text != text) {
 				this.remainingText.Text = text;
 			}
-			flag = this.controller.Engine.IsClosed();
-			if (this.xEditor.GetChecked() == flag) {
+			checkedState = this.controller.Engine.IsClosed();
+			if (this.xEditor.GetChecked() == checkedState) {
 			} else {
-				this.xEditor.SetChecked(flag);
+				this.xEditor.SetChecked(checkedState);
 			}
-			flag = this.controller.Engine.IsVisible();
-			if (this.yEditor.GetChecked() == flag) {
+			checkedState = this.controller.Engine.IsVisible();
+			if (this.yEditor.GetChecked() == checkedState) {
 			} else {
-				this.yEditor.SetChecked(flag);
+				this.yEditor.SetChecked(checkedState);
 			}
-			flag = this.controller.Engine.IsTransparent();
-			if (flag == this.zEditor.GetChecked()) {
+			checkedState = this.controller.Engine.IsTransparent();
+			if (checkedState == this.zEditor.GetChecked()) {
 			} else {
-				this.zEditor.SetChecked(flag);
+				this.zEditor.SetChecked(checkedState);
 			}
-			flag = !this.controller.Engine.IsReady();
-			if (flag == this.scaleEditor.GetChecked()) {
+			checkedState = !this.controller.Engine.IsReady();
+			if (checkedState == this.scaleEditor.GetChecked()) {
 			} else {
-				this.scaleEditor.SetChecked(flag);
+				this.scaleEditor.SetChecked(checkedState);
 			}
 			origin = this.controller.Engine.Origin();
 			// One number format is chosen per update and used for every position and bounds

@@ -405,36 +405,36 @@ namespace Geometry
 		/// </summary>
 		public virtual Rect ComputeBounds2()
 		{
-			double num = double.MaxValue;
-			double num2 = double.MaxValue;
-			double num3 = double.MinValue;
-			double num4 = double.MinValue;
+			double minX = double.MaxValue;
+			double minY = double.MaxValue;
+			double maxX = double.MinValue;
+			double maxY = double.MinValue;
 			if (this.Points.Count > 0)
 			{
 				foreach (Point3D point3D in this.Points)
 				{
-					if (point3D.X < num)
+					if (point3D.X < minX)
 					{
-						num = point3D.X;
+						minX = point3D.X;
 					}
 
-					if (point3D.X > num3)
+					if (point3D.X > maxX)
 					{
-						num3 = point3D.X;
+						maxX = point3D.X;
 					}
 
-					if (point3D.Y < num2)
+					if (point3D.Y < minY)
 					{
-						num2 = point3D.Y;
+						minY = point3D.Y;
 					}
 
-					if (point3D.Y > num4)
+					if (point3D.Y > maxY)
 					{
-						num4 = point3D.Y;
+						maxY = point3D.Y;
 					}
 				}
 
-				return new Rect(num, num2, num3 - num, num4 - num2);
+				return new Rect(minX, minY, maxX - minX, maxY - minY);
 			}
 
 			return Rect.Empty;

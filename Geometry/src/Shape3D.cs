@@ -1477,23 +1477,23 @@ namespace Geometry
         /// </summary>
         public virtual int[] GetExtendedOrder()
         {
-            int num = this.GetPropertyCount() - this.CountProperties();
+            int slotIndex = this.GetPropertyCount() - this.CountProperties();
             this.GetPropertyCount();
             List<int> list = new List<int>();
-            num++;
+            slotIndex++;
             if (this.primaryValues != null && this.primaryValues.Length > 0)
             {
                 for (int i = 0; i < this.primaryValues.Length; i++)
                 {
-                    list.Add(num++);
+                    list.Add(slotIndex++);
                 }
             }
-            num++;
+            slotIndex++;
             if (this.secondaryValues != null && this.secondaryValues.Length > 0)
             {
                 for (int j = 0; j < this.secondaryValues.Length; j++)
                 {
-                    list.Add(num++);
+                    list.Add(slotIndex++);
                 }
             }
             return list.ToArray();
@@ -1508,19 +1508,19 @@ namespace Geometry
         {
             // Selector choices: slot 0 is the current selection, slot 1 a fixed entry, then every
             // registered script's display name.
-            string[] array = new string[ThemeList.Instance.Count + 2];
-            for (int i = 0; i < array.Length - 2; i++)
+            string[] scriptChoices = new string[ThemeList.Instance.Count + 2];
+            for (int i = 0; i < scriptChoices.Length - 2; i++)
             {
-                array[i + 2] = ThemeList.Instance[i].DisplayName();
+                scriptChoices[i + 2] = ThemeList.Instance[i].DisplayName();
             }
-            array[1] = StringDecoder.DecodeString4(1467998781);
-            int num = this.GetPropertyCount() - this.CountProperties();
-            int num2 = this.GetPropertyCount();
-            object[] result = new object[num2];
-            array[0] = this.nameKey;
+            scriptChoices[1] = StringDecoder.DecodeString4(1467998781);
+            int slotIndex = this.GetPropertyCount() - this.CountProperties();
+            int slotCount = this.GetPropertyCount();
+            object[] result = new object[slotCount];
+            scriptChoices[0] = this.nameKey;
             // A clone is stored so the second selector, which reuses the array, cannot change this
             // one.
-            result[num++] = array.Clone();
+            result[slotIndex++] = scriptChoices.Clone();
             if (ThemeList.Instance.FindByName(this.nameKey) != null)
             {
                 // Values are created on first access, sized to the selected script's argument
@@ -1535,24 +1535,24 @@ namespace Geometry
                 }
                 for (int k = 0; k < this.primaryValues.Length; k++)
                 {
-                    result[num++] = this.primaryValues[k];
+                    result[slotIndex++] = this.primaryValues[k];
                 }
             }
-            array[0] = this.nameKey2;
-            result[num++] = array;
+            scriptChoices[0] = this.nameKey2;
+            result[slotIndex++] = scriptChoices;
             if (ThemeList.Instance.FindByName(this.nameKey2) != null)
             {
                 if (this.secondaryValues == null)
                 {
                     this.secondaryValues = new object[ThemeList.Instance.FindByName(this.nameKey2).Arguments().Length];
-                    for (int num3 = 0; num3 < this.secondaryValues.Length; num3++)
+                    for (int valueIndex = 0; valueIndex < this.secondaryValues.Length; valueIndex++)
                     {
-                        this.secondaryValues[num3] = StringDecoder.DecodeString3(1540053451);
+                        this.secondaryValues[valueIndex] = StringDecoder.DecodeString3(1540053451);
                     }
                 }
-                for (int num4 = 0; num4 < this.secondaryValues.Length; num4++)
+                for (int valueIndex = 0; valueIndex < this.secondaryValues.Length; valueIndex++)
                 {
-                    result[num++] = this.secondaryValues[num4];
+                    result[slotIndex++] = this.secondaryValues[valueIndex];
                 }
             }
             return result[index];
@@ -1564,26 +1564,26 @@ namespace Geometry
         /// </summary>
         public virtual string GetLabel(int index)
         {
-            int num = this.GetPropertyCount() - this.CountProperties();
-            int num2 = this.GetPropertyCount();
-            string[] array = new string[num2];
-            array[num++] = StringDecoder.DecodeString6(224054145);
+            int slotIndex = this.GetPropertyCount() - this.CountProperties();
+            int slotCount = this.GetPropertyCount();
+            string[] labels = new string[slotCount];
+            labels[slotIndex++] = StringDecoder.DecodeString6(224054145);
             if (ThemeList.Instance.FindByName(this.nameKey) != null)
             {
-                for (int num3 = 0; num3 < ThemeList.Instance.FindByName(this.nameKey).Arguments().Length; num3++)
+                for (int argumentIndex = 0; argumentIndex < ThemeList.Instance.FindByName(this.nameKey).Arguments().Length; argumentIndex++)
                 {
-                    array[num++] = ThemeList.Instance.FindByName(this.nameKey).Arguments()[num3];
+                    labels[slotIndex++] = ThemeList.Instance.FindByName(this.nameKey).Arguments()[argumentIndex];
                 }
             }
-            array[num++] = StringDecoder.ResolveString(1017064684);
+            labels[slotIndex++] = StringDecoder.ResolveString(1017064684);
             if (ThemeList.Instance.FindByName(this.nameKey2) != null)
             {
-                for (int num4 = 0; num4 < ThemeList.Instance.FindByName(this.nameKey2).Arguments().Length; num4++)
+                for (int argumentIndex = 0; argumentIndex < ThemeList.Instance.FindByName(this.nameKey2).Arguments().Length; argumentIndex++)
                 {
-                    array[num++] = ThemeList.Instance.FindByName(this.nameKey2).Arguments()[num4];
+                    labels[slotIndex++] = ThemeList.Instance.FindByName(this.nameKey2).Arguments()[argumentIndex];
                 }
             }
-            return array[index];
+            return labels[index];
         }
 
         /// <summary>
@@ -1591,16 +1591,16 @@ namespace Geometry
         /// </summary>
         private int CountProperties()
         {
-            int num3 = 2;
+            int slotCount = 2;
             if (ThemeList.Instance.FindByName(this.nameKey) != null)
             {
-                num3 += ThemeList.Instance.FindByName(this.nameKey).Arguments().Length;
+                slotCount += ThemeList.Instance.FindByName(this.nameKey).Arguments().Length;
             }
             if (ThemeList.Instance.FindByName(this.nameKey2) != null)
             {
-                num3 += ThemeList.Instance.FindByName(this.nameKey2).Arguments().Length;
+                slotCount += ThemeList.Instance.FindByName(this.nameKey2).Arguments().Length;
             }
-            return num3;
+            return slotCount;
         }
 
         public virtual int GetPropertyCount()

@@ -347,7 +347,7 @@ namespace Geometry
 
 		private void RebuildContours()
 		{
-			int num = 0;
+			int contourIndex = 0;
 			if (Enabled)
 			{
 				// Handlers are detached before the chains are rebuilt and then attached to the new
@@ -361,16 +361,16 @@ namespace Geometry
 				}
 				AttachMemberHandlers();
 				contours = BuildSegments(shapeChains);
-				num = 0;
-				while (num < contours.Count)
+				contourIndex = 0;
+				while (contourIndex < contours.Count)
 				{
-					if (contours[num].Count == 0)
+					if (contours[contourIndex].Count == 0)
 					{
 						// Empty contours are removed. The decrement keeps the index on the element
 						// that shifted into the removed slot.
-						contours.RemoveAt(num--);
+						contours.RemoveAt(contourIndex--);
 					}
-					num++;
+					contourIndex++;
 				}
 			}
 		}
@@ -454,45 +454,45 @@ namespace Geometry
 
 		public override int[] GetOutlineIndices()
 		{
-			int[] array = null;
+			int[] indices = null;
 			if (IsSelected)
 			{
-				array = new int[1];
-				array[0] = 1;
-				return array;
+				indices = new int[1];
+				indices[0] = 1;
+				return indices;
 			}
 			return new int[0];
 		}
 
 		public override int[] GetFaceIndices()
 		{
-			int[] array = null;
+			int[] indices = null;
 			if (!IsSelected)
 			{
-				array = new int[1];
-				array[0] = 1;
-				return array;
+				indices = new int[1];
+				indices[0] = 1;
+				return indices;
 			}
 			return base.GetFaceIndices();
 		}
 
 		protected override void ComputeBounds()
 		{
-			int num = 0;
+			int contourIndex = 0;
 			Bounds = Rect.Empty;
 			if (contours == null)
 			{
 				return;
 			}
-			for (num = 0; num < contours.Count; num++)
+			for (contourIndex = 0; contourIndex < contours.Count; contourIndex++)
 			{
 				// The first non-empty contour seeds the bounds. Later contours are unioned in.
-				if (ErrorReporter.IsEmptyRect(ref Bounds, 924, 922) && contours[num].Count > 0)
+				if (ErrorReporter.IsEmptyRect(ref Bounds, 924, 922) && contours[contourIndex].Count > 0)
 				{
-					Rect3D first = PointMath.BoundsOf(contours[num]);
+					Rect3D first = PointMath.BoundsOf(contours[contourIndex]);
 					Bounds = new Rect(first.X, BoundsMath.SelectRectComponent(ref first, 19, 36), BoundsMath.SelectRectComponent(ref first, 993, 985), BoundsMath.SelectRectComponent(ref first, 287, 294));
 				}
-				Rect3D box = PointMath.BoundsOf(contours[num]);
+				Rect3D box = PointMath.BoundsOf(contours[contourIndex]);
 				Bounds = Rect.Union(Bounds, new Rect(box.X, box.Y, box.SizeX, box.SizeY));
 			}
 		}
@@ -767,24 +767,24 @@ namespace Geometry
 
 		private ColoredVertex[] ToVertices(PointList points)
 		{
-			ColoredVertex[] array = new ColoredVertex[points.Count];
-			for (int i = 0; i < array.Length; i++)
+			ColoredVertex[] vertices = new ColoredVertex[points.Count];
+			for (int i = 0; i < vertices.Length; i++)
 			{
-				array[i] = new ColoredVertex(new SlimDX.Vector3((float)points[i].X, (float)points[i].Y, 0f), FillColor);
+				vertices[i] = new ColoredVertex(new SlimDX.Vector3((float)points[i].X, (float)points[i].Y, 0f), FillColor);
 			}
-			return array;
+			return vertices;
 		}
 
 		private ColoredVertex[] ToVerticesFromCoords(double[] coords)
 		{
 			// Coordinates are read in groups of three: x, y, z. Any trailing remainder is dropped
 			// by the integer division.
-			ColoredVertex[] array = new ColoredVertex[coords.Length / 3];
-			for (int i = 0; i < array.Length; i++)
+			ColoredVertex[] vertices = new ColoredVertex[coords.Length / 3];
+			for (int i = 0; i < vertices.Length; i++)
 			{
-				array[i] = new ColoredVertex(new SlimDX.Vector3((float)coords[i * 3], (float)coords[i * 3 + 1], (float)coords[i * 3 + 2]), FillColor);
+				vertices[i] = new ColoredVertex(new SlimDX.Vector3((float)coords[i * 3], (float)coords[i * 3 + 1], (float)coords[i * 3 + 2]), FillColor);
 			}
-			return array;
+			return vertices;
 		}
 
 		public override void UpdateLayout()

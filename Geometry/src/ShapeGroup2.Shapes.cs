@@ -365,13 +365,13 @@ namespace Geometry
             }
             this.HookAllShapes();
             this.outlines = this.BuildSegments(this.shapeGroups);
-            for (int num = 0; num < this.outlines.Count; num++)
+            for (int outlineIndex = 0; outlineIndex < this.outlines.Count; outlineIndex++)
             {
-                if (this.outlines[num].Count == 0)
+                if (this.outlines[outlineIndex].Count == 0)
                 {
                     // Empty outlines are removed so bounds and tessellation never see zero-point
                     // contours; num-- retests the shifted element.
-                    this.outlines.RemoveAt(num--);
+                    this.outlines.RemoveAt(outlineIndex--);
                 }
             }
         }
@@ -719,10 +719,10 @@ namespace Geometry
         private void CreateIndexBuffers()
         {
             int total = this.vertexCount + this.extraCoordinates.Length / 3;
-            for (int b = 0; b < this.contourInfos.Count; b++)
+            for (int contourIndex = 0; contourIndex < this.contourInfos.Count; contourIndex++)
             {
-                int[] contours = this.contourInfos[b];
-                int[] indices = this.triangleIndices[b];
+                int[] contours = this.contourInfos[contourIndex];
+                int[] indices = this.triangleIndices[contourIndex];
                 // Contour info holds pairs: element 0 is the index count and element 1 is the
                 // primitive kind (0 list, 1 strip, 2 fan).
                 for (int e = 0; e < contours.Length; e += 2)

@@ -649,10 +649,10 @@ namespace Geometry
 		private void BuildIndexBuffers()
 		{
 			int total = vertexCount + combinedCoords.Length / 3;
-			for (int b = 0; b < primitiveLists.Count; b++)
+			for (int listIndex = 0; listIndex < primitiveLists.Count; listIndex++)
 			{
-				int[] primitives = primitiveLists[b];
-				int[] indices = indexLists[b];
+				int[] primitives = primitiveLists[listIndex];
+				int[] indices = indexLists[listIndex];
 				// primitiveLists entries come in pairs: index count, then type (0, 1 or 2, mapped
 				// to a device primitive type). The offset of a primitive in its index list is the
 				// sum of the counts of the earlier pairs. For example, pairs (3,2),(5,0) give the

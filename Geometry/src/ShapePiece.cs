@@ -93,18 +93,18 @@ namespace Geometry
 			Point3D point = points.First();
 			// The half-extent is the stroke width plus a 2-unit margin divided by zoom, so the
 			// marker keeps one on-screen size; at zoom 2 it is (5 + 2) / 2 = 3.5 world units.
-			double num = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
+			double halfExtent = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
 			// These bounds add one more unit on each side than the ones Update sets, so a box 9
 			// units wide at zoom 2 shrinks to 7 on the next Update.
-			bounds = new Rect(point.X - num - 1.0, point.Y - num - 1.0, 2.0 * num + 2.0, 2.0 * num + 2.0);
+			bounds = new Rect(point.X - halfExtent - 1.0, point.Y - halfExtent - 1.0, 2.0 * halfExtent + 2.0, 2.0 * halfExtent + 2.0);
 			// A buffer is built only for a colour this shape has no entry for yet; an existing
 			// entry is reused even if its recorded zoom is stale, and OnAttached rebuilds it when
 			// the zoom differs.
 			if (!buffers.ContainsColor(color))
 			{
-				ColoredVertex[] array = BuildVertices();
-				ResourceHandle handle = owner.CreatePointMesh(array.Length, owner.Context.VertexFormat, true);
-				owner.SetVertexData(handle, array);
+				ColoredVertex[] vertices = BuildVertices();
+				ResourceHandle handle = owner.CreatePointMesh(vertices.Length, owner.Context.VertexFormat, true);
+				owner.SetVertexData(handle, vertices);
 				// The zoom is stored with the entry so OnAttached can tell when the vertices,
 				// which are sized in world units for that zoom, need rebuilding.
 				buffers.AddEntry(color, owner.Context.View().GetZoom(), handle);
@@ -115,8 +115,8 @@ namespace Geometry
 		{
 			base.Update();
 			Point3D point = points.First();
-			double num = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
-			bounds = new Rect(point.X - num, point.Y - num, 2.0 * num, 2.0 * num);
+			double halfExtent = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
+			bounds = new Rect(point.X - halfExtent, point.Y - halfExtent, 2.0 * halfExtent, 2.0 * halfExtent);
 		}
 
 		protected override void OnRefresh()
@@ -256,19 +256,19 @@ namespace Geometry
 		{
 			// With no buffer for this colour, Invalidate builds one, and nothing is drawn in this
 			// call.
-			int num = buffers.IndexOfColor(color);
-			if (num == -1)
+			int bufferIndex = buffers.IndexOfColor(color);
+			if (bufferIndex == -1)
 			{
 				Invalidate();
 				return;
 			}
 			// Vertices are sized for the zoom at which they were built, so a zoom change since
 			// then forces a rebuild before drawing.
-			if (buffers.GetValue(num) != owner.Context.View().GetZoom())
+			if (buffers.GetValue(bufferIndex) != owner.Context.View().GetZoom())
 			{
 				RefreshBuffer();
 			}
-			ResourceHandle handle = buffers.GetItem(num);
+			ResourceHandle handle = buffers.GetItem(bufferIndex);
 			Point3D position = points.First();
 			// The transform is pushed and popped around the draw so the translate and scale made
 			// here do not leak into later elements.

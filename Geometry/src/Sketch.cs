@@ -846,10 +846,10 @@ namespace Geometry
         private void BuildIndexBuffers()
         {
             int total = this.vertexCount + this.tessellatedCoords.Length / 3;
-            for (int b = 0; b < this.primitiveCounts.Count; b++)
+            for (int listIndex = 0; listIndex < this.primitiveCounts.Count; listIndex++)
             {
-                int[] counts = this.primitiveCounts[b];
-                int[] indices = this.indexLists[b];
+                int[] counts = this.primitiveCounts[listIndex];
+                int[] indices = this.indexLists[listIndex];
                 for (int e = 0; e < counts.Length; e += 2)
                 {
                     int type = 0;

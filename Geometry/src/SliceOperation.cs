@@ -190,12 +190,12 @@ namespace Geometry
 			{
 				// A negative entry is taken as its absolute value and zero is ignored; a changed
 				// height marks the model for a full slice.
-				double num2 = Math.Abs(ValueConverter2.ToDouble(value, layerHeight));
-				if (num2 > 0.0)
+				double newLayerHeight = Math.Abs(ValueConverter2.ToDouble(value, layerHeight));
+				if (newLayerHeight > 0.0)
 				{
-					if (num2 != layerHeight)
+					if (newLayerHeight != layerHeight)
 					{
-						layerHeight = num2;
+						layerHeight = newLayerHeight;
 						needsSlicing = true;
 					}
 					return false;
@@ -204,12 +204,12 @@ namespace Geometry
 			}
 			case 1:
 			{
-				double num = Math.Abs(ValueConverter2.ToDouble(value, lineSpacing));
-				if (num > 0.0)
+				double newLineSpacing = Math.Abs(ValueConverter2.ToDouble(value, lineSpacing));
+				if (newLineSpacing > 0.0)
 				{
-					if (num != lineSpacing)
+					if (newLineSpacing != lineSpacing)
 					{
-						lineSpacing = num;
+						lineSpacing = newLineSpacing;
 						needsFill = true;
 					}
 					return false;
@@ -247,7 +247,7 @@ namespace Geometry
 			if (isVisible && isBuilt)
 			{
 				List<ResourceHandle> value2 = null;
-				bool flag = scene.Context.GetLighting();
+				bool lightingWasOn = scene.Context.GetLighting();
 				scene.Context.SetLighting(false);
 				if (showFill && fillMeshes.TryGetValue(color, out value2))
 				{
@@ -263,7 +263,7 @@ namespace Geometry
 						scene.SetIndexRange(item2, scene.Context.GetDrawMode());
 					}
 				}
-				scene.Context.SetLighting(flag);
+				scene.Context.SetLighting(lightingWasOn);
 			}
 		}
 
@@ -303,10 +303,10 @@ namespace Geometry
 				{
 					ThreadHelper.Yield();
 				}
-				bool flag = false;
+				bool lockTaken = false;
 				try
 				{
-					DrawingGroup.EnterLock(this, ref flag, 407, 422);
+					DrawingGroup.EnterLock(this, ref lockTaken, 407, 422);
 					SyncFaceGroups();
 					if (isBuilt)
 					{
@@ -321,7 +321,7 @@ namespace Geometry
 				}
 				finally
 				{
-					if (flag)
+					if (lockTaken)
 					{
 						Monitor.Exit(this);
 					}
@@ -365,17 +365,17 @@ namespace Geometry
 		{
 			if (!isLoading)
 			{
-				bool flag = false;
+				bool lockTaken = false;
 				try
 				{
-					DrawingGroup.EnterLock(this, ref flag, 124, 77);
+					DrawingGroup.EnterLock(this, ref lockTaken, 124, 77);
 					isSyncing = true;
 					SyncFaceGroups();
 					isSyncing = false;
 				}
 				finally
 				{
-					if (flag)
+					if (lockTaken)
 					{
 						Monitor.Exit(this);
 					}
@@ -405,9 +405,9 @@ namespace Geometry
 				// upward in steps of layerHeight, so a 10-unit-tall model with layerHeight 0.5
 				// gives 20 layers; a zero step would never end, which is why SetPropertyValue
 				// rejects values that are not positive.
-				for (double num = BinaryHelpers.GetRect3DZ(ref bounds, 888, 821); num < BinaryHelpers.GetRect3DZ(ref bounds, 682, 743) + bounds.SizeZ; num += layerHeight)
+				for (double layerZ = BinaryHelpers.GetRect3DZ(ref bounds, 888, 821); layerZ < BinaryHelpers.GetRect3DZ(ref bounds, 682, 743) + bounds.SizeZ; layerZ += layerHeight)
 				{
-					Point3D origin = new Point3D(0.0, 0.0, num);
+					Point3D origin = new Point3D(0.0, 0.0, layerZ);
 					Vector3D normal = new Vector3D(0.0, 0.0, 1.0);
 					List<Contour> list = GroupExtensions.HitTestGroups(faceGroups, origin, normal);
 					// Contours are flattened to Z 0 before merging and fill generation, then
@@ -419,17 +419,17 @@ namespace Geometry
 					generator.SetCompactLayout(true);
 					generator.SetAlignCenter(true);
 					generator.Kept().AddRange(list);
-					double num2 = 0.0;
+					double fillAngle = 0.0;
 					if (rotateFill)
 					{
-						num2 = 90.0;
+						fillAngle = 90.0;
 					}
-					generator.BuildBranchRoutes(0.0, lineSpacing, num2);
+					generator.BuildBranchRoutes(0.0, lineSpacing, fillAngle);
 					// The outlines and the generated fill lines must both be lifted to the layer
 					// height before they are stored, or every layer would draw at Z 0.
-					MeshExtensions.ApplyScaleToAll(list, num);
+					MeshExtensions.ApplyScaleToAll(list, layerZ);
 					AddOutlineLayer(list);
-					MeshExtensions.ApplyScaleToAll(generator.Queued(), num);
+					MeshExtensions.ApplyScaleToAll(generator.Queued(), layerZ);
 					if (fillLayers.Count < outlineLayers.Count)
 					{
 						AddFillLayer(generator.Queued());
@@ -456,20 +456,20 @@ namespace Geometry
 						// every stored outline layer must hold at least one contour with at least
 						// one point.
 						Point3D start = item2[0][0].GetFirst();
-						double num3 = PrintSettings.GetPointZ(ref start, 764, 719);
+						double layerZ = PrintSettings.GetPointZ(ref start, 764, 719);
 						MeshExtensions.ApplyScaleToAll(item2, 0.0);
 						RouteGenerator generator2 = new RouteGenerator();
 						generator2.SetCompactLayout(true);
 						generator2.SetAlignCenter(true);
 						generator2.Kept().AddRange(item2);
-						double num4 = 0.0;
+						double fillAngle = 0.0;
 						if (rotateFill)
 						{
-							num4 = 90.0;
+							fillAngle = 90.0;
 						}
-						generator2.BuildBranchRoutes(0.0, lineSpacing, num4);
-						MeshExtensions.ApplyScaleToAll(item2, num3);
-						MeshExtensions.ApplyScaleToAll(generator2.Queued(), num3);
+						generator2.BuildBranchRoutes(0.0, lineSpacing, fillAngle);
+						MeshExtensions.ApplyScaleToAll(item2, layerZ);
+						MeshExtensions.ApplyScaleToAll(generator2.Queued(), layerZ);
 						AddFillLayer(generator2.Queued());
 					}
 				}
@@ -488,13 +488,13 @@ namespace Geometry
 			// contour.
 			if (contours.Count > 0)
 			{
-				for (int num = 0; num < contours.Count; num++)
+				for (int contourIndex = 0; contourIndex < contours.Count; contourIndex++)
 				{
-					if (contours[num].Count == 0)
+					if (contours[contourIndex].Count == 0)
 					{
 						// The index is stepped back after each removal so that the element shifted
 						// into this slot is checked as well.
-						contours.RemoveAt(num--);
+						contours.RemoveAt(contourIndex--);
 					}
 				}
 			}
@@ -524,11 +524,11 @@ namespace Geometry
 			}
 			if (contours.Count > 0)
 			{
-				for (int num = 0; num < contours.Count; num++)
+				for (int contourIndex = 0; contourIndex < contours.Count; contourIndex++)
 				{
-					if (contours[num].Count == 0)
+					if (contours[contourIndex].Count == 0)
 					{
-						contours.RemoveAt(num--);
+						contours.RemoveAt(contourIndex--);
 					}
 				}
 				outlineLayers.Add(contours);
@@ -575,9 +575,9 @@ namespace Geometry
 				{
 					// The ids are kept until the document can resolve them; ReportTiming looks
 					// them up on its next call.
-					int num = Polyline3D.ReadInteger(reader, 595, 583);
+					int idCount = Polyline3D.ReadInteger(reader, 595, 583);
 					pendingGroupIds = new List<long>();
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < idCount; i++)
 					{
 						pendingGroupIds.Add(reader.ReadInt64());
 					}
@@ -629,7 +629,7 @@ namespace Geometry
 		{
 			List<Contour> result = null;
 			List<Contour> list = new List<Contour>();
-			bool flag = true;
+			bool ascending = true;
 			for (int i = 0; i < outlineLayers.Count; i++)
 			{
 				if (showOutlines)
@@ -650,8 +650,8 @@ namespace Geometry
 					// Row ordering is used only for the fill; each layer flips the starting
 					// direction so the tool carries on from where the previous layer ended instead
 					// of running back across the part.
-					result = ((!rotateFill) ? this.OrderRowsByY(fillLayers[i], flag) : this.OrderRowsByX(fillLayers[i], flag));
-					flag = !flag;
+					result = ((!rotateFill) ? this.OrderRowsByY(fillLayers[i], ascending) : this.OrderRowsByX(fillLayers[i], ascending));
+					ascending = !ascending;
 					list.AddRange(result);
 				}
 			}
@@ -681,8 +681,8 @@ namespace Geometry
 			{
 				list.Reverse();
 			}
-			List<Contour> list2 = new List<Contour>();
-			bool flag = false;
+			List<Contour> orderedLines = new List<Contour>();
+			bool reverseRow = false;
 			while (list.Count > 0)
 			{
 				List<Contour> row = new List<Contour>();
@@ -690,15 +690,15 @@ namespace Geometry
 				row.Add(item);
 				list.RemoveAt(0);
 				// The list is sorted by Y, so the first line at a different Y ends the row.
-				for (int num = 0; num < list.Count; num++)
+				for (int candidateIndex = 0; candidateIndex < list.Count; candidateIndex++)
 				{
-					Point3D candidate = list[num][0].GetFirst();
+					Point3D candidate = list[candidateIndex][0].GetFirst();
 					double y = ImageLibrary.GetY(ref candidate, 828, 875);
 					Point3D start = item[0].GetFirst();
 					if (Math.Abs(y - ImageLibrary.GetY(ref start, 398, 473)) < Tolerances.Epsilon)
 					{
-						row.Add(list[num]);
-						list.RemoveAt(num--);
+						row.Add(list[candidateIndex]);
+						list.RemoveAt(candidateIndex--);
 					}
 					else
 					{
@@ -706,7 +706,7 @@ namespace Geometry
 					}
 				}
 				row.Sort(new ContourXComparer());
-				if (flag)
+				if (reverseRow)
 				{
 					row.Reverse();
 					foreach (Contour current2 in row)
@@ -714,10 +714,10 @@ namespace Geometry
 						current2.ReverseDirection(true);
 					}
 				}
-				flag = !flag;
-				list2.AddRange(row);
+				reverseRow = !reverseRow;
+				orderedLines.AddRange(row);
 			}
-			return list2;
+			return orderedLines;
 		}
 
 		/// <summary>
@@ -742,23 +742,23 @@ namespace Geometry
 			{
 				list.Reverse();
 			}
-			List<Contour> list2 = new List<Contour>();
-			bool flag = false;
+			List<Contour> orderedLines = new List<Contour>();
+			bool reverseRow = false;
 			while (list.Count > 0)
 			{
 				List<Contour> row = new List<Contour>();
 				Contour item = list[0];
 				row.Add(item);
 				list.RemoveAt(0);
-				for (int num = 0; num < list.Count; num++)
+				for (int candidateIndex = 0; candidateIndex < list.Count; candidateIndex++)
 				{
-					Point3D candidate = list[num][0].GetFirst();
+					Point3D candidate = list[candidateIndex][0].GetFirst();
 					double x = CurvePath.ExtractX(ref candidate, 34, 71);
 					Point3D start = item[0].GetFirst();
 					if (Math.Abs(x - CurvePath.ExtractX(ref start, 87, 50)) < Tolerances.Epsilon)
 					{
-						row.Add(list[num]);
-						list.RemoveAt(num--);
+						row.Add(list[candidateIndex]);
+						list.RemoveAt(candidateIndex--);
 					}
 					else
 					{
@@ -766,7 +766,7 @@ namespace Geometry
 					}
 				}
 				row.Sort(new ContourYComparer());
-				if (flag)
+				if (reverseRow)
 				{
 					row.Reverse();
 					foreach (Contour current2 in row)
@@ -774,10 +774,10 @@ namespace Geometry
 						current2.ReverseDirection(true);
 					}
 				}
-				flag = !flag;
-				list2.AddRange(row);
+				reverseRow = !reverseRow;
+				orderedLines.AddRange(row);
 			}
-			return list2;
+			return orderedLines;
 		}
 
 		[SecuritySafeCritical]

@@ -40,15 +40,15 @@ namespace Geometry
 
         private void UpdateIndicator()
         {
-            double num = Geometry.Line2.GetPointX(ref this.lastPosition, 489, 490);
-            if (num < 4.0)
+            double indicatorX = Geometry.Line2.GetPointX(ref this.lastPosition, 489, 490);
+            if (indicatorX < 4.0)
             {
-                num = 4.0;
+                indicatorX = 4.0;
                 this.currentValue = this.minimum;
             }
-            if (num > Geometry.ColorSchemeUpdater.GetElementSize(this.TrackBorder, 772, 852) - 4.0)
+            if (indicatorX > Geometry.ColorSchemeUpdater.GetElementSize(this.TrackBorder, 772, 852) - 4.0)
             {
-                num = Geometry.ColorSchemeUpdater.GetElementSize(this.TrackBorder, 824, 872) - 4.0;
+                indicatorX = Geometry.ColorSchemeUpdater.GetElementSize(this.TrackBorder, 824, 872) - 4.0;
                 this.currentValue = this.maximum;
             }
             if (this.currentValue < this.minimum)
@@ -59,7 +59,7 @@ namespace Geometry
             {
                 this.currentValue = this.maximum;
             }
-            this.Indicator.RenderTransform = new TranslateTransform(num, 0.0);
+            this.Indicator.RenderTransform = new TranslateTransform(indicatorX, 0.0);
         }
 
         protected override void OnMouseLeave(MouseEventArgs e)
@@ -89,13 +89,13 @@ namespace Geometry
         protected override void OnMouseMove(MouseEventArgs e)
         {
             Point point = Geometry.ChartPanel.GetMousePosition(e, this, 555, 546);
-            double num = 0.0;
+            double pointerValue = 0.0;
             if (this.isDragging && Geometry.TrailVisual.GetElementSize(this, 501, 401) > 0.0)
             {
-                num = Geometry.Line2.GetPointX(ref point, 864, 867) * (this.maximum - this.minimum) / Geometry.TrailVisual.GetElementSize(this, 390, 482);
-                if (System.Math.Abs(this.currentValue - num) > this.step)
+                pointerValue = Geometry.Line2.GetPointX(ref point, 864, 867) * (this.maximum - this.minimum) / Geometry.TrailVisual.GetElementSize(this, 390, 482);
+                if (System.Math.Abs(this.currentValue - pointerValue) > this.step)
                 {
-                    this.currentValue = num;
+                    this.currentValue = pointerValue;
                 }
                 this.UpdateIndicator();
             }

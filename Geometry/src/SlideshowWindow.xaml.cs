@@ -22,23 +22,23 @@ namespace Geometry
 			}
 			// Reads the source even when the file check failed, so this relies on the image
 			// already having a source.
-			double num = this.slideImage.Source.Width;
-			double num2 = this.slideImage.Source.Height;
-			double num3 = 1.0;
+			double width = this.slideImage.Source.Width;
+			double height = this.slideImage.Source.Height;
+			double scale = 1.0;
 			// Scale shrinks to fit 640 wide, then further only if height still exceeds 480;
 			// smaller images keep scale 1. Example: 1280×1200 gives 0.5, then 0.4, so 512×480.
-			if (num > 640.0)
+			if (width > 640.0)
 			{
-				num3 = 640.0 / num;
+				scale = 640.0 / width;
 			}
-			if (num2 > 480.0 && num3 > 480.0 / num2)
+			if (height > 480.0 && scale > 480.0 / height)
 			{
-				num3 = 480.0 / num2;
+				scale = 480.0 / height;
 			}
-			num *= num3;
-			num2 *= num3;
-			base.Width = num;
-			base.Height = num2;
+			width *= scale;
+			height *= scale;
+			base.Width = width;
+			base.Height = height;
 			timer = new DispatcherTimer();
 			timer.Tick += OnTimerTick;
 			// The window closes itself 15 seconds after opening.

@@ -49,7 +49,7 @@ namespace Geometry
                 var c = Math.Sin(alpha);
                 var d = Math.Sin(beta);
 
-                var flag = true;
+                var lowerFirst = true;
                 // Starting at half the stacks and going to the last stack covers gamma from pi to
                 // 2*pi, which yields the half sphere. The bound is inclusive so the seam vertex
                 // closes the band.
@@ -63,7 +63,7 @@ namespace Geometry
 
                     // The order of the lower and upper points alternates per column; the quad
                     // loop below reads odd columns in reverse so every quad keeps one winding.
-                    if (flag)
+                    if (lowerFirst)
                     {
                         vectors.Add(new Vector3((float)x, (float)c, (float)z));
                         plusPoints.Add(new Vector3((float)(this.radius * x), (float)(this.radius * c), (float)(this.radius * z)));
@@ -80,7 +80,7 @@ namespace Geometry
                         plusPoints.Add(new Vector3((float)(this.radius * x), (float)(this.radius * c), (float)(this.radius * z)));
                     }
 
-                    flag = !flag;
+                    lowerFirst = !lowerFirst;
                 }
             }
             // Each quad takes four consecutive points, so points are consumed two at a time.

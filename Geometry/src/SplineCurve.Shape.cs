@@ -54,35 +54,35 @@ public class SplineCurve : Shape2
 
     public override Rect ComputeBounds2()
     {
-        double num = double.MaxValue;
-        double num2 = double.MaxValue;
-        double num3 = double.MinValue;
-        double num4 = double.MinValue;
+        double minX = double.MaxValue;
+        double minY = double.MaxValue;
+        double maxX = double.MinValue;
+        double maxY = double.MinValue;
         foreach (Point3D item in curvePoints)
         {
             Point3D point = item;
-            if (CoordinateReader.ReadX(ref point, 132, 227) < num)
+            if (CoordinateReader.ReadX(ref point, 132, 227) < minX)
             {
-                num = CoordinateReader.ReadX(ref point, 883, 788);
+                minX = CoordinateReader.ReadX(ref point, 883, 788);
             }
 
-            if (CoordinateReader.ReadX(ref point, 322, 293) > num3)
+            if (CoordinateReader.ReadX(ref point, 322, 293) > maxX)
             {
-                num3 = CoordinateReader.ReadX(ref point, 942, 969);
+                maxX = CoordinateReader.ReadX(ref point, 942, 969);
             }
 
-            if (MainWindow.ReadPointY(ref point, 263, 297) < num2)
+            if (MainWindow.ReadPointY(ref point, 263, 297) < minY)
             {
-                num2 = MainWindow.ReadPointY(ref point, 21, 59);
+                minY = MainWindow.ReadPointY(ref point, 21, 59);
             }
 
-            if (MainWindow.ReadPointY(ref point, 745, 711) > num4)
+            if (MainWindow.ReadPointY(ref point, 745, 711) > maxY)
             {
-                num4 = point.Y;
+                maxY = point.Y;
             }
         }
 
-        return new Rect(num, num2, num3 - num, num4 - num2);
+        return new Rect(minX, minY, maxX - minX, maxY - minY);
     }
 
     public SplineCurve(string name, GeometryManager manager, bool register = true)
@@ -285,17 +285,17 @@ public class SplineCurve : Shape2
     public override List<List<PathSegment>> GetPolylines()
     {
         List<List<PathSegment>> list = new List<List<PathSegment>>();
-        List<PathSegment> list2 = new List<PathSegment>();
-        list.Add(list2);
+        List<PathSegment> polyline = new List<PathSegment>();
+        list.Add(polyline);
         for (int i = 0; i < curvePoints.Count - 1; i++)
         {
-            list2.Add(new PathSegment(PointMath.ToPathPoint(curvePoints[i]), PointMath.ToPathPoint(curvePoints[i + 1])));
+            polyline.Add(new PathSegment(PointMath.ToPathPoint(curvePoints[i]), PointMath.ToPathPoint(curvePoints[i + 1])));
         }
 
         // A closed curve gets an extra segment from the last curve point back to the first.
         if (isClosed)
         {
-            list2.Add(new PathSegment(PointMath.ToPathPoint(curvePoints.GetLast()), PointMath.ToPathPoint(curvePoints.GetFirst())));
+            polyline.Add(new PathSegment(PointMath.ToPathPoint(curvePoints.GetLast()), PointMath.ToPathPoint(curvePoints.GetFirst())));
         }
 
         return list;
@@ -337,25 +337,25 @@ public class SplineCurve : Shape2
         // The old vertex buffer is released before a new one is made, so each refresh holds one
         // curve buffer at most.
         Context.ReleaseSegment(Brush);
-        ColoredVertex[] array = BuildCurveVertices();
+        ColoredVertex[] vertices = BuildCurveVertices();
         // With fewer than two vertices no line can be drawn, so no buffer is created, and the
         // control polygon is skipped as well.
-        if (array.Length > 1)
+        if (vertices.Length > 1)
         {
-            Brush = Context.CreateVertexSegment(array.Length, Context.Device().BufferUsage(), true);
-            Context.UploadData(Brush, array);
+            Brush = Context.CreateVertexSegment(vertices.Length, Context.Device().BufferUsage(), true);
+            Context.UploadData(Brush, vertices);
             if (showControlPolygon)
             {
                 // A closed curve needs one extra vertex to draw the edge back to the first point,
                 // matching the array size in BuildControlVertices.
-                int num = Points.Count;
+                int controlVertexCount = Points.Count;
                 if (isClosed)
                 {
-                    num++;
+                    controlVertexCount++;
                 }
 
                 Context.ReleaseSegment(controlSlot);
-                controlSlot = Context.CreateVertexSegment(num, Context.Device().BufferUsage(), true);
+                controlSlot = Context.CreateVertexSegment(controlVertexCount, Context.Device().BufferUsage(), true);
                 Context.UploadData(controlSlot, BuildControlVertices());
             }
         }
@@ -456,35 +456,35 @@ public class SplineCurve : Shape2
             MeasurePoints(curvePoints);
         }
 
-        ColoredVertex[] array = new ColoredVertex[curvePoints.Count];
+        ColoredVertex[] vertices = new ColoredVertex[curvePoints.Count];
         for (int i = 0; i < curvePoints.Count; i++)
         {
-            array[i] = new ColoredVertex(curvePoints[i], FillColor);
+            vertices[i] = new ColoredVertex(curvePoints[i], FillColor);
         }
 
-        return array;
+        return vertices;
     }
 
     private ColoredVertex[] BuildControlVertices()
     {
-        int num = Points.Count;
+        int vertexCount = Points.Count;
         if (isClosed)
         {
-            num++;
+            vertexCount++;
         }
 
-        ColoredVertex[] array = new ColoredVertex[num];
+        ColoredVertex[] vertices = new ColoredVertex[vertexCount];
         for (int i = 0; i < Points.Count; i++)
         {
-            array[i] = new ColoredVertex(Points[i], Shape2.DefaultBackground);
+            vertices[i] = new ColoredVertex(Points[i], Shape2.DefaultBackground);
         }
 
         if (isClosed)
         {
-            array[num - 1] = new ColoredVertex(Points[0], Shape2.DefaultBackground);
+            vertices[vertexCount - 1] = new ColoredVertex(Points[0], Shape2.DefaultBackground);
         }
 
-        return array;
+        return vertices;
     }
 
     /// <summary>
@@ -567,11 +567,11 @@ public class SplineCurve : Shape2
         base.SetPoint(index, offset);
         // The handle tag maps the handle back to its control point, because handle order and point
         // index may differ.
-        int num = (int)Annotations[index].GetTag();
-        Point3D moved = Points[num];
+        int pointIndex = (int)Annotations[index].GetTag();
+        Point3D moved = Points[pointIndex];
         ElementGroup.SetPointX(ref moved, CoordinateReader.ReadX(ref moved, 368, 279) + CoordinateReader.ReadX(ref offset, 131, 228), 152, 161);
         StateTracker.SetY(ref moved, MainWindow.ReadPointY(ref moved, 836, 874) + MainWindow.ReadPointY(ref offset, 856, 886), 914, 960);
-        Points[num] = moved;
+        Points[pointIndex] = moved;
         Annotations[index].SetOrigin(moved);
         IsInitialized = true;
         RefreshIfNeeded();
@@ -597,15 +597,15 @@ public class SplineCurve : Shape2
     public override List<Point3D> GetPoints(int excluded)
     {
         List<Point3D> list = new List<Point3D>();
-        int num = 0;
+        int handleIndex = 0;
         foreach (ResizeAdorner item in Annotations)
         {
-            if (num != excluded)
+            if (handleIndex != excluded)
             {
                 list.Add(item.Origin());
             }
 
-            num++;
+            handleIndex++;
         }
 
         return list;
@@ -619,9 +619,9 @@ public class SplineCurve : Shape2
         OnRendered();
         PointList previous = Points;
         Points = new PointList();
-        for (int num = previous.Count - 1; num >= 0; num--)
+        for (int pointIndex = previous.Count - 1; pointIndex >= 0; pointIndex--)
         {
-            Points.Add(previous[num]);
+            Points.Add(previous[pointIndex]);
         }
 
         RaiseChanged();
@@ -831,11 +831,11 @@ public class SplineCurve : Shape2
     public override List<Point3D> GetSnapPoints(Shape2 other)
     {
         List<Point3D> list = new List<Point3D>();
-        List<Shape2> list2 = ChainElements();
-        foreach (Shape2 item in list2)
+        List<Shape2> elements = ChainElements();
+        foreach (Shape2 item in elements)
         {
-            List<Point3D> list3 = item.GetSnapPoints(other);
-            foreach (Point3D item2 in list3)
+            List<Point3D> candidates = item.GetSnapPoints(other);
+            foreach (Point3D item2 in candidates)
             {
                 // Keeps only candidate points from the chain elements that lie on both this curve
                 // and the other shape.
@@ -858,10 +858,10 @@ public class SplineCurve : Shape2
         }
 
         List<Point3D> list = new List<Point3D>();
-        List<PointList> list2 = GetSegments();
-        if (list2.Count == 1)
+        List<PointList> segments = GetSegments();
+        if (segments.Count == 1)
         {
-            PointList segment = list2[0];
+            PointList segment = segments[0];
             if (other.Layout() == ShapeKind.Line)
             {
                 // end == 0 snaps the first curve segment and end > 0 snaps the last one; each is
@@ -961,13 +961,13 @@ public class SplineCurve : Shape2
                 if (PointMath.Distance(endProjection, Points.GetLast()) > Shape2.DefaultSpacing)
                 {
                     List<Shape2> list = ChainElements();
-                    List<Shape2> list2 = new List<Shape2>();
+                    List<Shape2> foundShapes = new List<Shape2>();
                     foreach (Shape2 item in list)
                     {
-                        list2.AddRange(item.FindShapesAt(point, false));
+                        foundShapes.AddRange(item.FindShapesAt(point, false));
                     }
 
-                    return list2;
+                    return foundShapes;
                 }
             }
         }
@@ -1019,23 +1019,23 @@ public class SplineCurve : Shape2
 
             foreach (PointList item in list)
             {
-                XPoint[] array = new XPoint[item.Count];
-                int num = 0;
+                XPoint[] pagePoints = new XPoint[item.Count];
+                int pointIndex = 0;
                 foreach (Point3D item2 in item)
                 {
                     Point3D point = item2;
-                    array[num++] = ToPagePoint(CoordinateReader.ReadX(ref point, 687, 712), MainWindow.ReadPointY(ref point, 233, 199), unit, scale);
+                    pagePoints[pointIndex++] = ToPagePoint(CoordinateReader.ReadX(ref point, 687, 712), MainWindow.ReadPointY(ref point, 233, 199), unit, scale);
                 }
 
                 // A polyline whose first and last page points match is drawn as a closed polygon;
                 // otherwise it is drawn as open lines.
-                if (array[0] != array[array.Length - 1])
+                if (pagePoints[0] != pagePoints[pagePoints.Length - 1])
                 {
-                    graphics.DrawLines(xPen, array);
+                    graphics.DrawLines(xPen, pagePoints);
                 }
                 else
                 {
-                    graphics.DrawPolygon(xPen, array);
+                    graphics.DrawPolygon(xPen, pagePoints);
                 }
             }
         }
