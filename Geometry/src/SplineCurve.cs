@@ -521,12 +521,12 @@ namespace Geometry
         public override List<Point3D> GetPoints(int index)
         {
             List<Point3D> source = new List<Point3D>();
-            int num = 0;
+            int markerIndex = 0;
             foreach (ShapeMarker marker in this.Children)
             {
-                if (num != index)
+                if (markerIndex != index)
                     source.Add(marker.GetPosition());
-                ++num;
+                ++markerIndex;
             }
 
             return source;

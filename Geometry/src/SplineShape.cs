@@ -73,31 +73,31 @@ public class SplineShape : DrawingItem
 	public override Rect ComputeBounds2()
 	{
 		Point3D point3D = default(Point3D);
-		double num = double.MaxValue;
-		double num2 = double.MaxValue;
-		double num3 = double.MinValue;
-		double num4 = double.MinValue;
+		double minX = double.MaxValue;
+		double minY = double.MaxValue;
+		double maxX = double.MinValue;
+		double maxY = double.MinValue;
 		List<Point3D>.Enumerator enumerator = this.curvePoints.GetEnumerator();
 		try
 		{
 			while (enumerator.MoveNext())
 			{
 				point3D = enumerator.Current;
-				if (point3D.X < num)
+				if (point3D.X < minX)
 				{
-					num = point3D.X;
+					minX = point3D.X;
 				}
-				if (point3D.X > num3)
+				if (point3D.X > maxX)
 				{
-					num3 = point3D.X;
+					maxX = point3D.X;
 				}
-				if (point3D.Y < num2)
+				if (point3D.Y < minY)
 				{
-					num2 = point3D.Y;
+					minY = point3D.Y;
 				}
-				if (point3D.Y > num4)
+				if (point3D.Y > maxY)
 				{
-					num4 = point3D.Y;
+					maxY = point3D.Y;
 				}
 			}
 		}
@@ -105,7 +105,7 @@ public class SplineShape : DrawingItem
 		{
 			enumerator.Dispose();
 		}
-		return new Rect(num, num2, num3 - num, num4 - num2);
+		return new Rect(minX, minY, maxX - minX, maxY - minY);
 	}
 
 	public SplineShape(string name, VertexBufferManager context, bool attach = true)
@@ -296,17 +296,17 @@ public class SplineShape : DrawingItem
 	public override List<List<Edge>> GetStrokeGroups()
 	{
 		List<List<Edge>> list = new List<List<Edge>>();
-		List<Edge> list2 = new List<Edge>();
-		list.Add(list2);
+		List<Edge> edges = new List<Edge>();
+		list.Add(edges);
 		// The closing edge from last to first is added only for closed shapes. With fewer than two
 		// samples, only that edge or nothing is produced.
 		for (int i = 0; i < this.curvePoints.Count - 1; i++)
 		{
-			list2.Add(new Edge(VectorMath.ToPoint(this.curvePoints[i]), VectorMath.ToPoint(this.curvePoints[i + 1])));
+			edges.Add(new Edge(VectorMath.ToPoint(this.curvePoints[i]), VectorMath.ToPoint(this.curvePoints[i + 1])));
 		}
 		if (this.isClosed)
 		{
-			list2.Add(new Edge(VectorMath.ToPoint(this.curvePoints.LastPoint()), VectorMath.ToPoint(this.curvePoints.FirstPoint())));
+			edges.Add(new Edge(VectorMath.ToPoint(this.curvePoints.LastPoint()), VectorMath.ToPoint(this.curvePoints.FirstPoint())));
 		}
 		return list;
 	}
@@ -351,22 +351,22 @@ public class SplineShape : DrawingItem
 		base.NeedsUpdate = true;
 		this.BuildCurve();
 		this.Context.RemoveMesh(this.Layers);
-		ColoredVertex[] array = this.BuildCurveVertices();
-		if (array.Length > 1)
+		ColoredVertex[] curveVertices = this.BuildCurveVertices();
+		if (curveVertices.Length > 1)
 		{
-			this.Layers = this.Context.CreatePointMesh(array.Length, this.Context.Context.GetVertexFormat(), true);
-			this.Context.SetVertexData(this.Layers, array);
+			this.Layers = this.Context.CreatePointMesh(curveVertices.Length, this.Context.Context.GetVertexFormat(), true);
+			this.Context.SetVertexData(this.Layers, curveVertices);
 			if (this.showControlPolygon)
 			{
 				// A closed outline repeats the first control point, so it needs one extra vertex.
 				// This count must match BuildControlVertices.
-				int num = this.Points.Count;
+				int controlVertexCount = this.Points.Count;
 				if (this.isClosed)
 				{
-					num++;
+					controlVertexCount++;
 				}
 				this.Context.RemoveMesh(this.controlPolygonHandle);
-				this.controlPolygonHandle = this.Context.CreatePointMesh(num, this.Context.Context.GetVertexFormat(), true);
+				this.controlPolygonHandle = this.Context.CreatePointMesh(controlVertexCount, this.Context.Context.GetVertexFormat(), true);
 				this.Context.SetVertexData(this.controlPolygonHandle, this.BuildControlVertices());
 			}
 		}
@@ -456,31 +456,31 @@ public class SplineShape : DrawingItem
 		{
 			this.ComputeBoundsFor(this.curvePoints);
 		}
-		ColoredVertex[] array = new ColoredVertex[this.curvePoints.Count];
+		ColoredVertex[] vertices = new ColoredVertex[this.curvePoints.Count];
 		for (int i = 0; i < this.curvePoints.Count; i++)
 		{
-			array[i] = new ColoredVertex(this.curvePoints[i], this.CurrentColor);
+			vertices[i] = new ColoredVertex(this.curvePoints[i], this.CurrentColor);
 		}
-		return array;
+		return vertices;
 	}
 
 	private ColoredVertex[] BuildControlVertices()
 	{
-		int num = this.Points.Count;
+		int vertexCount = this.Points.Count;
 		if (this.isClosed)
 		{
-			num++;
+			vertexCount++;
 		}
-		ColoredVertex[] array = new ColoredVertex[num];
+		ColoredVertex[] vertices = new ColoredVertex[vertexCount];
 		for (int i = 0; i < this.Points.Count; i++)
 		{
-			array[i] = new ColoredVertex(this.Points[i], DrawingItem.AccentColor);
+			vertices[i] = new ColoredVertex(this.Points[i], DrawingItem.AccentColor);
 		}
 		if (this.isClosed)
 		{
-			array[num - 1] = new ColoredVertex(this.Points[0], DrawingItem.AccentColor);
+			vertices[vertexCount - 1] = new ColoredVertex(this.Points[0], DrawingItem.AccentColor);
 		}
-		return array;
+		return vertices;
 	}
 
 	/// <summary>
@@ -546,9 +546,9 @@ public class SplineShape : DrawingItem
 			Point3D point3D = this.curvePoints[i];
 			if (Tolerances.IsNearSegment(pt, point3D, point, DrawingItem.BaseScale))
 			{
-				double num = Tolerances.DistanceToSegment(point, pt, point3D);
-				Logger2.Write(new object[2] { num, DrawingItem.AltScale });
-				if (num < DrawingItem.AltScale)
+				double distance = Tolerances.DistanceToSegment(point, pt, point3D);
+				Logger2.Write(new object[2] { distance, DrawingItem.AltScale });
+				if (distance < DrawingItem.AltScale)
 				{
 					return true;
 				}
@@ -591,14 +591,14 @@ public class SplineShape : DrawingItem
 	public override List<Point3D> GetPoints(int index)
 	{
 		List<Point3D> list = new List<Point3D>();
-		int num = 0;
+		int handleIndex = 0;
 		foreach (RingMarker item in base.Handles)
 		{
-			if (num != index)
+			if (handleIndex != index)
 			{
 				list.Add(item.GetPosition());
 			}
-			num++;
+			handleIndex++;
 		}
 		return list;
 	}
@@ -611,9 +611,9 @@ public class SplineShape : DrawingItem
 		this.OnInvalidated();
 		PointList original = this.Points;
 		this.Points = new PointList();
-		for (int num = original.Count - 1; num >= 0; num--)
+		for (int pointIndex = original.Count - 1; pointIndex >= 0; pointIndex--)
 		{
-			this.Points.Add(original[num]);
+			this.Points.Add(original[pointIndex]);
 		}
 		this.OnUpdated();
 		base.Flip();
@@ -819,21 +819,21 @@ public class SplineShape : DrawingItem
 	public override List<Point3D> GetIntersectionPoints(DrawingItem other)
 	{
 		List<DrawingItem> list = this.LinkSegments();
-		List<Point3D> list2 = new List<Point3D>();
+		List<Point3D> intersections = new List<Point3D>();
 		foreach (DrawingItem item2 in list)
 		{
-			List<Point3D> list3 = item2.GetIntersectionPoints(other);
-			foreach (Point3D item in list3)
+			List<Point3D> segmentIntersections = item2.GetIntersectionPoints(other);
+			foreach (Point3D item in segmentIntersections)
 			{
 				// Candidates come from linked segments and are kept only if they lie on both this
 				// curve and the other item.
 				if (this.BinaryIO(item) && other.BinaryIO(item))
 				{
-					list2.Add(item);
+					intersections.Add(item);
 				}
 			}
 		}
-		return list2;
+		return intersections;
 	}
 
 	/// <summary>
@@ -851,12 +851,12 @@ public class SplineShape : DrawingItem
 			return base.GetIntersectionPoints(other);
 		}
 		List<Point3D> list = new List<Point3D>();
-		List<PointList> list2 = this.GetStrokes();
-		if (list2.Count != 1)
+		List<PointList> strokes = this.GetStrokes();
+		if (strokes.Count != 1)
 		{
 			return list;
 		}
-		PointList stroke = list2[0];
+		PointList stroke = strokes[0];
 		if (other.Transform == ElementKind.Line)
 		{
 			// A line item is read through its first two points.
@@ -940,12 +940,12 @@ public class SplineShape : DrawingItem
 			if (VectorMath.Distance(start, this.Points.FirstPoint()) > DrawingItem.DefaultSpacing && VectorMath.Distance(end, this.Points.LastPoint()) > DrawingItem.DefaultSpacing)
 			{
 				List<DrawingItem> list = this.LinkSegments();
-				List<DrawingItem> list2 = new List<DrawingItem>();
+				List<DrawingItem> pieces = new List<DrawingItem>();
 				foreach (DrawingItem item in list)
 				{
-					list2.AddRange(item.SplitAt(point, false));
+					pieces.AddRange(item.SplitAt(point, false));
 				}
-				return list2;
+				return pieces;
 			}
 		}
 		return base.SplitAt(point, true);
@@ -958,8 +958,8 @@ public class SplineShape : DrawingItem
 	public override List<DrawingItem> AsList()
 	{
 		List<DrawingItem> list = new List<DrawingItem>();
-		List<PointList> list2 = this.GetStrokes();
-		foreach (PointList item in list2)
+		List<PointList> strokes = this.GetStrokes();
+		foreach (PointList item in strokes)
 		{
 			for (int i = 0; i < item.Count - 1; i++)
 			{
@@ -993,10 +993,10 @@ public class SplineShape : DrawingItem
 				foreach (PointList item2 in list)
 				{
 					XPoint[] points = new XPoint[item2.Count];
-					int num = 0;
+					int pointIndex = 0;
 					foreach (Point3D item in item2)
 					{
-						points[num++] = this.ToPageCoords(item.X, item.Y, unit, scale);
+						points[pointIndex++] = this.ToPageCoords(item.X, item.Y, unit, scale);
 					}
 					// A stroke whose ends coincide is exported as a filled-outline polygon rather
 					// than as an open polyline.

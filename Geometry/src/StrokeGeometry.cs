@@ -36,15 +36,15 @@ namespace Geometry
             Point3D current;
             Point3D previous = new Point3D();
             Polygon2 polygon = new Polygon2();
-            bool flag = true;
+            bool isFirst = true;
             using (List<Point3D>.Enumerator enumerator = points.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     current = enumerator.Current;
-                    if (flag)
+                    if (isFirst)
                     {
-                        flag = false;
+                        isFirst = false;
                     }
                     else
                     {

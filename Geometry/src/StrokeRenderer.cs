@@ -88,7 +88,7 @@ namespace Geometry
             this.angle = path.GetAngle();
             this.level = path.GetLevel();
             this.strokes = new List<List<Point>>();
-            int num = 0;
+            int totalPointCount = 0;
             for (int i = 0; i < path.GetContours().Count; i++)
             {
                 List<Point> item = path.GetContour(i);
@@ -98,12 +98,12 @@ namespace Geometry
                     // PathBuilder3 contours are kept as they are.
                     item.Add(item[0]);
                 }
-                num += item.Count;
+                totalPointCount += item.Count;
                 this.strokes.Add(item);
             }
             if (!(path is PathBuilder3))
             {
-                this.vertexSlice = manager.AllocateMesh(num, manager.Device2().VertexFormat(), true);
+                this.vertexSlice = manager.AllocateMesh(totalPointCount, manager.Device2().VertexFormat(), true);
                 this.strokeVertexCount = 0;
                 foreach (List<Point> list in this.strokes)
                 {

@@ -119,18 +119,18 @@ namespace Geometry
             this.listBox.Items.Clear();
             // Starts at 1 because element 0 is the current selection, not a choice; list index i
             // therefore maps to array element i + 1.
-            for (int b = 1; b < values.Length; b++)
+            for (int valueIndex = 1; valueIndex < values.Length; valueIndex++)
             {
                 System.Windows.Controls.ListBoxItem ListBoxItem1 = new System.Windows.Controls.ListBoxItem();
                 TextBlock tb = new TextBlock();
-                tb.Text = values.GetValue(b).ToString();
+                tb.Text = values.GetValue(valueIndex).ToString();
                 tb.Height = this.MeasureItemHeight();
                 tb.VerticalAlignment = VerticalAlignment.Center;
                 ListBoxItem1.Content = tb;
                 this.listBox.Items.Add(ListBoxItem1);
                 // The Tag keeps the original object so a commit stores the choice itself rather
                 // than its display text.
-                ListBoxItem1.Tag = values.GetValue(b);
+                ListBoxItem1.Tag = values.GetValue(valueIndex);
             }
 
             // Matches the current value's text against the built items; -1 when the current value

@@ -11,7 +11,7 @@ namespace Geometry
 		private int CountNonChild()
 		{
 			GlyphRenderer renderer = default(GlyphRenderer);
-			int num = 0;
+			int nonChildCount = 0;
 			using (List<GlyphRenderer>.Enumerator enumerator = GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -21,10 +21,10 @@ namespace Geometry
 					{
 						continue;
 					}
-					num++;
+					nonChildCount++;
 				}
 			}
-			return num;
+			return nonChildCount;
 		}
 
 		public bool HasChanged()

@@ -167,8 +167,8 @@ namespace Geometry
         public void ReadEntries(BinaryReader reader)
         {
             // Entries are appended to any already in the list, so calling Load twice doubles them.
-            int num = Polyline3D.ReadInteger(reader, 540, 520);
-            for (int i = 0; i < num; i++)
+            int entryCount = Polyline3D.ReadInteger(reader, 540, 520);
+            for (int i = 0; i < entryCount; i++)
             {
                 ScriptFunction function = new ScriptFunction();
                 function.Read(reader);

@@ -684,25 +684,25 @@ namespace Geometry
 			// and is inverted once more for a counter-clockwise spindle. Example: left-hand
 			// cutter, climb on, spindle counter-clockwise gives false then true, so paths keep
 			// their order.
-			bool flag = climbMilling;
+			bool reversePaths = climbMilling;
 			canvas.GetHost().ShowProgress(Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998882)));
 
 			ProgressHelper.SetProgress(100);
 			List<ShapeGroup3> list = BoundsMerger.WrapItems(MeshExtensions.ToAlternateList(roughContours));
 			if (cutter.GetExtraSize() == CutterShape.RightHand)
 			{
-				flag = climbMilling;
+				reversePaths = climbMilling;
 			}
 			if (cutter.GetExtraSize() == CutterShape.LeftHand)
 			{
-				flag = !climbMilling;
+				reversePaths = !climbMilling;
 			}
 			if (!canvas.IsSpindleClockwise())
 			{
-				flag = !flag;
+				reversePaths = !reversePaths;
 			}
 			roughPaths = BoundsMerger.UnwrapItems(list, true);
-			if (flag)
+			if (reversePaths)
 			{
 				roughPaths.Reverse();
 			}
@@ -719,25 +719,25 @@ namespace Geometry
 		{
 			// Finishing starts from the opposite default to roughing, so with a neutral cutter and
 			// clockwise spindle the two pass sets run in opposite order.
-			bool flag = !climbMilling;
+			bool reversePaths = !climbMilling;
 			canvas.GetHost().ShowProgress(Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432542)));
 
 			ProgressHelper.SetProgress(100);
 			List<ShapeGroup3> list = BoundsMerger.WrapItems(MeshExtensions.ToAlternateList(finishContours));
 			if (cutter.GetExtraSize() == CutterShape.RightHand)
 			{
-				flag = climbMilling;
+				reversePaths = climbMilling;
 			}
 			if (cutter.GetExtraSize() == CutterShape.LeftHand)
 			{
-				flag = !climbMilling;
+				reversePaths = !climbMilling;
 			}
 			if (!canvas.IsSpindleClockwise())
 			{
-				flag = !flag;
+				reversePaths = !reversePaths;
 			}
 			finishPaths = BoundsMerger.FlattenItems(list, !climbMilling, true);
-			if (flag)
+			if (reversePaths)
 			{
 				finishPaths.Reverse();
 			}
@@ -1047,13 +1047,13 @@ namespace Geometry
 						{
 							// Items are stored by ZOrder and looked up in the document root; the
 							// canvas host must already be set when this key is read.
-							int num = Polyline3D.ReadInteger(reader, 502, 482);
-							int num2 = 0;
-							while (num2 < num)
+							int itemCount = Polyline3D.ReadInteger(reader, 502, 482);
+							int itemIndex = 0;
+							while (itemIndex < itemCount)
 							{
-								int num3 = reader.ReadInt32();
-								AddItem(canvas.GetHost().GetDocument().DefaultLayer().FindItemById(num3));
-								num2++;
+								int itemZOrder = reader.ReadInt32();
+								AddItem(canvas.GetHost().GetDocument().DefaultLayer().FindItemById(itemZOrder));
+								itemIndex++;
 							}
 							break;
 						}
@@ -1102,18 +1102,18 @@ namespace Geometry
 		public override List<Contour> Tessellate(double start, double offset, double end, double step)
 		{
 			List<Contour> list = new List<Contour>();
-			List<Contour> list2 = new List<Contour>();
+			List<Contour> pathContours = new List<Contour>();
 			if (roughPaths != null)
 			{
-				list2.AddRange(MeshExtensions.ToAlternateList(roughPaths));
+				pathContours.AddRange(MeshExtensions.ToAlternateList(roughPaths));
 			}
 			// Finish paths are only added to the output when no separate finish stepover is set;
 			// otherwise CreateLayersByCount supplies them.
 			if (finishStepover == 0.0)
 			{
-				list2.AddRange(MeshExtensions.ToAlternateList(finishPaths));
+				pathContours.AddRange(MeshExtensions.ToAlternateList(finishPaths));
 			}
-			foreach (Contour item in list2)
+			foreach (Contour item in pathContours)
 			{
 				// OffsetAll changes the contours in place before they are tessellated.
 				item.OffsetAll(offset);
@@ -1125,12 +1125,12 @@ namespace Geometry
 		public override List<Contour> CreateLayersByCount(double start, double offset, double end, double step)
 		{
 			List<Contour> list = new List<Contour>();
-			List<Contour> list2 = new List<Contour>();
+			List<Contour> pathContours = new List<Contour>();
 			if (finishPaths != null)
 			{
-				list2.AddRange(MeshExtensions.ToAlternateList(finishPaths));
+				pathContours.AddRange(MeshExtensions.ToAlternateList(finishPaths));
 			}
-			foreach (Contour item in list2)
+			foreach (Contour item in pathContours)
 			{
 				item.OffsetAll(offset);
 				list.Add(AddRamp(item, start, offset, end, step));

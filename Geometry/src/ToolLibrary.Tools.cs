@@ -167,10 +167,10 @@ namespace Geometry
                     if (ScriptEditorWindow.FileExists(CuboidModel.Concat(AppPaths.GetDataFolder(), StringDecoder.DecodeString5(1122166747), 547, 584), 672, 655))
                     {
                         string[] lines = SheetPart.ReadLines(CuboidModel.Concat(AppPaths.GetDataFolder(), StringDecoder.Decode(1825513605), 105, 2), 203, 163);
-                        string[] array = lines;
-                        for (int i = 0; i < array.Length; i++)
+                        string[] toolNames = lines;
+                        for (int i = 0; i < toolNames.Length; i++)
                         {
-                            string text = array[i];
+                            string text = toolNames[i];
                             string path = SyntaxColorizer.JoinFour(AppPaths.GetDataFolder(), StringDecoder.DecodeString5(1122166692), text, StringDecoder.DecodeString3(1419167473), 118, 2);
                             if (ScriptEditorWindow.FileExists(path, 20, 59) && this.IsToolFile(path, StringDecoder.DecryptString(65597409)))
                             {
@@ -194,14 +194,14 @@ namespace Geometry
                     // The folder scan runs even when the list file is missing, so tool files not
                     // named in the list are still picked up.
                     string[] files = AlternateItemSet.FindFiles(CuboidModel.Concat(AppPaths.GetDataFolder(), StringDecoder.ResolveString3(1195819655), 447, 468), StringDecoder.ResolveString3(1195819654), 284, 303);
-                    string[] array2 = files;
-                    for (int i = 0; i < array2.Length; i++)
+                    string[] toolFiles = files;
+                    for (int i = 0; i < toolFiles.Length; i++)
                     {
-                        string text2 = array2[i];
-                        if (this.IsToolFile(text2, StringDecoder.DecodeString(1266591237)))
+                        string toolFile = toolFiles[i];
+                        if (this.IsToolFile(toolFile, StringDecoder.DecodeString(1266591237)))
                         {
                             MillTool tool2 = new MillTool();
-                            tool2.LoadFromText(text2);
+                            tool2.LoadFromText(toolFile);
                             if (this.FindByName(((CamOperation)tool2).Offset) != null)
                             {
                                 this.FindByName(((CamOperation)tool2).Offset).AssignFrom(tool2);
@@ -289,10 +289,10 @@ namespace Geometry
                         // names differing only in those characters map to the same file and the
                         // later one overwrites it.
                         char[] invalidChars = GeometryBuffer2.GetInvalidChars(645, 667);
-                        char[] array = invalidChars;
-                        for (int i = 0; i < array.Length; i++)
+                        char[] charsToReplace = invalidChars;
+                        for (int i = 0; i < charsToReplace.Length; i++)
                         {
-                            invalidChar = array[i];
+                            invalidChar = charsToReplace[i];
                             text = Connector.ReplaceChar(text, invalidChar, '_', 493, 451);
                         }
                         text = Connector.ReplaceChar(text, ' ', '_', 585, 615);

@@ -390,19 +390,19 @@ namespace Geometry
 				return this.OutputPath;
 			}
 			string text = this.ProgramName;
-			char[] array = Edge3D.GetInvalidFileChars(544, 629);
+			char[] invalidChars = Edge3D.GetInvalidFileChars(544, 629);
 			// Each invalid file-name character, and then each space, is replaced by an underscore
 			// so the program name can be used as part of a file name.
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < invalidChars.Length; i++)
 			{
-				char invalidChar = array[i];
+				char invalidChar = invalidChars[i];
 				text = ValueConverter.ReplaceChar(text, invalidChar, '_', 618, 576);
 			}
 			text = ValueConverter.ReplaceChar(text, ' ', '_', 21, 63);
-			string text2 = SlideGroup.Concatenate(AppPaths.DataFolderPath(), StringDecoder.DecryptString(428062755), text, StringDecoder.DecryptString2(920046995), 287, 272);
-			if (File.Exists(text2))
+			string outputFile = SlideGroup.Concatenate(AppPaths.DataFolderPath(), StringDecoder.DecryptString(428062755), text, StringDecoder.DecryptString2(920046995), 287, 272);
+			if (File.Exists(outputFile))
 			{
-				this.OutputPath = text2;
+				this.OutputPath = outputFile;
 			}
 			return this.OutputPath;
 		}

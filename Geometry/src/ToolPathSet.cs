@@ -370,9 +370,9 @@ namespace Geometry
 			{
 				return;
 			}
-			object[] array = new object[1];
-			array[0] = SyntaxColorizer.JoinThree(StringDecoder.DecodeString2(673209552), this.Label, StringDecoder.ResolveString2(2082973736), 890, 870);
-			Logger.WriteLog(array);
+			object[] startLogArgs = new object[1];
+			startLogArgs[0] = SyntaxColorizer.JoinThree(StringDecoder.DecodeString2(673209552), this.Label, StringDecoder.ResolveString2(2082973736), 890, 870);
+			Logger.WriteLog(startLogArgs);
 			DateTime now = RectangleShape.CurrentTime(683, 752);
 			if (!this.IsLoading)
 			{
@@ -399,9 +399,9 @@ namespace Geometry
 				this.SubscribeAll();
 			}
 			TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(935, 1020), now, 815, 791);
-			object[] array2 = new object[1];
-			array2[0] = StringDecoder.DecodeString2(673209375) + Document3.GetTimeSpanHours(ref elapsed, 864, 852) + StringDecoder.DecodeString(1266591400) + PanelExtensions.GetMinutes(ref elapsed, 740, 643) + StringDecoder.DecodeString2(673209539) + PointMath2.SecondsOf(ref elapsed, 402, 447) + StringDecoder.DecodeString(1266591400) + elapsed.Milliseconds;
-			Logger.WriteLog(array2);
+			object[] timingLogArgs = new object[1];
+			timingLogArgs[0] = StringDecoder.DecodeString2(673209375) + Document3.GetTimeSpanHours(ref elapsed, 864, 852) + StringDecoder.DecodeString(1266591400) + PanelExtensions.GetMinutes(ref elapsed, 740, 643) + StringDecoder.DecodeString2(673209539) + PointMath2.SecondsOf(ref elapsed, 402, 447) + StringDecoder.DecodeString(1266591400) + elapsed.Milliseconds;
+			Logger.WriteLog(timingLogArgs);
 			if (!this.IsLoading)
 			{
 				this.Stroke.GetWorkspace().RequestSilentRefresh();
@@ -485,20 +485,20 @@ namespace Geometry
 			// The marker goes on the segment around the middle point: for 6 points it joins
 			// indices 2 and 3, for 2 points it joins 0 and 1. Paths of one point or fewer get no
 			// marker.
-			int num = path.Count / 2 - 1;
-			int num2 = num + 1;
-			if (num < 0)
+			int markerStart = path.Count / 2 - 1;
+			int markerEnd = markerStart + 1;
+			if (markerStart < 0)
 			{
-				num = 0;
+				markerStart = 0;
 			}
 			// Guards against the second index running past the end before the pair is rebuilt from
 			// the first index.
-			if (num2 >= path.Count)
+			if (markerEnd >= path.Count)
 			{
-				num--;
+				markerStart--;
 			}
-			num2 = num + 1;
-			this.adorners.Add(new LineAdorner(PointMath.Halfway(path[num], path[num2]), path[num2], this.IsSelected ? SketchElement.DefaultColor : this.FillColor, this.Material));
+			markerEnd = markerStart + 1;
+			this.adorners.Add(new LineAdorner(PointMath.Halfway(path[markerStart], path[markerEnd]), path[markerEnd], this.IsSelected ? SketchElement.DefaultColor : this.FillColor, this.Material));
 		}
 
 		private void NormalizeToolSettings()

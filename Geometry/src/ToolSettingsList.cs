@@ -188,10 +188,10 @@ namespace Geometry
             // A count of zero or more means the older layout: that many tools, each read with a
             // fixed limit of 1000. A negative count marks the keyed layout written by
             // WriteEntries.
-            int num = Polyline3D.ReadInteger(reader, 0x2e5, 0x2f1);
-            if (num >= 0)
+            int toolCount = Polyline3D.ReadInteger(reader, 0x2e5, 0x2f1);
+            if (toolCount >= 0)
             {
-                for (int index = 0; index < num; index++)
+                for (int index = 0; index < toolCount; index++)
                 {
                     ToolSettings item = new ToolSettings();
                     item.ReadFrom(reader, 1000);
@@ -242,9 +242,9 @@ namespace Geometry
                         continue;
                     }
                     char[] chArray = AppSettings2.GetInvalidNameChars(0x287, 0x2a4);
-                    for (int num = 0; num < chArray.Length; num++)
+                    for (int charIndex = 0; charIndex < chArray.Length; charIndex++)
                     {
-                        name = OffsetPathBuilder.ReplaceChar(name, chArray[num], '_', 756, 703);
+                        name = OffsetPathBuilder.ReplaceChar(name, chArray[charIndex], '_', 756, 703);
                     }
                     // Invalid filename characters and spaces become underscores, so "End Mill" and
                     // "End_Mill" map to the same file and the later one overwrites the earlier.

@@ -383,7 +383,7 @@ namespace Geometry
                 }
             }
 
-            bool flag = true;
+            bool allShapesRenderable = true;
             foreach (Shape3D item in this)
             {
                 if (item.GetModel() == OperationKind.Drilling)
@@ -402,16 +402,16 @@ namespace Geometry
 
                 if (!item.CanRender())
                 {
-                    flag = false;
+                    allShapesRenderable = false;
                 }
 
                 if (item.GetModel() == OperationKind.SectionElement)
                 {
-                    flag = false;
+                    allShapesRenderable = false;
                 }
             }
 
-            if (flag)
+            if (allShapesRenderable)
             {
                 list.Add(8);
             }
@@ -427,23 +427,23 @@ namespace Geometry
         /// </summary>
         public virtual int[] GetValueIndexes()
         {
-            int num = ParameterCount() - GetExtraCount() - 1;
+            int row = ParameterCount() - GetExtraCount() - 1;
             List<int> list = new List<int>();
-            num++;
+            row++;
             if (primaryValues != null && primaryValues.Length > 0)
             {
                 for (int i = 0; i < primaryValues.Length; i++)
                 {
-                    list.Add(num++);
+                    list.Add(row++);
                 }
             }
 
-            num++;
+            row++;
             if (secondaryValues != null && secondaryValues.Length > 0)
             {
                 for (int j = 0; j < secondaryValues.Length; j++)
                 {
-                    list.Add(num++);
+                    list.Add(row++);
                 }
             }
 
@@ -478,20 +478,20 @@ namespace Geometry
                         // Element 0 is the current choice, either the preset's label or a fixed
                         // default text. Element 1 is a fixed entry, and every preset in ToolSettingsList
                         // follows. An empty cache yields null instead of a list.
-                        string[] array = new string[ToolSettingsList.Instance.Count + 2];
-                        array[0] = StringDecoder.DecodeString2(1906432652);
-                        array[1] = StringDecoder.ResolveString(1017064632);
+                        string[] presetChoices = new string[ToolSettingsList.Instance.Count + 2];
+                        presetChoices[0] = StringDecoder.DecodeString2(1906432652);
+                        presetChoices[1] = StringDecoder.ResolveString(1017064632);
                         if (tool != null)
                         {
-                            array[0] = tool.GetLabel();
+                            presetChoices[0] = tool.GetLabel();
                         }
 
                         for (int i = 0; i < ToolSettingsList.Instance.Count; i++)
                         {
-                            array[i + 2] = ToolSettingsList.Instance[i].GetLabel();
+                            presetChoices[i + 2] = ToolSettingsList.Instance[i].GetLabel();
                         }
 
-                        return array;
+                        return presetChoices;
                     }
                 case 1:
                     return visible;
@@ -502,8 +502,8 @@ namespace Geometry
                             return null;
                         }
 
-                        string[] array3 = new string[ItemCollection2.Instance.Count + 1];
-                        array3[0] = StringDecoder.DecodeString(540082149);
+                        string[] catalogChoices = new string[ItemCollection2.Instance.Count + 1];
+                        catalogChoices[0] = StringDecoder.DecodeString(540082149);
                         // An out-of-range index falls back to catalog entry 0. Element 0 then
                         // keeps the fixed default text, not that entry's label.
                         if (catalogIndex < 0 || catalogIndex >= ItemCollection2.Instance.Count)
@@ -513,15 +513,15 @@ namespace Geometry
                         }
                         else
                         {
-                            array3[0] = ItemCollection2.Instance[catalogIndex].GetLabel();
+                            catalogChoices[0] = ItemCollection2.Instance[catalogIndex].GetLabel();
                         }
 
                         for (int j = 0; j < ItemCollection2.Instance.Count; j++)
                         {
-                            array3[j + 1] = ItemCollection2.Instance[j].GetLabel();
+                            catalogChoices[j + 1] = ItemCollection2.Instance[j].GetLabel();
                         }
 
-                        return array3;
+                        return catalogChoices;
                     }
                 case 3:
                     return feedRate;
@@ -548,12 +548,12 @@ namespace Geometry
                         // Element 0 is the current cooling label, and elements 1 to 3 offer None,
                         // Mist and Flood. All of them pass through Localizer, the same way
                         // TrySetValue builds the labels it compares against.
-                        string[] array = new string[4];
-                        array[0] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString4(1467998898), TextFormatter.Normalize(ImageAsset.ObjectToString(cooling, 925, 1016), 430, 504), 270, 278));
-                        array[1] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString5(1434660582), TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.None, 45, 72), 375, 289), 928, 952));
-                        array[2] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString5(1434660582), TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Mist, 602, 575), 894, 808), 151, 143));
-                        array[3] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString5(1434660582), TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Flood, 167, 194), 458, 412), 750, 758));
-                        return array;
+                        string[] coolingChoices = new string[4];
+                        coolingChoices[0] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString4(1467998898), TextFormatter.Normalize(ImageAsset.ObjectToString(cooling, 925, 1016), 430, 504), 270, 278));
+                        coolingChoices[1] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString5(1434660582), TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.None, 45, 72), 375, 289), 928, 952));
+                        coolingChoices[2] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString5(1434660582), TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Mist, 602, 575), 894, 808), 151, 143));
+                        coolingChoices[3] = Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings(StringDecoder.DecodeString5(1434660582), TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Flood, 167, 194), 458, 412), 750, 758));
+                        return coolingChoices;
                     }
                 case 14:
                     return angle;
@@ -570,23 +570,23 @@ namespace Geometry
                             return color;
                         }
 
-                        string[] array6 = new string[ThemeList.Instance.Count + 2];
-                        for (int i = 0; i < array6.Length - 2; i++)
+                        string[] functionChoices = new string[ThemeList.Instance.Count + 2];
+                        for (int i = 0; i < functionChoices.Length - 2; i++)
                         {
-                            array6[i + 2] = ThemeList.Instance[i].DisplayName();
+                            functionChoices[i + 2] = ThemeList.Instance[i].DisplayName();
                         }
 
-                        array6[1] = StringDecoder.DecodeString3(1540053451);
+                        functionChoices[1] = StringDecoder.DecodeString3(1540053451);
                         // num starts at the primary selector row, 17. Lower entries of array5 stay
                         // null because the switch above answers those rows.
-                        int num = ParameterCount() - GetExtraCount() - 1;
-                        int num4 = ParameterCount();
-                        object[] array5 = new object[num4];
-                        array6[0] = primaryKey;
+                        int row = ParameterCount() - GetExtraCount() - 1;
+                        int rowCount = ParameterCount();
+                        object[] rowValues = new object[rowCount];
+                        functionChoices[0] = primaryKey;
                         // array6 is reused for the secondary selector below, so the primary row
                         // gets a copy. Without the copy, both selector rows would show
                         // secondaryKey as their current choice.
-                        array5[num++] = ArrayCloner.CloneArray(array6, 501, 421);
+                        rowValues[row++] = ArrayCloner.CloneArray(functionChoices, 501, 421);
                         if (ThemeList.Instance.FindByName(primaryKey) != null)
                         {
                             // Values are created on first read, one per argument of the resolved
@@ -602,12 +602,12 @@ namespace Geometry
 
                             for (int j = 0; j < primaryValues.Length; j++)
                             {
-                                array5[num++] = primaryValues[j];
+                                rowValues[row++] = primaryValues[j];
                             }
                         }
 
-                        array6[0] = secondaryKey;
-                        array5[num++] = array6;
+                        functionChoices[0] = secondaryKey;
+                        rowValues[row++] = functionChoices;
                         if (ThemeList.Instance.FindByName(secondaryKey) != null)
                         {
                             if (secondaryValues == null)
@@ -621,11 +621,11 @@ namespace Geometry
 
                             for (int j = 0; j < secondaryValues.Length; j++)
                             {
-                                array5[num++] = secondaryValues[j];
+                                rowValues[row++] = secondaryValues[j];
                             }
                         }
 
-                        return array5[index];
+                        return rowValues[index];
                     }
             }
         }
@@ -677,28 +677,28 @@ namespace Geometry
 
                         // Labels follow the same row layout as GetValue, so both must change
                         // together.
-                        int num = ParameterCount() - GetExtraCount() - 1;
-                        int num2 = ParameterCount();
-                        string[] array = new string[num2];
-                        array[num++] = StringDecoder.DecodeString5(1434660583);
+                        int row = ParameterCount() - GetExtraCount() - 1;
+                        int rowCount = ParameterCount();
+                        string[] rowLabels = new string[rowCount];
+                        rowLabels[row++] = StringDecoder.DecodeString5(1434660583);
                         if (ThemeList.Instance.FindByName(primaryKey) != null)
                         {
                             for (int j = 0; j < ThemeList.Instance.FindByName(primaryKey).Arguments().Length; j++)
                             {
-                                array[num++] = ThemeList.Instance.FindByName(primaryKey).Arguments()[j];
+                                rowLabels[row++] = ThemeList.Instance.FindByName(primaryKey).Arguments()[j];
                             }
                         }
 
-                        array[num++] = StringDecoder.Decrypt(957506213);
+                        rowLabels[row++] = StringDecoder.Decrypt(957506213);
                         if (ThemeList.Instance.FindByName(secondaryKey) != null)
                         {
                             for (int j = 0; j < ThemeList.Instance.FindByName(secondaryKey).Arguments().Length; j++)
                             {
-                                array[num++] = ThemeList.Instance.FindByName(secondaryKey).Arguments()[j];
+                                rowLabels[row++] = ThemeList.Instance.FindByName(secondaryKey).Arguments()[j];
                             }
                         }
 
-                        return array[index];
+                        return rowLabels[index];
                     }
             }
         }
@@ -723,18 +723,18 @@ namespace Geometry
         /// </summary>
         private int GetExtraCount()
         {
-            int num = 2;
+            int extraCount = 2;
             if (ThemeList.Instance.FindByName(primaryKey) != null)
             {
-                num += ThemeList.Instance.FindByName(primaryKey).Arguments().Length;
+                extraCount += ThemeList.Instance.FindByName(primaryKey).Arguments().Length;
             }
 
             if (ThemeList.Instance.FindByName(secondaryKey) != null)
             {
-                num += ThemeList.Instance.FindByName(secondaryKey).Arguments().Length;
+                extraCount += ThemeList.Instance.FindByName(secondaryKey).Arguments().Length;
             }
 
-            return num;
+            return extraCount;
         }
 
         /// <summary>
@@ -769,10 +769,10 @@ namespace Geometry
                     return true;
                 case 2:
                     {
-                        string text2 = (string)SplashWindow.GetElement((Array)value, 0, 141, 191);
+                        string catalogLabel = (string)SplashWindow.GetElement((Array)value, 0, 141, 191);
                         for (int i = 0; i < ItemCollection2.Instance.Count; i++)
                         {
-                            if (ArcSegment.StringsEqual(ItemCollection2.Instance[i].GetLabel(), text2, 181, 199))
+                            if (ArcSegment.StringsEqual(ItemCollection2.Instance[i].GetLabel(), catalogLabel, 181, 199))
                             {
                                 SelectCatalogItem(i);
                                 OnChanged(EventArgs.Empty);
@@ -813,10 +813,10 @@ namespace Geometry
                     }
                 case 5:
                     {
-                        double num2 = DrillToolpath2.AdjustValue(ValueConverter2.ToDouble(value, topHeight), 734, 707);
-                        if (num2 != topHeight)
+                        double newTopHeight = DrillToolpath2.AdjustValue(ValueConverter2.ToDouble(value, topHeight), 734, 707);
+                        if (newTopHeight != topHeight)
                         {
-                            topHeight = num2;
+                            topHeight = newTopHeight;
                             OnChanged(EventArgs.Empty);
                         }
 
@@ -824,10 +824,10 @@ namespace Geometry
                     }
                 case 6:
                     {
-                        double num = DrillToolpath2.AdjustValue(ValueConverter2.ToDouble(value, bottomHeight), 381, 352);
-                        if (num != bottomHeight)
+                        double newBottomHeight = DrillToolpath2.AdjustValue(ValueConverter2.ToDouble(value, bottomHeight), 381, 352);
+                        if (newBottomHeight != bottomHeight)
                         {
-                            bottomHeight = num;
+                            bottomHeight = newBottomHeight;
                             OnChanged(EventArgs.Empty);
                         }
 
@@ -871,10 +871,10 @@ namespace Geometry
                     }
                 case 12:
                     {
-                        bool flag2 = ValueConverter2.ToBool(value, autoRetract);
-                        if (flag2 != autoRetract)
+                        bool newAutoRetract = ValueConverter2.ToBool(value, autoRetract);
+                        if (newAutoRetract != autoRetract)
                         {
-                            autoRetract = flag2;
+                            autoRetract = newAutoRetract;
                             AttachTool(null, true);
                         }
 
@@ -882,20 +882,20 @@ namespace Geometry
                     }
                 case 13:
                     {
-                        string text3 = (string)SplashWindow.GetElement((Array)value, 0, 896, 946);
+                        string coolingLabel = (string)SplashWindow.GetElement((Array)value, 0, 896, 946);
                         // Text that matches none of the three labels leaves cooling as it was, but
                         // Changed is still raised.
-                        if (ArcSegment.StringsEqual(text3, Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings("COOLING_", TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.None, 277, 368), 42, 124), 127, 103)), 95, 45))
+                        if (ArcSegment.StringsEqual(coolingLabel, Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings("COOLING_", TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.None, 277, 368), 42, 124), 127, 103)), 95, 45))
                         {
                             cooling = CoolingType.None;
                         }
 
-                        if (ArcSegment.StringsEqual(text3, Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings("COOLING_", TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Mist, 590, 555), 224, 182), 75, 83)), 688, 706))
+                        if (ArcSegment.StringsEqual(coolingLabel, Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings("COOLING_", TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Mist, 590, 555), 224, 182), 75, 83)), 688, 706))
                         {
                             cooling = CoolingType.Mist;
                         }
 
-                        if (ArcSegment.StringsEqual(text3, Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings("COOLING_", TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Flood, 513, 612), 190, 232), 981, 973)), 675, 721))
+                        if (ArcSegment.StringsEqual(coolingLabel, Localizer.Creator.GetString(SyntaxColorizer.ConcatStrings("COOLING_", TextFormatter.Normalize(ImageAsset.ObjectToString(CoolingType.Flood, 513, 612), 190, 232), 981, 973)), 675, 721))
                         {
                             cooling = CoolingType.Flood;
                         }
@@ -1238,11 +1238,11 @@ namespace Geometry
             {
                 // PositionLayers always runs, while Apply runs only when this setting is on, which
                 // is the default. An inactive toolpath is skipped entirely.
-                bool flag = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString6(224054092), true);
+                bool applyEnabled = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString6(224054092), true);
                 foreach (Shape3D item in this)
                 {
                     item.PositionLayers();
-                    if (flag)
+                    if (applyEnabled)
                     {
                         item.Apply();
                     }
@@ -1461,15 +1461,15 @@ namespace Geometry
                                 }
                             case 24:
                                 {
-                                    int num2 = Polyline3D.ReadInteger(reader, 303, 315);
+                                    int primaryCount = Polyline3D.ReadInteger(reader, 303, 315);
                                     // A negative count marks corrupt data and stops the load.
-                                    if (num2 < 0)
+                                    if (primaryCount < 0)
                                     {
                                         throw new InvalidDataException();
                                     }
 
                                     List<object> readPrimary = new List<object>();
-                                    for (int j = 0; j < num2; j++)
+                                    for (int j = 0; j < primaryCount; j++)
                                     {
                                         readPrimary.Add(LineRenderer.ReadText(reader, 950, 930));
                                     }
@@ -1479,14 +1479,14 @@ namespace Geometry
                                 }
                             case 25:
                                 {
-                                    int num = Polyline3D.ReadInteger(reader, 91, 79);
-                                    if (num < 0)
+                                    int secondaryCount = Polyline3D.ReadInteger(reader, 91, 79);
+                                    if (secondaryCount < 0)
                                     {
                                         throw new InvalidDataException();
                                     }
 
                                     List<object> readSecondary = new List<object>();
-                                    for (int i = 0; i < num; i++)
+                                    for (int i = 0; i < secondaryCount; i++)
                                     {
                                         readSecondary.Add(LineRenderer.ReadText(reader, 794, 782));
                                     }
@@ -1496,8 +1496,8 @@ namespace Geometry
                                 }
                             case 26:
                                 {
-                                    int num = Polyline3D.ReadInteger(reader, 237, 249);
-                                    for (int j = 0; j < num; j++)
+                                    int shapeCount = Polyline3D.ReadInteger(reader, 237, 249);
+                                    for (int j = 0; j < shapeCount; j++)
                                     {
                                         // Each shape is stored as a kind code followed by the
                                         // shape's own data. An unknown kind cannot be skipped, so
@@ -1531,20 +1531,20 @@ namespace Geometry
                                 }
                             case 27:
                                 {
-                                    string text2 = LineRenderer.ReadText(reader, 219, 207);
-                                    if (text2 != null && text2 != StringDecoder.DecodeString5(1434660460))
+                                    string presetName = LineRenderer.ReadText(reader, 219, 207);
+                                    if (presetName != null && presetName != StringDecoder.DecodeString5(1434660460))
                                     {
                                         // With refresh false, the stored values stay instead of
                                         // being replaced by the preset's. The catalog link follows
                                         // the preset only when the preset's target exists in the
                                         // catalog.
-                                        AttachTool(ToolSettingsList.Instance.FindByName(text2), false);
-                                        if (ToolSettingsList.Instance.FindByName(text2) != null)
+                                        AttachTool(ToolSettingsList.Instance.FindByName(presetName), false);
+                                        if (ToolSettingsList.Instance.FindByName(presetName) != null)
                                         {
-                                            if (ItemCollection2.Instance.FindByName(ToolSettingsList.Instance.FindByName(text2).GetTarget()) != null)
+                                            if (ItemCollection2.Instance.FindByName(ToolSettingsList.Instance.FindByName(presetName).GetTarget()) != null)
                                             {
-                                                catalogName = ToolSettingsList.Instance.FindByName(text2).GetTarget();
-                                                catalogIndex = ToolSettingsList.Instance.FindByName(text2).GetIndex();
+                                                catalogName = ToolSettingsList.Instance.FindByName(presetName).GetTarget();
+                                                catalogIndex = ToolSettingsList.Instance.FindByName(presetName).GetIndex();
                                             }
                                         }
                                     }
@@ -1671,55 +1671,55 @@ namespace Geometry
         public void OptimizePath()
         {
             List<Shape3D> list = new List<Shape3D>();
-            List<Shape3D> list2 = new List<Shape3D>(this);
+            List<Shape3D> remaining = new List<Shape3D>(this);
             Point3D current = default(Point3D);
             Point3D point = default(Point3D);
             Point3D nearest = new Point3D(double.MaxValue, double.MaxValue, 0.0);
-            int num = 0;
-            while (list2.Count > 0)
+            int nearestIndex = 0;
+            while (remaining.Count > 0)
             {
                 // If no shape yields a point this round, index 0 is taken. Because point still
                 // holds the previous exit, the position does not move.
-                num = 0;
+                nearestIndex = 0;
                 // Reset every round so the last winner's point is no longer the one to beat.
                 nearest = new Point3D(double.MaxValue, double.MaxValue, 0.0);
-                for (int i = 0; i < list2.Count; i++)
+                for (int i = 0; i < remaining.Count; i++)
                 {
-                    Shape3D shape = list2[i];
+                    Shape3D shape = remaining[i];
                     // Drill-style shapes are a DrillToolpath, or a DrillToolpath2 in one of the
                     // listed operations. They are measured by every point Reset() returns, and the
                     // same hole serves as both entry and exit.
-                    bool flag = shape.GetModel() == OperationKind.DrillToolpath;
+                    bool isDrillStyle = shape.GetModel() == OperationKind.DrillToolpath;
                     if (shape.GetModel() == OperationKind.Drilling)
                     {
                         DrillToolpath2 drill = shape as DrillToolpath2;
                         if (drill.IsInitialized() == DrillOperation.Target)
                         {
-                            flag = true;
+                            isDrillStyle = true;
                         }
                         else if (drill.IsInitialized() == DrillOperation.Manual)
                         {
-                            flag = true;
+                            isDrillStyle = true;
                         }
                         else if ((int)drill.IsInitialized() == 0)
                         {
-                            flag = true;
+                            isDrillStyle = true;
                         }
                         else if (drill.IsInitialized() == DrillOperation.PeckDrilling)
                         {
-                            flag = true;
+                            isDrillStyle = true;
                         }
                         else if (drill.IsInitialized() == DrillOperation.Tapping)
                         {
-                            flag = true;
+                            isDrillStyle = true;
                         }
                         else if (drill.IsInitialized() == DrillOperation.Boring)
                         {
-                            flag = true;
+                            isDrillStyle = true;
                         }
                     }
 
-                    if (flag)
+                    if (isDrillStyle)
                     {
                         // Only a DrillToolpath2 supplies points here. Any other drill-style shape
                         // offers no candidate and is picked only through the index 0 fallback.
@@ -1737,7 +1737,7 @@ namespace Geometry
                                 {
                                     nearest = item;
                                     point = item;
-                                    num = i;
+                                    nearestIndex = i;
                                 }
                             }
                         }
@@ -1747,18 +1747,18 @@ namespace Geometry
                         // Other shapes enter at the first point of the first contour and leave at
                         // the last point of the last contour. A shape with no contours, or with an
                         // empty first contour, is never a candidate.
-                        List<Contour> list3 = shape.Tessellate(0.0, -1.0, 0.0, 0.0);
-                        if (list3.Count > 0 && list3[0].Count > 0 && VectorMath.Distance(current, list3[0].GetFirst().GetFirst()) < VectorMath.Distance(current, nearest))
+                        List<Contour> shapeContours = shape.Tessellate(0.0, -1.0, 0.0, 0.0);
+                        if (shapeContours.Count > 0 && shapeContours[0].Count > 0 && VectorMath.Distance(current, shapeContours[0].GetFirst().GetFirst()) < VectorMath.Distance(current, nearest))
                         {
-                            nearest = list3[0].GetFirst().GetFirst();
-                            point = list3[list3.Count - 1].GetLast().GetLast();
-                            num = i;
+                            nearest = shapeContours[0].GetFirst().GetFirst();
+                            point = shapeContours[shapeContours.Count - 1].GetLast().GetLast();
+                            nearestIndex = i;
                         }
                     }
                 }
 
-                list.Add(list2[num]);
-                list2.RemoveAt(num);
+                list.Add(remaining[nearestIndex]);
+                remaining.RemoveAt(nearestIndex);
                 current = point;
             }
 

@@ -107,7 +107,7 @@ namespace Geometry {
 			// The first pass is one step below the start. For example, from 0 to -3 with step 1
 			// gives passes at -1, -2 and -3.
 			double loc = from - step;
-			bool flag = false;
+			bool reachedFinalDepth = false;
 
 			while (loc >= to)
 			{
@@ -120,14 +120,14 @@ namespace Geometry {
 					// never sets the flag.
 					if (loc == to)
 					{
-						flag = true;
+						reachedFinalDepth = true;
 					}
 				}
 				loc -= step;
 			}
 			// The final depth is always reached. If no stepped pass landed exactly on it, one more
 			// pass is emitted at that depth.
-			if (!flag && PathPoints != null)
+			if (!reachedFinalDepth && PathPoints != null)
 			{
 				foreach (SegmentPath bezier in PathPoints)
 				{

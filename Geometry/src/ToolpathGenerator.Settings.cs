@@ -437,17 +437,17 @@ namespace Geometry
 			{
 				return;
 			}
-			bool flag = false;
+			bool removedAny = false;
 			foreach (DrawingItem item in e.GetElements())
 			{
 				if (this.Layers.Contains(item))
 				{
 					this.Layers.Remove(item);
-					flag = true;
+					removedAny = true;
 				}
 			}
 			// Nothing is rebuilt unless at least one sorted item was a tracked layer.
-			if (!flag)
+			if (!removedAny)
 			{
 				return;
 			}
@@ -471,13 +471,13 @@ namespace Geometry
 				{
 					return;
 				}
-				double num = 0.0;
+				double stackHeight = 0.0;
 				// Strokes are stacked upward in list order: each starts at the summed heights of
 				// those before it, e.g. heights 2 and 3 put the third stroke at z = 5.
 				foreach (GridMesher step in this.Strokes)
 				{
-					step.Generate(0.0, 0.0, num);
-					num += step.SizeZ();
+					step.Generate(0.0, 0.0, stackHeight);
+					stackHeight += step.SizeZ();
 				}
 				bool autoUpdate = this.scene.GetRenderer().IsAutoUpdate();
 				// Auto-update is suspended while fragments are added, then restored to its

@@ -71,14 +71,14 @@ namespace Geometry
 			IsReady = true;
 			IsEnabled = false;
 			KeyIds = KeyIds ?? new List<long>();
-			int num;
-			if (name == null || !GetFieldKeys().TryGetValue(name, out num))
+			int fieldIndex;
+			if (name == null || !GetFieldKeys().TryGetValue(name, out fieldIndex))
 			{
 				return;
 			}
 			// The indices here must match the ones given to each key in GetFieldKeys; renumbering
 			// one side without the other sends a stored value to the wrong field.
-			switch (num)
+			switch (fieldIndex)
 			{
 				case 0:
 					IsVisible = ElementList.ReadFlag(reader, 627, 603);
@@ -328,7 +328,7 @@ namespace Geometry
 		/// </summary>
 		public override int GetLayerCount()
 		{
-			int num = 0;
+			int contourCount = 0;
 			if (Strokes.Count > 0)
 			{
 				foreach (List<List<Contour>> group in Strokes[0].SegmentGroups())
@@ -337,16 +337,16 @@ namespace Geometry
 					{
 						foreach (Contour current in part)
 						{
-							num++;
+							contourCount++;
 						}
 					}
 				}
 			}
 			if (mode == FillStyle.Outline)
 			{
-				num = Cells.Count;
+				contourCount = Cells.Count;
 			}
-			return num;
+			return contourCount;
 		}
 
 		public override bool UsesTabs()

@@ -66,17 +66,17 @@ namespace Geometry
             strokeLevel = strokeBuilder.Level;
             strokeIndex = strokeBuilder.Index;
             contours = new List<List<Point>>();
-            int num = 0;
+            int totalPointCount = 0;
             for (int i = 0; i < strokeBuilder.Strokes.Count; i++)
             {
                 List<Point> list = strokeBuilder.GetCurvePoints(i);
                 // Each contour is closed by repeating its first point, so the line strip draws the
                 // closing edge; a contour with no points throws here.
                 list.Add(list[0]);
-                num += list.Count;
+                totalPointCount += list.Count;
                 contours.Add(list);
             }
-            vertexSlot = manager.CreateVertexSegment(num, manager.Device().VertexFormat(), true);
+            vertexSlot = manager.CreateVertexSegment(totalPointCount, manager.Device().VertexFormat(), true);
             vertexCount = 0;
             foreach (List<Point> contour in contours)
             {
@@ -163,35 +163,35 @@ namespace Geometry
 
         private ColoredVertex[] ToVertices(List<Point> contour)
         {
-            ColoredVertex[] array = new ColoredVertex[contour.Count];
-            for (int index = 0; index < array.Length; index++)
+            ColoredVertex[] vertices = new ColoredVertex[contour.Count];
+            for (int index = 0; index < vertices.Length; index++)
             {
-                array[index] = new ColoredVertex(new Vector3((float)contour[index].X, (float)contour[index].Y, 0f), color);
+                vertices[index] = new ColoredVertex(new Vector3((float)contour[index].X, (float)contour[index].Y, 0f), color);
             }
-            return array;
+            return vertices;
         }
 
         private ColoredVertex[] ToVertices(double[] coords)
         {
-            ColoredVertex[] array = new ColoredVertex[coords.Length / 3];
-            for (int index = 0; index < array.Length; index++)
+            ColoredVertex[] vertices = new ColoredVertex[coords.Length / 3];
+            for (int index = 0; index < vertices.Length; index++)
             {
-                array[index] = new ColoredVertex(new Vector3((float)coords[index * 3], (float)coords[index * 3 + 1], (float)coords[index * 3 + 2]), color);
+                vertices[index] = new ColoredVertex(new Vector3((float)coords[index * 3], (float)coords[index * 3 + 1], (float)coords[index * 3 + 2]), color);
             }
-            return array;
+            return vertices;
         }
 
         public void RebuildIndexBuffer()
         {
-            int num = 0;
+            int stripStart = 0;
             if (!isShared)
             {
                 for (int i = 0; i < contours.Count; i++)
                 {
                     // Each strip draws Count - 1 segments starting at the contour's first vertex,
                     // including the closing point.
-                    geometryManager.SetOffsetRange(vertexSlot, geometryManager.Device().LineStrip(), num, contours[i].Count - 1);
-                    num += contours[i].Count;
+                    geometryManager.SetOffsetRange(vertexSlot, geometryManager.Device().LineStrip(), stripStart, contours[i].Count - 1);
+                    stripStart += contours[i].Count;
                 }
                 return;
             }
@@ -199,8 +199,8 @@ namespace Geometry
             {
                 // A shared copy takes its counts from the source, since its vertex buffer mirrors
                 // the source's layout.
-                geometryManager.SetOffsetRange(vertexSlot, geometryManager.Device().LineStrip(), num, source.contours[i].Count - 1);
-                num += source.contours[i].Count;
+                geometryManager.SetOffsetRange(vertexSlot, geometryManager.Device().LineStrip(), stripStart, source.contours[i].Count - 1);
+                stripStart += source.contours[i].Count;
             }
         }
 
@@ -462,7 +462,7 @@ namespace Geometry
             color = GeometrySerializer.ReadColor(reader);
             tesselated = reader.ReadBoolean();
             layerIndex = reader.ReadInt32();
-            int num = 0;
+            int totalPointCount = 0;
             // Every count read from the stream is checked before use, so a truncated or corrupt
             // file throws InvalidDataException instead of allocating huge arrays.
             int contourCount = ReadCount(reader, 4);
@@ -470,7 +470,7 @@ namespace Geometry
             {
                 List<Point> contour = new List<Point>();
                 int pointCount = ReadCount(reader, 1);
-                num += pointCount;
+                totalPointCount += pointCount;
                 for (int j = 0; j < pointCount; j++)
                 {
                     contour.Add(GeometrySerializer.ReadPoint(reader));
@@ -480,12 +480,12 @@ namespace Geometry
             int contourIndexCount = ReadCount(reader, 4);
             for (int i = 0; i < contourIndexCount; i++)
             {
-                int[] array = new int[ReadCount(reader, 4)];
-                for (int j = 0; j < array.Length; j++)
+                int[] descriptorArray = new int[ReadCount(reader, 4)];
+                for (int j = 0; j < descriptorArray.Length; j++)
                 {
-                    array[j] = reader.ReadInt32();
+                    descriptorArray[j] = reader.ReadInt32();
                 }
-                contourIndexes.Add(array);
+                contourIndexes.Add(descriptorArray);
             }
             combinedCoords = new double[ReadCount(reader, 8)];
             for (int i = 0; i < combinedCoords.Length; i++)
@@ -495,12 +495,12 @@ namespace Geometry
             int indexCount = ReadCount(reader, 4);
             for (int i = 0; i < indexCount; i++)
             {
-                int[] array = new int[ReadCount(reader, 4)];
-                for (int j = 0; j < array.Length; j++)
+                int[] indexArray = new int[ReadCount(reader, 4)];
+                for (int j = 0; j < indexArray.Length; j++)
                 {
-                    array[j] = reader.ReadInt32();
+                    indexArray[j] = reader.ReadInt32();
                 }
-                indices.Add(array);
+                indices.Add(indexArray);
             }
             // Each polygon needs one index array and one descriptor array, matched by position.
             if (indices.Count != contourIndexes.Count)
@@ -534,7 +534,7 @@ namespace Geometry
             }
             // Vertex storage holds every contour point followed by the intersection vertices,
             // matching the layout Tesselate produced before saving.
-            vertexSlot = geometryManager.CreateVertexSegment(num + combinedCoords.Length, geometryManager.Device().VertexFormat(), true);
+            vertexSlot = geometryManager.CreateVertexSegment(totalPointCount + combinedCoords.Length, geometryManager.Device().VertexFormat(), true);
             foreach (List<Point> contour in contours)
             {
                 geometryManager.UploadData(vertexSlot, ToVertices(contour));

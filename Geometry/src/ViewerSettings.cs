@@ -91,7 +91,7 @@ namespace Geometry
         /// </summary>
         public virtual bool TrySetProperty(int index, object value)
         {
-            double num = 0;
+            double angle = 0;
             double num2 = 0;
             double num3 = 0;
             switch (index)
@@ -105,13 +105,13 @@ namespace Geometry
                     this.SetValue(StringDecoder.ResolveString2(2082974020), (bool)value);
                     break;
                 case 2:
-                    num = ValueConverter2.ToDouble(value, 0.0);
+                    angle = ValueConverter2.ToDouble(value, 0.0);
                     // Only angles from 0 up to but not including 90 are kept. For example, 45 is
                     // stored, while 90 or -1 are dropped without notice and the earlier value
                     // stays.
-                    if (num >= 0.0 && num < 90.0)
+                    if (angle >= 0.0 && angle < 90.0)
                     {
-                        this.SetValue(StringDecoder.ResolveString3(1195819986), num);
+                        this.SetValue(StringDecoder.ResolveString3(1195819986), angle);
                     }
                     break;
                 case 3:

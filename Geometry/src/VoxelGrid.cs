@@ -336,8 +336,8 @@ namespace Geometry
 		public double ComputeLayout(double size, double depth, AlignMode mode = AlignMode.Holes)
 		{
 			layoutDepth = depth;
-			int num = 1000;
-			int num2 = 1000;
+			int facesUntilTick = 1000;
+			int tickInterval = 1000;
 			List<MeshFace> list = new List<MeshFace>();
 			foreach (RenderBatch item in blocks)
 			{
@@ -392,12 +392,12 @@ namespace Geometry
 				num3 = CurveMath.DefaultLength * 0.1;
 			}
 			cellSize = Math.Min(num4, num3);
-			bool flag = true;
+			bool needsResize = true;
 			ulong maxCells = 1000000uL;
 			// Loops until the grid has at least one column and row and at most a million cells.
 			// Each failed attempt grows the cell by 10%, so a 1000 x 2000 grid of 1.0 cells
 			// becomes 1.1 cells, about 910 x 1819.
-			while (flag)
+			while (needsResize)
 			{
 				bool failed;
 				try
@@ -440,7 +440,7 @@ namespace Geometry
 						}
 						if ((ulong)((long)columnCount * (long)rowCount) <= maxCells)
 						{
-							flag = false;
+							needsResize = false;
 						}
 					}
 				}
@@ -453,7 +453,7 @@ namespace Geometry
 				{
 					if (!failed && columnCount > 0 && rowCount > 0 && (ulong)((long)columnCount * (long)rowCount) <= maxCells)
 					{
-						flag = false;
+						needsResize = false;
 					}
 				}
 				catch
@@ -484,13 +484,13 @@ namespace Geometry
 					Rect rect = current.ComputeBounds2D();
 					// The cell range is clamped to the grid and its upper ends are exclusive, so a
 					// face touching the bounds edge stays in range.
-					int num5 = Math.Max(0, (int)((rect.X - bounds2D.X) / cellSize));
-					int num6 = Math.Max(0, (int)((rect.Y - bounds2D.Y) / cellSize));
-					int num7 = Math.Min(columnCount, (int)((rect.Right - bounds2D.X) / cellSize) + 1);
-					int num8 = Math.Min(rowCount, (int)((rect.Bottom - bounds2D.Y) / cellSize) + 1);
-					for (int i = num5; i < num7; i++)
+					int firstColumn = Math.Max(0, (int)((rect.X - bounds2D.X) / cellSize));
+					int firstRow = Math.Max(0, (int)((rect.Y - bounds2D.Y) / cellSize));
+					int endColumn = Math.Min(columnCount, (int)((rect.Right - bounds2D.X) / cellSize) + 1);
+					int endRow = Math.Min(rowCount, (int)((rect.Bottom - bounds2D.Y) / cellSize) + 1);
+					for (int i = firstColumn; i < endColumn; i++)
 					{
-						for (int j = num6; j < num8; j++)
+						for (int j = firstRow; j < endRow; j++)
 						{
 							if (cellLists[i] == null)
 							{
@@ -509,10 +509,10 @@ namespace Geometry
 						}
 					}
 					// Every 1000 indexed faces BoundsMath.Tick is called once.
-					if (num-- == 0)
+					if (facesUntilTick-- == 0)
 					{
 						BoundsMath.Tick();
-						num = num2;
+						facesUntilTick = tickInterval;
 					}
 				}
 			}
@@ -549,18 +549,18 @@ namespace Geometry
 				return true;
 			}
 			LinkedListNode<MeshFace> linkedListNode = cell.First;
-			double num = linkedListNode.Value.VertexA.Z;
+			double referenceZ = linkedListNode.Value.VertexA.Z;
 			while (true)
 			{
-				if (linkedListNode.Value.VertexA.Z != num)
+				if (linkedListNode.Value.VertexA.Z != referenceZ)
 				{
 					return false;
 				}
-				if (linkedListNode.Value.VertexB.Z != num)
+				if (linkedListNode.Value.VertexB.Z != referenceZ)
 				{
 					return false;
 				}
-				if (linkedListNode.Value.VertexC.Z == num)
+				if (linkedListNode.Value.VertexC.Z == referenceZ)
 				{
 					linkedListNode = linkedListNode.Next;
 					if (linkedListNode == null)
@@ -671,22 +671,22 @@ namespace Geometry
 			obj.StoreWorldTransform();
 			if (outlineModel != null && drawOutline)
 			{
-				bool flag = scene.Device().LightingEnabled();
+				bool lightingBeforeOutline = scene.Device().LightingEnabled();
 				scene.Device().LightingEnabled(false);
 				outlineModel.Refresh();
-				scene.Device().LightingEnabled(flag);
+				scene.Device().LightingEnabled(lightingBeforeOutline);
 			}
 			if (!HasVisibleBlocks())
 			{
 				mainBlock.UpdateBuffer();
 			}
-			bool flag2 = scene.Device().LightingEnabled();
+			bool lightingBeforeFragments = scene.Device().LightingEnabled();
 			scene.Device().LightingEnabled(false);
 			foreach (BufferSlot item in fragments)
 			{
 				scene.SetTopology(item, scene.Device().CurrentTopology());
 			}
-			scene.Device().LightingEnabled(flag2);
+			scene.Device().LightingEnabled(lightingBeforeFragments);
 			obj.LoadIdentity();
 			obj.StoreWorldTransform();
 			obj.LoadIdentity();
@@ -747,9 +747,9 @@ namespace Geometry
 				{
 					// The block list is replaced wholesale; a count of zero leaves it empty and
 					// blocks[0] then throws.
-					int num = reader.ReadInt32();
+					int blockCount = reader.ReadInt32();
 					blocks.Clear();
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < blockCount; i++)
 					{
 						RenderBatch renderBatch = new RenderBatch();
 						renderBatch.Read(reader);

@@ -60,19 +60,19 @@ namespace Geometry
 		public OperationList ActiveSheet()
 		{
 			// The cached active sheet is returned only while the collection still contains it.
-			bool flag = activeSheet != null;
+			bool hasCachedSheet = activeSheet != null;
 			OperationList result;
-			if (flag)
+			if (hasCachedSheet)
 			{
-				bool flag2 = Sheets.Contains(activeSheet);
-				if (flag2)
+				bool sheetStillListed = Sheets.Contains(activeSheet);
+				if (sheetStillListed)
 				{
 					result = activeSheet;
 					return result;
 				}
 			}
-			bool flag3 = Sheets.Count == 0;
-			if (flag3)
+			bool noSheets = Sheets.Count == 0;
+			if (noSheets)
 			{
 				// With no sheets at all, a default sheet is created so callers always get a sheet;
 				// if sheets exist but the stored one was removed, the stale or null value is
@@ -84,8 +84,8 @@ namespace Geometry
 		}
 		public void ActiveSheet(OperationList value)
 		{
-			bool flag = activeSheet != value;
-			if (flag)
+			bool isNewSheet = activeSheet != value;
+			if (isNewSheet)
 			{
 				activeSheet = value;
 				OnSelectionChanged(System.EventArgs.Empty);
@@ -101,11 +101,11 @@ namespace Geometry
 		/// </summary>
 		public void CurrentCell(ShapeElement value)
 		{
-			bool flag = currentCell != value;
-			if (flag)
+			bool isNewCell = currentCell != value;
+			if (isNewCell)
 			{
-				bool flag2 = currentCell != null;
-				if (flag2)
+				bool hadCurrentCell = currentCell != null;
+				if (hadCurrentCell)
 				{
 					currentCell.SetSelected(false);
 				}
@@ -122,8 +122,8 @@ namespace Geometry
 		/// </summary>
 		public void Filter(BufferManager value)
 		{
-			bool flag = filter != value;
-			if (flag)
+			bool isNewFilter = filter != value;
+			if (isNewFilter)
 			{
 				ClearAll();
 				filter = value;
@@ -132,16 +132,16 @@ namespace Geometry
 		}
 		public int TotalCellCount()
 		{
-			int num = 0;
+			int cellCount = 0;
 			using (List<OperationList>.Enumerator enumerator = Sheets.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					OperationList list = enumerator.Current;
-					num += list.Count;
+					cellCount += list.Count;
 				}
 			}
-			return num;
+			return cellCount;
 		}
 		/// <summary>
 		/// Sets the shared shape tolerance from settings, defaulting to 0.1 for millimeters or
@@ -150,15 +150,15 @@ namespace Geometry
 		public void Unit(TORVITRO.GraphicsUnit value)
 		{
 			unit = value;
-			bool flag = unit == TORVITRO.GraphicsUnit.Millimeter;
-			if (flag)
+			bool isMillimeter = unit == TORVITRO.GraphicsUnit.Millimeter;
+			if (isMillimeter)
 			{
 				ShapeElement.Tolerance = PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecodeString4(978986999), 0.1);
 			}
 			else
 			{
-				bool flag2 = unit == TORVITRO.GraphicsUnit.Inch;
-				if (flag2)
+				bool isInch = unit == TORVITRO.GraphicsUnit.Inch;
+				if (isInch)
 				{
 					ShapeElement.Tolerance = PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.ResolveCachedString(1265196993), 0.004);
 				}
@@ -170,208 +170,208 @@ namespace Geometry
 		/// </summary>
 		public void AddSelectionChangedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = selectionChanged;
 				EventHandler handler = (EventHandler)SlideGroup.CombineDelegates(eventHandler, value, 552, 549);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref selectionChanged, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddRefreshedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = refreshed;
 				EventHandler handler = (EventHandler)SlideGroup.CombineDelegates(eventHandler, value, 669, 656);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref refreshed, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveRefreshedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = refreshed;
 				EventHandler handler = (EventHandler)XPointComparer.RemoveDelegate(eventHandler, value, 98, 96);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref refreshed, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddModifiedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = modified;
 				EventHandler handler = (EventHandler)SlideGroup.CombineDelegates(eventHandler, value, 617, 612);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref modified, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddSheetAddedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = modified;
 				EventHandler handler = (EventHandler)XPointComparer.RemoveDelegate(eventHandler, value, 948, 950);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref modified, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddItemAddedHandler(StateChangeEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				StateChangeEventHandler handler = itemAdded;
 				StateChangeEventHandler combined = (StateChangeEventHandler)(object)SlideGroup.CombineDelegates(handler, value, 77, 64);
 				StateChangeEventHandler handler2 = System.Threading.Interlocked.CompareExchange<StateChangeEventHandler>(ref itemAdded, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveItemAddedHandler(StateChangeEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				StateChangeEventHandler handler = itemAdded;
 				StateChangeEventHandler combined = (StateChangeEventHandler)(object)XPointComparer.RemoveDelegate(handler, value, 814, 812);
 				StateChangeEventHandler handler2 = System.Threading.Interlocked.CompareExchange<StateChangeEventHandler>(ref itemAdded, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddItemChangedHandler(StateChangeEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				StateChangeEventHandler handler = itemChanged;
 				StateChangeEventHandler combined = (StateChangeEventHandler)(object)SlideGroup.CombineDelegates(handler, value, 142, 131);
 				StateChangeEventHandler handler2 = System.Threading.Interlocked.CompareExchange<StateChangeEventHandler>(ref itemChanged, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddItemRemovedHandler(StateChangeEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				StateChangeEventHandler handler = itemChanged;
 				StateChangeEventHandler combined = (StateChangeEventHandler)(object)XPointComparer.RemoveDelegate(handler, value, 135, 133);
 				StateChangeEventHandler handler2 = System.Threading.Interlocked.CompareExchange<StateChangeEventHandler>(ref itemChanged, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveItemRemovedHandler(StateChangeEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				StateChangeEventHandler handler = itemRemoved;
 				StateChangeEventHandler combined = (StateChangeEventHandler)(object)SlideGroup.CombineDelegates(handler, value, 748, 737);
 				StateChangeEventHandler handler2 = System.Threading.Interlocked.CompareExchange<StateChangeEventHandler>(ref itemRemoved, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveItemChangedHandler(StateChangeEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				StateChangeEventHandler handler = itemRemoved;
 				StateChangeEventHandler combined = (StateChangeEventHandler)(object)XPointComparer.RemoveDelegate(handler, value, 542, 540);
 				StateChangeEventHandler handler2 = System.Threading.Interlocked.CompareExchange<StateChangeEventHandler>(ref itemRemoved, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddSheetsChangedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = this.sheetsChanged;
 				EventHandler handler = (EventHandler)SlideGroup.CombineDelegates(eventHandler, value, 891, 886);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.sheetsChanged, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveSheetsChangedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = this.sheetsChanged;
 				EventHandler handler = (EventHandler)XPointComparer.RemoveDelegate(eventHandler, value, 328, 330);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.sheetsChanged, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void AddUpdatedHandler(HitEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				HitEventHandler handler = updated;
 				HitEventHandler combined = (HitEventHandler)(object)SlideGroup.CombineDelegates(handler, value, 821, 824);
 				HitEventHandler handler2 = System.Threading.Interlocked.CompareExchange<HitEventHandler>(ref updated, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveUpdatedHandler(HitEventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				HitEventHandler handler = updated;
 				HitEventHandler combined = (HitEventHandler)(object)XPointComparer.RemoveDelegate(handler, value, 143, 141);
 				HitEventHandler handler2 = System.Threading.Interlocked.CompareExchange<HitEventHandler>(ref updated, combined, handler);
-				flag = (handler2 != handler);
+				changedByOtherThread = (handler2 != handler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		public void RemoveSavedHandler(EventHandler value)
 		{
-			bool flag;
+			bool changedByOtherThread;
 			do
 			{
 				EventHandler eventHandler = saved;
 				EventHandler handler = (EventHandler)SlideGroup.CombineDelegates(eventHandler, value, 600, 597);
 				EventHandler eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref saved, handler, eventHandler);
-				flag = (eventHandler2 != eventHandler);
+				changedByOtherThread = (eventHandler2 != eventHandler);
 			}
-			while (flag);
+			while (changedByOtherThread);
 		}
 		protected virtual void OnSelectionChanged(System.EventArgs e)
 		{
-			bool flag = selectionChanged != null;
-			if (flag)
+			bool hasHandlers = selectionChanged != null;
+			if (hasHandlers)
 			{
 				MillTool.InvokeEvent(selectionChanged, this, e, 909, 925);
 			}
 		}
 		public virtual void OnSaved()
 		{
-			bool flag = saved != null;
-			if (flag)
+			bool hasHandlers = saved != null;
+			if (hasHandlers)
 			{
 				MillTool.InvokeEvent(saved, this, System.EventArgs.Empty, 760, 744);
 			}
@@ -382,11 +382,11 @@ namespace Geometry
 		/// </summary>
 		protected virtual void OnRefreshed(System.EventArgs e)
 		{
-			bool flag = refreshed != null;
-			if (flag)
+			bool hasHandlers = refreshed != null;
+			if (hasHandlers)
 			{
-				bool flag2 = isLoaded;
-				if (flag2)
+				bool loaded = isLoaded;
+				if (loaded)
 				{
 					MillTool.InvokeEvent(refreshed, this, e, 406, 390);
 				}
@@ -395,19 +395,19 @@ namespace Geometry
 		}
 		protected virtual void OnItemAdded(StateChangeEventArgs e)
 		{
-			bool flag = itemAdded != null;
-			if (flag)
+			bool hasHandlers = itemAdded != null;
+			if (hasHandlers)
 			{
 				itemAdded(this, e);
 			}
 		}
 		protected virtual void OnModified(System.EventArgs e)
 		{
-			bool flag = modified != null;
-			if (flag)
+			bool hasHandlers = modified != null;
+			if (hasHandlers)
 			{
-				bool flag2 = isLoaded;
-				if (flag2)
+				bool loaded = isLoaded;
+				if (loaded)
 				{
 					MillTool.InvokeEvent(modified, this, e, 176, 160);
 				}
@@ -415,8 +415,8 @@ namespace Geometry
 		}
 		protected virtual void OnItemChanged(OperationList sheet)
 		{
-			bool flag = itemChanged != null;
-			if (flag)
+			bool hasHandlers = itemChanged != null;
+			if (hasHandlers)
 			{
 				StateChangeEventArgs args = new StateChangeEventArgs();
 				args.Payload = sheet;
@@ -425,8 +425,8 @@ namespace Geometry
 		}
 		protected virtual void OnItemRemoved(OperationList sheet)
 		{
-			bool flag = itemRemoved != null;
-			if (flag)
+			bool hasHandlers = itemRemoved != null;
+			if (hasHandlers)
 			{
 				StateChangeEventArgs args = new StateChangeEventArgs();
 				args.Payload = sheet;
@@ -435,16 +435,16 @@ namespace Geometry
 		}
 		protected virtual void OnSheetsChanged(System.EventArgs e)
 		{
-			bool flag = sheetsChanged != null;
-			if (flag)
+			bool hasHandlers = sheetsChanged != null;
+			if (hasHandlers)
 			{
 				MillTool.InvokeEvent(sheetsChanged, this, e, 301, 317);
 			}
 		}
 		protected virtual void OnUpdated(Hit hit)
 		{
-			bool flag = updated != null;
-			if (flag)
+			bool hasHandlers = updated != null;
+			if (hasHandlers)
 			{
 				updated(this, hit);
 			}
@@ -496,8 +496,8 @@ namespace Geometry
 		/// </summary>
 		public virtual void ClearAll()
 		{
-			bool flag = filter == null;
-			if (!flag)
+			bool noFilter = filter == null;
+			if (!noFilter)
 			{
 				List<OperationList>.Enumerator enumerator = Sheets.GetEnumerator();
 				while (enumerator.MoveNext())
@@ -543,14 +543,14 @@ namespace Geometry
 		public void CloseEntries()
 		{
 			Sheets.CloseEntries();
-			bool flag = currentCell != null;
-			if (flag)
+			bool hasCurrentCell = currentCell != null;
+			if (hasCurrentCell)
 			{
-				bool flag2 = currentCell.ClearContours();
-				if (flag2)
+				bool contoursCleared = currentCell.ClearContours();
+				if (contoursCleared)
 				{
-					bool flag3 = currentCell.GetParentList() != null;
-					if (!flag3 || currentCell.GetParentList().Selected())
+					bool hasParentList = currentCell.GetParentList() != null;
+					if (!hasParentList || currentCell.GetParentList().Selected())
 					{
 						currentCell.UpdateGeometry();
 					}
@@ -574,36 +574,36 @@ namespace Geometry
 		}
 		public void RefreshSheets()
 		{
-			bool flag = Sheets.Count == 0;
+			bool noSheets = Sheets.Count == 0;
 			// Only an empty collection gets a default sheet; an existing active sheet is kept
 			// otherwise.
-			if (flag)
+			if (noSheets)
 			{
 				activeSheet = FindOrCreateSheet(PageEnumerator.JoinText(DocumentManager.Instance.GetString(StringDecoder.DecodeString(1390533130)), StringDecoder.DecodeString(1390533128), 445, 437));
 			}
 		}
 		public OperationList FindOrCreateSheet(string name)
 		{
-			int num = 0;
+			int sheetNumber = 0;
 			// A null name or the special name triggers automatic naming: the number starts at
 			// Count + 1 and rises until no sheet has that name, so with sheets numbered 1 and 3 of
 			// two, the first try is 3 and the result is 4.
-			bool flag = name == null || PolylineVisual3D.StringEquals(name, StringDecoder.DecryptString3(871140242), 883, 793);
-			if (flag)
+			bool useAutoName = name == null || PolylineVisual3D.StringEquals(name, StringDecoder.DecryptString3(871140242), 883, 793);
+			if (useAutoName)
 			{
-				num = Sheets.Count + 1;
-				name = ShapeBody.JoinThree(DocumentManager.Instance.GetString(StringDecoder.DecodeString3(1596659278)), StringDecoder.DecodeString3(1596659207), num.ToString(), 843, 819);
+				sheetNumber = Sheets.Count + 1;
+				name = ShapeBody.JoinThree(DocumentManager.Instance.GetString(StringDecoder.DecodeString3(1596659278)), StringDecoder.DecodeString3(1596659207), sheetNumber.ToString(), 843, 819);
 				while (Sheets.ContainsName(name))
 				{
-					num++;
-					name = ShapeBody.JoinThree(DocumentManager.Instance.GetString(StringDecoder.DecodeString4(978986998)), StringDecoder.DecodeString4(978986992), num.ToString(), 704, 696);
+					sheetNumber++;
+					name = ShapeBody.JoinThree(DocumentManager.Instance.GetString(StringDecoder.DecodeString4(978986998)), StringDecoder.DecodeString4(978986992), sheetNumber.ToString(), 704, 696);
 				}
 			}
 			// A name that already exists returns that sheet, so this method never adds a duplicate
 			// name.
 			OperationList list = Sheets.FindByName(name);
-			bool flag2 = list != null;
-			if (flag2)
+			bool sheetExists = list != null;
+			if (sheetExists)
 			{
 				return list;
 			}
@@ -612,15 +612,15 @@ namespace Geometry
 			list.AddItemRemovedHandler(new PageLoadedEventHandler(OnSheetRemovedEvent));
 			// From the eleventh sheet on, every new sheet gets the same named color; the first ten
 			// look up a per-index color key (index Count + 1) with a fallback.
-			bool flag4 = Sheets.Count >= 10;
-			if (flag4)
+			bool atLeastTenSheets = Sheets.Count >= 10;
+			if (atLeastTenSheets)
 			{
 				list.DisplayColor(StrokeRenderer.SelectNamedColor(758, 709));
 			}
 			else
 			{
-				bool flag5 = PropertyBag2.Instance != null;
-				if (flag5)
+				bool hasPropertyBag = PropertyBag2.Instance != null;
+				if (hasPropertyBag)
 				{
 					list.DisplayColor(PropertyBag2.Instance.GetColorOrDefault(PageEnumerator.JoinText(StringDecoder.DecodeString3(1596659279), (Sheets.Count + 1).ToString(), 663, 671), StrokeRenderer.SelectNamedColor(521, 570)));
 				}
@@ -658,8 +658,8 @@ namespace Geometry
 			// ActiveSheet() may itself create a default sheet only when the collection is empty,
 			// which cannot happen right after AddEntry, so this becomes active only if no valid
 			// active sheet exists.
-			bool flag = ActiveSheet() == null;
-			if (flag)
+			bool noActiveSheet = ActiveSheet() == null;
+			if (noActiveSheet)
 			{
 				ActiveSheet(sheet);
 			}
@@ -671,19 +671,19 @@ namespace Geometry
 		/// </summary>
 		public int[] MoveSheetBefore(OperationList sheet)
 		{
-			int num = Sheets.IndexOf(sheet);
-			bool flag = num > 0;
+			int sheetIndex = Sheets.IndexOf(sheet);
+			bool hasSheetBefore = sheetIndex > 0;
 			int[] result;
-			if (flag)
+			if (hasSheetBefore)
 			{
-				OperationList item = Sheets[num];
-				Sheets.RemoveAt(num);
-				Sheets.Insert(num - 1, item);
+				OperationList item = Sheets[sheetIndex];
+				Sheets.RemoveAt(sheetIndex);
+				Sheets.Insert(sheetIndex - 1, item);
 				this.isDirty = true;
 				result = new int[]
 				{
-					num,
-					num - 1
+					sheetIndex,
+					sheetIndex - 1
 				};
 			}
 			else
@@ -698,25 +698,25 @@ namespace Geometry
 		/// </summary>
 		public int[] MoveSheetAfter(OperationList sheet)
 		{
-			int num = Sheets.IndexOf(sheet);
-			bool flag = num >= 0;
+			int sheetIndex = Sheets.IndexOf(sheet);
+			bool sheetFound = sheetIndex >= 0;
 			int[] result;
-			if (flag)
+			if (sheetFound)
 			{
-				bool flag2 = num >= Sheets.Count - 1;
-				if (flag2)
+				bool isLastSheet = sheetIndex >= Sheets.Count - 1;
+				if (isLastSheet)
 				{
 					result = new int[0];
 					return result;
 				}
-				OperationList item = Sheets[num];
-				Sheets.RemoveAt(num);
-				Sheets.Insert(num + 1, item);
+				OperationList item = Sheets[sheetIndex];
+				Sheets.RemoveAt(sheetIndex);
+				Sheets.Insert(sheetIndex + 1, item);
 				this.isDirty = true;
 				result = new int[]
 				{
-					num,
-					num + 1
+					sheetIndex,
+					sheetIndex + 1
 				};
 			}
 			else
@@ -732,19 +732,19 @@ namespace Geometry
 		public int[] MoveCellUp(ShapeElement cell)
 		{
 			OperationList list = cell.GetParentList();
-			int num = list.IndexOf(cell);
-			bool flag = num > 0;
+			int cellIndex = list.IndexOf(cell);
+			bool hasCellBefore = cellIndex > 0;
 			int[] result;
-			if (flag)
+			if (hasCellBefore)
 			{
-				ShapeElement item = list[num];
-				list.RemoveAt(num);
-				list.Insert(num - 1, item);
+				ShapeElement item = list[cellIndex];
+				list.RemoveAt(cellIndex);
+				list.Insert(cellIndex - 1, item);
 				this.isDirty = true;
 				result = new int[]
 				{
-					num,
-					num - 1
+					cellIndex,
+					cellIndex - 1
 				};
 			}
 			else
@@ -760,30 +760,30 @@ namespace Geometry
 		public int[] MoveCellDown(ShapeElement cell)
 		{
 			OperationList list = cell.GetParentList();
-			int num = list.IndexOf(cell);
-			bool flag = num < 0;
+			int cellIndex = list.IndexOf(cell);
+			bool cellMissing = cellIndex < 0;
 			int[] result;
-			if (flag)
+			if (cellMissing)
 			{
 				result = new int[0];
 			}
 			else
 			{
-				bool flag2 = num >= list.Count - 1;
-				if (flag2)
+				bool isLastCell = cellIndex >= list.Count - 1;
+				if (isLastCell)
 				{
 					result = new int[0];
 				}
 				else
 				{
-					ShapeElement item = list[num];
-					list.RemoveAt(num);
-					list.Insert(num + 1, item);
+					ShapeElement item = list[cellIndex];
+					list.RemoveAt(cellIndex);
+					list.Insert(cellIndex + 1, item);
 					this.isDirty = true;
 					result = new int[]
 					{
-						num,
-						num + 1
+						cellIndex,
+						cellIndex + 1
 					};
 				}
 			}
@@ -806,8 +806,8 @@ namespace Geometry
 		public void ReloadSheets(string name)
 		{
 			OperationList list = Sheets.FindByName(name);
-			bool flag = list == null;
-			if (!flag)
+			bool sheetMissing = list == null;
+			if (!sheetMissing)
 			{
 				// Always removes index 0, since each RemoveItem shortens the list.
 				while (list.Count > 0)
@@ -835,8 +835,8 @@ namespace Geometry
 		/// </summary>
 		public void RemoveItem(ShapeElement item)
 		{
-			bool flag = currentCell == item;
-			if (flag)
+			bool isCurrentCell = currentCell == item;
+			if (isCurrentCell)
 			{
 				currentCell = null;
 			}
@@ -873,16 +873,16 @@ namespace Geometry
 		/// </summary>
 		public void AddSelectedItem(ShapeElement item)
 		{
-			bool flag = !selectedItems.Contains(item);
-			if (flag)
+			bool notYetSelected = !selectedItems.Contains(item);
+			if (notYetSelected)
 			{
 				selectedItems.Add(item);
 			}
 		}
 		public void RemoveSelectedItem(ShapeElement item)
 		{
-			bool flag = selectedItems.Contains(item);
-			if (flag)
+			bool alreadySelected = selectedItems.Contains(item);
+			if (alreadySelected)
 			{
 				selectedItems.Remove(item);
 			}
@@ -905,8 +905,8 @@ namespace Geometry
 		{
 			cell.SetSelected(true);
 			currentCell = cell;
-			bool flag = isUpdating;
-			if (!flag)
+			bool updating = isUpdating;
+			if (!updating)
 			{
 				StateChangeEventArgs args = new StateChangeEventArgs();
 				args.Context = cell;
@@ -976,8 +976,8 @@ namespace Geometry
 								while (enumerator3.MoveNext())
 								{
 									Layer2 current3 = enumerator3.Current;
-									bool flag = timestamps.Contains(current3.Timestamp);
-									if (flag)
+									bool timestampListed = timestamps.Contains(current3.Timestamp);
+									if (timestampListed)
 									{
 										list.Add(current3);
 									}
