@@ -9,7 +9,7 @@ namespace Geometry
     /// A 3-D line, arc or circle of a Polygon2 or Outline2. It is the segment ArcEdge describes,
     /// under the names the Polygon2 code calls it by (GetStartPoint(), Clockwise, SplitAtPoint
     /// into a Polygon2 ...), plus the ordinal and the Previous/Next links that code keeps on each
-    /// segment. The 2-D arc of the Edge code is EdgeArc (ArcSegment.cs).
+    /// segment. The 2-D arc of the Edge code is EdgeArc (EdgeArc.cs).
     /// </summary>
     public class ArcSegment : ArcEdge
     {
