@@ -7,7 +7,7 @@ namespace Geometry
     /// Base for vertex buffers. Size is a vertex count and Offset is the append cursor, both in
     /// vertices; Stride is the byte size of one vertex. Every virtual here does nothing, so a
     /// subclass must override each call it needs. It stood under the name of the face record
-    /// GeometryBuffer2 (GeometryBuffer2.Vertex.cs); the SceneRenderer classes use it as SceneBuffer.
+    /// GeometryBuffer2 (GeometryBuffer2.cs); the SceneRenderer classes use it as SceneBuffer.
     /// </summary>
     public class SceneBuffer : IDisposable
     {
