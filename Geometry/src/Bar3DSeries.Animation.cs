@@ -59,7 +59,7 @@ namespace Geometry
             clipSettings = (MillCutter)operation;
             double quarterTolerance = clipSettings.GetTolerance() * 0.25;
             // Flags a bounds change only when the quarter tolerance differs from the stored value;
-            // for a tolerance of 2.0, num is 0.5.
+            // for a tolerance of 2.0, quarterTolerance is 0.5.
             boundsChanged = !(quarterTolerance == opacity);
             opacity = quarterTolerance;
 

@@ -96,11 +96,11 @@ namespace Geometry
                 bool advancePair = true;
                 bool beforeWrap = true;
                 bool keepLooping = true;
-                // flag3 lags flag2 by one step. After the list wraps to the last/first pair, that
+                // keepLooping lags beforeWrap by one step. After the list wraps to the last/first pair, that
                 // pair is handled once more before the loop exits.
                 while (keepLooping && !BypassChecks)
                 {
-                    // flag1 false means the pair was merged and the current node must be compared
+                    // advancePair false means the pair was merged and the current node must be compared
                     // again with its new neighbour.
                     advancePair = true;
                     PrioritizedPlacement first = (PrioritizedPlacement)linkedListNode1.Value;
@@ -230,7 +230,7 @@ namespace Geometry
                     }
                     keepLooping = beforeWrap;
                     // At the end of the list, processing wraps to the last/first pair to close the
-                    // contour, and flag2 is cleared so that wrap happens once.
+                    // contour, and beforeWrap is cleared so that wrap happens once.
                     if (linkedListNode2 == null)
                     {
                         linkedListNode1 = outline.Last;

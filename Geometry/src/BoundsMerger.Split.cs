@@ -223,7 +223,7 @@ namespace Geometry
                                     // yields single-piece results.
                                     if (firstParts.Count > 1 || secondParts.Count > 1)
                                     {
-                                        // flag4 stops both pair loops, so after a cut no further
+                                        // madeProgress stops both pair loops, so after a cut no further
                                         // pairs are tested against the changed list.
                                         madeProgress = true;
 
@@ -244,7 +244,7 @@ namespace Geometry
                     }
 
                     // When nothing was cut in this pass, the scan line moves to the X value of the
-                    // first segment beyond it. If no such segment exists, flag4 stays false and
+                    // first segment beyond it. If no such segment exists, madeProgress stays false and
                     // the sweep ends.
                     if (!madeProgress)
                     {

@@ -133,8 +133,8 @@ namespace Geometry
                     new ColoredVertex(new Point3D(base.points.First().X, point.Y, 0.0), color),
                     new ColoredVertex(base.points.First(), color)
                 });
-                // The corner shares the first point's Y and the pointer's X. So num is the width
-                // and num2 is the height, for example first (0,0) and pointer (3,4) give 3 and 4.
+                // The corner shares the first point's Y and the pointer's X. So width is the width
+                // and height is the height, for example first (0,0) and pointer (3,4) give 3 and 4.
                 width = PointMath.Distance(first, corner);
                 height = PointMath.Distance(point, corner);
                 // This text size is measured once and used to place both labels.
@@ -162,7 +162,7 @@ namespace Geometry
         /// The rectangle grows from the first corner toward the last pointer position that Draw
         /// saw. Width runs right by default and height runs toward smaller Y. Each sign flips when
         /// the pointer lay on the other side. For example, first (10,10), last pointer (4,15),
-        /// offsets 6 and 5 give num = -6 and num2 = 5, so the corners are (10,10), (4,10), (4,15),
+        /// offsets 6 and 5 give signedWidth = -6 and signedHeight = 5, so the corners are (10,10), (4,10), (4,15),
         /// (10,15).
         /// </summary>
         public override List<Shape2> CreateSegments(ElementGroup group)

@@ -103,7 +103,7 @@ namespace Geometry
                     cl.Reset2();
                 }
                 ClusterByThreshold(clons, GetScale(), true);
-                // This clears the caller's list, which aliases b; when the call returns, the list
+                // This clears the caller's list, which aliases previousRing; when the call returns, the list
                 // holds only the last ring of copies, not the originals.
                 previousRing.Clear();
                 previousRing.AddRange(clons);

@@ -120,7 +120,7 @@ namespace Geometry
 			int valueLength = 0;
 			string encodingName = StringDecoder.DecryptString2(920046851);
 			// A position of 0 or -1 means there is no encoding entry after the start, so the
-			// default text3 and the current encoding are kept.
+			// default encodingName and the current encoding are kept.
 			if (valueStart > 0)
 			{
 				// Skips the fixed ten characters of the marker before the value. The end is then

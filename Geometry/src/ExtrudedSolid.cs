@@ -650,7 +650,7 @@ namespace Geometry
 				int[] array2 = indexLists[i];
 				indexTotal += array.Length;
 				// Each primitive is a pair: a vertex count, then a type code, where 0 is a list, 1
-				// is a strip and 2 is a fan. num3 is the start of the primitive within this
+				// is a strip and 2 is a fan. primitiveStart is the start of the primitive within this
 				// polygon's index array.
 				for (int j = 0; j < array.Length; j += 2)
 				{

@@ -226,7 +226,7 @@ namespace Geometry
 						vertexCount
 					});
 				} else if (topology == this.Context.LineList ()) {
-					// The second value is derived from the vertex count. Line lists use num / 2,
+					// The second value is derived from the vertex count. Line lists use vertexCount / 2,
 					// so 7 vertices give 3 lines and the spare vertex is ignored.
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
@@ -240,7 +240,7 @@ namespace Geometry
 						vertexCount - 1
 					});
 				} else if (topology == this.Context.TriangleList ()) {
-					// A triangle list uses num / 3, so 10 vertices give 3 triangles.
+					// A triangle list uses vertexCount / 3, so 10 vertices give 3 triangles.
 					buffer.DrawPairs (topology, new int[] {
 						slot.Index,
 						vertexCount / 3

@@ -681,7 +681,7 @@ namespace Geometry
 			marker.Tag(0);
 			Handles.Add(marker);
 			// The first and last points always get a handle; in between, a point gets one only if
-			// it is at least num away from the last point that got one.
+			// it is at least markerSpacing away from the last point that got one.
 			for (var i = 0; i < Points.Count - 1; i++)
 			{
 				if (VectorMath.Distance(Points[i], point) >= markerSpacing)

@@ -170,7 +170,7 @@ namespace Geometry
 					// An entry of 360 is stored as 0 so it matches what GetAngle reports and does
 					// not count as a new value on the next edit.
 					angle = ((angle == 360.0) ? 0.0 : angle);
-					// The inverse of GetAngle: the entered angle is turned back with 360 minus num
+					// The inverse of GetAngle: the entered angle is turned back with 360 minus angle
 					// and the current length is kept, so only the end point moves and the start
 					// point stays fixed.
 					Point3D point2 = VectorMath.PolarPoint(this.Points.StartPoint(), 360.0 - angle, VectorMath.Distance(this.Points.StartPoint(), this.Points.EndPoint()));

@@ -294,7 +294,7 @@ namespace Geometry
 			}
 			Vector3D direction = _P2 - _P1;
 			Vector3D vector3D = _P1 - this._P1;
-			// num is the signed distance to the plane scaled by the normal length, and num2 is how
+			// planeDistance is the signed distance to the plane scaled by the normal length, and normalStep is how
 			// far the segment moves along the normal. Their ratio is the segment parameter t.
 			double planeDistance = -Vector3D.DotProduct(_knorm, vector3D);
 			double normalStep = Vector3D.DotProduct(_knorm, direction);
@@ -305,7 +305,7 @@ namespace Geometry
 				return false;
 			}
 			double segmentParameter = planeDistance / normalStep;
-			// Only t in [0, 1] lies between the two end points. For example, num = 3 and num2 = 4
+			// Only t in [0, 1] lies between the two end points. For example, planeDistance = 3 and normalStep = 4
 			// give t = 0.75.
 			if (segmentParameter < 0.0)
 			{
@@ -326,7 +326,7 @@ namespace Geometry
 			// edges are parallel, which the zero-normal check above already excludes.
 			double denominator = _uv * _uv - _uu * _vv;
 			double weightU = (_uv * pointDotV - _vv * pointDotU) / denominator;
-			// num6 and num7 are the weights along _u and _v. The point is inside the triangle when
+			// weightU and weightV are the weights along _u and _v. The point is inside the triangle when
 			// both are at least 0 and their sum is at most 1. Points on an edge count as hits.
 			if (weightU < 0.0 || weightU > 1.0)
 			{

@@ -157,7 +157,7 @@ namespace Geometry
 			{
 				if (paths[pathIndex].Count == 0)
 				{
-					// num-- cancels the following num++, so the index stays on the element that
+					// pathIndex-- cancels the following pathIndex++, so the index stays on the element that
 					// moved into this slot.
 					paths.RemoveAt(pathIndex--);
 				}

@@ -105,7 +105,7 @@ namespace Geometry
                                             layer4.Add(facet);
                                         }
                                     }
-                                    // Every num2 facets (1000), ControlHelpers.Initialize is
+                                    // Every yieldInterval facets (1000), ControlHelpers.Initialize is
                                     // called. The counter is shared by both passes and all shapes.
                                     if (facetsUntilYield-- == 0)
                                     {

@@ -205,7 +205,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// This sorts chains by an edge of their bounds using insertion into list3. It then clips
+        /// This sorts chains by an edge of their bounds using insertion into sortedChains. It then clips
         /// together each pair of chains that IsSameAs reports, working on a copy of the input list.
         /// </summary>
         public static List<ShapeChain> Consolidate(List<ShapeChain> chains)
@@ -227,7 +227,7 @@ namespace Geometry
                         Rect otherBounds = sortedChains[sortedIndex].Bounds;
                         if (edge < FolderNode.ReadRectEdge(ref otherBounds, 223, 157))
                         {
-                            // Inserting at the first position with a larger edge value keeps list3
+                            // Inserting at the first position with a larger edge value keeps sortedChains
                             // in ascending order of that edge.
                             sortedChains.Insert(sortedIndex, rd);
                             appendToEnd = false;

@@ -466,8 +466,8 @@ namespace Geometry
 				Arc2 arc = segmentPath[0];
 				double remainingLength = halfLength;
 				int j = i;
-				// num3 ends as the length still owed inside segment j. Example: half-length 5, 2
-				// left before the point on segment i, next segment back 10 long: num3 becomes 3
+				// remainingLength ends as the length still owed inside segment j. Example: half-length 5, 2
+				// left before the point on segment i, next segment back 10 long: remainingLength becomes 3
 				// and the split lands 10 - 3 = 7 along that segment, 3 before its end.
 				while (coveredLength < halfLength)
 				{

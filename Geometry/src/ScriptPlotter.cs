@@ -158,7 +158,7 @@ namespace Geometry
                                     penY = ValueConverter2.Parse(strArray[1], 0.0);
                                 }
 
-                                // flag true means the pen is lifted. The next qualifying draw
+                                // penUp true means the pen is lifted. The next qualifying draw
                                 // command opens a new polyline at the current pen position.
                                 penUp = true;
                             }
@@ -403,7 +403,7 @@ namespace Geometry
                 if (primitive is PolylineShape)
                 {
                     // The loop consumes the source from the front until it is empty. Each piece
-                    // takes at most num - 1 points; the last point of a piece stays as the first
+                    // takes at most pointLimit - 1 points; the last point of a piece stays as the first
                     // point of the next, so the pieces join.
                     while (primitive.Points2().Count > 0)
                     {

@@ -370,7 +370,7 @@ namespace Geometry
                 if (this.outlines[outlineIndex].Count == 0)
                 {
                     // Empty outlines are removed so bounds and tessellation never see zero-point
-                    // contours; num-- retests the shifted element.
+                    // contours; outlineIndex-- retests the shifted element.
                     this.outlines.RemoveAt(outlineIndex--);
                 }
             }

@@ -577,13 +577,13 @@ namespace Geometry
                         }
 
                         functionChoices[1] = StringDecoder.DecodeString3(1540053451);
-                        // num starts at the primary selector row, 17. Lower entries of array5 stay
+                        // row starts at the primary selector row, 17. Lower entries of rowValues stay
                         // null because the switch above answers those rows.
                         int row = ParameterCount() - GetExtraCount() - 1;
                         int rowCount = ParameterCount();
                         object[] rowValues = new object[rowCount];
                         functionChoices[0] = primaryKey;
-                        // array6 is reused for the secondary selector below, so the primary row
+                        // functionChoices is reused for the secondary selector below, so the primary row
                         // gets a copy. Without the copy, both selector rows would show
                         // secondaryKey as their current choice.
                         rowValues[row++] = ArrayCloner.CloneArray(functionChoices, 501, 421);
