@@ -133,8 +133,8 @@ namespace Geometry
                     new ColoredVertex(new Point3D(base.points.First().X, point.Y, 0.0), color),
                     new ColoredVertex(base.points.First(), color)
                 });
-                // The corner shares the first point's Y and the pointer's X. So width is the width
-                // and height is the height, for example first (0,0) and pointer (3,4) give 3 and 4.
+                // The corner shares the first point's Y and the pointer's X. So width is measured along X
+                // and height along Y, for example first (0,0) and pointer (3,4) give 3 and 4.
                 width = PointMath.Distance(first, corner);
                 height = PointMath.Distance(point, corner);
                 // This text size is measured once and used to place both labels.
