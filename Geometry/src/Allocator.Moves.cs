@@ -188,13 +188,13 @@ namespace Geometry
 			}
 			else if (isEnabled)
 			{
-				double[] array;
+				double[] startPoint;
 
-				array = new double[ValueCount];
+				startPoint = new double[ValueCount];
 				int i2;
 				for (i2 = 0; i2 < ValueCount; i2++)
 				{
-					array[i2] = Entries[i2].Margin;
+					startPoint[i2] = Entries[i2].Margin;
 				}
 
 				double step;
@@ -202,7 +202,7 @@ namespace Geometry
 				// 0.5 through Atan2OrMin.
 				step = PanelExtensions.Atan2OrMin(ScaleToMillimetres(currentValue / 600.0), 0.5, 354, 366);
 
-				List<Double[]> segments = CurveMath.Subdivide(array, target, step);
+				List<Double[]> segments = CurveMath.Subdivide(startPoint, target, step);
 
 				foreach (var segment in segments)
 				{
@@ -235,16 +235,16 @@ namespace Geometry
 			}
 			else if (isEnabled)
 			{
-				double[] array;
+				double[] startPoint;
 
-				array = new double[ValueCount];
+				startPoint = new double[ValueCount];
 				for (int index = 0; index < ValueCount; index++)
 				{
-					array[index] = Entries[index].Margin;
+					startPoint[index] = Entries[index].Margin;
 				}
 
 				step = PanelExtensions.Atan2OrMin(ScaleToMillimetres(currentValue / 600.0), 0.5, 718, 706);
-				var segments = CurveMath.Subdivide(array, target, step);
+				var segments = CurveMath.Subdivide(startPoint, target, step);
 
 				foreach (var segment in segments)
 				{

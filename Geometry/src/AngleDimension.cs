@@ -501,21 +501,21 @@ namespace Geometry
 					}
 					else
 					{
-						Point3D[] array = new Line2(this.lineStart, this.lineEnd).IntersectCircle(this.firstShape.Points2()[0], ((RoundHandle)this.firstShape).Radius);
+						Point3D[] intersections = new Line2(this.lineStart, this.lineEnd).IntersectCircle(this.firstShape.Points2()[0], ((RoundHandle)this.firstShape).Radius);
 						// With no intersection the line is left unchanged.
-						if (array.Length > 0)
+						if (intersections.Length > 0)
 						{
 							// lineStart takes the intersection nearer to its old position, so the
 							// two ends and their arrows do not swap between moves.
-							if (PointMath.Distance(this.lineStart, array[0]) < PointMath.Distance(this.lineEnd, array[0]))
+							if (PointMath.Distance(this.lineStart, intersections[0]) < PointMath.Distance(this.lineEnd, intersections[0]))
 							{
-								this.lineStart = array[0];
-								this.lineEnd = array[1];
+								this.lineStart = intersections[0];
+								this.lineEnd = intersections[1];
 							}
 							else
 							{
-								this.lineStart = array[1];
-								this.lineEnd = array[0];
+								this.lineStart = intersections[1];
+								this.lineEnd = intersections[0];
 							}
 						}
 					}
@@ -1234,12 +1234,12 @@ namespace Geometry
 			// page coordinates.
 			foreach (XPoint[] head in this.arrowHeads)
 			{
-				XPoint[] array = new XPoint[head.Length];
-				for (int i = 0; i < array.Length; i++)
+				XPoint[] pagePoints = new XPoint[head.Length];
+				for (int i = 0; i < pagePoints.Length; i++)
 				{
-					array[i] = this.ToPagePoint(head[i], unit, pageScale);
+					pagePoints[i] = this.ToPagePoint(head[i], unit, pageScale);
 				}
-				UndoManager.DrawFilledPolygon(graphics, brush, array, XFillMode.Winding, 500, 488);
+				UndoManager.DrawFilledPolygon(graphics, brush, pagePoints, XFillMode.Winding, 500, 488);
 			}
 			if (this.text != null)
 			{
@@ -1907,20 +1907,20 @@ namespace Geometry
 				return this.useDefaultFont;
 			case 7:
 			{
-				string[] array = new string[Fonts.SystemFontFamilies.Count + 1];
+				string[] fontNames = new string[Fonts.SystemFontFamilies.Count + 1];
 				int slotIndex = 1;
 				using (IEnumerator<FontFamily> enumerator = Fonts.SystemFontFamilies.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						FontFamily fontFamily = enumerator.Current;
-						array[slotIndex++] = GridRenderer.GetFontSource(fontFamily, 546, 630);
+						fontNames[slotIndex++] = GridRenderer.GetFontSource(fontFamily, 546, 630);
 					}
 				}
 				// Slot 0 is still null here. List<string>.Sort with the default comparer orders
 				// null first, so after the copy back the null lands in slot 0 and is overwritten
 				// below. Result: current font, then every system font in sorted order.
-				List<string> list = new List<string>(array);
+				List<string> list = new List<string>(fontNames);
 				list.Sort();
 				slotIndex = 0;
 				using (List<string>.Enumerator enumerator2 = list.GetEnumerator())
@@ -1928,11 +1928,11 @@ namespace Geometry
 					while (enumerator2.MoveNext())
 					{
 						string name = enumerator2.Current;
-						array[slotIndex++] = name;
+						fontNames[slotIndex++] = name;
 					}
 				}
-				array[0] = this.fontName;
-				return array;
+				fontNames[0] = this.fontName;
+				return fontNames;
 			}
 			case 8:
 				return this.fontSize;

@@ -214,9 +214,9 @@ namespace Geometry
 				this.StopAnimation();
 				return;
 			}
-			object[] array = new object[1];
-			array[0] = SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), this.name, StringDecoder.DecodeString(540082148), 891, 768);
-			Logger2.WriteLog(array);
+			object[] startLogArgs = new object[1];
+			startLogArgs[0] = SplineShape.SelectString(StringDecoder.DecodeString3(1540053408), this.name, StringDecoder.DecodeString(540082148), 891, 768);
+			Logger2.WriteLog(startLogArgs);
 			System.DateTime startTime = CrossMarker.CurrentTime(465, 405);
 			this.canvas.GetProjectDocument().StartProgress(this.name);
 			// This waits until the pause flag drops before the build starts.
@@ -259,19 +259,19 @@ namespace Geometry
 			// Elapsed time is the difference between two timestamps, so it includes any time spent
 			// waiting on the pause or the lock.
 			System.TimeSpan timeSpan = PathHelper.ElapsedSince(CrossMarker.CurrentTime(689, 757), startTime, 491, 445);
-			object[] array2 = new object[1];
+			object[] elapsedLogArgs = new object[1];
 			int num = 0;
-			object[] array3 = new object[8];
-			array3[0] = StringDecoder.DecodeString6(224054110);
-			array3[1] = SecondSampleEntries.GetTimeComponent(ref timeSpan, 1013, 948);
-			array3[2] = StringDecoder.DecryptString(1890623501);
-			array3[3] = ImageAsset.GetMinutes(ref timeSpan, 398, 427);
-			array3[4] = StringDecoder.DecodeString6(224054222);
-			array3[5] = timeSpan.Seconds;
-			array3[6] = StringDecoder.DecryptString(1890623501);
-			array3[7] = timeSpan.Milliseconds;
-			array2[num] = string.Concat(array3);
-			Logger2.WriteLog(array2);
+			object[] elapsedParts = new object[8];
+			elapsedParts[0] = StringDecoder.DecodeString6(224054110);
+			elapsedParts[1] = SecondSampleEntries.GetTimeComponent(ref timeSpan, 1013, 948);
+			elapsedParts[2] = StringDecoder.DecryptString(1890623501);
+			elapsedParts[3] = ImageAsset.GetMinutes(ref timeSpan, 398, 427);
+			elapsedParts[4] = StringDecoder.DecodeString6(224054222);
+			elapsedParts[5] = timeSpan.Seconds;
+			elapsedParts[6] = StringDecoder.DecryptString(1890623501);
+			elapsedParts[7] = timeSpan.Milliseconds;
+			elapsedLogArgs[num] = string.Concat(elapsedParts);
+			Logger2.WriteLog(elapsedLogArgs);
 			this.canvas.GetProjectDocument().EndProgress();
 		}
 

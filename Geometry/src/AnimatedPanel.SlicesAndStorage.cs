@@ -283,8 +283,8 @@ namespace Geometry
             {
                 while (enumerator2.MoveNext())
                 {
-                    GridMesher b = enumerator2.Current;
-                    b.Write(writer);
+                    GridMesher layer = enumerator2.Current;
+                    layer.Write(writer);
                 }
             }
         }
@@ -302,7 +302,7 @@ namespace Geometry
                 while (enumerator.MoveNext())
                 {
                     List<List<Contour>> current = enumerator.Current;
-                    List<Contour> list2 = new List<Contour>();
+                    List<Contour> groupContours = new List<Contour>();
                     using (List<List<Contour>>.Enumerator enumerator2 = current.GetEnumerator())
                     {
                         while (enumerator2.MoveNext())
@@ -315,12 +315,12 @@ namespace Geometry
                                     Contour current3 = enumerator3.Current;
                                     // Cloned so that later orientation changes and offsets do not
                                     // alter the mesher's own contours.
-                                    list2.Add(current3.Clone());
+                                    groupContours.Add(current3.Clone());
                                 }
                             }
                         }
                     }
-                    list.Add(list2);
+                    list.Add(groupContours);
                 }
             }
             using (List<List<Contour>>.Enumerator enumerator4 = list.GetEnumerator())
@@ -359,7 +359,7 @@ namespace Geometry
                 }
             }
 
-            List<Contour> list2 = new List<Contour>();
+            List<Contour> tessellated = new List<Contour>();
             // Only a mirrored shape is offset. The offset is the step plus a tenth of
             // Tolerances.il, with minimum * 1.5 as the second limit. For example, step 2 and
             // minimum 0.4 give about 2 and 0.6.
@@ -370,17 +370,17 @@ namespace Geometry
                     while (enumerator2.MoveNext())
                     {
                         Contour current2 = enumerator2.Current;
-                        list2.AddRange(SplitAboveLevel(current2, step + Tolerances.il * 0.1, minimum * 1.5));
+                        tessellated.AddRange(SplitAboveLevel(current2, step + Tolerances.il * 0.1, minimum * 1.5));
                     }
                 }
             }
             else
             {
                 // The unmirrored path returns the prepared contours without offsetting them.
-                list2 = new List<Contour>();
-                list2.AddRange(list);
+                tessellated = new List<Contour>();
+                tessellated.AddRange(list);
             }
-            return list2;
+            return tessellated;
         }
 
         internal static System.Drawing.Graphics CreateGraphics(System.Drawing.Image image, int key1, int key2)

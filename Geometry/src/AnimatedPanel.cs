@@ -269,23 +269,23 @@ namespace Geometry
 					return this.elevation;
 				case 15:
 					{
-						string[] array = new string[4];
+						string[] alignmentOptions = new string[4];
 						switch (this.alignment2)
 						{
 							case Alignment.Outside:
-								array[0] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660367));
+								alignmentOptions[0] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660367));
 								break;
 							case Alignment.Inside:
-								array[0] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660607));
+								alignmentOptions[0] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660607));
 								break;
 							case Alignment.OnLine:
-								array[0] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660600));
+								alignmentOptions[0] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660600));
 								break;
 						}
-						array[1] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623514));
-						array[2] = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115694));
-						array[3] = Localizer.Creator.Translate(StringDecoder.Decrypt(957506233));
-						return array;
+						alignmentOptions[1] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623514));
+						alignmentOptions[2] = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115694));
+						alignmentOptions[3] = Localizer.Creator.Translate(StringDecoder.Decrypt(957506233));
+						return alignmentOptions;
 					}
 				case 16:
 					return this.isMirrored;

@@ -241,12 +241,12 @@ namespace Geometry
 			// Cleared so that the next RefreshIfNeeded reuses the buffer instead of rebuilding it.
 			IsInitialized = false;
 			int count = Points.Count;
-			ColoredVertex[] array = new ColoredVertex[count];
+			ColoredVertex[] vertices = new ColoredVertex[count];
 			for (int i = 0; i < Points.Count; i++)
 			{
-				array[i] = new ColoredVertex(Points[i], FillColor);
+				vertices[i] = new ColoredVertex(Points[i], FillColor);
 			}
-			return array;
+			return vertices;
 		}
 
 		private void BuildArrows()
@@ -260,14 +260,14 @@ namespace Geometry
 			list.AddRange(CreateLineVertices(endHandle, endAnchor));
 			list.AddRange(CreateArrowHead(startAnchor, startHandle));
 			list.AddRange(CreateArrowHead(endAnchor, endHandle));
-			ColoredVertex[] array = list.ToArray();
+			ColoredVertex[] arrowVertices = list.ToArray();
 			if (!arrowBuffer.IsEmpty())
 			{
-				Context.UploadNonEmpty(arrowBuffer, array);
+				Context.UploadNonEmpty(arrowBuffer, arrowVertices);
 				return;
 			}
-			arrowBuffer = Context.CreateVertexSegment(array.Length, Context.Device().DynamicUsage(), false);
-			Context.UploadData(arrowBuffer, array);
+			arrowBuffer = Context.CreateVertexSegment(arrowVertices.Length, Context.Device().DynamicUsage(), false);
+			Context.UploadData(arrowBuffer, arrowVertices);
 		}
 
 		private void PlaceHandles()
@@ -288,10 +288,10 @@ namespace Geometry
 
 		protected virtual ColoredVertex[] CreateLineVertices(Point3D start, Point3D end)
 		{
-			ColoredVertex[] array = new ColoredVertex[2];
-			array[0] = new ColoredVertex(start, FillColor);
-			array[1] = new ColoredVertex(end, FillColor);
-			return array;
+			ColoredVertex[] vertices = new ColoredVertex[2];
+			vertices[0] = new ColoredVertex(start, FillColor);
+			vertices[1] = new ColoredVertex(end, FillColor);
+			return vertices;
 		}
 
 		private ColoredVertex[] CreateArrowHead(Point3D tip, Point3D from)
@@ -306,11 +306,11 @@ namespace Geometry
 			outline[1] = ToXPoint(PointMath.Polar(basePoint, angle + 90.0, CurveMath.UnitLength));
 			outline[2] = ToXPoint(PointMath.Polar(basePoint, angle - 90.0, CurveMath.UnitLength));
 			arrowHeads.Add(outline);
-			ColoredVertex[] array = new ColoredVertex[3];
-			array[0] = new ColoredVertex(tip, FillColor);
-			array[1] = new ColoredVertex(PointMath.Polar(basePoint, angle + 90.0, 1.5 * CurveMath.UnitLength), FillColor);
-			array[2] = new ColoredVertex(PointMath.Polar(basePoint, angle - 90.0, 1.5 * CurveMath.UnitLength), FillColor);
-			return array;
+			ColoredVertex[] vertices = new ColoredVertex[3];
+			vertices[0] = new ColoredVertex(tip, FillColor);
+			vertices[1] = new ColoredVertex(PointMath.Polar(basePoint, angle + 90.0, 1.5 * CurveMath.UnitLength), FillColor);
+			vertices[2] = new ColoredVertex(PointMath.Polar(basePoint, angle - 90.0, 1.5 * CurveMath.UnitLength), FillColor);
+			return vertices;
 		}
 
 		private void BuildPaths()
@@ -348,10 +348,10 @@ namespace Geometry
 				List<Point3D> outline = generator.BuildOffset(path, 2.0);
 				vertices.AddRange(CreateNodes(outline));
 			}
-			ColoredVertex[] array = vertices.ToArray();
+			ColoredVertex[] pathVertices = vertices.ToArray();
 			Context.ReleaseSegment(pathBuffer);
-			pathBuffer = Context.CreateVertexSegment(array.Length, Context.Device().DynamicUsage(), false);
-			Context.UploadData(pathBuffer, array);
+			pathBuffer = Context.CreateVertexSegment(pathVertices.Length, Context.Device().DynamicUsage(), false);
+			Context.UploadData(pathBuffer, pathVertices);
 		}
 
 		protected override void OnChanged()

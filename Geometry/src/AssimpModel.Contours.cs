@@ -35,12 +35,12 @@ public partial class AssimpModel : LayoutBase
         var vector3d = PointMath.ToVector(direction);
         foreach (MeshFace face in list)
         {
-            Point3D[] array = face.Subdivide(point, vector3d, PointMath.Length(vector3d), true);
+            Point3D[] cutPoints = face.Subdivide(point, vector3d, PointMath.Length(vector3d), true);
             // A face contributes a segment only when the cut crosses it. The segment runs between
             // the two points returned by Subdivide.
-            if (array.Length > 1)
+            if (cutPoints.Length > 1)
             {
-                path.Add(new Arc2(array[0], array[1], null));
+                path.Add(new Arc2(cutPoints[0], cutPoints[1], null));
             }
         }
 
@@ -74,7 +74,7 @@ public partial class AssimpModel : LayoutBase
         List<Shape2> list = new List<Shape2>();
         if (contours.Count > 0)
         {
-            List<Shape2> list2 = new List<Shape2>();
+            List<Shape2> splitBodies = new List<Shape2>();
             // The originals are gathered in list2 and removed after the loop. This copy of items
             // is what is being enumerated.
             foreach (Shape2 shape in contours)
@@ -96,12 +96,12 @@ public partial class AssimpModel : LayoutBase
                             list.Add(contour);
                         }
                     }
-                    list2.Add(body);
+                    splitBodies.Add(body);
                     continue;
                 }
                 list.Add(body);
             }
-            this.RemoveItems(list2);
+            this.RemoveItems(splitBodies);
         }
         return list;
     }
@@ -132,7 +132,7 @@ public partial class AssimpModel : LayoutBase
                 list.Add(shape);
             }
         }
-        List<Shape2> list2 = new List<Shape2>();
+        List<Shape2> splitContours = new List<Shape2>();
         foreach (Shape2 shape2 in list)
         {
             MeshBody body = (MeshBody)shape2;
@@ -149,7 +149,7 @@ public partial class AssimpModel : LayoutBase
                         contour.Opacity();
                         contour.SetLoaded(true);
                         contour.Renderer(body.Renderer());
-                        list2.Add(contour);
+                        splitContours.Add(contour);
                     }
                 }
                 // Removing from the model is safe here because the loop runs over the local
@@ -157,9 +157,9 @@ public partial class AssimpModel : LayoutBase
                 this.RemoveItem(body);
                 continue;
             }
-            list2.Add(shape2);
+            splitContours.Add(shape2);
         }
-        return list2;
+        return splitContours;
     }
 
     public List<Shape2> ResolveAll()
@@ -175,14 +175,14 @@ public partial class AssimpModel : LayoutBase
     {
         List<SegmentPath> list = new List<SegmentPath>();
         List<SegmentPath> closed = new List<SegmentPath>();
-        List<Shape2> list2 = new List<Shape2>();
+        List<Shape2> sourceBodies = new List<Shape2>();
         foreach (Shape2 objectMaker in paths)
         {
             if (objectMaker.Layout() == ShapeKind.Mesh)
             {
                 MeshBody body = (MeshBody)objectMaker;
                 list.AddRange(body.Points2());
-                list2.Add(body);
+                sourceBodies.Add(body);
             }
         }
         for (int i = 0; i < list.Count; i++)
@@ -252,9 +252,9 @@ public partial class AssimpModel : LayoutBase
         }
         // Originals are removed before the joined contours are built. Unjoinable open paths are
         // still returned.
-        this.RemoveItems(list2);
+        this.RemoveItems(sourceBodies);
         closed.AddRange(list);
-        List<Shape2> list4 = new List<Shape2>();
+        List<Shape2> joinedContours = new List<Shape2>();
         foreach (SegmentPath path5 in closed)
         {
             if (path5.Count > 1)
@@ -273,9 +273,9 @@ public partial class AssimpModel : LayoutBase
             contour.Opacity();
             contour.SetLoaded(true);
             contour.Renderer(this.defaultRenderer);
-            list4.Add(contour);
+            joinedContours.Add(contour);
         }
-        return list4;
+        return joinedContours;
     }
 
     public List<Shape2> ClipToDepth(double depth)

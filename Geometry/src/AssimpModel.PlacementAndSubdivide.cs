@@ -131,9 +131,9 @@ namespace Geometry
         public override List<Shape2> Subdivide(List<Shape2> items)
         {
             CenterShape();
-            List<Shape2> list2 = new List<Shape2>();
-            List<Shape2> list3 = new List<Shape2>();
-            List<SegmentPath> list4 = new List<SegmentPath>();
+            List<Shape2> sourceBodies = new List<Shape2>();
+            List<Shape2> newBodies = new List<Shape2>();
+            List<SegmentPath> contours = new List<SegmentPath>();
             double contourZ = 0.0;
             foreach (Shape2 current in items)
             {
@@ -143,22 +143,22 @@ namespace Geometry
                 }
                 // The contours are copied so that flattening them below does not alter the source
                 // bodies before they are removed.
-                list4.AddRange(PanelExtensions.CopyPanels(((MeshBody)current).Points2()));
-                list2.Add(current);
+                contours.AddRange(PanelExtensions.CopyPanels(((MeshBody)current).Points2()));
+                sourceBodies.Add(current);
             }
-            if (list4.Count == 0)
+            if (contours.Count == 0)
             {
-                return list3;
+                return newBodies;
             }
             // The Z of the first contour's first point is used as the height for all results. This
             // assumes the contours of all selected bodies share one plane.
-            Point3D point3D = list4[0][0].GetStart();
+            Point3D point3D = contours[0][0].GetStart();
             contourZ = point3D.Z;
             // Contours are flattened to Z = 0 for 2D clipping and then raised back to the saved
             // height for each result.
-            PanelExtensions.ScaleAll(list4, 0.0);
-            list4 = PolygonClipper.BuildGroups(list4);
-            foreach (SegmentPath current2 in list4)
+            PanelExtensions.ScaleAll(contours, 0.0);
+            contours = PolygonClipper.BuildGroups(contours);
+            foreach (SegmentPath current2 in contours)
             {
                 current2.ScaleSegments(contourZ);
                 MeshBody meshBody = new MeshBody(StringDecoder.ResolveString3(1195819591), this.document, true);
@@ -167,22 +167,22 @@ namespace Geometry
                 meshBody.Opacity();
                 meshBody.SetLoaded(true);
                 meshBody.Renderer(GetGroup());
-                list3.Add(meshBody);
+                newBodies.Add(meshBody);
             }
             // New bodies are built before the source bodies are removed, and the caller adds the
             // returned bodies.
             UpdateShape();
-            RemoveShapes(list2);
+            RemoveShapes(sourceBodies);
             Redraw();
-            return list3;
+            return newBodies;
         }
         public override List<Shape2> SubdivideDeep(List<Shape2> items)
         {
             CenterShape();
-            List<Shape2> list2 = new List<Shape2>();
-            List<Shape2> list3 = new List<Shape2>();
-            List<SegmentPath> list4 = new List<SegmentPath>();
-            List<SegmentPath> list5 = new List<SegmentPath>();
+            List<Shape2> sourceBodies = new List<Shape2>();
+            List<Shape2> newBodies = new List<Shape2>();
+            List<SegmentPath> contours = new List<SegmentPath>();
+            List<SegmentPath> subject = new List<SegmentPath>();
             double contourZ = 0.0;
             foreach (Shape2 current in items)
             {
@@ -190,22 +190,22 @@ namespace Geometry
                 {
                     continue;
                 }
-                list4.AddRange(PanelExtensions.CopyPanels(((MeshBody)current).Points2()));
-                list2.Add(current);
+                contours.AddRange(PanelExtensions.CopyPanels(((MeshBody)current).Points2()));
+                sourceBodies.Add(current);
             }
-            if (list4.Count == 0)
+            if (contours.Count == 0)
             {
-                return list3;
+                return newBodies;
             }
-            Point3D point3D = list4[0][0].GetStart();
+            Point3D point3D = contours[0][0].GetStart();
             contourZ = point3D.Z;
-            PanelExtensions.ScaleAll(list4, 0.0);
+            PanelExtensions.ScaleAll(contours, 0.0);
             // The first contour is the subject and all the others are the clip set, so the union
             // covers every selected contour.
-            list5.Add(list4[0]);
-            list4.RemoveAt(0);
-            list4 = PolygonClipper.UnionShapes(list5, list4);
-            foreach (SegmentPath current2 in list4)
+            subject.Add(contours[0]);
+            contours.RemoveAt(0);
+            contours = PolygonClipper.UnionShapes(subject, contours);
+            foreach (SegmentPath current2 in contours)
             {
                 current2.ScaleSegments(contourZ);
                 MeshBody meshBody = new MeshBody(StringDecoder.DecodeString(1266591437), this.document, true);
@@ -214,19 +214,19 @@ namespace Geometry
                 meshBody.Opacity();
                 meshBody.SetLoaded(true);
                 meshBody.Renderer(GetGroup());
-                list3.Add(meshBody);
+                newBodies.Add(meshBody);
             }
             UpdateShape();
-            RemoveShapes(list2);
+            RemoveShapes(sourceBodies);
             Redraw();
-            return list3;
+            return newBodies;
         }
         public override List<Shape2> SubdivideFlat(List<Shape2> items)
         {
             CenterShape();
-            List<Shape2> list2 = new List<Shape2>();
-            List<Shape2> list3 = new List<Shape2>();
-            List<SegmentPath> list4 = new List<SegmentPath>();
+            List<Shape2> sourceBodies = new List<Shape2>();
+            List<Shape2> newBodies = new List<Shape2>();
+            List<SegmentPath> contours = new List<SegmentPath>();
             double contourZ = 0.0;
             foreach (Shape2 current in items)
             {
@@ -234,20 +234,20 @@ namespace Geometry
                 {
                     continue;
                 }
-                list4.AddRange(PanelExtensions.CopyPanels(((MeshBody)current).Points2()));
-                list2.Add(current);
+                contours.AddRange(PanelExtensions.CopyPanels(((MeshBody)current).Points2()));
+                sourceBodies.Add(current);
             }
-            if (list4.Count == 0)
+            if (contours.Count == 0)
             {
-                return list3;
+                return newBodies;
             }
-            Point3D point3D = list4[0][0].GetStart();
+            Point3D point3D = contours[0][0].GetStart();
             contourZ = point3D.Z;
-            PanelExtensions.ScaleAll(list4, 0.0);
+            PanelExtensions.ScaleAll(contours, 0.0);
             // Contours are simplified rather than grouped or united, and the output is lifted back
             // to the same saved height.
-            list4 = PolygonClipper.SimplifyShapes(list4);
-            foreach (SegmentPath current2 in list4)
+            contours = PolygonClipper.SimplifyShapes(contours);
+            foreach (SegmentPath current2 in contours)
             {
                 current2.ScaleSegments(contourZ);
                 MeshBody meshBody = new MeshBody(StringDecoder.DecodeString4(877434034), this.document, true);
@@ -256,12 +256,12 @@ namespace Geometry
                 meshBody.Opacity();
                 meshBody.SetLoaded(true);
                 meshBody.Renderer(GetGroup());
-                list3.Add(meshBody);
+                newBodies.Add(meshBody);
             }
             UpdateShape();
-            RemoveShapes(list2);
+            RemoveShapes(sourceBodies);
             Redraw();
-            return list3;
+            return newBodies;
         }
     }
 }

@@ -223,15 +223,15 @@ namespace Geometry
                     // Each contour is cloned, so later edits to contourPoints do not change the
                     // mesher's own groups. The nested groups are merged into one flat list, and
                     // their order is kept.
-                    List<Contour> list2 = new List<Contour>();
+                    List<Contour> groupContours = new List<Contour>();
                     foreach (List<Contour> current2 in current)
                     {
                         foreach (Contour current3 in current2)
                         {
-                            list2.Add(current3.Clone());
+                            groupContours.Add(current3.Clone());
                         }
                     }
-                    list.Add(list2);
+                    list.Add(groupContours);
                 }
                 foreach (List<Contour> current4 in list)
                 {
@@ -308,18 +308,18 @@ namespace Geometry
                     }
                 }
             }
-            List<Contour> list2;
+            List<Contour> tessellated;
             // When hidden is set, each result is split into pieces. The split uses a level just
             // above zLevel and a size of opacity × 1.5; for example, opacity 2 gives 3.
             if (this.hidden)
             {
-                list2 = new List<Contour>();
+                tessellated = new List<Contour>();
                 using (List<Contour>.Enumerator enumerator3 = list.GetEnumerator())
                 {
                     while (enumerator3.MoveNext())
                     {
                         Contour current2 = enumerator3.Current;
-                        list2.AddRange(this.SplitAboveLevel(current2, zLevel + Tolerances.Epsilon * 0.1, this.opacity * 1.5));
+                        tessellated.AddRange(this.SplitAboveLevel(current2, zLevel + Tolerances.Epsilon * 0.1, this.opacity * 1.5));
                     }
                 }
             }
@@ -327,10 +327,10 @@ namespace Geometry
             {
                 // A fresh list is returned, so callers can change it without touching the working
                 // list.
-                list2 = new List<Contour>();
-                list2.AddRange(list);
+                tessellated = new List<Contour>();
+                tessellated.AddRange(list);
             }
-            return list2;
+            return tessellated;
         }
     }
 }

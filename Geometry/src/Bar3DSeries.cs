@@ -354,23 +354,23 @@ namespace Geometry
                 // If alignment2 is none of Left, Right or Center, the first entry stays null.
                 case 11:
                     {
-                        string[] array = new string[4];
+                        string[] alignmentOptions = new string[4];
                         switch (alignment2)
                         {
                             case Alignment.Left:
-                                array[0] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082072));
+                                alignmentOptions[0] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082072));
                                 break;
                             case Alignment.Right:
-                                array[0] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082073));
+                                alignmentOptions[0] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082073));
                                 break;
                             case Alignment.Center:
-                                array[0] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082055));
+                                alignmentOptions[0] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082055));
                                 break;
                         }
-                        array[1] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660367));
-                        array[2] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623519));
-                        array[3] = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115612));
-                        return array;
+                        alignmentOptions[1] = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660367));
+                        alignmentOptions[2] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623519));
+                        alignmentOptions[3] = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115612));
+                        return alignmentOptions;
                     }
                 case 12:
                     return hidden;

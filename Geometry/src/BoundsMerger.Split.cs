@@ -49,15 +49,15 @@ namespace Geometry
 
                 contour.UpdateBounds();
                 System.Windows.Rect rect = contour.ReadBounds();
-                LinkedList<LinkedListNode<ArcEdge>> list2 = new LinkedList<LinkedListNode<ArcEdge>>();
+                LinkedList<LinkedListNode<ArcEdge>> sweepList = new LinkedList<LinkedListNode<ArcEdge>>();
 
-                list2.AddLast(contour.First);
+                sweepList.AddLast(contour.First);
 
                 LinkedListNode<ArcEdge> item = contour.First.Next;
 
                 while (item != null)
                 {
-                    LinkedListNode<LinkedListNode<ArcEdge>> node = list2.First;
+                    LinkedListNode<LinkedListNode<ArcEdge>> node = sweepList.First;
                     bool insertedBefore = false;
 
                     while (node != null)
@@ -70,11 +70,11 @@ namespace Geometry
                         if (NodeComparer.GetRectX(ref nodeBounds, 340, 358) > NodeComparer.GetRectX(ref itemBounds, 247, 197))
                         {
                             insertedBefore = true;
-                            list2.AddBefore(node, item);
+                            sweepList.AddBefore(node, item);
                             // Setting the cursor to the last node makes the following node.Next
                             // null, which ends the scan once the item has been inserted, so each
                             // segment goes into the sweep list exactly once.
-                            node = list2.Last;
+                            node = sweepList.Last;
                         }
 
                         node = node.Next;
@@ -82,7 +82,7 @@ namespace Geometry
 
                     if (!insertedBefore)
                     {
-                        list2.AddLast(item);
+                        sweepList.AddLast(item);
                     }
 
                     item = item.Next;
@@ -91,14 +91,14 @@ namespace Geometry
                 ControlHelpers.Initialize();
                 bool keepSweeping = true;
                 double yd = TimelineView.GetRectDimension(ref rect, 456, 510);
-                List<LinkedListNode<ArcEdge>> list3 = new List<LinkedListNode<ArcEdge>>();
+                List<LinkedListNode<ArcEdge>> activeSegments = new List<LinkedListNode<ArcEdge>>();
                 bool wasSplit = false;
 
                 while (keepSweeping && !this.BypassChecks)
                 {
-                    list3.Clear();
+                    activeSegments.Clear();
 
-                    for (LinkedListNode<LinkedListNode<ArcEdge>> node = list2.First; node != null; node = node.Next)
+                    for (LinkedListNode<LinkedListNode<ArcEdge>> node = sweepList.First; node != null; node = node.Next)
                     {
                         System.Windows.Rect bounds = node.Value.Value.Bounds();
                         // A segment is active when the scan line yd falls between its X value and
@@ -108,7 +108,7 @@ namespace Geometry
                             System.Windows.Rect bounds2 = node.Value.Value.Bounds();
                             if (yd <= RectExtents.GetRight(ref bounds2, 103, 47))
                             {
-                                list3.Add(node.Value);
+                                activeSegments.Add(node.Value);
                             }
                         }
                         else
@@ -121,14 +121,14 @@ namespace Geometry
 
                     bool madeProgress = false;
 
-                    for (int k = 0; k < list3.Count && !madeProgress && !wasSplit && !this.BypassChecks; k++)
+                    for (int k = 0; k < activeSegments.Count && !madeProgress && !wasSplit && !this.BypassChecks; k++)
                     {
-                        LinkedListNode<ArcEdge> node4 = list3[k];
+                        LinkedListNode<ArcEdge> node4 = activeSegments[k];
                         ArcEdge gx = node4.Value;
 
-                        for (int m = k + 1; m < list3.Count && !madeProgress && !this.BypassChecks; m++)
+                        for (int m = k + 1; m < activeSegments.Count && !madeProgress && !this.BypassChecks; m++)
                         {
-                            LinkedListNode<ArcEdge> node5 = list3[m];
+                            LinkedListNode<ArcEdge> node5 = activeSegments[m];
                             ArcEdge gy = node5.Value;
 
                             if (Point3DExtensions.Distance3D(gx.EndPoint(), gy.EndPoint()) < CurveGeometry.Tolerance)
@@ -248,7 +248,7 @@ namespace Geometry
                     // the sweep ends.
                     if (!madeProgress)
                     {
-                        for (LinkedListNode<LinkedListNode<ArcEdge>> node = list2.First; node != null; node = node.Next)
+                        for (LinkedListNode<LinkedListNode<ArcEdge>> node = sweepList.First; node != null; node = node.Next)
                         {
                             System.Windows.Rect bounds = node.Value.Value.Bounds();
                             if (NodeComparer.GetRectX(ref bounds, 538, 552) > yd)

@@ -334,15 +334,15 @@ namespace Geometry
             // and every path is cloned on the way.
             foreach (List<List<SegmentPath>> current in this.segments[0].GetPointGroups())
             {
-                List<SegmentPath> list2 = new List<SegmentPath>();
+                List<SegmentPath> groupPaths = new List<SegmentPath>();
                 foreach (List<SegmentPath> current2 in current)
                 {
                     foreach (SegmentPath current3 in current2)
                     {
-                        list2.Add(current3.Clone());
+                        groupPaths.Add(current3.Clone());
                     }
                 }
-                list.Add(list2);
+                list.Add(groupPaths);
             }
             foreach (List<SegmentPath> current4 in list)
             {
@@ -368,7 +368,7 @@ namespace Geometry
                 copy.SetClockwise(this.flipped);
                 list.Add(this.SnapNodes(copy, tolerance));
             }
-            List<SegmentPath> list2 = new List<SegmentPath>();
+            List<SegmentPath> slicedPaths = new List<SegmentPath>();
             // Paths are offset only in interactive mode. Otherwise the snapped copies are returned
             // as they are.
             if (this.isInteractive)
@@ -378,14 +378,14 @@ namespace Geometry
                     // The depth is raised by a tenth of CurveMath.Tolerance, and the offset width
                     // is 1.5 times depthScale. For example, a depthScale of 2.0 gives a width of
                     // 3.0.
-                    list2.AddRange(this.Outline(current2, depth + CurveMath.Tolerance * 0.1, this.depthScale * 1.5));
+                    slicedPaths.AddRange(this.Outline(current2, depth + CurveMath.Tolerance * 0.1, this.depthScale * 1.5));
                 }
             }
             else
             {
-                list2.AddRange(list);
+                slicedPaths.AddRange(list);
             }
-            return list2;
+            return slicedPaths;
         }
         internal static void WriteValue(BinaryWriter writer, double value, int key1, int key2)
         {

@@ -534,11 +534,11 @@ namespace Geometry
 		/// </summary>
 		protected override void ReloadModel()
 		{
-			object[] obj = new object[1]
+			object[] startLogArgs = new object[1]
 			{
 				SplineShape.SelectString(StringDecoder.Decrypt(957506227), name, StringDecoder.DecodeString4(1467998906), 604, 551)
 			};
-			Logger2.Write(obj);
+			Logger2.Write(startLogArgs);
 			canvas.GetOwner().NotifyNamedChange(name);
 			if (canvas != null && ItemCollection2.Instance.HasItems())
 			{
@@ -566,11 +566,11 @@ namespace Geometry
 					RebuildDecorations();
 				}
 			}
-			object[] obj2 = new object[1]
+			object[] doneLogArgs = new object[1]
 			{
 				StringDecoder.DecodeString3(1540053427)
 			};
-			Logger2.Write(obj2);
+			Logger2.Write(doneLogArgs);
 			canvas.GetOwner().NotifyChange();
 		}
 
@@ -988,7 +988,7 @@ namespace Geometry
 			}
 			// The key-to-index table is built on the first read and then shared by every instance
 			// through the static field.
-			Dictionary<string, int> obj = propertyKeys ?? new Dictionary<string, int>(8)
+			Dictionary<string, int> keyIndexes = propertyKeys ?? new Dictionary<string, int>(8)
 			{
 				{
 					StringDecoder.DecryptString2(687115705),
@@ -1023,7 +1023,7 @@ namespace Geometry
 					7
 				}
 			};
-			propertyKeys = obj;
+			propertyKeys = keyIndexes;
 			if (!propertyKeys.TryGetValue(key, out var value))
 			{
 				return;
@@ -1289,7 +1289,7 @@ namespace Geometry
 							contour = halves;
 						}
 						contour.OffsetAll(depth);
-						List<PolygonShape> list3 = new List<PolygonShape>();
+						List<PolygonShape> contourTabs = new List<PolygonShape>();
 						// Only the tabs placed on this contour are copied. Each copy is moved to
 						// the current depth and handed the offset contour. The copies are
 						// temporary and are disposed right after cutting.
@@ -1303,12 +1303,12 @@ namespace Geometry
 							tab.Handles(contour);
 							Point3D anchor = item.Anchor();
 							tab.Configure(new Point3D(CurvePath.ExtractX(ref anchor, 1013, 912), ImageLibrary.GetY(ref anchor, 398, 473), depth), tabWidth, toolRadius);
-							list3.Add(tab);
+							contourTabs.Add(tab);
 						}
-						if (list3.Count > 0)
+						if (contourTabs.Count > 0)
 						{
-							list.AddRange(SplitAtPolygons(list3, contour, depth, tabTop));
-							foreach (PolygonShape item2 in list3)
+							list.AddRange(SplitAtPolygons(contourTabs, contour, depth, tabTop));
+							foreach (PolygonShape item2 in contourTabs)
 							{
 								item2.Dispose();
 							}
@@ -1321,21 +1321,21 @@ namespace Geometry
 					// Only the first pass retracts to the caller's retract height. Every later
 					// pass retracts only to the tab top (stock top plus tab height), so the tool
 					// clears the tabs between passes.
-					List<Contour> list4 = new List<Contour>();
+					List<Contour> rampedContours = new List<Contour>();
 					bool isFirstPass = true;
 					foreach (Contour item3 in list)
 					{
 						if (isFirstPass)
 						{
-							list4.Add(AddRamp(item3, retractHeight, depth, feedRate, plungeRate));
+							rampedContours.Add(AddRamp(item3, retractHeight, depth, feedRate, plungeRate));
 							isFirstPass = false;
 						}
 						else
 						{
-							list4.Add(AddRamp(item3, tabTop, depth, feedRate, plungeRate));
+							rampedContours.Add(AddRamp(item3, tabTop, depth, feedRate, plungeRate));
 						}
 					}
-					return list4;
+					return rampedContours;
 				}
 			}
 			else if (passCache == null)

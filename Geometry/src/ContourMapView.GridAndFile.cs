@@ -137,12 +137,12 @@ namespace Geometry
 
             // Unknown keys are ignored without reading, so their value bytes stay unread in the
             // stream.
-            if (!readKeys.TryGetValue(key, out var num))
+            if (!readKeys.TryGetValue(key, out var propertyIndex))
             {
                 return;
             }
 
-            switch (num)
+            switch (propertyIndex)
             {
                 case 0:
                     IsVisible3 = PririTra.Script.Drill.ReadBoolean(reader, 315, 326);

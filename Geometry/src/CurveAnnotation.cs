@@ -164,12 +164,12 @@ namespace Geometry
 				{
 					Context.RemoveMesh(Options);
 					Options = Context.CreatePointMesh(outline.Count, Context.Context.GetVertexFormat(), true);
-					ColoredVertex[] array = new ColoredVertex[outline.Count];
+					ColoredVertex[] vertices = new ColoredVertex[outline.Count];
 					for (int i = 0; i < outline.Count; i++)
 					{
-						array[i] = new ColoredVertex(outline[i], color);
+						vertices[i] = new ColoredVertex(outline[i], color);
 					}
-					Context.SetVertexData(Options, array);
+					Context.SetVertexData(Options, vertices);
 				}
 				if (showGuide)
 				{

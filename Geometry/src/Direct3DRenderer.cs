@@ -197,9 +197,9 @@ namespace Geometry
 				{
 					AdapterInformation current = enumerator.Current;
 					Logger.Log(new object[1] { CuboidModel.Concat(StringDecoder.ResolveString2(2082974204), TextFormatter.GetDescription(TextEditor2.GetAdapterDetails(current, 153, 232), 63, 40), 999, 908) });
-					object[] array = new object[1];
-					array[0] = CuboidModel.Concat(StringDecoder.ResolveString2(2082974195), ValueConverter.FormatVersion(CommandEventArgs.GetDriverVersion(TextEditor2.GetAdapterDetails(current, 330, 315), 17, 39), 431, 499), 621, 518);
-					Logger.Log(array);
+					object[] driverLogArgs = new object[1];
+					driverLogArgs[0] = CuboidModel.Concat(StringDecoder.ResolveString2(2082974195), ValueConverter.FormatVersion(CommandEventArgs.GetDriverVersion(TextEditor2.GetAdapterDetails(current, 330, 315), 17, 39), 431, 499), 621, 518);
+					Logger.Log(driverLogArgs);
 				}
 			}
 			finally

@@ -488,11 +488,11 @@ namespace Geometry
                 }
                 return imagePath;
             }
-            string[] array = new string[3];
-            array[0] = this.GetModeName(mode);
-            array[1] = this.GetModeName(SourceMode.Stretch);
-            array[2] = this.GetModeName(SourceMode.Tile);
-            return array;
+            string[] modeNames = new string[3];
+            modeNames[0] = this.GetModeName(mode);
+            modeNames[1] = this.GetModeName(SourceMode.Stretch);
+            modeNames[2] = this.GetModeName(SourceMode.Tile);
+            return modeNames;
         }
 
         public override string GetName(int index)
@@ -856,17 +856,17 @@ namespace Geometry
         /// </summary>
         private PositionTextureLayout[] BuildVertices(PointList points)
         {
-            PositionTextureLayout[] array = new PositionTextureLayout[points.Count];
+            PositionTextureLayout[] vertices = new PositionTextureLayout[points.Count];
             double width = Bounds.Width;
             double height = Bounds.Height;
             if (mode == SourceMode.Stretch)
             {
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < vertices.Length; i++)
                 {
                     Point3D point = points[i];
-                    array[i] = new PositionTextureLayout(new Vector3((float)point.X, (float)point.Y, 0f), new Vector2((float)((point.X - Bounds.Left) / width), (float)((Bounds.Top - point.Y) / height)));
+                    vertices[i] = new PositionTextureLayout(new Vector3((float)point.X, (float)point.Y, 0f), new Vector2((float)((point.X - Bounds.Left) / width), (float)((Bounds.Top - point.Y) / height)));
                 }
-                return array;
+                return vertices;
             }
             // In Tile mode, one repeat of the picture spans its pixel size divided by its DPI in
             // drawing units. When UnitFactor is 1, DPI is divided by 25.4, so units are treated as
@@ -878,28 +878,28 @@ namespace Geometry
                 dpiX /= 25.4;
                 dpiY /= 25.4;
             }
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < vertices.Length; j++)
             {
                 Point3D point = points[j];
-                array[j] = new PositionTextureLayout(new Vector3((float)point.X, (float)point.Y, 0f), new Vector2((float)((point.X - Bounds.Left) / image.GetWidth() * dpiX), (float)((Bounds.Top - point.Y) / image.GetHeight() * dpiY)));
+                vertices[j] = new PositionTextureLayout(new Vector3((float)point.X, (float)point.Y, 0f), new Vector2((float)((point.X - Bounds.Left) / image.GetWidth() * dpiX), (float)((Bounds.Top - point.Y) / image.GetHeight() * dpiY)));
             }
-            return array;
+            return vertices;
         }
 
         private PositionTextureLayout[] BuildExtraVertices(double[] values)
         {
             // The values are x,y,z triples, so a length that is not a multiple of 3 drops the
             // trailing values.
-            PositionTextureLayout[] array = new PositionTextureLayout[values.Length / 3];
+            PositionTextureLayout[] vertices = new PositionTextureLayout[values.Length / 3];
             double width = Bounds.Width;
             double height = Bounds.Height;
             if (mode == SourceMode.Stretch)
             {
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < vertices.Length; i++)
                 {
-                    array[i] = new PositionTextureLayout(new Vector3((float)values[i * 3], (float)values[i * 3 + 1], (float)values[i * 3 + 2]), new Vector2((float)((values[i * 3] - Bounds.Left) / width), (float)((Bounds.Top - values[i * 3 + 1]) / height)));
+                    vertices[i] = new PositionTextureLayout(new Vector3((float)values[i * 3], (float)values[i * 3 + 1], (float)values[i * 3 + 2]), new Vector2((float)((values[i * 3] - Bounds.Left) / width), (float)((Bounds.Top - values[i * 3 + 1]) / height)));
                 }
-                return array;
+                return vertices;
             }
             double dpiX = (image.GetImage().Source as BitmapSource).DpiX;
             double dpiY = (image.GetImage().Source as BitmapSource).DpiY;
@@ -910,13 +910,13 @@ namespace Geometry
             }
             double x = 0.0;
             double y = 0.0;
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < vertices.Length; j++)
             {
                 x = values[j * 3];
                 y = values[j * 3 + 1];
-                array[j] = new PositionTextureLayout(new Vector3((float)values[j * 3], (float)values[j * 3 + 1], 0f), new Vector2((float)((x - Bounds.Left) / image.GetWidth() * dpiX), (float)((Bounds.Top - y) / image.GetHeight() * dpiY)));
+                vertices[j] = new PositionTextureLayout(new Vector3((float)values[j * 3], (float)values[j * 3 + 1], 0f), new Vector2((float)((x - Bounds.Left) / image.GetWidth() * dpiX), (float)((Bounds.Top - y) / image.GetHeight() * dpiY)));
             }
-            return array;
+            return vertices;
         }
 
         public override void Refresh2()
@@ -1203,13 +1203,13 @@ namespace Geometry
                 // The stored path is expected as two parts split by '|'. Any other shape leaves
                 // the bytes unused, and the image stays unset until a later layout pass loads it
                 // from the path.
-                string[] array = imagePath.Split('|');
-                if (array.Length == 2)
+                string[] pathParts = imagePath.Split('|');
+                if (pathParts.Length == 2)
                 {
                     foreach (ImageAsset current in Context.Context.Images())
                     {
-                        if (current.GetPath() == array[1]
-                            || current.GetPath() == SplineShape.SelectString(AppInfo.ImageFolder(), StringDecoder.DecodeString4(1467998783), array[1], 911, 1012))
+                        if (current.GetPath() == pathParts[1]
+                            || current.GetPath() == SplineShape.SelectString(AppInfo.ImageFolder(), StringDecoder.DecodeString4(1467998783), pathParts[1], 911, 1012))
                         {
                             image = current;
                             imagePath = current.GetPath();
@@ -1217,7 +1217,7 @@ namespace Geometry
                     }
                     if (image == null)
                     {
-                        string text = string.Concat(AppInfo.ImageFolder(), StringDecoder.DecodeString(540082168), array[1]);
+                        string text = string.Concat(AppInfo.ImageFolder(), StringDecoder.DecodeString(540082168), pathParts[1]);
                         // The file name comes from the drawing file. A name with ".." or a rooted
                         // path could point outside the image folder, so any such target is
                         // rejected before bytes are written.
