@@ -74,8 +74,8 @@ namespace Geometry
             catch (Exception errinfo)
             {
                 MessageBox.Show(errinfo.Message);
-                object[] obj = new object[] { StringDecoder.Decrypt(957505581) + errinfo.Message };
-                Logger2.AddLogNoDate(obj);
+                object[] logArgs = new object[] { StringDecoder.Decrypt(957505581) + errinfo.Message };
+                Logger2.AddLogNoDate(logArgs);
                 Thread.CurrentThread.CurrentCulture = oldCul;
                 return;
             }

@@ -425,7 +425,7 @@ namespace Geometry
 			if (this.chains.Count > 0)
 			{
 				System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> list = new System.Collections.Generic.List<System.Collections.Generic.List<Shape2>>();
-				System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> list2 = new System.Collections.Generic.List<System.Collections.Generic.List<Shape2>>();
+				System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> openChains = new System.Collections.Generic.List<System.Collections.Generic.List<Shape2>>();
 
 				foreach (System.Collections.Generic.List<Shape2> current in this.chains)
 				{
@@ -440,16 +440,16 @@ namespace Geometry
 						}
 						else if (current.Count == 1)
 						{
-							list2.Add(current);
+							openChains.Add(current);
 						}
 						else if (current.Count > 1)
 						{
 							// A chain of two or more pieces counts as closed when the first point
 							// of its first segment equals the last point of its last segment.
-							System.Collections.Generic.List<PointList> list3 = current[0].GetSegments();
-							System.Collections.Generic.List<PointList> list4 = current[current.Count - 1].GetSegments();
-							PointList pointList = list3[0];
-							PointList pointList2 = list4[list4.Count - 1];
+							System.Collections.Generic.List<PointList> firstSegments = current[0].GetSegments();
+							System.Collections.Generic.List<PointList> lastSegments = current[current.Count - 1].GetSegments();
+							PointList pointList = firstSegments[0];
+							PointList pointList2 = lastSegments[lastSegments.Count - 1];
 							// Any chain that does not pass this end-point test is drilled as an
 							// open path, one path per piece.
 							if (ScriptEditorControl.ArePointsEqual(pointList[0], pointList2[pointList2.Count - 1], 704, 684))
@@ -458,7 +458,7 @@ namespace Geometry
 							}
 							else
 							{
-								list2.Add(current);
+								openChains.Add(current);
 							}
 						}
 					}
@@ -494,7 +494,7 @@ namespace Geometry
 						}
 					}
 				}
-				foreach (System.Collections.Generic.List<Shape2> current5 in list2)
+				foreach (System.Collections.Generic.List<Shape2> current5 in openChains)
 				{
 					foreach (SegmentPath current6 in this.BuildPath(current5))
 					{

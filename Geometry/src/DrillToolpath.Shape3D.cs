@@ -421,7 +421,7 @@ namespace Geometry
 			// Chains are split into closed and open groups using their first element. A chain of
 			// several elements counts as closed when its first point matches its last point.
 			List<List<DrawingItem>> list = new List<List<DrawingItem>>();
-			List<List<DrawingItem>> list2 = new List<List<DrawingItem>>();
+			List<List<DrawingItem>> openChains = new List<List<DrawingItem>>();
 			foreach (List<DrawingItem> item in chains)
 			{
 				if (item.Count <= 0)
@@ -446,21 +446,21 @@ namespace Geometry
 				}
 				else if (item.Count == 1)
 				{
-					list2.Add(item);
+					openChains.Add(item);
 				}
 				else
 				{
-					List<PointList> list3 = item[0].GetStrokes();
-					List<PointList> list4 = item[item.Count - 1].GetStrokes();
-					PointList pointList = list3[0];
-					PointList pointList2 = list4[list4.Count - 1];
+					List<PointList> firstStrokes = item[0].GetStrokes();
+					List<PointList> lastStrokes = item[item.Count - 1].GetStrokes();
+					PointList pointList = firstStrokes[0];
+					PointList pointList2 = lastStrokes[lastStrokes.Count - 1];
 					if (PathBuilder2.PointsEqual(pointList[0], pointList2[pointList2.Count - 1], 240, 140))
 					{
 						list.Add(item);
 					}
 					else
 					{
-						list2.Add(item);
+						openChains.Add(item);
 					}
 				}
 			}
@@ -493,10 +493,10 @@ namespace Geometry
 					}
 				}
 			}
-			foreach (List<DrawingItem> item5 in list2)
+			foreach (List<DrawingItem> item5 in openChains)
 			{
-				List<Contour> list5 = BuildContours(item5);
-				foreach (Contour item6 in list5)
+				List<Contour> openContours = BuildContours(item5);
+				foreach (Contour item6 in openContours)
 				{
 					AddDrillPoints(item6);
 				}
@@ -595,10 +595,10 @@ namespace Geometry
 			// row. Because rows follow the order the points were generated in, a later point at an
 			// earlier Y value opens a new row instead of rejoining the old one.
 			List<Point3D> list = new List<Point3D>();
-			List<List<Point3D>> list2 = new List<List<Point3D>>();
+			List<List<Point3D>> rows = new List<List<Point3D>>();
 			Point3D first = drillPoints[0];
 			double lastY = ImageLibrary.GetY(ref first, 565, 610);
-			list2.Add(list);
+			rows.Add(list);
 			// If no row tolerance has been set, the epsilon is used, so only points with
 			// practically equal Y share a row.
 			double yTolerance = (rowTolerance > 0.0) ? rowTolerance : Tolerances.Epsilon;
@@ -611,7 +611,7 @@ namespace Geometry
 					continue;
 				}
 				list = new List<Point3D>();
-				list2.Add(list);
+				rows.Add(list);
 				list.Add(point);
 				lastY = ImageLibrary.GetY(ref point, 237, 186);
 			}
@@ -619,7 +619,7 @@ namespace Geometry
 			// reverse comparer, and so on. This gives a back-and-forth visiting order.
 			bool reverseRow = false;
 			drillPoints.Clear();
-			foreach (List<Point3D> item2 in list2)
+			foreach (List<Point3D> item2 in rows)
 			{
 				if (reverseRow)
 				{

@@ -100,9 +100,9 @@ namespace Geometry
                 try
                 {
                     File.WriteAllText(this.filePath, this.editor.Text, this.fileEncoding);
-                    object[] array = new object[1];
-                    array[0] = StringDecoder.DecryptString2(687115716) + this.filePath + StringDecoder.ResolveString(1017064652);
-                    Logger2.Log(array);
+                    object[] logArgs = new object[1];
+                    logArgs[0] = StringDecoder.DecryptString2(687115716) + this.filePath + StringDecoder.ResolveString(1017064652);
+                    Logger2.Log(logArgs);
                     if (this.Saved != null)
                     {
                         this.Saved((object)this, EventArgs.Empty);
@@ -123,14 +123,14 @@ namespace Geometry
                 if (this.filePath != StringDecoder.DecryptString2(687115555))
                 {
                     saveFileDialog.FileName = PathHelper2.GetFileName(this.filePath);
-                    string[] array = this.filter.Split(new char[]
+                    string[] filterParts = this.filter.Split(new char[]
 				    {
 					    '|'
 				    });
                     List<string> list = new List<string>();
-                    for (int i = 1; i < array.Length; i += 2)
+                    for (int i = 1; i < filterParts.Length; i += 2)
                     {
-                        list.Add(array[i]);
+                        list.Add(filterParts[i]);
                     }
                     saveFileDialog.FilterIndex = list.Count;
                     for (int j = 0; j < list.Count; j++)
@@ -147,9 +147,9 @@ namespace Geometry
                 {
                     this.filePath = saveFileDialog.FileName;
                     File.WriteAllText(this.filePath, this.editor.Text, this.fileEncoding);
-                    object[] array2 = new object[1];
-                    array2[0] = StringDecoder.DecodeString3(1540053278) + this.filePath + StringDecoder.DecodeString(540082148);
-                    Logger2.Log(array2);
+                    object[] logArgs = new object[1];
+                    logArgs[0] = StringDecoder.DecodeString3(1540053278) + this.filePath + StringDecoder.DecodeString(540082148);
+                    Logger2.Log(logArgs);
                     if (this.SavedAs != null)
                     {
                         this.SavedAs((object)this, EventArgs.Empty);
@@ -158,9 +158,9 @@ namespace Geometry
             }
             catch (Exception ex)
             {
-                object[] array3 = new object[1];
-                array3[0] = StringDecoder.DecodeString5(1434660511) + ex.Message;
-                Logger2.Log(array3);
+                object[] errorLogArgs = new object[1];
+                errorLogArgs[0] = StringDecoder.DecodeString5(1434660511) + ex.Message;
+                Logger2.Log(errorLogArgs);
             }
         }
 
@@ -173,14 +173,14 @@ namespace Geometry
                 if (this.filePath != StringDecoder.ResolveString(1017064632))
                 {
                     openFileDialog.InitialDirectory = PathHelper2.GetDirectoryName(this.filePath);
-                    string[] array = this.filter.Split(new char[]
+                    string[] filterParts = this.filter.Split(new char[]
 				    {
 					    '|'
 				    });
                     List<string> list = new List<string>();
-                    for (int i = 1; i < array.Length; i += 2)
+                    for (int i = 1; i < filterParts.Length; i += 2)
                     {
-                        list.Add(array[i]);
+                        list.Add(filterParts[i]);
                     }
                     openFileDialog.FilterIndex = list.Count;
                     for (int j = 0; j < list.Count; j++)
@@ -197,9 +197,9 @@ namespace Geometry
                 {
                     this.editor.Text = File.ReadAllText(openFileDialog.FileName, this.fileEncoding);
                     this.filePath = openFileDialog.FileName;
-                    object[] array2 = new object[1];
-                    array2[0] = StringDecoder.DecodeString(540081951) + this.filePath + StringDecoder.DecodeString6(224054087);
-                    Logger2.Log(array2);
+                    object[] logArgs = new object[1];
+                    logArgs[0] = StringDecoder.DecodeString(540081951) + this.filePath + StringDecoder.DecodeString6(224054087);
+                    Logger2.Log(logArgs);
                     if (this.Opened != null)
                     {
                         this.Opened((object)this, EventArgs.Empty);
@@ -208,9 +208,9 @@ namespace Geometry
             }
             catch (Exception ex)
             {
-                object[] array3 = new object[1];
-                array3[0] = StringDecoder.DecodeString5(1434660511) + ex.Message;
-                Logger2.Log(array3);
+                object[] errorLogArgs = new object[1];
+                errorLogArgs[0] = StringDecoder.DecodeString5(1434660511) + ex.Message;
+                Logger2.Log(errorLogArgs);
             }
         }
 

@@ -213,12 +213,12 @@ return this.GetBool(StringDecoder.ResolveString(1296867243));
 // Element 0 holds the current alignment as translated text, and the next three are the choices
 // offered for it.
 case 13:
-string[] array = new string[4];
-array[0] = Localizer.ResourceLookup.Translate(this.AlignmentName((HorizontalAlignment)this.GetInt(StringDecoder.DecodeString(1266591678))));
-array[1] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296867175));
-array[2] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082974022));
-array[3] = Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(65597309));
-return array;
+string[] alignmentChoices = new string[4];
+alignmentChoices[0] = Localizer.ResourceLookup.Translate(this.AlignmentName((HorizontalAlignment)this.GetInt(StringDecoder.DecodeString(1266591678))));
+alignmentChoices[1] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296867175));
+alignmentChoices[2] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082974022));
+alignmentChoices[3] = Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(65597309));
+return alignmentChoices;
 // Builds the sorted list of system font families with slot 0 holding the current font name. Slot 0
 // starts empty, and null sorts first in the list, so after sorting and copying back every family
 // keeps a place and slot 0 is overwritten. With 3 families the array has 4 slots.

@@ -174,8 +174,8 @@ namespace Geometry
 			do
 			{
 				eventHandler2 = eventHandler;
-				ItemsChangedHandler obj = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 713, 708);
-				eventHandler = Interlocked.CompareExchange(ref itemAdded, obj, eventHandler2);
+				ItemsChangedHandler combined = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 713, 708);
+				eventHandler = Interlocked.CompareExchange(ref itemAdded, combined, eventHandler2);
 			}
 			while ((object)eventHandler != (object)eventHandler2);
 		}
@@ -187,8 +187,8 @@ namespace Geometry
 			do
 			{
 				eventHandler2 = eventHandler;
-				ItemsChangedHandler obj = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 21, 23);
-				eventHandler = Interlocked.CompareExchange(ref itemAdded, obj, eventHandler2);
+				ItemsChangedHandler remaining = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 21, 23);
+				eventHandler = Interlocked.CompareExchange(ref itemAdded, remaining, eventHandler2);
 			}
 			while ((object)eventHandler != (object)eventHandler2);
 		}
@@ -200,8 +200,8 @@ namespace Geometry
 			do
 			{
 				eventHandler2 = eventHandler;
-				ItemsChangedHandler obj = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 304, 317);
-				eventHandler = Interlocked.CompareExchange(ref itemCreated, obj, eventHandler2);
+				ItemsChangedHandler combined = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 304, 317);
+				eventHandler = Interlocked.CompareExchange(ref itemCreated, combined, eventHandler2);
 			}
 			while ((object)eventHandler != (object)eventHandler2);
 		}
@@ -213,8 +213,8 @@ namespace Geometry
 			do
 			{
 				eventHandler2 = eventHandler;
-				ItemsChangedHandler obj = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 614, 612);
-				eventHandler = Interlocked.CompareExchange(ref itemCreated, obj, eventHandler2);
+				ItemsChangedHandler remaining = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 614, 612);
+				eventHandler = Interlocked.CompareExchange(ref itemCreated, remaining, eventHandler2);
 			}
 			while ((object)eventHandler != (object)eventHandler2);
 		}
@@ -226,8 +226,8 @@ namespace Geometry
 			do
 			{
 				eventHandler2 = eventHandler;
-				ItemsChangedHandler obj = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 714, 711);
-				eventHandler = Interlocked.CompareExchange(ref itemRemoved, obj, eventHandler2);
+				ItemsChangedHandler combined = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 714, 711);
+				eventHandler = Interlocked.CompareExchange(ref itemRemoved, combined, eventHandler2);
 			}
 			while ((object)eventHandler != (object)eventHandler2);
 		}
@@ -239,8 +239,8 @@ namespace Geometry
 			do
 			{
 				eventHandler2 = eventHandler;
-				ItemsChangedHandler obj = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 415, 413);
-				eventHandler = Interlocked.CompareExchange(ref itemRemoved, obj, eventHandler2);
+				ItemsChangedHandler remaining = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 415, 413);
+				eventHandler = Interlocked.CompareExchange(ref itemRemoved, remaining, eventHandler2);
 			}
 			while ((object)eventHandler != (object)eventHandler2);
 		}

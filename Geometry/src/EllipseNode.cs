@@ -347,9 +347,9 @@ namespace Geometry
 		{
 			if (IsEnabled)
 			{
-				int[] array = new int[1];
-				array[0] = 7;
-				return array;
+				int[] indices = new int[1];
+				indices[0] = 7;
+				return indices;
 			}
 			return base.GetIndices();
 		}
@@ -358,9 +358,9 @@ namespace Geometry
 		{
 			if (!IsEnabled)
 			{
-				int[] array = new int[1];
-				array[0] = 7;
-				return array;
+				int[] flags = new int[1];
+				flags[0] = 7;
+				return flags;
 			}
 			return base.GetFlags();
 		}
@@ -381,13 +381,13 @@ namespace Geometry
 		public override List<List<CurveSegment>> GetSegmentGroups()
 		{
 			List<List<CurveSegment>> list = new List<List<CurveSegment>>();
-			List<CurveSegment> list2 = new List<CurveSegment>();
-			list.Add(list2);
+			List<CurveSegment> segments = new List<CurveSegment>();
+			list.Add(segments);
 			// Consecutive outline points become segments, so an outline with fewer than two points
 			// gives an empty group.
 			for (int i = 0; i < outline.Count - 1; i++)
 			{
-				list2.Add(new CurveSegment(Point3DExtensions.ToPoint(outline[i]), Point3DExtensions.ToPoint(outline[i + 1])));
+				segments.Add(new CurveSegment(Point3DExtensions.ToPoint(outline[i]), Point3DExtensions.ToPoint(outline[i + 1])));
 			}
 			return list;
 		}
@@ -399,11 +399,11 @@ namespace Geometry
 			IsDirty2 = true;
 			BuildOutline();
 			Style.ReleaseMesh(Key);
-			ColoredVertex[] array = BuildVertices();
-			if (array.Length > 1)
+			ColoredVertex[] vertices = BuildVertices();
+			if (vertices.Length > 1)
 			{
-				Key = Style.AllocateMesh(array.Length, Style.Device2().GetVertexFormat(), true);
-				Style.UploadData(Key, array);
+				Key = Style.AllocateMesh(vertices.Length, Style.Device2().GetVertexFormat(), true);
+				Style.UploadData(Key, vertices);
 				Opacity = 0.0;
 				for (int i = 0; i < outline.Count - 1; i++)
 				{
@@ -512,12 +512,12 @@ namespace Geometry
 			{
 				ComputeBoundsFor(outline);
 			}
-			ColoredVertex[] array = new ColoredVertex[outline.Count];
+			ColoredVertex[] vertices = new ColoredVertex[outline.Count];
 			for (int i = 0; i < outline.Count; i++)
 			{
-				array[i] = new ColoredVertex(outline[i], ActiveColor);
+				vertices[i] = new ColoredVertex(outline[i], ActiveColor);
 			}
-			return array;
+			return vertices;
 		}
 
 		protected override void OnReset()
@@ -798,13 +798,13 @@ namespace Geometry
 		public override PathNode CloneWithTransform(SlopeLine line, bool mirror)
 		{
 			double start = startAngle;
-			EllipseNode obj = (EllipseNode)base.CloneWithTransform(line, mirror);
+			EllipseNode clone = (EllipseNode)base.CloneWithTransform(line, mirror);
 			// Mirroring reflects the rotation about the line's angle and the arc angles, swapping start and end.
-			obj.Angle = 2.0 * (line.IsDefined ? 90.0 : CurveGeometry.ToDegrees(Math.Atan(line.Slope))) - obj.Angle;
-			obj.startAngle = Math.PI * 2.0 - endAngle;
-			obj.endAngle = Math.PI * 2.0 - start;
-			obj.Invalidate();
-			return obj;
+			clone.Angle = 2.0 * (line.IsDefined ? 90.0 : CurveGeometry.ToDegrees(Math.Atan(line.Slope))) - clone.Angle;
+			clone.startAngle = Math.PI * 2.0 - endAngle;
+			clone.endAngle = Math.PI * 2.0 - start;
+			clone.Invalidate();
+			return clone;
 		}
 
 		public override bool HitTest(Point3D point)
@@ -839,7 +839,7 @@ namespace Geometry
 		public override List<Point3D> GetIntersectionPoints(PathNode other)
 		{
 			List<PathNode> list = SplitIntoSegments();
-			List<Point3D> list2 = new List<Point3D>();
+			List<Point3D> intersections = new List<Point3D>();
 			foreach (PathNode current in list)
 			{
 				foreach (Point3D current2 in current.GetIntersectionPoints(other))
@@ -848,11 +848,11 @@ namespace Geometry
 					// them, which drops points that fall outside the chords.
 					if (HitTest(current2) && other.HitTest(current2))
 					{
-						list2.Add(current2);
+						intersections.Add(current2);
 					}
 				}
 			}
-			return list2;
+			return intersections;
 		}
 
 		public override List<PathNode> FindNeighbors(Point3D point, bool recursive = true)
@@ -862,19 +862,19 @@ namespace Geometry
 				return base.FindNeighbors(point, true);
 			}
 			List<PathNode> list = SplitIntoSegments();
-			List<PathNode> list2 = new List<PathNode>();
+			List<PathNode> neighbors = new List<PathNode>();
 			foreach (PathNode current in list)
 			{
-				list2.AddRange(current.FindNeighbors(point, false));
+				neighbors.AddRange(current.FindNeighbors(point, false));
 			}
-			return list2;
+			return neighbors;
 		}
 
 		public override List<PathNode> AsList()
 		{
 			List<PathNode> list = new List<PathNode>();
-			List<Polyline3D> list2 = GetSegments();
-			foreach (Polyline3D current in list2)
+			List<Polyline3D> segments = GetSegments();
+			foreach (Polyline3D current in segments)
 			{
 				for (int i = 0; i < current.Count - 1; i++)
 				{
@@ -927,20 +927,20 @@ namespace Geometry
 			}
 			foreach (Polyline3D item in segments)
 			{
-				XPoint[] array = new XPoint[item.Count];
+				XPoint[] pdfPoints = new XPoint[item.Count];
 				int pointIndex = 0;
 				foreach (Point3D current in item)
 				{
-					array[pointIndex++] = ToPdfPointFromXY(current.X, current.Y, unit, scale);
+					pdfPoints[pointIndex++] = ToPdfPointFromXY(current.X, current.Y, unit, scale);
 				}
 				// A closed polyline is drawn as a polygon and an open arc as lines.
-				if (array[0] == array[array.Length - 1])
+				if (pdfPoints[0] == pdfPoints[pdfPoints.Length - 1])
 				{
-					gfx.DrawPolygon(xPen, array);
+					gfx.DrawPolygon(xPen, pdfPoints);
 				}
 				else
 				{
-					gfx.DrawLines(xPen, array);
+					gfx.DrawLines(xPen, pdfPoints);
 				}
 			}
 		}

@@ -179,8 +179,8 @@ namespace Geometry {
 				// current group routes them into headerLines; this reset must come before the
 				// loop.
 				currentGroup = null;
-				string[] array = File.ReadAllLines(filePath);
-				string[] array2 = array;
+				string[] fileLines = File.ReadAllLines(filePath);
+				string[] array2 = fileLines;
 				foreach (string text in array2)
 				{
 					string trimmedLine = text.Trim();
@@ -209,22 +209,22 @@ namespace Geometry {
 					}
 					// Splitting on both '=' and '#' means a value containing either character is
 					// cut short, and a trailing comment lands in the third piece.
-					string[] array3 = trimmedLine.Split(new char[2]
+					string[] lineParts = trimmedLine.Split(new char[2]
 					{
 						'=',
 						'#'
 					});
 					Entry entry = new Entry();
-					if (array3.Length > 0)
+					if (lineParts.Length > 0)
 					{
-						entry.Key = array3[0];
-						if (array3.Length > 1)
+						entry.Key = lineParts[0];
+						if (lineParts.Length > 1)
 						{
-							entry.Value = array3[1].Trim();
+							entry.Value = lineParts[1].Trim();
 						}
-						if (array3.Length > 2)
+						if (lineParts.Length > 2)
 						{
-							entry.Comment = array3[2].Trim();
+							entry.Comment = lineParts[2].Trim();
 						}
 					}
 					// A key-value line that appears before any group header leaves currentGroup

@@ -510,8 +510,8 @@ namespace Geometry
 		List<PointList> OffsetGroup(List<DrawingItem> group)
 		{
 			List<PointList> list = new List<PointList>();
-			List<Contour> list2 = BuildContours(group);
-			foreach (Contour item in list2)
+			List<Contour> groupContours = BuildContours(group);
+			foreach (Contour item in groupContours)
 			{
 				BoundsMerger merger = new BoundsMerger();
 				merger.ProcessSegment(item, depth);
@@ -559,58 +559,58 @@ namespace Geometry
 				vertexCount += item.Count;
 			}
 			Tesselator.Instance.ReserveVertices(vertexCount);
-			List<PointList> list2 = new List<PointList>(contours);
+			List<PointList> remainingContours = new List<PointList>(contours);
 			// This splits the contours into polygons by containment. The contour that contains the
 			// others is moved to the front of its group as the outer ring, and the contours inside
 			// it become holes.
-			while (list2.Count > 0)
+			while (remainingContours.Count > 0)
 			{
-				List<PointList> list3 = new List<PointList>();
-				PointList outer = list2[0];
-				for (int i = 1; i < list2.Count; i++)
+				List<PointList> polygonRings = new List<PointList>();
+				PointList outer = remainingContours[0];
+				for (int i = 1; i < remainingContours.Count; i++)
 				{
-					if (PathMath.Contains(outer, list2[i]))
+					if (PathMath.Contains(outer, remainingContours[i]))
 					{
-						list3.Add(list2[i]);
-						list2.RemoveAt(i);
+						polygonRings.Add(remainingContours[i]);
+						remainingContours.RemoveAt(i);
 						i--;
 					}
-					else if (PathMath.Contains(list2[i], outer))
+					else if (PathMath.Contains(remainingContours[i], outer))
 					{
-						list3.Add(outer);
-						list2.Remove(outer);
+						polygonRings.Add(outer);
+						remainingContours.Remove(outer);
 						i--;
-						outer = list2[i];
-						list2.Remove(outer);
-						list2.Insert(0, outer);
+						outer = remainingContours[i];
+						remainingContours.Remove(outer);
+						remainingContours.Insert(0, outer);
 						i = 0;
 					}
 				}
-				list3.Insert(0, outer);
-				list2.Remove(outer);
-				int[] array = new int[list3.Count];
-				for (int i = 0; i < list3.Count; i++)
+				polygonRings.Insert(0, outer);
+				remainingContours.Remove(outer);
+				int[] contourIndices = new int[polygonRings.Count];
+				for (int i = 0; i < polygonRings.Count; i++)
 				{
-					array[i] = contours.IndexOf(list3[i]);
+					contourIndices[i] = contours.IndexOf(polygonRings[i]);
 				}
 				Tesselator.Instance.StartPolygon();
-				for (int i = 0; i < list3.Count; i++)
+				for (int i = 0; i < polygonRings.Count; i++)
 				{
 					// The vertex index base is the total point count of all contours that come
 					// earlier in the contours list. This matches the order in which
 					// CreateVertexBuffer writes contour vertices, so indices point into the shared
 					// fill mesh.
 					int j = 0;
-					for (int k = 0; k < array[i]; k++)
+					for (int k = 0; k < contourIndices[i]; k++)
 					{
 						j += contours[k].Count;
 					}
 					Tesselator.Instance.StartContour();
 					// The last point of each contour is skipped because it repeats the first point
 					// of the closed ring.
-					for (int pointIndex = 0; pointIndex < list3[i].Count - 1; pointIndex++)
+					for (int pointIndex = 0; pointIndex < polygonRings[i].Count - 1; pointIndex++)
 					{
-						Point3D point3D = list3[i][pointIndex];
+						Point3D point3D = polygonRings[i][pointIndex];
 						Tesselator.Instance.AppendVertex(new double[3]
 						{
 							CurvePath.ExtractX(ref point3D, 559, 586),
@@ -646,55 +646,55 @@ namespace Geometry
 			int indexTotal = 0;
 			for (int i = 0; i < primitiveLists.Count; i++)
 			{
-				int[] array = primitiveLists[i];
-				int[] array2 = indexLists[i];
-				indexTotal += array.Length;
+				int[] primitives = primitiveLists[i];
+				int[] polygonIndices = indexLists[i];
+				indexTotal += primitives.Length;
 				// Each primitive is a pair: a vertex count, then a type code, where 0 is a list, 1
 				// is a strip and 2 is a fan. primitiveStart is the start of the primitive within this
 				// polygon's index array.
-				for (int j = 0; j < array.Length; j += 2)
+				for (int j = 0; j < primitives.Length; j += 2)
 				{
 					int primitiveType = 0;
-					if (array[j + 1] == 0)
+					if (primitives[j + 1] == 0)
 					{
 						primitiveType = scene.Context.TriangleListType();
 					}
-					else if (array[j + 1] == 1)
+					else if (primitives[j + 1] == 1)
 					{
 						primitiveType = scene.Context.TriangleStripType();
 					}
-					else if (array[j + 1] == 2)
+					else if (primitives[j + 1] == 2)
 					{
 						primitiveType = scene.Context.TriangleFanType();
 					}
 					int primitiveStart = 0;
 					for (int k = 0; k < j; k += 2)
 					{
-						primitiveStart += array[k];
+						primitiveStart += primitives[k];
 					}
 					// Once the running index total or the fill mesh vertex count reaches 32767,
 					// buffers use 32-bit indices. Below that, they use 16-bit shorts. The total
 					// grows across polygons, so earlier polygons may still get short buffers.
 					if (indexTotal >= 32767 || vertexCount + (extraVertices != null ? extraVertices.Length / 3 : 0) >= 32767)
 					{
-						BufferBase buffer2 = bufferManager.CreateBuffer(array[j], primitiveType, false);
-						int[] array4 = new int[array[j]];
-						for (int m = 0; m < array4.Length; m++)
+						BufferBase buffer2 = bufferManager.CreateBuffer(primitives[j], primitiveType, false);
+						int[] intIndices = new int[primitives[j]];
+						for (int m = 0; m < intIndices.Length; m++)
 						{
-							array4[m] = array2[primitiveStart + m];
+							intIndices[m] = polygonIndices[primitiveStart + m];
 						}
-						buffer2.SetData(array4);
+						buffer2.SetData(intIndices);
 						indexBuffers.Add(buffer2);
 					}
 					else
 					{
-						BufferBase buffer = bufferManager.CreateBuffer(array[j], primitiveType, true);
-						short[] array3 = new short[array[j]];
-						for (int k = 0; k < array3.Length; k++)
+						BufferBase buffer = bufferManager.CreateBuffer(primitives[j], primitiveType, true);
+						short[] shortIndices = new short[primitives[j]];
+						for (int k = 0; k < shortIndices.Length; k++)
 						{
-							array3[k] = (short)array2[primitiveStart + k];
+							shortIndices[k] = (short)polygonIndices[primitiveStart + k];
 						}
-						buffer.SetData(array3);
+						buffer.SetData(shortIndices);
 						indexBuffers.Add(buffer);
 					}
 				}
@@ -729,14 +729,14 @@ namespace Geometry
 		ColoredVertex[] ToColoredVertices(PointList points)
 		{
 			Color fill = WindowLayoutSettings.MakeColor(128, ColorChannelReader.GetRed(ref color, 733, 705), ConcaveSurface.GetGreen(ref color, 243, 130), PririTra.Script.Polygon3D.GetBlue(ref color, 87, 94), 185, 170);
-			ColoredVertex[] array = new ColoredVertex[points.Count];
-			for (int i = 0; i < array.Length; i++)
+			ColoredVertex[] vertices = new ColoredVertex[points.Count];
+			for (int i = 0; i < vertices.Length; i++)
 			{
 				Point3D x = points[i];
 				Point3D y = points[i];
-				array[i] = new ColoredVertex(new Vector3((float)CurvePath.ExtractX(ref x, 309, 336), (float)ImageLibrary.GetY(ref y, 935, 1008), 0f), fill);
+				vertices[i] = new ColoredVertex(new Vector3((float)CurvePath.ExtractX(ref x, 309, 336), (float)ImageLibrary.GetY(ref y, 935, 1008), 0f), fill);
 			}
-			return array;
+			return vertices;
 		}
 
 		ColoredVertex[] ToColoredVertices(double[] values)
@@ -744,12 +744,12 @@ namespace Geometry
 			Color fill = WindowLayoutSettings.MakeColor(128, ColorChannelReader.GetRed(ref color, 469, 457), ConcaveSurface.GetGreen(ref color, 802, 851), PririTra.Script.Polygon3D.GetBlue(ref color, 151, 158), 405, 390);
 			// The values are read as x, y, z triples. Any trailing values that do not make a full
 			// triple are ignored.
-			ColoredVertex[] array = new ColoredVertex[values.Length / 3];
-			for (int i = 0; i < array.Length; i++)
+			ColoredVertex[] vertices = new ColoredVertex[values.Length / 3];
+			for (int i = 0; i < vertices.Length; i++)
 			{
-				array[i] = new ColoredVertex(new Vector3((float)values[i * 3], (float)values[i * 3 + 1], (float)values[i * 3 + 2]), fill);
+				vertices[i] = new ColoredVertex(new Vector3((float)values[i * 3], (float)values[i * 3 + 1], (float)values[i * 3 + 2]), fill);
 			}
-			return array;
+			return vertices;
 		}
 
 		void BuildLayers()
@@ -842,44 +842,44 @@ namespace Geometry
 					list.Reverse();
 				}
 			}
-			List<Contour> list2 = null;
-			List<Contour> list3 = null;
+			List<Contour> flatRings = null;
+			List<Contour> layerRings = null;
 			// The first ring sits half the tool tolerance away from the outline: toward the inside
 			// for inside cuts, toward the outside otherwise. Each later ring steps a further
 			// stepDown from the ring before it.
 			if (inside)
 			{
-				list2 = OffsetContours(ToContours(groups), -((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
+				flatRings = OffsetContours(ToContours(groups), -((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
 			}
 			else
 			{
-				list2 = OffsetContours(ToContours(groups), ((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
+				flatRings = OffsetContours(ToContours(groups), ((MillCutter)ItemCollection2.Instance[canvas.GetToolIndex()]).GetTolerance() / 2.0);
 			}
-			list3 = MeshExtensions.ToAlternateList(list2);
+			layerRings = MeshExtensions.ToAlternateList(flatRings);
 			// Layer values are relative until here. After this, they are absolute Z values on the
 			// current surface.
 			for (int i = 0; i < list.Count; i++)
 			{
 				list[i] += canvas.GetSurfaceZ();
 			}
-			foreach (Contour item in list3)
+			foreach (Contour item in layerRings)
 			{
 				item.OffsetAll(list[0]);
 			}
-			paths.AddRange(list3);
+			paths.AddRange(layerRings);
 			int layerIndex = 1;
 			// The loop stops at whichever comes first, depth or the end of the layer list. An
 			// offset that collapses to nothing simply adds no paths for that layer.
 			for (double ringDepth = stepDown; ringDepth <= depth && layerIndex < list.Count; ringDepth += stepDown)
 			{
 				double layerZ = list[layerIndex++];
-				list3 = OffsetContours(list2, stepDown);
-				list2 = MeshExtensions.ToAlternateList(list3);
-				foreach (Contour item2 in list3)
+				layerRings = OffsetContours(flatRings, stepDown);
+				flatRings = MeshExtensions.ToAlternateList(layerRings);
+				foreach (Contour item2 in layerRings)
 				{
 					item2.OffsetAll(layerZ);
 				}
-				paths.AddRange(list3);
+				paths.AddRange(layerRings);
 			}
 			// For outside cuts, the paths are reversed so that the last layer built is cut first.
 			if (!inside)

@@ -249,9 +249,9 @@ namespace Geometry
                                                 int count = fs.ReadInt32();
                                                 for (int i = 0; i < count; i++)
                                                 {
-                                                        Edge2 b = new Edge2();
-                                                        b.Read(fs);
-                                                        Add(b);
+                                                        Edge2 triangle = new Edge2();
+                                                        triangle.Read(fs);
+                                                        Add(triangle);
                                                 }
                                         }
                                 }

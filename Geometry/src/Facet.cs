@@ -421,7 +421,7 @@ namespace Geometry
 				return points;
 			}
 			List<Point3D> list = new List<Point3D>();
-			List<Point3D> list2 = new List<Point3D>();
+			List<Point3D> farCorners = new List<Point3D>();
 			// Each corner is sorted by side: below zero goes to the near list, and zero or above
 			// goes to the far list.
 			double length = Point3DExtensions.VectorLength(planeNormal);
@@ -431,7 +431,7 @@ namespace Geometry
 			}
 			else
 			{
-				list2.Add(this.vertexA);
+				farCorners.Add(this.vertexA);
 			}
 			if (ArcGeometry.ParameterAlongAxis(this.vertexB, planePoint, planeNormal, length) < 0.0)
 			{
@@ -439,7 +439,7 @@ namespace Geometry
 			}
 			else
 			{
-				list2.Add(this.vertexB);
+				farCorners.Add(this.vertexB);
 			}
 			if (ArcGeometry.ParameterAlongAxis(this.vertexC, planePoint, planeNormal, length) < 0.0)
 			{
@@ -447,23 +447,23 @@ namespace Geometry
 			}
 			else
 			{
-				list2.Add(this.vertexC);
+				farCorners.Add(this.vertexC);
 			}
 			// For AB+AC and AC+CB cuts, the lone corner sits after both crossing points in winding
 			// order. For an AB+CB cut, the order flips. The triangles for a single corner are
 			// ordered so they keep the source facet's winding.
 			bool sameWinding = (this.crossesAB && this.crossesACSecond) || (this.crossesACFirst && this.crossesCB);
-			if (list2.Count == 1)
+			if (farCorners.Count == 1)
 			{
 				if (sameWinding)
 				{
 					// All pieces inherit this facet's reference, so their normals match the parent
 					// instead of being recomputed.
-					this.farFacets = new Facet[] { new Facet(points[0], points[1], list2[0], this.reference) };
+					this.farFacets = new Facet[] { new Facet(points[0], points[1], farCorners[0], this.reference) };
 				}
 				else
 				{
-					this.farFacets = new Facet[] { new Facet(points[0], list2[0], points[1], this.reference) };
+					this.farFacets = new Facet[] { new Facet(points[0], farCorners[0], points[1], this.reference) };
 				}
 			}
 			else

@@ -751,7 +751,7 @@ namespace Geometry
                     if (total < 0x7fff)
                     {
                         BufferBase buffer = this.bufferManager.CreateBuffer(runs[index], primitive, true);
-                        short[] array = new short[runs[index]];
+                        short[] shortIndices = new short[runs[index]];
                         int start = 0;
                         // The start offset of this run is the sum of the counts of the earlier
                         // runs in the same group. For example, runs {6,0,9,2} give the second run
@@ -760,11 +760,11 @@ namespace Geometry
                         {
                             start += runs[i];
                         }
-                        for (int j = 0; j < array.Length; j++)
+                        for (int j = 0; j < shortIndices.Length; j++)
                         {
-                            array[j] = (short) indices[start + j];
+                            shortIndices[j] = (short) indices[start + j];
                         }
-                        buffer.Write<short>(array);
+                        buffer.Write<short>(shortIndices);
                         this.indexBuffers.Add(buffer);
                     }
                     else

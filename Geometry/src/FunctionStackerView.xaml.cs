@@ -512,15 +512,15 @@ namespace Geometry {
       }
     }
 
-    private string ShowItemName(String text1, Rect area) {
-      String itemName = text1;
+    private string ShowItemName(String caption, Rect area) {
+      String itemName = caption;
       String shownName = itemName;
       String ellipsis = "...";
       FormattedText formatText = new FormattedText(itemName, CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, new Typeface(FontFamily.Source), FontSize, Foreground);
       // Characters are dropped from the end until the text plus "..." fits the width. A caption
       // that cannot keep even one character returns an empty string, not a bare ellipsis.
       while(formatText.Width > area.Width && itemName.Length > 0) {
-        itemName = text1.Substring(0, itemName.Length - 1);
+        itemName = caption.Substring(0, itemName.Length - 1);
         shownName = itemName + ellipsis;
         formatText = new FormattedText(shownName, CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, new Typeface(this.FontFamily.Source), this.FontSize, this.Foreground);
       }

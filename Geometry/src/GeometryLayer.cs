@@ -602,12 +602,12 @@ namespace Geometry
             for (int remainingRanges = reader.ReadInt32(); remainingRanges > 0; remainingRanges--)
             {
                 int rangeLength = ReadCount(reader, sizeof(int));
-                int[] array = new int[rangeLength];
+                int[] indexRange = new int[rangeLength];
                 for (int entryIndex = 0; entryIndex < rangeLength; entryIndex++)
                 {
-                    array[entryIndex] = reader.ReadInt32();
+                    indexRange[entryIndex] = reader.ReadInt32();
                 }
-                this.indexRanges.Add(array);
+                this.indexRanges.Add(indexRange);
             }
             extraVertices = new double[ReadCount(reader, sizeof(double))];
             for (int i = 0; i < extraVertices.Length; i++)
@@ -618,12 +618,12 @@ namespace Geometry
             for (int dataIndex = 0; dataIndex < indexDataCount; dataIndex++)
             {
                 int dataLength = ReadCount(reader, sizeof(int));
-                int[] array = new int[dataLength];
+                int[] indexBlock = new int[dataLength];
                 for (int entryIndex = 0; entryIndex < dataLength; entryIndex++)
                 {
-                    array[entryIndex] = reader.ReadInt32();
+                    indexBlock[entryIndex] = reader.ReadInt32();
                 }
-                this.indexData.Add(array);
+                this.indexData.Add(indexBlock);
             }
             // Sized from the point counts read above plus the extra vertices, which follow the outline points.
             this.mesh = this.vertexBuffers.CreatePointMesh(totalPointCount + extraVertices.Length, this.vertexBuffers.Context.VertexFormat, true);

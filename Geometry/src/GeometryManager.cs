@@ -117,12 +117,12 @@ namespace Geometry
 		{
 			// The segment is dynamic so its data can be rewritten later, for example by SetColor.
 			BufferSlot slot = this.CreateVertexSegment (points.Count, this.Context.DefaultUsage (), true);
-			ColoredVertex[] array = new ColoredVertex[points.Count];
+			ColoredVertex[] vertices = new ColoredVertex[points.Count];
 			for (int i = 0; i < points.Count; i++) {
 				Point3D point3D = points [i];
-				array [i] = new ColoredVertex (new Vector3 ((float)point3D.X, (float)point3D.Y, (float)point3D.Z), color);
+				vertices [i] = new ColoredVertex (new Vector3 ((float)point3D.X, (float)point3D.Y, (float)point3D.Z), color);
 			}
-			this.UploadData<ColoredVertex> (slot, array);
+			this.UploadData<ColoredVertex> (slot, vertices);
 			// Only segments created through this method are recorded in Segments.
 			this.Segments.Add (slot);
 			return slot;

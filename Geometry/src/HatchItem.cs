@@ -394,22 +394,22 @@ namespace Geometry
                         // Slot 0 holds the current section name, and slots 1..Count list every
                         // catalog section. With an empty catalog the array has only the current
                         // name.
-                        string[] array = new string[PatternLibrary.Instance.Count + 1];
+                        string[] sectionNames = new string[PatternLibrary.Instance.Count + 1];
                         int i = 1;
-                        while (i < array.Length)
+                        while (i < sectionNames.Length)
                         {
-                            array[i] = PatternLibrary.Instance[i - 1].Name;
+                            sectionNames[i] = PatternLibrary.Instance[i - 1].Name;
                             i++;
                         }
                         if (section != null)
                         {
-                            array[0] = section.Name;
+                            sectionNames[0] = section.Name;
                         }
                         else
                         {
-                            array[0] = PatternLibrary.Instance.FindSection(StringDecoder.DecodeString2(1906432715)).Name;
+                            sectionNames[0] = PatternLibrary.Instance.FindSection(StringDecoder.DecodeString2(1906432715)).Name;
                         }
-                        return array;
+                        return sectionNames;
                     }
                 case 1:
                     return this.HasCache;

@@ -109,15 +109,15 @@ namespace Geometry
                         double radius = arc.Angle;
                         MeasureText = radius.ToString(formatString);
 
-                        Point3D[] b = new Line2(arc.Center, point).IntersectCircle(arc.Center, arc.Angle);
+                        Point3D[] arcHits = new Line2(arc.Center, point).IntersectCircle(arc.Center, arc.Angle);
 
-                        if (VectorMath.Distance(point, b[0]) < VectorMath.Distance(point, b[1]))
+                        if (VectorMath.Distance(point, arcHits[0]) < VectorMath.Distance(point, arcHits[1]))
                         {
-                            point = b[0];
+                            point = arcHits[0];
                         }
                         else
                         {
-                            point = b[1];
+                            point = arcHits[1];
                         }
                     }
                     else if (obj.Transform == ElementKind.Line)

@@ -578,16 +578,16 @@ namespace Geometry
 						// gives "10.00".
 						text = (((CircleShape)source).Radius * 2.0).ToString(valueFormat);
 					}
-					Point3D[] array = new Line2(((CircleShape)source).Center, Points.FirstPoint()).IntersectCircle(((CircleShape)source).Center, ((CircleShape)source).Radius);
+					Point3D[] circleHits = new Line2(((CircleShape)source).Center, Points.FirstPoint()).IntersectCircle(((CircleShape)source).Center, ((CircleShape)source).Radius);
 					// With two intersections the one nearer the current tip wins; with none the
 					// tip is left where it is.
-					if (array.Length == 2)
+					if (circleHits.Length == 2)
 					{
-						Points[0] = VectorMath.Distance(Points.FirstPoint(), array[0]) < VectorMath.Distance(Points.FirstPoint(), array[1]) ? array[0] : array[1];
+						Points[0] = VectorMath.Distance(Points.FirstPoint(), circleHits[0]) < VectorMath.Distance(Points.FirstPoint(), circleHits[1]) ? circleHits[0] : circleHits[1];
 					}
-					else if (array.Length == 1)
+					else if (circleHits.Length == 1)
 					{
-						Points[0] = array[0];
+						Points[0] = circleHits[0];
 					}
 				}
 				else if (source.Transform == ElementKind.Arc)
@@ -598,14 +598,14 @@ namespace Geometry
 						// Angle.
 						text = ((ArcItem)source).Angle.ToString(valueFormat);
 					}
-					Point3D[] array2 = new Line2(((ArcItem)source).Center, Points.FirstPoint()).IntersectCircle(((ArcItem)source).Center, ((ArcItem)source).Angle);
-					if (array2.Length == 2)
+					Point3D[] arcHits = new Line2(((ArcItem)source).Center, Points.FirstPoint()).IntersectCircle(((ArcItem)source).Center, ((ArcItem)source).Angle);
+					if (arcHits.Length == 2)
 					{
-						Points[0] = VectorMath.Distance(Points.FirstPoint(), array2[0]) < VectorMath.Distance(Points.FirstPoint(), array2[1]) ? array2[0] : array2[1];
+						Points[0] = VectorMath.Distance(Points.FirstPoint(), arcHits[0]) < VectorMath.Distance(Points.FirstPoint(), arcHits[1]) ? arcHits[0] : arcHits[1];
 					}
-					else if (array2.Length == 1)
+					else if (arcHits.Length == 1)
 					{
-						Points[0] = array2[0];
+						Points[0] = arcHits[0];
 					}
 				}
 				else if (source.Transform == ElementKind.Line)
@@ -649,12 +649,12 @@ namespace Geometry
 			this.ComputeBounds();
 			IsDirty = false;
 			int count = Points.Count;
-			ColoredVertex[] array = new ColoredVertex[count];
+			ColoredVertex[] vertices = new ColoredVertex[count];
 			for (var i = 0; i < Points.Count; i++)
 			{
-				array[i] = new ColoredVertex(Points[i], CurrentColor);
+				vertices[i] = new ColoredVertex(Points[i], CurrentColor);
 			}
-			return array;
+			return vertices;
 		}
 
 
@@ -1127,23 +1127,23 @@ namespace Geometry
 			{
 				foreach (PointList stroke in list)
 				{
-					XPoint[] array = new XPoint[stroke.Count];
+					XPoint[] pagePoints = new XPoint[stroke.Count];
 					int pointIndex = 0;
 					foreach (Point3D point in stroke)
 					{
-						array[pointIndex++] = this.ToPageCoords(point.X, point.Y, unit, scale);
+						pagePoints[pointIndex++] = this.ToPageCoords(point.X, point.Y, unit, scale);
 					}
 					// A stroke whose first and last points coincide is drawn as a closed outline;
 					// an empty stroke would fail here.
-					if (array[0] == array[array.Length - 1])
+					if (pagePoints[0] == pagePoints[pagePoints.Length - 1])
 					{
-						ChainSegment.DrawOutline(graphics, pen, array, 41, 58);
+						ChainSegment.DrawOutline(graphics, pen, pagePoints, 41, 58);
 					}
 					else
 					{
-						for (pointIndex = 0; pointIndex < array.Length - 1; pointIndex++)
+						for (pointIndex = 0; pointIndex < pagePoints.Length - 1; pointIndex++)
 						{
-							graphics.DrawLine(pen, array[pointIndex], array[pointIndex + 1]);
+							graphics.DrawLine(pen, pagePoints[pointIndex], pagePoints[pointIndex + 1]);
 						}
 					}
 				}

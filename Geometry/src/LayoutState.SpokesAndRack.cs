@@ -34,26 +34,26 @@ namespace Geometry
             double outerRadius = radius;
             double angle = 360.0 / count;
             Line2 line = new Line2(new Point3D(0.0, spokeWidth / 2.0, 0.0), new Point3D(10.0, spokeWidth / 2.0, 0.0));
-            Point3D[] array = line.IntersectCircle(point3D, innerRadius);
-            Point3D[] array2 = line.IntersectCircle(point3D, outerRadius);
+            Point3D[] upperInnerHits = line.IntersectCircle(point3D, innerRadius);
+            Point3D[] upperOuterHits = line.IntersectCircle(point3D, outerRadius);
             Line2 line2 = new Line2(new Point3D(0.0, 0.0 - spokeWidth / 2.0, 0.0), new Point3D(10.0, 0.0 - spokeWidth / 2.0, 0.0));
-            Point3D[] array3 = line2.IntersectCircle(point3D, innerRadius);
-            Point3D[] array4 = line2.IntersectCircle(point3D, outerRadius);
+            Point3D[] lowerInnerHits = line2.IntersectCircle(point3D, innerRadius);
+            Point3D[] lowerOuterHits = line2.IntersectCircle(point3D, outerRadius);
             // Both edge lines must cross both circles twice. Otherwise nothing is drawn and the
             // list is empty.
-            if (array.Length != 2 || array2.Length != 2)
+            if (upperInnerHits.Length != 2 || upperOuterHits.Length != 2)
             {
                 this.EndUpdate();
                 return list;
             }
             // Of the two crossings, the one with positive X is kept, which is the side facing the
             // first spoke.
-            Point3D point3D4 = (CoordinateReader.ReadPointX(ref array[0], 845, 810) > 0.0) ? array[0] : array[1];
-            Point3D point3D5 = (CoordinateReader.ReadPointX(ref array2[0], 393, 494) > 0.0) ? array2[0] : array2[1];
+            Point3D point3D4 = (CoordinateReader.ReadPointX(ref upperInnerHits[0], 845, 810) > 0.0) ? upperInnerHits[0] : upperInnerHits[1];
+            Point3D point3D5 = (CoordinateReader.ReadPointX(ref upperOuterHits[0], 393, 494) > 0.0) ? upperOuterHits[0] : upperOuterHits[1];
             // The lower edge points are turned one step further, so each arc and line pair spans
             // the gap between one spoke's upper edge and the next spoke's lower edge.
-            Point3D point3D6 = PointMath.Rotate(point3D, angle, (CoordinateReader.ReadPointX(ref array3[0], 828, 859) > 0.0) ? array3[0] : array3[1]);
-            Point3D point3D7 = PointMath.Rotate(point3D, angle, (CoordinateReader.ReadPointX(ref array4[0], 547, 580) > 0.0) ? array4[0] : array4[1]);
+            Point3D point3D6 = PointMath.Rotate(point3D, angle, (CoordinateReader.ReadPointX(ref lowerInnerHits[0], 828, 859) > 0.0) ? lowerInnerHits[0] : lowerInnerHits[1]);
+            Point3D point3D7 = PointMath.Rotate(point3D, angle, (CoordinateReader.ReadPointX(ref lowerOuterHits[0], 547, 580) > 0.0) ? lowerOuterHits[0] : lowerOuterHits[1]);
             Shape2 item = this.AddPolygon(point3D4, point3D6, point3D, false);
             Shape2 item2 = this.AddPolygon(point3D5, point3D7, point3D, false);
             Shape2 item3 = this.AddLineBetween(point3D4, point3D5);
@@ -135,7 +135,7 @@ namespace Geometry
             }
             list.Add(point3D8);
             double pitch = (double)Math.PI * toothModule;
-            List<Point3D> list2 = new List<Point3D>();
+            List<Point3D> toothCopies = new List<Point3D>();
             // Copies are taken from the single-tooth list before the copies are appended, so each
             // copy is shifted only once.
             for (int i = 1; i < teethCount; i++)
@@ -143,10 +143,10 @@ namespace Geometry
                 foreach (Point3D item in list)
                 {
                     Point3D point = item;
-                    list2.Add(new Point3D(CoordinateReader.ReadPointX(ref point, 27, 124) + (double)i * pitch, MainWindow.ReadPointY(ref point, 48, 30), 0.0));
+                    toothCopies.Add(new Point3D(CoordinateReader.ReadPointX(ref point, 27, 124) + (double)i * pitch, MainWindow.ReadPointY(ref point, 48, 30), 0.0));
                 }
             }
-            list.AddRange(list2);
+            list.AddRange(toothCopies);
             // A positive offset lifts every point and closes the outline down to y = 0 and back to
             // the first point. Otherwise the polyline stays open at the base.
             if (offset > 0.0)

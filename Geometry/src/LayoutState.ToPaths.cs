@@ -15,7 +15,7 @@ namespace Geometry
 			System.Collections.Generic.List<Shape2> item = new System.Collections.Generic.List<Shape2>(source);
 			System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> list = this.SplitIntoChains(item);
 			System.Collections.Generic.List<SegmentPath> item2 = PolygonClipper.SimplifyShapes(this.CollectPolygons(list));
-			System.Collections.Generic.List<Shape2> list2 = this.FlattenContours(item2);
+			System.Collections.Generic.List<Shape2> mergedShapes = this.FlattenContours(item2);
 			// The selection is cleared before the source chains are removed, so no removed shape
 			// stays selected.
 			this.ClearSelection();
@@ -23,7 +23,7 @@ namespace Geometry
 			{
 				this.RemoveShapes(item3);
 			}
-			foreach (Shape2 current in list2)
+			foreach (Shape2 current in mergedShapes)
 			{
 				current.Color(this.GetRenderer().GetColor());
 				current.Commit();
@@ -31,29 +31,29 @@ namespace Geometry
 			}
 			// Sorting uses 0.01 in millimetres and 0.001 in any other unit, so endpoints closer
 			// than that count as touching.
-			this.SortWithinTolerance(list2, this.GetUnitScale(), true);
+			this.SortWithinTolerance(mergedShapes, this.GetUnitScale(), true);
 			this.EndUpdate();
-			return list2;
+			return mergedShapes;
 		}
 
 		public override System.Collections.Generic.List<Shape2> TransformMerged(System.Collections.Generic.List<Shape2> source)
 		{
 			this.BeginUpdate();
 			System.Collections.Generic.List<Shape2> list = new System.Collections.Generic.List<Shape2>(source);
-			System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> list2 = this.SplitIntoChains(list);
-			System.Collections.Generic.List<SegmentPath> list3 = this.CollectPolygons(list2);
+			System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> chains = this.SplitIntoChains(list);
+			System.Collections.Generic.List<SegmentPath> polygons = this.CollectPolygons(chains);
 			// Unlike Transform, the polygons are normalized rather than simplified.
-			list3 = PolygonClipper.NormalizeShapes(list3);
+			polygons = PolygonClipper.NormalizeShapes(polygons);
 			this.ClearSelection();
-			System.Collections.Generic.List<Shape2> list4 = new System.Collections.Generic.List<Shape2>();
+			System.Collections.Generic.List<Shape2> convertedShapes = new System.Collections.Generic.List<Shape2>();
 			// For each normalized path, its converted shapes are added to the result and are
 			// styled and sorted per path. Every source chain is removed again on
 			// each pass.
-			foreach (SegmentPath current in list3)
+			foreach (SegmentPath current in polygons)
 			{
 				System.Collections.Generic.List<Shape2> collection = this.ConvertContour(current);
-				list4.AddRange(collection);
-				foreach (System.Collections.Generic.List<Shape2> current2 in list2)
+				convertedShapes.AddRange(collection);
+				foreach (System.Collections.Generic.List<Shape2> current2 in chains)
 				{
 					this.RemoveShapes(current2);
 				}
@@ -66,7 +66,7 @@ namespace Geometry
 				this.SortWithinTolerance(collection, this.GetUnitScale(), true);
 			}
 			this.EndUpdate();
-			return list4;
+			return convertedShapes;
 		}
 
 		public System.Collections.Generic.List<Shape2> ExtractShapes()
@@ -79,22 +79,22 @@ namespace Geometry
 			this.BeginUpdate();
 			System.Collections.Generic.List<Shape2> item = new System.Collections.Generic.List<Shape2>(source);
 			System.Collections.Generic.List<System.Collections.Generic.List<Shape2>> list = this.SplitIntoChains(item);
-			System.Collections.Generic.List<SegmentPath> list2 = this.CollectPolygons(list);
-			System.Collections.Generic.List<Shape2> list3 = this.FlattenContours(list2);
+			System.Collections.Generic.List<SegmentPath> polygons = this.CollectPolygons(list);
+			System.Collections.Generic.List<Shape2> extractedShapes = this.FlattenContours(polygons);
 			this.ClearSelection();
 			foreach (System.Collections.Generic.List<Shape2> item2 in list)
 			{
 				this.RemoveShapes(item2);
 			}
-			foreach (Shape2 current in list3)
+			foreach (Shape2 current in extractedShapes)
 			{
 				current.Color(this.GetRenderer().GetColor());
 				current.Commit();
 				current.Renderer(this.GetRenderer());
 			}
-			this.SortWithinTolerance(list3, this.GetUnitScale(), true);
+			this.SortWithinTolerance(extractedShapes, this.GetUnitScale(), true);
 			this.EndUpdate();
-			return list3;
+			return extractedShapes;
 		}
 
 		/// <summary>
