@@ -97,18 +97,18 @@ namespace Geometry
 			this.color = SettingsStore2.FieldAccessor.GetColor(StringDecoder.DecodeString2(1906432527), BufferBase.ResolveNamedColor(720, 690));
 			// Two vertices per stored pair, so 3 pairs give a 6-entry array, written in pair order
 			// as start then end.
-			ColoredVertex[] array = new ColoredVertex[this.pointPairs.Count * 2];
+			ColoredVertex[] vertices = new ColoredVertex[this.pointPairs.Count * 2];
 			int vertexIndex = 0;
 			for (int pairIndex = 0; pairIndex < this.pointPairs.Count; pairIndex++)
 			{
-				array[vertexIndex++] = new ColoredVertex(this.pointPairs[pairIndex][0], this.color);
-				array[vertexIndex++] = new ColoredVertex(this.pointPairs[pairIndex][1], this.color);
+				vertices[vertexIndex++] = new ColoredVertex(this.pointPairs[pairIndex][0], this.color);
+				vertices[vertexIndex++] = new ColoredVertex(this.pointPairs[pairIndex][1], this.color);
 				// Only pairs whose points differ get a CachedArcs entry, so arcs can be shorter
 				// than pointPairs.
 				this.AddSegment(this.pointPairs[pairIndex][0], this.pointPairs[pairIndex][1]);
 			}
-			this.mesh = this.manager.CreatePointMesh(array.Length, this.manager.Context.VertexFormat, true);
-			this.manager.SetVertexData<ColoredVertex>(this.mesh, array);
+			this.mesh = this.manager.CreatePointMesh(vertices.Length, this.manager.Context.VertexFormat, true);
+			this.manager.SetVertexData<ColoredVertex>(this.mesh, vertices);
 			this.uploaded = true;
 		}
 

@@ -363,9 +363,9 @@ namespace Geometry
 		public override List<List<Edge>> GetStrokeGroups()
 		{
 			List<List<Edge>> list = new List<List<Edge>>();
-			List<Edge> list2 = new List<Edge>();
-			list.Add(list2);
-			list2.Add(new Edge(VectorMath.ToPoint(this.Points[0]), VectorMath.ToPoint(this.Points[1])));
+			List<Edge> edges = new List<Edge>();
+			list.Add(edges);
+			edges.Add(new Edge(VectorMath.ToPoint(this.Points[0]), VectorMath.ToPoint(this.Points[1])));
 			return list;
 		}
 

@@ -105,15 +105,15 @@ namespace Geometry
 				{
 					continue;
 				}
-				Vector3[] array = new Vector3[list.Count];
+				Vector3[] strip = new Vector3[list.Count];
 				int pointIndex = 0;
 				foreach (Point3D point3D in list)
 				{
 					// Z is negated when moving into the drawing space, e.g. a point (1, 2, 5)
 					// becomes (1, 2, -5).
-					array[pointIndex++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
+					strip[pointIndex++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
 				}
-				rebuilt.Add(array);
+				rebuilt.Add(strip);
 			}
 			lock (this)
 			{
@@ -154,16 +154,16 @@ namespace Geometry
 			{
 				return;
 			}
-			Vector3[] array = new Vector3[list.Count];
+			Vector3[] strip = new Vector3[list.Count];
 			int pointIndex = 0;
 			foreach (Point3D point3D in list)
 			{
-				array[pointIndex++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
+				strip[pointIndex++] = new Vector3((float)point3D.X, (float)point3D.Y, (float)(-(float)point3D.Z));
 			}
 			// The strip list is locked because drawing iterates it under the same lock.
 			lock (this)
 			{
-				this.lines.Add(array);
+				this.lines.Add(strip);
 			}
 		}
 
@@ -180,30 +180,30 @@ namespace Geometry
 
 		protected override object CreateInstance(bool initialize)
 		{
-			MeshBody obj = new MeshBody(StringDecoder.DecodeString5(1122166639), this.Context, initialize);
-			obj.loaded = this.loaded;
+			MeshBody copy = new MeshBody(StringDecoder.DecodeString5(1122166639), this.Context, initialize);
+			copy.loaded = this.loaded;
 			foreach (Vector3[] array in this.lines)
 			{
 				// Arrays are cloned so the copy and the source never share point storage.
-				obj.lines.Add((Vector3[])array.Clone());
+				copy.lines.Add((Vector3[])array.Clone());
 			}
-			obj.contours.AddRange(PanelExtensions.CopyPanels(this.contours));
-			return obj;
+			copy.contours.AddRange(PanelExtensions.CopyPanels(this.contours));
+			return copy;
 		}
 
 		protected override void OnCopied(Shape2 source)
 		{
-			MeshBody obj2 = (MeshBody)source;
-			this.loaded = obj2.loaded;
+			MeshBody sourceBody = (MeshBody)source;
+			this.loaded = sourceBody.loaded;
 			lock (this)
 			{
 				this.lines.Clear();
-				foreach (Vector3[] array in obj2.lines)
+				foreach (Vector3[] array in sourceBody.lines)
 				{
 					this.lines.Add((Vector3[])array.Clone());
 				}
 				this.contours.Clear();
-				this.contours.AddRange(PanelExtensions.CopyPanels(obj2.contours));
+				this.contours.AddRange(PanelExtensions.CopyPanels(sourceBody.contours));
 			}
 			base.OnCopied(source);
 		}

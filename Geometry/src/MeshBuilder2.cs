@@ -125,7 +125,7 @@ namespace Geometry
 					// The first strip runs around the four corners at Y and closes back at the
 					// start. It then runs up to Y+SizeY and back down at Z+SizeZ. That is 8
 					// points, whose consecutive pairs give 7 edges.
-					ColoredVertex[] array = new ColoredVertex[]
+					ColoredVertex[] firstStrip = new ColoredVertex[]
 					{
 						new ColoredVertex(new Point3D(bounds.X, bounds.Y, bounds.Z), color),
 						new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z), color),
@@ -138,8 +138,8 @@ namespace Geometry
 					};
 					// The vertex count always equals array.Length (8), so the mesh and its data
 					// stay the same size.
-					item.Model = builder.Target.CreatePointMesh(array.Length, manager.Context.VertexFormat, true);
-					builder.Target.SetVertexData<ColoredVertex>(item.Model, array);
+					item.Model = builder.Target.CreatePointMesh(firstStrip.Length, manager.Context.VertexFormat, true);
+					builder.Target.SetVertexData<ColoredVertex>(item.Model, firstStrip);
 				}
 				{
 					ItemPresenter item4 = new ItemPresenter(manager);
@@ -148,7 +148,7 @@ namespace Geometry
 					// The second strip covers the X+SizeX face and the remaining top edges.
 					// Together with the first strip, all 12 edges of the box are drawn. A single
 					// strip cannot trace every edge of a box once, so two parts are used.
-					ColoredVertex[] array4 = new ColoredVertex[]
+					ColoredVertex[] secondStrip = new ColoredVertex[]
 					{
 						new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), color),
 						new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z + bounds.SizeZ), color),
@@ -159,8 +159,8 @@ namespace Geometry
 						new ColoredVertex(new Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z), color),
 						new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y + bounds.SizeY, bounds.Z), color)
 					};
-					item4.Model = builder.Target.CreatePointMesh(array4.Length, manager.Context.VertexFormat, true);
-					builder.Target.SetVertexData<ColoredVertex>(item4.Model, array4);
+					item4.Model = builder.Target.CreatePointMesh(secondStrip.Length, manager.Context.VertexFormat, true);
+					builder.Target.SetVertexData<ColoredVertex>(item4.Model, secondStrip);
 				}
 				return builder;
 			}
@@ -177,7 +177,7 @@ namespace Geometry
 				// than smoothed across edges. Each face repeats its third corner and its first
 				// corner, giving two triangles without an index buffer. For example, the face at Y
 				// is made of (X,Z), (X+SX,Z), (X+SX,Z+SZ) and then (X+SX,Z+SZ), (X,Z+SZ), (X,Z).
-				ColoredLine[] array2 = new ColoredLine[]
+				ColoredLine[] shadedVertices = new ColoredLine[]
 				{
 					new ColoredLine(new Point3D(bounds.X, bounds.Y, bounds.Z), new Point3D(0.0, -1.0, 0.0), color),
 					new ColoredLine(new Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z), new Point3D(0.0, -1.0, 0.0), color),
@@ -218,8 +218,8 @@ namespace Geometry
 				};
 				// The mesh is sized from array2.Length (36), matching the data written on the next
 				// line.
-				item2.Model = builder.Target.CreateFanMesh(array2.Length, manager.Context.VertexFormat, true);
-				builder.Target.SetVertexData<ColoredLine>(item2.Model, array2);
+				item2.Model = builder.Target.CreateFanMesh(shadedVertices.Length, manager.Context.VertexFormat, true);
+				builder.Target.SetVertexData<ColoredLine>(item2.Model, shadedVertices);
 			}
 			bool isFlat = shape == MeshPart.Flat;
 			if (isFlat)
@@ -230,7 +230,7 @@ namespace Geometry
 				// The corners are the same as in the Shaded array and in the same order, but
 				// without normals. If the corner order changes in one array, it should change in
 				// both.
-				ColoredVertex[] array3 = new ColoredVertex[]
+				ColoredVertex[] flatVertices = new ColoredVertex[]
 				{
 					new ColoredVertex(new Point3D(bounds.X, bounds.Y, bounds.Z), color),
 					new ColoredVertex(new Point3D(bounds.X + bounds.SizeX, bounds.Y, bounds.Z), color),
@@ -271,8 +271,8 @@ namespace Geometry
 				};
 				// The mesh is sized from array3.Length (36). Changing the array length changes the
 				// buffer size with it.
-				item3.Model = builder.Target.CreatePointMesh(array3.Length, manager.Context.VertexFormat, true);
-				builder.Target.SetVertexData<ColoredVertex>(item3.Model, array3);
+				item3.Model = builder.Target.CreatePointMesh(flatVertices.Length, manager.Context.VertexFormat, true);
+				builder.Target.SetVertexData<ColoredVertex>(item3.Model, flatVertices);
 			}
 			return builder;
 		}

@@ -389,7 +389,7 @@ namespace Geometry
 			_hasBoundingRectangles = false;
 			_hasSecondCut = false;
 			_hasPlane = false;
-			Point3D[] array = new Point3D[0];
+			Point3D[] cutPoints = new Point3D[0];
 			double distanceP1 = CurveGeometry.ProjectedDistance(_P1, origin, normal, offset);
 			double distanceP2 = CurveGeometry.ProjectedDistance(_P2, origin, normal, offset);
 			double distanceP3 = CurveGeometry.ProjectedDistance(_P3, origin, normal, offset);
@@ -398,8 +398,8 @@ namespace Geometry
 			// as a side of its own and can mark an edge as cut.
 			if (Math.Sign(distanceP1) != Math.Sign(distanceP2))
 			{
-				array = new Point3D[2];
-				if (CurveGeometry.IntersectLines(origin, normal, _P1, _P2, ref array[0]) != CurveGeometry.IntersectionKind.Intersection)
+				cutPoints = new Point3D[2];
+				if (CurveGeometry.IntersectLines(origin, normal, _P1, _P2, ref cutPoints[0]) != CurveGeometry.IntersectionKind.Intersection)
 				{
 					return new Point3D[0];
 				}
@@ -410,7 +410,7 @@ namespace Geometry
 			{
 				if (firstCutFound)
 				{
-					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[1]) != CurveGeometry.IntersectionKind.Intersection)
+					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref cutPoints[1]) != CurveGeometry.IntersectionKind.Intersection)
 					{
 						return new Point3D[0];
 					}
@@ -418,8 +418,8 @@ namespace Geometry
 				}
 				else
 				{
-					array = new Point3D[2];
-					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref array[0]) != CurveGeometry.IntersectionKind.Intersection)
+					cutPoints = new Point3D[2];
+					if (CurveGeometry.IntersectLines(origin, normal, _P1, _P3, ref cutPoints[0]) != CurveGeometry.IntersectionKind.Intersection)
 					{
 						return new Point3D[0];
 					}
@@ -428,7 +428,7 @@ namespace Geometry
 			}
 			if (Math.Sign(distanceP3) != Math.Sign(distanceP2))
 			{
-				if (CurveGeometry.IntersectLines(origin, normal, _P3, _P2, ref array[1]) != CurveGeometry.IntersectionKind.Intersection)
+				if (CurveGeometry.IntersectLines(origin, normal, _P3, _P2, ref cutPoints[1]) != CurveGeometry.IntersectionKind.Intersection)
 				{
 					return new Point3D[0];
 				}
@@ -436,16 +436,16 @@ namespace Geometry
 			}
 			if (!split)
 			{
-				return array;
+				return cutPoints;
 			}
-			if (array.Length <= 0)
+			if (cutPoints.Length <= 0)
 			{
 				_tri2 = new MeshFace[0];
 				_subFacesA = new MeshFace[0];
-				return array;
+				return cutPoints;
 			}
 			List<Point3D> list = new List<Point3D>();
-			List<Point3D> list2 = new List<Point3D>();
+			List<Point3D> positiveSideCorners = new List<Point3D>();
 			// Each corner is sorted by side using the offset from PointMath.LengthOf(normal), not the
 			// caller's offset. Each side gets either one corner, which makes one triangle, or two
 			// corners, which make a quad split into two triangles.
@@ -455,7 +455,7 @@ namespace Geometry
 			}
 			else
 			{
-				list2.Add(_P1);
+				positiveSideCorners.Add(_P1);
 			}
 			if (CurveGeometry.ProjectedDistance(_P2, origin, normal, PointMath.LengthOf(normal)) < 0.0)
 			{
@@ -463,7 +463,7 @@ namespace Geometry
 			}
 			else
 			{
-				list2.Add(_P2);
+				positiveSideCorners.Add(_P2);
 			}
 			if (CurveGeometry.ProjectedDistance(_P3, origin, normal, PointMath.LengthOf(normal)) < 0.0)
 			{
@@ -471,9 +471,9 @@ namespace Geometry
 			}
 			else
 			{
-				list2.Add(_P3);
+				positiveSideCorners.Add(_P3);
 			}
-			if (list2.Count == 1)
+			if (positiveSideCorners.Count == 1)
 			{
 				_tri2 = new MeshFace[0];
 				// The corner order depends on which pair of edges was cut. It is chosen so every
@@ -482,14 +482,14 @@ namespace Geometry
 				{
 					_tri2 = new MeshFace[1]
 					{
-						new MeshFace(array[0], array[1], list2[0], _P4)
+						new MeshFace(cutPoints[0], cutPoints[1], positiveSideCorners[0], _P4)
 					};
 				}
 				else
 				{
 					_tri2 = new MeshFace[1]
 					{
-						new MeshFace(array[0], list2[0], array[1], _P4)
+						new MeshFace(cutPoints[0], positiveSideCorners[0], cutPoints[1], _P4)
 					};
 				}
 			}
@@ -498,18 +498,18 @@ namespace Geometry
 				_tri2 = new MeshFace[2];
 				if (_hasBoundingBoxes && _hasSecondCut)
 				{
-					_tri2[0] = new MeshFace(array[0], _P2, _P3, _P4);
-					_tri2[1] = new MeshFace(array[0], _P3, array[1], _P4);
+					_tri2[0] = new MeshFace(cutPoints[0], _P2, _P3, _P4);
+					_tri2[1] = new MeshFace(cutPoints[0], _P3, cutPoints[1], _P4);
 				}
 				else if (_hasBoundingBoxes && _hasPlane)
 				{
-					_tri2[0] = new MeshFace(array[0], _P3, _P1, _P4);
-					_tri2[1] = new MeshFace(array[0], array[1], _P3, _P4);
+					_tri2[0] = new MeshFace(cutPoints[0], _P3, _P1, _P4);
+					_tri2[1] = new MeshFace(cutPoints[0], cutPoints[1], _P3, _P4);
 				}
 				else
 				{
-					_tri2[0] = new MeshFace(array[0], _P1, _P2, _P4);
-					_tri2[1] = new MeshFace(array[0], _P2, array[1], _P4);
+					_tri2[0] = new MeshFace(cutPoints[0], _P1, _P2, _P4);
+					_tri2[1] = new MeshFace(cutPoints[0], _P2, cutPoints[1], _P4);
 				}
 			}
 			if (list.Count == 1)
@@ -518,14 +518,14 @@ namespace Geometry
 				{
 					_subFacesA = new MeshFace[1]
 					{
-						new MeshFace(list[0], array[0], array[1], _P4)
+						new MeshFace(list[0], cutPoints[0], cutPoints[1], _P4)
 					};
 				}
 				else
 				{
 					_subFacesA = new MeshFace[1]
 					{
-						new MeshFace(list[0], array[1], array[0], _P4)
+						new MeshFace(list[0], cutPoints[1], cutPoints[0], _P4)
 					};
 				}
 			}
@@ -534,21 +534,21 @@ namespace Geometry
 				_subFacesA = new MeshFace[2];
 				if (_hasBoundingBoxes && _hasSecondCut)
 				{
-					_subFacesA[0] = new MeshFace(array[0], _P2, _P3, _P4);
-					_subFacesA[1] = new MeshFace(array[0], _P3, array[1], _P4);
+					_subFacesA[0] = new MeshFace(cutPoints[0], _P2, _P3, _P4);
+					_subFacesA[1] = new MeshFace(cutPoints[0], _P3, cutPoints[1], _P4);
 				}
 				else if (_hasBoundingBoxes && _hasPlane)
 				{
-					_subFacesA[0] = new MeshFace(array[0], _P3, _P1, _P4);
-					_subFacesA[1] = new MeshFace(array[0], array[1], _P3, _P4);
+					_subFacesA[0] = new MeshFace(cutPoints[0], _P3, _P1, _P4);
+					_subFacesA[1] = new MeshFace(cutPoints[0], cutPoints[1], _P3, _P4);
 				}
 				else
 				{
-					_subFacesA[0] = new MeshFace(array[0], _P1, _P2, _P4);
-					_subFacesA[1] = new MeshFace(array[0], _P2, array[1], _P4);
+					_subFacesA[0] = new MeshFace(cutPoints[0], _P1, _P2, _P4);
+					_subFacesA[1] = new MeshFace(cutPoints[0], _P2, cutPoints[1], _P4);
 				}
 			}
-			return array;
+			return cutPoints;
 		}
 
 		/// <summary>

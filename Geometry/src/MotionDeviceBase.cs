@@ -240,8 +240,8 @@ namespace Geometry
 		{
 			// Targets change only when the controller accepts the move. Positions longer than
 			// axisCount overflow axisTargets.
-			System.Boolean b = this.motion.MoveAxes(mode, positions, feed);
-			if (b)
+			System.Boolean accepted = this.motion.MoveAxes(mode, positions, feed);
+			if (accepted)
 			{
 				// Absolute mode replaces targets; relative mode adds deltas, for example target
 				// 100 plus move 25 becomes 125.
@@ -265,7 +265,7 @@ namespace Geometry
 					this.lastValue = feed;
 				}
 			}
-			return b;
+			return accepted;
 		}
 		public void FlushDevice()
 		{

@@ -205,9 +205,9 @@ namespace Geometry
             Close();
         }
 
-        internal static void CopyListTo(ArrayList list, Array array, int index, int key1, int key2)
+        internal static void CopyListTo(ArrayList list, Array destination, int index, int key1, int key2)
         {
-            list.CopyTo(array, index);
+            list.CopyTo(destination, index);
         }
 
         internal static double GetVectorY(ref Vector vector, int key1, int key2)

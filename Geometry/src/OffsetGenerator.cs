@@ -212,38 +212,38 @@ namespace Geometry
                 {
                     previousEdge = new Arc2(previousLeftStart, previousLeftEnd, null);
                     currentEdge = new Arc2(leftStart, leftEnd, null);
-                    Point3D[] array = previousEdge.IntersectWith(currentEdge);
-                    if (array.Length > 0)
+                    Point3D[] crossings = previousEdge.IntersectWith(currentEdge);
+                    if (crossings.Length > 0)
                     {
-                        if (PointMath.Distance(previousLeftEnd, array[0]) < limit)
+                        if (PointMath.Distance(previousLeftEnd, crossings[0]) < limit)
                         {
                             // A filler is added only when the crossing lies outside at least one
                             // edge, meaning the two bands leave a gap there.
-                            if (!previousEdge.ContainsPoint(array[0]) || !currentEdge.ContainsPoint(array[0]))
+                            if (!previousEdge.ContainsPoint(crossings[0]) || !currentEdge.ContainsPoint(crossings[0]))
                             {
                                 points.Add(previousLeftEnd);
-                                points.Add(array[0]);
+                                points.Add(crossings[0]);
                                 points.Add(segment.StartPoint);
                                 points.Add(leftStart);
-                                points.Add(array[0]);
+                                points.Add(crossings[0]);
                                 points.Add(segment.StartPoint);
                             }
                         }
                     }
                     previousEdge = new Arc2(previousRightStart, previousRightEnd, null);
                     currentEdge = new Arc2(rightStart, rightEnd, null);
-                    array = previousEdge.IntersectWith(currentEdge);
-                    if (array.Length > 0)
+                    crossings = previousEdge.IntersectWith(currentEdge);
+                    if (crossings.Length > 0)
                     {
-                        if (PointMath.Distance(previousRightEnd, array[0]) < limit)
+                        if (PointMath.Distance(previousRightEnd, crossings[0]) < limit)
                         {
-                            if (!previousEdge.ContainsPoint(array[0]) || !currentEdge.ContainsPoint(array[0]))
+                            if (!previousEdge.ContainsPoint(crossings[0]) || !currentEdge.ContainsPoint(crossings[0]))
                             {
                                 points.Add(previousRightEnd);
-                                points.Add(array[0]);
+                                points.Add(crossings[0]);
                                 points.Add(segment.StartPoint);
                                 points.Add(rightStart);
-                                points.Add(array[0]);
+                                points.Add(crossings[0]);
                                 points.Add(segment.StartPoint);
                             }
                         }

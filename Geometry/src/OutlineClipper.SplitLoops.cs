@@ -47,15 +47,15 @@ namespace Geometry
 
                 contour.ResetGeometry();
                 System.Windows.Rect rect = contour.Bounds;
-                LinkedList<LinkedListNode<ArcSegment>> list2 = new LinkedList<LinkedListNode<ArcSegment>>();
+                LinkedList<LinkedListNode<ArcSegment>> sweepList = new LinkedList<LinkedListNode<ArcSegment>>();
 
-                list2.AddLast(contour.First);
+                sweepList.AddLast(contour.First);
 
                 LinkedListNode<ArcSegment> item = contour.First.Next;
 
                 while (item != null)
                 {
-                    LinkedListNode<LinkedListNode<ArcSegment>> node = list2.First;
+                    LinkedListNode<LinkedListNode<ArcSegment>> node = sweepList.First;
                     bool inserted = false;
 
                     while (node != null)
@@ -68,11 +68,11 @@ namespace Geometry
                         if (NodeComparer.GetRectX(ref nodeBounds, 340, 358) > NodeComparer.GetRectX(ref itemBounds, 247, 197))
                         {
                             inserted = true;
-                            list2.AddBefore(node, item);
+                            sweepList.AddBefore(node, item);
                             // Setting the cursor to the last node makes the following node.Next
                             // null, which ends the scan once the item has been inserted, so each
                             // segment goes into the sweep list exactly once.
-                            node = list2.Last;
+                            node = sweepList.Last;
                         }
 
                         node = node.Next;
@@ -80,7 +80,7 @@ namespace Geometry
 
                     if (!inserted)
                     {
-                        list2.AddLast(item);
+                        sweepList.AddLast(item);
                     }
 
                     item = item.Next;
@@ -89,14 +89,14 @@ namespace Geometry
                 ControlHelpers.Initialize();
                 bool keepSweeping = true;
                 double yd = TimelineView.GetRectDimension(ref rect, 456, 510);
-                List<LinkedListNode<ArcSegment>> list3 = new List<LinkedListNode<ArcSegment>>();
+                List<LinkedListNode<ArcSegment>> activeSegments = new List<LinkedListNode<ArcSegment>>();
                 bool contourSplit = false;
 
                 while (keepSweeping && !this.CancelRequested)
                 {
-                    list3.Clear();
+                    activeSegments.Clear();
 
-                    for (LinkedListNode<LinkedListNode<ArcSegment>> node = list2.First; node != null; node = node.Next)
+                    for (LinkedListNode<LinkedListNode<ArcSegment>> node = sweepList.First; node != null; node = node.Next)
                     {
                         System.Windows.Rect bounds = node.Value.Value.GetBounds();
                         // A segment is active when the scan line yd falls between its X value and
@@ -106,7 +106,7 @@ namespace Geometry
                             System.Windows.Rect bounds2 = node.Value.Value.GetBounds();
                             if (yd <= RectExtents.GetRight(ref bounds2, 103, 47))
                             {
-                                list3.Add(node.Value);
+                                activeSegments.Add(node.Value);
                             }
                         }
                         else
@@ -119,14 +119,14 @@ namespace Geometry
 
                     bool madeProgress = false;
 
-                    for (int k = 0; k < list3.Count && !madeProgress && !contourSplit && !this.CancelRequested; k++)
+                    for (int k = 0; k < activeSegments.Count && !madeProgress && !contourSplit && !this.CancelRequested; k++)
                     {
-                        LinkedListNode<ArcSegment> node4 = list3[k];
+                        LinkedListNode<ArcSegment> node4 = activeSegments[k];
                         ArcSegment gx = node4.Value;
 
-                        for (int m = k + 1; m < list3.Count && !madeProgress && !this.CancelRequested; m++)
+                        for (int m = k + 1; m < activeSegments.Count && !madeProgress && !this.CancelRequested; m++)
                         {
-                            LinkedListNode<ArcSegment> node5 = list3[m];
+                            LinkedListNode<ArcSegment> node5 = activeSegments[m];
                             ArcSegment gy = node5.Value;
 
                             if (Point3DExtensions.Distance3D(gx.GetEndPoint(), gy.GetEndPoint()) < CurveGeometry.Tolerance)
@@ -246,7 +246,7 @@ namespace Geometry
                     // the sweep ends.
                     if (!madeProgress)
                     {
-                        for (LinkedListNode<LinkedListNode<ArcSegment>> node = list2.First; node != null; node = node.Next)
+                        for (LinkedListNode<LinkedListNode<ArcSegment>> node = sweepList.First; node != null; node = node.Next)
                         {
                             System.Windows.Rect bounds = node.Value.Value.GetBounds();
                             if (NodeComparer.GetRectX(ref bounds, 538, 552) > yd)

@@ -138,12 +138,12 @@ namespace Geometry
                 {
                     this.AddRow(i);
                 }
-                int[] array = this.source.GetOutlineIndices();
+                int[] outlineIndices = this.source.GetOutlineIndices();
                 // Outline indices stay in the panel but are hidden, so row indices still match
                 // source indices.
-                for (int j = 0; j < array.Length; j++)
+                for (int j = 0; j < outlineIndices.Length; j++)
                 {
-                    this.PageView.HideItem(array[j]);
+                    this.PageView.HideItem(outlineIndices[j]);
                 }
                 this.PageView.SetSelectedIndices(this.source.GetFaceIndices());
                 if (this.source is IScriptTarget)

@@ -16,9 +16,9 @@ namespace Geometry
 			return string.Format(StringDecoder.DecryptString4(1188681640), Id, Size, Payload, Label, Checksum);
 		}
 
-		internal static object CloneArray(System.Array array, int key1, int key2)
+		internal static object CloneArray(System.Array source, int key1, int key2)
 		{
-			return array.Clone();
+			return source.Clone();
 		}
 
 		internal static double ConvertToDouble(object value, System.IFormatProvider provider, int key1, int key2)

@@ -130,35 +130,35 @@ namespace Geometry
 		{
 			OnRendered();
 			List<PathNode> list = new List<PathNode>();
-			List<PathNode> list2 = new List<PathNode>();
-			List<Polygon2> list3 = new List<Polygon2>();
+			List<PathNode> createdNodes = new List<PathNode>();
+			List<Polygon2> outlines = new List<Polygon2>();
 			double z = 0.0;
 			foreach (PathNode node in items)
 			{
 				if (node.GetAnchor() == ShapeKind.Contour)
 				{
-					list3.AddRange(MeshExtensions.ProjectItems((node as ContourSet).GetViewBounds()));
+					outlines.AddRange(MeshExtensions.ProjectItems((node as ContourSet).GetViewBounds()));
 					list.Add(node);
 				}
 			}
 			// With no contour among the items nothing is removed or created and the selection is
 			// left as it was.
-			if (list3.Count == 0)
+			if (outlines.Count == 0)
 			{
-				return list2;
+				return createdNodes;
 			}
-			Point3D start = list3[0][0].GetStartPoint();
+			Point3D start = outlines[0][0].GetStartPoint();
 			// All outlines are flattened to Z = 0 for the 2D operation, so the Z of the first
 			// outline's start point is kept here and applied to every result; outlines at other
 			// heights end up on this one plane.
 			z = PageSummaryComparer.GetZ(ref start, 873, 772);
-			MeshExtensions.ApplyValueToAll(list3, 0.0);
+			MeshExtensions.ApplyValueToAll(outlines, 0.0);
 			// Overlapping outlines are merged into new outlines; each becomes its own contour
 			// object below.
-			list3 = OutlineClipper.CollectSegments(list3);
-			if (list3.Count > 0)
+			outlines = OutlineClipper.CollectSegments(outlines);
+			if (outlines.Count > 0)
 			{
-				foreach (Polygon2 item in list3)
+				foreach (Polygon2 item in outlines)
 				{
 					item.TransformSegments(z);
 					ContourSet assembly = new ContourSet(StringDecoder.DecodeString4(978986909), Style, true);
@@ -167,7 +167,7 @@ namespace Geometry
 					assembly.GetAnchor();
 					assembly.SetLoaded(true);
 					assembly.ApplyHostCanvas(ActiveChild);
-					list2.Add(assembly);
+					createdNodes.Add(assembly);
 				}
 			}
 			ClearSelection();
@@ -175,40 +175,40 @@ namespace Geometry
 			// operation yields no outline, so an empty result still deletes them.
 			RemoveItemsFrom(list);
 			OnMeasured();
-			return list2;
+			return createdNodes;
 		}
 
 		public override List<PathNode> FilterPrimitives(List<PathNode> items)
 		{
 			OnRendered();
 			List<PathNode> list = new List<PathNode>();
-			List<PathNode> list2 = new List<PathNode>();
-			List<Polygon2> list3 = new List<Polygon2>();
-			List<Polygon2> list4 = new List<Polygon2>();
+			List<PathNode> createdNodes = new List<PathNode>();
+			List<Polygon2> outlines = new List<Polygon2>();
+			List<Polygon2> baseOutlines = new List<Polygon2>();
 			double z = 0.0;
 			foreach (PathNode node in items)
 			{
 				if (node.GetAnchor() == ShapeKind.Contour)
 				{
-					list3.AddRange(MeshExtensions.ProjectItems((node as ContourSet).GetViewBounds()));
+					outlines.AddRange(MeshExtensions.ProjectItems((node as ContourSet).GetViewBounds()));
 					list.Add(node);
 				}
 			}
-			if (list3.Count == 0)
+			if (outlines.Count == 0)
 			{
-				return list2;
+				return createdNodes;
 			}
-			Point3D start = list3[0][0].GetStartPoint();
+			Point3D start = outlines[0][0].GetStartPoint();
 			z = PageSummaryComparer.GetZ(ref start, 521, 612);
-			MeshExtensions.ApplyValueToAll(list3, 0.0);
+			MeshExtensions.ApplyValueToAll(outlines, 0.0);
 			// Only the first outline is kept as the base; every other selected outline is cut away
 			// from it, so selection order decides which shape survives.
-			list4.Add(list3[0]);
-			list3.RemoveAt(0);
-			list3 = OutlineClipper.SubtractPolygons(list4, list3);
-			if (list3.Count > 0)
+			baseOutlines.Add(outlines[0]);
+			outlines.RemoveAt(0);
+			outlines = OutlineClipper.SubtractPolygons(baseOutlines, outlines);
+			if (outlines.Count > 0)
 			{
-				foreach (Polygon2 item in list3)
+				foreach (Polygon2 item in outlines)
 				{
 					item.TransformSegments(z);
 					ContourSet assembly = new ContourSet(StringDecoder.DecryptString2(920046895), Style, true);
@@ -217,43 +217,43 @@ namespace Geometry
 					assembly.GetAnchor();
 					assembly.SetLoaded(true);
 					assembly.ApplyHostCanvas(ActiveChild);
-					list2.Add(assembly);
+					createdNodes.Add(assembly);
 				}
 			}
 			ClearSelection();
 			RemoveItemsFrom(list);
 			OnMeasured();
-			return list2;
+			return createdNodes;
 		}
 
 		public override List<PathNode> FilterGroups(List<PathNode> items)
 		{
 			OnRendered();
 			List<PathNode> list = new List<PathNode>();
-			List<PathNode> list2 = new List<PathNode>();
-			List<Polygon2> list3 = new List<Polygon2>();
+			List<PathNode> createdNodes = new List<PathNode>();
+			List<Polygon2> outlines = new List<Polygon2>();
 			double z = 0.0;
 			foreach (PathNode node in items)
 			{
 				if (node.GetAnchor() == ShapeKind.Contour)
 				{
-					list3.AddRange(MeshExtensions.ProjectItems((node as ContourSet).GetViewBounds()));
+					outlines.AddRange(MeshExtensions.ProjectItems((node as ContourSet).GetViewBounds()));
 					list.Add(node);
 				}
 			}
-			if (list3.Count == 0)
+			if (outlines.Count == 0)
 			{
-				return list2;
+				return createdNodes;
 			}
-			Point3D start = list3[0][0].GetStartPoint();
+			Point3D start = outlines[0][0].GetStartPoint();
 			z = PageSummaryComparer.GetZ(ref start, 397, 480);
-			MeshExtensions.ApplyValueToAll(list3, 0.0);
+			MeshExtensions.ApplyValueToAll(outlines, 0.0);
 			// The same flatten, restore-Z and replace steps as the merge, but the outlines are
 			// only simplified rather than combined.
-			list3 = OutlineClipper.Simplify(list3);
-			if (list3.Count > 0)
+			outlines = OutlineClipper.Simplify(outlines);
+			if (outlines.Count > 0)
 			{
-				foreach (Polygon2 item in list3)
+				foreach (Polygon2 item in outlines)
 				{
 					item.TransformSegments(z);
 					ContourSet assembly = new ContourSet(StringDecoder.DecodeString2(417595552), Style, true);
@@ -262,13 +262,13 @@ namespace Geometry
 					assembly.GetAnchor();
 					assembly.SetLoaded(true);
 					assembly.ApplyHostCanvas(ActiveChild);
-					list2.Add(assembly);
+					createdNodes.Add(assembly);
 				}
 			}
 			ClearSelection();
 			RemoveItemsFrom(list);
 			OnMeasured();
-			return list2;
+			return createdNodes;
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Geometry
         public List<PathNode> BuildSurfaces(List<PathNode> nodes, Point3D origin, Point3D direction, double sliceHeight, bool capBottom, bool capTop, bool alignToBottom)
         {
             List<PathNode> list = new List<PathNode>();
-            List<PathNode> list2 = new List<PathNode>();
+            List<PathNode> slicedSources = new List<PathNode>();
             this.InvalidateMessage(DocumentManager.Catalog.GetString(StringDecoder.DecryptString4(1188681487)));
             int facetsUntilYield = 1000;
             int yieldInterval = 1000;
@@ -44,7 +44,7 @@ namespace Geometry
                     {
                         if (outputs.Count > 0)
                         {
-                            list2.Add(node);
+                            slicedSources.Add(node);
                             // Vertices within this distance of the bottom plane are snapped onto
                             // it, so split points land exactly on the plane before the containment
                             // test.
@@ -86,8 +86,8 @@ namespace Geometry
                                         // GetNearFacets and GetFarFacets, and the cut segment in
                                         // the returned array. Only the near pieces go on to the
                                         // top cut.
-                                        Point3D[] array = facet.Split(point3D2, v, Point3DExtensions.VectorLength(v), true);
-                                        if (array.Length >= 2 && facet.GetNearFacets() != null && facet.GetNearFacets().Length > 0)
+                                        Point3D[] bottomCut = facet.Split(point3D2, v, Point3DExtensions.VectorLength(v), true);
+                                        if (bottomCut.Length >= 2 && facet.GetNearFacets() != null && facet.GetNearFacets().Length > 0)
                                         {
                                             layer4.AddRange(facet.GetNearFacets());
                                             if (capBottom)
@@ -95,7 +95,7 @@ namespace Geometry
                                                 // Each bottom cut segment is gathered so BuildChains
                                                 // can join them into closed outlines for the bottom
                                                 // cap.
-                                                polygon.Add(new ArcSegment(array[0], array[1], null));
+                                                polygon.Add(new ArcSegment(bottomCut[0], bottomCut[1], null));
                                             }
                                         }
                                         else
@@ -150,16 +150,16 @@ namespace Geometry
                                     }
                                     else
                                     {
-                                        Point3D[] array2 = facet2.Split(point3D3, v, Point3DExtensions.VectorLength(v), true);
+                                        Point3D[] topCut = facet2.Split(point3D3, v, Point3DExtensions.VectorLength(v), true);
                                         // Only pieces on the far side of the top plane are kept. A
                                         // facet the plane does not cross and that is not inside
                                         // the rect is dropped.
-                                        if (array2.Length >= 2 && facet2.GetFarFacets() != null && facet2.GetFarFacets().Length > 0)
+                                        if (topCut.Length >= 2 && facet2.GetFarFacets() != null && facet2.GetFarFacets().Length > 0)
                                         {
                                             layer3.AddRange(facet2.GetFarFacets());
                                             if (capTop)
                                             {
-                                                polygon2.Add(new ArcSegment(array2[0], array2[1], null));
+                                                polygon2.Add(new ArcSegment(topCut[0], topCut[1], null));
                                             }
                                         }
                                     }
@@ -170,15 +170,15 @@ namespace Geometry
                                     }
                                 }
                             }
-                            List<Polygon2> list3 = new List<Polygon2>();
+                            List<Polygon2> capOutlines = new List<Polygon2>();
                             Layer2 layer5 = new Layer2();
                             if (capBottom)
                             {
                                 // The bottom cap vertices are passed as 0, 2, 1 and the top cap as
                                 // 0, 1, 2. The two caps wind in opposite orders, so they face
                                 // opposite ways.
-                                list3.AddRange(polygon.BuildChains());
-                                List<Point3D[]> triangles = MeshExtensions.BuildTriangles(list3);
+                                capOutlines.AddRange(polygon.BuildChains());
+                                List<Point3D[]> triangles = MeshExtensions.BuildTriangles(capOutlines);
                                 foreach (Point3D[] triangle in triangles)
                                 {
                                     layer5.Add(new Facet(triangle[0], triangle[2], triangle[1], direction));
@@ -194,10 +194,10 @@ namespace Geometry
                             {
                                 // list3 is reused and must be cleared, or the bottom outlines
                                 // would be triangulated again into the top cap.
-                                list3.Clear();
-                                list3.AddRange(polygon2.BuildChains());
+                                capOutlines.Clear();
+                                capOutlines.AddRange(polygon2.BuildChains());
                                 layer5 = new Layer2();
-                                List<Point3D[]> triangles2 = MeshExtensions.BuildTriangles(list3);
+                                List<Point3D[]> triangles2 = MeshExtensions.BuildTriangles(capOutlines);
                                 foreach (Point3D[] triangle2 in triangles2)
                                 {
                                     layer5.Add(new Facet(triangle2[0], triangle2[1], triangle2[2], direction));
@@ -215,7 +215,7 @@ namespace Geometry
             // The source shapes are removed only after all slabs are built, because the loop reads
             // this.Selected on every slab. A shape is added to list2 once per slab, so it can
             // appear there more than once.
-            this.RemoveItemsFrom(list2);
+            this.RemoveItemsFrom(slicedSources);
             using (List<PathNode>.Enumerator enumerator = list.GetEnumerator())
             {
                 while (enumerator.MoveNext())

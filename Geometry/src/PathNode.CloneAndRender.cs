@@ -12,70 +12,70 @@ namespace Geometry
 	{
 		public object Duplicate(bool copyLinks)
 		{
-			PathNode obj = (PathNode)CreateInstance(true);
-			obj.IsEnabled = IsEnabled;
-			obj.Points.AddRange(Points);
-			obj.Style = Style;
-			obj.ActiveColor = ActiveColor;
-			obj.FillColor = FillColor;
-			obj.Index = Index;
-			obj.Anchor = Anchor;
-			obj.Scale = Scale;
-			obj.Angle = Angle;
-			obj.Name = Name;
+			PathNode copy = (PathNode)CreateInstance(true);
+			copy.IsEnabled = IsEnabled;
+			copy.Points.AddRange(Points);
+			copy.Style = Style;
+			copy.ActiveColor = ActiveColor;
+			copy.FillColor = FillColor;
+			copy.Index = Index;
+			copy.Anchor = Anchor;
+			copy.Scale = Scale;
+			copy.Angle = Angle;
+			copy.Name = Name;
 			// Names containing the marker get the text before the separator kept and a fresh live
 			// count appended, so duplicated elements get distinct names.
-			if (obj.Name.Contains(StringDecoder.DecryptString4(1188681579)))
+			if (copy.Name.Contains(StringDecoder.DecryptString4(1188681579)))
 			{
 				string separator = StringDecoder.DecryptString(428062856);
-				obj.Name = StringExtensions2.TakeBeforeMatch(obj.Name, separator) + separator + CadObject.IncrementLiveCount().ToString();
+				copy.Name = StringExtensions2.TakeBeforeMatch(copy.Name, separator) + separator + CadObject.IncrementLiveCount().ToString();
 			}
-			obj.tag = tag;
+			copy.tag = tag;
 			if (copyLinks)
 			{
-				obj.parent = parent;
-				obj.Next = Next;
-				obj.ParentId = ParentId;
-				obj.SiblingId = SiblingId;
+				copy.parent = parent;
+				copy.Next = Next;
+				copy.ParentId = ParentId;
+				copy.SiblingId = SiblingId;
 			}
 			// Only links (parent, Next, ids) depend on copyLinks; everything else is always
 			// copied.
-			obj.tag = tag;
-			obj.CanHitTest = CanHitTest;
+			copy.tag = tag;
+			copy.CanHitTest = CanHitTest;
 			// Finish marks the copy initialized and rebuilds its geometry, so the duplicate can
 			// render right away.
-			obj.Finish();
-			return obj;
+			copy.Finish();
+			return copy;
 		}
 
 		public object Clone2()
 		{
-			PathNode obj = (PathNode)CreateInstance(false);
+			PathNode copy = (PathNode)CreateInstance(false);
 			// CreateInstance(false) still goes through the live counting in CadObject, so the
 			// count is taken back here to keep Clone2 from raising it.
 			CadObject.DecrementLiveCount();
-			obj.Depth = Depth;
-			obj.IsEnabled = IsEnabled;
-			obj.Points.AddRange(Points);
-			obj.Style = Style;
-			obj.ActiveColor = ActiveColor;
-			obj.FillColor = FillColor;
-			obj.IsHighlighted = IsHighlighted;
-			obj.Index = Index;
-			obj.Anchor = Anchor;
-			obj.Scale = Scale;
+			copy.Depth = Depth;
+			copy.IsEnabled = IsEnabled;
+			copy.Points.AddRange(Points);
+			copy.Style = Style;
+			copy.ActiveColor = ActiveColor;
+			copy.FillColor = FillColor;
+			copy.IsHighlighted = IsHighlighted;
+			copy.Index = Index;
+			copy.Anchor = Anchor;
+			copy.Scale = Scale;
 			// Visibility follows the highlight flag, matching CopyFrom.
-			obj.SetIsVisible(IsHighlighted);
-			obj.Angle = Angle;
-			obj.Name = Name;
-			obj.Registry = Registry;
-			obj.tag = tag;
-			obj.parent = parent;
-			obj.Next = Next;
-			obj.ParentId = ParentId;
-			obj.SiblingId = SiblingId;
-			obj.CanHitTest = CanHitTest;
-			return obj;
+			copy.SetIsVisible(IsHighlighted);
+			copy.Angle = Angle;
+			copy.Name = Name;
+			copy.Registry = Registry;
+			copy.tag = tag;
+			copy.parent = parent;
+			copy.Next = Next;
+			copy.ParentId = ParentId;
+			copy.SiblingId = SiblingId;
+			copy.CanHitTest = CanHitTest;
+			return copy;
 		}
 
 		protected virtual object CreateInstance(bool newInstance = true)
@@ -131,24 +131,24 @@ namespace Geometry
 
 		public PathNode CloneThroughBuffer()
 		{
-			PathNode obj = this.CreateEmpty();
+			PathNode copy = this.CreateEmpty();
 			// Depth and Name of the fresh instance are kept and restored after loading, so the
 			// round trip copies content but not identity.
-			int depth = obj.Depth;
-			string text = obj.Name;
+			int depth = copy.Depth;
+			string text = copy.Name;
 			MemoryStream memoryStream = new MemoryStream();
 			BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
 			this.Serialize(binaryWriter);
 			// The reader must start at the beginning of what was just written.
 			memoryStream.Position = 0L;
 			BinaryReader reader = new BinaryReader(memoryStream);
-			obj.Deserialize(reader, Registry.Pattern);
+			copy.Deserialize(reader, Registry.Pattern);
 			reader.Close();
 			binaryWriter.Close();
 			memoryStream.Close();
-			obj.Depth = depth;
-			obj.Name = text;
-			return obj;
+			copy.Depth = depth;
+			copy.Name = text;
+			return copy;
 		}
 
 		protected virtual PathNode CreateEmpty()

@@ -86,32 +86,32 @@ namespace Geometry
         /// </summary>
         protected override void OnStateChanged()
         {
-            ColoredVertex[] array = default(ColoredVertex[]);
+            ColoredVertex[] vertices = default(ColoredVertex[]);
             base.OnStateChanged();
             lastZoom = Context.Device().CurrentCamera().Zoom();
             Context.ReleaseSegment(Resources);
             Context.ReleaseSegment(shadeSlot);
             Context.ReleaseSegment(handleSlot);
-            array = BuildOutlineVertices();
+            vertices = BuildOutlineVertices();
             // A buffer is created only for two or more vertices; with fewer, the slot stays
             // released.
-            if (array.Length > 1)
+            if (vertices.Length > 1)
             {
-                Resources = Context.CreateVertexSegment(array.Length, Context.Device().WriteOnlyUsage(), false);
-                Context.UploadData(Resources, array);
+                Resources = Context.CreateVertexSegment(vertices.Length, Context.Device().WriteOnlyUsage(), false);
+                Context.UploadData(Resources, vertices);
             }
-            array = BuildShadeVertices();
-            if (array.Length > 1)
+            vertices = BuildShadeVertices();
+            if (vertices.Length > 1)
             {
-                shadeSlot = Context.CreateVertexSegment(array.Length, Context.Device().WriteOnlyUsage(), false);
-                Context.UploadData(shadeSlot, array);
+                shadeSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().WriteOnlyUsage(), false);
+                Context.UploadData(shadeSlot, vertices);
             }
             OnInvalidated();
-            array = BuildHandleVertices();
-            if (array.Length > 1)
+            vertices = BuildHandleVertices();
+            if (vertices.Length > 1)
             {
-                handleSlot = Context.CreateVertexSegment(array.Length, Context.Device().WriteOnlyUsage(), false);
-                Context.UploadData(handleSlot, array);
+                handleSlot = Context.CreateVertexSegment(vertices.Length, Context.Device().WriteOnlyUsage(), false);
+                Context.UploadData(handleSlot, vertices);
             }
         }
         /// <summary>
@@ -170,41 +170,41 @@ namespace Geometry
         {
             this.outline.Clear();
             this.BuildOutline();
-            ColoredVertex[] array = new ColoredVertex[this.outline.Count];
+            ColoredVertex[] vertices = new ColoredVertex[this.outline.Count];
             for (int i = 0; i < this.outline.Count; i++)
             {
-                array[i] = new ColoredVertex(this.outline[i], Tint);
+                vertices[i] = new ColoredVertex(this.outline[i], Tint);
             }
-            return array;
+            return vertices;
         }
         private ColoredVertex[] BuildShadeVertices()
         {
-            ColoredVertex[] array = default(ColoredVertex[]);
+            ColoredVertex[] vertices = default(ColoredVertex[]);
             // The shade uses the tint's colour at 0.2 alpha.
             Color shade = BrushFactory.ColorFromScRgb(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 97, 6), SpriteList.GetScaledGreen(ref Tint, 372, 319), SpriteList.GetScaledBlue(ref Tint, 620, 636), 275, 277);
-            array = new ColoredVertex[this.outline.Count];
+            vertices = new ColoredVertex[this.outline.Count];
             for (int i = 0; i < this.outline.Count; i++)
             {
-                array[i] = new ColoredVertex(this.outline[i], shade);
+                vertices[i] = new ColoredVertex(this.outline[i], shade);
             }
-            return array;
+            return vertices;
         }
         private ColoredVertex[] BuildHandleVertices()
         {
             // Vertices 0 to 3 are shaded corners used as a filled quad, and vertices 4 to 8 trace
             // a closed border in the tint colour, ending back at the top-left corner.
-            ColoredVertex[] array = new ColoredVertex[9];
+            ColoredVertex[] vertices = new ColoredVertex[9];
             Color shade = BrushFactory.ColorFromScRgb(0.2f, ScriptEditorWindow2.ReadRed(ref Tint, 801, 838), SpriteList.GetScaledGreen(ref Tint, 52, 127), SpriteList.GetScaledBlue(ref Tint, 227, 243), 87, 81);
-            array[0] = new ColoredVertex(PointMath2.AsPoint3D(GeometryBuffer2.GetTopLeft(ref handleBounds, 845, 804)), shade);
-            array[1] = new ColoredVertex(PointMath2.AsPoint3D(RectEdgeReader.GetTopRight(ref handleBounds, 493, 454)), shade);
-            array[2] = new ColoredVertex(PointMath2.AsPoint3D(EventRegistry.GetBottomRight(ref handleBounds, 376, 316)), shade);
-            array[3] = new ColoredVertex(PointMath2.AsPoint3D(HardwareInventory.GetBottomRight(ref handleBounds, 896, 989)), shade);
-            array[4] = new ColoredVertex(PointMath2.AsPoint3D(GeometryBuffer2.GetTopLeft(ref handleBounds, 104, 1)), Tint);
-            array[5] = new ColoredVertex(PointMath2.AsPoint3D(RectEdgeReader.GetTopRight(ref handleBounds, 200, 227)), Tint);
-            array[6] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.BottomRight), Tint);
-            array[7] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.BottomLeft), Tint);
-            array[8] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.TopLeft), Tint);
-            return array;
+            vertices[0] = new ColoredVertex(PointMath2.AsPoint3D(GeometryBuffer2.GetTopLeft(ref handleBounds, 845, 804)), shade);
+            vertices[1] = new ColoredVertex(PointMath2.AsPoint3D(RectEdgeReader.GetTopRight(ref handleBounds, 493, 454)), shade);
+            vertices[2] = new ColoredVertex(PointMath2.AsPoint3D(EventRegistry.GetBottomRight(ref handleBounds, 376, 316)), shade);
+            vertices[3] = new ColoredVertex(PointMath2.AsPoint3D(HardwareInventory.GetBottomRight(ref handleBounds, 896, 989)), shade);
+            vertices[4] = new ColoredVertex(PointMath2.AsPoint3D(GeometryBuffer2.GetTopLeft(ref handleBounds, 104, 1)), Tint);
+            vertices[5] = new ColoredVertex(PointMath2.AsPoint3D(RectEdgeReader.GetTopRight(ref handleBounds, 200, 227)), Tint);
+            vertices[6] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.BottomRight), Tint);
+            vertices[7] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.BottomLeft), Tint);
+            vertices[8] = new ColoredVertex(PointMath2.AsPoint3D(handleBounds.TopLeft), Tint);
+            return vertices;
         }
         protected override void OnUpdated()
         {

@@ -301,7 +301,7 @@ namespace Geometry
 		{
 			DateTime now = DateTime.Now;
 			List<Edge> list = new List<Edge>();
-			Point[] array = null;
+			Point[] intersections = null;
 			Point point = default(Point);
 			bool cornerClockwise = this.clockwise;
 			if (right)
@@ -342,17 +342,17 @@ namespace Geometry
 				}
 				point = default(Point);
 				bool noIntersection = true;
-				array = edge.IntersectWith(next);
-				if (array.Length > 0)
+				intersections = edge.IntersectWith(next);
+				if (intersections.Length > 0)
 				{
-					point = array[0];
+					point = intersections[0];
 					noIntersection = false;
 				}
-				if (array.Length == 2)
+				if (intersections.Length == 2)
 				{
-					if (PointMath.Distance(edge.End(), point) > PointMath.Distance(edge.End(), array[1]))
+					if (PointMath.Distance(edge.End(), point) > PointMath.Distance(edge.End(), intersections[1]))
 					{
-						point = array[1];
+						point = intersections[1];
 						noIntersection = false;
 					}
 				}
@@ -688,10 +688,10 @@ namespace Geometry
 		/// </summary>
 		private bool CornerDirection(Edge first, Edge second, Point center, bool fallback)
 		{
-			Point[] array = first.IntersectWith(second);
-			if (array.Length == 1)
+			Point[] intersections = first.IntersectWith(second);
+			if (intersections.Length == 1)
 			{
-				Point p = PointMath2.Polar(center, PointMath.Angle(center, array[0]), 10.0);
+				Point p = PointMath2.Polar(center, PointMath.Angle(center, intersections[0]), 10.0);
 				EdgeArc arc = new EdgeArc(first.End(), second.Start(), center, true);
 				return arc.ContainsPoint(p);
 			}
@@ -840,43 +840,43 @@ namespace Geometry
 			bool splitFound = false;
 			int splitStart = -1;
 			int splitEnd = -1;
-			List<List<Edge>> list2 = new List<List<Edge>>();
-			List<Edge> list3 = new List<Edge>(run);
-			list2.Add(list3);
-			for (int i = 0; i < list3.Count; i++)
+			List<List<Edge>> pendingRuns = new List<List<Edge>>();
+			List<Edge> sourceEdges = new List<Edge>(run);
+			pendingRuns.Add(sourceEdges);
+			for (int i = 0; i < sourceEdges.Count; i++)
 			{
-				list3[i].SetIndex(i);
+				sourceEdges[i].SetIndex(i);
 			}
 			// array marks source edges already checked against every other edge, so later passes
 			// skip them. It is indexed by the position set just above, which assumes pieces made
 			// by SplitAtPoint keep a valid index.
-			bool[] array = new bool[list3.Count];
-			while (list2.Count > 0)
+			bool[] checkedEdges = new bool[sourceEdges.Count];
+			while (pendingRuns.Count > 0)
 			{
 				ThreadHelper.CheckCancel();
 				splitFound = false;
 				splitStart = (splitEnd = -1);
-				List<Edge> list5 = list2[0];
-				list2.RemoveAt(0);
-				for (int i = 0; i < list5.Count - 1 && !splitFound; i++)
+				List<Edge> currentRun = pendingRuns[0];
+				pendingRuns.RemoveAt(0);
+				for (int i = 0; i < currentRun.Count - 1 && !splitFound; i++)
 				{
-					Edge edge = list5[i];
-					for (int j = 0; j < list5.Count && !splitFound; j++)
+					Edge edge = currentRun[i];
+					for (int j = 0; j < currentRun.Count && !splitFound; j++)
 					{
 						bool alreadyChecked = false;
 						if (edge.HasIndex())
 						{
-							alreadyChecked = array[edge.Index()];
+							alreadyChecked = checkedEdges[edge.Index()];
 						}
 						if (i != j && !alreadyChecked)
 						{
-							Edge edge2 = list5[j];
+							Edge edge2 = currentRun[j];
 							if (edge.GetBounds().IntersectsWith(edge2.GetBounds()))
 							{
 								// Neighbouring edges touch at a shared end, so only arc crossings
 								// away from that end count. Between two lines, neighbours are
 								// never split.
-								if (i == j - 1 || i == j + 1 || (i == 0 && j == list5.Count - 1))
+								if (i == j - 1 || i == j + 1 || (i == 0 && j == currentRun.Count - 1))
 								{
 									if (edge.IsArc() || edge2.IsArc())
 									{
@@ -897,27 +897,27 @@ namespace Geometry
 											{
 												splitStart = i;
 												Edge[] parts = edge2.SplitAtPoint(point);
-												list5.RemoveAt(j);
-												list5.InsertRange(j, parts);
+												currentRun.RemoveAt(j);
+												currentRun.InsertRange(j, parts);
 												splitEnd = j;
 											}
 											else if (atEnd2)
 											{
 												splitStart = i + 1;
 												Edge[] parts = edge.SplitAtPoint(point);
-												list5.RemoveAt(i);
-												list5.InsertRange(i, parts);
+												currentRun.RemoveAt(i);
+												currentRun.InsertRange(i, parts);
 												splitEnd = j + 1;
 											}
 											else
 											{
 												Edge[] parts = edge.SplitAtPoint(point);
-												list5.RemoveAt(i);
-												list5.InsertRange(i, parts);
+												currentRun.RemoveAt(i);
+												currentRun.InsertRange(i, parts);
 												splitStart = i + 1;
 												parts = edge2.SplitAtPoint(point);
-												list5.RemoveAt(j + 1);
-												list5.InsertRange(j + 1, parts);
+												currentRun.RemoveAt(j + 1);
+												currentRun.InsertRange(j + 1, parts);
 												splitEnd = j + 1;
 											}
 											splitFound = true;
@@ -935,13 +935,13 @@ namespace Geometry
 											splitFound = true;
 											int k = j;
 											Edge[] parts = edge.SplitAtPoint(point);
-											list5.RemoveAt(i);
-											list5.InsertRange(i, parts);
+											currentRun.RemoveAt(i);
+											currentRun.InsertRange(i, parts);
 											splitStart = i + 1;
 											k++;
 											parts = edge2.SplitAtPoint(point);
-											list5.RemoveAt(k);
-											list5.InsertRange(k, parts);
+											currentRun.RemoveAt(k);
+											currentRun.InsertRange(k, parts);
 											splitEnd = k;
 											break;
 										}
@@ -949,15 +949,15 @@ namespace Geometry
 								}
 							}
 						}
-						if (j == list5.Count - 1 && !splitFound)
+						if (j == currentRun.Count - 1 && !splitFound)
 						{
-							array[edge.Index()] = true;
+							checkedEdges[edge.Index()] = true;
 						}
 					}
 				}
 				if (splitStart == -1)
 				{
-					list.Add(list5);
+					list.Add(currentRun);
 				}
 				else
 				{
@@ -967,19 +967,19 @@ namespace Geometry
 						splitStart = splitEnd;
 						splitEnd = swap;
 					}
-					List<Edge> list6 = new List<Edge>();
-					list6.AddRange(list5.GetRange(splitStart, splitEnd - splitStart + 1));
-					list2.Add(list6);
-					list6 = new List<Edge>();
-					if (splitEnd < list5.Count - 1)
+					List<Edge> piece = new List<Edge>();
+					piece.AddRange(currentRun.GetRange(splitStart, splitEnd - splitStart + 1));
+					pendingRuns.Add(piece);
+					piece = new List<Edge>();
+					if (splitEnd < currentRun.Count - 1)
 					{
-						list6.AddRange(list5.GetRange(splitEnd + 1, list5.Count - splitEnd - 1));
+						piece.AddRange(currentRun.GetRange(splitEnd + 1, currentRun.Count - splitEnd - 1));
 					}
 					if (splitStart > 0)
 					{
-						list6.AddRange(list5.GetRange(0, splitStart));
+						piece.AddRange(currentRun.GetRange(0, splitStart));
 					}
-					list2.Add(list6);
+					pendingRuns.Add(piece);
 				}
 			}
 			string message = StringDecoder.DecodeString2(1906432858);
@@ -1183,13 +1183,13 @@ namespace Geometry
 							if (gap >= 0.0 && gap < distance - allowance)
 							{
 								Edge link = new Edge(segment.Center(), edge.Center());
-								Point[] array = link.IntersectWith(segment);
-								foreach (Point point in array)
+								Point[] segmentHits = link.IntersectWith(segment);
+								foreach (Point point in segmentHits)
 								{
 									if (segment.ContainsPoint(point))
 									{
-										Point[] array2 = link.IntersectWith(edge);
-										foreach (Point point2 in array2)
+										Point[] edgeHits = link.IntersectWith(edge);
+										foreach (Point point2 in edgeHits)
 										{
 											if (edge.ContainsPoint(point2))
 											{
@@ -1234,10 +1234,10 @@ namespace Geometry
 						return true;
 					}
 					// Two arcs that cross count as too close whatever their distance.
-					Point[] array3 = segment.IntersectWith(edge);
-					for (int i = 0; i < array3.Length; i++)
+					Point[] crossings = segment.IntersectWith(edge);
+					for (int i = 0; i < crossings.Length; i++)
 					{
-						Point point = array3[i];
+						Point point = crossings[i];
 						if (segment.ContainsPoint(point) && edge.ContainsPoint(point))
 						{
 							return true;

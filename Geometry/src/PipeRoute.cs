@@ -312,7 +312,7 @@ namespace Geometry
 			Contour contour;
 			OffsetPathBuilder builder;
 			List<ColoredVertex> vertices;
-			ColoredVertex[] array;
+			ColoredVertex[] outlineVertices;
 
 			outlines.Clear();
 			// Each end gets a 10-unit stub along its segment. Each interior vertex gets a corner
@@ -346,12 +346,12 @@ namespace Geometry
 				List<Point3D> path = builder.BuildOutline(outline, 2.0);
 				vertices.AddRange(CreateControlPoints(path));
 			}
-			array = vertices.ToArray();
+			outlineVertices = vertices.ToArray();
 			// The outline size varies with the point count, so the mesh is always recreated rather
 			// than updated in place.
 			Context.RemoveMesh(outlineMesh);
-			outlineMesh = Context.CreatePointMesh(array.Length, Context.Context.GetVertexFormat(), false);
-			Context.SetVertexData<ColoredVertex>(outlineMesh, array);
+			outlineMesh = Context.CreatePointMesh(outlineVertices.Length, Context.Context.GetVertexFormat(), false);
+			Context.SetVertexData<ColoredVertex>(outlineMesh, outlineVertices);
 		}
 
 		protected override void OnChildrenChanged()

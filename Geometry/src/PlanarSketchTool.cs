@@ -162,12 +162,12 @@ namespace Geometry
 				if (this.arcPoints.Count > 1)
 				{
 					this.rb = this.ra.CreateVertexSegment(this.arcPoints.Count, this.ra.Device().WriteOnlyUsage(), true);
-					ColoredVertex[] array = new ColoredVertex[this.arcPoints.Count];
+					ColoredVertex[] arcVertices = new ColoredVertex[this.arcPoints.Count];
 					for (int i = 0; i < this.arcPoints.Count; i++)
 					{
-						array[i] = new ColoredVertex(this.arcPoints[i], color);
+						arcVertices[i] = new ColoredVertex(this.arcPoints[i], color);
 					}
-					this.ra.UploadData(this.rb, array);
+					this.ra.UploadData(this.rb, arcVertices);
 				}
 				if (this.showGuides)
 				{
