@@ -915,23 +915,23 @@ namespace Geometry
         }
 
         /// <summary>Compares two objects</summary>
-        internal static bool ValuesEqual(object instance, object obj, int b, int n)
+        internal static bool ValuesEqual(object instance, object other, int b, int n)
         {
             // Any other pair returns false without comparing.
             switch (n ^ b) {
                 case 100:
-                    return instance.Equals(obj);
+                    return instance.Equals(other);
                 default:
                     return false;
             }
         }
 
         /// <summary>Edits a value with a type editor</summary>
-        internal static object EditValueWith(global::System.Drawing.Design.UITypeEditor instance, global::System.IServiceProvider provider, object obj, int n, int b)
+        internal static object EditValueWith(global::System.Drawing.Design.UITypeEditor instance, global::System.IServiceProvider provider, object value, int n, int b)
         {
             switch (b ^ n) {
                 case 88:
-                    return instance.EditValue(provider, obj);
+                    return instance.EditValue(provider, value);
                 default:
                     return null;
             }

@@ -73,31 +73,31 @@ public class PolylineSeries : ChartElement
 
 	private ColoredVertex[] CreateVertices()
 	{
-		ColoredVertex[] array;
+		ColoredVertex[] vertices;
 		if (!selected)
 		{
-			array = new ColoredVertex[points.Count];
+			vertices = new ColoredVertex[points.Count];
 			for (int i = 0; i < points.Count; i++)
 			{
-				array[i] = new ColoredVertex(points[i], color);
+				vertices[i] = new ColoredVertex(points[i], color);
 			}
 		}
 		else
 		{
 			// The four extra vertices after the outline hold the fill quad.
-			array = new ColoredVertex[points.Count + 4];
+			vertices = new ColoredVertex[points.Count + 4];
 			for (int j = 0; j < points.Count; j++)
 			{
-				array[j] = new ColoredVertex(points[j], color);
+				vertices[j] = new ColoredVertex(points[j], color);
 			}
-			array[points.Count] = new ColoredVertex(new Point3D(points[0].X, points[0].Y, points[0].Z), fillColor);
-			array[points.Count + 1] = new ColoredVertex(new Point3D(points[1].X, points[1].Y, points[1].Z), fillColor);
+			vertices[points.Count] = new ColoredVertex(new Point3D(points[0].X, points[0].Y, points[0].Z), fillColor);
+			vertices[points.Count + 1] = new ColoredVertex(new Point3D(points[1].X, points[1].Y, points[1].Z), fillColor);
 			// Corners are taken in the order 0, 1, 3, 2 so a two-triangle strip covers the
 			// rectangle without crossing.
-			array[points.Count + 2] = new ColoredVertex(new Point3D(points[3].X, points[3].Y, points[3].Z), fillColor);
-			array[points.Count + 3] = new ColoredVertex(new Point3D(points[2].X, points[2].Y, points[2].Z), fillColor);
+			vertices[points.Count + 2] = new ColoredVertex(new Point3D(points[3].X, points[3].Y, points[3].Z), fillColor);
+			vertices[points.Count + 3] = new ColoredVertex(new Point3D(points[2].X, points[2].Y, points[2].Z), fillColor);
 		}
-		return array;
+		return vertices;
 	}
 
 	protected override void OnInvalidated()

@@ -94,40 +94,40 @@ namespace Geometry {
 		/// </summary>
 		/// <param name="obj"></param>
 		/// <returns></returns>
-		private string GetTypeName(object obj) {
+		private string GetTypeName(object value) {
 			// int
-			if(obj is int) {
+			if(value is int) {
 				return StringDecoder.DecryptString2(920046891);
 			}
 			// bool
-			if(obj is bool) {
+			if(value is bool) {
 				return StringDecoder.DecryptString(428062861);
 			}
 			// float
-			if(obj is float) {
+			if(value is float) {
 				return StringDecoder.DecodeString(1390533196);
 			}
 			// double
-			if(obj is double) {
+			if(value is double) {
 				return StringDecoder.DecryptString3(871140240);
 			}
 			// decimal
-			if(obj is decimal) {
+			if(value is decimal) {
 				return StringDecoder.DecodeText(1401822832);
 			}
 			// Color
-			if(obj is System.Drawing.Color) {
+			if(value is System.Drawing.Color) {
 				return StringDecoder.DecryptString2(920046890);
 			}
-			if(obj is System.Windows.Media.Color) {
+			if(value is System.Windows.Media.Color) {
 				return StringDecoder.DecryptString(428062850);
 			}
 			// string
-			if(obj is string) {
+			if(value is string) {
 				return StringDecoder.DecodeString(1390533199);
 			}
 			// datetime
-			if(obj is DateTime) {
+			if(value is DateTime) {
 				return StringDecoder.DecryptString3(871140247);
 			}
 			// Any type outside this list throws, so SaveTo accepts only these value types.
@@ -176,13 +176,13 @@ namespace Geometry {
 		/// </summary>
 		/// <param name="obj"></param>
 		/// <returns></returns>
-		private string ConvertToString(object obj) {
+		private string ConvertToString(object value) {
 			// Only System.Drawing.Color has its own format; every other type, including DateTime
 			// and floating point values, is written by ToString with the current culture.
-			if(obj is System.Drawing.Color) {
-				return RectHeightReader.FormatColor((System.Drawing.Color)obj);
+			if(value is System.Drawing.Color) {
+				return RectHeightReader.FormatColor((System.Drawing.Color)value);
 			} else {
-				return obj.ToString();
+				return value.ToString();
 			}
 		}
 

@@ -608,12 +608,12 @@ namespace Geometry
 			ComputeBounds2();
 			IsDirty = false;
 			int pointCount = Points.Count;
-			ColoredVertex[] array = new ColoredVertex[pointCount];
+			ColoredVertex[] vertices = new ColoredVertex[pointCount];
 			for (int i = 0; i < Points.Count; i++)
 			{
-				array[i] = new ColoredVertex(Points[i], ActiveColor);
+				vertices[i] = new ColoredVertex(Points[i], ActiveColor);
 			}
-			return array;
+			return vertices;
 		}
 
 		protected override void OnReset()
@@ -668,11 +668,11 @@ namespace Geometry
 				ToXPoint(Point3DExtensions.OffsetByPolar(basePoint, angle + 90.0, CurveGeometry.UnitScale)),
 				ToXPoint(Point3DExtensions.OffsetByPolar(basePoint, angle - 90.0, CurveGeometry.UnitScale))
 			});
-			ColoredVertex[] array = new ColoredVertex[3];
-			array[0] = new ColoredVertex(from, ActiveColor);
-			array[1] = new ColoredVertex(Point3DExtensions.OffsetByPolar(basePoint, angle + 90.0, CurveGeometry.UnitScale), ActiveColor);
-			array[2] = new ColoredVertex(Point3DExtensions.OffsetByPolar(basePoint, angle - 90.0, CurveGeometry.UnitScale), ActiveColor);
-			return array;
+			ColoredVertex[] vertices = new ColoredVertex[3];
+			vertices[0] = new ColoredVertex(from, ActiveColor);
+			vertices[1] = new ColoredVertex(Point3DExtensions.OffsetByPolar(basePoint, angle + 90.0, CurveGeometry.UnitScale), ActiveColor);
+			vertices[2] = new ColoredVertex(Point3DExtensions.OffsetByPolar(basePoint, angle - 90.0, CurveGeometry.UnitScale), ActiveColor);
+			return vertices;
 		}
 
 		private ColoredVertex[] BuildUnderlineVertices()
@@ -1126,22 +1126,22 @@ namespace Geometry
 			{
 				foreach (Polyline3D item in list)
 				{
-					XPoint[] array = new XPoint[item.Count];
+					XPoint[] pdfPoints = new XPoint[item.Count];
 					int pointIndex = 0;
 					foreach (Point3D point in item)
 					{
-						array[pointIndex++] = ToPdfPointFromXY(point.X, point.Y, unit, scale);
+						pdfPoints[pointIndex++] = ToPdfPointFromXY(point.X, point.Y, unit, scale);
 					}
 					// A closed leader is drawn as one polygon, an open one as separate segments.
-					if (DimensionAnnotation.ArePointsEqual(array[0], array[array.Length - 1], 105, 26))
+					if (DimensionAnnotation.ArePointsEqual(pdfPoints[0], pdfPoints[pdfPoints.Length - 1], 105, 26))
 					{
-						AngleMath.DrawPolygon(graphics, xPen, array, 954, 945);
+						AngleMath.DrawPolygon(graphics, xPen, pdfPoints, 954, 945);
 					}
 					else
 					{
-						for (int j = 0; j < array.Length - 1; j++)
+						for (int j = 0; j < pdfPoints.Length - 1; j++)
 						{
-							ValueEditor.DrawConnector(graphics, xPen, array[j], array[j + 1], 965, 945);
+							ValueEditor.DrawConnector(graphics, xPen, pdfPoints[j], pdfPoints[j + 1], 965, 945);
 						}
 					}
 				}
@@ -1152,12 +1152,12 @@ namespace Geometry
 			}
 			foreach (XPoint[] item2 in arrowHeads)
 			{
-				XPoint[] array3 = new XPoint[item2.Length];
-				for (int i2 = 0; i2 < array3.Length; i2++)
+				XPoint[] pdfArrowHead = new XPoint[item2.Length];
+				for (int i2 = 0; i2 < pdfArrowHead.Length; i2++)
 				{
-					array3[i2] = ToPdfPointFromXPoint(item2[i2], unit, scale);
+					pdfArrowHead[i2] = ToPdfPointFromXPoint(item2[i2], unit, scale);
 				}
-				ContentEventArgs.DrawFilledPolygon(graphics, brush, array3, XFillMode.Winding, 94, 5);
+				ContentEventArgs.DrawFilledPolygon(graphics, brush, pdfArrowHead, XFillMode.Winding, 94, 5);
 			}
 			if (text != null)
 			{

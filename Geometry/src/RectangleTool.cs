@@ -151,13 +151,13 @@ namespace Geometry {
         }
 
         DrawingItem GetPolyline(Point3D start, Point3D end, ShapeGroup2 group) {
-            LineItem b = new LineItem(StringDecoder.DecodeString5(1434660460), Context, true);
-            b.AddPoint(start);
-            b.AddPoint(end);
-            b.Color = group.GetTint();
-            b.Finish();
-            b.Layer = group;
-            return b;
+            LineItem line = new LineItem(StringDecoder.DecodeString5(1434660460), Context, true);
+            line.AddPoint(start);
+            line.AddPoint(end);
+            line.Color = group.GetTint();
+            line.Finish();
+            line.Layer = group;
+            return line;
         }
 
         public override EditRequestArgs GetResult() {

@@ -257,8 +257,8 @@ namespace Geometry
 		/// </summary>
 		void CreateChildren(string a)
 		{
-			DirectoryInfo b = new DirectoryInfo(a);
-			FileInfo[] fileInfos = b.GetFiles("*.rb");
+			DirectoryInfo directory = new DirectoryInfo(a);
+			FileInfo[] fileInfos = directory.GetFiles("*.rb");
 
 			for(int i = 0; i < fileInfos.Length; i++)
 			{
@@ -272,7 +272,7 @@ namespace Geometry
 				Add(sbi);
 			}
 
-			DirectoryInfo[] info = b.GetDirectories();
+			DirectoryInfo[] info = directory.GetDirectories();
 
 			for(int i = 0; i < info.Length; i++)
 			{

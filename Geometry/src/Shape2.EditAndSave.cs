@@ -17,12 +17,12 @@ namespace Geometry
 		protected ColoredVertex[] CreateNodes(List<Point3D> points)
 		{
 			int a = 0;
-			ColoredVertex[] array = new ColoredVertex[points.Count];
+			ColoredVertex[] vertices = new ColoredVertex[points.Count];
 			foreach (Point3D c in points)
 			{
-				array[a++] = new ColoredVertex(c, FillColor);
+				vertices[a++] = new ColoredVertex(c, FillColor);
 			}
-			return array;
+			return vertices;
 		}
 		public virtual bool CanEdit()
 		{

@@ -124,10 +124,10 @@ public class SplineShape : DrawingItem
 
 	protected override object CreateInstance(bool attach = true)
 	{
-		SplineShape obj = new SplineShape(StringDecoder.ResolveString(1017064632), this.Context, attach);
-		obj.isClosed = this.isClosed;
-		obj.splineType = this.splineType;
-		return obj;
+		SplineShape copy = new SplineShape(StringDecoder.ResolveString(1017064632), this.Context, attach);
+		copy.isClosed = this.isClosed;
+		copy.splineType = this.splineType;
+		return copy;
 	}
 
 	protected override void CopyExtras(DrawingItem source)
@@ -136,9 +136,9 @@ public class SplineShape : DrawingItem
 		{
 			return;
 		}
-		SplineShape obj = (SplineShape)source;
-		this.isClosed = obj.isClosed;
-		this.splineType = obj.splineType;
+		SplineShape sourceSpline = (SplineShape)source;
+		this.isClosed = sourceSpline.isClosed;
+		this.splineType = sourceSpline.splineType;
 	}
 
 	protected override DrawingItem CreateEmpty()

@@ -91,12 +91,12 @@ namespace Geometry
             List<List<Point>> list = new List<List<Point>>();
             foreach (List<Point3D> list2 in MeshExtensions.ToPointLists(this.segments))
             {
-                List<Point> list3 = new List<Point>();
-                list.Add(list3);
+                List<Point> figurePoints = new List<Point>();
+                list.Add(figurePoints);
                 foreach (Point3D point3D in list2)
                 {
                     Point3D point = point3D;
-                    list3.Add(new Point(CurvePath.ExtractX(ref point, 751, 650), ImageLibrary.GetY(ref point, 106, 61)));
+                    figurePoints.Add(new Point(CurvePath.ExtractX(ref point, 751, 650), ImageLibrary.GetY(ref point, 106, 61)));
                 }
             }
             return list;

@@ -256,15 +256,15 @@ namespace Geometry
                 // into it in order.
                 foreach (IEnumerable<IEnumerable<SegmentPath>> list2 in this.Layers2[0].GetPointGroups())
                 {
-                    List<SegmentPath> list3 = new List<SegmentPath>();
+                    List<SegmentPath> pathGroup = new List<SegmentPath>();
                     foreach (IEnumerable<SegmentPath> list4 in list2)
                     {
                         foreach (SegmentPath item in list4)
                         {
-                            list3.Add(item);
+                            pathGroup.Add(item);
                         }
                     }
-                    list.Add(list3);
+                    list.Add(pathGroup);
                 }
             }
             // Reversal applies only to filled shapes. A closed shape needs the Horizontal method

@@ -431,23 +431,23 @@ namespace Geometry
                     {
                         // Slot 0 is filled only for Middle, Top or Bottom; any other Travel value
                         // leaves it null while slots 1 to 3 still hold the options.
-                        string[] array = new string[4];
+                        string[] travelOptions = new string[4];
                         switch (Travel)
                         {
                             case Alignment.Middle:
-                                array[0] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623514));
+                                travelOptions[0] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623514));
                                 break;
                             case Alignment.Top:
-                                array[0] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623519));
+                                travelOptions[0] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623519));
                                 break;
                             case Alignment.Bottom:
-                                array[0] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623492));
+                                travelOptions[0] = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623492));
                                 break;
                         }
-                        array[1] = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115697));
-                        array[2] = Localizer.Creator.Translate(StringDecoder.Decrypt(957506228));
-                        array[3] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082055));
-                        return array;
+                        travelOptions[1] = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115697));
+                        travelOptions[2] = Localizer.Creator.Translate(StringDecoder.Decrypt(957506228));
+                        travelOptions[3] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082055));
+                        return travelOptions;
                     }
                 case 24:
                     return hasCache;

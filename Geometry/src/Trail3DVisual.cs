@@ -65,15 +65,15 @@ namespace Geometry
 			// The buffer is sized to hold every committed point plus one for the cursor, so it is
 			// recreated on each move; with 3 points it holds 4 vertices.
 			Segment = Manager.CreateVertexSegment(Points.Count + 1, Manager.Device().VertexFormat(), false);
-			ColoredVertex[] array = new ColoredVertex[Points.Count + 1];
+			ColoredVertex[] vertices = new ColoredVertex[Points.Count + 1];
 			for (int i = 0; i < Points.Count; i++)
 			{
-				array[i] = new ColoredVertex(Points[i], color);
+				vertices[i] = new ColoredVertex(Points[i], color);
 			}
 			// The cursor point always takes the last slot, giving a live line from the final
 			// committed point to the cursor.
-			array[array.Length - 1] = new ColoredVertex(point, color);
-			Manager.UploadData(Segment, array);
+			vertices[vertices.Length - 1] = new ColoredVertex(point, color);
+			Manager.UploadData(Segment, vertices);
 		}
 
 		public override void DrawPoint(Point3D point, Color color, Shape2 shape)

@@ -51,15 +51,15 @@ namespace Geometry
 			// The mesh is sized one past the buffer so the point being painted shows after every
 			// stored point. For example, 4 stored points give 5 vertices.
 			this.Options = this.Context.CreatePointMesh(this.PointBuffer.Count + 1, this.Context.Context.GetPointFormat(), false);
-			ColoredVertex[] array = new ColoredVertex[this.PointBuffer.Count + 1];
+			ColoredVertex[] vertices = new ColoredVertex[this.PointBuffer.Count + 1];
 			for (int i = 0; i < this.PointBuffer.Count; i++)
 			{
 				// Every stored point takes the current color, so the whole trail is repainted in
 				// one color.
-				array[i] = new ColoredVertex(this.PointBuffer[i], color);
+				vertices[i] = new ColoredVertex(this.PointBuffer[i], color);
 			}
-			array[array.Length - 1] = new ColoredVertex(point, color);
-			this.Context.SetVertexData<ColoredVertex>(this.Options, array);
+			vertices[vertices.Length - 1] = new ColoredVertex(point, color);
+			this.Context.SetVertexData<ColoredVertex>(this.Options, vertices);
 		}
 
 		public override void PaintPoint(Point3D point, Color color, DrawingItem item)

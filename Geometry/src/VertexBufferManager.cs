@@ -142,13 +142,13 @@ namespace Geometry
 			// The point mesh is sized to the vertex count, and every vertex gets the same colour.
 			ResourceHandle mesh = this.CreatePointMesh(verts.Count, this.Device.GetDefaultTopology(), true);
 			Point3D point = default(Point3D);
-			ColoredVertex[] array = new ColoredVertex[verts.Count];
-			for (int i = 0; i < array.Length; i++)
+			ColoredVertex[] vertices = new ColoredVertex[verts.Count];
+			for (int i = 0; i < vertices.Length; i++)
 			{
 				point = verts[i];
-				array[i] = new ColoredVertex(new Vector3((float)point.X, (float)point.Y, (float)point.Z), col);
+				vertices[i] = new ColoredVertex(new Vector3((float)point.X, (float)point.Y, (float)point.Z), col);
 			}
-			this.SetVertexData<ColoredVertex>(mesh, array);
+			this.SetVertexData<ColoredVertex>(mesh, vertices);
 			// The mesh is tracked here only after its vertex data has been loaded.
 			this.Meshes.Add(mesh);
 			return mesh;

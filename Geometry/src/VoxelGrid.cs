@@ -663,12 +663,12 @@ namespace Geometry
 		/// </summary>
 		public void UpdateView(double x, double y, double z)
 		{
-			D3DViewportBase obj = scene.Device();
-			obj.Camera().Apply();
-			obj.PushTransform();
-			obj.PushTransform();
-			obj.Translate(x, y, 0.0 - z);
-			obj.StoreWorldTransform();
+			D3DViewportBase device = scene.Device();
+			device.Camera().Apply();
+			device.PushTransform();
+			device.PushTransform();
+			device.Translate(x, y, 0.0 - z);
+			device.StoreWorldTransform();
 			if (outlineModel != null && drawOutline)
 			{
 				bool lightingBeforeOutline = scene.Device().LightingEnabled();
@@ -687,9 +687,9 @@ namespace Geometry
 				scene.SetTopology(item, scene.Device().CurrentTopology());
 			}
 			scene.Device().LightingEnabled(lightingBeforeFragments);
-			obj.LoadIdentity();
-			obj.StoreWorldTransform();
-			obj.LoadIdentity();
+			device.LoadIdentity();
+			device.StoreWorldTransform();
+			device.LoadIdentity();
 		}
 
 		/// <summary>
