@@ -75,7 +75,7 @@ public partial class AssimpModel : LayoutBase
         if (contours.Count > 0)
         {
             List<Shape2> splitBodies = new List<Shape2>();
-            // The originals are gathered in list2 and removed after the loop. This copy of items
+            // The originals are gathered in splitBodies and removed after the loop. This copy of items
             // is what is being enumerated.
             foreach (Shape2 shape in contours)
             {

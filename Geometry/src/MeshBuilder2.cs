@@ -136,7 +136,7 @@ namespace Geometry
 						new ColoredVertex(new Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), color),
 						new ColoredVertex(new Point3D(bounds.X, bounds.Y, bounds.Z + bounds.SizeZ), color)
 					};
-					// The vertex count always equals array.Length (8), so the mesh and its data
+					// The vertex count always equals firstStrip.Length (8), so the mesh and its data
 					// stay the same size.
 					item.Model = builder.Target.CreatePointMesh(firstStrip.Length, manager.Context.VertexFormat, true);
 					builder.Target.SetVertexData<ColoredVertex>(item.Model, firstStrip);
@@ -216,7 +216,7 @@ namespace Geometry
 					new ColoredLine(new Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), new Point3D(0.0, 0.0, 1.0), color),
 					new ColoredLine(new Point3D(bounds.X, bounds.Y, bounds.Z + bounds.SizeZ), new Point3D(0.0, 0.0, 1.0), color)
 				};
-				// The mesh is sized from array2.Length (36), matching the data written on the next
+				// The mesh is sized from shadedVertices.Length (36), matching the data written on the next
 				// line.
 				item2.Model = builder.Target.CreateFanMesh(shadedVertices.Length, manager.Context.VertexFormat, true);
 				builder.Target.SetVertexData<ColoredLine>(item2.Model, shadedVertices);
@@ -269,7 +269,7 @@ namespace Geometry
 					new ColoredVertex(new Point3D(bounds.X, bounds.Y + bounds.SizeY, bounds.Z + bounds.SizeZ), color),
 					new ColoredVertex(new Point3D(bounds.X, bounds.Y, bounds.Z + bounds.SizeZ), color)
 				};
-				// The mesh is sized from array3.Length (36). Changing the array length changes the
+				// The mesh is sized from flatVertices.Length (36). Changing the array length changes the
 				// buffer size with it.
 				item3.Model = builder.Target.CreatePointMesh(flatVertices.Length, manager.Context.VertexFormat, true);
 				builder.Target.SetVertexData<ColoredVertex>(item3.Model, flatVertices);

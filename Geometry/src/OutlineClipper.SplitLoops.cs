@@ -62,7 +62,7 @@ namespace Geometry
                     {
                         System.Windows.Rect nodeBounds = node.Value.Value.GetBounds();
                         System.Windows.Rect itemBounds = item.Value.GetBounds();
-                        // Insertion sort on the X value of each segment's bounds keeps list2
+                        // Insertion sort on the X value of each segment's bounds keeps sweepList
                         // ordered, so the sweep below can stop at the first segment whose X lies
                         // past the scan line.
                         if (NodeComparer.GetRectX(ref nodeBounds, 340, 358) > NodeComparer.GetRectX(ref itemBounds, 247, 197))

@@ -192,7 +192,7 @@ namespace Geometry
                             }
                             if (capTop)
                             {
-                                // list3 is reused and must be cleared, or the bottom outlines
+                                // capOutlines is reused and must be cleared, or the bottom outlines
                                 // would be triangulated again into the top cap.
                                 capOutlines.Clear();
                                 capOutlines.AddRange(polygon2.BuildChains());
@@ -213,7 +213,7 @@ namespace Geometry
                 sliceBottomZ += sliceHeight;
             }
             // The source shapes are removed only after all slabs are built, because the loop reads
-            // this.Selected on every slab. A shape is added to list2 once per slab, so it can
+            // this.Selected on every slab. A shape is added to slicedSources once per slab, so it can
             // appear there more than once.
             this.RemoveItemsFrom(slicedSources);
             using (List<PathNode>.Enumerator enumerator = list.GetEnumerator())

@@ -847,7 +847,7 @@ namespace Geometry
 			{
 				sourceEdges[i].SetIndex(i);
 			}
-			// array marks source edges already checked against every other edge, so later passes
+			// checkedEdges marks source edges already checked against every other edge, so later passes
 			// skip them. It is indexed by the position set just above, which assumes pieces made
 			// by SplitAtPoint keep a valid index.
 			bool[] checkedEdges = new bool[sourceEdges.Count];

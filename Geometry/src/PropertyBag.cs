@@ -92,7 +92,7 @@ namespace Geometry {
 		/// <summary>
 		/// 型名の取得
 		/// </summary>
-		/// <param name="obj"></param>
+		/// <param name="value"></param>
 		/// <returns></returns>
 		private string GetTypeName(object value) {
 			// int
@@ -174,7 +174,7 @@ namespace Geometry {
 		/// <summary>
 		/// 値を文字列に変換する
 		/// </summary>
-		/// <param name="obj"></param>
+		/// <param name="value"></param>
 		/// <returns></returns>
 		private string ConvertToString(object value) {
 			// Only System.Drawing.Color has its own format; every other type, including DateTime
