@@ -78,7 +78,7 @@ namespace Geometry
             this.ClearPatches();
         }
 
-        // The settings panel's calls (SettingsPanel, CadView.2.xaml.cs)
+        // The settings panel's calls (SettingsPanel, SettingsPanel.StateAndStoredValues.cs)
 
         /// <summary>The axis entries in use (the removed devices' entries stay in the list).</summary>
         public int Count()
