@@ -9,7 +9,7 @@ using System.Windows.Controls;
 namespace Geometry
 {
     /// <summary>
-    /// Interaction logic for Settings.xaml
+    /// Interaction logic for ScriptEditorWindow.CommandList.xaml
     /// </summary>
     public partial class ScriptEditorWindow : System.Windows.Window
     {
