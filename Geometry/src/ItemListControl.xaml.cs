@@ -8,7 +8,7 @@ using System.Windows.Media;
 namespace Geometry
 {
     /// <summary>
-    /// Interaction logic for SettingsWindow.xaml
+    /// Interaction logic for ItemListControl.xaml
     /// </summary>
     public partial class ItemListControl : UserControl
     {
