@@ -17,7 +17,7 @@ using SlimDX;
 
 namespace Geometry
 {
-    /// <summary>The hand-written members of ViewportControl; its markup is ViewportControl.2.xaml.</summary>
+    /// <summary>The hand-written members of ViewportControl; its markup is ViewportControl.Layout.xaml.</summary>
     public partial class ViewportControl : UserControl
     {
         public ViewportControl()
