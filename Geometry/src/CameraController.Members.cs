@@ -8,7 +8,7 @@ using System.Windows.Media.Media3D;
 namespace Geometry
 {
     /// <summary>
-    /// The helpers built code calls on CameraController, copied from CameraController.8.cs; the rest of the class stays out of the build (not-built.txt).
+    /// The helpers built code calls on CameraController, copied from CameraController.Rebuild.cs; the rest of the class stays out of the build (not-built.txt).
     /// </summary>
     public partial class CameraController
     {
