@@ -4,7 +4,7 @@ using System.Windows.Markup;
 namespace Geometry
 {
     /// <summary>
-    /// The helpers built code calls on ColorPickerControl, copied from ColorPickerControl.4.cs, ColorPickerControl.6.cs; the rest of the class stays out of the build (not-built.txt).
+    /// The helpers built code calls on ColorPickerControl, copied from ColorPickerControl.Helpers.cs, ColorPickerControl.StaticConstructor.cs; the rest of the class stays out of the build (not-built.txt).
     /// </summary>
     public partial class ColorPickerControl
     {
