@@ -7,7 +7,7 @@ using System.Windows.Media.Media3D;
 namespace Geometry
 {
 	/// <summary>
-	/// The helpers built code calls on CurvePathBuilder, copied from CurvePathBuilder.14.cs; the rest of the class stays out of the build (not-built.txt).
+	/// The helpers built code calls on CurvePathBuilder, copied from CurvePathBuilder.Gears.cs; the rest of the class stays out of the build (not-built.txt).
 	/// </summary>
 	public partial class CurvePathBuilder
 	{
