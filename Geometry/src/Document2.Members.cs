@@ -8,7 +8,7 @@ using TORVITRO;
 
 /// <summary>
 /// The document half of Document2 that OperationSet and the toolpaths build on: sheets of Toolpath pages,
-/// the selected item, the data source and the change notifications (moved over from the left-out Document2.2.cs).
+/// the selected item, the data source and the change notifications (moved over from the left-out Document2.Constructor.cs).
 /// </summary>
 public partial class Document2 {
 	protected RecordCollection sheets;
