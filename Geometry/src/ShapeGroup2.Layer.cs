@@ -9,7 +9,7 @@ namespace Geometry {
     /// ShapeGroup2 as the item-based documents know it: a drawing layer holding DrawingItems, with
     /// the layer's title, tint, visibility, enabled flag, zoom and line-style profile (ModelBase
     /// keeps its layers as ShapeGroup2). Moved over from the other version's layer class
-    /// (ShapeGroup2.2.cs, left out), whose items stand here in a linked list.
+    /// (ShapeGroup2.LinkedListLayer.cs, left out), whose items stand here in a linked list.
     /// </summary>
     public partial class ShapeGroup2 : IEnumerable<DrawingItem> {
         private LinkedList<DrawingItem> layerItems = new LinkedList<DrawingItem>();
@@ -732,7 +732,7 @@ namespace Geometry {
 
         /// <summary>
         /// Static factory for items with no layer, by the kind stored in a file (moved over from
-        /// the left-out ShapeGroup2.2.cs, on the DrawingItem classes built under their own names;
+        /// the left-out ShapeGroup2.LinkedListLayer.cs, on the DrawingItem classes built under their own names;
         /// the layer and track kinds, whose classes stay out of the build, are not made here).
         /// </summary>
         public static DrawingItem CreateItem(ElementKind kind, VertexBufferManager document, BufferManager viewPort = null) {
