@@ -324,7 +324,7 @@ namespace Geometry
             });
             DateTime start = RectangleShape.CurrentTime(116, 47);
             Stroke.GetWorkspace().ShowTaskLabel(Label);
-            // Busy-waits until isLocked clears, calling Initializer.PumpMessages on each turn; if nothing
+            // Busy-waits until isLocked clears, calling Initializer.Ⴈ on each turn; if nothing
             // clears the flag, this call never returns.
             while (isLocked)
             {

@@ -153,7 +153,7 @@ namespace Geometry
         public void ConfigureHandlers()
         {
             DateTime start = RectangleShape.CurrentTime(447, 484);
-            // Spins until the size checks pass and both sizes are nonzero, calling Initializer.PumpMessages
+            // Spins until the size checks pass and both sizes are nonzero, calling Initializer.Ⴈ
             // on every pass. It gives up once the elapsed value passes 25, so the renderer may
             // still be sized 0.
             while (DrillOperationList.IsNaNValue(TrailVisual.GetElementSize(this, 517, 609), 118, 84)
