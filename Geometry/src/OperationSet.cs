@@ -337,9 +337,9 @@ namespace Geometry
                     else
                     {
                         this.GetActivePage().AddItem(selectedItem, false);
-                        Shape3D Part1 = selectedItem;
-                        Part1.Rebuild();
-                        this.GetActivePage().NotifyItemAdded(Part1);
+                        Shape3D addedItem = selectedItem;
+                        addedItem.Rebuild();
+                        this.GetActivePage().NotifyItemAdded(addedItem);
                     }
                 }
                 this.NotifyChange();

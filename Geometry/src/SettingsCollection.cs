@@ -50,9 +50,9 @@ namespace Geometry {
         public SettingsCollection Clone() {
             // A fresh collection gets its paths from the constructor; each entry is cloned so
             // edits to the copy leave this list untouched.
-            SettingsCollection asd = new SettingsCollection();
-            foreach (ScriptSession op in this) asd.Add(op.Clone());
-            return asd;
+            SettingsCollection copy = new SettingsCollection();
+            foreach (ScriptSession op in this) copy.Add(op.Clone());
+            return copy;
         }
 
         /// <summary>
@@ -77,18 +77,18 @@ namespace Geometry {
         /// Ten fixed entries, each given a value and a name before it is added.
         /// </summary>
         private void AddDefaults() {
-            ScriptSession asd;
+            ScriptSession entry;
 
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeText(1401822729)); asd.SetName(StringDecoder.ResolveCachedString(1265197051)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeString2(417595597)); asd.SetName(StringDecoder.DecryptString3(871140324)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeText(1401822730)); asd.SetName(StringDecoder.ResolveCachedString(1265197048)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeString2(417595596)); asd.SetName(StringDecoder.DecryptString3(871140347)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeString(1390533180)); asd.SetName(StringDecoder.DecryptString2(920046915)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.ResolveCachedString(1265197049)); asd.SetName(StringDecoder.DecodeString4(978987000)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeText(1401822731)); asd.SetName(StringDecoder.DecodeString(1390533183)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecryptString4(1188681533)); asd.SetName(StringDecoder.ResolveCachedString(1265197054)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecryptString(428062963)); asd.SetName(StringDecoder.DecodeText(1401822732)); Add(asd);
-            asd = new ScriptSession(); asd.SetValue(StringDecoder.DecodeString3(1596659271)); asd.SetName(StringDecoder.DecryptString4(1188681532)); Add(asd);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeText(1401822729)); entry.SetName(StringDecoder.ResolveCachedString(1265197051)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeString2(417595597)); entry.SetName(StringDecoder.DecryptString3(871140324)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeText(1401822730)); entry.SetName(StringDecoder.ResolveCachedString(1265197048)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeString2(417595596)); entry.SetName(StringDecoder.DecryptString3(871140347)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeString(1390533180)); entry.SetName(StringDecoder.DecryptString2(920046915)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.ResolveCachedString(1265197049)); entry.SetName(StringDecoder.DecodeString4(978987000)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeText(1401822731)); entry.SetName(StringDecoder.DecodeString(1390533183)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecryptString4(1188681533)); entry.SetName(StringDecoder.ResolveCachedString(1265197054)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecryptString(428062963)); entry.SetName(StringDecoder.DecodeText(1401822732)); Add(entry);
+            entry = new ScriptSession(); entry.SetValue(StringDecoder.DecodeString3(1596659271)); entry.SetName(StringDecoder.DecryptString4(1188681532)); Add(entry);
         }
 		
 		public void Load() {
