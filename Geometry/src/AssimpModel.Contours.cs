@@ -13,16 +13,16 @@ public partial class AssimpModel : LayoutBase
     /// </summary>
     public List<SegmentPath> Slice(List<Shape2> shapes, Point3D origin, Point3D direction)
     {
-        var holes = new List<RenderBatch>();
+        var batches = new List<RenderBatch>();
         var list = new List<MeshFace>();
         Rect3D bounds = default(Rect3D);
         foreach (Shape2 objectMakers in shapes)
         {
-            holes = objectMakers.GetHoles();
-            if (holes == null || holes.Count <= 0)
+            batches = objectMakers.GetHoles();
+            if (batches == null || batches.Count <= 0)
                 continue;
-            bounds = holes[0].ComputeBounds();
-            foreach (RenderBatch i in holes)
+            bounds = batches[0].ComputeBounds();
+            foreach (RenderBatch i in batches)
             {
                 list.AddRange(i);
                 TrueTypeInterop.UnionInto(ref bounds, i.ComputeBounds(), 771, 840);
