@@ -537,8 +537,9 @@ namespace Geometry
 			currentCell = null;
 		}
 		/// <summary>
-		/// After closing entries, the current shape is rebuilt only if clearing its contours
-		/// reports a change and it has no parent list or its parent list is selected.
+		/// After closing entries, the current shape is rebuilt only if it has no segments (what
+		/// ShapeElement.ClearContours reports; it clears nothing) and it has no parent list or its
+		/// parent list is selected.
 		/// </summary>
 		public void CloseEntries()
 		{
@@ -546,8 +547,8 @@ namespace Geometry
 			bool hasCurrentCell = currentCell != null;
 			if (hasCurrentCell)
 			{
-				bool contoursCleared = currentCell.ClearContours();
-				if (contoursCleared)
+				bool hasNoSegments = currentCell.ClearContours();
+				if (hasNoSegments)
 				{
 					bool hasParentList = currentCell.GetParentList() != null;
 					if (!hasParentList || currentCell.GetParentList().Selected())
