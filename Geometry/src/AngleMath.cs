@@ -13,7 +13,7 @@ namespace Geometry
         /// <summary>
         /// Height differences below this count as level.
         /// </summary>
-        public static double hw = 1E-06;
+        public static double LevelTolerance = 1E-06;
 
         internal static double Round(double value, int digits, int key1, int key2)
         {

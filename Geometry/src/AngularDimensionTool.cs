@@ -10,7 +10,7 @@ namespace Geometry
     /// <summary>
     /// The canvas's angle dimension tool: two picked lines or segments give an angular dimension.
     /// It stood under the name StringDecoder, which the string table holds; it is built under its
-    /// own name and reads the string table as StringDecoder. Its step flag is ToolBase's rd.
+    /// own name and reads the string table as StringDecoder. Its step flag is ToolBase's ShapeComplete.
     /// </summary>
     public partial class AngularDimensionTool : ToolBase
     {
@@ -101,7 +101,7 @@ namespace Geometry
         public override void Reset()
         {
             this.builder.Dispose();
-            this.builder = new AngularDimension(StringDecoder.DecodeString4(877434034), this.ra, true);
+            this.builder = new AngularDimension(StringDecoder.DecodeString4(877434034), this.geometryManager, true);
             
             base.Reset();
         }
@@ -112,10 +112,10 @@ namespace Geometry
             {
 	            if (shape.Layout() == ShapeKind.Arc)
 	            {
-	                // An arc picked after the first line has been recorded sets rd; before it, the
+	                // An arc picked after the first line has been recorded sets ShapeComplete; before it, the
 	                // dimension takes no arc (SetEndpoint takes lines only).
 	                if (this.builder.DefaultDepth() != null)
-	                    this.rd = true;
+	                    this.ShapeComplete = true;
 	                else
 	                {
 	                    this.builder.SetEndpoint(shape, point);
@@ -135,10 +135,10 @@ namespace Geometry
             }
             else
             {
-                // Picking empty space sets rd only after the first pick; before that it does
+                // Picking empty space sets ShapeComplete only after the first pick; before that it does
                 // nothing.
                 if (this.builder.DefaultDepth() != null)
-                    this.rd = true;
+                    this.ShapeComplete = true;
             }
         }
 

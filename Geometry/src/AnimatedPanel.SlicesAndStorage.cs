@@ -361,7 +361,7 @@ namespace Geometry
 
             List<Contour> tessellated = new List<Contour>();
             // Only a mirrored shape is offset. The offset is the step plus a tenth of
-            // Tolerances.il, with minimum * 1.5 as the second limit. For example, step 2 and
+            // Tolerances.DepthUnit, with minimum * 1.5 as the second limit. For example, step 2 and
             // minimum 0.4 give about 2 and 0.6.
             if (isMirrored)
             {
@@ -370,7 +370,7 @@ namespace Geometry
                     while (enumerator2.MoveNext())
                     {
                         Contour current2 = enumerator2.Current;
-                        tessellated.AddRange(SplitAboveLevel(current2, step + Tolerances.il * 0.1, minimum * 1.5));
+                        tessellated.AddRange(SplitAboveLevel(current2, step + Tolerances.DepthUnit * 0.1, minimum * 1.5));
                     }
                 }
             }

@@ -8,7 +8,7 @@ namespace Geometry
     public static class ArcHelper
     {
         /// <summary>The step from the first point to the second.</summary>
-        internal static Vector3D az(Point3D from, Point3D to, int key1, int key2)
+        internal static Vector3D VectorBetween(Point3D from, Point3D to, int key1, int key2)
         {
             return to - from;
         }

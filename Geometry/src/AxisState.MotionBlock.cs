@@ -83,23 +83,23 @@ namespace Geometry
 		// The same block fields under the names the planner's other pieces use.
 		public System.Int32[] Distances { get { return this.StepCounts; } }
 		public System.Int32 TotalSteps { get { return this.MaxSteps; } }
-		public System.Int32 bev { get { return this.MaxSteps; } }
-		public System.Double bex { get { return this.EntrySpeed; } }
-		public System.Double bew { get { return this.Feed; } }
-		public System.Boolean bfa { get { return this.Recalculate; } set { this.Recalculate = value; } }
+		public System.Int32 StepEventCount { get { return this.MaxSteps; } }
+		public System.Double EntryVelocity { get { return this.EntrySpeed; } }
+		public System.Double NominalSpeed { get { return this.Feed; } }
+		public System.Boolean RecalculateFlag { get { return this.Recalculate; } set { this.Recalculate = value; } }
 		public System.Int32 NominalRate { get { return this.TickCount; } }
 		public System.Int32 MaxFeed { get { return this.TickCount; } }
-		public System.Int32 bfc { get { return this.InitialRate; } set { this.InitialRate = value; } }
+		public System.Int32 StartRate { get { return this.InitialRate; } set { this.InitialRate = value; } }
 		public System.Int32 PlungeFeed { get { return this.InitialRate; } }
-		public System.Int32 bfd { get { return this.FinalRate; } set { this.FinalRate = value; } }
+		public System.Int32 EndRate { get { return this.FinalRate; } set { this.FinalRate = value; } }
 		public System.Int32 RapidFeed { get { return this.FinalRate; } }
-		public System.Int32 bfe { get { return this.AccelerationSteps; } }
+		public System.Int32 AccelerationStepCount { get { return this.AccelerationSteps; } }
 		public System.Int32 RampFeed { get { return this.AccelerationSteps; } }
 		public System.Int32 AccelerateUntil { get { return this.AccelSteps; } set { this.AccelSteps = value; } }
 		public System.Int32 DecelerateAfter { get { return this.DecelStart; } set { this.DecelStart = value; } }
-		public AxisSettings bfg { get { return this.Kind; } }
+		public AxisSettings BlockKind { get { return this.Kind; } }
 		public AxisSettings Command { get { return this.Kind; } }
-		public System.Double[] beu { get { return this.EndPositions; } }
+		public System.Double[] TargetPositions { get { return this.EndPositions; } }
 		public System.Int32[] TargetStepCounts { get { return this.TargetSteps; } }
 		public System.Int32 DeviceIndex { get { return this.Channel; } }
 

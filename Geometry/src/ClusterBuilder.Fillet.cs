@@ -236,7 +236,7 @@ namespace Geometry
                 next.MovePoint(0, nextTangent);
             }
 
-            ArcItem fillet = new ArcItem(StringDecoder.DecryptString(1890623625), iv, true);
+            ArcItem fillet = new ArcItem(StringDecoder.DecryptString(1890623625), vertexBuffers, true);
             fillet.AddPoint(prevTangent);
             fillet.AddPoint(center);
             fillet.AddPoint(nextTangent);

@@ -283,7 +283,7 @@ namespace Geometry
 
         private VertexBufferManager canvas { get { return vertexManager; } }
 
-        private VertexBufferManager iv { get { return vertexManager; } }
+        private VertexBufferManager vertexBuffers { get { return vertexManager; } }
 
         private VertexBufferManager viewPort { get { return vertexManager; } }
 

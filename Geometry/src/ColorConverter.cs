@@ -28,7 +28,7 @@ namespace Geometry
       RootFinder finder;
       
       // A flat segment has no slope to solve, so the tip just drops by the profile offset.
-      if (Abs(start.Z - end.Z) < AngleMath.hw)
+      if (Abs(start.Z - end.Z) < AngleMath.LevelTolerance)
       {
         return new orig[] { 0, start.Z - this.ComputeOffset(start.Y) };
       }

@@ -9,7 +9,7 @@ namespace Geometry
     /// </summary>
     public static class ComponentBinder
     {
-        internal static string[] bg(int key1, int key2)
+        internal static string[] GetPortNames(int key1, int key2)
         {
             return SerialPort.GetPortNames();
         }

@@ -34,25 +34,25 @@ namespace Geometry {
                 // The current segment reaches past the next sample point, so it is split at the
                 // distance still missing (step - len). The first piece ends exactly on the sample.
                 if( len < step && currSegm.Length() > step - len ) {
-                    Contour foo = currSegm.DivideByLength(step - len);
+                    Contour pieces = currSegm.DivideByLength(step - len);
 
-                    if(foo.Count > 0 && !foo[0].IsLargeArc) {
-                        trc.Add(foo[0].EndPoint());
-                        len += foo[0].Length();
+                    if(pieces.Count > 0 && !pieces[0].IsLargeArc) {
+                        trc.Add(pieces[0].EndPoint());
+                        len += pieces[0].Length();
                     }
 
-                    if(foo.Count > 1) {
+                    if(pieces.Count > 1) {
                         // The remainder is shorter than one step. Its length is carried into len
                         // and sampling goes on with the next contour segment.
-                        if(foo[1].Length() < step) {
-                            len = foo[1].Length();
+                        if(pieces[1].Length() < step) {
+                            len = pieces[1].Length();
                             if(++i < Count)
                                 currSegm = base[i];
                         }
-                        else if(!foo[1].IsLargeArc) {
+                        else if(!pieces[1].IsLargeArc) {
                             // The remainder holds at least one more sample, so it becomes the
                             // segment to split next and the distance count restarts.
-                            currSegm = foo[1];
+                            currSegm = pieces[1];
                             len = 0d;
                         }
                     }

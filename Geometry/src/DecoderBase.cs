@@ -65,12 +65,12 @@ namespace Geometry
 			set { this.completed = value; }
 		}
 
-		protected GeometryManager ra
+		protected GeometryManager geometryManager
 		{
 			get { return this.Manager; }
 		}
 
-		protected PointList qz
+		protected PointList pickedPoints
 		{
 			get { return this.Points; }
 		}
@@ -93,7 +93,7 @@ namespace Geometry
 			set { this.RequiredPoints = value; }
 		}
 
-		protected int rc
+		protected int pointsNeeded
 		{
 			get { return this.RequiredPoints; }
 			set { this.RequiredPoints = value; }
@@ -135,7 +135,7 @@ namespace Geometry
 			set { this.IsRepeating = value; }
 		}
 
-		protected bool re
+		protected bool repeating
 		{
 			get { return this.IsRepeating; }
 			set { this.IsRepeating = value; }
@@ -183,7 +183,7 @@ namespace Geometry
 			set { this.PreviewSlot = value; }
 		}
 
-		protected BufferSlot rb
+		protected BufferSlot previewBuffer
 		{
 			get { return this.PreviewSlot; }
 			set { this.PreviewSlot = value; }

@@ -496,15 +496,15 @@ namespace Geometry
             float dz = this._lookat.Z - this._position.Z;
             // Differences below the tolerance are snapped to zero, so views that are almost
             // axis-aligned produce exact angles such as 90.
-            if (Math.Abs(dx) < CurveMath.hw)
+            if (Math.Abs(dx) < CurveMath.PointEpsilon)
             {
                 dx = 0f;
             }
-            if (Math.Abs(dy) < CurveMath.hw)
+            if (Math.Abs(dy) < CurveMath.PointEpsilon)
             {
                 dy = 0f;
             }
-            if (Math.Abs(dz) < CurveMath.hw)
+            if (Math.Abs(dz) < CurveMath.PointEpsilon)
             {
                 dz = 0f;
             }
@@ -553,15 +553,15 @@ namespace Geometry
             // again would stack the rotation on every call.
             SetUp(0f, 0f, 1f);
             this._upVector = VectorExtensions.TransformByMatrix(rotation, this._upVector);
-            if (Math.Abs(this._upVector.X) < CurveMath.hw)
+            if (Math.Abs(this._upVector.X) < CurveMath.PointEpsilon)
             {
                 this._upVector.X = 0f;
             }
-            if (Math.Abs(this._upVector.Y) < CurveMath.hw)
+            if (Math.Abs(this._upVector.Y) < CurveMath.PointEpsilon)
             {
                 this._upVector.Y = 0f;
             }
-            if (Math.Abs(this._upVector.Z) < CurveMath.hw)
+            if (Math.Abs(this._upVector.Z) < CurveMath.PointEpsilon)
             {
                 this._upVector.Z = 0f;
             }
@@ -613,15 +613,15 @@ namespace Geometry
             float dx = this._lookat.X - this._position.X;
             float dy = this._lookat.Y - this._position.Y;
             float dz = this._lookat.Z - this._position.Z;
-            if (Math.Abs(dx) < CurveMath.hu)
+            if (Math.Abs(dx) < CurveMath.ZeroEpsilon)
             {
                 dx = 0f;
             }
-            if (Math.Abs(dy) < CurveMath.hu)
+            if (Math.Abs(dy) < CurveMath.ZeroEpsilon)
             {
                 dy = 0f;
             }
-            if (Math.Abs(dz) < CurveMath.hu)
+            if (Math.Abs(dz) < CurveMath.ZeroEpsilon)
             {
                 dz = 0f;
             }
@@ -679,30 +679,30 @@ namespace Geometry
             this._position.X = this._lookat.X + offset.X;
             this._position.Y = this._lookat.Y + offset.Y;
             this._position.Z = this._lookat.Z + offset.Z;
-            if (Math.Abs(this._position.X) < CurveMath.hw)
+            if (Math.Abs(this._position.X) < CurveMath.PointEpsilon)
             {
                 this._position.X = 0f;
             }
-            if (Math.Abs(this._position.Y) < CurveMath.hw)
+            if (Math.Abs(this._position.Y) < CurveMath.PointEpsilon)
             {
                 this._position.Y = 0f;
             }
-            if (Math.Abs(this._position.Z) < CurveMath.hw)
+            if (Math.Abs(this._position.Z) < CurveMath.PointEpsilon)
             {
                 this._position.Z = 0f;
             }
 
             SetUp(0f, 0f, 1f);
             this._upVector = VectorExtensions.TransformByMatrix(rotation, this._upVector);
-            if (Math.Abs(this._upVector.X) < CurveMath.hw)
+            if (Math.Abs(this._upVector.X) < CurveMath.PointEpsilon)
             {
                 this._upVector.X = 0f;
             }
-            if (Math.Abs(this._upVector.Y) < CurveMath.hw)
+            if (Math.Abs(this._upVector.Y) < CurveMath.PointEpsilon)
             {
                 this._upVector.Y = 0f;
             }
-            if (Math.Abs(this._upVector.Z) < CurveMath.hw)
+            if (Math.Abs(this._upVector.Z) < CurveMath.PointEpsilon)
             {
                 this._upVector.Z = 0f;
             }
@@ -717,15 +717,15 @@ namespace Geometry
             float dx = this._lookat.X - this._position.X;
             float dy = this._lookat.Y - this._position.Y;
             float dz = this._lookat.Z - this._position.Z;
-            if (Math.Abs(dx) < CurveMath.hw)
+            if (Math.Abs(dx) < CurveMath.PointEpsilon)
             {
                 dx = 0f;
             }
-            if (Math.Abs(dy) < CurveMath.hw)
+            if (Math.Abs(dy) < CurveMath.PointEpsilon)
             {
                 dy = 0f;
             }
-            if (Math.Abs(dz) < CurveMath.hw)
+            if (Math.Abs(dz) < CurveMath.PointEpsilon)
             {
                 dz = 0f;
             }
@@ -780,30 +780,30 @@ namespace Geometry
             this._lookat.X = offset.X + this._position.X;
             this._lookat.Y = offset.Y + this._position.Y;
             this._lookat.Z = offset.Z + this._position.Z;
-            if (Math.Abs(this._lookat.X) < CurveMath.hw)
+            if (Math.Abs(this._lookat.X) < CurveMath.PointEpsilon)
             {
                 this._lookat.X = 0f;
             }
-            if (Math.Abs(this._lookat.Y) < CurveMath.hw)
+            if (Math.Abs(this._lookat.Y) < CurveMath.PointEpsilon)
             {
                 this._lookat.Y = 0f;
             }
-            if (Math.Abs(this._lookat.Z) < CurveMath.hw)
+            if (Math.Abs(this._lookat.Z) < CurveMath.PointEpsilon)
             {
                 this._lookat.Z = 0f;
             }
 
             SetUp(0f, 0f, 1f);
             this._upVector = VectorExtensions.TransformByMatrix(rotation, this._upVector);
-            if (Math.Abs(this._upVector.X) < CurveMath.hw)
+            if (Math.Abs(this._upVector.X) < CurveMath.PointEpsilon)
             {
                 this._upVector.X = 0f;
             }
-            if (Math.Abs(this._upVector.Y) < CurveMath.hw)
+            if (Math.Abs(this._upVector.Y) < CurveMath.PointEpsilon)
             {
                 this._upVector.Y = 0f;
             }
-            if (Math.Abs(this._upVector.Z) < CurveMath.hw)
+            if (Math.Abs(this._upVector.Z) < CurveMath.PointEpsilon)
             {
                 this._upVector.Z = 0f;
             }

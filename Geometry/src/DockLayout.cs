@@ -402,9 +402,9 @@ namespace Geometry
             {
                 holeChains.Add(hole.Clone().ToLinkedPath());
             }
-            // Five times CurveMath.hw is the common matching tolerance for Y levels and point
+            // Five times CurveMath.PointEpsilon is the common matching tolerance for Y levels and point
             // equality in this class.
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             Rect bounds = outline.ComputeBounds();
             double lineStep = step;
             // A zero or negative step would never move lineY, so the line loop would never end. A
@@ -791,7 +791,7 @@ namespace Geometry
         private ViewportNode FindHitByEnd(Point3D point, List<ViewportNode> hits, ref int index)
         {
             index = 0;
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             foreach (ViewportNode hit in hits)
             {
                 if (PointMath.DistanceBetween(hit.Target.EndPoint, point) >= tolerance)
@@ -810,7 +810,7 @@ namespace Geometry
         private ViewportNode FindHitByStart(Point3D point, List<ViewportNode> hits, ref int index)
         {
             index = 0;
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             foreach (ViewportNode hit in hits)
             {
                 if (PointMath.DistanceBetween(hit.Target.StartPoint, point) >= tolerance)
@@ -873,14 +873,14 @@ namespace Geometry
         /// <summary>
         /// Forward, the walk follows the contour from the hit until an end point rises more than
         /// the tolerance above the level, a horizontal segment is reached, or the loop closes. If
-        /// the walk does not finish within hw of the level, the path is emptied. Backward, the walk
+        /// the walk does not finish within PointEpsilon of the level, the path is emptied. Backward, the walk
         /// follows previous segments and the result is reversed so it runs in travel order. The hit
         /// is always locked, even when the path is empty.
         /// </summary>
         private SegmentPath WalkContour(ViewportNode hit, double level, bool forward)
         {
             SegmentPath path = new SegmentPath();
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             ShapeChain contour = hit.Mode;
             LinkedListNode<Arc2> start = contour.Find(hit.Target);
             LinkedListNode<Arc2> node = start;
@@ -921,7 +921,7 @@ namespace Geometry
                 if (path.Count > 1)
                 {
                     Point3D lastEnd = path[path.Count - 1].EndPoint;
-                    if (MeshBuilder.AbsoluteValue(MainWindow.ReadPointY(ref lastEnd, 834, 876) - level, 623, 629) > CurveMath.hw)
+                    if (MeshBuilder.AbsoluteValue(MainWindow.ReadPointY(ref lastEnd, 834, 876) - level, 623, 629) > CurveMath.PointEpsilon)
                     {
                         path.Clear();
                     }
@@ -969,7 +969,7 @@ namespace Geometry
         private SegmentPath WalkToLevel(ViewportNode hit, double level)
         {
             SegmentPath path = new SegmentPath();
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             ShapeChain contour = hit.Mode;
             LinkedListNode<Arc2> node = contour.Find(hit.Target);
             while (true)
@@ -1003,7 +1003,7 @@ namespace Geometry
         /// </summary>
         private ViewportNode FindSegmentByEnd(Point3D point, List<ViewportNode> segments, ref int index)
         {
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             index = 0;
             foreach (ViewportNode segment in segments)
             {
@@ -1019,7 +1019,7 @@ namespace Geometry
 
         private ViewportNode FindSegmentByStart(Point3D point, List<ViewportNode> segments, ref int index)
         {
-            double tolerance = CurveMath.hw * 5.0;
+            double tolerance = CurveMath.PointEpsilon * 5.0;
             index = 0;
             foreach (ViewportNode segment in segments)
             {
@@ -1074,18 +1074,18 @@ namespace Geometry
                     Point3D lineStart = lineArc.StartPoint;
                     double startX = CoordinateReader.GetXCoordinate(ref lineStart, 776, 879);
                     Point3D lineEnd = lineArc.EndPoint;
-                    // A vertical line arc that overlaps a contour arc is shifted 2*hw in X, so the
+                    // A vertical line arc that overlaps a contour arc is shifted 2*PointEpsilon in X, so the
                     // two cross at points instead of sharing a stretch.
                     if (startX == CoordinateReader.GetXCoordinate(ref lineEnd, 149, 242))
                     {
                         Point3D startForX = lineArc.StartPoint;
-                        double shiftedStartX = CoordinateReader.GetXCoordinate(ref startForX, 1018, 925) + CurveMath.hw * 2.0;
+                        double shiftedStartX = CoordinateReader.GetXCoordinate(ref startForX, 1018, 925) + CurveMath.PointEpsilon * 2.0;
                         Point3D startForY = lineArc.StartPoint;
                         double startY = MainWindow.ReadPointY(ref startForY, 288, 270);
                         Point3D startForZ = lineArc.StartPoint;
                         lineArc.StartPoint = new Point3D(shiftedStartX, startY, ArcShape3.ExtractZ(ref startForZ, 756, 661));
                         Point3D endForX = lineArc.EndPoint;
-                        double shiftedEndX = CoordinateReader.GetXCoordinate(ref endForX, 682, 717) + CurveMath.hw * 2.0;
+                        double shiftedEndX = CoordinateReader.GetXCoordinate(ref endForX, 682, 717) + CurveMath.PointEpsilon * 2.0;
                         Point3D endForY = lineArc.EndPoint;
                         double endY = MainWindow.ReadPointY(ref endForY, 157, 179);
                         Point3D endForZ = lineArc.EndPoint;
@@ -1094,20 +1094,20 @@ namespace Geometry
                     Point3D currentStart = lineArc.StartPoint;
                     double currentStartY = MainWindow.ReadPointY(ref currentStart, 402, 444);
                     Point3D currentEnd = lineArc.EndPoint;
-                    // A horizontal line lying along a contour edge is lifted 2*hw in Y for the
+                    // A horizontal line lying along a contour edge is lifted 2*PointEpsilon in Y for the
                     // same reason. This changes the line arcs themselves.
                     if (currentStartY == MainWindow.ReadPointY(ref currentEnd, 339, 381))
                     {
                         Point3D startForX = lineArc.StartPoint;
                         double startXValue = CoordinateReader.GetXCoordinate(ref startForX, 304, 343);
                         Point3D startForY = lineArc.StartPoint;
-                        double shiftedStartY = MainWindow.ReadPointY(ref startForY, 2, 44) + CurveMath.hw * 2.0;
+                        double shiftedStartY = MainWindow.ReadPointY(ref startForY, 2, 44) + CurveMath.PointEpsilon * 2.0;
                         Point3D startForZ = lineArc.StartPoint;
                         lineArc.StartPoint = new Point3D(startXValue, shiftedStartY, ArcShape3.ExtractZ(ref startForZ, 829, 860));
                         Point3D endForX = lineArc.EndPoint;
                         double endXValue = CoordinateReader.GetXCoordinate(ref endForX, 704, 679);
                         Point3D endForY = lineArc.EndPoint;
-                        double shiftedEndY = MainWindow.ReadPointY(ref endForY, 915, 957) + CurveMath.hw * 2.0;
+                        double shiftedEndY = MainWindow.ReadPointY(ref endForY, 915, 957) + CurveMath.PointEpsilon * 2.0;
                         Point3D endForZ = lineArc.EndPoint;
                         lineArc.EndPoint = new Point3D(endXValue, shiftedEndY, ArcShape3.ExtractZ(ref endForZ, 310, 343));
                     }

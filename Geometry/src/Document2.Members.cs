@@ -677,7 +677,7 @@ public partial class Document2 {
 	/// </summary>
 	public static uint FileVersion => DrawingDocument.Version;
 	public static uint FormatVersion => DrawingDocument.Version;
-	public static uint cfp => DrawingDocument.Version;
+	public static uint LoadingVersion => DrawingDocument.Version;
 
 	private string fileName;
 

@@ -238,7 +238,7 @@ namespace Geometry
             {
                 foreach (SegmentPath focus in _DrillRingItems)
                 {
-                    edges.AddRange(Outline(focus, totalDrillDepth + (CurveMath.ic * 0.1), Depth4 * 1.5));
+                    edges.AddRange(Outline(focus, totalDrillDepth + (CurveMath.OneMillimeter * 0.1), Depth4 * 1.5));
                 }
             }
             else

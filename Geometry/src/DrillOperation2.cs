@@ -588,9 +588,9 @@ namespace Geometry
                 double nearestDistance = PointMath.DistanceBetween(result, end);
                 for (int i = 1; i < hits.Count; i++)
                 {
-                    // A hit is only a candidate when it lies more than CurveMath.hw from the
+                    // A hit is only a candidate when it lies more than CurveMath.PointEpsilon from the
                     // current best hit, so near-duplicate points where segments meet are skipped.
-                    if (PointMath.DistanceBetween(hits[previous], hits[i]) > CurveMath.hw)
+                    if (PointMath.DistanceBetween(hits[previous], hits[i]) > CurveMath.PointEpsilon)
                     {
                         double distance = PointMath.DistanceBetween(end, hits[i]);
                         if (distance < nearestDistance)
@@ -829,7 +829,7 @@ namespace Geometry
 
             // The direction is taken before startPoint moves, so it measures the step from the old
             // start to the new one.
-            Vector3D direction = ArcHelper.az(startPoint, target, 510, 429);
+            Vector3D direction = ArcHelper.VectorBetween(startPoint, target, 510, 429);
             startPoint = target;
             Point3D rayStart = new Point3D(CoordinateReader.GetXCoordinate(ref target, 947, 980), MainWindow.ReadPointY(ref target, 916, 954), ArcShape3.ExtractZ(ref startPoint, 381, 284));
             Point3D rayEnd = endPoint + new Vector3D(ConvertHelper.GetVectorX(ref direction, 639, 517), RecordListParser.ReadVectorY(ref direction, 443, 490), startPoint.Z);

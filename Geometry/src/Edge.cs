@@ -8,9 +8,9 @@ namespace Geometry
 {
     /// <summary>
     /// A straight 2-D segment between two points, and the base of ArcSegment, which overrides the
-    /// virtual members for a circular arc. The fields keep the names ArcSegment reaches them by:
-    /// ceq start, cer end, ces centre, cet clockwise, ceu sweep in degrees, cev and cfa length,
-    /// cez cached bounds, cfb tolerance and midPoint the middle point. Angles are in degrees, from 0 to
+    /// virtual members for a circular arc. Its fields are startPoint, endPoint, centerPoint, isClockwise,
+    /// sweepAngle (in degrees), measuredLength and segmentLength, cachedBounds, tolerance and midPoint,
+    /// the middle point. Angles are in degrees, from 0 to
     /// 360, measured counterclockwise from the positive X axis. PathSegment is the same segment
     /// in the copy CircularArc belongs to; the two stay apart because ArcSegment and CircularArc
     /// override the same slots under other names (IsArc/IsCurved, FlipDirection/ReverseDirection,
@@ -21,22 +21,22 @@ namespace Geometry
         /// <summary>Distance below which a point counts as lying on the segment.</summary>
         public const double DefaultTolerance = 0.001;
 
-        protected Point ceq;
-        protected Point cer;
-        protected Point ces;
-        protected bool cet;
-        protected double ceu;
-        protected double cev;
-        protected Rect cez = Rect.Empty;
-        protected double cfa;
-        protected double cfb = DefaultTolerance;
+        protected Point startPoint;
+        protected Point endPoint;
+        protected Point centerPoint;
+        protected bool isClockwise;
+        protected double sweepAngle;
+        protected double measuredLength;
+        protected Rect cachedBounds = Rect.Empty;
+        protected double segmentLength;
+        protected double tolerance = DefaultTolerance;
         protected Point midPoint;
         private int index = -1;
 
         public Edge(Point start, Point end)
         {
-            ceq = start;
-            cer = end;
+            startPoint = start;
+            endPoint = end;
             MeasureLine();
         }
 
@@ -71,9 +71,9 @@ namespace Geometry
         /// <summary>Scales the segment's points about the origin by the factor.</summary>
         public void Scale(double factor)
         {
-            ceq = new Point(ceq.X * factor, ceq.Y * factor);
-            cer = new Point(cer.X * factor, cer.Y * factor);
-            ces = new Point(ces.X * factor, ces.Y * factor);
+            startPoint = new Point(startPoint.X * factor, startPoint.Y * factor);
+            endPoint = new Point(endPoint.X * factor, endPoint.Y * factor);
+            centerPoint = new Point(centerPoint.X * factor, centerPoint.Y * factor);
             RecalculateArc();
         }
 
@@ -93,12 +93,12 @@ namespace Geometry
 
         private void MeasureLine()
         {
-            cez = Rect.Empty;
-            ces = new Point((ceq.X + cer.X) / 2, (ceq.Y + cer.Y) / 2);
-            midPoint = ces;
-            ceu = 0;
-            cev = (cer - ceq).Length;
-            cfa = cev;
+            cachedBounds = Rect.Empty;
+            centerPoint = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
+            midPoint = centerPoint;
+            sweepAngle = 0;
+            measuredLength = (endPoint - startPoint).Length;
+            segmentLength = measuredLength;
         }
 
         #endregion
@@ -107,37 +107,37 @@ namespace Geometry
 
         public Point Start()
         {
-            return ceq;
+            return startPoint;
         }
 
         public Point End()
         {
-            return cer;
+            return endPoint;
         }
 
         public Point GetStart()
         {
-            return ceq;
+            return startPoint;
         }
 
         public Point GetEnd()
         {
-            return cer;
+            return endPoint;
         }
 
         public Point StartPoint()
         {
-            return ceq;
+            return startPoint;
         }
 
         public Point EndPoint()
         {
-            return cer;
+            return endPoint;
         }
 
         public Point Center()
         {
-            return ces;
+            return centerPoint;
         }
 
         public Point MidPoint()
@@ -147,49 +147,49 @@ namespace Geometry
 
         public Point GetStartPoint()
         {
-            return ceq;
+            return startPoint;
         }
 
         public Point GetEndPoint()
         {
-            return cer;
+            return endPoint;
         }
 
         public void SetStart(Point point)
         {
-            ceq = point;
+            startPoint = point;
             RecalculateArc();
         }
 
         public void SetEnd(Point point)
         {
-            cer = point;
+            endPoint = point;
             RecalculateArc();
         }
 
         public bool IsStartPoint(Point point)
         {
-            return (point - ceq).Length <= cfb;
+            return (point - startPoint).Length <= tolerance;
         }
 
         public bool IsEndPoint(Point point)
         {
-            return (point - cer).Length <= cfb;
+            return (point - endPoint).Length <= tolerance;
         }
 
         internal Point StartVertex()
         {
-            return ceq;
+            return startPoint;
         }
 
         internal Point EndVertex()
         {
-            return cer;
+            return endPoint;
         }
 
         internal Point GetCenter()
         {
-            return ces;
+            return centerPoint;
         }
 
         internal Point GetMidPoint()
@@ -200,7 +200,7 @@ namespace Geometry
         /// <summary>The sweep of an arc in degrees; 0 for a straight segment.</summary>
         internal double SweepAngle()
         {
-            return ceu;
+            return sweepAngle;
         }
 
         #endregion
@@ -224,12 +224,12 @@ namespace Geometry
 
         public bool IsClockwise()
         {
-            return cet;
+            return isClockwise;
         }
 
         public double Length()
         {
-            return cfa;
+            return segmentLength;
         }
 
         public double GetLength()
@@ -240,7 +240,7 @@ namespace Geometry
         /// <summary>The straight distance between the two end points.</summary>
         public double ChordLength()
         {
-            return (cer - ceq).Length;
+            return (endPoint - startPoint).Length;
         }
 
         /// <summary>
@@ -249,13 +249,13 @@ namespace Geometry
         /// </summary>
         public double Angle()
         {
-            return IsArc() ? ceu : AngleOf(ceq, cer);
+            return IsArc() ? sweepAngle : AngleOf(startPoint, endPoint);
         }
 
         /// <summary>The direction from start to end turned by the given angle.</summary>
         public double DirectionAngle(double offset)
         {
-            double angle = AngleOf(ceq, cer) + offset;
+            double angle = AngleOf(startPoint, endPoint) + offset;
             while (angle >= 360.0)
                 angle -= 360.0;
             while (angle < 0.0)
@@ -266,23 +266,23 @@ namespace Geometry
         /// <summary>The shortest distance from the point to this straight segment.</summary>
         public double DistanceTo(Point point)
         {
-            Vector direction = cer - ceq;
+            Vector direction = endPoint - startPoint;
             double lengthSquared = direction.LengthSquared;
             if (lengthSquared == 0)
-                return (point - ceq).Length;
-            double t = Vector.Multiply(point - ceq, direction) / lengthSquared;
+                return (point - startPoint).Length;
+            double t = Vector.Multiply(point - startPoint, direction) / lengthSquared;
             if (t < 0)
                 t = 0;
             else if (t > 1)
                 t = 1;
-            return (point - (ceq + t * direction)).Length;
+            return (point - (startPoint + t * direction)).Length;
         }
 
         public virtual Rect GetBounds()
         {
-            if (cez.IsEmpty)
-                cez = new Rect(ceq, cer);
-            return cez;
+            if (cachedBounds.IsEmpty)
+                cachedBounds = new Rect(startPoint, endPoint);
+            return cachedBounds;
         }
 
         #endregion
@@ -292,25 +292,25 @@ namespace Geometry
         /// <summary>Swaps start and end.</summary>
         public virtual void FlipDirection()
         {
-            Point first = ceq;
-            ceq = cer;
-            cer = first;
-            cez = Rect.Empty;
+            Point first = startPoint;
+            startPoint = endPoint;
+            endPoint = first;
+            cachedBounds = Rect.Empty;
         }
 
         public virtual Edge Clone()
         {
-            return new Edge(ceq, cer, index);
+            return new Edge(startPoint, endPoint, index);
         }
 
         public virtual Edge CutBeforePoint(Point point)
         {
-            return new Edge(point, cer);
+            return new Edge(point, endPoint);
         }
 
         public virtual Edge CutAfterPoint(Point point)
         {
-            return new Edge(ceq, point);
+            return new Edge(startPoint, point);
         }
 
         public virtual Edge RotateAround(double angle, Point center)
@@ -322,12 +322,12 @@ namespace Geometry
 
         public virtual Edge TransformBy(Matrix matrix)
         {
-            return new Edge(matrix.Transform(ceq), matrix.Transform(cer), index);
+            return new Edge(matrix.Transform(startPoint), matrix.Transform(endPoint), index);
         }
 
         public virtual Edge[] SplitAtPoint(Point point)
         {
-            return new Edge[] { new Edge(ceq, point), new Edge(point, cer) };
+            return new Edge[] { new Edge(startPoint, point), new Edge(point, endPoint) };
         }
 
         /// <summary>
@@ -337,11 +337,11 @@ namespace Geometry
         public Edge[] SplitByLength(double length)
         {
             if (!IsArc())
-                return SplitAtPoint(ceq + (cer - ceq) * (length / cfa));
+                return SplitAtPoint(startPoint + (endPoint - startPoint) * (length / segmentLength));
             double angle = length / Radius() * 180.0 / Math.PI;
             Matrix matrix = new Matrix();
-            matrix.RotateAt(IsClockwise() ? -angle : angle, ces.X, ces.Y);
-            return SplitAtPoint(matrix.Transform(ceq));
+            matrix.RotateAt(IsClockwise() ? -angle : angle, centerPoint.X, centerPoint.Y);
+            return SplitAtPoint(matrix.Transform(startPoint));
         }
 
         #endregion
@@ -351,7 +351,7 @@ namespace Geometry
         /// <summary>True when the point lies on the segment, within the tolerance.</summary>
         public virtual bool ContainsPoint(Point point)
         {
-            return DistanceTo(point) <= cfb;
+            return DistanceTo(point) <= tolerance;
         }
 
         /// <summary>
@@ -362,18 +362,18 @@ namespace Geometry
         {
             if (other.IsArc())
                 return false;
-            if (!LineContains(other.ceq) || !LineContains(other.cer))
+            if (!LineContains(other.startPoint) || !LineContains(other.endPoint))
                 return false;
-            Vector direction = cer - ceq;
+            Vector direction = endPoint - startPoint;
             double length = direction.Length;
             if (length == 0)
                 return false;
             direction /= length;
-            double first = Vector.Multiply(other.ceq - ceq, direction);
-            double second = Vector.Multiply(other.cer - ceq, direction);
+            double first = Vector.Multiply(other.startPoint - startPoint, direction);
+            double second = Vector.Multiply(other.endPoint - startPoint, direction);
             double from = Math.Max(0, Math.Min(first, second));
             double to = Math.Min(length, Math.Max(first, second));
-            return to - from > cfb;
+            return to - from > tolerance;
         }
 
         /// <summary>
@@ -384,8 +384,8 @@ namespace Geometry
             List<Point> points = new List<Point>();
             if (other.IsArc())
             {
-                Vector direction = cer - ceq;
-                Vector fromCenter = ceq - other.ces;
+                Vector direction = endPoint - startPoint;
+                Vector fromCenter = startPoint - other.centerPoint;
                 double radius = other.Radius();
                 double a = direction.LengthSquared;
                 double b = 2 * Vector.Multiply(fromCenter, direction);
@@ -396,21 +396,21 @@ namespace Geometry
                 double root = Math.Sqrt(discriminant);
                 foreach (double t in discriminant == 0 ? new double[] { -b / (2 * a) } : new double[] { (-b - root) / (2 * a), (-b + root) / (2 * a) })
                 {
-                    Point point = ceq + t * direction;
+                    Point point = startPoint + t * direction;
                     if (ContainsPoint(point) && other.ContainsPoint(point))
                         points.Add(point);
                 }
                 return points.ToArray();
             }
-            Vector r = cer - ceq;
-            Vector s = other.cer - other.ceq;
+            Vector r = endPoint - startPoint;
+            Vector s = other.endPoint - other.startPoint;
             double denominator = Vector.CrossProduct(r, s);
             if (denominator == 0)
                 return points.ToArray();
-            Vector q = other.ceq - ceq;
+            Vector q = other.startPoint - startPoint;
             double u = Vector.CrossProduct(q, r) / denominator;
             double v = Vector.CrossProduct(q, s) / denominator;
-            Point crossing = ceq + v * r;
+            Point crossing = startPoint + v * r;
             if ((v >= 0 && v <= 1 || ContainsPoint(crossing)) && (u >= 0 && u <= 1 || other.ContainsPoint(crossing)))
                 points.Add(crossing);
             return points.ToArray();
@@ -418,18 +418,18 @@ namespace Geometry
 
         private bool LineContains(Point point)
         {
-            Vector direction = cer - ceq;
+            Vector direction = endPoint - startPoint;
             double length = direction.Length;
             if (length == 0)
-                return (point - ceq).Length <= cfb;
-            return Math.Abs(Vector.CrossProduct(direction, point - ceq)) / length <= cfb;
+                return (point - startPoint).Length <= tolerance;
+            return Math.Abs(Vector.CrossProduct(direction, point - startPoint)) / length <= tolerance;
         }
 
         #endregion
 
         public override string ToString()
         {
-            return ceq.ToString() + " " + cer.ToString();
+            return startPoint.ToString() + " " + endPoint.ToString();
         }
 
         protected static double AngleOf(Point from, Point to)

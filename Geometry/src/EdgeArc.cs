@@ -27,7 +27,7 @@ namespace Geometry
         /// <inheritdoc/>
         public override bool IsFullCircle()
         {
-            return ceu == 360;
+            return sweepAngle == 360;
         }
 
         /// <inheritdoc/>
@@ -44,8 +44,8 @@ namespace Geometry
         public EdgeArc(Point start, Point end, Point center, Boolean clockwise)
             : base(start, end)
         {
-            ces = new Point(center.X, center.Y);
-            cet = clockwise;
+            centerPoint = new Point(center.X, center.Y);
+            isClockwise = clockwise;
             RecalculateArc();
         }
 
@@ -53,8 +53,8 @@ namespace Geometry
         public EdgeArc(Point start, Point end, Point center, Boolean clockwise, int index)
             : base(start, end, index)
         {
-            ces = new Point(center.X, center.Y);
-            cet = clockwise;
+            centerPoint = new Point(center.X, center.Y);
+            isClockwise = clockwise;
             RecalculateArc();
         }
 
@@ -67,28 +67,28 @@ namespace Geometry
         {
             // Clearing the cached bounds makes the next GetBounds call rebuild them from the
             // recalculated geometry.
-            cez = Rect.Empty;
+            cachedBounds = Rect.Empty;
             #region Calculate radius.
-            radius = PointMath.DistanceBetween(ces, ceq);
+            radius = PointMath.DistanceBetween(centerPoint, startPoint);
             #endregion
             #region Calculate angle.
-            double startAngle = PointMath.BearingTo(ces, ceq);
-            double endAngle = PointMath.BearingTo(ces, cer);
+            double startAngle = PointMath.BearingTo(centerPoint, startPoint);
+            double endAngle = PointMath.BearingTo(centerPoint, endPoint);
             // Equal start and end angles count as a full circle, so a segment whose start and end
             // coincide sweeps 360 degrees.
             if (startAngle == endAngle)
-                ceu = 360;
+                sweepAngle = 360;
             else
             {
-                if (cet)
+                if (isClockwise)
                 {
                     #region Clockwise.
                     // The clockwise sweep wraps through 360 when the end angle is smaller. For
                     // example, start 350 and end 10 give 360 - 350 + 10 = 20 degrees.
                     if (startAngle < endAngle)
-                        ceu = endAngle - startAngle;
+                        sweepAngle = endAngle - startAngle;
                     else
-                        ceu = 360.0 - startAngle + endAngle;
+                        sweepAngle = 360.0 - startAngle + endAngle;
                     #endregion
                 }
                 else
@@ -97,33 +97,33 @@ namespace Geometry
                     // This mirrors the clockwise case. For example, start 10 and end 350 give 10 +
                     // (360 - 350) = 20 degrees.
                     if (startAngle > endAngle)
-                        ceu = startAngle - endAngle;
+                        sweepAngle = startAngle - endAngle;
                     else
-                        ceu = startAngle + (360.0 - endAngle);
+                        sweepAngle = startAngle + (360.0 - endAngle);
                     #endregion
                 }
             }
             #region Fix up angles.
             // Length in the same units as the radius. For example, radius 10 with a 90 degree
             // sweep gives 10 * 90 * PI / 180 ≈ 15.71.
-            if (ceu == 360)
-                cev = radius * 2 * Math.PI;
+            if (sweepAngle == 360)
+                measuredLength = radius * 2 * Math.PI;
             else
-                cev = radius * ceu * Math.PI / 180f;
+                measuredLength = radius * sweepAngle * Math.PI / 180f;
             #endregion
             #endregion
             #region Calculate middle.
             // For a partial arc the center is rebuilt from the start and end points, so it stays
             // consistent with radius and sweep. A full circle keeps the center it was given.
-            if (ceu != 360)
+            if (sweepAngle != 360)
             {
-                Point middle = PointMath.Halfway(ceq, cer);
-                double angle = PointMath.BearingTo(middle, cer);
-                if (cet)
+                Point middle = PointMath.Halfway(startPoint, endPoint);
+                double angle = PointMath.BearingTo(middle, endPoint);
+                if (isClockwise)
                     angle += 90;
                 else
                     angle -= 90;
-                double distance = PointMath.DistanceBetween(ceq, middle);
+                double distance = PointMath.DistanceBetween(startPoint, middle);
                 if (angle >= 360)
                     angle -= 360;
                 // When distance exceeds radius the square root below would be NaN, so the given
@@ -134,16 +134,16 @@ namespace Geometry
                     double offset = Math.Sqrt(radius * radius - distance * distance);
                     // Sweeps under 180 degrees place the center on one side of the chord and
                     // larger sweeps on the other. Flipping this test swaps minor and major arcs.
-                    if (ceu < 180)
-                        ces = PointMath.PolarOffset(middle, angle, offset);
+                    if (sweepAngle < 180)
+                        centerPoint = PointMath.PolarOffset(middle, angle, offset);
                     else
-                        ces = PointMath.PolarOffset(middle, angle, -offset);
+                        centerPoint = PointMath.PolarOffset(middle, angle, -offset);
                     #endregion
                 }
             }
             #region Fix middle angle.
             Double middleAngle = 0;
-            if (cet)
+            if (isClockwise)
             {
                 #region Clockwise.
                 // When startAngle equals endAngle neither branch runs and middleAngle stays 0.
@@ -177,9 +177,9 @@ namespace Geometry
                 #endregion
             }
             #endregion
-            // This runs after the center has been recomputed, so it uses the adjusted ces.
-            midPoint = PointMath.PolarOffset(ces, middleAngle, radius);
-            cfa = CalculateLength();
+            // This runs after the center has been recomputed, so it uses the adjusted centerPoint.
+            midPoint = PointMath.PolarOffset(centerPoint, middleAngle, radius);
+            segmentLength = CalculateLength();
             #endregion
         }
 
@@ -188,13 +188,13 @@ namespace Geometry
         {
             if (IsFullCircle())
                 return radius * 2 * Math.PI;
-            return radius * ceu * Math.PI / 180f;
+            return radius * sweepAngle * Math.PI / 180f;
         }
 
         /// <inheritdoc/>
         public override string ToString()
         {
-            return ceq.ToString() + " " + cer.ToString() + " " + ces.ToString();
+            return startPoint.ToString() + " " + endPoint.ToString() + " " + centerPoint.ToString();
         }
         #region Change
 
@@ -202,7 +202,7 @@ namespace Geometry
         public override void FlipDirection()
         {
             base.FlipDirection();
-            cet = !cet;
+            isClockwise = !isClockwise;
             RecalculateArc();
         }
         #endregion
@@ -211,7 +211,7 @@ namespace Geometry
         /// <inheritdoc/>
         public override Edge Clone()
         {
-            return new EdgeArc(ceq, cer, ces, cet);
+            return new EdgeArc(startPoint, endPoint, centerPoint, isClockwise);
         }
         #endregion
         #region Extents
@@ -219,44 +219,44 @@ namespace Geometry
         /// <inheritdoc/>
         public override Rect GetBounds()
         {
-            // Bounds are cached in cez until RecalculateArc empties them again.
-            if (!cez.IsEmpty)
-                return cez;
-            Point maxYPoint = new Point(ces.X, ces.Y + Radius());
-            Point minXPoint = new Point(ces.X - Radius(), ces.Y);
-            Point minYPoint = new Point(ces.X, ces.Y - Radius());
-            Point maxXPoint = new Point(ces.X + Radius(), ces.Y);
+            // Bounds are cached in cachedBounds until RecalculateArc empties them again.
+            if (!cachedBounds.IsEmpty)
+                return cachedBounds;
+            Point maxYPoint = new Point(centerPoint.X, centerPoint.Y + Radius());
+            Point minXPoint = new Point(centerPoint.X - Radius(), centerPoint.Y);
+            Point minYPoint = new Point(centerPoint.X, centerPoint.Y - Radius());
+            Point maxXPoint = new Point(centerPoint.X + Radius(), centerPoint.Y);
             Boolean onMaxX = ContainsPoint(maxXPoint);
             Boolean onMaxY = ContainsPoint(maxYPoint);
             Boolean onMinX = ContainsPoint(minXPoint);
             Boolean onMinY = ContainsPoint(minYPoint);
-            Double minX = Math.Min(ceq.X, cer.X);
-            Double maxY = Math.Max(ceq.Y, cer.Y);
-            Double maxX = Math.Max(ceq.X, cer.X);
-            Double minY = Math.Min(ceq.Y, cer.Y);
+            Double minX = Math.Min(startPoint.X, endPoint.X);
+            Double maxY = Math.Max(startPoint.Y, endPoint.Y);
+            Double maxX = Math.Max(startPoint.X, endPoint.X);
+            Double minY = Math.Min(startPoint.Y, endPoint.Y);
             // If the arc passes an extreme point of its circle, that side of the box reaches the
             // full radius. If it passes only a perpendicular extreme, the box is widened at least
             // to the center coordinate.
             if (onMinX)
                 minX = minXPoint.X;
             else if (onMaxY || onMinY)
-                minX = Math.Min(minX, ces.X);
+                minX = Math.Min(minX, centerPoint.X);
             if (onMinY)
                 minY = minYPoint.Y;
             else if (onMaxX || onMinX)
-                minY = Math.Min(minY, ces.Y);
+                minY = Math.Min(minY, centerPoint.Y);
             if (onMaxX)
                 maxX = maxXPoint.X;
             else if (onMaxY || onMinY)
-                maxX = Math.Max(maxX, ces.X);
+                maxX = Math.Max(maxX, centerPoint.X);
             if (onMaxY)
                 maxY = maxYPoint.Y;
             else if (onMaxX || onMinX)
-                maxY = Math.Max(maxY, ces.Y);
+                maxY = Math.Max(maxY, centerPoint.Y);
             // Min and Abs keep the width and height non-negative whatever order the values ended
             // in.
-            cez = new Rect(Math.Min(minX, maxX), Math.Min(minY, maxY), Math.Abs(maxX - minX), Math.Abs(minY - maxY));
-            return cez;
+            cachedBounds = new Rect(Math.Min(minX, maxX), Math.Min(minY, maxY), Math.Abs(maxX - minX), Math.Abs(minY - maxY));
+            return cachedBounds;
         }
 
         /// <inheritdoc/>
@@ -270,40 +270,40 @@ namespace Geometry
         /// <inheritdoc/>
         public override Edge CutBeforePoint(Point point)
         {
-            if (ceu == 360)
+            if (sweepAngle == 360)
             {
                 // A full circle has no natural end, so the point directly above the center
                 // (center.Y + radius) serves as the end of the kept part.
-                EdgeArc circlePart = new EdgeArc(point, new Point(ces.X, ces.Y + radius), ces, cet);
+                EdgeArc circlePart = new EdgeArc(point, new Point(centerPoint.X, centerPoint.Y + radius), centerPoint, isClockwise);
                 // The arc is kept only when SweepAngle does not exceed this sweep and the distance test
-                // against cfb * 2 passes. Otherwise a straight Edge joins the same two points.
-                if (circlePart.SweepAngle() <= ceu && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.EndVertex())) >= cfb * 2)
+                // against tolerance * 2 passes. Otherwise a straight Edge joins the same two points.
+                if (circlePart.SweepAngle() <= sweepAngle && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.EndVertex())) >= tolerance * 2)
                     return circlePart;
-                return new Edge(point, cer);
+                return new Edge(point, endPoint);
             }
-            EdgeArc arcPart = new EdgeArc(point, cer, ces, cet);
-            if (arcPart.SweepAngle() <= ceu && PointMath.DistanceBetween(arcPart.GetMidPoint(), PointMath.Halfway(point, cer)) >= cfb * 2)
+            EdgeArc arcPart = new EdgeArc(point, endPoint, centerPoint, isClockwise);
+            if (arcPart.SweepAngle() <= sweepAngle && PointMath.DistanceBetween(arcPart.GetMidPoint(), PointMath.Halfway(point, endPoint)) >= tolerance * 2)
                 return arcPart;
-            return new Edge(point, cer);
+            return new Edge(point, endPoint);
         }
 
         /// <inheritdoc/>
         public override Edge CutAfterPoint(Point point)
         {
-            if (ceu == 360)
+            if (sweepAngle == 360)
             {
                 // The part after the cut starts at the point above the center, mirroring
                 // CutBeforePoint.
-                EdgeArc circlePart = new EdgeArc(new Point(ces.X, ces.Y + radius), point, ces, cet);
-                if (circlePart.SweepAngle() <= ceu && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.StartVertex())) >= cfb * 2)
+                EdgeArc circlePart = new EdgeArc(new Point(centerPoint.X, centerPoint.Y + radius), point, centerPoint, isClockwise);
+                if (circlePart.SweepAngle() <= sweepAngle && PointMath.DistanceBetween(circlePart.GetMidPoint(), PointMath.Halfway(point, circlePart.StartVertex())) >= tolerance * 2)
                     return circlePart;
-                return new Edge(ceq, point);
+                return new Edge(startPoint, point);
             }
-            EdgeArc arcPart = new EdgeArc(ceq, point, ces, cet);
-            // The same acceptance test as CutBeforePoint, measured against the start point ceq.
-            if (arcPart.SweepAngle() <= ceu && PointMath.DistanceBetween(arcPart.GetMidPoint(), PointMath.Halfway(point, ceq)) >= cfb * 2)
+            EdgeArc arcPart = new EdgeArc(startPoint, point, centerPoint, isClockwise);
+            // The same acceptance test as CutBeforePoint, measured against the start point startPoint.
+            if (arcPart.SweepAngle() <= sweepAngle && PointMath.DistanceBetween(arcPart.GetMidPoint(), PointMath.Halfway(point, startPoint)) >= tolerance * 2)
                 return arcPart;
-            return new Edge(ceq, point);
+            return new Edge(startPoint, point);
         }
 
         /// <inheritdoc/>
@@ -314,9 +314,9 @@ namespace Geometry
             EdgeArc arc = (EdgeArc)Clone();
             Matrix matrix = new Matrix();
             matrix.RotateAt(angle, center.X, center.Y);
-            arc.ceq = matrix.Transform(arc.ceq);
-            arc.cer = matrix.Transform(arc.cer);
-            arc.ces = matrix.Transform(arc.ces);
+            arc.startPoint = matrix.Transform(arc.startPoint);
+            arc.endPoint = matrix.Transform(arc.endPoint);
+            arc.centerPoint = matrix.Transform(arc.centerPoint);
             arc.midPoint = matrix.Transform(arc.midPoint);
             return arc;
         }
@@ -325,11 +325,11 @@ namespace Geometry
         public override Edge TransformBy(Matrix matrix)
         {
             EdgeArc arc = (EdgeArc)Clone();
-            arc.ceq = matrix.Transform(arc.ceq);
-            arc.cer = matrix.Transform(arc.cer);
-            arc.ces = matrix.Transform(arc.ces);
+            arc.startPoint = matrix.Transform(arc.startPoint);
+            arc.endPoint = matrix.Transform(arc.endPoint);
+            arc.centerPoint = matrix.Transform(arc.centerPoint);
             if (matrix.Determinant < 0)
-                arc.cet = !arc.cet;
+                arc.isClockwise = !arc.isClockwise;
             arc.RecalculateArc();
             return arc;
         }
@@ -341,7 +341,7 @@ namespace Geometry
         {
             if (!other.IsArc())
                 return other.IntersectWith(this);
-            Double centerDistance = PointMath.DistanceBetween(ces, other.GetCenter());
+            Double centerDistance = PointMath.DistanceBetween(centerPoint, other.GetCenter());
             Double radius1 = Radius();
             Double radius2 = other.Radius();
             // Circles farther apart than the sum of their radii cannot meet.
@@ -381,21 +381,21 @@ namespace Geometry
         {
             // Endpoints are matched by exact equality, because the angle tests below use strict
             // comparisons that exclude them.
-            if (point == ceq)
+            if (point == startPoint)
                 return true;
-            if (point == cer)
+            if (point == endPoint)
                 return true;
-            if (ceu == 360)
+            if (sweepAngle == 360)
             {
-                Double distance = PointMath.DistanceBetween(point, ces);
-                if (distance >= radius + cfb)
+                Double distance = PointMath.DistanceBetween(point, centerPoint);
+                if (distance >= radius + tolerance)
                     return true;
-                return distance <= radius + cfb;
+                return distance <= radius + tolerance;
             }
-            Double angle = PointMath.BearingTo(ces, point);
-            Double startAngle = PointMath.BearingTo(ces, ceq);
-            Double endAngle = PointMath.BearingTo(ces, cer);
-            if (cet)
+            Double angle = PointMath.BearingTo(centerPoint, point);
+            Double startAngle = PointMath.BearingTo(centerPoint, startPoint);
+            Double endAngle = PointMath.BearingTo(centerPoint, endPoint);
+            if (isClockwise)
             {
                 if (startAngle < endAngle)
                 {
@@ -435,8 +435,8 @@ namespace Geometry
         public override Edge[] SplitAtPoint(Point point)
         {
             Edge[] parts = new Edge[2];
-            parts[0] = CreateArcOrLine(ceq, point, ces, cet);
-            parts[1] = CreateArcOrLine(point, cer, ces, cet);
+            parts[0] = CreateArcOrLine(startPoint, point, centerPoint, isClockwise);
+            parts[1] = CreateArcOrLine(point, endPoint, centerPoint, isClockwise);
             return parts;
         }
 

@@ -200,7 +200,7 @@ namespace Geometry
         /// <summary>
         /// The edited value under the name the editors' other pieces use.
         /// </summary>
-        protected object bss
+        protected object editedValue
         {
             get { return currentValue; }
             set { currentValue = value; }

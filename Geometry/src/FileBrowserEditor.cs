@@ -102,10 +102,10 @@ namespace Geometry
                 ScriptItemsWindow.SetVisibility(this.browseButton, Visibility.Hidden, 120, 0x6f);
                 // A commit happens only when MatchesName reports a difference between the stored
                 // value and the text, so leaving an unchanged box raises no event.
-                if (Drill2.MatchesName((string) bss, ImageMeasureWindow.GetText(this.textBox, 0xc3, 0xac), 0x218, 0x23f))
+                if (Drill2.MatchesName((string) editedValue, ImageMeasureWindow.GetText(this.textBox, 0xc3, 0xac), 0x218, 0x23f))
                 {
                     this.currentValue = ImageMeasureWindow.GetText(this.textBox, 0x27d, 530);
-                    bss = this.currentValue;
+                    editedValue = this.currentValue;
                     this.RaiseValueChanged(EventArgs.Empty);
                     // previousValue is updated after the event, so Escape afterwards goes back to
                     // this committed text rather than the one before it.
@@ -145,7 +145,7 @@ namespace Geometry
         /// </summary>
         protected override void ApplyValue()
         {
-            this.currentValue = (string) bss;
+            this.currentValue = (string) editedValue;
             GalleryWindow.SetText(this.textBox, this.currentValue, 0x1b2, 0x1ce);
             previousValue = this.currentValue;
         }
@@ -176,12 +176,12 @@ namespace Geometry
                 string text = (string) previousValue;
                 GalleryWindow.SetText(this.textBox, text, 50, 0x4e);
                 this.currentValue = text;
-                bss = text;
+                editedValue = text;
             }
-            if (ViewportNode.GetKey(e, 0x170, 0x17c) == Key.Return && Drill2.MatchesName((string) bss, ImageMeasureWindow.GetText(this.textBox, 0x12d, 0x142), 0x120, 0x107))
+            if (ViewportNode.GetKey(e, 0x170, 0x17c) == Key.Return && Drill2.MatchesName((string) editedValue, ImageMeasureWindow.GetText(this.textBox, 0x12d, 0x142), 0x120, 0x107))
             {
                 this.currentValue = this.textBox.Text;
-                bss = this.currentValue;
+                editedValue = this.currentValue;
                 this.RaiseValueChanged(EventArgs.Empty);
                 previousValue = this.currentValue;
             }
@@ -198,14 +198,14 @@ namespace Geometry
             bool? result = this.fileDialog.ShowDialog();
             if (result == true)
             {
-                if (Drill2.MatchesName((string) bss, Document3.GetDialogString(this.fileDialog, 0x33a, 0x360), 0x226, 0x201))
+                if (Drill2.MatchesName((string) editedValue, Document3.GetDialogString(this.fileDialog, 0x33a, 0x360), 0x226, 0x201))
                 {
                     // Like the typed commits, the picked file becomes the Escape target after
                     // the event.
                     string fileName = Document3.GetDialogString(this.fileDialog, 0x189, 0x1d3);
                     this.textBox.Text = fileName;
                     this.currentValue = fileName;
-                    bss = fileName;
+                    editedValue = fileName;
                     this.RaiseValueChanged(EventArgs.Empty);
                     previousValue = this.currentValue;
                 }

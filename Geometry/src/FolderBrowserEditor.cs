@@ -91,10 +91,10 @@ namespace Geometry
                 ScriptItemsWindow.SetVisibility(this.browseButton, Visibility.Hidden, 0x9f, 0x88);
                 // A commit happens only when MatchesName reports that the text differs from the
                 // stored value.
-                if (Drill2.MatchesName((string) bss, ImageMeasureWindow.GetText(this.textBox, 0x84, 0xeb), 0xb5, 0x92))
+                if (Drill2.MatchesName((string) editedValue, ImageMeasureWindow.GetText(this.textBox, 0x84, 0xeb), 0xb5, 0x92))
                 {
                     this.currentValue = ImageMeasureWindow.GetText(this.textBox, 850, 0x33d);
-                    bss = this.currentValue;
+                    editedValue = this.currentValue;
                     this.RaiseValueChanged(EventArgs.Empty);
                     previousValue = this.currentValue;
                 }
@@ -126,7 +126,7 @@ namespace Geometry
         /// </summary>
         protected override void ApplyValue()
         {
-            this.currentValue = (string) bss;
+            this.currentValue = (string) editedValue;
             GalleryWindow.SetText(this.textBox, this.currentValue, 0x25c, 0x220);
             previousValue = this.currentValue;
         }
@@ -153,12 +153,12 @@ namespace Geometry
                 string text = (string) previousValue;
                 GalleryWindow.SetText(this.textBox, text, 0x191, 0x1ed);
                 this.currentValue = text;
-                bss = text;
+                editedValue = text;
             }
-            if (ViewportNode.GetKey(e, 0x27, 0x2b) == Key.Return && Drill2.MatchesName((string) bss, ImageMeasureWindow.GetText(this.textBox, 0x1af, 0x1c0), 0x25d, 0x27a))
+            if (ViewportNode.GetKey(e, 0x27, 0x2b) == Key.Return && Drill2.MatchesName((string) editedValue, ImageMeasureWindow.GetText(this.textBox, 0x1af, 0x1c0), 0x25d, 0x27a))
             {
                 this.currentValue = this.textBox.Text;
-                bss = this.currentValue;
+                editedValue = this.currentValue;
                 this.RaiseValueChanged(EventArgs.Empty);
                 previousValue = this.currentValue;
             }
@@ -175,14 +175,14 @@ namespace Geometry
             LayoutState.ConfigureFolderDialog(this.folderDialog, ImageMeasureWindow.GetText(this.textBox, 0x392, 0x3fd), 0x281, 0x2b7);
             if (DialogResultReader.ShowFolderDialog(this.folderDialog, 0x34e, 0x30e) == System.Windows.Forms.DialogResult.OK)
             {
-                if (Drill2.MatchesName((string) bss, ScriptHost2.GetSelectedPath(this.folderDialog, 0x94, 0x90), 0x389, 0x3ae))
+                if (Drill2.MatchesName((string) editedValue, ScriptHost2.GetSelectedPath(this.folderDialog, 0x94, 0x90), 0x389, 0x3ae))
                 {
                     // Like the typed commits, the picked folder becomes the Escape target after
                     // the event.
                     string path = this.folderDialog.SelectedPath;
                     this.textBox.Text = path;
                     this.currentValue = path;
-                    bss = path;
+                    editedValue = path;
                     this.RaiseValueChanged(EventArgs.Empty);
                     previousValue = this.currentValue;
                 }

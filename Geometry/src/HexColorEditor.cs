@@ -147,7 +147,7 @@ namespace Geometry
             // string form.
             for (i = 0; i < DelegateRemover.GetPresetColors().Length; i++)
             {
-                if ((Color)bss == DelegateRemover.GetPresetColors()[i])
+                if ((Color)editedValue == DelegateRemover.GetPresetColors()[i])
                 {
                     textBox.Text = DelegateRemover.GetPresetNames()[i];
                     return;
@@ -156,10 +156,10 @@ namespace Geometry
         }
         protected override void ApplyValue()
         {
-            this.text = bss.ToString();
+            this.text = editedValue.ToString();
             textBox.Text = text;
-            previousValue = bss;
-            this.colorSwatch.Background = new SolidColorBrush((Color)bss);
+            previousValue = editedValue;
+            this.colorSwatch.Background = new SolidColorBrush((Color)editedValue);
             UpdateNamedColorText();
         }
         public override void Refresh()
@@ -195,15 +195,15 @@ namespace Geometry
             {
                 // The event is raised only when the typed text differs from the current value's
                 // string form, so pressing Return on unchanged text notifies no one.
-                if (bss.ToString() != this.textBox.Text)
+                if (editedValue.ToString() != this.textBox.Text)
                 {
                     this.text = this.textBox.Text;
-                    bss = DelegateRemover.ParseColorOrDefault(this.text, (Color)bss);
-                    this.colorSwatch.Background = new SolidColorBrush((Color)bss);
+                    editedValue = DelegateRemover.ParseColorOrDefault(this.text, (Color)editedValue);
+                    this.colorSwatch.Background = new SolidColorBrush((Color)editedValue);
                     this.RaiseValueChanged(EventArgs.Empty);
                     // previousValue is updated after listeners are notified. It is what Escape
                     // restores, so it must track the last committed value.
-                    previousValue = bss;
+                    previousValue = editedValue;
                 }
             }
         }
@@ -211,7 +211,7 @@ namespace Geometry
         {
             ColorPickerDialog dialog = new ColorPickerDialog();
 
-            dialog.SelectedColor = (Color)bss;
+            dialog.SelectedColor = (Color)editedValue;
 
             // The dialog opens at the editor's top-left corner in screen coordinates. It is
             // shifted left or up only by as much as it would overflow the work area's right or
@@ -238,13 +238,13 @@ namespace Geometry
             // a cancelled or closed dialog leaves the value untouched.
             if (dialog.DialogResult  == true)
             {
-                bss = dialog.SelectedColor;
-                this.text = bss.ToString();
+                editedValue = dialog.SelectedColor;
+                this.text = editedValue.ToString();
                 this.textBox.Text = this.text;
                 this.pickButton.Visibility = System.Windows.Visibility.Hidden;
-                this.colorSwatch.Background = new SolidColorBrush((Color)bss);
+                this.colorSwatch.Background = new SolidColorBrush((Color)editedValue);
                 this.RaiseValueChanged(EventArgs.Empty);
-                previousValue = bss;
+                previousValue = editedValue;
             }
         }
     }

@@ -129,7 +129,7 @@ namespace Geometry
 
         public bool needKeyboard { get; set; }
 
-        public object kf { get; set; }
+        public object Prompt { get; set; }
 
         public bool Ⴃ { get; set; }
 

@@ -12,13 +12,13 @@ namespace Geometry {
         //Variables
         AxisSetup settings;
         Allocator preferences;
-        MotionDevice egs;	//Shortcut to settings.Config
+        MotionDevice device;	//Shortcut to settings.Config
 
         public InputSettingsPage(AxisSetup settings, Allocator preferences)
         {
             this.settings = settings;
             this.preferences = preferences;
-            egs = settings.Config;
+            device = settings.Config;
         }
 
 
@@ -87,16 +87,16 @@ namespace Geometry {
                 case 3: {
                     // The list holds the current choice at slot 0, the "none" entry at slot 1 and
                     // ports 1 to N after that, so it is two longer than the port count.
-                    string[] r = new string[egs.GetOutputPortCount() + 2];
+                    string[] r = new string[device.GetOutputPortCount() + 2];
                     // StartIndex is stored zero-based and shown one-based. -1 means no port, and
                     // so does an index above the port count; both show the fallback text instead
                     // of a number.
-                    if (settings.StartIndex != -1 && settings.StartIndex <= egs.GetOutputPortCount())
+                    if (settings.StartIndex != -1 && settings.StartIndex <= device.GetOutputPortCount())
                         r[0] = (settings.StartIndex + 1).ToString();
                     else
                         r[0] = StringDecoder.DecryptString3(871140242);
                     r[1] = StringDecoder.ResolveCachedString(1265196957);
-                    for (int p = 0; p < egs.GetOutputPortCount(); p++)
+                    for (int p = 0; p < device.GetOutputPortCount(); p++)
                         r[p + 2] = (p + 1).ToString();
                     return r;
                 }
@@ -119,13 +119,13 @@ namespace Geometry {
                 case 8: {
                     // Same layout as the output port list: current choice, then the "none" entry,
                     // then input ports 1 to N.
-                    string[] r = new string[egs.GetInputPortCount() + 2];
-                    if (settings.MinStep != -1 && settings.MinStep <= egs.GetInputPortCount())
+                    string[] r = new string[device.GetInputPortCount() + 2];
+                    if (settings.MinStep != -1 && settings.MinStep <= device.GetInputPortCount())
                         r[0] = (settings.MinStep + 1).ToString();
                     else
                         r[0] = StringDecoder.DecodeString2(417595552);
                     r[1] = StringDecoder.DecodeText(1401822842);
-                    for (int p = 0; p < egs.GetInputPortCount(); p++)
+                    for (int p = 0; p < device.GetInputPortCount(); p++)
                         r[p + 2] = (p + 1).ToString();
                     return r;
                 }

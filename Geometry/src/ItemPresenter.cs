@@ -8,9 +8,9 @@ namespace Geometry
         #region Fields (4) 
 
         public VertexBufferManager View;
-        private ResourceHandle awc;
-        private BufferBase awd;
-        private int awe;
+        private ResourceHandle model;
+        private BufferBase target;
+        private int index;
 
         #endregion Fields 
 
@@ -18,20 +18,20 @@ namespace Geometry
 
         public ResourceHandle Model
         {
-            get { return this.awc; }
-            set { this.awc = value; }
+            get { return this.model; }
+            set { this.model = value; }
         }
 
         public BufferBase Target
         {
-            get { return this.awd; }
-            set { this.awd = value; }
+            get { return this.target; }
+            set { this.target = value; }
         }
 
         public int Index
         {
-            get { return this.awe; }
-            set { this.awe = value; }
+            get { return this.index; }
+            set { this.index = value; }
         }
 
         #endregion Properties 

@@ -125,15 +125,15 @@ namespace Geometry
 
         // State
 
-        protected GeometryManager il;
+        protected GeometryManager geometryManager;
 
         protected BufferPool context;
 
-        protected GroupList ik;
+        protected GroupList groupList;
 
-        protected ElementGroup iq;
+        protected ElementGroup activeGroup;
 
-        protected List<Shape2> io;
+        protected List<Shape2> selectedShapes;
 
         protected TORVITRO.GraphicsUnit unit;
 
@@ -191,9 +191,9 @@ namespace Geometry
 
         protected LayoutBase()
         {
-            ik = new GroupList();
-            ik.set_Host(this);
-            io = new List<Shape2>();
+            groupList = new GroupList();
+            groupList.set_Host(this);
+            selectedShapes = new List<Shape2>();
             pages = new ItemOwner();
             notifying = true;
             unit = TORVITRO.GraphicsUnit.Millimeter;
@@ -360,27 +360,27 @@ namespace Geometry
 
         // The same state under the names the subclasses use
 
-        protected GeometryManager document { get { return il; } }
+        protected GeometryManager document { get { return geometryManager; } }
 
-        protected GeometryManager owner { get { return il; } }
+        protected GeometryManager owner { get { return geometryManager; } }
 
-        protected GeometryManager activeLayer { get { return il; } }
+        protected GeometryManager activeLayer { get { return geometryManager; } }
 
-        protected GeometryManager DefaultStyle { get { return il; } }
+        protected GeometryManager DefaultStyle { get { return geometryManager; } }
 
-        protected GeometryManager CurrentSettings { get { return il; } }
+        protected GeometryManager CurrentSettings { get { return geometryManager; } }
 
-        protected GroupList groups { get { return ik; } }
+        protected GroupList groups { get { return groupList; } }
 
-        protected GroupList layers { get { return ik; } }
+        protected GroupList layers { get { return groupList; } }
 
-        protected GroupList Layers { get { return ik; } }
+        protected GroupList Layers { get { return groupList; } }
 
-        protected List<Shape2> selection { get { return io; } }
+        protected List<Shape2> selection { get { return selectedShapes; } }
 
-        protected List<Shape2> Selection { get { return io; } }
+        protected List<Shape2> Selection { get { return selectedShapes; } }
 
-        protected List<Shape2> bok { get { return io; } }
+        protected List<Shape2> SelectedShapes { get { return selectedShapes; } }
 
         protected TORVITRO.GraphicsUnit units { get { return unit; } }
 
@@ -401,12 +401,12 @@ namespace Geometry
         /// </summary>
         public GroupList Elements()
         {
-            return ik;
+            return groupList;
         }
 
         public GroupList GetRoot()
         {
-            return ik;
+            return groupList;
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace Geometry
         /// </summary>
         public void SetContext(GeometryManager value)
         {
-            il = value;
+            geometryManager = value;
         }
 
         /// <summary>
@@ -427,12 +427,12 @@ namespace Geometry
 
         public GeometryManager GetGeometryManager()
         {
-            return il;
+            return geometryManager;
         }
 
         public GeometryManager GetSettings()
         {
-            return il;
+            return geometryManager;
         }
 
         /// <summary>
@@ -440,7 +440,7 @@ namespace Geometry
         /// </summary>
         public GeometryManager GetContext()
         {
-            return il;
+            return geometryManager;
         }
 
         public virtual BufferPool GetBufferPool()
@@ -547,27 +547,27 @@ namespace Geometry
 
         public GroupList GetGroups()
         {
-            return ik;
+            return groupList;
         }
 
         public GroupList Groups()
         {
-            return ik;
+            return groupList;
         }
 
         public GroupList GetLayers()
         {
-            return ik;
+            return groupList;
         }
 
         public GroupList GetItems()
         {
-            return ik;
+            return groupList;
         }
 
         public GroupList GetGroupList()
         {
-            return ik;
+            return groupList;
         }
 
         public ElementGroup GetActiveGroup()
@@ -608,7 +608,7 @@ namespace Geometry
 
         public void SetCurrentLayer(ElementGroup group)
         {
-            iq = group;
+            activeGroup = group;
             Raise(itemActivated);
             Raise(styleChanged);
         }
@@ -650,15 +650,15 @@ namespace Geometry
         /// </summary>
         public ElementGroup AddGroup(ElementGroup group)
         {
-            if (!ik.Contains(group))
+            if (!groupList.Contains(group))
             {
                 group.AddAddedHandler(new ChangeHandler(OnChildAttached));
                 group.AddModifiedHandler(new ChangeHandler(OnChildDetached));
                 group.AddResizedHandler(new ChangeHandler(OnChildrenDetached));
-                ik.AddItem(group);
+                groupList.AddItem(group);
             }
-            if (iq == null)
-                iq = group;
+            if (activeGroup == null)
+                activeGroup = group;
             OnChanged();
             return group;
         }
@@ -670,13 +670,13 @@ namespace Geometry
         /// </summary>
         private ElementGroup ActiveOrDefault()
         {
-            if (iq == null || !ik.Contains(iq))
+            if (activeGroup == null || !groupList.Contains(activeGroup))
             {
-                if (ik.Count == 0)
+                if (groupList.Count == 0)
                     AddGroup(new ElementGroup(this, CuboidModel.Concat(Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866947)), StringDecoder.ResolveString(1296866946), 59, 80)));
-                iq = ik[0];
+                activeGroup = groupList[0];
             }
-            return iq;
+            return activeGroup;
         }
 
         /// <summary>
@@ -686,7 +686,7 @@ namespace Geometry
         /// </summary>
         public ElementGroup CreateGroup(string name)
         {
-            ElementGroup group = ik.FindByName(name);
+            ElementGroup group = groupList.FindByName(name);
             if (group != null)
                 return group;
             return AddGroup(new ElementGroup(this, name));
@@ -719,19 +719,19 @@ namespace Geometry
         private void DropGroup(ElementGroup group)
         {
             foreach (Shape2 shape in group)
-                io.Remove(shape);
+                selectedShapes.Remove(shape);
             group.RemoveAddedHandler(new ChangeHandler(OnChildAttached));
             group.RemoveModifiedHandler(new ChangeHandler(OnChildDetached));
             group.RemoveResizedHandler(new ChangeHandler(OnChildrenDetached));
-            ik.RemoveItem(group);
-            if (iq == group)
-                iq = ik.Count > 0 ? ik[0] : null;
+            groupList.RemoveItem(group);
+            if (activeGroup == group)
+                activeGroup = groupList.Count > 0 ? groupList[0] : null;
             OnChanged();
         }
 
         public void RemoveGroup(string name)
         {
-            ElementGroup group = ik.FindByName(name);
+            ElementGroup group = groupList.FindByName(name);
             if (group != null)
                 DropGroup(group);
         }
@@ -763,14 +763,14 @@ namespace Geometry
         /// </summary>
         public void ResetLayers()
         {
-            while (ik.Count > 0)
-                DropGroup(ik[0]);
+            while (groupList.Count > 0)
+                DropGroup(groupList[0]);
             ActiveOrDefault();
         }
 
         public void SetColor(Color color)
         {
-            ix = color;
+            defaultColor = color;
         }
 
         /// <summary>
@@ -778,11 +778,11 @@ namespace Geometry
         /// </summary>
         public int[] MoveGroupUp(ElementGroup group)
         {
-            int index = ik.IndexOf(group);
+            int index = groupList.IndexOf(group);
             if (index > 0)
             {
-                ik.RemoveAt(index);
-                ik.Insert(index - 1, group);
+                groupList.RemoveAt(index);
+                groupList.Insert(index - 1, group);
                 OnChanged();
                 return new int[] { index, index - 1 };
             }
@@ -791,11 +791,11 @@ namespace Geometry
 
         public int[] MoveGroupDown(ElementGroup group)
         {
-            int index = ik.IndexOf(group);
-            if (index >= 0 && index < ik.Count - 1)
+            int index = groupList.IndexOf(group);
+            if (index >= 0 && index < groupList.Count - 1)
             {
-                ik.RemoveAt(index);
-                ik.Insert(index + 1, group);
+                groupList.RemoveAt(index);
+                groupList.Insert(index + 1, group);
                 OnChanged();
                 return new int[] { index, index + 1 };
             }
@@ -807,7 +807,7 @@ namespace Geometry
         public List<Shape2> GetShapes()
         {
             List<Shape2> shapes = new List<Shape2>();
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
                 shapes.AddRange(group);
             return shapes;
         }
@@ -815,7 +815,7 @@ namespace Geometry
         public List<Shape2> GetVisibleShapes()
         {
             List<Shape2> shapes = new List<Shape2>();
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
             {
                 if (group.GetIsVisible())
                     shapes.AddRange(group);
@@ -826,7 +826,7 @@ namespace Geometry
         public int GetCount()
         {
             int count = 0;
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
                 count += group.Count;
             return count;
         }
@@ -861,14 +861,14 @@ namespace Geometry
         public void DeleteShapes(List<Shape2> shapes)
         {
             BeginUndoGroup();
-            foreach (ElementGroup group in new List<ElementGroup>(ik))
+            foreach (ElementGroup group in new List<ElementGroup>(groupList))
             {
                 List<Shape2> own = shapes.FindAll(shape => shape.Renderer() == group);
                 if (own.Count > 0)
                     group.RemoveElements(own);
             }
             foreach (Shape2 shape in shapes)
-                io.Remove(shape);
+                selectedShapes.Remove(shape);
             OnChanged();
             EndUndoGroup();
             OnSelectionChanged();
@@ -916,7 +916,7 @@ namespace Geometry
         /// </summary>
         public bool MoveShapeUp(Shape2 shape)
         {
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
             {
                 LinkedListNode<Shape2> node = group.Find(shape);
                 if (node != null)
@@ -935,7 +935,7 @@ namespace Geometry
 
         public bool MoveShapeDown(Shape2 shape)
         {
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
             {
                 LinkedListNode<Shape2> node = group.Find(shape);
                 if (node != null)
@@ -954,13 +954,13 @@ namespace Geometry
 
         public void MoveForward()
         {
-            foreach (Shape2 shape in new List<Shape2>(io))
+            foreach (Shape2 shape in new List<Shape2>(selectedShapes))
                 MoveShapeUp(shape);
         }
 
         public void MoveBackward()
         {
-            foreach (Shape2 shape in new List<Shape2>(io))
+            foreach (Shape2 shape in new List<Shape2>(selectedShapes))
                 MoveShapeDown(shape);
         }
 
@@ -969,9 +969,9 @@ namespace Geometry
         /// </summary>
         public void MoveToFront()
         {
-            foreach (Shape2 shape in new List<Shape2>(io))
+            foreach (Shape2 shape in new List<Shape2>(selectedShapes))
             {
-                foreach (ElementGroup group in ik)
+                foreach (ElementGroup group in groupList)
                 {
                     if (group.Remove(shape))
                     {
@@ -985,9 +985,9 @@ namespace Geometry
 
         public void MoveToBack()
         {
-            foreach (Shape2 shape in new List<Shape2>(io))
+            foreach (Shape2 shape in new List<Shape2>(selectedShapes))
             {
-                foreach (ElementGroup group in ik)
+                foreach (ElementGroup group in groupList)
                 {
                     if (group.Remove(shape))
                     {
@@ -1003,22 +1003,22 @@ namespace Geometry
 
         public List<Shape2> GetSelection()
         {
-            return io;
+            return selectedShapes;
         }
 
         public List<Shape2> GetSelectedShapes()
         {
-            return io;
+            return selectedShapes;
         }
 
         public List<Shape2> GetSelectedItems()
         {
-            return io;
+            return selectedShapes;
         }
 
         public List<Shape2> GetSelectionList()
         {
-            return io;
+            return selectedShapes;
         }
 
         /// <summary>
@@ -1028,7 +1028,7 @@ namespace Geometry
         /// </summary>
         public List<Shape2> GetHits()
         {
-            return io;
+            return selectedShapes;
         }
 
         /// <summary>
@@ -1037,8 +1037,8 @@ namespace Geometry
         /// </summary>
         public void Select(Shape2 shape)
         {
-            if (!io.Contains(shape))
-                io.Add(shape);
+            if (!selectedShapes.Contains(shape))
+                selectedShapes.Add(shape);
             shape.IsVisible(true);
             OnSelectionChanged();
         }
@@ -1052,8 +1052,8 @@ namespace Geometry
         {
             foreach (Shape2 shape in shapes)
             {
-                if (!io.Contains(shape))
-                    io.Add(shape);
+                if (!selectedShapes.Contains(shape))
+                    selectedShapes.Add(shape);
                 shape.IsVisible(true);
             }
             OnSelectionChanged();
@@ -1087,9 +1087,9 @@ namespace Geometry
 
         private void Unmark()
         {
-            foreach (Shape2 shape in io)
+            foreach (Shape2 shape in selectedShapes)
                 shape.IsVisible(false);
-            io.Clear();
+            selectedShapes.Clear();
         }
 
         public void ResetSelection()
@@ -1099,13 +1099,13 @@ namespace Geometry
 
         protected void RefreshSelection()
         {
-            io.RemoveAll(shape => !ContainsShape(shape));
+            selectedShapes.RemoveAll(shape => !ContainsShape(shape));
             OnSelectionChanged();
         }
 
         private bool ContainsShape(Shape2 shape)
         {
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
             {
                 if (group.Contains(shape))
                     return true;
@@ -1179,7 +1179,7 @@ namespace Geometry
         {
             if (updateDepth > 0 || !notifying)
                 return;
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
                 group.RefreshAll();
             Invalidate();
         }
@@ -1215,12 +1215,12 @@ namespace Geometry
 
         public virtual Rect3D ComputeBounds()
         {
-            return ik.Bounds3D();
+            return groupList.Bounds3D();
         }
 
         public virtual Rect3D GetBounds()
         {
-            return ik.Bounds3D();
+            return groupList.Bounds3D();
         }
 
         // Undo
@@ -1353,7 +1353,7 @@ namespace Geometry
         /// </summary>
         public List<Shape2> GetCodeLines()
         {
-            return io;
+            return selectedShapes;
         }
 
         /// <summary>
@@ -1380,7 +1380,7 @@ namespace Geometry
         /// </summary>
         public void Export()
         {
-            DeleteShapes(new List<Shape2>(io));
+            DeleteShapes(new List<Shape2>(selectedShapes));
         }
 
         // Drawing
@@ -1390,7 +1390,7 @@ namespace Geometry
         /// </summary>
         public void Draw(XGraphics graphics, double scale, Rect area)
         {
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
             {
                 if (!group.GetIsVisible())
                     continue;
@@ -1534,7 +1534,7 @@ namespace Geometry
 
         protected virtual void OnItemsRemoved(object sender, EntityEventArgs e)
         {
-            io.Remove(e.Target());
+            selectedShapes.Remove(e.Target());
             OnChanged();
         }
 
@@ -1631,48 +1631,48 @@ namespace Geometry
         /// <summary>
         /// The shapes attached to the document, in the order they came.
         /// </summary>
-        protected List<Shape2> ip = new List<Shape2>();
+        protected List<Shape2> attachedShapes = new List<Shape2>();
 
-        protected List<Shape2> children { get { return ip; } }
+        protected List<Shape2> children { get { return attachedShapes; } }
 
         /// <summary>
         /// The number of shapes in the document's groups.
         /// </summary>
-        protected int ir { get { return GetCount(); } }
+        protected int TotalShapeCount { get { return GetCount(); } }
 
         protected int childCount { get { return GetCount(); } }
 
         /// <summary>
         /// True while change notifications go out.
         /// </summary>
-        protected bool im { get { return notifying; } }
+        protected bool NotificationsEnabled { get { return notifying; } }
 
         protected bool isLoaded { get { return notifying; } }
 
         /// <summary>
         /// The default colour of new shapes.
         /// </summary>
-        protected Color ix;
+        protected Color defaultColor;
 
         protected GeometryManager geometry
         {
-            get { return il; }
-            set { il = value; }
+            get { return geometryManager; }
+            set { geometryManager = value; }
         }
 
-        protected GeometryManager GraphicsContext { get { return il; } }
+        protected GeometryManager GraphicsContext { get { return geometryManager; } }
 
         // The selected shapes, which edits and transforms apply to
 
-        protected List<Shape2> shapes { get { return io; } }
+        protected List<Shape2> shapes { get { return selectedShapes; } }
 
-        protected List<Shape2> drawables { get { return io; } }
+        protected List<Shape2> drawables { get { return selectedShapes; } }
 
-        protected List<Shape2> Shapes { get { return io; } }
+        protected List<Shape2> Shapes { get { return selectedShapes; } }
 
-        protected List<Shape2> items { get { return io; } }
+        protected List<Shape2> items { get { return selectedShapes; } }
 
-        protected List<Shape2> meshShapes { get { return io; } }
+        protected List<Shape2> meshShapes { get { return selectedShapes; } }
 
         // The current group, which new shapes go to
 
@@ -1803,8 +1803,8 @@ namespace Geometry
         /// </summary>
         public void SetGeometry(GeometryManager manager)
         {
-            il = manager;
-            foreach (ElementGroup group in ik)
+            geometryManager = manager;
+            foreach (ElementGroup group in groupList)
             {
                 foreach (Shape2 shape in group)
                     shape.Settings(manager);

@@ -59,7 +59,7 @@ namespace Geometry
                         continue;
                     }
                     if (current != null) shapes.Add(current);
-                    current = new PolylineShape(StringDecoder.DecodeString4((877434034)), il, true);
+                    current = new PolylineShape(StringDecoder.DecodeString4((877434034)), geometryManager, true);
                     current.AddPoint(segment.StartPoint);
                     current.Tag(segment.Tag);
                     current.AddPoint(segment.EndPoint);
@@ -75,7 +75,7 @@ namespace Geometry
                         // instead of a polyline.
                         if (current.Layout() == ShapeKind.Polyline && current.Points2().Count == 2)
                         {
-                            AngledLine line = new AngledLine(StringDecoder.DecodeString2((673209530)), il, true);
+                            AngledLine line = new AngledLine(StringDecoder.DecodeString2((673209530)), geometryManager, true);
                             line.AddPoint(current.Points2().First());
                             line.AddPoint(current.Points2().Last());
                             line.Tag(segment.Tag);
@@ -83,7 +83,7 @@ namespace Geometry
                         }
                         shapes.Add(current);
                     }
-                    current = new RoundHandle(StringDecoder.ResolveString((1296867048)), il, true);
+                    current = new RoundHandle(StringDecoder.ResolveString((1296867048)), geometryManager, true);
                     current.AddPoint(segment.CenterPoint);
                     current.AddPoint(segment.EndPoint);
                     ((RoundHandle)current).UpdateRadius();
@@ -106,7 +106,7 @@ namespace Geometry
                     {
                         if (current.Layout() == ShapeKind.Polyline && current.Points2().Count == 2)
                         {
-                            AngledLine line = new AngledLine(StringDecoder.DecodeString2((673209530)), il, true);
+                            AngledLine line = new AngledLine(StringDecoder.DecodeString2((673209530)), geometryManager, true);
                             line.AddPoint(current.Points2().First());
                             line.AddPoint(current.Points2().Last());
                             line.Tag(segment.Tag);
@@ -115,7 +115,7 @@ namespace Geometry
                         shapes.Add(current);
                     }
                 }
-                current = new ArcShape3(StringDecoder.DecodeString3((1419167300)), il, true);
+                current = new ArcShape3(StringDecoder.DecodeString3((1419167300)), geometryManager, true);
                 current.AddPoint(segment.StartPoint);
                 current.AddPoint(segment.CenterPoint);
                 current.AddPoint(segment.EndPoint);
@@ -127,7 +127,7 @@ namespace Geometry
             // set unless every segment was neither straight, closed nor curved.
             if (current.Layout() == ShapeKind.Polyline && current.Points2().Count == 2)
             {
-                AngledLine line = new AngledLine(StringDecoder.ResolveString((1296867048)), il, true);
+                AngledLine line = new AngledLine(StringDecoder.ResolveString((1296867048)), geometryManager, true);
                 line.AddPoint(current.Points2().First());
                 line.AddPoint(current.Points2().Last());
                 line.Tag(current.Tag());
@@ -144,7 +144,7 @@ namespace Geometry
                     AngledLine line;
                     for (Int32 i = 0; i < shape.Points2().Count - 1; i++)
                     {
-                        line = new AngledLine(StringDecoder.Decode((1825513560)), il, true);
+                        line = new AngledLine(StringDecoder.Decode((1825513560)), geometryManager, true);
                         line.AddPoint(shape.Points2()[i]);
                         line.AddPoint(shape.Points2()[i + 1]);
                         result.Add(line);
@@ -152,11 +152,11 @@ namespace Geometry
                     }
                     if (!((PolylineShape)shape).IsClosed()) continue;
                     // A closed polyline gets an extra closing line from last to first point, but
-                    // only if the gap exceeds CurveMath.hw, so an already coincident end does not
+                    // only if the gap exceeds CurveMath.PointEpsilon, so an already coincident end does not
                     // yield a zero-length line.
-                    if (PointMath.Distance(shape.Points2().First(), shape.Points2().Last()) > CurveMath.hw)
+                    if (PointMath.Distance(shape.Points2().First(), shape.Points2().Last()) > CurveMath.PointEpsilon)
                     {
-                        line = new AngledLine(StringDecoder.DecodeString2((673209530)), il, true);
+                        line = new AngledLine(StringDecoder.DecodeString2((673209530)), geometryManager, true);
                         line.AddPoint(shape.Points2().Last());
                         line.AddPoint(shape.Points2().First());
                         result.Add(line);
@@ -169,7 +169,7 @@ namespace Geometry
             return result;
         }
         /// <summary>
-        /// Drops degenerate shapes below the CurveMath.hw tolerance and shapes duplicating one
+        /// Drops degenerate shapes below the CurveMath.PointEpsilon tolerance and shapes duplicating one
         /// already kept. Points are compared in the same and in reversed order, so a line drawn
         /// backwards still counts as a duplicate.
         /// </summary>
@@ -183,15 +183,15 @@ namespace Geometry
                 skip = false;
                 if (shape.Layout() == ShapeKind.Line)
                 {
-                    if (shape.Rotation() < CurveMath.hw) skip = true;
+                    if (shape.Rotation() < CurveMath.PointEpsilon) skip = true;
                 }
                 else if (shape.Layout() == ShapeKind.Arc)
                 {
-                    if (((ArcShape3)shape).Radius < CurveMath.hw) skip = true;
+                    if (((ArcShape3)shape).Radius < CurveMath.PointEpsilon) skip = true;
                 }
                 else if (shape.Layout() == ShapeKind.Circle)
                 {
-                    if (((RoundHandle)shape).Radius < CurveMath.hw) skip = true;
+                    if (((RoundHandle)shape).Radius < CurveMath.PointEpsilon) skip = true;
                 }
                 if (skip) continue;
                 foreach (Shape2 other in result)
@@ -203,14 +203,14 @@ namespace Geometry
                     skip = true;
                     for (Int32 i = 0; i < shape.Points2().Count; i++)
                     {
-                        if (PointMath.Distance(shape.Points2()[i], other.Points2()[i]) > CurveMath.hw) { skip = false; break; }
+                        if (PointMath.Distance(shape.Points2()[i], other.Points2()[i]) > CurveMath.PointEpsilon) { skip = false; break; }
                     }
                     if (!skip)
                     {
                         skip = true;
                         for (Int32 i = 0; i < shape.Points2().Count; i++)
                         {
-                            if (PointMath.Distance(shape.Points2()[i], other.Points2()[other.Points2().Count - i - 1]) > CurveMath.hw) { skip = false; break; }
+                            if (PointMath.Distance(shape.Points2()[i], other.Points2()[other.Points2().Count - i - 1]) > CurveMath.PointEpsilon) { skip = false; break; }
                         }
                     }
                     if (!skip) continue;

@@ -149,7 +149,7 @@ namespace Geometry
 
 		public bool HasSelection()
 		{
-			return io.Count > 0;
+			return selectedShapes.Count > 0;
 		}
 
 		/// <summary>
@@ -158,14 +158,14 @@ namespace Geometry
 		/// </summary>
 		public void AddToSelection(Shape2 shape)
 		{
-			if (!io.Contains(shape))
-				io.Add(shape);
+			if (!selectedShapes.Contains(shape))
+				selectedShapes.Add(shape);
 			shape.IsVisible(true);
 		}
 
 		public void RemoveFromSelection(Shape2 shape)
 		{
-			io.Remove(shape);
+			selectedShapes.Remove(shape);
 			shape.IsVisible(false);
 		}
 
@@ -259,7 +259,7 @@ namespace Geometry
 		/// </summary>
 		public GroupList GetSelectionFrame()
 		{
-			return ik;
+			return groupList;
 		}
 
 		/// <summary>
@@ -277,7 +277,7 @@ namespace Geometry
 		/// </summary>
 		public void ClearHover()
 		{
-			foreach (ElementGroup group in ik)
+			foreach (ElementGroup group in groupList)
 			{
 				foreach (Shape2 shape in group)
 					shape.IsLoaded(false);
@@ -360,7 +360,7 @@ namespace Geometry
 		public List<ElementGroup> CopySelectionByGroup()
 		{
 			List<ElementGroup> result = new List<ElementGroup>();
-			foreach (Shape2 shape in io)
+			foreach (Shape2 shape in selectedShapes)
 			{
 				ElementGroup source = shape.Renderer();
 				ElementGroup target = null;
@@ -388,7 +388,7 @@ namespace Geometry
 		public List<ContainerNode> GetNodes()
 		{
 			List<ContainerNode> nodes = new List<ContainerNode>();
-			foreach (ElementGroup group in ik)
+			foreach (ElementGroup group in groupList)
 			{
 				foreach (Shape2 shape in group)
 				{

@@ -19,8 +19,8 @@ namespace Geometry
 			{
 				item.ApplyTransform(matrix);
 			}
-			// Every member of bok is refreshed, not only the transformed items.
-			foreach (Shape2 bo in bok)
+			// Every member of SelectedShapes is refreshed, not only the transformed items.
+			foreach (Shape2 bo in SelectedShapes)
 			{
 				bo.Invalidate();
 			}
@@ -38,7 +38,7 @@ namespace Geometry
 			{
 				item.ApplyTransform(matrix);
 			}
-			foreach (Shape2 bo in bok)
+			foreach (Shape2 bo in SelectedShapes)
 			{
 				bo.Invalidate();
 			}
@@ -54,7 +54,7 @@ namespace Geometry
 			{
 				item.Reset(new Point3D(dx, dy, 0.0), true);
 			}
-			foreach (Shape2 bo in bok)
+			foreach (Shape2 bo in SelectedShapes)
 			{
 				bo.Invalidate();
 			}
@@ -65,11 +65,11 @@ namespace Geometry
 		public List<Shape2> CreateCombined(double tolerance)
 		{
 			// Fewer than two members give an empty list, never null.
-			if (io.Count < 2)
+			if (selectedShapes.Count < 2)
 			{
 				return new List<Shape2>();
 			}
-			return FindRoute(io[0], io[1], tolerance);
+			return FindRoute(selectedShapes[0], selectedShapes[1], tolerance);
 		}
 	}
 }

@@ -79,7 +79,7 @@ namespace Geometry
             // Both flags start false, so a new document begins neither dirty nor with a saved
             // dirty state.
             IsDirty = WasDirty = false;
-            ix = TerrainRenderer.PickNamedColor(419, 497);
+            defaultColor = TerrainRenderer.PickNamedColor(419, 497);
             Pages = new ItemOwner();
             PendingItems = new List<Shape2>();
             Items = new List<Shape2>();
@@ -89,7 +89,7 @@ namespace Geometry
         /// </summary>
         protected override void UpdateBounds()
         {
-            Bounds = ik.GetBounds2D();
+            Bounds = groupList.GetBounds2D();
         }
         /// <summary>
         /// Create a new line
@@ -104,7 +104,7 @@ namespace Geometry
         {
             // A shape takes its two points, is committed and only then gets its renderer. The same
             // order is used by every Add method here.
-            AngledLine line = new AngledLine(layerName, this.il, true);
+            AngledLine line = new AngledLine(layerName, this.geometryManager, true);
             line.AddCoordinate(x0, y0, 0d);
             line.AddCoordinate(x1, y1, 0d);
             line.Commit();
@@ -142,7 +142,7 @@ namespace Geometry
         /// <returns></returns>
         public RoundHandle AddAnnotation(string layerName, double xCenter, double yCenter, double radius)
         {
-            RoundHandle handle = new RoundHandle(layerName, this.il, true);
+            RoundHandle handle = new RoundHandle(layerName, this.geometryManager, true);
             handle.AddCoordinate(xCenter, yCenter, 0d);
             // The radius is set before Commit so the committed handle already carries it.
             handle.Radius = radius;
@@ -163,7 +163,7 @@ namespace Geometry
         {
             // The points are added as p0, p2, p1, not in parameter order. Swapping the last two
             // calls hands the arc a different point sequence and so a different arc.
-            ArcShape3 arc = new ArcShape3(StringDecoder.DecodeString5(1122166639), this.il, true);
+            ArcShape3 arc = new ArcShape3(StringDecoder.DecodeString5(1122166639), this.geometryManager, true);
             arc.AddPoint(p0);
             arc.AddPoint(p2);
             arc.AddPoint(p1);
@@ -185,7 +185,7 @@ namespace Geometry
             // then neither committed nor given a renderer.
             if (shape.Points2().Count == 2)
             {
-                AngledLine line = new AngledLine(StringDecoder.Decode(1825513560), this.il, true);
+                AngledLine line = new AngledLine(StringDecoder.Decode(1825513560), this.geometryManager, true);
                 line.Points2().AddRange(shape.Points2());
                 shape = line;
             }
@@ -209,7 +209,7 @@ namespace Geometry
             base.OnChildAttached(sender, e);
 
             // Drawable kinds go to PendingItems and text laid along a path goes to Items. Any other
-            // kind is added to neither list but is still added to ip and subscribed.
+            // kind is added to neither list but is still added to attachedShapes and subscribed.
             ShapeKind kind = e.Target().Layout();
             if (kind == ShapeKind.Rectangle || kind == ShapeKind.Polyline || kind == ShapeKind.Line
                 || kind == ShapeKind.Arc || kind == ShapeKind.Circle || kind == ShapeKind.Spline)
@@ -221,9 +221,9 @@ namespace Geometry
                 Items.Add(e.Target());
             }
 
-            // When ir is above 1, the new shape's box is merged into Bounds. Otherwise Bounds is
+            // When TotalShapeCount is above 1, the new shape's box is merged into Bounds. Otherwise Bounds is
             // replaced outright, so a stale or empty box is never unioned with the first shape.
-            if (ir > 1)
+            if (TotalShapeCount > 1)
             {
                 GeometryBuffer2.UnionRect(ref Bounds, e.Target().Bounds2(), 376, 345);
             }
@@ -232,7 +232,7 @@ namespace Geometry
                 Bounds = e.Target().Bounds2();
             }
 
-            ip.Add(e.Target());
+            attachedShapes.Add(e.Target());
             e.Target().AddChanged(new EventHandler(this.OnNodeChanged));
             e.Target().AddRendered(new EventHandler(this.OnChildChanged));
 
@@ -291,15 +291,15 @@ namespace Geometry
         protected override void OnNodeChanged(object sender, EventArgs e)
         {
             base.OnNodeChanged(sender, e);
-            // Change handling runs only while im is set. Bounds is rebuilt only for nodes that
+            // Change handling runs only while NotificationsEnabled is set. Bounds is rebuilt only for nodes that
             // report NeedsRedraw, while the notification and the move report happen for every
             // changed node.
-            if (im)
+            if (NotificationsEnabled)
             {
                 Shape2 node = (Shape2)sender;
                 if (node.NeedsRedraw())
                 {
-                    Bounds = ik.GetBounds2D();
+                    Bounds = groupList.GetBounds2D();
                     this.ReleaseNode(node);
                 }
 
@@ -340,13 +340,13 @@ namespace Geometry
             IsDirty = WasDirty;
             // Bounds is recomputed in one pass after loading instead of trusting the per-shape
             // unions made while shapes were attached.
-            Bounds = ik.GetBounds2D();
+            Bounds = groupList.GetBounds2D();
 
             this.GetViewHost().EnterSelectMode();
-            // The guard avoids indexing an empty ik when the file contributed no element groups.
-            if (ik.Count > 0)
+            // The guard avoids indexing an empty groupList when the file contributed no element groups.
+            if (groupList.Count > 0)
             {
-                iq = ik[0];
+                activeGroup = groupList[0];
             }
             this.RedrawAll();
         }
@@ -357,7 +357,7 @@ namespace Geometry
         private void TraceLoad(string sFilename)
         {
             DateTime start = RectangleShape.CurrentTime(627, 552);
-            DrawingImporter importer = new DrawingImporter(this, il);
+            DrawingImporter importer = new DrawingImporter(this, geometryManager);
             // Forward slashes are turned into backslashes before the path is handed to the
             // importer.
             sFilename = sFilename.Replace('/', '\\');
@@ -384,7 +384,7 @@ namespace Geometry
         {
 
             DateTime start = RectangleShape.CurrentTime(499, 424);
-            ScriptPlotter plotter = new ScriptPlotter(this, il);
+            ScriptPlotter plotter = new ScriptPlotter(this, geometryManager);
             sFilename = sFilename.Replace('/', '\\');
             plotter.RunScript(sFilename);
             TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(935, 1020), start, 536, 544);
@@ -404,7 +404,7 @@ namespace Geometry
         private void TraceRender(string sFilename)
         {
             DateTime start = RectangleShape.CurrentTime(140, 215);
-            SvgReader reader = new SvgReader(this, il);
+            SvgReader reader = new SvgReader(this, geometryManager);
             sFilename = sFilename.Replace('/', '\\');
             reader.Import(sFilename);
             TimeSpan elapsed = TimeMath.Elapsed(RectangleShape.CurrentTime(120, 35), start, 946, 906);
@@ -467,7 +467,7 @@ namespace Geometry
         public void Relayout(double tolerance)
         {
             LinkedList<Shape2> shapes = new LinkedList<Shape2>();
-            foreach (ElementGroup group in ik)
+            foreach (ElementGroup group in groupList)
             {
                 shapes = new LinkedList<Shape2>(Enumerable.Union(shapes, group));
             }

@@ -298,9 +298,9 @@ namespace Geometry
 			// far the segment moves along the normal. Their ratio is the segment parameter t.
 			double planeDistance = -Vector3D.DotProduct(_knorm, vector3D);
 			double normalStep = Vector3D.DotProduct(_knorm, direction);
-			// A segment parallel to the plane, within CurveMath.hw, has no single crossing point
+			// A segment parallel to the plane, within CurveMath.PointEpsilon, has no single crossing point
 			// and is treated as a miss.
-			if (Math.Abs(normalStep) < CurveMath.hw)
+			if (Math.Abs(normalStep) < CurveMath.PointEpsilon)
 			{
 				return false;
 			}

@@ -112,7 +112,7 @@ namespace Geometry
         /// <summary>
         /// The default colour of new items (LayoutBase's shape colour).
         /// </summary>
-        protected System.Windows.Media.Color lineColor { get { return ix; } set { ix = value; } }
+        protected System.Windows.Media.Color lineColor { get { return defaultColor; } set { defaultColor = value; } }
 
         protected List<DrawingItem> elements { get { return items; } }
 

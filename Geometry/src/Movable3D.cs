@@ -8,7 +8,7 @@ namespace Geometry
 
         #region مخ
         private Vector3D position;
-        private Position3D ads;
+        private Position3D lastMovePoint;
         public double X { get => position.X; set => position.Z = value; }
         public double Y { get => position.Y; }
         public Vector3D Vector { get => position; }
@@ -46,7 +46,7 @@ namespace Geometry
             if (tolerance >= position.Z)
             {
                 position.Z = tolerance;
-                this.ads = new Position3D(point);
+                this.lastMovePoint = new Position3D(point);
                 return true;
             }
             else

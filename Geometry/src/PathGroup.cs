@@ -899,7 +899,7 @@ namespace Geometry
 			}
 			// Documents whose format value is below 2005 always load as closed, whatever key was
 			// read.
-			if (Document2.cfp < 2005u)
+			if (Document2.LoadingVersion < 2005u)
 			{
 				closed = true;
 			}

@@ -32,23 +32,23 @@ namespace Geometry
 		public void SetState(ScaleMode mode)
 		{
 			this.mode = mode;
-			// Sets rc, the number of picks for this mode: 3 for centre-start-end and three-point,
+			// Sets pointsNeeded, the number of picks for this mode: 3 for centre-start-end and three-point,
 			// 2 for start-end-radius.
 			if (this.mode == ScaleMode.CenterStartEnd)
 			{
-				this.rc = 3;
+				this.pointsNeeded = 3;
 				this.showGuides = true;
 			}
 			else
 			{
 				if (this.mode == ScaleMode.StartEndRadius)
 				{
-					this.rc = 2;
+					this.pointsNeeded = 2;
 					this.showGuides = true;
 				}
 				else if (this.mode == ScaleMode.ThreePoints)
 				{
-					this.rc = 3;
+					this.pointsNeeded = 3;
 					this.showGuides = true;
 				}
 			}
@@ -66,8 +66,8 @@ namespace Geometry
 		public PlanarSketchTool(GeometryManager manager) : base(manager)
 		{
 			this.arcPoints = new PointList();
-			this.rb = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), true);
-			manager.UploadData(this.rb, new ColoredVertex[]
+			this.previewBuffer = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), true);
+			manager.UploadData(this.previewBuffer, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(385, 467)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(81, 3))
@@ -79,11 +79,11 @@ namespace Geometry
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(552, 634)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(845, 799))
 			});
-			this.re = false;
+			this.repeating = false;
 			this.mode = ScaleMode.CenterStartEnd;
-			// The constructor sets rc to 3 to match the default centre-start-end mode, as SetState
+			// The constructor sets pointsNeeded to 3 to match the default centre-start-end mode, as SetState
 			// does for that mode.
-			this.rc = 3;
+			this.pointsNeeded = 3;
 			this.textRenderer = manager.Device().GetTextRenderer(new System.Drawing.Font(FontFactory.Api.GetStringSetting(StringDecoder.ResolveString3(1195820024), StringDecoder.DecryptString(65597057)), FontFactory.Api.GetFloat(StringDecoder.ResolveString3(1195820027), 8f)));
 		}
 
@@ -96,13 +96,13 @@ namespace Geometry
 		public override void Render(Point3D point, Shape2 shape)
 		{
 			base.Render(point, shape);
-			// Once the number of committed picks equals rc the shape is marked complete; rc is 2
+			// Once the number of committed picks equals pointsNeeded the shape is marked complete; pointsNeeded is 2
 			// for start-end-radius and 3 for the other modes.
-			if (this.rc == this.qz.Count)
+			if (this.pointsNeeded == this.pickedPoints.Count)
 			{
-				this.rd = true;
+				this.ShapeComplete = true;
 			}
-			if (this.rd)
+			if (this.ShapeComplete)
 			{
 				// Start-end-radius is recomputed here because it is complete after two picks, with
 				// no cursor point needed.
@@ -115,18 +115,18 @@ namespace Geometry
 
 		protected override void RebuildLayers()
 		{
-			this.ra.ReleaseSegment(this.rb);
-			this.rb = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
-			this.ra.UploadData(this.rb, new ColoredVertex[]
+			this.geometryManager.ReleaseSegment(this.previewBuffer);
+			this.previewBuffer = this.geometryManager.CreateVertexSegment(2, this.geometryManager.Device().WriteOnlyUsage(), true);
+			this.geometryManager.UploadData(this.previewBuffer, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(819, 865)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(857, 779))
 			});
-			this.ra.ReleaseSegment(this.guideSlot);
+			this.geometryManager.ReleaseSegment(this.guideSlot);
 			// This rebuild makes the guide segment two vertices long; UpdatePreview recreates it
 			// at three when the shape has three points.
-			this.guideSlot = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
-			this.ra.UploadData(this.guideSlot, new ColoredVertex[]
+			this.guideSlot = this.geometryManager.CreateVertexSegment(2, this.geometryManager.Device().WriteOnlyUsage(), true);
+			this.geometryManager.UploadData(this.guideSlot, new ColoredVertex[]
 			{
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), TerrainRenderer.PickNamedColor(286, 332)),
 				new ColoredVertex(new Point3D(0.0, 0.0, 0.0), System.Windows.Media.Colors.Black)
@@ -136,16 +136,16 @@ namespace Geometry
 		private void UpdatePreview(Point3D point, System.Windows.Media.Color color)
 		{
 			// Nothing is previewed until the first point has been picked.
-			if (this.qz.Count > 0)
+			if (this.pickedPoints.Count > 0)
 			{
-				// The old arc segment is released before recomputing; rb is replaced only when at
+				// The old arc segment is released before recomputing; previewBuffer is replaced only when at
 				// least two arc points exist.
-				this.ra.ReleaseSegment(this.rb);
+				this.geometryManager.ReleaseSegment(this.previewBuffer);
 				this.arcPoints.Clear();
-				// The cursor point is appended to qz as a provisional pick so the Compute methods
-				// see a full set of points; it is removed again at the end, so qz holds only
+				// The cursor point is appended to pickedPoints as a provisional pick so the Compute methods
+				// see a full set of points; it is removed again at the end, so pickedPoints holds only
 				// committed picks between calls.
-				this.qz.Add(point);
+				this.pickedPoints.Add(point);
 				ScaleMode currentMode = this.mode;
 				switch (currentMode)
 				{
@@ -161,36 +161,36 @@ namespace Geometry
 				}
 				if (this.arcPoints.Count > 1)
 				{
-					this.rb = this.ra.CreateVertexSegment(this.arcPoints.Count, this.ra.Device().WriteOnlyUsage(), true);
+					this.previewBuffer = this.geometryManager.CreateVertexSegment(this.arcPoints.Count, this.geometryManager.Device().WriteOnlyUsage(), true);
 					ColoredVertex[] arcVertices = new ColoredVertex[this.arcPoints.Count];
 					for (int i = 0; i < this.arcPoints.Count; i++)
 					{
 						arcVertices[i] = new ColoredVertex(this.arcPoints[i], color);
 					}
-					this.ra.UploadData(this.rb, arcVertices);
+					this.geometryManager.UploadData(this.previewBuffer, arcVertices);
 				}
 				if (this.showGuides)
 				{
 					// With two points (first pick plus cursor), the guide is a single line between
 					// them.
-					if (this.qz.Count == 2)
+					if (this.pickedPoints.Count == 2)
 					{
-						this.ra.ReleaseSegment(this.guideSlot);
-						this.guideSlot = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
-						this.ra.UploadData(this.guideSlot, new ColoredVertex[]
+						this.geometryManager.ReleaseSegment(this.guideSlot);
+						this.guideSlot = this.geometryManager.CreateVertexSegment(2, this.geometryManager.Device().WriteOnlyUsage(), true);
+						this.geometryManager.UploadData(this.guideSlot, new ColoredVertex[]
 						{
-							new ColoredVertex(this.qz[0], Shape2.DefaultBackground),
-							new ColoredVertex(this.qz[1], Shape2.DefaultBackground)
+							new ColoredVertex(this.pickedPoints[0], Shape2.DefaultBackground),
+							new ColoredVertex(this.pickedPoints[1], Shape2.DefaultBackground)
 						});
 					}
 					else
 					{
 						// With three points, the guide runs start, centre, end.
-						if (this.qz.Count == 3)
+						if (this.pickedPoints.Count == 3)
 						{
-							this.ra.ReleaseSegment(this.guideSlot);
-							this.guideSlot = this.ra.CreateVertexSegment(3, this.ra.Device().WriteOnlyUsage(), true);
-							this.ra.UploadData(this.guideSlot, new ColoredVertex[]
+							this.geometryManager.ReleaseSegment(this.guideSlot);
+							this.guideSlot = this.geometryManager.CreateVertexSegment(3, this.geometryManager.Device().WriteOnlyUsage(), true);
+							this.geometryManager.UploadData(this.guideSlot, new ColoredVertex[]
 							{
 								new ColoredVertex(this.startPoint, Shape2.DefaultBackground),
 								new ColoredVertex(this.centerPoint, Shape2.DefaultBackground),
@@ -200,27 +200,27 @@ namespace Geometry
 					}
 				}
 				// Removes the provisional cursor point added above; any early exit between the Add
-				// and this line would leave a stray pick in qz.
-				this.qz.RemoveAt(this.qz.Count - 1);
+				// and this line would leave a stray pick in pickedPoints.
+				this.pickedPoints.RemoveAt(this.pickedPoints.Count - 1);
 			}
 		}
 
 		public override void DrawLabels(Point3D point, System.Windows.Media.Color color, Shape2 shape)
 		{
-			if (this.qz.Count == 0)
+			if (this.pickedPoints.Count == 0)
 			{
 				return;
 			}
 			this.UpdatePreview(point, color);
 			if (this.arcPoints.Count > 0)
 			{
-				SlimDX.Vector2 vector = this.ra.Device().CurrentCamera().DrawingToScreen(CoordinateReader.GetXCoordinate(ref point, 16, 119), MainWindow.ReadPointY(ref point, 633, 599));
+				SlimDX.Vector2 vector = this.geometryManager.Device().CurrentCamera().DrawingToScreen(CoordinateReader.GetXCoordinate(ref point, 16, 119), MainWindow.ReadPointY(ref point, 633, 599));
 				Point3D point3D = new Point3D(vector.X + 5f, vector.Y + 5f, 0.0);
 				// With one committed pick, the label shows the distance from the last pick to the
 				// cursor.
-				if (this.qz.Count == 1)
+				if (this.pickedPoints.Count == 1)
 				{
-					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.DistanceBetween(this.qz.FirstVertex(), point), 2, 114, 125).ToString(), FontFactory.Api.GetColorSetting(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
+					this.textRenderer.DrawText(AngleMath.RoundToDigits(PointMath.DistanceBetween(this.pickedPoints.FirstVertex(), point), 2, 114, 125).ToString(), FontFactory.Api.GetColorSetting(StringDecoder.ResolveString(1296867144), TerrainRenderer.PickNamedColor(623, 573)), point3D);
 				}
 				else
 				{
@@ -231,11 +231,11 @@ namespace Geometry
 						this.textRenderer.DrawText(AngleMath.RoundToDigits(this.radius, 2, 252, 243).ToString() + StringDecoder.DecodeString(1266591655) + AngleMath.RoundToDigits(this.sweepAngle, 2, 407, 408).ToString() + StringDecoder.ResolveString2(2082974102), FontFactory.Api.GetColorSetting(StringDecoder.DecodeString4(877434313), TerrainRenderer.PickNamedColor(320, 274)), point3D);
 					}
 				}
-				this.ra.SetTopology(this.rb, this.ra.Device().LineStripPrimitiveType());
+				this.geometryManager.SetTopology(this.previewBuffer, this.geometryManager.Device().LineStripPrimitiveType());
 			}
 			if (this.showGuides)
 			{
-				this.ra.SetTopology(this.guideSlot, this.ra.Device().LineStripPrimitiveType());
+				this.geometryManager.SetTopology(this.guideSlot, this.geometryManager.Device().LineStripPrimitiveType());
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace Geometry
 			System.Collections.Generic.List<Shape2> list = new System.Collections.Generic.List<Shape2>();
 			// The finished arc stores its points as start, centre, end, together with the flip
 			// flag.
-			ArcShape3 arc = new ArcShape3(StringDecoder.DecodeString(1266591437), this.ra, true);
+			ArcShape3 arc = new ArcShape3(StringDecoder.DecodeString(1266591437), this.geometryManager, true);
 			arc.Points2().Add(this.startPoint);
 			arc.Points2().Add(this.centerPoint);
 			arc.Points2().Add(this.endPoint);
@@ -260,7 +260,7 @@ namespace Geometry
 		{
 			if (this.mode == ScaleMode.ThreePoints)
 			{
-				if (this.qz.Count == 2)
+				if (this.pickedPoints.Count == 2)
 				{
 					return new ColorChangedArgs
 					{
@@ -273,15 +273,15 @@ namespace Geometry
 			if (this.mode == ScaleMode.CenterStartEnd)
 			{
 				ColorChangedArgs args = new ColorChangedArgs();
-				if (this.qz.Count == 0)
+				if (this.pickedPoints.Count == 0)
 				{
 					args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195820026));
 				}
-				if (this.qz.Count == 1)
+				if (this.pickedPoints.Count == 1)
 				{
 					args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecryptString(65597070));
 				}
-				if (this.qz.Count == 2)
+				if (this.pickedPoints.Count == 2)
 				{
 					args.Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195820029));
 				}
@@ -293,13 +293,13 @@ namespace Geometry
 
 		public override ColorChangedArgs CreateHoverItem(Point3D point, Shape2 shape)
 		{
-			if (this.mode == ScaleMode.ThreePoints && this.qz.Count == 2)
+			if (this.mode == ScaleMode.ThreePoints && this.pickedPoints.Count == 2)
 			{
 				return new ColorChangedArgs
 				{
 					Text = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString4(877434312)),
 					IsRefresh = true,
-					Payload = PointMath.DistanceBetween(this.qz[0], this.centerPoint)
+					Payload = PointMath.DistanceBetween(this.pickedPoints[0], this.centerPoint)
 				};
 			}
 			return null;
@@ -340,15 +340,15 @@ namespace Geometry
 
 		private void ComputeCenterStartEnd()
 		{
-			if (this.qz.Count == 3)
+			if (this.pickedPoints.Count == 3)
 			{
-				this.centerPoint = this.qz[0];
-				this.startPoint = this.qz[1];
+				this.centerPoint = this.pickedPoints[0];
+				this.startPoint = this.pickedPoints[1];
 				this.radius = PointMath.DistanceBetween(this.centerPoint, this.startPoint);
 				// The third pick only sets the direction of the end point; its distance is
 				// replaced by the start radius, so the end always lies on the circle through
 				// start.
-				this.endPoint = PointMath.PolarOffset(this.centerPoint, PointMath.BearingTo(this.centerPoint, this.qz[2]), this.radius);
+				this.endPoint = PointMath.PolarOffset(this.centerPoint, PointMath.BearingTo(this.centerPoint, this.pickedPoints[2]), this.radius);
 				// Holding Control while picking makes the arc take the other way round from start
 				// to end.
 				this.isFlipped = this.IsControlPressed();
@@ -358,12 +358,12 @@ namespace Geometry
 
 		private void ComputeStartEndRadius()
 		{
-			if (this.qz.Count != 2)
+			if (this.pickedPoints.Count != 2)
 			{
 				return;
 			}
-			this.startPoint = this.qz[0];
-			this.endPoint = this.qz[1];
+			this.startPoint = this.pickedPoints[0];
+			this.endPoint = this.pickedPoints[1];
 			Point3D middle = PointMath.Halfway(this.startPoint, this.endPoint);
 			// Builds a second point 10 units along the direction at +90 degrees to
 			// middle-to-start, so the line through middle and through is perpendicular to the
@@ -371,7 +371,7 @@ namespace Geometry
 			Point3D through = PointMath.PolarOffset(middle, PointMath.BearingTo(middle, this.startPoint) + 90.0, 10.0);
 			// Intersects that perpendicular with the circle of the current radius around the start
 			// point; a returned point is at radius from start, and the loop below keeps one also
-			// within CurveMath.hw of radius from end.
+			// within CurveMath.PointEpsilon of radius from end.
 			Point3D[] intersections = new Line2(middle, through).IntersectCircle(this.startPoint, this.radius);
 			// With no intersection, centerPoint keeps its previous value and the arc below is
 			// built from it.
@@ -386,9 +386,9 @@ namespace Geometry
 					foreach (Point3D candidate in intersections)
 					{
 						// The signed difference is compared, so any candidate whose distance to
-						// end is not more than radius plus CurveMath.hw is accepted, and the first
+						// end is not more than radius plus CurveMath.PointEpsilon is accepted, and the first
 						// such candidate wins.
-						if (PointMath.DistanceBetween(this.endPoint, candidate) - this.radius < CurveMath.hw)
+						if (PointMath.DistanceBetween(this.endPoint, candidate) - this.radius < CurveMath.PointEpsilon)
 						{
 							this.centerPoint = candidate;
 							break;
@@ -401,23 +401,23 @@ namespace Geometry
 
 		private void ComputeThreePoints()
 		{
-			if (this.qz.Count != 3)
+			if (this.pickedPoints.Count != 3)
 			{
 				return;
 			}
 			// Proceeds only when ArePointsEqual returns true for all three pairs; if any pair
 			// gives false, the arc and its guides keep their previous values.
-			if (!ScriptEditorControl.ArePointsEqual(this.qz[0], this.qz[1], 637, 528) || !ScriptEditorControl.ArePointsEqual(this.qz[0], this.qz[2], 886, 795) || !ScriptEditorControl.ArePointsEqual(this.qz[1], this.qz[2], 488, 389))
+			if (!ScriptEditorControl.ArePointsEqual(this.pickedPoints[0], this.pickedPoints[1], 637, 528) || !ScriptEditorControl.ArePointsEqual(this.pickedPoints[0], this.pickedPoints[2], 886, 795) || !ScriptEditorControl.ArePointsEqual(this.pickedPoints[1], this.pickedPoints[2], 488, 389))
 			{
 				return;
 			}
-			this.startPoint = this.qz[0];
-			this.endPoint = this.qz[1];
-			this.centerPoint = CurveMath.Circumcenter(this.qz[0], this.qz[1], this.qz[2]);
+			this.startPoint = this.pickedPoints[0];
+			this.endPoint = this.pickedPoints[1];
+			this.centerPoint = CurveMath.Circumcenter(this.pickedPoints[0], this.pickedPoints[1], this.pickedPoints[2]);
 			this.radius = PointMath.DistanceBetween(this.centerPoint, this.startPoint);
 			double startAngle = PointMath.BearingTo(this.centerPoint, this.startPoint);
 			double endAngle = PointMath.BearingTo(this.centerPoint, this.endPoint);
-			double throughAngle = PointMath.BearingTo(this.centerPoint, this.qz[2]);
+			double throughAngle = PointMath.BearingTo(this.centerPoint, this.pickedPoints[2]);
 			// These three orderings of start, end and through angles mark the through point as
 			// lying on the sweep taken with isFlipped false; every other ordering sets isFlipped
 			// so the arc still passes through the third pick.

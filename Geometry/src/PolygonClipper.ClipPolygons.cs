@@ -34,13 +34,13 @@ namespace Geometry {
 							Point3D start = arc.StartPoint;
 							Point3D end = arc.EndPoint;
 							// A vertical overlapping edge is shifted sideways by twice
-							// CurveMath.hw, and the neighbours' shared endpoints follow, so the
+							// CurveMath.PointEpsilon, and the neighbours' shared endpoints follow, so the
 							// outline stays closed.
 							if (CoordinateReader.ReadPointX(ref start, 582, 545) == CoordinateReader.ReadPointX(ref end, 938, 973)) {
 								start = arc.StartPoint;
-								arc.StartPoint = new Point3D(CoordinateReader.ReadPointX(ref start, 273, 374) + CurveMath.hw * 2, MainWindow.ReadPointY(ref start, 959, 913), ArcShape3.ExtractZ(ref start, 511, 414));
+								arc.StartPoint = new Point3D(CoordinateReader.ReadPointX(ref start, 273, 374) + CurveMath.PointEpsilon * 2, MainWindow.ReadPointY(ref start, 959, 913), ArcShape3.ExtractZ(ref start, 511, 414));
 								end = arc.EndPoint;
-								arc.EndPoint = new Point3D(CoordinateReader.ReadPointX(ref end, 580, 547) + CurveMath.hw * 2, MainWindow.ReadPointY(ref end, 218, 244), ArcShape3.ExtractZ(ref end, 823, 854));
+								arc.EndPoint = new Point3D(CoordinateReader.ReadPointX(ref end, 580, 547) + CurveMath.PointEpsilon * 2, MainWindow.ReadPointY(ref end, 218, 244), ArcShape3.ExtractZ(ref end, 823, 854));
 								// The first node's predecessor is the last node, since the outline
 								// wraps around.
 								if (node.Previous != null)
@@ -58,9 +58,9 @@ namespace Geometry {
 							// already moved sideways is tested again with its new endpoints.
 							if (MainWindow.ReadPointY(ref start, 278, 312) == MainWindow.ReadPointY(ref end, 168, 134)) {
 								start = arc.StartPoint;
-								arc.StartPoint = new Point3D(CoordinateReader.ReadPointX(ref start, 770, 869), MainWindow.ReadPointY(ref start, 199, 233) + CurveMath.hw * 2, ArcShape3.ExtractZ(ref start, 510, 415));
+								arc.StartPoint = new Point3D(CoordinateReader.ReadPointX(ref start, 770, 869), MainWindow.ReadPointY(ref start, 199, 233) + CurveMath.PointEpsilon * 2, ArcShape3.ExtractZ(ref start, 510, 415));
 								end = arc.EndPoint;
-								arc.EndPoint = new Point3D(CoordinateReader.ReadPointX(ref end, 762, 669), MainWindow.ReadPointY(ref end, 526, 544) + CurveMath.hw * 2, ArcShape3.ExtractZ(ref end, 916, 1013));
+								arc.EndPoint = new Point3D(CoordinateReader.ReadPointX(ref end, 762, 669), MainWindow.ReadPointY(ref end, 526, 544) + CurveMath.PointEpsilon * 2, ArcShape3.ExtractZ(ref end, 916, 1013));
 								if (node.Previous != null)
 									node.Previous.Value.Node.EndPoint = arc.StartPoint;
 								else

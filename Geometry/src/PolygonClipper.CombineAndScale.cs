@@ -57,13 +57,13 @@ namespace Geometry
                     Point3D start = arc.StartPoint;
                     Point3D end = arc.EndPoint;
                     // Equal X at both ends means a vertical piece, so it is shifted sideways along
-                    // X by twice CurveMath.hw.
+                    // X by twice CurveMath.PointEpsilon.
                     if (CoordinateReader.GetXCoordinate(ref start, 846, 809) == CoordinateReader.GetXCoordinate(ref end, 64, 39))
                     {
                         start = arc.StartPoint;
-                        arc.StartPoint = new Point3D(CoordinateReader.GetXCoordinate(ref start, 901, 994) + CurveMath.hw * 2d, MainWindow.ReadPointY(ref start, 946, 924), ArcShape3.ExtractZ(ref start, 772, 869));
+                        arc.StartPoint = new Point3D(CoordinateReader.GetXCoordinate(ref start, 901, 994) + CurveMath.PointEpsilon * 2d, MainWindow.ReadPointY(ref start, 946, 924), ArcShape3.ExtractZ(ref start, 772, 869));
                         end = arc.EndPoint;
-                        arc.EndPoint = new Point3D(CoordinateReader.GetXCoordinate(ref end, 507, 412) + CurveMath.hw * 2d, MainWindow.ReadPointY(ref end, 19, 61), ArcShape3.ExtractZ(ref end, 267, 362));
+                        arc.EndPoint = new Point3D(CoordinateReader.GetXCoordinate(ref end, 507, 412) + CurveMath.PointEpsilon * 2d, MainWindow.ReadPointY(ref end, 19, 61), ArcShape3.ExtractZ(ref end, 267, 362));
                         // The neighbours' shared endpoints are moved too, keeping the outline
                         // closed; at the list ends the opposite end stands in as the neighbour,
                         // treating the list as a ring.
@@ -93,9 +93,9 @@ namespace Geometry
                     if (MainWindow.ReadPointY(ref start, 995, 973) == MainWindow.ReadPointY(ref end, 398, 416))
                     {
                         start = arc.StartPoint;
-                        arc.StartPoint = new Point3D(CoordinateReader.GetXCoordinate(ref start, 715, 684), MainWindow.ReadPointY(ref start, 926, 944) + CurveMath.hw * 2d, ArcShape3.ExtractZ(ref start, 21, 116));
+                        arc.StartPoint = new Point3D(CoordinateReader.GetXCoordinate(ref start, 715, 684), MainWindow.ReadPointY(ref start, 926, 944) + CurveMath.PointEpsilon * 2d, ArcShape3.ExtractZ(ref start, 21, 116));
                         end = arc.EndPoint;
-                        arc.EndPoint = new Point3D(CoordinateReader.GetXCoordinate(ref end, 265, 366), MainWindow.ReadPointY(ref end, 719, 737) + CurveMath.hw * 2d, ArcShape3.ExtractZ(ref end, 892, 797));
+                        arc.EndPoint = new Point3D(CoordinateReader.GetXCoordinate(ref end, 265, 366), MainWindow.ReadPointY(ref end, 719, 737) + CurveMath.PointEpsilon * 2d, ArcShape3.ExtractZ(ref end, 892, 797));
                         if (node.Previous != null)
                         {
                             node.Previous.Value.Node.EndPoint = arc.StartPoint;

@@ -32,7 +32,7 @@ namespace Geometry
         public override Hit FinishSegment()
         {
             Hit hit = new Hit();
-            hit.kf = DocumentManager.Instance.Ⴄ(StringDecoder.DecodeString4(978986951));
+            hit.Prompt = DocumentManager.Instance.Ⴄ(StringDecoder.DecodeString4(978986951));
             hit.Ⴃ = true;
             return hit;
         }

@@ -91,12 +91,12 @@ namespace Geometry {
 			Vector3D normal = face.GetFacingNormal();
 			// Skips faces that face down or stand vertical, which also keeps normal.Z away from
 			// zero for the division below.
-			if (normal.Z < CurveMath.hw) {
+			if (normal.Z < CurveMath.PointEpsilon) {
 				return false;
 			}
 
 			// Level face: the contact lies straight below the tool at the face height.
-			if (Math.Abs(normal.X) < CurveMath.hw && Math.Abs(normal.Y) < CurveMath.hw) {
+			if (Math.Abs(normal.X) < CurveMath.PointEpsilon && Math.Abs(normal.Y) < CurveMath.PointEpsilon) {
 				double x = box.ReadX();
 				double y = box.ReadY();
 				Point3D anchor = face.VertexA;
@@ -129,7 +129,7 @@ namespace Geometry {
 
 				// Edges with no extent in plan are skipped, as they give no direction to
 				// normalize.
-				if (Math.Abs(start.X - end.X) > CurveMath.hw || Math.Abs(start.Y - end.Y) > CurveMath.hw) {
+				if (Math.Abs(start.X - end.X) > CurveMath.PointEpsilon || Math.Abs(start.Y - end.Y) > CurveMath.PointEpsilon) {
 					double distance = VectorGeometry.TriangleArea2D(box.GetVector(), start, end);
 					if (distance <= Radius && this.TestCollision(box, start, end, distance)) {
 						result = true;

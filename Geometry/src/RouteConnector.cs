@@ -29,13 +29,13 @@ namespace Geometry
 
         public RouteConnector(GeometryManager manager) : base(manager)
         {
-            rb = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), false);
-            manager.UploadData(rb, new ColoredVertex[]{
+            previewBuffer = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), false);
+            manager.UploadData(previewBuffer, new ColoredVertex[]{
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(26, 72)),
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(336, 258)),
            });
-            re = false;
-            rc = -1;
+            repeating = false;
+            pointsNeeded = -1;
             textRenderer = manager.Device().GetTextRenderer(new System.Drawing.Font("Arial", 3.5f, System.Drawing.GraphicsUnit.Millimeter));
         }
         /// <summary>
@@ -43,9 +43,9 @@ namespace Geometry
         /// </summary>
         public override void Dispose()
         {
-            ra.ReleaseSegment(rb);
-            ra.ReleaseSegment(arrowSegment);
-            ra.ReleaseSegment(labelSegment);
+            geometryManager.ReleaseSegment(previewBuffer);
+            geometryManager.ReleaseSegment(arrowSegment);
+            geometryManager.ReleaseSegment(labelSegment);
             textRenderer.Dispose();
         }
         public override ColorChangedArgs CreateOptions()
@@ -61,11 +61,11 @@ namespace Geometry
             // Clears the picked shape and the placed points and resets the leader to a two-vertex
             // placeholder, so the next placement starts over.
             targetShape = null;
-            qz.Clear();
-            ra.ReleaseSegment(rb);
-            ra.ReleaseSegment(labelSegment);
-            rb = ra.CreateVertexSegment(2, ra.Device().WriteOnlyUsage(), false);
-            ra.UploadData(rb, new ColoredVertex[]{
+            pickedPoints.Clear();
+            geometryManager.ReleaseSegment(previewBuffer);
+            geometryManager.ReleaseSegment(labelSegment);
+            previewBuffer = geometryManager.CreateVertexSegment(2, geometryManager.Device().WriteOnlyUsage(), false);
+            geometryManager.UploadData(previewBuffer, new ColoredVertex[]{
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(597, 519)),
                 new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(179, 225)),
             });
@@ -74,7 +74,7 @@ namespace Geometry
         {
             // Snapping and label text are fixed only by the first placement; later points extend
             // the leader and keep the text chosen here.
-            if (qz.Count == 0)
+            if (pickedPoints.Count == 0)
             {
                 if (shape != null)
                 {
@@ -138,39 +138,39 @@ namespace Geometry
             Point3D basePoint;
             double length;
             vertices = new ColoredVertex[3];
-            length = 3.0 * CurveMath.ic;
+            length = 3.0 * CurveMath.OneMillimeter;
             angle = PointMath.BearingTo(tip, tail);
             // The arrow base lies 3 units back from the tip toward the tail, and the two side
             // corners sit 1.5 units to each side of it, so the head is 3 long and 3 wide.
             basePoint = PointMath.OffsetToward(tip, tail, length);
             vertices[0] = new ColoredVertex(tip, color);
-            vertices[1] = new ColoredVertex(PointMath.PolarOffset(basePoint, angle + 90, 1.5 * CurveMath.ic), color);
-            vertices[2] = new ColoredVertex(PointMath.PolarOffset(basePoint, angle - 90, 1.5 * CurveMath.ic), color);
+            vertices[1] = new ColoredVertex(PointMath.PolarOffset(basePoint, angle + 90, 1.5 * CurveMath.OneMillimeter), color);
+            vertices[2] = new ColoredVertex(PointMath.PolarOffset(basePoint, angle - 90, 1.5 * CurveMath.OneMillimeter), color);
             return vertices;
         }
         void UpdateBuffers(Point3D point, Color color)
         {
             ColoredVertex[] vertices;
-            ra.ReleaseSegment(rb);
+            geometryManager.ReleaseSegment(previewBuffer);
             // Holds every placed point plus the live cursor point as the last vertex, so the
             // leader follows the mouse before the next click.
-            rb = ra.CreateVertexSegment(qz.Count + 1, ra.Device().WriteOnlyUsage(), false);
-            vertices = new ColoredVertex[qz.Count + 1];
-            for (int i = 0; i < qz.Count; i++)
-                vertices[i] = new ColoredVertex(qz[i], color);
+            previewBuffer = geometryManager.CreateVertexSegment(pickedPoints.Count + 1, geometryManager.Device().WriteOnlyUsage(), false);
+            vertices = new ColoredVertex[pickedPoints.Count + 1];
+            for (int i = 0; i < pickedPoints.Count; i++)
+                vertices[i] = new ColoredVertex(pickedPoints[i], color);
             vertices[vertices.Length - 1] = new ColoredVertex(point, color);
-            ra.UploadData(rb, vertices);
-            ra.ReleaseSegment(labelSegment);
-            labelSegment = ra.CreateVertexSegment(2, ra.Device().WriteOnlyUsage(), false);
-            ra.UploadData(labelSegment, BuildLabelBox(point, color));
+            geometryManager.UploadData(previewBuffer, vertices);
+            geometryManager.ReleaseSegment(labelSegment);
+            labelSegment = geometryManager.CreateVertexSegment(2, geometryManager.Device().WriteOnlyUsage(), false);
+            geometryManager.UploadData(labelSegment, BuildLabelBox(point, color));
 
             // With two or more placed points the arrowhead points from the first point toward the
             // second; with one point Draw builds it toward the cursor instead.
-            if (qz.Count > 1)
+            if (pickedPoints.Count > 1)
             {
-                ra.ReleaseSegment(arrowSegment);
-                arrowSegment = ra.CreateVertexSegment(6, ra.Device().WriteOnlyUsage(), false);
-                ra.UploadData(arrowSegment, BuildArrow(qz[0], qz[1], color));
+                geometryManager.ReleaseSegment(arrowSegment);
+                arrowSegment = geometryManager.CreateVertexSegment(6, geometryManager.Device().WriteOnlyUsage(), false);
+                geometryManager.UploadData(arrowSegment, BuildArrow(pickedPoints[0], pickedPoints[1], color));
             }
         }
         ColoredVertex[] BuildLabelBox(Point3D point, Color color)
@@ -179,12 +179,12 @@ namespace Geometry
             Matrix transform;
             Point3D topLeft, bottomRight;
             ColoredVertex[] vertices;
-            anchor = new Point3D(point.X, point.Y + CurveMath.ic, 0);
+            anchor = new Point3D(point.X, point.Y + CurveMath.OneMillimeter, 0);
             transform = Matrix.Identity;
             labelBounds = textRenderer.MeasureText(labelText);
             // Measured text size comes back scaled by the view factor; dividing by it brings the
             // box into drawing units so it stays around the text at any zoom.
-            labelBounds.Scale(1.0 / ra.Device().CurrentCamera().GetZoomLevel(), 1.0 / ra.Device().CurrentCamera().GetZoomLevel());
+            labelBounds.Scale(1.0 / geometryManager.Device().CurrentCamera().GetZoomLevel(), 1.0 / geometryManager.Device().CurrentCamera().GetZoomLevel());
             // Centers the box horizontally on the anchor and puts its bottom edge at the anchor,
             // matching the offsets used when the text is drawn in Draw.
             transform.Translate(-labelBounds.Width / 2, -labelBounds.Height);
@@ -194,8 +194,8 @@ namespace Geometry
             bottomRight = PointMath2.AsPoint3D(labelBounds.BottomRight);
             // Widens the frame to reach the leader end point and shifts it down by one unit, the
             // same unit the anchor was raised by.
-            topLeft = new Point3D(Math.Min(topLeft.X, point.X), topLeft.Y - CurveMath.ic, 0);
-            bottomRight = new Point3D(Math.Max(bottomRight.X, point.X), bottomRight.Y - CurveMath.ic, 0);
+            topLeft = new Point3D(Math.Min(topLeft.X, point.X), topLeft.Y - CurveMath.OneMillimeter, 0);
+            bottomRight = new Point3D(Math.Max(bottomRight.X, point.X), bottomRight.Y - CurveMath.OneMillimeter, 0);
             vertices = new ColoredVertex[]
             {
                 new ColoredVertex(topLeft, color),
@@ -206,34 +206,34 @@ namespace Geometry
         public override void Draw(Point3D point, Color color, Shape2 shape)
         {
             // Nothing is drawn before the first point is placed.
-            if (qz.Count == 0)
+            if (pickedPoints.Count == 0)
                 return;
             // The font is rebuilt only when the view scale changes, so text size follows the zoom
             // without making a new renderer every frame.
-            if (viewScale != ra.Device().CurrentCamera().GetZoomLevel())
+            if (viewScale != geometryManager.Device().CurrentCamera().GetZoomLevel())
             {
-                viewScale = ra.Device().CurrentCamera().GetZoomLevel();
+                viewScale = geometryManager.Device().CurrentCamera().GetZoomLevel();
                 textRenderer.Dispose();
-                textRenderer = ra.Device().GetTextRenderer(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
+                textRenderer = geometryManager.Device().GetTextRenderer(new System.Drawing.Font("Arial", (float)(viewScale * 3.5), System.Drawing.GraphicsUnit.World));
             }
 
             textRenderer.SetIsEnabled(false);
             this.UpdateBuffers(point, color);
-            ra.SetTopology(rb, ra.Device().LineStripPrimitiveType());
-            if (qz.Count == 1)
+            geometryManager.SetTopology(previewBuffer, geometryManager.Device().LineStripPrimitiveType());
+            if (pickedPoints.Count == 1)
             {
-                ra.ReleaseSegment(arrowSegment);
-                arrowSegment = ra.CreateVertexSegment(6, ra.Device().WriteOnlyUsage(), false);
-                ra.UploadData(arrowSegment, BuildArrow(qz[0], point, color));
+                geometryManager.ReleaseSegment(arrowSegment);
+                arrowSegment = geometryManager.CreateVertexSegment(6, geometryManager.Device().WriteOnlyUsage(), false);
+                geometryManager.UploadData(arrowSegment, BuildArrow(pickedPoints[0], point, color));
             }
-            ra.SetOffsetRange(arrowSegment, ra.Device().TriangleListPrimitive(), 0, 1);
-            ra.SetOffsetRange(labelSegment, ra.Device().LineStripPrimitive(), 0, 1);
+            geometryManager.SetOffsetRange(arrowSegment, geometryManager.Device().TriangleListPrimitive(), 0, 1);
+            geometryManager.SetOffsetRange(labelSegment, geometryManager.Device().LineStripPrimitive(), 0, 1);
 
             Point3D anchor;
             SlimDX.Vector2 screenPoint;
             Matrix3D textTransform;
-            anchor = new Point3D(point.X, point.Y + CurveMath.ic, 0);
-            screenPoint = ra.Device().CurrentCamera().DrawingToScreen(anchor.X, anchor.Y);
+            anchor = new Point3D(point.X, point.Y + CurveMath.OneMillimeter, 0);
+            screenPoint = geometryManager.Device().CurrentCamera().DrawingToScreen(anchor.X, anchor.Y);
             textTransform = Matrix3D.Identity;
             textTransform.Translate(new Vector3D(screenPoint.X, screenPoint.Y, 0));
             labelBounds = textRenderer.MeasureText(labelText);
@@ -245,14 +245,14 @@ namespace Geometry
             TextLabel label;
             List<Shape2> items;
             items = new List<Shape2>();
-            label = new TextLabel("Fill", ra, true);
+            label = new TextLabel("Fill", geometryManager, true);
             label.SetSource(targetShape);
             label.Name(formatText);
             label.SetText(labelText);
             // The label takes its text from the shape only when a shape was picked at the first
             // placement.
             label.SetAutoText(targetShape != null);
-            label.Points2().AddRange(qz);
+            label.Points2().AddRange(pickedPoints);
             label.Color(group.GetColor());
             label.Commit();
             label.Renderer(group);

@@ -22,15 +22,15 @@ namespace Geometry
                 vector.Z = value;
         }
 
-        double ff;
-        double ss;
-        double sd;
-        public double ReadScaleX() { return ff; }
-        public void WriteScaleX(double value) { ff = value; }
-        public double ReadScaleY() { return ss; }
-        public void WriteScaleY(double value) { ss = value; }
-        public double ReadScaleZ() { return sd; }
-        public void WriteScaleZ(double value) { sd = value; }
+        double scaleX;
+        double scaleY;
+        double scaleZ;
+        public double ReadScaleX() { return scaleX; }
+        public void WriteScaleX(double value) { scaleX = value; }
+        public double ReadScaleY() { return scaleY; }
+        public void WriteScaleY(double value) { scaleY = value; }
+        public double ReadScaleZ() { return scaleZ; }
+        public void WriteScaleZ(double value) { scaleZ = value; }
         
         public ScaledTransform()
         {

@@ -149,7 +149,7 @@ namespace Geometry {
 		/// </summary>
 		public SerialController()
 		{
-			string[] ports = ComponentBinder.bg(201, 144);
+			string[] ports = ComponentBinder.GetPortNames(201, 144);
 			if (ports.Length > 0)
 			{
 				portName = ports[0];
@@ -171,8 +171,8 @@ namespace Geometry {
 			// The hub wraps this same SerialPort instance, so the port object must never be
 			// replaced after construction or the hub will talk to a stale port.
 			hub = new PortEventHub(serialPort);
-			hub.ft += new EventHandler(OnPortConnectionChanged);
-			hub.fs += new EventHandler(OnPortMessage);
+			hub.DataArrived += new EventHandler(OnPortConnectionChanged);
+			hub.BufferWritten += new EventHandler(OnPortMessage);
 			openCommand = StringDecoder.DecodeString5(1434660460);
 			closeCommand = StringDecoder.DecodeString3(1540053451);
 			responseText = StringDecoder.DecodeString(540081746);
@@ -682,7 +682,7 @@ namespace Geometry {
 		{
 			bool opened = false;
 			stopFlag = false;
-			string[] ports = ComponentBinder.bg(760, 673);
+			string[] ports = ComponentBinder.GetPortNames(760, 673);
 			if (ports.Length == 0)
 			{
 				return false;

@@ -11,7 +11,7 @@ namespace Geometry
 	/// the port's traffic: RxEvent when data arrives, TxEvent after a buffer has been written.
 	/// RxEvent is raised on the thread that made the port (the window's), since its handlers update
 	/// the window; the port reports arriving data on a thread of its own.
-	/// SerialController holds it as PortEventHub and calls its members by the short names below.
+	/// SerialController holds it as PortEventHub.
 	/// </summary>
 	public class SerialPortCom
 	{
@@ -83,13 +83,13 @@ namespace Geometry
 			}
 		}
 
-		public event EventHandler ft
+		public event EventHandler DataArrived
 		{
 			add { RxEvent += value; }
 			remove { RxEvent -= value; }
 		}
 
-		public event EventHandler fs
+		public event EventHandler BufferWritten
 		{
 			add { TxEvent += value; }
 			remove { TxEvent -= value; }

@@ -110,9 +110,9 @@ namespace Geometry
                     continue;
                 }
 
-                // Ends count as touching when closer than CurveMath.hw; the tail is tried before
+                // Ends count as touching when closer than CurveMath.PointEpsilon; the tail is tried before
                 // the head, and first ends before last.
-                if (PointMath.DistanceBetween(first, tailEnd) < CurveMath.hw)
+                if (PointMath.DistanceBetween(first, tailEnd) < CurveMath.PointEpsilon)
                 {
                     if (clone)
                     {
@@ -123,7 +123,7 @@ namespace Geometry
                     candidates.RemoveAt(i);
                     i = -1;
                 }
-                else if (PointMath.DistanceBetween(last, tailEnd) < CurveMath.hw)
+                else if (PointMath.DistanceBetween(last, tailEnd) < CurveMath.PointEpsilon)
                 {
                     if (clone)
                     {
@@ -137,7 +137,7 @@ namespace Geometry
                     candidates.RemoveAt(i);
                     i = -1;
                 }
-                else if (PointMath.DistanceBetween(first, headStart) < CurveMath.hw)
+                else if (PointMath.DistanceBetween(first, headStart) < CurveMath.PointEpsilon)
                 {
                     if (clone)
                     {
@@ -151,7 +151,7 @@ namespace Geometry
                     candidates.RemoveAt(i);
                     i = -1;
                 }
-                else if (PointMath.DistanceBetween(last, headStart) < CurveMath.hw)
+                else if (PointMath.DistanceBetween(last, headStart) < CurveMath.PointEpsilon)
                 {
                     if (clone)
                     {

@@ -19,19 +19,19 @@ namespace Geometry
             {
                 case PririTra.SplineType.Bezier:
                     this.minimumPoints = 2;
-                    this.rc = 4;
+                    this.pointsNeeded = 4;
                     break;
                 case PririTra.SplineType.BSpline:
                     this.minimumPoints = 2;
-                    this.rc = -1;
+                    this.pointsNeeded = -1;
                     break;
                 case PririTra.SplineType.CatmullRom:
                 case PririTra.SplineType.Lagrange:
                 case PririTra.SplineType.NaturalCubic:
                     this.minimumPoints = 1;
-                    this.rc = -1;
+                    this.pointsNeeded = -1;
                     break;
-                // Any other type keeps the minimumPoints and rc values already set.
+                // Any other type keeps the minimumPoints and pointsNeeded values already set.
                 default:
                     break;
             }
@@ -49,14 +49,14 @@ namespace Geometry
             this.splineType = PririTra.SplineType.NaturalCubic;
             this.splinePoints = new PointList();
 
-            this.rb = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), false);
-            manager.UploadData(this.rb, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(549, 631)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(230, 180)) });
+            this.previewBuffer = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), false);
+            manager.UploadData(this.previewBuffer, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(549, 631)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(230, 180)) });
             this.controlSegment = manager.CreateVertexSegment(2, manager.Device().WriteOnlyUsage(), true);
             manager.UploadData(this.controlSegment, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(543, 589)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(954, 1000)) });
-            this.re = false;
+            this.repeating = false;
 
             // This starts with no fixed count, the same as every type except Bezier.
-            this.rc = -1;
+            this.pointsNeeded = -1;
         }
 
         public override ColorChangedArgs CreateDescriptor()
@@ -70,13 +70,13 @@ namespace Geometry
         public override void OnMouseMove(Point3D point, Shape2 shape)
         {
             base.OnMouseMove(point, shape);
-            // An rc of -1 turns off the count check. Only Bezier sets a fixed value, so rd is set
-            // once qz holds exactly 4 entries.
-            if (this.rc != -1)
+            // An pointsNeeded of -1 turns off the count check. Only Bezier sets a fixed value, so ShapeComplete is set
+            // once pickedPoints holds exactly 4 entries.
+            if (this.pointsNeeded != -1)
             {
-                if (this.rc == this.qz.Count)
+                if (this.pointsNeeded == this.pickedPoints.Count)
                 {
-                    this.rd = true;
+                    this.ShapeComplete = true;
                 }
             }
         }
@@ -88,21 +88,21 @@ namespace Geometry
         {
             // Each segment is released before being replaced with a two-vertex placeholder, so no
             // segment stays allocated twice.
-            this.ra.ReleaseSegment(this.rb);
-            this.rb = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), false);
-            this.ra.UploadData(this.rb, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(938, 1016)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(356, 310)) });
-            this.ra.ReleaseSegment(this.controlSegment);
-            this.controlSegment = this.ra.CreateVertexSegment(2, this.ra.Device().WriteOnlyUsage(), true);
-            this.ra.UploadData(this.controlSegment, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(932, 1014)), new ColoredVertex(new Point3D(0, 0, 0), System.Windows.Media.Colors.Black) });
+            this.geometryManager.ReleaseSegment(this.previewBuffer);
+            this.previewBuffer = this.geometryManager.CreateVertexSegment(2, this.geometryManager.Device().WriteOnlyUsage(), false);
+            this.geometryManager.UploadData(this.previewBuffer, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(938, 1016)), new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(356, 310)) });
+            this.geometryManager.ReleaseSegment(this.controlSegment);
+            this.controlSegment = this.geometryManager.CreateVertexSegment(2, this.geometryManager.Device().WriteOnlyUsage(), true);
+            this.geometryManager.UploadData(this.controlSegment, new ColoredVertex[] { new ColoredVertex(new Point3D(0, 0, 0), TerrainRenderer.PickNamedColor(932, 1014)), new ColoredVertex(new Point3D(0, 0, 0), System.Windows.Media.Colors.Black) });
         }
 
         private ColoredVertex[] BuildControlPointVertices()
         {
-            // When qz is empty, this returns an empty array.
-            ColoredVertex[] kart = new ColoredVertex[this.qz.Count];
-            for (int i = 0; i < this.qz.Count; i++)
+            // When pickedPoints is empty, this returns an empty array.
+            ColoredVertex[] kart = new ColoredVertex[this.pickedPoints.Count];
+            for (int i = 0; i < this.pickedPoints.Count; i++)
             {
-                kart[i] = new ColoredVertex(this.qz[i], Shape2.DefaultBackground);
+                kart[i] = new ColoredVertex(this.pickedPoints[i], Shape2.DefaultBackground);
             }
 
             return kart;
@@ -112,17 +112,17 @@ namespace Geometry
         {
             // The preview needs more than minimumPoints entries before the cursor point is added.
             // With minimumPoints = 1, two entries plus the cursor gives a three-point curve.
-            if (this.qz.Count > this.minimumPoints)
+            if (this.pickedPoints.Count > this.minimumPoints)
             {
                 // The old segment is released before a new one is created, because the vertex
                 // count changes with splinePoints.Count.
-                this.ra.ReleaseSegment(this.rb);
+                this.geometryManager.ReleaseSegment(this.previewBuffer);
                 // Cleared so each preview holds only the current curve, not the points of earlier
                 // calls.
                 this.splinePoints.Clear();
                 // The cursor point is appended only for the duration of the curve calculation, so
                 // the preview runs through it as if it had been placed.
-                this.qz.Add(point);
+                this.pickedPoints.Add(point);
                 switch (this.splineType)
                 {
                     case PririTra.SplineType.Bezier:
@@ -144,48 +144,48 @@ namespace Geometry
                         break;
                 }
 
-                // This removes the cursor point appended above, leaving qz with the same entries
-                // it had on entry. It must come after the Calculate call, which reads qz.
-                this.qz.RemoveAt(this.qz.Count-1);
-                this.rb = this.ra.CreateVertexSegment(this.splinePoints.Count, this.ra.Device().WriteOnlyUsage(), false);
+                // This removes the cursor point appended above, leaving pickedPoints with the same entries
+                // it had on entry. It must come after the Calculate call, which reads pickedPoints.
+                this.pickedPoints.RemoveAt(this.pickedPoints.Count-1);
+                this.previewBuffer = this.geometryManager.CreateVertexSegment(this.splinePoints.Count, this.geometryManager.Device().WriteOnlyUsage(), false);
                 ColoredVertex[] kart = new ColoredVertex[this.splinePoints.Count];
                 for (int i = 0; i < this.splinePoints.Count; ++i)
                 {
                     kart[i] = new ColoredVertex(this.splinePoints[i], color);
                 }
 
-                this.ra.UploadData(this.rb, kart);
+                this.geometryManager.UploadData(this.previewBuffer, kart);
             }
         }
 
         private void DrawControlPolygon(Point3D point)
         {
-            if (this.qz.Count > 0)
+            if (this.pickedPoints.Count > 0)
             {
                 // As in the spline preview, the cursor point is added only while the vertices are
                 // built, then removed again.
-                this.qz.Add(point);
-                this.ra.ReleaseSegment(this.controlSegment);
-                this.controlSegment = this.ra.CreateVertexSegment(this.qz.Count,this.ra.Device().WriteOnlyUsage(), true);
-                this.ra.UploadData(this.controlSegment, this.BuildControlPointVertices());
-                this.qz.RemoveAt(this.qz.Count - 1);
+                this.pickedPoints.Add(point);
+                this.geometryManager.ReleaseSegment(this.controlSegment);
+                this.controlSegment = this.geometryManager.CreateVertexSegment(this.pickedPoints.Count,this.geometryManager.Device().WriteOnlyUsage(), true);
+                this.geometryManager.UploadData(this.controlSegment, this.BuildControlPointVertices());
+                this.pickedPoints.RemoveAt(this.pickedPoints.Count - 1);
             }
         }
 
         public override void OnPointPlaced(Point3D point, Color color, Shape2 shape)
         {
-            if (this.qz.Count > 0)
+            if (this.pickedPoints.Count > 0)
             {
                 this.DrawControlPolygon(point);
-                this.ra.SetTopology(this.controlSegment, this.ra.Device().LineStripPrimitiveType());
+                this.geometryManager.SetTopology(this.controlSegment, this.geometryManager.Device().LineStripPrimitiveType());
             }
 
             // This is checked again after drawing the control polygon, since the preview and the
-            // topology call both need rb to be rebuilt.
-            if (this.qz.Count > this.minimumPoints)
+            // topology call both need previewBuffer to be rebuilt.
+            if (this.pickedPoints.Count > this.minimumPoints)
             {
                 this.DrawSplinePreview(point, color);
-                this.ra.SetTopology(this.rb, this.ra.Device().LineStripPrimitiveType());
+                this.geometryManager.SetTopology(this.previewBuffer, this.geometryManager.Device().LineStripPrimitiveType());
             }
         }
 
@@ -195,10 +195,10 @@ namespace Geometry
         public override List<Shape2> GetElements(ElementGroup group)
         {
             List<Shape2> victorius = new List<Shape2>();
-            // The element takes the qz entries as they are at this call, without the cursor point,
+            // The element takes the pickedPoints entries as they are at this call, without the cursor point,
             // and uses the group's colour rather than the preview colour.
-            SplineCurve j = new SplineCurve(StringDecoder.DecodeString(1266591437), this.ra, true);
-            j.Points2().AddRange(this.qz);
+            SplineCurve j = new SplineCurve(StringDecoder.DecodeString(1266591437), this.geometryManager, true);
+            j.Points2().AddRange(this.pickedPoints);
             j.Color(group.GetColor());
             j.SetSplineKind(this.splineType);
             // Commit runs after points, colour and kind are set, so it sees the final values.
@@ -210,27 +210,27 @@ namespace Geometry
 
         private void CalculateBezier()
         {
-            this.splinePoints.AddRange(CurveMath.EvaluateBezier(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateBezier(this.pickedPoints));
         }
 
         private void CalculateBSpline()
         {
-            this.splinePoints.AddRange(CurveMath.EvaluateBSpline(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateBSpline(this.pickedPoints));
         }
 
         private void CalculateCatmullRom()
         {
-            this.splinePoints.AddRange(CurveMath.EvaluateCatmullRom(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateCatmullRom(this.pickedPoints));
         }
 
         private void CalculateLagrange()
         {
-            this.splinePoints.AddRange(CurveMath.EvaluateLagrange(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateLagrange(this.pickedPoints));
         }
 
         private void CalculateNaturalCubic()
         {
-            this.splinePoints.AddRange(CurveMath.EvaluateNaturalCubic(this.qz));
+            this.splinePoints.AddRange(CurveMath.EvaluateNaturalCubic(this.pickedPoints));
         }
 
         internal static void BindSelectionChanged(System.Windows.Forms.ListBox listBox, EventHandler handler, int key1, int key2)

@@ -218,8 +218,8 @@ namespace Geometry
                 int endOffset2 = this.currTextOffset + endOffset + 1;
                 this.ChangeLinePart(startOffset2, endOffset2, (VisualLineElement element) =>
                 {
-                    Typeface ttt = element.TextRunProperties.Typeface;
-                    element.TextRunProperties.SetTypeface(new Typeface(ttt.FontFamily, System.Windows.FontStyles.Normal, bold ? FontWeights.Bold : FontWeights.Normal, ttt.Stretch));
+                    Typeface typeface = element.TextRunProperties.Typeface;
+                    element.TextRunProperties.SetTypeface(new Typeface(typeface.FontFamily, System.Windows.FontStyles.Normal, bold ? FontWeights.Bold : FontWeights.Normal, typeface.Stretch));
                     element.TextRunProperties.SetForegroundBrush(brush);
                 });
 

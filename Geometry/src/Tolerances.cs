@@ -45,7 +45,7 @@ namespace Geometry
 
 		public static double Size { get { return millimeter; } }
 
-		public static double ic { get { return millimeter; } }
+		public static double OneMillimeter { get { return millimeter; } }
 
 		/// <summary>
 		/// Millimetres per drawing unit: 1 when the drawing is in millimetres, 25.4 in inches.
@@ -57,9 +57,9 @@ namespace Geometry
 		/// </summary>
 		public static double Epsilon { get { return 0.001 * millimeter; } }
 
-		public static double hw { get { return Epsilon; } }
+		public static double PointEpsilon { get { return Epsilon; } }
 
-		public static double hu { get { return Epsilon; } }
+		public static double ZeroEpsilon { get { return Epsilon; } }
 
 		public static double LooseEpsilon { get { return 0.01 * millimeter; } }
 
@@ -84,7 +84,7 @@ namespace Geometry
 
 		public static double SafeOffset { get { return 5.0 * millimeter; } }
 
-		public static double il { get { return 1.0 * millimeter; } }
+		public static double DepthUnit { get { return 1.0 * millimeter; } }
 
 		public static double DefaultHumidity { get { return 1.0 * millimeter; } }
 
@@ -110,7 +110,7 @@ namespace Geometry
 
 		public static string LengthFormat { get { return numberFormat; } }
 
-		public static string hy { get { return numberFormat; } }
+		public static string ValueFormat { get { return numberFormat; } }
 
 		public static void UseMillimeters()
 		{

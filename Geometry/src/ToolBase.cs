@@ -13,7 +13,7 @@ namespace Geometry
     /// list; the preview through DrawLabels, ExtendOutline and OnPointPlaced; the rebuild through
     /// GeometryHelpers, RebuildLayers and RefreshGeometry; the built shapes come from
     /// CreateEntities, CreateRenderItems or GetElements; the status from CreateToolItem or
-    /// CreateDescriptor, and the pointer hint from CreateHoverItem. The m-names and rd are the
+    /// CreateDescriptor, and the pointer hint from CreateHoverItem. The m-names and ShapeComplete are the
     /// DecoderBase fields under the names these tools use.
     /// </summary>
     public class ToolBase : DecoderBase
@@ -25,29 +25,29 @@ namespace Geometry
 
         public new PointList Points
         {
-            get { return qz; }
+            get { return pickedPoints; }
         }
 
         protected PointList mPoints
         {
-            get { return qz; }
+            get { return pickedPoints; }
         }
 
         protected GeometryManager mManager
         {
-            get { return ra; }
+            get { return geometryManager; }
         }
 
         protected BufferSlot mPreview
         {
-            get { return rb; }
-            set { rb = value; }
+            get { return previewBuffer; }
+            set { previewBuffer = value; }
         }
 
         protected int mRequiredPoints
         {
-            get { return rc; }
-            set { rc = value; }
+            get { return pointsNeeded; }
+            set { pointsNeeded = value; }
         }
 
         protected bool mDone
@@ -56,7 +56,7 @@ namespace Geometry
             set { IsDone = value; }
         }
 
-        protected bool rd
+        protected bool ShapeComplete
         {
             get { return IsDone; }
             set { IsDone = value; }
@@ -64,14 +64,14 @@ namespace Geometry
 
         protected bool mRepeat
         {
-            get { return re; }
-            set { re = value; }
+            get { return repeating; }
+            set { repeating = value; }
         }
 
         /// <summary>Releases the preview segment.</summary>
         public override void Dispose()
         {
-            ra.ReleaseSegment(rb);
+            geometryManager.ReleaseSegment(previewBuffer);
         }
 
         #region A picked point

@@ -46,7 +46,7 @@ namespace Geometry
             Vector3D direction = end - start;
             // Only the XY length is compared against the tolerance. Z is ignored here and dropped
             // from the result.
-            if (direction.Magnitude2D() < CurveMath.hw)
+            if (direction.Magnitude2D() < CurveMath.PointEpsilon)
                 return new Vector3D(0, 0, 0);
 
             // This is the scalar projection numerator. After the division, 0 means start and 1
@@ -269,22 +269,22 @@ namespace Geometry
         /// <summary>Gets whether both the X and Y components are within the tolerance of zero.</summary>
         public static bool IsDegenerate(this Vector3D vector)
         {
-            // The tolerance is inclusive, so a component exactly equal to hw still counts as zero.
-            if (Math.Abs(vector.X) > CurveMath.hw) return false;
-            if (Math.Abs(vector.Y) > CurveMath.hw) return false;
+            // The tolerance is inclusive, so a component exactly equal to PointEpsilon still counts as zero.
+            if (Math.Abs(vector.X) > CurveMath.PointEpsilon) return false;
+            if (Math.Abs(vector.Y) > CurveMath.PointEpsilon) return false;
             return true;
         }
 
         /// <summary>Gets whether both the Y and Z components are within the tolerance of zero.</summary>
         public static bool IsOnPlaneZ(this Vector3D vector)
         {
-            return Math.Abs(vector.Y) < CurveMath.hw && Math.Abs(vector.Z) < CurveMath.hw;
+            return Math.Abs(vector.Y) < CurveMath.PointEpsilon && Math.Abs(vector.Z) < CurveMath.PointEpsilon;
         }
 
         /// <summary>Gets whether both the X and Z components are within the tolerance of zero.</summary>
         public static bool IsNearIdentity(this Vector3D vector)
         {
-            return Math.Abs(vector.X) < CurveMath.hw && Math.Abs(vector.Z) < CurveMath.hw;
+            return Math.Abs(vector.X) < CurveMath.PointEpsilon && Math.Abs(vector.Z) < CurveMath.PointEpsilon;
         }
 
         /// <summary>

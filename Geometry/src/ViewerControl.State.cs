@@ -151,24 +151,24 @@ namespace Geometry
                         // Keep them paired with the assignment in between.
                         AppPaths.BeginState(false);
                         // When the check passes, double, int and float payloads are formatted with
-                        // CurveMath.hy. Any other type, or a failed check, falls back to
+                        // CurveMath.ValueFormat. Any other type, or a failed check, falls back to
                         // ToString().
                         if (Normalizer.IsNumeric(e.Payload))
                         {
                             if (e.Payload is double)
                             {
                                 double doubleValue = (double)e.Payload;
-                                GalleryWindow.SetText(this.InputTextBox, RectangleShape.FormatDouble(ref doubleValue, CurveMath.hy, 555, 623), 815, 851);
+                                GalleryWindow.SetText(this.InputTextBox, RectangleShape.FormatDouble(ref doubleValue, CurveMath.ValueFormat, 555, 623), 815, 851);
                             }
                             else if (e.Payload is int)
                             {
                                 int intValue = (int)e.Payload;
-                                GalleryWindow.SetText(this.InputTextBox, ElementEventArgs.FormatValue(ref intValue, CurveMath.hy, 904, 950), 484, 408);
+                                GalleryWindow.SetText(this.InputTextBox, ElementEventArgs.FormatValue(ref intValue, CurveMath.ValueFormat, 904, 950), 484, 408);
                             }
                             else if (e.Payload is float)
                             {
                                 float floatValue = (float)e.Payload;
-                                GalleryWindow.SetText(this.InputTextBox, SpriteRenderer.FormatFloat(ref floatValue, CurveMath.hy, 268, 263), 13, 113);
+                                GalleryWindow.SetText(this.InputTextBox, SpriteRenderer.FormatFloat(ref floatValue, CurveMath.ValueFormat, 268, 263), 13, 113);
                             }
                             else
                             {
@@ -197,17 +197,17 @@ namespace Geometry
                         {
                             if (e.OldValue is double)
                             {
-                                // This uses the same CurveMath.hy formatting for numbers as the
+                                // This uses the same CurveMath.ValueFormat formatting for numbers as the
                                 // payload box, but calls ToString directly.
-                                this.ValueTextBox.Text = ((double)e.OldValue).ToString(CurveMath.hy);
+                                this.ValueTextBox.Text = ((double)e.OldValue).ToString(CurveMath.ValueFormat);
                             }
                             else if (e.OldValue is int)
                             {
-                                this.ValueTextBox.Text = ((int)e.OldValue).ToString(CurveMath.hy);
+                                this.ValueTextBox.Text = ((int)e.OldValue).ToString(CurveMath.ValueFormat);
                             }
                             else if (e.OldValue is float)
                             {
-                                this.ValueTextBox.Text = ((float)e.OldValue).ToString(CurveMath.hy);
+                                this.ValueTextBox.Text = ((float)e.OldValue).ToString(CurveMath.ValueFormat);
                             }
                             else
                             {

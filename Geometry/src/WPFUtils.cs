@@ -43,12 +43,12 @@ namespace Geometry
 
     public class ElementEventArgs2 : EventArgs
     {
-        SketchElement fe;
-        DrillOperationList pm;
-        public SketchElement GetOwner() { return fe; }
-        public void SetOwner(SketchElement value) { fe = value; }
-        public DrillOperationList GetTarget() { return pm; }
-        public void SetTarget(DrillOperationList value) { pm = value; }
+        SketchElement owner;
+        DrillOperationList target;
+        public SketchElement GetOwner() { return owner; }
+        public void SetOwner(SketchElement value) { owner = value; }
+        public DrillOperationList GetTarget() { return target; }
+        public void SetTarget(DrillOperationList value) { target = value; }
         /// <summary>
         /// Note the argument order: the drill list comes first and the element second, the reverse
         /// of the Owner/Target pairing.
