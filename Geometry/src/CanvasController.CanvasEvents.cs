@@ -124,13 +124,13 @@ namespace Geometry
             Model.IsTracking = isDirtyX = false;
         }
 
-        public void OnCanvasMouseMove(object sender, MouseEventArgs e)
+        public void OnCanvasMouseEnter(object sender, MouseEventArgs e)
         {
         }
 
         public void OnCanvasMouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (!isDragging)
+            if (!isReady)
                 return;
 
             // Both flags mirror the buttons still held after the event, so releasing one button
@@ -141,7 +141,7 @@ namespace Geometry
 
         public void OnCanvasMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (!isDragging)
+            if (!isReady)
                 return;
 
             Model.IsDragging = isDirtyY = e.LeftButton == MouseButtonState.Pressed;
@@ -150,7 +150,7 @@ namespace Geometry
 
         public void OnCanvasRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!isDragging)
+            if (!isReady)
                 return;
 
             Model.IsTracking = isDirtyX = true;
@@ -160,9 +160,9 @@ namespace Geometry
             dragStart = e.GetPosition(sender as Control);
         }
 
-        public void OnCanvasDragMove(object sender, MouseButtonEventArgs e)
+        public void OnCanvasRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (!isDragging)
+            if (!isReady)
                 return;
 
             Model.IsTracking = isDirtyX = false;
@@ -243,7 +243,7 @@ namespace Geometry
 
         public void OnCanvasMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (!isDragging)
+            if (!isReady)
                 return;
 
             // The raw wheel delta is passed through, so its sign sets the zoom direction.

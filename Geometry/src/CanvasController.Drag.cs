@@ -10,12 +10,12 @@ namespace Geometry
     public partial class CanvasController : ColorPickerBase, IViewportHost
     {
         /// <summary>
-        /// Handles one pointer move during a drag. It exits without changes unless dragging is
-        /// active, isDirty2 is clear, and IsSuspended is set.
+        /// Handles one pointer move during a drag. It exits without changes unless the controller is
+        /// ready, isDirty2 is clear, and IsSuspended is set.
         /// </summary>
         public void DragSelection(Point position, bool constrain = false)
         {
-            if (!isDragging)
+            if (!isReady)
             {
                 return;
             }

@@ -79,7 +79,7 @@ namespace Geometry
         {
             // Keys are handled only while both flags are set. Otherwise the event is left
             // unhandled and the display is not invalidated.
-            if (!this.isDragging)
+            if (!this.isReady)
                 return;
             if (!this.isRotating2)
                 return;
@@ -207,7 +207,7 @@ namespace Geometry
         {
             // This uses the same gate as key down, so a move started there is only ended while
             // both flags are still set.
-            if (!this.isDragging)
+            if (!this.isReady)
                 return;
             if (!this.isRotating2)
                 return;

@@ -11,13 +11,13 @@ namespace Geometry
 	public partial class CanvasController : ColorPickerBase, IViewportHost
 	{
 		/// <summary>
-		/// Finishes a mouse-up on the canvas: advances or completes the active drawing tool, picks
+		/// Handles a left-button press on the canvas: advances or completes the active drawing tool, picks
 		/// a clicked group or shape, applies Ctrl/Shift selection, or starts a rubber-band outline.
-		/// Returns at once unless a drag was in progress.
+		/// Returns at once unless the controller is ready.
 		/// </summary>
-		public void HandleMouseUp(object sender, MouseButtonEventArgs e)
+		public void OnCanvasLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			if(this.isDragging == false) return;
+			if(this.isReady == false) return;
 			bool isControl = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control, isShift = (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
 			this.isDirty2 = true;
 			Model.IsDragging = (isDirtyY = true);

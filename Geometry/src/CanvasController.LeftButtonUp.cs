@@ -15,9 +15,9 @@ namespace Geometry
 		/// </summary>
 		public void OnMouseButtonReleased(object sender, MouseButtonEventArgs e)
 		{
-			// A release without a preceding drag does nothing, so none of the cleanup at the end
+			// A release while the controller is not ready does nothing, so none of the cleanup at the end
 			// runs either.
-			if (!this.isDragging)
+			if (!this.isReady)
 			{
 				return;
 			}
@@ -324,7 +324,7 @@ namespace Geometry
 
 		public void OnMouseMoved(object sender, MouseEventArgs e)
 		{
-			if (!this.isDragging)
+			if (!this.isReady)
 			{
 				return;
 			}

@@ -10,7 +10,7 @@ namespace Geometry
 {
 	public partial class CanvasController : ColorPickerBase, IViewportHost
 	{
-		private bool isDragging;
+		private bool isReady;
 		private bool RectYHelper;
 		private bool isRotating2;
 		private bool isScaling;
@@ -99,7 +99,7 @@ namespace Geometry
 
 		public void SetReady(bool value)
 		{
-			this.isDragging = value;
+			this.isReady = value;
 		}
 
 		public bool GetIsSelectable()
@@ -250,7 +250,7 @@ namespace Geometry
 			this.viewportScale = 1.0;
 			this.viewportBounds = default(System.Windows.Media.Media3D.Point3D);
 			this.RectYHelper = false;
-			this.isDragging = true;
+			this.isReady = true;
 		}
 
 		/// <summary>

@@ -28,13 +28,13 @@ tolerance = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(dialog.GetInputTe
 FontFactory.Api.SetValue(StringDecoder.DecryptString(65597045),(object)tolerance);
 // With a selection only the selected items are sorted within the tolerance; with none every
 // group is, so the two paths never both run.
-if (ProjectTree.GetSelection().Count>0) ProjectTree.SortWithinTolerance(ProjectTree.GetSelection(),tolerance,false);
-else ProjectTree.Relayout(tolerance);
+if (drawing.GetSelection().Count>0) drawing.SortWithinTolerance(drawing.GetSelection(),tolerance,false);
+else drawing.Relayout(tolerance);
 }
 AppPaths.EndUpdate(false);
 		}
 		void OnResetToleranceClick(object sender, RoutedEventArgs e) {
-ProjectTree.ResetItems(ProjectTree.GetSelection());
+drawing.ResetItems(drawing.GetSelection());
 		}
 		void OnEditorEventsClick(object sender, RoutedEventArgs e) {
 commandRouter.Undo();
@@ -43,10 +43,10 @@ commandRouter.Undo();
 commandRouter.Redo();
 		}
 		void OnShowAllClick(object sender, RoutedEventArgs e) {
-ProjectTree.ShowAll(false);
+drawing.ShowAll(false);
 		}
 		void OnHideAllClick(object sender, RoutedEventArgs e) {
-ProjectTree.HideAll(false);
+drawing.HideAll(false);
 		}
 		void OnUnusedClick(object sender, RoutedEventArgs e) {
 		}
@@ -71,10 +71,10 @@ activeDocument.SetActiveGroup((ElementGroup)selected.Tag);
 }
 		}
 		void OnSelectNextClick(object sender, RoutedEventArgs e) {
-ProjectTree.SelectNext();
+drawing.SelectNext();
 		}
 		void OnSelectPreviousClick(object sender, RoutedEventArgs e) {
-ProjectTree.SelectPrevious();
+drawing.SelectPrevious();
 		}
 		void OnMoveToFrontClick(object sender, RoutedEventArgs e) {
 activeDocument.MoveToFront();
@@ -89,58 +89,58 @@ activeDocument.MoveBackward();
 activeDocument.MoveToBack();
 		}
 		void OnAlignDepthTopClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignDepth(VerticalAlignment.Top);
+model.AlignDepth(VerticalAlignment.Top);
 		}
 		void OnAlignDepthCenterClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignDepth(VerticalAlignment.Center);
+model.AlignDepth(VerticalAlignment.Center);
 		}
 		void OnAlignDepthBottomClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignDepth(VerticalAlignment.Bottom);
+model.AlignDepth(VerticalAlignment.Bottom);
 		}
 		void OnAlignBottomClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignVertically(VerticalAlignment.Bottom);
+model.AlignVertically(VerticalAlignment.Bottom);
 		}
 		void OnAlignMiddleClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignVertically(VerticalAlignment.Center);
+model.AlignVertically(VerticalAlignment.Center);
 		}
 		void OnAlignTopClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignVertically(VerticalAlignment.Top);
+model.AlignVertically(VerticalAlignment.Top);
 		}
 		void OnAlignRightClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignHorizontally(HorizontalAlignment.Right);
+model.AlignHorizontally(HorizontalAlignment.Right);
 		}
 		void OnAlignCenterClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignHorizontally(HorizontalAlignment.Center);
+model.AlignHorizontally(HorizontalAlignment.Center);
 		}
 		void OnAlignLeftClick(object sender, RoutedEventArgs e) {
-gridOptionsView.AlignHorizontally(HorizontalAlignment.Left);
+model.AlignHorizontally(HorizontalAlignment.Left);
 		}
 		void OnSplitTopClick(object sender, RoutedEventArgs e) {
-gridOptionsView.SplitTop();
+model.SplitTop();
 		}
 		void OnSplitRightClick(object sender, RoutedEventArgs e) {
-gridOptionsView.SplitRight();
+model.SplitRight();
 		}
 		void OnSplitLeftClick(object sender, RoutedEventArgs e) {
-gridOptionsView.SplitLeft();
+model.SplitLeft();
 		}
 		void OnTranslateClick(object sender, RoutedEventArgs e) {
 OverlayWindow overlay = new OverlayWindow();
 SmoothingFilter filter = new SmoothingFilter();
 // Gain and rate both come from the width of the same bounds and scale from its depth; the state is
 // captured only after all three are set.
-Rect3D gainBounds = this.gridOptionsView.GetBounds();
+Rect3D gainBounds = this.model.GetBounds();
 filter.SetGain(BoundsMath.GetWidth(ref gainBounds, 927, 935));
-Rect3D rateBounds = this.gridOptionsView.GetBounds();
+Rect3D rateBounds = this.model.GetBounds();
 filter.SetRate(BoundsMath.GetWidth(ref rateBounds, 758, 719));
-Rect3D scaleBounds = this.gridOptionsView.GetBounds();
+Rect3D scaleBounds = this.model.GetBounds();
 filter.SetScale(StateChangedEventArgs.GetDepth(ref scaleBounds, 990, 972));
 filter.CaptureState();
 overlay.LoadSource(filter);
 if (overlay.ShowDialog()??false) {
 // The move is applied only on confirm and uses the offset, threshold and weight read back from the
 // filter after the user edited it.
-gridOptionsView.Translate(filter.GetOffset(), filter.GetThreshold(), filter.GetWeight());
+model.Translate(filter.GetOffset(), filter.GetThreshold(), filter.GetWeight());
 }
 		}
 		void OnTranslateOffsetClick(object sender, RoutedEventArgs e) {
@@ -148,7 +148,7 @@ OverlayWindow overlay = new OverlayWindow();
 TextPrintStyle style = new TextPrintStyle();
 overlay.LoadSource(style);
 if (overlay.ShowDialog()??false) {
-gridOptionsView.Translate2(style.HorizontalOffset, style.VerticalOffset, style.LineSpacing);
+model.Translate2(style.HorizontalOffset, style.VerticalOffset, style.LineSpacing);
 }
 		}
 		void OnAddFrontFaceClick(object sender, RoutedEventArgs e) {
@@ -160,7 +160,7 @@ if (dialog.ShowDialog()??false) {
 AppPaths.BeginUpdate(false);
 // The entry has one text fragment replaced before parsing, and text that still does not parse
 // gives 0 rather than an error.
-this.gridOptionsView.AddFrontFace(ValueConverter2.ToDouble(TextFormatter.Replace(dialog.GetInputText(),StringDecoder.Decode(1825513639),StringDecoder.DecodeString5(1122166646),1009,921),0));
+this.model.AddFrontFace(ValueConverter2.ToDouble(TextFormatter.Replace(dialog.GetInputText(),StringDecoder.Decode(1825513639),StringDecoder.DecodeString5(1122166646),1009,921),0));
 AppPaths.EndUpdate(false);
 }
 		}
@@ -170,7 +170,7 @@ dialog.SetPromptText(Localizer.ResourceLookup.Get((object)StringDecoder.DecodeSt
 dialog.SetInputText(StringDecoder.DecodeString5(1122166332));
 if (dialog.ShowDialog()??false) {
 AppPaths.BeginUpdate(false);
-this.gridOptionsView.AddRightFace(ValueConverter2.ToDouble(TextFormatter.Replace(dialog.GetInputText(),StringDecoder.DecodeString3(1419167493),StringDecoder.ResolveString(1296867272),954,978),0));
+this.model.AddRightFace(ValueConverter2.ToDouble(TextFormatter.Replace(dialog.GetInputText(),StringDecoder.DecodeString3(1419167493),StringDecoder.ResolveString(1296867272),954,978),0));
 AppPaths.EndUpdate(false);
 }
 		}
@@ -180,7 +180,7 @@ dialog.SetPromptText(Localizer.ResourceLookup.Get((object)StringDecoder.Decode(1
 dialog.SetInputText(StringDecoder.ResolveString(1296867205));
 if (dialog.ShowDialog()??false) {
 AppPaths.BeginUpdate(false);
-this.gridOptionsView.AddTopFace(ValueConverter2.ToDouble(TextFormatter.Replace(dialog.GetInputText(),StringDecoder.DecryptString(65597234),StringDecoder.ResolveString3(1195819609),506,402),0));
+this.model.AddTopFace(ValueConverter2.ToDouble(TextFormatter.Replace(dialog.GetInputText(),StringDecoder.DecryptString(65597234),StringDecoder.ResolveString3(1195819609),506,402),0));
 AppPaths.EndUpdate(false);
 }
 		}
@@ -190,8 +190,8 @@ AppPaths.EndUpdate(false);
 if (this.activeDocument.GetSelection().Count==0) this.activeDocument.SelectAll();
 // If the view still has nothing selected there are no bounds to measure, so the command stops
 // before showing the dialog.
-if (this.gridOptionsView.GetSelection().Count==0) return;
-Rect3D bounds = this.gridOptionsView.ComputeBounds(this.gridOptionsView.GetSelection());
+if (this.model.GetSelection().Count==0) return;
+Rect3D bounds = this.model.ComputeBounds(this.model.GetSelection());
 OptionsDialog dialog = new OptionsDialog();
 PageCache.SetWindowTitle(dialog,ValueConverter.ToText(SpriteRenderer.GetHeaderContent(this.breakItem,146,180), 948, 1000), 328, 284);
 // The suggested value is half the depth of the selection bounds; a depth of 12 proposes 6.
@@ -206,7 +206,7 @@ GalleryWindow.SetText(dialog.InputBox,TextFormatter.Replace(ImageMeasureWindow.G
 double size=ValueConverter2.ToDouble(ImageMeasureWindow.GetText(dialog.InputBox,177,222),1);
 // The segment always starts at the bounds' depth value on the Z axis and runs along +Z, whatever
 // the bounds' X and Y.
-this.gridOptionsView.CreateSegment(start,new Point3D(0,0,1),size,dialog.FirstCheck.IsChecked??false,dialog.SecondCheck.IsChecked??false,dialog.SecondRadio.IsChecked??false);
+this.model.CreateSegment(start,new Point3D(0,0,1),size,dialog.FirstCheck.IsChecked??false,dialog.SecondCheck.IsChecked??false,dialog.SecondRadio.IsChecked??false);
 }
 		}
 
@@ -224,7 +224,7 @@ OverlayWindow overlay = new OverlayWindow();
 overlay.SetSuppressUpdates(true);
 overlay.LoadSource(query);
 if (overlay.ShowDialog()??false) 
-gridOptionsView.CreateCylinder(ValueConverter2.ToPoint3D(query.GetValues()[0], new Point3D()),ValueConverter2.ToPoint3D(query.GetValues()[1], new Point3D()),ValueConverter2.ToDouble(query.GetValues()[2],0));
+model.CreateCylinder(ValueConverter2.ToPoint3D(query.GetValues()[0], new Point3D()),ValueConverter2.ToPoint3D(query.GetValues()[1], new Point3D()),ValueConverter2.ToDouble(query.GetValues()[2],0));
 		}
 		void OnCreateBoxClick(object sender, RoutedEventArgs e) {
 PresentParameterQuery query = new PresentParameterQuery();
@@ -238,7 +238,7 @@ OverlayWindow overlay = new OverlayWindow();
 overlay.LoadSource(query);
 // The box is always placed at the origin; any size that does not parse becomes 0.
 if (overlay.ShowDialog()??false) 
-gridOptionsView.CreateBox(new Point3D(),new Size3D(ValueConverter2.ToDouble(query.GetValues()[0],0),ValueConverter2.ToDouble(query.GetValues()[1],0),ValueConverter2.ToDouble(query.GetValues()[2],0)));
+model.CreateBox(new Point3D(),new Size3D(ValueConverter2.ToDouble(query.GetValues()[0],0),ValueConverter2.ToDouble(query.GetValues()[1],0),ValueConverter2.ToDouble(query.GetValues()[2],0)));
 		}
 	}
 }

@@ -196,9 +196,9 @@ namespace Geometry {
             KeyBinder.AttachKeyHandler(this.errorPanel.ItemTree, new System.Windows.Input.KeyEventHandler(this.HandleEditKey), 271, 290);
             this.errorPanel.HelpRequested += new System.EventHandler(this.OnEditRequested);
             this.DialogProvider.Content = this.errorPanel;
-            // The active-node handler is attached only when DocumentTab exists.
-            if ((this.DocumentTab != null)) {
-                this.DocumentTab.AddActiveNodeChangedHandler(new System.EventHandler(this.EmphasizeCurrentNode));
+            // The active-node handler is attached only when drawingPages exists.
+            if ((this.drawingPages != null)) {
+                this.drawingPages.AddActiveNodeChangedHandler(new System.EventHandler(this.EmphasizeCurrentNode));
             }
         }
         

@@ -44,17 +44,17 @@ namespace Geometry
 			EndUpdate();
 		}
 
-		protected void Zoom()
+		protected void BeginTransform()
 		{
 			BeginUpdate();
 		}
 
-		protected void OnChanging()
+		protected void EndTransform()
 		{
 			EndUpdate();
 		}
 
-		protected void Settings()
+		protected void MarkChanged()
 		{
 			OnChanged();
 		}

@@ -8,7 +8,7 @@ namespace Geometry
 	{
 		public void RotateItems(List<Shape2> items, Point3D center, double angle)
 		{
-			Zoom();
+			BeginTransform();
 			// Iterating a copy keeps enumeration valid if the caller's list changes mid-loop.
 			List<Shape2> list = new List<Shape2>(items);
 			Matrix3D matrix = ArcShape3.GetIdentityMatrix(881, 786);
@@ -24,13 +24,13 @@ namespace Geometry
 			{
 				bo.Invalidate();
 			}
-			OnChanging();
-			Settings();
+			EndTransform();
+			MarkChanged();
 		}
 
 		public void TranslateItems(List<Shape2> items, double dx, double dy)
 		{
-			Zoom();
+			BeginTransform();
 			List<Shape2> list = new List<Shape2>(items);
 			Matrix3D matrix = ArcShape3.GetIdentityMatrix(436, 471);
 			SplitScrollView.ScaleMatrix3D(ref matrix, new Vector3D(dx, dy, 0.0), 784, 796);
@@ -42,13 +42,13 @@ namespace Geometry
 			{
 				bo.Invalidate();
 			}
-			OnChanging();
-			Settings();
+			EndTransform();
+			MarkChanged();
 		}
 
 		public void MoveItems(List<Shape2> items, double dx, double dy)
 		{
-			Zoom();
+			BeginTransform();
 			List<Shape2> list = new List<Shape2>(items);
 			foreach (Shape2 item in list)
 			{
@@ -58,8 +58,8 @@ namespace Geometry
 			{
 				bo.Invalidate();
 			}
-			OnChanging();
-			Settings();
+			EndTransform();
+			MarkChanged();
 		}
 
 		public List<Shape2> CreateCombined(double tolerance)

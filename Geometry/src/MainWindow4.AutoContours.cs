@@ -7,7 +7,7 @@ namespace Geometry
     {
         private void OnShowPropertiesClick(object sender, RoutedEventArgs e)
         {
-            ScriptItemsWindow dialog = new ScriptItemsWindow(this.commandLibrary, ((PageManager)this.DocumentTab).GetPages());
+            ScriptItemsWindow dialog = new ScriptItemsWindow(this.commandLibrary, ((PageManager)this.drawingPages).GetPages());
             dialog.Title = this.layerVisibleMenuItem.Header as string;
             // The current item is captured before the dialog runs so it can be shown again after
             // the dialog closes.
@@ -22,13 +22,13 @@ namespace Geometry
 
         private void OnDeleteSelectedClick(object sender, RoutedEventArgs e)
         {
-            SketchElement element = this.DocumentTab.GetSelectedElement();
+            SketchElement element = this.drawingPages.GetSelectedElement();
             if (element != null)
             {
                 // The outline is built while the element is still in the document; it is removed
                 // only afterwards.
-                this.ProjectTree.BuildOutline(element);
-                this.DocumentTab.RemoveElement(element);
+                this.drawing.BuildOutline(element);
+                this.drawingPages.RemoveElement(element);
             }
         }
 

@@ -39,8 +39,8 @@ namespace Geometry {
                 this.openItems.AddRange(this.activeDocument.ToObjects(this.activeDocument.GetCodeLines()));
                 // The code lines are pushed into the project tree only when the active document is
                 // that tree itself.
-                if (object.ReferenceEquals(this.activeDocument, this.ProjectTree)) {
-                    this.ProjectTree.LoadLines(this.activeDocument.GetCodeLines());
+                if (object.ReferenceEquals(this.activeDocument, this.drawing)) {
+                    this.drawing.LoadLines(this.activeDocument.GetCodeLines());
                 }
                 this.SaveToFile(this.openItems);
                 object[] args = new object[] {
@@ -243,9 +243,9 @@ namespace Geometry {
         }
         
         private void OnUpdateTick(object sender, EventArgs e) {
-            this.documentLoader.EndBatch();
-            this.ElementLookup.IsEnabled = this.documentLoader.CanUndo();
-            this.snapMenuItem.IsEnabled = this.documentLoader.CanRedo();
+            this.undoManager.EndBatch();
+            this.ElementLookup.IsEnabled = this.undoManager.CanUndo();
+            this.snapMenuItem.IsEnabled = this.undoManager.CanRedo();
         }
         
         private void UpdateTitle(object sender, EventArgs e) {
@@ -253,7 +253,7 @@ namespace Geometry {
             if (!this.Title.EndsWith("*")) {
                 this.Title = string.Concat(this.Title, "*");
             }
-            this.documentLoader.BeginBatch();
+            this.undoManager.BeginBatch();
         }
         
         private void OnSaveClick2(object sender, RoutedEventArgs e) {
@@ -268,17 +268,17 @@ namespace Geometry {
         /// The menu items and the camera service's buttons mirror the same undo and redo state.
         /// </summary>
         private void UpdateButtonStates() {
-            this.ElementLookup.IsEnabled = this.documentLoader.CanUndo();
-            this.snapMenuItem.IsEnabled = this.documentLoader.CanRedo();
-            this.cameraService.UndoButton.IsEnabled = this.documentLoader.CanUndo();
-            this.cameraService.RedoButton.IsEnabled = this.documentLoader.CanRedo();
+            this.ElementLookup.IsEnabled = this.undoManager.CanUndo();
+            this.snapMenuItem.IsEnabled = this.undoManager.CanRedo();
+            this.cameraService.UndoButton.IsEnabled = this.undoManager.CanUndo();
+            this.cameraService.RedoButton.IsEnabled = this.undoManager.CanRedo();
         }
         
         private void ResetItems(object sender, EventArgs e) {
-            foreach (Shape2 shape in this.ProjectTree.GetNodes()) {
+            foreach (Shape2 shape in this.drawing.GetNodes()) {
                 ((ContainerNode)(object)(shape)).BeginBatch();
             }
-            foreach (DrillOperationList items in ((PageManager)(this.DocumentTab)).GetPages()) {
+            foreach (DrillOperationList items in ((PageManager)(this.drawingPages)).GetPages()) {
                 foreach (SketchElement item in items) {
                     item.BeginBatch();
                 }

@@ -85,7 +85,7 @@ namespace Geometry
             {
                 this.DocumentController.SignalReady();
             }
-            this.activeTabState = new SplashWindow();
+            this.splashWindow = new SplashWindow();
             switch (this.pageIndex)
             {
                 case 15:
@@ -107,8 +107,8 @@ namespace Geometry
                     }, 836, 813);
                     break;
             }
-            SplineCurve2.SetText(this.activeTabState.Caption, this.labelKeySix, 378, 354);
-            ImageMeasureWindow.ShowWindow(this.activeTabState, 915, 1020);
+            SplineCurve2.SetText(this.splashWindow.Caption, this.labelKeySix, 378, 354);
+            ImageMeasureWindow.ShowWindow(this.splashWindow, 915, 1020);
             this.ClipboardService = false;
             this.cultureInfo = ItemListControl.GetCurrentCulture(DialogResultReader.GetCurrentThread(807, 847), 299, 314);
             this.DrawingHost = ShapeChain.GetAvailableNames(974, 942);
@@ -161,16 +161,16 @@ namespace Geometry
             this.InitializeComponent();
             this.recentFiles2 = new List<string>();
             this.openItems = new System.Collections.Generic.List<object>();
-            this.documentLoader = new UndoManager();
+            this.undoManager = new UndoManager();
             this.itemLookup = new System.Collections.Generic.Dictionary<Shape2, Shape2>();
-            this.documentLoader.AddRedoRequested(new UndoAction(this.BuildNodesAlternate));
-            this.documentLoader.AddUndoRequested(new UndoAction(this.BuildNodes));
-            this.documentLoader.AddActionRecorded(new EventHandler(this.ResetItems));
-            this.documentLoader.AddHistoryCleared(new EventHandler(this.OnSelectionChanged3));
+            this.undoManager.AddRedoRequested(new UndoAction(this.BuildNodesAlternate));
+            this.undoManager.AddUndoRequested(new UndoAction(this.BuildNodes));
+            this.undoManager.AddActionRecorded(new EventHandler(this.ResetItems));
+            this.undoManager.AddHistoryCleared(new EventHandler(this.OnSelectionChanged3));
             this.recentFiles = new System.Collections.Generic.List<Shape2>();
             this.recentScripts = new System.Collections.Generic.List<Shape2>();
             this.busyDepth = 1000;
-            this.commandRouter2 = new ItemListView(this.documentLoader);
+            this.commandRouter2 = new ItemListView(this.undoManager);
             // Only the second argument is checked for this option, so it has effect only in that
             // position; settings are deleted before InitializeFolders recreates them.
             if (this.DrawingHost.Length > 1 && MeshBuilder.StringEquals(this.DrawingHost[1], StringDecoder.DecodeString5(1122166392), 249, 210))

@@ -17,13 +17,13 @@ namespace Geometry
 
         /// <summary>
         /// Opens a drawing or, for a ".ggsln" path, a solution. The loader stays disabled and
-        /// EditorSession stays true until the load finishes. When the load fails only the layout
+        /// isLoading stays true until the load finishes. When the load fails only the layout
         /// dialog is shown, but the pane, draft and layout updates after the branch still run.
         /// </summary>
         private void OpenDocument(string text)
         {
-            documentLoader.SetEnabled(false);
-            EditorSession = true;
+            undoManager.SetEnabled(false);
+            isLoading = true;
             ShowScriptTarget(null, false);
             commandRouter.ResetView();
             bool opened = true;
@@ -31,7 +31,7 @@ namespace Geometry
             // solution branch never sets opened to false, so it always takes the success path.
             if (string.Equals(Path.GetExtension(text).ToLower(), ".ggsln"))
             {
-                ProjectTree.LoadSolution(text);
+                drawing.LoadSolution(text);
             }
             else
             {
@@ -51,12 +51,12 @@ namespace Geometry
                 }
 
                 changeTracker.SetModified(false);
-                documentLoader.SetEnabled(true);
+                undoManager.SetEnabled(true);
                 ResetView2();
                 documentPane.Activate();
 
-                // EditorSession is cleared before the script text is placed into the editor.
-                EditorSession = false;
+                // isLoading is cleared before the script text is placed into the editor.
+                isLoading = false;
                 // The script file is only read into the output panel while that panel is visible
                 // and the file exists.
                 if (outputPanel.Visibility == Visibility.Visible && File.Exists(changeTracker.GetScriptPath()))
@@ -90,7 +90,7 @@ namespace Geometry
                 ShowLayoutDialog(false, false);
             }
 
-            ProjectTree.Update(true);
+            drawing.Update(true);
             ShowScriptTarget(null, false);
             // The draft is handed to the script interface on both paths, so after a failed load it
             // still holds whatever the tracker returns.
@@ -119,10 +119,10 @@ namespace Geometry
             commandRouter.IsInitialized = true;
             commandRouter.SetLocked(false);
 
-            if (GridOptions != null)
+            if (modelViewport != null)
             {
-                GridOptions.IsInitialized = true;
-                GridOptions.IsActive(false);
+                modelViewport.IsInitialized = true;
+                modelViewport.IsActive(false);
             }
         }
 
@@ -136,7 +136,7 @@ namespace Geometry
             {
                 changeTracker.SetPath(outputFile);
                 changeTracker.SetModified(false);
-                documentLoader.SetEnabled(true);
+                undoManager.SetEnabled(true);
                 UpdateTitle(Path.GetFileName(changeTracker.GetProjectPath()));
 
                 // When the title still starts with "PririTra", it is replaced by the application

@@ -196,7 +196,7 @@ namespace Geometry {
 
 			// The begin and end change calls bracket every deletion, so the whole removal is
 			// treated as one change.
-			this.documentLoader.BeginChange();
+			this.undoManager.BeginChange();
 			// Shapes of a deleted group are added to the shape list once each, so a shape that was
 			// also selected on its own is not deleted twice.
 			foreach (ElementGroup group in groups) {
@@ -210,7 +210,7 @@ namespace Geometry {
 			// deleted.
 			foreach (ElementGroup group in groups)
 				this.activeDocument.DeleteGroup(group.GetName());
-			this.documentLoader.EndChange();
+			this.undoManager.EndChange();
 			this.SelectNode(null);
 		}
 

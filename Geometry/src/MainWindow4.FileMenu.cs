@@ -78,7 +78,7 @@ namespace Geometry
 		{
 			this.ShowLayoutDialog(false, true);
 			// The layout dialog can change page settings, so the grid view is redrawn afterwards.
-			this.gridOptionsView.Refresh();
+			this.model.Refresh();
 		}
 
 		private void ShowLayoutDialog(bool offerTemplates, bool layoutOnly = false)
@@ -88,7 +88,7 @@ namespace Geometry
 			ResetView2();
 			// Loading stays disabled while the document, layers and page are reset. It is enabled
 			// again only after Invalidate.
-			this.documentLoader.SetEnabled(false);
+			this.undoManager.SetEnabled(false);
 			if ( this.changeTracker.IsModified() )
 			{
 				if ( MessageBox.Show(
@@ -142,17 +142,17 @@ namespace Geometry
 				this.appController.GetDouble(StringDecoder.ResolveString3(1195819785), 297.0 * CurveMath.UnitScale), 
 				this.appController.GetDouble(StringDecoder.DecodeString(1266591623), 210.0 * CurveMath.UnitScale));
 			this.activeDocument.Invalidate();
-			this.documentLoader.SetEnabled(true);
+			this.undoManager.SetEnabled(true);
 			// These panels may not exist yet, so each one is refreshed only when present.
 			if ( this.documentPanel != null )
 			{
 				this.documentPanel.SetPlaying(true);
 			}
 
-			this.DocumentTab.Refresh();
-			if ( this.breadcrumbs != null )
+			this.drawingPages.Refresh();
+			if ( this.modelPages != null )
 			{
-				this.breadcrumbs.Refresh();
+				this.modelPages.Refresh();
 			}
 
 			// Modified is cleared only after all the setup calls above, so resetting the drawing

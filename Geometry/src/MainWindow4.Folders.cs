@@ -40,11 +40,11 @@ namespace Geometry
                     // the legacy file is kept for the next start.
                     ByteMixer.DeleteFile(CuboidModel.Concat(AppPaths.GetLegacyFolder(), StringDecoder.DecodeString(1266591731), 681, 706), 167, 133);
                 }
-                // SessionState is reset on every call and ends up true exactly when the checked
+                // askLanguageAndUnits is reset on every call and ends up true exactly when the checked
                 // file is absent from the user folder.
-                SessionState = false;
+                askLanguageAndUnits = false;
                 if ((ScriptEditorWindow.FileExists(CuboidModel.Concat(AppPaths.GetUserFolder(), StringDecoder.DecodeString5(1122166341), 49, 90), 967, 1000) == false)) {
-                    SessionState = true;
+                    askLanguageAndUnits = true;
                 }
                 // Each destination folder is created before its matching install folder is copied
                 // into it, so the copies below never target a missing folder.

@@ -139,7 +139,7 @@ namespace Geometry {
                 // tree and something is selected. The export handler deletes the selection; the
                 // selection is then dropped and the drawing redrawn.
                 if ((e.Key == System.Windows.Input.Key.Delete)) {
-                    if (object.ReferenceEquals(this.activeDocument, this.ProjectTree)) {
+                    if (object.ReferenceEquals(this.activeDocument, this.drawing)) {
                         if (this.commandRouter.HasSelection()) {
                             this.OnExportClick(this.panelsMenuItem, null);
                             e.Handled = true;
@@ -206,13 +206,13 @@ namespace Geometry {
                 }
                 // G and U group and ungroup with no modifier test at all, so Ctrl+G or Shift+U
                 // also trigger them.
-                if (object.ReferenceEquals(this.activeDocument, this.ProjectTree)) {
+                if (object.ReferenceEquals(this.activeDocument, this.drawing)) {
                     if ((e.Key == System.Windows.Input.Key.G)) {
-                        this.ProjectTree.Group();
+                        this.drawing.Group();
                         e.Handled = true;
                     }
                     if ((e.Key == System.Windows.Input.Key.U)) {
-                        this.ProjectTree.Ungroup();
+                        this.drawing.Ungroup();
                         e.Handled = true;
                     }
                 }
@@ -235,7 +235,7 @@ namespace Geometry {
                 if (((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) 
                             != System.Windows.Input.ModifierKeys.Control)) {
                     if ((this.pageIndex != 14)) {
-                        if (object.ReferenceEquals(this.activeNode, this.DocumentTab)) {
+                        if (object.ReferenceEquals(this.activeNode, this.drawingPages)) {
                             this.commandRouter.OnKeyA();
                         }
                     }
@@ -245,7 +245,7 @@ namespace Geometry {
                 if (((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) 
                             != System.Windows.Input.ModifierKeys.Control)) {
                     if ((this.pageIndex != 14)) {
-                        if (object.ReferenceEquals(this.activeNode, this.DocumentTab)) {
+                        if (object.ReferenceEquals(this.activeNode, this.drawingPages)) {
                             this.commandRouter.OnKeyM();
                         }
                     }

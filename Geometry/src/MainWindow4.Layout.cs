@@ -23,15 +23,15 @@ namespace Geometry
             commandRouter = new CanvasController();
             cameraService = new ViewerControl();
             cameraService.Attach(this, commandRouter);
-            ProjectTree = new LayoutState();
-            DocumentTab = new CamPathBuilder(ProjectTree);
+            drawing = new LayoutState();
+            drawingPages = new CamPathBuilder(drawing);
 
-            ProjectTree.Deleted += new EventHandler(OnIdleTick);
-            commandRouter.Target = ProjectTree;
-            commandRouter.Palette = DocumentTab;
+            drawing.Deleted += new EventHandler(OnIdleTick);
+            commandRouter.Target = drawing;
+            commandRouter.Palette = drawingPages;
 
-            ProjectTree.Closed += new EventHandler(OnScriptLoaded);
-            cadScriptInterface = new CadScriptInterface(ProjectTree, documentLoader);
+            drawing.Closed += new EventHandler(OnScriptLoaded);
+            cadScriptInterface = new CadScriptInterface(drawing, undoManager);
             ggScriptInterface = new GGScriptInterface();
 
             documentStore = new ScriptFolder(cadScriptInterface, ggScriptInterface);
@@ -40,10 +40,10 @@ namespace Geometry
             documentStore.Renamed += new FileSystemEventHandler(OnWatchedFileChanged);
 
             canvas = new ViewportController();
-            // outlineProvider starts out null so BuildConsoleOutput can tell that the viewer has not
+            // modelViewer starts out null so BuildConsoleOutput can tell that the viewer has not
             // been built yet.
             documentPanel = null;
-            outlineProvider = null;
+            modelViewer = null;
             pythonScript.SetVariable(StringDecoder.ResolveCachedString(1265196736), cadScriptInterface);
 
             documentPane.Content = cameraService;
@@ -98,37 +98,37 @@ namespace Geometry
         /// </summary>
         private void BuildConsoleOutput()
         {
-            // The viewer is created only once; later calls return early because outlineProvider is
+            // The viewer is created only once; later calls return early because modelViewer is
             // already set.
-            if (outlineProvider != null)
+            if (modelViewer != null)
                 return;
 
-            outlineProvider = new ViewerControl2();
-            GridOptions = new SceneViewport();
-            outlineProvider.AttachRenderSource(GridOptions);
-            gridOptionsView = new AssimpModel();
-            GridOptions.Target = gridOptionsView;
+            modelViewer = new ViewerControl2();
+            modelViewport = new SceneViewport();
+            modelViewer.AttachRenderSource(modelViewport);
+            model = new AssimpModel();
+            modelViewport.Target = model;
 
             // Both documents raise Deleted to the same handler, so deletion is handled the
             // same way whether or not the viewer has been started.
-            gridOptionsView.Deleted += new EventHandler(OnIdleTick);
-            breadcrumbs = new LayoutPanel(gridOptionsView);
-            changeTracker.SetPanelBuilder(gridOptionsView);
-            changeTracker.SetElementBuilder(breadcrumbs);
-            GridOptions.Palette = breadcrumbs;
+            model.Deleted += new EventHandler(OnIdleTick);
+            modelPages = new LayoutPanel(model);
+            changeTracker.SetPanelBuilder(model);
+            changeTracker.SetElementBuilder(modelPages);
+            modelViewport.Palette = modelPages;
             // The viewer takes the place of cameraService, which CreateWorkspace put in documentPane,
             // only for the edition that SwitchActiveDrawing shows it for; it is wired once it sits
             // in the pane.
             if (pageIndex == 16)
             {
-                documentPane.Content = outlineProvider;
-                outlineProvider.ConfigureHandlers();
+                documentPane.Content = modelViewer;
+                modelViewer.ConfigureHandlers();
             }
 
-            outlineProvider.Refreshed += new EventHandler(OnPanelsDisabled);
-            outlineProvider.Faulted += new EventHandler(OnPanelsEnabled);
-            gridOptionsView.AddChangedHandler(new EventHandler(UpdateTitle));
-            gridOptionsView.AddUpdatedHandler(new EventHandler(OnUpdateTick));
+            modelViewer.Refreshed += new EventHandler(OnPanelsDisabled);
+            modelViewer.Faulted += new EventHandler(OnPanelsEnabled);
+            model.AddChangedHandler(new EventHandler(UpdateTitle));
+            model.AddUpdatedHandler(new EventHandler(OnUpdateTick));
         }
 
         private void OnScriptLoaded(object sender, EventArgs e)

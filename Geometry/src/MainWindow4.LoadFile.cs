@@ -7,16 +7,16 @@ namespace Geometry
     public partial class MainWindow4 : Window
     {
         /// <summary>
-        /// Loads a drawing file into the drawing (ProjectTree). While loading, recording and the
+        /// Loads a drawing file into the drawing (drawing). While loading, recording and the
         /// drawing's refresh are switched off and switched on again at the end, so the loaded
         /// content is not taken for user edits.
         /// </summary>
         private void LoadFile(string path)
         {
             ShowScriptTarget(null, false);
-            // EditorSession stays true for the whole load and is cleared only after the view has
+            // isLoading stays true for the whole load and is cleared only after the view has
             // been reset.
-            EditorSession = true;
+            isLoading = true;
 
             if (commandRouter != null)
             {
@@ -25,8 +25,8 @@ namespace Geometry
 
             // Recording is off during the load, so changes made while loading are not captured. It
             // is turned back on further down, before ResetView2.
-            documentLoader.SetEnabled(false);
-            ProjectTree.SetAutoRefresh(false);
+            undoManager.SetEnabled(false);
+            drawing.SetAutoRefresh(false);
             if (documentPanel != null)
                 documentPanel.SetPlaying(false);
             // The drawing and the stored unit are reset only when the tracker is not in draft
@@ -40,24 +40,24 @@ namespace Geometry
                 // drawing's own unit overrides it below if they differ.
                 changeTracker.SetUnit((GraphicsUnit)appController.ReadSetting(StringDecoder.DecryptString2(920046699), 1));
             }
-            ProjectTree.Load(path);
+            drawing.Load(path);
             // A reset leaves the drawing a layer and the pages a page, so index 0 is there.
-            ProjectTree.SetActiveLayer(ProjectTree.GetLayers()[0]);
-            DocumentTab.SetSelectedPage(((PageManager)DocumentTab).GetPages()[0]);
+            drawing.SetActiveLayer(drawing.GetLayers()[0]);
+            drawingPages.SetSelectedPage(((PageManager)drawingPages).GetPages()[0]);
             // The drawing's unit takes precedence over the unit from settings or the tracker.
-            if (ProjectTree.GetUnit() != changeTracker.Unit())
+            if (drawing.GetUnit() != changeTracker.Unit())
             {
-                changeTracker.SetUnit(ProjectTree.GetUnit());
+                changeTracker.SetUnit(drawing.GetUnit());
             }
 
             // A freshly loaded drawing starts unmodified.
             changeTracker.SetModified(false);
-            ProjectTree.SetAutoRefresh(true);
-            documentLoader.SetEnabled(true);
+            drawing.SetAutoRefresh(true);
+            undoManager.SetEnabled(true);
             ResetView2();
             ListDialogWindow.ActivateContent(documentPane, 280, 295);
 
-            EditorSession = false;
+            isLoading = false;
 
             // The draft flag and metric units are copied only after loading, because loading can
             // change draft mode and the unit.

@@ -89,7 +89,7 @@ namespace Geometry
 
                     try
                     {
-                        this.pageFilter = new FileTree(this.ProjectTree);
+                        this.pageFilter = new FileTree(this.drawing);
                         this.pageFilter.Refresh();
                         this.scriptPanel.Refresh();
                         this.scriptPanel.UpdateChangeHandler(new EventHandler(this.OnSettingsChanged));
@@ -106,8 +106,8 @@ namespace Geometry
                     this.changeTracker = new DrillDocument(this.pageIndex);
                     this.changeTracker.AddAlternateActivatedHandler(new EventHandler(this.OnExitClick));
                     this.changeTracker.RemoveAlternateActivatedHandler(new EventHandler(this.OnCancelClick));
-                    this.changeTracker.SetHeader(this.ProjectTree);
-                    this.changeTracker.SetBody(this.DocumentTab);
+                    this.changeTracker.SetHeader(this.drawing);
+                    this.changeTracker.SetBody(this.drawingPages);
                     this.changeTracker.SetViewSettings(this.canvas);
 
                     if (this.isBusy)
@@ -267,8 +267,8 @@ namespace Geometry
                     // the title and update handlers attached. This keeps loading from raising
                     // these events.
                     this.changeTracker.SetActiveState(false);
-                    this.ProjectTree.AddChangedHandler(new EventHandler(this.UpdateTitle));
-                    this.ProjectTree.AddUpdatedHandler(new EventHandler(this.OnUpdateTick));
+                    this.drawing.AddChangedHandler(new EventHandler(this.UpdateTitle));
+                    this.drawing.AddUpdatedHandler(new EventHandler(this.OnUpdateTick));
 
                     this.cameraService.IsEnabled = true;
                     Logger.Write(new object[] { this.currentPath2 + StringDecoder.ResolveString2(2082973975) + this.currentTitle });

@@ -25,30 +25,30 @@ namespace Geometry {
             {
                 // The dialog starts from the bounds of the shapes. It returns a count, a height, a
                 // width and a depth, which are passed on to CreateArray.
-                Rect3D bounds = this.gridOptionsView.ComputeBounds(shapes);
+                Rect3D bounds = this.model.ComputeBounds(shapes);
                 Rect3DDialog dialog = new Rect3DDialog(bounds);
                 dialog.Title = Convert.ToString(this.aboutMenuItem.Header);
                 if (dialog.ShowDialog() == true)
                 {
-                    this.gridOptionsView.CreateArray(dialog.ComputeResult(), dialog.GetCountValue(), dialog.GetHeightValue(), dialog.GetWidthValue(), dialog.GetDepthValue());
+                    this.model.CreateArray(dialog.ComputeResult(), dialog.GetCountValue(), dialog.GetHeightValue(), dialog.GetWidthValue(), dialog.GetDepthValue());
                 }
             }
         }
 
         private void OnZoomInClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.ZoomIn();
+            this.model.ZoomIn();
         }
 
         private void OnZoomOutClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.ZoomOut();
+            this.model.ZoomOut();
         }
 
         private void OnRotateLeftClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.RotateLeft();
+            this.model.RotateLeft();
         }
 
         private void OnRotateRightClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.RotateRight();
+            this.model.RotateRight();
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Geometry {
         /// </summary>
         private void OnApplyClicked(object sender, RoutedEventArgs e) {
             List<SegmentPath> paths = new List<SegmentPath>();
-            foreach (Shape2 shape in this.gridOptionsView.GetSelectedShapes())
+            foreach (Shape2 shape in this.model.GetSelectedShapes())
             {
                 // The cast to MeshBody depends on this kind check.
                 if (shape.Layout() == ShapeKind.Mesh)
@@ -85,7 +85,7 @@ namespace Geometry {
                 polyline.Points2().AddRange(path.GetPoints());
                 if (addLayer)
                 {
-                    this.ProjectTree.ActivateLayer(this.ProjectTree.CreateLayer(StringDecoder.Decode(1825513560)));
+                    this.drawing.ActivateLayer(this.drawing.CreateLayer(StringDecoder.Decode(1825513560)));
                 }
                 // Color and renderer are read from the active group after any layer switch, so
                 // each polyline follows its own new layer.
@@ -95,7 +95,7 @@ namespace Geometry {
                 addLayer = true;
             }
 
-            this.ProjectTree.RefreshTree();
+            this.drawing.RefreshTree();
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Geometry {
                 // The header has to exist before it gets a context, and the path builder is built
                 // from that header. So these steps must run in this order, before TryLoad.
                 document.SetHeader(new LayoutState());
-                document.GetHeader().SetContext(this.gridOptionsView.GetContext());
+                document.GetHeader().SetContext(this.model.GetContext());
                 document.SetBody(new CamPathBuilder(document.GetHeader()));
                 document.TryLoad(dialog.FileName, this.pageIndex);
                 foreach (ElementGroup group in document.GetHeader().GetGroups())
@@ -120,7 +120,7 @@ namespace Geometry {
                     foreach (Shape2 shape in group)
                     {
                         List<PointList> segments = shape.GetSegments();
-                        MeshBody mesh = new MeshBody(StringDecoder.DecodeString(1266591437), this.gridOptionsView.GetGeometryManager(), true);
+                        MeshBody mesh = new MeshBody(StringDecoder.DecodeString(1266591437), this.model.GetGeometryManager(), true);
                         foreach (PointList points in segments)
                         {
                             SegmentPath path = new SegmentPath();
@@ -136,12 +136,12 @@ namespace Geometry {
                             }
                             mesh.Points2().Add(path);
                         }
-                        mesh.Color(this.gridOptionsView.GetActiveGroup().GetColor());
+                        mesh.Color(this.model.GetActiveGroup().GetColor());
                         // Commit runs before SetLoaded and Renderer. Keep this order when changing
                         // how meshes are registered.
                         mesh.Commit();
                         mesh.SetLoaded(true);
-                        mesh.Renderer(this.gridOptionsView.GetActiveGroup());
+                        mesh.Renderer(this.model.GetActiveGroup());
                     }
                 }
             }
@@ -167,52 +167,52 @@ namespace Geometry {
                 // is passed instead.
                 matrix.Invert();
             }
-            this.gridOptionsView.SetTransform(matrix);
+            this.model.SetTransform(matrix);
             this.ToolbarState = !this.ToolbarState;
         }
 
         private void OnResetViewClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.ResetView();
+            this.model.ResetView();
         }
 
         private void OnFitViewClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.FitView();
+            this.model.FitView();
         }
 
         private void OnMoveUpClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.MoveUp();
+            this.model.MoveUp();
         }
 
         private void OnMoveDownClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.MoveDown();
+            this.model.MoveDown();
         }
 
         private void OnMoveLeftClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.MoveLeft();
+            this.model.MoveLeft();
         }
 
         private void OnMoveRightClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.MoveRight();
+            this.model.MoveRight();
         }
 
         private void OnRecordClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.Record();
+            this.model.Record();
         }
 
         private void OnStopClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.Stop();
+            this.model.Stop();
         }
 
         private void OnPlayClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.Play();
+            this.model.Play();
         }
 
         private void OnPauseClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.Pause();
+            this.model.Pause();
         }
 
         private void OnUndoClicked(object sender, RoutedEventArgs e) {
-            this.gridOptionsView.Undo();
+            this.model.Undo();
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Geometry {
                 // A value of zero is stored but never passed to the view.
                 if (value != 0)
                 {
-                    this.gridOptionsView.ApplyValue(value);
+                    this.model.ApplyValue(value);
                 }
             }
         }
@@ -251,13 +251,13 @@ namespace Geometry {
         /// element. The element then receives the bounds of those shapes.
         /// </summary>
         private void OnAnchorSelectedClicked(object sender, RoutedEventArgs e) {
-            if (this.gridOptionsView.GetSelectedShapes().Count == 0 || this.breadcrumbs.GetSelectedElement() == null)
+            if (this.model.GetSelectedShapes().Count == 0 || this.modelPages.GetSelectedElement() == null)
             {
                 return;
             }
 
-            SketchElement element = this.breadcrumbs.GetSelectedElement();
-            Rect3D bounds = this.gridOptionsView.ComputeBounds(this.gridOptionsView.GetSelectedShapes());
+            SketchElement element = this.modelPages.GetSelectedElement();
+            Rect3D bounds = this.model.ComputeBounds(this.model.GetSelectedShapes());
             element.OnBoundsChanged(bounds);
         }
 
@@ -290,7 +290,7 @@ namespace Geometry {
             }
             finally
             {
-                this.ProjectTree.UpdateState(true);
+                this.drawing.UpdateState(true);
             }
         }
 
@@ -322,7 +322,7 @@ namespace Geometry {
             }
             finally
             {
-                this.ProjectTree.UpdateState(true);
+                this.drawing.UpdateState(true);
             }
         }
 
@@ -354,7 +354,7 @@ namespace Geometry {
             }
             finally
             {
-                this.ProjectTree.UpdateState(true);
+                this.drawing.UpdateState(true);
             }
         }
     }

@@ -114,10 +114,10 @@ namespace Geometry
                 this.commandRouter.SetShowGrid(FontFactory.Api.GetBool(StringDecoder.ResolveString2(2082973952)));
                 this.commandRouter.CurrentColor = FontFactory.Api.GetColor(StringDecoder.Decode(1825513843));
                 this.commandRouter.PreviousColor = FontFactory.Api.GetColor(StringDecoder.ResolveString(1296867242));
-                if (this.GridOptions != null)
+                if (this.modelViewport != null)
                 {
-                    this.GridOptions.CurrentColor = FontFactory.Api.GetColor(StringDecoder.Decode(1825513842));
-                    this.GridOptions.PreviousColor = FontFactory.Api.GetColor(StringDecoder.ResolveString(1296867241));
+                    this.modelViewport.CurrentColor = FontFactory.Api.GetColor(StringDecoder.Decode(1825513842));
+                    this.modelViewport.PreviousColor = FontFactory.Api.GetColor(StringDecoder.ResolveString(1296867241));
                 }
                 if (this.documentPanel != null)
                 {
@@ -211,9 +211,9 @@ namespace Geometry
         {
             FileHelper.CreateFolder(AppPaths.Ⴃ() + StringDecoder.DecryptString(65596948));
             this.cameraService.GetController().Refresh();
-            if (this.outlineProvider != null)
+            if (this.modelViewer != null)
             {
-                this.outlineProvider.getChartModel().Refresh();
+                this.modelViewer.getChartModel().Refresh();
             }
             Logger.WriteLog(new object[] { StringDecoder.ResolveString3(1195819780) });
         }

@@ -9,49 +9,49 @@ namespace Geometry {
 
     public partial class MainWindow4 : System.Windows.Window, System.Windows.Markup.IComponentConnector {
         private void RefreshPageList(object sender, EntityEventArgs e) {
-            // Changes made during an editor session are not recorded for undo.
-            if (EditorSession) return;
+            // Changes made while a file loads are not recorded for undo.
+            if (isLoading) return;
             // The add is wrapped in its own group so that one undo step reverses exactly this
             // change.
-            documentLoader.BeginGroup();
-            documentLoader.Record(ChangeKind.Add, e.Target(), e.Placement(), e.Target().ZIndex());
+            undoManager.BeginGroup();
+            undoManager.Record(ChangeKind.Add, e.Target(), e.Placement(), e.Target().ZIndex());
             // The source is cleared after each record so the next change does not inherit this
             // one.
-            documentLoader.SetSource(null);
-            documentLoader.EndGroup();
+            undoManager.SetSource(null);
+            undoManager.EndGroup();
             UpdateButtonStates();
         }
         private void RenderPageItems(object sender, EntityEventArgs e) {
             int n;
             Shape2 shape;
 
-            documentLoader.BeginGroup();
+            undoManager.BeginGroup();
             n = e.Entities().Count - 1;
             // Entities are recorded from last to first, so undoing the group restores them in
             // their original order.
             while (n >= 0) {
                 shape = e.Entities()[n];
-                documentLoader.Record(ChangeKind.Remove, shape, (ElementGroup)sender, shape.ZIndex());
-                documentLoader.SetSource(null);
+                undoManager.Record(ChangeKind.Remove, shape, (ElementGroup)sender, shape.ZIndex());
+                undoManager.SetSource(null);
                 n--;
             }
-            documentLoader.EndGroup();
+            undoManager.EndGroup();
             UpdateButtonStates();
         }
         private void ResetView2() {
-            documentLoader.Reset();
+            undoManager.Reset();
             UpdateButtonStates();
         }
         private void OpenSettings(object sender, System.Windows.RoutedEventArgs e) {
             ScriptListDialog dialog;
 
             if (changeTracker.HasDrawing()) {
-                dialog = new ScriptListDialog(ProjectTree.GetPages());
+                dialog = new ScriptListDialog(drawing.GetPages());
                 dialog.Title = ValueConverter.ToText(SpriteRenderer.GetHeaderContent(openMenuItem, 271, 297), 555, 631);
                 dialog.ShowDialog();
                 // OK releases the replaced pages' frames; the drawing is redrawn so the canvas
                 // shows the new pages' frames.
-                ProjectTree.Invalidate();
+                drawing.Invalidate();
             }
         }
         private void ExportToPdf(object sender, System.Windows.RoutedEventArgs e) {
@@ -60,7 +60,7 @@ namespace Geometry {
             Process process;
 
             if (changeTracker.HasDrawing()) {
-                if (ProjectTree.GetPages().Count > 0) {
+                if (drawing.GetPages().Count > 0) {
                     // Pending edits are committed before export so the PDF shows the current
                     // drawing.
                     activeDocument.Commit();
@@ -102,7 +102,7 @@ namespace Geometry {
             System.Drawing.Printing.PrintDocument document;
 
             if (changeTracker.HasDrawing()) {
-                if (ProjectTree.GetPages().Count > 0) {
+                if (drawing.GetPages().Count > 0) {
                     try {
                         dialog = new System.Windows.Forms.PrintDialog();
                         ColorPickerDialog.SetPrinterSettings(dialog, printerSettings, 367, 361);
@@ -116,7 +116,7 @@ namespace Geometry {
 
                             // ScriptState must be set before Print starts, because DrawPage reads
                             // and decrements it on every page.
-                            ScriptState = this.ProjectTree.GetPages().Count;
+                            ScriptState = this.drawing.GetPages().Count;
                             document = new System.Drawing.Printing.PrintDocument();
                             BooleanEditor.SetPrinterSettings(document, printerSettings, 189, 142);
                             TextPrintStyle.AttachPrintPageHandler(document, new System.Drawing.Printing.PrintPageEventHandler(DrawPage), 967, 987);
@@ -150,7 +150,7 @@ namespace Geometry {
             // ScriptState counts down from the page total, so the first call prints the last page
             // in the list and the final call prints the first; ScriptState must be at least 1
             // here.
-            page = this.ProjectTree.GetPages()[this.ScriptState - 1];
+            page = this.drawing.GetPages()[this.ScriptState - 1];
 
             MeshFace.SetPageLandscape(MultiSelectTreeView.GetPageSettings(e, 320, 347), false, 745, 650);
 
@@ -212,7 +212,7 @@ namespace Geometry {
         private void BuildPdfDocument(string path) {
             PdfSharp.Pdf.PdfDocument document = new PdfSharp.Pdf.PdfDocument(path);
             XamlGeneratedNamespace.GeneratedInternalTypeHelper.SetCreator(MultiSelectTreeView.GetDocumentInfo(document, 676, 676), AppPaths.GetProductName(), 181, 223);
-            foreach (PrintSettings page in this.ProjectTree.GetPages()) {
+            foreach (PrintSettings page in this.drawing.GetPages()) {
                 PdfSharp.Pdf.PdfPage pdfPage = SegmentTransform.AddPageToDocument(document, 874, 784);
                 ScrollModel.SetOrientation(pdfPage, page.Orientation == PririTra.PrintPageOrientation.Horizontal ? PdfSharp.PageOrientation.Landscape : PdfSharp.PageOrientation.Portrait, 327, 326);
 
@@ -249,7 +249,7 @@ namespace Geometry {
             }
             // The document is closed, and so saved to the path, only when there is at least one
             // page.
-            if (this.ProjectTree.GetPages().Count > 0)
+            if (this.drawing.GetPages().Count > 0)
                 document.Close();
         }
         private void OnSettingsChanged(object sender, EventArgs e) {

@@ -13,7 +13,7 @@ namespace Geometry
         /// </summary>
         private void ShowScriptTarget(ItemNode source, bool restore = false)
         {
-            if (EditorSession || isPreviewing)
+            if (isLoading || isPreviewing)
                 return;
 
             ItemNode previous = currentItem;

@@ -6,11 +6,11 @@ namespace Geometry {
     public partial class MainWindow4 : System.Windows.Window, System.Windows.Markup.IComponentConnector {
 		private void OnSelectionChanged3(object sender, System.EventArgs e) {
 			{
-                foreach(ContainerNode node in this.ProjectTree.GetNodes())
+                foreach(ContainerNode node in this.drawing.GetNodes())
                 {
                   node.RefreshSelection();
                 }
-                foreach(DrillOperationList page in ((PageManager)(this.DocumentTab)).GetPages())
+                foreach(DrillOperationList page in ((PageManager)(this.drawingPages)).GetPages())
                 {
     				
     				foreach(SketchElement element in page)
@@ -27,17 +27,17 @@ namespace Geometry {
 		}
 		
 		public void ReloadScene() {
-			if(!this.documentLoader.CanUndo())
+			if(!this.undoManager.CanUndo())
 			{
 				return;
 			}
 			this.isPreviewing = true;
-			bool notifying = this.ProjectTree.IsNotifying();
-			this.ProjectTree.SetNotifying(false);
+			bool notifying = this.drawing.IsNotifying();
+			this.drawing.SetNotifying(false);
 			this.recentFiles.Clear();
 			this.recentScripts.Clear();
 
-			this.documentLoader.Undo();
+			this.undoManager.Undo();
 			this.UpdateButtonStates();
 			this.activeDocument.BeginUndo();
 			
@@ -67,12 +67,12 @@ namespace Geometry {
 			
 			this.activeDocument.ClearSelection();
 			this.activeDocument.Select(visibleNodes);
-			this.ProjectTree.SetNotifying(notifying);
+			this.drawing.SetNotifying(notifying);
 			this.activeDocument.RefreshLayout();
 			this.activeDocument.GetView().Refresh(true);
 			
 			this.activeDocument.Redraw();
-			this.ProjectTree.NotifyChanged();
+			this.drawing.NotifyChanged();
 
 			this.isPreviewing = false;
 			if(this.recentScripts.Count>0)
@@ -82,17 +82,17 @@ namespace Geometry {
 		}
 		
 		public void RebuildScene() {
-			if(!this.documentLoader.CanRedo())
+			if(!this.undoManager.CanRedo())
 			{
 				return;
 			}
 			this.isPreviewing = true;
-			bool notifying = this.ProjectTree.IsNotifying();
-			this.ProjectTree.SetNotifying(false);
+			bool notifying = this.drawing.IsNotifying();
+			this.drawing.SetNotifying(false);
 			this.recentFiles.Clear();
 			this.recentScripts.Clear();
 
-			this.documentLoader.Redo();
+			this.undoManager.Redo();
 			
 			this.UpdateButtonStates();
 			this.activeDocument.BeginRedo();
@@ -125,12 +125,12 @@ namespace Geometry {
 			this.activeDocument.ClearSelection();
 			this.activeDocument.Select(visibleNodes);
 			
-			this.ProjectTree.SetNotifying(notifying);
+			this.drawing.SetNotifying(notifying);
 			this.activeDocument.RefreshLayout();
 			this.activeDocument.GetView().Refresh(true);
 			
 			this.activeDocument.Redraw();
-			this.ProjectTree.NotifyChanged();
+			this.drawing.NotifyChanged();
 			this.isPreviewing = false;
 			if(this.recentScripts.Count>0)
 			{
@@ -169,11 +169,11 @@ namespace Geometry {
 						node.ZIndex(entry.GetIndex());
 						node.Commit();
 						
-						bool notifying = this.ProjectTree.IsNotifying();
-							this.ProjectTree.SetNotifying(false);
+						bool notifying = this.drawing.IsNotifying();
+							this.drawing.SetNotifying(false);
 							node.Attach(group);
 							node.Invalidate();
-							this.ProjectTree.SetNotifying(notifying);
+							this.drawing.SetNotifying(notifying);
 							
 							
 						if(node.Layout() == ShapeKind.Group
@@ -264,11 +264,11 @@ namespace Geometry {
 						node.ZIndex(entry.GetIndex());
 						node.Commit();
 						
-						bool notifying = this.ProjectTree.IsNotifying();
-							this.ProjectTree.SetNotifying(false);
+						bool notifying = this.drawing.IsNotifying();
+							this.drawing.SetNotifying(false);
 							node.Attach(group);
 							node.Invalidate();
-							this.ProjectTree.SetNotifying(notifying);
+							this.drawing.SetNotifying(notifying);
 
 						if(node.Layout() == ShapeKind.Group
 							|| node.Layout() == ShapeKind.Block
@@ -326,10 +326,10 @@ namespace Geometry {
 			group.RemoveMovedHandler(OnNodeMoved);
 			group.RemoveRemovedHandler(OnNodeAdded);
 			
-			this.documentLoader.BeginGroup();
-			this.documentLoader.RecordGroup(3, group);
-			this.documentLoader.SetDescription(null);
-			this.documentLoader.EndGroup();
+			this.undoManager.BeginGroup();
+			this.undoManager.RecordGroup(3, group);
+			this.undoManager.SetDescription(null);
+			this.undoManager.EndGroup();
 			UpdateButtonStates();
 		}
 		
@@ -340,10 +340,10 @@ namespace Geometry {
 			group.AddMovedHandler(OnNodeMoved);
 			group.AddRemovedHandler(OnNodeAdded);
 			
-			this.documentLoader.BeginGroup();
-			this.documentLoader.RecordGroup(1, group);
-			this.documentLoader.SetDescription(null);
-			this.documentLoader.EndGroup();
+			this.undoManager.BeginGroup();
+			this.undoManager.RecordGroup(1, group);
+			this.undoManager.SetDescription(null);
+			this.undoManager.EndGroup();
 			UpdateButtonStates();
 		}
 		
@@ -369,20 +369,20 @@ namespace Geometry {
 				return;
 				
 				
-			this.documentLoader.BeginGroup();
-			this.documentLoader.RecordShape(4, this.itemLookup[node], group, node.ZIndex());
-			this.documentLoader.SetDescription(null);
-			this.documentLoader.EndGroup();
+			this.undoManager.BeginGroup();
+			this.undoManager.RecordShape(4, this.itemLookup[node], group, node.ZIndex());
+			this.undoManager.SetDescription(null);
+			this.undoManager.EndGroup();
 			UpdateButtonStates();
 			
 			this.itemLookup.Remove(node);
 		}
 		
 		private void OnNodeChanged(object sender, EntityEventArgs e) {
-			this.documentLoader.BeginGroup();
-			this.documentLoader.RecordShape(2, e.Target(), e.Placement(), e.Target().ZIndex());
-			this.documentLoader.SetDescription(null);
-			this.documentLoader.EndGroup();
+			this.undoManager.BeginGroup();
+			this.undoManager.RecordShape(2, e.Target(), e.Placement(), e.Target().ZIndex());
+			this.undoManager.SetDescription(null);
+			this.undoManager.EndGroup();
 			UpdateButtonStates();
 		}
     }

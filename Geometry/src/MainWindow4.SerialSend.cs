@@ -134,7 +134,7 @@ namespace Geometry
                     if (this.activeDocument is LayoutState)
                         this.cameraService.Refreshed += new EventHandler(this.OnTimerTick);
                     else if (this.activeDocument is AssimpModel)
-                        this.outlineProvider.AddFrameHandler(new EventHandler(this.OnTimerTick));
+                        this.modelViewer.AddFrameHandler(new EventHandler(this.OnTimerTick));
                     this.entryCount = lines.Length;
                     foreach (string line in lines)
                     {
@@ -158,7 +158,7 @@ namespace Geometry
                 if (this.activeDocument is LayoutState)
                     this.cameraService.Refreshed -= new EventHandler(this.OnTimerTick);
                 else if (this.activeDocument is AssimpModel)
-                    this.outlineProvider.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
+                    this.modelViewer.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
                 // This unsubscribes the handler attached at 28 so that a later start does not
                 // count progress twice.
                 this.idleTimer.ConnectionChanged -= new EventHandler(this.OnProgressChanged);
@@ -208,7 +208,7 @@ namespace Geometry
             if (this.activeDocument is LayoutState)
                 this.cameraService.Refreshed += new EventHandler(this.OnTimerTick);
             else if (this.activeDocument is AssimpModel)
-                this.outlineProvider.AddFrameHandler(new EventHandler(this.OnTimerTick));
+                this.modelViewer.AddFrameHandler(new EventHandler(this.OnTimerTick));
             // entryCount becomes the byte length here, whereas line mode sets it to the line
             // count, so the progress units depend on the mode.
             this.entryCount = data.Length;
@@ -250,7 +250,7 @@ namespace Geometry
             if (this.activeDocument is LayoutState)
                 this.cameraService.Refreshed -= new EventHandler(this.OnTimerTick);
             else if (this.activeDocument is AssimpModel)
-                this.outlineProvider.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
+                this.modelViewer.RemoveFrameHandler(new EventHandler(this.OnTimerTick));
         }
 
         /// <summary>

@@ -15,13 +15,13 @@ namespace Geometry
 	public partial class MainWindow4 : Window,System.Windows.Markup.IComponentConnector
 	{
 		/// <summary>
-		/// This asks for the interface language only when SessionState is set. Otherwise the stored
+		/// This asks for the interface language only when askLanguageAndUnits is set. Otherwise the stored
 		/// value is kept and no dialog appears.
 		/// </summary>
 		private void InitializeComponent3 ()
 		{
-			currentFilePath2=StringDecoder.DecodeString3 (1419167575);
-			if (!SessionState)
+			languageName=StringDecoder.DecodeString3 (1419167575);
+			if (!askLanguageAndUnits)
 				return;
 
 			ScriptDialog Dialog=new ScriptDialog ();
@@ -42,8 +42,8 @@ namespace Geometry
 			Dialog.ShowDialog ();
 			// The language is read back by index, which relies on the combo box holding the names
 			// in the same order that GetLanguages returned them.
-			currentFilePath2=(string)documentManager.GetLanguages ()[Dialog.itemComboBox.SelectedIndex];
-			documentManager.SetLanguage (currentFilePath2);
+			languageName=(string)documentManager.GetLanguages ()[Dialog.itemComboBox.SelectedIndex];
+			documentManager.SetLanguage (languageName);
 		}
 
 		/// <summary>
@@ -52,7 +52,7 @@ namespace Geometry
 		/// </summary>
 		private void ConnectControls ()
 		{
-			if (!SessionState)
+			if (!askLanguageAndUnits)
 				return;
 
 			ScriptDialog Dialog=new ScriptDialog ();
@@ -82,7 +82,7 @@ namespace Geometry
 			LayoutExtensions.SaveLayout ();
 			LayoutExtensions.CloseAll ();
 			RestoreWorkspace ();
-			documentLoader.SetEnabled (false);
+			undoManager.SetEnabled (false);
 			autoSaveTimer.Stop ();
 
 			// The save prompt comes after the timers stop, so no autosave or background load can
@@ -117,7 +117,7 @@ namespace Geometry
 			}
 
 			ResetView2 ();
-			documentLoader.SetEnabled (false);
+			undoManager.SetEnabled (false);
 			documentContent2.Content=null;
 			if (documentContent2.Visibility == Visibility.Visible)
 				PririTra.Script.Line.Detach (documentContent2,62,121);
@@ -139,11 +139,11 @@ namespace Geometry
 				documentProvider.Dispose ();
 			if (activeNode != null)
 				activeNode.Release ();
-			if (outlineProvider != null)
-				outlineProvider.RefreshChart ();
-			DocumentTab.Dispose ();
-			if (breadcrumbs != null)
-				breadcrumbs.Dispose ();
+			if (modelViewer != null)
+				modelViewer.RefreshChart ();
+			drawingPages.Dispose ();
+			if (modelPages != null)
+				modelPages.Dispose ();
 
 			// The dispatcher frames are exited before the mutex is closed and before any restart,
 			// so a restarted process may start while this one is still shutting down.

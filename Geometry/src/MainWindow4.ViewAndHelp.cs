@@ -108,7 +108,7 @@ namespace Geometry {
 			if ((object)LicenseStore.GetActiveContent(dockingManager, 317, 345) == (object)this.documentContent && this.canvas != null) {
 				return this.canvas.GetViewport();
 			}
-			return this.GridOptions?.GetActiveViewport();
+			return this.modelViewport?.GetActiveViewport();
 		}
 
 		private void OnExecuteClick(object sender, System.Windows.RoutedEventArgs e) {
@@ -189,7 +189,7 @@ namespace Geometry {
 
 			activeDocument.ClearSelection();
 			List<Shape2> shapes = new List<Shape2>();
-			documentLoader.Suspend();
+			undoManager.Suspend();
 
 			foreach (object item in LoadFromFile()) {
 				if (item is Shape2) {
@@ -200,7 +200,7 @@ namespace Geometry {
 				activeDocument.ClearSelection();
 				shapes = activeDocument.FilterShapes(shapes);
 				for (int i = 0; i < shapes.Count; i++) {
-					if (shapes[i].Layout() == ShapeKind.Mesh && (object)activeDocument == (object)ProjectTree) {
+					if (shapes[i].Layout() == ShapeKind.Mesh && (object)activeDocument == (object)drawing) {
 						foreach (SegmentPath contour in (shapes[i] as MeshBody).Points2()) {
 							PolylineShape polyline = new PolylineShape(StringDecoder.Decode(1825513560), activeDocument.GetGeometryManager(), true);
 							polyline.Points2().AddRange(contour.ToPointList());
@@ -210,7 +210,7 @@ namespace Geometry {
 						shapes.RemoveAt(i--);
 						continue;
 					}
-					if (shapes[i].IsActive() || (object)activeDocument != (object)gridOptionsView) {
+					if (shapes[i].IsActive() || (object)activeDocument != (object)model) {
 						continue;
 					}
 					List<PointList> segments = shapes[i].GetSegments();
@@ -228,15 +228,15 @@ namespace Geometry {
 					shapes.RemoveAt(i--);
 				}
 				if (shapes.Count > 0) {
-					this.EditorSession = true;
+					this.isLoading = true;
 					Point3D origin = new Point3D(appController.GetDouble(StringDecoder.DecodeString4(877434251), 0d), appController.GetDouble(StringDecoder.ResolveString2(2082974046), 0d), 0d);
-					bool autoRedraw = ProjectTree.GetAutoRedraw();
-					ProjectTree.SetAutoRedraw(false);
+					bool autoRedraw = drawing.GetAutoRedraw();
+					drawing.SetAutoRedraw(false);
 					foreach (Shape2 shape in shapes) {
 						shape.Renderer(activeDocument.GetRenderer());
 						BoundsMath.ProcessEvents();
 					}
-					ProjectTree.SetAutoRedraw(autoRedraw);
+					drawing.SetAutoRedraw(autoRedraw);
 					foreach (Shape2 shape in shapes) {
 						if (!shape.IsActive()) {
 							shape.Reset(origin, true);
@@ -244,14 +244,14 @@ namespace Geometry {
 						BoundsMath.ProcessEvents();
 					}
 					activeDocument.RemoveSelection();
-					this.EditorSession = false;
+					this.isLoading = false;
 
 					activeDocument.AddShapes(shapes);
 					string message = Line2.JoinStrings(StringDecoder.DecodeString3(1419167513), shapes.Count, StringDecoder.ResolveString3(1195819828), 777, 857);
 					Logger.Log(new object[] { message });
 				}
 
-				documentLoader.Resume();
+				undoManager.Resume();
 
 				activeDocument.Recalculate();
 				ShapeGroup.FocusElement(cameraService, 418, 503);

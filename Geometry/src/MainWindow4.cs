@@ -206,13 +206,13 @@ using System.Windows.Threading;
         private PageCollection commandLibrary;
         private SectionList layerService;
         private PageList ExternalTools;
-        private bool SessionState;
-        private string currentFilePath2;
+        private bool askLanguageAndUnits;
+        private string languageName;
         private System.Globalization.CultureInfo cultureInfo;
         private int busyDepth;
-        private bool EditorSession;
+        private bool isLoading;
         private int ScriptState;
-        private SplashWindow activeTabState;
+        private SplashWindow splashWindow;
         private List<Shape2> recentFiles;
         private List<Shape2> recentScripts;
         private bool isPreviewing;
@@ -233,12 +233,12 @@ using System.Windows.Threading;
         private AvalonDock.DockableContent DockableDrawer;
         private ViewerControl cameraService;
         private CanvasController commandRouter;
-        private LayoutState ProjectTree;
-        private CamPathBuilder DocumentTab;
-        private ViewerControl2 outlineProvider;
-        private SceneViewport GridOptions;
-        private AssimpModel gridOptionsView;
-        private LayoutPanel breadcrumbs;
+        private LayoutState drawing;
+        private CamPathBuilder drawingPages;
+        private ViewerControl2 modelViewer;
+        private SceneViewport modelViewport;
+        private AssimpModel model;
+        private LayoutPanel modelPages;
         private LayoutBase activeDocument;
         private PageManager activeNode;
         private SettingsPanel documentPanel;
@@ -265,7 +265,7 @@ using System.Windows.Threading;
         private ScriptEditorWindow2 consoleView;
         private ToolLibrary arvRegistry;
         private List<object> openItems;
-        private UndoManager documentLoader;
+        private UndoManager undoManager;
         private Dictionary<Shape2, Shape2> itemLookup;
         private TreeEditorView scriptPanel;
         private FileTree pageFilter;
@@ -349,7 +349,7 @@ using System.Windows.Threading;
         }
 
         private void PanelController(object sender, EventArgs e) {
-            if (this.activeDocument.GetSelection().Count == 1 && !this.documentLoader.GetInGroup()) {
+            if (this.activeDocument.GetSelection().Count == 1 && !this.undoManager.GetInGroup()) {
                 this.ShowScriptTarget(this.activeDocument.GetSelection()[0], true);
             }
         }

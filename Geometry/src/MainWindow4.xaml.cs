@@ -17,9 +17,9 @@ namespace Geometry
 		private void OnOpenDocumentClick2(object sender, RoutedEventArgs e)
 		{
 			ShowScriptTarget(null, false);
-			EditorSession = true;
+			isLoading = true;
 			commandRouter.Stop();
-			documentLoader.SetEnabled(false);
+			undoManager.SetEnabled(false);
 
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			Dialogs2.SetFilter(openFileDialog, StringDecoder.DecryptString(65597054), 821, 848);
@@ -30,7 +30,7 @@ namespace Geometry
 					documentPanel.SetPlaying(false);
 
 				// Leaving draft mode switches to the non-draft drawing before the file is loaded
-				// into gridOptionsView.
+				// into model.
 				if (changeTracker.IsDraft())
 				{
 					changeTracker.SetDraftMode(false);
@@ -39,19 +39,19 @@ namespace Geometry
 					changeTracker.SetUnit((GraphicsUnit)appController.ReadSetting(StringDecoder.DecodeString(1266591642), 1));
 				}
 
-				gridOptionsView.Load(Document3.GetDialogString(openFileDialog, 572, 614));
-				gridOptionsView.SetActiveLayer(gridOptionsView.GetLayers()[0]);
-				breadcrumbs.SetSelectedPage(breadcrumbs.GetPages()[0]);
+				model.Load(Document3.GetDialogString(openFileDialog, 572, 614));
+				model.SetActiveLayer(model.GetLayers()[0]);
+				modelPages.SetSelectedPage(modelPages.GetPages()[0]);
 				changeTracker.SetModified(false);
 			}
 
 			// These steps also run when the dialog is cancelled, so the loader and view always
 			// come back enabled.
-			documentLoader.SetEnabled(true);
+			undoManager.SetEnabled(true);
 			ResetView2();
 			ListDialogWindow.ActivateContent(documentPane, 448, 422);
-			EditorSession = false;
-			ProjectTree.SetAutoRefresh(true);
+			isLoading = false;
+			drawing.SetAutoRefresh(true);
 
 			cadScriptInterface.Draft = changeTracker.IsDraft();
 			LayoutExtensions.SetMillimeterMode(changeTracker.Unit() == GraphicsUnit.Millimeter);
@@ -66,7 +66,7 @@ namespace Geometry
 		{
 			ShowScriptTarget(null, false);
 			commandRouter.Stop();
-			documentLoader.SetEnabled(false);
+			undoManager.SetEnabled(false);
 
 			ImageMeasureWindow imageWindow = new ImageMeasureWindow(changeTracker.GetImageSettings());
 
@@ -80,9 +80,9 @@ namespace Geometry
 				changeTracker.SetInitialized(true);
 				changeTracker.SetUnit((GraphicsUnit)appController.ReadSetting(StringDecoder.Decode(1825513845), 1));
 
-				gridOptionsView.SetActiveLayer(gridOptionsView.GetLayers()[0]);
-				breadcrumbs.SetSelectedPage(breadcrumbs.GetPages()[0]);
-				gridOptionsView.GetActiveLayer().SetColor(ColorConverter.DefaultColor(921, 1021));
+				model.SetActiveLayer(model.GetLayers()[0]);
+				modelPages.SetSelectedPage(modelPages.GetPages()[0]);
+				model.GetActiveLayer().SetColor(ColorConverter.DefaultColor(921, 1021));
 
 				HeightMapBuilder builder = new HeightMapBuilder();
 				// Each builder event is wired to a status handler by its own name.
@@ -95,7 +95,7 @@ namespace Geometry
 
 				if (builder.TryLoadImage(imageWindow.FilePath))
 				{
-					ModelGroup group = new ModelGroup(StringDecoder.DecryptString(65597238), activeDocument.GetGeometryManager(), gridOptionsView.GetScene(), true);
+					ModelGroup group = new ModelGroup(StringDecoder.DecryptString(65597238), activeDocument.GetGeometryManager(), model.GetScene(), true);
 					// The group stays disabled while its mesh is built and committed.
 					group.SetEnabled(false);
 					RenderBatch batch = new RenderBatch();
@@ -108,11 +108,11 @@ namespace Geometry
 						// again.
 						batch.AddRange(builder.BuildMesh(0d, imageWindow.Scale, imageWindow.WidthMm, imageWindow.HeightMm, imageWindow.SizeCapMm, imageWindow.Dpi));
 						group.GetChildren().Add(batch);
-						group.Color(gridOptionsView.GetActiveLayer().GetColor());
+						group.Color(model.GetActiveLayer().GetColor());
 						group.Commit();
-						gridOptionsView.GetActiveLayer().AddElement(group);
-						((LayoutBase)gridOptionsView).SelectShape(group);
-						gridOptionsView.Refresh();
+						model.GetActiveLayer().AddElement(group);
+						((LayoutBase)model).SelectShape(group);
+						model.Refresh();
 					}
 					catch (OutOfMemoryException ex)
 					{
@@ -128,11 +128,11 @@ namespace Geometry
 				UpdateTitle(StringDecoder.DecodeString(1266591437));
 			}
 
-			documentLoader.SetEnabled(true);
+			undoManager.SetEnabled(true);
 			ResetView2();
 			ListDialogWindow.ActivateContent(documentPane, 979, 949);
-			EditorSession = false;
-			ProjectTree.SetAutoRefresh(true);
+			isLoading = false;
+			drawing.SetAutoRefresh(true);
 
 			// These run even when the dialog is cancelled, so the file name and new flag are reset
 			// either way.
@@ -166,9 +166,9 @@ namespace Geometry
 		private void OnOpenImageClick(object sender, RoutedEventArgs e)
 		{
 			ShowScriptTarget(null, false);
-			EditorSession = true;
+			isLoading = true;
 			commandRouter.Stop();
-			documentLoader.SetEnabled(false);
+			undoManager.SetEnabled(false);
 
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			Dialogs2.SetFilter(openFileDialog, StringDecoder.ResolveString3(1195819823), 129, 228);
@@ -178,9 +178,9 @@ namespace Geometry
 		private void OnOpenTemplateClick(object sender, RoutedEventArgs e)
 		{
 			ShowScriptTarget(null, false);
-			EditorSession = true;
+			isLoading = true;
 			commandRouter.Stop();
-			documentLoader.SetEnabled(false);
+			undoManager.SetEnabled(false);
 
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			Dialogs2.SetFilter(openFileDialog, StringDecoder.DecodeString(1266591641), 686, 715);
@@ -190,9 +190,9 @@ namespace Geometry
 		private void OnOpenDataClick(object sender, RoutedEventArgs e)
 		{
 			ShowScriptTarget(null, false);
-			EditorSession = true;
+			isLoading = true;
 			commandRouter.Stop();
-			documentLoader.SetEnabled(false);
+			undoManager.SetEnabled(false);
 
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			Dialogs2.SetFilter(openFileDialog, SyntaxColorizer.JoinThree(StringDecoder.DecodeString4(877434256), documentManager.GetString(StringDecoder.Decode(1825513768)), StringDecoder.Decode(1825513767), 657, 653), 305, 340);
@@ -218,17 +218,17 @@ namespace Geometry
 					changeTracker.SetUnit((GraphicsUnit)appController.ReadSetting(StringDecoder.DecodeString3(1419167489), 1));
 				}
 
-				gridOptionsView.Load(Document3.GetDialogString(openFileDialog, 931, 1017));
-				gridOptionsView.SetActiveLayer(gridOptionsView.GetLayers()[0]);
-				breadcrumbs.SetSelectedPage(breadcrumbs.GetPages()[0]);
+				model.Load(Document3.GetDialogString(openFileDialog, 931, 1017));
+				model.SetActiveLayer(model.GetLayers()[0]);
+				modelPages.SetSelectedPage(modelPages.GetPages()[0]);
 				changeTracker.SetModified(false);
 			}
 
-			documentLoader.SetEnabled(true);
+			undoManager.SetEnabled(true);
 			ResetView2();
 			ListDialogWindow.ActivateContent(documentPane, 728, 702);
-			EditorSession = false;
-			ProjectTree.SetAutoRefresh(true);
+			isLoading = false;
+			drawing.SetAutoRefresh(true);
 
 			cadScriptInterface.Draft = changeTracker.IsDraft();
 			LayoutExtensions.SetMillimeterMode(changeTracker.Unit() == GraphicsUnit.Millimeter);
@@ -281,7 +281,7 @@ namespace Geometry
 			{
 				// Export needs at least one project item. With none, an error is shown and
 				// settings open instead.
-				if (ProjectTree.GetItems().Count > 0)
+				if (drawing.GetItems().Count > 0)
 				{
 					activeDocument.ShowProgress();
 
@@ -302,7 +302,7 @@ namespace Geometry
 
 		private void OnRefreshClick(object sender, RoutedEventArgs e)
 		{
-			DocumentTab.AddDrillHole(ProjectTree.GetActiveLayer());
+			drawingPages.AddDrillHole(drawing.GetActiveLayer());
 		}
 
 		private void OnPrintAllClick(object sender, RoutedEventArgs e)

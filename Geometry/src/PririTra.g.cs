@@ -3,21 +3,21 @@ namespace Geometry {
     public partial class MainWindow4 : System.Windows.Window {
 
         private void BindActiveDrawing() {
-            if (this.activeDocument != null && (object)this.activeDocument == (object)this.ProjectTree) {
+            if (this.activeDocument != null && (object)this.activeDocument == (object)this.drawing) {
                 return;
             }
             this.WireCommandHandlers();
-            this.activeDocument = this.ProjectTree;
-            this.activeNode = this.DocumentTab;
+            this.activeDocument = this.drawing;
+            this.activeNode = this.drawingPages;
             this.cadScriptInterface.Draft = true;
             this.ApplyViewSettings();
             PageSelectionWindow.SetContent(this.documentPane, this.cameraService, 46, 7);
             ListDialogWindow.ActivateContent(this.documentPane, 630, 528);
             this.commandRouter.SyncModel();
-            this.ProjectTree.ClearSelection();
-            this.DocumentTab.DeselectAllElements();
-            this.ProjectTree.RefreshView();
-            this.commandRouter.Palette = this.DocumentTab;
+            this.drawing.ClearSelection();
+            this.drawingPages.DeselectAllElements();
+            this.drawing.RefreshView();
+            this.commandRouter.Palette = this.drawingPages;
             this.RebuildLayerTree();
             ScriptItemsWindow.SetVisibility(this.pasteMenuItem, global::System.Windows.Visibility.Visible, 304, 295);
             ScriptItemsWindow.SetVisibility(this.filletItem, global::System.Windows.Visibility.Collapsed, 251, 236);
@@ -30,39 +30,39 @@ namespace Geometry {
             ScriptItemsWindow.SetVisibility(this.openMenuItem, global::System.Windows.Visibility.Visible, 25, 14);
             ScriptItemsWindow.SetVisibility(this.menuSeparator, global::System.Windows.Visibility.Visible, 517, 530);
             ScriptItemsWindow.SetVisibility(this.newFileMenuItem, global::System.Windows.Visibility.Visible, 708, 723);
-            if (this.gridOptionsView != null) {
-                this.cadScriptInterface.Cad3D = this.gridOptionsView;
-                this.gridOptionsView.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
-                this.gridOptionsView.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-                foreach (ElementGroup group in this.gridOptionsView.GetGroups()) {
-                    this.SubscribeNodeHandlers(this.gridOptionsView, group);
+            if (this.model != null) {
+                this.cadScriptInterface.Cad3D = this.model;
+                this.model.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+                this.model.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
+                foreach (ElementGroup group in this.model.GetGroups()) {
+                    this.SubscribeNodeHandlers(this.model, group);
                 }
             }
-            this.ProjectTree.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
-            this.ProjectTree.GetGroups().AddItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-            foreach (ElementGroup group in this.ProjectTree.GetGroups()) {
-                this.UnsubscribeNodeHandlers(this.ProjectTree, group);
+            this.drawing.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.drawing.GetGroups().AddItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
+            foreach (ElementGroup group in this.drawing.GetGroups()) {
+                this.UnsubscribeNodeHandlers(this.drawing, group);
             }
         }
 
         private void SwitchActiveDrawing() {
-            if (this.activeDocument != null && (object)this.activeDocument == (object)this.gridOptionsView) {
+            if (this.activeDocument != null && (object)this.activeDocument == (object)this.model) {
                 return;
             }
             this.BuildConsoleOutput();
             this.WireCommandHandlers();
-            this.activeDocument = this.gridOptionsView;
-            this.activeNode = this.breadcrumbs;
+            this.activeDocument = this.model;
+            this.activeNode = this.modelPages;
             this.ApplyViewSettings();
             if (this.pageIndex == 16) {
-                PageSelectionWindow.SetContent(this.documentPane, this.outlineProvider, 258, 299);
+                PageSelectionWindow.SetContent(this.documentPane, this.modelViewer, 258, 299);
             }
             ListDialogWindow.ActivateContent(this.documentPane, 918, 1008);
-            this.GridOptions.SyncModel();
-            this.gridOptionsView.ClearSelection();
-            this.breadcrumbs.DeselectAllElements();
-            this.gridOptionsView.RefreshView();
-            this.GridOptions.Palette = this.breadcrumbs;
+            this.modelViewport.SyncModel();
+            this.model.ClearSelection();
+            this.modelPages.DeselectAllElements();
+            this.model.RefreshView();
+            this.modelViewport.Palette = this.modelPages;
             this.RebuildLayerTree();
             ScriptItemsWindow.SetVisibility(this.pasteMenuItem, global::System.Windows.Visibility.Collapsed, 28, 11);
             ScriptItemsWindow.SetVisibility(this.filletItem, global::System.Windows.Visibility.Visible, 170, 189);
@@ -75,23 +75,23 @@ namespace Geometry {
             ScriptItemsWindow.SetVisibility(this.openMenuItem, global::System.Windows.Visibility.Collapsed, 137, 158);
             ScriptItemsWindow.SetVisibility(this.menuSeparator, global::System.Windows.Visibility.Collapsed, 363, 380);
             ScriptItemsWindow.SetVisibility(this.newFileMenuItem, global::System.Windows.Visibility.Collapsed, 638, 617);
-            this.ProjectTree.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
-            this.ProjectTree.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-            foreach (ElementGroup group in this.ProjectTree.GetGroups()) {
-                this.SubscribeNodeHandlers(this.ProjectTree, group);
+            this.drawing.GetGroups().RemoveItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.drawing.GetGroups().RemoveItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
+            foreach (ElementGroup group in this.drawing.GetGroups()) {
+                this.SubscribeNodeHandlers(this.drawing, group);
             }
-            if (this.gridOptionsView == null) {
+            if (this.model == null) {
                 return;
             }
-            this.cadScriptInterface.Cad3D = this.gridOptionsView;
+            this.cadScriptInterface.Cad3D = this.model;
             this.cadScriptInterface.Draft = false;
-            this.gridOptionsView.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
-            this.gridOptionsView.GetGroups().AddItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
-            foreach (ElementGroup group in this.gridOptionsView.GetGroups()) {
-                this.UnsubscribeNodeHandlers(this.gridOptionsView, group);
+            this.model.GetGroups().AddItemRemovedHandler(new ChangeCallback(this.SubscribeNodeHandlers));
+            this.model.GetGroups().AddItemAddedHandler(new ChangeCallback(this.UnsubscribeNodeHandlers));
+            foreach (ElementGroup group in this.model.GetGroups()) {
+                this.UnsubscribeNodeHandlers(this.model, group);
             }
-            if (this.breadcrumbs != null) {
-                this.breadcrumbs.AddModified(new global::System.EventHandler(this.EmphasizeCurrentNode));
+            if (this.modelPages != null) {
+                this.modelPages.AddModified(new global::System.EventHandler(this.EmphasizeCurrentNode));
             }
         }
 

@@ -15,7 +15,7 @@ namespace Geometry {
         
 	private void InitializeLayout() {
 
-			this.documentManager.SetTitle(this.appController.FormatTitle(StringDecoder.ResolveString3(1195819788), currentFilePath2));
+			this.documentManager.SetTitle(this.appController.FormatTitle(StringDecoder.ResolveString3(1195819788), languageName));
             EventRegistry.SetHeader(fileMenu, documentManager.Translate(StringDecoder.Decode(1825513734)), 373, 344);
             EventRegistry.SetHeader(editMenu, documentManager.Translate(StringDecoder.ResolveString3(1195819791)), 281, 308);
             EventRegistry.SetHeader(viewMenu, documentManager.Translate(StringDecoder.ResolveString2(2082974078)), 241, 220);

@@ -259,8 +259,8 @@ namespace Geometry
                 item.Header = BuildLabelRow(args.Target().Name(), icon, iconWidth, iconHeight);
                 parentItem.Items.Add(item);
             }
-            // Outside an editor session, a newly added shape becomes the only selected item.
-            if (!EditorSession)
+            // While no file loads, a newly added shape becomes the only selected item.
+            if (!isLoading)
             {
                 activeDocument.ClearSelection();
                 activeDocument.Select(args.Target());

@@ -166,19 +166,19 @@ namespace Geometry
         }
         public void ResetView()
         {
-            if (this.activeNode == this.DocumentTab)
+            if (this.activeNode == this.drawingPages)
             {
-                this.DocumentTab.SetDirty(false);
+                this.drawingPages.SetDirty(false);
                 this.cameraService.Freeze();
             }
         }
 
         public void RefreshView()
         {
-            if (this.activeNode == this.DocumentTab)
+            if (this.activeNode == this.drawingPages)
             {
-                this.DocumentTab.SetDirty(true);
-                this.DocumentTab.GetCatalog();
+                this.drawingPages.SetDirty(true);
+                this.drawingPages.GetCatalog();
                 this.cameraService.Unfreeze();
                 this.commandRouter.IsInitialized = true;
 
@@ -203,7 +203,7 @@ namespace Geometry
                 }
             }
 
-            if (lists.Count == 0) if (((PageManager)this.DocumentTab).GetSelectedPage() != null) lists.Add(((PageManager)this.DocumentTab).GetSelectedPage());
+            if (lists.Count == 0) if (((PageManager)this.drawingPages).GetSelectedPage() != null) lists.Add(((PageManager)this.drawingPages).GetSelectedPage());
 
             // Change tracking is suspended while items are cleared and re-added, and turned back
             // on before the final refresh.

@@ -282,11 +282,11 @@ namespace Geometry
       this.controller.SetImage(this.renderImage);
       this.MouseMove += new MouseEventHandler(this.viewModel.OnMouseMoved);
       this.MouseRightButtonDown += new MouseButtonEventHandler(this.viewModel.OnCanvasRightButtonDown);
-      this.MouseLeftButtonDown += new MouseButtonEventHandler(this.viewModel.HandleMouseUp);
-      this.MouseRightButtonUp += new MouseButtonEventHandler(this.viewModel.OnCanvasDragMove);
+      this.MouseLeftButtonDown += new MouseButtonEventHandler(this.viewModel.OnCanvasLeftButtonDown);
+      this.MouseRightButtonUp += new MouseButtonEventHandler(this.viewModel.OnCanvasRightButtonUp);
       this.MouseLeftButtonUp += new MouseButtonEventHandler(this.viewModel.OnMouseButtonReleased);
       this.MouseWheel += new MouseWheelEventHandler(this.viewModel.OnCanvasMouseWheel);
-      this.MouseEnter += new MouseEventHandler(this.viewModel.OnCanvasMouseMove);
+      this.MouseEnter += new MouseEventHandler(this.viewModel.OnCanvasMouseEnter);
       this.MouseLeave += new MouseEventHandler(this.viewModel.OnCanvasMouseLeave);
       this.KeyDown += new KeyEventHandler(this.viewModel.HandleKeyDown);
       this.KeyUp += new KeyEventHandler(this.viewModel.HandleKeyUp);
