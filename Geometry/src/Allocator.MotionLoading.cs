@@ -110,12 +110,12 @@ namespace Geometry {
             List<Type> types = new List<Type>();
             foreach (Assembly assembly in assemblies)
             {
-                types.AddRange((IEnumerable<Type>)ModelView.GetAssemblyTypes(assembly, 445, 509));
+                types.AddRange(ModelView.GetAssemblyTypes(assembly, 445, 509));
             }
             motionTypes = new List<Type>();
             foreach (Type type in types)
             {
-                List<Type> interfaces = new List<Type>((IEnumerable<Type>)PririTra.Script.CamScriptInterface.GetInterfaces(type, 643, 708));
+                List<Type> interfaces = new List<Type>(PririTra.Script.CamScriptInterface.GetInterfaces(type, 643, 708));
                 // Only types that declare IMotion directly or through inheritance are kept,
                 // because the check looks at the full interface list of the type.
                 if (!type.IsAbstract && interfaces.Contains(PathOutline.ResolveType(typeof(IMotion).TypeHandle, 426, 415)))

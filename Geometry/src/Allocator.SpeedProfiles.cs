@@ -49,7 +49,7 @@ namespace Geometry
                 if (plateauSteps < 0)
                 {
                     // This finds the step where the acceleration and deceleration ramps meet.
-                    accelerateSteps = (int)AlternateItemSet.ApplyMathFunction(this.IntersectionDistance((double)stage.StartTime, (double)stage.StopTime, (double)acceleration, (double)stage.LastError), 362, 308);
+                    accelerateSteps = (int)AlternateItemSet.ApplyMathFunction(this.IntersectionDistance(stage.StartTime, stage.StopTime, acceleration, stage.LastError), 362, 308);
 
                     accelerateSteps = ElementEventArgs.Maximum(accelerateSteps, 0, 193, 255);
 

@@ -56,7 +56,7 @@ namespace Geometry {
                         }
                         for (int axis = 0; axis < ValueCount; ++axis) {
                             if (stage.Speeds[axis] != 0) {
-                                double ratio = (double)stage.Speeds[axis] / (double)stage.LastError;
+                                double ratio = stage.Speeds[axis] / (double)stage.LastError;
                                 double speed = ratio * currentValue;
                                 if (currentValue == double.MaxValue) {
                                     // The first moving axis of a rapid always sets the cap. Later

@@ -42,7 +42,7 @@ namespace Geometry
                 // Each axis's share of the total count; an axis whose share is exactly 1 becomes
                 // the anchor whose progress measures the whole job, otherwise axis 0 stays the
                 // anchor.
-                ratios[i] = (double)state.Speeds[i] / (double)state.LastError;
+                ratios[i] = state.Speeds[i] / (double)state.LastError;
                 if (ratios[i] == 1d)
                 {
                     anchorIndex = i;

@@ -1138,7 +1138,7 @@ namespace Geometry
 					SlimDX.Vector2 vector = this.Context.Device().View().ToScreen(point3D.X, point3D.Y);
 					Matrix3D matrix = ArcShape3.GetIdentityMatrix(25, 122);
 					RenderBatch.RotateMatrix(ref matrix, new Quaternion(new Vector3D(0.0, 0.0, 1.0), this.angle), 388, 505);
-					FolderBrowserEditor.TranslateMatrix(ref matrix, new Vector3D((double)vector.X, (double)vector.Y, 0.0), 293, 313);
+					FolderBrowserEditor.TranslateMatrix(ref matrix, new Vector3D(vector.X, vector.Y, 0.0), 293, 313);
 					this.textBounds = this.textRenderer.MeasureText(this.text);
 					this.textRenderer.SetWorldMatrix(matrix);
 					this.textRenderer.DrawTextAt(this.text, this.FillColor, -ViewItem.ReadRectEdge(ref this.textBounds, 898, 1018) / 2.0, -SplashWindow.GetRectHeight(ref this.textBounds, 350, 379));
@@ -1172,7 +1172,7 @@ namespace Geometry
 					vector2 = this.Context.Device().View().ToScreen(point3D2.X, point3D2.Y);
 				}
 				RenderBatch.RotateMatrix(ref matrix2, new Quaternion(new Vector3D(0.0, 0.0, 1.0), this.angle), 849, 812);
-				FolderBrowserEditor.TranslateMatrix(ref matrix2, new Vector3D((double)vector2.X, (double)vector2.Y, 0.0), 227, 255);
+				FolderBrowserEditor.TranslateMatrix(ref matrix2, new Vector3D(vector2.X, vector2.Y, 0.0), 227, 255);
 				this.textRenderer.SetWorldMatrix(matrix2);
 				this.textRenderer.DrawTextAt(this.text, this.FillColor, -ViewItem.ReadRectEdge(ref this.textBounds, 733, 677) / 2.0, -SplashWindow.GetRectHeight(ref this.textBounds, 119, 82));
 				return;
@@ -1206,7 +1206,7 @@ namespace Geometry
 				vector3 = this.Context.Device().View().ToScreen(point3D3.X, point3D3.Y);
 			}
 			matrix3.Rotate(new Quaternion(new Vector3D(0.0, 0.0, 1.0), this.angle));
-			matrix3.Translate(new Vector3D((double)vector3.X, (double)vector3.Y, 0.0));
+			matrix3.Translate(new Vector3D(vector3.X, vector3.Y, 0.0));
 			this.textRenderer.SetWorldMatrix(matrix3);
 			this.textRenderer.DrawTextAt(this.text, this.FillColor, -this.textBounds.Width / 2.0, -this.textBounds.Height);
 		}

@@ -96,7 +96,7 @@ namespace Geometry
             Index = document.Context.NextIndex();
             Style = ElementKind.AngleDimension;
             if (Label == StringDecoder.DecodeString4(1467998781))
-                Label = SplineShape.SelectString(Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054242)), StringDecoder.DecodeString6(224054225), ModelBase.NextNumber().ToString(), 216, 163);
+                Label = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString6(224054242)), StringDecoder.DecodeString6(224054225), ModelBase.NextNumber().ToString(), 216, 163);
             subscribedGroups = new List<ShapeGroup2>();
             arrowsInside = true;
             textAngle = 315d;
@@ -571,7 +571,7 @@ namespace Geometry
                 screen = Context.Context.GetCamera().Project(anchor.X, anchor.Y);
             }
             transform.Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), textAngle));
-            transform.Translate(new Vector3D((double)screen.X, (double)screen.Y, 0d));
+            transform.Translate(new Vector3D(screen.X, screen.Y, 0d));
             textLayer.SetTransform(transform);
             textLayer.DrawTextCore(text, CurrentColor, -textBounds.Width / 2d, -textBounds.Height);
         }
@@ -980,27 +980,27 @@ namespace Geometry
         public override string GetName(int index) {
             switch (index) {
                 case 0:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998846));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998846));
                 case 1:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString3(1540053503));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString3(1540053503));
                 case 2:
-                    return Localizer.Creator.Translate((object)StringDecoder.ResolveString(1017064579));
+                    return Localizer.Creator.Translate(StringDecoder.ResolveString(1017064579));
                 case 3:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054241));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString6(224054241));
                 case 4:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString2(1906432692));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432692));
                 case 5:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998845));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998845));
                 case 6:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString3(1540053496));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString3(1540053496));
                 case 7:
-                    return Localizer.Creator.Translate((object)StringDecoder.ResolveString(1017064578));
+                    return Localizer.Creator.Translate(StringDecoder.ResolveString(1017064578));
                 case 8:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054240));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString6(224054240));
                 case 9:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString2(1906432695));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432695));
                 case 10:
-                    return Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998844));
+                    return Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998844));
             }
             return null;
         }

@@ -38,7 +38,7 @@ namespace Geometry
                         StringDecoder.DecryptString(1890623515),
                         name,
                         StringDecoder.DecodeString2(1906432756),
-                        Localizer.Creator.Translate((object)StringDecoder.DecodeString2(1906432759))));
+                        Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432759))));
 
                 Throttle.Wait(250);
 
@@ -72,7 +72,7 @@ namespace Geometry
                         StringDecoder.DecodeString(540082151),
                         name,
                         StringDecoder.DecodeString6(224054109),
-                        Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054108))));
+                        Localizer.Creator.Translate(StringDecoder.DecodeString6(224054108))));
 
                 Contour contour = null;
 
@@ -110,7 +110,7 @@ namespace Geometry
                         StringDecoder.DecodeString(540082151),
                         name,
                         StringDecoder.DecodeString3(1540053431),
-                        Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998911)),
+                        Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998911)),
                         StringDecoder.DecodeString2(1906432525)
                     }));
 
@@ -245,7 +245,7 @@ namespace Geometry
                                             StringDecoder.DecodeString(540082151),
                                             name,
                                             StringDecoder.DecodeString3(1540053431),
-                                            Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998911)),
+                                            Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998911)),
                                             StringDecoder.DecodeString2(1906432526),
                                             (int)(done / total * 100d),
                                             StringDecoder.DecodeString6(224054104)
@@ -283,11 +283,11 @@ namespace Geometry
                             // contour a start; each later point is joined to the one before it.
                             if (contour.Count == 0)
                             {
-                                contour.Add(new ArcEdge(target, target, (object)null));
+                                contour.Add(new ArcEdge(target, target, null));
                             }
                             else
                             {
-                                contour.Add(new ArcEdge(previous, target, (object)null));
+                                contour.Add(new ArcEdge(previous, target, null));
                             }
 
                             previous = target;

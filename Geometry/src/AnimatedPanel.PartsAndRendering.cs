@@ -347,7 +347,7 @@ namespace Geometry
 				CamOperation operation = ItemCollection2.Instance.ToolAt(this.canvas.GetCatalogIndex());
 				// Cutter-derived state is recomputed only when the current operation differs from
 				// the cached one.
-				if ((object)this.theme != operation)
+				if (this.theme != operation)
 				{
 					this.theme = (MillCutter)operation;
 					// A quarter of the tolerance, so 0.4 gives 0.1; hasChanged is raised only when

@@ -18,7 +18,7 @@ namespace Geometry
             {
                 return;
             }
-            canvas.GetProjectDocument().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString4(1467998795)), 984, 902));
+            canvas.GetProjectDocument().StartProgress(PathBuilder.JoinFour(StringDecoder.Decrypt(957506117), name, StringDecoder.DecodeString4(1467998796), Localizer.Creator.LocalizeText(StringDecoder.DecodeString4(1467998795)), 984, 902));
             // The dirty flag is cleared before the rebuild, not after it.
             isDirty = false;
             // Every existing layer is emptied and given baseLevel before the first one is

@@ -734,7 +734,7 @@ namespace Geometry
             do
             {
                 record.Read();
-                if ((int)record.NodeType() == 0)
+                if (record.NodeType() == 0)
                 {
                     string name = record.Name();
                     // Points are appended in the order the records arrive, so the start, centre

@@ -28,7 +28,7 @@ namespace Geometry
             outline = new Polyline3D();
             mirrored = true;
             if (Name == StringDecoder.DecodeString4(978986909))
-                Name = string.Concat(DocumentManager.Catalog.Lookup((object)StringDecoder.ResolveCachedString(1265196580)),
+                Name = string.Concat(DocumentManager.Catalog.Lookup(StringDecoder.ResolveCachedString(1265196580)),
                                      StringDecoder.ResolveCachedString(1265196950),
                                      CadObject.IncrementLiveCount().ToString());
             CanHitTest = true;
@@ -712,10 +712,10 @@ namespace Geometry
 
         protected override void ReadExtra(TaggedBinaryStore store)
         {
-            store.WriteNamedValue("Point[0]", (object)Points.First());
-            store.WriteNamedValue("Point[1]", (object)Center());
-            store.WriteNamedValue("Point[2]", (object)Points.Last());
-            store.WriteNamedValue("IsRightArc", (object)mirrored);
+            store.WriteNamedValue("Point[0]", Points.First());
+            store.WriteNamedValue("Point[1]", Center());
+            store.WriteNamedValue("Point[2]", Points.Last());
+            store.WriteNamedValue("IsRightArc", mirrored);
         }
 
         protected override void ReadCustomProperty(BinaryReader reader, string name, Document2 document)

@@ -682,7 +682,7 @@ namespace Geometry
     do
     {
      archive.Read();
-     if ((int)archive.NodeType() == 0)
+     if (archive.NodeType() == 0)
      {
       name = archive.Name();
       if (name == null)

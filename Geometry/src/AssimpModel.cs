@@ -111,7 +111,7 @@ namespace Geometry
 			Color xRedSource = PlotSeries.PickColor(846, 856);
 			Color xGreenSource = PlotSeries.PickColor(1022, 1000);
 			Color xBlueSource = PlotSeries.PickColor(346, 332);
-			Color xAxisColor = ColorPickerBase.CreateColor((byte)128,
+			Color xAxisColor = ColorPickerBase.CreateColor(128,
 				LogViewer.GetRedChannel(ref xRedSource, 798, 784),
 				EditorOptions.GetColorChannel(ref xGreenSource, 156, 207),
 				RootFinder.GetBlue(ref xBlueSource, 318, 343), 448, 439);
@@ -119,7 +119,7 @@ namespace Geometry
 			Color yRedSource = ConvertHelper.CreateColor(936, 994);
 			Color yGreenSource = ConvertHelper.CreateColor(139, 193);
 			Color yBlueSource = ConvertHelper.CreateColor(912, 986);
-			Color yAxisColor = ColorPickerBase.CreateColor((byte)128,
+			Color yAxisColor = ColorPickerBase.CreateColor(128,
 				LogViewer.GetRedChannel(ref yRedSource, 789, 795),
 				EditorOptions.GetColorChannel(ref yGreenSource, 604, 527),
 				RootFinder.GetBlue(ref yBlueSource, 355, 266), 1021, 906);
@@ -127,7 +127,7 @@ namespace Geometry
 			Color zRedSource = ConvertHelper.CreateColor(560, 635);
 			Color zGreenSource = ConvertHelper.CreateColor(197, 142);
 			Color zBlueSource = ConvertHelper.CreateColor(185, 242);
-			Color zAxisColor = ColorPickerBase.CreateColor((byte)128,
+			Color zAxisColor = ColorPickerBase.CreateColor(128,
 				LogViewer.GetRedChannel(ref zRedSource, 748, 738),
 				EditorOptions.GetColorChannel(ref zGreenSource, 965, 918),
 				RootFinder.GetBlue(ref zBlueSource, 322, 299), 68, 51);
@@ -306,7 +306,7 @@ namespace Geometry
 			group = new ModelGroup(StringDecoder.DecryptString(65597238), Material, Texture, true);
 			batch = new RenderBatch();
 			group.GetChildren().Add(batch);
-			batch.AddRange((IEnumerable<MeshFace>)reader.LoadPoints(path));
+			batch.AddRange(reader.LoadPoints(path));
 			group.Renderer(this.DefaultGroup());
 			group.Commit();
 			// A default group is added only when none exists yet, so repeated loads do not add

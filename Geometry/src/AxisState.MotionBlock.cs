@@ -111,7 +111,7 @@ namespace Geometry
 		{
 			this.Steps = new System.Int32[count];
 			this.Speeds = new System.Int32[count];
-			this.Limits = new System.Int32[(System.Int32)(3)];
+			this.Limits = new System.Int32[3];
 			this.Positions = new System.Double[count];
 			this.Velocities = new System.Double[count];
 			this.Accelerations = new System.Double[count];
@@ -187,22 +187,22 @@ namespace Geometry
 			System.String format = StringDecoder.DecodeString4((System.Int32)(877433941));
 			// The format string must use placeholders 0 through 13 in this order; adding a value
 			// means growing this array and the format together.
-			System.Object[] values = new System.Object[(System.Int32)(14)];
-			values[(System.Int32)(0)] = speeds;
-			values[(System.Int32)(1)] = this.LastError;
-			values[(System.Int32)(2)] = this.MinValue;
-			values[(System.Int32)(3)] = this.MaxValue;
-			values[(System.Int32)(4)] = this.Average;
-			values[(System.Int32)(5)] = this.Deviation;
+			System.Object[] values = new System.Object[14];
+			values[0] = speeds;
+			values[1] = this.LastError;
+			values[2] = this.MinValue;
+			values[3] = this.MaxValue;
+			values[4] = this.Average;
+			values[5] = this.Deviation;
 			// Tick fields are divided by 60 for display; for example StartTime 180 prints as 3.
-			values[(System.Int32)(6)] = ((System.Double)(this.StartTime)) / 60.0;
-			values[(System.Int32)(7)] = ((System.Double)(this.StopTime)) / 60.0;
-			values[(System.Int32)(8)] = ((System.Double)(this.PauseTime)) / 60.0;
-			values[(System.Int32)(9)] = this.Cycles;
-			values[(System.Int32)(10)] = this.Retries;
-			values[(System.Int32)(11)] = ((System.Double)(this.Timeout)) / 60.0;
-			values[(System.Int32)(12)] = steps;
-			values[(System.Int32)(13)] = this.Mode;
+			values[6] = this.StartTime / 60.0;
+			values[7] = this.StopTime / 60.0;
+			values[8] = this.PauseTime / 60.0;
+			values[9] = this.Cycles;
+			values[10] = this.Retries;
+			values[11] = this.Timeout / 60.0;
+			values[12] = steps;
+			values[13] = this.Mode;
 			return System.String.Format(format, values);
 		}
 		#endregion

@@ -152,7 +152,7 @@ public partial class BoundsMerger
                 {
                     // Matched by reference, not by value, so only this exact edge is removed even
                     // if another outline holds an equal arc.
-                    if ((object)node.Value == (object)duplicate)
+                    if (node.Value == duplicate)
                     {
                         removed = true;
                         outline.Remove(node);

@@ -242,7 +242,7 @@ namespace Geometry
                 {
                     // A near-full-circle arc is replaced by a straight edge between its endpoints.
                     // Stepping back re-tests that edge, so a resulting short line is also removed.
-                    segment[i] = new ArcEdge(edge.StartPoint(), edge.EndPoint(), (object)null);
+                    segment[i] = new ArcEdge(edge.StartPoint(), edge.EndPoint(), null);
                     i--;
                 }
             }
@@ -259,7 +259,7 @@ namespace Geometry
                 }
                 else if (last.IsArc && last.SweepAngle > 359.0)
                 {
-                    segment[segment.Count - 1] = new ArcEdge(last.StartPoint(), last.EndPoint(), (object)null);
+                    segment[segment.Count - 1] = new ArcEdge(last.StartPoint(), last.EndPoint(), null);
                 }
             }
 
@@ -308,7 +308,7 @@ namespace Geometry
                         && VectorMath.Distance(edge.Bounds2(), VectorMath.Midpoint(edge.StartPoint(), edge.EndPoint())) < edge.Length() * 0.05
                         && edge.Length() < Tolerances.LengthTolerance)
                     {
-                        edge = new ArcEdge(edge.StartPoint(), edge.EndPoint(), (object)null);
+                        edge = new ArcEdge(edge.StartPoint(), edge.EndPoint(), null);
                         node.Value = edge;
                     }
 

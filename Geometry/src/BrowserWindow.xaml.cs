@@ -36,7 +36,7 @@ namespace Geometry {
 				EventHandler comparand = this.EventSelectedIndexChanged;
 				do {
 					handler1 = comparand;
-					EventHandler handler2 = (EventHandler) Delegate.Combine((Delegate) handler1, (Delegate) value);
+					EventHandler handler2 = (EventHandler) Delegate.Combine(handler1, value);
 					comparand = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.EventSelectedIndexChanged, handler2, handler1);
 				}
 				while (comparand != handler1);
@@ -47,7 +47,7 @@ namespace Geometry {
 				EventHandler comparand = this.EventSelectedIndexChanged;
 				do {
 					handler1 = comparand;
-					EventHandler handler2 = (EventHandler) Delegate.Remove((Delegate) handler1, (Delegate) value);
+					EventHandler handler2 = (EventHandler) Delegate.Remove(handler1, value);
 					comparand = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.EventSelectedIndexChanged, handler2, handler1);
 				}
 				while (comparand != handler1);
@@ -55,7 +55,7 @@ namespace Geometry {
 		}
 		protected void OnChanged(EventArgs e) {
 			if (this.EventSelectedIndexChanged != null)
-				this.EventSelectedIndexChanged((object) this, e);
+				this.EventSelectedIndexChanged(this, e);
 		}
 
 
@@ -77,30 +77,30 @@ namespace Geometry {
 					ListBoxItem listBoxItem = outer;
 					Label label = new Label();
 					label.Margin = new Thickness(2.5, 0.0, 2.5, 0.0);
-					label.Content = (object) group;
-					listBoxItem.Content = (object) label;
-					outer.Tag = (object) group;
+					label.Content = group;
+					listBoxItem.Content = label;
+					outer.Tag = group;
 					this.mGroups.Add(group);
-					this.AlbumList.Items.Add((object) outer);
+					this.AlbumList.Items.Add(outer);
 				}
 			}
 			// Subscribing keeps the localized labels current. The direct call fills them in for
 			// the first time.
 			DocumentManager.Instance.AddSaved(new EventHandler(this.ApplicationLanguagechanged));
-			this.ApplicationLanguagechanged((object) DocumentManager.Instance, EventArgs.Empty);
+			this.ApplicationLanguagechanged(DocumentManager.Instance, EventArgs.Empty);
 		}
 
 		private void ApplicationLanguagechanged(object sender, EventArgs e) {
-			this.Title = DocumentManager.Instance.Text((object) "ォブジェクト一覧");
-			this.CloseButton.Content = DocumentManager.Instance.Text((object) "フィルタ");
-			this.ApplyButton.Content = DocumentManager.Instance.Text((object) StringDecoder.DecodeString(1390533283));
+			this.Title = DocumentManager.Instance.Text("ォブジェクト一覧");
+			this.CloseButton.Content = DocumentManager.Instance.Text("フィルタ");
+			this.ApplyButton.Content = DocumentManager.Instance.Text(StringDecoder.DecodeString(1390533283));
 			// The three inspector rows are re-added in a fixed order. onRadioButton_Checked maps
 			// rows 0 and 1 to colors and row 2 to the bool, so the order must stay in step with
 			// that mapping.
 			this.Inspector.RebuildRows(-1);
-			this.Inspector.AddImageItem(DocumentManager.Instance.Text((object) "はい"), (object) PropertyBag2.Instance.GetColorOrDefault("No", LinePrimitive.GetNamedColor(270, 297)), -1);
-			this.Inspector.AddImageItem(DocumentManager.Instance.Text((object) "いいえ"), (object) PropertyBag2.Instance.GetColorOrDefault("Yes", OperationList.GetNamedColor(341, 299)), -1);
-			this.Inspector.AddShapeItem(DocumentManager.Instance.Text((object) "背景にあるオブジェクトの選択"), (object) PropertyBag2.Instance.GetBoolOrDefault("Title", false), -1);
+			this.Inspector.AddImageItem(DocumentManager.Instance.Text("はい"), PropertyBag2.Instance.GetColorOrDefault("No", LinePrimitive.GetNamedColor(270, 297)), -1);
+			this.Inspector.AddImageItem(DocumentManager.Instance.Text("いいえ"), PropertyBag2.Instance.GetColorOrDefault("Yes", OperationList.GetNamedColor(341, 299)), -1);
+			this.Inspector.AddShapeItem(DocumentManager.Instance.Text("背景にあるオブジェクトの選択"), PropertyBag2.Instance.GetBoolOrDefault("Title", false), -1);
 		}
 
 		private void OnClick(object sender, RoutedEventArgs e) {
@@ -153,9 +153,9 @@ namespace Geometry {
 						textBlock.Text = StringExtensions2.GetParent(imageAsset.Source());
 						textBlock.HorizontalAlignment = HorizontalAlignment.Center;
 						panel.Children.Add(textBlock);
-						listBoxItem.Content = (object) panel;
-						listBoxItem.Tag = (object) imageAsset;
-						this.ThumbnailList.Items.Add((object) listBoxItem);
+						listBoxItem.Content = panel;
+						listBoxItem.Tag = imageAsset;
+						this.ThumbnailList.Items.Add(listBoxItem);
 					}
 					catch {
 						failed.Add(imageAsset);
@@ -172,7 +172,7 @@ namespace Geometry {
 		/// when the selection is cleared.
 		/// </summary>
 		private void List_OnChanged(object sender, SelectionChangedEventArgs e) {
-			ImageAsset imageAsset = (ImageAsset) null;
+			ImageAsset imageAsset = null;
 
 			if (!this.IsLoaded)
 				return;
@@ -235,11 +235,11 @@ namespace Geometry {
 			int rowIndex = this.Inspector.IndexOfItem(valueEditor);
 
 			if (rowIndex == 0)
-				PropertyBag2.Instance.SetValue(StringDecoder.DecryptString4(1188681663), (object) (Color) valueEditor.Value());
+				PropertyBag2.Instance.SetValue(StringDecoder.DecryptString4(1188681663), (Color)valueEditor.Value());
 			if (rowIndex == 1)
-				PropertyBag2.Instance.SetValue(StringDecoder.DecryptString2(920046628), (object) (Color) valueEditor.Value());
+				PropertyBag2.Instance.SetValue(StringDecoder.DecryptString2(920046628), (Color)valueEditor.Value());
 			if (rowIndex == 2)
-				PropertyBag2.Instance.SetValue("Title", (object) (bool) valueEditor.Value());
+				PropertyBag2.Instance.SetValue("Title", (bool)valueEditor.Value());
 			this.OnChanged(EventArgs.Empty);
 		}
 	}

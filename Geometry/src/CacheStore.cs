@@ -87,9 +87,9 @@ namespace Geometry
             profile.Name = StringDecoder.DecodeText(1401822938);
             profile.Title = StringDecoder.ResolveCachedString(1265196841);
             profile.Index = 0;
-            profile.FlowRate = (double) 0x7d0;
+            profile.FlowRate = 0x7d0;
             profile.Pressure = -10.0;
-            profile.DropletSize = (double) 0x7d0;
+            profile.DropletSize = 0x7d0;
             profile.CoolingTime = 10.0;
             profile.PauseTime = 0.0;
             profile.MaxAngle = CurveGeometry.UnitScale;

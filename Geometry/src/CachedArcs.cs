@@ -52,7 +52,7 @@ namespace Geometry
 			System.Windows.Media.Media3D.Point3D position = this.points.First();
 			// Extent two screen units beyond the arrowhead's half size, padded by one more world
 			// unit on each side.
-			double extent = (double)(CachedArcs.MarkerSize() + 2) / this.owner.Context.Camera().GetZoom();
+			double extent = (CachedArcs.MarkerSize() + 2) / this.owner.Context.Camera().GetZoom();
 			this.bounds = new System.Windows.Rect(CurvePath.ExtractX(ref position, 713, 684) - extent - 1.0, ImageLibrary.GetY(ref position, 1019, 940) - extent - 1.0, 2.0 * extent + 2.0, 2.0 * extent + 2.0);
 			// Negated because the rotation in OnAttached runs the other way from the measured
 			// angle.
@@ -86,7 +86,7 @@ namespace Geometry
 		}
 		private ColoredVertex[] BuildVertices()
 		{
-			this.halfSize = (double)(CachedArcs.MarkerSize()) / this.owner.Context.Camera().GetZoom();
+			this.halfSize = CachedArcs.MarkerSize() / this.owner.Context.Camera().GetZoom();
 			// Triangle whose tip is on +X, so a rotation of zero points along the X axis.
 			return new ColoredVertex[]
 			{

@@ -744,10 +744,10 @@ namespace Geometry
 
 				// The rotation is written only when it differs from zero, so unrotated text
 				// carries no group 50.
-				if (((Shape2)textShape).Opacity() != 0d)
+				if (textShape.Opacity() != 0d)
 				{
 					WriteCode(50);
-					WriteReal(((Shape2)textShape).Opacity());
+					WriteReal(textShape.Opacity());
 				}
 
 				WriteCode(71);

@@ -41,7 +41,7 @@ namespace Geometry
         {
             get
             {
-                return new Point3D((double)this.eye.X, (double)this.eye.Y, (double)this.eye.Z);
+                return new Point3D(this.eye.X, this.eye.Y, this.eye.Z);
             }
             set
             {
@@ -53,7 +53,7 @@ namespace Geometry
         {
             get
             {
-                return new Point3D((double)this.lookAt.X, (double)this.lookAt.Y, (double)this.lookAt.Z);
+                return new Point3D(this.lookAt.X, this.lookAt.Y, this.lookAt.Z);
             }
             set
             {
@@ -65,7 +65,7 @@ namespace Geometry
         {
             get
             {
-                return new Point3D((double)this.up.X, (double)this.up.Y, (double)this.up.Z);
+                return new Point3D(this.up.X, this.up.Y, this.up.Z);
             }
             set
             {
@@ -393,7 +393,7 @@ namespace Geometry
             {
                 Vector3 direction = ToolTipSlider.Subtract(this.eye, this.lookAt, 206, 240);
                 SplineTool.NormalizeVector(ref direction, 415, 443);
-                return new Vector3D((double)direction.X, (double)direction.Y, (double)direction.Z);
+                return new Vector3D(direction.X, direction.Y, direction.Z);
             }
         }
 
@@ -425,7 +425,7 @@ namespace Geometry
             // the host.
             if (!this.perspective)
             {
-                this.Renderer.SetScale((double)this.orthoScale, (double)this.orthoScale, (double)this.orthoScale);
+                this.Renderer.SetScale(this.orthoScale, this.orthoScale, this.orthoScale);
             }
             this.Renderer.OnProjectionUpdated();
             this.CacheProjectionMatrix();
@@ -443,7 +443,7 @@ namespace Geometry
             }
             else
             {
-                this.aspectRatio = (float)this.Renderer.Width / (float)this.Renderer.Height;
+                this.aspectRatio = this.Renderer.Width / (float)this.Renderer.Height;
             }
             float currentDistance = this.distance;
             // The half extent is tan(fov/2) * distance. With fov 45 and distance 9, that is 0.4142
@@ -521,9 +521,9 @@ namespace Geometry
             // an amount that grows with how far the camera is from the target.
             if (this.perspective)
             {
-                return new Vector3D((double)result.X, (double)result.Y, (double)result.Z) * (double)this.distance;
+                return new Vector3D(result.X, result.Y, result.Z) * this.distance;
             }
-            return new Vector3D((double)result.X, (double)result.Y, (double)result.Z);
+            return new Vector3D(result.X, result.Y, result.Z);
         }
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace Geometry
             {
                 result.Z = 0f;
             }
-            return new Vector3D((double)result.X, (double)result.Y, (double)result.Z);
+            return new Vector3D(result.X, result.Y, result.Z);
         }
 
         /// <summary>
@@ -594,7 +594,7 @@ namespace Geometry
             }
             if (this.pitch == -90f)
             {
-                this.yaw = (float)CurveGeometry.ArcTan2Degrees((double)this.up.X, (double)this.up.Y);
+                this.yaw = (float)CurveGeometry.ArcTan2Degrees(this.up.X, this.up.Y);
                 return;
             }
             // Past 90 degrees the view has flipped over, so the offset signs are reversed to keep
@@ -618,7 +618,7 @@ namespace Geometry
             Matrix pitchMatrix = ImageAsset.GetIdentityMatrix(552, 533);
             Matrix yawMatrix = ImageAsset.GetIdentityMatrix(10, 55);
             pitchMatrix = MeshBuilder.MultiplyMatrix(pitchMatrix, ScriptColorizer.CreateRotationMatrix((float)CurveGeometry.ToRadians((double)(-this.pitch)), 480, 470), 594, 534);
-            yawMatrix = MeshBuilder.MultiplyMatrix(yawMatrix, ScriptColorizer.CreateRotationMatrix((float)CurveGeometry.ToRadians((double)this.yaw), 857, 878), 46, 106);
+            yawMatrix = MeshBuilder.MultiplyMatrix(yawMatrix, ScriptColorizer.CreateRotationMatrix((float)CurveGeometry.ToRadians(this.yaw), 857, 878), 46, 106);
             Matrix rotation = MeshBuilder.MultiplyMatrix(yawMatrix, pitchMatrix, 623, 555);
             this.SetUp(0f, 0f, 1f);
             this.up = VectorExtensions.TransformPointFromMatrix(rotation, this.up);
@@ -716,7 +716,7 @@ namespace Geometry
             }
             else if (this.pitch == -90f)
             {
-                this.yaw = (float)CurveGeometry.ArcTan2Degrees((double)this.up.X, (double)this.up.Y);
+                this.yaw = (float)CurveGeometry.ArcTan2Degrees(this.up.X, this.up.Y);
             }
             else if (this.pitch < 90f)
             {
@@ -726,7 +726,7 @@ namespace Geometry
             {
                 this.yaw = (float)CurveGeometry.ArcTan2Degrees((double)dx, (double)dy);
             }
-            return new Vector3D((double)this.pitch, (double)this.roll, (double)this.yaw);
+            return new Vector3D(this.pitch, this.roll, this.yaw);
         }
 
         public void OrbitTo(Vector3D angles)
@@ -816,7 +816,7 @@ namespace Geometry
             }
             else if (this.pitch == -90f)
             {
-                this.yaw = (float)CurveGeometry.ArcTan2Degrees((double)this.up.X, (double)this.up.Y);
+                this.yaw = (float)CurveGeometry.ArcTan2Degrees(this.up.X, this.up.Y);
             }
             else if (this.pitch < 90f)
             {
@@ -826,7 +826,7 @@ namespace Geometry
             {
                 this.yaw = (float)CurveGeometry.ArcTan2Degrees((double)dx, (double)dy);
             }
-            return new Vector3D((double)this.pitch, (double)this.roll, (double)this.yaw);
+            return new Vector3D(this.pitch, this.roll, this.yaw);
         }
 
         public void SetEyeOffset(Vector3D angles)
@@ -1079,7 +1079,7 @@ namespace Geometry
                 else
                 {
                     width = (float)(behind.Position.X / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)));
-                    height = (float)(behind.Position.Y / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) / ((float)this.Renderer.Height / (float)this.Renderer.Width));
+                    height = (float)(behind.Position.Y / CurveGeometry.TanDegrees((double)(this.fieldOfView / 2f)) / (this.Renderer.Height / (float)this.Renderer.Width));
                 }
                 this.orthoScale = (float)Math.Sqrt(top.Weight / bottom.Weight);
             }

@@ -757,7 +757,7 @@ namespace Geometry
 						
 						// A tool whose name already exists in the library is not added, so the
 						// library's existing entry wins over the file's copy.
-						if(ToolLibrary.Instance.FindByName(((CamOperation)tool).Offset)==null)
+						if(ToolLibrary.Instance.FindByName(tool.Offset)==null)
 							ToolLibrary.Instance.Add(tool);
 					}
 				}
@@ -862,16 +862,16 @@ namespace Geometry
 			
 			tool.LoadFromText(path);
 			
-			if(((CamOperation)tool).Offset!=null)
+			if(tool.Offset!=null)
 			{
-				if(((CamOperation)tool).Offset!=StringDecoder.DecryptString(65597238))
+				if(tool.Offset!=StringDecoder.DecryptString(65597238))
 				{
 					// An existing library tool with the same name is kept, but the key and index
 					// are still taken from the file's tool.
-					if(ToolLibrary.Instance.FindByName(((CamOperation)tool).Offset)==null)
+					if(ToolLibrary.Instance.FindByName(tool.Offset)==null)
 						ToolLibrary.Instance.Add(tool);
 					
-					key = ((CamOperation)tool).Offset;
+					key = tool.Offset;
 					index = ((CamOperation)tool).Width;
 				}
 			}

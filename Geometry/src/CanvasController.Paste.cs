@@ -27,7 +27,7 @@ namespace Geometry
             // compared as object references, not by value.
             if (document.Items.Count == 1
                 && document.Items[0].GetLineWidth() == canvasModel.GetCurrentGroup().GetLineWidth()
-                && (object)document.Items[0].GetAnchor() == (object)canvasModel.GetCurrentGroup().GetAnchor())
+                && document.Items[0].GetAnchor() == canvasModel.GetCurrentGroup().GetAnchor())
                 keepGroups = false;
 
             if (keepGroups && ArcShape2.ShowMessage(Localizer.ResourceLookup.GetString(StringDecoder.DecodeString2(673209631)), StringDecoder.DecodeString2(673209530), MessageBoxButton.YesNo, MessageBoxImage.Question, 479, 409) == MessageBoxResult.Yes)

@@ -249,7 +249,7 @@ namespace Geometry
 				// A perpendicular snap to the focused angled line is tried only when no alignment
 				// was found. Lines whose Opacity() is a multiple of 45 are left out because the
 				// diagonal and axis snaps already cover them.
-				if (!foundX && !foundY && activeTool != null && (object)activeTool == (object)anchorShape && focusNode != null && focusNode is AngledLine && activeTool.GetPlacedPoints().Count > 0
+				if (!foundX && !foundY && activeTool != null && activeTool == anchorShape && focusNode != null && focusNode is AngledLine && activeTool.GetPlacedPoints().Count > 0
 					&& focusNode.Opacity() != 0.0 && focusNode.Opacity() != 45.0 && focusNode.Opacity() != 90.0 && focusNode.Opacity() != 135.0
 					&& focusNode.Opacity() != 225.0 && focusNode.Opacity() != 270.0 && focusNode.Opacity() != 315.0 && focusNode.Opacity() != 360.0)
 				{

@@ -70,12 +70,12 @@ namespace Geometry
                     {
                         // Stores 360 minus the converted entry, so the typed angle is reversed in
                         // direction. An entry of 90 gives 270.
-                        this.progressRunner.SetAngle((double)360 - MeshBuilder.AbsoluteValue(ValueConverter2.ParseDouble(value, 0.0), 630, 620));
+                        this.progressRunner.SetAngle(360 - MeshBuilder.AbsoluteValue(ValueConverter2.ParseDouble(value, 0.0), 630, 620));
                         // Brings the angle back to at most 360 by subtracting full turns. It only
                         // corrects values above 360; a result below zero is left as it is.
-                        while (this.progressRunner.IsReady() > (double)360)
+                        while (this.progressRunner.IsReady() > 360)
                         {
-                            this.progressRunner.SetAngle(this.progressRunner.IsReady() - (double)360);
+                            this.progressRunner.SetAngle(this.progressRunner.IsReady() - 360);
                         }
                         if (this.connectorTarget.IsReady())
                         {

@@ -288,7 +288,7 @@ namespace Geometry
                         // "{u+XXXX}" escape. Later loops still index into the raw text, so the two
                         // counts can differ when escapes are present.
                         foreach (char ch in DecodeText())
-                            glyphs.Add(new GeometryLayer(Context, null, (BezierPath)font.GetPage(ch), CurrentColor, fontSize));
+                            glyphs.Add(new GeometryLayer(Context, null, font.GetPage(ch), CurrentColor, fontSize));
                         LayoutStrokeFont();
                     }
                     else
@@ -318,7 +318,7 @@ namespace Geometry
                     glyphs.Clear();
                     TurtleDocument font = ItemRegistry.Instance.FindEntry(ViewportControl.ParseText(PathHelper2.StripPrefix(fontName, StringDecoder.DecodeString4(1467999215)), 963, 925));
                     foreach (char ch in DecodeText())
-                        glyphs.Add(new GeometryLayer(Context, null, (BezierPath)font.GetPage(ch), CurrentColor, fontSize));
+                        glyphs.Add(new GeometryLayer(Context, null, font.GetPage(ch), CurrentColor, fontSize));
                 }
                 else
                 {
@@ -656,7 +656,7 @@ namespace Geometry
                         bool placed = false;
                         double center = position + glyph.PositionX / 2d * scale;
                         if (r > 0)
-                            center += ((BezierPath)font.GetPage(text[r - 1])).GetRowIndex() / 2d * scale;
+                            center += font.GetPage(text[r - 1]).GetRowIndex() / 2d * scale;
                         Point3D location = default(Point3D);
                         double angle = 0d;
                         while (!placed && position <= center && segment < path.Count)
@@ -694,7 +694,7 @@ namespace Geometry
                             location = VectorMath.Polar(lastPoint, lastAngle, center - travelled);
                             glyphTransforms[r].Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), lastAngle));
                             glyphTransforms[r].Translate(new Vector3D(location.X, location.Y, location.Z));
-                            position = center + ((BezierPath)font.GetPage(r)).GetRowIndex() * scale + spacing * r;
+                            position = center + font.GetPage(r).GetRowIndex() * scale + spacing * r;
                         }
                     }
                 }
@@ -714,7 +714,7 @@ namespace Geometry
                         bool placed = false;
                         double center = position + glyph.PositionX / 2d * scale;
                         if (r < glyphs.Count - 1)
-                            center += ((BezierPath)font.GetPage(text[r + 1])).GetRowIndex() / 2d * scale;
+                            center += font.GetPage(text[r + 1]).GetRowIndex() / 2d * scale;
                         Point3D location = default(Point3D);
                         double angle = 0d;
                         while (!placed && position <= center && segment < path.Count)
@@ -752,7 +752,7 @@ namespace Geometry
                             location = VectorMath.Polar(lastPoint, lastAngle, center - travelled);
                             glyphTransforms[r].Rotate(new Quaternion(new Vector3D(0d, 0d, 1d), lastAngle));
                             glyphTransforms[r].Translate(new Vector3D(location.X, location.Y, location.Z));
-                            position = center + ((BezierPath)font.GetPage(r)).GetRowIndex() * scale + spacing * r;
+                            position = center + font.GetPage(r).GetRowIndex() * scale + spacing * r;
                         }
                     }
                 }
@@ -1446,7 +1446,7 @@ namespace Geometry
             do
             {
                 record.Read();
-                if ((int)record.NodeType() == 0)
+                if (record.NodeType() == 0)
                 {
                     string name = record.Name();
                     if (name == StringDecoder.Decrypt(957506350))

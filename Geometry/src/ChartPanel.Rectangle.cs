@@ -70,7 +70,7 @@ namespace Geometry
             this.isRepeating = false;
             // The tool needs a corner and an opposite corner.
             base.requiredPoints = 2;
-            this.textRenderer = manager.Device().CreateTextRenderer(new Font(FontFactory.Api.GetString(StringDecoder.ResolveString2(2082974092), (object)StringDecoder.DecodeString4(877434310)), FontFactory.Api.GetFloat(StringDecoder.ResolveString2(2082974083), 8f)));
+            this.textRenderer = manager.Device().CreateTextRenderer(new Font(FontFactory.Api.GetString(StringDecoder.ResolveString2(2082974092), StringDecoder.DecodeString4(877434310)), FontFactory.Api.GetFloat(StringDecoder.ResolveString2(2082974083), 8f)));
         }
 
         public override void Dispose()
@@ -148,7 +148,7 @@ namespace Geometry
                 vector = this.manager.Device().GetCamera().Project(point3D2.X, point3D2.Y);
                 // The height label sits 5 to the right of the vertical edge's midpoint and is
                 // centred on it vertically.
-                point3D2 = new Point3D((double)(vector.X + 5f), (double)vector.Y - rect.Height / 2.0, 0.0);
+                point3D2 = new Point3D((double)(vector.X + 5f), vector.Y - rect.Height / 2.0, 0.0);
                 this.textRenderer.DrawText(width.ToString(CurveMath.DecimalFormat), FontFactory.Api.GetColor(StringDecoder.DecodeString3(1419167725), System.Windows.Media.Colors.Black), point3D);
                 this.textRenderer.DrawText(height.ToString(CurveMath.DecimalFormat), FontFactory.Api.GetColor(StringDecoder.DecodeString5(1122166481), System.Windows.Media.Colors.Black), point3D2);
             }

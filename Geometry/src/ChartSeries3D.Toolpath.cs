@@ -36,7 +36,7 @@ namespace Geometry
             double toolDiameter = this.seriesStyle.GetDiameter();
             foreach (GridMesher mesher in this.bars)
             {
-                this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecryptString(1890623515), this.name, StringDecoder.DecodeString2(1906432756), Localizer.Creator.Translate((object)StringDecoder.DecodeString2(1906432759)), 105, 55));
+                this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecryptString(1890623515), this.name, StringDecoder.DecodeString2(1906432756), Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432759)), 105, 55));
                 UiHelper.Sleep(250);
                 mesher.ClearPatches();
                 // Seeds the cut height from lastRatio; ComputeCutHeight below gets it as a
@@ -46,7 +46,7 @@ namespace Geometry
                 mesher.Tolerance(PrintSettings.GetPointZ(ref this.origin, 330, 377));
                 mesher.Solids().Clear();
                 mesher.Regions().Clear();
-                mesher.Regions().AddRange((IEnumerable<DrawingItem>)this.features);
+                mesher.Regions().AddRange(this.features);
                 cutHeight = mesher.ComputeCutHeight(toolDiameter, cutHeight, this.endStyle);
                 Rect bounds = mesher.TotalBounds2D();
                 // Inflated is a separate copy of the bounds; cell indices below are measured from
@@ -61,7 +61,7 @@ namespace Geometry
                 this.faceLayers = mesher.SegmentGroups();
                 mesher.FillColor(this.color);
                 mesher.ClearPatches();
-                this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecodeString(540082151), this.name, StringDecoder.DecodeString6(224054109), Localizer.Creator.Translate((object)StringDecoder.DecodeString6(224054108)), 776, 854));
+                this.canvas.GetDocument().NotifyNamedChange(MessageFactory.Concat(StringDecoder.DecodeString(540082151), this.name, StringDecoder.DecodeString6(224054109), Localizer.Creator.Translate(StringDecoder.DecodeString6(224054108)), 776, 854));
                 Contour contour = null;
                 // Starts the rapid point at a bounds corner, one unit above the top of the 3D
                 // bounds, so the first real move comes down from clear height.
@@ -91,7 +91,7 @@ namespace Geometry
                 parts[0] = StringDecoder.DecodeString(540082151);
                 parts[1] = this.name;
                 parts[2] = StringDecoder.DecodeString3(1540053431);
-                parts[3] = Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998911));
+                parts[3] = Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998911));
                 parts[4] = StringDecoder.DecodeString2(1906432525);
                 document.NotifyNamedChange(MillToolpath.Concat(parts, 649, 678));
                 // The group is made before the first contour is appended, so contours appended
@@ -195,7 +195,7 @@ namespace Geometry
                                 progress[0] = StringDecoder.DecodeString2(1906432738);
                                 progress[1] = this.name;
                                 progress[2] = StringDecoder.DecryptString(1890623512);
-                                progress[3] = Localizer.Creator.Translate((object)StringDecoder.DecodeString(540082049));
+                                progress[3] = Localizer.Creator.Translate(StringDecoder.DecodeString(540082049));
                                 progress[4] = StringDecoder.DecryptString2(687115605);
                                 progress[5] = (int)(done / total * 100.0);
                                 progress[6] = StringDecoder.DecodeString5(1434660358);

@@ -360,9 +360,9 @@ namespace Geometry {
 			dirty = depth != lastDepth;
 			lastDepth = depth;
 			
-			if (seriesStyle.GetExtraSize() == CutterShape.Tip && ((CamOperation)seriesStyle).GetEnabled()) {
+			if (seriesStyle.GetExtraSize() == CutterShape.Tip && seriesStyle.GetEnabled()) {
 				isClosed = false;
-			} else if (seriesStyle.GetExtraSize() == CutterShape.Center && !((CamOperation)seriesStyle).GetEnabled()) {
+			} else if (seriesStyle.GetExtraSize() == CutterShape.Center && !seriesStyle.GetEnabled()) {
 				isClosed = false;
 			}
 		}

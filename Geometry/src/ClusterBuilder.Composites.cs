@@ -153,7 +153,7 @@ namespace Geometry {
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecryptString2(687115411), label.Extent);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString(540081730), label.Name);
                     SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString6(224053876), label.IsVisible);
-                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString2(1906432793), ((DrawingItem)label).Width);
+                    SettingsStore2.FieldAccessor.SetValue(StringDecoder.DecodeString2(1906432793), label.Width);
                 }
             }
         }

@@ -85,7 +85,7 @@ namespace  Geometry
 							{
 								result.Add(this.WrapChild(polyline));
 							}
-							result.Add((DrawingItem)this.CreateCircle(PointMath.ToPoint3D(edge.Center()), edge.Radius()));
+							result.Add(this.CreateCircle(PointMath.ToPoint3D(edge.Center()), edge.Radius()));
 							polyline = null;
 							continue;
 						}
@@ -97,7 +97,7 @@ namespace  Geometry
 							}
 							// An arc is emitted from its start, end and centre plus direction, so
 							// its sweep follows IsClockwise.
-							result.Add((DrawingItem)this.CreatePolygon(PointMath.ToPoint3D(edge.Start()), PointMath.ToPoint3D(edge.End()), PointMath.ToPoint3D(edge.Center()), edge.IsClockwise()));
+							result.Add(this.CreatePolygon(PointMath.ToPoint3D(edge.Start()), PointMath.ToPoint3D(edge.End()), PointMath.ToPoint3D(edge.Center()), edge.IsClockwise()));
 							polyline = null;
 							continue;
 						}
@@ -198,7 +198,7 @@ namespace  Geometry
 					{
 						// done is read before it is incremented, so the first item shows 0%;
 						// itemCount must be above zero to avoid dividing by zero.
-						this.ShowStatus((int)((double)done++ / (double)itemCount * 100d) + StringDecoder.DecodeString3(1540053096), false);
+						this.ShowStatus((int)(done++ / (double)itemCount * 100d) + StringDecoder.DecodeString3(1540053096), false);
 					}
 				}
 			}
@@ -231,7 +231,7 @@ namespace  Geometry
 				Diagnostics2.ProcessEvents();
 				if (!nested && itemCount > 0)
 				{
-					this.ShowStatus((int)((double)done++ / (double)itemCount * 100d) + StringDecoder.DecryptString2(687115408), false);
+					this.ShowStatus((int)(done++ / (double)itemCount * 100d) + StringDecoder.DecryptString2(687115408), false);
 				}
 			}
 			foreach (DrawingItem contour in finishedContours)

@@ -394,7 +394,7 @@ namespace Geometry
                     lastTick = Win32Api.Gdi.GetTickCount(40, 52);
                     // Percentage of shapes processed, truncated toward zero. For example, 3 of 12
                     // gives 25. shapes.Count is at least 1 inside this loop.
-                    this.SetStatus(StringDecoder.ResolveString(1017064746) + (int)((double)count * 100 / (double)shapes.Count) + StringDecoder.DecodeString2(1906432798));
+                    this.SetStatus(StringDecoder.ResolveString(1017064746) + (int)((double)count * 100 / shapes.Count) + StringDecoder.DecodeString2(1906432798));
                     Diagnostics2.DoEvents();
                 }
             }

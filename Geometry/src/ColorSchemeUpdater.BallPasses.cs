@@ -242,9 +242,9 @@ namespace Geometry
                             // The first point of a path becomes a zero-length arc that anchors its
                             // start. Each later arc joins the previous kept point to the new one.
                             if (path.Count == 0)
-                                path.Add(new Arc2(current, current, (object)null));
+                                path.Add(new Arc2(current, current, null));
                             else
-                                path.Add(new Arc2(previous, current, (object)null));
+                                path.Add(new Arc2(previous, current, null));
 
                             previous = current;
                         }

@@ -31,7 +31,7 @@ namespace Geometry
             {
                 return;
             }
-            this.Stroke.GetViewport().ShowMessage(SyntaxColorizer.JoinFour(StringDecoder.DecodeString5(1122166550), this.Label, StringDecoder.ResolveString(1296866975), Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString(1296866974)), 167, 211));
+            this.Stroke.GetViewport().ShowMessage(SyntaxColorizer.JoinFour(StringDecoder.DecodeString5(1122166550), this.Label, StringDecoder.ResolveString(1296866975), Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296866974)), 167, 211));
             this.dirty = false;
             // Existing grids are emptied and given baseZ before the rebuild, so no fragments or
             // blocks from a previous build survive into the new surfaces.

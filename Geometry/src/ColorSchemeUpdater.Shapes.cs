@@ -387,7 +387,7 @@ namespace Geometry
                 CamOperation operation = ToolLibrary.Instance.FindByName(base.Stroke.GetToolName());
                 // Reference comparison: the derived values are recomputed only when the tool
                 // library returns a different tool object.
-                if ((object)this.cutter != (object)operation)
+                if (this.cutter != operation)
                 {
                     this.cutter = (MillTool)operation;
                     if (this.cutter == null)

@@ -190,7 +190,7 @@ namespace Geometry
 					// On/off rows compare the choice against the translated label, so the same
 					// localizer has to be used here as when the list was built, or every choice
 					// reads as off.
-					if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate((object)StringDecoder.DecryptString(65597436)), 769, 810))
+					if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(65597436)), 769, 810))
 					{
 						isEnabled = 1;
 					}
@@ -240,7 +240,7 @@ namespace Geometry
 			case 7:
 				{
 					string text = ((string[])value)[0];
-					if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate((object)StringDecoder.Decode(1825513621)), 611, 584))
+					if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate(StringDecoder.Decode(1825513621)), 611, 584))
 					{
 						isVisible = 1;
 					}
@@ -266,7 +266,7 @@ namespace Geometry
 			case 9:
 				{
 					string text = ((string[])value)[0];
-					if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString2(2082973932)), 836, 879))
+					if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973932)), 836, 879))
 					{
 						isActive = 1;
 					}
@@ -295,7 +295,7 @@ namespace Geometry
 			case 11:
 				{
 					string text = ((string[])value)[0];
-					if (text == Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString(1296866878)))
+					if (text == Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296866878)))
 					{
 						isLocked = 1;
 					}
@@ -347,14 +347,14 @@ namespace Geometry
 					string[] items = new string[3];
 					if (isEnabled != 1)
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString2(2082973923));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973923));
 					}
 					else
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString2(2082973932));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973932));
 					}
-					items[1] = Localizer.ResourceLookup.Translate((object)StringDecoder.DecryptString(65597437));
-					items[2] = Localizer.ResourceLookup.Translate((object)StringDecoder.Decode(1825513621));
+					items[1] = Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(65597437));
+					items[2] = Localizer.ResourceLookup.Translate(StringDecoder.Decode(1825513621));
 					return items;
 				}
 			case 2:
@@ -410,14 +410,14 @@ namespace Geometry
 					string[] items = new string[3];
 					if (isVisible != 1)
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.DecodeString5(1122166708));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166708));
 					}
 					else
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString2(2082973932));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973932));
 					}
-					items[1] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString2(2082973923));
-					items[2] = Localizer.ResourceLookup.Translate((object)StringDecoder.DecodeString2(673209454));
+					items[1] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973923));
+					items[2] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString2(673209454));
 					return items;
 				}
 			case 8:
@@ -443,14 +443,14 @@ namespace Geometry
 					string[] items = new string[3];
 					if (isActive != 1)
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.DecodeString3(1419167366));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167366));
 					}
 					else
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.Decode(1825513621));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.Decode(1825513621));
 					}
-					items[1] = Localizer.ResourceLookup.Translate((object)StringDecoder.Decode(1825513620));
-					items[2] = Localizer.ResourceLookup.Translate((object)StringDecoder.DecodeString4(877433862));
+					items[1] = Localizer.ResourceLookup.Translate(StringDecoder.Decode(1825513620));
+					items[2] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877433862));
 					return items;
 				}
 			case 10:
@@ -476,14 +476,14 @@ namespace Geometry
 					string[] items = new string[3];
 					if (isLocked != 1)
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString3(1195819668));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString3(1195819668));
 					}
 					else
 					{
-						items[0] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString(1296866878));
+						items[0] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296866878));
 					}
-					items[1] = Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString(1296866876));
-					items[2] = Localizer.ResourceLookup.Translate((object)StringDecoder.DecodeString5(1122166709));
+					items[1] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString(1296866876));
+					items[2] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166709));
 					return items;
 				}
 			default:
@@ -509,7 +509,7 @@ namespace Geometry
 			case 2:
 				// Row 2's name is built from a translated label, a separator and the suffix chosen
 				// above.
-				return TextFormatter.Concat(Localizer.ResourceLookup.Translate((object)StringDecoder.Decode(1825513619)), StringDecoder.Decode(1825513623), text, 260, 364);
+				return TextFormatter.Concat(Localizer.ResourceLookup.Translate(StringDecoder.Decode(1825513619)), StringDecoder.Decode(1825513623), text, 260, 364);
 			case 3:
 				return StringDecoder.DecryptString(65597434);
 			case 4:

@@ -364,7 +364,7 @@ namespace Geometry
                 remaining.RemoveAt(0);
                 Shape2 next = first.Sibling();
                 this.children.Add(first);
-                while (next != null && (object)next != (object)first && remaining.Contains(next))
+                while (next != null && next != first && remaining.Contains(next))
                 {
                     this.children.Add(next);
                     remaining.Remove(next);
@@ -843,7 +843,7 @@ namespace Geometry
 
             if (key == "مجموع")
             {
-                ClickBinder2.LoadPoints((List<Point3D>)this.Points, reader);
+                ClickBinder2.LoadPoints(this.Points, reader);
             }
         }
 
@@ -862,7 +862,7 @@ namespace Geometry
             // The point list follows the rotation point record under its own key. The point list
             // is saved with the group.
             writer.Write("مجموع");
-            ClickBinder2.SavePoints((List<Point3D>)this.Points, writer);
+            ClickBinder2.SavePoints(this.Points, writer);
         }
 
         internal static object GetHeader(System.Windows.Controls.HeaderedContentControl control, int key1, int key2)

@@ -338,7 +338,7 @@ namespace Geometry
 			do
 			{
 				r.Read();
-				if ((int)r.NodeType() == 0)
+				if (r.NodeType() == 0)
 				{
 					string s = r.Name();
 					if (s != null && s == StringDecoder.Decode(1825513487))

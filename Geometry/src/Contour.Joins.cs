@@ -123,7 +123,7 @@ namespace Geometry
             {
                 // Edges are taken out of this copy as they are linked, so this contour's list
                 // keeps all its entries.
-                Contour remaining = new Contour((List<ArcEdge>)this);
+                Contour remaining = new Contour(this);
 
                 while (remaining.Count > 0)
                 {

@@ -451,7 +451,7 @@ namespace Geometry
 			if (canvas != null)
 			{
 				CamOperation operation = ItemCollection2.Instance.FindById(canvas.GetToolId());
-				if ((object)cutter != (object)operation)
+				if (cutter != operation)
 				{
 					cutter = (MillCutter)operation;
 					leadLength = cutter.GetClearance();
@@ -1079,8 +1079,8 @@ namespace Geometry
 					lead.SetContour(contours[j]);
 					lead.Load(reader);
 					leads.Add(lead);
-					lead.Tag((object)this);
-					canvas.GetViewElements().Add((ViewElement)lead);
+					lead.Tag(this);
+					canvas.GetViewElements().Add(lead);
 				}
 				break;
 			}
@@ -1101,8 +1101,8 @@ namespace Geometry
 					// position in the saved list.
 					tab.Handles(contours[tab.Index()]);
 					tabs.Add(tab);
-					((ViewElement)tab).Tag((object)this);
-					canvas.GetViewElements().Add((ViewElement)tab);
+                            tab.Tag(this);
+					canvas.GetViewElements().Add(tab);
 					tab.RefreshBuffers();
 				}
 				break;
@@ -1118,8 +1118,8 @@ namespace Geometry
 					trace.Tracks(contours[i]);
 					trace.Read(reader);
 					traces.Add(trace);
-					trace.Tag((object)this);
-					canvas.GetViewElements().Add((ViewElement)trace);
+					trace.Tag(this);
+					canvas.GetViewElements().Add(trace);
 				}
 				break;
 			}

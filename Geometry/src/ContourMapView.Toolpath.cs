@@ -22,7 +22,7 @@ namespace Geometry
 
             foreach (var g in Strokes)
             {
-                Stroke.GetPageManager().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.Decode(1825513678), Label, StringDecoder.DecodeString3(1419167283), Localizer.ResourceLookup.Localize((object)StringDecoder.DecodeString3(1419167282)), 1019, 911));
+                Stroke.GetPageManager().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.Decode(1825513678), Label, StringDecoder.DecodeString3(1419167283), Localizer.ResourceLookup.Localize(StringDecoder.DecodeString3(1419167282)), 1019, 911));
                 DelayHelper.Wait(250);
                 g.ClearFragmentsAndGroups();
                 var h = Opacity;
@@ -46,7 +46,7 @@ namespace Geometry
                 GroupedPaths = g.GetPointGroups();
                 g.SetBaseColor(FillColor);
                 g.ClearFragmentsAndGroups();
-                Stroke.GetPageManager().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString5(1122166558), Localizer.ResourceLookup.Localize((object)StringDecoder.DecodeString5(1122166757)), 555, 607));
+                Stroke.GetPageManager().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString5(1122166558), Localizer.ResourceLookup.Localize(StringDecoder.DecodeString5(1122166757)), 555, 607));
 
                 SegmentPath m = null;
                 // The first "previous point" sits 1 unit above the summed depths of the 3D bounds.
@@ -70,7 +70,7 @@ namespace Geometry
                     while (y.Count > 0 && PointMath.Distance(z, new Point3D(y[0][0], y[0][1], 0d)) < Padding) y.RemoveAt(0);
 
                 double done = 0d, total = y.Count;
-                Stroke.GetPageManager().RequestNamedRefresh(PathHelper.Concat(new string[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Localize((object)StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167437) }, 877, 793));
+                Stroke.GetPageManager().RequestNamedRefresh(PathHelper.Concat(new string[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.Localize(StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167437) }, 877, 793));
 
                 var allPaths = g.AddGroupList();
                 m = g.AddPoint(m);
@@ -146,7 +146,7 @@ namespace Geometry
                             // check on total guards the percentage division.
                             if (TerrainRenderer.ReadTickCount(178, 224) - a > b && total > 0d)
                             {
-                                Stroke.GetPageManager().RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.DecodeString3(1419167264), Label, StringDecoder.Decode(1825513677), Localizer.ResourceLookup.Localize((object)StringDecoder.ResolveString2(2082973770)), StringDecoder.DecodeString(1266591419), (int)(done / total * 100d), StringDecoder.DecryptString(65597275) }, 992, 905));
+                                Stroke.GetPageManager().RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.DecodeString3(1419167264), Label, StringDecoder.Decode(1825513677), Localizer.ResourceLookup.Localize(StringDecoder.ResolveString2(2082973770)), StringDecoder.DecodeString(1266591419), (int)(done / total * 100d), StringDecoder.DecryptString(65597275) }, 992, 905));
                                 BoundsMath.ProcessEvents();
                                 a = TerrainRenderer.ReadTickCount(588, 542);
                             }
@@ -168,8 +168,8 @@ namespace Geometry
                     {
                         // A new path starts with a zero-length segment at its first point. Later
                         // segments join the previous contact n to the current one.
-                        if (m.Count == 0) m.Add(new Arc2(r, r, (object)null));
-                        else m.Add(new Arc2(n, r, (object)null));
+                        if (m.Count == 0) m.Add(new Arc2(r, r, null));
+                        else m.Add(new Arc2(n, r, null));
                         n = r;
                     }
                     else if (m.Count > 0) m = g.AddPoint(m);

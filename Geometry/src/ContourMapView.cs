@@ -79,7 +79,7 @@ namespace Geometry
             this.Timestamps = null;
             this.CanDelete = true;
             this.context = manager;
-            this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Translate((object) StringDecoder.ResolveString2(2082973763)), StringDecoder.ResolveString2(2082973810), PageManager.NextId().ToString(), 729, 709);
+            this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973763)), StringDecoder.ResolveString2(2082973810), PageManager.NextId().ToString(), 729, 709);
             this.IsLoaded = true;
             this.weight = 0.0;
             this.rowIndex = 0;
@@ -168,15 +168,15 @@ namespace Geometry
         /// </summary>
         private Alignment ParseMode(string text)
         {
-            if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString4(877434075)), 298, 257))
+            if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877434075)), 298, 257))
             {
                 return global::Geometry.Alignment.Horizontal;
             }
-            if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate((object) StringDecoder.ResolveString2(2082973781)), 473, 498))
+            if (MeshBuilder.StringEquals(text, Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973781)), 473, 498))
             {
                 return global::Geometry.Alignment.Vertical;
             }
-            if (text == Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString4(877434074)))
+            if (text == Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877434074)))
             {
                 return global::Geometry.Alignment.Free;
             }
@@ -249,7 +249,7 @@ namespace Geometry
                 // Returns the current mode label first, followed by the selectable choices, so the
                 // editor can show the selection and the list together.
                 case 10:
-                    return new string[] { Localizer.ResourceLookup.Translate((object) this.GetModeName()), Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString5(1122166552)), Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString2(673209554)), Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString3(1419167285)), Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString4(877434074)) };
+                    return new string[] { Localizer.ResourceLookup.Translate(this.GetModeName()), Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166552)), Localizer.ResourceLookup.Translate(StringDecoder.DecodeString2(673209554)), Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167285)), Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877434074)) };
 
                 case 11:
                     return this.Height;
@@ -270,20 +270,20 @@ namespace Geometry
                     switch (this.Alignment)
                     {
                         case AlignMode.Left:
-                            labels[0] = Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString3(1419167284));
+                            labels[0] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167284));
                             break;
 
                         case AlignMode.Center:
-                            labels[0] = Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString3(1419167271));
+                            labels[0] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167271));
                             break;
 
                         case AlignMode.Right:
-                            labels[0] = Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString3(1419167287));
+                            labels[0] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString3(1419167287));
                             break;
                     }
-                    labels[1] = Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString4(877434077));
-                    labels[2] = Localizer.ResourceLookup.Translate((object) StringDecoder.ResolveString3(1195819646));
-                    labels[3] = Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString5(1122166553));
+                    labels[1] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString4(877434077));
+                    labels[2] = Localizer.ResourceLookup.Translate(StringDecoder.ResolveString3(1195819646));
+                    labels[3] = Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166553));
                     return labels;
                 }
 
@@ -589,11 +589,11 @@ namespace Geometry
                     // Any label other than the two matched ones falls through to Right, including
                     // an empty string. A null array or element throws here.
                     string alignment = ((Array) value).GetValue(0).ToString();
-                    if (alignment == Localizer.ResourceLookup.Translate((object) StringDecoder.DecryptString(65597358)))
+                    if (alignment == Localizer.ResourceLookup.Translate(StringDecoder.DecryptString(65597358)))
                     {
                         this.Alignment = AlignMode.Center;
                     }
-                    else if (alignment == Localizer.ResourceLookup.Translate((object) StringDecoder.DecodeString5(1122166547)))
+                    else if (alignment == Localizer.ResourceLookup.Translate(StringDecoder.DecodeString5(1122166547)))
                     {
                         this.Alignment = AlignMode.Left;
                     }

@@ -40,7 +40,7 @@ namespace Geometry
             this.sourceIds = null;
             CanDelete = true;
             this.geometryManager = manager;
-            this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString2(2082973856)), StringDecoder.ResolveString2(2082973810), PageManager.NextId().ToString(), 269, 273);
+            this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.Translate(StringDecoder.ResolveString2(2082973856)), StringDecoder.ResolveString2(2082973810), PageManager.NextId().ToString(), 269, 273);
             this.layerHeight = CurveMath.DefaultSpacing;
             this.lineSpacing = CurveMath.DefaultSpacing;
             this.fillBuffers = new Dictionary<Color, List<BufferSlot>>();
@@ -294,7 +294,7 @@ namespace Geometry
             CamOperation found = ToolLibrary.Instance.FindByName(this.Stroke.GetToolName());
             // Reference comparison means spacing is reset only when the tool changes. This
             // overrides any spacing the user set or loaded.
-            if ((object)found == tool)
+            if (found == tool)
                 return;
             tool = found as MillTool;
             if (tool == null)

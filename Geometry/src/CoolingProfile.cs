@@ -318,11 +318,11 @@ namespace Geometry
           }
           // Copies the tool's values into this profile. Note the pairings: cut depth goes to
           // flowRate, passes to dropletSize, safe height to coolingTime and step-over to delay.
-          this.displayName = ((CamOperation)tool).GetProgramName();
-          flowRate = ((CamOperation)tool).GetDepth();
+          this.displayName = tool.GetProgramName();
+          flowRate = tool.GetDepth();
           dropletSize = tool.GetPasses();
-          coolingTime = ((CamOperation)tool).GetTolerance();
-          delay = ((CamOperation)tool).GetStepover();
+          coolingTime = tool.GetTolerance();
+          delay = tool.GetStepover();
           enabled = ((CamOperation)tool).GetEnabled();
           break;
         }

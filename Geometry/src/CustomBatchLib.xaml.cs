@@ -129,7 +129,7 @@ namespace Geometry
                 {
                     // Matches by reference, so only the very same ImageAsset instance in files is
                     // selected.
-                    if ((object)(item.Tag as ImageAsset) == asset)
+                    if (item.Tag as ImageAsset == asset)
                     {
                         thumbnailList.SelectedIndex = i;
                         break;

@@ -103,10 +103,10 @@ namespace Geometry
     {
       List<DrawingItem> result = new List<DrawingItem>();
       AngleDimensionItem copy = (AngleDimensionItem) this.dimension.Clone();
-      ((DrawingItem) copy).Color = group.GetTint();
+            copy.Color = group.GetTint();
       copy.Layer = group;
       this.ResetStepCounter();
-      result.Add((DrawingItem) copy);
+      result.Add(copy);
       return result;
     }
 
