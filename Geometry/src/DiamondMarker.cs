@@ -43,7 +43,7 @@ namespace Geometry
 				DiamondMarker.SharedBuffer = this.owner.CreatePointMesh(4, this.owner.Context.VertexFormat, true);
 				// Buffer created at the stored zoom, which may differ from the camera, and
 				// corrected on the first draw.
-				double half = (double)(DiamondMarker.Size) / DiamondMarker.zoom;
+				double half = DiamondMarker.Size / DiamondMarker.zoom;
 				this.owner.SetVertexData<ColoredVertex>(DiamondMarker.SharedBuffer, new ColoredVertex[]
 				{
 					new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-half, 0.0, 0.0), this.color),
@@ -65,7 +65,7 @@ namespace Geometry
 		{
 			// Zoom stored first so other markers drawn in the same frame do not rebuild again.
 			DiamondMarker.zoom = this.owner.Context.Camera().Zoom;
-			double half = (double)(DiamondMarker.Size) / DiamondMarker.zoom;
+			double half = DiamondMarker.Size / DiamondMarker.zoom;
 			this.owner.SetIndexData<ColoredVertex>(DiamondMarker.SharedBuffer, new ColoredVertex[]
 			{
 				new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-half, 0.0, 0.0), this.color),

@@ -190,7 +190,7 @@ namespace Geometry
 				return;
 			}
 			adaptersLogged = true;
-			IEnumerator<AdapterInformation> enumerator = ((ReadOnlyCollection<AdapterInformation>)InlineEditor.GetAdapters(GetDirect3D(), 677, 666)).GetEnumerator();
+			IEnumerator<AdapterInformation> enumerator = InlineEditor.GetAdapters(GetDirect3D(), 677, 666).GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())

@@ -371,7 +371,7 @@ namespace Geometry
             // in that case.
             if (Host.Height() != 0)
             {
-                this._aspect = (float)Host.Width() / (float)Host.Height();
+                this._aspect = Host.Width() / (float)Host.Height();
             }
             else
             {
@@ -458,7 +458,7 @@ namespace Geometry
 
             if (this._perspective)
             {
-                return new Vector3D(result.X, result.Y, result.Z) * (double)this._distance;
+                return new Vector3D(result.X, result.Y, result.Z) * this._distance;
             }
             return new Vector3D(result.X, result.Y, result.Z);
         }
@@ -528,7 +528,7 @@ namespace Geometry
             }
             else if (this._theta == -90f)
             {
-                this._phi = (float)CurveMath.Atan2InDegrees((double)this._upVector.X, (double)this._upVector.Y);
+                this._phi = (float)CurveMath.Atan2InDegrees(this._upVector.X, this._upVector.Y);
             }
             else if (this._theta < 90f)
             {
@@ -546,7 +546,7 @@ namespace Geometry
             Matrix pitch = Matrix.Identity;
             Matrix yaw = Matrix.Identity;
             pitch = pitch * Matrix.RotationX((float)CurveMath.DegreesToRadians((double)(-this._theta)));
-            yaw = yaw * Matrix.RotationZ((float)CurveMath.DegreesToRadians((double)this._phi));
+            yaw = yaw * Matrix.RotationZ((float)CurveMath.DegreesToRadians(this._phi));
             rotation = yaw * pitch;
 
             // The up vector is reset to +Z before it is rotated. Rotating the previous up vector
@@ -641,7 +641,7 @@ namespace Geometry
             }
             else if (this._theta == -90f)
             {
-                this._phi = (float)CurveMath.Atan2InDegrees((double)this._upVector.X, (double)this._upVector.Y);
+                this._phi = (float)CurveMath.Atan2InDegrees(this._upVector.X, this._upVector.Y);
             }
             else if (this._theta < 90f)
             {
@@ -745,7 +745,7 @@ namespace Geometry
             }
             else if (this._theta == -90f)
             {
-                this._phi = (float)CurveMath.Atan2InDegrees((double)this._upVector.X, (double)this._upVector.Y);
+                this._phi = (float)CurveMath.Atan2InDegrees(this._upVector.X, this._upVector.Y);
             }
             else if (this._theta < 90f)
             {
@@ -1034,7 +1034,7 @@ namespace Geometry
                 else
                 {
                     width = (float)(nearest.Position.X / CurveMath.Tangent((double)(this._fieldOfView / 2f)));
-                    height = (float)(nearest.Position.Y / CurveMath.Tangent((double)(this._fieldOfView / 2f)) / ((float)Host.Height() / (float)Host.Width()));
+                    height = (float)(nearest.Position.Y / CurveMath.Tangent((double)(this._fieldOfView / 2f)) / (Host.Height() / (float)Host.Width()));
                 }
                 // In orthographic mode the fit is done through the scale factor, because the
                 // distance does not change the visible size.

@@ -85,7 +85,7 @@ namespace Geometry
 			this.keepLanes = true;
 			outerContours = new List<Contour>();
 			innerContours = new List<Contour>();
-			name = SplineShape.SelectString(Localizer.Creator.Translate((object)StringDecoder.DecodeString5(1434660529)), StringDecoder.DecodeString5(1434660462), Document2.NextInstanceId().ToString(), 190, 197);
+			name = SplineShape.SelectString(Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660529)), StringDecoder.DecodeString5(1434660462), Document2.NextInstanceId().ToString(), 190, 197);
 			this.children = new List<DrawingItem>();
 			layers = new List<ShapeGroup2>();
 		}

@@ -480,7 +480,7 @@ namespace Geometry
                                     fontName = (string)entity.GetValues()[StringDecoder.Decode(1825513918)];
                                 text.Name(fontName);
                                 text.SetFontSize(textHeight * (double)entity.GetValues()[StringDecoder.ResolveString3(1195819961)]);
-                                ((Shape2)text).Opacity((double)entity.GetValues()[StringDecoder.ResolveString(1296867091)]);
+                                text.Opacity((double)entity.GetValues()[StringDecoder.ResolveString(1296867091)]);
                                 text.SetText(textValue);
                                 // The shape is created hidden.
                                 text.SetVisible(false);
@@ -560,11 +560,11 @@ namespace Geometry
                                     paragraph.SetFontSize(textHeight * (double)entity.GetValues()[StringDecoder.DecryptString(65597138)]);
                                 paragraph.SetBold(isBold);
                                 paragraph.SetItalic(isItalic);
-                                ((Shape2)paragraph).Opacity((double)entity.GetValues()[StringDecoder.ResolveString3(1195819632)]);
+                                paragraph.Opacity((double)entity.GetValues()[StringDecoder.ResolveString3(1195819632)]);
 
                                 // With no rotation given, the rotation is derived from the
                                 // direction vector. A zero vector leaves it at 0.
-                                if (((Shape2)paragraph).Opacity() == 0d)
+                                if (paragraph.Opacity() == 0d)
                                 {
                                     double directionX = 0d;
                                     double directionY = 0d;
@@ -578,7 +578,7 @@ namespace Geometry
                                         double targetX = CoordinateReader.ReadPointX(ref origin, 784, 887) + directionX;
                                         origin = ((Shape2)paragraph).Points2()[0];
                                         Point3D target = new Point3D(targetX, MainWindow.ReadPointY(ref origin, 436, 410) + directionY, 0d);
-                                        ((Shape2)paragraph).Opacity(360d - PointMath.AngleBetween(((Shape2)paragraph).Points2()[0], target));
+                                        paragraph.Opacity(360d - PointMath.AngleBetween(((Shape2)paragraph).Points2()[0], target));
                                     }
                                 }
 

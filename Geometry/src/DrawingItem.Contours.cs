@@ -77,7 +77,7 @@ namespace Geometry
     /// </summary>
     private List<DrawingItem> OrderVertices(List<DrawingItem> items)
     {
-      List<DrawingItem> remaining = new List<DrawingItem>((IEnumerable<DrawingItem>) items);
+      List<DrawingItem> remaining = new List<DrawingItem>(items);
       List<DrawingItem> ordered = new List<DrawingItem>();
       if (remaining.Count == 0)
         return remaining;
@@ -149,12 +149,12 @@ namespace Geometry
       next.AddSegments(points, null);
       if (contour.Count == 0)
       {
-        contour.AddRange((IEnumerable<ArcEdge>) next);
+        contour.AddRange(next);
         return contour;
       }
       if (PathBuilder2.PointsEqual(contour[contour.Count - 1].EndPoint(), next[0].StartPoint(), 114, 14))
       {
-        contour.AddRange((IEnumerable<ArcEdge>) next);
+        contour.AddRange(next);
         return contour;
       }
       contours.Add(next);

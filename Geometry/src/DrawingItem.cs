@@ -85,7 +85,7 @@ namespace Geometry
         /// </summary>
         protected virtual object CreateInstance(bool deep = true)
         {
-            return (object)this;
+            return this;
         }
 
         public virtual void Reset()
@@ -146,11 +146,11 @@ namespace Geometry
             int id = copy.Id;
             string label = copy.Label;
             MemoryStream memoryStream = new MemoryStream();
-            BinaryWriter writer = new BinaryWriter((Stream)memoryStream);
+            BinaryWriter writer = new BinaryWriter(memoryStream);
             this.Save(writer);
             // The reader must start at the beginning of the stream that the writer just filled.
             memoryStream.Position = 0L;
-            BinaryReader reader = new BinaryReader((Stream)memoryStream);
+            BinaryReader reader = new BinaryReader(memoryStream);
             copy.Load(reader, this.Formatter.GetContext());
             SurfacePlot2.CloseReader(reader, 230, 214);
             ItemComparer.CloseWriter(writer, 877, 839);
@@ -195,7 +195,7 @@ namespace Geometry
 
         public virtual object GetValue(int index)
         {
-            return (object)null;
+            return null;
         }
 
         public virtual string GetName(int index)
@@ -215,7 +215,7 @@ namespace Geometry
 
         public virtual FontFamily GetFontFamily(int index)
         {
-            return (FontFamily)null;
+            return null;
         }
 
         public virtual void Refresh2()
@@ -280,7 +280,7 @@ namespace Geometry
             {
                 // The loop walks a snapshot, so handles can change during CheckBounds without
                 // breaking the enumeration.
-                List<RingMarker> list = new List<RingMarker>((IEnumerable<RingMarker>)this.Handles);
+                List<RingMarker> list = new List<RingMarker>(this.Handles);
                 foreach (RingMarker current in list)
                 {
                     if (current == null)
@@ -334,7 +334,7 @@ namespace Geometry
         {
             // The font name, size, bold and italic flags come from settings, with a default size
             // of 2.5 that is multiplied by scale.
-            string fontName = SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString6(224054244), (object)StringDecoder.DecryptString(1890623709));
+            string fontName = SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString6(224054244), StringDecoder.DecryptString(1890623709));
             double size = SettingsStore2.FieldAccessor.GetDouble(StringDecoder.Decrypt(957506054), 2.5);
             bool bold = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString2(1906432696), false);
             bool italic = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecryptString2(687115627), false);
@@ -347,7 +347,7 @@ namespace Geometry
         /// </summary>
         protected XFont CreateFont(double scale)
         {
-            string fontName = SettingsStore2.FieldAccessor.GetString(StringDecoder.Decrypt(957506049), (object)StringDecoder.DecodeString2(1906432699));
+            string fontName = SettingsStore2.FieldAccessor.GetString(StringDecoder.Decrypt(957506049), StringDecoder.DecodeString2(1906432699));
             double size = SettingsStore2.FieldAccessor.GetDouble(StringDecoder.DecodeString4(1467998720), 2.5);
             bool bold = SettingsStore2.FieldAccessor.GetBool(StringDecoder.DecodeString5(1434660418), false);
             bool italic = SettingsStore2.FieldAccessor.GetBool(StringDecoder.ResolveString(1017064607), false);
@@ -419,7 +419,7 @@ namespace Geometry
             List<PointList> list = new List<PointList>();
             foreach (List<DrawingItem> current in groups)
             {
-                list.AddRange((IEnumerable<PointList>)this.MergeStrokes(current));
+                list.AddRange(this.MergeStrokes(current));
                 // This lets the UI process messages between groups while long merges run.
                 ThreadHelper.DoEvents();
             }
@@ -446,7 +446,7 @@ namespace Geometry
                     // with the next item is not added twice; items with zero or several strokes
                     // add nothing.
                     last = strokes[0];
-                    merged.AddRange((IEnumerable<Point3D>)last.GetRange(0, last.Count - 1));
+                    merged.AddRange(last.GetRange(0, last.Count - 1));
                 }
             }
             if (last != null)
@@ -480,7 +480,7 @@ namespace Geometry
             // n points give n - 1 edges; fewer than two points give an empty contour.
             for (int i = 0; i < points.Count - 1; i++)
             {
-                contour.Add(new ArcEdge(points[i], points[i + 1], (object)null));
+                contour.Add(new ArcEdge(points[i], points[i + 1], null));
             }
             return contour;
         }
@@ -494,11 +494,11 @@ namespace Geometry
                 if (ordered)
                 {
                     List<DrawingItem> sorted = OrderVertices(current);
-                    list.AddRange((IEnumerable<Contour>)this.BuildChains(sorted));
+                    list.AddRange(this.BuildChains(sorted));
                 }
                 else
                 {
-                    list.AddRange((IEnumerable<Contour>)this.BuildChains(current));
+                    list.AddRange(this.BuildChains(current));
                 }
             }
             return list;

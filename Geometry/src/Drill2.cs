@@ -1306,7 +1306,7 @@ namespace Geometry
             do
             {
                 archive.Read();
-                if ((int)archive.NodeType() != 0)
+                if (archive.NodeType() != 0)
                 {
                     continue;
                 }

@@ -81,7 +81,7 @@ namespace Geometry
             copy.contour = contour.Clone();
             // The faces are added by reference, so the copy and the source share the same MeshFace
             // objects.
-            copy.faces.AddRange((IEnumerable<MeshFace>)faces);
+            copy.faces.AddRange(faces);
 
             copy.trimToContour = this.trimToContour;
             copy.diameter = diameter;
@@ -105,7 +105,7 @@ namespace Geometry
             secondaryMesh = other.secondaryMesh.Clone();
 
             this.contour = other.contour.Clone();
-            faces.AddRange((IEnumerable<MeshFace>)other.faces);
+            faces.AddRange(other.faces);
             this.trimToContour = other.trimToContour;
             diameter = other.diameter;
             depth = other.depth;

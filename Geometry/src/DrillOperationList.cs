@@ -1159,7 +1159,7 @@ namespace Geometry
                 this.dwellTime = ((CamOperation) tool).Diameter;
                 this.feedRate = ((CamOperation) tool).Clearance;
                 this.useCoolant = ((CamOperation) tool).Thickness;
-                this.toolName = ((CamOperation) tool).Offset;
+                this.toolName = tool.Offset;
                 this.startDepth = tool.get_Offset();
                 this.finalDepth = tool.get_Tolerance();
             }

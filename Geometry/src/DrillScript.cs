@@ -557,7 +557,7 @@ namespace Geometry
 				// spacing truncates to 0, so the division below then yields an infinite gap.
 				if (spacingRatio - (int)spacingRatio > 0.0)
 				{
-					double stepCount = (double)((int)spacingRatio);
+					double stepCount = (int)spacingRatio;
 					holeSpacing = segmentPath.Length() / stepCount;
 				}
 			}

@@ -653,7 +653,7 @@ namespace Geometry
                 // In the PDF the leader lines use a 0.35 mm pen, while the curves use 0.7 mm.
                 ValueEditor.DrawConnector(gfx, pen, this.ToPdfPointFrom3D(startTail, unit, scale), this.ToPdfPointFrom3D(startTip, unit, scale), 379, 271);
                 ValueEditor.DrawConnector(gfx, pen, this.ToPdfPointFrom3D(endTail, unit, scale), this.ToPdfPointFrom3D(endTip, unit, scale), 25, 109);
-                PdfSharp.Drawing.XBrush brush = new PdfSharp.Drawing.XSolidBrush(PdfSharp.Drawing.XColor.FromArgb((int)(FillColor.A), (int)(FillColor.R), (int)(FillColor.G), (int)(FillColor.B)));
+                PdfSharp.Drawing.XBrush brush = new PdfSharp.Drawing.XSolidBrush(PdfSharp.Drawing.XColor.FromArgb(FillColor.A, FillColor.R, FillColor.G, FillColor.B));
                 foreach (PdfSharp.Drawing.XPoint[] polygon in arrowPolygons)
                 {
                     PdfSharp.Drawing.XPoint[] pdfPolygon = new PdfSharp.Drawing.XPoint[polygon.Length];

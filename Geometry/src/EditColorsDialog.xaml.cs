@@ -66,8 +66,8 @@ namespace Geometry
 
     private void LocalizeButtons()
     {
-      this.OkButton.Content = (object) Localizer.Creator.Translate((object) StringDecoder.ResolveString(1017064551));
-      this.CancelButton.Content = (object) Localizer.Creator.Translate((object) StringDecoder.DecodeString6(224054072));
+      this.OkButton.Content = Localizer.Creator.Translate(StringDecoder.ResolveString(1017064551));
+      this.CancelButton.Content = Localizer.Creator.Translate(StringDecoder.DecodeString6(224054072));
     }
 
     private void OnOkClick(object sender, RoutedEventArgs e)
@@ -110,7 +110,7 @@ namespace Geometry
           string message = scriptObject.GetStatusMessage();
           if (message != null && message != StringDecoder.DecryptString2(687115555))
           {
-            this.MessageLabel.Content = (object) message;
+            this.MessageLabel.Content = message;
             this.MessageBorder.Visibility = Visibility.Visible;
             this.UpdateHeight();
           }
@@ -135,7 +135,7 @@ namespace Geometry
       if (name == null)
         return;
       string label = this.localizeNames
-        ? SplineShape.SelectString(Localizer.Creator.Translate((object) name), StringDecoder.DecodeString(540081721), index.ToString(), 185, 197)
+        ? SplineShape.SelectString(Localizer.Creator.Translate(name), StringDecoder.DecodeString(540081721), index.ToString(), 185, 197)
         : name;
       IFileBacked fileBacked = this.items as IFileBacked;
       if (fileBacked != null && fileBacked.IsLinkItem(index))

@@ -105,7 +105,7 @@ namespace Geometry
                     Logger2.Log(logArgs);
                     if (this.Saved != null)
                     {
-                        this.Saved((object)this, EventArgs.Empty);
+                        this.Saved(this, EventArgs.Empty);
                     }
                 }
                 catch
@@ -152,7 +152,7 @@ namespace Geometry
                     Logger2.Log(logArgs);
                     if (this.SavedAs != null)
                     {
-                        this.SavedAs((object)this, EventArgs.Empty);
+                        this.SavedAs(this, EventArgs.Empty);
                     }
                 }
             }
@@ -202,7 +202,7 @@ namespace Geometry
                     Logger2.Log(logArgs);
                     if (this.Opened != null)
                     {
-                        this.Opened((object)this, EventArgs.Empty);
+                        this.Opened(this, EventArgs.Empty);
                     }
                 }
             }

@@ -211,7 +211,7 @@ namespace Geometry
 				ElementEventHandler value = (ElementEventHandler)DelegateCombiner.Combine(previous, handler, 638, 514);
 				current = Interlocked.CompareExchange(ref itemAdded, value, previous);
 			}
-			while ((object)current != (object)previous);
+			while (current != (object)previous);
 		}
 
 		/// <summary>
@@ -228,7 +228,7 @@ namespace Geometry
 				ElementEventHandler value = (ElementEventHandler)DelegateRemover.Remove(previous, handler, 133, 167);
 				current = Interlocked.CompareExchange(ref itemAdded, value, previous);
 			}
-			while ((object)current != (object)previous);
+			while (current != (object)previous);
 		}
 
 		public void AddChangedHandler(ElementEventHandler handler)
@@ -241,7 +241,7 @@ namespace Geometry
 				ElementEventHandler value = (ElementEventHandler)DelegateCombiner.Combine(previous, handler, 94, 34);
 				current = Interlocked.CompareExchange(ref changed, value, previous);
 			}
-			while ((object)current != (object)previous);
+			while (current != (object)previous);
 		}
 
 		public void RemoveChangedHandler(ElementEventHandler handler)
@@ -254,7 +254,7 @@ namespace Geometry
 				ElementEventHandler value = (ElementEventHandler)DelegateRemover.Remove(previous, handler, 1002, 968);
 				current = Interlocked.CompareExchange(ref changed, value, previous);
 			}
-			while ((object)current != (object)previous);
+			while (current != (object)previous);
 		}
 
 		/// <summary>
@@ -271,7 +271,7 @@ namespace Geometry
 				ElementEventHandler value = (ElementEventHandler)DelegateCombiner.Combine(previous, handler, 452, 440);
 				current = Interlocked.CompareExchange(ref itemRemoved, value, previous);
 			}
-			while ((object)current != (object)previous);
+			while (current != (object)previous);
 		}
 
 		public void RemoveItemRemovedHandler(ElementEventHandler handler)
@@ -284,7 +284,7 @@ namespace Geometry
 				ElementEventHandler value = (ElementEventHandler)DelegateRemover.Remove(previous, handler, 246, 212);
 				current = Interlocked.CompareExchange(ref itemRemoved, value, previous);
 			}
-			while ((object)current != (object)previous);
+			while (current != (object)previous);
 		}
 
 		/// <summary>

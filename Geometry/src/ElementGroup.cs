@@ -870,7 +870,7 @@ namespace Geometry
 		/// </summary>
 		private void ApplySection(Section2 section)
 		{
-			if ((object)section != anchor) {
+			if (section != anchor) {
 				if (section == null) {
 					foreach (Shape2 figure in this) {
 						figure.Interpolation(null);

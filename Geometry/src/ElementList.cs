@@ -177,7 +177,7 @@ namespace Geometry
 				ItemsChangedHandler combined = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 713, 708);
 				eventHandler = Interlocked.CompareExchange(ref itemAdded, combined, eventHandler2);
 			}
-			while ((object)eventHandler != (object)eventHandler2);
+			while (eventHandler != (object)eventHandler2);
 		}
 
 		public void RemoveItemAddedHandler(ItemsChangedHandler value)
@@ -190,7 +190,7 @@ namespace Geometry
 				ItemsChangedHandler remaining = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 21, 23);
 				eventHandler = Interlocked.CompareExchange(ref itemAdded, remaining, eventHandler2);
 			}
-			while ((object)eventHandler != (object)eventHandler2);
+			while (eventHandler != (object)eventHandler2);
 		}
 
 		public void AddItemCreatedHandler(ItemsChangedHandler value)
@@ -203,7 +203,7 @@ namespace Geometry
 				ItemsChangedHandler combined = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 304, 317);
 				eventHandler = Interlocked.CompareExchange(ref itemCreated, combined, eventHandler2);
 			}
-			while ((object)eventHandler != (object)eventHandler2);
+			while (eventHandler != (object)eventHandler2);
 		}
 
 		public void RemoveItemCreatedHandler(ItemsChangedHandler value)
@@ -216,7 +216,7 @@ namespace Geometry
 				ItemsChangedHandler remaining = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 614, 612);
 				eventHandler = Interlocked.CompareExchange(ref itemCreated, remaining, eventHandler2);
 			}
-			while ((object)eventHandler != (object)eventHandler2);
+			while (eventHandler != (object)eventHandler2);
 		}
 
 		public void AddItemRemovedHandler(ItemsChangedHandler value)
@@ -229,7 +229,7 @@ namespace Geometry
 				ItemsChangedHandler combined = (ItemsChangedHandler)SlideGroup.CombineDelegates(eventHandler2, value, 714, 711);
 				eventHandler = Interlocked.CompareExchange(ref itemRemoved, combined, eventHandler2);
 			}
-			while ((object)eventHandler != (object)eventHandler2);
+			while (eventHandler != (object)eventHandler2);
 		}
 
 		public void RemoveItemRemovedHandler(ItemsChangedHandler value)
@@ -242,7 +242,7 @@ namespace Geometry
 				ItemsChangedHandler remaining = (ItemsChangedHandler)XPointComparer.RemoveDelegate(eventHandler2, value, 415, 413);
 				eventHandler = Interlocked.CompareExchange(ref itemRemoved, remaining, eventHandler2);
 			}
-			while ((object)eventHandler != (object)eventHandler2);
+			while (eventHandler != (object)eventHandler2);
 		}
 
 		/// <summary>

@@ -193,7 +193,7 @@ namespace Geometry {
 						}
 						// Once inside a group, a comment line is kept as an Entry with null Key
 						// and Value, so Entry.ToString returns null for it and Save drops it.
-						currentGroup.Add(new Entry((string)null, (string)null, trimmedLine));
+						currentGroup.Add(new Entry(null, null, trimmedLine));
 						continue;
 					}
 					if (trimmedLine.StartsWith(StringDecoder.DecodeText(1401822840)))

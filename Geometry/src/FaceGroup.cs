@@ -346,7 +346,7 @@ namespace Geometry
                                 {
                                         Point3D[] crossPoints = pip.Intersect(pt, vec, VectorMath.GetRayLength(vec), true);
                                         if (crossPoints != null && crossPoints.Length > 1)
-                                                vecArray.Add(new ArcEdge(crossPoints[0], crossPoints[1], (object)null));
+                                                vecArray.Add(new ArcEdge(crossPoints[0], crossPoints[1], null));
                                 }
                         }
 

@@ -196,10 +196,10 @@ namespace Geometry
 
 		public Facet(Vector3 a, Vector3 b, Vector3 c, Vector3 reference)
 		{
-			this.vertexA = new Point3D((double)a.X, (double)a.Y, (double)a.Z);
-			this.vertexB = new Point3D((double)b.X, (double)b.Y, (double)b.Z);
-			this.vertexC = new Point3D((double)c.X, (double)c.Y, (double)c.Z);
-			this.reference = new Point3D((double)reference.X, (double)reference.Y, (double)reference.Z);
+			this.vertexA = new Point3D(a.X, a.Y, a.Z);
+			this.vertexB = new Point3D(b.X, b.Y, b.Z);
+			this.vertexC = new Point3D(c.X, c.Y, c.Z);
+			this.reference = new Point3D(reference.X, reference.Y, reference.Z);
 			this.normal = Point3DExtensions.ToVector(this.reference);
 			this.bounds3D = Rect3D.Empty;
 			this.bounds2D = Rect.Empty;

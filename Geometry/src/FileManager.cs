@@ -27,7 +27,7 @@ namespace Geometry
 				b = a;
 				c = (EventHandler)DelegateCombiner.Combine(b, handler, 557, 593);
 				a = Interlocked.CompareExchange<EventHandler>(ref changed, c, b);
-				if((object)a == (object)b)
+				if(a == (object)b)
 				{
 					break;
 				}
@@ -43,7 +43,7 @@ namespace Geometry
 				b = a;
 				c = (ItemHandler)DelegateCombiner.Combine(b, handler, 813, 849);
 				a = Interlocked.CompareExchange<ItemHandler>(ref itemChanged, c, b);
-				if((object)a == (object)b)
+				if(a == (object)b)
 				{
 					break;
 				}
@@ -59,7 +59,7 @@ namespace Geometry
 				b = a;
 				c = (ItemHandler)DelegateCombiner.Combine(b, handler, 175, 211);
 				a = Interlocked.CompareExchange<ItemHandler>(ref itemAdded, c, b);
-				if((object)a == (object)b)
+				if(a == (object)b)
 				{
 					break;
 				}
@@ -82,7 +82,7 @@ namespace Geometry
 		public void SetCurrent(DocumentFolder node)
 		{
 			// Compares references, so setting the same node again raises no change event.
-			if((object)this.current != (object)node)
+			if(this.current != node)
 			{
 				this.current = node;
 				if(changed != null)
@@ -230,7 +230,7 @@ namespace Geometry
 			a.LoadFromFile(path);
 			// With a folder selected the import merges into it; at the root it becomes a new
 			// top-level folder.
-			if((object)this.GetCurrent() != (object)this.GetRoot())
+			if(this.GetCurrent() != this.GetRoot())
 			{
 				this.MergeFolder(this.GetCurrent(), a);
 			}

@@ -174,7 +174,7 @@ namespace Geometry
         private void BrowseButton_Click(object sender, RoutedEventArgs e)
         {
             dialog = new System.Windows.Forms.FolderBrowserDialog();
-            dialog.Description = DocumentManager.Catalog.GetString((object)StringDecoder.DecodeString4(978986567));
+            dialog.Description = DocumentManager.Catalog.GetString(StringDecoder.DecodeString4(978986567));
             // Seeds the browser with the typed text so the dialog opens near the current folder.
             dialog.SelectedPath = this.textBox.Text;
             // Any result other than OK, including cancel, leaves the value untouched.

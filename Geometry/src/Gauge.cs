@@ -259,19 +259,19 @@ namespace Geometry
 			switch (index)
 			{
 				case 0:
-					return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecryptString(1890623802)), StringDecoder.DecryptString(1890623613), StringDecoder.DecodeString6(224053970), 577, 573);
+					return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecryptString(1890623802)), StringDecoder.DecryptString(1890623613), StringDecoder.DecodeString6(224053970), 577, 573);
 				case 1:
-					return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecodeString2(1906433016)), StringDecoder.DecodeString2(1906432585), StringDecoder.Decrypt(957506442), 519, 635);
+					return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString2(1906433016)), StringDecoder.DecodeString2(1906432585), StringDecoder.Decrypt(957506442), 519, 635);
 				case 2:
-					return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecodeString5(1434660824)), StringDecoder.DecodeString5(1434660485), StringDecoder.DecodeString4(1467999016), 58, 70);
+					return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString5(1434660824)), StringDecoder.DecodeString5(1434660485), StringDecoder.DecodeString4(1467999016), 58, 70);
 				case 3:
-					return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecodeString3(1540053069)), StringDecoder.DecodeString3(1540053258), StringDecoder.DecryptString2(687115395), 483, 415);
+					return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString3(1540053069)), StringDecoder.DecodeString3(1540053258), StringDecoder.DecryptString2(687115395), 483, 415);
 				case 4:
-					return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecodeString(540081770)), StringDecoder.DecodeString(540081963), StringDecoder.ResolveString(1017064753), 660, 744);
+					return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString(540081770)), StringDecoder.DecodeString(540081963), StringDecoder.ResolveString(1017064753), 660, 744);
 				case 5:
-					return Localizer.Creator.GetString((object)StringDecoder.DecodeString6(224053841)).Replace(StringDecoder.DecodeString6(224054023), StringDecoder.DecryptString(1890623935));
+					return Localizer.Creator.GetString(StringDecoder.DecodeString6(224053841)).Replace(StringDecoder.DecodeString6(224054023), StringDecoder.DecryptString(1890623935));
 				case 6:
-					return Localizer.Creator.GetString((object)StringDecoder.Decrypt(957506437));
+					return Localizer.Creator.GetString(StringDecoder.Decrypt(957506437));
 				default:
 					return StringDecoder.DecodeString4(1467998781);
 			}

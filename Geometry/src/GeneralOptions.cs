@@ -17,10 +17,10 @@ namespace Geometry
 			this.SetValue(StringDecoder.DecryptString2(920046781), instance.GetDoubleOrDefault(StringDecoder.DecodeText(1401822735), 0.1));
 			this.SetValue(StringDecoder.DecodeText(1401822947), instance.GetDoubleOrDefault(StringDecoder.DecryptString3(871140101), 0.004));
 			this.SetValue(StringDecoder.DecryptString3(871139873), instance.GetBoolOrDefault(StringDecoder.DecodeString(1390533569), true));
-			this.SetValue(StringDecoder.DecryptString2(920046780), instance.GetStringOrDefault(StringDecoder.DecodeText(1401823229), (object)StringDecoder.DecodeString2(417595552)));
+			this.SetValue(StringDecoder.DecryptString2(920046780), instance.GetStringOrDefault(StringDecoder.DecodeText(1401823229), StringDecoder.DecodeString2(417595552)));
 			// The default path is built from the application base path, so it depends on where the
 			// program runs from.
-			this.SetValue(StringDecoder.ResolveCachedString(1265196567), instance.GetStringOrDefault(StringDecoder.DecodeString3(1596659557), (object)PageEnumerator.JoinText(AppPaths.GetBasePath(), StringDecoder.DecodeString3(1596659558), 192, 200)));
+			this.SetValue(StringDecoder.ResolveCachedString(1265196567), instance.GetStringOrDefault(StringDecoder.DecodeString3(1596659557), PageEnumerator.JoinText(AppPaths.GetBasePath(), StringDecoder.DecodeString3(1596659558), 192, 200)));
 			this.SetValue(StringDecoder.DecryptString(428062985), instance.GetDoubleOrDefault(StringDecoder.DecryptString2(920046783), 5.0));
 			this.SetValue(StringDecoder.DecryptString2(920047087), instance.GetBoolOrDefault(StringDecoder.DecodeText(1401823230), true));
 			this.SetValue(StringDecoder.DecodeString(1390533568), instance.GetBoolOrDefault(StringDecoder.DecryptString(428062990), true));

@@ -13,7 +13,7 @@ namespace Geometry
 		void OnSetToleranceClick(object sender, RoutedEventArgs e) {
 InputDialog2 dialog = new InputDialog2();
 PageCache.SetWindowTitle(dialog,ValueConverter.ToText(SpriteRenderer.GetHeaderContent(redoMenuItem,745,719), 901, 985), 633, 557);
-dialog.SetPromptText(Localizer.ResourceLookup.Get((object)StringDecoder.DecryptString(65597044)));
+dialog.SetPromptText(Localizer.ResourceLookup.Get(StringDecoder.DecryptString(65597044)));
 double tolerance = FontFactory.Api.GetDouble(StringDecoder.DecryptString(65597045),0.0001);
 // BeginUpdate is opened before the dialog and EndUpdate is reached whether or not the user
 // confirms, so the pair stays balanced on cancel.
@@ -25,7 +25,7 @@ if (dialog.ShowDialog()??false) {
 tolerance = MeshBuilder.AbsoluteValue(ValueConverter2.ToDouble(dialog.GetInputText(),tolerance),448,474);
 // The value is saved before it is applied, so the next opening of this dialog shows it even when
 // nothing is selected.
-FontFactory.Api.SetValue(StringDecoder.DecryptString(65597045),(object)tolerance);
+FontFactory.Api.SetValue(StringDecoder.DecryptString(65597045), tolerance);
 // With a selection only the selected items are sorted within the tolerance; with none every
 // group is, so the two paths never both run.
 if (drawing.GetSelection().Count>0) drawing.SortWithinTolerance(drawing.GetSelection(),tolerance,false);
@@ -153,7 +153,7 @@ model.Translate2(style.HorizontalOffset, style.VerticalOffset, style.LineSpacing
 		}
 		void OnAddFrontFaceClick(object sender, RoutedEventArgs e) {
 InputDialog2 dialog = new InputDialog2();
-dialog.SetPromptText(Localizer.ResourceLookup.Get((object)StringDecoder.DecodeString(1266591384)));
+dialog.SetPromptText(Localizer.ResourceLookup.Get(StringDecoder.DecodeString(1266591384)));
 dialog.SetInputText(StringDecoder.ResolveString2(2082974052));
 if (dialog.ShowDialog()??false) {
 // The face is added between BeginUpdate and EndUpdate, which run only after the user confirms.
@@ -166,7 +166,7 @@ AppPaths.EndUpdate(false);
 		}
 		void OnAddRightFaceClick(object sender, RoutedEventArgs e) {
 InputDialog2 dialog = new InputDialog2();
-dialog.SetPromptText(Localizer.ResourceLookup.Get((object)StringDecoder.DecodeString4(877434257)));
+dialog.SetPromptText(Localizer.ResourceLookup.Get(StringDecoder.DecodeString4(877434257)));
 dialog.SetInputText(StringDecoder.DecodeString5(1122166332));
 if (dialog.ShowDialog()??false) {
 AppPaths.BeginUpdate(false);
@@ -176,7 +176,7 @@ AppPaths.EndUpdate(false);
 		}
 		void OnAddTopFaceClick(object sender, RoutedEventArgs e) {
 InputDialog2 dialog = new InputDialog2();
-dialog.SetPromptText(Localizer.ResourceLookup.Get((object)StringDecoder.Decode(1825513772)));
+dialog.SetPromptText(Localizer.ResourceLookup.Get(StringDecoder.Decode(1825513772)));
 dialog.SetInputText(StringDecoder.ResolveString(1296867205));
 if (dialog.ShowDialog()??false) {
 AppPaths.BeginUpdate(false);

@@ -110,9 +110,9 @@ namespace Geometry
             Gdi.SelectObject(hdc, this.hFont);
             // First call with zero size and a null buffer returns the byte count needed for the
             // native outline.
-            int bufferSize = (int)Gdi.GetGlyphOutlineW(hdc, (uint)character, GGO_NATIVE, out metrics, 0, IntPtr.Zero, ref matrix);
+            int bufferSize = (int)Gdi.GetGlyphOutlineW(hdc, character, GGO_NATIVE, out metrics, 0, IntPtr.Zero, ref matrix);
             IntPtr buffer = Marshal.AllocHGlobal(bufferSize);
-            Gdi.GetGlyphOutlineW(hdc, (uint)character, GGO_NATIVE, out metrics, (uint)bufferSize, buffer, ref matrix);
+            Gdi.GetGlyphOutlineW(hdc, character, GGO_NATIVE, out metrics, (uint)bufferSize, buffer, ref matrix);
             glyph = new PathGeometry(this.hdc,
                 character, metrics.gmBlackBoxX, metrics.gmBlackBoxY, 
                 new System.Windows.Point(metrics.gmptGlyphOrigin.x, metrics.gmptGlyphOrigin.y),
@@ -121,7 +121,7 @@ namespace Geometry
             int offset = 0;
             int size = Marshal.SizeOf(typeof(GPOINT));
             GPOINT[] points = new GPOINT[pointCount];
-            for (int i = 0; i < (long)pointCount; i++)
+            for (int i = 0; i < pointCount; i++)
             {
                 points[i] = (GPOINT)Marshal.PtrToStructure(new IntPtr((coordinates.ToInt64() + offset)),
                     typeof(GPOINT));

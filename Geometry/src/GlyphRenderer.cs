@@ -83,7 +83,7 @@ namespace Geometry
             this.thickness = thickness;
             this.color = color;
             this.kind = this.source.GetKind();
-            this.extent = new Point((double)path.GetWidth(), (double)path.GetHeight());
+            this.extent = new Point(path.GetWidth(), path.GetHeight());
             this.origin = new Point(path.GetOrigin().X, path.GetOrigin().Y);
             this.angle = path.GetAngle();
             this.level = path.GetLevel();

@@ -761,7 +761,7 @@ namespace Geometry {
 				case 5:
 					return this.size;
 				case 6:
-					return this.alternateMode ? (object)this.flipped : this.angle;
+					return this.alternateMode ? this.flipped : this.angle;
 			}
 
 			return base.GetParam(index);

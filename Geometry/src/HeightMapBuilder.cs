@@ -29,7 +29,7 @@ namespace Geometry
             {
                 // The sender is the current count, not this builder. The percentage is truncated,
                 // and the last column reports less than 100.
-                this.ProgressChanged(current, new ProgressChangedEventArgs((int) ((((double) current) / total) * 100.0), null));
+                this.ProgressChanged(current, new ProgressChangedEventArgs((int) ((current / total) * 100.0), null));
             }
         }
 
@@ -37,7 +37,7 @@ namespace Geometry
         {
             if (this.SliceProgressChanged != null)
             {
-                this.SliceProgressChanged(current, new ProgressChangedEventArgs((int) ((((double) current) / total) * 100.0), null));
+                this.SliceProgressChanged(current, new ProgressChangedEventArgs((int) ((current / total) * 100.0), null));
             }
         }
 
@@ -45,7 +45,7 @@ namespace Geometry
         {
             if (this.ScanProgressChanged != null)
             {
-                this.ScanProgressChanged(current, new ProgressChangedEventArgs((int) ((((double) current) / total) * 100.0), null));
+                this.ScanProgressChanged(current, new ProgressChangedEventArgs((int) ((current / total) * 100.0), null));
             }
         }
 
@@ -141,8 +141,8 @@ namespace Geometry
             {
                 return this.BuildMeshDirect(baseZ, depth, width, length, resolution);
             }
-            double scaleX = width / ((double) this.bitmap.Width);
-            double scaleY = length / ((double) this.bitmap.Height);
+            double scaleX = width / this.bitmap.Width;
+            double scaleY = length / this.bitmap.Height;
             // This maps the grey range min..max onto 0..depth above baseZ. With min 20, max 220
             // and depth 10, scaleZ is 0.05, so grey 120 sits at baseZ + 5.
             double scaleZ = depth / (this.maxValue - this.minValue);
@@ -203,8 +203,8 @@ namespace Geometry
         private List<MeshFace> BuildMeshDirect(double baseZ, double depth, double width, double length, double resolution)
         {
             List<MeshFace> list = new List<MeshFace>();
-            double scaleX = width / ((double) this.bitmap.Width);
-            double scaleY = length / ((double) this.bitmap.Height);
+            double scaleX = width / this.bitmap.Width;
+            double scaleY = length / this.bitmap.Height;
             double scaleZ = depth / (this.maxValue - this.minValue);
             this.stepX = resolution / scaleX;
             this.stepY = resolution / scaleY;
@@ -246,7 +246,7 @@ namespace Geometry
                     count++;
                 }
             }
-            return (int) (sum / ((double) count));
+            return (int) (sum / count);
         }
 
         internal static int AddItem(System.Windows.Controls.ItemCollection items, object item, int key1, int key2)

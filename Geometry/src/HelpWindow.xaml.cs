@@ -207,7 +207,7 @@ namespace Geometry {
                 // Every node first gets this weight, so the node emphasised before loses its
                 // emphasis. Only the node bound to the current item gets the other weight.
                 System.Windows.FontWeight weight = PathExtensions.ResolveFontWeight(38, 61);
-                if ((CastHelper.GetItemData(item, 610, 590) == ((object)(this.activeNode.GetCurrentItem())))) {
+                if ((CastHelper.GetItemData(item, 610, 590) == this.activeNode.GetCurrentItem())) {
                     weight = CompositeTrajectory.SelectFontWeight(785, 873);
                 }
                 System.Windows.Controls.TextBlock header = ((System.Windows.Controls.TextBlock)(ElementFinder.FindChildren(((System.Windows.FrameworkElement)(item.Header)), typeof(System.Windows.Controls.TextBlock))[0]));

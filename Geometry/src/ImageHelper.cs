@@ -13,82 +13,82 @@ namespace Geometry
 	{
 		public static byte ImageByte01()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte02()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte03()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte04()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte05()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte06()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte07()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte08()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte09()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte10()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte11()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte12()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte13()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte14()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte15()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte ImageByte16()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		/// <summary>
@@ -108,7 +108,7 @@ namespace Geometry
 			a[6] = ImageByte07();
 			a[7] = ImageByte08();
 			
-			return (byte[])a;
+			return a;
 		}
 		
 		/// <summary>
@@ -128,7 +128,7 @@ namespace Geometry
 			a[6] = ImageByte15();
 			a[7] = ImageByte16();
 			
-			return (byte[])a;
+			return a;
 		}
 		
 		/// <summary>

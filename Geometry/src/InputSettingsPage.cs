@@ -158,7 +158,7 @@ namespace Geometry {
                     // it shows as the selected entry.
                     string[] w = CurveIntersector.GetEnumNames(ColorTextBox.ResolveType(typeof(Key).TypeHandle, 399, 471), 155, 187);
                     string[] r = new string[w.Length + 1];
-                    r[0] = ChangeNotifyingCollection.ItemToString((object)settings.PrimaryKey, 372, 270);
+                    r[0] = ChangeNotifyingCollection.ItemToString(settings.PrimaryKey, 372, 270);
                     for (int p = 0; p < w.Length; p++)
                         r[p + 1] = w[p];
                     return r;
@@ -166,7 +166,7 @@ namespace Geometry {
                 case 14: {
                     string[] w = CurveIntersector.GetEnumNames(ColorTextBox.ResolveType(typeof(Key).TypeHandle, 371, 299), 576, 608);
                     string[] r = new string[w.Length + 1];
-                    r[0] = ChangeNotifyingCollection.ItemToString((object)settings.SecondaryKey, 63, 69);
+                    r[0] = ChangeNotifyingCollection.ItemToString(settings.SecondaryKey, 63, 69);
                     for (int p = 0; p < w.Length; p++)
                         r[p + 1] = w[p];
                     return r;

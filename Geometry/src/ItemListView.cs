@@ -222,7 +222,7 @@ namespace Geometry
 
         public virtual string GetName(int index)
         {
-            return SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetText((object)StringDecoder.ResolveString(1296866995)), StringDecoder.ResolveString(1296866841), (index + 1).ToString(), 798, 770);
+            return SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetText(StringDecoder.ResolveString(1296866995)), StringDecoder.ResolveString(1296866841), (index + 1).ToString(), 798, 770);
         }
 
         public virtual int GetCount()
@@ -302,7 +302,7 @@ namespace Geometry
 
         public virtual string GetName(int index)
         {
-            return SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetText((object)StringDecoder.ResolveString(1296866995)), StringDecoder.ResolveString(1296866841), (index + 1).ToString(), 971, 983);
+            return SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetText(StringDecoder.ResolveString(1296866995)), StringDecoder.ResolveString(1296866841), (index + 1).ToString(), 971, 983);
         }
 
         public virtual int GetCount()

@@ -188,7 +188,7 @@ namespace Geometry
             }
 
             // Paths are traced against every shape in all groups, not only the given segments.
-            List<Shape2> tmpList = Shape2.Flatten((List<ElementGroup>)Groups());
+            List<Shape2> tmpList = Shape2.Flatten(Groups());
             List<Shape2> actList = new List<Shape2>(), nextList;
             while (remList.Count > 0)
             {

@@ -64,12 +64,12 @@ namespace Geometry
             list.Add(item4);
             // The first set sits at one step, so the remaining count - 1 copies are turned by step
             // * (i + 1). A fractional count still runs the loop while i < count - 1.
-            for (int i = 0; (double)i < count - 1.0; i++)
+            for (int i = 0; i < count - 1.0; i++)
             {
-                Shape2 item5 = this.AddPolygon(PointMath.Rotate(point3D, angle + (double)i * angle, point3D4), PointMath.Rotate(point3D, angle + (double)i * angle, point3D6), PointMath.Rotate(point3D, angle + (double)i * angle, point3D), false);
-                Shape2 item6 = this.AddPolygon(PointMath.Rotate(point3D, angle + (double)i * angle, point3D5), PointMath.Rotate(point3D, angle + (double)i * angle, point3D7), PointMath.Rotate(point3D, angle + (double)i * angle, point3D), false);
-                Shape2 item7 = this.AddLineBetween(PointMath.Rotate(point3D, angle + (double)i * angle, point3D4), PointMath.Rotate(point3D, angle + (double)i * angle, point3D5));
-                Shape2 item8 = this.AddLineBetween(PointMath.Rotate(point3D, angle + (double)i * angle, point3D6), PointMath.Rotate(point3D, angle + (double)i * angle, point3D7));
+                Shape2 item5 = this.AddPolygon(PointMath.Rotate(point3D, angle + i * angle, point3D4), PointMath.Rotate(point3D, angle + i * angle, point3D6), PointMath.Rotate(point3D, angle + i * angle, point3D), false);
+                Shape2 item6 = this.AddPolygon(PointMath.Rotate(point3D, angle + i * angle, point3D5), PointMath.Rotate(point3D, angle + i * angle, point3D7), PointMath.Rotate(point3D, angle + i * angle, point3D), false);
+                Shape2 item7 = this.AddLineBetween(PointMath.Rotate(point3D, angle + i * angle, point3D4), PointMath.Rotate(point3D, angle + i * angle, point3D5));
+                Shape2 item8 = this.AddLineBetween(PointMath.Rotate(point3D, angle + i * angle, point3D6), PointMath.Rotate(point3D, angle + i * angle, point3D7));
                 list.Add(item5);
                 list.Add(item6);
                 list.Add(item7);
@@ -134,7 +134,7 @@ namespace Geometry
                 }
             }
             list.Add(point3D8);
-            double pitch = (double)Math.PI * toothModule;
+            double pitch = Math.PI * toothModule;
             List<Point3D> toothCopies = new List<Point3D>();
             // Copies are taken from the single-tooth list before the copies are appended, so each
             // copy is shifted only once.
@@ -143,7 +143,7 @@ namespace Geometry
                 foreach (Point3D item in list)
                 {
                     Point3D point = item;
-                    toothCopies.Add(new Point3D(CoordinateReader.ReadPointX(ref point, 27, 124) + (double)i * pitch, MainWindow.ReadPointY(ref point, 48, 30), 0.0));
+                    toothCopies.Add(new Point3D(CoordinateReader.ReadPointX(ref point, 27, 124) + i * pitch, MainWindow.ReadPointY(ref point, 48, 30), 0.0));
                 }
             }
             list.AddRange(toothCopies);

@@ -62,7 +62,7 @@ namespace Geometry
             Point3D start = Points.First();
             // Half-extent (HandleCount + 2) / zoom plus 1. With zoom 2 that gives 3 + 1, so the
             // bounds are an 8-unit square.
-            double size = (double)(LineAdorner.HandleCount() + 2) / (double)Context.Device().Camera().Zoom();
+            double size = (LineAdorner.HandleCount() + 2) / (double)Context.Device().Camera().Zoom();
             Bounds = new System.Windows.Rect(CoordinateReader.ReadPointX(ref start, 866, 773) - size - 1.0, (double)MainWindow.ReadPointY(ref start, 828, 786) - size - 1.0, 2.0 * size + 2.0, 2.0 * size + 2.0);
             // Negated and in degrees to match the Rotate call in OnUpdated.
             this.angle = CurveMath.ToDegrees(-PointMath.GetAngle(Points.First(), Points.Last()));

@@ -81,7 +81,7 @@ namespace Geometry
             // name passed in by the caller is kept.
             if (ArcSegment.StringsEqual(this.Label, StringDecoder.DecodeString4(1467998781), 785, 867))
             {
-                this.Label = ((Localizer.Creator.GetString(((object)(StringDecoder.DecodeString6(224053868)))) + StringDecoder.DecodeString6(224054225)) 
+                this.Label = ((Localizer.Creator.GetString(StringDecoder.DecodeString6(224053868)) + StringDecoder.DecodeString6(224054225)) 
                             + ModelBase.NextId().ToString());
             }
         }
@@ -465,7 +465,7 @@ namespace Geometry
             do
             {
                 record.Read();
-                if (((int)(record.GetNodeType()) == 0))
+                if ((record.GetNodeType() == 0))
                 {
                     string name;
                     if (((name = record.GetName()) != null)
