@@ -25,7 +25,7 @@ namespace Geometry
 			string heightText = StringDecoder.DecodeString4(877434034);
 			// Size is shown only when the canvas controller is enabled and at least one item is
 			// selected; otherwise the width and height keep their default texts.
-			if (layout != null && (layout.GetController() as CanvasController).IsEnabled && layout.GetSelection().Count > 0)
+			if (layout != null && layout.GetController().IsEnabled && layout.GetSelection().Count > 0)
 			{
 				// Width and height come from the combined bounds of the whole selection, not from
 				// any single item.
@@ -96,10 +96,10 @@ namespace Geometry
 				// Reference comparison with the sender keeps only the clicked toggle checked;
 				// DecimalToggle and toggleC4 sit outside overlayElements and are handled
 				// separately below.
-				toggle.IsChecked = ((object)toggle == sender);
+				toggle.IsChecked = (toggle == sender);
 			}
-			DecimalToggle.IsChecked = ((object)DecimalToggle == sender);
-			toggleC4.IsChecked = ((object)toggleC4 == sender);
+			DecimalToggle.IsChecked = (DecimalToggle == sender);
+			toggleC4.IsChecked = (toggleC4 == sender);
 			UpdateButtonStates();
 			// Only the first matching branch runs; a sender matching none of them still gets the
 			// group reset above.
@@ -348,7 +348,7 @@ namespace Geometry
 				suppressEvents = false;
 				foreach (ToggleButton toggle in overlayElements)
 				{
-					toggle.IsChecked = ((object)toggle == autoScaleToggle);
+					toggle.IsChecked = (toggle == autoScaleToggle);
 				}
 			}
 		}

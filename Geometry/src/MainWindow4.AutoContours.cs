@@ -63,7 +63,7 @@ namespace Geometry
         private void RebuildTree(List<Shape2> shapes)
         {
             this.activeDocument.ClearGroups();
-            this.activeDocument.CreateGroup(Localizer.ResourceLookup.GetString((object)StringDecoder.Decode(1825513693)));
+            this.activeDocument.CreateGroup(Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513693)));
 
             List<List<Shape2>> related = new List<List<Shape2>>();
             // Each pass takes the first shape and lets SplitPath gather the shapes related to it
@@ -132,7 +132,7 @@ namespace Geometry
             }
             if (this.documentManager != null)
             {
-                Title = Title + StringDecoder.ResolveString2(2082973993) + this.documentManager.GetString((object)StringDecoder.DecodeString5(1122166335));
+                Title = Title + StringDecoder.ResolveString2(2082973993) + this.documentManager.GetString(StringDecoder.DecodeString5(1122166335));
             }
         }
 

@@ -13,7 +13,7 @@ namespace Geometry
 			DrillOperationList operations = (DrillOperationList)sender;
 			// This compares references, so the selection is refreshed only when the list that
 			// raised the event is the current item.
-			if ((object)this.currentItem == operations)
+			if (this.currentItem == operations)
 				this.SelectItem(sender);
 			this.UpdateMillPlasmaState();
 			foreach (TreeViewItem item in this.errorPanel.TreeItems)

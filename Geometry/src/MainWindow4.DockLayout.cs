@@ -134,7 +134,7 @@ namespace Geometry {
 		void CreateDockContents() {
 			// The language has to be set before any panel is created, because every Title below is
 			// read through documentManager.GetText.
-			this.documentManager.SetLanguage(this.appController.GetValue(StringDecoder.DecodeString5(1122166312), (object)this.languageName));
+			this.documentManager.SetLanguage(this.appController.GetValue(StringDecoder.DecodeString5(1122166312), this.languageName));
 			this.dockingManager = new DockingManager();
 			// Row 1 of contentGrid holds the docking area.
 			Grid.SetRow(this.dockingManager, 1);

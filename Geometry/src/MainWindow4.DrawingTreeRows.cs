@@ -23,7 +23,7 @@ namespace Geometry
                     {
                         // The cast to object makes this a reference comparison, so only the very
                         // same shape instance matches.
-                        if (CastHelper.GetItemData((TreeViewItem)groupItem.Items[i], 943, 899) == (object)entity)
+                        if (CastHelper.GetItemData((TreeViewItem)groupItem.Items[i], 943, 899) == entity)
                         {
                             index = i;
                             break;
@@ -67,14 +67,14 @@ namespace Geometry
                 ElementGroup group = shape.Renderer();
                 foreach (TreeViewItem groupItem in this.treeHost.Tree.Items)
                 {
-                    if (CastHelper.GetItemData(groupItem, 66, 110) != (object)group)
+                    if (CastHelper.GetItemData(groupItem, 66, 110) != group)
                     {
                         continue;
                     }
 
                     foreach (TreeViewItem item in groupItem.Items)
                     {
-                        if (CastHelper.GetItemData(item, 607, 627) == (object)shape)
+                        if (CastHelper.GetItemData(item, 607, 627) == shape)
                         {
                             selectedItems.Add(item);
                             break;
@@ -99,7 +99,7 @@ namespace Geometry
             List<ItemNode> nodes = new List<ItemNode>();
             foreach (Shape2 shape in shapes)
             {
-                nodes.Add((ItemNode)shape);
+                nodes.Add(shape);
             }
 
             this.commandRouter2.SetItems(nodes);
@@ -113,7 +113,7 @@ namespace Geometry
         {
             foreach (TreeViewItem item in this.treeHost.Tree.Items)
             {
-                if ((object)(ElementGroup)CastHelper.GetItemData(item, 920, 948) == (object)group)
+                if ((ElementGroup)CastHelper.GetItemData(item, 920, 948) == group)
                 {
                     // The group's row is selected, its properties shown and the group made the
                     // active layer.

@@ -289,7 +289,7 @@ namespace Geometry
                     // pages exist. If this fails, the outer catch only logs it and the window
                     // stays open.
                     this.motionScript = new TORVITRO.Motion.MotionScript(this.LayoutExtensions.GetCommand(0), this.LayoutExtensions);
-                    ((TORVITRO.Script.Script)this.pythonScript).SetVariable(StringDecoder.DecodeString5(1122166340), this.motionScript);
+                    this.pythonScript.SetVariable(StringDecoder.DecodeString5(1122166340), this.motionScript);
                 }
                 catch (Exception ex)
                 {

@@ -17,7 +17,7 @@ namespace Geometry {
             {
                 foreach (ElementGroup group in this.activeDocument.GetGroups())
                 {
-                    shapes.AddRange((IEnumerable<Shape2>)group.ToList());
+                    shapes.AddRange(group.ToList());
                 }
             }
 

@@ -25,9 +25,9 @@ namespace Geometry
                 this.appController.StoreValue(StringDecoder.ResolveString3(1195819777) + startIndex.ToString(), str);
                 startIndex++;
             }
-            this.appController.StoreValue(StringDecoder.DecodeString5(1122166351), (object)this.detailsPanel.CaptionWidth);
+            this.appController.StoreValue(StringDecoder.DecodeString5(1122166351), this.detailsPanel.CaptionWidth);
             this.appController.StoreValue(StringDecoder.ResolveString3(1195819776), this.changeTracker.GetFileName());
-            this.appController.StoreValue(StringDecoder.ResolveString2(2082973955), (object)IsBorderless());
+            this.appController.StoreValue(StringDecoder.ResolveString2(2082973955), IsBorderless());
             this.appController.SaveSettings();
             // The docking layout is saved to a file in the data folder, where the start reads it
             // (OnWindowLoaded), so the panel arrangement returns at the next start.
@@ -41,41 +41,41 @@ namespace Geometry
             List<string> items = new List<string>();
             PageSetupProvider pageSetup = new PageSetupProvider();
             list.Add(pageSetup);
-            items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString(1266591739)));
+            items.Add(this.documentManager.GetTranslation(StringDecoder.DecodeString(1266591739)));
             AlternateItemSet alternate = new AlternateItemSet();
             list.Add(alternate);
-            items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString2(673209737)));
+            items.Add(this.documentManager.GetTranslation(StringDecoder.DecodeString2(673209737)));
             DefaultItemSet defaults = new DefaultItemSet();
             // Page index 14 leaves out the defaults, scene and viewer pages; the same test guards
             // applying them, so a page that was never shown is never read back.
             if (this.pageIndex != 14)
             {
                 list.Add(defaults);
-                items.Add(this.documentManager.GetTranslation((object)StringDecoder.Decode(1825513844)));
+                items.Add(this.documentManager.GetTranslation(StringDecoder.Decode(1825513844)));
             }
             EditorOptions editorOptions = new EditorOptions();
             list.Add(editorOptions);
-            items.Add(this.documentManager.GetTranslation((object)StringDecoder.ResolveString3(1195819778)));
+            items.Add(this.documentManager.GetTranslation(StringDecoder.ResolveString3(1195819778)));
             ReportPage reportPage = new ReportPage();
             // The report page is offered only for page index 16, and its entries are applied under
             // the same condition.
             if (this.pageIndex == 16)
             {
                 list.Add(reportPage);
-                items.Add(this.documentManager.GetTranslation((object)StringDecoder.ResolveString2(2082973954)));
+                items.Add(this.documentManager.GetTranslation(StringDecoder.ResolveString2(2082973954)));
             }
             SceneSettings sceneSettings = new SceneSettings();
             if (this.pageIndex != 14)
             {
                 sceneSettings.SetIndex(this.pageIndex);
                 list.Add(sceneSettings);
-                items.Add(this.documentManager.GetTranslation((object)StringDecoder.ResolveString2(2082973953)));
+                items.Add(this.documentManager.GetTranslation(StringDecoder.ResolveString2(2082973953)));
             }
             ViewerSettings viewerSettings = new ViewerSettings();
             if (this.pageIndex != 14)
             {
                 list.Add(viewerSettings);
-                items.Add(this.documentManager.GetTranslation((object)StringDecoder.DecodeString3(1419167599)));
+                items.Add(this.documentManager.GetTranslation(StringDecoder.DecodeString3(1419167599)));
             }
             SelectionWindow dialog = new SelectionWindow(list, items);
             dialog.Title = ValueConverter.ValueToString(this.aboutItem.Header, 65, 29);
@@ -151,7 +151,7 @@ namespace Geometry
                     }
                 }
             }
-            PointMath.SetFontFamily(this, new FontFamily(this.appController.GetStringSetting(StringDecoder.DecodeString(1266591738), (object)StringDecoder.DecodeString2(673209736))), 700, 683);
+            PointMath.SetFontFamily(this, new FontFamily(this.appController.GetStringSetting(StringDecoder.DecodeString(1266591738), StringDecoder.DecodeString2(673209736))), 700, 683);
             double fontSize = this.appController.GetDoubleSetting(StringDecoder.DecodeString4(877434292), 12d);
             // A stored size of zero or below would make the text unreadable, so it falls back to
             // 12.
@@ -192,7 +192,7 @@ namespace Geometry
             // the new path, the path is switched, and the window closes so the app restarts
             // against the new location; isDirty3 is set before Close so shutdown handling can tell
             // this close apart.
-            string dataPath = this.appController.GetStringSetting(StringDecoder.DecryptString(65596951), (object)AppPaths.CurrentDataFolder());
+            string dataPath = this.appController.GetStringSetting(StringDecoder.DecryptString(65596951), AppPaths.CurrentDataFolder());
             if (dataPath != AppPaths.CurrentDataFolder())
             {
                 // The active document is suspended around the copy and resumed after the path
@@ -201,7 +201,7 @@ namespace Geometry
                 FileHelper.CopyFolder(AppPaths.CurrentDataFolder(), dataPath, true);
                 AppPaths.ChangeDataFolder(dataPath);
                 this.activeDocument.RedrawAll();
-                MessageBox.Show(this.documentManager.GetTranslation((object)StringDecoder.DecodeString3(1419167598)), this.applicationTitle);
+                MessageBox.Show(this.documentManager.GetTranslation(StringDecoder.DecodeString3(1419167598)), this.applicationTitle);
                 this.isDirty3 = true;
                 this.Close();
             }

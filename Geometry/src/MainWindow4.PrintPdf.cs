@@ -86,12 +86,12 @@ namespace Geometry {
                     }
                     catch {
                         ArcShape2.ShowMessage(
-                            this.documentManager.GetText((object)StringDecoder.ResolveString(1296867208)),
+                            this.documentManager.GetText(StringDecoder.ResolveString(1296867208)),
                              this.applicationTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand, 463, 393);
                     }
                     this.Focus();
                 } else {
-                    System.Windows.MessageBox.Show(this.documentManager.GetText((object)StringDecoder.ResolveString3(1195819830)), this.applicationTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                    System.Windows.MessageBox.Show(this.documentManager.GetText(StringDecoder.ResolveString3(1195819830)), this.applicationTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     OpenSettings(null, null);
                 }
             }
@@ -127,12 +127,12 @@ namespace Geometry {
                     }
                     catch {
                         System.Windows.MessageBox.Show(
-                            documentManager.GetText((object)StringDecoder.ResolveString3(1195819833)),
+                            documentManager.GetText(StringDecoder.ResolveString3(1195819833)),
                             applicationTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     }
                 } else {
                     System.Windows.MessageBox.Show(
-                        documentManager.GetText((object)StringDecoder.Decode(1825513760)),
+                        documentManager.GetText(StringDecoder.Decode(1825513760)),
                         applicationTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     OpenSettings(null, null);
                 }

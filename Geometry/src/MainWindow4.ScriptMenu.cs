@@ -194,17 +194,17 @@ namespace Geometry
                 if (PathHelper.GetExtension(_script.Path).ToLower() == StringDecoder.ResolveString2(2082974055))
                 {
                     scriptEditor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition(StringDecoder.ResolveString3(1195819819));
-                    ((ManagedContent)documentContent2).Title = this.documentManager.Translate(StringDecoder.ResolveString2(2082974054)) + StringDecoder.ResolveString2(2082973993) + _script.ModuleName;
+                    documentContent2.Title = this.documentManager.Translate(StringDecoder.ResolveString2(2082974054)) + StringDecoder.ResolveString2(2082973993) + _script.ModuleName;
                 }
                 else
                 {
                     scriptEditor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition(StringDecoder.DecodeString(1266591646));
-                    ((ManagedContent)documentContent2).Title = this.documentManager.Translate(StringDecoder.DecodeString5(1122166352)) + StringDecoder.DecodeString5(1122166381) + _script.ModuleName;
+                    documentContent2.Title = this.documentManager.Translate(StringDecoder.DecodeString5(1122166352)) + StringDecoder.DecodeString5(1122166381) + _script.ModuleName;
                 }
 
                 scriptEditor.ShowLineNumbers = true;
-                ((ManagedContent)documentContent2).Show(this.dockingManager);
-                ((ManagedContent)documentContent2).Activate();
+                documentContent2.Show(this.dockingManager);
+                documentContent2.Activate();
             }
             this.isEditing = false;
         }
@@ -218,12 +218,12 @@ namespace Geometry
             if (PathHelper.GetExtension(this.bookmarks.FilePath).ToLower() == StringDecoder.DecodeString5(1122166321))
             {
                 scriptEditor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition(StringDecoder.DecodeString(1266591645));
-                ((ManagedContent)documentContent2).Title = this.documentManager.Translate(StringDecoder.DecodeString5(1122166322)) + StringDecoder.DecodeString5(1122166381) + PathHelper.GetFileName(this.bookmarks.FilePath);
+                documentContent2.Title = this.documentManager.Translate(StringDecoder.DecodeString5(1122166322)) + StringDecoder.DecodeString5(1122166381) + PathHelper.GetFileName(this.bookmarks.FilePath);
             }
             else
             {
                 scriptEditor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition(StringDecoder.DecodeString(1266591646));
-                ((ManagedContent)documentContent2).Title = this.documentManager.Translate(StringDecoder.DecodeString5(1122166352)) + StringDecoder.DecodeString5(1122166381) + PathHelper.GetFileName(this.bookmarks.FilePath);
+                documentContent2.Title = this.documentManager.Translate(StringDecoder.DecodeString5(1122166352)) + StringDecoder.DecodeString5(1122166381) + PathHelper.GetFileName(this.bookmarks.FilePath);
             }
         }
 

@@ -59,7 +59,7 @@ namespace Geometry
                                     // Every packet after the first is prefixed with the DeviceInfo
                                     // header, with a Signature separator added where the header
                                     // needs one.
-                                    byteList.InsertRange(0, (IEnumerable<byte>)Position3D.EncodeString(this.idleTimer.Encoding(), header, 76, 72));
+                                    byteList.InsertRange(0, Position3D.EncodeString(this.idleTimer.Encoding(), header, 76, 72));
                                 }
                                 // The DeviceSerial trailer is only appended when lines remain
                                 // after the current one, so the final packet goes out without it.
@@ -68,10 +68,10 @@ namespace Geometry
                                     string trailer = this.idleTimer.DeviceSerial();
                                     if (!EventRaiser.StartsWithText(trailer, StringDecoder.ResolveString(1296867313), 117, 17))
                                         trailer = CuboidModel.Concat(this.idleTimer.Signature(), trailer, 5, 110);
-                                    byteList.AddRange((IEnumerable<byte>)Position3D.EncodeString(this.idleTimer.Encoding(), trailer, 244, 240));
+                                    byteList.AddRange(Position3D.EncodeString(this.idleTimer.Encoding(), trailer, 244, 240));
                                 }
                                 buffer = byteList.ToArray();
-                                MessageBoxResult lastResult = RotatingElement.ShowMessage(TextFormatter.ReplaceText(this.documentManager.GetString((object)StringDecoder.ResolveString3(1195819824)), StringDecoder.ResolveString3(1195819672), packetNumber.ToString(), 965, 941), ValueConverter.ToText(SpriteRenderer.GetHeaderContent(this.attributeEditMenuItem, 169, 143), 726, 650), MessageBoxButton.YesNoCancel, 681, 749);
+                                MessageBoxResult lastResult = RotatingElement.ShowMessage(TextFormatter.ReplaceText(this.documentManager.GetString(StringDecoder.ResolveString3(1195819824)), StringDecoder.ResolveString3(1195819672), packetNumber.ToString(), 965, 941), ValueConverter.ToText(SpriteRenderer.GetHeaderContent(this.attributeEditMenuItem, 169, 143), 726, 650), MessageBoxButton.YesNoCancel, 681, 749);
                                 if (lastResult == MessageBoxResult.Yes)
                                 {
                                     this.LogResult(buffer, packetNumber);
@@ -101,17 +101,17 @@ namespace Geometry
                                         header = CuboidModel.Concat(header, this.idleTimer.Signature(), 195, 168);
                                     if (!EventRaiser.StartsWithText(header, StringDecoder.ResolveString(1296867313), 761, 669))
                                         header = CuboidModel.Concat(this.idleTimer.Signature(), header, 451, 424);
-                                    byteList.InsertRange(0, (IEnumerable<byte>)Position3D.EncodeString(this.idleTimer.Encoding(), header, 91, 95));
+                                    byteList.InsertRange(0, Position3D.EncodeString(this.idleTimer.Encoding(), header, 91, 95));
                                 }
                                 if (lineIndex < lines.Length && RouteConnector2.GetTextLength(this.idleTimer.DeviceSerial(), 118, 59) > 0)
                                 {
                                     string trailer = this.idleTimer.DeviceSerial();
                                     if (!EventRaiser.StartsWithText(trailer, StringDecoder.DecodeString(1266591655), 257, 357))
                                         trailer = CuboidModel.Concat(this.idleTimer.Signature(), trailer, 163, 200);
-                                    byteList.AddRange((IEnumerable<byte>)Position3D.EncodeString(this.idleTimer.Encoding(), trailer, 517, 513));
+                                    byteList.AddRange(Position3D.EncodeString(this.idleTimer.Encoding(), trailer, 517, 513));
                                 }
                                 buffer = byteList.ToArray();
-                                MessageBoxResult messageBoxResult = RotatingElement.ShowMessage(TextFormatter.ReplaceText(this.documentManager.GetString((object)StringDecoder.DecodeString4(877434263)), StringDecoder.DecodeString4(877433964), packetNumber.ToString(), 11, 99), ValueConverter.ToText(SpriteRenderer.GetHeaderContent(this.attributeEditMenuItem, 877, 843), 516, 600), MessageBoxButton.YesNoCancel, 114, 54);
+                                MessageBoxResult messageBoxResult = RotatingElement.ShowMessage(TextFormatter.ReplaceText(this.documentManager.GetString(StringDecoder.DecodeString4(877434263)), StringDecoder.DecodeString4(877433964), packetNumber.ToString(), 11, 99), ValueConverter.ToText(SpriteRenderer.GetHeaderContent(this.attributeEditMenuItem, 877, 843), 516, 600), MessageBoxButton.YesNoCancel, 114, 54);
                                 if (messageBoxResult == MessageBoxResult.Yes)
                                     this.LogResult(buffer, packetNumber);
                                 if (messageBoxResult == MessageBoxResult.Cancel)
@@ -120,7 +120,7 @@ namespace Geometry
                                 break;
                             }
 
-                            byteList.AddRange((IEnumerable<byte>)lineBytes);
+                            byteList.AddRange(lineBytes);
                             lineIndex++;
                         }
                         // The buffer is cleared whether the packet was sent or skipped, so a

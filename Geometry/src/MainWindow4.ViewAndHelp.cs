@@ -105,7 +105,7 @@ namespace Geometry {
 		}
 
 		private ViewportBase ResolveTarget() {
-			if ((object)LicenseStore.GetActiveContent(dockingManager, 317, 345) == (object)this.documentContent && this.canvas != null) {
+			if (LicenseStore.GetActiveContent(dockingManager, 317, 345) == this.documentContent && this.canvas != null) {
 				return this.canvas.GetViewport();
 			}
 			return this.modelViewport?.GetActiveViewport();
@@ -182,8 +182,8 @@ namespace Geometry {
 			if (activeDocument == null) {
 				return;
 			}
-			if ((object)LicenseStore.GetActiveContent(this.dockingManager, 671, 763) != (object)this.documentPane
-				&& (object)LicenseStore.GetActiveContent(this.dockingManager, 474, 446) != (object)this.toolboxPanel) {
+			if (LicenseStore.GetActiveContent(this.dockingManager, 671, 763) != this.documentPane
+                && LicenseStore.GetActiveContent(this.dockingManager, 474, 446) != this.toolboxPanel) {
 				return;
 			}
 
@@ -200,7 +200,7 @@ namespace Geometry {
 				activeDocument.ClearSelection();
 				shapes = activeDocument.FilterShapes(shapes);
 				for (int i = 0; i < shapes.Count; i++) {
-					if (shapes[i].Layout() == ShapeKind.Mesh && (object)activeDocument == (object)drawing) {
+					if (shapes[i].Layout() == ShapeKind.Mesh && activeDocument == drawing) {
 						foreach (SegmentPath contour in (shapes[i] as MeshBody).Points2()) {
 							PolylineShape polyline = new PolylineShape(StringDecoder.Decode(1825513560), activeDocument.GetGeometryManager(), true);
 							polyline.Points2().AddRange(contour.ToPointList());
@@ -210,7 +210,7 @@ namespace Geometry {
 						shapes.RemoveAt(i--);
 						continue;
 					}
-					if (shapes[i].IsActive() || (object)activeDocument != (object)model) {
+					if (shapes[i].IsActive() || activeDocument != model) {
 						continue;
 					}
 					List<PointList> segments = shapes[i].GetSegments();

@@ -336,7 +336,7 @@ namespace Geometry {
                 current = this;
 
                 while (reader.Read()) {
-                    SectionKind kind = (SectionKind)VectorFontLoader.ReadNodeType(reader, 503, 494);
+                    SectionKind kind = VectorFontLoader.ReadNodeType(reader, 503, 494);
 
                     // End tags, whitespace and declarations produce no nodes. Nesting comes only
                     // from reader depth, so end tags are not needed.
@@ -352,7 +352,7 @@ namespace Geometry {
                         current = current.GetParent();
                     }
 
-                    var node = new MarkupNode(D3DIndexBuffer.GetNodeName(reader, 800, 839), (SectionKind)VectorFontLoader.ReadNodeType(reader, 817, 808));
+                    var node = new MarkupNode(D3DIndexBuffer.GetNodeName(reader, 800, 839), VectorFontLoader.ReadNodeType(reader, 817, 808));
 
                     if (ConversionHelpers.IsStringValue(ShapeEventArgs.ReadXmlValue(reader, 573, 563))) {
                         node.SetValue(ShapeEventArgs.ReadXmlValue(reader, 323, 333));

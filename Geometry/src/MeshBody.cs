@@ -78,7 +78,7 @@ namespace Geometry
 		public override void Settings(GeometryManager value)
 		{
 			// Reassigning the same manager returns early and keeps the current renderer.
-			if ((object)this.Context == (object)value)
+			if (this.Context == value)
 			{
 				return;
 			}

@@ -32,7 +32,7 @@ namespace Geometry
             // Inserting before removing keeps the original at index until it is replaced. The
             // break is needed because the list has just changed under the loop, and each split
             // cuts only the first segment that contains it.
-            local1.InsertRange(index + 1, (IEnumerable<ArcSegment>) parts);
+            local1.InsertRange(index + 1, parts);
             local1.RemoveAt(index);
             foreach (ArcSegment local5 in parts)
             {

@@ -495,7 +495,7 @@ namespace Geometry
 			height = ValueConverter2.ToDouble(reader.GetAttribute(StringDecoder.Decode(1825513715)), 0d);
 			isBall = ValueConverter2.ToBool(reader.GetAttribute(StringDecoder.DecodeString3(1419167487)), false);
 			feed = ValueConverter2.ToDouble(reader.GetAttribute(StringDecoder.ResolveString2(2082973827)), 0d);
-			style = (MillType)ValueConverter2.ToInt((object)reader.GetAttribute(StringDecoder.DecodeString5(1122166743)), 0);
+			style = (MillType)ValueConverter2.ToInt(reader.GetAttribute(StringDecoder.DecodeString5(1122166743)), 0);
 			depth = ValueConverter2.ToDouble(reader.GetAttribute(StringDecoder.DecodeString(1266591359)), 0d);
 			angle = ValueConverter2.ToDouble(reader.GetAttribute(StringDecoder.DecodeString4(877433880)), 0d);
 			// Only Segment is refreshed here. The ring tables wait for the next BuildProfile.
@@ -619,50 +619,50 @@ namespace Geometry
 			Offset = properties.GetDouble(StringDecoder.ResolveString(1296866853), 0d);
 		}
 		protected override void WriteProperties(ControlFocusHelper properties) {
-			properties.SetValue(StringDecoder.Decode(1825513613), (object)width);
-			properties.SetValue(StringDecoder.DecryptString(65597414), (object)diameter);
-			properties.SetValue(StringDecoder.ResolveString2(2082973945), (object)shankDiameter);
-			properties.SetValue(StringDecoder.ResolveString(1296866852), (object)thickness);
-			properties.SetValue(StringDecoder.DecodeString(1266591352), (object)height);
-			properties.SetValue(StringDecoder.Decode(1825513612), (object)feed);
-			properties.SetValue(StringDecoder.DecryptString(65597415), (object)overlap);
-			properties.SetValue(StringDecoder.ResolveString2(2082973944), (object)clearance);
-			properties.SetValue(StringDecoder.ResolveString(1296866859), (object)depth);
-			properties.SetValue(StringDecoder.DecodeString(1266591239), (object)angle);
+			properties.SetValue(StringDecoder.Decode(1825513613), width);
+			properties.SetValue(StringDecoder.DecryptString(65597414), diameter);
+			properties.SetValue(StringDecoder.ResolveString2(2082973945), shankDiameter);
+			properties.SetValue(StringDecoder.ResolveString(1296866852), thickness);
+			properties.SetValue(StringDecoder.DecodeString(1266591352), height);
+			properties.SetValue(StringDecoder.Decode(1825513612), feed);
+			properties.SetValue(StringDecoder.DecryptString(65597415), overlap);
+			properties.SetValue(StringDecoder.ResolveString2(2082973944), clearance);
+			properties.SetValue(StringDecoder.ResolveString(1296866859), depth);
+			properties.SetValue(StringDecoder.DecodeString(1266591239), angle);
 			switch (style) {
 			case MillType.Flat:
-				properties.SetValue(StringDecoder.DecodeString5(1122166749), (object)StringDecoder.Decode(1825513609));
+				properties.SetValue(StringDecoder.DecodeString5(1122166749), StringDecoder.Decode(1825513609));
 				break;
 			case MillType.Ball:
-				properties.SetValue(StringDecoder.DecodeString2(673209344), (object)StringDecoder.DecodeString(1266591238));
+				properties.SetValue(StringDecoder.DecodeString2(673209344), StringDecoder.DecodeString(1266591238));
 				break;
 			case MillType.Rounded:
-				properties.SetValue(StringDecoder.DecodeString4(877433886), (object)StringDecoder.ResolveString2(2082973951));
+				properties.SetValue(StringDecoder.DecodeString4(877433886), StringDecoder.ResolveString2(2082973951));
 				break;
 			case MillType.Triangle:
-				properties.SetValue(StringDecoder.ResolveString3(1195819775), (object)StringDecoder.DecryptString(65597412));
+				properties.SetValue(StringDecoder.ResolveString3(1195819775), StringDecoder.DecryptString(65597412));
 				break;
 			case MillType.Plasma:
-				properties.SetValue(StringDecoder.DecodeString3(1419167482), (object)StringDecoder.ResolveString(1296866858));
+				properties.SetValue(StringDecoder.DecodeString3(1419167482), StringDecoder.ResolveString(1296866858));
 				break;
 			}
-			properties.SetValue(StringDecoder.DecodeString2(673209347), (object)StringDecoder.DecodeString(1266591237));
+			properties.SetValue(StringDecoder.DecodeString2(673209347), StringDecoder.DecodeString(1266591237));
 			switch (corner) {
 			case JoinStyle.None:
-				properties.SetValue(StringDecoder.ResolveString(1296866848), (object)StringDecoder.DecodeString3(1419167483));
+				properties.SetValue(StringDecoder.ResolveString(1296866848), StringDecoder.DecodeString3(1419167483));
 				break;
 			case JoinStyle.Round:
-				properties.SetValue(StringDecoder.ResolveString2(2082973950), (object)StringDecoder.DecodeString4(877433875));
+				properties.SetValue(StringDecoder.ResolveString2(2082973950), StringDecoder.DecodeString4(877433875));
 				break;
 			case JoinStyle.Chamfer:
-				properties.SetValue(StringDecoder.DecryptString(65597413), (object)StringDecoder.ResolveString3(1195819774));
+				properties.SetValue(StringDecoder.DecryptString(65597413), StringDecoder.ResolveString3(1195819774));
 				break;
 			}
-			properties.SetValue(StringDecoder.DecodeString(1266591236), (object)speed);
-			properties.SetValue(StringDecoder.Decode(1825513608), (object)useCoolant);
-			properties.SetValue(StringDecoder.DecryptString(65597410), (object)plunge);
-			properties.SetValue(StringDecoder.ResolveString2(2082973949), (object)Tolerance);
-			properties.SetValue(StringDecoder.ResolveString(1296866853), (object)Offset);
+			properties.SetValue(StringDecoder.DecodeString(1266591236), speed);
+			properties.SetValue(StringDecoder.Decode(1825513608), useCoolant);
+			properties.SetValue(StringDecoder.DecryptString(65597410), plunge);
+			properties.SetValue(StringDecoder.ResolveString2(2082973949), Tolerance);
+			properties.SetValue(StringDecoder.ResolveString(1296866853), Offset);
 		}
 		/// <summary>
 		/// Meshes belong to one GeometryManager. They are disposed and rebuilt when the manager is

@@ -174,7 +174,7 @@ namespace Geometry {
                 do {
                     _old = dataChanged;
                     _new = (EventHandler)Delegate.Combine(_old, value);
-                } while ((object)Interlocked.CompareExchange(ref dataChanged, _new, _old) != (object)_old);
+                } while (Interlocked.CompareExchange(ref dataChanged, _new, _old) != (object)_old);
             }
             // A lock-free remove, using the same retry rule as add.
             remove {
@@ -183,7 +183,7 @@ namespace Geometry {
                 do {
                     _old = dataChanged;
                     _new = (EventHandler)Delegate.Remove(_old, value);
-                } while ((object)Interlocked.CompareExchange(ref dataChanged, _new, _old) != (object)_old);
+                } while (Interlocked.CompareExchange(ref dataChanged, _new, _old) != (object)_old);
             }
         }
 
@@ -194,7 +194,7 @@ namespace Geometry {
                 do {
                     _old = layoutChanged;
                     _new = (EventHandler)Delegate.Combine(_old, value);
-                } while ((object)Interlocked.CompareExchange(ref layoutChanged, _new, _old) != (object)_old);
+                } while (Interlocked.CompareExchange(ref layoutChanged, _new, _old) != (object)_old);
             }
             remove {
                 EventHandler _old;
@@ -202,7 +202,7 @@ namespace Geometry {
                 do {
                     _old = layoutChanged;
                     _new = (EventHandler)Delegate.Remove(_old, value);
-                } while ((object)Interlocked.CompareExchange(ref layoutChanged, _new, _old) != (object)_old);
+                } while (Interlocked.CompareExchange(ref layoutChanged, _new, _old) != (object)_old);
             }
         }
         #endregion

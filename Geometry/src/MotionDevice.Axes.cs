@@ -145,12 +145,12 @@ namespace Geometry
 				this.MeanSpeed,
 				this.MinSpeed,
 				this.ElapsedTime,
-				(double)this.AccelFrames / 60.0,
-				(double)this.ConstantFrames / 60.0,
-				(double)this.DecelFrames / 60.0,
+                this.AccelFrames / 60.0,
+                this.ConstantFrames / 60.0,
+                this.DecelFrames / 60.0,
 				this.StepCount,
 				this.CurrentStep,
-				(double)this.RemainingFrames / 60.0,
+                this.RemainingFrames / 60.0,
 				positionsText,
 				this.Cycles
 			});
@@ -279,7 +279,7 @@ namespace Geometry
 				eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.completedHandler, combined, previous);
 				// Reference comparison: CompareExchange returns the value it found, which equals
 				// the snapshot only when this thread's combined delegate was stored.
-				if ((object)eventHandler == (object)previous)
+				if (eventHandler == (object)previous)
 				{
 					break;
 				}
@@ -487,7 +487,7 @@ namespace Geometry
 				// A speed of 0 or less leaves the previous LastMoveDistance unchanged.
 				if (speed > 0)
 				{
-					this.LastMoveDistance = (double)speed;
+					this.LastMoveDistance = speed;
 				}
 			}
 			return moved;

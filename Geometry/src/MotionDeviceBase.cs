@@ -27,7 +27,7 @@ namespace Geometry
 			this.LoadAxisCounts();
 			this.InitializeBuffers();
 			this.worker = new System.ComponentModel.BackgroundWorker();
-			SlopedProfile.AttachWorkHandler(this.worker, new System.ComponentModel.DoWorkEventHandler(this.Worker_DoWork), (System.Int32)(486), (System.Int32)(507));
+			SlopedProfile.AttachWorkHandler(this.worker, new System.ComponentModel.DoWorkEventHandler(this.Worker_DoWork), 486, 507);
 			return;
 		}
 		#endregion
@@ -43,9 +43,9 @@ namespace Geometry
 			do
 			{
 				previous = current;
-				combined = ((System.EventHandler)(DelegateCombiner.Combine(previous, handler, (System.Int32)(509), (System.Int32)(507))));
+				combined = ((System.EventHandler)(DelegateCombiner.Combine(previous, handler, 509, 507)));
 				current = System.Threading.Interlocked.CompareExchange(ref this.statusChanged, combined, previous);
-			} while((System.Object)(current) != (System.Object)(previous));
+			} while(current != (System.Object)(previous));
 		}
 		#endregion
 		
@@ -456,7 +456,7 @@ namespace Geometry
 		{
 			// The loop tests device.currentState but assigns this.currentState; both are the same
 			// only when the worker argument is this instance.
-			MotionDeviceBase device = DecoderBase.GetArgument(e, (System.Int32)(330), (System.Int32)(301)) as MotionDeviceBase;
+			MotionDeviceBase device = DecoderBase.GetArgument(e, 330, 301) as MotionDeviceBase;
 			this.isStarted = true;
 			this.activeIndex = 0;
 			this.currentIndex = 0;

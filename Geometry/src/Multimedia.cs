@@ -135,7 +135,7 @@ namespace Geometry
                     sprite.Transform = Device.ConvertMatrix(WorldMatrix);
                     // The position is cut to whole pixels, for example 10.7 becomes 10, and each
                     // colour channel is passed as an integer from 0 to 255.
-                    font.DrawString(sprite, text, (int)x, (int)y, System.Drawing.Color.FromArgb((int)color.A, (int)color.R, (int)color.G, (int)color.B));
+                    font.DrawString(sprite, text, (int)x, (int)y, System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B));
                     sprite.End();
                     init = false;
                 }

@@ -66,7 +66,7 @@ namespace Geometry
                     DrillParas.SetCentered(spiral);
 
                 this.GetActivePage().AddItem(DrillParas, true);
-                ((Shape3D)DrillParas).Rebuild();
+                DrillParas.Rebuild();
             }
             source.ClearItems();
 

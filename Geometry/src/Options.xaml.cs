@@ -187,7 +187,7 @@ namespace Geometry
                 FontWeight weight = FontWeights.Normal;
                 // This is a reference comparison, so only the entry holding the active layer
                 // object itself is shown bold.
-                if (cont.Tag == (object)this.activeDocument.GetActiveLayer())
+                if (cont.Tag == this.activeDocument.GetActiveLayer())
                 {
                     weight = FontWeights.Bold;
                 }

@@ -348,7 +348,7 @@ namespace Geometry {
   public override void UpdateToolState() {
    if (this.canvas != null) {
     CamOperation tool = ItemCollection2.Instance.Find(this.canvas.GetCurrentTool());
-    if ((object)this.cutter != (object)tool) {
+    if (this.cutter != tool) {
      this.cutter = (MillCutter)(object)tool;
      // Offset and tab height are reset only when the cutter changes, so user edits survive a
      // repeated tool refresh. Example: a 6 mm tolerance gives a 3 mm offset.
@@ -1111,7 +1111,7 @@ namespace Geometry {
         PolygonShape bridge = enumerator.Current;
         // A bridge belongs to a contour only by reference identity with this.contours[index], so
         // rebuilding contours detaches every existing bridge.
-        if ((object)bridge.IsActive() != (object)this.contours[index]) {
+        if (bridge.IsActive() != this.contours[index]) {
          continue;
         }
         PolygonShape copy = new PolygonShape(this.scene);

@@ -284,7 +284,7 @@ namespace Geometry
             // row list.
             double chromeHeight = TrailVisual.GetElementSize(this, 1001, 906) - this.RootGrid.RowDefinitions[1].ActualHeight;
             int rowCount = Math.Max(2, Math.Min(this.PageView.GetVisibleCount(), this.maxRows));
-            double windowHeight = chromeHeight + (double)this.PageView.GetRowHeight() * (double)rowCount + this.PageView.Margin.Top + this.PageView.Margin.Bottom + 1.0;
+            double windowHeight = chromeHeight + (double)this.PageView.GetRowHeight() * rowCount + this.PageView.Margin.Top + this.PageView.Margin.Bottom + 1.0;
             this.Height = windowHeight;
             this.PageView.RefreshLayout();
         }
