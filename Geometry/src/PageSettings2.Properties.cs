@@ -105,9 +105,9 @@ namespace Geometry {
             }
             case 4: {
                string[] directions = new string[3];
-               directions[0] = (this.state.Direction != 1 ? Localizer.ResourceLookup.GetString((object)StringDecoder.Decode(1825513620)) : Localizer.ResourceLookup.GetString((object)StringDecoder.Decode(1825513621)));
-               directions[1] = Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString(1266591260));
-               directions[2] = Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296866878));
+               directions[0] = (this.state.Direction != 1 ? Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513620)) : Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513621)));
+               directions[1] = Localizer.ResourceLookup.GetString(StringDecoder.DecodeString(1266591260));
+               directions[2] = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866878));
                return directions;
             }
             case 5: {
@@ -131,16 +131,16 @@ namespace Geometry {
             }
             case 9: {
                string[] levels = new string[3];
-               levels[0] = (this.state.MaxLevel != 1 ? Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString(1266591260)) : Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString3(1195819669)));
-               levels[1] = Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString3(1195819668));
-               levels[2] = Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296866878));
+               levels[0] = (this.state.MaxLevel != 1 ? Localizer.ResourceLookup.GetString(StringDecoder.DecodeString(1266591260)) : Localizer.ResourceLookup.GetString(StringDecoder.ResolveString3(1195819669)));
+               levels[1] = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString3(1195819668));
+               levels[2] = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866878));
                return levels;
             }
             case 10: {
                string[] selections = new string[3];
-               selections[0] = (this.state.Selection < 0 ? Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296866877)) : Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString5(1122166541)));
-               selections[1] = Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296866877));
-               selections[2] = Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString5(1122166541));
+               selections[0] = (this.state.Selection < 0 ? Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866877)) : Localizer.ResourceLookup.GetString(StringDecoder.DecodeString5(1122166541)));
+               selections[1] = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866877));
+               selections[2] = Localizer.ResourceLookup.GetString(StringDecoder.DecodeString5(1122166541));
                return selections;
             }
             case 11: {
@@ -156,7 +156,7 @@ namespace Geometry {
                string[] keys = new string[(keyNames.Length + 1)];
                // Element 0 holds the current key as text, so it also appears a second time among
                // the names.
-               keys[0] = ValueConverter.ToText((object)this.state.PrimaryKey, 937, 1013);
+               keys[0] = ValueConverter.ToText(this.state.PrimaryKey, 937, 1013);
                for (int i = 0; i < keyNames.Length; i++) {
                   keys[i + 1] = keyNames[i];
                }
@@ -165,7 +165,7 @@ namespace Geometry {
             case 14: {
                string[] keyNames = ParticleRenderNode.GetEnumNames(PathOutline.ResolveType(typeof(Key).TypeHandle, 392, 445), 935, 1016);
                string[] keys = new string[(keyNames.Length + 1)];
-               keys[0] = ValueConverter.ToText((object)this.state.SecondaryKey, 468, 392);
+               keys[0] = ValueConverter.ToText(this.state.SecondaryKey, 468, 392);
                for (int i = 0; i < keyNames.Length; i++) {
                   keys[i + 1] = keyNames[i];
                }
@@ -232,7 +232,7 @@ namespace Geometry {
                direction = ((string[])value)[0];
                // Only the choice matching this localized entry gives 1; every other string,
                // including the entry for 0, gives 0.
-               this.state.Direction = (MeshBuilder.StringEquals(direction, Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296866878)), 870, 845) ? 1 : 0);
+               this.state.Direction = (MeshBuilder.StringEquals(direction, Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866878)), 870, 845) ? 1 : 0);
                return false;
             }
             case 5: {
@@ -273,7 +273,7 @@ namespace Geometry {
                maxLevel = ((string[])value)[0];
                // Uses the same localized entry as the direction setting, so only that string gives
                // 1.
-               this.state.MaxLevel = (MeshBuilder.StringEquals(maxLevel, Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296866878)), 730, 753) ? 1 : 0);
+               this.state.MaxLevel = (MeshBuilder.StringEquals(maxLevel, Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296866878)), 730, 753) ? 1 : 0);
                return false;
             }
             case 10: {

@@ -60,10 +60,10 @@ namespace Geometry {
                 new Typeface(StringDecoder.Decrypt(957506261)), 
                 13, 
                 new SolidColorBrush(WindowLayoutSettings.MakeColor(
-                    ((byte)(255)), 
-                    ((byte)(180)), 
-                    ((byte)(180)), 
-                    ((byte)(180)), 
+                    255,
+                    180,
+                    180,
+                    180, 
                     17, 
                     2)));
             // widthUnit is the measured width of the sample text divided by 36.
@@ -198,7 +198,7 @@ namespace Geometry {
             }
             // The bar is set back from the offset the list ends up with after any scroll type.
             // That way the bar shows the list's own value rather than the raw event value.
-            this.horizontalScrollBar.Value = ((double)(this.listView.ScrollOffset));
+            this.horizontalScrollBar.Value = this.listView.ScrollOffset;
             this.UpdateLineNumbers();
         }
     

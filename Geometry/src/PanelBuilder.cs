@@ -243,7 +243,7 @@ namespace Geometry
             this.Invalidate();
             // Minutes, seconds and milliseconds are logged as separate fields, so a load of an
             // hour or more loses its hours in the log.
-            TimeSpan span = (TimeSpan) (DateTime.Now - startTime);
+            TimeSpan span = DateTime.Now - startTime;
             FileLogger.Acknowledge(string.Concat(new object[] { StringExtensions2.SanitizeTail(path).ToUpper(), StringDecoder.DecryptString4(1188681482), span.Minutes, StringDecoder.DecodeString(1390533129), span.Seconds, StringDecoder.DecodeString2(417595644), span.Milliseconds }));
         }
 
@@ -266,7 +266,7 @@ namespace Geometry
             // that added parts reuses the current active child.
             if (this.Parts.Count == 0)
             {
-                this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Localize((object) StringDecoder.DecodeString(1390533236)), StringDecoder.DecodeString(1390533128), 476, 468));
+                this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Localize(StringDecoder.DecodeString(1390533236)), StringDecoder.DecodeString(1390533128), 476, 468));
             }
         }
 
@@ -284,7 +284,7 @@ namespace Geometry
                 // to land on.
                 if (this.Parts.Count == 0)
                 {
-                    this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Localize((object) StringDecoder.DecryptString2(920046969)), StringDecoder.DecryptString2(920046968), 878, 870));
+                    this.ActiveChild = this.CreateItem(PageEnumerator.JoinText(DocumentManager.Catalog.Localize(StringDecoder.DecryptString2(920046969)), StringDecoder.DecryptString2(920046968), 878, 870));
                 }
                 // Triangulate with SortByPType splits mixed meshes so each holds one primitive
                 // type, and polygons become triangles.

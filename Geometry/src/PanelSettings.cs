@@ -108,11 +108,11 @@ namespace Geometry
 			switch (index)
 			{
 			case 0:
-				return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecodeString2(1906433016)), StringDecoder.DecodeString2(1906432585), StringDecoder.Decrypt(957506559), 403, 495);
+				return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString2(1906433016)), StringDecoder.DecodeString2(1906432585), StringDecoder.Decrypt(957506559), 403, 495);
 			case 1:
-				return SplineShape.SelectString(Localizer.Creator.GetString((object)StringDecoder.DecodeString5(1434660824)), StringDecoder.DecodeString5(1434660485), StringDecoder.DecodeString4(1467999116), 326, 314);
+				return SplineShape.SelectString(Localizer.Creator.GetString(StringDecoder.DecodeString5(1434660824)), StringDecoder.DecodeString5(1434660485), StringDecoder.DecodeString4(1467999116), 326, 314);
 			case 2:
-				return Localizer.Creator.GetString((object)StringDecoder.DecodeString3(1540053076)).Replace(StringDecoder.DecodeString3(1540053258), StringDecoder.DecryptString2(687115264));
+				return Localizer.Creator.GetString(StringDecoder.DecodeString3(1540053076)).Replace(StringDecoder.DecodeString3(1540053258), StringDecoder.DecryptString2(687115264));
 			default:
 				return StringDecoder.ResolveString(1017064632);
 			}

@@ -345,7 +345,7 @@ namespace Geometry
                     leadIn = other;
             }
             myPathPoints.Add(leadIn);
-            myLeadInArc = new ArcSegment(leadIn, mySelPtCache, (object)null);
+            myLeadInArc = new ArcSegment(leadIn, mySelPtCache, null);
             myArrow = new ArrowShape(Point3DExtensions.Midpoint(leadIn, mySelPtCache), mySelPtCache, color, context);
             // With no offset the exit collapses onto the entry point and reuses the lead-in point.
             Point3D leadOut = leadIn;
@@ -366,7 +366,7 @@ namespace Geometry
             }
             myReturnPoints.Add(myOppositeCache);
             myReturnPoints.Add(leadOut);
-            myLeadOutArc = new ArcSegment(myOppositeCache, leadOut, (object)null);
+            myLeadOutArc = new ArcSegment(myOppositeCache, leadOut, null);
         }
         private void BuildArcPath()
         {
@@ -394,7 +394,7 @@ namespace Geometry
             var arcPoints = CurveGeometry.SampleArc(leadIn.X, leadIn.Y, 0.0, center.X, center.Y, mySelPtCache.X, mySelPtCache.Y, 0.0, clockwise, PathNode.GetSharedScale());
             foreach (double[] coordinates in arcPoints)
                 myPathPoints.Add(new Point3D(coordinates[0], coordinates[1], 0.0));
-            myLeadInArc = new ArcSegment(leadIn, center, mySelPtCache, clockwise, (object)null);
+            myLeadInArc = new ArcSegment(leadIn, center, mySelPtCache, clockwise, null);
             double radius = Point3DExtensions.Distance3D(center, mySelPtCache);
             // The arrow starts on the lead-in circle, a quarter turn from the contact point, and
             // points along the arc's direction.
@@ -422,7 +422,7 @@ namespace Geometry
             arcPoints = CurveGeometry.SampleArc(myOppositeCache.X, myOppositeCache.Y, 0.0, center.X, center.Y, leadIn.X, leadIn.Y, 0.0, clockwise, PathNode.GetSharedScale());
             foreach (double[] coordinates in arcPoints)
                 myReturnPoints.Add(new Point3D(coordinates[0], coordinates[1], 0.0));
-            myLeadOutArc = new ArcSegment(myOppositeCache, center, leadIn, clockwise, (object)null);
+            myLeadOutArc = new ArcSegment(myOppositeCache, center, leadIn, clockwise, null);
         }
         /// <summary>
         /// This mirrors FindEntrySegment going forward. It stores the exit point half the offset

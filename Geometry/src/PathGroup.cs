@@ -47,7 +47,7 @@ namespace Geometry
 			CanHitTest = false;
 			if (PolylineVisual3D.StringEquals(Name, StringDecoder.DecryptString4(1188681552), 696, 722))
 			{
-				Name = ShapeBody.JoinThree(DocumentManager.Instance.Localize((object)StringDecoder.DecodeString3(1596659243)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 340, 300);
+				Name = ShapeBody.JoinThree(DocumentManager.Instance.Localize(StringDecoder.DecodeString3(1596659243)), StringDecoder.DecodeString3(1596659207), CadObject.IncrementLiveCount().ToString(), 340, 300);
 			}
 			children = new List<PathNode>();
 			chains = new List<List<PathNode>>();

@@ -50,7 +50,7 @@ namespace Geometry
             this.ParseFile(val);
 
             exe.StopTimer();
-            Logger2.WriteMessage((object)exe.GetElapsedTime());
+            Logger2.WriteMessage(exe.GetElapsedTime());
 
             AppInfo.FinishState(false);
         }

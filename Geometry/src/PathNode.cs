@@ -497,7 +497,7 @@ namespace Geometry
 				EventHandler combined = (EventHandler)Delegate.Combine(expected, value);
 				current = Interlocked.CompareExchange<EventHandler>(ref Changed, combined, expected);
 			}
-			while ((object)current != (object)expected);
+			while (current != (object)expected);
 		}
 		[SpecialName]
 		public void UnsubscribeChanged(EventHandler value)
@@ -510,7 +510,7 @@ namespace Geometry
 				EventHandler combined = (EventHandler)Delegate.Remove(expected, value);
 				current = Interlocked.CompareExchange<EventHandler>(ref Changed, combined, expected);
 			}
-			while ((object)current != (object)expected);
+			while (current != (object)expected);
 		}
 		[SpecialName]
 		public void SubscribeRedrawn(EventHandler value)
@@ -523,7 +523,7 @@ namespace Geometry
 				EventHandler combined = (EventHandler)Delegate.Combine(expected, value);
 				current = Interlocked.CompareExchange<EventHandler>(ref Redrawn, combined, expected);
 			}
-			while ((object)current != (object)expected);
+			while (current != (object)expected);
 		}
 		[SpecialName]
 		public void UnsubscribeRedrawn(EventHandler value)
@@ -536,7 +536,7 @@ namespace Geometry
 				EventHandler combined = (EventHandler)Delegate.Remove(expected, value);
 				current = Interlocked.CompareExchange<EventHandler>(ref Redrawn, combined, expected);
 			}
-			while ((object)current != (object)expected);
+			while (current != (object)expected);
 		}
 
 		public void Refresh() 

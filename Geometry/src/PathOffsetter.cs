@@ -522,7 +522,7 @@ namespace Geometry
         private List<PathSegment> ApproximateArc(CircularArc arc)
         {
             List<PathSegment> list = new List<PathSegment>();
-            double startAngle = PointMath2.AngleTo(arc.Center(), ((PathSegment)arc).Start());
+            double startAngle = PointMath2.AngleTo(arc.Center(), arc.Start());
             double endAngle = PointMath2.AngleTo(arc.Center(), arc.End());
             double radius = arc.Radius();
             double step = CurveMath.ToDegrees(PathOffsetter.offset / (this.useFineSteps ? 2 : 5) / radius);
@@ -599,7 +599,7 @@ namespace Geometry
             }
             if (list.Count > 0)
             {
-                list[0].SetStart(((PathSegment)arc).Start());
+                list[0].SetStart(arc.Start());
                 list[list.Count - 1].SetEnd(arc.End());
             }
             return list;

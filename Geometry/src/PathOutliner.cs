@@ -589,10 +589,10 @@ namespace Geometry
 		private List<Edge> TessellateArc(EdgeArc arc)
 		{
 			List<Edge> list = new List<Edge>();
-			double startAngle = PointMath.Angle(arc.Center(), ((Edge)arc).Start());
+			double startAngle = PointMath.Angle(arc.Center(), arc.Start());
 			double endAngle = PointMath.Angle(arc.Center(), arc.End());
 			double radius = arc.Radius();
-			double stepAngle = Tolerances.ToDegrees(PathOutliner.currentWidth / (double)(this.coarseArcs ? 2 : 5) / radius);
+			double stepAngle = Tolerances.ToDegrees(PathOutliner.currentWidth / (this.coarseArcs ? 2 : 5) / radius);
 			if (arc.IsClockwise())
 			{
 				if (startAngle < endAngle)
@@ -670,7 +670,7 @@ namespace Geometry
 			}
 			if (list.Count > 0)
 			{
-				list[0].SetStart(((Edge)arc).Start());
+				list[0].SetStart(arc.Start());
 				list[list.Count - 1].SetEnd(arc.End());
 			}
 			return list;

@@ -13,7 +13,7 @@ namespace Geometry{
             if (!QueryPerformanceFrequency(out frequency))
                 throw new System.ComponentModel.Win32Exception();
             // A frequency of 10,000,000 ticks per second gives 10 ticks per microsecond.
-            ticksPerMicrosecond = (double)frequency / 1000000.0;
+            ticksPerMicrosecond = frequency / 1000000.0;
             currentTicks = startTicks;
             lastTicks = startTicks;
         }

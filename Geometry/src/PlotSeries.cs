@@ -305,7 +305,7 @@ namespace Geometry
 				CamOperation found = ToolLibrary.Instance.FindByName(Stroke.GetToolName());
 				// Tool values are reloaded only when the named tool differs by reference from the
 				// one already held, so an unchanged tool keeps its depth and clearance.
-				if ((object)tool != (object)found && found != null)
+				if (tool != found && found != null)
 				{
 					tool = (MillTool)found;
 					toolRadius = tool.Diameter / 2.0;

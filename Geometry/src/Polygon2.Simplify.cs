@@ -76,7 +76,7 @@ namespace Geometry
                     base[i] = new ArcSegment(
                         prev.GetStartPoint(),
                         prev.GetEndPoint(),
-                        (object)null);
+                        null);
                     i--;
                 }
             }

@@ -49,16 +49,16 @@ namespace Geometry
       this.LayoutState = ShapeKind.Polyline;
       this.HoveredFlag = true;
       if (MeshBuilder.StringEquals(this.Label, StringDecoder.DecodeString3(1419167300), 346, 369))
-        this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetText((object) StringDecoder.DecodeString4(877434308)), StringDecoder.DecodeString4(877433984), LayoutBase.NextNumber().ToString(), 10, 22);
+        this.Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetText(StringDecoder.DecodeString4(877434308)), StringDecoder.DecodeString4(877433984), LayoutBase.NextNumber().ToString(), 10, 22);
       this.HoveredFlag = true;
     }
 
     /// <summary>
     /// The copy carries the closed flag along with the base state.
     /// </summary>
-    protected override object CreateInstance(bool register = true) => (object) new PolylineShape(StringDecoder.ResolveString(1296867048), this.Context, register)
+    protected override object CreateInstance(bool register = true) => new PolylineShape(StringDecoder.ResolveString(1296867048), this.Context, register)
     {
-      closed = this.closed
+        closed = this.closed
     };
 
     protected override void OnCopied(Shape2 source)
@@ -68,7 +68,7 @@ namespace Geometry
       this.closed = other.closed;
     }
 
-    protected override Shape2 CreateSnapshot() => (Shape2) new PolylineShape(StringDecoder.DecodeString(1266591437), this.Context);
+    protected override Shape2 CreateSnapshot() => new PolylineShape(StringDecoder.DecodeString(1266591437), this.Context);
 
     public override bool Commit()
     {
@@ -142,17 +142,17 @@ namespace Geometry
       switch (index)
       {
         case 0:
-          return (object) this.closed;
+          return this.closed;
         case 1:
-          return (object) this.IsSelected;
+          return this.IsSelected;
         case 2:
-          return (object) this.FillColor2;
+          return this.FillColor2;
         default:
           if (index > 2)
-            return (object) this.Points[index - 3];
+            return this.Points[index - 3];
           break;
       }
-      return (object) null;
+      return null;
     }
 
     public override string GetLabel(int index)
@@ -170,7 +170,7 @@ namespace Geometry
             return StringDecoder.ResolveString(1296867153);
           break;
       }
-      return (string) null;
+      return null;
     }
 
     /// <summary>
@@ -199,7 +199,7 @@ namespace Geometry
         return segments;
       }
       PointList closedSegment = new PointList();
-      closedSegment.AddRange((IEnumerable<Point3D>) this.Points.Clone());
+      closedSegment.AddRange(this.Points.Clone());
       if (ScriptEditorControl.ArePointsEqual(this.Points.GetFirst(), this.Points.GetLast(), 152, 245))
         closedSegment.Add(PointMath.Copy(this.Points[0]));
       segments.Add(closedSegment);
@@ -324,7 +324,7 @@ namespace Geometry
         double minDistance = 1.0 / this.ScaleFactor * ResizeAdorner.BaseSize() * 2.5;
         Point3D lastPoint = this.Points.GetFirst();
         ResizeAdorner handle = new ResizeAdorner(lastPoint, this.Context);
-        handle.SetTag((object) 0);
+        handle.SetTag(0);
         this.Annotations.Add(handle);
         int index = 0;
         while (index < this.Points.Count - 1)
@@ -332,14 +332,14 @@ namespace Geometry
           if (PointMath.Distance(this.Points[index], lastPoint) >= minDistance)
           {
             handle = new ResizeAdorner(this.Points[index], this.Context);
-            handle.SetTag((object) index);
+            handle.SetTag(index);
             this.Annotations.Add(handle);
             lastPoint = this.Points[index];
           }
           index++;
         }
         handle = new ResizeAdorner(this.Points.GetLast(), this.Context);
-        handle.SetTag((object) (this.Points.Count - 1));
+        handle.SetTag(this.Points.Count - 1);
         this.Annotations.Add(handle);
         return;
       }
@@ -363,18 +363,18 @@ namespace Geometry
         adorner.Dispose();
       this.Annotations.Clear();
       ResizeAdorner handle1 = new ResizeAdorner(first, this.Context);
-      handle1.SetTag((object) 0);
+      handle1.SetTag(0);
       this.Annotations.Add(handle1);
       int index = 1;
       while (index < this.Points.Count - 1)
       {
         ResizeAdorner handle2 = new ResizeAdorner(this.Points[index], this.Context);
-        handle2.SetTag((object) index);
+        handle2.SetTag(index);
         this.Annotations.Add(handle2);
         index++;
       }
       ResizeAdorner handle3 = new ResizeAdorner(this.Points.GetLast(), this.Context);
-      handle3.SetTag((object) (this.Points.Count - 1));
+      handle3.SetTag(this.Points.Count - 1);
       this.Annotations.Add(handle3);
     }
 
@@ -513,7 +513,7 @@ namespace Geometry
     /// </summary>
     protected override void OnAfterLoad(IArchive writer)
     {
-      writer.WriteValue(StringDecoder.Decode(1825513486), (object) this.closed);
+      writer.WriteValue(StringDecoder.Decode(1825513486), this.closed);
       writer.BeginElement(StringDecoder.DecryptString(65597298));
       using (List<Point3D>.Enumerator enumerator = this.Points.GetEnumerator())
       {
@@ -542,7 +542,7 @@ namespace Geometry
       {
         if (!MeshBuilder.StringEquals(key, StringDecoder.DecodeString4(877434171), 557, 518))
           return;
-        ClickBinder2.ReadPoints((List<Point3D>) this.Points, reader);
+        ClickBinder2.ReadPoints(this.Points, reader);
       }
     }
 
@@ -554,7 +554,7 @@ namespace Geometry
     {
       PointSerializer.WriteBoolean(writer, StringDecoder.DecryptString(65597209), this.closed);
       PageSettings2.WriteString(writer, StringDecoder.DecodeString4(877434171), 663, 731);
-      ClickBinder2.WritePoints((List<Point3D>) this.Points, writer);
+      ClickBinder2.WritePoints(this.Points, writer);
     }
 
     /// <summary>
@@ -692,12 +692,12 @@ namespace Geometry
         if (this.Points.Count > 1 && end == 0)
         {
           Line2 firstLine = new Line2(this.Points[0], this.Points[1]);
-          point3DList.AddRange((IEnumerable<Point3D>) firstLine.IntersectCircle(center, radius));
+          point3DList.AddRange(firstLine.IntersectCircle(center, radius));
         }
         if (this.Points.Count > 2 && end > 0)
         {
           Line2 lastLine = new Line2(this.Points[this.Points.Count - 2], this.Points[this.Points.Count - 1]);
-          point3DList.AddRange((IEnumerable<Point3D>) lastLine.IntersectCircle(center, radius));
+          point3DList.AddRange(lastLine.IntersectCircle(center, radius));
         }
       }
       else
@@ -784,13 +784,13 @@ namespace Geometry
       if (firstPart.Points2().Count == 2)
       {
         AngledLine firstLine = new AngledLine(StringDecoder.DecryptString(65597238), this.Context, true);
-        firstLine.Points2().AddRange((IEnumerable<Point3D>) firstPart.Points2());
+        firstLine.Points2().AddRange(firstPart.Points2());
         firstPart = firstLine;
       }
       if (secondPart.Points2().Count == 2)
       {
         AngledLine secondLine = new AngledLine(StringDecoder.DecodeString4(877434034), this.Context, true);
-        secondLine.Points2().AddRange((IEnumerable<Point3D>) secondPart.Points2());
+        secondLine.Points2().AddRange(secondPart.Points2());
         secondPart = secondLine;
       }
       firstPart.Commit();
@@ -821,7 +821,7 @@ namespace Geometry
           AngledLine line = new AngledLine(StringDecoder.DecodeString3(1419167300), this.Context, true);
           line.AddPoint(segment[index]);
           line.AddPoint(segment[index + 1]);
-          shapes.Add((Shape2) line);
+          shapes.Add(line);
         }
       }
       if (shapes.Count > 0)

@@ -96,7 +96,7 @@ namespace Geometry
         {
             if (index == 0)
             {
-                return Localizer.ResourceLookup.Translate((object)StringDecoder.ResolveString3(1195819667));
+                return Localizer.ResourceLookup.Translate(StringDecoder.ResolveString3(1195819667));
             }
             return this.motion.GetPropertyString(index - 1);
         }

@@ -233,7 +233,7 @@ namespace Geometry
 
             SetFocusedNode(null);
             ItemList.Clear();
-            CurrentViewMode = (ViewState)0;
+            CurrentViewMode = 0;
             Selection = null;
 
             // Background-changed is raised only once no path trigger remains, so a kept trigger

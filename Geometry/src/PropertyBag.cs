@@ -69,8 +69,8 @@ namespace Geometry {
 			if(this.data == null) {
 				return;
 			}
-			node.GetAttributes().GetByName(StringDecoder.DecodeString(1390533197)).SetValue((object)this.title);
-			node.GetAttributes().GetByName(StringDecoder.DecryptString4(1188681558)).SetValue((object)this.GetTypeName(this.data));
+			node.GetAttributes().GetByName(StringDecoder.DecodeString(1390533197)).SetValue(this.title);
+			node.GetAttributes().GetByName(StringDecoder.DecryptString4(1188681558)).SetValue(this.GetTypeName(this.data));
 
 			string text = this.ConvertToString(this.data);
 			// When the text contains this marker it goes into a new text child and the value
@@ -78,13 +78,13 @@ namespace Geometry {
 			if(text.Contains(StringDecoder.DecodeText(1401822847))) {
 				// 属性に書けない値は子要素のテキストとして保存する
 				MarkupNode child = new MarkupNode(SectionKind.Text);
-				child.SetValue((object)text);
+				child.SetValue(text);
 				// The child is appended, so saving twice to the same node adds a second text child
 				// and Load still reads only the first.
 				node.AddChild(child);
 				return;
 			}
-			node.GetAttributes().GetByName(StringDecoder.DecryptString(428062860)).SetValue((object)text);
+			node.GetAttributes().GetByName(StringDecoder.DecryptString(428062860)).SetValue(text);
 		}
 
 		#region Util

@@ -309,7 +309,7 @@ namespace Geometry
         protected void ShowListEditor(string text, System.Array values, int x, int y, int width)
         {
             listEditor.Value(text);
-            listEditor.SetChoices(ConversionHelpers.ToStringArray((IList)values));
+            listEditor.SetChoices(ConversionHelpers.ToStringArray(values));
             listEditor.Location = PointToScreen(new System.Drawing.Point(x, y));
             listEditor.Width = width;
             _editorShown = true;
@@ -720,7 +720,7 @@ namespace Geometry
                         Invalidate(myRectangle);
                     }
                     else
-                        ShowListEditor(myValue, (Array)myProperty.Items.ToArray(), myRectangle.Left, myRectangle.Top + _rowHeight, valueWidth);
+                        ShowListEditor(myValue, myProperty.Items.ToArray(), myRectangle.Left, myRectangle.Top + _rowHeight, valueWidth);
                 }
                 else if (_index != previousIndex)
                 {

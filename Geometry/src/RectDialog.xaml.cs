@@ -30,7 +30,7 @@ namespace Geometry
 
         public int ReadCount()
         {
-            return ValueConverter2.ToInt32((object)TopTextBox.Text, 0);
+            return ValueConverter2.ToInt32(TopTextBox.Text, 0);
         }
 
         public double ReadSecondValue()
@@ -67,29 +67,29 @@ namespace Geometry
 
         private void LocalizeTexts()
         {
-            OkButton.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString2(1906432598));
-            CancelButton.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998924));
+            OkButton.Content = Localizer.Creator.Translate(StringDecoder.DecodeString2(1906432598));
+            CancelButton.Content = Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998924));
 
             // The radio labels show the same top, middle and bottom heights that CalculateWidth
             // uses, so both must change together.
             double top = bounds.Z + bounds.SizeZ;
-            FirstRadio.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString3(1540053288))
+            FirstRadio.Content = Localizer.Creator.Translate(StringDecoder.DecodeString3(1540053288))
                 + StringDecoder.DecodeString3(1540053258) + top.ToString();
 
             double middle = bounds.Z + bounds.SizeZ / 2d;
-            SecondRadio.Content = Localizer.Creator.Translate((object)StringDecoder.DecryptString(1890623584))
+            SecondRadio.Content = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623584))
                 + StringDecoder.DecryptString(1890623613) + middle.ToString();
 
             double bottom = bounds.Z;
-            ThirdRadio.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString4(1467998923))
+            ThirdRadio.Content = Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998923))
                 + StringDecoder.DecodeString4(1467998954) + bottom.ToString();
 
-            FourthRadio.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString5(1434660488));
-            FifthLabel.Content = Localizer.Creator.Translate((object)StringDecoder.DecryptString2(687115305));
-            TopLabel.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString(540081934));
-            SecondLabel.Content = Localizer.Creator.Translate((object)StringDecoder.DecryptString(1890623585));
-            ThirdLabel.Content = Localizer.Creator.Translate((object)StringDecoder.Decrypt(957506242));
-            FourthLabel.Content = Localizer.Creator.Translate((object)StringDecoder.DecodeString5(1434660489));
+            FourthRadio.Content = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660488));
+            FifthLabel.Content = Localizer.Creator.Translate(StringDecoder.DecryptString2(687115305));
+            TopLabel.Content = Localizer.Creator.Translate(StringDecoder.DecodeString(540081934));
+            SecondLabel.Content = Localizer.Creator.Translate(StringDecoder.DecryptString(1890623585));
+            ThirdLabel.Content = Localizer.Creator.Translate(StringDecoder.Decrypt(957506242));
+            FourthLabel.Content = Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660489));
         }
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)

@@ -37,7 +37,7 @@ namespace Geometry {
             b.SetVertexData<ColoredVertex>(c, a);
             Aborted = false;
             StepCounter = 2;
-            textLayer = manager.Context.CreateTextLayer(new System.Drawing.Font(SettingsStore2.FieldAccessor.GetString("Courier Final Cut Pro", (object)"Tahoma"), SettingsStore2.FieldAccessor.GetFloat(StringDecoder.DecodeString(540081713), 8f)));
+            textLayer = manager.Context.CreateTextLayer(new System.Drawing.Font(SettingsStore2.FieldAccessor.GetString("Courier Final Cut Pro", "Tahoma"), SettingsStore2.FieldAccessor.GetFloat(StringDecoder.DecodeString(540081713), 8f)));
         }
 
         /// <summary>

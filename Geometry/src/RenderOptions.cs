@@ -13,19 +13,19 @@ namespace Geometry
 			SettingsStore2 store = SettingsStore2.FieldAccessor;
 			// Each value is taken from stored settings with the literal as fallback, e.g.
 			// tolerance 0.1, step 0.004 and 5.0 for the later number.
-			base.SetValue(StringDecoder.Decrypt(957506458), (object)store.GetBool(StringDecoder.DecodeString5(1434660842), true));
-			base.SetValue(StringDecoder.DecodeString(540081766), (object)store.GetBool(StringDecoder.DecryptString(1890623757), true));
-			base.SetValue(StringDecoder.DecodeString5(1434660843), (object)store.GetDouble(StringDecoder.DecryptString2(687115441), 0.0));
-			base.SetValue(StringDecoder.DecryptString2(687115440), (object)store.GetDouble(StringDecoder.DecodeString(540082068), 0.1));
-			base.SetValue(StringDecoder.DecodeString(540082044), (object)store.GetDouble(StringDecoder.DecryptString(1890623509), 0.004));
-			base.SetValue(StringDecoder.DecryptString(1890623754), (object)store.GetBool(StringDecoder.Decrypt(957506453), true));
+			base.SetValue(StringDecoder.Decrypt(957506458), store.GetBool(StringDecoder.DecodeString5(1434660842), true));
+			base.SetValue(StringDecoder.DecodeString(540081766), store.GetBool(StringDecoder.DecryptString(1890623757), true));
+			base.SetValue(StringDecoder.DecodeString5(1434660843), store.GetDouble(StringDecoder.DecryptString2(687115441), 0.0));
+			base.SetValue(StringDecoder.DecryptString2(687115440), store.GetDouble(StringDecoder.DecodeString(540082068), 0.1));
+			base.SetValue(StringDecoder.DecodeString(540082044), store.GetDouble(StringDecoder.DecryptString(1890623509), 0.004));
+			base.SetValue(StringDecoder.DecryptString(1890623754), store.GetBool(StringDecoder.Decrypt(957506453), true));
 			base.SetValue(StringDecoder.DecryptString2(687115383), store.GetValue(StringDecoder.DecodeString(540081765), (object)StringDecoder.ResolveString(1017064632)));
 			// Default folder is built from the application directory plus a fixed suffix when
 			// nothing is stored.
 			base.SetValue(StringDecoder.DecodeString6(224053855), store.GetValue(StringDecoder.DecodeString2(1906432998), (object)SyntaxColorizer.ConcatStrings(AppInfo.GetDirectory(), StringDecoder.DecodeString2(1906432993), 570, 546)));
-			base.SetValue(StringDecoder.DecodeString5(1434660836), (object)store.GetDouble(StringDecoder.DecryptString2(687115443), 5.0));
-			base.SetValue(StringDecoder.DecryptString2(687115442), (object)store.GetBool(StringDecoder.DecodeString(540081764), true));
-			base.SetValue(StringDecoder.Decrypt(957506452), (object)store.GetBool(StringDecoder.DecodeString5(1434660592), true));
+			base.SetValue(StringDecoder.DecodeString5(1434660836), store.GetDouble(StringDecoder.DecryptString2(687115443), 5.0));
+			base.SetValue(StringDecoder.DecryptString2(687115442), store.GetBool(StringDecoder.DecodeString(540081764), true));
+			base.SetValue(StringDecoder.Decrypt(957506452), store.GetBool(StringDecoder.DecodeString5(1434660592), true));
 		}
 
 		public override void Load(string name)
@@ -74,10 +74,10 @@ namespace Geometry
 			case 0:
 				// Direct casts throw if the value is not a bool or string, unlike the double
 				// cases, which convert with a fallback of 0.0.
-				base.SetValue(StringDecoder.DecodeString4(1467999149), (object)(bool)value);
+				base.SetValue(StringDecoder.DecodeString4(1467999149), (bool)value);
 				break;
 			case 1:
-				base.SetValue(StringDecoder.DecodeString(540081766), (object)(bool)value);
+				base.SetValue(StringDecoder.DecodeString(540081766), (bool)value);
 				break;
 			case 2:
 			{
@@ -86,7 +86,7 @@ namespace Geometry
 				// unchanged.
 				if (angle >= 0.0 && angle < 90.0)
 				{
-					base.SetValue(StringDecoder.DecodeString4(1467999148), (object)angle);
+					base.SetValue(StringDecoder.DecodeString4(1467999148), angle);
 				}
 				break;
 			}
@@ -97,7 +97,7 @@ namespace Geometry
 				// silently dropped.
 				if (tolerance > 0.0)
 				{
-					base.SetValue(StringDecoder.DecryptString(1890623752), (object)tolerance);
+					base.SetValue(StringDecoder.DecryptString(1890623752), tolerance);
 				}
 				break;
 			}
@@ -106,12 +106,12 @@ namespace Geometry
 				double size = ValueConverter2.ToDouble(value, 0.0);
 				if (size > 0.0)
 				{
-					base.SetValue(StringDecoder.DecodeString3(1540053179), (object)size);
+					base.SetValue(StringDecoder.DecodeString3(1540053179), size);
 				}
 				break;
 			}
 			case 5:
-				base.SetValue(StringDecoder.DecodeString6(224053854), (object)(bool)value);
+				base.SetValue(StringDecoder.DecodeString6(224053854), (bool)value);
 				break;
 			case 6:
 				base.SetValue(StringDecoder.ResolveString(1017064909), (string)value);
@@ -122,13 +122,13 @@ namespace Geometry
 			case 8:
 				// Unlike cases 2 to 4 this value is stored without a range check, so 0.0 from bad
 				// input is accepted.
-				base.SetValue(StringDecoder.DecodeString4(1467999147), (object)ValueConverter2.ToDouble(value, 0.0));
+				base.SetValue(StringDecoder.DecodeString4(1467999147), ValueConverter2.ToDouble(value, 0.0));
 				break;
 			case 9:
-				base.SetValue(StringDecoder.DecryptString(1890623729), (object)(bool)value);
+				base.SetValue(StringDecoder.DecryptString(1890623729), (bool)value);
 				break;
 			case 10:
-				base.SetValue(StringDecoder.DecodeString(540082064), (object)(bool)value);
+				base.SetValue(StringDecoder.DecodeString(540082064), (bool)value);
 				break;
 			}
 			return true;

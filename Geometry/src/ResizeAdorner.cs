@@ -132,7 +132,7 @@ namespace Geometry
         protected override void OnInvalidated()
         {
             double border = 1.0 / ResizeAdorner.zoom;
-            double size = (double)ResizeAdorner.BaseSize() / ResizeAdorner.zoom;
+            double size = ResizeAdorner.BaseSize() / ResizeAdorner.zoom;
             ResizeAdorner.baseBounds = new System.Windows.Rect(-(size + border), -(size + border), 2.0 * (size + border), 2.0 * (size + border));
         }
 
@@ -149,8 +149,8 @@ namespace Geometry
         private ColoredVertex[] CreateVertices()
         {
             ResizeAdorner.zoom = Context.Device().Camera().Zoom();
-            double inner = (double)ResizeAdorner.BaseSize() / ResizeAdorner.zoom;
-            double outer = (double)(ResizeAdorner.BaseSize() + 2) / ResizeAdorner.zoom;
+            double inner = ResizeAdorner.BaseSize() / ResizeAdorner.zoom;
+            double outer = (ResizeAdorner.BaseSize() + 2) / ResizeAdorner.zoom;
             // Vertices 0-3 form the inner square as a two-triangle strip. Vertices 4-8 trace the
             // outline, and the last repeats the first to close it.
             return new ColoredVertex[]

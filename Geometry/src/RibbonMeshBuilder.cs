@@ -71,7 +71,7 @@ namespace Geometry
 			{
 				// Latitudes run from -π/2 to π/2 in segmentCount bands; with 36 bands each one
 				// spans 5 degrees.
-				latitude0 = -1.5707963267948966 + (double)ring * Math.PI / this.segmentCount;
+				latitude0 = -1.5707963267948966 + ring * Math.PI / this.segmentCount;
 				latitude1 = latitude0 + Math.PI / this.segmentCount;
 				cos0 = Math.Cos(latitude0);
 				cos1 = Math.Cos(latitude1);

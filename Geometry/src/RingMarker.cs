@@ -123,7 +123,7 @@ namespace Geometry
 		{
 			// Inner half size plus one unit of outline margin, in world units: at zoom 2, g = 1.5
 			// and h = 0.5, so the box is 4 wide.
-			double g = (double)(RingMarker.MarkerSize()) / RingMarker.zoom;
+			double g = RingMarker.MarkerSize() / RingMarker.zoom;
 			double h = 1.0 / RingMarker.zoom;
 			RingMarker.baseBounds = new System.Windows.Rect(-(g + h), -(g + h), 2.0 * (g + h), 2.0 * (g + h));
 		}
@@ -136,10 +136,10 @@ namespace Geometry
 		{
 			// Storing the zoom here is what lets OnAttached detect a later zoom change.
 			RingMarker.zoom = this.owner.Context.Camera().GetZoom();
-			double h = (double)(RingMarker.MarkerSize()) / RingMarker.zoom;
+			double h = RingMarker.MarkerSize() / RingMarker.zoom;
 			// Outline sits two screen units outside the filled square: at zoom 1, 3 inside and 5
 			// outside.
-			double outer = (double)(RingMarker.MarkerSize() + 2) / RingMarker.zoom;
+			double outer = (RingMarker.MarkerSize() + 2) / RingMarker.zoom;
 			// Vertices 0-3 are the filled square as a triangle strip; 4-8 repeat the first corner
 			// to close the outline.
 			return new ColoredVertex[]

@@ -108,13 +108,13 @@ namespace Geometry
                 case 0:
                     // Each label is looked up in the catalog and then has one token replaced, so
                     // the catalog entry must contain that token for the replacement to apply.
-                    return DocumentManager.Catalog.GetString((object)StringDecoder.DecodeString3(1596659605))
+                    return DocumentManager.Catalog.GetString(StringDecoder.DecodeString3(1596659605))
                         .Replace(StringDecoder.DecodeString3(1596659404), StringDecoder.DecodeString(1390533604));
                 case 1:
-                    return DocumentManager.Catalog.GetString((object)StringDecoder.DecryptString(428062983))
+                    return DocumentManager.Catalog.GetString(StringDecoder.DecryptString(428062983))
                         .Replace(StringDecoder.DecryptString(428062822), StringDecoder.DecodeString4(978986531));
                 case 2:
-                    return DocumentManager.Catalog.GetString((object)StringDecoder.DecryptString4(1188681415))
+                    return DocumentManager.Catalog.GetString(StringDecoder.DecryptString4(1188681415))
                         .Replace(StringDecoder.DecryptString4(1188681630), StringDecoder.DecryptString2(920046604));
                 default:
                     return StringDecoder.DecodeString2(417595552);

@@ -19,15 +19,15 @@ namespace Geometry
          // colours at greys of 170 and 200 per channel. Both switches start off.
          FontFactory api = FontFactory.Api;
 
-         this.SetValue(StringDecoder.DecodeString(1266591556), (object)api.ReadInt(StringDecoder.ResolveString2(2082974143), 250000));
-         this.SetValue(StringDecoder.Decode(1825513929), (object)api.ReadDouble(StringDecoder.ResolveString(1296867283), 5000d));
-         this.SetValue(StringDecoder.ResolveString(1296867178), (object)api.ReadDouble(StringDecoder.DecryptString(65597091), 5000d));
-         this.SetValue(StringDecoder.DecryptString(65597088), (object)api.ReadColor(StringDecoder.DecodeString(1266591555), PlotSeries.PickColor(445, 427)));
-         this.SetValue(StringDecoder.ResolveString2(2082974142), (object)api.ReadColor(StringDecoder.Decode(1825513838), ConvertHelper.CreateColor(564, 638)));
-         this.SetValue(StringDecoder.ResolveString(1296867177), (object)api.ReadColor(StringDecoder.DecryptString(65597089), DrawingImporter.MakeColor(170, 170, 170, 673, 725)));
-         this.SetValue(StringDecoder.DecodeString2(673209796), (object)api.ReadColor(StringDecoder.DecodeString4(877434351), DrawingImporter.MakeColor(200, 200, 200, 696, 716)));
-         this.SetValue(StringDecoder.Decode(1825513928), (object)api.ReadBool(StringDecoder.ResolveString(1296867176), false));
-         this.SetValue(StringDecoder.DecodeString(1266591554), (object)api.ReadBool(StringDecoder.ResolveString2(2082974141), false));
+         this.SetValue(StringDecoder.DecodeString(1266591556), api.ReadInt(StringDecoder.ResolveString2(2082974143), 250000));
+         this.SetValue(StringDecoder.Decode(1825513929), api.ReadDouble(StringDecoder.ResolveString(1296867283), 5000d));
+         this.SetValue(StringDecoder.ResolveString(1296867178), api.ReadDouble(StringDecoder.DecryptString(65597091), 5000d));
+         this.SetValue(StringDecoder.DecryptString(65597088), api.ReadColor(StringDecoder.DecodeString(1266591555), PlotSeries.PickColor(445, 427)));
+         this.SetValue(StringDecoder.ResolveString2(2082974142), api.ReadColor(StringDecoder.Decode(1825513838), ConvertHelper.CreateColor(564, 638)));
+         this.SetValue(StringDecoder.ResolveString(1296867177), api.ReadColor(StringDecoder.DecryptString(65597089), DrawingImporter.MakeColor(170, 170, 170, 673, 725)));
+         this.SetValue(StringDecoder.DecodeString2(673209796), api.ReadColor(StringDecoder.DecodeString4(877434351), DrawingImporter.MakeColor(200, 200, 200, 696, 716)));
+         this.SetValue(StringDecoder.Decode(1825513928), api.ReadBool(StringDecoder.ResolveString(1296867176), false));
+         this.SetValue(StringDecoder.DecodeString(1266591554), api.ReadBool(StringDecoder.ResolveString2(2082974141), false));
       }
 
       #endregion
@@ -55,37 +55,37 @@ namespace Geometry
                // conversion is called with 0 as its fallback, so input that cannot convert also
                // fails the check and is ignored.
                if (ValueConverter2.ToInt(value, 0) > 0)
-                  this.SetValue(StringDecoder.DecodeString2(673209799), (object)ValueConverter2.ToInt(value, 0));
+                  this.SetValue(StringDecoder.DecodeString2(673209799), ValueConverter2.ToInt(value, 0));
                break;
             case 1:
                if (ValueConverter2.ToDouble(value, 0d) > 0d)
-                  this.SetValue(StringDecoder.Decode(1825513929), (object)ValueConverter2.ToDouble(value, 0d));
+                  this.SetValue(StringDecoder.Decode(1825513929), ValueConverter2.ToDouble(value, 0d));
                break;
             case 2:
                if (ValueConverter2.ToDouble(value, 0d) > 0d)
-                  this.SetValue(StringDecoder.DecodeString5(1122166510), (object)ValueConverter2.ToDouble(value, 0d));
+                  this.SetValue(StringDecoder.DecodeString5(1122166510), ValueConverter2.ToDouble(value, 0d));
                break;
             case 3:
                // Colours are stored without any check on the converted value.
-               this.SetValue(StringDecoder.DecodeString3(1419167438), (object)DelegateRemover.ToColor(value));
+               this.SetValue(StringDecoder.DecodeString3(1419167438), DelegateRemover.ToColor(value));
                break;
             case 4:
-               this.SetValue(StringDecoder.DecodeString5(1122166511), (object)DelegateRemover.ToColor(value));
+               this.SetValue(StringDecoder.DecodeString5(1122166511), DelegateRemover.ToColor(value));
                break;
             case 5:
-               this.SetValue(StringDecoder.DecodeString4(877433955), (object)DelegateRemover.ToColor(value));
+               this.SetValue(StringDecoder.DecodeString4(877433955), DelegateRemover.ToColor(value));
                break;
             case 6:
-               this.SetValue(StringDecoder.DecodeString2(673209796), (object)DelegateRemover.ToColor(value));
+               this.SetValue(StringDecoder.DecodeString2(673209796), DelegateRemover.ToColor(value));
                break;
             case 7:
                // This is a direct unbox. A non-bool value throws InvalidCastException and null
                // throws NullReferenceException, unlike the numeric cases, which only skip bad
                // input.
-               this.SetValue(StringDecoder.ResolveString3(1195819990), (object)(bool)value);
+               this.SetValue(StringDecoder.ResolveString3(1195819990), (bool)value);
                break;
             case 8:
-               this.SetValue(StringDecoder.DecodeString3(1419167545), (object)(bool)value);
+               this.SetValue(StringDecoder.DecodeString3(1419167545), (bool)value);
                break;
          }
 

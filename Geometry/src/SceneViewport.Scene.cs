@@ -513,7 +513,7 @@ namespace Geometry
             value.AddInvalidated(new System.EventHandler(this.HandleInvalidated));
             value.AddReloaded(new System.EventHandler(this.HandleReloaded));
             value.AddStateChanged(new ColorChangedHandler(this.HandleColorChanged));
-            value.SetViewer((ColorPickerBase)this);
+            value.SetViewer(this);
         }
         private void HandleInvalidated(object sender, System.EventArgs e)
         {
@@ -581,7 +581,7 @@ namespace Geometry
                 var args = new ColorChangedArgs()
                 {
                     SkipTransition = true,
-                    Text = Localizer.ResourceLookup.Get((object)StringDecoder.DecodeString4(877434097)),
+                    Text = Localizer.ResourceLookup.Get(StringDecoder.DecodeString4(877434097)),
                     Payload = bounds.Z + bounds.SizeZ,
                     IsSelected = true,
                     IsRefresh = true,

@@ -286,7 +286,7 @@ namespace Geometry
             // Bold depends on which brush instance is passed, compared by reference, so a
             // separately created brush with an equal colour would render normal weight; line
             // numbers, comments and parameters stay normal.
-            styleApplier.bold |= (object)styleApplier.foregroundBrush == (object)this.gCodeBrush || (object)styleApplier.foregroundBrush == (object)this.mCodeBrush || ((object)styleApplier.foregroundBrush == (object)this.arcCenterBrush || (object)styleApplier.foregroundBrush == (object)this.axisBrush) || (object)styleApplier.foregroundBrush == (object)this.feedSpeedBrush;
+            styleApplier.bold |= styleApplier.foregroundBrush == this.gCodeBrush || styleApplier.foregroundBrush == this.mCodeBrush || (styleApplier.foregroundBrush == this.arcCenterBrush || styleApplier.foregroundBrush == this.axisBrush) || styleApplier.foregroundBrush == this.feedSpeedBrush;
 
             // Any exception from ChangeLinePart is swallowed, and nextColumn still advances, so
             // one bad range never stops the rest of the line from being coloured.

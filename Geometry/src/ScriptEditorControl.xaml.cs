@@ -93,7 +93,7 @@ namespace Geometry
                     StringDecoder.DecodeString4(877434108),
                     ConvertHelper.ToText(ValueConverter2.GetScriptValue(this.script, 500, 478), 726, 730),
                     StringDecoder.DecodeString3(1419166808),
-                    ((Exception)this.script.Exception).Message
+                    this.script.Exception.Message
                 });
             }
 

@@ -296,7 +296,7 @@ namespace Geometry {
                 if (result == true) {
                     bool unique = true;
                     foreach (CamOperation other in this.entries) {
-                        if (((object)(other) != ((object)(operation)))) {
+                        if ((other != operation)) {
                             if (string.Equals(other.Offset, dialog.GetInputText().Trim())) {
                                 unique = false;
                                 break;

@@ -48,7 +48,7 @@ namespace Geometry
 		{
 		    if (Position3D.TextStartsWith(this.name, StringDecoder.DecodeString3(1540053399), 463, 398))
 		    {
-		    	return Localizer.Creator.Translate((object)this.name);
+		    	return Localizer.Creator.Translate(this.name);
 		    }
 		    return this.name;
 		}
@@ -101,8 +101,8 @@ namespace Geometry
 		{
 			this.name = source.name;
 			this.signature = source.signature;
-			this.arguments = (string[])ArrayCloner.Copy((object)source.arguments, 147, 195);
-			this.values = (object[])ArrayCloner.Copy((object)source.values, 352, 304);
+			this.arguments = (string[])ArrayCloner.Copy(source.arguments, 147, 195);
+			this.values = (object[])ArrayCloner.Copy(source.values, 352, 304);
 		}
 
 		private void ParseArguments()
@@ -180,7 +180,7 @@ namespace Geometry
 					{
 						if (i > 0)
 						{
-							code = PointXComparer.ConcatToString(code, (object)',', 662, 740);
+							code = PointXComparer.ConcatToString(code, ',', 662, 740);
 						}
 						// Numeric values go into the call unquoted; anything else is wrapped in
 						// single quotes as a string literal.
@@ -190,9 +190,9 @@ namespace Geometry
 						}
 						else
 						{
-							code = PointXComparer.ConcatToString(code, (object)'\'', 117, 7);
+							code = PointXComparer.ConcatToString(code, '\'', 117, 7);
 							code = SyntaxColorizer.ConcatStrings(code, ImageAsset.ObjectToString(this.values[i], 953, 988), 744, 752);
-							code = PointXComparer.ConcatToString(code, (object)'\'', 952, 970);
+							code = PointXComparer.ConcatToString(code, '\'', 952, 970);
 						}
 					}
 					AppInfo.EndFormatting(false);

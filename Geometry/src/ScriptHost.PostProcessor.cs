@@ -137,7 +137,7 @@ namespace Geometry
                 // Reset up front so that a reload after an earlier failure can succeed.
                 this.isLoaded = true;
                 object[] loading = new object[] { SyntaxColorizer.JoinThree("Loading parameter file ", PathHelper.GetNameWithExtension(this.sourcePath), ". -110 (889x32)", 849, 845) };
-                global::Geometry.Logger.WriteLog((object[]) loading);
+                global::Geometry.Logger.WriteLog(loading);
                 this.source = SplashWindow.ReadFileText(this.sourcePath, 555, 516);
                 Document2.RunScript(this.script, this.source, 160, 147);
                 // A parse error is checked before any global is read. Looking up members of a
@@ -150,7 +150,7 @@ namespace Geometry
                     object[] message = new object[1];
                     object[] parts = new object[] { "Unable to parse script file:\n", global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 838, 876), 731, 720), StringDecoder.ResolveString2(2082973761), global::Geometry.ConvertHelper.GetLineOrColumn(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 771, 809), 983, 987), StringDecoder.DecodeString(1266591547), TextEditor2.GetMessage(global::Geometry.ValueConverter2.GetSyntaxError(this.script, 345, 371), 164, 195) };
                     message[0] = ShapeChain.JoinParts(parts, 192, 169);
-                    global::Geometry.Logger.WriteLog((object[]) message);
+                    global::Geometry.Logger.WriteLog(message);
                     this.isLoaded = false;
                     return false;
                 }
@@ -180,7 +180,7 @@ namespace Geometry
                 catch (Exception extensionError)
                 {
                     object[] extensionArgs = new object[] { TextEditor2.GetMessage(extensionError, 300, 331) };
-                    global::Geometry.Logger.WriteLog((object[]) extensionArgs);
+                    global::Geometry.Logger.WriteLog(extensionArgs);
                     this.extension = StringDecoder.ResolveString2(2082974072);
                 }
                 try
@@ -222,7 +222,7 @@ namespace Geometry
                         catch
                         {
                             object[] warning = new object[] { "Unable to parse read-encoding R" + encodingName + " -11 (38x21)" };
-                            global::Geometry.Logger.WriteLog((object[]) warning);
+                            global::Geometry.Logger.WriteLog(warning);
                         }
                         // GetEncoding throws for a code page the platform does not know. The outer
                         // catch then takes over.
@@ -232,7 +232,7 @@ namespace Geometry
                 catch (Exception encodingError)
                 {
                     object[] encodingArgs = new object[] { encodingError.Message };
-                    global::Geometry.Logger.WriteLog((object[]) encodingArgs);
+                    global::Geometry.Logger.WriteLog(encodingArgs);
                     this.encoding = global::Geometry.AppPaths.AnsiEncoding();
                     this.isLoaded = false;
                 }
@@ -257,7 +257,7 @@ namespace Geometry
             {
                 global::Geometry.Logger.LogMessage(error.Message);
                 object[] errorArgs = new object[] { error.Message };
-                global::Geometry.Logger.WriteLog((object[]) errorArgs);
+                global::Geometry.Logger.WriteLog(errorArgs);
                 this.isLoaded = false;
                 return false;
             }
@@ -371,7 +371,7 @@ namespace Geometry
                 }
                 global::Geometry.Logger.LogMessage(result);
                 object[] args = new object[] { result };
-                global::Geometry.Logger.WriteLog((object[]) args);
+                global::Geometry.Logger.WriteLog(args);
                 return false;
             }
             catch (Exception error)
@@ -461,7 +461,7 @@ namespace Geometry
             if (error is Microsoft.Scripting.SyntaxErrorException)
             {
                 object[] args = new object[] { "Error in script file: ", this.title, "\n", global::Geometry.ConvertHelper.GetLineOrColumn((Microsoft.Scripting.SyntaxErrorException) error, 197, 206), "\n", global::Geometry.ConvertHelper.GetLineOrColumn((Microsoft.Scripting.SyntaxErrorException) error, 343, 347), "\n", TextEditor2.GetMessage(error, 606, 569) };
-                message = ShapeChain.JoinParts((object[]) args, 542, 631);
+                message = ShapeChain.JoinParts(args, 542, 631);
             }
             else
             {
@@ -469,7 +469,7 @@ namespace Geometry
             }
             global::Geometry.Logger.LogMessage(message);
             object[] logArgs = new object[] { message };
-            global::Geometry.Logger.WriteLog((object[]) logArgs);
+            global::Geometry.Logger.WriteLog(logArgs);
         }
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "flagDouble", 643, 662);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "flagDouble", 643, 662);
                 return value == null ? "0" : ValueConverter.ValueToString(value, 676, 760);
             }
             catch (Exception error)
@@ -496,7 +496,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeStartTime", 803, 822);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeStartTime", 803, 822);
                 return value == null ? StringDecoder.ResolveString(1296867048) : ValueConverter.ValueToString(value, 808, 884);
             }
             catch (Exception error)
@@ -515,7 +515,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "comVFileNum", new object[] { text }, 240, 174);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "comVFileNum", new object[] { text }, 240, 174);
                 return value == null ? "-1" : ValueConverter.ValueToString(value, 548, 632);
             }
             catch (Exception error)
@@ -529,7 +529,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDataPoints", 229, 240);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeDataPoints", 229, 240);
                 return value == null ? "-1" : ValueConverter.ValueToString(value, 432, 492);
             }
             catch (Exception error)
@@ -543,7 +543,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "oCheck", 970, 991);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "oCheck", 970, 991);
                 return value == null ? "-1" : ValueConverter.ValueToString(value, 906, 982);
             }
             catch (Exception error)
@@ -557,7 +557,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeTabletCheck", 379, 366);
+                object value = global::Geometry.ScopeLookup.InvokeScriptMethod(this.script, this.scriptObject, "includeTabletCheck", 379, 366);
                 return value == null ? "0" : ValueConverter.ValueToString(value, 5, 89);
             }
             catch (Exception error)
@@ -575,7 +575,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitTypeStringEx", new object[] { number }, 1017, 935);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitTypeStringEx", new object[] { number }, 1017, 935);
                 return value == null ? "UN" : ValueConverter.ValueToString(value, 555, 631);
             }
             catch (Exception error)
@@ -589,7 +589,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString", new object[] { codes, values }, 564, 618);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString", new object[] { codes, values }, 564, 618);
                 return value == null ? "UN" : ValueConverter.ValueToString(value, 211, 143);
             }
             catch (Exception error)
@@ -603,7 +603,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString2", new object[] { codes, values }, 505, 423);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString2", new object[] { codes, values }, 505, 423);
                 return value == null ? "UN" : ValueConverter.ValueToString(value, 486, 442);
             }
             catch (Exception error)
@@ -617,7 +617,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString3", new object[] { codes, values }, 820, 874);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitTypeString3", new object[] { codes, values }, 820, 874);
                 return value == null ? "UN" : ValueConverter.ValueToString(value, 141, 209);
             }
             catch (Exception error)
@@ -631,7 +631,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitPropString", new object[] { codes, values }, 922, 964);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getUnitPropString", new object[] { codes, values }, 922, 964);
                 return value == null ? "UN" : ValueConverter.ValueToString(value, 692, 744);
             }
             catch (Exception error)
@@ -645,7 +645,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitPoint", new object[] { number }, 261, 347);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitPoint", new object[] { number }, 261, 347);
                 return value == null ? "" : ValueConverter.ValueToString(value, 512, 604);
             }
             catch (Exception error)
@@ -662,7 +662,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getImageData", new object[] { index }, 325, 283);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getImageData", new object[] { index }, 325, 283);
                 return value == null ? "" : ValueConverter.ValueToString(value, 323, 287);
             }
             catch (Exception error)
@@ -676,7 +676,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitLength", new object[] { number }, 708, 666);
+                object value = RoundHandle.InvokeScript(this.script, this.scriptObject, "getActiveUnitLength", new object[] { number }, 708, 666);
                 return value == null ? "" : ValueConverter.ValueToString(value, 194, 158);
             }
             catch (Exception error)
@@ -932,7 +932,7 @@ namespace Geometry
         {
             try
             {
-                object value = (object) global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getComMap", new object[] { first, second }, 919, 969);
+                object value = global::Geometry.RoundHandle.InvokeScript(this.script, this.scriptObject, "getComMap", new object[] { first, second }, 919, 969);
                 return value == null ? "" : ValueConverter.ValueToString(value, 845, 785);
             }
             catch (Exception error)

@@ -315,7 +315,7 @@ namespace Geometry
             {
                 // Matches by reference, not by value, so only the exact DocumentFolder instance is
                 // found.
-                if (item.Tag == (object)folder)
+                if (item.Tag == folder)
                 {
                     return item;
                 }

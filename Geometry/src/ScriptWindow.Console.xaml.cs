@@ -90,7 +90,7 @@ namespace Geometry
 			{
 			    e.SyntaxError = StrokeGeometry.GetScriptException(this.script, 786, 854);
 
-			    e.Output = StringDecoder.DecodeString4(978986427) + ChartModel.GetSyntaxErrorCoordinate(StrokeGeometry.GetScriptException(this.script, 801, 869), 309, 304) + StringDecoder.DecodeString2(417595644) + ChartModel.GetSyntaxErrorCoordinate(StrokeGeometry.GetScriptException(this.script, 217, 157), 290, 292) + StringDecoder.DecodeString3(1596658739) + ((System.Exception)this.script.Exception).Message;
+			    e.Output = StringDecoder.DecodeString4(978986427) + ChartModel.GetSyntaxErrorCoordinate(StrokeGeometry.GetScriptException(this.script, 801, 869), 309, 304) + StringDecoder.DecodeString2(417595644) + ChartModel.GetSyntaxErrorCoordinate(StrokeGeometry.GetScriptException(this.script, 217, 157), 290, 292) + StringDecoder.DecodeString3(1596658739) + this.script.Exception.Message;
 			}
 
 			// Processed and Error are copied last so they reflect the state of the script after

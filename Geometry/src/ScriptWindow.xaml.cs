@@ -126,7 +126,7 @@ namespace Geometry
         {
             // Clearing the selection first forces a real change, because SelectNode does nothing
             // when the item is already current. This makes the selected group redraw.
-            if ((object)currentItem == (ElementGroup)sender)
+            if (currentItem == (ElementGroup)sender)
             {
                 SelectNode(null);
                 SelectNode((ElementGroup)sender);
@@ -280,7 +280,7 @@ namespace Geometry
             int found = -1;
             for (int i = 0; i < parentItem.Items.Count; i++)
             {
-                if (((TreeViewItem)parentItem.Items[i]).Tag == (object)args.Target())
+                if (((TreeViewItem)parentItem.Items[i]).Tag == args.Target())
                 {
                     found = i;
                     break;

@@ -148,12 +148,12 @@ namespace Geometry
     /// </summary>
     public void LoadFile(string path)
     {
-      string line = (string) null;
-      StreamReader streamReader = (StreamReader) null;
+      string line = null;
+      StreamReader streamReader = null;
       try
       {
         streamReader = new StreamReader(path);
-        while ((line = ItemInserter.ReadLine((TextReader) streamReader)) != null)
+        while ((line = ItemInserter.ReadLine(streamReader)) != null)
         {
           line = TextFormatter.Replace(line, StringDecoder.ResolveString(1296867022), StringDecoder.DecodeString3(1419167300), 448, 424);
           line = PririTra.Script.CadScriptInterface.TrimText(PathHelper.Strip(line, StringDecoder.DecodeString2(673209502)), 824, 893);
@@ -207,7 +207,7 @@ namespace Geometry
         };
         Logger.Log(new object[1]
         {
-          (object) string.Concat(message)
+           string.Concat(message)
         });
       }
       finally

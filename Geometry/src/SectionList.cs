@@ -18,7 +18,7 @@ namespace Geometry
     [SpecialName]
     public Section2 BuildSections(string name)
     {
-      Section2 found = (Section2) null;
+      Section2 found = null;
       using (List<Section2>.Enumerator enumerator = this.GetEnumerator())
       {
         while (enumerator.MoveNext())

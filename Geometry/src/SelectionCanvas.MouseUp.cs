@@ -42,7 +42,7 @@ namespace Geometry
                 DragTracker.Highlighted(false);
                 // Sheets are reloaded only when the dragged object was a PathTrace or LeadMarker and
                 // a DataSource exists.
-                if (DataSource != null && ((object)DragTracker is PathTrace || (object)DragTracker is LeadMarker))
+                if (DataSource != null && (DragTracker is PathTrace || DragTracker is LeadMarker))
                     DataSource.GetSheets();
             }
             DragTracker = null;

@@ -472,7 +472,7 @@ namespace Geometry
         // point-dragged while hovering.
         if ((StartHandle.Visible() || EndHandle.Visible()) && RootNode.IsNearPoint(CameraTarget))
         {
-          if (!IsHovering || (object)RootNode != (object)PrimaryNode)
+          if (!IsHovering || RootNode != PrimaryNode)
           {
             IsFrozen = true;
           }

@@ -283,7 +283,7 @@ namespace Geometry
             }
             // The cast to object makes this a reference comparison, the same as the other sender
             // checks.
-            if (sender == (object)this.ItemHost)
+            if (sender == this.ItemHost)
             {
                 this.hoverLabel.Content = Localizer.ResourceLookup.GetString(StringDecoder.ResolveString3(1195819943));
             }
@@ -307,7 +307,7 @@ namespace Geometry
             // ItemHost is compared with Keyboard.FocusedElement by reference instead of through
             // IsFocused.
             if (this.IsFocused
-                || (object)Keyboard.FocusedElement == (object)this.ItemHost
+                || Keyboard.FocusedElement == this.ItemHost
                 || this.nextButton.IsFocused
                 || this.playButton2.IsFocused
                 || this.stopButton.IsFocused

@@ -382,7 +382,7 @@ namespace Geometry
             // Each pair of neighbouring points becomes one segment, so n points give n-1 segments
             // and a single point gives an empty path.
             for (int i = 0; i < points.Count - 1; i++)
-                path.Add(new Arc2(points[i], points[i + 1], (object)null));
+                path.Add(new Arc2(points[i], points[i + 1], null));
             return path;
         }
 

@@ -286,8 +286,8 @@ namespace Geometry
 			}
 			// The copy is unlinked so that it does not share sibling or parent links with the
 			// source.
-			copy.Sibling((Shape2)null);
-			copy.Parent((Shape2)null);
+			copy.Sibling(null);
+			copy.Parent(null);
 			copy.Commit();
 			this.OnChanged(System.EventArgs.Empty);
 			return copy;

@@ -705,7 +705,7 @@ namespace Geometry
                 {
                     PolygonShape shape = shapes[j];
                     shape.Color(color);
-                    ((ViewElement)shape).Tag(this);
+                    shape.Tag(this);
                     shape.Handles(contour);
                     shape.Index(j + 1);
                 }
@@ -714,7 +714,7 @@ namespace Geometry
                     PolygonShape shape = new PolygonShape(scene);
                     shapes.Add(shape);
                     shape.Color(color);
-                    ((ViewElement)shape).Tag(this);
+                    shape.Tag(this);
                     shape.Handles(contour);
                     shape.Index(j + 1);
                     canvas.Points.Add(shape);
@@ -750,7 +750,7 @@ namespace Geometry
                     PolygonShape shape = new PolygonShape(scene);
                     shapes.Add(shape);
                     shape.Color(color);
-                    ((ViewElement)shape).Tag(this);
+                    shape.Tag(this);
                     shape.Handles(contours[i]);
                     shape.Index(groups[i].Count - 1);
                     canvas.Points.Add(shape);

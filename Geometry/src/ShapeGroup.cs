@@ -66,7 +66,7 @@ namespace Geometry
 			HoveredFlag = false;
 			if (Label == StringDecoder.DecodeString2(673209530))
 			{
-				Label = Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString3(1419167330)) + StringDecoder.DecodeString3(1419167315) + LayoutBase.TakeNextNumber().ToString();
+				Label = Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString3(1419167330)) + StringDecoder.DecodeString3(1419167315) + LayoutBase.TakeNextNumber().ToString();
 			}
 			shapes = new List<Shape2>();
 			shapeChains = new List<List<Shape2>>();

@@ -43,7 +43,7 @@ namespace Geometry {
             Value_old = this.itemAdding;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemAdding, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -55,7 +55,7 @@ namespace Geometry {
             Value_old = this.itemAdding;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemAdding, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -67,7 +67,7 @@ namespace Geometry {
             Value_old = this.itemRemoving;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemRemoving, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -79,7 +79,7 @@ namespace Geometry {
             Value_old = this.itemRemoving;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemRemoving, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -92,7 +92,7 @@ namespace Geometry {
             Value_old = this.itemReplaced;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemReplaced, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -104,7 +104,7 @@ namespace Geometry {
             Value_old = this.itemReplaced;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemReplaced, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -116,7 +116,7 @@ namespace Geometry {
             Value_old = this.itemSorted;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Combine(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemSorted, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -128,7 +128,7 @@ namespace Geometry {
             Value_old = this.itemSorted;
             do {
                 Value_assumed = Value_old;
-                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                newValue = ((ChangeHandler)(Delegate.Remove(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<ChangeHandler>(ref this.itemSorted, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -141,7 +141,7 @@ namespace Geometry {
             Value_old = this.closing;
             do {
                 Value_assumed = Value_old;
-                newValue = ((EventHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                newValue = ((EventHandler)(Delegate.Combine(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.closing, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -153,7 +153,7 @@ namespace Geometry {
             Value_old = this.closing;
             do {
                 Value_assumed = Value_old;
-                newValue = ((EventHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                newValue = ((EventHandler)(Delegate.Remove(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.closing, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -165,7 +165,7 @@ namespace Geometry {
             Value_old = this.refreshed;
             do {
                 Value_assumed = Value_old;
-                newValue = ((EventHandler)(Delegate.Combine(Value_assumed, (Delegate)value)));
+                newValue = ((EventHandler)(Delegate.Combine(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.refreshed, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -177,7 +177,7 @@ namespace Geometry {
             Value_old = this.refreshed;
             do {
                 Value_assumed = Value_old;
-                newValue = ((EventHandler)(Delegate.Remove(Value_assumed, (Delegate)value)));
+                newValue = ((EventHandler)(Delegate.Remove(Value_assumed, value)));
                 Value_old = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.refreshed, newValue, Value_assumed);
             } while ((object)Value_old != Value_assumed);
         }
@@ -560,7 +560,7 @@ namespace Geometry {
             BinaryHelper.WriteBool(writer, StringDecoder.DecodeString4(1467999224), this.visible);
             BinaryHelper.WriteBool(writer, StringDecoder.DecodeString(540081719), this.enabled);
             BinaryHelper.WriteDouble(writer, StringDecoder.DecodeString2(1906432986), this.zoom);
-            BinaryHelper.WriteInt(writer, StringDecoder.DecryptString2(687115503), (int)this.serial);
+            BinaryHelper.WriteInt(writer, StringDecoder.DecryptString2(687115503), this.serial);
             if (this.tag != null) {
                 RouteGenerator.WriteLabel(writer, ImageAsset.ObjectToString(this.tag, 541, 632), 99, 111);
             }

@@ -888,7 +888,7 @@ namespace Geometry
                 // Fill regions are kept in a field because the pixel copy tests each pixel against
                 // them.
                 this.fillRegions = PolygonClipper.WrapAll(paths);
-                this.CopyInsidePixels(bitmap, source, (double) bitmap.Width, (double) bitmap.Height);
+                this.CopyInsidePixels(bitmap, source, bitmap.Width, bitmap.Height);
             }
             else
             {
@@ -949,10 +949,10 @@ namespace Geometry
                     counter = 100;
                     BoundsMath.DoEvents();
                 }
-                int y = (int) (((double) i) * scaleY);
+                int y = (int) (i * scaleY);
                 for (int k = 0; k < width; k++)
                 {
-                    int x = (int) (((double) k) * scaleX);
+                    int x = (int) (k * scaleX);
                     if (x >= target.Width)
                     {
                         continue;
@@ -979,7 +979,7 @@ namespace Geometry
                         inHole = false;
                         foreach (SceneNode hole in region.Children)
                         {
-                            if (!hole.IsPointInside(new Point3D((double) x, (double) y, 0.0)))
+                            if (!hole.IsPointInside(new Point3D(x, y, 0.0)))
                             {
                                 continue;
                             }
@@ -990,7 +990,7 @@ namespace Geometry
                         {
                             continue;
                         }
-                        if (!region.IsPointInside(new Point3D((double) x, (double) y, 0.0)))
+                        if (!region.IsPointInside(new Point3D(x, y, 0.0)))
                         {
                             continue;
                         }
@@ -1034,7 +1034,7 @@ namespace Geometry
                         inHole = false;
                         foreach (SceneNode hole in region.Children)
                         {
-                            if (!hole.IsPointInside(new Point3D((double) j, (double) i, 0.0)))
+                            if (!hole.IsPointInside(new Point3D(j, i, 0.0)))
                             {
                                 continue;
                             }
@@ -1045,7 +1045,7 @@ namespace Geometry
                         {
                             continue;
                         }
-                        if (!region.IsPointInside(new Point3D((double) j, (double) i, 0.0)))
+                        if (!region.IsPointInside(new Point3D(j, i, 0.0)))
                         {
                             continue;
                         }

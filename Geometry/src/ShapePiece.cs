@@ -93,7 +93,7 @@ namespace Geometry
 			Point3D point = points.First();
 			// The half-extent is the stroke width plus a 2-unit margin divided by zoom, so the
 			// marker keeps one on-screen size; at zoom 2 it is (5 + 2) / 2 = 3.5 world units.
-			double halfExtent = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
+			double halfExtent = (StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
 			// These bounds add one more unit on each side than the ones Update sets, so a box 9
 			// units wide at zoom 2 shrinks to 7 on the next Update.
 			bounds = new Rect(point.X - halfExtent - 1.0, point.Y - halfExtent - 1.0, 2.0 * halfExtent + 2.0, 2.0 * halfExtent + 2.0);
@@ -115,7 +115,7 @@ namespace Geometry
 		{
 			base.Update();
 			Point3D point = points.First();
-			double halfExtent = ((double)StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
+			double halfExtent = (StrokeWidth() + 2.0) / (double)owner.Context.View().GetZoom();
 			bounds = new Rect(point.X - halfExtent, point.Y - halfExtent, 2.0 * halfExtent, 2.0 * halfExtent);
 		}
 
@@ -137,7 +137,7 @@ namespace Geometry
 		{
 			// size is the stroke width in world units at the current zoom, so at zoom 5 it is 1
 			// and the outline spans -1 to 1 around the centre.
-			size = (double)StrokeWidth() / (double)owner.Context.View().GetZoom();
+			size = StrokeWidth() / (double)owner.Context.View().GetZoom();
 			ColoredVertex[] result = null;
 			switch (kind)
 			{

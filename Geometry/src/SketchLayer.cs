@@ -105,7 +105,7 @@ namespace Geometry
 			connectors = new List<RouteConnector2>();
 			outlines = new List<PathOutline>();
 			optionEnabled = true;
-			Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString3(1195819749)), StringDecoder.ResolveString3(1195819547), PageManager.NextId().ToString(), 526, 530);
+			Label = SyntaxColorizer.JoinThree(Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195819749)), StringDecoder.ResolveString3(1195819547), PageManager.NextId().ToString(), 526, 530);
 		}
 
 		/// <summary>
@@ -742,12 +742,12 @@ namespace Geometry
 				{
 					if (ScriptEditorControl.ArePointsEqual(path[i].EndPoint, path[i + 1].StartPoint, 254, 147))
 					{
-						path.Insert(i + 1, new Arc2(path[i].EndPoint, path[i + 1].StartPoint, (object)null));
+						path.Insert(i + 1, new Arc2(path[i].EndPoint, path[i + 1].StartPoint, null));
 					}
 				}
 				if (ScriptEditorControl.ArePointsEqual(path[path.Count - 1].EndPoint, path[0].StartPoint, 847, 802))
 				{
-					path.Insert(0, new Arc2(path[path.Count - 1].EndPoint, path[0].StartPoint, (object)null));
+					path.Insert(0, new Arc2(path[path.Count - 1].EndPoint, path[0].StartPoint, null));
 				}
 			}
 			List<PointList> result = PanelExtensions.ToOutlines(paths);
@@ -1235,10 +1235,10 @@ namespace Geometry
 							SegmentPath split = new SegmentPath();
 							Point3D startPoint = path[0].StartPoint;
 							Point3D opposite = new Point3D(CoordinateReader.GetXCoordinate(ref startPoint, 368, 279) - path[0].Radius * 2.0, MainWindow.ReadPointY(ref startPoint, 831, 785), ArcShape3.ExtractZ(ref startPoint, 556, 589));
-							split.Add(new Arc2(path[0].StartPoint, path[0].CenterPoint, opposite, clockwise, (object)null));
+							split.Add(new Arc2(path[0].StartPoint, path[0].CenterPoint, opposite, clockwise, null));
 							startPoint = path[0].StartPoint;
 							opposite = new Point3D(CoordinateReader.GetXCoordinate(ref startPoint, 801, 838) - path[0].Radius * 2.0, MainWindow.ReadPointY(ref startPoint, 344, 374), ArcShape3.ExtractZ(ref startPoint, 559, 590));
-							split.Add(new Arc2(opposite, path[0].CenterPoint, path[0].StartPoint, clockwise, (object)null));
+							split.Add(new Arc2(opposite, path[0].CenterPoint, path[0].StartPoint, clockwise, null));
 							path = split;
 						}
 						path.ScaleSegments(z);

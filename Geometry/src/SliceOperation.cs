@@ -349,7 +349,7 @@ namespace Geometry
 				CamOperation tool = ItemCollection2.Instance.FindById(canvas.GetToolId());
 				// Reference comparison, so the spacing is only reset when a different tool object
 				// is selected.
-				if ((object)cutter != (object)tool)
+				if (cutter != tool)
 				{
 					cutter = (MillCutter)tool;
 					double tolerance = cutter.GetTolerance();

@@ -317,25 +317,25 @@ namespace Geometry
                  
  
                 case 0: 
-                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString((object)StringDecoder.Decode(1825513949)), StringDecoder.Decode(1825513623), StringDecoder.DecodeString5(1122166682), 210, 186); 
+                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString(StringDecoder.Decode(1825513949)), StringDecoder.Decode(1825513623), StringDecoder.DecodeString5(1122166682), 210, 186); 
  
                 case 1: 
-                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString3(1419167540)), StringDecoder.DecodeString3(1419167367), StringDecoder.ResolveString(1296867191), 72, 32); 
+                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString(StringDecoder.DecodeString3(1419167540)), StringDecoder.DecodeString3(1419167367), StringDecoder.ResolveString(1296867191), 72, 32); 
  
                 case 2: 
-                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString((object)StringDecoder.DecryptString(65597096)), StringDecoder.DecryptString(65597394), StringDecoder.ResolveString3(1195819859), 953, 977); 
+                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString(StringDecoder.DecryptString(65597096)), StringDecoder.DecryptString(65597394), StringDecoder.ResolveString3(1195819859), 953, 977); 
  
                 case 3: 
-                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString2(673209794)), StringDecoder.DecodeString2(673209455), StringDecoder.DecodeString(1266591561), 383, 279); 
+                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString(StringDecoder.DecodeString2(673209794)), StringDecoder.DecodeString2(673209455), StringDecoder.DecodeString(1266591561), 383, 279); 
  
                 case 4: 
-                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString2(2082974135)), StringDecoder.ResolveString2(2082973935), StringDecoder.DecodeString4(877434348), 970, 930); 
+                    return TextFormatter.FormatText(Localizer.ResourceLookup.GetString(StringDecoder.ResolveString2(2082974135)), StringDecoder.ResolveString2(2082973935), StringDecoder.DecodeString4(877434348), 970, 930); 
  
                 case 5: 
-                    return Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString5(1122166518)).Replace(StringDecoder.DecodeString5(1122166705), StringDecoder.Decode(1825513797)); 
+                    return Localizer.ResourceLookup.GetString(StringDecoder.DecodeString5(1122166518)).Replace(StringDecoder.DecodeString5(1122166705), StringDecoder.Decode(1825513797)); 
  
                 case 6: 
-                    return Localizer.ResourceLookup.GetString((object)StringDecoder.ResolveString(1296867190)); 
+                    return Localizer.ResourceLookup.GetString(StringDecoder.ResolveString(1296867190)); 
  
                 default: 
                     break; 

@@ -203,7 +203,7 @@ namespace Geometry
                 }
             }
 
-            if (lists.Count == 0) if (((PageManager)this.drawingPages).GetSelectedPage() != null) lists.Add(((PageManager)this.drawingPages).GetSelectedPage());
+            if (lists.Count == 0) if (this.drawingPages.GetSelectedPage() != null) lists.Add(this.drawingPages.GetSelectedPage());
 
             // Change tracking is suspended while items are cleared and re-added, and turned back
             // on before the final refresh.

@@ -195,7 +195,7 @@ namespace Geometry
         {
             List<DrawingItem> list = new List<DrawingItem>();
             SplineShape shape = new SplineShape(StringDecoder.DecryptString2(687115555), base.Context, true);
-            shape.Points.AddRange((IEnumerable<Point3D>)base.PointBuffer);
+            shape.Points.AddRange(PointBuffer);
             shape.Color = group.GetTint();
             shape.Kind = this.curveType;
             // Finish runs before the layer is assigned, so it works with the points, color and
@@ -208,27 +208,27 @@ namespace Geometry
 
         private void AddBezierPoints()
         {
-            this.curvePoints.AddRange((IEnumerable<Point3D>)Tolerances.ComputeBezier(base.PointBuffer));
+            this.curvePoints.AddRange(Tolerances.ComputeBezier(base.PointBuffer));
         }
 
         private void AddBSplinePoints()
         {
-            this.curvePoints.AddRange((IEnumerable<Point3D>)Tolerances.ComputeBSpline(base.PointBuffer));
+            this.curvePoints.AddRange(Tolerances.ComputeBSpline(base.PointBuffer));
         }
 
         private void AddCatmullRomPoints()
         {
-            this.curvePoints.AddRange((IEnumerable<Point3D>)Tolerances.ComputeCatmullRom(base.PointBuffer));
+            this.curvePoints.AddRange(Tolerances.ComputeCatmullRom(base.PointBuffer));
         }
 
         private void AddLagrangePoints()
         {
-            this.curvePoints.AddRange((IEnumerable<Point3D>)Tolerances.ComputeLagrange(base.PointBuffer));
+            this.curvePoints.AddRange(Tolerances.ComputeLagrange(base.PointBuffer));
         }
 
         private void AddNaturalCubicPoints()
         {
-            this.curvePoints.AddRange((IEnumerable<Point3D>)Tolerances.ComputeNaturalCubic(base.PointBuffer));
+            this.curvePoints.AddRange(Tolerances.ComputeNaturalCubic(base.PointBuffer));
         }
     }
 }

@@ -92,7 +92,7 @@ namespace Geometry
             this.CanHitTest = true;
             if (!PolylineVisual3D.StringEquals(this.Name, StringDecoder.DecryptString(428062858), 187, 209))
                 return;
-            this.Name = DocumentManager.Catalog.GetString((object)StringDecoder.DecryptString3(871139949)) + StringDecoder.DecryptString3(871140317) + CadObject.IncrementLiveCount().ToString();
+            this.Name = DocumentManager.Catalog.GetString(StringDecoder.DecryptString3(871139949)) + StringDecoder.DecryptString3(871140317) + CadObject.IncrementLiveCount().ToString();
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Geometry
         /// </summary>
         protected override object CreateInstance(bool attach = true)
         {
-            return (object)new SplineNode(StringDecoder.DecodeString2(417595552), this.Style, attach)
+            return new SplineNode(StringDecoder.DecodeString2(417595552), this.Style, attach)
             {
                 isClosed = this.isClosed,
                 splineKind = this.splineKind
@@ -120,7 +120,7 @@ namespace Geometry
 
         protected override PathNode CreateEmpty()
         {
-            return (PathNode)new SplineNode(StringDecoder.DecodeString3(1596659218), this.Style, true);
+            return new SplineNode(StringDecoder.DecodeString3(1596659218), this.Style, true);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Geometry
             switch (index)
             {
                 case 0:
-                    return (object)new SplineType[4]
+                    return new SplineType[4]
                     {
                         this.splineKind,
                         default(SplineType),
@@ -200,14 +200,14 @@ namespace Geometry
                         SplineType.NaturalCubic
                     };
                 case 1:
-                    return (object)this.isClosed;
+                    return this.isClosed;
                 case 2:
-                    return (object)this.IsEnabled;
+                    return this.IsEnabled;
                 case 3:
-                    return (object)this.FillColor;
+                    return this.FillColor;
                 default:
                     // Indices below zero fall through to null here.
-                    return index <= 3 ? (object)null : (object)this.Points[index - 4];
+                    return index <= 3 ? null : this.Points[index - 4];
             }
         }
 
@@ -224,7 +224,7 @@ namespace Geometry
                 case 3:
                     return StringDecoder.DecryptString2(920047027);
                 default:
-                    return index <= 3 ? (string)null : StringDecoder.DecryptString2(920046819);
+                    return index <= 3 ? null : StringDecoder.DecryptString2(920046819);
             }
         }
 
@@ -426,7 +426,7 @@ namespace Geometry
                 for (int index = 0; index < this.Points.Count; ++index)
                 {
                     ShapeMarker marker = new ShapeMarker(this.Points[index], this.Style);
-                    marker.SetTag((object)index);
+                    marker.SetTag(index);
                     this.Children.Add(marker);
                 }
 
@@ -471,8 +471,8 @@ namespace Geometry
                     double distance = CurveGeometry.ParabolaCoefficient(point, previous, current);
                     FileLogger.LogAll(new object[2]
                     {
-                        (object)distance,
-                        (object)PathNode.DefaultHeight
+                        distance,
+                        DefaultHeight
                     });
                     if (distance < PathNode.DefaultHeight)
                         return true;
@@ -631,8 +631,8 @@ namespace Geometry
         /// </summary>
         protected override void ReadExtra(TaggedBinaryStore record)
         {
-            record.WriteNamedValue(StringDecoder.DecodeString3(1596659273), (object)(int)this.splineKind);
-            record.WriteNamedValue(StringDecoder.DecryptString4(1188681589), (object)this.isClosed);
+            record.WriteNamedValue(StringDecoder.DecodeString3(1596659273), (int)this.splineKind);
+            record.WriteNamedValue(StringDecoder.DecryptString4(1188681589), this.isClosed);
 
             record.WriteHeader(StringDecoder.ResolveCachedString(1265196980));
             foreach (Point3D point in this.Points)

@@ -118,7 +118,7 @@ public class SplineShape : DrawingItem
 		base.IsClosed = true;
 		if (ArcSegment.StringsEqual(base.Label, StringDecoder.DecodeString5(1434660460), 590, 572))
 		{
-			base.Label = Localizer.Creator.GetString((object)StringDecoder.DecryptString(1890623827)) + StringDecoder.DecryptString(1890623723) + ModelBase.NextNumber().ToString();
+			base.Label = Localizer.Creator.GetString(StringDecoder.DecryptString(1890623827)) + StringDecoder.DecryptString(1890623723) + ModelBase.NextNumber().ToString();
 		}
 	}
 
@@ -703,8 +703,8 @@ public class SplineShape : DrawingItem
 	/// </summary>
 	protected override void OnRecordRead(IPropertyBag bag)
 	{
-		bag.WriteValue(StringDecoder.DecodeString2(1906432732), (object)(int)this.splineType);
-		bag.WriteValue(StringDecoder.DecodeString3(1540053479), (object)this.isClosed);
+		bag.WriteValue(StringDecoder.DecodeString2(1906432732), (int)this.splineType);
+		bag.WriteValue(StringDecoder.DecodeString3(1540053479), this.isClosed);
 		bag.BeginElement(StringDecoder.DecodeString6(224054257));
 		foreach (Point3D point3D in this.Points)
 		{

@@ -207,7 +207,7 @@ namespace Geometry
             String sample = StringDecoder.DecryptString(428063049);
             // Font size is scaled by 4/3, converting points to device-independent units; the
             // sample text only supplies a line height.
-            System.Windows.Media.FormattedText fmtTxt = new System.Windows.Media.FormattedText(sample, CultureInfo.GetCultureInfo(StringDecoder.DecodeString2(417595755)), System.Windows.FlowDirection.LeftToRight, new Typeface(this.FontFamily.Source), this.FontSize * 1.3333333333333333, new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(((byte)(255)), ((byte)(180)), ((byte)(180)), ((byte)(180)))));
+            System.Windows.Media.FormattedText fmtTxt = new System.Windows.Media.FormattedText(sample, CultureInfo.GetCultureInfo(StringDecoder.DecodeString2(417595755)), System.Windows.FlowDirection.LeftToRight, new Typeface(this.FontFamily.Source), this.FontSize * 1.3333333333333333, new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 180, 180, 180)));
             // Adds 3 units of spacing; every list row uses this fixed height.
             return fmtTxt.Height + 3;
         }

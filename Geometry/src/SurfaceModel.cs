@@ -23,7 +23,7 @@ namespace Geometry
         Label = string.Concat(Localizer.Creator.Translate(StringDecoder.DecodeString4(1467998817)), StringDecoder.DecodeString4(1467998816), ModelBase.NextId().ToString());
       isRendered = true;
       renderer = manager.Context.CreateLineRenderer();
-      renderer.SetThickness((double)3);
+      renderer.SetThickness(3);
       vertexLists = new List<Vector3[]>();
     }
     public override void Dispose()
@@ -49,7 +49,7 @@ namespace Geometry
           // A new renderer is created whenever the document changes, with the same thickness as in
           // the constructor.
           renderer = Context.Context.CreateLineRenderer();
-          renderer.SetThickness((double)3);
+          renderer.SetThickness(3);
         }
       }
     }

@@ -209,7 +209,7 @@ namespace Geometry
                 combined = (System.EventHandler)SlideGroup.CombineDelegates(expected, value, 255, 242);
                 current = System.Threading.Interlocked.CompareExchange(ref invalidatedHandler, combined, expected);
             }
-            while ((object)current != (object)expected);
+            while (current != (object)expected);
         }
         public void RemoveInvalidated(System.EventHandler value)
         {
@@ -222,7 +222,7 @@ namespace Geometry
                 remaining = (System.EventHandler)XPointComparer.RemoveDelegate(expected, value, 271, 269);
                 current = System.Threading.Interlocked.CompareExchange(ref invalidatedHandler, remaining, expected);
             }
-            while ((object)current != (object)expected);
+            while (current != (object)expected);
         }
         public void AddRendered(System.EventHandler value)
         {
@@ -235,7 +235,7 @@ namespace Geometry
                 combined = (System.EventHandler)SlideGroup.CombineDelegates(expected, value, 487, 490);
                 current = System.Threading.Interlocked.CompareExchange(ref renderedHandler, combined, expected);
             }
-            while ((object)current != (object)expected);
+            while (current != (object)expected);
         }
         public void RemoveRendered(System.EventHandler value)
         {
@@ -248,7 +248,7 @@ namespace Geometry
                 remaining = (System.EventHandler)XPointComparer.RemoveDelegate(expected, value, 609, 611);
                 current = System.Threading.Interlocked.CompareExchange(ref renderedHandler, remaining, expected);
             }
-            while ((object)current != (object)expected);
+            while (current != (object)expected);
         }
         /// <summary>
         /// Subscribes to the source's position and point events, binds the scene (which builds the

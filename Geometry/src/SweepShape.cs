@@ -524,8 +524,8 @@ namespace Geometry
 
         protected override void ReadExtra(TaggedBinaryStore writer)
         {
-            writer.WriteNamedValue(StringDecoder.DecryptString(428063123), (object)Points.First());
-            writer.WriteNamedValue(StringDecoder.DecodeString2(417595629), (object)Points.Last());
+            writer.WriteNamedValue(StringDecoder.DecryptString(428063123), Points.First());
+            writer.WriteNamedValue(StringDecoder.DecodeString2(417595629), Points.Last());
         }
 
         protected override void ReadCustomProperty(BinaryReader reader, string name, Document2 document)
