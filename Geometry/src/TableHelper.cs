@@ -11,82 +11,82 @@ namespace Geometry
 	{
 		public static byte TableByte01()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte02()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte03()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte04()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte05()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte06()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte07()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte08()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte09()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte10()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte11()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte12()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte13()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte14()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte15()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		public static byte TableByte16()
 		{
-			return (byte)0x00;
+			return 0x00;
 		}
 		
 		/// <summary>
@@ -106,7 +106,7 @@ namespace Geometry
 			a[6] = TableByte07();
 			a[7] = TableByte08();
 			
-			return (byte[])a;
+			return a;
 		}
 		
 		/// <summary>
@@ -126,7 +126,7 @@ namespace Geometry
 			a[6] = TableByte15();
 			a[7] = TableByte16();
 			
-			return (byte[])a;
+			return a;
 		}
 		
 		/// <summary>

@@ -225,10 +225,10 @@ namespace Geometry
             // running count.
             if (PolylineVisual3D.StringEquals(Name, StringDecoder.DecodeString4(978986909), 305, 347))
             {
-                Name = ShapeBody.JoinThree(DocumentManager.Instance.Localize((object)StringDecoder.ResolveCachedString(1265196967)), StringDecoder.ResolveCachedString(1265196950), CadObject.IncrementLiveCount().ToString(), 395, 499);
+                Name = ShapeBody.JoinThree(DocumentManager.Instance.Localize(StringDecoder.ResolveCachedString(1265196967)), StringDecoder.ResolveCachedString(1265196950), CadObject.IncrementLiveCount().ToString(), 395, 499);
             }
 
-            fontFamily = PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecodeString2(417595631), (object)PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecodeString2(417595630), (object)StringDecoder.DecodeText(1401822758)));
+            fontFamily = PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecodeString2(417595631), PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecodeString2(417595630), StringDecoder.DecodeText(1401822758)));
 
             fontSize = PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecryptString3(871140311), PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecryptString3(871140310), 2.5));
             bold = PropertyBag2.Instance.GetBoolOrDefault(StringDecoder.ResolveCachedString(1265197009), PropertyBag2.Instance.GetBoolOrDefault(StringDecoder.ResolveCachedString(1265197014), false));
@@ -664,7 +664,7 @@ namespace Geometry
 
                     if (useDefaultFont)
                     {
-                        fontFamily = PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecryptString4(1188681502), (object)StringDecoder.DecryptString2(920046950));
+                        fontFamily = PropertyBag2.Instance.GetStringOrDefault(StringDecoder.DecryptString4(1188681502), StringDecoder.DecryptString2(920046950));
                         fontSize = PropertyBag2.Instance.GetDoubleOrDefault(StringDecoder.DecodeString2(417595616), 2.5);
                         bold = PropertyBag2.Instance.GetBoolOrDefault(StringDecoder.DecodeString2(417595619), false);
                         italic = PropertyBag2.Instance.GetBoolOrDefault(StringDecoder.DecodeString3(1596659282), false);
@@ -859,18 +859,18 @@ namespace Geometry
                     // Entry 0 is the current choice and the remaining entries are the selectable
                     // options, the layout the property editor expects.
                     horizontalNames = new string[4];
-                    horizontalNames[0] = DocumentManager.Instance.Localize((object)this.HorizontalAlignmentName());
-                    horizontalNames[1] = DocumentManager.Instance.Localize((object)StringDecoder.DecryptString(428062925));
-                    horizontalNames[2] = DocumentManager.Instance.Localize((object)StringDecoder.DecodeString3(1596659283));
-                    horizontalNames[3] = DocumentManager.Instance.Localize((object)StringDecoder.DecryptString3(871140309));
+                    horizontalNames[0] = DocumentManager.Instance.Localize(this.HorizontalAlignmentName());
+                    horizontalNames[1] = DocumentManager.Instance.Localize(StringDecoder.DecryptString(428062925));
+                    horizontalNames[2] = DocumentManager.Instance.Localize(StringDecoder.DecodeString3(1596659283));
+                    horizontalNames[3] = DocumentManager.Instance.Localize(StringDecoder.DecryptString3(871140309));
                     return horizontalNames;
                 case 8:
                     verticalNames = new string[5];
-                    verticalNames[0] = DocumentManager.Instance.Localize((object)this.VerticalAlignmentName());
-                    verticalNames[1] = DocumentManager.Instance.Localize((object)StringDecoder.DecryptString3(871140308));
-                    verticalNames[2] = DocumentManager.Instance.Localize((object)StringDecoder.DecodeString2(417595621));
-                    verticalNames[3] = DocumentManager.Instance.Localize((object)StringDecoder.DecryptString2(920046972));
-                    verticalNames[4] = DocumentManager.Instance.Localize((object)StringDecoder.DecodeString4(978986950));
+                    verticalNames[0] = DocumentManager.Instance.Localize(this.VerticalAlignmentName());
+                    verticalNames[1] = DocumentManager.Instance.Localize(StringDecoder.DecryptString3(871140308));
+                    verticalNames[2] = DocumentManager.Instance.Localize(StringDecoder.DecodeString2(417595621));
+                    verticalNames[3] = DocumentManager.Instance.Localize(StringDecoder.DecryptString2(920046972));
+                    verticalNames[4] = DocumentManager.Instance.Localize(StringDecoder.DecodeString4(978986950));
                     return verticalNames;
                 case 9:
                     point = Points[0];
@@ -1010,15 +1010,15 @@ namespace Geometry
         {
             // Unmatched text falls back to Left; the Right test uses ==, not the comparison helper
             // used by the other branches.
-            if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize((object)StringDecoder.DecryptString4(1188681493)), 389, 495))
+            if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize(StringDecoder.DecryptString4(1188681493)), 389, 495))
             {
                 return System.Windows.HorizontalAlignment.Left;
             }
-            else if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize((object)StringDecoder.DecryptString2(920046975)), 210, 184))
+            else if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize(StringDecoder.DecryptString2(920046975)), 210, 184))
             {
                 return System.Windows.HorizontalAlignment.Center;
             }
-            else if (value == DocumentManager.Instance.Localize((object)StringDecoder.DecryptString4(1188681492)))
+            else if (value == DocumentManager.Instance.Localize(StringDecoder.DecryptString4(1188681492)))
             {
                 return System.Windows.HorizontalAlignment.Right;
             }
@@ -1031,19 +1031,19 @@ namespace Geometry
         /// </summary>
         private VerticalAlignment ParseVerticalAlignment(string value)
         {
-            if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize((object)StringDecoder.DecodeText(1401822777)), 528, 634))
+            if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize(StringDecoder.DecodeText(1401822777)), 528, 634))
             {
                 return System.Windows.VerticalAlignment.Top;
             }
-            else if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize((object)StringDecoder.DecodeString2(417595621)), 140, 230))
+            else if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize(StringDecoder.DecodeString2(417595621)), 140, 230))
             {
                 return System.Windows.VerticalAlignment.Center;
             }
-            else if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize((object)StringDecoder.DecodeText(1401822778)), 909, 999))
+            else if (PolylineVisual3D.StringEquals(value, DocumentManager.Instance.Localize(StringDecoder.DecodeText(1401822778)), 909, 999))
             {
                 return System.Windows.VerticalAlignment.Bottom;
             }
-            else if (value == DocumentManager.Instance.Localize((object)StringDecoder.DecodeString2(417595640)))
+            else if (value == DocumentManager.Instance.Localize(StringDecoder.DecodeString2(417595640)))
             {
                 return System.Windows.VerticalAlignment.Stretch;
             }

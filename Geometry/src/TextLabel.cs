@@ -841,7 +841,7 @@ namespace Geometry
 			Point3D anchor = new Point3D(this.textPosition.X, this.textPosition.Y + AngleDimension.arcOffset * CurveMath.Unit, 0.0);
 			SlimDX.Vector2 screen = this.Context.Device().View().WorldToScreen(anchor.X, anchor.Y);
 			Matrix3D transform = Matrix3D.Identity;
-			transform.Translate(new Vector3D((double)screen.X, (double)screen.Y, 0.0));
+			transform.Translate(new Vector3D(screen.X, screen.Y, 0.0));
 			this.textSize = this.renderer.MeasureText(this.text);
 			this.renderer.SetWorldMatrix(transform);
 			this.renderer.DrawTextAt(this.text, this.FillColor, -this.textSize.Width / 2.0, -this.textSize.Height);

@@ -55,9 +55,9 @@ namespace Geometry {
 
 		public string GetFontDescription(int index) {
 			switch(index) {
-				case 0: return TextFormatter.Format(Localizer.ResourceLookup.Get((object)StringDecoder.DecodeString3(1419167540)), StringDecoder.DecodeString3(1419167367), StringDecoder.ResolveString(1296867198), 356, 268);
-				case 1: return TextFormatter.Format(Localizer.ResourceLookup.Get((object)StringDecoder.DecryptString(65597096)), StringDecoder.DecryptString(65597394), StringDecoder.ResolveString3(1195820017), 37, 77);
-				case 2: return Localizer.ResourceLookup.Get((object)StringDecoder.DecodeString2(673209643)).Replace(StringDecoder.DecodeString2(673209455), StringDecoder.DecodeString(1266591699));
+				case 0: return TextFormatter.Format(Localizer.ResourceLookup.Get(StringDecoder.DecodeString3(1419167540)), StringDecoder.DecodeString3(1419167367), StringDecoder.ResolveString(1296867198), 356, 268);
+				case 1: return TextFormatter.Format(Localizer.ResourceLookup.Get(StringDecoder.DecryptString(65597096)), StringDecoder.DecryptString(65597394), StringDecoder.ResolveString3(1195820017), 37, 77);
+				case 2: return Localizer.ResourceLookup.Get(StringDecoder.DecodeString2(673209643)).Replace(StringDecoder.DecodeString2(673209455), StringDecoder.DecodeString(1266591699));
 			}
 			return StringDecoder.DecodeString4(877434034);
 		}

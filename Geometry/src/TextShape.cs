@@ -330,7 +330,7 @@ namespace Geometry
       SlimDX.Vector2 anchor = viewport.ToWorld(Points[0].X, Points[0].Y);
 
       Matrix3D m = Matrix3D.Identity;
-      m.Translate(new Vector3D((double)anchor.X, (double)anchor.Y, 0d));
+      m.Translate(new Vector3D(anchor.X, anchor.Y, 0d));
 
       // breite is measured here in screen units after the view checks, so the bounds it feeds only
       // update while the text is visible and large enough.
@@ -355,7 +355,7 @@ namespace Geometry
 
       // The angle is negated because screen Y is flipped relative to drawing coordinates. Rotation
       // stays counter-clockwise in the drawing.
-      m.RotateAt(new Quaternion(new Vector3D(0d, 0d, 1d), -OpacityValue), new Point3D((double)anchor.X, (double)anchor.Y, 0d));
+      m.RotateAt(new Quaternion(new Vector3D(0d, 0d, 1d), -OpacityValue), new Point3D(anchor.X, anchor.Y, 0d));
 
       renderer.SetWorldMatrix(m);
       renderer.DrawTextAt(txt, FillColor, 0d, 0d);

@@ -15,8 +15,8 @@ namespace Geometry
 			SettingsStore2 store = SettingsStore2.FieldAccessor;
 			// Falls back to grey 170,170,170 when no stored color exists; index 1 below falls back
 			// to the lighter 200,200,200.
-			base.SetValue(StringDecoder.Decrypt(957506463), (object)store.Get(StringDecoder.DecodeString5(1434660660), ColorFactory.FromRgb(170, 170, 170, 570, 573)));
-			base.SetValue(StringDecoder.DecodeString3(1540053181), (object)store.Get(StringDecoder.ResolveString(1017064900), ColorFactory.FromRgb(200, 200, 200, 939, 940)));
+			base.SetValue(StringDecoder.Decrypt(957506463), store.Get(StringDecoder.DecodeString5(1434660660), ColorFactory.FromRgb(170, 170, 170, 570, 573)));
+			base.SetValue(StringDecoder.DecodeString3(1540053181), store.Get(StringDecoder.ResolveString(1017064900), ColorFactory.FromRgb(200, 200, 200, 939, 940)));
 		}
 
 		public virtual int[] GetSupportedIds()
@@ -48,10 +48,10 @@ namespace Geometry
 			switch (id)
 			{
 			case 0:
-				base.SetValue(StringDecoder.DecodeString4(1467999160), (object)ValueConverter.ToColor(value));
+				base.SetValue(StringDecoder.DecodeString4(1467999160), ValueConverter.ToColor(value));
 				break;
 			case 1:
-				base.SetValue(StringDecoder.DecodeString2(1906433006), (object)ValueConverter.ToColor(value));
+				base.SetValue(StringDecoder.DecodeString2(1906433006), ValueConverter.ToColor(value));
 				break;
 			}
 			return true;

@@ -135,7 +135,7 @@ namespace Geometry
         private void AddDefaultTool()
         {
             MillTool tool = new MillTool();
-            ((CamOperation)tool).Offset = StringDecoder.DecodeString5(1122166746);
+            tool.Offset = StringDecoder.DecodeString5(1122166746);
             tool.set_Style(TORVITRO.Cam.MillType.Flat);
             // Any setting value other than 1 picks the inch defaults, for example a 0.25 diameter
             // and 0.125 step down, instead of the 6.0 and 3.0 metric ones.
@@ -176,13 +176,13 @@ namespace Geometry
                             {
                                 MillTool tool = new MillTool();
                                 tool.LoadFromText(path);
-                                if (this.FindByName(((CamOperation)tool).Offset) != null)
+                                if (this.FindByName(tool.Offset) != null)
                                 {
                                     // A tool whose name is already in the list overwrites the
                                     // existing entry in place instead of adding a duplicate, so
                                     // the folder scan below can repeat a file from the list
                                     // without doubling it.
-                                    this.FindByName(((CamOperation)tool).Offset).AssignFrom(tool);
+                                    this.FindByName(tool.Offset).AssignFrom(tool);
                                 }
                                 else
                                 {
@@ -202,9 +202,9 @@ namespace Geometry
                         {
                             MillTool tool2 = new MillTool();
                             tool2.LoadFromText(toolFile);
-                            if (this.FindByName(((CamOperation)tool2).Offset) != null)
+                            if (this.FindByName(tool2.Offset) != null)
                             {
-                                this.FindByName(((CamOperation)tool2).Offset).AssignFrom(tool2);
+                                this.FindByName(tool2.Offset).AssignFrom(tool2);
                             }
                             else
                             {
@@ -256,9 +256,9 @@ namespace Geometry
                 }
                 MillTool tool = new MillTool();
                 tool.Load(reader);
-                if (this.FindByName(((CamOperation)tool).Offset) != null)
+                if (this.FindByName(tool.Offset) != null)
                 {
-                    this.FindByName(((CamOperation)tool).Offset).AssignFrom(tool);
+                    this.FindByName(tool.Offset).AssignFrom(tool);
                 }
                 else
                 {

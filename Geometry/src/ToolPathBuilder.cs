@@ -68,7 +68,7 @@ namespace Geometry
 
     public virtual List<DrawingItem> QuerySegments(ShapeGroup2 group)
     {
-      return (List<DrawingItem>) null;
+      return null;
     }
 
     protected virtual void ResetStepCounter()
@@ -94,12 +94,12 @@ namespace Geometry
 
     public virtual EditRequestArgs GetResult()
     {
-      return (EditRequestArgs) null;
+      return null;
     }
 
     public virtual EditRequestArgs ProcessPoint(Point3D point, DrawingItem element)
     {
-      return (EditRequestArgs) null;
+      return null;
     }
 
     // The canvas reaches the step, the snap samples, the placed points and the point handler

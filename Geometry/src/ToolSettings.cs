@@ -160,11 +160,11 @@ namespace Geometry {
 					// For a MillCutter, this overwrites flow, temperature, mass, speed and
 					// isActive, which fields 2, 3, 6, 10 and 11 also set. Entries of other kinds
 					// change only target and index.
-					flow = ((CamOperation) cutter).GetDepth();
+					flow = cutter.GetDepth();
 					temperature = cutter.GetOrder();
 					mass = ((CamOperation) cutter).GetTolerance();
-					speed = ((CamOperation) cutter).GetStepover();
-					isActive = ((CamOperation) cutter).GetEnabled();
+					speed = cutter.GetStepover();
+					isActive = cutter.GetEnabled();
 					break;
 				}
 				case 2: flow = DrillToolpath2.GetAbsolute(ValueConverter2.ConvertToDouble(value, 0d), 934, 955); break;
@@ -352,7 +352,7 @@ namespace Geometry {
 					if (toolType == ToolType.Mill) {
 						MillCutter cutter = new MillCutter();
 						cutter.ReadBinary(reader);
-						if (ItemCollection2.Instance.FindTool(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);
+						if (ItemCollection2.Instance.FindTool(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add(cutter);
 					}
 				}
 				key = reader.ReadString();
@@ -427,19 +427,19 @@ namespace Geometry {
 			cutter.LoadFromText(path);
 			if (((CamOperation) cutter).GetLabel() == null) return;
 			if (((CamOperation) cutter).GetLabel() == StringDecoder.DecodeString5(1434660460)) return;
-			if (ItemCollection2.Instance.FindTool(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add((CamOperation) cutter);
+			if (ItemCollection2.Instance.FindTool(((CamOperation) cutter).GetLabel()) == null) ItemCollection2.Instance.Add(cutter);
 			// Here index takes the cutter's order, and the cutter joins the shared library only if
 			// its label is not there yet.
 			this.target = ((CamOperation) cutter).GetLabel();
-			index = ((CamOperation) cutter).GetOrder();
+			index = cutter.GetOrder();
 		}
 
 		/// <summary>Saves the settings to a settings file.</summary>
 		public void SaveToElement(string path) {
 			DialogService settings = new DialogService(path);
 			settings.UseSection(StringDecoder.DecodeString6(224054129));
-			settings.SetValue(StringDecoder.Decrypt(957506187), (object) this.label);
-			settings.SetValue(StringDecoder.DecodeString3(1540053352), (object) this.description);
+			settings.SetValue(StringDecoder.Decrypt(957506187), this.label);
+			settings.SetValue(StringDecoder.DecodeString3(1540053352), this.description);
 			settings.SetValue(StringDecoder.DecryptString(1890623521), flow);
 			settings.SetValue(StringDecoder.DecodeString5(1434660553), pressure);
 			settings.SetValue(StringDecoder.DecodeString(540081984), temperature);
@@ -449,9 +449,9 @@ namespace Geometry {
 			settings.SetValue(StringDecoder.DecodeString5(1434660554), isActive);
 			// Cooling is saved as one of three fixed texts, which LoadFromElement maps back.
 			switch (cooling) {
-				case CoolingType.Flood: settings.SetValue(StringDecoder.DecodeString4(1467998862), (object) StringDecoder.DecodeString5(1434660555)); break;
-				case CoolingType.Mist: settings.SetValue(StringDecoder.ResolveString(1017064469), (object) StringDecoder.DecodeString(540081999)); break;
-				default: settings.SetValue(StringDecoder.DecodeString6(224054128), (object) StringDecoder.DecryptString(1890623583)); break;
+				case CoolingType.Flood: settings.SetValue(StringDecoder.DecodeString4(1467998862), StringDecoder.DecodeString5(1434660555)); break;
+				case CoolingType.Mist: settings.SetValue(StringDecoder.ResolveString(1017064469), StringDecoder.DecodeString(540081999)); break;
+				default: settings.SetValue(StringDecoder.DecodeString6(224054128), StringDecoder.DecryptString(1890623583)); break;
 			}
 			settings.SetValue(StringDecoder.DecodeString2(1906432555), volume);
 			settings.SetValue(StringDecoder.DecodeString3(1540053349), isEnabled);
@@ -459,8 +459,8 @@ namespace Geometry {
 			settings.SetValue(StringDecoder.DecodeString4(1467998863), angle);
 			settings.SetValue(StringDecoder.ResolveString(1017064468), offset);
 			settings.SetValue(StringDecoder.DecodeString2(1906432552), depth);
-			settings.SetValue(StringDecoder.DecodeString3(1540053348), (object) code);
-			settings.SetValue(StringDecoder.DecryptString(1890623580), (object) tag);
+			settings.SetValue(StringDecoder.DecodeString3(1540053348), code);
+			settings.SetValue(StringDecoder.DecryptString(1890623580), tag);
 			settings.WriteFile();
 			// The linked cutter writes its own settings into the same file once these are saved,
 			// only when target is set and names a library item (LoadFromText reads them back).

@@ -393,7 +393,7 @@ namespace Geometry
                     if (operation == DrillOperation.Boring
                         || operation == DrillOperation.Tapping
                         || operation == DrillOperation.Manual
-                        || (int)operation == 0
+                        || operation == 0
                         || operation == DrillOperation.PeckDrilling)
                     {
                         return list.ToArray();
@@ -1047,11 +1047,11 @@ namespace Geometry
                 if (catalogIndex >= 0 && catalogIndex < ItemCollection2.Instance.Count && ItemCollection2.Instance[catalogIndex] is MillCutter)
                 {
                     MillCutter cutter = (MillCutter)ItemCollection2.Instance[catalogIndex];
-                    feedRate = ((CamOperation)cutter).GetDepth();
+                    feedRate = cutter.GetDepth();
                     plungeRate = cutter.GetOrder();
                     stepOver = ((CamOperation)cutter).GetTolerance();
-                    leadIn = ((CamOperation)cutter).GetStepover();
-                    autoRetract = ((CamOperation)cutter).GetEnabled();
+                    leadIn = cutter.GetStepover();
+                    autoRetract = cutter.GetEnabled();
                     catalogName = ((CamOperation)cutter).GetLabel();
                     bottomHeight = cutter.GetLabel();
                     topHeight = cutter.GetToolKind();
@@ -1188,7 +1188,7 @@ namespace Geometry
                 {
                     dwell = Tolerances.Epsilon * 2.0;
                 }
-                else if ((int)drill.IsInitialized() == 0)
+                else if (drill.IsInitialized() == 0)
                 {
                     dwell = Tolerances.Epsilon * 2.0;
                 }
@@ -1701,7 +1701,7 @@ namespace Geometry
                         {
                             isDrillStyle = true;
                         }
-                        else if ((int)drill.IsInitialized() == 0)
+                        else if (drill.IsInitialized() == 0)
                         {
                             isDrillStyle = true;
                         }

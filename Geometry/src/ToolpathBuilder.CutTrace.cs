@@ -113,7 +113,7 @@ public partial class ToolpathBuilder : SketchElement
                 {
                     if (total > 0)
                     {
-                        Stroke.GetPageManager().RequestNamedRefresh(StringDecoder.DecryptString(65597359) + Label + StringDecoder.DecodeString3(1419167283) + Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString5(1122166757)) + StringDecoder.DecodeString4(877434049) + (int)((progress / total) * 100) + StringDecoder.DecodeString2(673209399));
+                        Stroke.GetPageManager().RequestNamedRefresh(StringDecoder.DecryptString(65597359) + Label + StringDecoder.DecodeString3(1419167283) + Localizer.ResourceLookup.GetString(StringDecoder.DecodeString5(1122166757)) + StringDecoder.DecodeString4(877434049) + (int)((progress / total) * 100) + StringDecoder.DecodeString2(673209399));
                         BoundsMath.ProcessEvents();
                         lastTick = TerrainRenderer.ReadTickCount(77, 31);
                     }
@@ -177,7 +177,7 @@ public partial class ToolpathBuilder : SketchElement
             return;
         }
 
-        Stroke.GetPageManager().RequestNamedRefresh(StringDecoder.DecryptString(65597359) + Label + StringDecoder.DecodeString2(673209407) + Localizer.ResourceLookup.GetString((object)StringDecoder.DecodeString2(673209583)));
+        Stroke.GetPageManager().RequestNamedRefresh(StringDecoder.DecryptString(65597359) + Label + StringDecoder.DecodeString2(673209407) + Localizer.ResourceLookup.GetString(StringDecoder.DecodeString2(673209583)));
 
         isDirty = false;
         // Every existing layer is emptied, but only the first one is refilled below.

@@ -26,7 +26,7 @@ namespace Geometry
 			
 			foreach (VoxelGrid grid in Layers2)
 			{
-				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecryptString(65597359), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString2(673209583)), 3, 119));
+				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecryptString(65597359), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString2(673209583)), 3, 119));
 				
 				grid.SetDrawOutline(false);
 				DelayHelper.Delay(250);
@@ -56,7 +56,7 @@ namespace Geometry
 				grid.SetBaseColor(FillColor);
 				grid.ClearFragmentsAndGroups();
 				
-				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString2(2082973770)), 476, 424));
+				Stroke.GetWorkspace().RequestNamedRefresh(SyntaxColorizer.JoinFour(StringDecoder.DecodeString2(673209540), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString2(2082973770)), 476, 424));
 				
 				BoundsMath.Ⴈ();
 				
@@ -155,7 +155,7 @@ namespace Geometry
 				double totalPoints = 0d, donePoints = 0d;
 				
 				PageManager pages = Stroke.GetWorkspace();
-				pages.RequestNamedRefresh(PathHelper.JoinParts(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
+				pages.RequestNamedRefresh(PathHelper.JoinParts(new string[] { StringDecoder.DecodeString5(1122166550), Label, StringDecoder.ResolveString2(2082973780), Localizer.ResourceLookup.GetTranslation(StringDecoder.DecodeString(1266591307)), StringDecoder.DecryptString(65597352) }, 614, 530));
 				
 				var polylines = new List<List<Point3D>>();
 				foreach (SegmentPath segment in segments)
@@ -214,7 +214,7 @@ namespace Geometry
 						if (TerrainRenderer.ReadTickCount(211, 129) - lastTick > interval)
 						{
 							PageManager progressPages = Stroke.GetWorkspace();
-							progressPages.RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation((object)StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167434), (int)(donePoints / totalPoints * 100d), StringDecoder.DecodeString5(1122166754) }, 300, 325));
+							progressPages.RequestNamedRefresh(ShapeChain.JoinParts(new object[] { StringDecoder.ResolveString2(2082973739), Label, StringDecoder.DecodeString2(673209407), Localizer.ResourceLookup.GetTranslation(StringDecoder.ResolveString3(1195819580)), StringDecoder.DecodeString3(1419167434), (int)(donePoints / totalPoints * 100d), StringDecoder.DecodeString5(1122166754) }, 300, 325));
 							BoundsMath.Ⴈ();
 							lastTick = TerrainRenderer.ReadTickCount(534, 580);
 						}

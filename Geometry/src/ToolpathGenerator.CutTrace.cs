@@ -75,7 +75,7 @@ namespace Geometry {
 						parts[0] = StringDecoder.DecodeString3(1540053436);
 						parts[1] = name;
 						parts[2] = StringDecoder.DecodeString5(1434660363);
-						parts[3] = global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.Decrypt(957506231));
+						parts[3] = global::Geometry.Localizer.Creator.LocalizeText(StringDecoder.Decrypt(957506231));
 						parts[4] = StringDecoder.DecryptString(1890623622);
 						parts[5] = (int)(done / total * 100d);
 						parts[6] = StringDecoder.DecodeString(540082038);
@@ -120,7 +120,7 @@ namespace Geometry {
 			if (lights == null) {
 				return;
 			}
-			canvas.GetProjectDocument().NotifyNamedChange(PathBuilder.JoinFour(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText((object)StringDecoder.DecodeString(540082050)), 747, 693));
+			canvas.GetProjectDocument().NotifyNamedChange(PathBuilder.JoinFour(StringDecoder.DecodeString3(1540053436), name, StringDecoder.DecodeString(540082051), global::Geometry.Localizer.Creator.LocalizeText(StringDecoder.DecodeString(540082050)), 747, 693));
 			IsEnabled = false;
 			foreach (var w in Strokes) {
 				w.ClearPatches();

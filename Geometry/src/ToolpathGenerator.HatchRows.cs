@@ -244,7 +244,7 @@ namespace Geometry
                         }
                         else if (current.Count == 0)
                         {
-                            current.Add(new ArcEdge(target, target, (object)null));
+                            current.Add(new ArcEdge(target, target, null));
                             lastPoint = target;
                         }
                         else if (Math.Abs(lastPoint.Z - target.Z) > maxStep)
@@ -260,7 +260,7 @@ namespace Geometry
                             }
                             else
                             {
-                                current.Add(new ArcEdge(lastPoint, target, (object)null));
+                                current.Add(new ArcEdge(lastPoint, target, null));
                                 lastPoint = target;
                             }
                         }
@@ -270,7 +270,7 @@ namespace Geometry
                             // resumes.
                             if (stepX == fineStep && refineLeft-- == 0d)
                                 stepX = step;
-                            current.Add(new ArcEdge(lastPoint, target, (object)null));
+                            current.Add(new ArcEdge(lastPoint, target, null));
                             lastPoint = target;
                         }
 
@@ -287,7 +287,7 @@ namespace Geometry
                         // height so the row is traversed.
                         if (current.Count == 0 && groups.Count == 1 && groups[0].Count > 0 && ReferenceEquals(groups[0][0], current))
                         {
-                            current.Add(new ArcEdge(new Point3D(left, py, origin.Z), new Point3D(left + width, py, origin.Z), (object)null));
+                            current.Add(new ArcEdge(new Point3D(left, py, origin.Z), new Point3D(left + width, py, origin.Z), null));
                         }
                         else
                         {
@@ -308,9 +308,9 @@ namespace Geometry
                                 if (start.X > left)
                                 {
                                     Point3D first = contours[0].GetFirst().StartPoint();
-                                    ArcEdge lead = new ArcEdge(new Point3D(left, py, origin.Z), new Point3D(first.X - step, py, origin.Z), (object)null);
-                                    ArcEdge rise = new ArcEdge(lead.EndPoint(), new Point3D(first.X - step, py, first.Z), (object)null);
-                                    ArcEdge entry = new ArcEdge(rise.EndPoint(), contours[0].GetFirst().StartPoint(), (object)null);
+                                    ArcEdge lead = new ArcEdge(new Point3D(left, py, origin.Z), new Point3D(first.X - step, py, origin.Z), null);
+                                    ArcEdge rise = new ArcEdge(lead.EndPoint(), new Point3D(first.X - step, py, first.Z), null);
+                                    ArcEdge entry = new ArcEdge(rise.EndPoint(), contours[0].GetFirst().StartPoint(), null);
                                     contours[0].Insert(0, entry);
                                     contours[0].Insert(0, rise);
                                     contours[0].Insert(0, lead);
@@ -322,12 +322,12 @@ namespace Geometry
                                 for (int n = 0; n < contours.Count - 1; n++)
                                 {
                                     Point3D tail = contours[n].GetLast().EndPoint();
-                                    ArcEdge exit = new ArcEdge(tail, new Point3D(tail.X + step, py, tail.Z), (object)null);
-                                    ArcEdge lift = new ArcEdge(exit.EndPoint(), new Point3D(exit.EndPoint().X, exit.EndPoint().Y, origin.Z), (object)null);
+                                    ArcEdge exit = new ArcEdge(tail, new Point3D(tail.X + step, py, tail.Z), null);
+                                    ArcEdge lift = new ArcEdge(exit.EndPoint(), new Point3D(exit.EndPoint().X, exit.EndPoint().Y, origin.Z), null);
                                     Point3D next = contours[n + 1].GetFirst().StartPoint();
-                                    ArcEdge travel = new ArcEdge(lift.EndPoint(), new Point3D(next.X - step, py, origin.Z), (object)null);
-                                    ArcEdge drop = new ArcEdge(travel.EndPoint(), new Point3D(travel.EndPoint().X, travel.EndPoint().Y, next.Z), (object)null);
-                                    ArcEdge entry = new ArcEdge(drop.EndPoint(), contours[n + 1].GetFirst().StartPoint(), (object)null);
+                                    ArcEdge travel = new ArcEdge(lift.EndPoint(), new Point3D(next.X - step, py, origin.Z), null);
+                                    ArcEdge drop = new ArcEdge(travel.EndPoint(), new Point3D(travel.EndPoint().X, travel.EndPoint().Y, next.Z), null);
+                                    ArcEdge entry = new ArcEdge(drop.EndPoint(), contours[n + 1].GetFirst().StartPoint(), null);
                                     contours[n].Add(exit);
                                     contours[n].Add(lift);
                                     contours[n].Add(travel);
@@ -340,9 +340,9 @@ namespace Geometry
                                 // early.
                                 if (end.X < left + width)
                                 {
-                                    ArcEdge exit = new ArcEdge(end, new Point3D(end.X + step, py, end.Z), (object)null);
-                                    ArcEdge lift = new ArcEdge(exit.EndPoint(), new Point3D(exit.EndPoint().X, exit.EndPoint().Y, origin.Z), (object)null);
-                                    ArcEdge travel = new ArcEdge(lift.EndPoint(), new Point3D(left + width, py, origin.Z), (object)null);
+                                    ArcEdge exit = new ArcEdge(end, new Point3D(end.X + step, py, end.Z), null);
+                                    ArcEdge lift = new ArcEdge(exit.EndPoint(), new Point3D(exit.EndPoint().X, exit.EndPoint().Y, origin.Z), null);
+                                    ArcEdge travel = new ArcEdge(lift.EndPoint(), new Point3D(left + width, py, origin.Z), null);
                                     contours[contours.Count - 1].Add(exit);
                                     contours[contours.Count - 1].Add(lift);
                                     contours[contours.Count - 1].Add(travel);
@@ -376,10 +376,10 @@ namespace Geometry
                                     && VectorMath.Distance(contours[n].GetLast().EndPoint(), contours[n + 1].GetFirst().StartPoint()) <= Thickness2 * 2d)
                                 {
                                     Point3D tail = contours[n].GetLast().EndPoint();
-                                    contours[n].Add(new ArcEdge(tail, new Point3D(tail.X, tail.Y, origin.Z), (object)null));
+                                    contours[n].Add(new ArcEdge(tail, new Point3D(tail.X, tail.Y, origin.Z), null));
                                     Point3D next = contours[n + 1].GetFirst().StartPoint();
-                                    contours[n].Add(new ArcEdge(contours[n].GetLast().EndPoint(), new Point3D(next.X, next.Y, origin.Z), (object)null));
-                                    contours[n].Add(new ArcEdge(contours[n].GetLast().EndPoint(), contours[n + 1].GetFirst().StartPoint(), (object)null));
+                                    contours[n].Add(new ArcEdge(contours[n].GetLast().EndPoint(), new Point3D(next.X, next.Y, origin.Z), null));
+                                    contours[n].Add(new ArcEdge(contours[n].GetLast().EndPoint(), contours[n + 1].GetFirst().StartPoint(), null));
                                     contours[n].AddRange(contours[n + 1]);
                                     contours.RemoveAt(n + 1);
                                     n--;
@@ -389,9 +389,9 @@ namespace Geometry
                                 Point3D first = contours[n].GetFirst().StartPoint();
                                 // Adds a lead-in and lead-out of Thickness2 along X at the end
                                 // heights.
-                                contours[n].Insert(0, new ArcEdge(new Point3D(first.X - Thickness2, first.Y, first.Z), first, (object)null));
+                                contours[n].Insert(0, new ArcEdge(new Point3D(first.X - Thickness2, first.Y, first.Z), first, null));
                                 Point3D last = contours[n].GetLast().EndPoint();
-                                contours[n].Add(new ArcEdge(last, new Point3D(last.X + Thickness2, last.Y, last.Z), (object)null));
+                                contours[n].Add(new ArcEdge(last, new Point3D(last.X + Thickness2, last.Y, last.Z), null));
                             }
                         }
                     }

@@ -167,7 +167,7 @@ namespace Geometry
                     if (points.Count > 0)
                     {
                         pointLists.Add(points);
-                        totalPoints += (double)points.Count;
+                        totalPoints += points.Count;
                     }
                 }
                 // The cut area grows to the union of the inflated region bounds and every path's

@@ -290,11 +290,11 @@ namespace Geometry
 				// The first element is compared with two translated labels; any text matching
 				// neither falls back to mixed direction.
 				string text = ((Array)value).GetValue(0).ToString();
-				if (text == Localizer.Creator.Translate((object)StringDecoder.ResolveString(1017064498)))
+				if (text == Localizer.Creator.Translate(StringDecoder.ResolveString(1017064498)))
 				{
 					this.Travel = Alignment.Climb;
 				}
-				else if (text == Localizer.Creator.Translate((object)StringDecoder.DecodeString5(1434660607)))
+				else if (text == Localizer.Creator.Translate(StringDecoder.DecodeString5(1434660607)))
 				{
 					this.Travel = Alignment.Conventional;
 				}

@@ -266,13 +266,13 @@ namespace Geometry
                 switch (cutter.GetExtraSize())
                 {
                     case (CutterShape.VBit):
-                        if (((CamOperation)cutter).GetEnabled())
+                        if (cutter.GetEnabled())
                         {
                             IsInverted = false;
                         }
                         break;
                     case (CutterShape.Flat):
-                        if (!((CamOperation)cutter).GetEnabled())
+                        if (!cutter.GetEnabled())
                         {
                             IsInverted = false;
                         }

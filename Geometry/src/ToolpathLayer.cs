@@ -786,7 +786,7 @@ namespace Geometry
 
       CamOperation found = ToolLibrary.Instance.FindByName(Stroke.GetToolName());
 
-      if ((object)tool == (object)found)
+      if (tool == found)
       {
         return;
       }
@@ -1485,7 +1485,7 @@ namespace Geometry
 
         try
         {
-          while ((ulong)((long)columnCount * (long)rowCount) > maxCells)
+          while ((ulong)(columnCount * (long)rowCount) > maxCells)
           {
             cellSize += cellSize * 0.1;
             columnCount = (int)(gridBounds.Width / cellSize);
@@ -1502,7 +1502,7 @@ namespace Geometry
               rowCount++;
             }
 
-            if ((ulong)((long)columnCount * (long)rowCount) <= maxCells)
+            if ((ulong)(columnCount * (long)rowCount) <= maxCells)
             {
               searching = false;
             }
@@ -1516,7 +1516,7 @@ namespace Geometry
 
         try
         {
-          if (!retry && columnCount > 0 && rowCount > 0 && (ulong)((long)columnCount * (long)rowCount) <= maxCells)
+          if (!retry && columnCount > 0 && rowCount > 0 && (ulong)(columnCount * (long)rowCount) <= maxCells)
           {
             searching = false;
           }

@@ -108,7 +108,7 @@ namespace Geometry
 				previous = handler;
 				handler = Interlocked.CompareExchange<UndoAction>(ref this.undoRequested, (UndoAction) Delegate.Combine(previous, value), previous);
 			}
-			while ((object) handler != (object) previous);
+			while (handler != (object) previous);
 		}
 
 		public void AddRedoRequested(UndoAction value)
@@ -120,7 +120,7 @@ namespace Geometry
 				previous = handler;
 				handler = Interlocked.CompareExchange<UndoAction>(ref this.redoRequested, (UndoAction) Delegate.Combine(previous, value), previous);
 			}
-			while ((object) handler != (object) previous);
+			while (handler != (object) previous);
 		}
 
 		public void AddActionRecorded(EventHandler value)
@@ -132,7 +132,7 @@ namespace Geometry
 				eventHandler2 = eventHandler;
 				eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.actionRecorded, (EventHandler) Delegate.Combine(eventHandler2, value), eventHandler2);
 			}
-			while ((object) eventHandler != (object) eventHandler2);
+			while (eventHandler != (object) eventHandler2);
 		}
 
 		public void AddHistoryCleared(EventHandler value)
@@ -144,7 +144,7 @@ namespace Geometry
 				eventHandler2 = eventHandler;
 				eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.historyCleared, (EventHandler) Delegate.Combine(eventHandler2, value), eventHandler2);
 			}
-			while ((object) eventHandler != (object) eventHandler2);
+			while (eventHandler != (object) eventHandler2);
 		}
 
 		public UndoManager()

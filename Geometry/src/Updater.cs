@@ -229,13 +229,13 @@ namespace Geometry
 
                 if (SettingsStore2.FieldAccessor.GetBool(StringDecoder.ResolveString(1017064897), false))
                 {
-                    ProxyAddress = SettingsStore2.FieldAccessor.GetString(StringDecoder.DecryptString(1890623765), (object)StringDecoder.DecodeString6(224054228));
+                    ProxyAddress = SettingsStore2.FieldAccessor.GetString(StringDecoder.DecryptString(1890623765), StringDecoder.DecodeString6(224054228));
 
                     if (Gauge.NotEquals(ProxyAddress, StringDecoder.DecodeString4(1467998781), 519, 623))
                     {
                         MyProxy = new WebProxy(ProxyAddress, true);
 
-                        if (ArcSegment.StringsEqual(SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString6(224053892), (object)StringDecoder.DecryptString(1890623625)), StringDecoder.DecryptString(1890623625), 58, 72))
+                        if (ArcSegment.StringsEqual(SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString6(224053892), StringDecoder.DecryptString(1890623625)), StringDecoder.DecryptString(1890623625), 58, 72))
                         {
                             ColorPickerControl.SetProxyCredentials(MyProxy, SubmitEventArgs.GetDefaultCredentials(483, 411), 660, 707);
                             ValueStore.ApplyDefaultCredentials(MyProxy, true, 497, 430);
@@ -243,7 +243,7 @@ namespace Geometry
                         }
                         else
                         {
-                            ColorPickerControl.SetProxyCredentials(MyProxy, new NetworkCredential(SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString5(1434660854), (object)StringDecoder.DecodeString4(1467998781)), SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString5(1434660682), (object)StringDecoder.DecodeString4(1467998781))), 431, 504);
+                            ColorPickerControl.SetProxyCredentials(MyProxy, new NetworkCredential(SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString5(1434660854), StringDecoder.DecodeString4(1467998781)), SettingsStore2.FieldAccessor.GetString(StringDecoder.DecodeString5(1434660682), StringDecoder.DecodeString4(1467998781))), 431, 504);
                             Logger2.Log(new object[] { StringDecoder.DecryptString2(687115427) });
                         }
 

@@ -876,7 +876,7 @@ namespace Geometry
 			// Glyphs from the visible-format header take the font's width and height.
 			if (isVisible)
 			{
-				((PathGeometry)glyph).SetWidth((int)width);
+                glyph.SetWidth((int)width);
 				glyph.SetHeight((int)height);
 			}
 		}
@@ -1317,7 +1317,7 @@ namespace Geometry
 					{
 						FileLogger.Flush();
 					}
-					writer.Write(StringDecoder.DecryptString(428063128), (object)entries[j].Id, (object)(entries[j].Size - 1u));
+					writer.Write(StringDecoder.DecryptString(428063128), entries[j].Id, entries[j].Size - 1u);
 					if (entries[j].Label != StringDecoder.DecryptString4(1188681552))
 					{
 						writer.Write(StringDecoder.DecodeString(1390533202) + entries[j].Label);
@@ -1348,7 +1348,7 @@ namespace Geometry
 			int d = 0;
 			// The last two bytes of the payload are left out by this bound. A size below 2 makes
 			// the unsigned subtraction wrap around.
-			while (d < (long)(entry.Size - 2u))
+			while (d < entry.Size - 2u)
 			{
 				switch (data[d])
 				{

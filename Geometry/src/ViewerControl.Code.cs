@@ -215,7 +215,7 @@ namespace Geometry
       this.isCompact = true;
       this.isBuilt = true;
       this.overlayElements = new System.Collections.Generic.List<FrameworkElement>();
-      this.overlayElements.AddRange((System.Collections.Generic.IEnumerable<FrameworkElement>)ElementFinder.FindAll(this.InputBorder, typeof(System.Windows.Controls.Primitives.ToggleButton)));
+      this.overlayElements.AddRange(ElementFinder.FindAll(this.InputBorder, typeof(System.Windows.Controls.Primitives.ToggleButton)));
       this.overlayElements.Add(this.toggleB4);
       this.overlayElements.Add(this.toggleB5);
       this.overlayElements.Add(this.toggleC2);

@@ -367,7 +367,7 @@ namespace Geometry
             // method stops. The grid stays open and selection stays off.
             if (mode != null && Drill2.MatchesName(mode, StringDecoder.DecryptString(65597238), 37, 2))
             {
-                SplineCurve2.SetText(this.labelD1, Localizer.ResourceLookup.GetTranslation((object)mode), 702, 678);
+                SplineCurve2.SetText(this.labelD1, Localizer.ResourceLookup.GetTranslation(mode), 702, 678);
                 this.labelD1.Visibility = System.Windows.Visibility.Visible;
                 this.contentGrid.Visibility = System.Windows.Visibility.Visible;
                 return;

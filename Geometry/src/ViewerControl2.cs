@@ -85,7 +85,7 @@ namespace Geometry
             this.toolButtons = new List<FrameworkElement>();
             // OnToolClick iterates this list as ToggleButton, so only ToggleButtons may be added
             // here. Any other element type would throw InvalidCastException there.
-            this.toolButtons.AddRange((IEnumerable<FrameworkElement>)ElementFinder.FindElementsOfType(this.footerBorder, PathOutline.ResolveType(typeof(ToggleButton).TypeHandle, 477, 488)));
+            this.toolButtons.AddRange(ElementFinder.FindElementsOfType(this.footerBorder, PathOutline.ResolveType(typeof(ToggleButton).TypeHandle, 477, 488)));
             this.zoomSlider.Visibility = Visibility.Collapsed;
             this.scrollSlider.Visibility = Visibility.Collapsed;
         }

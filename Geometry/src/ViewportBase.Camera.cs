@@ -158,7 +158,7 @@ namespace Geometry
 			get
 			{
 				// Requires a non-null host; the rect is the host size at its origin.
-				return new Rect(0.0, 0.0, (double)this.Host.Width(), (double)this.Host.Height());
+				return new Rect(0.0, 0.0, this.Host.Width(), this.Host.Height());
 			}
 		}
 

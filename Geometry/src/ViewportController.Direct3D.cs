@@ -437,7 +437,7 @@ namespace Geometry
             // The press point is kept in the camera's screen space, not in control pixels.
             Point point = e.GetPosition(sender as Control);
             SlimDX.Vector2 screen = this.tracker.ToScreen(point.X, point.Y);
-            this.pressPosition = new Point((double) screen.X, (double) screen.Y);
+            this.pressPosition = new Point(screen.X, screen.Y);
             if ((this.model != null) && !this.IsModelAnimating())
             {
                 this.viewport.Lock();

@@ -167,20 +167,20 @@ namespace Geometry {
 			// value passed as the fallback, so a missing key leaves the value unchanged. Set
 			// LookupName before calling this, or every field reads from the same keys for all
 			// devices.
-			this.Scale = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081891), 851, 808), this.Scale)));
-			this.ResetScale = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999020), 209, 170), this.ResetScale)));
-			this.MaxScale = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623876), 989, 934), this.MaxScale)));
-			this.OffsetX = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053198), 849, 810), this.OffsetX)));
-			this.OffsetY = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506331), 875, 784), this.OffsetY)));
-			this.Skew = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecryptString2(687115277), this.LookupName, StringDecoder.ResolveString(1017064519), 138, 241), this.Skew)));
+			this.Scale = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081891), 851, 808), this.Scale);
+			this.ResetScale = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999020), 209, 170), this.ResetScale);
+			this.MaxScale = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623876), 989, 934), this.MaxScale);
+			this.OffsetX = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053198), 849, 810), this.OffsetX);
+			this.OffsetY = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString6(224053972), this.LookupName, StringDecoder.Decrypt(957506331), 875, 784), this.OffsetY);
+			this.Skew = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecryptString2(687115277), this.LookupName, StringDecoder.ResolveString(1017064519), 138, 241), this.Skew);
 			this.XDirection = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecodeString2(1906432624), this.LookupName, StringDecoder.DecodeString5(1434660713), 60, 71), this.XDirection);
 			this.XStep = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecodeString(540081890), this.LookupName, StringDecoder.DecodeString6(224053971), 713, 690), this.XStep);
-			this.Tolerance = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115276), 215, 172), this.Tolerance)));
+			this.Tolerance = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString4(1467999019), this.LookupName, StringDecoder.DecryptString2(687115276), 215, 172), this.Tolerance);
 			this.Ticks = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecryptString(1890623877), this.LookupName, StringDecoder.DecodeString2(1906432627), 365, 278), this.Ticks);
 			this.YDirection = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.DecodeString3(1540053197), this.LookupName, StringDecoder.DecodeString(540081889), 163, 216), this.YDirection);
 			this.YStep = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.Decrypt(957506328), this.LookupName, StringDecoder.DecodeString4(1467999018), 522, 625), this.YStep);
 			this.Modifier = SettingsStore2.FieldAccessor.GetIntValue(SplineShape.SelectString(StringDecoder.ResolveString(1017064516), this.LookupName, StringDecoder.DecryptString(1890623874), 416, 475), this.Modifier);
-			this.Opacity = ((double)(SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053199), 248, 131), this.Opacity)));
+			this.Opacity = SettingsStore2.FieldAccessor.GetNumber(SplineShape.SelectString(StringDecoder.DecodeString5(1434660712), this.LookupName, StringDecoder.DecodeString3(1540053199), 248, 131), this.Opacity);
 			// The last three keys are joined by plain string concatenation rather than
 			// SelectString; the enable flag is read as a bool and the two hotkeys as ints.
 			this.IsEnabled = SettingsStore2.FieldAccessor.GetBoolean(((StringDecoder.DecodeString6(224053972) + this.LookupName) 

@@ -405,12 +405,12 @@ namespace Geometry
 					// Counts round up so the last partial strip still gets a cell: width 10.5 with
 					// cell 1.0 gives 11 columns.
 					columnCount = (int)(bounds2D.Width / cellSize);
-					if (bounds2D.Width / cellSize > (double)columnCount)
+					if (bounds2D.Width / cellSize > columnCount)
 					{
 						columnCount++;
 					}
 					rowCount = (int)(bounds2D.Height / cellSize);
-					if (bounds2D.Height / cellSize > (double)rowCount)
+					if (bounds2D.Height / cellSize > rowCount)
 					{
 						rowCount++;
 					}
@@ -425,20 +425,20 @@ namespace Geometry
 				{
 					// Products are taken in long so the check against maxCells cannot overflow
 					// int.
-					while ((ulong)((long)columnCount * (long)rowCount) > maxCells)
+					while ((ulong)(columnCount * (long)rowCount) > maxCells)
 					{
 						cellSize += cellSize * 0.1;
 						columnCount = (int)(bounds2D.Width / cellSize);
-						if (bounds2D.Width / cellSize > (double)columnCount)
+						if (bounds2D.Width / cellSize > columnCount)
 						{
 							columnCount++;
 						}
 						rowCount = (int)(bounds2D.Height / cellSize);
-						if (bounds2D.Height / cellSize > (double)rowCount)
+						if (bounds2D.Height / cellSize > rowCount)
 						{
 							rowCount++;
 						}
-						if ((ulong)((long)columnCount * (long)rowCount) <= maxCells)
+						if ((ulong)(columnCount * (long)rowCount) <= maxCells)
 						{
 							needsResize = false;
 						}
@@ -451,7 +451,7 @@ namespace Geometry
 				}
 				try
 				{
-					if (!failed && columnCount > 0 && rowCount > 0 && (ulong)((long)columnCount * (long)rowCount) <= maxCells)
+					if (!failed && columnCount > 0 && rowCount > 0 && (ulong)(columnCount * (long)rowCount) <= maxCells)
 					{
 						needsResize = false;
 					}
