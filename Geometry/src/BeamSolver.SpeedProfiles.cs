@@ -26,21 +26,21 @@ namespace Geometry
         {
             try
             {
-                segment.bfc = (int)Polygon3D.Ⴅ(segment.Ⴍ * startRatio, 833, 887);
-                segment.bfd = (int)Polygon3D.Ⴅ(segment.Ⴍ * endRatio, 984, 1006);
-                int acceleration = (int)(segment.bfe * Scale * 60d);
-                int rampUp = (int)Polygon3D.Ⴅ(this.ComputeOffset(segment.bfc, segment.Ⴍ, acceleration), 701, 651);
+                segment.StartRate = (int)Polygon3D.Ⴅ(segment.Ⴍ * startRatio, 833, 887);
+                segment.EndRate = (int)Polygon3D.Ⴅ(segment.Ⴍ * endRatio, 984, 1006);
+                int acceleration = (int)(segment.AccelerationStepCount * Scale * 60d);
+                int rampUp = (int)Polygon3D.Ⴅ(this.ComputeOffset(segment.StartRate, segment.Ⴍ, acceleration), 701, 651);
                 // Passing the negated acceleration makes a slowdown give a positive distance.
-                int rampDown = (int)SequenceCursor.Ⴃ(this.ComputeOffset(segment.Ⴍ, segment.bfd, -acceleration), 129, 215);
-                int plateau = segment.bev - rampUp - rampDown;
+                int rampDown = (int)SequenceCursor.Ⴃ(this.ComputeOffset(segment.Ⴍ, segment.EndRate, -acceleration), 129, 215);
+                int plateau = segment.StepEventCount - rampUp - rampDown;
                 // A negative plateau means the two ramps overlap, so there is no cruise section
                 // and the ramps must meet at a single point.
                 if (plateau < 0)
                 {
-                    rampUp = (int)Polygon3D.Ⴅ(this.ComputeHeight((double)segment.bfc, (double)segment.bfd, (double)acceleration, (double)segment.bev), 711, 753);
+                    rampUp = (int)Polygon3D.Ⴅ(this.ComputeHeight((double)segment.StartRate, (double)segment.EndRate, (double)acceleration, (double)segment.StepEventCount), 711, 753);
                     rampUp = SphereMeshBuilder.Larger(rampUp, 0, 654, 655);
-                    // Keeps rampUp within [0, bev] so Ⴃ and Ⴓ stay inside the segment.
-                    rampUp = Math.Min(rampUp, segment.bev);
+                    // Keeps rampUp within [0, StepEventCount] so Ⴃ and Ⴓ stay inside the segment.
+                    rampUp = Math.Min(rampUp, segment.StepEventCount);
                     plateau = 0;
                 }
                 segment.Ⴃ = rampUp;
@@ -63,18 +63,18 @@ namespace Geometry
                 current = Segments[index];
                 // A segment is solved only once the next one's entry value is known, and only if
                 // either of the two is flagged.
-                if (previous != null && (previous.bfa || current.bfa))
+                if (previous != null && (previous.RecalculateFlag || current.RecalculateFlag))
                 {
-                    this.SolveSegment(previous, previous.bex / previous.bew, current.bex / previous.bew);
-                    previous.bfa = false;
+                    this.SolveSegment(previous, previous.EntryVelocity / previous.NominalSpeed, current.EntryVelocity / previous.NominalSpeed);
+                    previous.RecalculateFlag = false;
                 }
                 index = this.WrapNext(index);
             }
             if (current != null)
             {
                 // The last segment has no successor, so its end value comes from Limit.
-                this.SolveSegment(current, current.bex / current.bew, Limit / current.bew);
-                current.bfa = false;
+                this.SolveSegment(current, current.EntryVelocity / current.NominalSpeed, Limit / current.NominalSpeed);
+                current.RecalculateFlag = false;
                 return;
             }
             // Reached when the ring was empty, meaning StartIndex equals TargetIndex.
@@ -97,9 +97,9 @@ namespace Geometry
 
         private void PrepareStep()
         {
-            AnchorX = Pivot.bfc;
-            // 1.5 × bfe done with a shift, so 10 gives 15.
-            Threshold = Pivot.bfe + (Pivot.bfe >> 1);
+            AnchorX = Pivot.StartRate;
+            // 1.5 × AccelerationStepCount done with a shift, so 10 gives 15.
+            Threshold = Pivot.AccelerationStepCount + (Pivot.AccelerationStepCount >> 1);
             MidIndex = TotalLength / 2;
             this.ClampToLimit(AnchorX);
         }

@@ -395,21 +395,21 @@ namespace Geometry
                     this.flagF = false;
                     // Move and Probe items produce a position sample. Every other kind goes to
                     // HandleInput.
-                    if (this.Pivot.bfg == AxisSettings.Move || this.Pivot.bfg == AxisSettings.Probe)
+                    if (this.Pivot.BlockKind == AxisSettings.Move || this.Pivot.BlockKind == AxisSettings.Probe)
                     {
                         this.Evaluate(this.Pivot);
                         for (int i = 0; i < this.axisCount; i++)
                         {
-                            this.buffer[i] = this.Pivot.beu[i];
+                            this.buffer[i] = this.Pivot.TargetPositions[i];
                         }
-                        // Position takes beu[0..2] as X, Y and Z, so this path needs axisCount of
+                        // Position takes TargetPositions[0..2] as X, Y and Z, so this path needs axisCount of
                         // at least 3.
-                        this.position.X = this.Pivot.beu[0];
-                        this.position.Y = this.Pivot.beu[1];
-                        this.position.Z = this.Pivot.beu[2];
+                        this.position.X = this.Pivot.TargetPositions[0];
+                        this.position.Y = this.Pivot.TargetPositions[1];
+                        this.position.Z = this.Pivot.TargetPositions[2];
                         // Clones are taken so that curve and intIndices do not share arrays with
                         // the AxisState, which can be reused after RemoveItem.
-                        this.curve = (double[])this.Pivot.beu.Clone();
+                        this.curve = (double[])this.Pivot.TargetPositions.Clone();
                         this.intIndices = (int[])this.Pivot.Ⴈ.Clone();
                         this.OnSampleReady(this.curve);
                     }

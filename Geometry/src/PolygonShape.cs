@@ -709,7 +709,7 @@ namespace Geometry
         /// </summary>
         public void Load(System.IO.BinaryReader reader)
         {
-            if (Document2.cfp >= 2007u)
+            if (Document2.LoadingVersion >= 2007u)
             {
                 var name = reader.ReadString();
                 while (name != StringDecoder.DecryptString2(920046878))
