@@ -37,8 +37,8 @@ namespace Geometry {
             this.openItems.Clear();
             if (object.ReferenceEquals(this.dockingManager.ActiveContent, this.documentPane)) {
                 this.openItems.AddRange(this.activeDocument.ToObjects(this.activeDocument.GetCodeLines()));
-                // The code lines are pushed into the project tree only when the active document is
-                // that tree itself.
+                // The code lines are pushed into the drawing only when the active document is
+                // the drawing itself.
                 if (object.ReferenceEquals(this.activeDocument, this.drawing)) {
                     this.drawing.LoadLines(this.activeDocument.GetCodeLines());
                 }

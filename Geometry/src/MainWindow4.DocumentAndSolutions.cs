@@ -16,7 +16,7 @@ namespace Geometry
         #region functions
 
         /// <summary>
-        /// Opens a drawing or, for a ".ggsln" path, a solution. The loader stays disabled and
+        /// Opens a drawing or, for a ".ggsln" path, a solution. The undo manager stays disabled and
         /// isLoading stays true until the load finishes. When the load fails only the layout
         /// dialog is shown, but the pane, draft and layout updates after the branch still run.
         /// </summary>

@@ -77,7 +77,7 @@ namespace Geometry
 		private void OnLayoutClick(object sender, System.Windows.RoutedEventArgs e)
 		{
 			this.ShowLayoutDialog(false, true);
-			// The layout dialog can change page settings, so the grid view is redrawn afterwards.
+			// The layout dialog can change page settings, so the model is redrawn afterwards.
 			this.model.Refresh();
 		}
 

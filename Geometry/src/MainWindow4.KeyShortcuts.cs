@@ -135,8 +135,8 @@ namespace Geometry {
                         e.Handled = true;
                     }
                 }
-                // Delete needs no modifier. It acts only when the active document is the project
-                // tree and something is selected. The export handler deletes the selection; the
+                // Delete needs no modifier. It acts only when the active document is the
+                // drawing and something is selected. The export handler deletes the selection; the
                 // selection is then dropped and the drawing redrawn.
                 if ((e.Key == System.Windows.Input.Key.Delete)) {
                     if (object.ReferenceEquals(this.activeDocument, this.drawing)) {
@@ -230,7 +230,7 @@ namespace Geometry {
                 this.OnRefreshClick3(this.clearRecentMenuItem, null);
             }
             // A and M are forwarded only without Control, only when pageIndex is not 14, and only
-            // when the active node is the document tab.
+            // when the active node is drawingPages.
             if ((e.Key == System.Windows.Input.Key.A)) {
                 if (((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) 
                             != System.Windows.Input.ModifierKeys.Control)) {

@@ -7,7 +7,7 @@ namespace Geometry
     public partial class MainWindow4 : Window
     {
         /// <summary>
-        /// Loads a drawing file into the drawing (drawing). While loading, recording and the
+        /// Loads a drawing file into the drawing. While loading, recording and the
         /// drawing's refresh are switched off and switched on again at the end, so the loaded
         /// content is not taken for user edits.
         /// </summary>

@@ -101,7 +101,7 @@ namespace Geometry
 
                     this.cameraService.Activated += new EventHandler(this.OnPanelsDisabled);
                     this.cameraService.Deactivated += new EventHandler(this.OnPanelsEnabled);
-                    // The tracker is wired to the tree, tab and canvas before any document is
+                    // The tracker is wired to the drawing, its pages and the canvas before any document is
                     // opened, because opening and page activation below go through it.
                     this.changeTracker = new DrillDocument(this.pageIndex);
                     this.changeTracker.AddAlternateActivatedHandler(new EventHandler(this.OnExitClick));

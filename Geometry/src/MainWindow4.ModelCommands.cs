@@ -247,7 +247,7 @@ namespace Geometry {
         }
 
         /// <summary>
-        /// Does nothing unless shapes are selected in the view and the breadcrumb has a selected
+        /// Does nothing unless shapes are selected in the view and modelPages has a selected
         /// element. The element then receives the bounds of those shapes.
         /// </summary>
         private void OnAnchorSelectedClicked(object sender, RoutedEventArgs e) {

@@ -45,7 +45,7 @@ namespace Geometry
 				changeTracker.SetModified(false);
 			}
 
-			// These steps also run when the dialog is cancelled, so the loader and view always
+			// These steps also run when the dialog is cancelled, so the undo manager and view always
 			// come back enabled.
 			undoManager.SetEnabled(true);
 			ResetView2();
@@ -201,7 +201,7 @@ namespace Geometry
 
 		/// <summary>
 		/// Shared tail for the image, template and data open commands. The caller must already have
-		/// stopped the router and disabled the loader, because this method enables them again.
+		/// stopped the router and disabled the undo manager, because this method enables them again.
 		/// </summary>
 		private void OpenWithDialog(OpenFileDialog openFileDialog)
 		{

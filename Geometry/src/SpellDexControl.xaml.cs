@@ -21,7 +21,7 @@ namespace Geometry
             List<SketchElement> elements = new List<SketchElement>();
             List<DrillOperationList> lists = new List<DrillOperationList>();
 
-            // ResetView and RefreshView act only while the active node is the document tab; they
+            // ResetView and RefreshView act only while the active node is drawingPages; they
             // bracket the whole batch so the view is updated once rather than per clone.
             this.ResetView();
 
@@ -187,7 +187,7 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Re-sorts the selected groups, or the page selected in the document tab when no group is
+        /// Re-sorts the selected groups, or the page selected in drawingPages when no group is
         /// selected, and rebuilds each group's child items in the tree.
         /// </summary>
         private void MoveSelectedItems()
