@@ -785,7 +785,7 @@ namespace Geometry
 			do
 			{
 				archive.Read ( );
-				if (archive.GetNodeType() != 0 )
+				if ( archive.GetNodeType () != 0 )
 				{
 					continue ;
 				}
@@ -823,9 +823,9 @@ namespace Geometry
 		{
 			// Written in start, center, end order, followed by the direction flag, the same order
 			// the loader appends the points in.
-			archive.Write ( StringDecoder.Decode ( 1825513493 ), Points.FirstPoint());
-			archive.Write ( StringDecoder.ResolveString3 ( 1195819540 ), Pivot); 
-			archive.Write ( StringDecoder.DecodeString4 ( 877434315 ), Points.LastPoint());
+			archive.Write ( StringDecoder.Decode ( 1825513493 ), Points.FirstPoint () );
+			archive.Write ( StringDecoder.ResolveString3 ( 1195819540 ), Pivot ); 
+			archive.Write ( StringDecoder.DecodeString4 ( 877434315 ), Points.LastPoint () );
 			archive.Write ( StringDecoder.ResolveString ( 1296867031 ), isFlipped);
 		}
 		protected override void ReadExtra ( BinaryReader reader, string name, DrillDocument document )

@@ -51,7 +51,7 @@ namespace Geometry{
             // Temporarily close the chain so the ray cast below sees a polygon. The added edge
             // runs from the last end point back to the first start point, and it is removed again
             // before returning.
-            Add(new ArcEdge(GetLast().EndPoint(),GetFirst().StartPoint(), null));
+            Add(new ArcEdge(GetLast().EndPoint(),GetFirst().StartPoint(),null));
             for(int i=0,j=Count-1;i<Count;j=i++){
                 Point3D current = base[i].StartPoint();
                 Point3D previous = base[j].StartPoint();

@@ -42,7 +42,7 @@ namespace Geometry
 			Dialog.ShowDialog ();
 			// The language is read back by index, which relies on the combo box holding the names
 			// in the same order that GetLanguages returned them.
-			languageName= documentManager.GetLanguages()[Dialog.itemComboBox.SelectedIndex];
+			languageName=documentManager.GetLanguages ()[Dialog.itemComboBox.SelectedIndex];
 			documentManager.SetLanguage (languageName);
 		}
 

@@ -145,12 +145,12 @@ namespace Geometry
 				this.MeanSpeed,
 				this.MinSpeed,
 				this.ElapsedTime,
-                this.AccelFrames / 60.0,
-                this.ConstantFrames / 60.0,
-                this.DecelFrames / 60.0,
+				this.AccelFrames / 60.0,
+				this.ConstantFrames / 60.0,
+				this.DecelFrames / 60.0,
 				this.StepCount,
 				this.CurrentStep,
-                this.RemainingFrames / 60.0,
+				this.RemainingFrames / 60.0,
 				positionsText,
 				this.Cycles
 			});

@@ -58,7 +58,7 @@ namespace Geometry
     /// </summary>
     protected override object CreateInstance(bool register = true) => new PolylineShape(StringDecoder.ResolveString(1296867048), this.Context, register)
     {
-        closed = this.closed
+      closed = this.closed
     };
 
     protected override void OnCopied(Shape2 source)

@@ -195,7 +195,7 @@ namespace Geometry
         {
             List<DrawingItem> list = new List<DrawingItem>();
             SplineShape shape = new SplineShape(StringDecoder.DecryptString2(687115555), base.Context, true);
-            shape.Points.AddRange(PointBuffer);
+            shape.Points.AddRange(base.PointBuffer);
             shape.Color = group.GetTint();
             shape.Kind = this.curveType;
             // Finish runs before the layer is assigned, so it works with the points, color and

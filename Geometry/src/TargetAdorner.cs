@@ -47,7 +47,7 @@ namespace Geometry
             if (TargetAdorner.HandleGroup.IsEmpty())
             {
                 TargetAdorner.HandleGroup = Context.CreateVertexSegment(4, Context.Device().VertexFormat(), true);
-                double halfSize = Multiplier / TargetAdorner.zoom;
+                double halfSize = TargetAdorner.Multiplier / TargetAdorner.zoom;
                 Context.UploadData<ColoredVertex>(TargetAdorner.HandleGroup, new ColoredVertex[]
                 {
                 new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-halfSize, 0.0, 0.0), Tint),
@@ -72,7 +72,7 @@ namespace Geometry
         private void RebuildVertices()
         {
             TargetAdorner.zoom = Context.Device().Camera().Zoom();
-            double halfSize = Multiplier / TargetAdorner.zoom;
+            double halfSize = TargetAdorner.Multiplier / TargetAdorner.zoom;
             Context.UploadNonEmpty<ColoredVertex>(TargetAdorner.HandleGroup, new ColoredVertex[]
             {
             new ColoredVertex(new System.Windows.Media.Media3D.Point3D(-halfSize, 0.0, 0.0), Tint),
