@@ -1101,7 +1101,7 @@ namespace Geometry
 					// position in the saved list.
 					tab.Handles(contours[tab.Index()]);
 					tabs.Add(tab);
-                            tab.Tag(this);
+					tab.Tag(this);
 					canvas.GetViewElements().Add(tab);
 					tab.RefreshBuffers();
 				}

@@ -103,7 +103,7 @@ namespace Geometry
     {
       List<DrawingItem> result = new List<DrawingItem>();
       AngleDimensionItem copy = (AngleDimensionItem) this.dimension.Clone();
-            copy.Color = group.GetTint();
+      copy.Color = group.GetTint();
       copy.Layer = group;
       this.ResetStepCounter();
       result.Add(copy);

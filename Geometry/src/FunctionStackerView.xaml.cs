@@ -248,7 +248,7 @@ namespace Geometry {
 
     public void AddGroupProperty(String key, object value, int index = -1) {
       CompletionPanel item = new CompletionPanel(this);
-            item.SetIsEnabled(true);
+      item.SetIsEnabled(true);
       item.SetCaption(key);
       item.SetValue(value);
       InsertItem(item, index);

@@ -183,7 +183,7 @@ namespace Geometry {
 				return;
 			}
 			if (LicenseStore.GetActiveContent(this.dockingManager, 671, 763) != this.documentPane
-                && LicenseStore.GetActiveContent(this.dockingManager, 474, 446) != this.toolboxPanel) {
+				&& LicenseStore.GetActiveContent(this.dockingManager, 474, 446) != this.toolboxPanel) {
 				return;
 			}
 

@@ -111,7 +111,7 @@ namespace Geometry
 						group.Color(model.GetActiveLayer().GetColor());
 						group.Commit();
 						model.GetActiveLayer().AddElement(group);
-                        model.SelectShape(group);
+						model.SelectShape(group);
 						model.Refresh();
 					}
 					catch (OutOfMemoryException ex)

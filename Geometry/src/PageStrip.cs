@@ -230,7 +230,7 @@ namespace Geometry
 		public void AddBoldItem(string caption, object value, int beforeIndex = -1)
 		{
 			SuggestionTextBox control = new SuggestionTextBox(this);
-            control.IsReadOnly(true);
+			control.IsReadOnly(true);
 			control.Caption(caption);
 			control.Value(value);
 			AddItem(control, beforeIndex);

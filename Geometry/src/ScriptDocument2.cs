@@ -190,7 +190,7 @@ namespace Geometry
 							// These calls run only when an instantiation attempt succeeded.
 							CheckBoxEditor.InvokeScript(script, instance, StringDecoder.DecodeString5(1434660826), 641, 672);
 							CheckBoxEditor.InvokeScript(script, instance, StringDecoder.DecodeString6(224053838), 238, 207);
-                            script.Method(instance, StringDecoder.DecryptString2(687115396), new object[1] { Localizer.Creator.GetCulture() });
+							script.Method(instance, StringDecoder.DecryptString2(687115396), new object[1] { Localizer.Creator.GetCulture() });
 							// Reading the label and description here sets ValueChanged and
 							// TitleChanged against the values cached from the previous load.
 							ReadLabel();

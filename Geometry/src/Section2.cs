@@ -207,7 +207,7 @@ namespace Geometry
         };
         Logger.Log(new object[1]
         {
-           string.Concat(message)
+          string.Concat(message)
         });
       }
       finally

@@ -876,7 +876,7 @@ namespace Geometry
 			// Glyphs from the visible-format header take the font's width and height.
 			if (isVisible)
 			{
-                glyph.SetWidth((int)width);
+				glyph.SetWidth((int)width);
 				glyph.SetHeight((int)height);
 			}
 		}
