@@ -5,7 +5,7 @@ namespace Geometry
 
     /// <summary>
     /// Splitting an offset path where it touches or crosses itself, as the other version's clipper
-    /// does for its outlines (OutlineClipper.SplitLoops.cs, left out): the loops it falls into, each of
+    /// does for its outlines (OutlineClipper.SplitLoops.cs): the loops it falls into, each of
     /// which becomes one contour of the offset.
     /// </summary>
     public partial class BoundsMerger
