@@ -756,8 +756,8 @@ namespace Geometry {
 				}
 				if (this.worker == null || !ArcPattern.IsThreadAlive(this.worker, 1023, 945)) {
 					this.worker = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.ProcessPendingUpdates));
+					this.worker.Start(this);
 				}
-				this.worker.Start(this);
 			}
 		}
 
