@@ -41,12 +41,12 @@ namespace Geometry
 						index = ParseDouble(line, index, ref baseValue);
 						break;
 					case 'G':
-						hasMotion = true;
 						index = ParseInt(line, index, ref gCode);
 						// Motion and cycle codes stay active in activeRow for later blocks; every
 						// other G code takes effect at once and leaves activeRow unchanged.
 						if (ConversionHelpers.MatchesAny(gCode, new object[] { 0, 1, 2, 3, 4, 81, 82, 83, 84, 85 }))
 						{
+							hasMotion = true;
 							activeRow = gCode;
 						}
 						else

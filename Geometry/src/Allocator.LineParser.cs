@@ -51,7 +51,6 @@ namespace Geometry
                         break;
 
                     case 'G':
-                        hasMotion = true;
                         index = ReadInt(text, index, ref gCode);
                         switch (gCode)
                         {
@@ -68,6 +67,7 @@ namespace Geometry
                                 // Motion and drilling modes are remembered in commandIndex
                                 // across lines. Other G codes only flip flags and leave the active
                                 // mode alone.
+                                hasMotion = true;
                                 this.commandIndex = gCode;
                                 break;
 

@@ -47,7 +47,6 @@ namespace Geometry
                         break;
                     case 'G':
                         {
-                            hasparam = true;
                             pos = this.ReadInt(prog, pos, ref param);
                             // Codes in this list are motion or cycle codes and stay as currentCode
                             // until replaced; every other G code is applied at once as a mode
@@ -67,6 +66,7 @@ namespace Geometry
                             };
                             if (Array.IndexOf(array, param) >= 0)
                             {
+                                hasparam = true;
                                 this.currentCode = param;
                             }
                             else
