@@ -313,9 +313,9 @@ namespace Geometry
             if (this.isLocked)
             {
                 this.DispatchQuaternary(-1, false);
-                // Unlike Pause, these waits do not check for a stop request. Only isLocked
-                // changing or PendingEnd clearing ends them.
-                while (this.isLocked && this.PendingEnd)
+                // As in Pause, these waits end when isLocked changes, PendingEnd clears or a stop
+                // is requested.
+                while (this.isLocked && this.PendingEnd && !AppPaths.IsStopRequested())
                 {
                     BoundsMath.WaitStep();
                 }
@@ -323,7 +323,7 @@ namespace Geometry
             else
             {
                 this.DispatchTertiary(-1, false);
-                while (!this.isLocked && this.PendingEnd)
+                while (!this.isLocked && this.PendingEnd && !AppPaths.IsStopRequested())
                 {
                     BoundsMath.WaitStep();
                 }

@@ -256,14 +256,14 @@ bool wasActive=isActive2;
 isActive2=true;
 if (isHolding) {
 this.SendPosition(-1,false);
-// Unlike UpdateChannels, this wait does not check cancellation.
-while (isHolding && isForward){
+// As in UpdateChannels, this wait ends on cancellation too.
+while (isHolding && isForward && !global::Geometry.RunGuard.IsCancelled()){
 global::Geometry.ControlHelpers.Initialize();
 }
 }
 else {
 this.SendStatus(-1,false);
-while (!isHolding && isForward){
+while (!isHolding && isForward && !global::Geometry.RunGuard.IsCancelled()){
 global::Geometry.ControlHelpers.Initialize();
 }
 }
