@@ -19,9 +19,9 @@ namespace Geometry
             if (isDone)
             {
                 this.RefreshEnd(-1);
-                // Busy-waits with ControlHelpers.Initialize until isDone changes or isForward
-                // drops, so it returns early once playback is no longer going forward.
-                while (isDone && isForward)
+                // Busy-waits with ControlHelpers.Initialize until isDone changes, isForward drops
+                // or the run is cancelled, so it returns early once playback is no longer going forward.
+                while (isDone && isForward && !RunGuard.IsCancelled())
                 {
                     ControlHelpers.Initialize();
                 }
@@ -29,7 +29,7 @@ namespace Geometry
             else
             {
                 this.UpdateStep(-1);
-                while (!isDone && isForward)
+                while (!isDone && isForward && !RunGuard.IsCancelled())
                 {
                     ControlHelpers.Initialize();
                 }

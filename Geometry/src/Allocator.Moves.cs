@@ -18,9 +18,9 @@ namespace Geometry
 			{
 				SeekStart(-1, false);
 
-				// The loop ends once hasPendingA flips or PendingEnd goes false;
+				// The loop ends once hasPendingA flips, PendingEnd goes false or a stop is requested;
 				// BoundsMath.DoEvents keeps the UI pumping meanwhile, and no timeout is applied.
-				while (hasPendingA && PendingEnd)
+				while (hasPendingA && PendingEnd && !AppPaths.IsStopRequested())
 				{
 					BoundsMath.DoEvents();
 				}
@@ -29,7 +29,7 @@ namespace Geometry
 			{
 				SeekEnd(-1, false);
 
-				while (!hasPendingA && PendingEnd)
+				while (!hasPendingA && PendingEnd && !AppPaths.IsStopRequested())
 				{
 					BoundsMath.DoEvents();
 				}

@@ -16,15 +16,15 @@ namespace Geometry
             if (homing)
             {
                 ProcessEndpoints(-1);
-                // Blocks until the mode flips or allowForward is cleared; Diagnostics2.Wait runs
-                // between checks.
-                while (homing && allowForward)
+                // Blocks until the mode flips, allowForward is cleared or the application closes;
+                // Diagnostics2.Wait runs between checks.
+                while (homing && allowForward && !AppInfo.IsClosing())
                     Diagnostics2.Wait();
             }
             else
             {
                 ProcessSide(-1);
-                while (!homing && allowForward)
+                while (!homing && allowForward && !AppInfo.IsClosing())
                     Diagnostics2.Wait();
             }
             isBusy = wasBusy;
