@@ -95,16 +95,16 @@ namespace Geometry {
 						// devices, while positions is indexed by the axis number within the
 						// device. Absolute devices get origin plus traveled distance, relative
 						// devices get only this step's delta.
-						for (int axis = 0; axis < delta.Length; axis++) {
-							if (buffer.Targets[axis] > 0) {
+						for (int axis = 0; axis < device.GetAxisCount(); axis++) {
+							if (buffer.Targets[index] > 0) {
 								if (device.UsesAbsolutePositioning()) {
-									positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[axis];
+									positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[index];
 								} else {
-									positions[axis] = delta[index] * buffer.Positions[axis];
+									positions[axis] = delta[index] * buffer.Positions[index];
 								}
 								// The sum of scaled squared deltas gives the step's path length
 								// once its square root is taken.
-								sumSquares += delta[index] * delta[index] / columns[axis].Scale;
+								sumSquares += delta[index] * delta[index] / columns[index].Scale;
 								maxDelta = ItemPickerView.MaxOf(maxDelta, delta[index], 544, 553);
 							}
 							index++;
@@ -144,14 +144,14 @@ namespace Geometry {
 				moved = false;
 				foreach (MotionDevice device in cells) {
 					int[] positions = new int[device.GetAxisCount()];
-					for (int axis = 0; axis < delta.Length; axis++) {
-						if (buffer.Targets[axis] > 0) {
+					for (int axis = 0; axis < device.GetAxisCount(); axis++) {
+						if (buffer.Targets[index] > 0) {
 							if (device.UsesAbsolutePositioning()) {
-								positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[axis];
+								positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[index];
 							} else {
-								positions[axis] = delta[index] * buffer.Positions[axis];
+								positions[axis] = delta[index] * buffer.Positions[index];
 							}
-							sumSquares += delta[index] * delta[index] / columns[axis].Scale;
+							sumSquares += delta[index] * delta[index] / columns[index].Scale;
 							maxDelta = ItemPickerView.MaxOf(maxDelta, delta[index], 26, 19);
 						}
 						index++;
@@ -213,14 +213,14 @@ namespace Geometry {
 						moved = false;
 						foreach (MotionDevice device in cells) {
 							int[] positions = new int[device.GetAxisCount()];
-							for (int axis = 0; axis < delta.Length; axis++) {
-								if (buffer.Targets[axis] > 0) {
+							for (int axis = 0; axis < device.GetAxisCount(); axis++) {
+								if (buffer.Targets[index] > 0) {
 									if (device.UsesAbsolutePositioning()) {
-										positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[axis];
+										positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[index];
 									} else {
-										positions[axis] = delta[index] * buffer.Positions[axis];
+										positions[axis] = delta[index] * buffer.Positions[index];
 									}
-									sumSquares += delta[index] * delta[index] / columns[axis].Scale;
+									sumSquares += delta[index] * delta[index] / columns[index].Scale;
 									maxDelta = ItemPickerView.MaxOf(maxDelta, delta[index], 760, 753);
 								}
 								index++;
@@ -267,14 +267,14 @@ namespace Geometry {
 				moved = false;
 				foreach (MotionDevice device in cells) {
 					int[] positions = new int[device.GetAxisCount()];
-					for (int axis = 0; axis < delta.Length; axis++) {
-						if (buffer.Targets[axis] > 0) {
+					for (int axis = 0; axis < device.GetAxisCount(); axis++) {
+						if (buffer.Targets[index] > 0) {
 							if (device.UsesAbsolutePositioning()) {
-								positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[axis];
+								positions[axis] = (origins[index] + traveled[index]) * buffer.Positions[index];
 							} else {
-								positions[axis] = delta[index] * buffer.Positions[axis];
+								positions[axis] = delta[index] * buffer.Positions[index];
 							}
-							sumSquares += delta[index] * delta[index] / columns[axis].Scale;
+							sumSquares += delta[index] * delta[index] / columns[index].Scale;
 							maxDelta = ItemPickerView.MaxOf(maxDelta, delta[index], 120, 113);
 						}
 						index++;

@@ -390,15 +390,15 @@ namespace Geometry
         /// </summary>
         private int[] BuildTargets(MotionDeviceBase device, AxisState state, int[] current, int[] delta, ref int index, ref double load, ref int peak)
         {
-            // The array is sized by the device's axis count, while the loop runs over
-            // delta.Length, so each device is expected to report at least ValueCount axes.
+            // The array is sized by the device's axis count, and the loop runs over the device's
+            // own axes.
             int[] targets = new int[device.GetAxisCount()];
             // The index is shared across devices by the caller and keeps advancing here, so the
             // second device reads current, delta and sortedIndices from where the first one
             // stopped.
-            for (int axis = 0; axis < delta.Length; axis++, index++)
+            for (int axis = 0; axis < device.GetAxisCount(); axis++, index++)
             {
-                if (state.Speeds[axis] <= 0)
+                if (state.Speeds[index] <= 0)
                 {
                     continue;
                 }
@@ -406,15 +406,15 @@ namespace Geometry
                 {
                     // Absolute devices get the running position offset by sortedIndices; relative
                     // devices get only this stage's step, so both are scaled by the axis Steps.
-                    targets[axis] = (sortedIndices[index] + current[index]) * state.Steps[axis];
+                    targets[axis] = (sortedIndices[index] + current[index]) * state.Steps[index];
                 }
                 else
                 {
-                    targets[axis] = delta[index] * state.Steps[axis];
+                    targets[axis] = delta[index] * state.Steps[index];
                 }
                 // Load sums the squared step of every moving axis divided by its entry's squared scale;
                 // UpdateEnergy reduces it before dividing by peak.
-                load += delta[index] * delta[index] / Entries[axis].ScaleSquared;
+                load += delta[index] * delta[index] / Entries[index].ScaleSquared;
                 peak = ElementEventArgs.Maximum(peak, delta[index], 751, 721);
             }
             return targets;

@@ -138,24 +138,24 @@ public bool Evaluate(AxisState state)
                     moved = false;
                     // index runs across all devices in sequence, so steps, done and delta are
                     // indexed globally. targets is indexed per device with axis, and each device
-                    // consumes delta.Length entries.
+                    // consumes as many entries as it has axes.
                     foreach (var device in segments)
                     {
                         sumSquares = 0;
                         largest = 0;
                         int[] targets = new int[device.GetAxisCount()];
-                        for (int axis = 0; axis < delta.Length; axis++, index++)
+                        for (int axis = 0; axis < device.GetAxisCount(); axis++, index++)
                         {
-                            if (state.Distances[axis] <= 0)
+                            if (state.Distances[index] <= 0)
                                 continue;
                             if (device.IsAbsolute())
-                                targets[axis] = (steps[index] + done[index]) * state.Directions[axis];
+                                targets[axis] = (steps[index] + done[index]) * state.Directions[index];
                             else
-                                targets[axis] = delta[index] * state.Directions[axis];
+                                targets[axis] = delta[index] * state.Directions[index];
 
                             // Scale-weighted squared increments and the largest increment feed the
                             // path-length estimate behind lastError.
-                            sumSquares += delta[index] * delta[index] / axes[axis].Scale;
+                            sumSquares += delta[index] * delta[index] / axes[index].Scale;
                             largest = SphereMeshBuilder.Larger(largest, delta[index], 421, 420);
                         }
 
@@ -198,16 +198,16 @@ public bool Evaluate(AxisState state)
                 foreach (var device in segments)
                 {
                     int[] targets = new int[device.GetAxisCount()];
-                    for (int axis = 0; axis < delta.Length; axis++, index++)
+                    for (int axis = 0; axis < device.GetAxisCount(); axis++, index++)
                     {
-                        if (state.Distances[axis] <= 0)
+                        if (state.Distances[index] <= 0)
                             continue;
                         if (device.IsAbsolute())
-                            targets[axis] = (steps[index] + done[index]) * state.Directions[axis];
+                            targets[axis] = (steps[index] + done[index]) * state.Directions[index];
                         else
-                            targets[axis] = delta[index] * state.Directions[axis];
+                            targets[axis] = delta[index] * state.Directions[index];
 
-                        sumSquares += delta[index] * delta[index] / axes[axis].Scale;
+                        sumSquares += delta[index] * delta[index] / axes[index].Scale;
                         largest = SphereMeshBuilder.Larger(largest, delta[index], 875, 874);
                     }
 
@@ -288,16 +288,16 @@ public bool Evaluate(AxisState state)
                         foreach (var device in segments)
                         {
                             int[] targets = new int[device.GetAxisCount()];
-                            for (int axis = 0; axis < delta.Length; axis++, index++)
+                            for (int axis = 0; axis < device.GetAxisCount(); axis++, index++)
                             {
-                                if (state.Distances[axis] <= 0)
+                                if (state.Distances[index] <= 0)
                                     continue;
                                 if (device.IsAbsolute())
-                                    targets[axis] = (steps[index] + done[index]) * state.Directions[axis];
+                                    targets[axis] = (steps[index] + done[index]) * state.Directions[index];
                                 else
-                                    targets[axis] = delta[index] * state.Directions[axis];
+                                    targets[axis] = delta[index] * state.Directions[index];
 
-                                sumSquares += delta[index] * delta[index] / axes[axis].Scale;
+                                sumSquares += delta[index] * delta[index] / axes[index].Scale;
                                 largest = SphereMeshBuilder.Larger(largest, delta[index], 230, 231);
                             }
 
@@ -357,16 +357,16 @@ public bool Evaluate(AxisState state)
                 foreach (var device in segments)
                 {
                     int[] targets = new int[device.GetAxisCount()];
-                    for (int axis = 0; axis < delta.Length; axis++, index++)
+                    for (int axis = 0; axis < device.GetAxisCount(); axis++, index++)
                     {
-                        if (state.Distances[axis] <= 0)
+                        if (state.Distances[index] <= 0)
                             continue;
                         if (device.IsAbsolute())
-                            targets[axis] = (steps[index] + done[index]) * state.Directions[axis];
+                            targets[axis] = (steps[index] + done[index]) * state.Directions[index];
                         else
-                            targets[axis] = delta[index] * state.Directions[axis];
+                            targets[axis] = delta[index] * state.Directions[index];
 
-                        sumSquares += delta[index] * delta[index] / axes[axis].Scale;
+                        sumSquares += delta[index] * delta[index] / axes[index].Scale;
                         largest = SphereMeshBuilder.Larger(largest, delta[index], 815, 814);
                     }
 
