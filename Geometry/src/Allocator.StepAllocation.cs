@@ -87,9 +87,10 @@ namespace Geometry {
 					}
 					int index = 0;
 					moved = false;
+					sumSquares = 0d;
+					maxDelta = 0;
 					foreach (MotionDevice device in cells) {
-						sumSquares = 0d;
-						maxDelta = 0;
+						int deviceDelta = 0;
 						int[] positions = new int[device.GetAxisCount()];
 						// Delta, traveled and origins are indexed by a running index across all
 						// devices, while positions is indexed by the axis number within the
@@ -105,12 +106,13 @@ namespace Geometry {
 								// The sum of scaled squared deltas gives the step's path length
 								// once its square root is taken.
 								sumSquares += delta[index] * delta[index] / columns[index].Scale;
-								maxDelta = ItemPickerView.MaxOf(maxDelta, delta[index], 544, 553);
+								deviceDelta = ItemPickerView.MaxOf(deviceDelta, delta[index], 544, 553);
 							}
 							index++;
 						}
+						maxDelta = Math.Max(maxDelta, deviceDelta);
 						// A device is only sent a move when at least one of its axes changes.
-						if (maxDelta > 0) { moved |= device.MoveAxesTo(leadAxis, positions, (int)speed); }
+						if (deviceDelta > 0) { moved |= device.MoveAxesTo(leadAxis, positions, (int)speed); }
 					}
 					if (moved) {
 						// The feed rate is recomputed only when the integer speed changes, for
@@ -280,13 +282,13 @@ namespace Geometry {
 						index++;
 					}
 					if (maxDelta > 0) { moved |= device.MoveAxesTo(leadAxis, positions, (int)speed); }
-					if (moved) {
-						if ((int)speed != lastSpeed) {
-							if ((int)speed > 0) {
-								lastSpeed = (int)speed;
-								sumSquares = Math.Sqrt(sumSquares);
-								totalLength = lastSpeed * 60d * sumSquares / maxDelta;
-							}
+				}
+				if (moved) {
+					if ((int)speed != lastSpeed) {
+						if ((int)speed > 0) {
+							lastSpeed = (int)speed;
+							sumSquares = Math.Sqrt(sumSquares);
+							totalLength = lastSpeed * 60d * sumSquares / maxDelta;
 						}
 					}
 				}

@@ -337,12 +337,12 @@ namespace Geometry
                     {
                         moved |= device.MoveAxes(anchorIndex, targets, (int)speed);
                     }
-                    if (moved && (int)speed != accumulator && (int)speed > 0)
-                    {
-                        accumulator = (int)speed;
-                        load = Math.Sqrt(load);
-                        energy = accumulator * 60d * load / peak;
-                    }
+                }
+                if (moved && (int)speed != accumulator && (int)speed > 0)
+                {
+                    accumulator = (int)speed;
+                    load = Math.Sqrt(load);
+                    energy = accumulator * 60d * load / peak;
                 }
             }
 
@@ -367,17 +367,18 @@ namespace Geometry
             peak = 0;
             foreach (MotionDeviceBase device in Commands)
             {
-                // During ramp up each device's load and peak start from zero, so the energy
-                // estimate reflects only the last device; the other stages let them accumulate
-                // over all devices.
+                // During ramp up each device's own peak starts from zero, so only a device whose
+                // axes take steps is sent a move; in the other stages it starts from the peak so
+                // far. Load and peak add up over all devices for the energy estimate.
+                int devicePeak = peak;
                 if (resetPerDevice)
                 {
-                    load = 0d;
-                    peak = 0;
+                    devicePeak = 0;
                 }
-                int[] targets = this.BuildTargets(device, state, current, delta, ref index, ref load, ref peak);
+                int[] targets = this.BuildTargets(device, state, current, delta, ref index, ref load, ref devicePeak);
+                peak = Math.Max(peak, devicePeak);
                 // A device whose axes all take zero steps in this stage is not sent a move.
-                if (peak > 0)
+                if (devicePeak > 0)
                 {
                     moved |= device.MoveAxes(anchorIndex, targets, (int)speed);
                 }

@@ -136,13 +136,14 @@ public bool Evaluate(AxisState state)
 
                     int index = 0;
                     moved = false;
+                    sumSquares = 0;
+                    largest = 0;
                     // index runs across all devices in sequence, so steps, done and delta are
                     // indexed globally. targets is indexed per device with axis, and each device
                     // consumes as many entries as it has axes.
                     foreach (var device in segments)
                     {
-                        sumSquares = 0;
-                        largest = 0;
+                        int deviceLargest = 0;
                         int[] targets = new int[device.GetAxisCount()];
                         for (int axis = 0; axis < device.GetAxisCount(); axis++, index++)
                         {
@@ -156,10 +157,11 @@ public bool Evaluate(AxisState state)
                             // Scale-weighted squared increments and the largest increment feed the
                             // path-length estimate behind lastError.
                             sumSquares += delta[index] * delta[index] / axes[index].Scale;
-                            largest = SphereMeshBuilder.Larger(largest, delta[index], 421, 420);
+                            deviceLargest = SphereMeshBuilder.Larger(deviceLargest, delta[index], 421, 420);
                         }
 
-                        if (largest > 0)
+                        largest = Math.Max(largest, deviceLargest);
+                        if (deviceLargest > 0)
                             moved |= device.MoveTo(leadAxis, targets, (int)feed);
                     }
 
@@ -372,13 +374,13 @@ public bool Evaluate(AxisState state)
 
                     if (largest > 0)
                         moved |= device.MoveTo(leadAxis, targets, (int)feed);
+                }
 
-                    if (moved && (int)feed != deltaTime && (int)feed > 0)
-                    {
-                        deltaTime = (int)feed;
-                        sumSquares = Math.Sqrt(sumSquares);
-                        lastError = deltaTime * 60.0 * sumSquares / largest;
-                    }
+                if (moved && (int)feed != deltaTime && (int)feed > 0)
+                {
+                    deltaTime = (int)feed;
+                    sumSquares = Math.Sqrt(sumSquares);
+                    lastError = deltaTime * 60.0 * sumSquares / largest;
                 }
             }
 
