@@ -307,8 +307,8 @@ namespace Geometry
 			FontFactory.Api.SetValue("ExtrusionBoxSmallZ", this.extentY);
 			FontFactory.Api.SetValue("PanAndSelectionBoxColor", this.marquee.GetTint());
 			FontFactory.Api.SetValue("WidthFindMeLaserPointer", this.lastGridStep);
-			FontFactory.Api.SetValue("MarkerColorPointer", this.reportSource.IsReady());
-			FontFactory.Api.SetValue("TextColorPointer", this.reportSource.IsFrozen());
+			FontFactory.Api.SetValue("MarkerColorPointer", this.reportSource.ZIndex);
+			FontFactory.Api.SetValue("TextColorPointer", this.reportSource.Column);
 			FontFactory.Api.SetValue("InformationFontSize", this.reportSource.Width);
 			FontFactory.Api.SetValue("ToolpathFontSize", this.reportSource.Height);
 			FontFactory.Api.SetValue("Shell_text_line_color", this.ColorHolder.BaseColor);
