@@ -106,10 +106,9 @@ namespace Geometry
                     StringDecoder.DecodeString3(1419167437)
                 }));
 
-                List<List<SegmentPath>> groups = grid.AddGroupList();
-
                 foreach (List<double[]> ring in rings)
                 {
+                    List<List<SegmentPath>> groups = grid.AddGroupList();
                     path = grid.AddPoint(path);
 
                     foreach (double[] point in ring)
@@ -256,8 +255,8 @@ namespace Geometry
                         }
                     }
 
-                    // This adds lastValue to every arc in every group. It runs once per ring over
-                    // all groups, so arcs from earlier rings are lifted again on each later ring.
+                    // This adds lastValue to every arc in every group of this ring. Each ring gets
+                    // its own group list, so no arc is lifted twice.
                     if (lastValue > 0d)
                     {
                         foreach (List<SegmentPath> group in groups)

@@ -96,9 +96,9 @@ public partial class ColorSchemeUpdater : SketchElement {
             hits = new System.Collections.Generic.List<System.Windows.Media.Media3D.Point3D[]>(1000);
 
             System.Collections.Generic.List<System.Collections.Generic.List<SegmentPath>> groups;
-            groups = grid.AddGroupList();
 
             foreach (var ring in rings) {
+                groups = grid.AddGroupList();
                 path = grid.AddPoint(path);
                 foreach (var ringPoint in ring) {
                     processed++;
