@@ -256,9 +256,9 @@ namespace Geometry
                         {
                             if (!edgeA.IsEqualTo(edgeB))
                             {
-                                // A non-equal pair with overlapping bounds is only marked Locked
-                                // at the start point. It does not set intersected, so Locked
-                                // entries alone never produce a result.
+                                // IsEqualTo is true when the edges differ, so an identical pair
+                                // is only marked Locked at the start point. It does not set
+                                // intersected, so Locked entries alone never produce a result.
                                 ContourInfo infoA = new ContourInfo { Locked = true, Segment = edgeA, Position = edgeA.StartPoint(), Index = i, Parent = new ContourInfo() };
                                 ContourInfo infoB = new ContourInfo { Locked = true, Segment = edgeB, Position = edgeB.StartPoint(), Index = j, Parent = infoA.Parent };
                                 firstInfos.Add(infoA);
