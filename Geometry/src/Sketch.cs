@@ -1332,7 +1332,7 @@ namespace Geometry
 
                         if (this.image == null)
                         {
-                            string path = AppPaths.DataDirectory() + StringDecoder.DecodeText(1401822823) + parts[1];
+                            string path = AppPaths.DataDirectory() + StringDecoder.DecodeText(1401822823) + Path.GetFileName(parts[1]);
                             FileUtilities.TryWriteBytes(path, this.imageData);
                             this.image = this.Style.Device2().CreateImage(path);
                             this.image.Load();
