@@ -31,8 +31,8 @@ namespace Geometry
 				this.isDirty3 = false;
 			}
 			// Model updates are batched from here. The completion path calls EndUpdate early so
-			// the new shapes are built outside the batch, and the final EndUpdate still runs on
-			// every path.
+			// the new shapes are built outside the batch and then opens it again, so the final
+			// EndUpdate closes one batch on every path.
 			canvasModel.BeginUpdate();
 			if(currentMode == EditMode.Select
 				|| currentMode == EditMode.Line
@@ -71,6 +71,7 @@ namespace Geometry
 						List<Shape2> created = activeTool.CreateShapes(canvasModel.GetActiveLayer());
 						// Last() throws if CreateShapes returns an empty list.
 						focusNode = created.Last();
+						canvasModel.BeginUpdate();
 						// A continuing tool with more than one point restarts from the last point,
 						// so consecutive segments share a vertex; with exactly one point it just
 						// resets.
