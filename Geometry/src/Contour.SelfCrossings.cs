@@ -231,8 +231,9 @@ namespace Geometry
 
 					if (overlap)
 					{
-						// Overlapping edges that are not equal are recorded as a locked pair at
-						// their start points but do not by themselves count as a crossing.
+						// IsEqualTo is true when the edges differ, so overlapping edges that are
+						// identical are recorded as a locked pair at their start points but do not
+						// by themselves count as a crossing.
 						if (!first.IsEqualTo(second))
 						{
 							var firstInfo = new ContourInfo();
