@@ -146,10 +146,9 @@ namespace Geometry
                 Outline2 outline = new Outline2();
                 LinkedListNode<GraphNode> startNode = firstNodes.First;
                 // Only a crossing whose preceding piece of the first outline lies inside the
-                // second outline is tagged start, so each traced outline begins where the first
-                // outline enters the second. When no unmarked start crossing is left, every
-                // combined boundary has been traced.
-                while (startNode != null && (startNode.Value.IsMarked || !startNode.Value.IsLeaf || startNode.Value.Tag != NodeKind.Entering))
+                // second outline is tagged Inside, and each traced outline begins at one. When no
+                // unmarked Inside crossing is left, every combined boundary has been traced.
+                while (startNode != null && (startNode.Value.IsMarked || !startNode.Value.IsLeaf || startNode.Value.Tag != NodeKind.Inside))
                 {
                     startNode = startNode.Next;
                 }
@@ -214,8 +213,8 @@ namespace Geometry
 
         /// <summary>
         /// Splits every segment that received crossing children and inserts the pieces after it in
-        /// outline order. Each inserted piece is tagged start if the piece before it lies inside
-        /// the other outline, and finish otherwise.
+        /// outline order. Each inserted piece is tagged Inside if the piece before it lies inside
+        /// the other outline, and Outside otherwise.
         /// </summary>
         protected static void InsertIntersections(LinkedList<GraphNode> nodes, Outline2 other)
         {
@@ -268,11 +267,11 @@ namespace Geometry
                         LinkedListNode<GraphNode> inserted = nodes.AddAfter(node, child);
                         if (other.ContainsPoint(node.Value.Payload.GetMidpoint()))
                         {
-                            inserted.Value.Tag = NodeKind.Entering;
+                            inserted.Value.Tag = NodeKind.Inside;
                         }
                         else
                         {
-                            inserted.Value.Tag = NodeKind.Exit;
+                            inserted.Value.Tag = NodeKind.Outside;
                         }
                         node = inserted;
                     }
@@ -304,11 +303,11 @@ namespace Geometry
                         inserted.Value.Payload = parts[1];
                         if (other.ContainsPoint(node.Value.Payload.GetMidpoint()))
                         {
-                            inserted.Value.Tag = NodeKind.Entering;
+                            inserted.Value.Tag = NodeKind.Inside;
                         }
                         else
                         {
-                            inserted.Value.Tag = NodeKind.Exit;
+                            inserted.Value.Tag = NodeKind.Outside;
                         }
                         node = inserted;
                     }
