@@ -109,7 +109,7 @@ ShapeChain result = new ShapeChain();
 // traverse non-intersecting points until first intersection point
 LinkedListNode<Vertex2> start = firstList.First;
 while (start != null) {
-// Tracing starts only at an unvisited crossing whose following piece lies inside the other
+// Tracing starts only at an unvisited crossing whose preceding piece lies inside the other
 // outline; the loop ends once no such crossing is left.
 if (!start.Value.IsMarked && start.Value.IsAttached && start.Value.Link == NodeKind.Inside) {
 break;
