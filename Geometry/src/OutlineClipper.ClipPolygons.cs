@@ -189,8 +189,8 @@ namespace Geometry
             InsertIntersections(secondNodes, first);
 
             List<Outline2> results = new List<Outline2>();
-            // One contour is traced per round. The loop ends when no unmarked leaf node outside
-            // the other outline is left in firstNodes.
+            // One contour is traced per round. The loop ends when no unmarked leaf node tagged
+            // Outside is left in firstNodes.
             while (true)
             {
                 Outline2 outline = new Outline2();
