@@ -20,7 +20,8 @@ namespace Geometry
             {
                 this.RefreshEnd(-1);
                 // Busy-waits with ControlHelpers.Initialize until isDone changes, isForward drops
-                // or the run is cancelled, so it returns early once playback is no longer going forward.
+                // or the run is cancelled, so it returns early once playback is no longer going
+                // forward.
                 while (isDone && isForward && !RunGuard.IsCancelled())
                 {
                     ControlHelpers.Initialize();

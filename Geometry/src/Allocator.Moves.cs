@@ -18,8 +18,9 @@ namespace Geometry
 			{
 				SeekStart(-1, false);
 
-				// The loop ends once hasPendingA flips, PendingEnd goes false or a stop is requested;
-				// BoundsMath.DoEvents keeps the UI pumping meanwhile, and no timeout is applied.
+				// The loop ends once hasPendingA flips, PendingEnd goes false or a stop is
+				// requested; BoundsMath.DoEvents keeps the UI pumping meanwhile, and no timeout is
+				// applied.
 				while (hasPendingA && PendingEnd && !AppPaths.IsStopRequested())
 				{
 					BoundsMath.DoEvents();
