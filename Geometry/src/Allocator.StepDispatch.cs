@@ -369,7 +369,8 @@ namespace Geometry
             {
                 // During ramp up each device's own peak starts from zero, so only a device whose
                 // axes take steps is sent a move; in the other stages it starts from the peak so
-                // far. Load and peak add up over all devices for the energy estimate.
+                // far. For the energy estimate, load is summed over all devices and peak is the
+                // largest step of any device.
                 int devicePeak = peak;
                 if (resetPerDevice)
                 {
