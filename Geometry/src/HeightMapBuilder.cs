@@ -144,8 +144,9 @@ namespace Geometry
             double scaleX = width / this.bitmap.Width;
             double scaleY = length / this.bitmap.Height;
             // This maps the grey range min..max onto 0..depth above baseZ. With min 20, max 220
-            // and depth 10, scaleZ is 0.05, so grey 120 sits at baseZ + 5.
-            double scaleZ = depth / (this.maxValue - this.minValue);
+            // and depth 10, scaleZ is 0.05, so grey 120 sits at baseZ + 5. A flat image has no
+            // range, so its scale is zero.
+            double scaleZ = (this.maxValue > this.minValue) ? (depth / (this.maxValue - this.minValue)) : 0.0;
             // The step is in pixels, not in model units. A width of 100 over 500 pixels gives
             // scaleX 0.2, so a resolution of 0.5 gives a step of 2.5 pixels.
             this.stepX = resolution / scaleX;
@@ -205,7 +206,7 @@ namespace Geometry
             List<MeshFace> list = new List<MeshFace>();
             double scaleX = width / this.bitmap.Width;
             double scaleY = length / this.bitmap.Height;
-            double scaleZ = depth / (this.maxValue - this.minValue);
+            double scaleZ = (this.maxValue > this.minValue) ? (depth / (this.maxValue - this.minValue)) : 0.0;
             this.stepX = resolution / scaleX;
             this.stepY = resolution / scaleY;
             double total = this.bitmap.Width * this.bitmap.Height;
