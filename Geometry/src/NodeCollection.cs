@@ -139,9 +139,9 @@ namespace Geometry
 
 		public override List<Contour> Tessellate(double x, double offset, double y, double z)
 		{
-			// Cached path: each call offsets the cached contours again in place and places them
-			// afresh, so the offset accumulates across calls; only the first build applies
-			// SortByNearestEnd.
+			// Cached path: the cache holds the contours before any ramp, so each call moves them
+			// in place to its own offset and places them afresh; the first build sorts the cache
+			// with SortByNearestEnd and then places it here too.
 			if (this.contours != null)
 			{
 				List<Contour> list = new List<Contour>();
@@ -171,14 +171,14 @@ namespace Geometry
 					// chosen winding.
 					contour.EnsureOrientation(this.orientContours);
 					contour.OffsetAll(offset);
-					this.contours.Add(this.AddRamp(contour, x, offset, y, z));
+					this.contours.Add(contour);
 				}
 			}
 			if (this.canEdit)
 			{
 				this.contours = this.SortByNearestEnd(this.contours);
 			}
-			return this.contours;
+			return this.Tessellate(x, offset, y, z);
 		}
 
 		public override List<DrawingItem> GetNodes()
