@@ -296,13 +296,15 @@ namespace Geometry
             }
 
             // Undoes the up-scaling on the inputs, the results and both outline outputs. They are
-            // all still at working scale at this point.
+            // all still at working scale at this point. The flag is cleared with it, so a later
+            // layout that works unscaled hands its paths on unchanged.
             if (outerSpacing / 2 < OutlineClipper.MaximumTolerance)
             {
                 OutlineClipper.ScalePaths(this.leftOutlines);
                 OutlineClipper.ScalePaths(result);
                 OutlineClipper.ScalePaths(this.rightOutlines);
                 OutlineClipper.ScalePaths(this.enabledOutlines);
+                this.scaled = false;
             }
 
             // ScratchOutline receives the final paths, already back at the caller's scale.
