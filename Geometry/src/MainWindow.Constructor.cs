@@ -43,9 +43,9 @@ namespace Geometry {
         
         private void OnExportClicked(object sender, System.EventArgs e) {
             // Stops motion first, then updates the plot bounds. The cast yields null when the
-            // active tool is not a SurfacePlot2.
+            // active tool is not a SurfacePlot2, and then no bounds are updated.
             this.measurementView.ShutdownMotion();
-            ((object)this.documentView2.GetActiveTool() as SurfacePlot2).UpdateBounds();
+            ((object)this.documentView2.GetActiveTool() as SurfacePlot2)?.UpdateBounds();
         }
         
         private void OnZoomInClicked(object sender, System.EventArgs e) {
