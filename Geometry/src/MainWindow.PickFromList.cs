@@ -305,13 +305,15 @@ namespace Geometry
                     CurveGeometry.DefaultLabel = PageEnumerator.JoinText(CurveGeometry.DefaultLabel, StringDecoder.ResolveCachedString(1265196883), 102, 110);
                 }
             }
+            // The active task and compile service take the unit of the chosen mode: the stored 1
+            // is Millimeter and 0 is Inch.
             if (this.activeTask != null)
             {
-                this.activeTask.SetUnit(TORVITRO.GraphicsUnit.Inch);
+                this.activeTask.SetUnit((TORVITRO.GraphicsUnit)this.settingsStore.GetInt(StringDecoder.DecryptString(428063196), 1));
             }
             if (this.compileService != null)
             {
-                this.compileService.SetUnit(TORVITRO.GraphicsUnit.Inch);
+                this.compileService.SetUnit((TORVITRO.GraphicsUnit)this.settingsStore.GetInt(StringDecoder.DecryptString(428063196), 1));
             }
             this.UpdateUnitHeader();
         }
