@@ -28,12 +28,14 @@ namespace Geometry {
 				}
 			}
 			
+			// The status bar and tree take the unit of the chosen mode: the stored 1 is
+			// Millimeter and 0 is Inch.
 			if (statusBar != null) {
-				statusBar.SetUnits(TORVITRO.GraphicsUnit.Inch);
+				statusBar.SetUnits((TORVITRO.GraphicsUnit)activeScript.GetInt(StringDecoder.DecodeString2(1906432938), 1));
 			}
 			
 			if (currentTree != null) {
-				currentTree.SetUnits(TORVITRO.GraphicsUnit.Inch);
+				currentTree.SetUnits((TORVITRO.GraphicsUnit)activeScript.GetInt(StringDecoder.DecodeString2(1906432938), 1));
 			}
 			
 			UpdateHeaderForUnits();
