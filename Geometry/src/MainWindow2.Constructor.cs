@@ -254,7 +254,7 @@ namespace Geometry
         private void OnDockItemRefresh(object sender, EventArgs e)
         {
             this.outputPanel2.ShutdownSlots();
-            (this.documentOptions.get_Renderer() as SurfacePlot).RecalculateBounds();
+            (this.documentOptions.get_Renderer() as SurfacePlot)?.RecalculateBounds();
         }
 
         private void OnDockItemSelected(object sender, EventArgs e)
