@@ -212,7 +212,7 @@ namespace Geometry
             DialogWindow dialog = new DialogWindow();
             MotionController size = new MotionController();
             // Seeds the dialog with the current bounds on each axis. SaveStartPosition records
-            // these as the starting values. The translation then uses PosU, PosV and PosW rather
+            // these as the starting values. The scaling then uses PosU, PosV and PosW rather
             // than the edited PosX, PosY and PosZ.
             Rect3D boundsX = this.breakpointList.GetBounds();
             size.PosX = boundsX.SizeX;

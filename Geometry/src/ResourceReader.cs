@@ -40,11 +40,11 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Its one caller builds a translation with it: the matrix is moved by the offset.
+		/// Its one caller builds a scaling with it: the matrix is scaled by the offset's X, Y and Z.
 		/// </summary>
 		internal static void ApplyScale(ref Matrix3D matrix, Vector3D offset, int key1, int key2)
 		{
-			matrix.Translate(offset);
+			matrix.Scale(offset);
 		}
 	}
 }
