@@ -264,12 +264,12 @@ namespace Geometry
 					CurveMath.NumberFormat+=StringDecoder.DecryptString (65597225);
 			}
 
-			// The active document and node always receive Inch here, whichever unit mode is
-			// chosen.
+			// The active document and node receive the unit of the chosen mode: the stored 1 is
+			// Millimeter and 0 is Inch.
 			if (activeDocument != null)
-				activeDocument.SetUnit (TORVITRO.GraphicsUnit.Inch);
+				activeDocument.SetUnit ((TORVITRO.GraphicsUnit)appController.GetInt (StringDecoder.Decode (1825513845),1));
 			if (activeNode != null)
-				activeNode.UpdateUnit (TORVITRO.GraphicsUnit.Inch);
+				activeNode.UpdateUnit ((TORVITRO.GraphicsUnit)appController.GetInt (StringDecoder.Decode (1825513845),1));
 		}
 	}
 }
