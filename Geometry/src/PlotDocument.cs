@@ -94,6 +94,7 @@ namespace Geometry
                     }
 
                     OnLoadCompleted();
+                    return true;
                 }
                 catch (Exception ex)
                 {
@@ -109,7 +110,7 @@ namespace Geometry
                 }
             }
 
-            return true;
+            return false;
         }
 
         protected virtual void OnWarning(string message)
