@@ -643,11 +643,11 @@ namespace Geometry
 			// A short pause after the named refresh request and before sorting the paths.
 			DelayHelper.Wait(100);
 			List<SceneNode> nodes = PolygonClipper.WrapAll(PanelExtensions.CopyPanels(roughCurves));
-			if (tool.Corner == JoinStyle.Round)
+			if (tool != null && tool.Corner == JoinStyle.Round)
 			{
 				reverse = climb;
 			}
-			if (tool.Corner == JoinStyle.Chamfer)
+			if (tool != null && tool.Corner == JoinStyle.Chamfer)
 			{
 				reverse = !climb;
 			}
@@ -681,11 +681,11 @@ namespace Geometry
 			Stroke.GetManager().RequestNamedRefresh(Localizer.ResourceLookup.GetString(StringDecoder.DecodeString3(1419167445)));
 			DelayHelper.Wait(100);
 			List<SceneNode> nodes = PolygonClipper.WrapAll(PanelExtensions.CopyPanels(finishCurves));
-			if (tool.Corner == JoinStyle.Round)
+			if (tool != null && tool.Corner == JoinStyle.Round)
 			{
 				reverse = climb;
 			}
-			if (tool.Corner == JoinStyle.Chamfer)
+			if (tool != null && tool.Corner == JoinStyle.Chamfer)
 			{
 				reverse = !climb;
 			}

@@ -640,8 +640,8 @@ namespace Geometry
 			keptPaths = merger.Kept();
 			discardedPaths = merger.Discarded();
 			// Rough paths must be built before finish paths only in the sense that both read the
-			// contours filled above; both dereference the cutter, which is assigned only when a
-			// library tool was selected here or in UpdateToolState.
+			// contours filled above; both read the cutter's hand only when a library tool was
+			// selected here or in UpdateToolState.
 			BuildRoughPaths();
 			BuildFinishPaths();
 		}
@@ -689,11 +689,11 @@ namespace Geometry
 
 			ProgressHelper.SetProgress(100);
 			List<ShapeGroup3> list = BoundsMerger.WrapItems(MeshExtensions.ToAlternateList(roughContours));
-			if (cutter.GetExtraSize() == CutterShape.RightHand)
+			if (cutter != null && cutter.GetExtraSize() == CutterShape.RightHand)
 			{
 				reversePaths = climbMilling;
 			}
-			if (cutter.GetExtraSize() == CutterShape.LeftHand)
+			if (cutter != null && cutter.GetExtraSize() == CutterShape.LeftHand)
 			{
 				reversePaths = !climbMilling;
 			}
@@ -724,11 +724,11 @@ namespace Geometry
 
 			ProgressHelper.SetProgress(100);
 			List<ShapeGroup3> list = BoundsMerger.WrapItems(MeshExtensions.ToAlternateList(finishContours));
-			if (cutter.GetExtraSize() == CutterShape.RightHand)
+			if (cutter != null && cutter.GetExtraSize() == CutterShape.RightHand)
 			{
 				reversePaths = climbMilling;
 			}
-			if (cutter.GetExtraSize() == CutterShape.LeftHand)
+			if (cutter != null && cutter.GetExtraSize() == CutterShape.LeftHand)
 			{
 				reversePaths = !climbMilling;
 			}
