@@ -181,7 +181,7 @@ namespace Geometry
                     if (walker.Value.IsChild)
                     {
                         GraphNode target = walker.Value.Parent;
-                        if (target.Segment.IsLargeArc)
+                        if (target.Segment.IsLargeArc || target.Segment.IsArc && target.Segment.SweepAngle >= 359)
                         {
                             target = (current != subjectNodes ? subjectNodes : clipNodes).First.Value;
                         }

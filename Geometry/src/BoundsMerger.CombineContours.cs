@@ -129,7 +129,11 @@ namespace Geometry {
                     if (current.Value.IsChild) {
                         var partner = current.Value.Parent;
                         // Jumps to the partner's list node, then searches forward with wrap-around
-                        // until it reaches the partner itself.
+                        // until it reaches the partner itself. A partner whose piece is a large arc
+                        // or sweeps 359 degrees or more was not inserted, so the walk goes to the
+                        // head of the list it switches to instead.
+                        if (partner.Segment.IsLargeArc || partner.Segment.IsArc && partner.Segment.SweepAngle >= 359)
+                            partner = (list == firstNodes ? secondNodes : firstNodes).First.Value;
                         current = current.Value.Parent.ListNode;
                         list = list == firstNodes ? secondNodes : firstNodes;
                         while (current.Value != partner) {

@@ -233,10 +233,11 @@ namespace Geometry
                     if (node.Value.IsLeaf)
                     {
                         // At a crossing the walk jumps to the partner node and carries on in the
-                        // other list. If the partner's payload is a large arc, the walk goes to
+                        // other list. If the partner's payload is a large arc or sweeps 359
+                        // degrees or more, InsertIntersections left it out, so the walk goes to
                         // the head of the list it switches to instead.
                         GraphNode target = node.Value.Parent;
-                        if (target.Payload.IsLargeArc)
+                        if (target.Payload.IsLargeArc || target.Payload.IsArc && target.Payload.SweepAngle >= 359)
                         {
                             target = (currentList == firstNodes ? secondNodes : firstNodes).First.Value;
                         }

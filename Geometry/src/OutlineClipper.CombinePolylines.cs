@@ -168,7 +168,13 @@ namespace Geometry
                         GraphNode partner = walker.Value.Parent;
                         // At a crossing the walk hops to the partner node in the other list. The
                         // search below is needed because the stored list node may lie before the
-                        // partner that was later inserted after it.
+                        // partner that was later inserted after it. A partner whose piece is a
+                        // large arc or sweeps 359 degrees or more was not inserted, so the walk
+                        // goes to the head of the list it switches to instead.
+                        if (partner.Payload.IsLargeArc || partner.Payload.IsArc && partner.Payload.SweepAngle >= 359)
+                        {
+                            partner = (currentList == firstNodes ? secondNodes : firstNodes).First.Value;
+                        }
                         walker = walker.Value.Parent.ListNode;
                         currentList = currentList == firstNodes ? secondNodes : firstNodes;
                         while (walker.Value != partner)

@@ -127,7 +127,11 @@ current.Value.IsMarked = true;
 if (current.Value.IsAttached) {
 Vertex2 partner = current.Value.Parent;
 // At a crossing the trace jumps to the partner on the other outline, and the piece just added is
-// replaced by the partner's piece.
+// replaced by the partner's piece. A partner whose piece is closed or sweeps 359 degrees or more was
+// not inserted, so the trace goes to the first vertex of the list it switches to instead.
+if (partner.Node.IsClosed || partner.Node.IsCurved && partner.Node.SweepAngle >= 359) {
+partner = (currentList == firstList ? secondList : firstList).First.Value;
+}
 current = current.Value.Parent.ListNode;
 currentList = currentList == firstList ? secondList : firstList;
 // search the other polygon for the partner

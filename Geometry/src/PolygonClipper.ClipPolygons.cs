@@ -143,9 +143,10 @@ namespace Geometry {
 
 					if (node.Value.IsAttached) {
 						Vertex2 partner = node.Value.Parent;
-						// When the partner's edge is closed, the walk resumes at the first vertex
-						// of the list it switches to instead.
-						if (partner.Node.IsClosed)
+						// When the partner's edge is closed or sweeps 359 degrees or more, it was
+						// not inserted, so the walk resumes at the first vertex of the list it
+						// switches to instead.
+						if (partner.Node.IsClosed || partner.Node.IsCurved && partner.Node.SweepAngle >= 359)
 							partner = (ReferenceEquals(currentList, subjectList) ? clipList : subjectList).First.Value;
 						node = node.Value.Parent.ListNode;
 						if (!ReferenceEquals(currentList, subjectList))
