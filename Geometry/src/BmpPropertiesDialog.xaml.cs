@@ -30,12 +30,13 @@ namespace Geometry {
 			
 			// The status bar and tree take the unit of the chosen mode: the stored 1 is
 			// Millimeter and 0 is Inch.
+			TORVITRO.GraphicsUnit unit = (TORVITRO.GraphicsUnit)activeScript.GetInt(StringDecoder.DecodeString2(1906432938), 1);
 			if (statusBar != null) {
-				statusBar.SetUnits((TORVITRO.GraphicsUnit)activeScript.GetInt(StringDecoder.DecodeString2(1906432938), 1));
+				statusBar.SetUnits(unit);
 			}
 			
 			if (currentTree != null) {
-				currentTree.SetUnits((TORVITRO.GraphicsUnit)activeScript.GetInt(StringDecoder.DecodeString2(1906432938), 1));
+				currentTree.SetUnits(unit);
 			}
 			
 			UpdateHeaderForUnits();

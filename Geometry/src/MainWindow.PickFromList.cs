@@ -307,13 +307,14 @@ namespace Geometry
             }
             // The active task and compile service take the unit of the chosen mode: the stored 1
             // is Millimeter and 0 is Inch.
+            TORVITRO.GraphicsUnit unit = (TORVITRO.GraphicsUnit)this.settingsStore.GetInt(StringDecoder.DecryptString(428063196), 1);
             if (this.activeTask != null)
             {
-                this.activeTask.SetUnit((TORVITRO.GraphicsUnit)this.settingsStore.GetInt(StringDecoder.DecryptString(428063196), 1));
+                this.activeTask.SetUnit(unit);
             }
             if (this.compileService != null)
             {
-                this.compileService.SetUnit((TORVITRO.GraphicsUnit)this.settingsStore.GetInt(StringDecoder.DecryptString(428063196), 1));
+                this.compileService.SetUnit(unit);
             }
             this.UpdateUnitHeader();
         }

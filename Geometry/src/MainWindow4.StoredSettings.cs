@@ -266,10 +266,11 @@ namespace Geometry
 
 			// The active document and node receive the unit of the chosen mode: the stored 1 is
 			// Millimeter and 0 is Inch.
+			TORVITRO.GraphicsUnit unit = (TORVITRO.GraphicsUnit)appController.GetInt (StringDecoder.Decode (1825513845),1);
 			if (activeDocument != null)
-				activeDocument.SetUnit ((TORVITRO.GraphicsUnit)appController.GetInt (StringDecoder.Decode (1825513845),1));
+				activeDocument.SetUnit (unit);
 			if (activeNode != null)
-				activeNode.UpdateUnit ((TORVITRO.GraphicsUnit)appController.GetInt (StringDecoder.Decode (1825513845),1));
+				activeNode.UpdateUnit (unit);
 		}
 	}
 }
