@@ -282,7 +282,7 @@ namespace Geometry
         private void HeightInput_TextChanged(object sender, TextChangedEventArgs e)
         {
             SplineShape.SelectString(this.heightInput.Text, StringDecoder.ResolveString(1017064544), StringDecoder.DecodeString(540081945), 864, 796);
-            if (!this.isUpdating && this.lockWidthBox.IsChecked == true)
+            if (!this.isUpdating && this.lockWidthBox.IsChecked == true && this.previewImage.Source != null)
             {
                 double widthPerHeight = this.previewImage.Source.Width / this.previewImage.Source.Height;
                 AppInfo.BeginUpdate(false);
@@ -297,7 +297,7 @@ namespace Geometry
         private void WidthInput_TextChanged(object sender, TextChangedEventArgs e)
         {
             SplineShape.SelectString(this.widthInput.Text, StringDecoder.DecryptString(1890623597), StringDecoder.DecodeString6(224054221), 699, 711);
-            if (!this.isUpdating && this.lockWidthBox.IsChecked == true)
+            if (!this.isUpdating && this.lockWidthBox.IsChecked == true && this.previewImage.Source != null)
             {
                 double heightPerWidth = this.previewImage.Source.Height / this.previewImage.Source.Width;
                 AppInfo.BeginUpdate(false);
