@@ -30,6 +30,7 @@ namespace Geometry
 			this.BackgroundBrush.ConvertToWorld(MotionDevice.GetX(ref position, 66, 38), Utilities.GetY(ref position, 55, 119));
 			// Origin and corner are now equal, so a rubber band started below begins as a
 			// zero-size rectangle at the press point.
+			this.SelectionCorner = this.box;
 			this.ViewportOrigin = this.SelectionCorner;
 			// A pending band is closed out once, and IsAnimating is cleared so it is not built
 			// again.
