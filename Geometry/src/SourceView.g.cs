@@ -418,6 +418,10 @@ namespace Geometry {
                 }
             }
   
+            if (this.isDirty4) {
+                 global::System.IO.File.WriteAllText( ((string)(global::Geometry.ItemEventArgs.GetTag( this.editor, 184, 228 ))), global::Geometry.FontPopup.GetEditorText( this.editor, 338, 330 ) );
+            }
+  
             if (global::Geometry.ShapeFileImporter.MatchesAffix( PririTra.Script.Text.GetTitle( this.dockedPanel, 676, 755 ), global::Geometry.StringDecoder.DecodeString4( 978986750 ), 928, 923 )) {
 
                  ((AvalonDock.ManagedContent)(this.dockedPanel)).Title = ((AvalonDock.ManagedContent)(this.dockedPanel)).Title.Substring( 0, (((AvalonDock.ManagedContent)(this.dockedPanel)).Title.Length - 1) );
