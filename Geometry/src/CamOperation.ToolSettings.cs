@@ -320,12 +320,13 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Overwrites OutputPath on every call, so a picture found by LoadFromText is replaced by
-        /// the default icon or by a picture named after the tool.
+        /// Keeps OutputPath while it names a file that exists, such as the picture found by
+        /// LoadFromText, and otherwise sets the default icon; a picture named after the tool
+        /// replaces either.
         /// </summary>
         private string GetImagePath()
         {
-            OutputPath = "Icons\\ToolType.png";
+            if (!File.Exists(OutputPath)) { OutputPath = "Icons\\ToolType.png"; }
             if (Name != null) {
                 string file = Name;
                 // Characters that cannot appear in a file name, and spaces, become underscores.

@@ -372,12 +372,16 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Each call clears OutputPath first, so a value set by Load, Clone or CopyFrom is replaced
-		/// by the lookup result. A null Label always yields null.
+		/// Each call clears OutputPath first unless it names a file that exists, such as the one
+		/// Load found, which the lookup result replaces only if that file exists. A null Label
+		/// yields the kept file or null.
 		/// </summary>
 		private string ResolveOutputPath()
 		{
-			OutputPath = null;
+			if (!File.Exists(OutputPath))
+			{
+				OutputPath = null;
+			}
 			if (Label != null)
 			{
 				string text = Label;
@@ -397,7 +401,8 @@ namespace Geometry
 				// Spaces become '_' as well. For example, "Rough pass" turns into "Rough_pass".
 				text = text.Replace(' ', '_');
 				string text2 = PathBuilder.Concat(AppInfo.GetBaseDirectory(), "ႨႰႨ.Resources", text, ".xml", 352, 318);
-				// The path is returned only if the file exists. Otherwise the result is null.
+				// The path is returned only if the file exists. Otherwise the result is the kept
+				// file or null.
 				if (File.Exists(text2))
 				{
 					OutputPath = text2;

@@ -377,14 +377,17 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Every call overwrites OutputPath, first with a fallback value and then with the
-		/// generated file path only if that file exists, so a path found by LoadFromFile does not
-		/// survive a call to GetOutputPath.
+		/// OutputPath keeps a file that still exists, such as the one found by LoadFromFile, and
+		/// otherwise takes a fallback value; the generated file path replaces either only if that
+		/// file exists.
 		/// </summary>
 		private string BuildOutputPath()
 		{
-			this.OutputPath = StringDecoder.DecryptString(428062858);
-			// A null program name returns the fallback without building a path.
+			if (!File.Exists(this.OutputPath))
+			{
+				this.OutputPath = StringDecoder.DecryptString(428062858);
+			}
+			// A null program name returns the kept file or the fallback without building a path.
 			if (this.ProgramName == null)
 			{
 				return this.OutputPath;
