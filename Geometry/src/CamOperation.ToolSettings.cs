@@ -320,13 +320,13 @@ namespace Geometry
         }
 
         /// <summary>
-        /// Keeps OutputPath while it names a file that exists, such as the picture found by
-        /// LoadFromText, and otherwise sets the default icon; a picture named after the tool
-        /// replaces either.
+        /// Gives OutputPath, such as the picture found by LoadFromText, or the default icon when
+        /// OutputPath is null; a picture named after the tool replaces either. OutputPath itself
+        /// is left unchanged.
         /// </summary>
         private string GetImagePath()
         {
-            if (!File.Exists(OutputPath)) { OutputPath = "Icons\\ToolType.png"; }
+            string image = OutputPath ?? "Icons\\ToolType.png";
             if (Name != null) {
                 string file = Name;
                 // Characters that cannot appear in a file name, and spaces, become underscores.
@@ -339,9 +339,9 @@ namespace Geometry
 
                 file = AppPaths.GetBaseDirectory() + "Bits\\" + file + ".png";
 
-                if (File.Exists(file)) { OutputPath = file; }
+                if (File.Exists(file)) { image = file; }
             }
-            return OutputPath;
+            return image;
         }
 
         public virtual void BuildToolpaths(GeometryManager manager) {

@@ -372,16 +372,12 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// Each call clears OutputPath first unless it names a file that exists, such as the one
-		/// Load found, which the lookup result replaces only if that file exists. A null Label
-		/// yields the kept file or null.
+		/// The result is OutputPath, such as the path set by Load, Clone or CopyFrom, unless the
+		/// lookup file exists. OutputPath itself is left unchanged. A null Label yields OutputPath.
 		/// </summary>
 		private string ResolveOutputPath()
 		{
-			if (!File.Exists(OutputPath))
-			{
-				OutputPath = null;
-			}
+			string outputPath = OutputPath;
 			if (Label != null)
 			{
 				string text = Label;
@@ -401,15 +397,14 @@ namespace Geometry
 				// Spaces become '_' as well. For example, "Rough pass" turns into "Rough_pass".
 				text = text.Replace(' ', '_');
 				string text2 = PathBuilder.Concat(AppInfo.GetBaseDirectory(), "ႨႰႨ.Resources", text, ".xml", 352, 318);
-				// The path is returned only if the file exists. Otherwise the result is the kept
-				// file or null.
+				// The path is returned only if the file exists. Otherwise the result is OutputPath.
 				if (File.Exists(text2))
 				{
-					OutputPath = text2;
+					outputPath = text2;
 				}
-				return OutputPath;
+				return outputPath;
 			}
-			return OutputPath;
+			return outputPath;
 		}
 
 		public virtual void SetStock(VertexBufferManager stock)

@@ -377,20 +377,17 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// OutputPath keeps a file that still exists, such as the one found by LoadFromFile, and
-		/// otherwise takes a fallback value; the generated file path replaces either only if that
-		/// file exists.
+		/// The result is OutputPath, such as the path found by LoadFromFile, or a fallback value
+		/// when OutputPath is null; the generated file path replaces it only if that file exists.
+		/// OutputPath itself is left unchanged.
 		/// </summary>
 		private string BuildOutputPath()
 		{
-			if (!File.Exists(this.OutputPath))
-			{
-				this.OutputPath = StringDecoder.DecryptString(428062858);
-			}
-			// A null program name returns the kept file or the fallback without building a path.
+			string outputPath = this.OutputPath ?? StringDecoder.DecryptString(428062858);
+			// A null program name returns that path without building one.
 			if (this.ProgramName == null)
 			{
-				return this.OutputPath;
+				return outputPath;
 			}
 			string text = this.ProgramName;
 			char[] invalidChars = Edge3D.GetInvalidFileChars(544, 629);
@@ -405,9 +402,9 @@ namespace Geometry
 			string outputFile = SlideGroup.Concatenate(AppPaths.DataFolderPath(), StringDecoder.DecryptString(428062755), text, StringDecoder.DecryptString2(920046995), 287, 272);
 			if (File.Exists(outputFile))
 			{
-				this.OutputPath = outputFile;
+				outputPath = outputFile;
 			}
-			return this.OutputPath;
+			return outputPath;
 		}
 
 		public virtual void SetHolder(BufferManager holder)
