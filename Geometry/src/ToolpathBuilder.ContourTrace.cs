@@ -214,10 +214,10 @@ namespace Geometry
             if (position != target)
             {
                 path.Add(new Arc2(position, target, null));
-                position = target;
 
                 if (!recurse && target.Z != safeZ && target.Z == position.Z)
                     result = false;
+                position = target;
             }
 
             return result;
