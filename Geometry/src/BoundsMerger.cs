@@ -83,6 +83,7 @@ namespace Geometry
             horizontalSegments = new List<Contour>();
             discarded = new List<Contour>();
             segments = new List<Contour>();
+            extras = new List<Contour>();
         }
 
         public void Flush()
