@@ -664,12 +664,11 @@ namespace Geometry
 						j = 0;
 					}
 					length += this.contour[j].Length();
-					// The remaining distance is not subtracted: the cut is taken half the overlap
-					// into edge j itself.
+					// The cut on edge j is taken back from its end by the distance walked past
+					// half the overlap.
 					if (length >= half)
 					{
-						pieces = this.contour[j].SplitByLine(point);
-						pieces = pieces.GetLast().DivideByLength(half);
+						pieces = this.contour[j].DivideByLength(this.contour[j].Length() - (length - half));
 						this.endPoint = pieces[0].EndPoint();
 						if (pieces[0].IsArc)
 						{
@@ -743,8 +742,7 @@ namespace Geometry
 					length += this.contour[j].Length();
 					if (length >= half)
 					{
-						pieces = this.contour[j].SplitByLine(point);
-						pieces = pieces[0].DivideByLength(pieces[0].Length() - half);
+						pieces = this.contour[j].DivideByLength(length - half);
 						this.startPoint = pieces[0].EndPoint();
 						if (pieces[0].IsArc)
 						{

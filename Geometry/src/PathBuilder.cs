@@ -471,8 +471,7 @@ namespace Geometry
                         current = 0;
                     length += mySegments[current].GetLength();
                 } while (length < half);
-                rest = mySegments[current].SplitAtPoint(point);
-                rest = rest.Last().SplitByLength(half);
+                rest = mySegments[current].SplitByLength(mySegments[current].GetLength() - (length - half));
                 myOppositeCache = rest[0].GetEndPoint();
                 if (rest[0].IsArc)
                     myAngleInstCache = Point3DExtensions.Bearing(rest[0].GetCenterPoint(), myOppositeCache) + (rest[0].Clockwise ? 90 : -90);
@@ -526,8 +525,7 @@ namespace Geometry
                         current = mySegments.Count - 1;
                     length += mySegments[current].GetLength();
                 } while (length < half);
-                rest = mySegments[current].SplitAtPoint(point);
-                rest = rest[0].SplitByLength(rest[0].GetLength() - half);
+                rest = mySegments[current].SplitByLength(length - half);
                 mySelPtCache = rest[0].GetEndPoint();
                 if (rest[0].IsArc)
                     myAngleSegCache = Point3DExtensions.Bearing(rest[0].GetCenterPoint(), mySelPtCache) + (rest[0].Clockwise ? 90 : -90);
