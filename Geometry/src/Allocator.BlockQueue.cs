@@ -273,12 +273,12 @@ namespace Geometry
             {
                 double step = 0.1 * (maximum - minimum);
                 double value = this.baseline - step;
-                while (value > minimum)
+                while (value > Math.Max(target, minimum))
                 {
                     list.Add(value);
                     value -= step;
                 }
-                list.Add(minimum);
+                list.Add(Math.Max(target, minimum));
             }
             foreach (double sample in list)
             {

@@ -193,7 +193,7 @@ namespace Geometry {
         /// <summary>
         /// Splits a change of the output level into about ten steps of (maximum − minimum) / 10,
         /// each followed by a dwell of 100. The upward branch ends at target and the downward
-        /// branch ends at minimum.
+        /// branch ends at target, or at minimum when target is below it.
         /// </summary>
         void GenerateSamples(int priority, int sequence, double minimum, double maximum, double target, int mode) {
             if (minimum == maximum)
@@ -219,9 +219,9 @@ namespace Geometry {
                 downStep = 0.1 * (maximum - minimum);
                 downValue = this.threshold - downStep;
 
-                for (; downValue > minimum; downValue -= downStep) // (backward) add (up to) 10 equidistant points
+                for (; downValue > Math.Max(target, minimum); downValue -= downStep) // (backward) add (up to) 10 equidistant points
                     points.Add(downValue);
-                points.Add(minimum);
+                points.Add(Math.Max(target, minimum));
             }
             // Iterating as int truncates each fractional level toward zero.
             foreach (int level in points) {

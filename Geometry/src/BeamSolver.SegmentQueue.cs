@@ -257,7 +257,7 @@ namespace Geometry
 			if (currentOffset < target)
 			{
 				// Ramp steps are one tenth of the full range. Upward steps stop at the target, and
-				// downward steps stop at the minimum.
+				// downward steps stop at the target, or at the minimum when the target is below it.
 				double step = 0.1 * (maximum - minimum);
 				double value = Interpolator.Max(currentOffset + step, minimum, 350, 272);
 				
@@ -274,13 +274,13 @@ namespace Geometry
 				double step = 0.1 * (maximum - minimum);
 				double value = currentOffset - step;
 				
-				while (value > minimum)
+				while (value > Math.Max(target, minimum))
 				{
 					samples.Add(value);
 					value -= step;
 				}
 				
-				samples.Add(minimum);
+				samples.Add(Math.Max(target, minimum));
 			}
 			
 			foreach (double sample in samples)
