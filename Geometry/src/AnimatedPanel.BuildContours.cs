@@ -81,11 +81,11 @@ namespace Geometry
 				canvas.GetDocument().NotifyNamedChange(StringDecoder.Decrypt(957506117) + name + StringDecoder.DecodeString6(224054109) + Localizer.Creator.Translate(StringDecoder.ResolveString(1017064655)) + StringDecoder.DecodeString3(1540053424));
 
 				List<Point3D[]> preview = new List<Point3D[]>(1000);
-				List<List<Contour>> piles = cuts.AddSegmentGroup();
 				HashSet<ArcEdge> raised = new HashSet<ArcEdge>();
 
 				foreach (List<double[]> ring in rings)
 				{
+					List<List<Contour>> piles = cuts.AddSegmentGroup();
 					k = cuts.AppendSegment(k);
 					foreach (double[] pos in ring)
 					{

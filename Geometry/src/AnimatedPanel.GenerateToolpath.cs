@@ -114,11 +114,11 @@ namespace Geometry
                         StringDecoder.DecodeString2(1906432525)
                     }));
 
-                var groups = layer.AddSegmentGroup();
                 var raised = new HashSet<ArcEdge>();
 
                 foreach (var circle in circles)
                 {
+                    var groups = layer.AddSegmentGroup();
                     contour = layer.AppendSegment(contour);
 
                     foreach (var point in circle)
