@@ -488,8 +488,7 @@ namespace Geometry
                         covered += path[next].Length;
                     } while (covered < half);
 
-                    parts = path[next].SplitAt(point);
-                    parts = parts.GetLast().SplitByLength(half);
+                    parts = path[next].SplitByLength(path[next].Length - (covered - half));
                     endPoint = parts[0].EndPoint;
                     if (parts[0].IsCurved)
                          endAngle = PointMath.Angle(parts[0].CenterPoint, endPoint)
@@ -543,8 +542,7 @@ namespace Geometry
                         covered += path[previous].Length;
                     } while (covered < half);
 
-                    parts = path[previous].SplitAt(point);
-                    parts = parts[0].SplitByLength(parts[0].Length - half);
+                    parts = path[previous].SplitByLength(covered - half);
                     startPoint = parts[0].EndPoint;
                     if (parts[0].IsCurved)
                          startAngle = PointMath.Angle(parts[0].CenterPoint, startPoint)
