@@ -81,7 +81,6 @@ namespace Geometry
 				canvas.GetDocument().NotifyNamedChange(StringDecoder.Decrypt(957506117) + name + StringDecoder.DecodeString6(224054109) + Localizer.Creator.Translate(StringDecoder.ResolveString(1017064655)) + StringDecoder.DecodeString3(1540053424));
 
 				List<Point3D[]> preview = new List<Point3D[]>(1000);
-				HashSet<ArcEdge> raised = new HashSet<ArcEdge>();
 
 				foreach (List<double[]> ring in rings)
 				{
@@ -289,10 +288,6 @@ namespace Geometry
 							{
 								foreach (ArcEdge path_seg in path_segs)
 								{
-									if (!raised.Add(path_seg))
-									{
-										continue;
-									}
 									path_seg.SetStartX(path_seg.StartPoint().Z + currentValue);
 									path_seg.SetEndX(path_seg.EndPoint().Z + currentValue);
 									if (!path_seg.IsLine())

@@ -114,8 +114,6 @@ namespace Geometry
                         StringDecoder.DecodeString2(1906432525)
                     }));
 
-                var raised = new HashSet<ArcEdge>();
-
                 foreach (var circle in circles)
                 {
                     var groups = layer.AddSegmentGroup();
@@ -308,10 +306,6 @@ namespace Geometry
                             {
                                 foreach (var edge in item)
                                 {
-                                    if (!raised.Add(edge))
-                                    {
-                                        continue;
-                                    }
                                     edge.SetStartX(edge.StartPoint().Z + currentValue);
                                     edge.SetEndX(edge.EndPoint().Z + currentValue);
 
