@@ -203,7 +203,7 @@ namespace Geometry
         {
             foreach (ArcEdge i in this)
             {
-                i.ScaleXY(x, y);
+                i.Translate(x, y);
             }
         }
 
@@ -211,7 +211,7 @@ namespace Geometry
         {
             foreach (ArcEdge i in this)
             {
-                i.Translate(x, y);
+                i.ScaleXY(x, y);
             }
         }
 
