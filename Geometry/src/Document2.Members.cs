@@ -334,6 +334,7 @@ public partial class Document2 {
 	public virtual void BindTo(D3DFontHost host) {
 		Unbind();
 		dataSource = host.CreateRenderTarget();
+		ApplyDataSource();
 	}
 	/// <summary>
 	/// Item sections are cleared before the source is disposed, so no item keeps parts that came

@@ -489,6 +489,7 @@ namespace Geometry
 		{
 			ClearAll();
 			filter = renderer.CreateStateBlock();
+			AttachFilter();
 		}
 		/// <summary>
 		/// Without a filter nothing is reset; otherwise every shape's segments are reset before the
