@@ -152,9 +152,9 @@ namespace Geometry
 				}
 				return list;
 			}
-			// The cache is assigned before building, so an abort thrown by CheckAbort leaves a
-			// partial list that later calls treat as complete.
-			this.contours = new List<Contour>();
+			// The cache is assigned only once the build is done, so an abort thrown by CheckAbort
+			// leaves it null and the next call builds again.
+			List<Contour> built = new List<Contour>();
 			List<DrawingItem> drawingItems = new List<DrawingItem>();
 			foreach (DrawingItem item in this.items)
 			{
@@ -171,13 +171,14 @@ namespace Geometry
 					// chosen winding.
 					contour.EnsureOrientation(this.orientContours);
 					contour.OffsetAll(offset);
-					this.contours.Add(contour);
+					built.Add(contour);
 				}
 			}
 			if (this.canEdit)
 			{
-				this.contours = this.SortByNearestEnd(this.contours);
+				built = this.SortByNearestEnd(built);
 			}
+			this.contours = built;
 			return this.Tessellate(x, offset, y, z);
 		}
 
