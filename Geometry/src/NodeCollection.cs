@@ -152,8 +152,8 @@ namespace Geometry
 				}
 				return list;
 			}
-			// The cache is assigned only once the build is done, so an abort thrown by CheckAbort
-			// leaves it null and the next call builds again.
+			// The cache is assigned only once the build is done, so an exception during it (CheckAbort
+			// runs queued window messages) leaves it null and the next call builds again.
 			List<Contour> built = new List<Contour>();
 			List<DrawingItem> drawingItems = new List<DrawingItem>();
 			foreach (DrawingItem item in this.items)
