@@ -134,11 +134,14 @@ namespace Geometry
 			isLoading = false;
 			drawing.SetAutoRefresh(true);
 
-			// These run even when the dialog is cancelled, so the file name and new flag are reset
-			// either way.
-			changeTracker.SetFileName(StringDecoder.DecryptString(65597238));
-			changeTracker.SetIsNew(true);
-			UpdateTitle(StringDecoder.DecodeString5(1122166639));
+			// Only an accepted dialog gives the drawing the relief's name and marks it new; a cancel
+			// keeps the open document's file name and path.
+			if (imageWindow.DialogResult == true)
+			{
+				changeTracker.SetFileName(StringDecoder.DecryptString(65597238));
+				changeTracker.SetIsNew(true);
+				UpdateTitle(StringDecoder.DecodeString5(1122166639));
+			}
 			cadScriptInterface.Draft = changeTracker.IsDraft();
 			LayoutExtensions.SetMillimeterMode(changeTracker.Unit() == GraphicsUnit.Millimeter);
 			UpdateEditorState();
