@@ -164,7 +164,7 @@ namespace Geometry
         /// <summary>
         /// Builds a relief mesh from an image chosen in ImageSizeDialog and places it in a new
         /// untitled document. The clean-up after the if block runs whether or not the dialog was
-        /// confirmed. So the file name and untitled flag are reset even on cancel.
+        /// confirmed, but the file name and untitled flag are reset only when it was.
         /// </summary>
         private void RunBackgroundExport(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -236,9 +236,14 @@ namespace Geometry
             NumericComparer.ActivateContent(documentPanel, 331, 372);
             isDirty3 = false;
             documentTree.IsEnabled = true;
-            dockHost.SetFileName(StringDecoder.DecryptString(428062858));
-            dockHost.SetUntitled(true);
-            UpdateWindowTitle(StringDecoder.ResolveCachedString(1265196957));
+            // Only an accepted dialog gives the drawing the relief's name and marks it untitled; a
+            // cancel keeps the open document's file name and path.
+            if (config.DialogResult == true)
+            {
+                dockHost.SetFileName(StringDecoder.DecryptString(428062858));
+                dockHost.SetUntitled(true);
+                UpdateWindowTitle(StringDecoder.ResolveCachedString(1265196957));
+            }
             cadScript.Draft = dockHost.IsDraft();
             outputPanel2.SetMetricUnits(dockHost.GetUnit() == GraphicsUnit.Millimeter);
             UpdateUnitHeader();
