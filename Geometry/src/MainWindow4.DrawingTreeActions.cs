@@ -60,13 +60,15 @@ namespace Geometry {
 				moved = this.activeDocument.MoveShapeUp(selected.Tag as Shape2);
 			}
 			// A shape move reports only success, so the swapped pair is the selected item and the
-			// one before it; for example, selected at index 3 swaps items 3 and 2 when moving up.
-			if (moved) {
+			// one after it, as MoveShapeUp moves the shape towards the end of its group; for example,
+			// selected at index 3 swaps items 3 and 4. A group holds rows only up to busyDepth, so a
+			// move past the last row leaves the tree as it is.
+			if (moved && items.IndexOf(selected) + 1 < items.Count) {
 				int index = items.IndexOf(selected);
 				indices = new int[] { index, index + 1 };
 			}
-			// An empty index array means the document refused the move, such as the first item
-			// moving up, and the tree is left untouched.
+			// An empty index array means the document refused the move, such as the last shape
+			// moving up, or the row it moved past is not shown, and the tree is left untouched.
 			if (indices.Length <= 0)
 				return;
 
@@ -125,8 +127,8 @@ namespace Geometry {
 				items = ((TreeViewItem)this.treeHost.Tree.Items[this.activeDocument.Groups().IndexOf((selected.Tag as Shape2).Renderer())]).Items;
 				moved = this.activeDocument.MoveShapeDown(selected.Tag as Shape2);
 			}
-			// When moving down the pair is the selected item and the one after it; selected at
-			// index 3 swaps items 3 and 4.
+			// When moving down the pair is the selected item and the one before it; selected at
+			// index 3 swaps items 3 and 2.
 			if (moved) {
 				int index = items.IndexOf(selected);
 				indices = new int[] { index, index - 1 };
