@@ -142,8 +142,9 @@ namespace Geometry
                     flag = this.activeTask.MoveAfter(selectedItem.Tag as PathNode);
                 }
                 // A shape move reports only success, so the pair is the selected row and its
-                // neighbour in the tree.
-                if (flag)
+                // neighbour in the tree. A layer holds rows only up to maxUndoLevels, so a move
+                // past the last row leaves the tree as it is.
+                if (flag && items.IndexOf(selectedItem) + 1 < items.Count)
                 {
                     int num = items.IndexOf(selectedItem);
                     array = new int[]
@@ -152,7 +153,8 @@ namespace Geometry
                         num + 1
                     };
                 }
-                // An empty array means nothing moved and the tree is left alone.
+                // An empty array means nothing moved, or the row moved past is not shown, and the
+                // tree is left alone.
                 if (array.Length > 0)
                 {
                     // Both headers are cleared before being reassigned. A header that is an
